@@ -1,0 +1,20 @@
+using Zalnetec.Library;
+using Zalnetec.Library.Extensions;
+using Zalnetec.Library.Types;
+using System.Xml.Serialization;
+using zalnetec.awm.Database.Managers;
+using Zalnetec.Library.IO;
+using zalnetec.awm.Database.DirtyHandlers;
+using Zalnetec.Library.Data;
+
+namespace zalnetec.awm
+
+{
+    public interface IRollback<T>
+    {
+        /// <summary>
+        /// The implementer is put back into the state of original.
+        /// </summary>
+        void Rollback(T original);     
+    }   
+}

@@ -1,0 +1,12 @@
+using Zalnetec.Library.Data;
+
+namespace zalnetec.awm.Optimizations
+{
+    public class VehicleRoutingProblemValidator : IValidator<VehicleRoutingProblem>
+    {
+        public void Validate(VehicleRoutingProblem item)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Linq;
+
+namespace zalnetec.awm.Planning.Clustering.Export
+{
+    /// <summary>
+    /// Key for a city/street pair. Equality, hash and ordering all use both fields.
+    /// </summary>
+    public class StreetCity : IComparable<StreetCity>
+    {
+        public string City { get; set; }
+        public string Street { get; set; }
+
+        public override bool Equals(object obj)
+        {
+            // Both fields must be non-null, because City.Equals is called on this instance.
+            return obj is StreetCity && City.Equals((obj as StreetCity).City) && Street.Equals((obj as StreetCity).Street);
+        }
+
+        public override int GetHashCode()
+        {
+            // "AB"+"C" and "A"+"BC" share a hash code, but Equals still tells them apart.
+            return (City + Street).GetHashCode();
+        }
+
+        public int CompareTo(StreetCity other)
+        {
+            // Compares the joined strings with the current culture.
+            return String.Concat(this.City, this.Street).CompareTo(String.Concat(other.City, other.Street));
+        }
+    }
+}

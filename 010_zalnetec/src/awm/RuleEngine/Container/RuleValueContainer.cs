@@ -1,0 +1,10 @@
+using zalnetec.awm.Planning.Clustering;
+
+namespace zalnetec.awm.RuleEngine.Container
+{
+    public class RuleValueContainer
+    {
+        public ClusterSet ClusterSet { get; set; }
+
+    }
+}

@@ -1,0 +1,21 @@
+using zalnetec.awm.Waste.Management;
+
+namespace zalnetec.awm.Transport
+{
+    /// <summary>
+    /// Abbiegetypen
+    /// </summary>
+    public enum TurnType
+    {
+        /// <summary>
+        /// Straight ahead is zero and therefore the default turn type.
+        /// </summary>
+        STRAIGHT_AHEAD = 0,
+
+        LEFT = 1,
+
+        RIGHT = 2,
+
+        UTURN = 3
+    }
+}

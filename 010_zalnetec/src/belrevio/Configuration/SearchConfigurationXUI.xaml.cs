@@ -1,0 +1,25 @@
+using Zalnetec.Library.Visuals;
+using zalnetec.belrevio.Visuals;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace zalnetec.belrevio.Configuration
+{
+    /// <summary>
+    /// Interaction logic for SearchConfigurationXUI.xaml
+    /// </summary>
+    public partial class SearchConfigurationXUI : UserControl
+    {
+        /// <summary>
+        /// Binding only; every search setting is edited through XAML bindings against this
+        /// instance.
+        /// </summary>
+        public SearchConfigurationXUI()
+        {
+            InitializeComponent();
+
+            this.DataContext = PrisatraLibraryConfiguration.Instance.Search;
+        }
+
+    }
+}

@@ -1,0 +1,68 @@
+using zalnetec.belrevio.Geographic.Notes;
+using zalnetec.belrevio.Resources;
+using zalnetec.belrevio.Waste;
+using Zalnetec.Library.Controllers;
+using System.Windows.Forms;
+using Zennetia.SyraLor;
+using Zennetia.SyraLor.Routing;
+using Zennetia.SyraLor.Navigation;
+using zalnetec.belrevio.Waste.Garages;
+using zalnetec.belrevio.Gis;
+using System.Drawing;
+using Zalnetec.Library.Data;
+using zalnetec.belrevio.Geographic.SpeedTabs;
+using zalnetec.belrevio.Geographic.Addresses;
+using zalnetec.belrevio.FleetManagement;
+using zalnetec.belrevio.Maps.Rendering;
+using zalnetec.belrevio.Vehicles;
+using zalnetec.belrevio.Geographic.Facilities;
+using zalnetec.belrevio.Waste.DumpLocations;
+using zalnetec.belrevio.Waste.Containers;
+using zalnetec.belrevio.Tasks;
+
+namespace zalnetec.belrevio.Maps.Tools.Geographic.Locations
+{
+    /// <summary>
+    /// Deletion-only variant for vehicle depots: only Alt+click deletes; create, move and select
+    /// are disabled.
+    /// </summary>
+    public class DeleteVehicleLocationTool : EditVehicleLocationTool
+    {
+        public DeleteVehicleLocationTool(ResourceManager resources) : base(resources)
+        {
+            Name = "Fahrzeugstandort löschen";
+            StartupHint = "Verwenden Sie Alt + Klick zum Löschen von Fahrzeugstandorten!";
+            HelpPage = "Standorte#Standort_löschen";
+            IsCreateEnabled = false;
+            IsMoveEnabled = false;
+            IsSelectEnabled = false;
+
+        }
+
+        public override void LeftMouseClick(System.Drawing.Point p, LatLon c)
+        {
+            // Plain clicks show the hint and never select.
+            OnError(StartupHint);
+
+        }
+
+        public override void KeyLeftMouseClick(System.Drawing.Point p, LatLon c, System.Windows.Forms.Keys k)
+        {
+            if (IsKeyPressed(k, Keys.Alt))
+            {
+                // Delete is handled by the base class using the nearest depot within the click
+                // radius.
+                Delete(c);
+            }
+            else
+            {
+                OnError(StartupHint);
+            }
+
+        }
+
+
+
+
+    }
+}

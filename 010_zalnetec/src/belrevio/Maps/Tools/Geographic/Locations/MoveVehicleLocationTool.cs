@@ -1,0 +1,63 @@
+using zalnetec.belrevio.Geographic.Notes;
+using zalnetec.belrevio.Resources;
+using zalnetec.belrevio.Waste;
+using Zalnetec.Library.Controllers;
+using System.Windows.Forms;
+using Zennetia.SyraLor;
+using Zennetia.SyraLor.Routing;
+using Zennetia.SyraLor.Navigation;
+using zalnetec.belrevio.Waste.Garages;
+using zalnetec.belrevio.Gis;
+using System.Drawing;
+using Zalnetec.Library.Data;
+using zalnetec.belrevio.Geographic.SpeedTabs;
+using zalnetec.belrevio.Geographic.Addresses;
+using zalnetec.belrevio.FleetManagement;
+using zalnetec.belrevio.Maps.Rendering;
+using zalnetec.belrevio.Vehicles;
+using zalnetec.belrevio.Geographic.Facilities;
+using zalnetec.belrevio.Waste.DumpLocations;
+using zalnetec.belrevio.Waste.Containers;
+using zalnetec.belrevio.Tasks;
+
+namespace zalnetec.belrevio.Maps.Tools.Geographic.Locations
+{
+    /// <summary>
+    /// Move-only variant for vehicle depots; plain click selects via the base class, Ctrl+click
+    /// moves the selection.
+    /// </summary>
+    public class MoveVehicleLocationTool : EditVehicleLocationTool
+    {
+        public MoveVehicleLocationTool(ResourceManager resources) : base(resources)
+        {
+            Name = "Fahrzeugstandort verschieben";
+            HelpPage = "Standorte#Standort_verschieben";
+            StartupHint = "Mit einem Klick den Fahrzeugstandort auswählen den Sie verschieben möchten, mit Strg + Klick die neue Koordinate wählen";
+            IsCreateEnabled = false;
+            // IsMoveEnabled is false here although Move is called below; whether Move still acts
+            // depends on how the base class checks the flag.
+            IsMoveEnabled = false;
+            IsDeleteEnabled = false;
+        }
+
+
+
+        public override void KeyLeftMouseClick(System.Drawing.Point p, LatLon c, System.Windows.Forms.Keys k)
+        {
+            if (IsKeyPressed(k, Keys.Control))
+            {
+                // Move uses the depot chosen by the last plain click.
+                Move(c);
+            }
+            else
+            {
+                OnError(StartupHint);
+            }
+
+        }
+
+
+
+
+    }
+}

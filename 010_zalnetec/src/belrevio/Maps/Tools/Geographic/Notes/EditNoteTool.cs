@@ -1,0 +1,58 @@
+using zalnetec.belrevio.Geographic.Notes;
+using zalnetec.belrevio.Resources;
+using zalnetec.belrevio.Waste;
+using Zalnetec.Library.Controllers;
+using System.Windows.Forms;
+using Zennetia.SyraLor;
+using Zennetia.SyraLor.Routing;
+using Zennetia.SyraLor.Navigation;
+using zalnetec.belrevio.Waste.Garages;
+using zalnetec.belrevio.Gis;
+using Zalnetec.Library.Data;
+using zalnetec.belrevio.Geographic.SpeedTabs;
+using zalnetec.belrevio.Geographic.Addresses;
+using zalnetec.belrevio.FleetManagement;
+using zalnetec.belrevio.Maps.Rendering;
+using zalnetec.belrevio.Vehicles;
+using zalnetec.belrevio.Geographic.Facilities;
+using zalnetec.belrevio.Waste.DumpLocations;
+using zalnetec.belrevio.Waste.Containers;
+using zalnetec.belrevio.Tasks;
+
+namespace zalnetec.belrevio.Maps.Tools.Geographic.Notes
+{
+    /// <summary>
+    /// Note editing built on the generic point-object tool; this class only decides how a new note
+    /// is built.
+    /// </summary>
+    public class EditNoteTool : EditPointObjectTool<Note>
+    {
+        public EditNoteTool(ResourceManager resources) : base(resources)
+        {
+            Name = "Notizen erstellen, verschieben oder löschen";
+            HelpPage = "Notizen";
+        }
+
+        /// <summary>
+        /// This constructor does not set HelpPage, so it keeps whatever the base constructor
+        /// assigns.
+        /// </summary>
+        public EditNoteTool() : base("Notizen bearbeiten")
+        {
+        }
+
+        protected override void CreateImplementation(LatLon c)
+        {
+
+            // A new note gets only a position and is active; OnCreated hands it to the listeners,
+            // which own storing it.
+            Note NewNote = new Note();
+            NewNote.Position = c;
+            NewNote.IsActive = true;
+
+            OnCreated(NewNote);
+
+            
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using zalnetec.belrevio.Analysis.Trackings;
+using zalnetec.belrevio.Transport.Trackings;
+using Zalnetec.Library.Data;
+
+namespace zalnetec.belrevio.Planning.Clustering.Analysis.RouteSimulation
+{
+    /// <summary>
+    /// Pairs one cluster simulation with its tracking and the analysis result that the serializer
+    /// reads.
+    /// </summary>
+    public class ClusterRouteSimulationResult
+    {
+        public ClusterRouteSimulation Simulation { get; set; }
+
+        public Tracking Tracking { get; set; }
+
+        public TrackingAnalysisResult Result { get; set; }
+
+        /// <summary>
+        /// Does nothing; callers can rely on it having no effect on Simulation, Tracking or Result.
+        /// </summary>
+        public void PrepareResult()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace zalnetec.belrevio.Planning.Clustering
+{
+	/// <summary>
+	/// Has no members; it exists only as a type.
+	/// </summary>
+	public class ClusterCollectionPointMapping
+	{
+		public ClusterCollectionPointMapping() { }
+	}
+}

@@ -1,0 +1,20 @@
+using zalnetec.belrevio.Waste.CollectionPoints;
+
+namespace zalnetec.belrevio.Simulations.CollectionPoints
+{
+    /// <summary>
+    /// A collection result tied to one point; CollectionPointType must be set before the category
+    /// counts of the fraction result read it.
+    /// </summary>
+    public class CollectionPointCollectionResult : CollectionResult
+    {
+        public CollectionPointCollectionResult(SimulationCollectionPoint point)
+        {
+            this.CollectionPoint = point;
+        }
+
+        public SimulationCollectionPoint CollectionPoint { get; private set; }
+
+        public CollectionPointType CollectionPointType { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace zalnetec.belrevio.Transport.RoadNetworks
+{
+    /// <summary>
+    /// Interaktionslogik für RenderOverpassQueryResultXUI.xaml
+    /// </summary>
+    public partial class RenderOverpassQueryResultXUI : Window
+    {
+        public RenderOverpassQueryResultXUI()
+        {
+            // InitializeComponent loads the XAML markup; the window has no content until it has
+            // run.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zalnetec.Library.Data
+{
+    public interface ICachable
+    {
+        int Id { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zalnetec.Library.Data
+{
+    public interface IValidator<T>
+    {
+        void Validate(T item);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zalnetec.Library.Database.MySql
+{
+    public enum Engine
+    {
+        InnoDB
+    }
+}

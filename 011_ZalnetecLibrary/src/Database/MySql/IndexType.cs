@@ -1,0 +1,10 @@
+namespace Zalnetec.Library.Database.MySql
+{
+    public enum IndexType
+    {
+        DEFAULT,
+        HASH,
+        BTREE,
+        RTREE
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zalnetec.Library.Database.MySql
+{
+    public enum MySqlOrdering
+    {
+        ASC,
+        DESC
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zalnetec.Library.Database
+{
+    public enum SortMode
+    {
+        Date,
+        Name
+    }
+}

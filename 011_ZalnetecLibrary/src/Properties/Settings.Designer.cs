@@ -1,0 +1,29 @@
+namespace Zalnetec.Library.Properties;
+
+using System.CodeDom.Compiler;
+using System.Configuration;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+
+[CompilerGenerated, GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "16.10.0.0")]
+internal sealed class Settings : ApplicationSettingsBase
+{
+	private static Settings defaultInstance = (Settings)SettingsBase.Synchronized(new Settings());
+
+	public static Settings Default => defaultInstance;
+
+	[UserScopedSetting]
+	[DebuggerNonUserCode]
+	[DefaultSettingValue("mail-service@sample-project.example")]
+	public string GmailServiceUser
+	{
+		get
+		{
+			return (string)this["GmailServiceUser"];
+		}
+		set
+		{
+			this["GmailServiceUser"] = value;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace NativeInterop
+{
+    /// <summary>
+    /// Gives access to the path service client connection, which can be replaced.
+    /// </summary>
+    internal interface IPathServiceHost
+    {
+        PathServiceClient PathServiceConnection { get; set; }
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using Zennetia.SyraLor;
+using Zennetia.SyraLor.Concurrency;
+using Zennetia.SyraLor.Util;
+
+namespace NativeInterop
+{
+    /// <summary>
+    /// Computes the value at most once. Callers that arrive while it is being computed wait on
+    /// ready until Set.
+    /// </summary>
+    internal class LazyValue2<TValue>
+    {
+        private bool hasValue;
+        private TValue value;
+        private Function<TValue> valueFactory;
+        private Deferred ready;
+        internal LazyValue2(Function<TValue> factory)
+        {
+            valueFactory = factory;
+            ready = new Deferred();
+        }
+
+        internal TValue GetValue()
+        {
+            return EndGet(BeginGet(null, null));
+        }
+
+        internal System.IAsyncResult BeginGet(AsyncCallback callback, object state)
+        {
+            // Fast path without the lock once the value exists.
+            if (hasValue) {
+                return ready.BeginWait(callback, state);
+            }
+
+            Function<TValue> pendingFactory;
+            // Taking the factory and clearing it under the lock lets exactly one caller run it.
+            // Later callers get null and only wait.
+            lock (this) {
+                pendingFactory = valueFactory;
+                valueFactory = null;
+            }
+
+            if (pendingFactory != null) {
+                value = pendingFactory();
+                hasValue = true;
+                ready.Set();
+            }
+
+            return ready.BeginWait(callback, state);
+        }
+
+        internal TValue EndGet(IAsyncResult asyncResult)
+        {
+            ready.EndWait(asyncResult);
+            return value;
+        }
+    }
+}

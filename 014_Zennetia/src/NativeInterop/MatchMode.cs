@@ -1,0 +1,13 @@
+namespace NativeInterop
+{
+    /// <summary>
+    /// Selects whether matching is exact or fuzzy; Exact is the default value of the type.
+    /// </summary>
+    internal enum MatchMode
+    {
+        
+        Exact = 0,
+        
+        Fuzzy = 1,
+    }
+}

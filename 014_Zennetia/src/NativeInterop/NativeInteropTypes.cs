@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.Web;
+using Zennetia.SyraLor;
+using Zennetia.SyraLor.InternalAPI.Routing;
+using Zennetia.SyraLor.Mapping.VectorStyles;
+using Zennetia.SyraLor.Routing;
+
+namespace NativeInterop
+{
+    /// <summary>
+    /// Generic two-argument function delegate.
+    /// </summary>
+    internal delegate TResult BinaryOperation<TResult, T1, T2>(T1 arg1, T2 arg2);
+
+    internal enum SwitchState
+    {
+        Off = 0,
+        On = 1,
+    }
+
+    internal interface IMapStyleSupplement : IStyleInfo
+    {
+        bool CanCombine(IStyleSupplement supplement, out string message);
+        IMapStyleSupplement Combine(List<IStyleSupplement> supplements);
+        void WriteResponse(HttpResponse response);
+    }
+
+    internal enum Priority
+    {
+        Low = 0,
+        Normal = 1,
+        High = 2,
+    }
+
+    internal enum Stage
+    {
+        Stage0 = 0,
+        Stage1 = 1,
+        Stage2 = 2,
+        Stage3 = 3,
+        Stage4 = 4,
+        Stage5 = 5,
+        Stage6 = 6,
+        Stage7 = 7,
+    }
+
+    internal enum Toggle
+    {
+        Disabled = 0,
+        Enabled = 1,
+    }
+
+    internal delegate void PixelBlendCallback(int source, int target, int alpha, int mode);
+
+    internal interface IStyleInfo
+    {
+        string Name { get; }
+        VectorStyleVersion Version { get; }
+    }
+
+    /// <summary>
+    /// Backed by ushort so 255 fits, the largest value one byte can hold.
+    /// </summary>
+    internal enum ByteRange : ushort
+    {
+        Minimum = 0,
+        Maximum = 255,
+    }
+
+    internal enum Mode2
+    {
+        Mode0 = 0,
+        Mode1 = 1,
+        Mode22 = 2,
+        Mode3 = 3,
+        Mode4 = 4,
+        Mode5 = 5,
+        Mode6 = 6,
+    }
+
+    internal enum DetailLevel
+    {
+        Level0 = 0,
+        Level1 = 1,
+        Level2 = 2,
+        Level3 = 3,
+    }
+
+    internal enum ErrorCode
+    {
+        Code0 = 0,
+        Code1 = 1,
+        Code2 = 2,
+        Code3 = 3,
+        Code4 = 4,
+        Code5 = 5,
+        Code6 = 6,
+        Code7 = 7,
+        Code8 = 8,
+        Code9 = 9,
+        Code10 = 10,
+        Code11 = 11,
+        Code12 = 12,
+        Code13 = 13,
+        Code14 = 14,
+        Code15 = 15,
+        Code16 = 16,
+        Code17 = 17,
+        Code18 = 18,
+        Code19 = 19,
+        Code20 = 20,
+        Code21 = 21,
+        Code22 = 22,
+        Code23 = 23,
+        Code24 = 24,
+        Code25 = 25,
+        Code26 = 26,
+        Code100 = 100,
+        Code101 = 101,
+    }
+
+    internal enum Flag2
+    {
+        Clear = 0,
+        Set = 1,
+    }
+
+    internal interface IMatrixCalculator : IRowCalculator, ITaskController
+    {
+        event EventHandler<MatrixEventArgs> MatrixCalculated;
+        event EventHandler<MatrixEventArgs> MatrixCalculating;
+    }
+
+    internal enum Phase
+    {
+        Phase0 = 0,
+        Phase1 = 1,
+        Phase2 = 2,
+        Phase3 = 3,
+        Phase4 = 4,
+    }
+
+    internal interface IResourceTable
+    {
+        uint NextId();
+        void Register(uint id, LoginRequest request);
+        ActivityRecord Lookup(uint id, string name, LoginHandler handler);
+        void Reset();
+    }
+
+    internal enum Choice
+    {
+        First = 0,
+        Second = 1,
+    }
+
+    internal delegate void IntCallback(int value);
+
+    internal enum Step
+    {
+        Step0 = 0,
+        Step1 = 1,
+        Step2 = 2,
+        Step3 = 3,
+        Step4 = 4,
+        Step5 = 5,
+        Step6 = 6,
+        Step7 = 7,
+        Step8 = 8,
+        Step9 = 9,
+        Step10 = 10,
+        /// <summary>
+        /// Shares the value 3 with Step3, so both names parse to the same value and ToString of 3
+        /// may return either one.
+        /// </summary>
+        Step3Alias = 3,
+    }
+
+    internal enum Progress
+    {
+        Progress0 = 0,
+        Progress1 = 1,
+        Progress2 = 2,
+        Progress3 = 3,
+        Progress4 = 4,
+        Progress5 = 5,
+    }
+
+    internal delegate void RenderCallback(RenderMode mode, IntPtr data);
+
+    internal interface ICancellationSignal
+    {
+        bool IsCancellationRequested { get; }
+    }
+
+    internal enum Rank
+    {
+        Rank0 = 0,
+        Rank1 = 1,
+        Rank2 = 2,
+        Rank3 = 3,
+        Rank4 = 4,
+        Rank5 = 5,
+        Rank6 = 6,
+        Rank7 = 7,
+        Rank8 = 8,
+    }
+
+    internal enum Availability
+    {
+        Unavailable = 0,
+        Available = 1,
+    }
+
+    internal struct LatLonSpan
+    {
+        public LatLon Start;
+        public LatLon End;
+    }
+
+    internal interface IContractionHierarchySettings
+    {
+        string ContractionHierarchyServerHostName { get; set; }
+        int ContractionHierarchyServerPort { get; set; }
+    }
+
+    /// <summary>
+    /// The parameter order and types make up the native signature this callback is marshalled to;
+    /// changing either breaks interop.
+    /// </summary>
+    [TypeName("RouteCustomEval")]
+    internal delegate void RouteCustomEvalCallback(LatLon LinkStart, LatLon LinkEnd, float length, IntPtr flags,
+        IntPtr lastFlags, ulong link_id, LinkCost cumulativeCost, ref LinkCost linkCost, FeatureInfo streetOffset,
+        uint linkNo, long ctime, int timezone, IntPtr userObj);
+}

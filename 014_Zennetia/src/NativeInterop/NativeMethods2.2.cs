@@ -1,0 +1,528 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Text;
+using Zennetia.SyraLor;
+using Zennetia.SyraLor.Internal;
+
+namespace NativeInterop;
+
+internal partial class NativeMethods2
+{
+    /// <summary>
+    /// Without this attribute, .NET Framework 4.0 does not let managed code catch an
+    /// AccessViolationException raised inside the native engine, and the process is torn down
+    /// instead. The same attribute and catch are repeated on every wrapper below.
+    /// </summary>
+    [HandleProcessCorruptedStateExceptions]
+    internal static void FreeStreetLink(ref UnmanagedStreetLink link)
+    {
+        // The load failure is stored once and rethrown on every call, so no native entry point is
+        // reached when the engine did not load. Callers get the same exception instance each time.
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            GBError error;
+            IntPtr message;
+            SyraLorUnrefLink.Invoke(ref link, out error, out message);
+            // This runs only after the native call returns, and turns the error code and message
+            // pointer into an exception. No wrapper inspects its out or return values itself.
+            ErrorHandler.ThrowForError(error, message);
+        }
+        catch (AccessViolationException ex)
+        {
+            // The access violation is rethrown as a new managed exception that carries only the
+            // original message, so callers see an ordinary exception type from every wrapper.
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static int QueryPairInt(uint firstValue, uint secondValue)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            GBError error;
+            IntPtr message;
+            // The result is returned only when ThrowForError does not throw. On an engine error
+            // the value the engine produced is discarded.
+            int result = SyraLorGetCountryForFakeZip.Invoke(firstValue, secondValue, out error, out message);
+            ErrorHandler.ThrowForError(error, message);
+            return result;
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static void ReadNamedString(uint tableId, uint stringId, out GBMarshalHelper.gb_string result)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            GBError error;
+            IntPtr message;
+            // The result is written by the native call before the error check, so it is assigned
+            // even when an exception follows.
+            SyraLorLookupString.Invoke(tableId, stringId, out result, out error, out message);
+            ErrorHandler.ThrowForError(error, message);
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static unsafe GBMarshalHelper.gb_street* GetStreetFromFeature(FeatureInfo feature)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            GBError error;
+            IntPtr message;
+            // The returned pointer is handed to the caller unchanged, and the caller owns whatever
+            // release it needs.
+            GBMarshalHelper.gb_street* street = SyraLorLookupStreet.Invoke(feature, out error, out message);
+            ErrorHandler.ThrowForError(error, message);
+            return street;
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static unsafe void FreeStreet(GBMarshalHelper.gb_street* street)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            // The typed pointer is cast to void* because the native entry point takes an untyped
+            // pointer. The cast does not copy or convert the data.
+            void* streetPointer = (void*)street;
+            GBError error;
+            IntPtr message;
+            SyraLorCleanupQueryStreets.Invoke(streetPointer, out error, out message);
+            ErrorHandler.ThrowForError(error, message);
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static unsafe GBMarshalHelper.gb_street* CopyStreet(GBMarshalHelper.gb_street* street)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            void* streetPointer = (void*)street;
+            GBError error;
+            IntPtr message;
+            // The pointer is returned exactly as the engine gave it, after the error check has
+            // passed.
+            GBMarshalHelper.gb_street* copy = SyraLorNextStreet.Invoke(streetPointer, out error, out message);
+            ErrorHandler.ThrowForError(error, message);
+            return copy;
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static void DisposeHandle(IntPtr handle)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            GBError error;
+            IntPtr message;
+            // The handle is passed straight through. This wrapper neither clears nor tracks it, so
+            // the caller must not release it twice.
+            SyraLorFreeStreetResult.Invoke(handle, out error, out message);
+            ErrorHandler.ThrowForError(error, message);
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static unsafe void QueryFeaturesInRect(ref Rectangle bounds, FeatureInfo* features, ref int count, IntPtr context)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            void* featuresPointer = (void*)features;
+            GBError error;
+            IntPtr message;
+            // Count is passed by reference, so the engine can both read it and write it back. The
+            // features buffer must stay valid for the whole call because only a raw pointer is
+            // passed.
+            SyraLorQueryLinks.Invoke(ref bounds, featuresPointer, ref count, context, out error, out message);
+            ErrorHandler.ThrowForError(error, message);
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static unsafe GBMarshalHelper.gb_streetpoints* GetStreetPoints(FeatureInfo feature)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            GBError error;
+            IntPtr message;
+            GBMarshalHelper.gb_streetpoints* points = SyraLorLookupStreetPoints.Invoke(feature, out error, out message);
+            ErrorHandler.ThrowForError(error, message);
+            return points;
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static void ReleaseStreetPoints(IntPtr handle)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            GBError error;
+            IntPtr message;
+            SyraLorFreeStreetPointsResult.Invoke(handle, out error, out message);
+            ErrorHandler.ThrowForError(error, message);
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static unsafe GBMarshalHelper.NativeLineString* GetLineString(FeatureInfo feature)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            GBError error;
+            IntPtr message;
+            GBMarshalHelper.NativeLineString* lineString = SyraLorLookupLinkEnds.Invoke(feature, out error, out message);
+            ErrorHandler.ThrowForError(error, message);
+            return lineString;
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static void DestroyLineString(IntPtr handle)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            GBError error;
+            IntPtr message;
+            SyraLorFreeLinkEndsResult.Invoke(handle, out error, out message);
+            ErrorHandler.ThrowForError(error, message);
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static void ReleaseFeatureHandle(IntPtr query)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            GBError error;
+            IntPtr message;
+            // This is the call that ends a query opened by one of the Open or Begin wrappers,
+            // using the query handle those wrappers return.
+            SyraLorEndQuery.Invoke(query, out error, out message);
+            ErrorHandler.ThrowForError(error, message);
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static unsafe void OpenQuery(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, ref Rectangle bounds, IntPtr context)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            // The engine takes a NUL-terminated UTF-8 name, so an explicit terminator is appended
+            // before encoding. For example, "roads" becomes the six bytes r o a d s 0. Fixing the
+            // array pins it, so the pointer stays valid only inside this block. A null layerName
+            // concatenates to "\0" and arrives as an empty name.
+            fixed (byte* name = Encoding.UTF8.GetBytes(layerName + "\0"))
+            {
+                GBError error;
+                IntPtr message;
+                // Query and cursor come back through out parameters. They are meaningful only if
+                // ThrowForError does not throw afterwards.
+                SyraLorQueryPolygons.Invoke(out query, out cursor, name, tolerance, ref bounds, context, out error, out message);
+                ErrorHandler.ThrowForError(error, message);
+            }
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static unsafe void OpenNamedQuery(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, ref Rectangle bounds, IntPtr context)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            // This follows the same NUL-terminated, pinned UTF-8 rule as the polygon query, for
+            // the lines layer.
+            fixed (byte* name = Encoding.UTF8.GetBytes(layerName + "\0"))
+            {
+                GBError error;
+                IntPtr message;
+                SyraLorQueryLines.Invoke(out query, out cursor, name, tolerance, ref bounds, context, out error, out message);
+                ErrorHandler.ThrowForError(error, message);
+            }
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static unsafe void OpenIndexedQuery(out IntPtr query, out IntPtr cursor, string layerName, uint filter, ref Rectangle bounds, IntPtr context)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            // Here the name is encoded the same way, but this query takes an integer filter rather
+            // than a tolerance.
+            fixed (byte* name = Encoding.UTF8.GetBytes(layerName + "\0"))
+            {
+                GBError error;
+                IntPtr message;
+                SyraLorQueryPoints.Invoke(out query, out cursor, name, filter, ref bounds, context, out error, out message);
+                ErrorHandler.ThrowForError(error, message);
+            }
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static void BeginRectSearch(out IntPtr query, out IntPtr cursor, ref Rectangle bounds)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            GBError error;
+            IntPtr message;
+            // This query takes only the bounds, with no layer name or context, so no string
+            // pinning is needed.
+            SyraLorQueryPointAddresses.Invoke(out query, out cursor, ref bounds, out error, out message);
+            ErrorHandler.ThrowForError(error, message);
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static void BeginRectIteration(out IntPtr query, out IntPtr cursor, ref Rectangle bounds)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            GBError error;
+            IntPtr message;
+            // This has the same shape as the rect search, but calls the display variant of the
+            // point-address query.
+            SyraLorQueryPointAddressesDisplay.Invoke(out query, out cursor, ref bounds, out error, out message);
+            ErrorHandler.ThrowForError(error, message);
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static unsafe void OpenPointQuery(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, LatLon location, IntPtr context)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            // The nearest-polygon search takes a single location instead of bounds. The location
+            // is passed by value, not by reference.
+            fixed (byte* name = Encoding.UTF8.GetBytes(layerName + "\0"))
+            {
+                GBError error;
+                IntPtr message;
+                SyraLorQueryPolygonsNearest.Invoke(out query, out cursor, name, tolerance, location, context, out error, out message);
+                ErrorHandler.ThrowForError(error, message);
+            }
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static unsafe void OpenNearestQuery(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, LatLon location, IntPtr context)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            fixed (byte* name = Encoding.UTF8.GetBytes(layerName + "\0"))
+            {
+                GBError error;
+                IntPtr message;
+                SyraLorQueryLinesNearest.Invoke(out query, out cursor, name, tolerance, location, context, out error, out message);
+                ErrorHandler.ThrowForError(error, message);
+            }
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static unsafe void OpenRadiusQuery(out IntPtr query, out IntPtr cursor, string layerName, uint filter, double radius, LatLon location, IntPtr context)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            // The radius and the filter are both forwarded unchecked, so any range rule for them
+            // is enforced only by the engine.
+            fixed (byte* name = Encoding.UTF8.GetBytes(layerName + "\0"))
+            {
+                GBError error;
+                IntPtr message;
+                SyraLorQueryPointsNearest.Invoke(out query, out cursor, name, filter, radius, location, context, out error, out message);
+                ErrorHandler.ThrowForError(error, message);
+            }
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static unsafe void OpenMultiQuery(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, uint filter, uint[] ids, int idCount, IntPtr context)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            // The ids array and idCount are passed separately. The count is not checked against
+            // ids.Length here, so the caller must keep the two consistent.
+            fixed (byte* name = Encoding.UTF8.GetBytes(layerName + "\0"))
+            {
+                GBError error;
+                IntPtr message;
+                SyraLorQueryCustomPolygonsOffsets.Invoke(out query, out cursor, name, tolerance, filter, ids, idCount, context, out error, out message);
+                ErrorHandler.ThrowForError(error, message);
+            }
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static unsafe void OpenListQuery(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, uint filter, uint[] ids, int idCount, IntPtr context)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            // This has the same id-list contract as the polygon variant: the ids array plus an
+            // explicit count, with the count not compared to the array length.
+            fixed (byte* name = Encoding.UTF8.GetBytes(layerName + "\0"))
+            {
+                GBError error;
+                IntPtr message;
+                SyraLorQueryCustomLinesOffsets.Invoke(out query, out cursor, name, tolerance, filter, ids, idCount, context, out error, out message);
+                ErrorHandler.ThrowForError(error, message);
+            }
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    internal static unsafe void OpenIdListQuery(out IntPtr query, out IntPtr cursor, string layerName, uint filter, uint[] ids, int idCount, IntPtr context)
+    {
+        if (Settings.LoadError != null)
+            throw Settings.LoadError;
+        try
+        {
+            // The point variant takes no tolerance, only the filter and the id list.
+            fixed (byte* name = Encoding.UTF8.GetBytes(layerName + "\0"))
+            {
+                GBError error;
+                IntPtr message;
+                SyraLorQueryCustomPointsOffsets.Invoke(out query, out cursor, name, filter, ids, idCount, context, out error, out message);
+                ErrorHandler.ThrowForError(error, message);
+            }
+        }
+        catch (AccessViolationException ex)
+        {
+            throw new AccessViolationException(ex.Message);
+        }
+    }
+}

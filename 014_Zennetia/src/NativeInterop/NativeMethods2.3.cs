@@ -1,0 +1,576 @@
+namespace NativeInterop
+{
+	using System;
+	using System.Runtime.ExceptionServices;
+	using System.Security;
+	using System.Text;
+
+	internal partial class NativeMethods2
+	{
+		/// <summary>
+		/// HandleProcessCorruptedStateExceptions lets this method catch the
+		/// AccessViolationException that .NET 4 would otherwise let tear the process down. The
+		/// catch below rethrows it as a new exception, so callers see a plain managed exception
+		/// carrying only the original message, not the original stack trace.
+		/// </summary>
+		[HandleProcessCorruptedStateExceptions]
+		internal static void GetExtent(out IntPtr results, out IntPtr context, ref Zennetia.SyraLor.Rectangle bounds)
+		{
+			// A stored load failure is rethrown before any native entry point is touched, so every
+			// wrapper fails the same way when the native library never loaded. This is the same
+			// exception object on each call.
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+				Zennetia.SyraLor.Internal.GBError error;
+				IntPtr errorText;
+				// Every native call reports failure through the error code and errorText out
+				// parameters instead of throwing. ThrowForError must run right after the call,
+				// before any result is used.
+				SyraLorQueryRampEnds(out results, out context, ref bounds, out error, out errorText);
+				ErrorHandler.ThrowForError(error, errorText);
+			} catch (System.AccessViolationException ex) {
+				// A new exception is thrown rather than "throw;", so the corrupted-state exception
+				// becomes an ordinary one that outer handlers without the attribute can still
+				// catch.
+				throw new System.AccessViolationException(ex.Message);
+			} finally {
+			}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void GetExtentFromLatLon(out IntPtr results, out IntPtr context, Zennetia.SyraLor.LatLon location)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null) {
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+				Zennetia.SyraLor.Internal.GBError error;
+				IntPtr errorText;
+				SyraLorQueryConstraintsAtPoint(out results, out context, location, out error, out errorText);
+				ErrorHandler.ThrowForError(error, errorText);
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}finally{}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void FindWithinRange(out IntPtr results, out IntPtr context, string name, double range, ref Zennetia.SyraLor.Rectangle bounds, IntPtr filter)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+			unsafe {
+				// Native code expects a NUL-terminated UTF-8 string, so "\0" is appended before
+				// encoding. The fixed block pins the byte array only for the duration of the call,
+				// so the native side must not keep nameBytes. A null name becomes just the
+				// terminator, since string concatenation treats null as empty.
+				fixed (byte* nameBytes = Encoding.UTF8.GetBytes(name + "\0")) {
+					Zennetia.SyraLor.Internal.GBError error;
+					IntPtr errorText;
+					// The filter pointer is handed through as is, and this method never inspects
+					// or owns it.
+					SyraLorQueryLabels(out results, out context, nameBytes, range, ref bounds, filter, out error, out errorText);
+					ErrorHandler.ThrowForError(error, errorText);
+				}
+			}
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}finally{}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static IntPtr OpenHandle(string path)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+			var result = default(IntPtr);
+			unsafe {
+				// The path is passed as pinned NUL-terminated UTF-8 so non-ASCII file names
+				// survive the call.
+				fixed (byte* pathBytes = Encoding.UTF8.GetBytes(path + "\0")) {
+					Zennetia.SyraLor.Internal.GBError error;
+					IntPtr errorText;
+					// The returned profile handle belongs to the caller and is released with
+					// CloseHandle2.
+					result = SyraLorParseRegionalSpeedProfile(pathBytes, out error, out errorText);
+					ErrorHandler.ThrowForError(error, errorText);
+				}
+			}
+			// The result is returned only after ThrowForError has passed, so a failed parse never
+			// hands out a handle.
+			return result;
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void CloseHandle2(IntPtr handle)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+				Zennetia.SyraLor.Internal.GBError error;
+				IntPtr errorText;
+				SyraLorFreeRegionalSpeedProfile(handle, out error, out errorText);
+				ErrorHandler.ThrowForError(error, errorText);
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}finally{}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static ushort ReadUInt16Value(string text)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+			// The zero value is returned only if the native call fails without setting an error.
+			// Otherwise the exception wins.
+			var result = (ushort)0;
+			unsafe {
+				fixed (byte* textBytes = Encoding.UTF8.GetBytes(text + "\0")) {
+					Zennetia.SyraLor.Internal.GBError error;
+					IntPtr errorText;
+					result = SyraLorSoundEx(textBytes, out error, out errorText);
+					ErrorHandler.ThrowForError(error, errorText);
+				}
+			}
+			return result;
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}finally{}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void ReadUInt64Value(string text, out ulong value)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+				unsafe {
+					fixed (byte* textBytes = Encoding.UTF8.GetBytes(text + "\0")) {
+						Zennetia.SyraLor.Internal.GBError error;
+						IntPtr errorText;
+						// The value out parameter is written by the native call inside the pinned
+						// block. If ThrowForError throws, the caller never receives it.
+						SixBitEncode(textBytes, out value, out error, out errorText);
+						ErrorHandler.ThrowForError(error, errorText);
+					}
+				}
+			} catch (System.AccessViolationException ex) {
+				throw new System.AccessViolationException(ex.Message);
+			} finally {
+			}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void WriteUInt64Value(ulong value, IntPtr output)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+				Zennetia.SyraLor.Internal.GBError error;
+				IntPtr errorText;
+				// The output buffer is owned by the caller, and this wrapper does not check its
+				// size.
+				SixBitDecode(value, output, out error, out errorText);
+				ErrorHandler.ThrowForError(error, errorText);
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}finally{}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static int CompareHandles(IntPtr first, IntPtr second)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+			var result = 0;
+			Zennetia.SyraLor.Internal.GBError error;
+			IntPtr errorText;
+			// The two string pointers are passed straight to native code and must stay valid for
+			// the whole call.
+			result = NormalizedStrcmp(first, second, out error, out errorText);
+			ErrorHandler.ThrowForError(error, errorText);
+			return result;
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static uint ReadUInt32Value(string text)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+			var result = 0u;
+			unsafe {
+				fixed (byte* textBytes = Encoding.UTF8.GetBytes(text + "\0")) {
+					Zennetia.SyraLor.Internal.GBError error;
+					IntPtr errorText;
+					result = SyraLorHashString(textBytes, out error, out errorText);
+					ErrorHandler.ThrowForError(error, errorText);
+				}
+			}
+			return result;
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static int CompareStrings(string first, string second)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+			var result = 0;
+			unsafe {
+				// Both strings are pinned at once by nested fixed blocks, because the native call
+				// reads them together. Each is encoded and NUL-terminated on its own.
+				fixed (byte* firstBytes = Encoding.UTF8.GetBytes(first + "\0")) {
+					fixed (byte* secondBytes = Encoding.UTF8.GetBytes(second + "\0")) {
+						Zennetia.SyraLor.Internal.GBError error;
+						IntPtr errorText;
+						result = SyraLorRegexMatch(firstBytes, secondBytes, out error, out errorText);
+						ErrorHandler.ThrowForError(error, errorText);
+					}
+				}
+			}
+			return result;
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static IntPtr MarshalString(Zennetia.SyraLor.GBMarshalHelper.gb_string value)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+			var result = default(IntPtr);
+			Zennetia.SyraLor.Internal.GBError error;
+			IntPtr errorText;
+			// The value struct is passed by value, so native changes to it are not seen here.
+			result = GBToStringPointer(value, out error, out errorText);
+			ErrorHandler.ThrowForError(error, errorText);
+			return result;
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void ExecutePolygonOperation(int threadCount, Zennetia.SyraLor.GpcWrapper.GpcOperation operation, ref Zennetia.SyraLor.GpcWrapper.gpc_polygon subject, ref Zennetia.SyraLor.GpcWrapper.gpc_polygon clip, ref Zennetia.SyraLor.GpcWrapper.gpc_polygon result)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+				Zennetia.SyraLor.Internal.GBError error;
+				IntPtr errorText;
+				// This is the same operation as ClipPolygons but with a thread count. The result
+				// is written into the caller's polygon, which is later released with FreePolygon.
+				GpcPolygonClipThread(threadCount, operation, ref subject, ref clip, ref result, out error, out errorText);
+				ErrorHandler.ThrowForError(error, errorText);
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}finally{}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void ClipPolygons(Zennetia.SyraLor.GpcWrapper.GpcOperation operation, ref Zennetia.SyraLor.GpcWrapper.gpc_polygon subject, ref Zennetia.SyraLor.GpcWrapper.gpc_polygon clip, ref Zennetia.SyraLor.GpcWrapper.gpc_polygon result)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+				Zennetia.SyraLor.Internal.GBError error;
+				IntPtr errorText;
+				GpcPolygonClip(operation, ref subject, ref clip, ref result, out error, out errorText);
+				ErrorHandler.ThrowForError(error, errorText);
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}finally{}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void FreePolygon(ref Zennetia.SyraLor.GpcWrapper.gpc_polygon polygon)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+				Zennetia.SyraLor.Internal.GBError error;
+				IntPtr errorText;
+				// The polygon is passed by ref so native code can update the caller's copy when it
+				// frees the storage.
+				GpcFreePolygon(ref polygon, out error, out errorText);
+				ErrorHandler.ThrowForError(error, errorText);
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}finally{}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void CompressImage(int width, int height, IntPtr bits, IntPtr palette, int bitCount, ref Zennetia.SyraLor.ImageUtils.ImageCompressor.CompressorHandle compressor)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+				Zennetia.SyraLor.Internal.GBError error;
+				IntPtr errorText;
+				// The compressor is passed by ref because native code fills it in. It is released
+				// with ReleaseCompressor.
+				GBTo8Bpp(width, height, bits, palette, bitCount, ref compressor, out error, out errorText);
+				ErrorHandler.ThrowForError(error, errorText);
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}finally{}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void ReleaseCompressor(Zennetia.SyraLor.ImageUtils.ImageCompressor.CompressorHandle compressor)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+				Zennetia.SyraLor.Internal.GBError error;
+				IntPtr errorText;
+				// The compressor struct is passed by value here, so any change the native side
+				// makes to it is not seen by the caller.
+				GBDeleteBitmap8Bpp(compressor, out error, out errorText);
+				ErrorHandler.ThrowForError(error, errorText);
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}finally{}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void QueryMapTiles(out NativePoint point, uint x, uint y, bool clip, ref Zennetia.SyraLor.MapQuery query)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+				Zennetia.SyraLor.Internal.GBError error;
+				IntPtr errorText;
+				// The point is only meaningful when ThrowForError does not throw.
+				LatLontoXY(out point, x, y, clip, ref query, out error, out errorText);
+				ErrorHandler.ThrowForError(error, errorText);
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}finally{}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void QueryMapByCoordinates(out NativePoint point, double x, double y, bool clip, ref Zennetia.SyraLor.MapQuery query)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+				Zennetia.SyraLor.Internal.GBError error;
+				IntPtr errorText;
+				// The coordinates are doubles here, whereas QueryMapTiles takes uint values. Both
+				// write through the same query by ref.
+				LatLonDegreesToXY(out point, x, y, clip, ref query, out error, out errorText);
+				ErrorHandler.ThrowForError(error, errorText);
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}finally{}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static int ComputeTravelCost(IntPtr mask, int width, int height, int x, int y, int angle, double scale)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+			var result = 0;
+			Zennetia.SyraLor.Internal.GBError error;
+			IntPtr errorText;
+			// The mask, width and height passed here must match the ones given to CreateHandle.
+			// The integer result comes straight from native code.
+			result = GBMaskTry(mask, width, height, x, y, angle, scale, out error, out errorText);
+			ErrorHandler.ThrowForError(error, errorText);
+			return result;
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void ApplyRouteAdjustment(IntPtr mask, int width, int height, int x, int y, int angle, double scale)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+				Zennetia.SyraLor.Internal.GBError error;
+				IntPtr errorText;
+				// Unlike ComputeTravelCost, this call discards any native result and only reports
+				// errors.
+				GBMaskPlace(mask, width, height, x, y, angle, scale, out error, out errorText);
+				ErrorHandler.ThrowForError(error, errorText);
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}finally{}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static IntPtr CreateHandle(int width, int height)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+			var result = default(IntPtr);
+			Zennetia.SyraLor.Internal.GBError error;
+			IntPtr errorText;
+			// The mask handle returned here is released with DisposeHandle3.
+			result = GBCreateMask(width, height, out error, out errorText);
+			ErrorHandler.ThrowForError(error, errorText);
+			return result;
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void DisposeHandle3(IntPtr mask)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+				Zennetia.SyraLor.Internal.GBError error;
+				IntPtr errorText;
+				GBDestroyMask(mask, out error, out errorText);
+				ErrorHandler.ThrowForError(error, errorText);
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}finally{}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void ReleaseHandle(IntPtr mask)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+				Zennetia.SyraLor.Internal.GBError error;
+				IntPtr errorText;
+				// Despite the method name, this calls GBResetMask, so the mask handle is not freed
+				// here.
+				GBResetMask(mask, out error, out errorText);
+				ErrorHandler.ThrowForError(error, errorText);
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}finally{}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static IntPtr DuplicateHandle(IntPtr source)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+			var result = default(IntPtr);
+			Zennetia.SyraLor.Internal.GBError error;
+			IntPtr errorText;
+			// The returned handle is a new native object built from source. The caller owns it
+			// separately.
+			result = GBCreateAuxiliaryMapper(source, out error, out errorText);
+			ErrorHandler.ThrowForError(error, errorText);
+			return result;
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static int GetHandleStatus(IntPtr source)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+			var result = 0;
+			Zennetia.SyraLor.Internal.GBError error;
+			IntPtr errorText;
+			result = HandleStatusNative(source, out error, out errorText);
+			ErrorHandler.ThrowForError(error, errorText);
+			return result;
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void SetHandleFlag(IntPtr mapper, bool enabled)
+		{
+			if (Zennetia.SyraLor.Settings.LoadError != null)
+			{
+				throw Zennetia.SyraLor.Settings.LoadError;
+			}
+
+			try {
+				Zennetia.SyraLor.Internal.GBError error;
+				IntPtr errorText;
+				// The bool is passed straight to GBFreeMapper as its second argument.
+				GBFreeMapper(mapper, enabled, out error, out errorText);
+				ErrorHandler.ThrowForError(error, errorText);
+			}catch (System.AccessViolationException ex){
+				throw new System.AccessViolationException(ex.Message);
+			}finally{}
+		}
+	}
+}

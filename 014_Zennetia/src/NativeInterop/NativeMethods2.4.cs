@@ -1,0 +1,755 @@
+using System;
+using System.Runtime.ExceptionServices;
+
+using Zennetia.SyraLor;
+using Zennetia.SyraLor.Internal;
+
+namespace NativeInterop
+{
+	internal partial class NativeMethods2
+	{
+		/// <summary>
+		/// The HandleProcessCorruptedStateExceptions attribute is what lets the catch below see an
+		/// AccessViolationException raised inside native code. Under .NET 4.0 such corrupted-state
+		/// exceptions otherwise bypass managed catch blocks and end the process. Every wrapper in
+		/// this class carries the attribute for the same reason.
+		/// </summary>
+		[HandleProcessCorruptedStateExceptions]
+		internal static void FreeUpMapperMemory(IntPtr mapper, MapperFreeUpMode mode)
+		{
+			// The check runs before any native entry point is touched, so a failed library load
+			// surfaces as the stored load error on every call. It replaces a fresh binding
+			// failure. The same check opens every wrapper below.
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				GBError error;
+				IntPtr additionalData;
+				GBFreeUp(
+					mapper, mode,
+					out error, out additionalData
+				);
+				// The native routine reports failure through the out parameters rather than by
+				// throwing. The error code and its additional data are turned into a managed
+				// exception here. If nothing throws, the call is treated as successful.
+				ErrorHandler.ThrowForError(error, additionalData);
+			}
+			catch (AccessViolationException ave)
+			{
+				// The exception is rethrown as a fresh AccessViolationException built from managed
+				// code. That makes it an ordinary exception, so callers without the attribute can
+				// catch it. Only the message is kept; the native stack trace and inner details are
+				// dropped.
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+
+		[HandleProcessCorruptedStateExceptions]
+		internal static void SetMapperFlag(IntPtr mapper, bool flag)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				GBError error;
+				IntPtr additionalData;
+				GBFreeVectorMapper(
+					mapper, flag,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+
+		[HandleProcessCorruptedStateExceptions]
+		internal static void ReleaseMapperCache(IntPtr mapper, MapperFreeUpMode mode)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				GBError error;
+				IntPtr additionalData;
+				GBFreeUpVectorMapper(
+					mapper, mode,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void AttachHandle(IntPtr target, IntPtr mapper)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				GBError error;
+				IntPtr additionalData;
+				GBDoBlt(
+					target, mapper,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static IntPtr CreateFromBytes(byte[] data, int length)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				IntPtr result = default(IntPtr);
+				GBError error;
+				IntPtr additionalData;
+				// The length is passed separately from the array, so it must not exceed
+				// data.Length. Native code cannot see the managed array bounds.
+				result = SyraLorVMCreate(
+					data, length,
+					out error, out additionalData
+				);
+				// The handle is returned only after the error check passes. On failure the
+				// exception propagates and the caller never receives a handle.
+				ErrorHandler.ThrowForError(error, additionalData);
+
+				return result;
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void DisposeHandle2(IntPtr handle)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				GBError error;
+				IntPtr additionalData;
+				// After this call the handle must not be passed to any other wrapper.
+				SyraLorVMDestroy(
+					handle,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static IntPtr GetHandleSubobject(IntPtr handle)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				IntPtr result = default(IntPtr);
+				GBError error;
+				IntPtr additionalData;
+				result = SyraLorVMGetTimeMeasurements(
+					handle,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+
+				return result;
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static int GetHandleCount2(IntPtr handle)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				int count = 0;
+				GBError error;
+				IntPtr additionalData;
+				count = SyraLorWarningCount(
+					handle,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+
+				return count;
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static unsafe char** GetNameList(IntPtr handle)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				// The result is a raw native pointer array. Its lifetime and release are governed
+				// by native code, not by this wrapper.
+				char** result = default(char**);
+				GBError error;
+				IntPtr additionalData;
+				result = SyraLorGetWarnings(
+					handle,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+
+				return result;
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void ProcessCallback(PostcodeLookup.NativeLookupCallback callback)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				GBError error;
+				IntPtr additionalData;
+				// The delegate is handed to native code, which may invoke it after this call
+				// returns. A managed reference to the delegate has to outlive that use, or the
+				// collector may reclaim it.
+				SetGetPostcodeSplitterFunction(
+					callback,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static unsafe IntPtr CreateFromString(string path)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				IntPtr file = default(IntPtr);
+				// The path is encoded as UTF-8 with a trailing NUL so native code receives a
+				// terminated C string. "fixed" pins the byte array only until the block ends, so
+				// the call has to stay inside it. A null path concatenates to "\0" just like an
+				// empty one, giving a single NUL byte and a valid pointer.
+				fixed (byte* pathBytes = System.Text.Encoding.UTF8.GetBytes(path + "\x0"))
+				{
+					GBError error;
+					IntPtr additionalData;
+					// The returned file handle is meant to be closed with CloseHandle.
+					file = GBFSOpen(
+						pathBytes,
+						out error, out additionalData
+					);
+					ErrorHandler.ThrowForError(error, additionalData);
+				}
+				return file;
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void CloseHandle(IntPtr file)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				GBError error;
+				IntPtr additionalData;
+				GBFSClose(
+					file,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static uint GetUnsignedValue(IntPtr file, IntPtr buffer, uint count)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				uint value = 0;
+				GBError error;
+				IntPtr additionalData;
+				// The buffer is a raw pointer, so it must hold at least count bytes. The returned
+				// value comes from the native read, and the caller uses it rather than assuming
+				// count.
+				value = GBFSRead(
+					file, buffer, count,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+
+				return value;
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void SetUnsignedAndInt(IntPtr file, uint offset, int origin)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				GBError error;
+				IntPtr additionalData;
+				// The offset is unsigned, so this wrapper cannot express a negative offset. The
+				// meaning of origin is defined by the native routine.
+				GBFSSeek(
+					file, offset, origin,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static uint GetUnsignedCount(IntPtr file)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				uint value = 0;
+				GBError error;
+				IntPtr additionalData;
+				value = GBFSTell(
+					file,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+
+				return value;
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static unsafe uint ComputeStringCode(string path)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				uint code = default(uint);
+				// The path is encoded and pinned the same way as in CreateFromString. The native
+				// call must run while the array is pinned, and a null path becomes the one-byte
+				// string "\0".
+				fixed (byte* pathBytes = System.Text.Encoding.UTF8.GetBytes(path + "\x0"))
+				{
+					GBError error;
+					IntPtr additionalData;
+					code = GBFSFileExists(
+						pathBytes,
+						out error, out additionalData
+					);
+					ErrorHandler.ThrowForError(error, additionalData);
+				}
+				return code;
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static IntPtr GetFirstChild(IntPtr binary)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				IntPtr result = default(IntPtr);
+				GBError error;
+				IntPtr additionalData;
+				result = PointAddressBinaryGetHeader(
+					binary,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+
+				return result;
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static IntPtr GetItemByIndex(IntPtr binary, UInt64 index)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				IntPtr result = default(IntPtr);
+				GBError error;
+				IntPtr additionalData;
+				result = PointAddressBinaryGetLinkRecord(
+					binary, index,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+
+				return result;
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static IntPtr QueryWithOutputs(IntPtr binary, uint key, int level,
+			out int count, out uint next)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				IntPtr result = default(IntPtr);
+				GBError error;
+				IntPtr additionalData;
+				// The count and next values are written by native code. They are only meaningful
+				// when ThrowForError does not throw.
+				result = PointAddressBinaryGetLinkIds(
+					binary, key, level,
+					out count, out next,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+
+				return result;
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void QueryPairOutputs(IntPtr binary, uint key,
+			out int firstCount, out int secondCount, out IntPtr firstItems, out IntPtr secondItems)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				GBError error;
+				IntPtr additionalData;
+				// Both item pointers point into native memory, and the two counts give their
+				// lengths. None of the four values is meaningful once an exception is thrown.
+				PointAddressBinaryGetAddressTrieLevel(
+					binary, key,
+					out firstCount, out secondCount, out firstItems, out secondItems,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static int UpdateFromBytes(IntPtr binary, IntPtr record, byte[] streetNumber)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				int count = 0;
+				GBError error;
+				IntPtr additionalData;
+				// The byte array is marshalled for the duration of this call only. Native code
+				// must not keep a pointer to it afterwards.
+				count = PointAddressBinaryIsPossibleStreetNumber(
+					binary, record, streetNumber,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+
+				return count;
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static uint GetGlobalVersion()
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				uint value = 0;
+				GBError error;
+				IntPtr additionalData;
+				value = SyraLorGetVersion(
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+
+				return value;
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void SetDebugLogCallback(DebugLog.DebugLogCallback callback)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				GBError error;
+				IntPtr additionalData;
+				// The delegate passed to native code here must stay referenced on the managed side
+				// for as long as native code may call it.
+				InitLogFunction(
+					callback,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void SetStackExtractor(GBMarshalHelper.ExtractStackDelegate extractor)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				GBError error;
+				IntPtr additionalData;
+				// The extractor delegate is passed to native code in the same way, so it needs a
+				// live managed reference while native code can still invoke it.
+				RegisterStackExtractor(
+					extractor,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static IntPtr CreateFeature(FeatureInfo featureInfo)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				IntPtr ranges = default(IntPtr);
+				GBError error;
+				IntPtr additionalData;
+				// The returned ranges pointer is meant to be released with ReleaseFeature.
+				ranges = SyraLorQueryAddressRanges(
+					featureInfo,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+
+				return ranges;
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void ReleaseFeature(IntPtr ranges)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				GBError error;
+				IntPtr additionalData;
+				SyraLorQueryAddressRangesCleanup(
+					ranges,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void ConvertTimeToZone(ref Zennetia.SyraLor.TimeZone timeZone, long time, out long offsetSeconds)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				GBError error;
+				IntPtr additionalData;
+				// The time zone is passed by reference, so native code may read it and also update
+				// it. offsetSeconds is only valid when no exception is thrown.
+				GetOffsetSeconds(
+					ref timeZone, time, out offsetSeconds,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void GetTimeZoneByOffset(int zoneId, int year, out Zennetia.SyraLor.TimeZone timeZone)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				GBError error;
+				IntPtr additionalData;
+				// The time zone out value is filled by native code for the given zone and year. It
+				// is only meaningful if the error check passes.
+				SyraLorTimeZoneGetTimeZoneDetails(
+					zoneId, year, out timeZone,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static IntPtr CreateArrow(LatLon[] points, int start, int count,
+			float width, ref NativeArrowProperties properties)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				IntPtr result = default(IntPtr);
+				GBError error;
+				IntPtr additionalData;
+				// Start and count select a slice of points. Start plus count must stay within
+				// points.Length, because native code reads the array directly. The returned
+				// renderer is meant to be released with ReleaseBuffer.
+				result = MakeNativeLineRenderer(
+					points, start, count,
+					width, ref properties,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+
+				return result;
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+		[HandleProcessCorruptedStateExceptions]
+		internal static void ReleaseBuffer(IntPtr renderer)
+		{
+			if (Settings.LoadError != null)
+				throw Settings.LoadError;
+			try
+			{
+				GBError error;
+				IntPtr additionalData;
+				DeleteNativeLineRenderer(
+					renderer,
+					out error, out additionalData
+				);
+				ErrorHandler.ThrowForError(error, additionalData);
+			}
+			catch (AccessViolationException ave)
+			{
+				throw new AccessViolationException(ave.Message);
+			}
+			finally { }
+		}
+	}
+}

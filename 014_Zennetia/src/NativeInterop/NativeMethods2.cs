@@ -1,0 +1,792 @@
+namespace NativeInterop
+{
+    using System;
+    using System.Runtime.ExceptionServices;
+    using System.Text;
+    using Zennetia.SyraLor;
+    using Zennetia.SyraLor.Internal;
+
+    internal partial class NativeMethods2
+    {
+        /// <summary>
+        /// Runs once, before the first use of any member of this class, so the native engine is
+        /// loaded and Settings.LoadError is set before any wrapper checks it.
+        /// </summary>
+        static NativeMethods2()
+        {
+            GbInit.Initialize();
+        }
+
+        /// <summary>
+        /// The body is empty on purpose. Calling it only forces the static constructor to run, so
+        /// loading happens at a point the caller chooses rather than at the first real native call.
+        /// </summary>
+        public static void EnsureLoaded()
+        {
+        }
+
+        internal static void ReleaseHandle4(IntPtr handle)
+        {
+            // Every wrapper checks LoadError first. If the engine failed to load, the stored
+            // exception is rethrown and no native entry point is touched.
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    FreeErrorMessage(handle);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                // This rethrows the same exception object on every call, so callers see the load
+                // failure each time, not a missing-entry-point error.
+                throw Settings.LoadError;
+            }
+        }
+
+        /// <summary>
+        /// On .NET 4, an access violation raised inside native code counts as a corrupted-state
+        /// exception. Managed catch blocks skip it unless the method carries this attribute.
+        /// </summary>
+        [HandleProcessCorruptedStateExceptions]
+        internal static void InitializeEngine()
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // Every native call reports failure through an error code and a description
+                    // pointer, not through its return value.
+                    RethrowStartupError(out _error, out _errorDesc);
+                    // This must run right after the native call and before any result is used or
+                    // returned. A nonzero error becomes a managed exception, so callers never
+                    // receive a value from a failed call.
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                }
+                catch (AccessViolationException ex)
+                {
+                    // A new exception is thrown with only the message copied. One created in
+                    // managed code is not a corrupted-state exception, so callers without the
+                    // attribute can catch it. The native stack trace is not carried over.
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static IntPtr OpenHandle(IntPtr regionManager, int admin_level)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    // The zero default is never returned on its own: either the native result is
+                    // assigned or ThrowForError throws first.
+                    IntPtr _value = IntPtr.Zero;
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    _value = AllocatorAlloc(regionManager, admin_level, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                    return _value;
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static IntPtr GeocodeAddress(int admin_level, int country, ref IntPtr handle, byte[] iso_code, ref GBMarshalHelper.gb_address address)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    IntPtr _value = IntPtr.Zero;
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // handle and address are passed by reference, so the native side may write
+                    // back into both. The caller's copies hold the engine's values after the call.
+                    _value = SyraLorGetCityState(admin_level, country, ref handle, iso_code, ref address, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                    return _value;
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static void QueryFeatures(IntPtr gbRouteTableCache, int gbRouteTableCacheCount, IntPtr[] gbDataManagers, int gbDataManagerCount, uint routeFlags, int vehicle_type, IntPtr jNavigationContext, uint ignore_access_restricitons)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // gbDataManagerCount is passed beside the array, so it should match
+                    // gbDataManagers.Length. The native side reads that many entries.
+                    SyraLorGetFullPostcode(gbRouteTableCache, gbRouteTableCacheCount, gbDataManagers, gbDataManagerCount, routeFlags, vehicle_type, jNavigationContext, ignore_access_restricitons, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static void QueryFeaturesWithFlags(IntPtr cache, IntPtr secondaryCache, IntPtr[] gbDataManagers, int gbDataManagerCount, uint routeFlags, int vehicle_type, IntPtr jNavigationContext, uint ignore_access_restricitons, ref bool keepWaiting, ref int currentRouteOffset)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // keepWaiting and currentRouteOffset are in/out. The engine reads them on
+                    // entry and may update them, so callers should read them again after the call.
+                    SyraLorGetSuffixFromPartialSuffix(cache, secondaryCache, gbDataManagers, gbDataManagerCount, routeFlags, vehicle_type, jNavigationContext, ignore_access_restricitons, ref keepWaiting, ref currentRouteOffset, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static uint SearchStreets(ref GBMarshalHelper.gb_searchStreetParams searchParams)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    uint _value = 0;
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // searchParams is passed by reference and keeps state filled in by the engine.
+                    // Pass the same struct to CloseStreetSearch afterwards.
+                    _value = SearchStreets2(ref searchParams, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                    return _value;
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static void CloseStreetSearch(ref GBMarshalHelper.gb_searchStreetParams searchParams)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // This takes the same searchParams that SearchStreets filled in, so the engine
+                    // can release what it set up for that search.
+                    SearchStreetsCleanup(ref searchParams, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static void SetCallback(IntPtr gbDataManager, IntPtr jNavigationContext, int flags, int vehicle_type, GBMarshalHelper.SendBackPostCodeDelegate callback)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // The delegate is marshalled to a native function pointer. If the engine keeps
+                    // that pointer beyond this call, the caller must hold a reference to the
+                    // delegate. Otherwise the garbage collector may reclaim it while native code
+                    // still calls it.
+                    SyraLorGetFullPostcodesOnStreet(gbDataManager, jNavigationContext, flags, vehicle_type, callback, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static void SetCountryDrivingSide(Country country, Zennetia.SyraLor.Navigation.DrivingSide driverSide)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // Country and DrivingSide are enums passed by value, so the native side gets
+                    // their underlying integer values.
+                    SyraLorSetDrivingSide(country, driverSide, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static IntPtr GetRegionHandle(int vehicle_type, int country)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    IntPtr _value = IntPtr.Zero;
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // Returns a native reader handle. Pass it to CloseHandle3 when finished so the
+                    // engine can dispose of the reader.
+                    _value = CreatePostcodeReader(vehicle_type, country, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                    return _value;
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static void CloseHandle3(IntPtr handle)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // After this call, the handle must not be passed to ReadUIntProperty or
+                    // GetCoordinate again.
+                    DisposePostcodeReader(handle, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static void ReadUIntProperty(IntPtr reader, IntPtr gbDataManager, IntPtr key, ref uint value)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // value is passed by reference. The engine may write its result into it, so
+                    // the caller's variable can change even when no exception is thrown.
+                    PostcodeReaderGetFakezipsFromPrefix(reader, gbDataManager, key, ref value, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static void GetCoordinate(IntPtr reader, IntPtr postcode, ref LatLon location)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // location is filled in by the engine. The caller's LatLon is written through
+                    // the reference.
+                    PostcodeReaderGetCentroidOfPostcode(reader, postcode, ref location, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static unsafe void SetDataDirectory(string path)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    // The native side expects a NUL-terminated UTF-8 string, so a terminator is
+                    // appended before encoding. "C:\maps" becomes 8 bytes, and non-ASCII
+                    // characters take 2 to 4 bytes each. A null path concatenates to "\0" alone,
+                    // so an empty string is passed. The fixed block pins the array only for the
+                    // duration of the call.
+                    fixed (byte* pathBytes = Encoding.UTF8.GetBytes(path + "\0"))
+                    {
+                        GBError _error;
+                        IntPtr _errorDesc;
+                        SetSyraLorNetPath(pathBytes, out _error, out _errorDesc);
+                        // The error check stays inside the fixed block. That way the pinned buffer
+                        // cannot move while the engine could still be reading it.
+                        ErrorHandler.ThrowForError(_error, _errorDesc);
+                    }
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static unsafe int OpenDatabase(string path)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    int _value = 0;
+                    // This uses the same NUL-terminated UTF-8 encoding as SetDataDirectory.
+                    fixed (byte* pathBytes = Encoding.UTF8.GetBytes(path + "\0"))
+                    {
+                        GBError _error;
+                        IntPtr _errorDesc;
+                        _value = SyraLorFileContains(pathBytes, out _error, out _errorDesc);
+                        ErrorHandler.ThrowForError(_error, _errorDesc);
+                    }
+                    // The integer comes straight from the engine and is returned as is, with no
+                    // further interpretation.
+                    return _value;
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static void Shutdown()
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // Failures here surface as exceptions like any other call. Callers that shut
+                    // down during teardown may want to catch them.
+                    SyraLorCleanUp(out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static void SetFailHandler(GBMarshalHelper.FailDelegate failDelegate)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // Like SetCallback, this passes a delegate as a native function pointer. The
+                    // caller must keep failDelegate referenced for as long as the engine may call
+                    // it.
+                    SyraLorFailHandler(failDelegate, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static void SnapToFeature(FeatureInfo feature, LatLon target, ref FeatureInfo projectedFeature, double maxDist, double extraDist, ref LatLon projectedTarget)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // feature and target are passed in by value. Results come back only through
+                    // projectedFeature and projectedTarget, bounded by maxDist and extraDist as
+                    // the engine defines them.
+                    SyraLorGetCrossStreet(feature, target, ref projectedFeature, maxDist, extraDist, ref projectedTarget, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static IntPtr GetFeatureHandle(IntPtr pDataManager, ulong keyOffset, int admin_level)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    IntPtr _value = IntPtr.Zero;
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // keyOffset is a 64-bit offset passed unchanged to the engine.
+                    _value = GetPointAddressListInterop(pDataManager, keyOffset, admin_level, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                    return _value;
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static int MatchAddress(ref GBMarshalHelper.gb_address gpsPosition, LatLon findLocation)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    int _value = 0;
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // The engine fills gpsPosition by reference. The integer result is returned
+                    // only when no error was reported.
+                    _value = SyraLorReverseGeoCoderRgc(ref gpsPosition, findLocation, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                    return _value;
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static int ReverseGeocode(ref GBMarshalHelper.gb_address gpsPosition, ref GBMarshalHelper.ExtendedAddressInfo mapPosition, ref GBMarshalHelper.ReverseGeocodeInteropArgs args)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    int _value = 0;
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // All three structs are passed by reference. The engine may read and write
+                    // each one, so args is input as well as output.
+                    _value = SyraLorReverseGeoCoderRgcFull(ref gpsPosition, ref mapPosition, ref args, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                    return _value;
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static void ValidateAddress(ref GBMarshalHelper.gb_address address)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // This takes the gb_address by reference and may change or release what the
+                    // engine stored in it. Callers should not rely on the struct's contents
+                    // afterwards.
+                    SyraLorReverseGeoCoderCleanup(ref address, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static void GetSpeedLimit2(FeatureInfo item, uint linkIndex, int direction, Zennetia.SyraLor.Routing.VehicleSpec vehicle, IntPtr countryOptions, long iso_code, out double speedLimit, out SpeedUnit speedLimitUnit, out Zennetia.SyraLor.Routing.SpeedLimitSource speedLimitSource)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // The three out values are assigned only if the native call returns normally.
+                    // If an exception is thrown, the caller's variables must not be read.
+                    GetSpeedLimitFromLink(item, linkIndex, direction, vehicle, countryOptions, iso_code, out speedLimit, out speedLimitUnit, out speedLimitSource, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static void GetSpeedLimitAtPoint(LatLon location, double maxDist, Zennetia.SyraLor.Routing.VehicleSpec vehicle, IntPtr countryOptions, long iso_code, out double speedLimit, out SpeedUnit speedLimitUnit, out Zennetia.SyraLor.Routing.SpeedLimitSource speedLimitSource)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // This follows the same rule as GetSpeedLimit2: the out values are meaningful
+                    // only when no exception was thrown.
+                    GetSpeedLimit(location, maxDist, vehicle, countryOptions, iso_code, out speedLimit, out speedLimitUnit, out speedLimitSource, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        internal static void GetStreetLink(FeatureInfo featureInfo, uint linkIndex, ref UnmanagedStreetLink streetLink)
+        {
+            if (Settings.LoadError == null)
+            {
+                try
+                {
+                    GBError _error;
+                    IntPtr _errorDesc;
+                    // streetLink is filled in by the engine through the reference, for the link at
+                    // linkIndex within featureInfo.
+                    SyraLorBuildLink(featureInfo, linkIndex, ref streetLink, out _error, out _errorDesc);
+                    ErrorHandler.ThrowForError(_error, _errorDesc);
+                }
+                catch (AccessViolationException ex)
+                {
+                    throw new AccessViolationException(ex.Message);
+                }
+                finally
+                {
+                }
+            }
+            else
+            {
+                throw Settings.LoadError;
+            }
+        }
+    }
+}

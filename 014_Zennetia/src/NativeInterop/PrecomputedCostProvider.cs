@@ -1,0 +1,39 @@
+using System;
+using Zennetia.SyraLor.Routing;
+
+namespace NativeInterop
+{
+    /// <summary>
+    /// Serves costs from full time and distance matrices computed once, without traffic, at
+    /// construction; the departure time and cost-function arguments are ignored.
+    /// </summary>
+    internal class PrecomputedCostProvider : ITimeCostCalculator
+    {
+        private double[][] timeMatrix;
+        private double[][] distanceMatrix;
+
+        internal PrecomputedCostProvider(LocalRoute route)
+        {
+            route.CalculateCostAndTimeMatrixWithoutTraffic(out timeMatrix, out distanceMatrix);
+        }
+
+        double ITimeCostCalculator.CalculateCost(DateTime atTime, int sourceLngLat, int targetLngLat, MatchMode mode, SortOrder varyingCostFunction)
+        {
+            if (mode == MatchMode.Time)
+            {
+                // Both indices are row and column positions into the precomputed matrices, not
+                // coordinates.
+                return timeMatrix[sourceLngLat][targetLngLat];
+            }
+            return distanceMatrix[sourceLngLat][targetLngLat];
+        }
+
+        /// <summary>
+        /// Nothing to release, since no threads or handles are owned.
+        /// </summary>
+        void ITimeCostCalculator.Finish()
+        {
+
+        }
+    }
+}

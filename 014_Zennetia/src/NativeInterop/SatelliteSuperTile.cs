@@ -1,0 +1,104 @@
+using System;
+using System.Web;
+using System.Drawing.Imaging;
+
+using Zennetia.SyraLor;
+using Zennetia.SyraLor.GeoStream.Server;
+
+namespace NativeInterop
+{
+	/// <summary>
+	///     A raster superlayer based on a global satellite image renderer.
+	/// </summary>
+	internal class SatelliteSuperTile : RasterSuperTile
+	{
+        private const string RenderHybridMap = "satellite";
+
+	    private readonly bool _renderHybridMap;
+	    private TimeSpan _renderDuration;
+	    private DateTime cardExpiryTime;
+
+	    internal bool HasSatelliteStyle;
+
+		public SatelliteSuperTile(SuperTileParams superParams, IMapRenderer renderer, MapType mapType, TileCacheSettings cacheSettings, bool renderHybridMap)
+			: base(superParams, mapType, renderer, cacheSettings)
+		{
+		    _renderHybridMap = renderHybridMap;
+            // Starts at the base timestamp until a render sets the clamped expiry.
+            cardExpiryTime = base.Timestamp;
+		    _renderDuration = cacheSettings.Lifetime;
+        }
+
+	    /// <summary>
+	    /// Reports the computed expiry rather than the base timestamp, so callers see when this
+	    /// tile should be refreshed.
+	    /// </summary>
+	    internal override DateTime Timestamp
+	    {
+	        get { return cardExpiryTime; }
+	    }
+
+		#region Method interceptor overrides
+
+		protected override void DoRender(MapStyle style)
+		{
+	        Timing.Measure(() =>
+	        {
+                var renderer = (ExternalImageryRenderer)_renderer;
+
+                DateTime issuedTimestamp;
+                TimeSpan updateInterval;
+                bool imageFlag;
+                renderer.FetchImage(_renderHybridMap, out imageFlag, out issuedTimestamp, out updateInterval);
+
+                Map.Style = style;
+
+                // Tele maps are drawn locally after switching on the style parameter; other map
+                // types use the fetched image directly.
+                if (renderer.RendererMapType == MapType.Tele)
+                {
+                    if (Map.Style.HasParameter(RenderHybridMap))
+                    {
+                        Map.Style.SetParameter(RenderHybridMap, true);
+                        HasSatelliteStyle = true;
+                    }
+
+                    PrepareForTileMapping(renderer);
+                    CreateImages(style);
+                }
+                else
+                {
+                    if (Map.Style.HasParameter("tileserver"))
+                    {
+                        Map.Style.SetParameter("tileserver", true);
+                    }
+
+                    var map = renderer.FetchImage(_renderHybridMap, out imageFlag, out issuedTimestamp, out updateInterval);
+                    Images =  new[]{ new ImageTile(map) };
+                }
+
+	            // Expiry comes from the configured lifetime together with the issue time and
+	            // update interval returned by the last fetch.
+	            cardExpiryTime = ExternalTileRequest.ClampExpiry(_renderDuration, issuedTimestamp, updateInterval);
+	        },
+                timeTaken =>
+                {
+                    StatsRecorder.RecordSatelliteGenerate(timeTaken);
+
+                    // An overlay is counted only when the style supported the parameter and it was
+                    // switched on.
+                    if (HasSatelliteStyle)
+                    {
+                        StatsRecorder.RecordOverlayGenerate();
+                    }
+
+                    if (BaseMapIsNull)
+                    {
+                        StatsRecorder.RecordBaseMapGenerate();
+                    }
+                });
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,19 @@
+namespace NativeInterop
+{
+    internal class SpriteException : System.Exception
+    {
+        private System.Net.HttpStatusCode _statusCode;
+
+        public SpriteException(string exception, System.Net.HttpStatusCode statusCode) :
+            base(exception)
+        {
+            StatusCode = statusCode;
+        }
+
+        public System.Net.HttpStatusCode StatusCode
+        {
+            get { return _statusCode; }
+            private set { _statusCode = value; }
+        }
+    }
+}

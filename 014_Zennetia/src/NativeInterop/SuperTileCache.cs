@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using Zennetia.SyraLor.GeoStream.Server;
+using Zennetia.SyraLor;
+using Zennetia.SyraLor.Util;
+using Zennetia.SyraLor.GeoStream;
+using Zennetia.SyraLor.Diagnostics;
+using Zennetia.SyraLor.Exceptions;
+
+namespace NativeInterop
+{
+    /// <summary>
+    /// Holds rendered super tiles under their key; tiles with more than five minutes of life left
+    /// go to a priority queue and get a background task, the rest go to a size-capped age-limited
+    /// cache.
+    /// </summary>
+    class SuperTileCache : ISuperTileCache
+    {
+        private readonly LimitedCache<string, SuperTile> tileLookup;
+        private readonly ApplyCappedPredicate<string, SuperTile> shortLivedTiles;
+        private readonly PriorityQueue<Pair<int, SuperTile>> longLivedTiles;
+        int insertionCounter;
+        readonly TimeSpan minimumAge = TimeSpan.FromSeconds(0);
+        readonly TimeSpan maximumAge = TimeSpan.FromMinutes(2);
+        readonly TimeSpan longLivedThreshold = TimeSpan.FromMinutes(5);
+        readonly int maxCacheSize = GeoStreamSettings.TrafficSuperTileMaxCacheSize;
+        private readonly object syncRoot = new object();
+        private readonly ILogger logger = GeoStreamSettings.GeoStreamLog;
+
+        internal SuperTileCache()
+        {
+            tileLookup = new LimitedCache<string, SuperTile>();
+            shortLivedTiles = CreateShortLivedCache();
+            // Orders the long-lived queue by the tile's compared member first, and by insertion
+            // counter on a tie so equal tiles keep insertion order.
+            longLivedTiles =
+                new PriorityQueue<Pair<int, SuperTile>>(
+                    new BinaryOperation<int, Pair<int, SuperTile>, Pair<int, SuperTile>>((a, b) => a.second.c7db87a7e83b3056df6d7b261e907d9f2 == b.second.c7db87a7e83b3056df6d7b261e907d9f2 ? (b.first < a.first ? 1 : 0) : (b.second.c7db87a7e83b3056df6d7b261e907d9f2 < a.second.c7db87a7e83b3056df6d7b261e907d9f2 ? 1 : 0)));
+        }
+
+        private ApplyCappedPredicate<string, SuperTile> CreateShortLivedCache()
+        {
+            // Every entry is given the same weight of 1, so the cap of maxCacheSize counts tiles
+            // rather than their size.
+            return new ApplyCappedPredicate<string, SuperTile>(minimumAge, maximumAge,
+                                                               maxCacheSize,
+                                                               new BinaryOperation<int, string, SuperTile>(
+                                                                   (a, b) => 1),
+                                                               () => DateTime.Now);
+        }
+
+        public void Add(SuperTile superTile)
+        {
+            // Only rendered tiles may be cached; an unrendered one throws before any lookup is
+            // touched.
+            if (!superTile.IsRendered)
+                throw new Exception("Tried to add SuperTile to cache that hadn't been rendered");
+
+            string key = superTile.cb936e8709afb291823dde98833e88af0;
+            // Computed outside the lock; IsLongLived reads only the tile and the clock.
+            bool isLongLived = IsLongLived(superTile);
+            lock (syncRoot)
+            {
+                // The lookup gets every tile, long-lived or not, so TryGetSuperTile finds either
+                // kind there first.
+                tileLookup.cf3191f27c86f3826135d5f143d8c7bd2(key,
+                                                             superTile);
+                if (isLongLived)
+                    longLivedTiles.ceef8083cf17498406587daaa2db5b262(
+                        new Pair<int, SuperTile>(insertionCounter++, superTile));
+                else
+                    shortLivedTiles.Add(key, superTile);
+            }
+
+            // The background task is queued after the lock is released, so a slow or rejected
+            // queue never holds up other cache callers.
+            if (isLongLived)
+            {
+                var task = new SuperTileCacheTask(superTile);
+                try
+                {
+                    WorkerPool.AddBackgroundTask(task);
+                }
+                catch (GeoStreamServerBusyException)
+                {
+                    logger.Error("SuperTileCache task was rejected due to the background WorkerPool exceeding its maximum permitted queue size.");
+                    // A rejected task is still counted as stored; the tile stays in the cache
+                    // either way.
+                    GeoStreamStatistics.SuperTileStored();
+                }
+            }
+        }
+
+        public bool TryGetSuperTile(string key, out SuperTile superTile)
+        {
+            superTile = null;
+            lock (syncRoot)
+            {
+                SuperTile cached;
+                if (tileLookup.c67c76ff660d359cc120f80a1b7abb703(key, out cached)
+                    ||
+                    shortLivedTiles.TryGetValue(key, out cached))
+                {
+                    // A tile flagged this way is dropped from the cache on read and reported as a
+                    // miss.
+                    if (cached.c6a25a8b0a32823330934009a3b4a3d37)
+                    {
+                        RemoveSuperTile(cached);
+                        return false;
+                    }
+                    superTile = cached;
+                    return true;
+                }
+            }
+            return false;
+        }
+
+           /// <summary>
+           /// Removes the tile from the long-lived queue only; the lookup entry is left in place.
+           /// </summary>
+           public void SoftRemove(SuperTile superTile)
+            {
+                lock (syncRoot)
+                    longLivedTiles.ca37ad577645616a66b149752a5fa4925(a => a.second == superTile);
+            }
+        private void RemoveSuperTile(SuperTile tile)
+        {
+            lock (syncRoot)
+            {
+                // Long-livedness is worked out again from the current time, so a tile queued as
+                // long-lived may by now be routed to the short-lived cache instead.
+                if (IsLongLived(tile))
+                {
+                    SoftRemove(tile);
+                }
+                else
+                {
+                    shortLivedTiles.Remove(tile.cb936e8709afb291823dde98833e88af0);
+                }
+
+                tileLookup.ca37ad577645616a66b149752a5fa4925(tile.cb936e8709afb291823dde98833e88af0);
+            }
+        }
+
+        public bool DiscardOneSuperTile()
+        {
+            if (TryDiscardOne())
+            {
+                // Forces a full collection so the memory of the discarded tile is reclaimed before
+                // the caller checks again.
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                return true;
+            }
+
+            return false;
+        }
+
+        private bool TryDiscardOne()
+        {
+            SuperTile tile;
+            lock (syncRoot)
+            {
+                // Long-lived tiles are discarded before short-lived ones while any remain.
+                if (longLivedTiles.ccdc6546aafd8ba3d79ab226ed0c54231 > 0)
+                    tile = longLivedTiles.c5ae12913d482663891d6741bfcdfbb4f().second;
+                else
+                    tile = shortLivedTiles.cb886c687901a8943a46dd096d91dab90();
+            }
+            // False only when both the queue and the short-lived cache had nothing to give up.
+            return tile != null;
+        }
+
+        private bool IsLongLived(SuperTile tile)
+        {
+            // Remaining life measured in UTC; e.g. a value six minutes ahead of now gives six
+            // minutes, which is over the five-minute threshold.
+            var remaining = tile.cad7f0b4952fec69bcf62691b50aa4f60 - DateTime.UtcNow;
+            return remaining > longLivedThreshold && !tile.c609d018664fd5915e83ff4680c6c96dc;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+using Zennetia.SyraLor.Serialization;
+
+namespace NativeInterop
+{
+    /// <summary>
+    /// Plain settings holder. IsEnabled starts false and Properties starts null.
+    /// </summary>
+    class TileSourceOptions
+    {
+        public string Variant;
+        public int Limit;
+        public bool IsEnabled = false;
+        public TimeSpan Timeout;
+        public bool IsCacheable;
+        public bool IsOffline;
+        public Dictionary<string, object> Properties;
+    }
+}

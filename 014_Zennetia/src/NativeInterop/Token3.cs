@@ -1,0 +1,17 @@
+namespace NativeInterop {
+//-----------------------------------------------------------------------------------
+// Token
+//-----------------------------------------------------------------------------------
+class Token3 {
+	public int Kind;    // token kind
+	public int Position;     // token position in the source text
+	public int Length;  // token length
+	public int Column;     // token column
+	public int Line;    // token line
+	public string Text;  // token value
+	/// <summary>
+	/// Next lets the scanner chain tokens; the parser here only reads them one at a time.
+	/// </summary>
+	public Token3 Next;  // Tokens are kept in linked list
+}
+}

@@ -1,0 +1,145 @@
+namespace NativeInterop
+{
+    using System;
+    using System.Reflection;
+    using Zennetia.SyraLor.Diagnostics;
+    using Zennetia.SyraLor.Routing;
+    using Zennetia.SyraLor.Nii.JSON;
+    /// <summary>
+    /// Maps a VehicleSpec to and from a flat JSON object: the vehicle type, one key per positive
+    /// integer field with its unit suffix removed, and one key per load type.
+    /// </summary>
+    internal static class VehicleSpecJson
+    {
+        internal const string RootKey = "VehicleSpec";
+        internal const string TypeKey = "Type";
+        internal const string LoadInfoKey = "LoadInfo";
+        internal const string HeightKey = "Height";
+        internal const string WidthKey = "Width";
+        internal const string LengthKey = "Length";
+        internal const string MaxTrailerLengthKey = "MaxTrailerLength";
+        internal const string TractorLengthKey = "TractorLength";
+        internal const string KingpinToLastAxleKey = "KingpinToLastAxle";
+        internal const string KingpinToMiddleOfLastTandemKey = "KingpinToMiddleOfLastTandem";
+        internal const string KingpinToEndKey = "KingpinToEnd";
+        internal const string GrossWeightKey = "GrossWeight";
+        internal const string MaxAxleWeightKey = "MaxAxleWeight";
+        internal const string UnladenWeightKey = "UnladenWeight";
+        internal const string MaxTandemAxleWeightKey = "MaxTandemAxleWeight";
+        internal const string MaxTridemAxleWeightKey = "MaxTridemAxleWeight";
+        internal const string WeightPerInchWidthOfTireKey = "WeightPerInchWidthOfTire";
+        internal const string NumberOfAxlesKey = "NumberOfAxles";
+        internal const string NumberOfAxlesOnTrailersKey = "NumberOfAxlesOnTrailers";
+        internal const string NumberOfWheelsKey = "NumberOfWheels";
+        internal const string NumberOfTrailersKey = "NumberOfTrailers";
+        /// <summary>
+        /// Never referenced in this class; the readers below pass the literal "0" as their
+        /// fallback.
+        /// </summary>
+        internal const string DefaultValue = "0";
+
+        /// <summary>
+        /// Builds an object keyed by load type name with the amount as value; slots whose type is
+        /// None are skipped, so an all-None spec gives an empty object.
+        /// </summary>
+        internal static JSONObject LoadInfoToJson(VehicleSpec spec)
+        {
+            JSONObject loadNode = new JSONObject();
+
+            LoadType type;
+            uint amount;
+            for (int i = 0; i < spec.LoadCount; i++)
+            {
+                spec.GetLoadInfo(i, out type, out amount);
+                if (type != LoadType.None)
+                {
+                    loadNode.put(type.ToString(), amount);
+                }
+            }
+            return loadNode;
+        }
+        /// <summary>
+        /// Field keys come from reflection, so a new public int field on VehicleSpec is written
+        /// without changes here. Zero and negative values are left out, and readers treat absent
+        /// keys as 0.
+        /// </summary>
+        internal static JSONObject ToJson(VehicleSpec spec)
+        {
+            JSONObject obj2 = new JSONObject();
+            obj2.put(TypeKey, spec.VehicleType.ToString());
+            FieldInfo[] fields = typeof(VehicleSpec).GetFields();
+            foreach (FieldInfo info in fields)
+            {
+                if ((info.FieldType == typeof(int)) && !info.IsLiteral)
+                {
+                    int amount = (int)info.GetValue(spec);
+                    if (amount > 0)
+                    {
+                        // Strips the unit suffix so the key matches the constants above, for
+                        // example Height_cm becomes "Height".
+                        obj2.put(info.Name.Replace("_cm", string.Empty).Replace("_kg", string.Empty), amount);
+                    }
+                }
+            }
+            // The loads are nested under LoadInfo here, while FromJson looks for load types among
+            // the top-level keys.
+            obj2.put(LoadInfoKey, LoadInfoToJson(spec));
+            return obj2;
+        }
+        /// <summary>
+        /// Throws if Type is missing or is not a VehicleType name (matched without regard to case).
+        /// Each numeric key is read as a string and passed to int.Parse, so a value that is not an
+        /// integer string throws.
+        /// </summary>
+        internal static VehicleSpec FromJson(JSONObject json)
+        {
+            VehicleSpec spec;
+            spec = new VehicleSpec();
+            string typeName = json.get<string>(TypeKey);
+            spec.VehicleType = (VehicleType)Enum.Parse(typeof(VehicleType), typeName, true);
+            spec.Height_cm = int.Parse(json.opt<string>(HeightKey, "0"));
+            spec.Width_cm = int.Parse(json.opt<string>(WidthKey, "0"));
+            spec.Length_cm = int.Parse(json.opt<string>(LengthKey, "0"));
+            spec.MaxTrailerLength_cm = int.Parse(json.opt<string>(MaxTrailerLengthKey, "0"));
+            spec.TractorLength_cm = int.Parse(json.opt<string>(TractorLengthKey, "0"));
+            spec.KingpinToLastAxle_cm = int.Parse(json.opt<string>(KingpinToLastAxleKey, "0"));
+            spec.KingpinToMiddleOfLastTandem_cm = int.Parse(json.opt<string>(KingpinToMiddleOfLastTandemKey, "0"));
+            spec.KingpinToEnd_cm = int.Parse(json.opt<string>(KingpinToEndKey, "0"));
+            spec.GrossWeight_kg = int.Parse(json.opt<string>(GrossWeightKey, "0"));
+            spec.MaxAxleWeight_kg = int.Parse(json.opt<string>(MaxAxleWeightKey, "0"));
+            spec.UnladenWeight_kg = int.Parse(json.opt<string>(UnladenWeightKey, "0"));
+            spec.MaxTandemAxleWeight_kg = int.Parse(json.opt<string>(MaxTandemAxleWeightKey, "0"));
+            spec.MaxTridemAxleWeight_kg = int.Parse(json.opt<string>(MaxTridemAxleWeightKey, "0"));
+            spec.WeightPerInchWidthOfTire_kg = int.Parse(json.opt<string>(WeightPerInchWidthOfTireKey, "0"));
+            spec.NumberOfAxles = int.Parse(json.opt<string>(NumberOfAxlesKey, "0"));
+            spec.NumberOfAxlesOnTrailers = int.Parse(json.opt<string>(NumberOfAxlesOnTrailersKey, "0"));
+            spec.NumberOfWheels = int.Parse(json.opt<string>(NumberOfWheelsKey, "0"));
+            spec.NumberOfTrailers = int.Parse(json.opt<string>(NumberOfTrailersKey, "0"));
+            int num = 0;
+            foreach (string str2 in json.Keys)
+            {
+                // Only these five keys are excluded. Any other key is tried as a load type name,
+                // and names that fail to parse are logged and skipped.
+                if ((((!str2.Equals(TypeKey) && !str2.Equals(HeightKey)) && (!str2.Equals(WidthKey) && !str2.Equals(LengthKey))) && !str2.Equals(GrossWeightKey)))
+                {
+                    LoadType type;
+                    try
+                    {
+                        type = (LoadType)Enum.Parse(typeof(LoadType), str2, true);
+                    }
+                    catch
+                    {
+                        Log.Info(string.Format("Failed to parse attribute {0} while reading JSON VehicleSpec", str2), new object[0]);
+                        continue;
+                    }
+                    // Load slots are filled from 0 in the order the keys are enumerated, not by
+                    // load type.
+                    uint amount = uint.Parse(json.opt<string>(str2, "0"));
+                    spec.SetLoadInfo(num, type, amount);
+                    num++;
+                }
+            }
+            return spec;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+using Zennetia.SyraLor.Internal;
+namespace Zennetia.SyraLor.GeoFence
+{
+}

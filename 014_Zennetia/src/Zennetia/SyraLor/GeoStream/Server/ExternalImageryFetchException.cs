@@ -1,0 +1,21 @@
+using System;
+using Zennetia.SyraLor.DataFormats;
+using Zennetia.SyraLor.Drawing;
+using Zennetia.SyraLor.Geodesy;
+using Zennetia.SyraLor.GeoStream.Authentication;
+using Zennetia.SyraLor.Utils;
+using VectorStyleLib;
+using System.Xml.Serialization;
+
+namespace Zennetia.SyraLor.GeoStream.Server
+{
+	/// <summary>
+	///  Exception for errors in the fetching of data from GStreamer
+	/// </summary>
+	[Serializable]
+	internal class ExternalImageryFetchException : System.Net.WebException
+	{
+		internal ExternalImageryFetchException(string message) : base(message) { }
+		internal ExternalImageryFetchException(string message, Exception innerException) : base(message, innerException) { }
+	}
+}

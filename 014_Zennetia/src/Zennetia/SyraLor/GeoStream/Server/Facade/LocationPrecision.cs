@@ -1,0 +1,14 @@
+namespace Zennetia.SyraLor.GeoStream.Server.Facade
+{
+    /// <summary>
+    /// Unknown is 0 and so is the default.
+    /// </summary>
+    public enum LocationPrecision
+    {
+        Unknown,
+        Exact,
+        Interpolated,
+        Street,
+        Region,
+    }
+}

@@ -1,0 +1,497 @@
+using System;
+
+using System.Collections.Generic;
+using System.Timers;
+using Zennetia.SyraLor.Util;
+
+namespace Zennetia.SyraLor.GeoStream.Server
+{
+    /// <summary>
+    /// Uses statistics reporters to initialize GeoStream specific statistics, and accesses the global Stats expose any
+    /// </summary>
+    public static partial class GeoStreamStatistics
+    {
+        private static string GetRequestTypeLabel(TileType tileType, TileRequestType requestType)
+        {
+            Set<TileRequestType> tileReqTypes;
+            // A request type gets its own label only when it is registered for this tile type.
+            // Unregistered combinations, or tile types with no entry at all, all fold into the
+            // Basemap label.
+            if (RequestTypesByTileType.TryGetValue(tileType, out tileReqTypes) && tileReqTypes.Contains(requestType))
+            {
+                return requestType.ToString();
+            }
+
+            return Basemap;
+        }
+
+        private static string PrefixWithTileTypeName(string prefix, TileType tileType)
+        {
+            var tileSuffix = GetTileTypeName(tileType);
+            // Only Vector yields a name, so every other tile type keeps the prefix unchanged.
+            if (string.IsNullOrEmpty(tileSuffix))
+            {
+                return prefix;
+            }
+
+            // For example, prefix "Tiles Served" with a Vector tile becomes "[Vector] Tiles
+            // Served".
+            return $"[{tileSuffix}] {prefix}";
+        }
+
+        private static string GetTileTypeName(TileType tileType)
+        {
+            // Because only Vector is named, Enum.GetName never sees a value outside the enum here.
+            if (tileType != TileType.Vector)
+            {
+                // Do not label all other tiletypes, except vector
+                return string.Empty;
+            }
+
+            return Enum.GetName(typeof(TileType), tileType);
+        }
+
+        private class RequestDescriptor
+        {
+            public TileRequestType RequestType { get; set; }
+            public string Label { get; set; }
+            public string RequestName { get; set; }
+            public List<SecondaryTag> SecondaryTags { get; set; } = new List<SecondaryTag>();
+
+            /// <summary>
+            /// RequestName defaults to the enum text. Label stays null unless a name is supplied.
+            /// </summary>
+            public RequestDescriptor(TileRequestType requestType)
+            {
+                this.RequestType = requestType;
+                this.RequestName = requestType.ToString();
+            }
+
+            public RequestDescriptor(TileRequestType requestType, string name)
+                : this(requestType)
+            {
+                this.Label = name;
+            }
+
+            /// <summary>
+            /// Label holds name and RequestName holds caption, so the caption replaces the default
+            /// enum-text name.
+            /// </summary>
+            public RequestDescriptor(TileRequestType requestType, string name, string caption)
+                : this(requestType, name)
+            {
+                this.RequestName = caption;
+            }
+
+            /// <summary>
+            /// Replaces the default empty tag list with the caller's list, which is kept by
+            /// reference and may be null.
+            /// </summary>
+            public RequestDescriptor(TileRequestType requestType, List<SecondaryTag> tags)
+                : this(requestType)
+            {
+                this.SecondaryTags = tags;
+            }
+        }
+
+        private sealed class ReporterRegistration
+        {
+            public List<IStatisticsReporter> Reporters;
+            public Action<IStatisticsReporter> ReporterAction;
+
+            /// <summary>
+            /// Reporters must already be assigned before this is called; a null list throws here.
+            /// </summary>
+            internal void RegisterReporter(IStatisticsReporter statReporter)
+            {
+                Reporters.Add(statReporter);
+                // Errors raised by the reporter go to the GeoStream log. The handler is never
+                // removed, so a reporter stays hooked for as long as it lives.
+                statReporter.OnError += GeoStreamSettings.GeoStreamLog.LogException;
+            }
+
+            /// <summary>
+            /// Builds a fresh converter for each call, so concurrent publishes never share the
+            /// Block field.
+            /// </summary>
+            internal void PublishStatBlock(StatBlock block)
+            {
+                var converter = new StatBlockConverter();
+                converter.Block = block;
+                // Emits one datum per entry in Collector.StatViews, in that order, all read from
+                // the same block, so a single publish is consistent across views.
+                var data = Collector.StatViews.ConvertAll<MetricDatum>(converter.ToMetricDatum);
+                ReportToReporters(Reporters, data);
+            }
+
+            /// <summary>
+            /// Runs on a timer thread, so every exception is caught and logged here. Letting one
+            /// escape from a System.Timers handler would drop that tick's report without any trace.
+            /// </summary>
+            internal void OnPublishTimerElapsed(object state, ElapsedEventArgs args)
+            {
+                try
+                {
+                    MetricDatum[] data = ArrayUtils.ConvertAll<KeyValuePair<string, NativeInterop.RollingAverage>, MetricDatum>(
+                        Stats.MetricsByName,
+                        DelegateCache.MetricSelector ?? (DelegateCache.MetricSelector = DelegateCache.Instance.ToTimingDatum));
+                    ReportToReporters(Reporters, data);
+                }
+                catch (Exception ex)
+                {
+                    GeoStreamSettings.GeoStreamLog.LogException(ex);
+                }
+            }
+        }
+
+        private sealed class StatBlockConverter
+        {
+            public StatBlock Block;
+
+            internal MetricDatum ToMetricDatum(StatView view)
+            {
+                // HeaderName decides both the unit and the key: a header ending in " (ms)" is
+                // reported in "Milliseconds" with that suffix stripped from the key, so "Tile
+                // Serve Time (ms)" becomes key "Tile Serve Time". Any other header is reported as
+                // a "Count". Renaming a view header therefore changes both the reported key and
+                // its unit.
+                return new MetricDatum { Key = view.HeaderName.Replace(" (ms)", string.Empty), Value = view.GetValue(Block), Unit = view.HeaderName.EndsWith(" (ms)") ? "Milliseconds" : "Count" };
+            }
+        }
+
+        /// <summary>
+        /// Holds delegates and instance methods that are reused across calls, so hot counter paths
+        /// do not allocate closures. Each IncrementMetricN method bumps exactly one fixed counter.
+        /// </summary>
+        private sealed class DelegateCache
+        {
+            public static Function<MetricDatum, KeyValuePair<string, NativeInterop.RollingAverage>> MetricSelector;
+            public static Action<StatBlock> StatAction1;
+            public static Action<StatBlock> StatAction2;
+            public static Action<StatBlock> StatAction3;
+            public static Action<StatBlock> StatAction4;
+            public static Action<StatBlock> StatAction5;
+            public static Action<StatBlock> StatAction6;
+            public static Action<StatBlock> StatAction7;
+            public static Action<StatBlock> StatAction8;
+            public static Action<StatBlock> StatAction9;
+            public static Action<StatBlock> StatAction10;
+            public static Action<StatBlock> StatAction11;
+            public static Action<StatBlock> StatAction12;
+            public static Action<StatBlock> StatAction13;
+            public static Action<StatBlock> StatAction14;
+            public static Action<StatBlock> StatAction15;
+            public static Action<StatBlock> StatAction16;
+            public static Action<StatBlock> StatAction17;
+            public static Action<StatBlock> StatAction18;
+            public static Action<StatBlock> StatAction19;
+            public static Action<StatBlock> StatAction20;
+            public static Action<StatBlock> StatAction21;
+            public static Action<StatBlock> StatAction22;
+            public static Action<StatBlock> StatAction23;
+            public static Action<StatBlock> StatAction24;
+            public static Action<StatBlock> StatAction25;
+            public static Action<StatBlock> StatAction26;
+            public static Action<StatBlock> StatAction27;
+            public static readonly DelegateCache Instance = new DelegateCache();
+
+            internal MetricDatum ToTimingDatum(KeyValuePair<string, NativeInterop.RollingAverage> timingStat)
+            {
+                return new MetricDatum
+                {
+                    Key = timingStat.Key,
+                    Unit = "Milliseconds",
+                    Value = timingStat.Value.GetAverage(TimeSpan.FromMinutes(3))
+                };
+            }
+
+            internal void IncrementMetric1(StatBlock statBlock)
+            {
+                statBlock.Increment(TilesRejected);
+            }
+
+            internal void IncrementMetric2(StatBlock statBlock)
+            {
+                statBlock.Increment(TilesCancelled);
+            }
+
+            internal void IncrementMetric3(StatBlock statBlock)
+            {
+                statBlock.Increment(BadTileRequests);
+            }
+
+            internal void IncrementMetric4(StatBlock statBlock)
+            {
+                statBlock.Increment(TileCacheWriteError);
+            }
+
+            internal void IncrementMetric5(StatBlock statBlock)
+            {
+                statBlock.Increment(TileCacheReadError);
+            }
+
+            internal void IncrementMetric6(StatBlock statBlock)
+            {
+                statBlock.Increment(CulledRequests);
+            }
+
+            internal void IncrementMetric7(StatBlock statBlock)
+            {
+                statBlock.Increment(BackgroundTasksRejected);
+            }
+
+            internal void IncrementMetric8(StatBlock statBlock)
+            {
+                statBlock.Increment(TrafficSuperTilesFailed);
+            }
+
+            internal void IncrementMetric9(StatBlock statBlock)
+            {
+                statBlock.Increment(ReverseGeocodesPerformed);
+            }
+
+            internal void IncrementMetric10(StatBlock statBlock)
+            {
+                statBlock.Increment(DirectionsServed);
+            }
+
+            internal void IncrementMetric11(StatBlock statBlock)
+            {
+                statBlock.Increment(OptimizesPerformed);
+            }
+
+            internal void IncrementMetric12(StatBlock statBlock)
+            {
+                statBlock.Increment(RouteHighlightsPerformed);
+            }
+
+            internal void IncrementMetric13(StatBlock statBlock)
+            {
+                statBlock.Increment(DataQueryPerformed2);
+            }
+
+            internal void IncrementMetric14(StatBlock statBlock)
+            {
+                statBlock.Increment(JsonRequestsServed);
+            }
+
+            internal void IncrementMetric15(StatBlock statBlock)
+            {
+                statBlock.Increment(JsonRequestsRejected);
+            }
+
+            internal void IncrementMetric16(StatBlock statBlock)
+            {
+                statBlock.Increment(JsonRequestsFailed);
+            }
+
+            internal void IncrementMetric17(StatBlock statBlock)
+            {
+                statBlock.Increment(JsonRequestsCancelled);
+            }
+
+            internal void IncrementMetric18(StatBlock statBlock)
+            {
+                statBlock.Increment(JsonRequestsTimedOut);
+            }
+
+            internal void IncrementMetric19(StatBlock statBlock)
+            {
+                statBlock.Increment(PreseedingTilesFailed);
+            }
+
+            internal void IncrementMetric20(StatBlock statBlock)
+            {
+                statBlock.Increment(BadPreseedingTileRequests);
+            }
+
+            internal void IncrementMetric21(StatBlock statBlock)
+            {
+                statBlock.Increment(UpstreamSatelliteSupertilesWhilePreseeding);
+            }
+
+            internal void IncrementMetric22(StatBlock statBlock)
+            {
+                statBlock.Increment(SatelliteTilesGeneratedWhilePreseeding);
+            }
+
+            internal void IncrementMetric23(StatBlock statBlock)
+            {
+                statBlock.Increment(ExternalTilesGeneratedWhilePreseeding);
+            }
+
+            internal void IncrementMetric24(StatBlock statBlock)
+            {
+                statBlock.Increment(OngoingSeedingGeneratedTilesServedFromCache);
+            }
+
+            internal void IncrementMetric25(StatBlock statBlock)
+            {
+                statBlock.Increment(InitialSeedingGeneratedTilesServedFromCache);
+            }
+
+            internal void IncrementMetric26(StatBlock statBlock)
+            {
+                statBlock.Increment(FacadeAuthenticationFailed2);
+            }
+
+            internal void IncrementMetric27(StatBlock statBlock)
+            {
+                statBlock.Increment(FacadeRequestValidationFailed2);
+            }
+        }
+
+        /// <summary>
+        /// Adds Amount to the data-served counter for Kind. Amount may be any int, including zero
+        /// or a negative value.
+        /// </summary>
+        private sealed class TileCountBlockUpdater
+        {
+            public TileType Kind;
+            public int Amount;
+
+            internal void ApplyAmount(StatBlock statBlock)
+            {
+                statBlock.IncrementBy(BuildKey(DataServed, Kind), Amount);
+            }
+        }
+
+        private sealed class TileTimeBlockUpdater
+        {
+            public TileType Kind;
+            public TimeSpan Elapsed;
+            public bool IsSecondary;
+
+            /// <summary>
+            /// Every tile counts toward the overall served totals. Tile kinds with XYZ tracking are
+            /// counted a second time under the XYZ series when IsSecondary is true, and under the
+            /// legacy series otherwise, so those counts add up to part of the overall total.
+            /// </summary>
+            internal void RecordTileTiming(StatBlock statBlock)
+            {
+                IncrementTileStats(statBlock, TilesServed, TileServeTimeMs, Kind, Elapsed);
+                if (ShouldTrackXyzStats(Kind))
+                {
+                    string countName = IsSecondary ? XyzTilesServed : LegacyTilesServed;
+                    string timeName = IsSecondary ? XyzTileServeTimeMs : LegacyTileServeTimeMs;
+                    IncrementTileStats(statBlock, countName, timeName, Kind, Elapsed);
+                }
+            }
+        }
+
+        private sealed class CachedTileTimeUpdater
+        {
+            public TileType Kind;
+            public TimeSpan Elapsed;
+            public bool IsSecondary;
+
+            /// <summary>
+            /// Counts the tile as served instantly and then also records it in the general
+            /// serve-time totals. Each cached tile therefore appears in both sets of counters.
+            /// </summary>
+            internal void RecordTileCompletion(StatBlock statBlock)
+            {
+                statBlock.Increment(BuildKey(TilesServedInstantly, Kind));
+                statBlock.IncrementBy(BuildKey(TileServeInstantlyTimeMs, Kind), Elapsed.TotalMilliseconds);
+                RecordTileServeTime(Elapsed, Kind, IsSecondary);
+            }
+        }
+
+        private sealed class QueuedTileTimeUpdater
+        {
+            public TileType Kind;
+            public TimeSpan Elapsed;
+            public bool IsSecondary;
+
+            /// <summary>
+            /// Mirrors the instant path but for worker-pool tiles. This counter key is a literal
+            /// string, unlike its neighbours, so renaming the constants does not change it.
+            /// </summary>
+            internal void RecordWorkerPoolTiming(StatBlock statBlock)
+            {
+                statBlock.Increment(BuildKey("TilesServedFromWorkerPool", Kind));
+                statBlock.IncrementBy(BuildKey(TileServeFromWorkerPoolTimeMs, Kind), Elapsed.TotalMilliseconds);
+                RecordTileServeTime(Elapsed, Kind, IsSecondary);
+            }
+        }
+
+        private sealed class TileFailureUpdater
+        {
+            public TileType Kind;
+
+            internal void RecordTileKind(StatBlock statBlock)
+            {
+                statBlock.Increment(BuildKey(TilesFailed, Kind));
+            }
+        }
+
+        private sealed class TileDurationRecorder
+        {
+            public TileType Kind;
+            public TimeSpan Duration;
+
+            /// <summary>
+            /// Counts and times are recorded together, so dividing the time total by the count
+            /// gives the average generation time per Kind.
+            /// </summary>
+            internal void RecordTileDuration(StatBlock statBlock)
+            {
+                statBlock.Increment(BuildKey(TilesGenerated, Kind));
+                statBlock.IncrementBy(BuildKey(TileGenerateTimeMs, Kind), Duration.TotalMilliseconds);
+            }
+        }
+
+        private sealed class SynchronousServeTimeUpdater
+        {
+            public TileType Kind;
+            public TimeSpan Duration;
+
+            internal void RecordTileLatency(StatBlock statBlock)
+            {
+                statBlock.Increment(BuildKey(CachedTilesRetrieved, Kind));
+                statBlock.IncrementBy(BuildKey(CachedTilesRetrievedTimeMs, Kind), Duration.TotalMilliseconds);
+            }
+        }
+
+        private sealed class CacheServeTimeUpdater
+        {
+            public TileType Kind;
+            public TimeSpan Duration;
+
+            internal void RecordTileRender(StatBlock statBlock)
+            {
+                statBlock.Increment(BuildKey(PreGeneratedTilesRetrieved, Kind));
+                statBlock.IncrementBy(BuildKey(PreGeneratedTilesRetrievedTimeMs, Kind), Duration.TotalMilliseconds);
+            }
+        }
+
+        private sealed class SuperTileRenderTimeUpdater
+        {
+            public TileType Kind;
+            public TimeSpan Duration;
+
+            internal void RecordTileEncode(StatBlock statBlock)
+            {
+                statBlock.Increment(BuildKey(TilesRetrievedSuperTilePreRendered, Kind));
+                statBlock.IncrementBy(BuildKey(TilesRetrievedSuperTilePreRenderedTimeMs, Kind), Duration.TotalMilliseconds);
+            }
+        }
+
+        private sealed class ExternalSuperTileRenderTimeUpdater
+        {
+            public TileType Kind;
+            public TimeSpan Duration;
+
+            internal void RecordTileSend(StatBlock statBlock)
+            {
+                statBlock.Increment(BuildKey(TilesRetrievedSuperTileRendered, Kind));
+                statBlock.IncrementBy(BuildKey(TilesRetrievedSuperTileRenderedTimeMs, Kind), Duration.TotalMilliseconds);
+            }
+        }
+
+        private sealed partial class TileKindHolder
+        {
+            public TileType Kind;
+        }
+    }
+}

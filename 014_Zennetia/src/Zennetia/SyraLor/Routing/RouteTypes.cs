@@ -1,0 +1,19 @@
+using Zennetia.SyraLor.Internal;
+namespace Zennetia.SyraLor.Routing
+{
+   [MakeNativeEnum("routetypes.h",(string)null,"")]
+   [Unobfuscated]
+   internal enum RouteTypes
+      : int
+   {
+      /// <summary>
+      /// The order must match routetypes.h: PointToPoint is 0 through PointToPointNoNetwork is 4.
+      /// </summary>
+      PointToPoint,
+      Matrix,
+      Highlight,
+      ReachableArea,
+      PointToPointNoNetwork
+
+   };
+}

@@ -1,0 +1,12 @@
+namespace Zennetia.UI
+{
+	public enum PanelType
+	{
+		/// <summary>
+		/// Auto is meant to choose between rows and columns.
+		/// </summary>
+		Rows,
+		Columns,
+		Auto
+	}
+}
