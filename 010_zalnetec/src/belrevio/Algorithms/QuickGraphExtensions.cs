@@ -4,7 +4,7 @@ using System.Linq;
 using Zalnetec.Library.Extensions;
 using QuickGraph;
 
-namespace zalnetec.belrevio.Algorithms
+namespace zalnetec.awm.Algorithms
 {
     /// <summary>
     /// Extension helpers over QuickGraph graphs; the copies share vertex and edge instances with

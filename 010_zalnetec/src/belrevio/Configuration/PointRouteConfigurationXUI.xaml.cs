@@ -1,14 +1,14 @@
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Visuals;
-using zalnetec.belrevio.Transport.RoadNetworks.Turns;
-using zalnetec.belrevio.Visuals;
+using zalnetec.awm.Transport.RoadNetworks.Turns;
+using zalnetec.awm.Visuals;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-namespace zalnetec.belrevio.Configuration
+namespace zalnetec.awm.Configuration
 {
     /// <summary>
     /// Interaction logic for PointRouteConfigurationXUI.xaml

@@ -1,11 +1,11 @@
 using Zalnetec.Library.Visuals;
-using zalnetec.belrevio.Visuals;
+using zalnetec.awm.Visuals;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-namespace zalnetec.belrevio.Configuration
+namespace zalnetec.awm.Configuration
 {
     /// <summary>
     /// Interaction logic for RoadNetworkConfigurationXUI.xaml

@@ -1,9 +1,9 @@
 using Zalnetec.Library.Visuals;
-using zalnetec.belrevio.Visuals;
+using zalnetec.awm.Visuals;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace zalnetec.belrevio.Configuration
+namespace zalnetec.awm.Configuration
 {
     /// <summary>
     /// Interaction logic for SearchConfigurationXUI.xaml

@@ -1,12 +1,12 @@
 using Zalnetec.Library.Visuals;
-using zalnetec.belrevio.Visuals;
+using zalnetec.awm.Visuals;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-namespace zalnetec.belrevio.Configuration
+namespace zalnetec.awm.Configuration
 {
     /// <summary>
     /// Interaction logic for TrackingConfigurationXUI.xaml

@@ -1,16 +1,16 @@
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Syralor;
-using zalnetec.belrevio.Gtfs;
-using zalnetec.belrevio.ReaderWriter;
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Transport.Pt;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Syralor;
+using zalnetec.awm.Gtfs;
+using zalnetec.awm.ReaderWriter;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.Pt;
 using System;
 using System.Collections.Generic;
-using zalnetec.belrevio.Transport.Intersections;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.RoadNetworks;
 using System.Runtime.CompilerServices;
 
-namespace zalnetec.belrevio.Data
+namespace zalnetec.awm.Data
 {
     /// <summary>
     /// Liefert jeweils einen KDTree für die angeforderten Daten.

@@ -1,6 +1,6 @@
-using zalnetec.belrevio.Gis;
+using zalnetec.awm.Gis;
 
-namespace zalnetec.belrevio.Data
+namespace zalnetec.awm.Data
 {
     /// <summary>
     /// Ein Knoten, der im KDtree benutzt wird.

@@ -1,4 +1,4 @@
-namespace zalnetec.belrevio.Data
+namespace zalnetec.awm.Data
 {
     /// <summary>
     /// Beschriebt eine Strategie, um mehrere Wege zu einem zu vereinen

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
-namespace zalnetec.belrevio.Data
+namespace zalnetec.awm.Data
 {
     /// <summary>
     /// Parsed splits are cached per string until Dispose. After Dispose the table is null, so

@@ -1,6 +1,6 @@
 using System;
 
-namespace zalnetec.belrevio.Data
+namespace zalnetec.awm.Data
 {
     /// <summary>
     /// Dieser Zeiteitinterwall definiert den Anfangsund Endpunkt der Zeitintervalls für das Ladeevent.

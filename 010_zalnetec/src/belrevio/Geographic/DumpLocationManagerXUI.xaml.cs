@@ -15,19 +15,19 @@ using Zalnetec.Library.Logging;
 
 using Microsoft.Win32;
 
-using zalnetec.belrevio.Data;
-using zalnetec.belrevio.Visuals;
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Geographic.Locations;
-using zalnetec.belrevio.Waste.DumpLocations;
-using zalnetec.belrevio.Geographic.Regions;
-using zalnetec.belrevio.Maps;
-using zalnetec.belrevio.ArcGis.MapTools.Geographic.Regions;
-using zalnetec.belrevio.ArcGis.MapTools.Geographic.DumpLocations;
-using zalnetec.belrevio.Geographic.Routing;
-using zalnetec.belrevio.ArcGis.MapTools.Geographic;
+using zalnetec.awm.Data;
+using zalnetec.awm.Visuals;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Geographic.Locations;
+using zalnetec.awm.Waste.DumpLocations;
+using zalnetec.awm.Geographic.Regions;
+using zalnetec.awm.Maps;
+using zalnetec.awm.ArcGis.MapTools.Geographic.Regions;
+using zalnetec.awm.ArcGis.MapTools.Geographic.DumpLocations;
+using zalnetec.awm.Geographic.Routing;
+using zalnetec.awm.ArcGis.MapTools.Geographic;
 
-namespace zalnetec.belrevio.Geographic
+namespace zalnetec.awm.Geographic
 {
     /// <summary>
     /// DumpLocationManagerXUI.xaml

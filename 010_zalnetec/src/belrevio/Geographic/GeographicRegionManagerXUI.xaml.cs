@@ -14,24 +14,24 @@ using Zalnetec.Library.Data.Layers;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Logging;
 using Zalnetec.Library.Visuals;
-using zalnetec.belrevio.ArcGis.MapTools.Geographic.Regions;
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Geographic.Regions;
-using zalnetec.belrevio.Geographic.Regions.Serialization;
-using zalnetec.belrevio.Gis.OpenStreetMaps;
-using zalnetec.belrevio.Maps;
-using zalnetec.belrevio.Maps.Tools.Geographic.Regions;
-using zalnetec.belrevio.Rendering;
-using zalnetec.belrevio.Transport.RoadNetworks.Creation.OpenStreetMaps;
-using zalnetec.belrevio.Utils;
-using zalnetec.belrevio.Visuals;
+using zalnetec.awm.ArcGis.MapTools.Geographic.Regions;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Geographic.Regions;
+using zalnetec.awm.Geographic.Regions.Serialization;
+using zalnetec.awm.Gis.OpenStreetMaps;
+using zalnetec.awm.Maps;
+using zalnetec.awm.Maps.Tools.Geographic.Regions;
+using zalnetec.awm.Rendering;
+using zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps;
+using zalnetec.awm.Utils;
+using zalnetec.awm.Visuals;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using OpenStreetMaps.Services;
 using Zennetia.SyraLor;
 using Color = System.Windows.Media.Color;
 
-namespace zalnetec.belrevio.Geographic
+namespace zalnetec.awm.Geographic
 {
     public partial class GeographicRegionManagerXUI : UserControl, IHotKeyHandler
     {

@@ -1,8 +1,8 @@
 using Esri.ArcGISRuntime.UI;
-using zalnetec.belrevio.Geographic;
-using zalnetec.belrevio.Geographic.Regions;
-using zalnetec.belrevio.Gis.OpenStreetMaps;
-using zalnetec.belrevio.Visuals;
+using zalnetec.awm.Geographic;
+using zalnetec.awm.Geographic.Regions;
+using zalnetec.awm.Gis.OpenStreetMaps;
+using zalnetec.awm.Visuals;
 using Zalnetec.Library;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Logging;
@@ -22,9 +22,9 @@ using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Visuals.Controls;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Timing;
-using zalnetec.belrevio.Cache;
+using zalnetec.awm.Cache;
 
-namespace zalnetec.belrevio.Geographic
+namespace zalnetec.awm.Geographic
 {
     /// <summary>
     /// Interaktionslogik für GeographicRegionOsmXUI.xaml

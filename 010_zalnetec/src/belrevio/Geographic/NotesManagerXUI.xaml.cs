@@ -2,11 +2,11 @@ using Zalnetec.Library;
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Data.Layers;
 using Zalnetec.Library.Extensions;
-using zalnetec.belrevio.ArcGis.MapTools.Geographic.Notes;
+using zalnetec.awm.ArcGis.MapTools.Geographic.Notes;
 using Zalnetec.Library.Serialization;
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Geographic.Notes;
-using zalnetec.belrevio.Maps;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Geographic.Notes;
+using zalnetec.awm.Maps;
 using Zalnetec.Library.Visuals;
 using System;
 using System.Collections.Generic;
@@ -17,12 +17,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using zalnetec.belrevio.Data;
-using zalnetec.belrevio.Visuals;
-using zalnetec.belrevio.WebService;
+using zalnetec.awm.Data;
+using zalnetec.awm.Visuals;
+using zalnetec.awm.WebService;
 using Microsoft.Win32;
 
-namespace zalnetec.belrevio.Geographic
+namespace zalnetec.awm.Geographic
 {
     /// <summary>
     /// Interaction logic for NotesManagerXUI.xaml

@@ -1,10 +1,10 @@
-using zalnetec.belrevio.Geographic.Notes;
+using zalnetec.awm.Geographic.Notes;
 using Zalnetec.Library.Visuals;
 using System;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace zalnetec.belrevio.Geographic
+namespace zalnetec.awm.Geographic
 {
     /// <summary>
     /// Interaktionslogik für NotesXUI.xaml

@@ -6,7 +6,7 @@ using System.Windows;
 using Zennetia.SyraLor;
 using Zalnetec.Library.Logging;
 
-namespace zalnetec.belrevio.Gis
+namespace zalnetec.awm.Gis
 {
     public static class GeographicHelper
     {
@@ -212,15 +212,15 @@ namespace zalnetec.belrevio.Gis
         /// Gives the turn from heading1 to heading2. If either heading is NaN, or the turn is
         /// within straightHeadingThreshold degrees, the result is straight ahead.
         /// </summary>
-        public static zalnetec.belrevio.Transport.TurnType GetTurnType(double heading1, double heading2, double straightHeadingThreshold = 0)
+        public static zalnetec.awm.Transport.TurnType GetTurnType(double heading1, double heading2, double straightHeadingThreshold = 0)
         {
             if (double.IsNaN(heading1))
             {
-                return zalnetec.belrevio.Transport.TurnType.STRAIGHT_AHEAD;
+                return zalnetec.awm.Transport.TurnType.STRAIGHT_AHEAD;
             }
             if (double.IsNaN(heading2))
             {
-                return zalnetec.belrevio.Transport.TurnType.STRAIGHT_AHEAD;
+                return zalnetec.awm.Transport.TurnType.STRAIGHT_AHEAD;
             }
 
             // this gives us in [-180, 180]
@@ -236,16 +236,16 @@ namespace zalnetec.belrevio.Gis
 
             if (Math.Abs(angle) <= straightHeadingThreshold)
             {
-                return zalnetec.belrevio.Transport.TurnType.STRAIGHT_AHEAD;
+                return zalnetec.awm.Transport.TurnType.STRAIGHT_AHEAD;
             }
 
             if (angle < 0)
             {
-                return zalnetec.belrevio.Transport.TurnType.LEFT;
+                return zalnetec.awm.Transport.TurnType.LEFT;
             }
             else
             {
-                return zalnetec.belrevio.Transport.TurnType.RIGHT;
+                return zalnetec.awm.Transport.TurnType.RIGHT;
             }
         }
 

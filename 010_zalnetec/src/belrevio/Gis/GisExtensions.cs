@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
 using System.Threading.Tasks;
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Syralor;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Syralor;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Extensions;
 using Zennetia.SyraLor;
 using Zalnetec.Library.Extensions.Ranges;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Transport.RoadNetworks;
 
-namespace zalnetec.belrevio.Gis
+namespace zalnetec.awm.Gis
 {
     public static class GisExtensions
     {

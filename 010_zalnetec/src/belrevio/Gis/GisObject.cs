@@ -5,9 +5,9 @@ using Zalnetec.Library.Extensions;
 using Zennetia.SyraLor;
 using Zalnetec.Library.Data.Layers;
 using Zalnetec.Library.Data;
-using zalnetec.belrevio.ArcGis.Objects;
+using zalnetec.awm.ArcGis.Objects;
 
-namespace zalnetec.belrevio.Gis
+namespace zalnetec.awm.Gis
 {
     [Serializable]
     public abstract class GisObject : LayerObject

@@ -1,4 +1,4 @@
-namespace zalnetec.belrevio.Gis
+namespace zalnetec.awm.Gis
 {
     public class LL
     {

@@ -1,6 +1,6 @@
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Gis
+namespace zalnetec.awm.Gis
 {
     public static class LLExtensions
     {

@@ -1,7 +1,7 @@
 using System;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Gis
+namespace zalnetec.awm.Gis
 {
     [Serializable]
     public abstract class LineObject : GisObject

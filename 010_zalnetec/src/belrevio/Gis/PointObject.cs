@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Zennetia.SyraLor;
-using zalnetec.belrevio.Syralor;
+using zalnetec.awm.Syralor;
 using Zalnetec.Library.Logging;
-using zalnetec.belrevio.ArcGis;
-using zalnetec.belrevio.ArcGis.Objects;
+using zalnetec.awm.ArcGis;
+using zalnetec.awm.ArcGis.Objects;
 
-namespace zalnetec.belrevio.Gis
+namespace zalnetec.awm.Gis
 {
     [Serializable]
     public class PointObject : GisObject

@@ -1,9 +1,9 @@
 using Zalnetec.Library.Data.Layers;
 using Zalnetec.Library.Extensions;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Data;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Data;
 
-namespace zalnetec.belrevio.Gis
+namespace zalnetec.awm.Gis
 {
     public sealed class PositionMergeStrategy<T> : MergeStrategy where T : PointObject
     {

@@ -1,4 +1,4 @@
-namespace zalnetec.belrevio.Maps
+namespace zalnetec.awm.Maps
 {
   using System;
   using System.Collections.Generic;
@@ -14,14 +14,14 @@ namespace zalnetec.belrevio.Maps
   using System.Windows.Input;
   using System.Windows.Media;
   using System.Windows.Media.Imaging;
-  using zalnetec.belrevio.Configuration;
-  using zalnetec.belrevio.ArcGis.Objects;
-  using zalnetec.belrevio.ArcGis.MapTools;
-  using zalnetec.belrevio.ArcGis.MapTools.General;
-  using zalnetec.belrevio.Syralor;
-  using zalnetec.belrevio.Gis;
-  using zalnetec.belrevio.RuleEngine.Helper;
-  using zalnetec.belrevio.ArcGis;
+  using zalnetec.awm.Configuration;
+  using zalnetec.awm.ArcGis.Objects;
+  using zalnetec.awm.ArcGis.MapTools;
+  using zalnetec.awm.ArcGis.MapTools.General;
+  using zalnetec.awm.Syralor;
+  using zalnetec.awm.Gis;
+  using zalnetec.awm.RuleEngine.Helper;
+  using zalnetec.awm.ArcGis;
   using Zalnetec.Library.Extensions;
   using Zalnetec.Library.Logging;
   using Zalnetec.Library.Visuals;
@@ -32,9 +32,9 @@ namespace zalnetec.belrevio.Maps
   using Envelope = ArcGis.Objects.Envelope;
   using Esri.ArcGISRuntime.Ogc;
   using Esri.ArcGISRuntime.UI;
-  using zalnetec.belrevio.Geographic.Addresses;
+  using zalnetec.awm.Geographic.Addresses;
   using System.Reflection;
-  using zalnetec.belrevio.Gis.Geocoding;
+  using zalnetec.awm.Gis.Geocoding;
   using Esri.ArcGISRuntime.Geometry;
 
   public partial class MapXUI : UserControl, IMapHost {
@@ -171,7 +171,7 @@ namespace zalnetec.belrevio.Maps
       // Set start viewport
       if( new PointObject(new Zennetia.SyraLor.LatLon(PrisatraLibraryConfiguration.Instance.Maps.InitialMapLongitude, PrisatraLibraryConfiguration.Instance.Maps.InitialMapLatitude)).Position.IsReallyValid()) {
         // need to do it async because otherwise it doesn't work
-        new System.Threading.Thread(new ThreadStart(() => { Dispatcher.Invoke(() => MapView.SetViewpointAsync(new Viewpoint(new zalnetec.belrevio.ArcGis.Objects.MapPoint(PrisatraLibraryConfiguration.Instance.Maps.InitialMapLongitude, PrisatraLibraryConfiguration.Instance.Maps.InitialMapLatitude), PrisatraLibraryConfiguration.Instance.Maps.InitialMapScale))); })).Start();
+        new System.Threading.Thread(new ThreadStart(() => { Dispatcher.Invoke(() => MapView.SetViewpointAsync(new Viewpoint(new zalnetec.awm.ArcGis.Objects.MapPoint(PrisatraLibraryConfiguration.Instance.Maps.InitialMapLongitude, PrisatraLibraryConfiguration.Instance.Maps.InitialMapLatitude), PrisatraLibraryConfiguration.Instance.Maps.InitialMapScale))); })).Start();
       }
 
       // The command is created after the map is set up. The menu binds to it through its
@@ -551,7 +551,7 @@ namespace zalnetec.belrevio.Maps
         // A value of exactly 0 in latitude, longitude or scale counts as unset, and then the view
         // is left unchanged.
         if(PrisatraLibraryConfiguration.Instance.Maps.InitialMapLatitude != 0.0 && PrisatraLibraryConfiguration.Instance.Maps.InitialMapLongitude != 0.0 && PrisatraLibraryConfiguration.Instance.Maps.InitialMapScale != 0) {
-          MapView.SetViewpoint(new Viewpoint(new zalnetec.belrevio.ArcGis.Objects.MapPoint(PrisatraLibraryConfiguration.Instance.Maps.InitialMapLongitude, PrisatraLibraryConfiguration.Instance.Maps.InitialMapLatitude), PrisatraLibraryConfiguration.Instance.Maps.InitialMapScale));
+          MapView.SetViewpoint(new Viewpoint(new zalnetec.awm.ArcGis.Objects.MapPoint(PrisatraLibraryConfiguration.Instance.Maps.InitialMapLongitude, PrisatraLibraryConfiguration.Instance.Maps.InitialMapLatitude), PrisatraLibraryConfiguration.Instance.Maps.InitialMapScale));
         }
       } catch(Exception exception) {
         ExceptionXUI.Show("Fehler beim Laden der Standardkartenansicht", exception);

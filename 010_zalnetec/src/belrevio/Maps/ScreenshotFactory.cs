@@ -5,13 +5,13 @@ using System.Drawing.Printing;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
-using zalnetec.belrevio.Geographic.Addresses;
+using zalnetec.awm.Geographic.Addresses;
 using Zalnetec.Library.Data;
-using zalnetec.belrevio.Transport.ArcRoutes;
-using zalnetec.belrevio.Transport.PointRoutes;
+using zalnetec.awm.Transport.ArcRoutes;
+using zalnetec.awm.Transport.PointRoutes;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Maps
+namespace zalnetec.awm.Maps
 {
     public class ScreenshotFactory
     {

@@ -5,17 +5,17 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using zalnetec.belrevio.Planning.Clustering;
-using zalnetec.belrevio.Planning.Scenarios;
-using zalnetec.belrevio.RuleEngine.Enum;
-using zalnetec.belrevio.RuleEngine.Helper;
-using zalnetec.belrevio.RuleEngine.Models;
-using zalnetec.belrevio.RuleEngine.Prioritization.Enum;
+using zalnetec.awm.Planning.Clustering;
+using zalnetec.awm.Planning.Scenarios;
+using zalnetec.awm.RuleEngine.Enum;
+using zalnetec.awm.RuleEngine.Helper;
+using zalnetec.awm.RuleEngine.Models;
+using zalnetec.awm.RuleEngine.Prioritization.Enum;
 using Zalnetec.Library.Logging;
 using Zalnetec.Library.Visuals;
 using MessageBox = System.Windows.MessageBox;
 
-namespace zalnetec.belrevio.RuleEngine
+namespace zalnetec.awm.RuleEngine
 {
     /// <summary>
     /// Interaktionslogik für RulesFunctionsXUI.xaml

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using zalnetec.belrevio.Gis;
+using zalnetec.awm.Gis;
 using Zalnetec.Library.Extensions;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Syralor
+namespace zalnetec.awm.Syralor
 {
     /// <summary>
     /// SyralorExtensions extensions that allows converting GPS position strings into the GPS position used by SyraLor.

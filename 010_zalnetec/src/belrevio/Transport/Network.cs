@@ -1,11 +1,11 @@
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Collections;
 using Zalnetec.Library.Extensions;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Syralor;
-using zalnetec.belrevio.ArcGis;
-using zalnetec.belrevio.Transport.Intersections;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Syralor;
+using zalnetec.awm.ArcGis;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.RoadNetworks;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,7 +15,7 @@ using Zennetia.SyraLor;
 using Zalnetec.Library.Controllers;
 using System.Xml.Serialization;
 
-namespace zalnetec.belrevio.Transport
+namespace zalnetec.awm.Transport
 {
     /// <summary>
     /// Ordered list of arcs that raises its own arc events on top of the list notifications; also
@@ -342,7 +342,7 @@ namespace zalnetec.belrevio.Transport
             return boundingBox;
         }
         
-        public override zalnetec.belrevio.ArcGis.Objects.Envelope Extent
+        public override zalnetec.awm.ArcGis.Objects.Envelope Extent
         {
             get
             {

@@ -1,13 +1,13 @@
 using System;
 using System.ComponentModel;
-using zalnetec.belrevio.Syralor;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Syralor;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Transport.RoadNetworks;
 using Zennetia.SyraLor;
 using System.Xml.Serialization;
 using Zalnetec.Library.Data;
 
-namespace zalnetec.belrevio.Transport
+namespace zalnetec.awm.Transport
 {
     [Serializable]
     [FriendlyName("Der", "Wegpunkt", "Die", "Wegpunkte")]

@@ -1,14 +1,14 @@
 using Zalnetec.Library;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Collections;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Transport.Trackings;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Transport.Trackings;
 using System;
 using System.Linq;
 using System.Xml.Serialization;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport
+namespace zalnetec.awm.Transport
 {
     [Serializable()]
     public abstract class PointBase : PointObject

@@ -1,15 +1,15 @@
 using System.Collections.Generic;
-using zalnetec.belrevio.Gis;
+using zalnetec.awm.Gis;
 using System.Linq;
-using zalnetec.belrevio.Transport.Trackings;
-using zalnetec.belrevio.ArcGis;
-using zalnetec.belrevio.ArcGis.Objects;
+using zalnetec.awm.Transport.Trackings;
+using zalnetec.awm.ArcGis;
+using zalnetec.awm.ArcGis.Objects;
 using System;
 using System.Diagnostics;
 using Zalnetec.Library.Logging;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport
+namespace zalnetec.awm.Transport
 {
     public class PointBaseCompression
     {

@@ -1,12 +1,12 @@
 using Zalnetec.Library.Extensions;
-using zalnetec.belrevio.Syralor;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Transport.Trackings;
+using zalnetec.awm.Syralor;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Transport.Trackings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace zalnetec.belrevio.Transport
+namespace zalnetec.awm.Transport
 {
     public static class PointBaseExtensions
     {

@@ -15,17 +15,17 @@ using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Data.Layers;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Visuals;
-using zalnetec.belrevio.ArcGis.MapTools.Transport.Vehicles;
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Syralor;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Maps;
-using zalnetec.belrevio.Visuals;
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Transport.Trackings;
+using zalnetec.awm.ArcGis.MapTools.Transport.Vehicles;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Syralor;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Maps;
+using zalnetec.awm.Visuals;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.Trackings;
 
 
-namespace zalnetec.belrevio.Vehicles
+namespace zalnetec.awm.Vehicles
 {
     /// <summary>
     /// Interaction logic for VehicleManagerXUI.xaml

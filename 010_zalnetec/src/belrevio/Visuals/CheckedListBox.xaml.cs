@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace zalnetec.belrevio.Visuals
+namespace zalnetec.awm.Visuals
 {
     /// <summary>
     /// Interaktionslogik für CheckedListBox.xaml

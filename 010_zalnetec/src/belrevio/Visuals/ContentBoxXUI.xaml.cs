@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace zalnetec.belrevio.Visuals
+namespace zalnetec.awm.Visuals
 {
     /// <summary>
     /// Interaktionslogik für ContentBoxXUI.xaml

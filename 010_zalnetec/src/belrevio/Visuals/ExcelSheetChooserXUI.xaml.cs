@@ -7,7 +7,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace zalnetec.belrevio.Visuals
+namespace zalnetec.awm.Visuals
 {
     /// <summary>
     /// Interaktionslogik für ExcelSheetChooserXUI.xaml

@@ -12,7 +12,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 
-namespace zalnetec.belrevio.Visuals
+namespace zalnetec.awm.Visuals
 {
     /// <summary>
     /// Interaktionslogik für SaveDirtyObjectsXUI.xaml

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace zalnetec.belrevio.Visuals
+namespace zalnetec.awm.Visuals
 {
     public partial class TextOutputXUI : Window
     {

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
-namespace zalnetec.belrevio.Visuals
+namespace zalnetec.awm.Visuals
 {
     /// <summary>
     /// A statusbar that implements the <see cref="Zalnetec.Library.Controllers.Verbose"/> class.

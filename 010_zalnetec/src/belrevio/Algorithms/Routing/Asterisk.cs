@@ -1,13 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
 using Zennetia.SyraLor;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Transport.Intersections;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.RoadNetworks;
 using Zalnetec.Library.Data.Collections;
 
-namespace zalnetec.belrevio.Algorithms.Routing
+namespace zalnetec.awm.Algorithms.Routing
 {
     /// <summary>
     /// A* search over a road network with one shared instance per Network; search state lives in

@@ -1,6 +1,6 @@
-using zalnetec.belrevio.Sync;
-using zalnetec.belrevio.Transport.Trackings.Serialization;
-using zalnetec.belrevio.Waste;
+using zalnetec.awm.Sync;
+using zalnetec.awm.Transport.Trackings.Serialization;
+using zalnetec.awm.Waste;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Logging;
@@ -11,7 +11,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
 
-namespace zalnetec.belrevio.Analysis.Trackings
+namespace zalnetec.awm.Analysis.Trackings
 {
     public partial class TourReportXUI : Window
     {

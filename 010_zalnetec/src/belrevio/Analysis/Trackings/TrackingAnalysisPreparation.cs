@@ -1,17 +1,17 @@
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Geographic.Locations;
-using zalnetec.belrevio.Transport.Trackings;
-using zalnetec.belrevio.Transport.Trackings.Markers;
-using zalnetec.belrevio.Vehicles;
-using zalnetec.belrevio.Waste;
-using zalnetec.belrevio.Waste.DumpLocations;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Geographic.Locations;
+using zalnetec.awm.Transport.Trackings;
+using zalnetec.awm.Transport.Trackings.Markers;
+using zalnetec.awm.Vehicles;
+using zalnetec.awm.Waste;
+using zalnetec.awm.Waste.DumpLocations;
 using Priority_Queue;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace zalnetec.belrevio.Analysis.Trackings
+namespace zalnetec.awm.Analysis.Trackings
 {
     /// <summary>
     /// Trims the parked stretches at the start and end of a tracking, detects dumps on it and

@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using zalnetec.belrevio.Analysis.Benchmarks;
-using zalnetec.belrevio.Geographic.Locations;
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Transport.Trackings;
-using zalnetec.belrevio.Transport.Trackings.Markers;
+using zalnetec.awm.Analysis.Benchmarks;
+using zalnetec.awm.Geographic.Locations;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.Trackings;
+using zalnetec.awm.Transport.Trackings.Markers;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Transposition;
 
-namespace zalnetec.belrevio.Analysis.Trackings
+namespace zalnetec.awm.Analysis.Trackings
 {
     /// <summary>
     /// Figures of one analysed tour. The values marked "mit Rückstellquote" treat ProvisionQuota as

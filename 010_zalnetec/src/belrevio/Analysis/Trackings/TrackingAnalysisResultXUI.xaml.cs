@@ -1,17 +1,17 @@
 using System.Windows;
 using System.Windows.Controls;
-using zalnetec.belrevio.Analysis.Trackings;
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Transport.Trackings.Markers;
+using zalnetec.awm.Analysis.Trackings;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.Trackings.Markers;
 using Zalnetec.Library.Extensions;
-using zalnetec.belrevio.Configuration;
+using zalnetec.awm.Configuration;
 using Zalnetec.Library.Serialization;
-using zalnetec.belrevio.Protocols.PrisatraExcel;
+using zalnetec.awm.Protocols.PrisatraExcel;
 using System.Linq;
-using zalnetec.belrevio.Transport.Trackings;
+using zalnetec.awm.Transport.Trackings;
 using Zalnetec.Library.Visuals;
 
-namespace zalnetec.belrevio.Analysis.Trackings
+namespace zalnetec.awm.Analysis.Trackings
 {
     /// <summary>
     /// Interaction logic for TrackingAnalysisResultXUI.xaml

@@ -4,18 +4,18 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Diagnostics;
-using zalnetec.belrevio.Geographic.Locations;
-using zalnetec.belrevio.Transport.Trackings;
+using zalnetec.awm.Geographic.Locations;
+using zalnetec.awm.Transport.Trackings;
 using Zalnetec.Library.Visuals;
-using zalnetec.belrevio.Vehicles;
-using zalnetec.belrevio.Waste.DumpLocations;
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Protocols.PrisatraExcel;
+using zalnetec.awm.Vehicles;
+using zalnetec.awm.Waste.DumpLocations;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Protocols.PrisatraExcel;
 using Zalnetec.Library.Serialization;
 using Zalnetec.Library.Extensions;
-using zalnetec.belrevio.Configuration;
+using zalnetec.awm.Configuration;
 
-namespace zalnetec.belrevio.Analysis.Trackings
+namespace zalnetec.awm.Analysis.Trackings
 {
     /// <summary>
     /// Interaktionslogik für TrackingBatchAnalysisXUI.xaml

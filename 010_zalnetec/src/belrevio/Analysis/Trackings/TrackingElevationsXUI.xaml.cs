@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using zalnetec.belrevio.Transport.Trackings;
+using zalnetec.awm.Transport.Trackings;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Visuals;
 
-namespace zalnetec.belrevio.Analysis.Trackings
+namespace zalnetec.awm.Analysis.Trackings
 {
     public partial class TrackingElevationsXUI : Window
     {

@@ -1,13 +1,13 @@
 using Zalnetec.Library.Controllers;
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Transport.Trackings;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.Trackings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zennetia.SyraLor;
-using zalnetec.belrevio.Gis;
+using zalnetec.awm.Gis;
 
-namespace zalnetec.belrevio.Analysis.Trackings
+namespace zalnetec.awm.Analysis.Trackings
 {
     public class TrackingPotentials : Verbose
     {

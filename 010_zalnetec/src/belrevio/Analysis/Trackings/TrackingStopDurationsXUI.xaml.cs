@@ -1,11 +1,11 @@
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Transport.Trackings;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Transport.Trackings;
 using Zalnetec.Library.Extensions;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
-namespace zalnetec.belrevio.Analysis.Trackings
+namespace zalnetec.awm.Analysis.Trackings
 {
     public partial class TrackingStopDurationsXUI : Window
     {

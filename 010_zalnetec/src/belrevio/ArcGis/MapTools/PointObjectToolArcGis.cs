@@ -5,17 +5,17 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Esri.ArcGISRuntime.UI.Controls;
-using zalnetec.belrevio.ArcGis.Objects;
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Data;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Maps.Rendering;
+using zalnetec.awm.ArcGis.Objects;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Data;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Maps.Rendering;
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Data.Layers;
 using Zalnetec.Library.Extensions;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.ArcGis.MapTools
+namespace zalnetec.awm.ArcGis.MapTools
 {
     /// <summary>
     /// Provides functionality to work with <see cref="PointObject"/>.

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using zalnetec.belrevio.Waste.CollectionVats;
+using zalnetec.awm.Waste.CollectionVats;
 
-namespace zalnetec.belrevio.Data.Calendar {
+namespace zalnetec.awm.Data.Calendar {
 
     public class CalendarHelper {
         /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Collections.Generic;
 
-namespace zalnetec.belrevio.Data.Collections
+namespace zalnetec.awm.Data.Collections
 {
     /// <summary>
     /// Dieser Wrapper greift das remove-event der <see cref="BindingList{T}"/>-Klasse ab und feuert zusätzlich ein Event dazu das ein beliebiger Consumer abonnieren kann.

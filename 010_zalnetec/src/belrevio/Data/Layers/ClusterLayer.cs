@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Layers;
-using zalnetec.belrevio.Planning.Clustering;
+using zalnetec.awm.Planning.Clustering;
 
-namespace zalnetec.belrevio.Data.Layers
+namespace zalnetec.awm.Data.Layers
 {
     /// <summary>
     /// Keeps cluster names unique per planning variant by indexing clusters by set and name, and

@@ -1,9 +1,9 @@
-using zalnetec.belrevio.Utils;
-using zalnetec.belrevio.Vehicles;
+using zalnetec.awm.Utils;
+using zalnetec.awm.Vehicles;
 using System;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Data.Serialization
+namespace zalnetec.awm.Data.Serialization
 {
     public class EuroclassConverter : Zalnetec.Library.Serialization.ValueConverters.SerializationValueConverter
     {

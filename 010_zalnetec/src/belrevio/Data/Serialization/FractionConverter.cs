@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using zalnetec.belrevio.Waste;
+using zalnetec.awm.Waste;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Serialization.ValueConverters;
 
-namespace zalnetec.belrevio.Data.Serialization
+namespace zalnetec.awm.Data.Serialization
 {
     /// <summary>
     /// Resolves fraction names to instances from the supplied collection; unknown names can

@@ -2,7 +2,7 @@ using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Serialization.ValueConverters;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Data.Serialization
+namespace zalnetec.awm.Data.Serialization
 {
     public class LatLonConverter : SerializationValueConverter
     {

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zalnetec.Library.Serialization.ValueConverters;
-using zalnetec.belrevio.Geographic.Locations;
+using zalnetec.awm.Geographic.Locations;
 
 
-namespace zalnetec.belrevio.Data.Serialization
+namespace zalnetec.awm.Data.Serialization
 {
     /// <summary>
     /// Unlike the fraction converter, an unknown name always throws here, whatever the fail

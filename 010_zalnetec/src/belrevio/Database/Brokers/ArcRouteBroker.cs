@@ -7,11 +7,11 @@ using Zalnetec.Library.Data;
 using Zalnetec.Library.Database;
 using Zalnetec.Library.Database.MySql;
 using Zalnetec.Library.Logging;
-using zalnetec.belrevio.Transport.ArcRoutes;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Transport.ArcRoutes;
+using zalnetec.awm.Transport.RoadNetworks;
 using MySql.Data.MySqlClient;
 
-namespace zalnetec.belrevio.Database.Brokers
+namespace zalnetec.awm.Database.Brokers
 {
     /// <summary>
     /// Broker for the "route" table; a route's ordered arc list lives in arc_route and is rewritten

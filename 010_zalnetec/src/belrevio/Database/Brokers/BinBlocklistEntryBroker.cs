@@ -1,4 +1,4 @@
-using zalnetec.belrevio.Waste.CollectionVats;
+using zalnetec.awm.Waste.CollectionVats;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Database;
 using Zalnetec.Library.Database.MySql;
@@ -9,7 +9,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 
-namespace zalnetec.belrevio.Database.Brokers
+namespace zalnetec.awm.Database.Brokers
 {
     /// <summary>
     /// Broker for bin blocklist entries; Save stamps the creation, change and deletion audit fields

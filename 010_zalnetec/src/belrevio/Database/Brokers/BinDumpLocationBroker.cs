@@ -1,4 +1,4 @@
-using zalnetec.belrevio.Waste.CollectionVats;
+using zalnetec.awm.Waste.CollectionVats;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Database;
 using Zalnetec.Library.Database.MySql;
@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 
-namespace zalnetec.belrevio.Database.Brokers
+namespace zalnetec.awm.Database.Brokers
 {
     /// <summary>
     /// Links a bin to a dump location; FillObject loads the full dump location through the facade.
@@ -25,7 +25,7 @@ namespace zalnetec.belrevio.Database.Brokers
             {
                 Id = row.GetInt("id"),
                 BinId = row.GetInt("bin_id"),
-                DumpLocation = facade.Get<belrevio.Waste.DumpLocations.DumpLocation>(connection, row.GetInt("dump_location_id"))
+                DumpLocation = facade.Get<awm.Waste.DumpLocations.DumpLocation>(connection, row.GetInt("dump_location_id"))
             };
         }
 

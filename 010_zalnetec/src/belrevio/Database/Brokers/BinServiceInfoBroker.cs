@@ -5,10 +5,10 @@ using System.Linq;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Database;
 using Zalnetec.Library.Database.MySql;
-using zalnetec.belrevio.Waste.CollectionVats;
+using zalnetec.awm.Waste.CollectionVats;
 using MySql.Data.MySqlClient;
 
-namespace zalnetec.belrevio.Database.Brokers
+namespace zalnetec.awm.Database.Brokers
 {
     /// <summary>
     /// Broker for bin service schedules; the bulk path uses GetValuesArray, the single path uses

@@ -1,15 +1,15 @@
-using zalnetec.belrevio.Waste.CollectionVats;
+using zalnetec.awm.Waste.CollectionVats;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Database;
 using Zalnetec.Library.Database.MySql;
 using MySql.Data.MySqlClient;
-using zalnetec.belrevio.Waste;
+using zalnetec.awm.Waste;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-namespace zalnetec.belrevio.Database.Brokers
+namespace zalnetec.awm.Database.Brokers
 {
     /// <summary>
     /// Stores which fraction a bin has from a given date; entries are only ever added or deleted.

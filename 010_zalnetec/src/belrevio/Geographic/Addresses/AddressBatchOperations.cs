@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.ComponentModel;
 
-namespace zalnetec.belrevio.Geographic.Addresses
+namespace zalnetec.awm.Geographic.Addresses
 {
     public class AddressBatchOperations
     {

@@ -4,11 +4,11 @@ using System.Linq;
 
 using Zennetia.SyraLor;
 
-using zalnetec.belrevio.Geographic.Addresses;
+using zalnetec.awm.Geographic.Addresses;
 
 using Zalnetec.Library.Extensions;
 
-namespace zalnetec.belrevio.Geographic.Addresses
+namespace zalnetec.awm.Geographic.Addresses
 {
     /// <summary>
     /// Allows to do operations on groups of AddressInformation.

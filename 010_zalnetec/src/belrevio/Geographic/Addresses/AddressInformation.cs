@@ -7,7 +7,7 @@ using global::Zalnetec.Library.Logging;
 using Zennetia.SyraLor;
 using Zalnetec.Library;
 
-namespace zalnetec.belrevio.Geographic.Addresses
+namespace zalnetec.awm.Geographic.Addresses
 {
     /// <summary>
     /// An address as a common text representation.
@@ -453,7 +453,7 @@ namespace zalnetec.belrevio.Geographic.Addresses
             AddressInformation result = new AddressInformation();
             // The default country is set even when the text can't be parsed, so only Country is
             // filled in.
-            result.Country = global::zalnetec.belrevio.Configuration.PrisatraLibraryConfiguration.Instance.Maps.DefaultCountry;
+            result.Country = global::zalnetec.awm.Configuration.PrisatraLibraryConfiguration.Instance.Maps.DefaultCountry;
 
             string[] parts = addressText.Split(',');
             // Only "street number, zip city" with exactly one comma is parsed; any other shape

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using global::Zalnetec.Library.Data;
 using global::Zalnetec.Library.Extensions;
-using global::zalnetec.belrevio.Gis;
+using global::zalnetec.awm.Gis;
 using Zennetia.SyraLor;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using Zalnetec.Library;
 
-namespace zalnetec.belrevio.Geographic.Addresses
+namespace zalnetec.awm.Geographic.Addresses
 {
     /// <summary>
     /// Ein Ort ist ein Adresse inklusive der Position und Einwohnerzahl.
@@ -228,7 +228,7 @@ namespace zalnetec.belrevio.Geographic.Addresses
                 throw new ValidationException("Diese Adresse enthält keine Informationen");
             }
 
-            new zalnetec.belrevio.Validators.AddressInformationValidator().Validate(this.address);
+            new zalnetec.awm.Validators.AddressInformationValidator().Validate(this.address);
         }
 
         #region IEqualityComparer

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Zennetia.SyraLor;
 using System.Linq;
 
-namespace zalnetec.belrevio.Geographic.Addresses
+namespace zalnetec.awm.Geographic.Addresses
 {
     /// <summary>
     /// A class containing the german country names.

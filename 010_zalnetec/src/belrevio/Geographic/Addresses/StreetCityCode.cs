@@ -1,6 +1,6 @@
 using Zalnetec.Library.Data;
 
-namespace zalnetec.belrevio.Geographic.Addresses
+namespace zalnetec.awm.Geographic.Addresses
 {
     public class StreetCityCode : IdObject
     {

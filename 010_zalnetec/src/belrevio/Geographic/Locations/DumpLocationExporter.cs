@@ -1,12 +1,12 @@
 using Zalnetec.Library.Serialization;
-using zalnetec.belrevio.Waste;
-using zalnetec.belrevio.Waste.DumpLocations;
-using zalnetec.belrevio.Waste.Trucks;
+using zalnetec.awm.Waste;
+using zalnetec.awm.Waste.DumpLocations;
+using zalnetec.awm.Waste.Trucks;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-namespace zalnetec.belrevio.Geographic.Locations
+namespace zalnetec.awm.Geographic.Locations
 {
     public class DumpLocationExporter
     {

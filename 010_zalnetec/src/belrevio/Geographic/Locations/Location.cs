@@ -4,10 +4,10 @@ using Zennetia.SyraLor;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Storage.Sql;
 using Zalnetec.Library.Data.Json;
-using zalnetec.belrevio.Geographic.Addresses;
-using zalnetec.belrevio.Geographic.Regions;
+using zalnetec.awm.Geographic.Addresses;
+using zalnetec.awm.Geographic.Regions;
 
-namespace zalnetec.belrevio.Geographic.Locations
+namespace zalnetec.awm.Geographic.Locations
 {
     /// <summary>
     /// Stellt einen Ort dar

@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Runtime.Serialization;
-using zalnetec.belrevio.Geographic.Regions;
-using zalnetec.belrevio.Vehicles;
+using zalnetec.awm.Geographic.Regions;
+using zalnetec.awm.Vehicles;
 using System.Globalization;
 using Zennetia.SyraLor;
-using zalnetec.belrevio.Waste.DumpLocations;
+using zalnetec.awm.Waste.DumpLocations;
 
 using Zalnetec.Library.Extensions;
-namespace zalnetec.belrevio.Geographic.Locations
+namespace zalnetec.awm.Geographic.Locations
 {
     public class LocationSerializer
     {

@@ -1,7 +1,7 @@
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Json;
 
-namespace zalnetec.belrevio.Geographic.Locations
+namespace zalnetec.awm.Geographic.Locations
 {
     /// <summary>
     /// Stellt einen Touren spezifischen Ort dar

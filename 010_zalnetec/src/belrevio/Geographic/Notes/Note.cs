@@ -3,9 +3,9 @@ using Zalnetec.Library.Data.Layers;
 using System;
 using Zennetia.SyraLor;
 using Zalnetec.Library.Extensions;
-using zalnetec.belrevio.Gis;
+using zalnetec.awm.Gis;
 
-namespace zalnetec.belrevio.Geographic.Notes
+namespace zalnetec.awm.Geographic.Notes
 {
     [FriendlyName("Die", "Notiz", "Die", "Notizen")]
     public class Note : PointObject

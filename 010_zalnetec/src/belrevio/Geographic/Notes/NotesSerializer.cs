@@ -1,13 +1,13 @@
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Serialization;
-using zalnetec.belrevio.Geographic.Notes;
+using zalnetec.awm.Geographic.Notes;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Geographic.Notes
+namespace zalnetec.awm.Geographic.Notes
 {
     public class NotesSerializer
     {

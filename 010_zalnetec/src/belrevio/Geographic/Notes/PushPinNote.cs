@@ -1,9 +1,9 @@
-using zalnetec.belrevio.Geographic.Notes;
+using zalnetec.awm.Geographic.Notes;
 using System;
 using System.ComponentModel;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Geographic.Notes
+namespace zalnetec.awm.Geographic.Notes
 {
     /// <summary>
     /// A map balloon that mirrors a Note and follows its changes to position, group and

@@ -5,16 +5,16 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
-using zalnetec.belrevio.ArcGis;
-using zalnetec.belrevio.ArcGis.Objects;
-using zalnetec.belrevio.Gis;
+using zalnetec.awm.ArcGis;
+using zalnetec.awm.ArcGis.Objects;
+using zalnetec.awm.Gis;
 using Zalnetec.Library;
 using Zalnetec.Library.Collections;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Extensions;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Geographic.Regions
+namespace zalnetec.awm.Geographic.Regions
 {
     /// <summary>
     /// Stellt eine Region auf er Landkarte dar

@@ -1,4 +1,4 @@
-using zalnetec.belrevio.Geographic.Addresses;
+using zalnetec.awm.Geographic.Addresses;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -8,10 +8,10 @@ using Zennetia.SyraLor.Geocoding;
 using Zalnetec.Library;
 using Zalnetec.Library.Controllers;
 using System.Threading;
-using zalnetec.belrevio.Gis.Geocoding.Services;
-using zalnetec.belrevio.Syralor;
+using zalnetec.awm.Gis.Geocoding.Services;
+using zalnetec.awm.Syralor;
 
-namespace zalnetec.belrevio.Gis.Geocoding
+namespace zalnetec.awm.Gis.Geocoding
 {
     /// <summary>
     /// Stellt die Funktionalität zur Verfügung, die Positionskoordinaten einer Liste von Adressen zu berechnen.

@@ -5,13 +5,13 @@ using System.Collections.Concurrent;
 using Zennetia.SyraLor;
 using Zalnetec.Library.Visuals.Data;
 using Zalnetec.Library.Data;
-using zalnetec.belrevio.Geographic.Addresses;
+using zalnetec.awm.Geographic.Addresses;
 using Zalnetec.Library.Extensions;
-using zalnetec.belrevio.Geographic.Regions;
+using zalnetec.awm.Geographic.Regions;
 using System.Data;
 using System.Xml;
 
-namespace zalnetec.belrevio.Gis.OpenStreetMaps
+namespace zalnetec.awm.Gis.OpenStreetMaps
 {
     /// <summary>
     /// Builds closed outlines from an OSM XML file: every relation's way members are chained end to

@@ -5,10 +5,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Zalnetec.Library.Extensions;
 using Zennetia.SyraLor;
-using zalnetec.belrevio.Geographic.Regions;
+using zalnetec.awm.Geographic.Regions;
 using System.Windows;
 
-namespace zalnetec.belrevio.Gis.OpenStreetMaps
+namespace zalnetec.awm.Gis.OpenStreetMaps
 {
     /// <summary>
     /// Turns one OSM relation id into a single GeographicRegion via the online OSM service.

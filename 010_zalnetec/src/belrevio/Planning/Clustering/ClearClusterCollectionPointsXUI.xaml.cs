@@ -5,9 +5,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Tuple = System.Tuple<zalnetec.belrevio.Planning.Clustering.Cluster, zalnetec.belrevio.Waste.CollectionPoints.CollectionPoint>;
+using Tuple = System.Tuple<zalnetec.awm.Planning.Clustering.Cluster, zalnetec.awm.Waste.CollectionPoints.CollectionPoint>;
 
-namespace zalnetec.belrevio.Planning.Clustering {
+namespace zalnetec.awm.Planning.Clustering {
     /// <summary>
 	/// Interaktionslogik für ClearClusterCollectionPointsXUI.xaml
 	/// </summary>

@@ -1,8 +1,8 @@
-using zalnetec.belrevio.Waste.CollectionPoints;
+using zalnetec.awm.Waste.CollectionPoints;
 using Zalnetec.Library.Data;
 using System.Collections.Generic;
 
-namespace zalnetec.belrevio.Planning.Clustering
+namespace zalnetec.awm.Planning.Clustering
 {
 	/// <summary>
 	/// Bindable address data of an area; each setter raises a change notification under the

@@ -1,11 +1,11 @@
-using zalnetec.belrevio.Planning.Scenarios;
-using zalnetec.belrevio.Transport.ArcRoutes;
+using zalnetec.awm.Planning.Scenarios;
+using zalnetec.awm.Transport.ArcRoutes;
 using System.Threading;
 using Zalnetec.Library.Controllers;
 using System;
 using System.Collections.Generic;
 
-namespace zalnetec.belrevio.Planning.Clustering
+namespace zalnetec.awm.Planning.Clustering
 {
 	/// <summary>
 	/// Zuordnung der Kanten eines Clusters anhand von einer oder mehrerer Entsorgungsrouten. Diese Routen müssen in ihrer Richtung
@@ -62,7 +62,7 @@ namespace zalnetec.belrevio.Planning.Clustering
 						this.Cluster.Add(route.Sections[i].Arc);
 						// For a two-sided arc the reverse arc is added as well, but only if it
 						// exists, is linked and is not yet contained.
-						if (route.Sections[i].Arc.Type == zalnetec.belrevio.Transport.RoadNetworks.ArcType.BothSides &&
+						if (route.Sections[i].Arc.Type == zalnetec.awm.Transport.RoadNetworks.ArcType.BothSides &&
 							route.Sections[i].Arc.Reverse != null &&
 							this.Scenario.IsLinked(route.Sections[i].Arc.Reverse) &&
 							!this.Cluster.Contains(route.Sections[i].Arc.Reverse))

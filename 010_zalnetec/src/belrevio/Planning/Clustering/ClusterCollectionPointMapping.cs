@@ -1,4 +1,4 @@
-namespace zalnetec.belrevio.Planning.Clustering
+namespace zalnetec.awm.Planning.Clustering
 {
 	/// <summary>
 	/// Has no members; it exists only as a type.

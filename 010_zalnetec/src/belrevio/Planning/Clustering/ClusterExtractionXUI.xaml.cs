@@ -1,4 +1,4 @@
-using zalnetec.belrevio.Waste.CollectionPoints;
+using zalnetec.awm.Waste.CollectionPoints;
 using Zalnetec.Library;
 using Zalnetec.Library.Visuals;
 using System;
@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 
-namespace zalnetec.belrevio.Planning.Clustering {
+namespace zalnetec.awm.Planning.Clustering {
     /// <summary>
     /// Interaktionslogik für ClusterExtractionXUI.xaml
     /// </summary>

@@ -1,13 +1,13 @@
-using zalnetec.belrevio.Algorithms.Routing;
-using zalnetec.belrevio.Planning.Scenarios;
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Transport.Intersections;
-using zalnetec.belrevio.Transport.RoadNetworks;
-using zalnetec.belrevio.Visuals;
-using zalnetec.belrevio.Waste;
-using zalnetec.belrevio.Waste.CollectionPoints;
-using zalnetec.belrevio.Waste.CollectionVats;
-using zalnetec.belrevio.Waste.Management;
+using zalnetec.awm.Algorithms.Routing;
+using zalnetec.awm.Planning.Scenarios;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.RoadNetworks;
+using zalnetec.awm.Visuals;
+using zalnetec.awm.Waste;
+using zalnetec.awm.Waste.CollectionPoints;
+using zalnetec.awm.Waste.CollectionVats;
+using zalnetec.awm.Waste.Management;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Visuals;
@@ -17,7 +17,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
-namespace zalnetec.belrevio.Planning.Clustering
+namespace zalnetec.awm.Planning.Clustering
 {
 	public static class ClusterHelper
 	{

@@ -1,7 +1,7 @@
-using zalnetec.belrevio.Waste;
+using zalnetec.awm.Waste;
 using System.Collections.Generic;
 
-namespace zalnetec.belrevio.Planning.Clustering
+namespace zalnetec.awm.Planning.Clustering
 {
 	/// <summary>
 	/// Summary figures of an area; VatVolumes starts empty rather than null.

@@ -1,4 +1,4 @@
-namespace zalnetec.belrevio.Planning.Clustering
+namespace zalnetec.awm.Planning.Clustering
 {
     public class ClusterMetaData
     {

@@ -1,13 +1,13 @@
-using zalnetec.belrevio.Planning.Scenarios;
+using zalnetec.awm.Planning.Scenarios;
 using Zalnetec.Library.Visuals;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Linq;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Transport.RoadNetworks;
 
-namespace zalnetec.belrevio.Planning.Clustering
+namespace zalnetec.awm.Planning.Clustering
 {
     /// <summary>
     /// Interaction logic for ClusterRouteCopyToXUI.xaml

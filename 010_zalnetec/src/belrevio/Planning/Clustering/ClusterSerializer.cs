@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 
-namespace zalnetec.belrevio.Planning.Clustering
+namespace zalnetec.awm.Planning.Clustering
 {
     public class ClusterSerializer
     {

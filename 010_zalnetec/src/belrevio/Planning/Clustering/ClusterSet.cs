@@ -1,12 +1,12 @@
-using zalnetec.belrevio.Planning.Scenarios;
-using zalnetec.belrevio.Transport.RoadNetworks;
-using zalnetec.belrevio.Waste.CollectionPoints;
+using zalnetec.awm.Planning.Scenarios;
+using zalnetec.awm.Transport.RoadNetworks;
+using zalnetec.awm.Waste.CollectionPoints;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Layers;
 using System;
 using System.ComponentModel;
 
-namespace zalnetec.belrevio.Planning.Clustering
+namespace zalnetec.awm.Planning.Clustering
 {
     [FriendlyName("Die", "Planungsvariante", "Die", "Planungsvarianten")]
     public class ClusterSet : LayerObject

@@ -1,6 +1,6 @@
-using zalnetec.belrevio.Planning.Clustering.Coverage;
-using zalnetec.belrevio.Planning.Scenarios;
-using zalnetec.belrevio.Visuals;
+using zalnetec.awm.Planning.Clustering.Coverage;
+using zalnetec.awm.Planning.Scenarios;
+using zalnetec.awm.Visuals;
 using Zalnetec.Library.Visuals;
 using System;
 using System.Collections.Generic;
@@ -10,7 +10,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Linq;
 
-namespace zalnetec.belrevio.Planning.Clustering
+namespace zalnetec.awm.Planning.Clustering
 {
     /// <summary>
     /// Interaction logic for ClusteringCrossCoverageXUI.xaml

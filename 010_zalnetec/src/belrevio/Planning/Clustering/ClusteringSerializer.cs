@@ -1,7 +1,7 @@
 using Zalnetec.Library.Extensions;
 using System.IO;
 
-namespace zalnetec.belrevio.Planning.Clustering
+namespace zalnetec.awm.Planning.Clustering
 {
     public class ClusteringSerializer
     {

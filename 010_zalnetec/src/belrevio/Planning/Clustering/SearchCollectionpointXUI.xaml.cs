@@ -1,6 +1,6 @@
-using zalnetec.belrevio.Maps;
-using zalnetec.belrevio.Planning.Scenarios;
-using zalnetec.belrevio.Waste.CollectionPoints.Filter;
+using zalnetec.awm.Maps;
+using zalnetec.awm.Planning.Scenarios;
+using zalnetec.awm.Waste.CollectionPoints.Filter;
 using Zalnetec.Library;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Visuals;
@@ -11,7 +11,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace zalnetec.belrevio.Planning.Clustering {
+namespace zalnetec.awm.Planning.Clustering {
     /// <summary>
     /// Interaktionslogik für SearchCollectionpointXUI.xaml
     /// </summary>

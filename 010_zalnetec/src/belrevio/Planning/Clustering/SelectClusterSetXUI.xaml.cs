@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace zalnetec.belrevio.Planning.Clustering {
+namespace zalnetec.awm.Planning.Clustering {
     /// <summary>
     /// Interaktionslogik für SelectClusterSetXUI.xaml
     /// </summary>

@@ -10,10 +10,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Markup;
-using zalnetec.belrevio.RuleEngine.Enum;
-using zalnetec.belrevio.RuleEngine.Models;
+using zalnetec.awm.RuleEngine.Enum;
+using zalnetec.awm.RuleEngine.Models;
 
-namespace zalnetec.belrevio.RuleEngine.Helper
+namespace zalnetec.awm.RuleEngine.Helper
 {
     public class ConditionsAvailableForRulesConverter : MarkupExtension, IValueConverter
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-namespace zalnetec.belrevio.RuleEngine.Helper
+namespace zalnetec.awm.RuleEngine.Helper
 {
     public static class TypeExtensions
     {

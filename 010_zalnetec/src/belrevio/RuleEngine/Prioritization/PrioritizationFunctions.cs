@@ -1,16 +1,16 @@
-using zalnetec.belrevio.Syralor;
-using zalnetec.belrevio.Planning.Clustering;
-using zalnetec.belrevio.Planning.Clustering.Analysis.RouteSimulation;
-using zalnetec.belrevio.Planning.Clustering.Coverage.ClusterSetCoverage;
-using zalnetec.belrevio.RuleEngine.Prioritization.Enum;
-using zalnetec.belrevio.Waste.CollectionPoints;
+using zalnetec.awm.Syralor;
+using zalnetec.awm.Planning.Clustering;
+using zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation;
+using zalnetec.awm.Planning.Clustering.Coverage.ClusterSetCoverage;
+using zalnetec.awm.RuleEngine.Prioritization.Enum;
+using zalnetec.awm.Waste.CollectionPoints;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.RuleEngine.Prioritization
+namespace zalnetec.awm.RuleEngine.Prioritization
 {
     public static class PrioritizationFunctions
     {

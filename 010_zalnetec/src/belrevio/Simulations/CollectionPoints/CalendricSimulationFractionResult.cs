@@ -1,9 +1,9 @@
-using zalnetec.belrevio.Waste;
-using zalnetec.belrevio.Waste.CollectionPoints;
+using zalnetec.awm.Waste;
+using zalnetec.awm.Waste.CollectionPoints;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace zalnetec.belrevio.Simulations.CollectionPoints
+namespace zalnetec.awm.Simulations.CollectionPoints
 {
     /// <summary>
     /// Totals for one fraction over a calendar period; the per-ride averages only make sense after

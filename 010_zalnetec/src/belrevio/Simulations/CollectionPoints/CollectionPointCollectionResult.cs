@@ -1,6 +1,6 @@
-using zalnetec.belrevio.Waste.CollectionPoints;
+using zalnetec.awm.Waste.CollectionPoints;
 
-namespace zalnetec.belrevio.Simulations.CollectionPoints
+namespace zalnetec.awm.Simulations.CollectionPoints
 {
     /// <summary>
     /// A collection result tied to one point; CollectionPointType must be set before the category

@@ -1,10 +1,10 @@
 using Zalnetec.Library.Extensions;
-using zalnetec.belrevio.Simulations.CollectionVats;
+using zalnetec.awm.Simulations.CollectionVats;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace zalnetec.belrevio.Simulations.CollectionPoints
+namespace zalnetec.awm.Simulations.CollectionPoints
 {
     /// <summary>
     /// Accumulates weight, time and emptied containers of one or more collections.

@@ -1,7 +1,7 @@
-using zalnetec.belrevio.Simulations.CollectionPoints;
-using zalnetec.belrevio.Waste;
+using zalnetec.awm.Simulations.CollectionPoints;
+using zalnetec.awm.Waste;
 
-namespace zalnetec.belrevio.Simulations.CollectionVats
+namespace zalnetec.awm.Simulations.CollectionVats
 {
     /// <summary>
     /// A container of one fraction whose accumulated Weight is removed by Collect once its

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using zalnetec.belrevio.Transport.Intersections;
+using zalnetec.awm.Transport.Intersections;
 using Zalnetec.Library.Controllers;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks
+namespace zalnetec.awm.Transport.RoadNetworks
 {
     /// <summary>
     /// Groups every arc end by position and rewires arcs so that all ends at one position share a

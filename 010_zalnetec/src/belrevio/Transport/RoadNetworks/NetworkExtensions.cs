@@ -3,7 +3,7 @@ using System.Linq;
 using Zalnetec.Library.Data.Collections;
 using Zalnetec.Library.Extensions;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks
+namespace zalnetec.awm.Transport.RoadNetworks
 {
     /// <summary>
     /// Extension methods that turn loose arcs into road networks.

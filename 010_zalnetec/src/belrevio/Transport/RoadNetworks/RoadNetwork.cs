@@ -7,7 +7,7 @@ using Zalnetec.Library.Data.Collections;
 using Zalnetec.Library.Errors;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks
+namespace zalnetec.awm.Transport.RoadNetworks
 {
     /// <summary>
     /// RoadNetwork abstrahiert ein Liniennetz.

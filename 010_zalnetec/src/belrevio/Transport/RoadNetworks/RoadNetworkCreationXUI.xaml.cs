@@ -6,16 +6,16 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Threading.Tasks;
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Geographic.Objects;
-using zalnetec.belrevio.Maps;
-using zalnetec.belrevio.Transport.RoadNetworks.Creation.Syralor;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Geographic.Objects;
+using zalnetec.awm.Maps;
+using zalnetec.awm.Transport.RoadNetworks.Creation.Syralor;
 using Zalnetec.Library.Visuals;
-using zalnetec.belrevio.Geographic.Regions;
+using zalnetec.awm.Geographic.Regions;
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Extensions;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks
+namespace zalnetec.awm.Transport.RoadNetworks
 {
     /// <summary>
     /// Interaction logic for RoadNetworkCreationXUI.xaml

@@ -1,4 +1,4 @@
-namespace zalnetec.belrevio.Transport.RoadNetworks
+namespace zalnetec.awm.Transport.RoadNetworks
 {
     /// <summary>
     /// External id suffixes that mark which source an arc can be updated from; the CanUpdateWith

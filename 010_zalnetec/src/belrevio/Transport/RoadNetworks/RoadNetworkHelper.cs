@@ -2,19 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Esri.ArcGISRuntime.Geometry;
-using zalnetec.belrevio.Syralor;
-using zalnetec.belrevio.Geographic.Regions;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.ArcGis;
-using zalnetec.belrevio.ArcGis.Objects;
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Data;
-using zalnetec.belrevio.Transport.Intersections;
+using zalnetec.awm.Syralor;
+using zalnetec.awm.Geographic.Regions;
+using zalnetec.awm.Gis;
+using zalnetec.awm.ArcGis;
+using zalnetec.awm.ArcGis.Objects;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Data;
+using zalnetec.awm.Transport.Intersections;
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Data.Collections;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks
+namespace zalnetec.awm.Transport.RoadNetworks
 {
     public class RoadNetworkHelper
     {

@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
-using zalnetec.belrevio.Controllers;
-using zalnetec.belrevio.Data;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Transport.Intersections;
+using zalnetec.awm.Controllers;
+using zalnetec.awm.Data;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Transport.Intersections;
 using Zalnetec.Library;
 using Zalnetec.Library.Controllers;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks
+namespace zalnetec.awm.Transport.RoadNetworks
 {
     public class RoadNetworkImporter : Verbose
     {

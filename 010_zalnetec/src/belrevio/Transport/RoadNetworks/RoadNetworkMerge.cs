@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using zalnetec.belrevio.Controllers;
+using zalnetec.awm.Controllers;
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library;
-using zalnetec.belrevio.Data;
+using zalnetec.awm.Data;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks
+namespace zalnetec.awm.Transport.RoadNetworks
 {
     public class RoadNetworkMerge : UseCase
     {

@@ -1,8 +1,8 @@
-using zalnetec.belrevio.Controllers;
+using zalnetec.awm.Controllers;
 using System.Xml.Serialization;
 using Zalnetec.Library.Xml;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks
+namespace zalnetec.awm.Transport.RoadNetworks
 {
     public class RoadNetworkSerializer
     {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using zalnetec.belrevio.Geographic.Notes;
+using zalnetec.awm.Geographic.Notes;
 
-namespace zalnetec.belrevio.Transport.Trackings
+namespace zalnetec.awm.Transport.Trackings
 {
     /// <summary>
     /// Closed set of modes: the constructor is private, so only the three static instances exist

@@ -4,16 +4,16 @@ using System.Linq;
 using Zalnetec.Library;
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Data.Collections;
-using zalnetec.belrevio.Data;
-using zalnetec.belrevio.Geographic.Notes;
-using zalnetec.belrevio.Waste.CollectionEvents;
-using zalnetec.belrevio.Waste.CollectionPoints;
-using zalnetec.belrevio.Waste.CollectionVats;
-using zalnetec.belrevio.Waste.CollectionVats.Serialization;
+using zalnetec.awm.Data;
+using zalnetec.awm.Geographic.Notes;
+using zalnetec.awm.Waste.CollectionEvents;
+using zalnetec.awm.Waste.CollectionPoints;
+using zalnetec.awm.Waste.CollectionVats;
+using zalnetec.awm.Waste.CollectionVats.Serialization;
 using Zennetia.SyraLor;
 using System.Threading;
 
-namespace zalnetec.belrevio.Transport.Trackings
+namespace zalnetec.awm.Transport.Trackings
 {
 
     /// <summary>

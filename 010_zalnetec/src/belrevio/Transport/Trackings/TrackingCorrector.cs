@@ -1,14 +1,14 @@
 using Zalnetec.Library;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Transport.RoadNetworks;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zennetia.SyraLor;
-using zalnetec.belrevio.Data;
+using zalnetec.awm.Data;
 using Zalnetec.Road_Network.Components.Overpass;
 using Zalnetec.Road_Network.Sdk.Model;
 
-namespace zalnetec.belrevio.Transport.Trackings
+namespace zalnetec.awm.Transport.Trackings
 {
     public static class TrackingCorrector
     {

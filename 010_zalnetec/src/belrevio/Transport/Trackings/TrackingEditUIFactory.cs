@@ -1,8 +1,8 @@
-using zalnetec.belrevio.Maps;
+using zalnetec.awm.Maps;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace zalnetec.belrevio.Transport.Trackings
+namespace zalnetec.awm.Transport.Trackings
 {
     /// <summary>
     /// Keeps at most one edit window per tracking Id open at a time.

@@ -1,15 +1,15 @@
 using Zalnetec.Library.Data.Hardware.Gnss;
 using Zalnetec.Library.Extensions;
 
-using zalnetec.belrevio.Analysis;
-using zalnetec.belrevio.Analysis.Basics;
-using zalnetec.belrevio.Analysis.Paths;
-using zalnetec.belrevio.Analysis.Trackings;
-using zalnetec.belrevio.Base.Trackings;
-using zalnetec.belrevio.Collections;
-using zalnetec.belrevio.Gip;
-using zalnetec.belrevio.Maps;
-using zalnetec.belrevio.Planning.Tours;
+using zalnetec.awm.Analysis;
+using zalnetec.awm.Analysis.Basics;
+using zalnetec.awm.Analysis.Paths;
+using zalnetec.awm.Analysis.Trackings;
+using zalnetec.awm.Base.Trackings;
+using zalnetec.awm.Collections;
+using zalnetec.awm.Gip;
+using zalnetec.awm.Maps;
+using zalnetec.awm.Planning.Tours;
 
 using System;
 using System.Collections.Generic;
@@ -19,7 +19,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 
-namespace zalnetec.belrevio.Transport.Trackings
+namespace zalnetec.awm.Transport.Trackings
 {
     /// <summary>
     /// Eine Sammlung von Methoden um Tracking-Objekte zu bearbeiten
@@ -53,7 +53,7 @@ namespace zalnetec.belrevio.Transport.Trackings
 
                 // Only collection points get a duration, namely the time the vehicle stayed within
                 // searchRadius metres of that point.
-                foreach (TrackingWaypoint waypoint in tracking.WithPointBaseTypes<TrackingWaypoint>( zalnetec.belrevio.Base.Trackings.PointBaseTypes.Collection))
+                foreach (TrackingWaypoint waypoint in tracking.WithPointBaseTypes<TrackingWaypoint>( zalnetec.awm.Base.Trackings.PointBaseTypes.Collection))
                 {
                     TrackingWaypoint wpStart = null;
                     TrackingWaypoint wpEnd = null;

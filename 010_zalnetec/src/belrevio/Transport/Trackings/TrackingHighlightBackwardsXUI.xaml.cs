@@ -1,8 +1,8 @@
-using zalnetec.belrevio.Visuals;
+using zalnetec.awm.Visuals;
 using Zalnetec.Library.Data.Layers;
 using Zalnetec.Library.Extensions;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Maps;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Maps;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -14,7 +14,7 @@ using Zalnetec.Library.Visuals;
 using Zalnetec.Library.Visuals.ColorChooser;
 using System.Linq;
 
-namespace zalnetec.belrevio.Transport.Trackings
+namespace zalnetec.awm.Transport.Trackings
 {
     /// <summary>
     /// Interaktionslogik für TrackingHighlightBackwardsXUI.xaml

@@ -4,22 +4,22 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows;
 using System.Windows.Input;
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Syralor;
-using zalnetec.belrevio.Geographic.Locations;
-using zalnetec.belrevio.Geographic.Regions;
-using zalnetec.belrevio.Maps;
-using zalnetec.belrevio.Maps.Rendering;
-using zalnetec.belrevio.Visuals;
-using zalnetec.belrevio.Waste;
-using zalnetec.belrevio.Waste.DumpLocations;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Syralor;
+using zalnetec.awm.Geographic.Locations;
+using zalnetec.awm.Geographic.Regions;
+using zalnetec.awm.Maps;
+using zalnetec.awm.Maps.Rendering;
+using zalnetec.awm.Visuals;
+using zalnetec.awm.Waste;
+using zalnetec.awm.Waste.DumpLocations;
 using zalnetec.Library.Controllers;
 using zalnetec.Library.Data.Layers;
 using zalnetec.Library.Extensions;
 using zalnetec.Library.Visuals;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport.Trackings
+namespace zalnetec.awm.Transport.Trackings
 {
 	/// <summary>
 	/// Interaction logic for TrackingsSetDumpsXUI.xaml

@@ -8,7 +8,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 
-namespace zalnetec.belrevio.Waste.CollectionPoints
+namespace zalnetec.awm.Waste.CollectionPoints
 {
     public partial class CollectionPointUpdatePropertiesXUI : Window
     {

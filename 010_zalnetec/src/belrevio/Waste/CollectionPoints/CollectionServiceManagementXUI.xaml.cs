@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace zalnetec.belrevio.Waste.CollectionPoints
+namespace zalnetec.awm.Waste.CollectionPoints
 {
     public partial class CollectionServiceManagementXUI : UserControl
     {

@@ -5,12 +5,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
 using Zalnetec.Library.Visuals;
-using zalnetec.belrevio.Waste.Management;
-using zalnetec.belrevio.Waste.CollectionVats;
+using zalnetec.awm.Waste.Management;
+using zalnetec.awm.Waste.CollectionVats;
 using Zalnetec.Library.Data.Layers;
 using Zalnetec.Library.Extensions;
 
-namespace zalnetec.belrevio.Waste.CollectionVatDepots
+namespace zalnetec.awm.Waste.CollectionVatDepots
 {
     /// <summary>
     /// Interaktionslogik für BinTypeManagementXUI.xaml

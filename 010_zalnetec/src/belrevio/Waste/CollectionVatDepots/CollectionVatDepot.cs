@@ -1,10 +1,10 @@
 using System;
 using System.ComponentModel;
-using zalnetec.belrevio.Geographic.Locations;
-using zalnetec.belrevio.Waste.CollectionVats;
-using zalnetec.belrevio.Data.Collections;
+using zalnetec.awm.Geographic.Locations;
+using zalnetec.awm.Waste.CollectionVats;
+using zalnetec.awm.Data.Collections;
 
-namespace zalnetec.belrevio.Waste.CollectionVatDepots
+namespace zalnetec.awm.Waste.CollectionVatDepots
 {
     [Serializable, Zalnetec.Library.Data.FriendlyName("Das", "Behälterlager", "Die", "Behälterlager")]
     public class CollectionVatDepot : Location

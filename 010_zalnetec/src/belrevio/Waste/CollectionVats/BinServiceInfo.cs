@@ -6,9 +6,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Date = zalnetec.belrevio.Data.Date;
+using Date = zalnetec.awm.Data.Date;
 
-namespace zalnetec.belrevio.Waste.CollectionVats
+namespace zalnetec.awm.Waste.CollectionVats
 {
 	/// <summary>
 	/// Service-Information über einen Behälter (z.B. 40L, 4weekly, 1100L, 52 times per year, ...)

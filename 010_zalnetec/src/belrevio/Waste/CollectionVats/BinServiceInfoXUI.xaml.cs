@@ -1,5 +1,5 @@
-using zalnetec.belrevio.Waste.Management.Collections;
-using zalnetec.belrevio.Waste.Interlace;
+using zalnetec.awm.Waste.Management.Collections;
+using zalnetec.awm.Waste.Interlace;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Layers;
 using Zalnetec.Library.Layer.Types;
@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using Zalnetec.Library.Extensions;
 using System.Windows.Input;
 
-namespace zalnetec.belrevio.Waste.CollectionVats
+namespace zalnetec.awm.Waste.CollectionVats
 {
 	/// <summary>
 	/// Interaktionslogik für BinServiceInfoXUI.xaml

@@ -3,7 +3,7 @@ using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Layers;
 using Zalnetec.Library.Extensions;
 
-namespace zalnetec.belrevio.Waste.CollectionVats
+namespace zalnetec.awm.Waste.CollectionVats
 {
 	/// <summary>
 	/// Momentaufnahme (immutable) eines Containers

@@ -1,6 +1,6 @@
 using Zalnetec.Library.Data;
 
-namespace zalnetec.belrevio.Waste.CollectionVats
+namespace zalnetec.awm.Waste.CollectionVats
 {
 	/// <summary>
 	/// Ein Rohdatensatz für das Gewicht pro Liter einer Fraktion in einer Region

@@ -8,9 +8,9 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using zalnetec.belrevio.Waste.CollectionVats.Serialization;
+using zalnetec.awm.Waste.CollectionVats.Serialization;
 
-namespace zalnetec.belrevio.Waste.CollectionVats
+namespace zalnetec.awm.Waste.CollectionVats
 {
 	/// <summary>
 	/// Interaktionslogik für CollectionVatCountExportXUI.xaml
@@ -26,10 +26,10 @@ namespace zalnetec.belrevio.Waste.CollectionVats
 			this.vats = vats;
 			// The combo box holds enum descriptions, not values, and they are mapped back on
 			// export.
-			cmbGroupProperty.ItemsSource = Zalnetec.Library.Extensions.EnumExtensions.GetDescriptions(typeof(zalnetec.belrevio.Waste.CollectionVats.Serialization.CollectionVatCountSerializer.GroupProperty));
+			cmbGroupProperty.ItemsSource = Zalnetec.Library.Extensions.EnumExtensions.GetDescriptions(typeof(zalnetec.awm.Waste.CollectionVats.Serialization.CollectionVatCountSerializer.GroupProperty));
 			// By default nothing is grouped. With allowGrouping false this default cannot be
 			// changed.
-			cmbGroupProperty.SelectedItem = zalnetec.belrevio.Waste.CollectionVats.Serialization.CollectionVatCountSerializer.GroupProperty.None.GetDescription();
+			cmbGroupProperty.SelectedItem = zalnetec.awm.Waste.CollectionVats.Serialization.CollectionVatCountSerializer.GroupProperty.None.GetDescription();
 
 			cmbGroupProperty.IsEnabled = allowGrouping;
 		}
@@ -56,8 +56,8 @@ namespace zalnetec.belrevio.Waste.CollectionVats
 
 					// The selected description is mapped back to its GroupProperty value. This
 					// relies on the descriptions being unique.
-					var group = (zalnetec.belrevio.Waste.CollectionVats.Serialization.CollectionVatCountSerializer.GroupProperty)(object)Zalnetec.Library.Extensions.EnumExtensions.
-						GetEnumValueForDescription(typeof(zalnetec.belrevio.Waste.CollectionVats.Serialization.CollectionVatCountSerializer.GroupProperty), cmbGroupProperty.SelectedItem.ToString());
+					var group = (zalnetec.awm.Waste.CollectionVats.Serialization.CollectionVatCountSerializer.GroupProperty)(object)Zalnetec.Library.Extensions.EnumExtensions.
+						GetEnumValueForDescription(typeof(zalnetec.awm.Waste.CollectionVats.Serialization.CollectionVatCountSerializer.GroupProperty), cmbGroupProperty.SelectedItem.ToString());
 
 					// The target format follows the file name chosen in the dialog, either .xlsx
 					// or .csv.

@@ -1,12 +1,12 @@
 using System;
 using System.ComponentModel;
-using zalnetec.belrevio.Data.Collections;
-using zalnetec.belrevio.Geographic.Locations;
-using zalnetec.belrevio.Geographic.Addresses;
-using zalnetec.belrevio.Geographic.Regions;
+using zalnetec.awm.Data.Collections;
+using zalnetec.awm.Geographic.Locations;
+using zalnetec.awm.Geographic.Addresses;
+using zalnetec.awm.Geographic.Regions;
 using Zalnetec.Library;
 
-namespace zalnetec.belrevio.Waste.DumpLocations
+namespace zalnetec.awm.Waste.DumpLocations
 {
     /// <summary>
     /// Friendly names give the German article and the singular and plural forms for user-facing

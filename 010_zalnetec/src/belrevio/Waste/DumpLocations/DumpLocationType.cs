@@ -1,7 +1,7 @@
 using System.Drawing;
 using Zalnetec.Library.Data.Layers;
 
-namespace zalnetec.belrevio.Waste.DumpLocations
+namespace zalnetec.awm.Waste.DumpLocations
 {
     /// <summary>
     /// A dump location type is a layer object with an optional icon.

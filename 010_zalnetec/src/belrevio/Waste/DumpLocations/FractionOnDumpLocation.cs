@@ -1,7 +1,7 @@
-using zalnetec.belrevio.Waste.Fractions;
+using zalnetec.awm.Waste.Fractions;
 using Zalnetec.Library.Data.Layers;
 
-namespace zalnetec.belrevio.Waste.DumpLocations
+namespace zalnetec.awm.Waste.DumpLocations
 { 
     /// <summary>
     /// Links one fraction to one dump location together with the amount accepted there; Location is

@@ -2,14 +2,14 @@ using Ionic.Zip;
 using Zalnetec.Library;
 using Zalnetec.Library.Data.Layers;
 using Zalnetec.Library.Visuals;
-using zalnetec.belrevio.Waste.Management;
+using zalnetec.awm.Waste.Management;
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace zalnetec.belrevio.Waste.Fractions
+namespace zalnetec.awm.Waste.Fractions
 {
     public partial class FractionManagementXUI : UserControl
     {

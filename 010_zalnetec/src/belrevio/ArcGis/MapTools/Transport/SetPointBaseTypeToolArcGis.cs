@@ -1,10 +1,10 @@
 using System;
-using zalnetec.belrevio.ArcGis.Objects;
-using zalnetec.belrevio.Maps.Rendering;
-using zalnetec.belrevio.Transport;
+using zalnetec.awm.ArcGis.Objects;
+using zalnetec.awm.Maps.Rendering;
+using zalnetec.awm.Transport;
 using Zalnetec.Library.Extensions;
 
-namespace zalnetec.belrevio.ArcGis.MapTools.Transport
+namespace zalnetec.awm.ArcGis.MapTools.Transport
 {
     /// <summary>
     /// Enables setting up <see cref="PointBaseType"/> of <see cref="PointBase"/>.

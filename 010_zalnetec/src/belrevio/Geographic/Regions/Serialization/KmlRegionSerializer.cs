@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using zalnetec.belrevio.Geographic.Routes.Filters;
+using zalnetec.awm.Geographic.Routes.Filters;
 using Zalnetec.Library.Extensions;
 using Zennetia.SyraLor;
 using System.Xml;
 
-namespace zalnetec.belrevio.Geographic.Regions.Serialization
+namespace zalnetec.awm.Geographic.Regions.Serialization
 {
     public class KmlRegionSerializer
     {

@@ -5,7 +5,7 @@ using System.Text;
 using Zennetia.SyraLor;
 using Zalnetec.Library.Extensions;
 
-namespace zalnetec.belrevio.Geographic.Regions.Serialization
+namespace zalnetec.awm.Geographic.Regions.Serialization
 {
     public class RegionFileSerializer
     {

@@ -1,9 +1,9 @@
 using Zalnetec.Library.Controllers;
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Geographic.Addresses;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Geographic.Addresses;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Gis.Geocoding.Services
+namespace zalnetec.awm.Gis.Geocoding.Services
 {
     /// <summary>
     /// Base for geocoding backends; callers expect empty results rather than exceptions for

@@ -1,10 +1,10 @@
-using zalnetec.belrevio.Geographic.Addresses;
+using zalnetec.awm.Geographic.Addresses;
 using System;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Geocoding;
-using zalnetec.belrevio.Configuration;
+using zalnetec.awm.Configuration;
 
-namespace zalnetec.belrevio.Gis.Geocoding.Services
+namespace zalnetec.awm.Gis.Geocoding.Services
 {
     public class SyralorGeocodingService : AbstractGeoCodingService
     {

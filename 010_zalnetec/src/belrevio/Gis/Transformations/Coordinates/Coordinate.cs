@@ -1,6 +1,6 @@
 using Zalnetec.Library.Extensions;
 
-namespace zalnetec.belrevio.Gis.Transformations.Coordinates
+namespace zalnetec.awm.Gis.Transformations.Coordinates
 {
     public class Coordinate
     {

@@ -1,13 +1,13 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using zalnetec.belrevio.Geographic.Addresses;
-using zalnetec.belrevio.Syralor;
+using zalnetec.awm.Geographic.Addresses;
+using zalnetec.awm.Syralor;
 using Zennetia.SyraLor;
 using Zalnetec.Library.Visuals.Extensions;
 using System.Linq;
 
-namespace zalnetec.belrevio.Maps.Tools.Syralor
+namespace zalnetec.awm.Maps.Tools.Syralor
 {
     /// <summary>
     /// Reverse-geocodes a Ctrl+clicked point, shows the address as text and marks its

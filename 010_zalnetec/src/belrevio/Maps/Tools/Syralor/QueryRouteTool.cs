@@ -5,7 +5,7 @@ using Zennetia.SyraLor;
 using Zennetia.SyraLor.Routing;
 using Zennetia.SyraLor.Navigation;
 
-namespace zalnetec.belrevio.Maps.Tools.Syralor
+namespace zalnetec.awm.Maps.Tools.Syralor
 {
     /// <summary>
     /// Collects route stops from clicks: the first plain click sets the start, later ones append

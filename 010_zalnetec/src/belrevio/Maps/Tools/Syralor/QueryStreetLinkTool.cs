@@ -2,7 +2,7 @@ using Zalnetec.Library.Controllers;
 using System.Windows.Forms;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Maps.Tools.Syralor
+namespace zalnetec.awm.Maps.Tools.Syralor
 {
     /// <summary>
     /// Reports the street segment nearest to a click through the Selected event.

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using Zalnetec.Library.Serialization;
-using zalnetec.belrevio.Waste.CollectionVats;
+using zalnetec.awm.Waste.CollectionVats;
 
-namespace zalnetec.belrevio.Planning.Clustering.Export
+namespace zalnetec.awm.Planning.Clustering.Export
 {
     /// <summary>
     /// Writes a cluster's or route's collection points with bin counts; which columns appear is
@@ -186,7 +186,7 @@ namespace zalnetec.belrevio.Planning.Clustering.Export
                 // same bins and date, so each counted bin should have a key.
                 result[item.Volume]++;
                 // A volume equal to the threshold counts as small.
-                if (item.Volume <= zalnetec.belrevio.Configuration.PrisatraLibraryConfiguration.Instance.CollectionVats.SmallVatVolumeThreshold)
+                if (item.Volume <= zalnetec.awm.Configuration.PrisatraLibraryConfiguration.Instance.CollectionVats.SmallVatVolumeThreshold)
                 {
                     small++;
                 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace zalnetec.belrevio.Planning.Clustering.Export
+namespace zalnetec.awm.Planning.Clustering.Export
 {
     /// <summary>
     /// Request listing clusters by id with their image names; the list starts empty rather than

@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using Zalnetec.Library.Serialization;
-using zalnetec.belrevio.Planning.Tours;
+using zalnetec.awm.Planning.Tours;
 using Zalnetec.Library.Data;
-using zalnetec.belrevio.Waste.CollectionPoints;
-using zalnetec.belrevio.Waste.CollectionVats;
-using zalnetec.belrevio.Locations;
-using zalnetec.belrevio.Waste.CollectionPoints.Import;
-using zalnetec.belrevio.Planning.Tours.Import;
+using zalnetec.awm.Waste.CollectionPoints;
+using zalnetec.awm.Waste.CollectionVats;
+using zalnetec.awm.Locations;
+using zalnetec.awm.Waste.CollectionPoints.Import;
+using zalnetec.awm.Planning.Tours.Import;
 
-namespace zalnetec.belrevio.Planning.Clustering.Export
+namespace zalnetec.awm.Planning.Clustering.Export
 {
     /// <summary>
     /// Builds one spreadsheet row per collection point from the tours of all clusters it belongs

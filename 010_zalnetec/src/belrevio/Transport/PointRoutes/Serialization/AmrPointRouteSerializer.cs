@@ -5,10 +5,10 @@ using System.Text.RegularExpressions;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Xml;
 using Ionic.Zip;
-using zalnetec.belrevio.Planning.Tours;
+using zalnetec.awm.Planning.Tours;
 
 
-namespace zalnetec.belrevio.Transport.PointRoutes.Serialization
+namespace zalnetec.awm.Transport.PointRoutes.Serialization
 {
     /// <summary>
     /// Serializer für Pointroutes. Erstellt AMR .zip-files 
@@ -20,15 +20,15 @@ namespace zalnetec.belrevio.Transport.PointRoutes.Serialization
         /// </summary>
         /// <param name="type">Der Sammeltyp der Kante</param>
         /// <returns></returns>
-        private string Convert(zalnetec.belrevio.Transport.RoadNetworks.ArcType type)
+        private string Convert(zalnetec.awm.Transport.RoadNetworks.ArcType type)
         {
             // Only right-side and both-sides arcs have a name here; any other arc type throws, so
             // callers must filter or handle the exception.
             switch (type)
             {
-                case zalnetec.belrevio.Transport.RoadNetworks.ArcType.RightSide:
+                case zalnetec.awm.Transport.RoadNetworks.ArcType.RightSide:
                     return "RightSide";
-                case zalnetec.belrevio.Transport.RoadNetworks.ArcType.BothSides:
+                case zalnetec.awm.Transport.RoadNetworks.ArcType.BothSides:
                     return "BothSides";
                 default:
                     throw new Exception("Der CollectionType " + type.ToString() + " wird nicht unterstützt");

@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Xml;
 
-namespace zalnetec.belrevio.Transport.PointRoutes.Serialization
+namespace zalnetec.awm.Transport.PointRoutes.Serialization
 {
     /// <summary>
     /// Erstellt Exportdateien für die Appliaktion Couplink (OSM). 

@@ -1,9 +1,9 @@
 using System.IO;
 using System.Text;
 using Zalnetec.Library.Extensions;
-using zalnetec.belrevio.Planning.Tours;
+using zalnetec.awm.Planning.Tours;
 
-namespace zalnetec.belrevio.Transport.PointRoutes.Serialization
+namespace zalnetec.awm.Transport.PointRoutes.Serialization
 {
     /// <summary>
     /// Serializer für PointRoutes. Dient zum serialisieren von 

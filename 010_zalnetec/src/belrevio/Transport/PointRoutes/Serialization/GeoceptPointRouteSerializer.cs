@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport.PointRoutes.Serialization
+namespace zalnetec.awm.Transport.PointRoutes.Serialization
 {
     /// <summary>
     /// Erstellt ein Textfile für das RoutenDisplay GeoCept.Booster hierzu die CSV Datei erstellen

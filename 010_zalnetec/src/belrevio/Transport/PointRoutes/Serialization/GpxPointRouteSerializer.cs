@@ -1,7 +1,7 @@
 using Zalnetec.Library.Extensions;
 using System.Xml;
 
-namespace zalnetec.belrevio.Transport.PointRoutes.Serialization
+namespace zalnetec.awm.Transport.PointRoutes.Serialization
 {
     /// <summary>
     /// Serializer für PointRoutes.

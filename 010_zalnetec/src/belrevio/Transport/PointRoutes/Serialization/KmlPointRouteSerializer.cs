@@ -5,7 +5,7 @@ using System.IO;
 using System.Text;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport.PointRoutes.Serialization
+namespace zalnetec.awm.Transport.PointRoutes.Serialization
 {
     /// <summary>
     /// Builds KML text by hand: lines between collection markers are grouped by side, and single

@@ -7,7 +7,7 @@ using Zennetia.SyraLor;
 using Zalnetec.Library.Extensions;
 using System.Globalization;
 
-namespace zalnetec.belrevio.Transport.PointRoutes.Serialization
+namespace zalnetec.awm.Transport.PointRoutes.Serialization
 {
     public class NmeaPointRouteSerializer
     {

@@ -1,6 +1,6 @@
-using zalnetec.belrevio.Transport.Intersections;
-using zalnetec.belrevio.Transport.RoadNetworks.Creation.Interfaces;
-using zalnetec.belrevio.Transport.RoadNetworks.Creation.OpenStreetMaps;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.RoadNetworks.Creation.Interfaces;
+using zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps;
 using zalnetec.Road_Network.Objects.Simplified;
 using Zalnetec.Library.Controllers;
 using Ionic.Zlib;
@@ -14,7 +14,7 @@ using System.Windows;
 using System.Xml;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Creation
+namespace zalnetec.awm.Transport.RoadNetworks.Creation
 {
     /// <summary>
     /// Builds a road network from OSM data, matched against stored intersections, and announces it

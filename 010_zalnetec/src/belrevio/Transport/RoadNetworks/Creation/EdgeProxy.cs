@@ -1,12 +1,12 @@
-using zalnetec.belrevio.Transport.Administration.Vehicle;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Transport.Administration.Vehicle;
+using zalnetec.awm.Transport.RoadNetworks;
 
-using zalnetec.belrevio.Transport.RoadNetworks.Creation.Interfaces;
+using zalnetec.awm.Transport.RoadNetworks.Creation.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Creation
+namespace zalnetec.awm.Transport.RoadNetworks.Creation
 {
     /// <summary>
     /// Proxy class for road-network-impl <see cref="Arc"/> to implement the interface <see cref="IEdge"/>

@@ -1,9 +1,9 @@
-using zalnetec.belrevio.Transport.Intersections;
-using zalnetec.belrevio.Transport.RoadNetworks.Creation.Interfaces;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.RoadNetworks.Creation.Interfaces;
 using System.Linq;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Creation
+namespace zalnetec.awm.Transport.RoadNetworks.Creation
 {
     /// <summary>
     /// This class is required to debridge road-nnetwork-impl <see cref="Intersection"/> class

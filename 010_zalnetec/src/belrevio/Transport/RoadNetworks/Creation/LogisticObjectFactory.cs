@@ -1,11 +1,11 @@
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Transport.Intersections;
-using zalnetec.belrevio.Transport.RoadNetworks.Creation.Interfaces;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.RoadNetworks.Creation.Interfaces;
 using log4net;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Creation
+namespace zalnetec.awm.Transport.RoadNetworks.Creation
 {
     /// <summary>
     /// This class is used to bridge road-networks-impl in

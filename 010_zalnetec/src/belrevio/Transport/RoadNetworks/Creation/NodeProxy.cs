@@ -1,8 +1,8 @@
-using zalnetec.belrevio.Transport.RoadNetworks.Creation.Interfaces;
+using zalnetec.awm.Transport.RoadNetworks.Creation.Interfaces;
 using System.Linq;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Creation
+namespace zalnetec.awm.Transport.RoadNetworks.Creation
 {
     /// <summary>
     /// This class is required to debridge road-nnetwork-impl <see cref="Node"/> class

@@ -1,10 +1,10 @@
-using zalnetec.belrevio.Transport.RoadNetworks.Creation.Interfaces;
+using zalnetec.awm.Transport.RoadNetworks.Creation.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Creation
+namespace zalnetec.awm.Transport.RoadNetworks.Creation
 {
     /// <summary>
     /// BELREVIO specific implementation of neutral interface <see cref="IPositionalRequestHandler"/>

@@ -1,8 +1,8 @@
-using zalnetec.belrevio.Transport.Intersections;
+using zalnetec.awm.Transport.Intersections;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Creation
+namespace zalnetec.awm.Transport.RoadNetworks.Creation
 {
     /// <summary>
     /// Uniform Container class for changes performed by an road network import (pbf or belrevio)

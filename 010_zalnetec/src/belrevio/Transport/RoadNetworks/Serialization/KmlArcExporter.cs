@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Serialization
+namespace zalnetec.awm.Transport.RoadNetworks.Serialization
 {
     /// <summary>
     /// Writes arcs as KML line strings, one placemark per arc, all in a single folder named after

@@ -1,8 +1,8 @@
-using zalnetec.belrevio.Transport.RoadNetworks.Validation.Problems;
+using zalnetec.awm.Transport.RoadNetworks.Validation.Problems;
 using Zalnetec.Library.Controllers;
 using System.Collections.Generic;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Validation
+namespace zalnetec.awm.Transport.RoadNetworks.Validation
 {
     /// <summary>
     /// Base for all validators: holds the network, the settings and the last result, and exposes

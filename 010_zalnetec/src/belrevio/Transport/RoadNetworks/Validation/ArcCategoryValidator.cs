@@ -1,9 +1,9 @@
-using zalnetec.belrevio.Transport.RoadNetworks.Validation.Problems;
+using zalnetec.awm.Transport.RoadNetworks.Validation.Problems;
 using Zalnetec.Library.Controllers;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Validation
+namespace zalnetec.awm.Transport.RoadNetworks.Validation
 {
     /// <summary>
     /// Checks that arcs and their reverse arcs have the same category.

@@ -1,13 +1,13 @@
-using zalnetec.belrevio.Algorithms.Networks.Components.Search;
-using zalnetec.belrevio.Transport.Intersections;
-using zalnetec.belrevio.Transport.RoadNetworks.Validation.Problems;
+using zalnetec.awm.Algorithms.Networks.Components.Search;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.RoadNetworks.Validation.Problems;
 using Zalnetec.Library.Logging;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Validation
+namespace zalnetec.awm.Transport.RoadNetworks.Validation
 {
     /// <summary>
     /// Checks whether the road network consists of a single strongly connected component.
@@ -38,7 +38,7 @@ namespace zalnetec.belrevio.Transport.RoadNetworks.Validation
 
             // Maps each intersection to its component, so each arc needs only two dictionary
             // lookups and no scan of every component.
-            var intersectionToComponent = new Dictionary<belrevio.Transport.Intersections.Intersection, ComponentProblem>();
+            var intersectionToComponent = new Dictionary<awm.Transport.Intersections.Intersection, ComponentProblem>();
             var componentToArcs = new Dictionary<ComponentProblem, List<Arc>>();
 
             foreach (var component in Components)
@@ -97,7 +97,7 @@ namespace zalnetec.belrevio.Transport.RoadNetworks.Validation
         /// Run the tarjan search strategy for detecting strongly connected components.
         /// </summary>
         /// <returns>Returns a list of sets storing the intersections of a component</returns>
-        public List<HashSet<belrevio.Transport.Intersections.Intersection>> GetStronglyConnectedComponents()
+        public List<HashSet<awm.Transport.Intersections.Intersection>> GetStronglyConnectedComponents()
         {
             var t = new Tarjan(Network, UseDisabledArcs);
             return t.GetStronglyConnectedComponents();

@@ -1,10 +1,10 @@
-using zalnetec.belrevio.Transport.Intersections;
-using zalnetec.belrevio.Transport.RoadNetworks.Validation.Problems;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.RoadNetworks.Validation.Problems;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Validation
+namespace zalnetec.awm.Transport.RoadNetworks.Validation
 {
     /// <summary>
     /// Checks whether every intersection can reach all other intersections.

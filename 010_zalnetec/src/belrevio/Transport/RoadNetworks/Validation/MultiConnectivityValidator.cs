@@ -1,10 +1,10 @@
-using zalnetec.belrevio.Algorithms.Routing;
-using zalnetec.belrevio.Transport.RoadNetworks.Validation.Problems;
+using zalnetec.awm.Algorithms.Routing;
+using zalnetec.awm.Transport.RoadNetworks.Validation.Problems;
 using Zalnetec.Library.Controllers;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Validation
+namespace zalnetec.awm.Transport.RoadNetworks.Validation
 {
     /// <summary>
     /// Finds pairs of intersections that are connected by more than one arc.
@@ -29,7 +29,7 @@ namespace zalnetec.belrevio.Transport.RoadNetworks.Validation
             var matrix = Dijkstra.Instance(Network, UseDisabledArcs).ConnectionMatrix;
             foreach (var i in Network.GetIntersections(false))
             {
-                var connections = new Dictionary<belrevio.Transport.Intersections.Intersection, Arc>();
+                var connections = new Dictionary<awm.Transport.Intersections.Intersection, Arc>();
                 foreach (var arc in matrix[i])
                 {
                     // The first arc to each end intersection is kept as the original, and a later

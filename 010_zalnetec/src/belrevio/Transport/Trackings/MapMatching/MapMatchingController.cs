@@ -8,10 +8,10 @@ using Zalnetec.Library.Extensions;
 using Zalnetec.MapMatching;
 using Zalnetec.MapMatching.Algorithm;
 using Zalnetec.MapMatching.Domain;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Transport.RoadNetworks;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport.Trackings.MapMatching
+namespace zalnetec.awm.Transport.Trackings.MapMatching
 {
     /// <summary>
     /// Runs one map-matching pass over Tracking and fills ResultTracking with the matched points

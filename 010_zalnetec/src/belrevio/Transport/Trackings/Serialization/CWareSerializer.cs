@@ -4,10 +4,10 @@ using System.Linq;
 using System.Collections.Generic;
 using Zalnetec.Library.Serialization;
 using Zalnetec.Library.Extensions;
-using zalnetec.belrevio.Syralor;
-using zalnetec.belrevio.Vehicles;
+using zalnetec.awm.Syralor;
+using zalnetec.awm.Vehicles;
 
-namespace zalnetec.belrevio.Transport.Trackings.Serialization
+namespace zalnetec.awm.Transport.Trackings.Serialization
 {
     /// <summary>
     /// verarbeitet Fahrzeug Auswertungs-Daten des Herstellers C-WARE
@@ -114,4 +114,4 @@ namespace zalnetec.belrevio.Transport.Trackings.Serialization
             return tracks.Values;
         }
     }
-} // zalnetec.belrevio.Transport.Trackings.Serialization
+} // zalnetec.awm.Transport.Trackings.Serialization

@@ -2,7 +2,7 @@ using Zalnetec.Library.Extensions;
 using System.IO;
 using System.Text;
 
-namespace zalnetec.belrevio.Transport.Trackings.Serialization
+namespace zalnetec.awm.Transport.Trackings.Serialization
 {
     /// <summary>
     /// Writes the tracking as a KML line, plus one styled placemark for each right-side or

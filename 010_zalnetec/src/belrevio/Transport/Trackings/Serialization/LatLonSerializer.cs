@@ -1,7 +1,7 @@
 using Zalnetec.Library.Extensions;
 using System.IO;
 
-namespace zalnetec.belrevio.Transport.Trackings.Serialization
+namespace zalnetec.awm.Transport.Trackings.Serialization
 {
     public class LatLonSerializer
     {

@@ -7,7 +7,7 @@ using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Logging;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport.Trackings.Serialization
+namespace zalnetec.awm.Transport.Trackings.Serialization
 {
     public class NmeaSerializer : ITrackingSerializer
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace zalnetec.belrevio.Transport.Trackings.Serialization
+namespace zalnetec.awm.Transport.Trackings.Serialization
 {
     public static class NodeTypeConverter
     {

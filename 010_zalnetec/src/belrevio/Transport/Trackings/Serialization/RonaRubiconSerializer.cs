@@ -1,8 +1,8 @@
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Visuals.Messages;
-using zalnetec.belrevio.Planning.Tours;
-using zalnetec.belrevio.Vehicles;
+using zalnetec.awm.Planning.Tours;
+using zalnetec.awm.Vehicles;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,7 +10,7 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Text;
 
-namespace zalnetec.belrevio.Transport.Trackings.Serialization
+namespace zalnetec.awm.Transport.Trackings.Serialization
 {
     public class RonaRubiconSerializer : ITrackingSerializer
     {

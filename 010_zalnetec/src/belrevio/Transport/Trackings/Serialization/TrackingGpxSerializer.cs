@@ -8,7 +8,7 @@ using System.IO;
 using System.Linq;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport.Trackings.Serialization
+namespace zalnetec.awm.Transport.Trackings.Serialization
 {
     /// <summary>
     /// Reads every trkpt of a GPX file into a single Tracking, no matter which track or segment it

@@ -9,7 +9,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 
-namespace zalnetec.belrevio.Waste.CollectionVats.Serialization
+namespace zalnetec.awm.Waste.CollectionVats.Serialization
 {
     public class CollectionVatMovementsExporter : Verbose
     {
@@ -21,7 +21,7 @@ namespace zalnetec.belrevio.Waste.CollectionVats.Serialization
         /// Writes one sheet for one depot, with one column per volume and one row per day, volume
         /// and direction. Movements that do not involve the depot yield no rows.
         /// </summary>
-        public void WriteDepotMovements(string filename, zalnetec.belrevio.Waste.CollectionVatDepots.CollectionVatDepot depot, IReadOnlyCollection<CollectionVatMovement> movements)
+        public void WriteDepotMovements(string filename, zalnetec.awm.Waste.CollectionVatDepots.CollectionVatDepot depot, IReadOnlyCollection<CollectionVatMovement> movements)
         {
             // Volumes are sorted ascending so the columns appear in size order.
             var volumes = movements.Select(m => m.Vat.Volume).Distinct().ToList();
@@ -124,13 +124,13 @@ namespace zalnetec.belrevio.Waste.CollectionVats.Serialization
                 headerRow[volume.ToString()] = volume.ToString();
             }
 
-            GetMovementsGrouped(movements, out Dictionary<zalnetec.belrevio.Waste.CollectionPoints.CollectionPoint, Dictionary<DateTime, List<CollectionVatMovement>>> movementsGroupedForCollectionPoints, out Dictionary<zalnetec.belrevio.Waste.CollectionVatDepots.CollectionVatDepot, Dictionary<DateTime, List<CollectionVatMovement>>> movementsGroupedForVatDepots);
+            GetMovementsGrouped(movements, out Dictionary<zalnetec.awm.Waste.CollectionPoints.CollectionPoint, Dictionary<DateTime, List<CollectionVatMovement>>> movementsGroupedForCollectionPoints, out Dictionary<zalnetec.awm.Waste.CollectionVatDepots.CollectionVatDepot, Dictionary<DateTime, List<CollectionVatMovement>>> movementsGroupedForVatDepots);
 
-            List<zalnetec.belrevio.Waste.CollectionPoints.CollectionPoint> collectionPoints = movementsGroupedForCollectionPoints.Keys.OrderBy(x => x.Address.City).ThenBy(x => x.Address.Street).ThenBy(x => x.Address.Housenumber).ToList(); ;
+            List<zalnetec.awm.Waste.CollectionPoints.CollectionPoint> collectionPoints = movementsGroupedForCollectionPoints.Keys.OrderBy(x => x.Address.City).ThenBy(x => x.Address.Street).ThenBy(x => x.Address.Housenumber).ToList(); ;
 
             // Collects the per-date added and removed counts of all points for the final sum rows.
             CollectionPointVatMovementHistory.VatMovements vatMovements = new CollectionPointVatMovementHistory.VatMovements();
-            foreach (zalnetec.belrevio.Waste.CollectionPoints.CollectionPoint collectionPoint in collectionPoints)
+            foreach (zalnetec.awm.Waste.CollectionPoints.CollectionPoint collectionPoint in collectionPoints)
             {
                 // Holds one history per date. movementHistory holds all dates together and
                 // provides the old and current stock and the total change.
@@ -318,12 +318,12 @@ namespace zalnetec.belrevio.Waste.CollectionVats.Serialization
                 List<int> sortedVolumes = new List<int>(volumes);
                 sortedVolumes.Sort();
 
-                Dictionary<zalnetec.belrevio.Waste.CollectionPoints.CollectionPoint, Dictionary<DateTime, List<CollectionVatMovement>>> movementsGroupedForCollectionPoints = new Dictionary<zalnetec.belrevio.Waste.CollectionPoints.CollectionPoint, Dictionary<DateTime, List<CollectionVatMovement>>>();
-                Dictionary<zalnetec.belrevio.Waste.CollectionVatDepots.CollectionVatDepot, Dictionary<DateTime, List<CollectionVatMovement>>> movementsGroupedForVatDepots = new Dictionary<zalnetec.belrevio.Waste.CollectionVatDepots.CollectionVatDepot, Dictionary<DateTime, List<CollectionVatMovement>>>();
+                Dictionary<zalnetec.awm.Waste.CollectionPoints.CollectionPoint, Dictionary<DateTime, List<CollectionVatMovement>>> movementsGroupedForCollectionPoints = new Dictionary<zalnetec.awm.Waste.CollectionPoints.CollectionPoint, Dictionary<DateTime, List<CollectionVatMovement>>>();
+                Dictionary<zalnetec.awm.Waste.CollectionVatDepots.CollectionVatDepot, Dictionary<DateTime, List<CollectionVatMovement>>> movementsGroupedForVatDepots = new Dictionary<zalnetec.awm.Waste.CollectionVatDepots.CollectionVatDepot, Dictionary<DateTime, List<CollectionVatMovement>>>();
                 GetMovementsGrouped(movements, out movementsGroupedForCollectionPoints, out movementsGroupedForVatDepots);
                 // Points are listed by city, then street, then house number. Housenumber is
                 // compared as whatever type it has, which decides how numbers sort.
-                List<zalnetec.belrevio.Waste.CollectionPoints.CollectionPoint> collectionPoints = movementsGroupedForCollectionPoints.Keys.OrderBy(x => x.Address.City).ThenBy(x => x.Address.Street).ThenBy(x => x.Address.Housenumber).ToList(); ;
+                List<zalnetec.awm.Waste.CollectionPoints.CollectionPoint> collectionPoints = movementsGroupedForCollectionPoints.Keys.OrderBy(x => x.Address.City).ThenBy(x => x.Address.Street).ThenBy(x => x.Address.Housenumber).ToList(); ;
 
                 // Data starts at row 5, below the title rows and the column titles in row 4.
                 int rowOffset = 5;
@@ -394,7 +394,7 @@ namespace zalnetec.belrevio.Waste.CollectionVats.Serialization
                 int rowIndex = 0;
 
                 OnMessageAnnounced("Daten werden in die Excel-Arbeitsblatt geschrieben");
-                foreach (zalnetec.belrevio.Waste.CollectionPoints.CollectionPoint collectionPoint in collectionPoints)
+                foreach (zalnetec.awm.Waste.CollectionPoints.CollectionPoint collectionPoint in collectionPoints)
                 {
                     
                     if (groupByCp)
@@ -747,10 +747,10 @@ namespace zalnetec.belrevio.Waste.CollectionVats.Serialization
         /// and a movement with neither leaves that side out of both maps. Time of day is dropped,
         /// so all movements of one day share one group.
         /// </summary>
-        private void GetMovementsGrouped(IEnumerable<CollectionVatMovement> movements, out Dictionary<zalnetec.belrevio.Waste.CollectionPoints.CollectionPoint, Dictionary<DateTime, List<CollectionVatMovement>>> groupsForCollectionPoints, out Dictionary<zalnetec.belrevio.Waste.CollectionVatDepots.CollectionVatDepot, Dictionary<DateTime, List<CollectionVatMovement>>> groupsForDepots)
+        private void GetMovementsGrouped(IEnumerable<CollectionVatMovement> movements, out Dictionary<zalnetec.awm.Waste.CollectionPoints.CollectionPoint, Dictionary<DateTime, List<CollectionVatMovement>>> groupsForCollectionPoints, out Dictionary<zalnetec.awm.Waste.CollectionVatDepots.CollectionVatDepot, Dictionary<DateTime, List<CollectionVatMovement>>> groupsForDepots)
         {
-            groupsForCollectionPoints = new Dictionary<zalnetec.belrevio.Waste.CollectionPoints.CollectionPoint, Dictionary<DateTime, List<CollectionVatMovement>>>();
-            groupsForDepots = new Dictionary<zalnetec.belrevio.Waste.CollectionVatDepots.CollectionVatDepot, Dictionary<DateTime, List<CollectionVatMovement>>>();
+            groupsForCollectionPoints = new Dictionary<zalnetec.awm.Waste.CollectionPoints.CollectionPoint, Dictionary<DateTime, List<CollectionVatMovement>>>();
+            groupsForDepots = new Dictionary<zalnetec.awm.Waste.CollectionVatDepots.CollectionVatDepot, Dictionary<DateTime, List<CollectionVatMovement>>>();
             foreach (CollectionVatMovement movement in movements)
             {
                 if (movement.NewPoint != null)

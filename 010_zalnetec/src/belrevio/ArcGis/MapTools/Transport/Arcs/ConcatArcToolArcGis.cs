@@ -1,13 +1,13 @@
-using zalnetec.belrevio.ArcGis.Objects;
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Maps.Rendering;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.ArcGis.Objects;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Maps.Rendering;
+using zalnetec.awm.Transport.RoadNetworks;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 
-namespace zalnetec.belrevio.ArcGis.MapTools.Transport.Arcs
+namespace zalnetec.awm.ArcGis.MapTools.Transport.Arcs
 {
     /// <summary>
     /// Tool zum Verbinden von Abschnitten

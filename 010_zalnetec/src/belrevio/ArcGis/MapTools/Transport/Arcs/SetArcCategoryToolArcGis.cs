@@ -1,10 +1,10 @@
-using zalnetec.belrevio.ArcGis.Objects;
-using zalnetec.belrevio.Maps.Rendering;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.ArcGis.Objects;
+using zalnetec.awm.Maps.Rendering;
+using zalnetec.awm.Transport.RoadNetworks;
 using System.Linq;
 using System.Windows.Input;
 
-namespace zalnetec.belrevio.ArcGis.MapTools.Transport.Arcs
+namespace zalnetec.awm.ArcGis.MapTools.Transport.Arcs
 {
     /// <summary>
     /// Tool zum Setzen der Kategorie zu einem Abschnitt

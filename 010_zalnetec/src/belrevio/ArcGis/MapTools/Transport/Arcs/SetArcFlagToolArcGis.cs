@@ -1,10 +1,10 @@
 using System.Windows.Forms;
-using zalnetec.belrevio.ArcGis.Objects;
-using zalnetec.belrevio.Maps.Rendering;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.ArcGis.Objects;
+using zalnetec.awm.Maps.Rendering;
+using zalnetec.awm.Transport.RoadNetworks;
 using System.Windows.Input;
 
-namespace zalnetec.belrevio.ArcGis.MapTools.Transport.Arcs
+namespace zalnetec.awm.ArcGis.MapTools.Transport.Arcs
 {
     /// <summary>
     /// Tool zum Setzen von Attributen zu einem Abschnitt

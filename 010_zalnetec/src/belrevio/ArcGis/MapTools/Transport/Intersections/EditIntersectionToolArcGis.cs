@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
-using zalnetec.belrevio.ArcGis.Objects;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Maps.Rendering;
-using zalnetec.belrevio.Transport.Intersections;
+using zalnetec.awm.ArcGis.Objects;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Maps.Rendering;
+using zalnetec.awm.Transport.Intersections;
 using Zalnetec.Library.Extensions;
 
-namespace zalnetec.belrevio.ArcGis.MapTools.Transport.Intersections
+namespace zalnetec.awm.ArcGis.MapTools.Transport.Intersections
 {
     /// <summary>
     /// Provides Functionality to work with Intersections.

@@ -1,12 +1,12 @@
-using zalnetec.belrevio.ArcGis.Objects;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Maps.Rendering;
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Transport.PointRoutes;
+using zalnetec.awm.ArcGis.Objects;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Maps.Rendering;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.PointRoutes;
 using System.Collections.Generic;
 using System.Windows.Input;
 
-namespace zalnetec.belrevio.ArcGis.MapTools.Transport.PointRoutes
+namespace zalnetec.awm.ArcGis.MapTools.Transport.PointRoutes
 {
     /// <summary>
     /// Tool zum Bearbeiten von Wegpunkten

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using zalnetec.belrevio.ArcGis.Objects;
-using zalnetec.belrevio.Maps.Rendering;
-using zalnetec.belrevio.Vehicles;
+using zalnetec.awm.ArcGis.Objects;
+using zalnetec.awm.Maps.Rendering;
+using zalnetec.awm.Vehicles;
 
-namespace zalnetec.belrevio.ArcGis.MapTools.Transport.Vehicles
+namespace zalnetec.awm.ArcGis.MapTools.Transport.Vehicles
 {
     /// <summary>
     /// Enables selection of <see cref="VehicleHistoryRecord"/>

@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using zalnetec.belrevio.ArcGis.Objects;
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Geographic.Addresses;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Maps.Rendering;
-using zalnetec.belrevio.Waste.CollectionPoints;
+using zalnetec.awm.ArcGis.Objects;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Geographic.Addresses;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Maps.Rendering;
+using zalnetec.awm.Waste.CollectionPoints;
 
-namespace zalnetec.belrevio.ArcGis.MapTools.Waste.CollectionPoints
+namespace zalnetec.awm.ArcGis.MapTools.Waste.CollectionPoints
 {
     /// <summary>
     /// Enables editing of <see cref="CollectionPoint"/>.

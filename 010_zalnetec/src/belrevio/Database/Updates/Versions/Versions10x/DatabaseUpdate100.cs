@@ -4,7 +4,7 @@ using MySql.Data.MySqlClient;
 using System;
 using System.Data;
 
-namespace zalnetec.belrevio.Database.Updates.Versions.Versions10x
+namespace zalnetec.awm.Database.Updates.Versions.Versions10x
 {
     /// <summary>
     /// Schema upgrade to version 100: creates the customer table and adds address, schedule and

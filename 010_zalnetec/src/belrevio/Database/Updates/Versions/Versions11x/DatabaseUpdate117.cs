@@ -8,7 +8,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 
-namespace zalnetec.belrevio.Database.Updates.Versions.Versions11x
+namespace zalnetec.awm.Database.Updates.Versions.Versions11x
 {
     /// <summary>
     /// Schema upgrade to version 117: adds the cluster_collectionpoint link table, fills it from

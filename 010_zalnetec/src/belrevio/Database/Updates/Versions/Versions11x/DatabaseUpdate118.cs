@@ -3,7 +3,7 @@ using Zalnetec.Library.Database.Updates;
 using MySql.Data.MySqlClient;
 using System.Data;
 
-namespace zalnetec.belrevio.Database.Updates.Versions.Versions11x
+namespace zalnetec.awm.Database.Updates.Versions.Versions11x
 {
     /// <summary>
     /// Schema upgrade to version 118: soft-delete and active flags for staff, unique staff names,

@@ -2,7 +2,7 @@ using Zalnetec.Library.Database.Updates;
 using Zalnetec.Library.Database.MySql;
 using System.Data;
 
-namespace zalnetec.belrevio.Database.Updates.Versions.Versions11x
+namespace zalnetec.awm.Database.Updates.Versions.Versions11x
 {
     /// <summary>
     /// Schema upgrade to version 119: removes the road network and tour references from route.

@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Text;
 
-namespace zalnetec.belrevio.Database.Updates.Versions.Versions15x
+namespace zalnetec.awm.Database.Updates.Versions.Versions15x
 {
     public class DatabaseUpdate153 : DatabaseUpdate
     {

@@ -6,7 +6,7 @@ using Microsoft.Extensions.Logging;
 using MySql.Data.MySqlClient;
 using System.Data;
 
-namespace zalnetec.belrevio.Database.Updates.Versions.Versions22x;
+namespace zalnetec.awm.Database.Updates.Versions.Versions22x;
 
 public class DatabaseUpdate223 : DatabaseUpdate
 {

@@ -11,7 +11,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 
-namespace zalnetec.belrevio.Database.Updates.Versions.Versions23x;
+namespace zalnetec.awm.Database.Updates.Versions.Versions23x;
 
 /// <summary>
 /// Moves branch membership of tours, vehicles, devices and weighing events from the three bitmask

@@ -6,7 +6,7 @@ using Microsoft.Extensions.Logging;
 using MySql.Data.MySqlClient;
 using System.Data;
 
-namespace zalnetec.belrevio.Database.Updates.Versions.Versions23x;
+namespace zalnetec.awm.Database.Updates.Versions.Versions23x;
 
 public class DatabaseUpdate239 : DatabaseUpdate
 {

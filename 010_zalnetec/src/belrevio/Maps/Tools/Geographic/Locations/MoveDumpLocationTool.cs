@@ -1,26 +1,26 @@
-using zalnetec.belrevio.Geographic.Notes;
-using zalnetec.belrevio.Resources;
-using zalnetec.belrevio.Waste;
+using zalnetec.awm.Geographic.Notes;
+using zalnetec.awm.Resources;
+using zalnetec.awm.Waste;
 using Zalnetec.Library.Controllers;
 using System.Windows.Forms;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Routing;
 using Zennetia.SyraLor.Navigation;
-using zalnetec.belrevio.Waste.Garages;
-using zalnetec.belrevio.Gis;
+using zalnetec.awm.Waste.Garages;
+using zalnetec.awm.Gis;
 using System.Drawing;
 using Zalnetec.Library.Data;
-using zalnetec.belrevio.Geographic.SpeedTabs;
-using zalnetec.belrevio.Geographic.Addresses;
-using zalnetec.belrevio.FleetManagement;
-using zalnetec.belrevio.Maps.Rendering;
-using zalnetec.belrevio.Vehicles;
-using zalnetec.belrevio.Geographic.Facilities;
-using zalnetec.belrevio.Waste.DumpLocations;
-using zalnetec.belrevio.Waste.Containers;
-using zalnetec.belrevio.Tasks;
+using zalnetec.awm.Geographic.SpeedTabs;
+using zalnetec.awm.Geographic.Addresses;
+using zalnetec.awm.FleetManagement;
+using zalnetec.awm.Maps.Rendering;
+using zalnetec.awm.Vehicles;
+using zalnetec.awm.Geographic.Facilities;
+using zalnetec.awm.Waste.DumpLocations;
+using zalnetec.awm.Waste.Containers;
+using zalnetec.awm.Tasks;
 
-namespace zalnetec.belrevio.Maps.Tools.Geographic.Locations
+namespace zalnetec.awm.Maps.Tools.Geographic.Locations
 {
     /// <summary>
     /// Move-only variant for unloading sites; plain click selects via the base class, Ctrl+click

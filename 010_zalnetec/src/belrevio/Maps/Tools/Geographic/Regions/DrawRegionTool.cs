@@ -1,19 +1,19 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using zalnetec.belrevio.Geographic.Addresses.Intersections;
-using zalnetec.belrevio.Geographic.Regions;
-using zalnetec.belrevio.Syralor;
-using zalnetec.belrevio.Maps.Rendering;
-using zalnetec.belrevio.Resources;
-using zalnetec.belrevio.Waste.DumpLocations;
-using zalnetec.belrevio.Waste.Garages;
+using zalnetec.awm.Geographic.Addresses.Intersections;
+using zalnetec.awm.Geographic.Regions;
+using zalnetec.awm.Syralor;
+using zalnetec.awm.Maps.Rendering;
+using zalnetec.awm.Resources;
+using zalnetec.awm.Waste.DumpLocations;
+using zalnetec.awm.Waste.Garages;
 using Zennetia.SyraLor;
 using Zalnetec.Library;
 using Zalnetec.Library.Data;
-using zalnetec.belrevio.Geographic.Addresses;
+using zalnetec.awm.Geographic.Addresses;
 
-namespace zalnetec.belrevio.Maps.Tools.Geographic.Regions
+namespace zalnetec.awm.Maps.Tools.Geographic.Regions
 {
     /// <summary>
     /// Builds one outline from clicks: plain clicks add corners, the close key adds a last corner

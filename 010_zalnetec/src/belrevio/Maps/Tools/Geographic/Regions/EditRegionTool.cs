@@ -2,15 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using zalnetec.belrevio.Geographic.Regions;
-using zalnetec.belrevio.Syralor;
-using zalnetec.belrevio.Maps.Rendering;
-using zalnetec.belrevio.Resources;
+using zalnetec.awm.Geographic.Regions;
+using zalnetec.awm.Syralor;
+using zalnetec.awm.Maps.Rendering;
+using zalnetec.awm.Resources;
 using Zennetia.SyraLor;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Collections;
 
-namespace zalnetec.belrevio.Maps.Tools.Geographic.Regions
+namespace zalnetec.awm.Maps.Tools.Geographic.Regions
 {
     /// <summary>
     /// Edits an existing region in place: plain click selects a corner, Shift inserts, Ctrl moves

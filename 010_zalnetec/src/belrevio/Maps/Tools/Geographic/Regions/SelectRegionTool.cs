@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using zalnetec.belrevio.Geographic.Regions;
+using zalnetec.awm.Geographic.Regions;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Maps.Tools.Geographic.Regions
+namespace zalnetec.awm.Maps.Tools.Geographic.Regions
 {
     /// <summary>
     /// Reports every candidate region containing the clicked point; overlapping regions are all

@@ -1,12 +1,12 @@
 using Zalnetec.Library;
 using Zalnetec.Library.Data.Collections;
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Syralor;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Transport.Intersections;
-using zalnetec.belrevio.Transport.RoadNetworks;
-using zalnetec.belrevio.Transport.RoadNetworks.Creation.Syralor;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Syralor;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.RoadNetworks;
+using zalnetec.awm.Transport.RoadNetworks.Creation.Syralor;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -16,7 +16,7 @@ using Zennetia.SyraLor;
 using Zennetia.SyraLor.Repositories;
 using Zennetia.SyraLor.Routing;
 
-namespace zalnetec.belrevio.Maps.Tools.Transport.Arcs
+namespace zalnetec.awm.Maps.Tools.Transport.Arcs
 {
   /// <summary>
   /// Werkzeug zum Erstellen von Streckenabschnitten aus der Routing-API

@@ -1,7 +1,7 @@
-using zalnetec.belrevio.Syralor;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Syralor;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.RoadNetworks;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -12,7 +12,7 @@ using Zennetia.SyraLor;
 using Zennetia.SyraLor.Routing;
 using System.Windows.Forms;
 
-namespace zalnetec.belrevio.Maps.Tools.Transport.Arcs
+namespace zalnetec.awm.Maps.Tools.Transport.Arcs
 {
   /// <summary>
   /// Werkzeug zum Verbinden von Streckenabschnitten.

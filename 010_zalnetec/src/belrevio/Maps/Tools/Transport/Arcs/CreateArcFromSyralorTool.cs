@@ -1,9 +1,9 @@
 using Zalnetec.Library;
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Maps.Rendering;
-using zalnetec.belrevio.Transport.Intersections;
-using zalnetec.belrevio.Transport.RoadNetworks;
-using zalnetec.belrevio.Transport.RoadNetworks.Creation.Syralor;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Maps.Rendering;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.RoadNetworks;
+using zalnetec.awm.Transport.RoadNetworks.Creation.Syralor;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -11,13 +11,13 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Zennetia.SyraLor;
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Syralor;
-using zalnetec.belrevio.Gis;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Syralor;
+using zalnetec.awm.Gis;
 using log4net;
 using log4net.Repository.Hierarchy;
 
-namespace zalnetec.belrevio.Maps.Tools.Transport.Arcs
+namespace zalnetec.awm.Maps.Tools.Transport.Arcs
 {
   /// <summary>
   /// Erstellt einen Streckenabschnitt aus dem Kartenmaterial.

@@ -1,9 +1,9 @@
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Logging;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Transport.Intersections;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.RoadNetworks;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -11,7 +11,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Maps.Tools.Transport.Arcs
+namespace zalnetec.awm.Maps.Tools.Transport.Arcs
 {
     /// <summary>
     /// Dient zum Einfügen von Streckenabschnitten
@@ -256,7 +256,7 @@ namespace zalnetec.belrevio.Maps.Tools.Transport.Arcs
                     if (arc.Begin != null)
                     {
                         // runden Kreuzungskreis zeichnen
-                        System.Drawing.Point start = zalnetec.belrevio.Syralor.SyralorHelper.Convert(rc.Map, arc.Begin.Position, 0, 0);
+                        System.Drawing.Point start = zalnetec.awm.Syralor.SyralorHelper.Convert(rc.Map, arc.Begin.Position, 0, 0);
                         // This draws a 20-pixel filled circle centred on the begin intersection
                         // (offset 10 on each side).
                         graphics.FillEllipse(pen.Brush, start.X - 10, start.Y - 10, 20, 20);

@@ -1,18 +1,18 @@
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Data;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Syralor;
-using zalnetec.belrevio.Maps.Rendering;
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Transport.Intersections;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Data;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Syralor;
+using zalnetec.awm.Maps.Rendering;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.RoadNetworks;
 using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Maps.Tools.Transport.Arcs
+namespace zalnetec.awm.Maps.Tools.Transport.Arcs
 {
     /// <summary>
     /// Streckenabschnitte löschen/teilen

@@ -1,12 +1,12 @@
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Maps.Rendering;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Maps.Rendering;
+using zalnetec.awm.Transport.RoadNetworks;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Maps.Tools.Transport.Arcs
+namespace zalnetec.awm.Maps.Tools.Transport.Arcs
 {
     /// <summary>
     /// Streckenabschnitte kategorisieren

@@ -1,11 +1,11 @@
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.RoadNetworks;
 using System;
 using System.Linq;
 using System.Windows.Forms;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Maps.Tools.Transport.Arcs
+namespace zalnetec.awm.Maps.Tools.Transport.Arcs
 {
     /// <summary>
     /// Vereinigt Streckenabschnitte

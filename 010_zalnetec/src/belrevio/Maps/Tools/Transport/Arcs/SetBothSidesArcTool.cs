@@ -1,10 +1,10 @@
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Transport.RoadNetworks;
 using Zennetia.SyraLor;
 using System.Linq;
 using System.Windows.Forms;
-using zalnetec.belrevio.Data;
+using zalnetec.awm.Data;
 
-namespace zalnetec.belrevio.Maps.Tools.Transport.Arcs
+namespace zalnetec.awm.Maps.Tools.Transport.Arcs
 {
     /// <summary>
     /// Streckenabschnitt als beidseitig markieren

@@ -1,10 +1,10 @@
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Transport.RoadNetworks;
 using System.Linq;
 using System.Windows.Forms;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Maps.Tools.Transport.Arcs
+namespace zalnetec.awm.Maps.Tools.Transport.Arcs
 {
     /// <summary>
     /// Streckenabschnitt als gesperrt setzen

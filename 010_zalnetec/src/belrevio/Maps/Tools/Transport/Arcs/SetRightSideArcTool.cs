@@ -1,12 +1,12 @@
-using zalnetec.belrevio.Transport.RoadNetworks;
+using zalnetec.awm.Transport.RoadNetworks;
 using Zennetia.SyraLor;
 using System;
 using System.Windows.Forms;
 using System.Linq;
-using zalnetec.belrevio.Data;
+using zalnetec.awm.Data;
 using System.Drawing;
 
-namespace zalnetec.belrevio.Maps.Tools.Transport.Arcs
+namespace zalnetec.awm.Maps.Tools.Transport.Arcs
 {
     /// <summary>
     /// Streckenabschnitt als Rechtsseitig markieren

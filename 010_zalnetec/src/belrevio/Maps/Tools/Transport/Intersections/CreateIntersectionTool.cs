@@ -1,10 +1,10 @@
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Transport.Intersections;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Transport.Intersections;
 using System.Drawing;
 using System.Windows.Forms;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Maps.Tools.Transport.Intersections
+namespace zalnetec.awm.Maps.Tools.Transport.Intersections
 {
   /// <summary>
   /// Only creation is enabled, so this tool does not select, move or delete intersections.

@@ -1,11 +1,11 @@
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Maps.Rendering;
-using zalnetec.belrevio.Transport.Intersections;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Maps.Rendering;
+using zalnetec.awm.Transport.Intersections;
 using System.Windows.Forms;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Maps.Tools.Transport.Intersections
+namespace zalnetec.awm.Maps.Tools.Transport.Intersections
 {
   /// <summary>
   /// Werkzeug - EditIntersectionsTool

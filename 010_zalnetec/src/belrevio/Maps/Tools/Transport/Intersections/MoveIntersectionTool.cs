@@ -1,9 +1,9 @@
-using zalnetec.belrevio.Transport.Intersections;
+using zalnetec.awm.Transport.Intersections;
 using System.Drawing;
 using System.Windows.Forms;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Maps.Tools.Transport.Intersections
+namespace zalnetec.awm.Maps.Tools.Transport.Intersections
 {
   /// <summary>
   /// The selection comes from a plain click in the base class; this class only handles Ctrl + click

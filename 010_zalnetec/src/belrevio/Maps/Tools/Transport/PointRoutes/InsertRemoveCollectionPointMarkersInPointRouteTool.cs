@@ -1,14 +1,14 @@
-using zalnetec.belrevio.Configuration;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Maps;
-using zalnetec.belrevio.Maps.Tools;
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Transport.PointRoutes;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Maps;
+using zalnetec.awm.Maps.Tools;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.PointRoutes;
 using System.Drawing;
 using Zennetia.SyraLor;
 using System.Windows.Forms;
 
-namespace zalnetec.belrevio.Maps.Tools.Transport.PointRoutes
+namespace zalnetec.awm.Maps.Tools.Transport.PointRoutes
 {
     /// <summary>
     /// Werkzeug für das Hinzufügen und Entfernen

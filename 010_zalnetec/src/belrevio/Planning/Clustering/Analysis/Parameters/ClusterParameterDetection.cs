@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using zalnetec.belrevio.Gis;
-using zalnetec.belrevio.Transport.ArcRoutes;
-using zalnetec.belrevio.Transport.RoadNetworks;
-using zalnetec.belrevio.Waste.CollectionPoints;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Transport.ArcRoutes;
+using zalnetec.awm.Transport.RoadNetworks;
+using zalnetec.awm.Waste.CollectionPoints;
 using Zalnetec.Library.Extensions;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Planning.Clustering.Analysis.Parameters
+namespace zalnetec.awm.Planning.Clustering.Analysis.Parameters
 {
     /// <summary>
     /// Derives route figures for clusters.

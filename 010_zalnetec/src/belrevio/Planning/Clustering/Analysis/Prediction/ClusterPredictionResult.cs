@@ -1,7 +1,7 @@
 using System;
-using zalnetec.belrevio.Transport;
+using zalnetec.awm.Transport;
 
-namespace zalnetec.belrevio.Planning.Clustering.Analysis.Prediction
+namespace zalnetec.awm.Planning.Clustering.Analysis.Prediction
 {
     /// <summary>
     /// Predicted distance and duration for each tour phase. All phase values must be set before
@@ -9,12 +9,12 @@ namespace zalnetec.belrevio.Planning.Clustering.Analysis.Prediction
     /// </summary>
     public class ClusterPredictionResult
     {
-        public zalnetec.belrevio.Transport.DistanceAndDuration Approach { get; set; }
-        public zalnetec.belrevio.Transport.DistanceAndDuration Collection { get; set; }
-        public zalnetec.belrevio.Transport.DistanceAndDuration Connection { get; set; }
-        public zalnetec.belrevio.Transport.DistanceAndDuration DumpDriving { get; set; }
-        public zalnetec.belrevio.Transport.DistanceAndDuration Dumping { get; set; }
-        public zalnetec.belrevio.Transport.DistanceAndDuration Return { get; set; }
+        public zalnetec.awm.Transport.DistanceAndDuration Approach { get; set; }
+        public zalnetec.awm.Transport.DistanceAndDuration Collection { get; set; }
+        public zalnetec.awm.Transport.DistanceAndDuration Connection { get; set; }
+        public zalnetec.awm.Transport.DistanceAndDuration DumpDriving { get; set; }
+        public zalnetec.awm.Transport.DistanceAndDuration Dumping { get; set; }
+        public zalnetec.awm.Transport.DistanceAndDuration Return { get; set; }
         public int NumberOfDumps { get; set; }
 
         /// <summary>

@@ -1,22 +1,22 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using zalnetec.belrevio.Algorithms.Routing;
-using zalnetec.belrevio.Analysis.Trackings.Blocks;
-using zalnetec.belrevio.Planning.Tours;
-using zalnetec.belrevio.Simulations.Crews;
-using zalnetec.belrevio.Transport;
-using zalnetec.belrevio.Transport.ArcRoutes;
-using zalnetec.belrevio.Transport.Intersections;
-using zalnetec.belrevio.Transport.RoadNetworks;
-using zalnetec.belrevio.Transport.Trackings;
-using zalnetec.belrevio.Vehicles;
-using zalnetec.belrevio.Waste;
-using zalnetec.belrevio.Waste.CollectionPoints;
+using zalnetec.awm.Algorithms.Routing;
+using zalnetec.awm.Analysis.Trackings.Blocks;
+using zalnetec.awm.Planning.Tours;
+using zalnetec.awm.Simulations.Crews;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.ArcRoutes;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.RoadNetworks;
+using zalnetec.awm.Transport.Trackings;
+using zalnetec.awm.Vehicles;
+using zalnetec.awm.Waste;
+using zalnetec.awm.Waste.CollectionPoints;
 using Zalnetec.Library.Extensions;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Planning.Clustering.Analysis.RouteSimulation
+namespace zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation
 {
     /// <summary>
     /// Simulated collection vehicle with two compartments. It drives arcs from the navigator,
@@ -178,17 +178,17 @@ namespace zalnetec.belrevio.Planning.Clustering.Analysis.RouteSimulation
                                 // two-wheel bins and larger ones as four-wheel bins.
                                 if (collectionEvent.Vat == null)
                                 {
-                                    collectionEvent.Waypoint.MetaTag = zalnetec.belrevio.Transport.Trackings.MetaTag.BAG_COUNT;
+                                    collectionEvent.Waypoint.MetaTag = zalnetec.awm.Transport.Trackings.MetaTag.BAG_COUNT;
                                     collectionEvent.Waypoint.MetaValue = "1";
                                 }
                                 else if (collectionEvent.Vat.Volume <= 360)
                                 {
-                                    collectionEvent.Waypoint.MetaTag = zalnetec.belrevio.Transport.Trackings.MetaTag.TWO_WHEEL_COUNT;
+                                    collectionEvent.Waypoint.MetaTag = zalnetec.awm.Transport.Trackings.MetaTag.TWO_WHEEL_COUNT;
                                     collectionEvent.Waypoint.MetaValue = "1";
                                 }
                                 else
                                 {
-                                    collectionEvent.Waypoint.MetaTag = zalnetec.belrevio.Transport.Trackings.MetaTag.FOUR_WHEEL_COUNT;
+                                    collectionEvent.Waypoint.MetaTag = zalnetec.awm.Transport.Trackings.MetaTag.FOUR_WHEEL_COUNT;
                                     collectionEvent.Waypoint.MetaValue = "1";
                                 }
 
@@ -301,7 +301,7 @@ namespace zalnetec.belrevio.Planning.Clustering.Analysis.RouteSimulation
         /// A point is routed to compartment 1 first when both compartments share its fraction. A
         /// fraction matching neither compartment is skipped with no events and no visit counted.
         /// </summary>
-        public IReadOnlyCollection<zalnetec.belrevio.Waste.CollectionEvents.CollectionEvent> Collect(ClusterRouteSimulationCollectionPoint collectionPoint)
+        public IReadOnlyCollection<zalnetec.awm.Waste.CollectionEvents.CollectionEvent> Collect(ClusterRouteSimulationCollectionPoint collectionPoint)
         {
             if (collectionPoint.Fraction.Equals(Compartment1.Fraction))
             {
@@ -312,7 +312,7 @@ namespace zalnetec.belrevio.Planning.Clustering.Analysis.RouteSimulation
                 return Compartment2.Collect(collectionPoint);
 			}
 
-			return new List<zalnetec.belrevio.Waste.CollectionEvents.CollectionEvent>();
+			return new List<zalnetec.awm.Waste.CollectionEvents.CollectionEvent>();
 		}
 
 		/// <summary>
@@ -464,7 +464,7 @@ namespace zalnetec.belrevio.Planning.Clustering.Analysis.RouteSimulation
         /// <summary>
         /// Counts the visit even when the point yields no events or zero weight.
         /// </summary>
-        public IReadOnlyCollection<zalnetec.belrevio.Waste.CollectionEvents.CollectionEvent> Collect(ClusterRouteSimulationCollectionPoint collectionPoint)
+        public IReadOnlyCollection<zalnetec.awm.Waste.CollectionEvents.CollectionEvent> Collect(ClusterRouteSimulationCollectionPoint collectionPoint)
         {
             NrOfVisitedCollectionPoints++;
             var events = collectionPoint.Collect();
@@ -553,9 +553,9 @@ namespace zalnetec.belrevio.Planning.Clustering.Analysis.RouteSimulation
             {
                 if (tracking.Last().Position.Equals(waypoint.Position))
                 {
-                    if (tracking.Last().Type == PointBaseType.WEGPUNKT && tracking.Last().MetaTag == zalnetec.belrevio.Transport.Trackings.MetaTag.NONE)
+                    if (tracking.Last().Type == PointBaseType.WEGPUNKT && tracking.Last().MetaTag == zalnetec.awm.Transport.Trackings.MetaTag.NONE)
                         newWaypointEqualLastMetaPosition = true;
-                    else if (waypoint.Type == PointBaseType.WEGPUNKT && waypoint.MetaTag == zalnetec.belrevio.Transport.Trackings.MetaTag.NONE)
+                    else if (waypoint.Type == PointBaseType.WEGPUNKT && waypoint.MetaTag == zalnetec.awm.Transport.Trackings.MetaTag.NONE)
                         equalMetaPosition = true;
                 }
             }
@@ -592,7 +592,7 @@ namespace zalnetec.belrevio.Planning.Clustering.Analysis.RouteSimulation
         {
             tracking.Last().Type = PointBaseType.ENTLADESTELLE;
             tracking.Last().Duration = dumpDuration;
-            tracking.Last().MetaTag = zalnetec.belrevio.Transport.Trackings.MetaTag.UNLOADING;
+            tracking.Last().MetaTag = zalnetec.awm.Transport.Trackings.MetaTag.UNLOADING;
             tracking.Last().MetaValue = "1";
         }
 

@@ -1,11 +1,11 @@
-using zalnetec.belrevio.Waste;
-using zalnetec.belrevio.Waste.CollectionEvents;
-using zalnetec.belrevio.Waste.CollectionPoints;
-using zalnetec.belrevio.Waste.CollectionVats;
+using zalnetec.awm.Waste;
+using zalnetec.awm.Waste.CollectionEvents;
+using zalnetec.awm.Waste.CollectionPoints;
+using zalnetec.awm.Waste.CollectionVats;
 using System;
 using System.Collections.Generic;
 
-namespace zalnetec.belrevio.Planning.Clustering.Analysis.RouteSimulation
+namespace zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation
 {
     public class ClusterRouteSimulationCollectionPoint
     {

@@ -1,8 +1,8 @@
-using zalnetec.belrevio.Analysis.Trackings;
-using zalnetec.belrevio.Transport.Trackings;
+using zalnetec.awm.Analysis.Trackings;
+using zalnetec.awm.Transport.Trackings;
 using Zalnetec.Library.Data;
 
-namespace zalnetec.belrevio.Planning.Clustering.Analysis.RouteSimulation
+namespace zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation
 {
     /// <summary>
     /// Pairs one cluster simulation with its tracking and the analysis result that the serializer

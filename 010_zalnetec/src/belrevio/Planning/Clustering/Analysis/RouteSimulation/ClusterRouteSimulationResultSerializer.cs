@@ -1,11 +1,11 @@
 using Zalnetec.Library.IO;
 using Zalnetec.Library.Serialization;
-using zalnetec.belrevio.Waste.DumpLocations;
+using zalnetec.awm.Waste.DumpLocations;
 using System.Collections.Generic;
 using System;
 using System.Data;
 
-namespace zalnetec.belrevio.Planning.Clustering.Analysis.RouteSimulation
+namespace zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation
 {
     /// <summary>
     /// Tells how each cluster performed

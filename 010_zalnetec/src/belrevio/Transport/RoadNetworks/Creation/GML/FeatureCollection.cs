@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Creation.GML;
+namespace zalnetec.awm.Transport.RoadNetworks.Creation.GML;
 
 [XmlRoot("FeatureCollection")]
 public class FeatureCollection

@@ -1,14 +1,14 @@
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using zalnetec.belrevio.Transport.RoadNetworks.Creation.MunichLaneModel.Models;
+using zalnetec.awm.Transport.RoadNetworks.Creation.MunichLaneModel.Models;
 using Zalnetec.Library.Controllers;
 using Zalnetec.ResultObjects;
 using zalnetec.Road_Network.Objects.MunichLaneModel;
 using Zalnetec.Road_Network.Sdk;
 using Zalnetec.Road_Network.Sdk.Models;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Creation.MunichLaneModel;
+namespace zalnetec.awm.Transport.RoadNetworks.Creation.MunichLaneModel;
 
 /// <summary>
 /// Service to import Lane-Model road networks into an <see cref="RoadNetwork"/>.

@@ -1,14 +1,14 @@
 using System.Collections.ObjectModel;
-using zalnetec.belrevio.Transport.Intersections;
-using zalnetec.belrevio.Transport.RoadNetworks.Creation.MunichLaneModel.Models;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.RoadNetworks.Creation.MunichLaneModel.Models;
 using zalnetec.Road_Network.Objects;
 using zalnetec.Road_Network.Objects.MunichLaneModel;
 using Zennetia.SyraLor;
-using ArcType = zalnetec.belrevio.Transport.RoadNetworks.ArcType;
+using ArcType = zalnetec.awm.Transport.RoadNetworks.ArcType;
 using Intersection = zalnetec.Road_Network.Objects.Intersection;
 using Node = zalnetec.Road_Network.Objects.Node;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Creation.MunichLaneModel;
+namespace zalnetec.awm.Transport.RoadNetworks.Creation.MunichLaneModel;
 
 /// <summary>
 ///     Service for road networks imports from Lane-Model.
@@ -24,12 +24,12 @@ public class RoadNetworkImportFromMunichLaneModelService : RoadNetworkImportServ
     public override string ExternalIdPostfix => RoadNetworkExternalIdPostfix.MunichLaneModel;
 
     /// <inheritdoc
-    ///     cref="RoadNetworkImportService{TImportIntersection,TImportArc,TImportModel}.UpdateArc(Arc,TImportArc,TImportModel,IReadOnlyDictionary{string,zalnetec.belrevio.Transport.Intersections.Intersection})" />
+    ///     cref="RoadNetworkImportService{TImportIntersection,TImportArc,TImportModel}.UpdateArc(Arc,TImportArc,TImportModel,IReadOnlyDictionary{string,zalnetec.awm.Transport.Intersections.Intersection})" />
     protected override void UpdateArc(
         Arc arc,
         MunichLaneModelArc importArc,
         ImportFromMunichLaneModelModel importModel,
-        IReadOnlyDictionary<string, zalnetec.belrevio.Transport.Intersections.Intersection> intersectionMapping)
+        IReadOnlyDictionary<string, zalnetec.awm.Transport.Intersections.Intersection> intersectionMapping)
     {
         // Address
 
@@ -66,10 +66,10 @@ public class RoadNetworkImportFromMunichLaneModelService : RoadNetworkImportServ
 
         // Nodes
 
-        var nodes = new ObservableCollection<zalnetec.belrevio.Transport.RoadNetworks.Node>(
+        var nodes = new ObservableCollection<zalnetec.awm.Transport.RoadNetworks.Node>(
             importArc.Nodes.OrderBy(node => node.Ordering)
                 .Select(
-                    node => new zalnetec.belrevio.Transport.RoadNetworks.Node
+                    node => new zalnetec.awm.Transport.RoadNetworks.Node
                     {
                         Latitude = node.Latitude, Longitude = node.Longitude, Altitude = node.Altitude, Arc = arc
                     }));

@@ -4,7 +4,7 @@ using System.Linq;
 
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Creation.Syralor
+namespace zalnetec.awm.Transport.RoadNetworks.Creation.Syralor
 {
     /// <summary>
     /// Holds street links that belong to one unbranched chain; the order of Links need not follow

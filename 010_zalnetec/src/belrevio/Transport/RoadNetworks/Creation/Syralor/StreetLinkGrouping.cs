@@ -5,7 +5,7 @@ using System.Linq;
 
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Creation.Syralor
+namespace zalnetec.awm.Transport.RoadNetworks.Creation.Syralor
 {
     public class StreetLinkGrouping : Verbose
     {

@@ -1,4 +1,4 @@
-using zalnetec.belrevio.Transport.Intersections;
+using zalnetec.awm.Transport.Intersections;
 using Zalnetec.Library.Visuals;
 using System;
 using System.Collections.Generic;
@@ -6,13 +6,13 @@ using System.Drawing;
 using System.Linq;
 using Zennetia.SyraLor;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Validation.Problems
+namespace zalnetec.awm.Transport.RoadNetworks.Validation.Problems
 {
     public class ComponentProblem : AbstractRoadNetworkValidationProblem
     {
         private readonly RoadNetwork network;
         private List<Arc> arcs;
-        private List<zalnetec.belrevio.Transport.Intersections.Intersection> intersections = new List<Intersection>();
+        private List<zalnetec.awm.Transport.Intersections.Intersection> intersections = new List<Intersection>();
         private HashSet<Intersection> intersectionSet = new HashSet<Intersection>();
         /// <summary>
         /// The initializer sets a random colour, and the constructor sets another one at once,
@@ -30,7 +30,7 @@ namespace zalnetec.belrevio.Transport.RoadNetworks.Validation.Problems
         /// <summary>
         /// List of intersections in the component
         /// </summary>
-        public List<belrevio.Transport.Intersections.Intersection> Intersections 
+        public List<awm.Transport.Intersections.Intersection> Intersections 
         {
             get => intersections;
             set

@@ -12,7 +12,7 @@ using Zalnetec.ResultObjects;
 using System.Drawing;
 using Zalnetec.Library;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Validation.Problems
+namespace zalnetec.awm.Transport.RoadNetworks.Validation.Problems
 {
     /// <summary>
     /// Found a closed circle

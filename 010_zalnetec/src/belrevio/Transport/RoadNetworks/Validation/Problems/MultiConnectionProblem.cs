@@ -6,7 +6,7 @@ using Zalnetec.ResultObjects;
 using System.Drawing;
 using Zalnetec.Library;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Validation.Problems
+namespace zalnetec.awm.Transport.RoadNetworks.Validation.Problems
 {
     /// <summary>
     /// Typed container class for a multi connection

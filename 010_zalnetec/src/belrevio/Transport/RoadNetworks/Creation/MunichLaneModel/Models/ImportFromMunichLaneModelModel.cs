@@ -1,4 +1,4 @@
-namespace zalnetec.belrevio.Transport.RoadNetworks.Creation.MunichLaneModel.Models;
+namespace zalnetec.awm.Transport.RoadNetworks.Creation.MunichLaneModel.Models;
 
 /// <summary>
 /// Model for predefined values of a Munich Lane-Model import.

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Zalnetec.Library.Extensions;
 
-namespace zalnetec.belrevio.Transport.RoadNetworks.Creation.MunichLaneModel.Models;
+namespace zalnetec.awm.Transport.RoadNetworks.Creation.MunichLaneModel.Models;
 
 /// <summary>
 /// Maps a Lane-Model category to an <see cref="ArcType"/>.
