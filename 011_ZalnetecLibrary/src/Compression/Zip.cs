@@ -1,4 +1,5 @@
 using Ionic.Zip;
+using ZipFile = Ionic.Zip.ZipFile;
 using System;
 using System.Collections.Generic;
 using System.IO;

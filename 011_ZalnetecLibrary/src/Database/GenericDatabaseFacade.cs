@@ -2,7 +2,6 @@ using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Layers;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Logging;
-using Zalnetec.Library.PerformanceCounter;
 using log4net;
 using System;
 using System.Collections.Generic;
