@@ -1,4 +1,3 @@
-using Zalnetec.NetworkManager.Models;
 using NetTopologySuite.Geometries;
 
 namespace Zalnetec.Gip.Models

@@ -1,4 +1,3 @@
-using Zalnetec.NetworkManager;
 using System.Collections.Generic;
 
 namespace Zalnetec.Gip.Models

@@ -162,7 +162,7 @@ namespace Zalnetec.Utils.Extensions
                 Swap(ref first, ref second);
             }
 
-            var dayDiff = (second - first).TotalDays;
+            var dayDiff = (second.Date - first.Date).TotalDays;
             if (dayDiff >= 7)
             {
                 return false;

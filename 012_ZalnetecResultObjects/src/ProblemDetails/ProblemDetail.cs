@@ -94,7 +94,7 @@ namespace Zalnetec.ResultObjects.ProblemDetails
         public string Title { get; }
         public string Detail { get; }
 
-        public ProblemDetailAttribute(string title, string detail)
+        public ProblemDetailAttribute(string title, string detail = null)
         {
             Title = title;
             Detail = detail;
