@@ -36,6 +36,9 @@ namespace Esri.ArcGISRuntime.UI.Controls
     using Size = System.Windows.Size;
     using Viewpoint = Esri.ArcGISRuntime.Mapping.Viewpoint;
     using Timer = System.Timers.Timer;
+    using Grid = System.Windows.Controls.Grid;
+    using HorizontalAlignment = System.Windows.HorizontalAlignment;
+    using VerticalAlignment = System.Windows.VerticalAlignment;
 
     /// <summary>
     /// Abstract base for the map and scene views. Owns the DirectX surface, the core view
