@@ -13,13 +13,13 @@ namespace Zalnetec.Library.Visuals
         /// A control without the right is collapsed, so it takes no space. A null element (e.g. a menu item looked up
         /// by name that is not there) is ignored.
         /// </summary>
-        public static void SetVisibility(UIElement element, bool isAllowed)
+        public static void SetVisibility(this UIElement element, bool isAllowed)
         {
             if (element != null)
                 element.Visibility = isAllowed ? Visibility.Visible : Visibility.Collapsed;
         }
 
-        public static void SetVisibility(DataGridColumn column, bool isAllowed)
+        public static void SetVisibility(this DataGridColumn column, bool isAllowed)
         {
             if (column != null)
                 column.Visibility = isAllowed ? Visibility.Visible : Visibility.Collapsed;
@@ -28,7 +28,7 @@ namespace Zalnetec.Library.Visuals
         /// <summary>
         /// Looks up the named element inside the given element (e.g. a menu item of a context menu).
         /// </summary>
-        public static void SetVisibility(FrameworkElement parent, string name, bool isAllowed)
+        public static void SetVisibility(this FrameworkElement parent, string name, bool isAllowed)
         {
             if (parent != null)
                 SetVisibility(LogicalTreeHelper.FindLogicalNode(parent, name) as UIElement, isAllowed);

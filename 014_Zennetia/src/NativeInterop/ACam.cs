@@ -547,7 +547,7 @@ namespace NativeInterop
             }
         }
 
-        public override void Emit(ArrayList output)
+        public override void Write(ArrayList output)
         {
             foreach (int num in this.Offsets)
             {
@@ -578,7 +578,7 @@ namespace NativeInterop
             }
         }
 
-        public override void Emit(ArrayList output)
+        public override void Write(ArrayList output)
         {
             output.Add(70);
             output.Add(this.ReferenceId);

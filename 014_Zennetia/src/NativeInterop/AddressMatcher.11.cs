@@ -19,7 +19,7 @@ int fuzzy = (FuzzyErrors) + (other.FuzzyErrors);int neighbour = (NeighbourErrors
 return new AddressMatcher.ErrorBudget(fuzzy,neighbour,optionalToken,approximateSubstitute,duplicate,skip,prefix);}public AddressMatcher.ErrorBudget Plus(AddressMatcher.QueryNode node){
 // A node with no edits leaves the budget unchanged, which avoids building an empty budget just to
 // add it.
-System.Collections.Generic.List<ErrorEdit> edits = node.EditsWithSubstitute;if(edits.Count==0)return this;
+System.Collections.Generic.List<MatchScore> edits = node.EditsWithSubstitute;if(edits.Count==0)return this;
 return Plus(new AddressMatcher.ErrorBudget(node.EditsWithSubstitute));
 }
 /// <summary>
@@ -36,15 +36,15 @@ return new AddressMatcher.ErrorBudget(this){NeighbourErrors=NeighbourErrors+coun
 /// Emits one edit per non-zero error kind, all at the same position. Fuzzy errors never produce an
 /// edit here, so a budget with only fuzzy errors yields an empty list.
 /// </summary>
-public System.Collections.Generic.List<ErrorEdit> BuildCandidates(int position=(8)){System.Collections.Generic.List<ErrorEdit> edits=new System.Collections.Generic.List<ErrorEdit>();
-if(NeighbourErrors>0){edits.Add(new ErrorEdit(position,ErrorKind.Neighbour,NeighbourErrors));}
-if(OptionalTokenErrors>0){edits.Add(new ErrorEdit(position,ErrorKind.OptionalToken,OptionalTokenErrors));}
-if(ApproximateSubstituteErrors>0){edits.Add(new ErrorEdit(position,ErrorKind.ApproximateSubstitute,ApproximateSubstituteErrors));}
-if(DuplicateErrors>0){edits.Add(new ErrorEdit(position,ErrorKind.Duplicate,DuplicateErrors));}
-if(SkipErrors>0){edits.Add(new ErrorEdit(position,ErrorKind.Skip2,SkipErrors));}
-if(PrefixErrors>0){edits.Add(new ErrorEdit(position,ErrorKind.Prefix2,PrefixErrors));}
+public System.Collections.Generic.List<MatchScore> BuildCandidates(int position=(8)){System.Collections.Generic.List<MatchScore> edits=new System.Collections.Generic.List<MatchScore>();
+if(NeighbourErrors>0){edits.Add(new MatchScore(position,Rank.Rank3,NeighbourErrors));}
+if(OptionalTokenErrors>0){edits.Add(new MatchScore(position,Rank.Rank5,OptionalTokenErrors));}
+if(ApproximateSubstituteErrors>0){edits.Add(new MatchScore(position,Rank.Rank6,ApproximateSubstituteErrors));}
+if(DuplicateErrors>0){edits.Add(new MatchScore(position,Rank.Rank7,DuplicateErrors));}
+if(SkipErrors>0){edits.Add(new MatchScore(position,Rank.Rank8,SkipErrors));}
+if(PrefixErrors>0){edits.Add(new MatchScore(position,Rank.Rank1,PrefixErrors));}
 return edits;}}
-internal class MatchEntry2{public AddressMatcher.NodeSpan Token;public Alphabet Context;public AddressMatcher.ErrorBudget Errors;public bool IsExact;public bool IsComplete;}
+internal class MatchEntry2{public AddressMatcher.NodeSpan Token;public StreetAddress2 Context;public AddressMatcher.ErrorBudget Errors;public bool IsExact;public bool IsComplete;}
 internal class ChainLink{public AddressMatcher.ChainLink Parent;public int Level;public ChainLink(int level,AddressMatcher.ChainLink parent){Level=level;Parent=parent;}
 /// <summary>
 /// A null parent stays null, and a level equal to the parent's reuses the parent, so consecutive
@@ -61,12 +61,12 @@ internal class MatchOptions{public int Limit;public bool AllowAbbreviations;publ
 /// <summary>
 /// BestScore starts at the largest ushort value, so any real score compares as better.
 /// </summary>
-internal class MatchInfo{public Zennetia.SyraLor.Normalization.NormalizationProfile.ComponentPosition Profile;public object Source;public ushort BestScore=(65535);public System.Collections.Generic.List<ErrorEdit> Results=new System.Collections.Generic.List<ErrorEdit>();public AddressMatcher.SubstituteKind Mode=AddressMatcher.SubstituteKind.AllBits;}
+internal class MatchInfo{public Zennetia.SyraLor.Normalization.NormalizationProfile.ComponentPosition Profile;public object Source;public ushort BestScore=(65535);public System.Collections.Generic.List<MatchScore> Results=new System.Collections.Generic.List<MatchScore>();public AddressMatcher.SubstituteKind Mode=AddressMatcher.SubstituteKind.AllBits;}
 /// <summary>
 /// Equality looks only at Words and ignores Segments, so two markers with the same words but
 /// different segments are equal.
 /// </summary>
-internal class PreferredMatchMarker{public System.Collections.Generic.List<ErrorEdit> Segments;public string[] Words;public override bool Equals(object obj){AddressMatcher.PreferredMatchMarker other=obj as AddressMatcher.PreferredMatchMarker;if(other==null)return false;
+internal class PreferredMatchMarker{public System.Collections.Generic.List<MatchScore> Segments;public string[] Words;public override bool Equals(object obj){AddressMatcher.PreferredMatchMarker other=obj as AddressMatcher.PreferredMatchMarker;if(other==null)return false;
 return Zennetia.SyraLor.ArrayUtils.Equals(Words,other.Words);}
 /// <summary>
 /// Summing the word hashes makes the hash independent of word order, which stays consistent with
@@ -105,6 +105,6 @@ public bool HasAmbiguousChild{get{return childList.Exists(child=>child.BackwardR
 internal System.Collections.Generic.List<SearchNode> Children{get{return childList;}}
 }
 internal class GraftRecord{public AddressMatcher Matcher;public System.Collections.Generic.Dictionary<int,int> Substitutions;}
-private class Candidate{public AddressMatcher.NodeSpan Token;public int Position;public System.Collections.Generic.List<ErrorEdit> Results;}
+private class Candidate{public AddressMatcher.NodeSpan Token;public int Position;public System.Collections.Generic.List<MatchScore> Results;}
 }
 }

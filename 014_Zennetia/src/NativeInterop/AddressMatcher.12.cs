@@ -7,6 +7,16 @@ namespace NativeInterop
 	{
 		private sealed partial class DelegateCache
 		{
+			// One shared instance and the delegates made from its methods, each created on first
+			// use.
+			internal static readonly DelegateCache Instance = new DelegateCache();
+			internal static System.Predicate<AddressMatcher.QueryNode> IsSingleToken;
+			internal static System.Predicate<AddressMatcher.QueryNode> IsDuplicate;
+			internal static ObjectFilter<AddressMatcher.NodeSpan> Recognizer;
+			internal static System.Predicate<AddressMatcher.SearchResult2> IsSkippable;
+			internal static System.Action<AddressMatcher.QueryNode> Mark;
+			internal static System.Converter<AddressMatcher.QueryNode, string> ToText;
+			internal static System.Converter<MatchScore, string> ToLabel;
 			internal System.Collections.Generic.List<AddressMatcher.QueryNode> FindAllNodes(AddressMatcher.NodeGroup group)
 			{
 				// Keeps the children for which IsPassable holds, and the predicate is created once

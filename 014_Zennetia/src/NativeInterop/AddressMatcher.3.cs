@@ -82,7 +82,7 @@ namespace NativeInterop
             {
                 if (state.IsValid)
                 {
-                    state = EditDistance2.ComputeIncremental(query, string.Empty, Zennetia.SyraLor.MathUtil.EditDistanceOptions.AllowTranspositions | Zennetia.SyraLor.MathUtil.EditDistanceOptions.RequireFirstCharacterMatch | Zennetia.SyraLor.MathUtil.EditDistanceOptions.RequireDigitMatches, Zennetia.SyraLor.MathUtil.DistanceMode.None, state);
+                    state = EditDistance2.ComputeIncremental(query, string.Empty, Zennetia.SyraLor.MathUtil.EditDistanceOptions.AllowTranspositions | Zennetia.SyraLor.MathUtil.EditDistanceOptions.RequireFirstCharacterMatch | Zennetia.SyraLor.MathUtil.EditDistanceOptions.RequireDigitMatches, Zennetia.SyraLor.MathUtil.EditDistanceFlags.None, state);
                 }
             }
             else
@@ -230,7 +230,7 @@ namespace NativeInterop
             return span;
         }
 
-        private EditDistance2.IncrementalState MatchPrefix(EditDistance2.IncrementalState state, ref string text, Zennetia.SyraLor.MathUtil.EditDistanceOptions distanceOptions, Zennetia.SyraLor.MathUtil.DistanceMode mode, bool allowEntry)
+        private EditDistance2.IncrementalState MatchPrefix(EditDistance2.IncrementalState state, ref string text, Zennetia.SyraLor.MathUtil.EditDistanceOptions distanceOptions, Zennetia.SyraLor.MathUtil.EditDistanceFlags mode, bool allowEntry)
         {
             EditDistance2.IncrementalState full = EditDistance2.ComputeIncremental(string.Empty, text, distanceOptions, mode, state);
             EditDistance2.IncrementalState best = full;
@@ -265,14 +265,14 @@ namespace NativeInterop
             return best;
         }
 
-        private Zennetia.SyraLor.MathUtil.DistanceMode SelectDistanceMode(QueryNode node)
+        private Zennetia.SyraLor.MathUtil.EditDistanceFlags SelectDistanceMode(QueryNode node)
         {
             if (!node.IsOriginalPath && !ShouldSkipNode(node))
             {
-                return Zennetia.SyraLor.MathUtil.DistanceMode.Strict;
+                return Zennetia.SyraLor.MathUtil.EditDistanceFlags.NoPrefixSearch;
             }
 
-            return Zennetia.SyraLor.MathUtil.DistanceMode.None;
+            return Zennetia.SyraLor.MathUtil.EditDistanceFlags.None;
         }
     }
 }

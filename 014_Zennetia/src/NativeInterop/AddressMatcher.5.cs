@@ -339,9 +339,9 @@ namespace NativeInterop
 
         private Func<QueryNode, QueryNode> CreateMapper(List<QueryNode> originalNodes, Dictionary<int, QueryNode> lookup)
         {
-            // OriginalIndex is one-based in the lookup, so entry 1 maps to key 0. A missing key
-            // throws KeyNotFoundException.
-            Func<QueryNode, QueryNode> translate = x => lookup[x.OriginalIndex - 1];
+            // The lookup is keyed by the original node index. A missing key throws
+            // KeyNotFoundException.
+            Func<QueryNode, QueryNode> translate = x => lookup[x.NodeIndex];
             ApplyMapper(originalNodes, translate);
             return translate;
         }

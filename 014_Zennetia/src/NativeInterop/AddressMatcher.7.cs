@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Addresses;
 using Zennetia.SyraLor.Geocoding;
+using Zennetia.SyraLor.Normalization;
 namespace NativeInterop
 {
     internal partial class AddressMatcher
@@ -157,6 +158,16 @@ namespace NativeInterop
         {
             Insert(start, length, string.Empty,
                 SubstituteKind.Flag5, unit);
+        }
+        /// <summary>
+        /// Lets the excluded range be skipped; the skip costs the pattern's weight.
+        /// </summary>
+        public void AddExclusion(int start, int length, NormalizationProfile.ExclusionPattern.ExclusionFlags category, int weight, AutocompleteQuery.ExclusionMatch exclusion)
+        {
+            var options = new MatchInfo { Mode = SubstituteKind.Flag6, Source = exclusion };
+            if (weight > 0)
+                options.Results.Add(new MatchScore(length, Rank.Rank8, weight));
+            Insert(start, length, string.Empty, options);
         }
         public void AddSubIndex(int start, int length, AddressMatcher subIndex, int offset)
         {

@@ -72,7 +72,7 @@ namespace NativeInterop {
                 result.Add(AddressMatcher.MaxIndex);
                 return;
             }
-            AddressMatcher.QueryNode[] children = node.Group.Children;
+            System.Collections.Generic.List<AddressMatcher.QueryNode> children = node.Group.Children;
             foreach (AddressMatcher.QueryNode child in children) {
                 // An empty node with no edits and no mid-substitution bits is only a connector, so
                 // the walk goes through it instead of recording it.
@@ -262,7 +262,7 @@ namespace NativeInterop {
         /// Splits text on whitespace into words linked one after another. Each link's group is
         /// terminal, so every word prefix can end a match. The last word continues into group.
         /// </summary>
-        private AddressMatcher.QueryNode[] SplitSegments(string text, AddressMatcher.NodeGroup group, object extraData, out bool leadingSpace, bool isMarked, AddressMatcher.MatchInfo options, AddressMatcher.SubstituteKind substituteType, System.Collections.Generic.List<ErrorEdit> edits) {
+        private AddressMatcher.QueryNode[] SplitSegments(string text, AddressMatcher.NodeGroup group, object extraData, out bool leadingSpace, bool isMarked, AddressMatcher.MatchInfo options, AddressMatcher.SubstituteKind substituteType, System.Collections.Generic.List<MatchScore> edits) {
             AddressMatcher.NodeFactory factory = new AddressMatcher.NodeFactory();
             factory.Flags = substituteType;
             factory.Options = options;

@@ -461,6 +461,30 @@ namespace NativeInterop
 			{
 				return IsTerminal ? (IsCompound ? ", " : " ") : string.Empty;
 			}
+
+			/// <summary>
+			/// The node selections the cursor walks use: the first child, the one pure
+			/// substitution child (empty when there are none or several), and all children.
+			/// </summary>
+			public List<QueryNode> FirstNodes
+			{
+				get { return FirstChild != null ? new List<QueryNode> { FirstChild } : new List<QueryNode>(); }
+			}
+
+			public List<QueryNode> SecondNodes
+			{
+				get { return DelegateCache.Instance.FindAllNodes(this); }
+			}
+
+			public List<QueryNode> AllNodes
+			{
+				get { return DelegateCache.Instance.GetNodes(this); }
+			}
+
+			public List<QueryNode> Nodes
+			{
+				get { return Children; }
+			}
 		}
 
 		private bool IsLeafSpan(NodeSpan span)

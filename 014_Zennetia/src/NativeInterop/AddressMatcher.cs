@@ -4,7 +4,7 @@ namespace NativeInterop
     using System.Collections.Generic;
     using Zennetia.SyraLor;
     using Zennetia.SyraLor.Util;
-    using Zennetia.SyraLor.MathUtil;
+    using static Zennetia.SyraLor.MathUtil;
     using Zennetia.SyraLor.Geocoding;
 
     internal partial class AddressMatcher

@@ -81,9 +81,9 @@ namespace NativeInterop
 					{
 						poboxUnitMarkers.Add(new UnitMatch
 						{
-							itemIndex = startPos,
-							addressUnit = au,
-							lengthInAddress = addressStringIter.CurrentPosition - startPos
+							Start = startPos,
+							Unit = au,
+							Length = addressStringIter.CurrentPosition - startPos
 						});
 
 						addressStringIter.ResetCurrentToken();
@@ -630,9 +630,9 @@ namespace NativeInterop
 
 		internal class UnitMatch
 		{
-			public int itemIndex;
-			public int lengthInAddress;
-			public AddressUnit addressUnit;
+			public int Start;
+			public int Length;
+			public AddressUnit Unit;
 		}
 
 		private class AddressStringIterator

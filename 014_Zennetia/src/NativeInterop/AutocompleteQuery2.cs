@@ -105,7 +105,7 @@ namespace NativeInterop
             {
                 // A query with a search radius is exempt, because its primary query was set in the
                 // constructor.
-                if (!HasSearchRadius && AddressFormatFlags == AddressFormatFlags.None)
+                if (!HasSearchRadius && AddressFormatFlags == AddressFormatFlags.Unknown)
                 {
                     throw new InvalidOperationException("Cannot request PrimaryQuery before search country is set.");
                 }
@@ -134,7 +134,7 @@ namespace NativeInterop
             {
                 // Unlike PrimaryQuery, a search radius gives no exemption here. It stays null
                 // until DetectQueryComponents sets it.
-                if (AddressFormatFlags == AddressFormatFlags.None)
+                if (AddressFormatFlags == AddressFormatFlags.Unknown)
                 {
                     throw new InvalidOperationException("Cannot request PrimaryQueryPostCode before search country is set.");
                 }
@@ -225,7 +225,7 @@ namespace NativeInterop
             {
                 if (unitDetector != null)
                 {
-                    PossibleUnits = unitDetector.DetectUnits(normalizedQuery);
+                    PossibleUnits = unitDetector.GetPoBoxDescriptors(normalizedQuery);
                 }
 
                 PossibleStreetNumbers = ParseStreetNumbers(normalizedQuery);

@@ -257,14 +257,14 @@ namespace NativeInterop
                     }
                     // When NumberFirst is set it is checked first and NumberLast is ignored. When
                     // neither flag is set, the check passes.
-                    if ((query.AddressFormatFlags & AutocompleteQuery.AddressFormat.NumberFirst) > 0)
+                    if ((query.AddressFormatFlags & Zennetia.SyraLor.Normalization.AddressFormatFlags.StreetNumFirst) > 0)
                     {
                         matches = !LeadingNumberRegex.Match(streetNumber).Success ||
                             streetNumber.StartsWith(candidateStreet.Suffix, StringComparison.Ordinal);
                     }
                     else
                     {
-                        if ((query.AddressFormatFlags & AutocompleteQuery.AddressFormat.NumberLast) > 0)
+                        if ((query.AddressFormatFlags & Zennetia.SyraLor.Normalization.AddressFormatFlags.StreetNumLast) > 0)
                         {
                             matches = !TrailingNumberRegex.Match(streetNumber).Success ||
                                 streetNumber.EndsWith(candidateStreet.Suffix, StringComparison.Ordinal);

@@ -15,9 +15,9 @@ namespace NativeInterop
         {
         }
 
-        public bool Held {
+        public bool IsLocked {
             get {
-                // The barrier lets other threads read a current Held without taking the monitor.
+                // The barrier lets other threads read a current IsLocked without taking the monitor.
                 Thread.MemoryBarrier();
                 return this.held;
             }
@@ -26,10 +26,10 @@ namespace NativeInterop
             }
         }
 
-        public IDisposable Enter()
+        public IDisposable Lock()
         {
             if (Monitor.TryEnter(this)) {
-                this.Held = true;
+                this.IsLocked = true;
                 return new ActionDisposable(new Action(this.Release));
             }
 
@@ -44,7 +44,7 @@ namespace NativeInterop
         /// </summary>
         private void Release()
         {
-            this.Held = false;
+            this.IsLocked = false;
             Monitor.Exit(this);
         }
 

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Collections;
 using System.Collections.Generic;
 
-using Zennetia.SyraLor.Renderer;
 using Zennetia.SyraLor.Compiler;
 using Zennetia.SyraLor.Compiler.Assembler;
 
@@ -255,12 +254,12 @@ namespace NativeInterop
 			// A removed jump reports no further change, so repeated resolution passes can settle.
 			if(isRemoved) return false;
 			
-			// Offset is measured from the word after the opcode, i.e. relative to Address + 1; an
+			// Offset is measured from the word after the opcode, i.e. relative to Offset + 1; an
 			// offset of -1 would point back at the opcode itself.
-			int offasf = (target.Address - (Address + 1));
+			int offasf = (target.Address - (Offset + 1));
 			
 			// A jump whose target is the instruction right after it is dropped: offset + 1 equal
-			// to Size means the target lies exactly at Address + Size. Example: a plain jump at 10
+			// to Size means the target lies exactly at Offset + Size. Example: a plain jump at 10
 			// of size 2 targeting 12 gives offset 1, so 1 + 1 == 2 and it is removed.
 			if(offasf + 1 == Size)
 			{
@@ -277,7 +276,7 @@ namespace NativeInterop
 			if(isRemoved)
 				return;
 			
-			int offasf = (target.Address - (Address + 1));
+			int offasf = (target.Address - (Offset + 1));
 			
 			output.Add((int)OpCode);
 			output.Add(offasf);

@@ -9,13 +9,10 @@ namespace NativeInterop {
     using System.Web.Hosting;
     using System.Xml.XPath;
     using Zennetia.SyraLor;
-    using Zennetia.SyraLor.Config;
     using Zennetia.SyraLor.Exceptions;
     using Zennetia.SyraLor.Repositories;
     using Zennetia.SyraLor.GeoStream;
     using Zennetia.SyraLor.Routing;
-    using Zennetia.SyraLor.Routing.RoadEngine;
-    using Zennetia.SyraLor.GeoStream.SyraLorService;
         
     using Zennetia.SyraLor.GeoStream.Server;
 

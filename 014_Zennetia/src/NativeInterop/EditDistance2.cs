@@ -602,6 +602,46 @@ namespace NativeInterop
 				: -1;
 		}
 		
+		/// <summary>
+		/// The Damerau-Levenshtein (optimal string alignment) distance of two sequences, elements
+		/// compared with Equals; -1 when it is above maxEditDistance (a negative maximum means no
+		/// limit).
+		/// </summary>
+		private static Int32
+		DamerauLevenshtein<T>(
+			T[] sequence1,
+			T[] sequence2,
+			Int32 maxEditDistance
+		)
+		{
+			var n = sequence1.Length;
+			var m = sequence2.Length;
+			var d = new int[n + 1, m + 1];
+			for (var i = 0; i <= n; i++)
+				d[i, 0] = i;
+			for (var j = 0; j <= m; j++)
+				d[0, j] = j;
+			for (var i = 1; i <= n; i++)
+			{
+				for (var j = 1; j <= m; j++)
+				{
+					var cost = Equals(sequence1[i - 1], sequence2[j - 1]) ? 0 : 1;
+					var best = Math.Min(Math.Min(d[i - 1, j] + 1, d[i, j - 1] + 1), d[i - 1, j - 1] + cost);
+					if (i > 1 && j > 1
+						&& Equals(sequence1[i - 1], sequence2[j - 2])
+						&& Equals(sequence1[i - 2], sequence2[j - 1]))
+					{
+						best = Math.Min(best, d[i - 2, j - 2] + 1);
+					}
+					d[i, j] = best;
+				}
+			}
+			var distance = d[n, m];
+			if (maxEditDistance >= 0 && distance > maxEditDistance)
+				return -1;
+			return distance;
+		}
+
 		internal static Int32
 		WordEditDistance(
 			string string1,
@@ -1312,6 +1352,14 @@ namespace NativeInterop
 			public Int32 BandHigh;
 
 			public Boolean HasPrefixMatch { get { return EndCost != -1; } }
+
+			/// <summary>
+			/// The errors the window has already taken (its lowest cost), how many string2
+			/// characters it has consumed, and how many errors it may take.
+			/// </summary>
+			public Int32 PendingErrors { get { return Math.Max(0, MinimumCost); } }
+			public Int32 Depth { get { return PrefixLength2; } }
+			public Int32 MaxErrors { get { return MaxDistance; } }
 
 			/// <summary>
 			/// The number of string2 rows the band still reaches back. For example, PrefixLength2 =

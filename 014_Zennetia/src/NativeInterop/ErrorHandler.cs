@@ -6,7 +6,7 @@ namespace NativeInterop
 	{
 		internal static void ThrowForError ( Zennetia.SyraLor.Internal.GBError errorCode, IntPtr context )
 		{
-			if ( errorCode == Zennetia.SyraLor.Internal.GBError.NoError )
+			if ( errorCode == Zennetia.SyraLor.Internal.GBError.None )
 			{
 				return;
 			}

@@ -2,8 +2,6 @@ using System;
 using System.Xml.Serialization;
 using System.Security.Cryptography;
 using Zennetia.SyraLor;
-using Zennetia.iTools;
-using Zennetia.SyraLor.Search;
 using Zennetia.SyraLor.Routing;
 
 namespace NativeInterop {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Zennetia.SyraLor;
-using Zennetia.SyraLor.AddressEx;
+using static Zennetia.SyraLor.AddressEx;
 using Zennetia.SyraLor.Addresses;
 using Zennetia.SyraLor.Internal;
 using Zennetia.SyraLor.Navigation;

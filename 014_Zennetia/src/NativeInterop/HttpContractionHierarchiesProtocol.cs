@@ -5,6 +5,7 @@ using System.Net;
 using System.Threading;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Concurrency;
+using CancellationToken = Zennetia.SyraLor.Concurrency.CancellationToken;
 using Zennetia.SyraLor.Exceptions;
 using Zennetia.SyraLor.Internal.Routing.ContractionHierarchy;
 using Zennetia.SyraLor.Repositories;

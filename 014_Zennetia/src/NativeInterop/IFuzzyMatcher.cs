@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Zennetia.SyraLor.MathUtil;
+using static Zennetia.SyraLor.MathUtil;
 
 namespace NativeInterop
 {
@@ -13,6 +13,6 @@ namespace NativeInterop
         /// maxDistance caps the edit distance a match may have; costs and options tune how that
         /// distance is computed.
         /// </summary>
-        List<FuzzyMatch<T>> FindMatches(string key, int maxDistance, EditDistanceOptions options, EditDistanceCosts costs, bool firstOption, bool secondOption);
+        List<FuzzyMatch<T>> FindMatches(string key, int maxDistance, EditDistanceOptions options, EditDistanceFlags costs, bool firstOption, bool secondOption);
     }
 }

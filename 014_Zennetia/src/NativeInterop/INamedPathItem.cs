@@ -1,7 +1,4 @@
 using Zennetia.SyraLor.Internal;
-using Zennetia.SyraLor.MapManagement;
-using Zennetia.SyraLor.Painting;
-using Zennetia.SyraLor.BucketStore;
 
 namespace NativeInterop
 {

@@ -5,6 +5,6 @@ namespace NativeInterop
     /// </summary>
     internal interface IPathServiceHost
     {
-        PathServiceClient PathServiceConnection { get; set; }
+        TileSourceOptions PathServiceConnection { get; set; }
     }
 }

@@ -104,6 +104,32 @@ namespace NativeInterop
 			}
 		}
 
+		/// <summary>The TMC codes of the link (the packed codes that are set, unpacked).</summary>
+		public string[] TMCs
+		{
+			get
+			{
+				var result = new System.Collections.Generic.List<string>();
+				for (int i = 0; i < 16; i++)
+				{
+					uint packed = lInfo->tmcs[i];
+					if (packed != 0)
+						result.Add(LinkIdToTMC.UnPackTMC(packed));
+				}
+				return result.ToArray();
+			}
+		}
+
+		[Obsolete("TMC is not used, please use TMCs instead.", false)]
+		public string TMC
+		{
+			get
+			{
+				string[] tmcs = TMCs;
+				return tmcs.Length == 0 ? null : tmcs[0];
+			}
+		}
+
 		public void SetSpeed(double speed, SpeedUnit units)
 		{
 			// Stored as whole miles per hour. The cast truncates, so 45.9 mph is stored as 45.

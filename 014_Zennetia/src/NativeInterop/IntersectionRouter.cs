@@ -14,7 +14,7 @@ namespace NativeInterop
         internal static DirectionBuilder.LinkHeading SelectCandidate(IntersectionDescription descr) {
             DirectionLink inbound = descr.inbound;
             Intersection.Link outboundLink = descr.outbound.SourceLink;
-            descr.descrVars.c9fc9e945b1bd642453ff3797a456a099 = false;
+            descr.descrVars.Flag4 = false;
             DirectionBuilder.LinkHeading result = null;
             // Two off street links result in us not having a direction and not
             // needing to.
@@ -28,20 +28,20 @@ namespace NativeInterop
             // If one of the links is a slip-road find it.
             result = FindMainlineContinuation(descr);
             if (result != null) {
-                descr.descrVars.c9fc9e945b1bd642453ff3797a456a099 = true;
+                descr.descrVars.Flag4 = true;
                 return result;
             }
             double maxAngleDiff = MeasureCandidates(descr);
             result = FindContinuation(descr, maxAngleDiff);
             // The flag is set only when the chosen continuation is the link the route actually
             // takes, so a continuation onto some other link leaves it false.
-            descr.descrVars.c9fc9e945b1bd642453ff3797a456a099 = result != null && result.Link.linkid == outboundLink.Street && result.Link.linkno == outboundLink.LinkNo;
+            descr.descrVars.Flag4 = result != null && result.Link.linkid == outboundLink.Street && result.Link.linkno == outboundLink.LinkNo;
             return result;
         }
         private static DirectionBuilder.LinkHeading FindContinuation(IntersectionDescription descr, double angleDiffToCheckAgainst) {
             DirectionLink inbound = descr.inbound;
-            int inboundMatchCount = descr.descrVars.c87f677a948598e48a3626bdff9e3c135;
-            int matchingNamesCount = descr.descrVars.c3173a2ea565ceb4a7c8fd84eeddff55d;
+            int inboundMatchCount = descr.descrVars.FirstIndex;
+            int matchingNamesCount = descr.descrVars.SecondIndex;
             RouteFlag inboundFlags = inbound.Flags;
             // The class is clamped to at least 4, so classes 4 and below all allow 80 degrees,
             // class 5 allows 70 and class 6 allows 60.
@@ -51,7 +51,7 @@ namespace NativeInterop
             // lower weight aborts the search.
             int bestWeight = RoadWeight(inboundFlags);
             
-            foreach (DirectionBuilder.LinkHeading candidate in descr.descrVars.cca19379cd1e51af1bef55de434c696d4) {
+            foreach (DirectionBuilder.LinkHeading candidate in descr.descrVars.Entries) {
                 
                 // For an inter-intersection inbound link, the heading is taken from the previous
                 // link, unless that link is a waypoint.
@@ -98,7 +98,7 @@ namespace NativeInterop
                                     break;
                                 }
                             }
-                        } else if (inboundMatchCount == 2 && descr.descrVars.cca19379cd1e51af1bef55de434c696d4.Count == 2 && Math.Abs(headingDiff) < angleDiffToCheckAgainst) {
+                        } else if (inboundMatchCount == 2 && descr.descrVars.Entries.Count == 2 && Math.Abs(headingDiff) < angleDiffToCheckAgainst) {
                             
                             if (result != null || Math.Abs(headingDiff) > angleRange) {
                                 return null;
@@ -153,24 +153,24 @@ namespace NativeInterop
             Intersection.Link inboundLink = inbound.SourceLink;
             DirectionLink outbound = descr.outbound;
             Intersection.Link outboundLink = outbound.SourceLink;
-            descr.descrVars.c87f677a948598e48a3626bdff9e3c135 = 0;
-            descr.descrVars.c3173a2ea565ceb4a7c8fd84eeddff55d = 0;
+            descr.descrVars.FirstIndex = 0;
+            descr.descrVars.SecondIndex = 0;
             double result = 0.0;
-            foreach(DirectionBuilder.LinkHeading candidate in descr.descrVars.cca19379cd1e51af1bef55de434c696d4) {
+            foreach(DirectionBuilder.LinkHeading candidate in descr.descrVars.Entries) {
                 if (candidate.Link.linkid != inboundLink.Street || candidate.Link.linkno != inboundLink.LinkNo) {
                     double inboundHeading = inboundLink.Flags.INTERINTER && !(inbound.Prev is WayPointLink) ? inbound.Prev.EndHeading : inbound.EndHeading;
                     double headingDiff = MathUtil.HeadingDiff(inboundHeading, candidate.Heading);
                     result = Math.Abs(headingDiff) > result ? Math.Abs(headingDiff) : result;
                     foreach (string name in candidate.Link.Names) {
                         if (inbound.Name != null && inbound.Name.IndexOf(name) != -1) {
-							descr.descrVars.c87f677a948598e48a3626bdff9e3c135++;
+							descr.descrVars.FirstIndex++;
                             break;
                         }
                     }
                     foreach (string name in candidate.Link.Names) {
                         if (candidate.Link.linkid != outboundLink.Street || candidate.Link.linkno != outboundLink.LinkNo) {
                             if (outbound.Name != null && outbound.Name.IndexOf(name) != -1) {
-                                descr.descrVars.c3173a2ea565ceb4a7c8fd84eeddff55d++;
+                                descr.descrVars.SecondIndex++;
                                 break;
                             }
                         }
@@ -186,7 +186,7 @@ namespace NativeInterop
             // is a non-controlled-access ramp. The outbound link is then the mainline even if
             // angles suggest otherwise.
             if (descr.OtherLinks.Count == 1 && inbound.Flags.CONTRACC && outboundLink.Flags.CONTRACC && !descr.OtherLinks[0].Flags.CONTRACC && descr.OtherLinks[0].Flags.RAMP) {
-                foreach (DirectionBuilder.LinkHeading candidate in descr.descrVars.cca19379cd1e51af1bef55de434c696d4) {
+                foreach (DirectionBuilder.LinkHeading candidate in descr.descrVars.Entries) {
                     if (candidate.Link.linkid == outboundLink.Street && candidate.Link.linkno == outboundLink.LinkNo) {
                         return candidate;
                     }
@@ -204,7 +204,7 @@ namespace NativeInterop
             Intersection.Link inboundLink = descr.inbound.SourceLink;
             DirectionBuilder.LinkHeading result = null;
             if (!descr.Intersection.isRealIntersection) {
-                foreach (DirectionBuilder.LinkHeading candidate in descr.descrVars.cca19379cd1e51af1bef55de434c696d4) {
+                foreach (DirectionBuilder.LinkHeading candidate in descr.descrVars.Entries) {
                     if (candidate.Link.linkid == inboundLink.Street && candidate.Link.linkno == inboundLink.LinkNo) {
                         if (result != null) {
                             return null;
@@ -216,7 +216,7 @@ namespace NativeInterop
                 //1) well defined street with possibly many links.
                 //2) given instruction is the same street
                 //3) given instruction isn't the same link as the outbound of the exitstreet
-                foreach (DirectionBuilder.LinkHeading candidate in descr.descrVars.cca19379cd1e51af1bef55de434c696d4) {
+                foreach (DirectionBuilder.LinkHeading candidate in descr.descrVars.Entries) {
                     if (candidate.Link.linkid == inboundLink.Street && candidate.Link.linkno != inboundLink.LinkNo && candidate.Heading != outbound.Heading) {
                         if (result != null) {
                             return null;

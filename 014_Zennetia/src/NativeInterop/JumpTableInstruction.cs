@@ -18,7 +18,7 @@ namespace NativeInterop
 
 		}
 		private ArrayList jumpTable;
-		public override void Serialize(ArrayList output)
+		public override void Write(ArrayList output)
 		{
 
 			output.Add((int)OpCode);
@@ -40,7 +40,7 @@ namespace NativeInterop
 			{
 
 				// Two words for the opcode and the row count, then one per value, matching
-				// Serialize; e.g. two rows of three values give 8.
+				// Write; e.g. two rows of three values give 8.
 				int size = 2;
 				foreach (int[] row in jumpTable)
 				{

@@ -41,7 +41,7 @@ namespace NativeInterop
             // street is accepted from its first point.
             ProcessStreet(_startLink.Street, Zennetia.SyraLor.LatLon.Empty, _startLink.FirstPoint);
             Zennetia.SyraLor.StreetType streetType = _startLink.Street.StreetType;
-            if ((_flags & Zennetia.SyraLor.ExpansionFlags.IncludeAdjacentPoints) > (Zennetia.SyraLor.ExpansionFlags)0)
+            if ((_flags & Zennetia.SyraLor.ExpansionFlags.ContinuesOnNameChange) > (Zennetia.SyraLor.ExpansionFlags)0)
             {
                 while (_pendingPoints.Count > 0 && !HasHitLinkCap())
                 {
@@ -164,7 +164,7 @@ namespace NativeInterop
         private bool IsSameStreet(Zennetia.SyraLor.Street street, Zennetia.SyraLor.StreetLink link)
         {
             Zennetia.SyraLor.Street linkStreet = link.Street;
-            if ((_flags & Zennetia.SyraLor.ExpansionFlags.IgnoreStreetName) > (Zennetia.SyraLor.ExpansionFlags)0)
+            if ((_flags & Zennetia.SyraLor.ExpansionFlags.ContinuesOnSyraLorStreetChange) > (Zennetia.SyraLor.ExpansionFlags)0)
             {
                 return true;
             }
@@ -176,7 +176,7 @@ namespace NativeInterop
             }
             String name = street.Name[0];
             String linkName = linkStreet.Name[0];
-            if ((_flags & Zennetia.SyraLor.ExpansionFlags.IgnoreParityInStreetName) > (Zennetia.SyraLor.ExpansionFlags)0)
+            if ((_flags & Zennetia.SyraLor.ExpansionFlags.ContinuesOnCompassNameChange) > (Zennetia.SyraLor.ExpansionFlags)0)
             {
                 return StripDirection(name).Equals(StripDirection(linkName));
             }
@@ -297,7 +297,7 @@ namespace NativeInterop
 
         private bool MatchesSpeedLimit(Zennetia.SyraLor.LogicalStreetLink link, Zennetia.SyraLor.StreetLink startLink)
         {
-            return (_flags & Zennetia.SyraLor.ExpansionFlags.IgnoreSpeedLimit) > (Zennetia.SyraLor.ExpansionFlags)0 || link.SpeedLimit == startLink.Flags.ImpliedSpeedLimit;
+            return (_flags & Zennetia.SyraLor.ExpansionFlags.ContinuesOnSpeedLimitChange) > (Zennetia.SyraLor.ExpansionFlags)0 || link.SpeedLimit == startLink.Flags.ImpliedSpeedLimit;
         }
 
         private void MarkVisited(IList<Zennetia.SyraLor.LogicalStreetLink> links, Zennetia.SyraLor.Set<ulong> visited)
@@ -325,7 +325,7 @@ namespace NativeInterop
                 resultHeading = Zennetia.SyraLor.MathUtil.GetHeading(result[0].StartPoint, nextPoint);
                 if (Math.Abs(Zennetia.SyraLor.MathUtil.HeadingDiff(linkHeading, resultHeading)) > 90)
                 {
-                    links = Zennetia.SyraLor.ArrayUtils.Reverse(links);
+                    links = Zennetia.SyraLor.ArrayUtils.Reverse(Zennetia.SyraLor.ArrayUtils.ToArray(links));
                     linkHeading = (linkHeading + 180) % 360;
                 }
             }

@@ -30,7 +30,7 @@ namespace NativeInterop
             {
                 Suggestions = suggestions,
                 Errors = new string[0],
-                Status = (suggestions.Length < searchArgs.ResultsLimit) ? SearchResult.SearchCompleted : SearchResult.ResultsExhausted
+                Status = (suggestions.Length < searchArgs.ResultsLimit) ? SearchResult.SearchCompleted : SearchResult.TooManyResults
             };
         }
         /// <summary>

@@ -196,7 +196,7 @@ namespace NativeInterop
                         }
                     }
                 }
-                localRoute.Calculate(LocalRoute.CalculationMode.nothing, RouteTypes.PointToPoint, null, messagesBundle, cancellationToken);
+                localRoute.Calculate(LocalRoute.CalculationMode.None, RouteTypes.PointToPoint, null, messagesBundle, cancellationToken);
 
                 calcState = localRoute.BeginGenerator();
 

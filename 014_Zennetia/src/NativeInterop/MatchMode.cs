@@ -9,5 +9,8 @@ namespace NativeInterop
         Exact = 0,
         
         Fuzzy = 1,
+
+        // The cost calculators name the mode the route optimiser passes (Fuzzy) Time.
+        Time = Fuzzy,
     }
 }

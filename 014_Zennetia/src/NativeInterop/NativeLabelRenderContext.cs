@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using Rectangle = System.Drawing.Rectangle;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Exceptions;
 using Zennetia.SyraLor.Repositories;

@@ -166,7 +166,7 @@ namespace NativeInterop
         /// Forwards value to the native routingSetKeepout call on the given strategy handle.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static void SetRoutingStrategy(IntPtr strategy, RoutingStrategy.cd0323eac3feed512e02ba1e8308de889 value)
+        internal static void SetRoutingStrategy(IntPtr strategy, RoutingStrategy.RouteKeepOutFunc value)
         {
             if (Settings.LoadError == null)
             {

@@ -266,7 +266,7 @@ namespace NativeInterop
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static void RoutingStrategyEnhanceShortestRouting(System.IntPtr routingHandle, int level)
+        internal static void SetEnhancedShortestRouting(System.IntPtr routingHandle, int level)
         {
             if (Zennetia.SyraLor.Settings.LoadError == null)
             {
@@ -294,7 +294,7 @@ namespace NativeInterop
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static void RoutingStrategyExtraProcessingRatio(System.IntPtr routingHandle, float ratio)
+        internal static void SetExtraProcessingRatio(System.IntPtr routingHandle, float ratio)
         {
             if (Zennetia.SyraLor.Settings.LoadError == null)
             {
@@ -409,7 +409,7 @@ namespace NativeInterop
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static void RoutingStrategySetLinkEdits(System.IntPtr strategy, System.IntPtr linkEdits)
+        internal static void SetLinkEdits(System.IntPtr strategy, System.IntPtr linkEdits)
         {
             if (Zennetia.SyraLor.Settings.LoadError == null)
             {
@@ -467,7 +467,7 @@ namespace NativeInterop
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static void LinkEditBuild(System.IntPtr linkEdits, System.IntPtr database, Zennetia.SyraLor.Routing.LinkEdit.CompiledLinkEdits.c08bbf6630d0ce6b8cbb9f1514f1dc603 primaryCallback, Zennetia.SyraLor.Routing.LinkEdit.CompiledLinkEdits.cf0f1906bd5af9bbbbb9cdc0dca05530c secondaryCallback)
+        internal static void LinkEditBuild(System.IntPtr linkEdits, System.IntPtr database, Zennetia.SyraLor.Routing.LinkEdit.CompiledLinkEdits.WarningCallback primaryCallback, Zennetia.SyraLor.Routing.LinkEdit.CompiledLinkEdits.PolygonQueryCallback secondaryCallback)
         {
             if (Zennetia.SyraLor.Settings.LoadError == null)
             {
@@ -700,7 +700,7 @@ namespace NativeInterop
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static void RoutingStrategySetAllowedVehicleTypes(System.IntPtr strategy, uint index, Zennetia.SyraLor.Routing.VehicleType vehicleType)
+        internal static void SetAllowedVehicleTypes(System.IntPtr strategy, uint index, Zennetia.SyraLor.Routing.VehicleType vehicleType)
         {
             if (Zennetia.SyraLor.Settings.LoadError == null)
             {
@@ -728,7 +728,7 @@ namespace NativeInterop
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static void RoutingStrategyGetAllowedVehicleTypes(System.IntPtr strategy, uint index, out Zennetia.SyraLor.Routing.VehicleType vehicleType)
+        internal static void GetAllowedVehicleTypes(System.IntPtr strategy, uint index, out Zennetia.SyraLor.Routing.VehicleType vehicleType)
         {
             if (Zennetia.SyraLor.Settings.LoadError == null)
             {
@@ -814,7 +814,7 @@ namespace NativeInterop
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static System.IntPtr RoutingUnmanagedBehaviorContractionHierarchy(Zennetia.SyraLor.Internal.Routing.ContractionHierarchy.ContractionHierarchyRoute.ContractionHierarchyFunc hierarchyFunc)
+        internal static System.IntPtr CreateContractionHierarchyRoute(Zennetia.SyraLor.Internal.Routing.ContractionHierarchy.ContractionHierarchyRoute.ContractionHierarchyFunc hierarchyFunc)
         {
             if (Zennetia.SyraLor.Settings.LoadError == null)
             {
@@ -845,7 +845,7 @@ namespace NativeInterop
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static void RoutingSetBehavior(System.IntPtr routingHandle, System.IntPtr behavior)
+        internal static void SetBehavior(System.IntPtr routingHandle, System.IntPtr behavior)
         {
             if (Zennetia.SyraLor.Settings.LoadError == null)
             {
@@ -873,7 +873,7 @@ namespace NativeInterop
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static void RoutingDeleteBehavior(System.IntPtr behavior)
+        internal static void DestroyContractionHierarchyRoute(System.IntPtr behavior)
         {
             if (Zennetia.SyraLor.Settings.LoadError == null)
             {

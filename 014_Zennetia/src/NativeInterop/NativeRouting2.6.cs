@@ -152,7 +152,7 @@ namespace NativeInterop {
         /// The keepout delegate becomes a native function pointer held by the strategy, so the
         /// managed delegate must be kept referenced for as long as the strategy can call it.
         /// </summary>
-        private delegate void RoutingSetKeepoutCallback([TypeName("RoutingStrategy*")] System.IntPtr strat, [MarshalSpec(System.Runtime.InteropServices.UnmanagedType.FunctionPtr)] Zennetia.SyraLor.Routing.RoutingStrategy.KeepoutCallback func, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
+        private delegate void RoutingSetKeepoutCallback([TypeName("RoutingStrategy*")] System.IntPtr strat, [MarshalSpec(System.Runtime.InteropServices.UnmanagedType.FunctionPtr)] Zennetia.SyraLor.Routing.RoutingStrategy.RouteKeepOutFunc func, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
         
         private delegate void RoutingStrategySetAllowedVehicleTypesCallback([TypeName("RoutingStrategy*")] System.IntPtr strat, uint funcClass, Zennetia.SyraLor.Routing.VehicleType vt, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
         

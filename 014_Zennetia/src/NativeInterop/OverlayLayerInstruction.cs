@@ -33,7 +33,7 @@ namespace NativeInterop
 		/// and it is never reset.
 		/// </summary>
 		private static Zennetia.SyraLor.RenderMode lastMode;
-		public override void Serialize(ArrayList output)
+		public override void Write(ArrayList output)
 		{
 
 			// Equal modes are allowed; only a decrease is rejected.

@@ -33,5 +33,31 @@ namespace NativeInterop
                 }
             }
         }
+    
+        /// <summary>
+        /// True when running on Mono.
+        /// </summary>
+        public static bool IsMono
+        {
+            get { return Type.GetType("Mono.Runtime") != null; }
+        }
+
+        /// <summary>
+        /// XOR drawing (rubber bands, drag outlines) is done in managed code where GDI's raster
+        /// operations are not available: off Windows and on Mono.
+        /// </summary>
+        public static bool UseManagedXor
+        {
+            get { return !IsWindows || IsMono; }
+        }
+
+        /// <summary>
+        /// The native library is loaded explicitly (LoadLibrary) before its entry points are bound,
+        /// which is done on Windows.
+        /// </summary>
+        public static bool LazyLoadLibrary
+        {
+            get { return IsWindows; }
+        }
     }
 }

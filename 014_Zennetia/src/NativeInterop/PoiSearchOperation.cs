@@ -30,7 +30,7 @@ namespace NativeInterop
             {
                 Suggestions = suggestions,
                 Errors = new string[0],
-                Status = suggestions.Length < _args.ResultsLimit ? SearchResult.SearchInProgress : SearchResult.SearchCompleted
+                Status = suggestions.Length < _args.ResultsLimit ? SearchResult.Searching : SearchResult.SearchCompleted
             };
         }
 

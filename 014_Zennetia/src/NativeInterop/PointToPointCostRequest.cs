@@ -1,14 +1,10 @@
 using System;
 using Zennetia.SyraLor;
-using Zennetia.SyraLor.Internal.Converters;
 using Zennetia.SyraLor.Internal.Routing.ContractionHierarchy;
-using Zennetia.SyraLor.Internal.Routing.ContractionHierarchy.HostAuditing;
 using Zennetia.SyraLor.Nii.JSON;
 using Zennetia.SyraLor.Routing;
 using Zennetia.SyraLor.InternalAPI.Routing;
-using Zennetia.SyraLor.Internal.Converison;
 using System.Xml;
-using Zennetia.SyraLor.Internal.Routing.ContractionHierarchy.Utils;
 using Zennetia.SyraLor.Exceptions;
 using Zennetia.SyraLor.Util;
 

@@ -158,7 +158,7 @@ namespace NativeInterop
 			this.root.Insert(key, item);
 		}
 
-		public List<FuzzyMatch<T>> FindMatches(string query, int maxDistance, MathUtil.EditDistanceOptions options, MathUtil.EditDistanceCosts costs, bool matchPrefix, bool useEndCost)
+		public List<FuzzyMatch<T>> FindMatches(string query, int maxDistance, MathUtil.EditDistanceOptions options, MathUtil.EditDistanceFlags costs, bool matchPrefix, bool useEndCost)
 		{
 			List<FuzzyMatch<T>> list = new List<FuzzyMatch<T>>();
 			Queue<PrefixTree<T>.SearchFrame> queue = new Queue<PrefixTree<T>.SearchFrame>();

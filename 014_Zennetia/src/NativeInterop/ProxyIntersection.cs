@@ -1,7 +1,6 @@
 using NativeInterop;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Exceptions;
-using Zennetia.SyraLor.Cartography;
 using Zennetia.SyraLor.Internal;
 using Zennetia.SyraLor.Navigation;
 

@@ -64,7 +64,7 @@ namespace NativeInterop
         /// The handler is called back from native code while the query runs.
         /// </summary>
         private delegate void QueryDiskBTreeDelegate([TypeName("BTree*")] IntPtr native, [TypeName("uint64")] ulong key,
-                                                     LocalRepository.BTreeCallback handler, out GBError delegateError,
+                                                     LocalRepository.BTreeResultHandler handler, out GBError delegateError,
                                                      out IntPtr delegateErrorMessage);
 
         private delegate int GetCountryByIdDelegate([TypeName("IRepository*")] IntPtr repos,
@@ -83,7 +83,7 @@ namespace NativeInterop
 
         private unsafe delegate void QueryBTreeDelegate([TypeName("IRepository*")] IntPtr native, byte* _filename,
                                                         [TypeName("uint64")] ulong key,
-                                                        LocalRepository.BTreeCallback handler,
+                                                        LocalRepository.BTreeResultHandler handler,
                                                         out GBError delegateError, out IntPtr delegateErrorMessage);
 
         private delegate void FreeFileReaderDelegate([TypeName("IRepository*")] IntPtr repos,
@@ -862,7 +862,7 @@ namespace NativeInterop
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
         internal static unsafe void QueryBTree(IntPtr native, string _filename, ulong key,
-                                               LocalRepository.BTreeCallback handler)
+                                               LocalRepository.BTreeResultHandler handler)
         {
             if (Settings.LoadError != null) throw Settings.LoadError;
 
@@ -1012,7 +1012,7 @@ namespace NativeInterop
         /// OpenDiskBTree.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
-        internal static void QueryDiskBTree(IntPtr native, ulong key, LocalRepository.BTreeCallback handler)
+        internal static void QueryDiskBTree(IntPtr native, ulong key, LocalRepository.BTreeResultHandler handler)
         {
             if (Settings.LoadError != null) throw Settings.LoadError;
 

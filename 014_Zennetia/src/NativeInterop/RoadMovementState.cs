@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Security.Cryptography;
 using Zennetia.SyraLor;
-using Zennetia.iTools;
-using Zennetia.SyraLor.Search;
 using Zennetia.SyraLor.Routing;
 
 namespace NativeInterop {

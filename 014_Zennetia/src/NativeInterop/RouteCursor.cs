@@ -105,7 +105,7 @@ namespace NativeInterop
             // Clamping to Length-2 and stopping one past it leaves PreviousPoint..CurrentPoint on
             // the segment that starts at the target. Example: target 3 of 6 points puts the cursor
             // on point 4.
-            targetPointIndex = MathUtil.Clamp(targetPointIndex, 0, current.inbound.points.Length - 2);
+            targetPointIndex = (int)MathUtil.Clamp(targetPointIndex, 0, current.inbound.points.Length - 2);
             while (pointIndex < targetPointIndex + 1)
             {
                 if (!Advance())

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Zennetia.SyraLor.Utility;
 using Zennetia.SyraLor.Normalization;
 using Zennetia.SyraLor.Geocoding;
-using Zennetia.SyraLor.Expressions;
 
 namespace NativeInterop
 {

@@ -1,7 +1,5 @@
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.GeoStream;
-using Zennetia.SyraLor.GeoStream.Client;
-using Zennetia.SyraLor.Tiling;
 
 namespace NativeInterop
 {

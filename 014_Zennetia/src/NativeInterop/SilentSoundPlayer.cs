@@ -2,7 +2,6 @@ using Zennetia.SyraLor;
 using Zennetia.SyraLor.Navigation;
 using Zennetia.SyraLor.Repositories;
 using Zennetia.SyraLor.Routing;
-using Zennetia.SyraLor.Routing.Guidance;
 
 namespace NativeInterop
 {

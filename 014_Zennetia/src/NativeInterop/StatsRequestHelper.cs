@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Zennetia.SyraLor;
-using Zennetia.SyraLor.GeoStream.Server.Statistics;
+using static Zennetia.SyraLor.GeoStream.Server.Statistics;
 
 namespace NativeInterop
 {

@@ -18,7 +18,7 @@ namespace NativeInterop {
     	/// record to the child branch at the same depth.
     	/// </summary>
     	public void Merge (StreetNameRecord record, int depth = 0) {
-    		components = TrieBranch.MergeTiles(record.origin, components);
+    		components = TrieBranch.MergeTiles(record.Origin, components);
     		// Math.Min against a default MinLevel of zero keeps it zero, so the lower bound only
     		// narrows once it is set beforehand.
     		MinLevel = System.Math.Min(record.MinLevel, MinLevel);

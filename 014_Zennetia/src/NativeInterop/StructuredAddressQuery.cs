@@ -186,7 +186,7 @@ namespace NativeInterop
 			{
 				if (unit != null)
 				{
-					PossibleUnits = addressUnitDetector.GetPossibleUnits(unit.Value);
+					PossibleUnits = addressUnitDetector.GetPoBoxDescriptors(unit.Value);
 					int unitPortionLength = queryProperties.GetPrecedingLength(unit);
 					// Units found in the unit field are moved to full-text positions. For example,
 					// a match at 0 with 10 preceding characters starts at 10.
@@ -198,7 +198,7 @@ namespace NativeInterop
 				}
 				else if (streetName != null)
 				{
-					PossibleUnits = addressUnitDetector.GetPossibleUnits(streetName.Value);
+					PossibleUnits = addressUnitDetector.GetPoBoxDescriptors(streetName.Value);
 					ArrayUtils.ForEach(PossibleUnits, delegate(AddressUnitDetector.UnitMatch possibleUnit) { possibleUnit.Start += partLength; });
 				}
 			}

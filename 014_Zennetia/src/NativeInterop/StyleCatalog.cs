@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
-using Zennetia.SyraLor.GeoStream.GeoStreamSettings;
 using Zennetia.SyraLor.GeoStream.Server.Config;
 using Zennetia.SyraLor.Mapping.VectorStyles;
 

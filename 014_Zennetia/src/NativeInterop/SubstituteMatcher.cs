@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Normalization;
-using Zennetia.SyraLor.MathUtil;
+using static Zennetia.SyraLor.MathUtil;
 
 namespace NativeInterop
 {
@@ -322,7 +322,7 @@ namespace NativeInterop
 
 
             var matches = substituteSets.FindMatches(name, wordOffset, options,
-                SubstringMincut.None, allowPartialReplacement, prefixAllowed);
+                EditDistanceFlags.None, allowPartialReplacement, prefixAllowed);
 
             Func<string, string, bool> comp;
             if (allowPartialReplacement)

@@ -35,7 +35,7 @@ namespace NativeInterop
             // counter on a tie so equal tiles keep insertion order.
             longLivedTiles =
                 new PriorityQueue<Pair<int, SuperTile>>(
-                    new BinaryOperation<int, Pair<int, SuperTile>, Pair<int, SuperTile>>((a, b) => a.second.c7db87a7e83b3056df6d7b261e907d9f2 == b.second.c7db87a7e83b3056df6d7b261e907d9f2 ? (b.first < a.first ? 1 : 0) : (b.second.c7db87a7e83b3056df6d7b261e907d9f2 < a.second.c7db87a7e83b3056df6d7b261e907d9f2 ? 1 : 0)));
+                    new BinaryOperation<int, Pair<int, SuperTile>, Pair<int, SuperTile>>((a, b) => a.second.Expiry == b.second.Expiry ? (b.first < a.first ? 1 : 0) : (b.second.Expiry < a.second.Expiry ? 1 : 0)));
         }
 
         private ApplyCappedPredicate<string, SuperTile> CreateShortLivedCache()
@@ -56,17 +56,17 @@ namespace NativeInterop
             if (!superTile.IsRendered)
                 throw new Exception("Tried to add SuperTile to cache that hadn't been rendered");
 
-            string key = superTile.cb936e8709afb291823dde98833e88af0;
+            string key = superTile.CacheKey;
             // Computed outside the lock; IsLongLived reads only the tile and the clock.
             bool isLongLived = IsLongLived(superTile);
             lock (syncRoot)
             {
                 // The lookup gets every tile, long-lived or not, so TryGetSuperTile finds either
                 // kind there first.
-                tileLookup.cf3191f27c86f3826135d5f143d8c7bd2(key,
+                tileLookup.Set(key,
                                                              superTile);
                 if (isLongLived)
-                    longLivedTiles.ceef8083cf17498406587daaa2db5b262(
+                    longLivedTiles.Enqueue(
                         new Pair<int, SuperTile>(insertionCounter++, superTile));
                 else
                     shortLivedTiles.Add(key, superTile);
@@ -97,13 +97,13 @@ namespace NativeInterop
             lock (syncRoot)
             {
                 SuperTile cached;
-                if (tileLookup.c67c76ff660d359cc120f80a1b7abb703(key, out cached)
+                if (tileLookup.TryGetValue(key, out cached)
                     ||
                     shortLivedTiles.TryGetValue(key, out cached))
                 {
                     // A tile flagged this way is dropped from the cache on read and reported as a
                     // miss.
-                    if (cached.c6a25a8b0a32823330934009a3b4a3d37)
+                    if (cached.IsStale)
                     {
                         RemoveSuperTile(cached);
                         return false;
@@ -121,7 +121,7 @@ namespace NativeInterop
            public void SoftRemove(SuperTile superTile)
             {
                 lock (syncRoot)
-                    longLivedTiles.ca37ad577645616a66b149752a5fa4925(a => a.second == superTile);
+                    longLivedTiles.RemoveAll(a => a.second == superTile);
             }
         private void RemoveSuperTile(SuperTile tile)
         {
@@ -135,10 +135,10 @@ namespace NativeInterop
                 }
                 else
                 {
-                    shortLivedTiles.Remove(tile.cb936e8709afb291823dde98833e88af0);
+                    shortLivedTiles.Remove(tile.CacheKey);
                 }
 
-                tileLookup.ca37ad577645616a66b149752a5fa4925(tile.cb936e8709afb291823dde98833e88af0);
+                tileLookup.Remove(tile.CacheKey);
             }
         }
 
@@ -162,10 +162,10 @@ namespace NativeInterop
             lock (syncRoot)
             {
                 // Long-lived tiles are discarded before short-lived ones while any remain.
-                if (longLivedTiles.ccdc6546aafd8ba3d79ab226ed0c54231 > 0)
-                    tile = longLivedTiles.c5ae12913d482663891d6741bfcdfbb4f().second;
+                if (longLivedTiles.Count > 0)
+                    tile = longLivedTiles.Dequeue().second;
                 else
-                    tile = shortLivedTiles.cb886c687901a8943a46dd096d91dab90();
+                    tile = shortLivedTiles.RemoveOldest();
             }
             // False only when both the queue and the short-lived cache had nothing to give up.
             return tile != null;
@@ -175,8 +175,8 @@ namespace NativeInterop
         {
             // Remaining life measured in UTC; e.g. a value six minutes ahead of now gives six
             // minutes, which is over the five-minute threshold.
-            var remaining = tile.cad7f0b4952fec69bcf62691b50aa4f60 - DateTime.UtcNow;
-            return remaining > longLivedThreshold && !tile.c609d018664fd5915e83ff4680c6c96dc;
+            var remaining = tile.Expiry - DateTime.UtcNow;
+            return remaining > longLivedThreshold && !tile.IsCached;
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing.Imaging;
 using Zennetia.SyraLor;
-using Zennetia.SyraLor.MemoryCaches;
 using System.Web;
 
 namespace NativeInterop

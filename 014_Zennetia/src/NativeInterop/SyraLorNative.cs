@@ -42,7 +42,7 @@ namespace NativeInterop
             Choice eng,
             FeatureFlags flags,
             [TypeName("MdlVm*")] IntPtr vm,
-            LabelPlacementIndex.LinkCallback del,
+            NativeLinkCallback del,
             [TypeName("NativeLineRenderer*")] IntPtr customrend,
             RenderCallback renderer,
             [TypeName("gbmap_t*")] IntPtr prevMapper,
@@ -53,7 +53,7 @@ namespace NativeInterop
         private delegate int _interop_GBGenVectorMap(
             [TypeName("gbvectormap_t*")] IntPtr map,
             ref MapQuery query, [TypeName("MdlVm*")] IntPtr vm, 
-            LabelPlacementIndex.LinkCallback del,
+            NativeLinkCallback del,
             out GBError delegateError, out IntPtr delegateErrorMessage);
 
         private delegate int _interop_GBGenVectorMap_SpeedLimit(
@@ -195,7 +195,7 @@ namespace NativeInterop
         [HandleProcessCorruptedStateExceptions]
         internal static IntPtr GenerateMap(IntPtr map, ref MapQuery query,
             double zoom, Choice eng, FeatureFlags flags,
-            IntPtr vm, LabelPlacementIndex.LinkCallback del, IntPtr customrend,
+            IntPtr vm, NativeLinkCallback del, IntPtr customrend,
             RenderCallback renderer, IntPtr prevMapper, ref IntPtr mask, ref IntPtr overlay)
         {
             if (Settings.LoadError != null) throw Settings.LoadError;
@@ -216,7 +216,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static int GenerateVectorMap(IntPtr map, ref MapQuery query, IntPtr vm, LabelPlacementIndex.LinkCallback del)
+        internal static int GenerateVectorMap(IntPtr map, ref MapQuery query, IntPtr vm, NativeLinkCallback del)
         {
             if (Settings.LoadError != null) throw Settings.LoadError;
             try

@@ -7,7 +7,6 @@ namespace NativeInterop {
     using System.Text.RegularExpressions;
     using Zennetia.SyraLor;
     using Zennetia.SyraLor.Concurrency;
-    using Zennetia.SyraLor.DataQuery;
     using Zennetia.SyraLor.Exceptions;
     using Zennetia.SyraLor.Internal;
     using Zennetia.SyraLor.RegionalSpeedLimits;

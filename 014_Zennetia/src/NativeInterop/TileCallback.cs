@@ -1,4 +1,4 @@
-using Zennetia.SyraLor.GeoStream;
+using Zennetia.SyraLor.GeoStream.Server;
 
 namespace NativeInterop
 {

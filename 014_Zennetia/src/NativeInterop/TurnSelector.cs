@@ -98,7 +98,7 @@ namespace NativeInterop
             {
                 get
                 {
-                    return this.IntersectionDescription.descrVars.c9fc9e945b1bd642453ff3797a456a099;
+                    return this.IntersectionDescription.descrVars.Flag4;
                 }
             }
 
@@ -188,7 +188,7 @@ namespace NativeInterop
             {
                 get
                 {
-                    return this.IntersectionDescription.descrVars.c7aeea8a5d0f132752d18503971578ca0;
+                    return this.IntersectionDescription.descrVars.Flag1;
                 }
             }
 
@@ -585,7 +585,7 @@ namespace NativeInterop
 					// another same name, and -110 for any three or more.
 					flag |= (turnAngle * (double)description.DrivingSide < -90.0);
 				}
-				if (linkCount > 3 && description.HasOtherSameName && !description.descrVars.cb265c93f89e5a460e135961125590a10)
+				if (linkCount > 3 && description.HasOtherSameName && !description.descrVars.Flag0)
 				{
 					flag |= (turnAngle * (double)description.DrivingSide < -100.0);
 				}

@@ -6,7 +6,6 @@ using Zennetia.SyraLor.GeoStream.Server;
 
 using Zennetia.SyraLor.Diagnostics;
 using Zennetia.SyraLor.IO;
-using Zennetia.SyraLor.Drawing.TiledLabelling;
 using Zennetia.SyraLor.GeoStream;
 using IMap=Zennetia.SyraLor.IMap;
 using IMapRenderer=Zennetia.SyraLor.IMapRenderer;

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Collections.Generic;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Geometry;
+using Polygon = Zennetia.SyraLor.Geometry.Polygon;
 
 //-------- Parser
 		class WktParser {

@@ -65,7 +65,7 @@ namespace NativeInterop
 				// returned unchanged only when no rescale happens.
 				using (Image image3 = image2)
 				{
-					image1 = ImageFactory.cb98c2c9a812791090cace211b48501d4(this.tileParams.TileSize, this.tileParams.TileSize);
+					image1 = ImageFactory.CreateBitmap(this.tileParams.TileSize, this.tileParams.TileSize);
 					using (Graphics graphics = Graphics.FromImage(image1))
 					{
 						ExternalImageryTileRequest.DrawScaled(graphics, image3, this.tileParams.TileSize);

@@ -352,6 +352,14 @@ namespace NativeInterop {
         {
             return GetString(name, inherit, false, null);
         }
+        /// <summary>
+        /// The resource text formatted with <paramref name="args"/>; the name itself when there
+        /// is no such resource.
+        /// </summary>
+        public string GetString(string name, params object[] args)
+        {
+            return string.Format(System.Globalization.CultureInfo.CurrentCulture, GetString(name) ?? name, args);
+        }
         public string GetString(string name)
         {
             ResourceLocationAttribute location = (System.Attribute.GetCustomAttribute(ResourceAssembly, typeof(ResourceLocationAttribute), true) as ResourceLocationAttribute);

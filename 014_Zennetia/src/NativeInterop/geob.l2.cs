@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Zennetia.SyraLor;
-using Zennetia.SyraLor.Enhanced;
-using Zennetia.SyraLor.Fast;
 
 namespace NativeInterop {
   /// <summary>

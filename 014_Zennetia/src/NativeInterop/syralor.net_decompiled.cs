@@ -111,6 +111,15 @@ namespace NativeInterop
 			/// </summary>
 			MaskWide = 17372,
 			Flag10Alias = 512,
+			/// <summary>
+			/// Names the callers use for single flags: a chained sub-index node (inserted by
+			/// AddSubIndex with Flag8), a skip edge to the parent (Flag10), a preferred match
+			/// (Flag11, set on the earliest hits) and points of interest at leaf level (Flag13).
+			/// </summary>
+			Chained = Flag8,
+			ParentSubstitute = Flag10,
+			PreFlag = Flag11,
+			PoisAtLeafLevel = Flag13,
 			AllBits = 2147466275
 		}
 	}

@@ -66,7 +66,7 @@ namespace zalnetec.awm.ArcGis
         /// depends on the coordinate system. Null or empty input returns (0, 0), which cannot be
         /// told apart from a real centre at the origin.
         /// </summary>
-        public static MapPoint GetWeightedCenter<T>(List<T> points, double power = 2, int iterations = 3) where T : PointObject
+        public static MapPoint GetWeightedCenter<T>(this List<T> points, double power = 2, int iterations = 3) where T : PointObject
         {
             if (points == null || !points.Any())
             {
@@ -105,7 +105,7 @@ namespace zalnetec.awm.ArcGis
         /// <summary>
         /// Projiziert die übergebene Geometry in outputSpatialReference
         /// </summary>
-        public static Geometry Project(Geometry geometry, SpatialReference outputSpatialReference)
+        public static Geometry Project(this Geometry geometry, SpatialReference outputSpatialReference)
         {
             return GeometryEngine.Project(geometry, outputSpatialReference);
         }
@@ -126,7 +126,7 @@ namespace zalnetec.awm.ArcGis
         /// <summary>
         /// Ermittelt den nächstgelegenen Punkt vom übergebenen Pukt
         /// </summary>
-        public static (T Element, int Index, double Distance) GetNearestPoint<T>(MapPoint location, IList<T> candidates, double maxDistance) where T : PointObject
+        public static (T Element, int Index, double Distance) GetNearestPoint<T>(this MapPoint location, IList<T> candidates, double maxDistance) where T : PointObject
         {
             // An empty neighbourhood returns default, so Element is null/default, Index is 0 and
             // Distance is 0. Callers must check Element and not Distance.
@@ -136,7 +136,7 @@ namespace zalnetec.awm.ArcGis
         /// <summary>
         /// Ermittelt die nächstgelegene Linie vom übergebenen Pukt
         /// </summary>
-        public static (T Element, int Index, double Distance) GetNearestLine<T>(MapPoint location, IList<T> candidates, double maxDistance) where T : LineObject
+        public static (T Element, int Index, double Distance) GetNearestLine<T>(this MapPoint location, IList<T> candidates, double maxDistance) where T : LineObject
         {
             return ArcGisHelper.GetNeighbourhoodLines(location, candidates, maxDistance).FirstOrDefault();
         }
@@ -144,7 +144,7 @@ namespace zalnetec.awm.ArcGis
         /// <summary>
         /// Berechnet eine Liste der dem übergebenen Punkt nächstgelegenen Punkte
         /// </summary>
-        public static IList<(T Element, int Index, double Distance)> GetNeighbourhoodPoints<T>(MapPoint location, IList<T> candidates, double maxDistance) where T : PointObject
+        public static IList<(T Element, int Index, double Distance)> GetNeighbourhoodPoints<T>(this MapPoint location, IList<T> candidates, double maxDistance) where T : PointObject
         {
             var neighbourhood = new ConcurrentBag<(T element, int index, double distance)>();
 
@@ -167,7 +167,7 @@ namespace zalnetec.awm.ArcGis
         /// <summary>
         /// Berechnet eine Liste der dem übergebenen Punkt nächstgelegenen Linien
         /// </summary>
-        public static IList<(T element, int index, double distance)> GetNeighbourhoodLines<T>(MapPoint location, IList<T> candidates, double maxDistance) where T : LineObject
+        public static IList<(T element, int index, double distance)> GetNeighbourhoodLines<T>(this MapPoint location, IList<T> candidates, double maxDistance) where T : LineObject
         {
             var neighbourhood = new ConcurrentBag<(T element, int index, double distance)>();
 
@@ -301,7 +301,7 @@ namespace zalnetec.awm.ArcGis
         /// <summary>
         /// Prüft, ob sich die übergebene Extend im Sichtbereich befindet
         /// </summary>
-        public static bool IsInView(Esri.ArcGISRuntime.Geometry.Envelope visibleArea, Esri.ArcGISRuntime.Geometry.Envelope extent, bool allVisible = true)
+        public static bool IsInView(this Esri.ArcGISRuntime.Geometry.Envelope visibleArea, Esri.ArcGISRuntime.Geometry.Envelope extent, bool allVisible = true)
         {
             if (visibleArea == null)
                 return false;
@@ -327,7 +327,7 @@ namespace zalnetec.awm.ArcGis
         /// <summary>
         /// Berechne Koordinate basierend auf der Distanz in m und der Richtung in untersch. Bezugssystemen.
         /// </summary>
-        public static MapPoint MoveGeodetic(MapPoint location, double distance, double degree)
+        public static MapPoint MoveGeodetic(this MapPoint location, double distance, double degree)
         {
             // A zero distance returns the same instance and not a copy.
             if (distance == 0)
@@ -373,7 +373,7 @@ namespace zalnetec.awm.ArcGis
         /// <summary>
         /// Erstellt ein Kreis Polygon abhängig von Center und Durchmesser (m)
         /// </summary>
-		public static Geometry CreateCircle(MapPoint center, double diameter)
+		public static Geometry CreateCircle(this MapPoint center, double diameter)
         {
             var angleDiameter = ArcGisHelper.MetersToAngle(diameter);
             return new Polygon(new List<Segment>() { new EllipticArcSegment(center, 0, angleDiameter, 1, 0, 2 * Math.PI, SpatialReferences.Wgs84) });

@@ -4,25 +4,20 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using zalnetec.awm.Geographic.Addresses;
-using zalnetec.awm.Geographic.Geometry;
 using zalnetec.awm.Gis;
 using zalnetec.awm.Waste.DumpLocations;
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Visuals;
-using Zalnetec.Library.Trace;
 using Zalnetec.Library;
 using Microsoft.Windows.Controls;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Geometry;
 using System.Windows.Threading;
 using Point = Zennetia.SyraLor.Geometry.Point;
-using zalnetec.awm.Map;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Syralor;
 using zalnetec.awm.Planning;
 using zalnetec.awm.Planning.Scenarios;
-using zalnetec.awm.Map.Visuals;
-using zalnetec.awm.Map.Overlays;
 using Zalnetec.Library.Extensions;
 
 namespace zalnetec.awm.Geographic

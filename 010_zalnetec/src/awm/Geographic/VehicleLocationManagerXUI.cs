@@ -1,7 +1,5 @@
 #region Namespaces
 
-using zalnetec.awm.Addresses;
-using zalnetec.awm.GeoObjects.Tools;
 using zalnetec.awm.Gis;
 using zalnetec.awm.Maps;
 using zalnetec.awm.Maps.Rendering;

@@ -16,7 +16,6 @@ using Zalnetec.Library.Data.Layers;
 using Zalnetec.Library.Logging;
 
 using zalnetec.awm.Syralor;
-using zalnetec.awm.Addresses;
 using zalnetec.awm.Geographic.Addresses;
 using zalnetec.awm.Maps.Rendering;
 using zalnetec.awm.Vehicles;

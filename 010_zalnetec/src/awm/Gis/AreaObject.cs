@@ -1,5 +1,4 @@
 using System;
-using Zalnetec.Library.Objects;
 using Zennetia.SyraLor;
 
 namespace zalnetec.awm.Gis

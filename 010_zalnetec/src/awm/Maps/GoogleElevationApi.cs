@@ -1,5 +1,4 @@
 using Zalnetec.Library.Extensions;
-using Zalnetec.Library.Invocations;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;

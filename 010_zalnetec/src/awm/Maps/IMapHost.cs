@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Media.Imaging;
 using Zennetia.SyraLor;
 using zalnetec.awm.Waste.Management;
+using zalnetec.awm.Maps.Tools;
 
 namespace zalnetec.awm.Maps
 {
@@ -45,6 +46,24 @@ namespace zalnetec.awm.Maps
         /// <param name="arcGisTool">Tool</param>
         /// <param name="owner">Besitzer</param>
         void ActivateMapTool(AbstractMapToolArcGis arcGisTool, object owner);
+
+        /// <summary>
+        /// Aktivieren eines SyraLor-Maptools.
+        /// </summary>
+        /// <param name="tool">Tool</param>
+        /// <param name="owner">Besitzer</param>
+        /// <param name="cursor">Mauszeiger während das Tool aktiv ist</param>
+        void ActivateMapTool(MapTool tool, object owner = null, System.Windows.Input.Cursor cursor = null);
+
+        /// <summary>
+        /// Registriert einen SyraLor-Renderer, der beim Zeichnen der Karte aufgerufen wird.
+        /// </summary>
+        void AddRenderer(IMapRenderer renderer);
+
+        /// <summary>
+        /// Entfernt einen mit AddRenderer registrierten Renderer.
+        /// </summary>
+        void RemoveRenderer(object renderer);
 
         /// <summary>
         /// Tool 'arcGisTool' deaktivieren.

@@ -9,8 +9,8 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Zalnetec.Library.Syralor;
 using Zennetia.SyraLor;
+using Rectangle = System.Drawing.Rectangle;
 
 namespace zalnetec.awm.Maps
 {

@@ -1,7 +1,5 @@
 using Zalnetec.Library.Database;
 using Zalnetec.Library.Data;
-using Zalnetec.Library.Data.Conversions;
-using Zalnetec.Library.Utils;
 using System;
 using System.Xml;
 using zalnetec.awm.Protocols.Iop;

@@ -1,5 +1,4 @@
 using Zalnetec.Library;
-using Zalnetec.Library.Compiling;
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.IO;
 using zalnetec.awm.Waste;

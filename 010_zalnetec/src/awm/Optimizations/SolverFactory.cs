@@ -1,7 +1,5 @@
 using zalnetec.awm.Protocols.Iop;
 using zalnetec.awm.Waste.Management;
-using zalnetec.Library.Utils;
-using zalnetec.Library.Visuals.UserFeedback.Mediator;
 
 namespace zalnetec.awm.Optimizations
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
-using zalnetec.awm.ObjectManager.Manager;
 using zalnetec.awm.RuleEngine.Interfaces;
 using zalnetec.awm.RuleEngine.Helper;
 using zalnetec.awm.RuleEngine.Enum;

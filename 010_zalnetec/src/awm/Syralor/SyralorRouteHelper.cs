@@ -5,7 +5,6 @@ using Zennetia.SyraLor;
 using Zennetia.SyraLor.Routing;
 using zalnetec.awm.Transport.Trackings;
 using zalnetec.awm.Transport.PointRoutes;
-using zalnetec.awm.Site;
 using Zalnetec.ResultObjects;
 
 namespace zalnetec.awm.Syralor
@@ -16,7 +15,7 @@ namespace zalnetec.awm.Syralor
         {
             switch (targetFunction)
             {
-                case RouteCalculationTargetFunction.Zeit:
+                case RouteCalculationTargetFunction.Fahrzeit:
                     return new RoutingStrategyFastest();
                 case RouteCalculationTargetFunction.Distanz:
                     return new RoutingStrategyShortest();

@@ -1,10 +1,7 @@
-using zalnetec.awm.Base;
 using zalnetec.awm.Syralor;
 using zalnetec.awm.Gis;
-using zalnetec.awm.Models;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.RoadNetworks;
-using zalnetec.awm.Tree;
 using Zalnetec.Library;
 using Zalnetec.Library.Data.Collections;
 using Zalnetec.Library.Extensions;
@@ -19,7 +16,7 @@ namespace zalnetec.awm.Transport {
         public static TimeSpan Drive(IList<PointBase> points, double averageSpeed) {
             // Ticks are computed as km / speed * 3,600,000 * 100, i.e. hours times 360,000,000,
             // where one real hour has 36,000,000,000 ticks.
-            return new TimeSpan((long)((points.Distance(DistanceUnit.Meter) / 1000d) / averageSpeed * 60 * 60 * 1000 * 100));
+            return new TimeSpan((long)((points.Distance(DistanceUnit.METERS) / 1000d) / averageSpeed * 60 * 60 * 1000 * 100));
         }
 
         [Obsolete("Driver methods using FactorMaxSpeed... are outdated")]
@@ -111,7 +108,7 @@ namespace zalnetec.awm.Transport {
                 // Count > 1 stops a junction at the start from closing an empty section; points
                 // after the last junction are not counted.
                 if (junctionPoints.Contains(waypoints[idx].Type) && availablePoints.Count > 1) {
-                    var connectionDuration = CalculateConnectionDuration(availablePoints.Distance(DistanceUnit.Meter), factorMaxSpeedNoCollection, congestionFactor, minSpeed);
+                    var connectionDuration = CalculateConnectionDuration(availablePoints.Distance(DistanceUnit.METERS), factorMaxSpeedNoCollection, congestionFactor, minSpeed);
                     travelTime = travelTime.Add(connectionDuration);
                     availablePoints.Clear();
                     availablePoints.Add(waypoints[idx]);

@@ -1,4 +1,3 @@
-using zalnetec.awm.Base;
 using zalnetec.awm.Syralor;
 using zalnetec.awm.Gis;
 using zalnetec.awm.Vehicles;
@@ -20,7 +19,7 @@ namespace zalnetec.awm.Transport
         public static TimeSpan Drive(IList<PointBase> points, double averageSpeed)
         {
             // Same tick calculation as Driver.Drive: hours times 360,000,000 ticks.
-            return new TimeSpan((long)((points.Distance(DistanceUnit.Meter) / 1000d) / averageSpeed * 60 * 60 * 1000 * 100));
+            return new TimeSpan((long)((points.Distance(DistanceUnit.METERS) / 1000d) / averageSpeed * 60 * 60 * 1000 * 100));
         }
 
         [Obsolete("Driver methods using FactorMaxSpeed... are outdated")]
@@ -116,7 +115,7 @@ namespace zalnetec.awm.Transport
                 // dropped.
                 if (junctionPoints.Contains(waypoints[idx].Type) && availablePoints.Count > 1)
                 {
-                    var connectionDuration = CalculateConnectionDuration(availablePoints.Distance(DistanceUnit.Meter), factorMaxSpeedNoCollection, congestionFactor, minSpeed);
+                    var connectionDuration = CalculateConnectionDuration(availablePoints.Distance(DistanceUnit.METERS), factorMaxSpeedNoCollection, congestionFactor, minSpeed);
                     travelTime = travelTime.Add(connectionDuration);
                     availablePoints.Clear();
                     availablePoints.Add(waypoints[idx]);

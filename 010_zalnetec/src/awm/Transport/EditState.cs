@@ -1,4 +1,3 @@
-using zalnetec.awm.Random;
 using zalnetec.awm.Waste.Management;
 using System.ComponentModel;
 

@@ -1,6 +1,5 @@
 using zalnetec.awm.Gis;
 using zalnetec.awm.Planning.Tours;
-using Zalnetec.Library.Data.XmlSerialization;
 using System.Xml.Serialization;
 
 namespace zalnetec.awm.Transport

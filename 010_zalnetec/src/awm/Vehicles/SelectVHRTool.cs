@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Linq;
 using zalnetec.awm.Maps.Tools;
-using zalnetec.awm.Transport.Misuse;
 using Zennetia.SyraLor;
 
 namespace zalnetec.awm.Vehicles

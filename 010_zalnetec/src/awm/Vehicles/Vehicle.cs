@@ -1,11 +1,8 @@
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Data;
-using Zalnetec.Library.Datastructure;
 using Zalnetec.Library.Extensions;
 using zalnetec.awm.Data;
-using zalnetec.awm.Planning.Routing;
 using zalnetec.awm.Transport;
-using zalnetec.awm.Transport.Units;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Gis;
 using zalnetec.awm.Planning.Tours;
@@ -23,11 +20,8 @@ using System.Xml.Serialization;
 using Zalnetec.Library;
 using zalnetec.awm.Geographic;
 using Zalnetec.Library.Visuals;
-using zalnetec.awm.Logistics.Vehicles;
 using System.Windows.Controls;
 using zalnetec.awm.Waste.CollectionPoints;
-using zalnetec.awm.Gis.Locations;
-using zalnetec.awm.Common.ImageCollection;
 
 namespace zalnetec.awm.Vehicles
 { 

@@ -12,7 +12,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Zennetia.SyraLor;
-using zalnetec.awm.Base.Avm;
 using System.Windows.Controls;
 
 namespace zalnetec.awm.Vehicles

@@ -1,13 +1,9 @@
 using Zalnetec.Library;
-using Zalnetec.Library.Datastructure;
 using Zalnetec.Library.Extensions;
-using zalnetec.awm.Base.Avm.ComponentModel;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Waste;
-using zalnetec.awm.Transport.TransportOrders;
 using zalnetec.awm.Transport.Trackings;
 using zalnetec.awm.Waste.CollectionPoints;
-using zalnetec.awm.Planning.Attendances;
 using System;
 using zalnetec.awm.Planning.Tours;
 
@@ -66,7 +62,7 @@ namespace zalnetec.awm.Vehicles
                 // "X" give "Grund X"; a value without a tag starts with a space.
                 String metaInf = String.Empty;
 
-                if (MetaTag != TransportPointMetaTag.KEINE)
+                if (MetaTag != MetaTag.UNKNOWN)
                 {
                     metaInf += MetaTag.GetDescription();
                 }

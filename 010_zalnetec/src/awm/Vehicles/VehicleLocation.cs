@@ -1,17 +1,11 @@
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Layers;
-using Zalnetec.Library.Datastructure;
-using zalnetec.awm.Attendance;
-using zalnetec.awm.Base.Avm;
 using zalnetec.awm.Data;
-using zalnetec.awm.Logistics.Vehicles;
-using zalnetec.awm.Planning.Routing;
 using zalnetec.awm.Geographic.Addresses;
 using zalnetec.awm.Geographic.Locations;
 using zalnetec.awm.Geographic.Regions;
 using zalnetec.awm.Planning.Tours;
 using zalnetec.awm.Transport;
-using zalnetec.awm.Transport.Units;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Waste.CollectionPoints;
 using System;

@@ -1,5 +1,4 @@
 using zalnetec.awm.Waste.Management;
-using zalnetec.Library.Visuals.UserFeedback.Mediator;
 using System.ComponentModel;
 
 namespace zalnetec.awm.Waste

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using zalnetec.Implementations;
 using Zalnetec.Library.Data.Layers;
 using Newtonsoft.Json;
 
@@ -21,14 +20,14 @@ namespace zalnetec.awm.Waste
         /// <summary>
         /// Walks up the ParentFraction chain from possibleChild. Two nulls count as equal.
         /// </summary>
-        public static bool IsEqualOrInHierarchy(Fraction possibleChild, Fraction possibleParent)
+        public static bool IsEqualOrInHierarchy(this Fraction possibleChild, Fraction possibleParent)
         {
             if (possibleChild == possibleParent) { return true; }
             if (possibleChild?.ParentFraction == null) { return false; }
             return IsEqualOrInHierarchy(possibleChild.ParentFraction, possibleParent);
         }
 
-        public static IEnumerable<Fraction> GetChildFractions(Fraction fraction)
+        public static IEnumerable<Fraction> GetChildFractions(this Fraction fraction)
         {
             if (fraction == null) { return new List<Fraction>(); }
             return Impl.Instance.Resources

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zalnetec.Library.Extensions;
-using QuickGraph;
+using QuikGraph;
 
 namespace zalnetec.awm.Algorithms
 {

@@ -1,9 +1,6 @@
 using zalnetec.awm.Gis;
 using zalnetec.awm.Syralor;
-using zalnetec.awm.Gtfs;
-using zalnetec.awm.ReaderWriter;
 using zalnetec.awm.Transport;
-using zalnetec.awm.Transport.Pt;
 using System;
 using System.Collections.Generic;
 using zalnetec.awm.Transport.Intersections;

@@ -9,7 +9,6 @@ using Zalnetec.Library.Visuals;
 using Zalnetec.Library.Serialization;
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Data.Layers;
-using Zalnetec.Library.Data.Windows;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Logging;
 
@@ -24,7 +23,6 @@ using zalnetec.awm.Geographic.Regions;
 using zalnetec.awm.Maps;
 using zalnetec.awm.ArcGis.MapTools.Geographic.Regions;
 using zalnetec.awm.ArcGis.MapTools.Geographic.DumpLocations;
-using zalnetec.awm.Geographic.Routing;
 using zalnetec.awm.ArcGis.MapTools.Geographic;
 
 namespace zalnetec.awm.Geographic

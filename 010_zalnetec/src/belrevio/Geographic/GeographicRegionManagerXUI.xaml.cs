@@ -21,9 +21,7 @@ using zalnetec.awm.Geographic.Regions.Serialization;
 using zalnetec.awm.Gis.OpenStreetMaps;
 using zalnetec.awm.Maps;
 using zalnetec.awm.Maps.Tools.Geographic.Regions;
-using zalnetec.awm.Rendering;
 using zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps;
-using zalnetec.awm.Utils;
 using zalnetec.awm.Visuals;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -421,7 +419,7 @@ namespace zalnetec.awm.Geographic
                         Zalnetec.Library.Visuals.ColorChooser.ColorChooser colorChooser = new Zalnetec.Library.Visuals.ColorChooser.ColorChooser();
                         colorChooser.Color = region.Color;
 
-                        if(colorChooser.ShowDialog(this) == System.Windows.Forms.DialogResult.OK)
+                        if(colorChooser.ShowDialog(System.Windows.Window.GetWindow(this)) == System.Windows.Forms.DialogResult.OK)
                         {
                             // FromArgb(alpha, color) keeps the chosen alpha explicitly alongside
                             // the RGB values.

@@ -7,7 +7,6 @@ using Zalnetec.Library;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Logging;
 using Zalnetec.Library.Visuals;
-using Zalnetec.Library.Visuals.Keyboard;
 using Microsoft.Win32;
 using OpenStreetMaps.Model;
 using OpenStreetMaps.Services;
@@ -19,10 +18,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using Zalnetec.Library.Controllers;
-using Zalnetec.Library.Visuals.Controls;
 using Zalnetec.Library.Data;
-using Zalnetec.Library.Timing;
-using zalnetec.awm.Cache;
 
 namespace zalnetec.awm.Geographic
 {
@@ -230,13 +226,13 @@ namespace zalnetec.awm.Geographic
         {
             try
             {
-                var ui = new TextInputXUI("Ortsnamen eingeben", false);
+                var ui = new SimpleTextInputXUI("Ortsnamen eingeben", false);
                 if (ui.ShowDialog() == true)
                 {
                     // Names may be separated by semicolon, comma or tab; empty pieces are dropped,
                     // but surrounding spaces are kept.
                     string[] names = ui.Value.Split(new char[]{ ';', ',', '\t'}, StringSplitOptions.RemoveEmptyEntries);
-                    var ui2 = new TextInputXUI("Wollen Sie eine Gruppe zuweisen?", false);
+                    var ui2 = new SimpleTextInputXUI("Wollen Sie eine Gruppe zuweisen?", false);
                     string groupName="";
                     // Cancelling the group dialog leaves the group empty.
                     if (ui2.ShowDialog() == true)

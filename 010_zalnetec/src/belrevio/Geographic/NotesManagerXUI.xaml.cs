@@ -156,7 +156,7 @@ namespace zalnetec.awm.Geographic
                 }
                 if ((bool)menuItemStateInProgress.IsChecked)
                 {
-                    stateList.Add(LayerObjectEditState.InProgress);
+                    stateList.Add(LayerObjectEditState.Pending);
                 }
                 if ((bool)menuItemStateRejected.IsChecked)
                 {
@@ -164,7 +164,7 @@ namespace zalnetec.awm.Geographic
                 }
                 if ((bool)menuItemStateAccepted.IsChecked)
                 {
-                    stateList.Add(LayerObjectEditState.Completed);
+                    stateList.Add(LayerObjectEditState.Processed);
                 }
 
                 // With no status ticked, every edit state is shown, so an empty filter means "all"
@@ -439,7 +439,7 @@ namespace zalnetec.awm.Geographic
 
         private void menuItemEditStatePending_Click(object sender, RoutedEventArgs e)
         {
-            ((Note)this.list.SelectedItem).EditState = LayerObjectEditState.InProgress;
+            ((Note)this.list.SelectedItem).EditState = LayerObjectEditState.Pending;
         }
 
         /// <summary>
@@ -450,7 +450,7 @@ namespace zalnetec.awm.Geographic
         {
             try
             {
-                ((Note)this.list.SelectedItem).EditState = LayerObjectEditState.Completed;
+                ((Note)this.list.SelectedItem).EditState = LayerObjectEditState.Processed;
                 if (PrisatraLibraryConfiguration.Instance.Notes.AutoSetProcessedDate || MessageBox.Show("Wollen Sie das Datum 'Erledigt am' jetzt aktualisieren?", "Frage", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     ((Note)this.list.SelectedItem).ProcessedDate = DateTime.Now;
@@ -598,7 +598,7 @@ namespace zalnetec.awm.Geographic
                     {
                         foreach (string filename in filenames)
                         {
-                            var importedNotes = new BelrevioWebService().ImportTortaTixNotes(filename);
+                            var importedNotes = new zalnetec.awm.WebService.AwmWebService().ImportTortaTixNotes(filename);
                             Dispatcher.Invoke(() =>
                             {
                                 Impl.Instance.Resources.SaveMany(importedNotes);

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using Zennetia.SyraLor;
 using Zalnetec.Library.Logging;
+using Vector = System.Windows.Vector;
 
 namespace zalnetec.awm.Gis
 {

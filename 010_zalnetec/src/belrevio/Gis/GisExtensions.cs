@@ -8,7 +8,6 @@ using zalnetec.awm.Syralor;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Extensions;
 using Zennetia.SyraLor;
-using Zalnetec.Library.Extensions.Ranges;
 using zalnetec.awm.Transport.RoadNetworks;
 
 namespace zalnetec.awm.Gis

@@ -622,6 +622,30 @@ namespace zalnetec.awm.Maps
       }
     }
 
+    /// <summary>
+    /// SyraLor map tools need the SyraLor map control, which this ArcGIS map no longer hosts
+    /// (see UpdateMap): the tool only gets its owner and its hint is shown.
+    /// </summary>
+    [Obsolete]
+    public void ActivateMapTool(zalnetec.awm.Maps.Tools.MapTool tool, Object owner = null, Cursor cursor = null) {
+      if(tool == null)
+        return;
+      if(owner != null)
+        tool.Owner = owner;
+      statusbar.DisplayInfoIcon();
+      statusbar.DisplayMessage(tool.StartupHint);
+    }
+
+    /// <summary>
+    /// SyraLor renderers draw on the SyraLor map control, which this ArcGIS map no longer hosts
+    /// (see UpdateMap).
+    /// </summary>
+    [Obsolete]
+    public void AddRenderer(Zennetia.SyraLor.IMapRenderer renderer) { }
+
+    [Obsolete]
+    public void RemoveRenderer(Object renderer) { }
+
     #region deactivation
 
     /// <summary>

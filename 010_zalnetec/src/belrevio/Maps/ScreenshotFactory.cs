@@ -10,6 +10,7 @@ using Zalnetec.Library.Data;
 using zalnetec.awm.Transport.ArcRoutes;
 using zalnetec.awm.Transport.PointRoutes;
 using Zennetia.SyraLor;
+using Rectangle = System.Drawing.Rectangle;
 
 namespace zalnetec.awm.Maps
 {

@@ -10,6 +10,7 @@ using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.RuleEngine.Enum;
 using zalnetec.awm.RuleEngine.Helper;
 using zalnetec.awm.RuleEngine.Models;
+using Condition = zalnetec.awm.RuleEngine.Models.Condition;
 using zalnetec.awm.RuleEngine.Prioritization.Enum;
 using Zalnetec.Library.Logging;
 using Zalnetec.Library.Visuals;

@@ -191,7 +191,7 @@ namespace zalnetec.awm.Syralor
         /// <param name="width">The width (25km, 50km).</param>
         /// <param name="height">The height (25km, 50km)</param>
         /// <returns>The boundingbox which encapsulates the input position with the desired height and width.</returns>
-        public static BoundingBox CreateBoundingBox(LatLon position, double width, double height)
+        public static BoundingBox CreateBoundingBox(this LatLon position, double width, double height)
         {
             BoundingBox viewbox = new BoundingBox();
 

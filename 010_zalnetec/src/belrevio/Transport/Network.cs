@@ -276,7 +276,7 @@ namespace zalnetec.awm.Transport
             double sum = 0;
             foreach (var arc in arcs)
             {
-                sum += arc.GetLength(DistanceUnit.Meters);
+                sum += arc.GetLength(DistanceUnit.METERS);
             }
             return Math.Round(sum / 1000, 2);
         }
@@ -292,7 +292,7 @@ namespace zalnetec.awm.Transport
             while (list.Count > 0)
             {
                 var arc = list.First();
-                sum += arc.GetLength(DistanceUnit.Meters);
+                sum += arc.GetLength(DistanceUnit.METERS);
                 list.Remove(arc);
                 if (arc.Reverse != null)
                 {

@@ -27,7 +27,7 @@ namespace zalnetec.awm.Transport
 
             while (currentIndex < sequence.Count - 1)
             {
-                if (sequence[currentIndex].Position.QuickDistanceTo(sequence[currentIndex + 1].Position, DistanceUnit.Meters) <= minDistance)
+                if (sequence[currentIndex].Position.QuickDistanceTo(sequence[currentIndex + 1].Position, DistanceUnit.METERS) <= minDistance)
                 {
                     if (types.Contains(sequence[currentIndex + 1].Type) &&
                         string.IsNullOrEmpty(sequence[currentIndex + 1].Comment) &&
@@ -147,9 +147,9 @@ namespace zalnetec.awm.Transport
                 // HeadingDiff may be signed, hence the Abs before comparing it with the limit.
                 if (Math.Abs(MathUtil.HeadingDiff(heading1, heading2)) <= maxHeadingDifference)
                 {
-                    var distance1 = tracking[index].Position.QuickDistanceTo(tracking[index + 1].Position, DistanceUnit.Meters);
-                    var distance2 = tracking[index].Position.QuickDistanceTo(tracking[index + 2].Position, DistanceUnit.Meters);
-                    var distance3 = tracking[index + 1].Position.QuickDistanceTo(tracking[index + 2].Position, DistanceUnit.Meters);
+                    var distance1 = tracking[index].Position.QuickDistanceTo(tracking[index + 1].Position, DistanceUnit.METERS);
+                    var distance2 = tracking[index].Position.QuickDistanceTo(tracking[index + 2].Position, DistanceUnit.METERS);
+                    var distance3 = tracking[index + 1].Position.QuickDistanceTo(tracking[index + 2].Position, DistanceUnit.METERS);
 
                     if ((distance1 <= minDistance || distance3 <= minDistance) &&
                         distance2 <= maxDistance)

@@ -1,6 +1,5 @@
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Layers;
-using Zalnetec.Library.DataSources;
 using Zalnetec.Library.Visuals;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Zalnetec.Library.Drawing;
 using Zalnetec.Library.Logging;
 using Zalnetec.Library.Visuals;
 using System;

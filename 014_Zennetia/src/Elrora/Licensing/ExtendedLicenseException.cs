@@ -21,24 +21,24 @@ namespace Elrora.Licensing
 
 		public ExtendedLicenseException(string messageKey)
 		{
-			_message = MessageResources.GetResourceManager(this.GetType().Assembly).GetString(messageKey);
+			_message = MessageResources.GetInstance(this.GetType().Assembly).GetString(messageKey);
 		}
 
 		public ExtendedLicenseException(string messageKey, params object[] ar)
 		{
-			_message = MessageResources.GetResourceManager(this.GetType().Assembly).GetString(messageKey, ar);
+			_message = MessageResources.GetInstance(this.GetType().Assembly).GetString(messageKey, ar);
 		}
 
 		public ExtendedLicenseException(string messageKey, Exception ex) : base(null, ex)
 		{
 			// An empty argument array keeps this on the formatting overload, so braces in the
 			// resource text are treated as format placeholders.
-			_message = MessageResources.GetResourceManager(this.GetType().Assembly).GetString(messageKey, new object[0]);
+			_message = MessageResources.GetInstance(this.GetType().Assembly).GetString(messageKey, new object[0]);
 		}
 
 		public ExtendedLicenseException(string messageKey, Exception ex, params object[] ar) : base(null, ex)
 		{
-			_message = MessageResources.GetResourceManager(this.GetType().Assembly).GetString(messageKey, ar);
+			_message = MessageResources.GetInstance(this.GetType().Assembly).GetString(messageKey, ar);
 		}
 
 		protected ExtendedLicenseException(SerializationInfo info, StreamingContext context):base(info, context)

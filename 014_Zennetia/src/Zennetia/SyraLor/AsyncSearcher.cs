@@ -86,7 +86,7 @@ namespace Zennetia.SyraLor
             {
                 // Region searches treat the filtered cache as final (OK). Street searches report
                 // ResultsFiltered as an interim answer and still go on to a full search below.
-                newResult.Status = _previousSearchMayBeFiltered ? SearchResult.OK : SearchResult.ResultsFiltered;
+                newResult.Status = _previousSearchMayBeFiltered ? SearchResult.SearchCompleted : SearchResult.FilteringComplete;
                 lock (_cachedResults)
                     newResult.Results = _cachedResults.FindAll(c => c.MatchesQuery(query)).ToArray();
             }
@@ -99,7 +99,7 @@ namespace Zennetia.SyraLor
             // The cache is rebuilt from the filtered answer or from the new search, so it always
             // reflects the current query only.
             _cachedResults.Clear();
-            if (newResult.Status == SearchResult.OK)
+            if (newResult.Status == SearchResult.SearchCompleted)
             {
                 _lastQuery = query;
                 _cachedResults.AddRange(newResult.Results);

@@ -144,14 +144,14 @@ namespace Zennetia.SyraLor
 			}
 		}
 
-		internal BaseMap MapObject
+		internal MapBase MapObject
 		{
 			get
 			{
 				// Picks the active map object. A GeoStreamRepository makes the basemap object
 				// active; any other repository makes the raster or vector object active.
-				BaseMap l = _local;
-				BaseMap i = _intl;
+				MapBase l = _local;
+				MapBase i = _intl;
 				if (this.MapRepository as GeoStreamRepository != null)
 				{
 					l = _intl;

@@ -34,5 +34,10 @@ namespace Zennetia.SyraLor
         {
             return Intersection.DistanceTo(location, units);
         }
+
+        internal override unsafe GBMarshalHelper.NativeFeature* ToNative(System.IntPtr alloc)
+        {
+            return ToNativeFeature(alloc, new System.IntPtr(new Geometry.LineString(Intersection).ToNative(alloc)));
+        }
     }
 }

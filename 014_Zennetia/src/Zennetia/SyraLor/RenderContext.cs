@@ -27,7 +27,7 @@ namespace Zennetia.SyraLor
         /// <param name="angle">The angle of rotation (degrees) of the rectangle.</param>
         /// <param name="which">The mask(s) to test.</param>
         /// <exception cref="MapLabelException">Thrown when the current Mode is PostLabelling.</exception>
-        public abstract bool Test(Rectangle rect, int buffer, double angle, RenderMask which);
+        public abstract bool Test(System.Drawing.Rectangle rect, int buffer, double angle, RenderMask which);
         /// <summary>
         /// Tests whether a rectangle is available on the Primary mask.
         /// </summary>
@@ -35,7 +35,7 @@ namespace Zennetia.SyraLor
         /// <param name="buffer">The extra buffer area around the rectangle to test.</param>
         /// <param name="angle">The angle of rotation (degrees) of the rectangle.</param>
         /// <exception cref="MapLabelException">Thrown when the current Mode is PostLabelling.</exception>
-        public abstract bool Test(Rectangle rect, int buffer, double angle);
+        public abstract bool Test(System.Drawing.Rectangle rect, int buffer, double angle);
         /// <summary>
         /// Tests whether a rectangle is available on the provided mask(s).
         /// </summary>
@@ -67,7 +67,7 @@ namespace Zennetia.SyraLor
         /// <param name="angle">The angle of rotation (degrees) of the rectangle.</param>
         /// <param name="which">The mask(s) to place in.</param>
         /// <exception cref="MapLabelException">Thrown when the current Mode is PostLabelling.</exception>
-        public abstract void Place(Rectangle rect, int buffer, double angle, RenderMask which);
+        public abstract void Place(System.Drawing.Rectangle rect, int buffer, double angle, RenderMask which);
         /// <summary>
         /// Places a rectangle in Primary mask.
         /// </summary>
@@ -75,7 +75,7 @@ namespace Zennetia.SyraLor
         /// <param name="buffer">The extra buffer area around the rectangle to place.</param>
         /// <param name="angle">The angle of rotation (degrees) of the rectangle.</param>
         /// <exception cref="MapLabelException">Thrown when the current Mode is PostLabelling.</exception>
-        public abstract void Place(Rectangle rect, int buffer, double angle);
+        public abstract void Place(System.Drawing.Rectangle rect, int buffer, double angle);
         /// <summary>
         /// Places a rectangle in a provided mask(s).
         /// </summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Zennetia.SyraLor.Utility;
 using Zennetia.SyraLor.Exceptions;
 using Zennetia.SyraLor.Internal;
 using Zennetia.SyraLor.Routing;

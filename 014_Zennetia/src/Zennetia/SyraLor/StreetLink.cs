@@ -1,5 +1,4 @@
 using System;
-using Zennetia.SyraLor.Utility;
 using Zennetia.SyraLor.Exceptions;
 using Zennetia.SyraLor.Internal;
 using Zennetia.SyraLor.Routing;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Zennetia.SyraLor.Exceptions;
 using Zennetia.SyraLor.Mapping;
-using Zennetia.SyraLor.Serializer;
 using System.Text;
 
 namespace Zennetia.SyraLor

@@ -10,7 +10,7 @@ using zalnetec.awm.Transport.RoadNetworks.Validation;
 using Zalnetec.Library;
 using Zalnetec.Library.Controllers;
 
-using QuickGraph;
+using QuikGraph;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -31,7 +31,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization
 		/// Tasks are handled in order; an exception in any task stops the whole run, raises
 		/// OnAborted and returns only the routes finished so far.
 		/// </summary>
-		public ClusterOptimizationSolution SolveNew(ClusterOptimization problem, ResourceManager resources, string workingDirectory)
+		public ClusterOptimizationSolution SolveNew(Optimizations.Clustering.ClusterOptimization problem, ResourceManager resources, string workingDirectory)
 		{
 			if (problem == null)
 			{

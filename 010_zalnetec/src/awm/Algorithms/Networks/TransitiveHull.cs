@@ -8,8 +8,8 @@ using System.Diagnostics;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.Intersections;
 using System.Threading.Tasks;
-using QuickGraph.Algorithms.ShortestPath;
-using QuickGraph.Algorithms.Observers;
+using QuikGraph.Algorithms.ShortestPath;
+using QuikGraph.Algorithms.Observers;
 
 namespace zalnetec.awm.Algorithms.Networks
 {
@@ -47,14 +47,14 @@ namespace zalnetec.awm.Algorithms.Networks
             return hull;
         }
 
-        public static IList<TEdge> GetTransitiveHull<TVertex, TEdge>(QuickGraph.IVertexAndEdgeListGraph<TVertex, TEdge> graph, IReadOnlyCollection<TEdge> requiredEdges, TVertex begin, TVertex end, Func<TEdge, double> Weights)
-            where TEdge : QuickGraph.IEdge<TVertex>
+        public static IList<TEdge> GetTransitiveHull<TVertex, TEdge>(QuikGraph.IVertexAndEdgeListGraph<TVertex, TEdge> graph, IReadOnlyCollection<TEdge> requiredEdges, TVertex begin, TVertex end, Func<TEdge, double> Weights)
+            where TEdge : QuikGraph.IEdge<TVertex>
         {
             List<TEdge> result = new List<TEdge>();
 
             // A zero heuristic makes A* behave like Dijkstra. The graph must be a
             // BidirectionalGraph, otherwise the cast yields null.
-            var astar = new QuickGraph.Algorithms.ShortestPath.AStarShortestPathAlgorithm<TVertex, TEdge>(graph as QuickGraph.BidirectionalGraph<TVertex, TEdge>, Weights, v => 0);
+            var astar = new QuikGraph.Algorithms.ShortestPath.AStarShortestPathAlgorithm<TVertex, TEdge>(graph as QuikGraph.BidirectionalGraph<TVertex, TEdge>, Weights, v => 0);
             HashSet<TVertex> visitedVertices = new HashSet<TVertex>();
             if (begin != null)
                 visitedVertices.Add(begin);

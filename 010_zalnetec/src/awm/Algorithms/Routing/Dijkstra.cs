@@ -204,7 +204,7 @@ namespace zalnetec.awm.Algorithms.Routing
 
                 foreach (Arc connection in GetConnections(work))
                 {
-                    double candidate = distance + connection.GetLength(DistanceUnit.Meters, false);
+                    double candidate = distance + connection.GetLength(DistanceUnit.METERS, false);
                     if (!unvisitedNodes.Contains(connection.End) && !visitedNodes.Contains(connection.End))
                     {
                         visitedNodes.Add(connection.End);

@@ -5,10 +5,6 @@ namespace zalnetec.awm.Analysis.Benchmarks
     using Zennetia.SyraLor;
 
     using zalnetec.awm.Analysis.Trackings.Blocks;
-    using zalnetec.awm.Transport.Blocks.Collecting;
-    using zalnetec.awm.Transport.Blocks.Common;
-    using zalnetec.awm.Transport.Blocks.Disposal;
-    using zalnetec.awm.Transport.Blocks.StartDepot;
     using zalnetec.awm.Transport.Trackings;
 
     /// <summary>

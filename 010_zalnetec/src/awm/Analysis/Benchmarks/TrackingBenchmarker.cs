@@ -1,10 +1,6 @@
 using Zennetia.SyraLor;
 
 using zalnetec.awm.Analysis.Trackings.Blocks;
-using zalnetec.awm.Transport.Blocks.Collecting;
-using zalnetec.awm.Transport.Blocks.Common;
-using zalnetec.awm.Transport.Blocks.Disposal;
-using zalnetec.awm.Transport.Blocks.StartDepot;
 using zalnetec.awm.Transport.Trackings;
 using zalnetec.awm.Database;
 using System.Collections.Generic;

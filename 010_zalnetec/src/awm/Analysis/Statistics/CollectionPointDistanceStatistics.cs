@@ -1,5 +1,4 @@
 using zalnetec.awm.Gis;
-using zalnetec.awm.Gis.Extensions;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.Trackings;
 using Zalnetec.Library.Extensions;

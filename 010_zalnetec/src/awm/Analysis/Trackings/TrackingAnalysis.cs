@@ -14,8 +14,6 @@ using zalnetec.awm.Analysis.Trackings.Blocks;
 using zalnetec.awm.Transport.Trackings.Markers;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Vehicles;
-using zalnetec.awm.Users;
-using zalnetec.awm.Transport.Trackings.Comments;
 using zalnetec.awm.Waste.Weighing;
 using Zennetia.SyraLor;
 

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Zalnetec.Library.Extensions;
-using zalnetec.awm.Properties;
 
 namespace zalnetec.awm.Analysis.Trackings
 {

@@ -7,7 +7,6 @@ using zalnetec.awm.Geographic;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.ArcRoutes;
 using zalnetec.awm.Transport.RoadNetworks;
-using Zalnetec.Library.Colors;
 using Zennetia.SyraLor;
 
 namespace zalnetec.awm.Maps.Rendering

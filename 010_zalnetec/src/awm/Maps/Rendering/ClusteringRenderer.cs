@@ -270,11 +270,9 @@ namespace zalnetec.awm.Maps.Rendering
                             bool canBeAdded = false;
                             if (currentCluster != null)
                             {
-                                // The weekly collection limit is ignored here, so candidates are
-                                // shown even when the cluster is full. When only matching arc
-                                // categories are wanted, arc category matching is turned off in
-                                // the check.
-                                canBeAdded = ClusterHelper.CanAdd(cp, currentCluster, ignoreMaxWeekCollectionsLimit: true, considerArcCategoryMatching: !RenderOnlyCollectionPointsWithMatchingArcCategory);                            
+                                // When only matching arc categories are wanted, an arc without a
+                                // category no longer counts as a match.
+                                canBeAdded = ClusterHelper.CanAdd(cp, currentCluster, true, !RenderOnlyCollectionPointsWithMatchingArcCategory);                            
                             }
                             var clusters = controller.GetAssignedClusters(cp);
                             if (clusters.Count == 0)

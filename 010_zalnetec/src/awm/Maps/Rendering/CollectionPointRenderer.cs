@@ -8,6 +8,7 @@ using Zalnetec.Library.Extensions;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Waste.CollectionPoints;
 using Zennetia.SyraLor;
+using zalnetec.awm.Syralor;
 
 namespace zalnetec.awm.Maps.Rendering
 {

@@ -2,13 +2,10 @@ using System.Windows;
 using System.Windows.Media;
 using zalnetec.awm.ArcGis.Objects;
 using zalnetec.awm.Gis;
-using zalnetec.awm.Maps.Esri;
-using zalnetec.awm.Maps.Modules;
 using Zalnetec.Library;
 using Zalnetec.Library.Data.Layers;
 using Esri.ArcGISRuntime.Symbology;
 using Esri.ArcGISRuntime.UI;
-using Zalnetec.Library.Extensions.GeometryExtensions;
 using log4net;
 using System;
 using System.Collections.Concurrent;
@@ -24,13 +21,10 @@ using zalnetec.awm.Transport.PointRoutes;
 using zalnetec.awm.Transport.RoadNetworks;
 using zalnetec.awm.Transport.Trackings;
 using zalnetec.awm.Waste.CollectionPoints;
-using zalnetec.awm.Waste.Timetables;
-using zalnetec.awm.Waste.WasteTypes;
 using zalnetec.awm.Vehicles;
 using zalnetec.awm.Management;
 using System.Windows.Threading;
 using Esri.ArcGISRuntime.UI.Controls;
-using Zalnetec.Library.Maps.OverlayEditing;
 using System.Runtime.InteropServices;
 using zalnetec.awm.Geographic.Addresses;
 using zalnetec.awm.Geographic.Locations;
@@ -84,9 +78,9 @@ namespace zalnetec.awm.Maps.Rendering
             {
                 foreach (var item in lineObjectList.Value)
                 {
-                    // forceUpdate makes the line highlight redraw even though the stored entry
-                    // matches.
-                    AddOrUpdateHighlightedLines(lineObjectList.Key, item.Value.Keys, item.Key, forceUpdate: true);
+                    // AddOrUpdateHighlightedLines restyles every line it is given, so the
+                    // highlights are redrawn in full.
+                    AddOrUpdateHighlightedLines(lineObjectList.Key, item.Value.Keys, item.Key);
                 }
             }
 
@@ -199,7 +193,7 @@ namespace zalnetec.awm.Maps.Rendering
                     items.GroupBy(kvp => kvp.Value, kvp => kvp.Key),
                     options,
                     group => this.Update(group.ToList(), options, group.Key)),
-                objects, forceUpdate, accumulate: true);
+                objects, forceUpdate, actionIsUpdate: true);
         }
 
         /// <summary>
@@ -258,11 +252,11 @@ namespace zalnetec.awm.Maps.Rendering
         {
             if (objects == null || !objects.Any()) { return; }
 
-            // accumulate is false for removals; force is false, so removal follows the
+            // actionIsUpdate is false for removals; forceAction is false, so removal follows the
             // MapUpdateDisabled check in Remove.
             this.objectDebouncer.Debounce(
                 (items, options) => Remove(items.Keys, options),
-                objects, force: false, accumulate: false);
+                objects, forceAction: false, actionIsUpdate: false);
         }
 
         /// <summary>
@@ -334,7 +328,7 @@ namespace zalnetec.awm.Maps.Rendering
         /// <param name="obj">The layer object for which the graphics representation should be updated.</param>
         /// <param name="overlay">The graphics overlay on which all graphics for the given layer object are stored on.</param>
         /// <param name="forceUpdate">True, if the layer items should update independent of their visibility.</param>
-        private void UpdateOverlay(LayerObject obj, GraphicsOverlay overlay, bool forceUpdate, ParallelOptions options = null)
+        private void UpdateOverlay(LayerObject obj, GraphicsOverlay overlay, bool forceUpdate = false, ParallelOptions options = null)
         {
             if (overlay == null) return;
 

@@ -1,7 +1,6 @@
 using Esri.ArcGISRuntime.Geometry;
 using Esri.ArcGISRuntime.Symbology;
 using Esri.ArcGISRuntime.UI;
-using Zalnetec.Library.Drawing;
 using Zalnetec.Library.Logging;
 using zalnetec.awm.ArcGis;
 using zalnetec.awm.ArcGis.Objects;
@@ -18,6 +17,7 @@ using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
 using MapPoint = zalnetec.awm.ArcGis.Objects.MapPoint;
+using SimpleMarkerSymbolStyle = Esri.ArcGISRuntime.Symbology.SimpleMarkerSymbolStyle;
 
 namespace zalnetec.awm.Maps.Rendering
 {

@@ -1,8 +1,6 @@
 using Esri.ArcGISRuntime.UI.Controls;
 using Esri.ArcGISRuntime.Data;
 using Esri.ArcGISRuntime.Geometry;
-using Esri.ArcGISRuntime.Portal;
-using Esri.ArcGISRuntime.Security;
 using Esri.ArcGISRuntime.Symbology;
 using Esri.ArcGISRuntime.UI;
 using System;
@@ -14,19 +12,18 @@ using System.Threading.Tasks;
 using Zalnetec.Library.Configuration;
 using Zalnetec.Library.Data.Layers;
 using Zalnetec.Library.Extensions;
-using Zalnetec.Library.Maths.Geometry;
 using zalnetec.awm.ArcGis;
 using zalnetec.awm.ArcGis.Objects;
 using zalnetec.awm.Configuration;
-using zalnetec.awm.Maps.Layers;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.Intersections;
 using zalnetec.awm.Transport.RoadNetworks;
 using Zennetia.SyraLor;
 using zalnetec.awm.Geographic.Regions;
-using Zalnetec.Library.Common;
 using MapPoint = zalnetec.awm.ArcGis.Objects.MapPoint;
 using Polygon = zalnetec.awm.ArcGis.Objects.Polygon;
+using SimpleMarkerSymbolStyle = Esri.ArcGISRuntime.Symbology.SimpleMarkerSymbolStyle;
+using Envelope = Esri.ArcGISRuntime.Geometry.Envelope;
 
 namespace zalnetec.awm.Maps.Rendering
 {
@@ -208,7 +205,7 @@ namespace zalnetec.awm.Maps.Rendering
                 // graphicsCount counts the slots used in this pass: slot 0 is the arc, the
                 // following slots are nodes. Cached graphics past this count are hidden at the end
                 // of the loop body instead of being deleted.
-                var arcGraphic = GetGraphic(arcGraphics, graphicsCount++, true);
+                (Graphic Graphic, bool IsNew) arcGraphic = GetGraphic(arcGraphics, graphicsCount++, true);
 
                 if (arcGraphic.IsNew)
                 {
@@ -227,7 +224,7 @@ namespace zalnetec.awm.Maps.Rendering
                 // a node that matches both gets only one graphic.
                 foreach (var node in nodes.Where(n => n.HasComment).Union(nodes.FilterByDensity(density)).Distinct())
                 {
-                    var nodeGraphic = GetGraphic(arcGraphics, graphicsCount++, true);
+                    (Graphic Graphic, bool IsNew) nodeGraphic = GetGraphic(arcGraphics, graphicsCount++, true);
 
                     if (nodeGraphic.IsNew)
                     {
@@ -254,7 +251,7 @@ namespace zalnetec.awm.Maps.Rendering
                         roadNetworkGraphics.TryAdd(arc.Begin, beginNodeGraphic);
                     }
 
-                    var gr = GetGraphic(beginNodeGraphic, graphicsForBeginNode++, true);
+                    (Graphic Graphic, bool IsNew) gr = GetGraphic(beginNodeGraphic, graphicsForBeginNode++, true);
 
                     if (gr.IsNew)
                     {
@@ -283,7 +280,7 @@ namespace zalnetec.awm.Maps.Rendering
                         roadNetworkGraphics.TryAdd(arc.End, endNodeGraphic);
                     }
 
-                    var gr = GetGraphic(endNodeGraphic, graphicsForEndNode++, true);
+                    (Graphic Graphic, bool IsNew) gr = GetGraphic(endNodeGraphic, graphicsForEndNode++, true);
 
                     if (gr.IsNew)
                     {

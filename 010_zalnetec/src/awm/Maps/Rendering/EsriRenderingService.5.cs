@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using Esri.ArcGISRuntime.ArcGISServices;
 using Esri.ArcGISRuntime.Data;
 using Esri.ArcGISRuntime.Geometry;
 using Esri.ArcGISRuntime.Mapping;
@@ -15,7 +14,6 @@ using Esri.ArcGISRuntime.Mapping.Labeling;
 using Esri.ArcGISRuntime.Symbology;
 using Esri.ArcGISRuntime.UI;
 using zalnetec.awm.ArcGis;
-using zalnetec.awm.ArcGis.Mapping;
 using zalnetec.awm.ArcGis.Objects;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Maps.Rendering;
@@ -30,6 +28,8 @@ using Zalnetec.Library.Extensions;
 using MapPoint = zalnetec.awm.ArcGis.Objects.MapPoint;
 using Polyline = zalnetec.awm.ArcGis.Objects.Polyline;
 using LineObject = zalnetec.awm.Gis.LineObject;
+using SimpleMarkerSymbolStyle = Esri.ArcGISRuntime.Symbology.SimpleMarkerSymbolStyle;
+using Envelope = Esri.ArcGISRuntime.Geometry.Envelope;
 
 namespace zalnetec.awm.Maps.Rendering
 {

@@ -1,8 +1,6 @@
 using Esri.ArcGISRuntime.Geometry;
 using Esri.ArcGISRuntime.Symbology;
 using Esri.ArcGISRuntime.UI;
-using zalnetec.awm.Planning.Pipes;
-using Zalnetec.Library.Collections;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Extensions;
 using System;
@@ -13,8 +11,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using zalnetec.awm.Geographic.Notes;
 using zalnetec.awm.Planning.Scenarios;
-using zalnetec.awm.Toolkit.Settings.UserGroups;
-using zalnetec.awm.Geographic.Pathway;
 using zalnetec.awm.Geographic.Regions;
 using zalnetec.awm.Planning.Clustering;
 using Zalnetec.Library.Data.Layers;
@@ -22,7 +18,6 @@ using zalnetec.awm.Vehicles;
 using System.Drawing;
 using zalnetec.awm.Gis;
 using zalnetec.awm.Waste.DumpLocations;
-using zalnetec.awm.Planning.Field.Situations;
 
 namespace zalnetec.awm.Maps.Rendering
 {
@@ -289,8 +284,8 @@ namespace zalnetec.awm.Maps.Rendering
 			Parallel.ForEach(overlays.Where(k => k.Key is CollectionPointCollection), kvp => UpdateOverlay(kvp.Key, kvp.Value));
 			// Cluster sets and scenarios are redrawn in full, not just their labels, because
 			// collection point settings also affect their geometry and symbols.
-			Parallel.ForEach(overlays.Where(k => k.Key is ClusterSet), kvp => UpdateOverlay(kvp.Key, kvp.Value, updateLabelsOnly: false));
-			Parallel.ForEach(overlays.Where(k => k.Key is Scenario), kvp => UpdateOverlay(kvp.Key, kvp.Value, updateLabelsOnly: false));
+			Parallel.ForEach(overlays.Where(k => k.Key is ClusterSet), kvp => UpdateOverlay(kvp.Key, kvp.Value));
+			Parallel.ForEach(overlays.Where(k => k.Key is Scenario), kvp => UpdateOverlay(kvp.Key, kvp.Value));
 		}
 
 		private void HandleNoteConfigChanged(object sender, PropertyChangedEventArgs args)
@@ -331,7 +326,7 @@ namespace zalnetec.awm.Maps.Rendering
 		private void HandleScenarioConfigChanged(object sender, PropertyChangedEventArgs args)
 		{
 			// Cluster sets get a full redraw, while scenarios use the default update.
-			Parallel.ForEach(overlays.Where(k => k.Key is ClusterSet), kvp => UpdateOverlay(kvp.Key, kvp.Value, updateLabelsOnly: false));
+			Parallel.ForEach(overlays.Where(k => k.Key is ClusterSet), kvp => UpdateOverlay(kvp.Key, kvp.Value));
 			Parallel.ForEach(overlays.Where(k => k.Key is Scenario), kvp => UpdateOverlay(kvp.Key, kvp.Value));
 		}
 	}

@@ -26,7 +26,6 @@ using zalnetec.awm.Waste.CollectionPoints;
 using zalnetec.awm.Waste.CollectionVats;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Layers;
-using Zalnetec.Library.Maps.Rendering;
 using CollectionPoint = zalnetec.awm.Waste.CollectionPoints.CollectionPoint;
 using MapPoint = zalnetec.awm.ArcGis.Objects.MapPoint;
 using Node = zalnetec.awm.Transport.Node;
@@ -208,7 +207,7 @@ namespace zalnetec.awm.Maps.Rendering {
             }
 
             graphic.ZIndex = 12;
-            graphic.Symbol = new SimpleMarkerSymbol(PrisatraLibraryConfiguration.Instance.Clustering.CollectionPointSymbolStyle,
+            graphic.Symbol = new SimpleMarkerSymbol((SimpleMarkerSymbolStyle)PrisatraLibraryConfiguration.Instance.Clustering.CollectionPointSymbolStyle,
                                                     color, size) {
                                Angle = angle * 180 / Math.PI * clusterIndex, OffsetY = -size / 2d
                              };

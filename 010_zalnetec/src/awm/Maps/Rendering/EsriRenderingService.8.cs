@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Media;
+using zalnetec.awm.ArcGis;
 
 namespace zalnetec.awm.Maps.Rendering
 {

@@ -6,17 +6,10 @@ using zalnetec.awm.ArcGis;
 using zalnetec.awm.ArcGis.Objects;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Gis;
-using zalnetec.awm.Maps.Rendering.ArcGIS;
-using zalnetec.awm.Rest11.Logic.PointBases;
-using zalnetec.awm.Style;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.Intersections;
 using zalnetec.awm.Transport.PointRoutes;
-using zalnetec.awm.Transport.PointRoutes.Draggables;
-using zalnetec.awm.Transport.Restrictions.Maneuvers;
 using zalnetec.awm.Transport.Trackings;
-using zalnetec.awm.Transport.Vehicles;
-using zalnetec.awm.Utils;
 using zalnetec.awm.Waste.CollectionPoints;
 using Zalnetec.Gip;
 using Zalnetec.Library.Data.Layers;
@@ -163,7 +156,7 @@ namespace zalnetec.awm.Maps.Rendering
 
                 bool hasComment = !string.IsNullOrEmpty(point1.Comment) || point1.Type == PointBaseType.KOMMENTAR;
                 bool hasSpeed = point1.Speed > 0;
-                bool hasMetaData = point1.MetaTag != MetaTag.NONE;
+                bool hasMetaData = point1.MetaTag != MetaTag.UNKNOWN;
                 bool hasAnyIcon = hasComment || hasSpeed || hasMetaData;
 
                 var line = Tracking.CreateWaypointCopy(new List<TrackingWaypoint>() { point1, point2 });

@@ -23,17 +23,14 @@ namespace zalnetec.awm.Maps.Rendering {
     using zalnetec.awm.Transport.Trackings;
     using zalnetec.awm.Vehicles;
     using System;
-    using Geodesy;
     using zalnetec.awm.Gis;
     using Esri.ArcGISRuntime.Symbology;
     using zalnetec.awm.Planning.Clustering;
     using zalnetec.awm.Planning.Scenarios;
     using System.Windows.Automation.Provider;
     using System.Windows.Automation.Peers;
-    using zalnetec.awm.ArcGis.FeatureLayers;
     using System.Drawing;
-    using Esri.ArcGISRuntime.UI.Contract;
-    using zalnetec.awm.Gis.Mapping;
+    using SimpleMarkerSymbolStyle = Esri.ArcGISRuntime.Symbology.SimpleMarkerSymbolStyle;
 
 
     public partial class EsriRenderingService {

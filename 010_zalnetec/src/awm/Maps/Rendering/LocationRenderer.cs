@@ -5,6 +5,7 @@ using zalnetec.awm.Geographic.Locations;
 using zalnetec.awm.Waste.DumpLocations;
 using zalnetec.awm.Configuration;
 using System.ComponentModel;
+using Rectangle = System.Drawing.Rectangle;
 
 namespace zalnetec.awm.Maps.Rendering
 {

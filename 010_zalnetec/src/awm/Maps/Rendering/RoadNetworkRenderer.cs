@@ -1,11 +1,9 @@
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Syralor;
 using zalnetec.awm.Gis;
-using zalnetec.awm.Maps.Configuration;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.Intersections;
 using zalnetec.awm.Transport.RoadNetworks;
-using zalnetec.MapMatching.GPS;
 using Zalnetec.Library.Data;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Syralor;
-using zalnetec.awm.Planning.Planning;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.Waste.CollectionPoints;
 using Zalnetec.Library.Data;

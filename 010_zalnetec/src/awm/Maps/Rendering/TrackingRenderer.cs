@@ -11,6 +11,7 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Text;
 using Zennetia.SyraLor;
+using zalnetec.awm.Gis;
 
 namespace zalnetec.awm.Maps.Rendering
 {
@@ -149,7 +150,7 @@ namespace zalnetec.awm.Maps.Rendering
                 // Metadata uses every point of the track, not the density-filtered subset.
                 foreach (var point in tracking)
                 {
-                    if (!point.MetaTag.Equals(MetaTag.NONE))
+                    if (!point.MetaTag.Equals(MetaTag.UNKNOWN))
                     {
                         string str = null;
                         switch (point.MetaTag)

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using Zennetia.SyraLor;
 using System.Windows.Forms;
 using Zalnetec.Library;
-using Zalnetec.Library.Syralor;
 using System.Windows.Forms.Integration;
 
 namespace zalnetec.awm.Maps.Tools

@@ -4,6 +4,7 @@ using Zennetia.SyraLor;
 using System.Drawing;
 using zalnetec.awm.Syralor;
 using System.Windows.Forms;
+using Rectangle = System.Drawing.Rectangle;
 
 namespace zalnetec.awm.Maps.Tools
 {

@@ -1,4 +1,3 @@
-using zalnetec.awm.Geographic.Networks;
 using zalnetec.awm.Optimizations.Solutions;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Data;
-using zalnetec.awm.Extensions;
 
 namespace zalnetec.awm.Planning.Clustering
 {

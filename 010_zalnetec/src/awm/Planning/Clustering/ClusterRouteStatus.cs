@@ -1,6 +1,4 @@
-using zalnetec.awm.Transport.Trackings.Services;
 using zalnetec.awm.Transport.Trackings;
-using zalnetec.awm.Visuals.Clustering;
 
 namespace zalnetec.awm.Planning.Clustering
 {

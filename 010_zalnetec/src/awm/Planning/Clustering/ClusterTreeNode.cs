@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using zalnetec.awm.Planning.Scenarios;
-using zalnetec.awm.Properties;
 using Zalnetec.Library.Data;
 
 namespace zalnetec.awm.Planning.Clustering

@@ -17,7 +17,6 @@ using zalnetec.awm.Waste;
 using zalnetec.awm.Waste.CollectionPoints;
 using zalnetec.awm.Waste.CollectionVats;
 using zalnetec.awm.WebService;
-using zalnetec.awm.Waste.Containers;
 using Zalnetec.Library.Data;
 using zalnetec.awm.Transport;
 using Zalnetec.Library.Visuals;

@@ -5,7 +5,6 @@ using Zalnetec.Library.Visuals;
 using zalnetec.awm.Algorithms.ClusterOptimization;
 using zalnetec.awm.Algorithms.Networks.Components.Search;
 using zalnetec.awm.Configuration;
-using zalnetec.awm.Controllers;
 using zalnetec.awm.Optimizations;
 using zalnetec.awm.Optimizations.Clustering;
 using zalnetec.awm.Planning.Scenarios;
@@ -23,7 +22,6 @@ using System.Linq;
 using System.Windows.Threading;
 using Zalnetec.Library;
 using Zalnetec.Library.Data;
-using zalnetec.awm.Properties;
 using System.IO;
 
 namespace zalnetec.awm.Planning.Clustering
@@ -37,7 +35,7 @@ namespace zalnetec.awm.Planning.Clustering
 
         private Dictionary<CollectionPoint, List<Cluster>> assignments = new();
         public event DataEventHandler<Cluster>? Updated;
-        public void OnUpdated(Cluster cluster)
+        public void OnUpdated(Cluster? cluster = null)
         {
             if (Updated != null) Updated.Invoke(this, cluster);
         }

@@ -15,11 +15,8 @@ using Microsoft.Windows.Controls;
 using Microsoft.Win32;
 using System.Xml.Serialization;
 using geographic = zalnetec.awm.Geographic.Addresses;
-using zalnetec.awm.Waste.GarbageCollection;
-using zalnetec.awm.Gip;
 using zalnetec.awm.Waste.CollectionVats;
 using zalnetec.awm.Waste.CollectionPoints;
-using zalnetec.awm.Waste.GarbageFractions;
 using Zalnetec.Library.Extensions;
 
 namespace zalnetec.awm.Planning.Clustering

@@ -4,7 +4,6 @@ using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Visuals;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Transport.ArcRoutes;
-using zalnetec.awm.Transport.ArcRoutes.Serialization;
 using zalnetec.awm.Transport.PointRoutes;
 using Microsoft.Win32;
 using System;

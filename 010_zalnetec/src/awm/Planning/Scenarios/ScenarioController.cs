@@ -4,7 +4,6 @@ using zalnetec.awm.Syralor;
 using zalnetec.awm.Geographic;
 using zalnetec.awm.Waste.CollectionPoints;
 using zalnetec.awm.Gis;
-using Zalnetec.Library.Search.Filter;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Waste;
 using System.Collections.Generic;
@@ -426,7 +425,7 @@ namespace zalnetec.awm.Planning.Scenarios
                             // linked. No radius limit applies here.
                             if (closestArcNode.Arc.Reverse != null && closestArcNode.Arc.Type == ArcType.BothSides)
                             {
-                                Node closestOpposite = closestArcNode.Position.GetNearestPoint(closestArcNode.Arc.Reverse.Nodes);
+                                Node closestOpposite = closestArcNode.Position.GetNearestPoint(closestArcNode.Arc.Reverse.Nodes, double.MaxValue);
                                 if (closestOpposite != null)
                                 {
                                     lock (lockObject)

@@ -1,12 +1,9 @@
 using Zalnetec.Library.Visuals;
 using System;
-using Zalnetec.Library.Visuals.Attributes;
-using zalnetec.awm.Resources;
 using zalnetec.awm.Visuals;
 using zalnetec.awm.Waste;
 using System.Collections.Generic;
 using System.Linq;
-using static zalnetec.awm.Visuals.IconImageWPFConverter;
 
 // ReSharper disable once CheckNamespace
 namespace zalnetec.awm.Planning.Tours

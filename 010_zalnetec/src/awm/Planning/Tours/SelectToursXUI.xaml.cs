@@ -6,8 +6,6 @@ using Zalnetec.Library.Data;
 using Zalnetec.Library.Visuals;
 using zalnetec.awm.Visuals;
 using zalnetec.awm.Waste;
-using Zalnetec.Library.Visuals.Attributes;
-using static zalnetec.awm.Visuals.IconImageWPFConverter;
 using ExceptionHandler = Zalnetec.Library.Visuals.ExceptionXUI;
 
 

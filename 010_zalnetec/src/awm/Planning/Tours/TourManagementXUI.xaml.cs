@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Collections.Generic;
 using zalnetec.awm.Waste;
-using zalnetec.awm.Planning.Truncking;
 using Zalnetec.Library.Logging;
 using zalnetec.awm.Geographic.Addresses;
 using Zalnetec.Library.Visuals;

@@ -1,5 +1,4 @@
 using zalnetec.awm.Analysis.Trackings.Blocks;
-using zalnetec.awm.Db.Cache;
 using zalnetec.awm.Vehicles;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Waste.DumpLocations;

@@ -9,6 +9,7 @@ using zalnetec.awm.RuleEngine.Container;
 using zalnetec.awm.RuleEngine.Enum;
 using zalnetec.awm.RuleEngine.Interfaces;
 using zalnetec.awm.RuleEngine.Models;
+using Condition = zalnetec.awm.RuleEngine.Models.Condition;
 using Xceed.Wpf.Toolkit.Primitives;
 
 namespace zalnetec.awm.RuleEngine.Controls

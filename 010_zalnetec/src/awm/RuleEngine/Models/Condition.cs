@@ -4,12 +4,10 @@ using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Zalnetec.Library.Data;
-using zalnetec.awm.ObjectManager.Manager;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.RuleEngine.Container;
 using zalnetec.awm.RuleEngine.Enum;
 using zalnetec.awm.RuleEngine.Interfaces;
-using zalnetec.awm.RuleEngine.Services;
 using zalnetec.awm.RuleEngine.Controls.Validations;
 
 

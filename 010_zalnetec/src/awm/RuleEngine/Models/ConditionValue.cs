@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Zalnetec.Library.Data;
-using zalnetec.awm.ObjectManager.Manager;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.RuleEngine.Controls.Validations;
 

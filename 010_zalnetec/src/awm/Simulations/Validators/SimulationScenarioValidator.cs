@@ -15,7 +15,7 @@ namespace zalnetec.awm.Simulations.Validators
             // Passes null to GetLinks. Checks stop at the first link that lacks a collection
             // point, node or arc, in that order. The node and arc messages can therefore
             // dereference CollectionPoint safely.
-            foreach (ScenarioLink link in scenario.GetLinks(null))
+            foreach (ScenarioLink link in scenario.GetLinks((zalnetec.awm.Geographic.Regions.GeographicRegion)null))
             {
                 if (link.CollectionPoint == null)
                 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using zalnetec.awm.Waste.CollectionPoints;
-using zalnetec.awm.Waste.WasteBins;
 
 namespace zalnetec.awm.Simulations.WeightDistribution
 {

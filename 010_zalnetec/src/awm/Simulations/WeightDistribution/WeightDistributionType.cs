@@ -1,6 +1,5 @@
 using zalnetec.awm.Planning.Clustering;
 using zalnetec.awm.Transport.Trackings;
-using zalnetec.awm.Vehicles.Zoning;
 using zalnetec.awm.Waste.Management;
 
 namespace zalnetec.awm.Simulations.WeightDistribution

@@ -1,10 +1,10 @@
 using zalnetec.awm.ArcGis;
 using zalnetec.awm.ArcGis.Objects;
 using zalnetec.awm.Gis;
+using zalnetec.awm.Transport.Intersections;
 using zalnetec.awm.Planning.Clustering;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.Waste.CollectionPoints;
-using Zalnetec.Library.Controls;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Extensions;
 using log4net;
@@ -174,7 +174,7 @@ namespace zalnetec.awm.Transport.ArcRoutes
         [DisplayName("Länge (km)")]
         [Category("Allgemeine Informationen")]
         [Description("Die Länge der Route in Kilometer")]
-        public override double GetLength(DistanceUnit unit = DistanceUnit.Kilometers, bool considerAltitude = false)
+        public override double GetLength(DistanceUnit unit = DistanceUnit.KILOMETERS, bool considerAltitude = false)
         {
             double length = 0.0;
 

@@ -50,7 +50,7 @@ namespace zalnetec.awm.Transport.ArcRoutes
             // und die zusammenfügen welche zu kurz sind
             for (int i = 0; i < newRoute.Sections.Count; )
             {
-                if (newRoute.Sections[i].Arc.GetLength(DistanceUnit.Meters) < minSectionLength)
+                if (newRoute.Sections[i].Arc.GetLength(DistanceUnit.METERS) < minSectionLength)
                 {
                     // Merging with the previous section is tried first. If neither merge works,
                     // the short section stays.

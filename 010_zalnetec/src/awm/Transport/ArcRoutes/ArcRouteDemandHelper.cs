@@ -4,7 +4,6 @@ using zalnetec.awm.Waste.CollectionPoints;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using zalnetec.awm.Transport.Arcs;
 
 namespace zalnetec.awm.Transport.ArcRoutes
 {

@@ -2,7 +2,7 @@ namespace zalnetec.awm.Transport.ArcRoutes
 {
     using zalnetec.awm.ArcGis.Objects;
     using zalnetec.awm.Gis;
-    using zalnetec.awm.Transport.Arcs;
+    using zalnetec.awm.Transport.RoadNetworks;
     using Zalnetec.Library.Data;
     using System;
     using System.Collections.Generic;
@@ -162,7 +162,7 @@ namespace zalnetec.awm.Transport.ArcRoutes
         public event PropertyChangedEventHandler PropertyChanged;
         #endregion
 
-        public override double GetLength(DistanceUnit unit = DistanceUnit.Kilometers, bool considerAltitude = false)
+        public override double GetLength(DistanceUnit unit = DistanceUnit.KILOMETERS, bool considerAltitude = false)
         {
             if(this.Arc != null)
                 return this.Arc.GetLength(unit, considerAltitude);

@@ -3,7 +3,6 @@ using zalnetec.awm.Data;
 using zalnetec.awm.Database;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.Transport.RoadNetworks;
-using Zalnetec.Library.Controls;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Serialization;

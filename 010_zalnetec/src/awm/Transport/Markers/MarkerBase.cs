@@ -83,7 +83,7 @@ namespace zalnetec.awm.Transport.Markers
                             sequence.Insert(markerIndex, pI);
                         }
                         // Marker vorhanden aber Strecke zu lang
-                        else if (markerIndex > -1 && sequence.GetRange(markerIndex, i).ToList().Distance(DistanceUnit.meter, false) > minimumConnectionLength)
+                        else if (markerIndex > -1 && sequence.GetRange(markerIndex, i).ToList().Distance(DistanceUnit.METERS, false) > minimumConnectionLength)
                         {
                             // Close last Collection with End-CollectionMarker
                             var pI = Clone(sequence[markerIndex]);

@@ -3,8 +3,6 @@ using Zalnetec.Library.Extensions;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Planning;
 using zalnetec.awm.Planning.Clustering;
-using zalnetec.awm.Planning.Clustering.Search;
-using zalnetec.awm.Planning.General;
 using zalnetec.awm.Planning.Tours;
 using zalnetec.awm.Transport.ArcRoutes;
 using zalnetec.awm.Visuals;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using zalnetec.awm.Infrastructure;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.Transport.ArcRoutes;
 

@@ -734,7 +734,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
         /// </summary>
         /// <param name="unit">Kilometer, NauticalMiles</param>
         /// <param name="considerAltitude">gibt an ob die Distanz unter Berücksichtigung der Höhendaten (Altitude) berechnet werden soll.</param>
-        public override double GetLength(DistanceUnit unit = DistanceUnit.Kilometers, bool considerAltitude = false)
+        public override double GetLength(DistanceUnit unit = DistanceUnit.KILOMETERS, bool considerAltitude = false)
         {
             if (considerAltitude)
             {
@@ -774,7 +774,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
 
 
         private double length = double.NaN;
-        private DistanceUnit lastUnit = DistanceUnit.Kilometers;
+        private DistanceUnit lastUnit = DistanceUnit.KILOMETERS;
 
         public double GetAngle(bool considerAltitude = true)
         {
@@ -784,7 +784,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
             // Slope angle in radians: the altitude difference over the length in kilometres. A
             // zero length gives a division by zero and an infinite angle, and a missing altitude
             // counts as 0.
-            return Math.Atan(((nodes.Last().Altitude ?? 0) - firstAltitude) / GetLength(DistanceUnit.Kilometers, considerAltitude));
+            return Math.Atan(((nodes.Last().Altitude ?? 0) - firstAltitude) / GetLength(DistanceUnit.KILOMETERS, considerAltitude));
         }
 
         /// <summary>

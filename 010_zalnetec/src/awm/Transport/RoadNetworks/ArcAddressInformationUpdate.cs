@@ -1,5 +1,4 @@
 using zalnetec.awm.Syralor;
-using zalnetec.awm.UseCases;
 using Zalnetec.Library;
 using Zalnetec.Library.Controllers;
 using System.Collections.Generic;

@@ -4,12 +4,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Zalnetec.Library;
-using Zalnetec.Library.Geographic;
 using Zalnetec.Library.Visuals;
-using Zalnetec.Library.VehicleRouting.Networks;
 using Zalnetec.Library.Controllers;
 using zalnetec.awm.Visuals;
-using Zalnetec.Library.Collections;
 
 namespace zalnetec.awm.Transport.RoadNetworks
 {

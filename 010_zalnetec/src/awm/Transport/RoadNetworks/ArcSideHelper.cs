@@ -6,6 +6,7 @@ using zalnetec.Road_Network.Objects;
 using zalnetec.Road_Network.Objects.Osm;
 using System.Collections.Generic;
 using System.Linq;
+using Zennetia.SyraLor;
 
 namespace zalnetec.awm.Transport.RoadNetworks
 {
@@ -41,7 +42,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
                             // The arc whose link node lies farther from the point loses that link,
                             // so the point stays only on the closer side. On equal distance the
                             // forward arc loses it.
-                            if (node1.Position.QuickDistanceTo(cp.Position) < node2.Position.QuickDistanceTo(cp.Position))
+                            if (node1.Position.QuickDistanceTo(cp.Position, DistanceUnit.METERS) < node2.Position.QuickDistanceTo(cp.Position, DistanceUnit.METERS))
                             {
                                 preferredArc = arc.Reverse;
                             }
@@ -174,7 +175,9 @@ namespace zalnetec.awm.Transport.RoadNetworks
             {
                 return ArcType.RightSide;
             }
-            else if (streetType == OsmStreetTypesEnum.Pedestrian || streetType == OsmStreetTypesEnum.Track || streetType == OsmStreetTypesEnum.Unclassified)
+            // OsmStreetTypesEnum has no track or unclassified type; of the both-sides types only
+            // pedestrian streets are delivered.
+            else if (streetType == OsmStreetTypesEnum.Pedestrian)
             {
                 return ArcType.BothSides;
             }

@@ -230,7 +230,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
         private void RepairScenarioLink(Scenario scenario, ScenarioLink damagedLink, IEnumerable<Node> newNodes)
         {
             var list = new List<Node>(newNodes);
-            var nearestPoint = damagedLink.Node.Position.GetNearestPoint(list);
+            var nearestPoint = damagedLink.Node.Position.GetNearestPoint(list, double.MaxValue);
             var col = damagedLink.CollectionPoint;
 
             // remove link

@@ -5,7 +5,6 @@ using zalnetec.awm.Database.Brokers;
 using zalnetec.awm.Gis;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.Visuals;
-using Zalnetec.Library.Utils;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -18,13 +18,12 @@ using zalnetec.awm.Geographic.Regions;
 using zalnetec.awm.Gis;
 using zalnetec.awm.Maps;
 using zalnetec.awm.Maps.Rendering;
-using zalnetec.awm.Maps.ViewModel;
 using zalnetec.awm.Transport.Intersections;
 using zalnetec.awm.Transport.RoadNetworks.Creation;
 using zalnetec.awm.Transport.RoadNetworks.Creation.RoadNetworkingMicroservice;
 using zalnetec.awm.Visuals;
 using zalnetec.Road_Network.Objects;
-using zalnetec.Road_Network.Objects.Transport;
+using zalnetec.Road_Network.Objects.Osm;
 using OpenStreetMaps.Services;
 
 namespace zalnetec.awm.Transport.RoadNetworks
@@ -98,7 +97,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
                     SplitLoops = cbSplitLoops.IsChecked.GetValueOrDefault(),
                     SplitMulticonnections = cbSplitMulticonnections.IsChecked.GetValueOrDefault(),
                     MergeArcs = cbMergeArcs.IsChecked.GetValueOrDefault(),
-                    StreetTypesToInclude = new StreetTypes
+                    StreetTypesToInclude = new OsmStreetTypes
                     {
                         Motorway = cbIncludeMotorway.IsChecked.GetValueOrDefault(),
                         Trunk = cbIncludeTrunk.IsChecked.GetValueOrDefault(),

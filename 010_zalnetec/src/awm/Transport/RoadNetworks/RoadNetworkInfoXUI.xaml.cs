@@ -6,7 +6,6 @@ using zalnetec.awm.Configuration;
 using zalnetec.awm.Geographic.Regions;
 using zalnetec.awm.Maps;
 using zalnetec.awm.Waste.CollectionPoints;
-using zalnetec.awm.Planning.Plannings;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.Planning.Tours;
 using zalnetec.awm.Visuals;
@@ -30,8 +29,8 @@ namespace zalnetec.awm.Transport.RoadNetworks
         /// Each inner list is one dead-end subtree; the map highlight reads this list, so it stays
         /// in step with the figures shown.
         /// </summary>
-        private List<List<Network.Objects.Arc>> deadEndSubTrees = new List<List<Network.Objects.Arc>>();
-        private List<Network.Objects.Arc> backwardsPreferredArcs = new List<Network.Objects.Arc>();
+        private List<List<Arc>> deadEndSubTrees = new List<List<Arc>>();
+        private List<Arc> backwardsPreferredArcs = new List<Arc>();
         /// <summary>
         /// Both colors also serve as keys for removing the highlights, so they must not change
         /// during the window's lifetime.
@@ -138,7 +137,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
                 this.Dispatcher.Invoke(() =>
                 {
                     // filter list of arcs
-                    var arcs = new List<Network.Objects.Arc>();
+                    var arcs = new List<Arc>();
                     // An arc is kept if any of its nodes, not only its endpoints, lies inside the
                     // selected region.
                     if (this.regionFilter != null)
@@ -169,10 +168,10 @@ namespace zalnetec.awm.Transport.RoadNetworks
                     this.deadEndSubTrees = deadEndLocator.GetDeadEndSubTrees(arcs);
 
                     // eval backwards preferred arcs
-                    this.backwardsPreferredArcs = new List<Network.Objects.Arc>();
+                    this.backwardsPreferredArcs = new List<Arc>();
                     var streetCount = 0;
                     var streetLengthBackwardsPreferred = 0.0;
-                    var arcs2 = new HashSet<Network.Objects.Arc>();
+                    var arcs2 = new HashSet<Arc>();
                     // A street is an arc together with its reverse, so a two-way pair counts once.
                     // Example: A→B, its reverse B→A and a one-way C→D give 2 streets from 3 arcs.
                     foreach (var arc in arcs)
@@ -194,7 +193,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
                             this.backwardsPreferredArcs.Add(arc);
                             // Summed in meters and converted to kilometres only for display, so
                             // 250 m and 750 m show as 1 km.
-                            streetLengthBackwardsPreferred += arc.GetLength(DistanceUnit.Meters);
+                            streetLengthBackwardsPreferred += arc.GetLength(DistanceUnit.METERS);
                         }
                     }
 
@@ -202,14 +201,14 @@ namespace zalnetec.awm.Transport.RoadNetworks
                     var deadEndMileage = 0.0;
                     // A fresh set, so a street's two directions add to the dead-end length only
                     // once, even when they lie in different subtrees.
-                    arcs2 = new HashSet<Network.Objects.Arc>();
+                    arcs2 = new HashSet<Arc>();
                     foreach (var subTree in this.deadEndSubTrees)
                     {
                         foreach (var arc in subTree)
                         {
                             if (!arcs2.Contains(arc))
                             {
-                                deadEndMileage += arc.GetLength(DistanceUnit.Kilometers);
+                                deadEndMileage += arc.GetLength(DistanceUnit.KILOMETERS);
 
                                 arcs2.Add(arc);
                                 if (arc.Reverse != null)
@@ -221,7 +220,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
                     }
 
                     this.txtStreetsCount.Text = streetCount.ToString();
-                    this.txtLengthStreets.Text = arcs.GetLength(Zennetia.SyraLor.DistanceUnit.Kilometers, true).ToGermanString(2);
+                    this.txtLengthStreets.Text = arcs.GetLength(Zennetia.SyraLor.DistanceUnit.KILOMETERS, true).ToGermanString(2);
 
                     // The street-level dead-end count is the number of subtrees, not the number of
                     // arcs in them.
@@ -229,7 +228,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
                     this.txtDeadendLengthStreets.Text = deadEndMileage.ToGermanString(2);
 
                     this.txtArcsCount.Text = arcs.Count.ToString();
-                    this.txtLengthArcs.Text = arcs.GetLength(Zennetia.SyraLor.DistanceUnit.Kilometers, false).ToGermanString(2);
+                    this.txtLengthArcs.Text = arcs.GetLength(Zennetia.SyraLor.DistanceUnit.KILOMETERS, false).ToGermanString(2);
 
                     // These arc-level figures are not deduplicated, so both directions of a
                     // dead-end street are counted.

@@ -8,26 +8,17 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Zalnetec.Library;
-using Zalnetec.Library.Registry;
 using zalnetec.awm.ArcGis.MapTools.Transport.RoadNetworks;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Maps;
-using zalnetec.awm.Serialization;
-using zalnetec.awm.Transport.ControlStations;
 using zalnetec.awm.Transport.Intersections;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Layers;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Logging;
-using Zalnetec.Library.Serializer.Xml;
 using Zalnetec.Library.Visuals;
 using Zalnetec.Library.Visuals.Extensions;
-using zalnetec.awm.Logging;
-using zalnetec.awm.Transport.Intersections.Images;
 using zalnetec.awm.Visuals;
-using zalnetec.awm.Visuals.Forms;
-using zalnetec.awm.Visuals.Forms.Search;
-using zalnetec.Road_Network.Objects.Dataobjects;
 
 namespace zalnetec.awm.Transport.RoadNetworks
 {

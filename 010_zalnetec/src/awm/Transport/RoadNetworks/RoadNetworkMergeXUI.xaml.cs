@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Zalnetec.Library;
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Visuals;
-using Zalnetec.Library.VehicleRouting.Networks;
 
 namespace zalnetec.awm.Transport.RoadNetworks
 {

@@ -150,7 +150,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
                         // erzeuge daraus eine Fläche
                         var polygon = new ArcGis.Objects.Polygon(polygonPoints);
                         // durchlaufe alle Arcs im Straßennetzwerk
-                        foreach (Network.Objects.Arc arc in roadNetwork)
+                        foreach (Arc arc in roadNetwork)
                         {
                             // sammle Strecken-Koordinaten
                             var polylinePoints = new List<ArcGis.Objects.MapPoint>();

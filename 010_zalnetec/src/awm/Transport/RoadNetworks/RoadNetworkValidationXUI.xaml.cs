@@ -1,4 +1,3 @@
-using Zalnetec.Library.Data.Database;
 using Zalnetec.Library.Logging;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.Transport.Intersections;
@@ -13,7 +12,6 @@ using System.Windows.Input;
 using Zalnetec.Library.Visuals;
 using zalnetec.awm.Maps.Rendering;
 using zalnetec.awm.Maps.Tools.Transport.Arcs;
-using zalnetec.awm.MapFrame;
 using zalnetec.awm.Geographic.Regions;
 using zalnetec.awm.Geographic;
 using System.Text;

@@ -8,10 +8,8 @@ using zalnetec.awm.Syralor;
 using zalnetec.awm.Maps;
 using zalnetec.awm.Maps.Rendering;
 using zalnetec.awm.Maps.Tools.Syralor;
-using zalnetec.awm.Settings;
 using zalnetec.awm.Visuals;
 using Zennetia.SyraLor;
-using Zalnetec.Library.Invocations;
 
 namespace zalnetec.awm.Transport.RoadNetworks
 {

@@ -544,7 +544,7 @@ namespace zalnetec.awm.Transport.Trackings
 		{
 			return waypoints.GetRange(first, last);
 		}
-		public override double GetLength(DistanceUnit unit = DistanceUnit.Feet, bool considerAltitude = false)
+		public override double GetLength(DistanceUnit unit = DistanceUnit.FEET, bool considerAltitude = false)
 		{
 			return waypoints.Distance(unit, considerAltitude);
 		}

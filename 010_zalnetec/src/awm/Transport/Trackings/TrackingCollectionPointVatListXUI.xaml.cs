@@ -1,7 +1,6 @@
 using zalnetec.awm.Analysis;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Maps;
-using zalnetec.awm.Services;
 using zalnetec.awm.Visuals;
 using zalnetec.awm.Waste.CollectionPoints;
 using Zalnetec.Library.Data;

@@ -9,17 +9,13 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using zalnetec.awm.ArcGis.Maps;
 using zalnetec.awm.Maps;
-using zalnetec.awm.Maps.Support;
-using zalnetec.awm.Sys;
 using zalnetec.awm.Transport.Trackings;
 using zalnetec.awm.Analysis.Trackings.Blocks.Drawing;
 using Gef = zalnetec.awm.Geographic.Regions;
 using zalnetec.awm.Waste.CollectionEvents;
 using Zalnetec.Library.Extensions;
 using zalnetec.awm.Configuration;
-using Zalnetec.Library.Gis.ArcGis;
 using System.Windows.Threading;
 using zalnetec.awm.Analysis.Trackings.Blocks;
 using System.Globalization;
@@ -177,19 +173,19 @@ namespace zalnetec.awm.Transport.Trackings {
         /// disabled.
         /// </summary>
         void ApplyUac() {
-            buttonSave.SetVisibility(Sys.Impl.Instance.IsUacAllowed("Trackings.Change"));
-            this.buttonDeleteFromList.SetVisibility(Sys.Impl.Instance.IsUacAllowed("Trackings.Change"));
-            this.buttonSpecialFunctions.SetVisibility(Sys.Impl.Instance.IsUacAllowed("Trackings.Change"));
+            buttonSave.SetVisibility(Impl.Instance.IsUacAllowed("Trackings.Change"));
+            this.buttonDeleteFromList.SetVisibility(Impl.Instance.IsUacAllowed("Trackings.Change"));
+            this.buttonSpecialFunctions.SetVisibility(Impl.Instance.IsUacAllowed("Trackings.Change"));
             var contextMenu = this.buttonSpecialFunctions.ContextMenu;
-            contextMenu.SetVisibility("menuItemInsertBefore", Sys.Impl.Instance.IsUacAllowed("Trackings.Change"));
-            contextMenu.SetVisibility("menuItemInsertAfter", Sys.Impl.Instance.IsUacAllowed("Trackings.Change"));
-            contextMenu.SetVisibility("menuItemDeleteOutsideRegion", Sys.Impl.Instance.IsUacAllowed("Trackings.Change"));
-            contextMenu.SetVisibility("menuItemDeleteInsideRegion", Sys.Impl.Instance.IsUacAllowed("Trackings.Change"));
-            contextMenu.SetVisibility("menuItemReplaceWaypointTypes", Sys.Impl.Instance.IsUacAllowed("Trackings.Change"));
+            contextMenu.SetVisibility("menuItemInsertBefore", Impl.Instance.IsUacAllowed("Trackings.Change"));
+            contextMenu.SetVisibility("menuItemInsertAfter", Impl.Instance.IsUacAllowed("Trackings.Change"));
+            contextMenu.SetVisibility("menuItemDeleteOutsideRegion", Impl.Instance.IsUacAllowed("Trackings.Change"));
+            contextMenu.SetVisibility("menuItemDeleteInsideRegion", Impl.Instance.IsUacAllowed("Trackings.Change"));
+            contextMenu.SetVisibility("menuItemReplaceWaypointTypes", Impl.Instance.IsUacAllowed("Trackings.Change"));
 
-            cmbTour.SetEnabled(Sys.Impl.Instance.IsUacAllowed("Trackings.Change"));
-            cmbVehicle.SetEnabled(Sys.Impl.Instance.IsUacAllowed("Trackings.Change"));
-            cmbWaypointDetailType.SetEnabled(Sys.Impl.Instance.IsUacAllowed("Trackings.Change"));
+            cmbTour.SetEnabled(Impl.Instance.IsUacAllowed("Trackings.Change"));
+            cmbVehicle.SetEnabled(Impl.Instance.IsUacAllowed("Trackings.Change"));
+            cmbWaypointDetailType.SetEnabled(Impl.Instance.IsUacAllowed("Trackings.Change"));
         }
 
         void tracking_PropertyChanged(object sender, PropertyChangedEventArgs e) {
@@ -633,7 +629,7 @@ namespace zalnetec.awm.Transport.Trackings {
                 var clickPosition = e.GetPosition(this.trackBlockUI);
                 // The full length is scaled by the click's share of the control height. Example: a
                 // 20 long tracking clicked at 25 % of the height gives a target distance of 5.
-                var lengthKmPerRenderedHeight = this.tracking.GetLength(Zennetia.SyraLor.DistanceUnit.Miles) * (clickPosition.Y / this.trackBlockUI.ActualHeight);//HACK: Miles as kilometers!
+                var lengthKmPerRenderedHeight = this.tracking.GetLength(Zennetia.SyraLor.DistanceUnit.MILES) * (clickPosition.Y / this.trackBlockUI.ActualHeight);//HACK: Miles as kilometers!
                 double currentWaypointDistance = 0;
                 int nextTrackingWaypointIndex;
                 // Sums the leg lengths until the target distance is reached; the index then points
@@ -641,7 +637,7 @@ namespace zalnetec.awm.Transport.Trackings {
                 // reads index Count - 1 at most.
                 for (nextTrackingWaypointIndex = 0; currentWaypointDistance < lengthKmPerRenderedHeight && nextTrackingWaypointIndex < this.tracking.Count - 1; nextTrackingWaypointIndex++) {
                     currentWaypointDistance += this.tracking[nextTrackingWaypointIndex].Position.QuickDistanceTo(
-                        this.tracking[nextTrackingWaypointIndex + 1].Position, Zennetia.SyraLor.DistanceUnit.Miles);//HACK: Miles as kilometers!
+                        this.tracking[nextTrackingWaypointIndex + 1].Position, Zennetia.SyraLor.DistanceUnit.MILES);//HACK: Miles as kilometers!
                 }
                 // A click at the very top leaves the index at 0, and nothing is selected then.
                 if (nextTrackingWaypointIndex > 0 && nextTrackingWaypointIndex < this.tracking.Count) {

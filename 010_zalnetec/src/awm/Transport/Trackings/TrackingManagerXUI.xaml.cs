@@ -5,7 +5,6 @@ using zalnetec.awm.Analysis.Trackings;
 using zalnetec.awm.ArcGis.MapTools.Transport.Trackings;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Database;
-using zalnetec.awm.Layers;
 using zalnetec.awm.Maps;
 using zalnetec.awm.Planning.Scenarios.Generation;
 using zalnetec.awm.Transport.PointRoutes;

@@ -2,7 +2,6 @@ using zalnetec.awm.Geographic.Notes;
 using Zalnetec.Library;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Visuals;
-using Zalnetec.Library.Wpf;
 using System;
 using System.Windows;
 using System.Windows.Controls;

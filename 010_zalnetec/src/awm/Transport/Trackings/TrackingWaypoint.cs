@@ -2,13 +2,10 @@ using Zalnetec.Library.Data;
 using zalnetec.awm.Waste.CollectionEvents;
 using Zalnetec.Library;
 using Zalnetec.Library.Serialization;
-using Zalnetec.Library.Serialization.Xml;
 using Zennetia.SyraLor;
 using System;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using Zalnetec.Library.Collections;
-using Zalnetec.Library.Events;
 using Zalnetec.MapMatching;
 using zalnetec.awm.Vehicles;
 using zalnetec.awm.Analysis.Trackings.Blocks;
@@ -304,7 +301,7 @@ namespace zalnetec.awm.Transport.Trackings
         /// </summary>
         public static double GetSpeed(TrackingWaypoint a, TrackingWaypoint b)
         {
-            double distance = a.Position.QuickDistanceTo(b.Position, DistanceUnit.Kilometers);
+            double distance = a.Position.QuickDistanceTo(b.Position, DistanceUnit.KILOMETERS);
             double time = b.Time.Subtract(a.Time).TotalHours;
             if (time == 0)
                 return 0;

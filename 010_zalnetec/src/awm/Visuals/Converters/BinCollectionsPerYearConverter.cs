@@ -20,9 +20,9 @@ namespace zalnetec.awm.Visuals.Converters
             // with the time of day dropped.
             DateTime displayDate = parameter is DateTime ? ((DateTime)parameter).Date : DateTime.Now.Date;
 
-            // Sums only matching-type entries whose range contains that day; two entries of 26 and
+            // Sums only collection entries whose range contains that day; two entries of 26 and
             // 52 give 78.
-            return serviceInfos.Where(serviceInfo => serviceInfo.ServiceType == BinServiceInfo.ServiceTypeEntityMatching && serviceInfo.Contains(displayDate)).Sum(serviceInfo => serviceInfo.CollectionsPerYear);
+            return serviceInfos.Where(serviceInfo => serviceInfo.ServiceType == BinServiceType.Collection && serviceInfo.Contains(displayDate)).Sum(serviceInfo => serviceInfo.CollectionsPerYear);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

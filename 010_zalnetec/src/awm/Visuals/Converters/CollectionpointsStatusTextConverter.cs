@@ -1,6 +1,5 @@
-using zalnetec.awm.Data.ReferenceTypes;
 using zalnetec.awm.Planning.Clustering;
-using zalnetec.awm.Planning.Clustering.ClusteringCoverageXUI;
+using static zalnetec.awm.Planning.Clustering.ClusteringCoverageXUI;
 using System;
 using System.Collections.Generic;
 using System.Linq;

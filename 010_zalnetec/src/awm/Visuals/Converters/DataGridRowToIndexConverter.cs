@@ -1,10 +1,6 @@
-using zalnetec.awm.HelperFunctions;
 using Zalnetec.Library;
-using zalnetec.awm.Logging;
-using Zalnetec.Library.Environment;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.IO;
-using Zalnetec.Library.Reflection;
 using Zalnetec.Library.Serialization;
 using System;
 using System.Globalization;
@@ -12,7 +8,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Threading;
 using Zalnetec.Library.Visuals;
-using zalnetec.awm.Properties;
 using Microsoft.Windows.Controls;
 
 namespace zalnetec.awm.Visuals.Converters

@@ -1,4 +1,3 @@
-using zalnetec.awm.Data.ReferenceTypes;
 using zalnetec.awm.Geographic.Addresses;
 using System;
 using System.Globalization;

@@ -1,5 +1,3 @@
-using zalnetec.awm.Benchmarking;
-using zalnetec.awm.Visuals.Includes;
 using System;
 using System.Drawing;
 using System.Windows.Data;

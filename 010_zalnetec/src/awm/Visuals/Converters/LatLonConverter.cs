@@ -1,4 +1,3 @@
-using zalnetec.awm.Data.ReferenceTypes;
 using zalnetec.awm.Syralor;
 using Zalnetec.Library.Visuals;
 using System;

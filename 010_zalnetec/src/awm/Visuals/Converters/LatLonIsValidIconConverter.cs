@@ -5,7 +5,6 @@ using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 
 using zalnetec.awm.Syralor;
-using zalnetec.awm.Visuals.Includes;
 
 using Zennetia.SyraLor;
 

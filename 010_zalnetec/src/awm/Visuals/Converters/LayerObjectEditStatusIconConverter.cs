@@ -1,5 +1,3 @@
-using zalnetec.awm.Data.Exchange.Control;
-using zalnetec.awm.Visuals.Includes;
 using Zalnetec.Library.Data.Layers;
 using System;
 using System.Drawing;
@@ -57,11 +55,11 @@ namespace zalnetec.awm.Visuals.Converters
 			
 			switch (state)
 			{
-				case LayerObjectEditState.Error:
+				case LayerObjectEditState.Rejected:
 					return this.iconErrorDest;
-				case LayerObjectEditState.Warning:
+				case LayerObjectEditState.New:
 					return this.iconWarningDest;
-				case LayerObjectEditState.OK:
+				case LayerObjectEditState.Processed:
 					return this.iconOkDest;
 				case LayerObjectEditState.Pending:
 					return this.iconPendingDest;

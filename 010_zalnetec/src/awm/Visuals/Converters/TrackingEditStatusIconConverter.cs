@@ -5,10 +5,11 @@ using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
+using zalnetec.awm.Transport;
 
 namespace zalnetec.awm.Visuals.Converters
 {
-    [ValueConversion(typeof(TrackingEditState), typeof(String))]
+    [ValueConversion(typeof(EditState), typeof(String))]
     public class TrackingEditStatusIconConverter : IValueConverter
     {
         /// <summary>
@@ -53,15 +54,15 @@ namespace zalnetec.awm.Visuals.Converters
         }
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // The direct cast throws if the bound value is null or not a TrackingEditState, so the
+            // The direct cast throws if the bound value is null or not an EditState, so the
             // binding must supply the enum.
-            switch((TrackingEditState)value)
+            switch((EditState)value)
             {
-                case TrackingEditState.Rejected: return iconErrorDest;
-                case TrackingEditState.Uncertain: return iconWarningDest;
-                case TrackingEditState.Accepted: return iconOkDest;
-                case TrackingEditState.New: return iconPendingDest;
-                case TrackingEditState.MasterRecord: return iconMasterDest;            
+                case EditState.Rejected: return iconErrorDest;
+                case EditState.Uncertain: return iconWarningDest;
+                case EditState.Accepted: return iconOkDest;
+                case EditState.New: return iconPendingDest;
+                case EditState.MasterRecord: return iconMasterDest;            
             }
             // A state without a case shows no icon rather than failing.
             return null;

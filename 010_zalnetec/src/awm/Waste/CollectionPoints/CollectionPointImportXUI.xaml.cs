@@ -307,7 +307,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
             Impl.Instance.RenderingService.ClearHighlightedPoints(this);
             CollectionPoint collectionPoint = listCollectionPoints.SelectedItem as CollectionPoint;
             if(collectionPoint != null)
-                Impl.Instance.RenderingService.AddOrUpdateHighlightedPoints(this, new[] { collectionPoint }, highlightColor: System.Drawing.Color.Red);
+                Impl.Instance.RenderingService.AddOrUpdateHighlightedPoints(this, new[] { collectionPoint }, color: System.Drawing.Color.Red);
         }
 
         /// <summary>

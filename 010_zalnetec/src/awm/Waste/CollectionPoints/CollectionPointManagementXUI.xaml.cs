@@ -15,20 +15,14 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using zalnetec.awm.ArcGis;
 using zalnetec.awm.Configuration;
-using zalnetec.awm.Data.Settings;
 using zalnetec.awm.Database;
 using zalnetec.awm.Geographic;
 using zalnetec.awm.Geographic.Addresses;
 using zalnetec.awm.Geographic.Regions;
 using zalnetec.awm.Gis;
 using zalnetec.awm.Maps;
-using zalnetec.awm.MasterData;
-using zalnetec.awm.Planning.Abstracts;
-using zalnetec.awm.Planning.Plans;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.Planning.Tours;
-using zalnetec.awm.Queries;
-using zalnetec.awm.User;
 using zalnetec.awm.Visuals;
 using zalnetec.awm.Visuals.Converters;
 using zalnetec.awm.Waste.CollectionPoints.Filter;
@@ -40,7 +34,6 @@ using zalnetec.awm.Waste.Management;
 using Zalnetec.Library;
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Extensions;
-using Zalnetec.Library.Helper;
 using Zalnetec.Library.Logging;
 using Zalnetec.Library.Serialization;
 using Zalnetec.Library.Visuals;
@@ -783,7 +776,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
                     // Natural sorting orders by city, then street, then house number, with house
                     // numbers compared naturally, so "2" comes before "10". This replaces any
                     // filter order.
-                    filteredCollectionPoints = filteredCollectionPoints.OrderBy(i => i.Address.City).ThenBy(i => i.Address.Street).ThenBy(i => i.Address.Housenumber, new NaturalComparer()).ToList();
+                    filteredCollectionPoints = filteredCollectionPoints.OrderBy(i => i.Address.City).ThenBy(i => i.Address.Street).ThenBy(i => i.Address.Housenumber, new zalnetec.awm.Data.NaturalSortComparer<string>()).ToList();
                 }
 
                 w.Stop();

@@ -6,7 +6,6 @@ using zalnetec.awm.Geographic.Regions;
 using zalnetec.awm.Visuals;
 using zalnetec.awm.Waste.Management;
 using zalnetec.awm.Waste.CollectionPoints.Filter;
-using zalnetec.awm.Waste.Collections;
 using Zalnetec.Library;
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Extensions;
@@ -16,9 +15,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Text;
-using zalnetec.awm.Maps.Elements;
 using Zennetia.SyraLor;
-using zalnetec.awm.Waste.Management.Stock;
 using zalnetec.awm.Planning.Tours;
 using zalnetec.awm.Data;
 using System.Windows.Controls;
@@ -438,7 +435,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
                  {
                      filtered = clear.GetFilteredCollectionpoints(filtered, filters).ToList();
 
-                     filtered = filtered.OrderBy(i => i.Address.City).ThenBy(p => p.Address.Street).ThenBy(p => p.Address.Housenumber, new Zalnetec.Library.NaturalComparer()).ToList();
+                     filtered = filtered.OrderBy(i => i.Address.City).ThenBy(p => p.Address.Street).ThenBy(p => p.Address.Housenumber, new zalnetec.awm.Data.NaturalSortComparer<string>()).ToList();
                  }
 
                  this.list.ItemsSource = filtered;
@@ -991,7 +988,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
                 var p = this.list.SelectedItem as CollectionPoint;
                 if (p != null)
                 {
-                    var inputForm = new TextInputXUI("Koordinaten für Einzugsgebiet festlegen", false);
+                    var inputForm = new SimpleTextInputXUI("Koordinaten für Einzugsgebiet festlegen", false);
                     inputForm.ToolTip = "Längen- und Breitengrad mittel Leerzeichen trennen - Koordinatenpaare mittels Semikolon trennen";
                     if (inputForm.ShowDialog() == true)
                     {

@@ -50,7 +50,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
 			[Description("Radius")]
 			Radius,
 			[Description("Besitzer")]
-			Ownername,
+			OwnerName,
 			[Description("Servicegrad")]
 			Service,
 			[Description("Wochenparität")]

@@ -1,6 +1,5 @@
 using Zalnetec.Library.Extensions;
 
-using zalnetec.awm.Express.ProcessingConfigurations;
 using zalnetec.awm.Gis;
 using zalnetec.awm.Gis.Geocoding;
 using zalnetec.awm.Geographic.Addresses;

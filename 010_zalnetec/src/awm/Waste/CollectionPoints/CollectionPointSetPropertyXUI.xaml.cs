@@ -195,7 +195,7 @@ namespace zalnetec.awm.Waste.CollectionPoints {
             if (this.cbSetServiceTime.IsChecked.GetValueOrDefault()) {
                 // Service time is parsed as an integer, unlike the other numeric fields on this
                 // tab, which are parsed as doubles.
-                cpAffected += cpMassOperations.SetProperty(this.collectionPoints, CollectionPointPropertyEnum.ServiceTime, this.txtSetServicetime.Text.ToInt());
+                cpAffected += cpMassOperations.SetProperty(this.collectionPoints, CollectionPointPropertyEnum.ServiceTime, this.txtSetServicetime.Text.ToDouble());
             }
 
             if (this.cbSetWeekParity.IsChecked.GetValueOrDefault()) {
@@ -246,7 +246,7 @@ namespace zalnetec.awm.Waste.CollectionPoints {
             }
 
             if (this.cbSetOwnerName.IsChecked.GetValueOrDefault()) {
-                cpAffected += cpMassOperations.SetProperty(this.collectionPoints, CollectionPointPropertyEnum.Ownername, this.txtSetOwnerName.Text);
+                cpAffected += cpMassOperations.SetProperty(this.collectionPoints, CollectionPointPropertyEnum.OwnerName, this.txtSetOwnerName.Text);
             }
 
             if (this.cbSetCollectionService.IsChecked.GetValueOrDefault() && this.cmbSetCollectionService.SelectedItem != null) {

@@ -20,21 +20,14 @@ using Zalnetec.Library.Visuals;
 using zalnetec.awm.Gis;
 using zalnetec.awm.Geographic.Addresses;
 using zalnetec.awm.Validators;
-using zalnetec.awm.Resources;
 using zalnetec.awm.Syralor;
 using Zennetia.SyraLor;
 using Zalnetec.Library.Logging;
 using zalnetec.awm.Database;
-using zalnetec.awm.Generators;
-using zalnetec.awm.Constants;
-using zalnetec.awm.Geographic.NavigationData;
 using zalnetec.awm.Visuals;
 using zalnetec.awm.Visuals.Converters;
-using zalnetec.awm.Prediction;
-using zalnetec.awm.Services;
 using Zalnetec.Library.Extensions;
 using zalnetec.awm.Configuration;
-using zalnetec.awm.Configuration.ResultObjects;
 
 namespace zalnetec.awm.Waste.CollectionPoints
 {

@@ -1,10 +1,8 @@
-using Zalnetec.Library.Base;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Visuals;
 using zalnetec.awm.ArcGis.MapTools.Geographic.Regions;
 using zalnetec.awm.Geographic.Addresses;
 using zalnetec.awm.Geographic.Regions;
-using zalnetec.awm.Geographic.Selection;
 using zalnetec.awm.Maps;
 using zalnetec.awm.Visuals;
 using System;

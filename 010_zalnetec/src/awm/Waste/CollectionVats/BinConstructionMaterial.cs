@@ -1,5 +1,4 @@
 using zalnetec.awm.Waste.Management;
-using zalnetec.Library.Visuals.Controls.Rows.Tabler;
 
 namespace zalnetec.awm.Waste.CollectionVats
 {

@@ -1,4 +1,3 @@
-using Zalnetec.Library.CustomObjects;
 using Zalnetec.Library.Data.Layers;
 
 namespace zalnetec.awm.Waste.CollectionVats

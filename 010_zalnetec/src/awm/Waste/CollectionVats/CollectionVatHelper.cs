@@ -3,7 +3,6 @@ using zalnetec.awm.Waste.CollectionPoints;
 using zalnetec.awm.Waste.CollectionVatDepots;
 using zalnetec.awm.Waste.DumpLocations;
 using zalnetec.awm.Waste.Management;
-using Zalnetec.Library.Data.Extensions;
 using Zalnetec.Library.Extensions;
 using System;
 using System.Collections.Generic;
@@ -23,7 +22,7 @@ namespace zalnetec.awm.Waste.CollectionVats
       return newVat;
     }
 
-    public static CollectionVatMovement Move(CollectionVat vatToMove, CollectionVatDepot newDepot, CollectionPoint newPoint, DateTime? moveDate = null)
+    public static CollectionVatMovement Move(CollectionVat vatToMove, CollectionVatDepot newDepot, CollectionPoint newPoint = null, DateTime? moveDate = null)
     {
       moveDate = moveDate ?? DateTime.Now;
       // A bin with id -1 is treated as having no previous location, so nothing is removed from any

@@ -1,12 +1,8 @@
 using Zalnetec.Library;
 using Zalnetec.Library.Data.Layers;
-using Zalnetec.Library.Data.Serialization;
 using Zalnetec.Library.Logging;
-using Zalnetec.Library.MathLibrary.Extensions;
 using Zalnetec.Library.Visuals;
-using Zalnetec.Library.Wpf.Visuals;
 using zalnetec.awm.ArcGis;
-using zalnetec.awm.Communication.Inventory;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Geographic.Regions;
 using zalnetec.awm.Planning.Tours;

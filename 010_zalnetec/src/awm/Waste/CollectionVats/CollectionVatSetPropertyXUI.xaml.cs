@@ -24,25 +24,25 @@ namespace zalnetec.awm.Waste.CollectionVats
 
         bool includeRegionFilter = false;
 
-        public CollectionVatSetPropertyXUI(IEnumerable<CollectionVat> vats, bool regionFilter)
+        public CollectionVatSetPropertyXUI(IEnumerable<CollectionVat> vats, bool regionFilter = false)
         {
             InitializeComponent();
             
             // Only fractions without child fractions are offered. The same filter is used for the
             // weight model column.
-            cmbSetFraction.ItemsSource = Impl.Instance.Resources.GetAllWithEmpty<Waste.Management.Fraction>((f) => (!FractionHelper.GetChildFractions(f).Any()));
+            cmbSetFraction.ItemsSource = Impl.Instance.Resources.GetAllWithEmpty<Waste.Fraction>((f) => (!FractionHelper.GetChildFractions(f).Any()));
 
             cmbBinType.ItemsSource = Impl.Instance.Resources.GetAllWithEmpty<zalnetec.awm.Waste.Management.BinType>();
-            listBinValues.ItemsSource = Impl.Instance.Resources.GetAll<Waste.Management.BinValues>();
+            listBinValues.ItemsSource = Impl.Instance.Resources.GetAll<Waste.CollectionVats.BinValues>();
 
             cmbSetConstruction.ItemsSource = EnumExtensions.GetDescriptions(typeof(BinConstructionType));            
             cmbTariff.ItemsSource = Impl.Instance.Resources.GetAll<zalnetec.awm.Waste.Management.CollectionTariff>();
-            cmbSetService.ItemsSource = Impl.Instance.Resources.GetAllWithEmpty<Waste.Management.CollectionService>();
+            cmbSetService.ItemsSource = Impl.Instance.Resources.GetAllWithEmpty<Waste.CollectionService>();
 
-            this.columnWeightModelFraction.ItemsSource = Impl.Instance.Resources.GetAllWithEmpty<Waste.Management.Fraction>((f)=>(!FractionHelper.GetChildFractions(f).Any()));
+            this.columnWeightModelFraction.ItemsSource = Impl.Instance.Resources.GetAllWithEmpty<Waste.Fraction>((f)=>(!FractionHelper.GetChildFractions(f).Any()));
             this.columnWeightModelRegion.ItemsSource = Impl.Instance.Resources.GetAll<zalnetec.awm.Geographic.Regions.GeographicRegion>();
 
-            Impl.Instance.Resources.GetILayer<Waste.Management.Fraction>().ItemsChanged += FractionLayer_ItemsChanged;
+            Impl.Instance.Resources.GetILayer<Waste.Fraction>().ItemsChanged += FractionLayer_ItemsChanged;
             collectionVats = vats;
 
             this.listBinWeightModel.ItemsSource = weightModelValues;
@@ -94,7 +94,7 @@ namespace zalnetec.awm.Waste.CollectionVats
                         countChanges += decorator.SetProperty(collectionVats, "CollectionTime", txtSetCollectiontime.Text.ToInt());
                     
                     if (cbSetFraction.IsChecked == true)            
-                        countChanges += decorator.SetProperty(collectionVats, "Fraction", this.cmbSetFraction.SelectedItem as zalnetec.awm.Waste.Management.Fraction);                    
+                        countChanges += decorator.SetProperty(collectionVats, "Fraction", this.cmbSetFraction.SelectedItem as zalnetec.awm.Waste.Fraction);                    
                     if (cbSetMaterial.IsChecked == true)
                         countChanges += decorator.SetProperty(collectionVats, "Material", (BinConstructionMaterial)cmbSetMaterial.SelectedItem);                    
                     if (cbSetConstruction.IsChecked == true)

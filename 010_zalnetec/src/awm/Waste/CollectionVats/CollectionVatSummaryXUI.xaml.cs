@@ -1,9 +1,7 @@
-using Zalnetec.Library.Collections;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Serialization;
 using Zalnetec.Library.Visuals;
 using Zalnetec.ResultObjects;
-using zalnetec.awm.Forms;
 using zalnetec.awm.Waste.CollectionPoints;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,8 +3,6 @@ using Zalnetec.Library.Visuals;
 using System;
 using System.Linq;
 using Zalnetec.ResultObjects;
-using Zalnetec.Library.Forms;
-using zalnetec.awm.Forms;
 using System.Windows;
 
 namespace zalnetec.awm.Waste.CollectionVats

@@ -1,4 +1,3 @@
-using zalnetec.Library.Visuals.Controls.Rows.Tabler;
 using System.ComponentModel;
 
 namespace zalnetec.awm.Waste.Management

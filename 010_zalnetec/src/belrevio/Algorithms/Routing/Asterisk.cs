@@ -109,7 +109,7 @@ namespace zalnetec.awm.Algorithms.Routing
             g_score[start] = 0;
             // Straight-line distance in meters as the heuristic; it must not exceed real road
             // length, or the path found may not be the shortest.
-            h_score[start] = start.Position.QuickDistanceTo(end.Position, DistanceUnit.Meters);
+            h_score[start] = start.Position.QuickDistanceTo(end.Position, DistanceUnit.METERS);
             f_score[start] = h_score[start];
 
             Intersection ek = null;
@@ -137,14 +137,14 @@ namespace zalnetec.awm.Algorithms.Routing
                     // Wenn Knoten nicht in CLOSED
                     if (!closed.Contains(n))
                     {
-                        double tentativeG = g_score[ek] + (double)arc.GetLength(DistanceUnit.Meters, false);               
+                        double tentativeG = g_score[ek] + (double)arc.GetLength(DistanceUnit.METERS, false);               
                         // Scores are updated before the OPEN check so a node already in the
                         // ordered set gets its new f score; the set may not reorder it.
                         if (!g_score.ContainsKey(n) || tentativeG < g_score[n])
                         {
                             came_from[n] = arc;
                             g_score[n] = tentativeG;
-                            h_score[n] = n.Position.QuickDistanceTo(end.Position, DistanceUnit.Meters);
+                            h_score[n] = n.Position.QuickDistanceTo(end.Position, DistanceUnit.METERS);
                             f_score[n] = g_score[n] + h_score[n];
                         }
 

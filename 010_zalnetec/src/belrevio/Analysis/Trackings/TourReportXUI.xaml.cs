@@ -1,4 +1,3 @@
-using zalnetec.awm.Sync;
 using zalnetec.awm.Transport.Trackings.Serialization;
 using zalnetec.awm.Waste;
 using Zalnetec.Library.Data;

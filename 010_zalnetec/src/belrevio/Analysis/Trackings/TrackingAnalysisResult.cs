@@ -7,7 +7,6 @@ using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.Trackings;
 using zalnetec.awm.Transport.Trackings.Markers;
 using Zalnetec.Library.Data;
-using Zalnetec.Library.Transposition;
 
 namespace zalnetec.awm.Analysis.Trackings
 {

@@ -277,7 +277,7 @@ namespace zalnetec.awm.ArcGis.MapTools
 
         protected virtual void SelectImplementation(MapPoint p, IList<T> candidates)
         {
-            var (obj, _) = ArcGisHelper.GetNearestPoint(p, candidates, ClickRadius);
+            var (obj, _, _) = ArcGisHelper.GetNearestPoint(p, candidates, ClickRadius);
 
             if (obj == null)
             {
@@ -373,7 +373,7 @@ namespace zalnetec.awm.ArcGis.MapTools
 
         protected virtual void DeleteImplementation(MapPoint p, IList<T> candidates)
         {
-            var (obj, _) = ArcGisHelper.GetNearestPoint(p, candidates, ClickRadius);
+            var (obj, _, _) = ArcGisHelper.GetNearestPoint(p, candidates, ClickRadius);
 
             if (obj == null)
             {
@@ -440,7 +440,7 @@ namespace zalnetec.awm.ArcGis.MapTools
 
         protected virtual void RemoveImplementation(MapPoint p)
         {
-            var (obj, _) = ArcGisHelper.GetNearestPoint(p, Candidates, ClickRadius);
+            var (obj, _, _) = ArcGisHelper.GetNearestPoint(p, Candidates, ClickRadius);
 
             if (obj == null)
             {

@@ -1,4 +1,3 @@
-using zalnetec.awm.Utils;
 using zalnetec.awm.Vehicles;
 using System;
 using Zennetia.SyraLor;

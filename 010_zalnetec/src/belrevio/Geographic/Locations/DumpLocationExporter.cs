@@ -1,7 +1,6 @@
 using Zalnetec.Library.Serialization;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Waste.DumpLocations;
-using zalnetec.awm.Waste.Trucks;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;

@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using Zennetia.SyraLor;
 using Zalnetec.Library.Data;
-using Zalnetec.Library.Data.Storage.Sql;
-using Zalnetec.Library.Data.Json;
 using zalnetec.awm.Geographic.Addresses;
 using zalnetec.awm.Geographic.Regions;
 

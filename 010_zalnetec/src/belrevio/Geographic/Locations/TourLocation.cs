@@ -1,5 +1,4 @@
 using Zalnetec.Library.Data;
-using Zalnetec.Library.Data.Json;
 
 namespace zalnetec.awm.Geographic.Locations
 {

@@ -9,7 +9,6 @@ using zalnetec.awm.ArcGis;
 using zalnetec.awm.ArcGis.Objects;
 using zalnetec.awm.Gis;
 using Zalnetec.Library;
-using Zalnetec.Library.Collections;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Extensions;
 using Zennetia.SyraLor;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections.Concurrent;
 using Zennetia.SyraLor;
-using Zalnetec.Library.Visuals.Data;
 using Zalnetec.Library.Data;
 using zalnetec.awm.Geographic.Addresses;
 using Zalnetec.Library.Extensions;

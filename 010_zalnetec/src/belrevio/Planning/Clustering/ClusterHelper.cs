@@ -88,7 +88,7 @@ namespace zalnetec.awm.Planning.Clustering
 		/// <param name="checkIfAlreadyContained">If true, a collection point already contained in the cluster is rejected.</param>
 		/// <param name="arcCategoryCanBeEmpty">If an arc without a category is treated as a match.</param>
 		/// <returns>True if the collection point can be added to the cluster, otherwise false.</returns>
-		public static bool CanAdd(CollectionPoint cp,Cluster cluster,bool checkIfAlreadyContained,bool arcCategoryCanBeEmpty)
+		public static bool CanAdd(CollectionPoint cp,Cluster cluster,bool checkIfAlreadyContained = true,bool arcCategoryCanBeEmpty = true)
 		{
 			bool arcCategoryIsCompatible = IsArcVehicleCategoryCompatible(cp,cluster,arcCategoryCanBeEmpty);
 
@@ -217,7 +217,7 @@ namespace zalnetec.awm.Planning.Clustering
 		/// Categories are compared character by character; any shared character counts as
 		/// compatible, e.g. "AB" and "BC" match on 'B'.
 		/// </summary>
-		public static bool IsArcVehicleCategoryCompatible(Arc arc,string vehicleCategory,bool arcCategoryCanBeEmpty)
+		public static bool IsArcVehicleCategoryCompatible(this Arc arc,string vehicleCategory,bool arcCategoryCanBeEmpty = true)
 		{
 			//Check for empty
 			if (string.IsNullOrEmpty(arc.Category) && arcCategoryCanBeEmpty)

@@ -12,6 +12,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using zalnetec.awm.RuleEngine.Enum;
 using zalnetec.awm.RuleEngine.Models;
+using Condition = zalnetec.awm.RuleEngine.Models.Condition;
 
 namespace zalnetec.awm.RuleEngine.Helper
 {

@@ -1,7 +1,7 @@
 using zalnetec.awm.Syralor;
 using zalnetec.awm.Planning.Clustering;
 using zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation;
-using zalnetec.awm.Planning.Clustering.Coverage.ClusterSetCoverage;
+using static zalnetec.awm.Planning.Clustering.Coverage.ClusterSetCoverage;
 using zalnetec.awm.RuleEngine.Prioritization.Enum;
 using zalnetec.awm.Waste.CollectionPoints;
 using System.Collections;

@@ -18,5 +18,13 @@ namespace zalnetec.awm.Transport.RoadNetworks
             network.AddRange( arcs.ToList() );
             return network;
         }
+
+        /// <summary>
+        /// For each intersection, the arcs leaving it; see <see cref="RoadNetworkHelper.GetConnectionsMatrix"/>.
+        /// </summary>
+        public static Dictionary<Intersections.Intersection, List<Arc>> GetConnectionsMatrix(this Network network, bool useDisabledArcs = false)
+        {
+            return RoadNetworkHelper.GetConnectionsMatrix(network, useDisabledArcs);
+        }
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Collections;
-using Zalnetec.Library.Errors;
 using Zennetia.SyraLor;
 
 namespace zalnetec.awm.Transport.RoadNetworks

@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Threading.Tasks;
 using zalnetec.awm.Configuration;
-using zalnetec.awm.Geographic.Objects;
 using zalnetec.awm.Maps;
 using zalnetec.awm.Transport.RoadNetworks.Creation.Syralor;
 using Zalnetec.Library.Visuals;

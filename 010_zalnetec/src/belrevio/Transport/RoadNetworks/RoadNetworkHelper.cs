@@ -294,7 +294,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
             var distanceSummaried = createAnchorsAfterBegin ? anchorNodeDistance : 0;
             distanceSummaried += createAnchrosBeforeEnd ? anchorNodeDistance : 0;
 
-            if (arc.GetLength(DistanceUnit.Meters) <= distanceSummaried)
+            if (arc.GetLength(DistanceUnit.METERS) <= distanceSummaried)
             {
                 // Integer division: a distance of 1 becomes 0 and no anchors are made.
                 anchorNodeDistance = anchorNodeDistance / 2;
@@ -311,7 +311,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
                     double heading = MathUtil.GetHeading(nodes[0].Position, nodes[1].Position);
                     if (!double.IsNaN(heading))
                     {
-                        LatLon pos = MathUtil.MoveAhead(arc.Begin.Position, heading, anchorNodeDistance, DistanceUnit.Meters);
+                        LatLon pos = MathUtil.MoveAhead(arc.Begin.Position, heading, anchorNodeDistance, DistanceUnit.METERS);
                         // Nodes holds only inner points, so index 0 is the first node after Begin.
                         arc.Nodes.Insert(0, new Node(pos));
                     }
@@ -324,7 +324,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
                     double heading = MathUtil.GetHeading(arc.End.Position, nodes[nodes.Count - 2].Position);
                     if (!double.IsNaN(heading))
                     {
-                        LatLon pos = MathUtil.MoveAhead(arc.End.Position, heading, anchorNodeDistance, DistanceUnit.Meters);
+                        LatLon pos = MathUtil.MoveAhead(arc.End.Position, heading, anchorNodeDistance, DistanceUnit.METERS);
                         arc.Nodes.Add(new Node(pos));
                     }
                 }
@@ -369,7 +369,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
                     for (int i = 0; i < nodes.Count - 1; i++)
                     {
                         double bearing;
-                        double distance = MathUtil.QuickDistanceFromPointToLine(position, nodes[i].Position, nodes[i + 1].Position, DistanceUnit.Meters, out bearing);
+                        double distance = MathUtil.QuickDistanceFromPointToLine(position, nodes[i].Position, nodes[i + 1].Position, DistanceUnit.METERS, out bearing);
                         if (distance <= minDistance && distance <= maxDistance)
                         {
                             minDistance = distance;

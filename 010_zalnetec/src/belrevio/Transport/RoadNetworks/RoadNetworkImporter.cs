@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using zalnetec.awm.Controllers;
 using zalnetec.awm.Data;
 using zalnetec.awm.Gis;
 using zalnetec.awm.Transport.Intersections;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using zalnetec.awm.Controllers;
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library;
 using zalnetec.awm.Data;

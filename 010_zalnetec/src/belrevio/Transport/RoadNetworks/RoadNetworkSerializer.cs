@@ -1,4 +1,3 @@
-using zalnetec.awm.Controllers;
 using System.Xml.Serialization;
 using Zalnetec.Library.Xml;
 

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Zennetia.SyraLor;
 using zalnetec.awm.Data;
-using Zalnetec.Road_Network.Components.Overpass;
-using Zalnetec.Road_Network.Sdk.Model;
 
 namespace zalnetec.awm.Transport.Trackings
 {
@@ -72,8 +70,8 @@ namespace zalnetec.awm.Transport.Trackings
                         // Of the two points around a speed jump, drop the later one if skipping it
                         // brings the next point closer, otherwise drop the earlier one.
                         if (
-                            prevPoint.Position.QuickDistanceTo(tracking[i + 2].Position, DistanceUnit.Millimeters) <
-                            prevPoint.Position.QuickDistanceTo(currPoint.Position, DistanceUnit.Millimeters))
+                            prevPoint.Position.QuickDistanceTo(tracking[i + 2].Position, DistanceUnit.CENTIMETERS) <
+                            prevPoint.Position.QuickDistanceTo(currPoint.Position, DistanceUnit.CENTIMETERS))
                         {
                             tracking.RemoveAt(i + 1);
                         }
@@ -101,7 +99,7 @@ namespace zalnetec.awm.Transport.Trackings
                         //alle Ausreißer, die auf einen Standortstopp hindeuten, werden anhand der Zeitschwelle
                         //und des Konvexen Hüllen Algorithmus ausgefiltert
                         if (currPoint.Time.Subtract(prevPoint.Time).TotalSeconds > 10
-                            && prevPoint.Position.QuickDistanceTo(currPoint.Position, DistanceUnit.Centimeters) < 50)
+                            && prevPoint.Position.QuickDistanceTo(currPoint.Position, DistanceUnit.CENTIMETERS) < 50)
                         {
                             // check all coordinates after the position stop if their headingdifference is to high
                             for (int j = i + 1; j < tracking.Count; j++)
@@ -172,7 +170,7 @@ namespace zalnetec.awm.Transport.Trackings
                 }
 
                 //Entfernung von Mittelpunkt zu Wegpunkt
-                double distance = startPosition.QuickDistanceTo(tracking[i].Position, DistanceUnit.Centimeters);
+                double distance = startPosition.QuickDistanceTo(tracking[i].Position, DistanceUnit.CENTIMETERS);
 
                 //Punkt außerhalb des Bereichs?
                 if (distance > outlineRadius)
@@ -216,7 +214,7 @@ namespace zalnetec.awm.Transport.Trackings
                 }
 
 
-                double distance = endPosition.QuickDistanceTo(tracking[i].Position, DistanceUnit.Centimeters);
+                double distance = endPosition.QuickDistanceTo(tracking[i].Position, DistanceUnit.CENTIMETERS);
 
                 if (distance > outlineRadius)
                 {

@@ -1,13 +1,7 @@
-using Zalnetec.Library.Data.Hardware.Gnss;
 using Zalnetec.Library.Extensions;
 
 using zalnetec.awm.Analysis;
-using zalnetec.awm.Analysis.Basics;
-using zalnetec.awm.Analysis.Paths;
 using zalnetec.awm.Analysis.Trackings;
-using zalnetec.awm.Base.Trackings;
-using zalnetec.awm.Collections;
-using zalnetec.awm.Gip;
 using zalnetec.awm.Maps;
 using zalnetec.awm.Planning.Tours;
 
@@ -68,7 +62,7 @@ namespace zalnetec.awm.Transport.Trackings
                     // radius and stops at the first point outside it. A point that is within the
                     // radius but lies beyond a gap is not reached.
                     while (searchIndex - 1 >= 0 &&
-                        tracking[searchIndex - 1].Position.QuickDistanceTo(tracking[ind].Position, Zennetia.SyraLor.DistanceUnit.Meters) <= searchRadius)
+                        tracking[searchIndex - 1].Position.QuickDistanceTo(tracking[ind].Position, Zennetia.SyraLor.DistanceUnit.METERS) <= searchRadius)
                         searchIndex--;
 
                     wpStart = tracking[searchIndex];
@@ -78,7 +72,7 @@ namespace zalnetec.awm.Transport.Trackings
                     // The forward search mirrors the backward one. If no neighbour is inside the
                     // radius, wpStart and wpEnd are the point itself and the duration is zero.
                     while (searchIndex + 1 < tracking.Count &&
-                        tracking[searchIndex + 1].Position.QuickDistanceTo(tracking[ind].Position, Zennetia.SyraLor.DistanceUnit.Meters) <= searchRadius)
+                        tracking[searchIndex + 1].Position.QuickDistanceTo(tracking[ind].Position, Zennetia.SyraLor.DistanceUnit.METERS) <= searchRadius)
                         searchIndex++;
 
                     wpEnd = tracking[searchIndex];
@@ -676,7 +670,7 @@ namespace zalnetec.awm.Transport.Trackings
             for (int i = 0; i < tracking.Count - 1; i++)
             {
                 TimeSpan ts = tracking[i + 1].Time - tracking[i].Time;
-                double speed = tracking[i + 1].Position.DistanceTo(tracking[i].Position, Zennetia.SyraLor.DistanceUnit.KM) / ts.TotalHours;
+                double speed = tracking[i + 1].Position.DistanceTo(tracking[i].Position, Zennetia.SyraLor.DistanceUnit.KILOMETERS) / ts.TotalHours;
                 // Zero elapsed time yields Infinity, or NaN when the distance is also zero. Both
                 // are stored as 0 km/h.
                 if (double.IsNaN(speed) || double.IsInfinity(speed))

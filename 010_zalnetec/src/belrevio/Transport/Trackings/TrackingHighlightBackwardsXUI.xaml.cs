@@ -65,7 +65,7 @@ namespace zalnetec.awm.Transport.Trackings
                         {
                             currentList.Add(waypoint);
                             backwardsSequences.Add(currentList);
-                            TotalLength += currentList.Distance(Zennetia.SyraLor.DistanceUnit.KM, false);
+                            TotalLength += currentList.Distance(Zennetia.SyraLor.DistanceUnit.KILOMETERS, false);
                         }
 
                         currentList = new List<TrackingWaypoint>();
@@ -77,7 +77,7 @@ namespace zalnetec.awm.Transport.Trackings
                     else if( currentList.Count > 0)
                     {
                         // Ist eine Kurveneinstufung überschritten?
-                        double addDist = currentList.Last().Position.DistanceTo(waypoint.Position, Zennetia.SyraLor.DistanceUnit.Meters);
+                        double addDist = currentList.Last().Position.DistanceTo(waypoint.Position, Zennetia.SyraLor.DistanceUnit.METERS);
                         double heading = Zennetia.SyraLor.MathUtil.GetHeading(currentList.Last().Position, waypoint.Position);
                         // Each step is compared with the last heading that was not NaN. That
                         // heading starts at 0 for a new stretch.
@@ -90,7 +90,7 @@ namespace zalnetec.awm.Transport.Trackings
                             // The point that caused the cut is not added, and the new list stays
                             // empty. Later points are ignored until the next reverse point.
                             backwardsSequences.Add(currentList);
-                            TotalLength += currentList.Distance(Zennetia.SyraLor.DistanceUnit.KM, false);
+                            TotalLength += currentList.Distance(Zennetia.SyraLor.DistanceUnit.KILOMETERS, false);
                             currentList = new List<TrackingWaypoint>();
                             currentDistance = 0;
                             lastHeading = 0;
@@ -111,7 +111,7 @@ namespace zalnetec.awm.Transport.Trackings
                 if (currentList.Count > 0 && currentDistance >= MinSequenceLength && currentDistance <= MaxSequenceLength)
                 {
                     backwardsSequences.Add(currentList);
-                    TotalLength += currentList.Distance(Zennetia.SyraLor.DistanceUnit.KM, false);
+                    TotalLength += currentList.Distance(Zennetia.SyraLor.DistanceUnit.KILOMETERS, false);
                 }
             }
             TotalCount = backwardsSequences.Count;

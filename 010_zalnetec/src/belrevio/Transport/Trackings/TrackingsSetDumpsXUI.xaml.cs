@@ -13,10 +13,6 @@ using zalnetec.awm.Maps.Rendering;
 using zalnetec.awm.Visuals;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Waste.DumpLocations;
-using zalnetec.Library.Controllers;
-using zalnetec.Library.Data.Layers;
-using zalnetec.Library.Extensions;
-using zalnetec.Library.Visuals;
 using Zennetia.SyraLor;
 
 namespace zalnetec.awm.Transport.Trackings
@@ -221,7 +217,7 @@ namespace zalnetec.awm.Transport.Trackings
                     {
                         // The radius is given in meters and scaled to the current map zoom, so the
                         // circle keeps its true ground size when zooming.
-                        int r = SyralorHelper.ConvertToPixel(rc.Map, radius, DistanceUnit.Meters);
+                        int r = SyralorHelper.ConvertToPixel(rc.Map, radius, DistanceUnit.METERS);
                         graphics.DrawEllipse(Pens.Black, p.X - r, p.Y - r, r * 2, r * 2);
                     }
                 }

@@ -1,8 +1,5 @@
-using zalnetec.awm.Waste.Management.Collections;
-using zalnetec.awm.Waste.Interlace;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Layers;
-using Zalnetec.Library.Layer.Types;
 using Zalnetec.Library.Visuals;
 using System;
 using System.Windows.Controls;

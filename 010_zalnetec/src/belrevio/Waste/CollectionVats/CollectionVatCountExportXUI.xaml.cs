@@ -1,6 +1,5 @@
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Data;
-using Zalnetec.Library.Data.Export;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Visuals;
 using System;

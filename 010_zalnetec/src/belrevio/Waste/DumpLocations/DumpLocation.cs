@@ -115,7 +115,7 @@ namespace zalnetec.awm.Waste.DumpLocations
             }
         }
 
-        private UnknownBoolean isSelfService = UnknownBoolean.Unknown;
+        private UnknownBoolean isSelfService = UnknownBoolean.Unbekannt;
         public UnknownBoolean IsSelfService
         {
             get { return this.isSelfService; }
@@ -127,7 +127,7 @@ namespace zalnetec.awm.Waste.DumpLocations
             }
         }
 
-        private UnknownBoolean hasParkingLot = UnknownBoolean.Unknown;
+        private UnknownBoolean hasParkingLot = UnknownBoolean.Unbekannt;
         public UnknownBoolean HasParkingLot
         {
             get { return this.hasParkingLot; }

@@ -4,6 +4,7 @@ using System.Drawing;
 
 namespace Zennetia.SyraLor.Clustering
 {
+    using Rectangle = System.Drawing.Rectangle;
     public class ClusterRenderer : IMapRenderer, IDisposable
     {
         protected IClusterLayer m_layer;

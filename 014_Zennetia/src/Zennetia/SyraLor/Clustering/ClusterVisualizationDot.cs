@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 
 namespace Zennetia.SyraLor.Clustering
 {
+	using Rectangle = System.Drawing.Rectangle;
 	public class ClusterVisualizationDot : ClusterVisualization
 	{
 		public ClusterVisualizationDot()

@@ -315,7 +315,7 @@ namespace Zennetia.SyraLor.Clustering
 		/// <param name="bbox">Area to get clusters in.</param>
 		public IAsyncResult BeginGetClusters(int worldWidthPx, BoundingBox bbox, AsyncCallback callback, object state)
 		{
-			return AsyncResult<object>.Begin(callback, state, requestCompleted =>
+			return AsyncResult<ClusterSet>.Begin(callback, state, requestCompleted =>
 			{
 				var cachedArea = bbox.Clone();
 				// The view is grown by two factors. The smaller one decides whether the cached

@@ -199,18 +199,18 @@ namespace Zennetia.SyraLor.Geocoding
                 // a convention replaces all other format flags, and anything other than the two
                 // known conventions clears them to None.
                 return
-                    (AddressFormatFlags & AddressFormatFlags.StreetNumberFirst) > 0
+                    (AddressFormatFlags & AddressFormatFlags.StreetNumFirst) > 0
                     ? AddressConvention.StreetNumFirst
-                    : (AddressFormatFlags & AddressFormatFlags.StreetNumberLast) > 0
+                    : (AddressFormatFlags & AddressFormatFlags.StreetNumLast) > 0
                     ? AddressConvention.StreetNumLast
                     : AddressConvention.Unknown;
             }
             set
             {
                 AddressFormatFlags =
-                    value == AddressConvention.StreetNumLast ? AddressFormatFlags.StreetNumberLast
-                    : value == AddressConvention.StreetNumFirst ? AddressFormatFlags.StreetNumberFirst
-                    : AddressFormatFlags.None;
+                    value == AddressConvention.StreetNumLast ? AddressFormatFlags.StreetNumLast
+                    : value == AddressConvention.StreetNumFirst ? AddressFormatFlags.StreetNumFirst
+                    : AddressFormatFlags.Unknown;
             }
         }
 

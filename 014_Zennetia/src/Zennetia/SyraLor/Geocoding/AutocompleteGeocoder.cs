@@ -55,6 +55,10 @@ namespace Zennetia.SyraLor.Geocoding
             Regions = 0x4,
             PostCodes = 0x8,
             CrossStreets = 0x10,
+            /// <summary>
+            /// Not an exclusion: asks for the points of streets with a number match.
+            /// </summary>
+            IncludePoints = 0x20,
         }
 
         [Zennetia.SyraLor.Internal.JSONSerializeAsInt]
@@ -62,6 +66,14 @@ namespace Zennetia.SyraLor.Geocoding
         {
             Strict = 0xFF,
             Permissive = 0xFFFFFF,
+            /// <summary>
+            /// The single flags within Strict's low bits.
+            /// </summary>
+            PrefixSearch = 0x1,
+            PartialMatches = 0x2,
+            MustMatchSubstitutesOnly = 0x4,
+            AllowPoBoxStreetMatch = 0x8,
+            CascadeSegmentsIfNoResults = 0x10,
             /// <summary>
             /// These flags start at 0x100, above Strict's 0xFF bits, so they combine with it
             /// without overlap. Permissive covers all of them.

@@ -54,7 +54,7 @@ namespace Zennetia.SyraLor.Geocoding
             {
                 Suggestions = suggestions,
                 Errors = errors.ToArray(),
-                Status = (suggestions.Length < SearchArgs.ResultsLimit) ? SearchResult.SearchCompleted : SearchResult.ResultsExhausted
+                Status = (suggestions.Length < SearchArgs.ResultsLimit) ? SearchResult.SearchCompleted : SearchResult.TooManyResults
             };
         }
 

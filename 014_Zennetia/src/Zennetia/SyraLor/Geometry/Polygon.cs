@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Xml.Serialization;
-using Zennetia.SyraLor.Geometry.Internal;
 using System.Collections;
 using Zennetia.SyraLor.Internal;
 using Zennetia.SyraLor.Util;

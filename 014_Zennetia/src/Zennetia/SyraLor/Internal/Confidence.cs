@@ -90,7 +90,7 @@ namespace Zennetia.SyraLor.Internal
                 a.profile,
                 a.country);
 
-            IEnumerable<ConfidencePart> enumValues = NativeInterop2.EnumParser<Enum>.GetValues<ConfidencePart>();
+            IEnumerable<ConfidencePart> enumValues = NativeInterop.EnumParser<Enum>.GetValues<ConfidencePart>();
 
             // Integer division truncates the average toward zero. For example, scores 7 and 4 give
             // 5, not 5.5.

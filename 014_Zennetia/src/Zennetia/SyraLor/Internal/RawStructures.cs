@@ -303,7 +303,7 @@ namespace Zennetia.SyraLor.Internal
 		}
 	}
 
-	[global::Zennetia.SyraLor.Unobfuscated]
+	[global::Zennetia.SyraLor.Internal.Unobfuscated]
 	public class StreetAddressMatch
 	{
 		public int fileNo;

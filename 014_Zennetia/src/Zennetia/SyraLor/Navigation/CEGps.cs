@@ -258,14 +258,16 @@ namespace Zennetia.SyraLor.Navigation
 
 						if ((location.Uint03 & GPS_VALID_UTC_TIME) != 0)
 						{
+							// SegmentInfo holds the fix time as a SYSTEMTIME: year, month, day of week, day,
+							// hour, minute, second, milliseconds.
 							lastGood =
-								new DateTime((int)location.SegmentInfo.wYear,
-											 (int)location.SegmentInfo.wMonth,
-											 (int)location.SegmentInfo.wDay,
-											 (int)location.SegmentInfo.wHour,
-											 (int)location.SegmentInfo.wMinute,
-											 (int)location.SegmentInfo.wSecond,
-											 (int)location.SegmentInfo.wMilliseconds,
+								new DateTime((int)location.SegmentInfo.Left,
+											 (int)location.SegmentInfo.Top,
+											 (int)location.SegmentInfo.Bottom,
+											 (int)location.SegmentInfo.Width,
+											 (int)location.SegmentInfo.Height,
+											 (int)location.SegmentInfo.OffsetX,
+											 (int)location.SegmentInfo.OffsetY,
 											 DateTimeKind.Utc);
 						}
 

@@ -1,5 +1,4 @@
 using System;
-using Zennetia.SyraLor.Transport;
 
 namespace Zennetia.SyraLor.Navigation
 {
@@ -66,7 +65,7 @@ namespace Zennetia.SyraLor.Navigation
                     _currentPosition.units = pos.units;
 
                     // If in easy mode, or speed is above threshold, or if we don't have a last location (startup)
-                    if (_mode == FilterMode.Easy || MathUtil.ConvertUnits(pos.speed, pos.units, SpeedUnit.MilesPerHour) > _headingSpeedThreshold || !_lastLocation.IsValid)
+                    if (_mode == FilterMode.Mild || MathUtil.ConvertUnits(pos.speed, pos.units, SpeedUnit.MilesPerHour) > _headingSpeedThreshold || !_lastLocation.IsValid)
                     {
                         _currentPosition.heading = pos.heading; // Use the position's heading
                         _lastLocation = pos.location; // Set the last known location

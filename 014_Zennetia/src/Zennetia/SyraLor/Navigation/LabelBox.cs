@@ -6,6 +6,8 @@ using Zennetia.UI;
 
 namespace Zennetia.SyraLor.Navigation
 {
+    using Rectangle = System.Drawing.Rectangle;
+
     [DesignerCategory("Common Device Controls")]
     public class LabelBox : UserControl, IMapRenderer, IMapMouseHandler
 	{
@@ -180,7 +182,7 @@ namespace Zennetia.SyraLor.Navigation
             graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
             // The box is inset by Buffer on every side. For example, a width of 100 with Buffer 6
             // gives a box 88 wide starting at x + 6.
-            ControlStyle.RenderBox(graphics, x + Buffer, y + Buffer, this.Width - Buffer * 2, this.Height - Buffer * 2, isMouseDown ? ControlStyleStatus.Down : ControlStyleStatus.Up);
+            ControlStyle.RenderBox(graphics, x + Buffer, y + Buffer, this.Width - Buffer * 2, this.Height - Buffer * 2, isMouseDown ? ControlStyleStatus.Pressed : ControlStyleStatus.Normal);
 
 			// Built once on first paint and reused. Only horizontal centring is set; vertical
 			// placement comes from majorPos and minorPos.
@@ -249,7 +251,7 @@ namespace Zennetia.SyraLor.Navigation
 
         public RenderMode RequiredRendermodes
         {
-            get { return Zennetia.SyraLor.Navigation.RenderMode.PreLabelling | Zennetia.SyraLor.Navigation.RenderMode.PostLabelling; }
+            get { return RenderMode.PreLabelling | RenderMode.PostLabelling; }
         }
 
         public void Render(System.Drawing.Graphics graphics, RenderContext rc)

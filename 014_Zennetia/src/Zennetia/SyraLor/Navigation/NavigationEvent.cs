@@ -1,12 +1,10 @@
 using System;
 using Zennetia.SyraLor.Exceptions;
-using Zennetia.SyraLor.Formats;
 using Zennetia.SyraLor.Internal;
 using Zennetia.SyraLor.Routing;
 using Zennetia.SyraLor.Internationalization;
 using System.Text;
 using System.Collections.Generic;
-using Zennetia.SyraLor.Collections;
 
 namespace Zennetia.SyraLor.Navigation
 {

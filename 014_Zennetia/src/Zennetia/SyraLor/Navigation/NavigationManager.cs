@@ -15,7 +15,6 @@ using Zennetia.SyraLor.Geocoding;
 using Zennetia.SyraLor.Internal;
 using Zennetia.SyraLor.Internationalization;
 using Zennetia.SyraLor.Navigation.Announcements;
-using Zennetia.SyraLor.Navigation.Utility;
 using Zennetia.SyraLor.Repositories;
 using Zennetia.SyraLor.Routing;
 
@@ -633,7 +632,7 @@ namespace Zennetia.SyraLor.Navigation
 		string GpsInfo()
 		{
 			Position pos = m_navigator.Gps.Position;
-			if (pos.quality.Mode == GpsMode.NoneYet)
+			if (pos.quality.Mode == GpsFixType.FixNone)
 				return string.Format("{0} {1} {0}",
 					"-".PadLeft(pos.PositionNumber % 3 + 1, '-'),
 					lang.GetString("Strings", "gb_searching_for_gps"));
@@ -844,7 +843,7 @@ namespace Zennetia.SyraLor.Navigation
 					// Below 5 km/h, or with no fix, the slow zoom is used so that the view does
 					// not jump around while stopped. Speeds here are in km/h, matching
 					// zoomCrossoverSpeed.
-					if (pos.quality.Mode == GpsMode.NoneYet || !pos.location.IsValid || gpsSpeed < 5)
+					if (pos.quality.Mode == GpsFixType.FixNone || !pos.location.IsValid || gpsSpeed < 5)
 						targetZoom = SlowZoom;
 					else if (gpsSpeed < zoomCrossoverSpeed)
 						targetZoom = SlowZoom;
@@ -892,7 +891,7 @@ namespace Zennetia.SyraLor.Navigation
 				if (targetZoom != MapCtrl.Zoom && !FreeLook && MapControlMode != MapMode.ManualZoom)
 					MapCtrl.Zoom = targetZoom;
 
-				if (pos.quality.Mode != GpsMode.NoneYet && pos.location.IsValid)
+				if (pos.quality.Mode != GpsFixType.FixNone && pos.location.IsValid)
 				{
 					if (m_navigator.Location.IsValid)
 					{

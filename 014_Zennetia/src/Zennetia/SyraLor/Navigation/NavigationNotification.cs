@@ -1,9 +1,6 @@
 using System;
 using Zennetia.SyraLor.Exceptions;
-using Zennetia.SyraLor.Threading;
 using Zennetia.SyraLor.Routing;
-using Zennetia.SyraLor.Formats;
-using Zennetia.SyraLor.Collections;
 
 namespace Zennetia.SyraLor.Navigation
 {

@@ -9,7 +9,6 @@ using Zennetia.UI;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Exceptions;
 using Zennetia.SyraLor.Traffic;
-using Zennetia.SyraLor.LibUtility;
 
 namespace Zennetia.SyraLor.Navigation
  {
@@ -309,7 +308,7 @@ namespace Zennetia.SyraLor.Navigation
 		{
 			RoundAboutMovementEvent r = (RoundAboutMovementEvent)_event.Dir.Dir;
 			Country c = r.FirstLink.QueryCountry();
-			if (c == Country.NoCountryInfo)
+			if (c == Country.Unknown)
 				c = r.LastLink.QueryCountry();
 
 			// This sets DrivingSide from the map data and overwrites any value the caller set, so

@@ -10,6 +10,7 @@ namespace Zennetia.SyraLor.Navigation
   {
     None = 0,
     Left = -1,
-    Right = 1
+    Right = 1,
+    Straight = None
   }
 }

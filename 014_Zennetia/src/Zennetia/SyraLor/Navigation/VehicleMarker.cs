@@ -3,9 +3,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using Zennetia.SyraLor;
-using Zennetia.SyraLor.IO.Gps;
-using Zennetia.SyraLor.IO.Gps.Collections;
-using Zennetia.SyraLor.Utilities;
 
 namespace Zennetia.SyraLor.Navigation
 {
@@ -224,7 +221,7 @@ namespace Zennetia.SyraLor.Navigation
 
             // An invalid fix is always drawn at the unsnapped point with the off-course brush,
             // regardless of DrawOffCourseMarker.
-            if (position.quality.Mode == FixQuality.FixMode.Invalid)
+            if (position.quality.Mode == GpsFixType.FixNone)
             {
                 DrawIcon(x, y, position.heading, _size, VehicleMarker.CircleMode.On, _b2, graphics, rc);
                 return;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using Zennetia.SyraLor.Internal.InternalJSONFormatter;
 using Zennetia.SyraLor.Serialization;
 
 namespace Zennetia.SyraLor.Repositories

@@ -138,7 +138,7 @@ namespace Zennetia.SyraLor.Routing
 		
 		public override Movement CreateMovement()
 		{
-			return m_Direction = new ArrivalMovement(this);
+			return (Movement)(m_Direction = new ArrivalMovement(this));
 		}
 	
 	}

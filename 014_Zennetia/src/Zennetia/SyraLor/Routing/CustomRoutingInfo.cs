@@ -2,7 +2,6 @@ using System;
 using JetBrains.Annotations;
 using NativeInterop;
 using Zennetia.SyraLor.Internal;
-using Zennetia.SyraLor.Properties;
 
 namespace Zennetia.SyraLor.Routing
 {
@@ -31,7 +30,7 @@ namespace Zennetia.SyraLor.Routing
 			IntPtr ptr2,
 			ulong linkId,
 			LinkCost cumulativeCost,
-			Internal.FeatureInfo file,
+			FeatureInfo file,
 		    uint streetId,
 		    long timestamp,
 			int TimeZoneFile)

@@ -101,7 +101,7 @@ namespace Zennetia.SyraLor.Routing
 		
 		public override Movement CreateMovement()
 		{
-			return m_Direction = new DepartureMovement(this);
+			return (Movement)(m_Direction = new DepartureMovement(this));
 		}
     }
 }

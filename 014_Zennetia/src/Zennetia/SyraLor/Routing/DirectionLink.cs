@@ -37,6 +37,12 @@ namespace Zennetia.SyraLor.Routing
         private AddressEx _addrExCache;
         internal IntersectionAppearance m_From, m_To;
 
+        /// <summary>The appearance the link leads to (same as m_To).</summary>
+        internal IntersectionAppearance ToAppearance
+        {
+            get { return m_To; }
+        }
+
         private bool justOffStreetAP = false;
 
         internal const double MaxAdjacentLinksDistanceMeter = 0.5;
@@ -253,14 +259,14 @@ namespace Zennetia.SyraLor.Routing
                     if(this.DetailedStreetName != null && DetailedStreetName.Location != LatLon.Empty)
                     {
                         var args = new ReverseGeoCodeArgs(this.DetailedStreetName.Location);
-                        this._addrExCache = GBMarshalHelper.ReverseGeoCodeFull(args).Address;
+                        this._addrExCache = GBMarshalHelper.ReverseGeoCodeFull(args).ExtendedAddress;
                     }
                     else if (this.Points.Length > 0)
                     {
                         if (ArrayUtils.Any(Points, p => p != LatLon.Empty))
                         {
                             var args = new ReverseGeoCodeArgs(ArrayUtils.Find(Points, p => p != LatLon.Empty));
-                            this._addrExCache = GBMarshalHelper.ReverseGeoCodeFull(args).Address;
+                            this._addrExCache = GBMarshalHelper.ReverseGeoCodeFull(args).ExtendedAddress;
                             // -1 marks the house number as unknown, because the address comes from
                             // a point on the geometry rather than from a named location.
                             this._addrExCache.Number = -1;

@@ -5,7 +5,6 @@ using System.Collections;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Geometry;
 using Zennetia.SyraLor.Internal;
-using Zennetia.SyraLor.Collections;
 using Zennetia.SyraLor.Concurrency;
 using Zennetia.SyraLor.Internationalization;
 using Zennetia.SyraLor.Navigation;
@@ -1668,9 +1667,9 @@ namespace Zennetia.SyraLor.Routing
             throw new NotSupportedException();
         }
 
-        IEnumerator<Direction> IEnumerable<Direction>.GetEnumerator()
+        public IEnumerator<Direction> GetEnumerator()
         {
-            return ArrayUtils.Cast<Direction>((IList) directs).GetEnumerator();
+            return ((IEnumerable<Direction>)ArrayUtils.Cast<Direction>((IList) directs)).GetEnumerator();
         }
 
         // ICollection
@@ -1694,7 +1693,7 @@ namespace Zennetia.SyraLor.Routing
             get { return directs.SyncRoot; }
         }
 
-        public IEnumerator GetEnumerator()
+        IEnumerator IEnumerable.GetEnumerator()
         {
             return directs.GetEnumerator();
         }

@@ -423,6 +423,12 @@ namespace Zennetia.SyraLor.Routing
         /// The note takes this event's distance; a name-change note also updates last_street so
         /// that later text uses the new street.
         /// </summary>
+        /// <summary>This event as a <typeparamref name="T"/>, or null when it is another kind.</summary>
+        internal T As<T>() where T : DrivingEvent
+        {
+            return this as T;
+        }
+
         internal void AddNote(DrivingNoteEvent note)
         {
             if (notes == null)

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Zennetia.SyraLor.Internal;
 using Zennetia.SyraLor.Navigation;
-using Zennetia.SyraLor.Store.Routing;
 
 namespace Zennetia.SyraLor.Routing
 {
@@ -34,7 +33,7 @@ namespace Zennetia.SyraLor.Routing
 		}
 #region serialization fields
         [Serialize]
-        internal LatLon loc = null;
+        internal LatLon loc = LatLon.Empty;
 
         [Serialize]
         private ushort flags = 0;

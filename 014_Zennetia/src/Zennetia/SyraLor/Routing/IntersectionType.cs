@@ -1,5 +1,4 @@
 using Zennetia.SyraLor.Internal;
-using GBInternal = Zennetia.SyraLor.IGlobalInternals;
 
 namespace Zennetia.SyraLor.Routing
 {

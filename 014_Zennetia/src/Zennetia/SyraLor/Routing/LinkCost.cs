@@ -1,7 +1,5 @@
 using System;
-using Zennetia.SyraLor.Collections;
 using Zennetia.SyraLor.Exceptions;
-using Zennetia.SyraLor.GeometricPrimitives;
 using Zennetia.SyraLor.Internal;
 using Zennetia.SyraLor.GeoFence;
 using Zennetia.SyraLor.Repositories;

@@ -9,7 +9,6 @@ using System.Xml;
 using System.Text;
 using Zennetia.SyraLor.Exceptions;
 using Zennetia.SyraLor.Internal;
-using Zennetia.SyraLor.Internal.Collections;
 using Zennetia.SyraLor.Internal.Routing;
 using Zennetia.SyraLor.Internationalization;
 using Zennetia.SyraLor.Repositories;
@@ -1523,13 +1522,13 @@ namespace Zennetia.SyraLor.Routing
 					throw new RouteCanceledException();
 				}
 
-				bool canceled = cancelToken.IsCanceled();
+				bool canceled = cancelToken.IsCancellationRequested;
 				if (getDirections && doOptimize)
 				{
 					directionsLegal = directions.Optimise(routing, startTimeOffset, RouteProgress, selectedDl,
 						progressMessage, (retriesLeft == 0), handler, startLegIndex, FullStops, DirectionsCompletion, cancelToken);
 					
-					canceled = cancelToken.IsCanceled();
+					canceled = cancelToken.IsCancellationRequested;
 					// A cancelled optimisation counts as legal, so what has been produced is kept
 					// and no retry is started.
 					directionsLegal |= canceled;

@@ -28,7 +28,7 @@ namespace Zennetia.SyraLor.Routing
 
             // The limit is already stored when this throws, so an unknown unit leaves the new
             // number paired with the previous unit.
-            if(unit != SpeedUnit.UnknownSpeedUnit)
+            if(unit != SpeedUnit.Unknown)
             {
                 SpeedLimitUnit = unit;
             } else throw new System.ArgumentOutOfRangeException("Speed unit must be set to a sensible unit");

@@ -55,5 +55,8 @@ namespace Zennetia.SyraLor.Routing
       Split = 0x400000,
 
       SkipBypass = 0x800000,
+      ExitRamp = 0x1000000,  // the ramp leaves on the exit side (not set for left exits)
+      RampMovement = ChangeFreeways, // freeway to freeway ramp
+      Exit = LeaveFreeway,   // freeway to street ramp
    }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Zennetia.SyraLor.Exceptions;
-using Zennetia.SyraLor.Routing.CustomCost;
 using Zennetia.SyraLor.InternalAPI.Routing;
 using Zennetia.SyraLor.Internal;
 
@@ -112,7 +111,7 @@ namespace Zennetia.SyraLor.Routing
             {
                 // Stores the keys on the shared Strategy, so every user of that strategy sees
                 // them.
-                fastRouteMatrix.Strategy.CustomRoutingAccessKeys = new Zennetia.SyraLor.Internal.Set<string>(value);
+                fastRouteMatrix.Strategy.CustomRoutingAccessKeys = new Zennetia.SyraLor.Set<string>(value);
             }
             get
             {

@@ -1,4 +1,3 @@
-using Zennetia.SyraLor.InternalAPI.Routing.Common;
 
 namespace Zennetia.SyraLor.Routing
 {

@@ -191,7 +191,7 @@ namespace Zennetia.SyraLor.Routing
 			{
 				// A handler is added on every query and never removed, so one token reused across
 				// queries collects several handlers; each only aborts whatever call is pending.
-				cancelToken.IsCancellationRequestedChanged += (sender, eventArgs) => AbortComputation();
+				cancelToken.CancelledHandler += (sender, eventArgs) => AbortComputation();
 
 				// The call is published before the cancellation test, so a cancel raised from here
 				// on finds a call to abort.
@@ -247,7 +247,7 @@ namespace Zennetia.SyraLor.Routing
 			{
 				// The base class runs with a single thread regardless of numberThreads.
 				base.OptimizeStops(startTime, options, 1);
-				if (options == OptimizeStopOptions.NoWindows)
+				if (options == OptimizeStopOptions.None)
 				{
 					//Use the old optimization style for random stop lists for backwards compatibility
 					OptimizeStopsOld();

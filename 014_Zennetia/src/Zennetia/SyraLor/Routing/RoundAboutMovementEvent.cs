@@ -54,7 +54,7 @@ namespace Zennetia.SyraLor.Routing
         public override Movement CreateMovement()
         {
             m_Direction = new RoundAboutMovement(this);
-            return m_Direction;
+            return (Movement)m_Direction;
         }
     }
 }

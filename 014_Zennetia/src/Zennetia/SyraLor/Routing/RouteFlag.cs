@@ -1,8 +1,6 @@
 using System;
 using System.Text;
 using Zennetia.SyraLor.Repositories;
-using Zennetia.SyraLor.Routes.Rsa;
-using Zennetia.SyraLor.Utilities.Rsa;
 using Zennetia.SyraLor.Internal;
 using System.Globalization;
 using Zennetia.SyraLor.Navigation;
@@ -34,6 +32,12 @@ namespace Zennetia.SyraLor.Routing
 			// FlagCharIndex, so every char getter assumes at least this length.
 			cflags = Encoding.ASCII.GetChars(lf.Payload, 0, 12);
 			flag_num = fnum;
+		}
+
+		/// <summary>Flags read from a native record whose flag number is not known (0).</summary>
+		internal RouteFlag(int file_no, IntPtr p)
+			: this(file_no, p, 0)
+		{
 		}
 
 		// JSON Constructor.

@@ -13,7 +13,9 @@ namespace Zennetia.SyraLor.Routing
       Matrix,
       Highlight,
       ReachableArea,
-      PointToPointNoNetwork
+      PointToPointNoNetwork,
+      // a route the contraction hierarchies must not serve; its network is loaded as usual
+      PotentiallyHazardous
 
    };
 }

@@ -4,7 +4,6 @@ namespace Zennetia.SyraLor.Routing
 	using Zennetia.SyraLor;
 	using Zennetia.SyraLor.Internal;
 	using Zennetia.SyraLor.Routing;
-	using Zennetia.Interface.Mapping;
 
 	/// <summary>
 	/// Note event for a route crossing into another state or province, keeping the new state name
@@ -37,7 +36,7 @@ namespace Zennetia.SyraLor.Routing
 			// null state throws here.
 			GeoCoderInt.LengthenState(state.ToLower(), country);
 			m_Direction = new StateChangesNote(this, state, country);
-			return m_Direction;
+			return (Note)m_Direction;
 		}
 	}
 }

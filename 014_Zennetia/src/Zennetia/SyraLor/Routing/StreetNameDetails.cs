@@ -17,7 +17,7 @@ namespace Zennetia.SyraLor.Routing
     public class StreetNameDetails
     {
         [Serialize]
-        private LatLon _location = null;
+        private LatLon _location = LatLon.Empty;
 
         [OptionalMember]
         [Serialize]

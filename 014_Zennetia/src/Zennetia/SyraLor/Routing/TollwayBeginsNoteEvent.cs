@@ -1,6 +1,5 @@
 using Zennetia.SyraLor.Internal;
 using Zennetia.SyraLor;
-using Zennetia.Interface.Mapping;
 
 namespace Zennetia.SyraLor.Routing
 {
@@ -50,7 +49,7 @@ namespace Zennetia.SyraLor.Routing
             // The built note is also stored in m_Direction, so this event keeps the note it
             // produced.
             this.m_Direction = new TollwayBeginsNote(this);
-            return m_Direction;
+            return (Note)m_Direction;
         }
 
     }

@@ -1,6 +1,5 @@
 using Zennetia.SyraLor.Internal;
 using Zennetia.SyraLor;
-using Zennetia.Interface.Mapping;
 
 namespace Zennetia.SyraLor.Routing
 {
@@ -49,7 +48,7 @@ namespace Zennetia.SyraLor.Routing
         {
             // Each call builds a new note and replaces whatever m_Direction held before.
             this.m_Direction = new TollwayEndsNote(this);
-            return m_Direction;
+            return (Note)m_Direction;
         }
 
     }

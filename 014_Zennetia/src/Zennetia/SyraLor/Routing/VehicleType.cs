@@ -57,6 +57,12 @@ namespace Zennetia.SyraLor.Routing
 		/// <summary>
 		/// With Emergency (0x100) removed, this is 0xFE0F.
 		/// </summary>
-		AllButEmergency = All & ~Emergency
+		AllButEmergency = All & ~Emergency,
+
+		// no particular vehicle (the same as Default)
+		None = Default,
+
+		// any vehicle (the same as All)
+		Any = All
 	}
 }

@@ -38,7 +38,7 @@ namespace Zennetia.SyraLor.Traffic
                 // Setting the source name replaces the placeholder with the registry's traffic
                 // sources for that name; the registry handle is released as soon as initialization
                 // finishes.
-                using (var tmp = TrafficRegistry.GetSource(m_trafficSource).Begin())
+                using (var tmp = TrafficRegistry.GetSource(m_trafficSource).GetLatestData())
                     Initialize(tmp.traffics, DateTime.MaxValue);
             }
         }

@@ -6,6 +6,7 @@ namespace Zennetia.SyraLor.Traffic
 	using Zennetia.SyraLor.Internal;
 	using Zennetia.SyraLor.Routing;
 	using NativeInterop;
+	using TimeZone = Zennetia.SyraLor.TimeZone;
 
 	/// <summary>
 	/// Owns one native historical traffic handle; every file read by Init is loaded into that same

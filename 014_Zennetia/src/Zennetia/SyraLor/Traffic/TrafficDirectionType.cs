@@ -1,5 +1,4 @@
 using Zennetia.SyraLor;
-using Zennetia.SyraLor.Collections;
 using Zennetia.SyraLor.Internal;
 
 namespace Zennetia.SyraLor.Traffic

@@ -2,7 +2,7 @@ using zalnetec.awm.Algorithms.ClusterOptimization;
 using zalnetec.awm.Algorithms.ClusterOptimization.Structures;
 using Zalnetec.Library;
 using Zalnetec.Library.Logging;
-using QuickGraph;
+using QuikGraph;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,6 +1,6 @@
 using zalnetec.awm.Algorithms.ClusterOptimization.Structures;
 using Priority_Queue;
-using QuickGraph;
+using QuikGraph;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,7 +39,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Routing
                 int minNumberOfNeighbours,
                 double startMaxPathLength,
                 double maxPathLengthIncreaseValue,
-                double M)
+                double M = ClusterOptimizationConstants.M)
         {
             this.graph = graph;
             this.minNumberOfNeighbours = minNumberOfNeighbours;
@@ -117,7 +117,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Routing
                 return true;
             }
 
-            HeapPriorityQueue<ClusterOptimizationNode> queue = new HeapPriorityQueue<ClusterOptimizationNode>(graph.Vertices.Count());
+            GenericPriorityQueue<ClusterOptimizationNode, double> queue = new GenericPriorityQueue<ClusterOptimizationNode, double>(graph.Vertices.Count());
             HashSet<ClusterOptimizationNode> visitedNodes = new HashSet<ClusterOptimizationNode>();
             Dictionary<ClusterOptimizationNode, double> queueDistances = new Dictionary<ClusterOptimizationNode, double>();
             Dictionary<ClusterOptimizationNode, ClusterOptimizationNode> pathPredecessors = new Dictionary<ClusterOptimizationNode, ClusterOptimizationNode>();
@@ -143,7 +143,8 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Routing
                     break;
                 }
 
-                queue.Remove(network);
+                // Dequeue has already taken the node out; removing it again would drop another node.
+                if (queue.Contains(network)) queue.Remove(network);
                 visitedNodes.Add(network);
 
                 List<TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> cachedPath;
@@ -260,7 +261,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Routing
         /// </summary>
         public bool Compute(ClusterOptimizationNode from)
         {
-            HeapPriorityQueue<ClusterOptimizationNode> queue = new HeapPriorityQueue<ClusterOptimizationNode>(this.graph.Vertices.Count());
+            GenericPriorityQueue<ClusterOptimizationNode, double> queue = new GenericPriorityQueue<ClusterOptimizationNode, double>(this.graph.Vertices.Count());
             HashSet<ClusterOptimizationNode> visitedNodes = new HashSet<ClusterOptimizationNode>();
             Dictionary<ClusterOptimizationNode, double> queueDistances = new Dictionary<ClusterOptimizationNode, double>();
             // Replaced on every call, so results of an earlier start node are dropped.

@@ -4,7 +4,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Structures
 {
     public class ClusterOptimizationArcAttributes
     {
-        public ClusterOptimizationArcAttributes(CollectionType collectionType, double collectionCosts, double deadheadingCosts, Arc originalArc)
+        public ClusterOptimizationArcAttributes(CollectionType collectionType, double collectionCosts, double deadheadingCosts, Arc originalArc = null)
         {
             this.CollectionType = collectionType;
             this.CollectionCosts = collectionCosts;
@@ -22,6 +22,11 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Structures
             }
             this.OriginalArc = originalArc;
         }
+
+        /// <summary>
+        /// Cost that keeps gadget edges together (negated) or artificial moves out of a tour.
+        /// </summary>
+        public const double BigMCosts = ClusterOptimizationConstants.M;
 
         public Arc OriginalArc { get; set; }
 

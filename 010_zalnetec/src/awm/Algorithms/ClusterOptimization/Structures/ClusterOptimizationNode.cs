@@ -1,13 +1,13 @@
 using Priority_Queue;
-using QuickGraph;
+using QuikGraph;
 
 namespace zalnetec.awm.Algorithms.ClusterOptimization.Structures
 {
     /// <summary>
-    /// Derives from PriorityQueueNode so instances can sit in a HeapPriorityQueue; a node can be
+    /// Derives from GenericPriorityQueueNode so instances can sit in a GenericPriorityQueue; a node can be
     /// queued in only one such queue at a time.
     /// </summary>
-    public class ClusterOptimizationNode : PriorityQueueNode
+    public class ClusterOptimizationNode : GenericPriorityQueueNode<double>
     {
         public int NodeID { get; set; }
 

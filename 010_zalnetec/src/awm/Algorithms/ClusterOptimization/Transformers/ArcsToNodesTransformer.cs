@@ -1,11 +1,8 @@
-using Zalnetec.Library.Utilities.Xaml;
 
 using zalnetec.awm.Algorithms.ClusterOptimization.Routing;
 using zalnetec.awm.Algorithms.ClusterOptimization.Structures;
-using zalnetec.awm.App.Views.Planning.RoadNetworks;
 using zalnetec.awm.Optimizations.Clustering;
 using zalnetec.awm.Planning.Clustering;
-using zalnetec.awm.Planning.RoadNetworks.Connections;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.ArcRoutes;
 using zalnetec.awm.Transport.Intersections;
@@ -13,12 +10,11 @@ using zalnetec.awm.Transport.RoadNetworks;
 
 using Zalnetec.Library;
 
-using QuickGraph;
-using QuickGraph.Algorithms;
-using QuickGraph.Algorithms.Observers;
-using QuickGraph.Algorithms.ShortestPath;
+using QuikGraph;
+using QuikGraph.Algorithms;
+using QuikGraph.Algorithms.Observers;
+using QuikGraph.Algorithms.ShortestPath;
 
-using Werkzeugkasten;
 
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using System.Linq;
 using zalnetec.awm.ArcGis.Objects;
 using zalnetec.awm.Gis;
 using zalnetec.awm.Maps.Rendering;
-using zalnetec.awm.ToolLibrary;
 
 namespace zalnetec.awm.ArcGis.MapTools.General
 {

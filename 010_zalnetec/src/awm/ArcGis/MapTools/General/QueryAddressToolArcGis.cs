@@ -5,7 +5,6 @@ using zalnetec.awm.Configuration;
 using zalnetec.awm.Geographic.Addresses;
 using zalnetec.awm.Gis;
 using zalnetec.awm.Maps.Rendering;
-using zalnetec.awm.ToolLibrary;
 
 using Zennetia.SyraLor;
 

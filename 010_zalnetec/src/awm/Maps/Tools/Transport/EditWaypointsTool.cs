@@ -1,4 +1,3 @@
-using AWMLibrary;
 using Zennetia.SyraLor;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.PointRoutes;

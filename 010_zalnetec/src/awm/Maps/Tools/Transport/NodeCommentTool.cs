@@ -1,6 +1,5 @@
 using Zalnetec.Library.Data;
 using Zennetia.SyraLor;
-using AWMLibrary;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Gis;
 using zalnetec.awm.Visuals;

@@ -1,7 +1,5 @@
-using AWMLibrary;
 using zalnetec.awm.Maps.Tools.Geographic.Regions;
 using Zalnetec.Library.Data.Collections;
-using zalnetec.awm.Data.Regions;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

@@ -8,7 +8,7 @@ namespace zalnetec.awm.Planning.Clustering.Assignment
     public enum AddressInfoSearchProperty
     {
         [Description("Sammelstellen und Straßenabschnitten")]
-        CollectionPointsAndArcs = 0,
+        Both = 0,
 
         [Description("Sammelstellen")]
         CollectionPoints = 1,

@@ -1,10 +1,5 @@
 using Zalnetec.Library.Extensions;
-using Zalnetec.Library.ResourceManagement;
-using Zalnetec.Library.ResultObjects.Building;
-using Zalnetec.Library.Tasks.Abstract;
-using Zalnetec.Library.Tasks.Messages;
 using zalnetec.awm.Geographic.Addresses;
-using zalnetec.awm.OperationsManagement.Scenario;
 using zalnetec.awm.Waste.CollectionPoints;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Zalnetec.Library.Extensions;
-using Zalnetec.Library.ResourceManagement;
 using zalnetec.awm.Waste.CollectionPoints;
 using System.Collections.Generic;
 using System.Linq;

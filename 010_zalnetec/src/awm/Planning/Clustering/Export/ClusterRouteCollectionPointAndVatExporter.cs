@@ -2,11 +2,9 @@ using Zalnetec.Library;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Serialization;
-using zalnetec.awm.OperationsManagement.Scenario;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Waste.CollectionPoints;
 using zalnetec.awm.Waste.CollectionVats;
-using zalnetec.awm.Waste.FractionGroups;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
@@ -62,7 +60,7 @@ namespace zalnetec.awm.Planning.Clustering.Export
             table.Columns.Add("Anzahl");
 
             // Points come in the order the route returns them, so rows follow the route sequence.
-            List<CollectionPoint> cps = c.Route.GetCollectionPoints(c.Set.Scenario, c);
+            List<CollectionPoint> cps = c.Route.GetCollectionPoints(c.Set.Scenario, c).ToList();
             foreach (var cp in cps)
             {
                 Dictionary<int, Dictionary<int, List<CollectionVat>>> map = new Dictionary<int, Dictionary<int, List<CollectionVat>>>();

@@ -101,7 +101,7 @@ namespace zalnetec.awm.Planning.Clustering.Generation
                     // in the loop leaves the tours already added in place.
                     Impl.Instance.Resources.Add(tour);
 
-                    Cluster cluster = controller.CreateCluster(tour, null, false, autoGenerateShift: false);
+                    Cluster cluster = controller.CreateCluster(tour, null, false);
                     cluster.Add(collectionPointGroups[groupName]);
                     // Stores the sorted distinct collection frequencies of all vats as a comma
                     // list, so vats with 52, 26 and 52 give "26,52".

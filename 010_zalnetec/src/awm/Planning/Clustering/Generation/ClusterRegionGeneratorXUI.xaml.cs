@@ -88,7 +88,7 @@ namespace zalnetec.awm.Planning.Clustering.Generation
                                     };
                                 }
 
-                                var cluster = controller.CreateCluster(tour, null, false, autoGenerateShift: false);
+                                var cluster = controller.CreateCluster(tour, null, false);
                                 cluster.FirstFraction = selectedFraction;
                                 cluster.FirstFractionWeightCalculationType = weightCalculationType;
                                 cluster.CollectionsPerYear = collectionsPerYear;

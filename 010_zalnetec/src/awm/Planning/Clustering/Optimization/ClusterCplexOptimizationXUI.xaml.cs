@@ -21,7 +21,6 @@ using Zalnetec.Library.Data;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Logging;
 using Zalnetec.Library.Visuals;
-using zalnetec.awm.Gis.Tiles;
 using zalnetec.awm.Waste.DumpLocations;
 
 namespace zalnetec.awm.Planning.Clustering.Optimization

@@ -1,10 +1,8 @@
-using FDS.Road.Network.Objects;
 using Zalnetec.Library;
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Visuals;
 using zalnetec.awm.Algorithms.ClusterOptimization;
-using zalnetec.awm.Generics;
 using zalnetec.awm.Optimizations;
 using zalnetec.awm.Optimizations.Clustering;
 using zalnetec.awm.Optimizations.Solutions;
@@ -22,7 +20,7 @@ using zalnetec.awm.Planning.Scenarios;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Layers;
 using zalnetec.awm.Configuration;
-using zalnetec.awm.Algorithms.ClusterOptimization.HeuristicClusterSolver;
+using static zalnetec.awm.Algorithms.ClusterOptimization.HeuristicClusterSolver;
 using Zalnetec.Library.Logging;
 
 namespace zalnetec.awm.Planning.Clustering.Optimization

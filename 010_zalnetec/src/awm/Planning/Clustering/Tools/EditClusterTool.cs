@@ -1,6 +1,5 @@
 using zalnetec.awm.Gis;
 using Zalnetec.Library;
-using zalnetec.awm.Geographic.Projections;
 using zalnetec.awm.Maps.Tools;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.Waste.CollectionPoints;

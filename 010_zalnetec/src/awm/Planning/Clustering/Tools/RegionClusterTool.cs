@@ -108,7 +108,7 @@ namespace zalnetec.awm.Planning.Clustering.Tools
 
             foreach (var cp in this.cluster.Set.Scenario.CollectionPoints)
             {
-                if (this.region.Contains(cp.Position) && ClusterHelper.CanAdd(cp, this.cluster, checkTimeWindows: true, this.ArcCategoryCanBeEmpty))
+                if (this.region.Contains(cp.Position) && ClusterHelper.CanAdd(cp, this.cluster, checkIfAlreadyContained: true, this.ArcCategoryCanBeEmpty))
                 {
                     points.Add(cp);
                 }

@@ -1,6 +1,4 @@
 using zalnetec.awm.Data;
-using zalnetec.awm.Geographic.Network;
-using zalnetec.awm.Maps.Symbolization;
 using zalnetec.awm.Maps.Tools;
 using zalnetec.awm.Waste.CollectionPoints;
 using System;

@@ -71,7 +71,7 @@ namespace zalnetec.awm.Transport.PointRoutes.Marker
                         // A new area starts when the path since the last collection point reaches
                         // minimumConnectionLength metres, or when the side type switches between
                         // one-sided and both-sided.
-                        var distanceTooBig = sequence.GetRange(lastBegin, i).ToList().Distance(DistanceUnit.meter, false) >= minimumConnectionLength;
+                        var distanceTooBig = sequence.GetRange(lastBegin, i).ToList().Distance(DistanceUnit.METERS, false) >= minimumConnectionLength;
                         var tooManyCollectionPoints = !HaveSameSideType(sequence[lastBegin], sequence[i]);
 
                         if (distanceTooBig || tooManyCollectionPoints)

@@ -67,7 +67,7 @@ namespace zalnetec.awm.Transport.Trackings.Export {
         // The time cells stay empty for a tracking without waypoints.
         row[ColumnStartTime] = track.FirstOrDefault()?.Time.ToString("dd.MM.yyyy HH:mm:ss");
         row[ColumnEndTime] = track.LastOrDefault()?.Time.ToString("dd.MM.yyyy HH:mm:ss");
-        row[ColumnKilometers] = track.GetLength(DistanceUnit.Kilometers, false).ToGermanString(2);
+        row[ColumnKilometers] = track.GetLength(DistanceUnit.KILOMETERS, false).ToGermanString(2);
 
         // Only both-sides and right-side waypoints that are tagged with a bin count contribute to
         // the counts.

@@ -1,7 +1,5 @@
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Serialization;
-using Zalnetec.Library.Utils;
-using zalnetec.awm.Transport.Vehicles;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

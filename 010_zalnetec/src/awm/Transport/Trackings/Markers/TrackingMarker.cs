@@ -208,7 +208,7 @@ namespace zalnetec.awm.Transport.Trackings.Markers
                         // stop 40 m away joins, one 60 m away does not.
                         if (!newBreak.Waypoints.Any()
                             || (newBreak.Waypoints.Any()
-                                && newBreak.Waypoints.First().Position.QuickDistanceTo(wp.Position, DistanceUnit.Meters)
+                                && newBreak.Waypoints.First().Position.QuickDistanceTo(wp.Position, DistanceUnit.METERS)
                                 <= maxBreakLocationRadius))
                         {
                             newBreak.Waypoints.Add(wp);
@@ -289,7 +289,7 @@ namespace zalnetec.awm.Transport.Trackings.Markers
             foreach (TrackingWaypoint wp in b.Waypoints)
             {
                 if (((tl.Region != null) && tl.Region.Contains(wp.Position))
-                    || (tl.Position.DistanceTo(wp.Position, DistanceUnit.Meters) <= maxDistance))
+                    || (tl.Position.DistanceTo(wp.Position, DistanceUnit.METERS) <= maxDistance))
                 {
                     return true;
                 }
@@ -344,7 +344,7 @@ namespace zalnetec.awm.Transport.Trackings.Markers
                     {
                         // Measures the pending run from the previous collection point; this point
                         // is appended, so it is part of the run that ends here.
-                        if (lastwp.Distance(DistanceUnit.Meters) <= minimumConnectionLength)
+                        if (lastwp.Distance(DistanceUnit.METERS) <= minimumConnectionLength)
                         {
                             lastwp.Add(t[i]);
                             lastwp.ForEach(w => w.BlockType = TrackingBlockType.Collection);

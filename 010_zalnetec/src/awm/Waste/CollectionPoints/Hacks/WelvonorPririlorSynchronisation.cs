@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Collections.Generic;
 using System.Linq.Expressions;
-using Zalnetec.Library.Collections;
 using Zalnetec.Library.Extensions;
 using zalnetec.awm.Visuals.Converters;
 using Zalnetec.Library.Serialization;

@@ -1,9 +1,7 @@
-using zalnetec.awm.SettingsCustomer;
 using zalnetec.awm.Waste.CollectionPoints;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Logging;
 using Zalnetec.Library.Visuals;
-using Zalnetec.Library.Waste.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +9,6 @@ using System.Windows;
 using System.Windows.Input;
 using Zalnetec.Library.Serialization;
 using ClosedXML.Excel;
-using Zalnetec.Library.Utils;
 using System.Diagnostics;
 using Microsoft.Win32;
 using System.Windows.Forms;

@@ -23,7 +23,7 @@ namespace zalnetec.awm.ArcGis.MapTools.Transport
         }
 
         /// <inheritdoc />
-        public override void MapClick(Esri.ArcGISRuntime.UI.Controls.GeoViewTappedEventArgs e)
+        public override void MapClick(zalnetec.awm.ArcGis.GeoViewTappedEventArgs e)
         {
             ShowHint();
 
@@ -56,7 +56,7 @@ namespace zalnetec.awm.ArcGis.MapTools.Transport
 
         private void ChangeImplementation(MapPoint p, PointBaseType type)
         {
-            var (obj, _) = ArcGisHelper.GetNearestPoint(p, Candidates, ClickRadius);
+            var (obj, _, _) = ArcGisHelper.GetNearestPoint(p, Candidates, ClickRadius);
 
             if (obj == null)
             {
@@ -66,7 +66,7 @@ namespace zalnetec.awm.ArcGis.MapTools.Transport
 
             // A confirmation appears only while waypoint setting is enabled and the point already
             // has a known type that differs from the new one.
-            if (obj.Type != type && IsSetWaypointEnabled && obj.Type != PointBaseType.UNKNOWN)
+            if (obj.Type != type && IsSetWaypointEnabled && obj.Type != PointBaseType.UNBEKANNT)
             {
                 if (System.Windows.Forms.MessageBox.Show("Sind Sie sicher, dass Sie den Typ '" + obj.Type.GetDescription() + "' mit '" + type.GetDescription() + "' überschreiben wollen?", "Typ überschreiben", System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.No)
                     return;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using zalnetec.awm.Geographic.Routes.Filters;
 using Zalnetec.Library.Extensions;
 using Zennetia.SyraLor;
 using System.Xml;

@@ -7,9 +7,6 @@ using zalnetec.awm.Planning.Tours;
 using Zalnetec.Library.Data;
 using zalnetec.awm.Waste.CollectionPoints;
 using zalnetec.awm.Waste.CollectionVats;
-using zalnetec.awm.Locations;
-using zalnetec.awm.Waste.CollectionPoints.Import;
-using zalnetec.awm.Planning.Tours.Import;
 
 namespace zalnetec.awm.Planning.Clustering.Export
 {

@@ -1,7 +1,6 @@
 using zalnetec.awm.Transport.Intersections;
 using zalnetec.awm.Transport.RoadNetworks.Creation.Interfaces;
 using zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps;
-using zalnetec.Road_Network.Objects.Simplified;
 using Zalnetec.Library.Controllers;
 using Ionic.Zlib;
 using log4net;

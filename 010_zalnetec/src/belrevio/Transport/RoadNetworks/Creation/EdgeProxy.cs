@@ -1,4 +1,3 @@
-using zalnetec.awm.Transport.Administration.Vehicle;
 using zalnetec.awm.Transport.RoadNetworks;
 
 using zalnetec.awm.Transport.RoadNetworks.Creation.Interfaces;

@@ -34,7 +34,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation
                 LatLon neighbourPos = new LatLon(intersection.Latitude, intersection.Longitude);
                 // QuickDistanceTo is an approximation, which is fine for comparing candidates that
                 // lie close together.
-                currentDistance = toCheckPos.QuickDistanceTo(neighbourPos, DistanceUnit.Metres);
+                currentDistance = toCheckPos.QuickDistanceTo(neighbourPos, DistanceUnit.METERS);
                 // Candidates farther than maxDistance never count, so the result is null if none
                 // is close enough or the set is empty. On equal distances the earlier candidate
                 // wins.
@@ -59,7 +59,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation
             LatLon one = new LatLon(from.Latitude, from.Longitude);
             LatLon two = new LatLon(to.Latitude, to.Longitude);
 
-            return one.QuickDistanceTo(two, DistanceUnit.Metres);
+            return one.QuickDistanceTo(two, DistanceUnit.METERS);
         }
 
         public double EarthRadius

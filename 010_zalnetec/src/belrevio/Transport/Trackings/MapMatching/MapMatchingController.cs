@@ -170,7 +170,7 @@ namespace zalnetec.awm.Transport.Trackings.MapMatching
 
                                 // This changes the Position of the matched point object itself,
                                 // which is also the object held in mmr.Waypoints.
-                                matchedPoint.Position = MathUtil.MoveAhead(matchedPoint.Position, offsetHeading, offset, DistanceUnit.Meters);
+                                matchedPoint.Position = MathUtil.MoveAhead(matchedPoint.Position, offsetHeading, offset, DistanceUnit.METERS);
                             }
 
                             ResultTracking.Add(matchedPoint);
@@ -268,7 +268,7 @@ namespace zalnetec.awm.Transport.Trackings.MapMatching
             {
                 start = link.Points[i];
                 end = link.Points[i + 1];
-                distance = MathUtil.DistanceFromPointToLine(mapMatchedPoint.Position, start, end, DistanceUnit.Meters);
+                distance = MathUtil.DistanceFromPointToLine(mapMatchedPoint.Position, start, end, DistanceUnit.METERS);
 
                 if (distance < minDistance)
                 {

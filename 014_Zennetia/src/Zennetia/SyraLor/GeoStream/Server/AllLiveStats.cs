@@ -5,7 +5,6 @@ using System.Web;
 using System.Web.UI;
 using System.Text;
 using Zennetia.SyraLor.Util;
-using Stats;
 
 namespace Zennetia.SyraLor.GeoStream.Server
 {

@@ -1,10 +1,6 @@
 using System.Xml.Serialization;
 
-using Zennetia.SyraLor.Drawing;
-using Zennetia.SyraLor.Utils;
-using Zennetia.SyraLor.DataFormats;
 using Zennetia.SyraLor.GeoStream.Authentication;
-using Zennetia.SyraLor.Expressions;
 
 namespace Zennetia.SyraLor.GeoStream.Server
 {

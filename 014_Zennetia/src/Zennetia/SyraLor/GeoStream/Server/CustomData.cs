@@ -28,7 +28,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
     {
         private string m_Name;
         
-        private Zennetia.SyraLor.GISObject.ColumnType m_DataType;
+        private ColumnType m_DataType;
         
         private string m_DisplayName;
         
@@ -44,7 +44,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         }
         
         [Zennetia.SyraLor.Internal.Serialize]
-        public Zennetia.SyraLor.GISObject.ColumnType DataType
+        public ColumnType DataType
         {
             get { return this.m_DataType; }
             set { this.m_DataType = value; }
@@ -127,7 +127,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         
         private string m_DatasetHash;
 
-        private Zennetia.SyraLor.Repositories.BoundingBox m_BoundingRegion;
+        private Zennetia.SyraLor.BoundingBox m_BoundingRegion;
         
         private string m_LastUpdate;
         
@@ -202,7 +202,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         }
         
         [Zennetia.SyraLor.Internal.Serialize, Zennetia.SyraLor.Internal.OptionalMember]
-        public Zennetia.SyraLor.Repositories.BoundingBox BoundingRegion
+        public Zennetia.SyraLor.BoundingBox BoundingRegion
         {
             get { return this.m_BoundingRegion; }
             set { this.m_BoundingRegion = value; }

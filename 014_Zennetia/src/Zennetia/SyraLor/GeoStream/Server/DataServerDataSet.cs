@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.GeoStream;
 using Zennetia.SyraLor.Repositories;
-using Zennetia.SyraLor.Formats;
 using Zennetia.SyraLor.Internal;
 
 namespace Zennetia.SyraLor.GeoStream.Server

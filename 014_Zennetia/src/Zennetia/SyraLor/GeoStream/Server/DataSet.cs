@@ -1,6 +1,5 @@
 using Zennetia.SyraLor.GeoStream;
 using Zennetia.SyraLor.Repositories;
-using Zennetia.SyraLor.Extensions;
 using Zennetia.SyraLor.Internal;
 
 namespace Zennetia.SyraLor.GeoStream.Server

@@ -1,10 +1,5 @@
 using System;
-using Zennetia.SyraLor.DataFormats;
-using Zennetia.SyraLor.Drawing;
-using Zennetia.SyraLor.Geodesy;
 using Zennetia.SyraLor.GeoStream.Authentication;
-using Zennetia.SyraLor.Utils;
-using VectorStyleLib;
 using System.Xml.Serialization;
 
 namespace Zennetia.SyraLor.GeoStream.Server

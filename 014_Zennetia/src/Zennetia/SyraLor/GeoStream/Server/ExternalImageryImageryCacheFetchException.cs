@@ -1,5 +1,4 @@
 using System;
-using Zennetia.SyraLor.Runtime;
 
 namespace Zennetia.SyraLor.GeoStream.Server
 {

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Zennetia.SyraLor.GeoRenderCore;
-using Zennetia.SyraLor.GeoRenderStatistics;
-using Zennetia.SyraLor.Utility;
-using Zennetia.SyraLor.GeoStream.Satellite;
 
 namespace Zennetia.SyraLor.GeoStream.Server
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Zennetia.SyraLor.Timing;
 
 namespace Zennetia.SyraLor.GeoStream.Server
 {

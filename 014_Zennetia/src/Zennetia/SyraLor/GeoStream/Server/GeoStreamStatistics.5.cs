@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Drawing;
-using Zennetia.SyraLor.GeoStream.Server.Common;
 
 namespace Zennetia.SyraLor.GeoStream.Server
 {

@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using Zennetia.SyraLor.Diagnostics;
-using Zennetia.SyraLor.GeoStream.Actors;
-using Zennetia.SyraLor.GeoStream.Server.Rendering.Raster;
-using Zennetia.SyraLor.GeoStream.Server.Rendering.Vector;
-using Zennetia.SyraLor.GeoStream.Server.Rendering.Vector.Xyz;
 
 namespace Zennetia.SyraLor.GeoStream.Server
 {

@@ -4,10 +4,8 @@ using System.Globalization;
 using System.Linq;
 
 using Zennetia.SyraLor.Concurrency;
-using Zennetia.SyraLor.Configuration;
 using Zennetia.SyraLor.Exceptions;
 using Zennetia.SyraLor.Internal;
-using Zennetia.SyraLor.Nuggets;
 using Zennetia.SyraLor.Routing;
 
 namespace Zennetia.SyraLor.GeoStream.Server

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using NativeInterop;
-using Zennetia.SyraLor.Displaying;
 using Zennetia.SyraLor.Geocoding;
 using Zennetia.SyraLor.Internal;
 

@@ -7,7 +7,6 @@ using System.Xml;
 using Zennetia.SyraLor.GeoStream;
 using Zennetia.SyraLor.Internal;
 using Zennetia.SyraLor.Diagnostics;
-using Zennetia.RealEarth.Security;
 using NativeInterop;
 
 namespace Zennetia.SyraLor.GeoStream.Server

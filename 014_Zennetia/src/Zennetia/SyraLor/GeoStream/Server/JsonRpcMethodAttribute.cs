@@ -10,6 +10,10 @@ namespace Zennetia.SyraLor.GeoStream.Server
 	[Unobfuscated]
 	public sealed class JsonRpcMethodAttribute : Attribute
 	{
+		public JsonRpcMethodAttribute()
+		{
+		}
+
 		public JsonRpcMethodAttribute(string name, bool synchronous = false)
 		{
 			// Only Name and IsSynchronous are fixed at construction; the named properties start
@@ -21,7 +25,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 			SoftTimeoutFractionKey = null;
 		}
 
-		public string Name { get; private set; }
+		public string Name { get; set; }
 
 		public bool IsSynchronous { get; private set; }
 
@@ -36,5 +40,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		public string SoftTimeoutFractionKey { get; set; }
 
 		public GeoStreamMode GeoStreamMode { get; set; }
+
+		public bool Collated { get; set; }
 	}
 }

@@ -1,13 +1,11 @@
 using System;
 using Zennetia.SyraLor.Internal;
-using XhtmlModule;
 using System.Threading;
 using Zennetia.SyraLor.Repositories;
 using System.Drawing;
 using Zennetia.SyraLor.ImageUtils;
 using System.Net;
 using System.IO;
-using Zennetia.RealEarth.Security;
 using Zennetia.SyraLor.Diagnostics;
 using Zennetia.SyraLor.GeoStream;
 using NativeInterop;

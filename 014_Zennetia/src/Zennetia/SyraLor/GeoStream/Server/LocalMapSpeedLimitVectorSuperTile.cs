@@ -2,7 +2,6 @@ using System.Drawing;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.IO;
 using Zennetia.SyraLor.Routing;
-using Zennetia.SyraLor.Collections;
 using NativeInterop;
 
 namespace Zennetia.SyraLor.GeoStream.Server

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Collections.Generic;
-using Zennetia.SyraLor.GeoStream.Rendering;
 using NativeInterop;
 
 namespace Zennetia.SyraLor.GeoStream.Server

@@ -3,10 +3,8 @@
 using System;
 using System.Collections.Specialized;
 using NativeInterop;
-using Zennetia.SyraLor.Cartography;
 using Zennetia.SyraLor.GeoStream.Authentication;
 using Zennetia.SyraLor.Routing;
-using Zennetia.SyraLor.Utility;
 
 #endregion
 
@@ -37,7 +35,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 // Stored in a field because GetSuperTile reads it later in the same request.
                 vehicleSpec = ExtractVehicleSpec(queryParams);
                 var localSuperTile = new SpeedLimitTileSource(this, tileParams, Logger, speedLimitStyle, vehicleSpec);
-                var stats = RequestStatsRecorder.Start(tileParams.Invoker);
+                var stats = RequestStatsRecorder.CreateRecorderByTileType(tileParams.TileType);
 
                 localSuperTile.StatsRecorder = stats;
                 ServiceTile(localSuperTile);

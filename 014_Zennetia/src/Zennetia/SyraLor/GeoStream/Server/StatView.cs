@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using Zennetia.SyraLor.HelperUtils.Extensions;
 using Zennetia.SyraLor.Util;
 
 namespace Zennetia.SyraLor.GeoStream.Server

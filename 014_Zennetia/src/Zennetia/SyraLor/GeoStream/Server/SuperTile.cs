@@ -177,6 +177,15 @@ namespace Zennetia.SyraLor.GeoStream.Server
             get { return _cacheSettings.Expiry; }
         }
 
+        /// <summary>
+        /// When the tile's content stops being current; the cache settings' expiry unless a tile
+        /// kind knows better.
+        /// </summary>
+        internal virtual DateTime Timestamp
+        {
+            get { return _cacheSettings.Expiry; }
+        }
+
         internal bool IsExpired
         {
             // Expiry is compared with UtcNow, so it must be a UTC time.

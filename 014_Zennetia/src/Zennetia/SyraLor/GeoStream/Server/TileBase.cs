@@ -8,15 +8,12 @@ using System.Net;
 using System.Web;
 using System.Web.UI;
 using NativeInterop;
-using Zennetia.SyraLor.BLL.Raster;
 using Zennetia.SyraLor.Diagnostics;
-using Zennetia.SyraLor.DomainModels;
 using Zennetia.SyraLor.Exceptions;
 using Zennetia.SyraLor.GeoStream.Authentication;
 using Zennetia.SyraLor.GeoStream.Server;
 using Zennetia.SyraLor.ImageUtils;
 using Zennetia.SyraLor.Internal;
-using Zennetia.SyraLor.Providers.Raster;
 using Zennetia.SyraLor.Repositories;
 
 namespace Zennetia.SyraLor.GeoStream.Server

@@ -3,10 +3,8 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 
-using Zennetia.SyraLor.Expressions;
 using Zennetia.SyraLor.IO;
 using Zennetia.SyraLor.Traffic;
-using Zennetia.SyraLor.Utils;
 using Zennetia.SyraLor.GeoStream.Authentication;
 using NativeInterop;
 

@@ -37,7 +37,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 																  tileParams,
 																  Logger, style, refreshTime,
 																  key, _traffic.RefreshPeriod);
-				RequestStatsRecorder requestStatsRecorder = RequestStatsRecorder.BeginRecording(tileParams.RawString);
+				RequestStatsRecorder requestStatsRecorder = RequestStatsRecorder.CreateRecorderByTileType(tileParams.TileType);
 
 				request.StatsRecorder = requestStatsRecorder;
 

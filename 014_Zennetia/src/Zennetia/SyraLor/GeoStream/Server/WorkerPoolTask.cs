@@ -6,7 +6,6 @@ using NativeInterop;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Diagnostics;
 using Zennetia.SyraLor.Repositories;
-using Zennetia.Utility;
 
 namespace Zennetia.SyraLor.GeoStream.Server
 {

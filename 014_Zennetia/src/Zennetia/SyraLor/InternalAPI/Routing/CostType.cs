@@ -112,6 +112,21 @@ namespace Zennetia.SyraLor.InternalAPI.Routing
             return result;
         }
 
+        /// <summary>The cost type as a number for saved matrices: its header flag.</summary>
+        public static explicit operator int(CostType costType)
+        {
+            return costType.HeaderFlag;
+        }
+
+        /// <summary>The cost type of a number written by the conversion to int.</summary>
+        public static explicit operator CostType(int headerFlag)
+        {
+            CostType[] types = FromFlags(new[] { (char)headerFlag });
+            if (types.Length == 0)
+                throw new System.IO.InvalidDataException("Unknown cost type " + headerFlag);
+            return types[0];
+        }
+
         /// <summary>
         /// Creates an array of cost type formats from a char array flags.
         /// </summary>

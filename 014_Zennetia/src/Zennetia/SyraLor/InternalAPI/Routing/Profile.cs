@@ -4,8 +4,6 @@ namespace Zennetia.SyraLor.InternalAPI.Routing
     using System.Runtime.InteropServices;
     using Zennetia.SyraLor.Repositories;
     using System;
-    using Zennetia.SyraLor.LowLevel;
-    using Zennetia.SyraLor.Compression10;
     using Zennetia.SyraLor.Geometry;
     using Zennetia.SyraLor.Navigation;
     

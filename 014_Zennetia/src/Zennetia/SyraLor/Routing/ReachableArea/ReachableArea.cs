@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Security.Permissions;
 using NativeInterop;
-using Zennetia.SyraLor.Collections;
 using Zennetia.SyraLor.Geometry;
 using Zennetia.SyraLor.GeoFence;
 using Zennetia.SyraLor.Internal;
@@ -65,6 +64,30 @@ namespace Zennetia.SyraLor.Routing.ReachableArea
         ~ReachableArea()
         {
             Dispose(false);
+        }
+
+        /// <summary>
+        /// Runs a native hull function over the reachable network and returns its vertexes as a
+        /// polygon fence; the native polygon is freed afterwards.
+        /// </summary>
+        private unsafe PolygonFence Vertexes(HullComputeCallback compute, ReachableAreaProgress progress)
+        {
+            IntCallback callback = (p) => { if (progress != null) progress(p); };
+            LatLon* hull = null;
+            uint hullSize;
+            compute(routing.RoutingPtr, linkCost, callback, ref hull, out hullSize);
+            try
+            {
+                var fence = new PolygonFence();
+                for (uint i = 0; i < hullSize; i++)
+                    fence.Add(hull[i]);
+                return fence;
+            }
+            finally
+            {
+                if (hull != null)
+                    ReachableAreaNative.DeletePolygon(hull);
+            }
         }
 
         public unsafe PolygonFence ComputeConvexPolygon(ReachableAreaProgress progress)
@@ -145,7 +168,8 @@ namespace Zennetia.SyraLor.Routing.ReachableArea
                     {
                         break;
                     }
-                    yield return new StreetLinkFence(featureInfo, linkSize, pointIndex, pointList, pointCount);
+                    // linkSize holds the link number of the street; the link's own points are read from it.
+                    yield return new StreetLinkFence(LocalStreetLink.GetStreetLink(featureInfo, linkSize));
                 }
             }
             finally

@@ -1,4 +1,3 @@
-using zalnetec.awm.Gis.Extensions;
 using zalnetec.awm.Transport.Trackings;
 using zalnetec.awm.Transport.Trackings.Markers;
 using Zalnetec.Library.Visuals.Extensions;

@@ -3,7 +3,6 @@ using zalnetec.awm.Configuration;
 using zalnetec.awm.Geographic.Addresses;
 using zalnetec.awm.Gis;
 using zalnetec.awm.Maps.Rendering;
-using zalnetec.awm.ToolLibrary;
 using zalnetec.awm.Waste.DumpLocations;
 
 namespace zalnetec.awm.ArcGis.MapTools.Geographic.DumpLocations

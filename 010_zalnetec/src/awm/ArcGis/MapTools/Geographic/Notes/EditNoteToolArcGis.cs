@@ -2,7 +2,6 @@ using zalnetec.awm.ArcGis.Objects;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Geographic.Notes;
 using zalnetec.awm.Maps.Rendering;
-using zalnetec.awm.ToolLibrary;
 
 using Zennetia.SyraLor;
 

@@ -5,7 +5,6 @@ using zalnetec.awm.ArcGis.Objects;
 using zalnetec.awm.Geographic.Regions;
 using zalnetec.awm.Gis;
 using zalnetec.awm.Maps.Rendering;
-using zalnetec.awm.ToolLibrary;
 
 using Zalnetec.Library.Extensions;
 

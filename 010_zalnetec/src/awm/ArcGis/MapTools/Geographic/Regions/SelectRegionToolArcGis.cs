@@ -1,6 +1,5 @@
 using zalnetec.awm.Geographic.Regions;
 using zalnetec.awm.Maps.Rendering;
-using zalnetec.awm.ToolLibrary;
 
 namespace zalnetec.awm.ArcGis.MapTools.Geographic.Regions
 {

@@ -5,8 +5,6 @@ using System.Text;
 using zalnetec.awm;
 using zalnetec.awm.ArcGis;
 using zalnetec.awm.ArcGis.Objects;
-using zalnetec.awm.ArcGis.Symbols;
-using zalnetec.awm.ArcGis.Tools;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Data;
 using zalnetec.awm.Gis;

@@ -4,8 +4,6 @@ using System.Windows.Input;
 using zalnetec.awm;
 using zalnetec.awm.ArcGis;
 using zalnetec.awm.ArcGis.Objects;
-using zalnetec.awm.ArcGis.Symbols;
-using zalnetec.awm.ArcGis.Tools;
 using zalnetec.awm.Maps.Rendering;
 using zalnetec.awm.Transport.ArcRoutes;
 using zalnetec.awm.Transport.RoadNetworks;

@@ -10,10 +10,8 @@ using zalnetec.awm.Geographic;
 using zalnetec.awm.Gis;
 using zalnetec.awm.Maps.Rendering;
 using zalnetec.awm.Maps.Tools.Syralor;
-using zalnetec.awm.Promotion.PointRouteExport;
 using zalnetec.awm.Transport.ArcRoutes;
 using zalnetec.awm.Transport.PointRoutes;
-using zalnetec.awm.Transport.PointRoutes.DecisionalDiagrams;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Waste.CollectionPoints;
 using zalnetec.awm.Data;
@@ -24,7 +22,6 @@ using zalnetec.awm.Algorithms.Routing;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.Planning.Clustering;
-using zalnetec.awm.Transport.StreetClasses;
 using log4net;
 
 namespace zalnetec.awm.Maps.Tools.Transport.PointRoutes
@@ -114,12 +111,12 @@ namespace zalnetec.awm.Maps.Tools.Transport.PointRoutes
 			{
 				// The nearest point already marked for collection is tracked separately, so it can
 				// be offered instead of a closer plain waypoint.
-				nearestCollectionPoint = routeCollectionPoints.GetNearestPoint(c, ClickRadius, out collectionDistance);
+				nearestCollectionPoint = c.GetNearestPoint(routeCollectionPoints, ClickRadius, out collectionDistance);
 			}
 
 			// Findet den am nächsten liegenden Punkt
 			double distance = 0;
-			nearest = neighbours.GetNearestPoint(c, ClickRadius, out distance);
+			nearest = c.GetNearestPoint(neighbours, ClickRadius, out distance);
 
 			// die Entfernung runden
 			distance = Math.Round(distance, 1);
@@ -177,7 +174,7 @@ namespace zalnetec.awm.Maps.Tools.Transport.PointRoutes
 			// point's side. No keeps its type but still assigns, and Cancel aborts.
 			if (!PointBaseTypes.Collection.Contains(nearest.Type))
 			{
-				PointBaseType newType = selectedObject.Side.ConvertToPointBaseType();
+				PointBaseType newType = CollectionSideHelper.ConvertToPointBaseType(selectedObject.Side);
 				switch (System.Windows.MessageBox.Show("Dieser Wegpunkt ist kein Sammelpunkt.\r\nMöchten Sie den Typ des Wegpunktes auf " + newType.ToString() + " ändern?", "Wegpunkttyp ändern", System.Windows.MessageBoxButton.YesNoCancel, System.Windows.MessageBoxImage.Question))
 				{
 					case System.Windows.MessageBoxResult.Cancel:

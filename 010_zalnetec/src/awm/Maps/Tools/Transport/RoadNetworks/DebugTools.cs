@@ -7,7 +7,6 @@ using Zennetia.SyraLor;
 using zalnetec.awm.Algorithms.Routing;
 using zalnetec.awm.Data;
 using zalnetec.awm.Gis;
-using zalnetec.awm.Graphs;
 using zalnetec.awm.Maps.Rendering;
 using zalnetec.awm.Transport.Intersections;
 using zalnetec.awm.Transport.PointRoutes;
@@ -18,7 +17,6 @@ using zalnetec.awm.Transport;
 using zalnetec.awm.Waste.CollectionPoints;
 using zalnetec.awm.Planning.Clustering;
 using zalnetec.awm.Planning.Scenarios;
-using zalnetec.awm.Transport.StreetClasses;
 using System.Windows.Forms;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Collections;
@@ -270,7 +268,7 @@ namespace zalnetec.awm.Maps.Tools.Transport.RoadNetworks
 		{
 			// Intersections are excluded, so only waypoints between them can be deleted. Of the
 			// rest, the nearest within ClickRadius is taken.
-			Node node = candidates.Where(n => n.Type != PointBaseType.KREUZUNG).GetNearestPoint(c, ClickRadius);
+			Node node = c.GetNearestPoint(candidates.Where(n => n.Type != PointBaseType.KREUZUNG), ClickRadius);
 			if (node != null)
 			{
 				// The node is taken out of its arc and out of the candidates, so it can no longer

@@ -1,4 +1,3 @@
-using AWMLibrary;
 using zalnetec.awm.Maps.Tools.Geographic.Regions;
 using Zalnetec.Library.Data.Collections;
 using System;

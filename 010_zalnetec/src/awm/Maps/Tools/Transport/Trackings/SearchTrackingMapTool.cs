@@ -1,6 +1,4 @@
 using zalnetec.awm.Data;
-using zalnetec.awm.Gis.Collections.Sorted;
-using zalnetec.awm.Maps.Geographic.Regions;
 using Zalnetec.Library.Data.Collections;
 using System.Collections.Generic;
 using System.Windows.Forms;

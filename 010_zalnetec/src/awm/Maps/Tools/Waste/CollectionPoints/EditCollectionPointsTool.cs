@@ -39,7 +39,7 @@ namespace zalnetec.awm.Maps.Tools.Waste.CollectionPoints
             var cp = CollectionPointHelper.Create(); 
             cp.Position = c;
             // Takes the first type in the private category; if there is none, Type stays null.
-            cp.Type = axe.GetAll<CollectionPointType>(t => t.Category == CollectionPointTypeCategory.Privat).FirstOrDefault();
+            cp.Type = resources.GetAll<CollectionPointType>(t => t.Category == CollectionPointTypeCategory.Privat).FirstOrDefault();
             // Reverse geocoding at the click sets the address; the 100 is passed to the geocoding
             // service constructor.
             AddressInformation address = new Gis.ZalnetecGeoCodingService(100).ReverseGeoCode(c);

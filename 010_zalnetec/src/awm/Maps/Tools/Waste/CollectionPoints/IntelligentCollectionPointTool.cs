@@ -69,7 +69,7 @@ namespace zalnetec.awm.Maps.Tools.Waste.CollectionPoints
             // once linking is done.
             createdPoint.IsActive = true;
             // The point is persisted immediately, before it is linked or assigned to any cluster.
-            axe.Add(createdPoint);
+            resources.Add(createdPoint);
             OnUpdateMap();
             OnMessage("Sammelstelle wurde erstellt, wählen Sie jetzt mit Shift + Klick den Abholpunkt im Streckennetz!");
         }
@@ -98,7 +98,7 @@ namespace zalnetec.awm.Maps.Tools.Waste.CollectionPoints
                 throw new UserErrorException("Sie müssen zuerst eine Sammelstelle mit Shift + Klick erstellen!");
             }
 
-            ScenarioController sc = new ScenarioController(axe, selectedScenario);
+            ScenarioController sc = new ScenarioController(resources, selectedScenario);
             // The search radii come from the scenario's creation parameters, not from user
             // settings.
             sc.CreateArtificialLinks(createdPoint, c, selectedRoadNetwork, selectedScenario.CreationParameters.SearchRadiusForExistingNodes,

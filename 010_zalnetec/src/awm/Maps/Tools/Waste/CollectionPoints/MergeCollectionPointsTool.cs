@@ -11,7 +11,6 @@ using Zalnetec.Library;
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Data;
 using zalnetec.awm.Data;
-using zalnetec.awm.Features.Waste;
 
 namespace zalnetec.awm.Maps.Tools.Waste.CollectionPoints
 {
@@ -30,7 +29,7 @@ namespace zalnetec.awm.Maps.Tools.Waste.CollectionPoints
         {
             StartupHint = "Klicken Sie in die Nähe einer Sammelstelle um sie mit einer weiteren zu vereinen";
             HelpPage = "Sammelstellen_vereinen";
-            asi = resources;
+            this.resources = resources;
             RenderSelected = true;
         }
 
@@ -88,7 +87,7 @@ namespace zalnetec.awm.Maps.Tools.Waste.CollectionPoints
                     {
                         // Data is combined cumulatively and positions are not merged. The merge
                         // must run before Delete so the first point's data still exists.
-                        CollectionPointMerger.Merge(selectedObject, nearest, DataMergeStrategy.Cummulative, PositionMergeStrategy<CollectionPoint>.None);
+                        CollectionPointMerger.Merge(selectedObject, nearest, DataMergeStrategy.Cummulative, PositionMergeStrategy<CollectionPoint>.None, true);
                         selectedObject.Delete();
                         return;
                     }

@@ -6,12 +6,10 @@ using Zalnetec.Library.Controllers;
 using Zennetia.SyraLor;
 using zalnetec.awm.Algorithms.Networks;
 using zalnetec.awm.Algorithms.Routing;
-using zalnetec.awm.Controllers.Syralor;
 using zalnetec.awm.Data;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.Intersections;
 using zalnetec.awm.Transport.RoadNetworks;
-using zalnetec.awm.Utils.Math;
 
 namespace zalnetec.awm.Planning.Clustering.Analysis.Prediction
 {

@@ -1,5 +1,4 @@
 using zalnetec.awm.Configuration;
-using Zalnetec.Library.Framework;
 using Zalnetec.Library.Visuals;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Extensions;
-using Zalnetec.Library.Extensions.BuildIn.Date;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Data;
 using zalnetec.awm.Transport.RoadNetworks;
@@ -14,17 +13,13 @@ using System.IO;
 using System.Linq;
 using Zennetia.SyraLor;
 using zalnetec.awm.Algorithms.Routing;
-using zalnetec.awm.WasteLifeCircleAnalysis;
 using zalnetec.awm.Simulations;
 using zalnetec.awm.Waste.Fractions;
 using zalnetec.awm.Planning.Tours;
-using zalnetec.awm.Scenarios;
 using zalnetec.awm.Algorithms.ClusterOptimization;
 using zalnetec.awm.Optimizations.Clustering;
 using zalnetec.awm.Optimizations;
-using zalnetec.awm.Planning.Clustering.Analysis.ArcRouteSimulation;
 using zalnetec.awm.Waste;
-using zalnetec.awm.WasteVolumes.Calculations;
 using zalnetec.awm.Optimizations.Solutions;
 using zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation;
 

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 
-using zalnetec.awm.Models;
 using zalnetec.awm.Transport.RoadNetworks.Creation.GIP2.Models;
 
 namespace zalnetec.awm.Transport.RoadNetworks.Creation.GIP2

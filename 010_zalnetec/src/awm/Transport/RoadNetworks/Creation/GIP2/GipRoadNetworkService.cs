@@ -10,7 +10,6 @@ using zalnetec.Road_Network.Objects.Gip;
 using Zalnetec.Road_Network.Sdk;
 using Zalnetec.Road_Network.Sdk.Models;
 using Zalnetec.Utils.ExternalIds;
-using zalnetec.awm.Hashing.RoadNetworks;
 using zalnetec.awm.Transport.Intersections;
 using zalnetec.awm.Transport.RoadNetworks.Creation.GIP2.Models;
 using Zennetia.SyraLor;
@@ -187,7 +186,7 @@ public class GipRoadNetworkService : Verbose
     /// </summary>
     private static readonly RoadNetworkConfiguration RoadNetworkConfiguration = new()
     {
-        RoadNetworkWebServiceBaseUrl = new("https://roadnetwork.example/api"),
+        RoadNetworkWebServiceBaseUrl = new(System.Configuration.ConfigurationManager.AppSettings["RoadNetworkServiceUrl"] ?? "https://roadnetwork.example/api"),
         RoadNetworkApiKey = "YOUR_ROAD_NETWORK_API_KEY"
     };
         

@@ -3,12 +3,11 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using zalnetec.Road_Network.Objects.Gip;
 using Zalnetec.Utils.ExternalIds;
-using zalnetec.awm.Hashing.RoadNetworks;
 using zalnetec.awm.Transport.Intersections;
 using zalnetec.awm.Transport.RoadNetworks.Creation.GIP2.Models;
 using Zalnetec.Library.Extensions;
 using Zennetia.SyraLor;
-using Node = zalnetec.awm.Transport.RoadNetworks.Node;
+using Node = zalnetec.awm.Transport.Node;
 
 namespace zalnetec.awm.Transport.RoadNetworks.Creation.GIP2;
 
@@ -126,7 +125,7 @@ public class RoadNetworkImportFromGipService : RoadNetworkImportService<Road_Net
         return importModel.Mappings.FirstOrDefault(mapping => mapping.FunctionalClass.Key.ToInt() == importArc.FunctionalRoadClass)?.Type ?? ArcType.RightSide;
     }
 
-    protected override (LatLon Position, double? Height) GetIntersectionPosition(Road_Network.Objects.Intersection importIntersection)
+    protected override (LatLon position, double? altitude) GetIntersectionPosition(Road_Network.Objects.Intersection importIntersection)
     {
         // Altitude may be null and is passed on as the height.
         return (new LatLon(importIntersection.Latitude, importIntersection.Longitude), importIntersection.Altitude);

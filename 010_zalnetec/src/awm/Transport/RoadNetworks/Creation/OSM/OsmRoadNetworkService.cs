@@ -22,7 +22,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.OSM
 
         private static readonly RoadNetworkConfiguration RoadNetworkConfiguration = new RoadNetworkConfiguration
         {
-            RoadNetworkWebServiceBaseUrl = new Uri("https://roadnetwork.example/api"),
+            RoadNetworkWebServiceBaseUrl = new Uri(System.Configuration.ConfigurationManager.AppSettings["RoadNetworkServiceUrl"] ?? "https://roadnetwork.example/api"),
             RoadNetworkApiKey = "YOUR_API_KEY"
         };
 

@@ -48,7 +48,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.Overpass
                         OnMessageAnnounced($"Kreuzungen werden erzeugt… ({i + 1} / {foundIntersections.Count})");
                         OnProgressChanged(i + 1, foundIntersections.Count, true);
 
-                        var intersection = _intersectionController.AddIntersection(new Zennetia.SyraLor.LatLon(foundIntersection.Value.Latitude, foundIntersection.Value.Longitude), intersectionDistance, false, false);
+                        var intersection = _intersectionController.AddIntersection(new Zennetia.SyraLor.LatLon((double)foundIntersection.Value.Latitude, (double)foundIntersection.Value.Longitude), intersectionDistance, false, false);
 
                         return new KeyValuePair<ulong, Intersection>(foundIntersection.Key, intersection);
                     })
@@ -70,7 +70,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.Overpass
                 {
                     var nodeId = way.NodeIds[j];
                     var wayNodeCoordinates = way.NodeCoordinates[j];
-                    var latLon = new Zennetia.SyraLor.LatLon(wayNodeCoordinates.Latitude, wayNodeCoordinates.Longitude);
+                    var latLon = new Zennetia.SyraLor.LatLon((double)wayNodeCoordinates.Latitude, (double)wayNodeCoordinates.Longitude);
 
                     if (intersectionsById.TryGetValue(nodeId, out var foundIntersection))
                     {

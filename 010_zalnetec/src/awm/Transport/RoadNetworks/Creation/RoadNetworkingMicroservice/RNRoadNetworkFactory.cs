@@ -2,15 +2,15 @@ using zalnetec.awm.Transport.Intersections;
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Extensions;
 using zalnetec.Road_Network.Objects;
+using zalnetec.Road_Network.Objects.Osm;
 using RestSharp;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using zalnetec.Road_Network.Objects.Transport;
 using Zennetia.SyraLor;
-using Node = zalnetec.awm.Transport.RoadNetworks.Node;
+using Node = zalnetec.awm.Transport.Node;
 using Newtonsoft.Json;
 using Intersection = zalnetec.awm.Transport.Intersections.Intersection;
 
@@ -24,7 +24,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.RoadNetworkingMicroservic
     public class RNRoadNetworkFactory : Verbose
     {
         private readonly IntersectionController _intersectionController;
-        private const string RoadNetworkingMicroserviceUrl = @"https://roadnetwork.example/api/osm/generate";
+        private static readonly string RoadNetworkingMicroserviceUrl = (System.Configuration.ConfigurationManager.AppSettings["RoadNetworkServiceUrl"] ?? "https://roadnetwork.example/api").TrimEnd('/') + "/osm/generate";
         private const string RoadNetworkingMicroserviceApiKey = @"YOUR_API_KEY";
 
         public RNRoadNetworkFactory(IntersectionController intersectionController) : base(false)
@@ -45,7 +45,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.RoadNetworkingMicroservic
             if (response.StatusCode != HttpStatusCode.OK)
                 throw new Exception($"Fehler beim Abrufen der Daten: {response.StatusCode} - {response.Content}");
             
-            var networkModel = JsonConvert.DeserializeObject<global::zalnetec.Road_Network.Objects.Transport.RoadNetwork>(response.Content);
+            var networkModel = JsonConvert.DeserializeObject<global::zalnetec.Road_Network.Objects.Osm.OsmRoadNetwork>(response.Content);
             var generatedRoadNetwork = new RoadNetwork();
             var intersectionIdDictionary = new Dictionary<string, Intersection>();
             for (var i = 0; i < networkModel.Intersections.Count; i++)
@@ -107,7 +107,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.RoadNetworkingMicroservic
                 {
                     Begin = intersectionIdDictionary[importedArc.StartIntersectionId],
                     End = intersectionIdDictionary[importedArc.EndIntersectionId],
-                    Type = importedArc.IsOneway ? ArcType.BothSides : ArcSideHelper.GetArcTypeFromStreetType(importedArc.StreetType),
+                    Type = importedArc.IsOneway ? ArcType.BothSides : ArcSideHelper.GetArcTypeFromOsmStreetType(importedArc.StreetType),
                     IsOneway = importedArc.IsOneway,
                     ExternalId = $"{importedArc.Id.Split('_')[0]}@road-network;",
                     Address = new Geographic.Addresses.AddressInformation

@@ -68,7 +68,7 @@ namespace zalnetec.awm.ArcGis.MapTools.Transport.Intersections
         protected override void DeleteImplementation(MapPoint p, IList<Intersection> candidates)
         {
             // Only unused intersections can be deleted, so the candidates argument is ignored.
-            var (obj, _) = ArcGisHelper.GetNearestPoint(p, controller.GetUnusedIntersections().ToList(), ClickRadius);
+            var (obj, _, _) = ArcGisHelper.GetNearestPoint(p, controller.GetUnusedIntersections().ToList(), ClickRadius);
             
             if (obj == null)
             {

@@ -1,24 +1,17 @@
 using zalnetec.awm.Geographic.Notes;
-using zalnetec.awm.Resources;
 using zalnetec.awm.Waste;
 using Zalnetec.Library.Controllers;
 using System.Windows.Forms;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Routing;
 using Zennetia.SyraLor.Navigation;
-using zalnetec.awm.Waste.Garages;
 using zalnetec.awm.Gis;
 using System.Drawing;
 using Zalnetec.Library.Data;
-using zalnetec.awm.Geographic.SpeedTabs;
 using zalnetec.awm.Geographic.Addresses;
-using zalnetec.awm.FleetManagement;
 using zalnetec.awm.Maps.Rendering;
 using zalnetec.awm.Vehicles;
-using zalnetec.awm.Geographic.Facilities;
 using zalnetec.awm.Waste.DumpLocations;
-using zalnetec.awm.Waste.Containers;
-using zalnetec.awm.Tasks;
 
 namespace zalnetec.awm.Maps.Tools.Geographic.Locations
 {

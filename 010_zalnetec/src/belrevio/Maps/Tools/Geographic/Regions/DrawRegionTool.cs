@@ -1,13 +1,10 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using zalnetec.awm.Geographic.Addresses.Intersections;
 using zalnetec.awm.Geographic.Regions;
 using zalnetec.awm.Syralor;
 using zalnetec.awm.Maps.Rendering;
-using zalnetec.awm.Resources;
 using zalnetec.awm.Waste.DumpLocations;
-using zalnetec.awm.Waste.Garages;
 using Zennetia.SyraLor;
 using Zalnetec.Library;
 using Zalnetec.Library.Data;

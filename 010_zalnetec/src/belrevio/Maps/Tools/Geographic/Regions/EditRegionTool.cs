@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using zalnetec.awm.Geographic.Regions;
 using zalnetec.awm.Syralor;
 using zalnetec.awm.Maps.Rendering;
-using zalnetec.awm.Resources;
 using Zennetia.SyraLor;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Collections;

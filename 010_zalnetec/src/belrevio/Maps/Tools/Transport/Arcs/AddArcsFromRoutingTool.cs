@@ -15,6 +15,7 @@ using System.Windows.Forms;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Repositories;
 using Zennetia.SyraLor.Routing;
+using Intersection = zalnetec.awm.Transport.Intersections.Intersection;
 
 namespace zalnetec.awm.Maps.Tools.Transport.Arcs
 {

@@ -1,3 +1,6 @@
+using System.Linq;
+using System;
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -22,7 +25,7 @@ public class MunichLaneModelRoadNetworkService : Verbose
     private static readonly HttpClient HttpClient = new HttpClient();
     private static readonly RoadNetworkConfiguration RoadNetworkConfiguration = new RoadNetworkConfiguration
     {
-        RoadNetworkWebServiceBaseUrl = new System.Uri("https://roadnetwork.example/api"),
+        RoadNetworkWebServiceBaseUrl = new System.Uri(System.Configuration.ConfigurationManager.AppSettings["RoadNetworkServiceUrl"] ?? "https://roadnetwork.example/api"),
         RoadNetworkApiKey = "<road-network-api-key>"
     };
     private static readonly RoadNetworkServiceClient RoadNetworkServiceClient = new RoadNetworkServiceClient(RoadNetworkConfiguration, HttpClient);

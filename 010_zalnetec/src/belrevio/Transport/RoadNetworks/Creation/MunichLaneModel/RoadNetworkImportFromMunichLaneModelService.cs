@@ -1,3 +1,6 @@
+using System;
+using System.Linq;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using zalnetec.awm.Transport.Intersections;
 using zalnetec.awm.Transport.RoadNetworks.Creation.MunichLaneModel.Models;
@@ -66,10 +69,10 @@ public class RoadNetworkImportFromMunichLaneModelService : RoadNetworkImportServ
 
         // Nodes
 
-        var nodes = new ObservableCollection<zalnetec.awm.Transport.RoadNetworks.Node>(
+        var nodes = new ObservableCollection<zalnetec.awm.Transport.Node>(
             importArc.Nodes.OrderBy(node => node.Ordering)
                 .Select(
-                    node => new zalnetec.awm.Transport.RoadNetworks.Node
+                    node => new zalnetec.awm.Transport.Node
                     {
                         Latitude = node.Latitude, Longitude = node.Longitude, Altitude = node.Altitude, Arc = arc
                     }));

@@ -1,7 +1,5 @@
-using Zalnetec.Library.Logger;
 using log4net;
 using Zennetia.SyraLor;
-using Zalnetec.ResultObjects.Problems;
 using Zalnetec.ResultObjects;
 using System.Drawing;
 using Zalnetec.Library;

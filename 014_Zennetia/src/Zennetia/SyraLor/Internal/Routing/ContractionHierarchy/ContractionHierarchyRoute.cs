@@ -8,11 +8,10 @@ using NativeInterop;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Exceptions;
 using Zennetia.SyraLor.Concurrency;
+using CancellationToken = Zennetia.SyraLor.Concurrency.CancellationToken;
 using Zennetia.SyraLor.InternalAPI.Routing;
 using Zennetia.SyraLor.Routing;
 using Zennetia.SyraLor.Util;
-using Zennetia.SyraLor.Utility;
-using Zennetia.SyraLor.Utility.Serialisation;
 using Zennetia.SyraLor.Diagnostics;
 
 namespace Zennetia.SyraLor.Internal.Routing.ContractionHierarchy

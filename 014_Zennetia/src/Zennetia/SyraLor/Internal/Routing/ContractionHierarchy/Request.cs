@@ -4,12 +4,7 @@ using System.Xml;
 using NativeInterop;
 using Zennetia.SyraLor.Concurrency;
 using Zennetia.SyraLor.Exceptions;
-using Zennetia.SyraLor.InternalAPI.Hosting;
-using Zennetia.SyraLor.Internal.Converison;
-using Zennetia.SyraLor.Internal.Converters;
-using Zennetia.SyraLor.Internal.Routing.ContractionHierarchy.HostAuditing;
 using Zennetia.SyraLor.Nii.JSON;
-using Zennetia.SyraLor.Resources.Strings;
 using Zennetia.SyraLor.Routing;
 
 // ReSharper disable VirtualMemberCallInConstructor

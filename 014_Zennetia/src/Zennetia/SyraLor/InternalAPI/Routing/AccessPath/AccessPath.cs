@@ -4,10 +4,9 @@ using Zennetia.SyraLor.Concurrency;
 using Zennetia.SyraLor.Exceptions;
 using Zennetia.SyraLor.GeoStream;
 using Zennetia.SyraLor.Internal;
-using Zennetia.SyraLor.Logging;
 using Zennetia.SyraLor.Repositories;
 using Zennetia.SyraLor.Routing;
-using Zennetia.SyraLor.Routing.Intersection;
+using Link = Zennetia.SyraLor.Routing.Intersection.Link;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -739,7 +738,7 @@ namespace Zennetia.SyraLor.InternalAPI.Routing.AccessPath
             {
 				// Cancellation is only checked between segments; one routed segment always runs to
 				// the end.
-				if( cancelToken != null && cancelToken.IsCanceled )
+				if( cancelToken != null && cancelToken.IsCancellationRequested )
 					throw new RouteCanceledException();
 
                 // One on-street point has nothing to route, so it is added like an off-street
@@ -895,7 +894,7 @@ namespace Zennetia.SyraLor.InternalAPI.Routing.AccessPath
                     onStreet = true;
                     trueLocation = geoCoded.Intersection;
                 }
-                else if (reqPoint.SnapBehavior == RequestPoint.Snap.AllowWithoutConstraint)
+                else if (reqPoint.SnapBehavior == RequestPoint.Snap.Allow)
                 {
                     if (geoCoded.CrossStreetIntersection.IsValid && !geoCoded.Intersection.IsValid)
                     {
@@ -948,7 +947,7 @@ namespace Zennetia.SyraLor.InternalAPI.Routing.AccessPath
             
 
             apUn.NumIntersectionPoints = (uint)keyPoints.Count;
-            apUn.IntersectionPoints = PathPoint.MakeUnmangedArray(keyPoints, allocated);
+            apUn.IntersectionPoints = PathPoint.Create(keyPoints, allocated);
 
             IntPtr buffer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof (AccessPathUnmanaged)));
             allocated.Add(buffer);

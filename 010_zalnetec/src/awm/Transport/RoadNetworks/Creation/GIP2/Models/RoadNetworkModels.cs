@@ -57,16 +57,16 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.GIP2.Models
         public FunctionalClassToArcTypeMapping(LookupTableEntryWithCustomToString entry)
         {
             FunctionalClass = entry;
-            // Keys above 4 default to LeftSide, so key "5" gives LeftSide and key "4" gives
+            // Keys above 4 default to BothSides, so key "5" gives BothSides and key "4" gives
             // RightSide.
-            Type = FunctionalClass.Key.ToInt() > 4 ? ArcType.LeftSide : ArcType.RightSide;
+            Type = FunctionalClass.Key.ToInt() > 4 ? ArcType.BothSides : ArcType.RightSide;
         }
         
         public FunctionalClassToArcTypeMapping(LookupTableEntry entry)
         {
             // Only the value appears in ToString, because the wrapper uses its default flags.
             FunctionalClass = new (entry);
-            Type = FunctionalClass.Key.ToInt() > 4 ? ArcType.LeftSide : ArcType.RightSide;
+            Type = FunctionalClass.Key.ToInt() > 4 ? ArcType.BothSides : ArcType.RightSide;
         }
         
         public event PropertyChangedEventHandler? PropertyChanged;

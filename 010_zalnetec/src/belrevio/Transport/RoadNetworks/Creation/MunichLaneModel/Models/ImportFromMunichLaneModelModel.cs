@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 namespace zalnetec.awm.Transport.RoadNetworks.Creation.MunichLaneModel.Models;
 
 /// <summary>

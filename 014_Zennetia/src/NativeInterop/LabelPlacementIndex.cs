@@ -1,0 +1,121 @@
+using System;
+using System.Drawing;
+using Zennetia.SyraLor;
+
+namespace NativeInterop
+{
+	/// <summary>
+	/// The raster map: draws the view into a bitmap with System.Drawing. Labels are placed into
+	/// the view less the border widths, which a partial render leaves free at the left and bottom.
+	/// </summary>
+	internal class LabelPlacementIndex : MapBase
+	{
+		bool disposed;
+
+		internal LabelPlacementIndex(MapViewState resources)
+			: base(resources)
+		{
+		}
+
+		internal LabelPlacementIndex(LatLon center, int width, int height, double zoom)
+			: base(CreateState(center, width, height, zoom))
+		{
+		}
+
+		static MapViewState CreateState(LatLon center, int width, int height, double zoom)
+		{
+			return new MapViewState
+			{
+				Center = center,
+				Size = new Size(width, height),
+				Zoom = zoom
+			};
+		}
+
+		/// <summary>
+		/// The pixels at the left edge kept free of labels.
+		/// </summary>
+		internal int LeftBorderWidth { get; private set; }
+
+		/// <summary>
+		/// The pixels at the bottom edge kept free of labels.
+		/// </summary>
+		internal int BottomBorderWidth { get; private set; }
+
+		/// <summary>
+		/// Prepares a partial render that leaves the given borders free.
+		/// </summary>
+		internal void Render(int leftBorderWidth, int bottomBorderWidth)
+		{
+			LeftBorderWidth = leftBorderWidth;
+			BottomBorderWidth = bottomBorderWidth;
+		}
+
+		/// <summary>
+		/// Draws the view with the given style into graphics; labels are drawn unless showLabels
+		/// is false.
+		/// </summary>
+		internal void Draw(Graphics graphics, Graphics labelGraphics, IntPtr mask, MapStyle style, bool showLabels)
+		{
+			var oldStyle = Style;
+			bool oldLabels = RenderLabels;
+			try
+			{
+				if (style != null) Style = style;
+				RenderLabels = showLabels;
+				Draw(graphics);
+			}
+			finally
+			{
+				Style = oldStyle;
+				RenderLabels = oldLabels;
+			}
+		}
+
+		/// <summary>
+		/// One image per basemap layer; the raster map draws only the flat layer.
+		/// </summary>
+		internal ImageTile[] GetIndividualMaps()
+		{
+			return new[] { new ImageTile(GetMap()) };
+		}
+
+		internal ImageTile[] GetTileImages()
+		{
+			return GetIndividualMaps();
+		}
+
+		protected override void InitializeHandle(MapViewState resources)
+		{
+		}
+
+		protected override void FreeMemory()
+		{
+			ReleaseResources();
+		}
+
+		protected override void Suspend()
+		{
+			ReleaseResources();
+		}
+
+		protected override void Detach()
+		{
+		}
+
+		protected override void OnRelease()
+		{
+		}
+
+		protected override void Dispose(bool disposeManaged)
+		{
+			lock (syncLock)
+			{
+				if (disposed) return;
+				ReleaseResources();
+				disposed = true;
+			}
+			base.Dispose(disposeManaged);
+		}
+	}
+}

@@ -1,0 +1,522 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using Zennetia.SyraLor;
+
+namespace NativeInterop
+{
+	/// <summary>
+	/// What every map object shares: the view state (center, zoom, size, style ...), the
+	/// projection between screen pixels and latitude/longitude, and the drawing of the map with
+	/// System.Drawing: the background, then the Renderer in each render mode it asks for.
+	/// Zoom is the width of the map in miles.
+	/// </summary>
+	internal abstract class MapBase : IMap, INotifyPropertyChanged, IDisposable
+	{
+		internal const double MilesPerDegree = 69.171;
+		const double MetersPerMile = 1609.344;
+
+		protected readonly object syncLock = new object();
+		MapViewState viewSettings;
+		IMapRenderer renderer;
+		bool satellite;
+		string satelliteLayerName;
+		string[] layers;
+		RenderMode layersRenderMode = RenderMode.PreMap;
+		Point centerPixelOffset;
+		LatLon projectionCentre = LatLon.Empty;
+		Point tileOffset;
+		bool busy;
+		protected NativeMapHandle renderContext;
+		protected TimeStatistics lastRenderResult;
+		PropertyChangedEventHandler propertyChanged;
+
+		protected MapBase()
+			: this(new MapViewState())
+		{
+		}
+
+		protected MapBase(MapViewState resources)
+		{
+			SetNativeMap(resources);
+			InitializeHandle(resources);
+		}
+
+		#region View state
+
+		internal MapViewState ViewSettings
+		{
+			get { return viewSettings; }
+		}
+
+		internal MapViewState NativeMapView
+		{
+			get { return viewSettings; }
+		}
+
+		/// <summary>
+		/// Takes over another map object's view state, so center, zoom and size carry across.
+		/// </summary>
+		internal void SetNativeMap(MapViewState state)
+		{
+			if (viewSettings == state) return;
+			if (viewSettings != null) viewSettings.PropertyChanged -= ViewPropertyChanged;
+			viewSettings = state;
+			viewSettings.PropertyChanged += ViewPropertyChanged;
+		}
+
+		void ViewPropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			OnPropertyChanged(e.PropertyName);
+		}
+
+		public LatLon Center
+		{
+			get { return viewSettings.Center; }
+			set { viewSettings.Center = value; }
+		}
+
+		public double Heading
+		{
+			get { return viewSettings.Heading; }
+			set { viewSettings.Heading = value; }
+		}
+
+		public double Zoom
+		{
+			get { return viewSettings.Zoom; }
+			set { viewSettings.Zoom = value; }
+		}
+
+		public double MaxZoom
+		{
+			get { return viewSettings.MaxZoom; }
+			set { viewSettings.MaxZoom = value; }
+		}
+
+		public double MinZoom
+		{
+			get { return viewSettings.MinZoom; }
+			set { viewSettings.MinZoom = value; }
+		}
+
+		public Size Size
+		{
+			get { return viewSettings.Size; }
+			set { viewSettings.Size = value; }
+		}
+
+		public MapPerspective Perspective
+		{
+			get { return viewSettings.Perspective; }
+			set { viewSettings.Perspective = value; }
+		}
+
+		public MapQuality MapQuality
+		{
+			get { return viewSettings.MapQuality; }
+			set { viewSettings.MapQuality = value; }
+		}
+
+		public bool Projected
+		{
+			get { return viewSettings.Projected; }
+			set { viewSettings.Projected = value; }
+		}
+
+		public bool RenderLabels
+		{
+			get { return viewSettings.RenderLabels; }
+			set { viewSettings.RenderLabels = value; }
+		}
+
+		public MapStyle Style
+		{
+			get { return viewSettings.Style; }
+			set { viewSettings.Style = value; }
+		}
+
+		public string StyleName
+		{
+			get { return Style == null ? null : Style.Name; }
+			set { Style = value == null ? null : MapStyleCache.LookupStyle(value); }
+		}
+
+		public int DisplayScale
+		{
+			get { return viewSettings.DisplayScale; }
+			set { viewSettings.DisplayScale = value; }
+		}
+
+		/// <summary>
+		/// The number of tiles a side of a super tile.
+		/// </summary>
+		internal int ZoomLevelOffset
+		{
+			get { return viewSettings.TilesPerSuperTile; }
+			set { viewSettings.TilesPerSuperTile = value; }
+		}
+
+		/// <summary>
+		/// The tile size in pixels.
+		/// </summary>
+		internal int TileCountY
+		{
+			get { return viewSettings.TileSize; }
+			set { viewSettings.TileSize = value; }
+		}
+
+		/// <summary>
+		/// The index of the zoom level in ZoomLevels.
+		/// </summary>
+		internal int TileCountX
+		{
+			get { return viewSettings.ZoomLevel; }
+			set { viewSettings.ZoomLevel = value; }
+		}
+
+		internal int[] ZoomLevels
+		{
+			get { return viewSettings.Zooms; }
+			set { viewSettings.Zooms = value; }
+		}
+
+		/// <summary>
+		/// The border in pixels drawn around a tile.
+		/// </summary>
+		internal int TileSize
+		{
+			get { return viewSettings.ClipBorderPixels; }
+			set { viewSettings.ClipBorderPixels = value; }
+		}
+
+		internal bool IsTiled
+		{
+			get { return viewSettings.IsTileMapper; }
+			set { viewSettings.IsTileMapper = value; }
+		}
+
+		/// <summary>
+		/// Whether the copyright is drawn.
+		/// </summary>
+		internal bool IsEnabled { get; set; }
+
+		/// <summary>
+		/// Whether labels stay where they were placed while the map moves.
+		/// </summary>
+		internal bool ShowCopyright { get; set; }
+
+		/// <summary>
+		/// Whether the map is drawn progressively.
+		/// </summary>
+		internal bool IsRendering { get; set; }
+
+		/// <summary>
+		/// Warnings raised by the last drawing.
+		/// </summary>
+		internal string[] LayerNames { get; private set; }
+
+		public IMapRenderer Renderer
+		{
+			get { return renderer; }
+			set { renderer = value; }
+		}
+
+		public bool Satellite
+		{
+			get { return satellite; }
+			set { satellite = value; OnPropertyChanged("Satellite"); }
+		}
+
+		public string SatelliteLayerName
+		{
+			get { return satelliteLayerName; }
+			set { satelliteLayerName = value; OnPropertyChanged("SatelliteLayerName"); }
+		}
+
+		public string[] Layers
+		{
+			get { return layers; }
+			set { layers = value; OnPropertyChanged("Layers"); }
+		}
+
+		public RenderMode LayersRenderMode
+		{
+			get { return layersRenderMode; }
+			set { layersRenderMode = value; }
+		}
+
+		public Point CenterPixelOffset
+		{
+			get { return centerPixelOffset; }
+			set { centerPixelOffset = value; OnPropertyChanged("Center"); }
+		}
+
+		public LatLon ProjectionCentre
+		{
+			get { return projectionCentre; }
+			set { projectionCentre = value; OnPropertyChanged("Center"); }
+		}
+
+		public TimeStatistics TimeStatistics
+		{
+			get { return lastRenderResult; }
+		}
+
+		public bool Busy
+		{
+			get { return busy; }
+		}
+
+		internal virtual bool IsAsyncEnabled { get; set; }
+
+		public virtual bool IsProgressEnabled { get; set; }
+
+		#endregion
+
+		#region Scale
+
+		public double PixelSizeMiles
+		{
+			get { return Size.Width == 0 ? 0 : Zoom / Size.Width; }
+		}
+
+		public double PixelSizeMeters
+		{
+			get { return PixelSizeMiles * MetersPerMile; }
+		}
+
+		/// <summary>
+		/// The map width in miles times the display scale.
+		/// </summary>
+		public double MapScale
+		{
+			get { return Zoom * DisplayScale; }
+		}
+
+		#endregion
+
+		#region Projection
+
+		/// <summary>
+		/// The projection of the current view; the center is moved by CenterPixelOffset and the
+		/// tile offset, and the map is turned by Heading.
+		/// </summary>
+		internal MapProjection CreateProjection()
+		{
+			var size = Size;
+			double halfWidthDegrees = Zoom / MilesPerDegree / 2.0;
+			double halfHeightDegrees = size.Width == 0 ? halfWidthDegrees : halfWidthDegrees * size.Height / size.Width;
+			LatLon center = projectionCentre.Equals(LatLon.Empty) ? Center : projectionCentre;
+			var projection = new MapProjection(center.Lat, center.Lon, halfHeightDegrees, halfWidthDegrees, size,
+				MathUtil.ToRadians(Heading), Perspective);
+			int dx = centerPixelOffset.X + tileOffset.X;
+			int dy = centerPixelOffset.Y + tileOffset.Y;
+			if (dx == 0 && dy == 0) return projection;
+			LatLon shifted = projection.LocateNearest(size.Width / 2 + dx, size.Height / 2 + dy);
+			return new MapProjection(shifted.Lat, shifted.Lon, halfHeightDegrees, halfWidthDegrees, size,
+				MathUtil.ToRadians(Heading), Perspective);
+		}
+
+		public void LatLontoXY(out int x, out int y, LatLon loc)
+		{
+			CreateProjection().ReadCoordinates(out x, out y, loc);
+		}
+
+		public LatLon XYtoLatLon(int x, int y)
+		{
+			return CreateProjection().LocateNearest(x, y);
+		}
+
+		public BoundingBox GetBoundingBox()
+		{
+			return XYtoBoundingBox(0, 0, Size.Width, Size.Height);
+		}
+
+		public BoundingBox XYtoBoundingBox(int x1, int y1, int x2, int y2)
+		{
+			var projection = CreateProjection();
+			return new BoundingBox(new[]
+			{
+				projection.LocateNearest(x1, y1), projection.LocateNearest(x2, y1),
+				projection.LocateNearest(x1, y2), projection.LocateNearest(x2, y2)
+			});
+		}
+
+		public bool Contains(LatLon aPoint)
+		{
+			int x, y;
+			LatLontoXY(out x, out y, aPoint);
+			return x >= 0 && y >= 0 && x < Size.Width && y < Size.Height;
+		}
+
+		public void ZoomToBoundingBox(BoundingBox abox, int buffer)
+		{
+			LatLon center = Center;
+			double zoom = Zoom;
+			FitBoundingBox(abox, buffer, ref center, ref zoom);
+			Center = center;
+			Zoom = zoom;
+		}
+
+		public void ZoomToBoundingBox(BoundingBox abox, MapBuffer buffer)
+		{
+			ZoomToBoundingBox(abox, Math.Max(Math.Max(buffer.Left, buffer.Right), Math.Max(buffer.Top, buffer.Bottom)));
+		}
+
+		/// <summary>
+		/// The center and zoom that show the box with at least buffer pixels to spare on each
+		/// side, within MinZoom and MaxZoom.
+		/// </summary>
+		internal void FitBoundingBox(BoundingBox bbox, int buffer, ref LatLon center, ref double zoom)
+		{
+			var size = Size;
+			int width = Math.Max(1, size.Width - 2 * buffer);
+			int height = Math.Max(1, size.Height - 2 * buffer);
+			LatLon sw = bbox.BottomLeft;
+			LatLon ne = bbox.TopRight;
+			center = new LatLon((sw.Lat + ne.Lat) / 2.0, (sw.Lon + ne.Lon) / 2.0);
+			double widthMiles = Math.Abs(ne.Lon - sw.Lon) * MilesPerDegree;
+			double heightMiles = Math.Abs(ne.Lat - sw.Lat) * MilesPerDegree;
+			double needed = Math.Max(widthMiles / width, heightMiles / height) * size.Width;
+			zoom = Math.Max(MinZoom, Math.Min(MaxZoom, needed));
+		}
+
+		internal void SetTileOffset(int offsetX, int offsetY)
+		{
+			tileOffset = new Point(offsetX - Size.Width / 2, offsetY - Size.Height / 2);
+			OnPropertyChanged("Center");
+		}
+
+		#endregion
+
+		#region Drawing
+
+		/// <summary>
+		/// Draws the map: the background, then the renderer in every render mode it asks for.
+		/// </summary>
+		public virtual Image GetMap()
+		{
+			SyraLorLicense.RequireMapping();
+			busy = true;
+			try
+			{
+				var bitmap = new Bitmap(Math.Max(1, Size.Width), Math.Max(1, Size.Height));
+				using (var graphics = Graphics.FromImage(bitmap))
+				{
+					Draw(graphics);
+				}
+				return bitmap;
+			}
+			finally
+			{
+				busy = false;
+			}
+		}
+
+		public virtual Image GetMap(bool isAsync, MapProgress progressDelegate, out bool done)
+		{
+			var image = GetMap();
+			done = true;
+			if (progressDelegate != null) progressDelegate(this, true);
+			return image;
+		}
+
+		/// <summary>
+		/// Draws the view into graphics.
+		/// </summary>
+		internal void Draw(Graphics graphics)
+		{
+			graphics.SmoothingMode = MapQuality >= MapQuality.Good ? SmoothingMode.AntiAlias : SmoothingMode.HighSpeed;
+			graphics.Clear(Color.FromArgb(242, 239, 233));
+			if (renderer == null) return;
+			using (RenderContext rc = new GdiRenderContext(this))
+			{
+				foreach (RenderMode mode in new[] { RenderMode.PreMap, RenderMode.PreLabelling, RenderMode.Labelling, RenderMode.PostLabelling })
+				{
+					if ((renderer.RequiredRendermodes & mode) == 0) continue;
+					rc.Mode = mode;
+					renderer.Render(graphics, rc);
+				}
+			}
+		}
+
+		public void CancelAsync()
+		{
+		}
+
+		public bool SetProperty(string name, object prop_value)
+		{
+			var property = GetType().GetProperty(name);
+			if (property == null || !property.CanWrite) return false;
+			property.SetValue(this, prop_value, null);
+			return true;
+		}
+
+		/// <summary>
+		/// Tells listeners that the view changed, so that tile sizes and zooms are worked out
+		/// again.
+		/// </summary>
+		internal void OnViewChanged()
+		{
+			OnPropertyChanged("Zoom");
+		}
+
+		#endregion
+
+		#region Resources
+
+		protected abstract void InitializeHandle(MapViewState resources);
+		protected abstract void FreeMemory();
+		protected abstract void Suspend();
+		protected abstract void Detach();
+		protected abstract void OnRelease();
+
+		protected void ReleaseResources()
+		{
+			if (renderContext != null)
+			{
+				renderContext.Dispose();
+				renderContext = null;
+			}
+		}
+
+		protected void ReleaseHandle(INativeHandleHolder handle, bool dispose)
+		{
+			if (handle == null) return;
+			handle.SetActive(false);
+			if (dispose) OnRelease();
+		}
+
+		protected void UpdateVectorLabelEngineScreenPosition()
+		{
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		protected virtual void Dispose(bool disposeManaged)
+		{
+			if (disposeManaged && viewSettings != null)
+				viewSettings.PropertyChanged -= ViewPropertyChanged;
+		}
+
+		#endregion
+
+		public event PropertyChangedEventHandler PropertyChanged
+		{
+			add { propertyChanged += value; }
+			remove { propertyChanged -= value; }
+		}
+
+		protected void OnPropertyChanged(string name)
+		{
+			var handler = propertyChanged;
+			if (handler != null) handler(this, new PropertyChangedEventArgs(name));
+		}
+	}
+}

@@ -1,0 +1,834 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using NativeInterop;
+
+namespace Zennetia.SyraLor
+{
+    /// <summary>
+    /// A street found by a geocoding search: its names, the street segments (features) it is made
+    /// of, the postcodes ("fake zips") along it and the place names of those postcodes, and the
+    /// separate matches (by name) collected while a search walks the data.
+    /// </summary>
+    /// <remarks>
+    /// Several subclasses read members of this class under a second, generated name (the
+    /// c… members below); each is the same member as the named one it forwards to.
+    /// </remarks>
+    public class StreetData : ISearchResult, IComparable
+    {
+        #region nested types
+
+        /// <summary>
+        /// Which house numbers a range holds.
+        /// </summary>
+        public enum NumberType
+        {
+            Ambiguous = 0,
+            Odd = 1,
+            Even = 2,
+            /// <summary>
+            /// Every number, odd and even.
+            /// </summary>
+            Straight = 3,
+        }
+
+        /// <summary>
+        /// A range of house numbers along a street.
+        /// </summary>
+        public struct AddressRange : IEquatable<AddressRange>
+        {
+            public static readonly AddressRange Empty = new AddressRange(0, 0, NumberType.Ambiguous);
+
+            public readonly int Min;
+            public readonly int Max;
+            public readonly NumberType Type;
+
+            public AddressRange(int min, int max, NumberType type)
+            {
+                Min = Math.Min(min, max);
+                Max = Math.Max(min, max);
+                Type = type;
+            }
+
+            public bool Equals(AddressRange other)
+            {
+                return Min == other.Min && Max == other.Max && Type == other.Type;
+            }
+
+            public override bool Equals(object obj)
+            {
+                return obj is AddressRange && Equals((AddressRange)obj);
+            }
+
+            public override int GetHashCode()
+            {
+                return Min ^ (Max << 8) ^ ((int)Type << 24);
+            }
+
+            public override string ToString()
+            {
+                return Min + "-" + Max + " (" + Type + ")";
+            }
+        }
+
+        /// <summary>
+        /// A stretch of a highway between two mile markers.
+        /// </summary>
+        public class MileMarkerRange
+        {
+            public MileMarkerRange(double startMile, double endMile)
+            {
+                StartMile = startMile;
+                EndMile = endMile;
+            }
+
+            public double StartMile { get; private set; }
+
+            public double EndMile { get; private set; }
+
+            public bool Overlaps(MileMarkerRange other)
+            {
+                return StartMile <= other.EndMile && other.StartMile <= EndMile;
+            }
+
+            /// <summary>
+            /// True when the ranges meet within a tenth of a mile.
+            /// </summary>
+            public bool AdjacentTo(MileMarkerRange other)
+            {
+                return Math.Abs(EndMile - other.StartMile) <= 0.1 || Math.Abs(other.EndMile - StartMile) <= 0.1;
+            }
+        }
+
+        /// <summary>
+        /// Decides which street segments a search keeps.
+        /// </summary>
+        internal class SearchOptions
+        {
+            internal SearchOptions(Func<StreetData, bool> filter)
+            {
+                Filter = filter;
+            }
+
+            internal Func<StreetData, bool> Filter { get; private set; }
+        }
+
+        /// <summary>
+        /// Extra properties a street has beyond its names.
+        /// </summary>
+        [Flags]
+        protected internal enum StreetChangeFlags
+        {
+            None = 0,
+            /// <summary>
+            /// One of the street's names is an access way (a driveway or service road) rather
+            /// than a street name.
+            /// </summary>
+            AddressAccessor = 1,
+        }
+
+        #endregion
+
+        #region state
+
+        /// <summary>
+        /// The id of the data file the street comes from.
+        /// </summary>
+        protected internal uint file;
+
+        /// <summary>
+        /// The postcodes ("fake zip" offsets) on either side of the street's segments.
+        /// </summary>
+        protected internal Set<uint> zips = new Set<uint>();
+
+        /// <summary>
+        /// The feature offsets of the street's segments.
+        /// </summary>
+        protected internal Set<uint> offsets = new Set<uint>();
+
+        protected internal List<Street> streets = new List<Street>();
+
+        /// <summary>
+        /// The matches of a search, by lookup key.
+        /// </summary>
+        protected internal Dictionary<string, StreetData> streetData = new Dictionary<string, StreetData>();
+
+        /// <summary>
+        /// Per level, the place names of the street's postcodes: secondary (regions) and primary
+        /// (places).
+        /// </summary>
+        protected internal Set<string>[] namesOnNegativeSides;
+        protected internal Set<string>[] namesOnPositiveSides;
+
+        /// <summary>
+        /// The place names (per level) of the street's main postcode.
+        /// </summary>
+        protected internal string[] secondaryNames;
+        protected internal string[] primaryNames;
+
+        protected internal Set<string> postcodeNames = new Set<string>();
+
+        /// <summary>
+        /// Where the street crosses the street it was found from, for cross street results.
+        /// </summary>
+        protected internal LatLon crossPoint = LatLon.Empty;
+
+        /// <summary>
+        /// The name parts (prefixes, types and suffixes) the street's names end with.
+        /// </summary>
+        protected internal Set<string> suffixes = new Set<string>();
+
+        protected internal StreetChangeFlags expertColumns;
+
+        /// <summary>
+        /// The access type of each alias name.
+        /// </summary>
+        protected internal Dictionary<string, string> typeId = new Dictionary<string, string>();
+
+        /// <summary>
+        /// The match of the same street already collected, if any.
+        /// </summary>
+        protected internal StreetData existingMatch;
+
+        /// <summary>
+        /// Named intersections on the street: their names and the text a search matches them by.
+        /// </summary>
+        protected internal Dictionary<string, string> namedIntersections = new Dictionary<string, string>();
+
+        private List<string> names = new List<string>();
+        private List<string> primaryNameList = new List<string>();
+        private bool sidesLoaded;
+
+        #endregion
+
+        public StreetData(Country country, string[] names)
+        {
+            Country = country;
+            if (names != null)
+                AddNamesCore(names, true);
+        }
+
+        internal StreetData(StreetData source, Country country)
+        {
+            Country = country;
+            file = source.file;
+            names = new List<string>(source.names);
+            primaryNameList = new List<string>(source.primaryNameList);
+            suffixes = new Set<string>(source.suffixes);
+            typeId = new Dictionary<string, string>(source.typeId);
+            expertColumns = source.expertColumns;
+            NormalizedSearchNames = source.NormalizedSearchNames;
+            SearchText = source.SearchText;
+            CollatedName = source.CollatedName;
+        }
+
+        public Country Country { get; protected set; }
+
+        internal uint m_file
+        {
+            get { return file; }
+            set { file = value; }
+        }
+
+        #region names
+
+        /// <summary>
+        /// Every name of the street, primary names first.
+        /// </summary>
+        public string[] Names
+        {
+            get { return names.ToArray(); }
+        }
+
+        public string[] PrimaryNames
+        {
+            get { return primaryNameList.Count > 0 ? primaryNameList.ToArray() : Names; }
+        }
+
+        public string PrimaryName
+        {
+            get
+            {
+                var primary = PrimaryNames;
+                return primary.Length > 0 ? primary[0] : null;
+            }
+        }
+
+        public string[] StreetNames
+        {
+            get { return Names; }
+        }
+
+        /// <summary>
+        /// The names that are not primary.
+        /// </summary>
+        public string[] AlternativeNames
+        {
+            get { return names.Where(n => !primaryNameList.Contains(n)).ToArray(); }
+        }
+
+        /// <summary>
+        /// The name results show: the primary name.
+        /// </summary>
+        public string CollatedName { get; protected internal set; }
+
+        /// <summary>
+        /// The text a search matched the street by.
+        /// </summary>
+        public string SearchText { get; set; }
+
+        internal string[] NormalizedSearchNames { get; set; }
+
+        /// <summary>
+        /// The key matches of the same street are collected under: its normalised primary name.
+        /// </summary>
+        internal string NameKey
+        {
+            get { return NormalizeStreetName(CollatedName ?? string.Empty); }
+        }
+
+        internal virtual string LookupKey
+        {
+            get { return NameKey; }
+        }
+
+        /// <summary>
+        /// The street name in the form searches compare.
+        /// </summary>
+        protected virtual string NormalizeStreetName(string name)
+        {
+            return StringUtil.Normalize(name);
+        }
+
+        private void AddNamesCore(string[] newNames, bool primary)
+        {
+            foreach (var name in newNames)
+            {
+                if (string.IsNullOrEmpty(name))
+                    continue;
+                if (primary && !primaryNameList.Contains(name))
+                    primaryNameList.Add(name);
+                if (!names.Contains(name))
+                {
+                    if (primary)
+                        names.Insert(primaryNameList.IndexOf(name), name);
+                    else
+                        names.Add(name);
+                }
+            }
+            UpdateCollatedName();
+        }
+
+        private void UpdateCollatedName()
+        {
+            CollatedName = PrimaryName ?? CollatedName;
+        }
+
+        /// <summary>
+        /// Takes the names of the street's segments: the names every segment shares are the
+        /// primary names, the others alternatives.
+        /// </summary>
+        internal void SetNames()
+        {
+            if (streets.Count == 0)
+                return;
+            IEnumerable<string> shared = null;
+            foreach (var street in streets)
+            {
+                var streetNames = street.Names ?? new string[0];
+                shared = shared == null ? streetNames : shared.Intersect(streetNames);
+                foreach (var name in streetNames)
+                {
+                    if (!names.Contains(name))
+                        names.Add(name);
+                }
+            }
+            if (primaryNameList.Count == 0 && shared != null)
+                primaryNameList.AddRange(shared.Take(1));
+            UpdateCollatedName();
+        }
+
+        /// <summary>
+        /// Resolves the street's names to their searchable forms and collects their endings.
+        /// </summary>
+        internal virtual void ResolveNames()
+        {
+            SetNames();
+            NormalizedSearchNames = names.Select(NormalizeStreetName).Distinct().ToArray();
+            foreach (var name in names)
+            {
+                var words = name.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length > 1)
+                    suffixes.Add(words[words.Length - 1]);
+            }
+        }
+
+        /// <summary>
+        /// Records an alias of the street: an access type or another name.
+        /// </summary>
+        internal virtual void SetAlias(string name, bool isAccessType)
+        {
+            if (isAccessType)
+            {
+                expertColumns |= StreetChangeFlags.AddressAccessor;
+                return;
+            }
+            AddNamesCore(new[] { name }, false);
+        }
+
+        /// <summary>
+        /// True when a name of the street starts with the query, both normalised.
+        /// </summary>
+        public bool MatchesQuery(string query)
+        {
+            StringUtil.NormalizeInPlace(ref query);
+            foreach (var name in names)
+            {
+                var normalized = name;
+                StringUtil.NormalizeInPlace(ref normalized);
+                if (normalized.StartsWith(query, StringComparison.Ordinal))
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Orders streets by their names.
+        /// </summary>
+        public int CompareTo(object obj)
+        {
+            var other = (StreetData)obj;
+            return string.CompareOrdinal(CollatedName, other.CollatedName);
+        }
+
+        internal virtual void MarkExactMatch(string name, bool exact)
+        {
+        }
+
+        /// <summary>
+        /// The named intersection the search text names, if any.
+        /// </summary>
+        internal virtual string ResolveSearchText()
+        {
+            return null;
+        }
+
+        #endregion
+
+        #region postcodes and sides
+
+        /// <summary>
+        /// The postal codes along the street, sorted.
+        /// </summary>
+        public virtual string[] Postcodes
+        {
+            get
+            {
+                LoadSides();
+                var result = postcodeNames.Where(p => !string.IsNullOrEmpty(p)).ToList();
+                result.Sort(StringComparer.Ordinal);
+                return result.ToArray();
+            }
+        }
+
+        internal Set<uint> ZipOffsets
+        {
+            get { return zips; }
+        }
+
+        internal virtual Set<uint> GetZipsForSearch()
+        {
+            return zips;
+        }
+
+        internal virtual Set<uint> GetAllZips()
+        {
+            return new Set<uint>(zips);
+        }
+
+        /// <summary>
+        /// Adds the postcode of a street with no postcodes of its own, from its first segment.
+        /// </summary>
+        internal virtual void LoadFallbackZip()
+        {
+            if (zips.Count == 0 && streets.Count > 0)
+                zips.Add(streets[0].LeftZip);
+        }
+
+        internal virtual void SetPostcode(uint zip, string postcodeName)
+        {
+            zips.Add(zip);
+            if (!string.IsNullOrEmpty(postcodeName))
+                postcodeNames.Add(postcodeName);
+        }
+
+        /// <summary>
+        /// Reads the place names of the street's postcodes, once.
+        /// </summary>
+        internal void LoadSides()
+        {
+            if (sidesLoaded)
+                return;
+            sidesLoaded = true;
+            foreach (var zip in zips.ToArray())
+            {
+                var info = GBMarshalHelper.ReadFakeZipCached(file, (int)zip);
+                if (namesOnNegativeSides == null)
+                    namesOnNegativeSides = NewSets(info.SecondaryTokens.Length);
+                if (namesOnPositiveSides == null)
+                    namesOnPositiveSides = NewSets(info.PrimaryTokens.Length);
+                if (secondaryNames == null)
+                    secondaryNames = (string[])info.SecondaryTokens.Clone();
+                if (primaryNames == null)
+                    primaryNames = (string[])info.PrimaryTokens.Clone();
+                UpdateNames(zip, info.SecondaryTokens, ref secondaryNames, ref namesOnNegativeSides);
+                UpdateNames(zip, info.PrimaryTokens, ref primaryNames, ref namesOnPositiveSides);
+                if (!string.IsNullOrEmpty(info.PostalCode))
+                    postcodeNames.Add(info.PostalCode);
+            }
+            if (namesOnNegativeSides == null)
+                namesOnNegativeSides = new Set<string>[0];
+            if (namesOnPositiveSides == null)
+                namesOnPositiveSides = new Set<string>[0];
+        }
+
+        private static Set<string>[] NewSets(int count)
+        {
+            var sets = new Set<string>[count];
+            for (int i = 0; i < count; i++)
+                sets[i] = new Set<string>();
+            return sets;
+        }
+
+        /// <summary>
+        /// Adds a postcode's names (one per level) to the names of each level.
+        /// </summary>
+        internal virtual void UpdateNames(uint zip, string[] zipNames, ref string[] currentNames, ref Set<string>[] namesPerLevel)
+        {
+            for (int i = 0; i < zipNames.Length && i < namesPerLevel.Length; i++)
+            {
+                namesPerLevel[i].Add(zipNames[i]);
+                if (currentNames != null && i < currentNames.Length && currentNames[i] == null)
+                    currentNames[i] = zipNames[i];
+            }
+        }
+
+        /// <summary>
+        /// Forgets the names read for the postcodes, so they are read again.
+        /// </summary>
+        private void ResetSides()
+        {
+            sidesLoaded = false;
+            namesOnNegativeSides = null;
+            namesOnPositiveSides = null;
+        }
+
+        #endregion
+
+        #region segments and matches
+
+        public IEnumerable<Street> Streets
+        {
+            get { return streets; }
+        }
+
+        /// <summary>
+        /// The separate streets (matches) found.
+        /// </summary>
+        internal StreetData[] IndividualStreets
+        {
+            get { return streetData.Values.ToArray(); }
+        }
+
+        internal List<StreetData> MatchedStreets
+        {
+            get { return streetData.Values.ToList(); }
+        }
+
+        /// <summary>
+        /// Reads the segment at <paramref name="offset"/> of the street's data file into the
+        /// street.
+        /// </summary>
+        internal void OverflowFix(uint offset)
+        {
+            AddStreetAt(offset);
+        }
+
+        private void AddStreetAt(uint offset)
+        {
+            if (!offsets.Add(offset))
+                return;
+            var street = GBMarshalHelper.QueryStreet(new FeatureInfo { file = file, offset = offset });
+            if (street == null)
+                return;
+            streets.Add(street);
+            zips.Add(street.LeftZip);
+            zips.Add(street.RightZip);
+            ResetSides();
+        }
+
+        /// <summary>
+        /// Makes every match part of the street itself.
+        /// </summary>
+        internal void IncludeAllStreets()
+        {
+            foreach (var match in streetData.Values)
+            {
+                foreach (var street in match.streets)
+                {
+                    if (offsets.Add(street.FeatureInfo.offset))
+                        streets.Add(street);
+                }
+                zips.AddRange(match.zips);
+            }
+            ResetSides();
+        }
+
+        internal virtual StreetData Clone()
+        {
+            return new StreetData(this, Country);
+        }
+
+        internal virtual StreetData Copy()
+        {
+            return Clone();
+        }
+
+        /// <summary>
+        /// The first entry of a new match.
+        /// </summary>
+        internal virtual StreetData CreateCrossStreetCopy(StreetData source, string key)
+        {
+            return source;
+        }
+
+        /// <summary>
+        /// Adds another find of an already collected match to it.
+        /// </summary>
+        internal virtual void MergeStreet(StreetData other, uint offset, string key)
+        {
+            var target = streetData[key];
+            foreach (var street in other.streets)
+            {
+                if (target.offsets.Add(street.FeatureInfo.offset))
+                    target.streets.Add(street);
+            }
+            target.zips.AddRange(other.zips);
+            target.ResetSides();
+        }
+
+        internal virtual bool SupportsCrossStreets
+        {
+            get { return false; }
+        }
+
+        internal StreetData ApplyOptions(uint offset)
+        {
+            return ApplyOptions(offset, null);
+        }
+
+        /// <summary>
+        /// Takes the segment at <paramref name="offset"/> as a candidate match; when the filter
+        /// keeps it, it is collected (with the earlier finds of the same street) and the match is
+        /// returned, else null.
+        /// </summary>
+        internal virtual StreetData ApplyOptions(uint offset, SearchOptions filter)
+        {
+            var candidate = Copy();
+            candidate.existingMatch = null;
+            candidate.AddStreetAt(offset);
+            candidate.SetNames();
+            StreetData existing;
+            if (streetData.TryGetValue(candidate.LookupKey, out existing))
+                candidate.existingMatch = existing;
+            if (filter != null && !filter.Filter(candidate))
+                return null;
+
+            var key = candidate.LookupKey;
+            if (streetData.ContainsKey(key))
+                MergeStreet(candidate, offset, key);
+            else
+                streetData[key] = CreateCrossStreetCopy(candidate, key);
+            return streetData[key];
+        }
+
+        /// <summary>
+        /// A new street made of the segments at <paramref name="segmentOffsets"/>, or null when
+        /// <paramref name="filter"/> rejects it.
+        /// </summary>
+        internal StreetData FromOffsets(uint[] segmentOffsets, Func<StreetData, bool> filter)
+        {
+            var candidate = Copy();
+            foreach (var offset in segmentOffsets)
+                candidate.AddStreetAt(offset);
+            candidate.SetNames();
+            return filter == null || filter(candidate) ? candidate : null;
+        }
+
+        /// <summary>
+        /// The segment offsets grouped by connected postcodes (segments in a group share
+        /// postcodes with one another); null when they form one group.
+        /// </summary>
+        internal IEnumerable<List<uint>> GetZipGroups()
+        {
+            var groups = new List<KeyValuePair<Set<uint>, List<uint>>>();
+            foreach (var street in streets)
+            {
+                var streetZips = new Set<uint> { street.LeftZip, street.RightZip };
+                var members = new List<uint> { street.FeatureInfo.offset };
+                for (int i = groups.Count - 1; i >= 0; i--)
+                {
+                    if (groups[i].Key.Intersects(streetZips))
+                    {
+                        streetZips.AddRange(groups[i].Key);
+                        members.AddRange(groups[i].Value);
+                        groups.RemoveAt(i);
+                    }
+                }
+                groups.Add(new KeyValuePair<Set<uint>, List<uint>>(streetZips, members));
+            }
+            if (groups.Count <= 1)
+                return null;
+            return groups.Select(g => g.Value).ToList();
+        }
+
+        /// <summary>
+        /// One street per group of segment offsets, keeping those <paramref name="filter"/>
+        /// accepts.
+        /// </summary>
+        internal StreetData[] SplitGroups(IEnumerable<List<uint>> groups, Func<StreetData, bool> filter)
+        {
+            var result = new List<StreetData>();
+            foreach (var group in groups)
+            {
+                var part = Copy();
+                foreach (var street in streets)
+                {
+                    if (group.Contains(street.FeatureInfo.offset) && part.offsets.Add(street.FeatureInfo.offset))
+                    {
+                        part.streets.Add(street);
+                        part.zips.Add(street.LeftZip);
+                        part.zips.Add(street.RightZip);
+                    }
+                }
+                if (filter == null || filter(part))
+                    result.Add(part);
+            }
+            return result.ToArray();
+        }
+
+        /// <summary>
+        /// The streets that cross this one.
+        /// </summary>
+        public virtual List<StreetData> GetCrossStreets()
+        {
+            return new List<StreetData>();
+        }
+
+        public virtual GeocodeAddress GetAddressForMileMarker(float mileMarkerNumber)
+        {
+            return null;
+        }
+
+        public virtual MileMarkerRange[] GetMileMarkerRanges()
+        {
+            return new MileMarkerRange[0];
+        }
+
+        /// <summary>
+        /// The house number ranges of the street's links, one per side that has numbers.
+        /// </summary>
+        public AddressRange[] GetAddressRanges()
+        {
+            var result = new List<AddressRange>();
+            foreach (var street in streets)
+            {
+                foreach (var link in street.Links)
+                {
+                    var local = link as LocalStreetLink;
+                    if (local == null)
+                        continue;
+                    AddRange(result, local.LAddrRef, local.LAddrNRef);
+                    AddRange(result, local.RAddrRef, local.RAddrNRef);
+                }
+            }
+            return result.ToArray();
+        }
+
+        private static void AddRange(List<AddressRange> ranges, int from, int to)
+        {
+            if (from <= 0 && to <= 0)
+                return;
+            NumberType type;
+            if (from % 2 != to % 2)
+                type = NumberType.Ambiguous;
+            else
+                type = from % 2 == 1 ? NumberType.Odd : NumberType.Even;
+            var range = new AddressRange(from, to, type);
+            if (!ranges.Contains(range))
+                ranges.Add(range);
+        }
+
+        /// <summary>
+        /// The point for a house number on the segment <paramref name="feature"/>, with the
+        /// number as the data writes it.
+        /// </summary>
+        internal virtual LatLonSpan c49340f6a921209463b9203f4cdb1bbc5(FeatureInfo feature, int streetNumberInt, string streetNumberText, out string normalizedStreetNumber)
+        {
+            int pointIndex;
+            return GBMarshalHelper.GetPointAlongLinkFromNumber(feature, streetNumberInt, streetNumberText, out normalizedStreetNumber, out pointIndex);
+        }
+
+        /// <summary>
+        /// The street's first link, for results without a house number.
+        /// </summary>
+        internal StreetLink FirstLink()
+        {
+            foreach (var street in streets)
+                if (street.Links != null && street.Links.Length > 0)
+                    return street.Links[0];
+            return null;
+        }
+
+        public override string ToString()
+        {
+            var place = secondaryNames != null && secondaryNames.Length > 0 ? secondaryNames[0] : null;
+            return string.IsNullOrEmpty(place) ? (CollatedName ?? string.Empty) : CollatedName + ", " + place;
+        }
+
+        #endregion
+
+        #region the same members under their generated names
+
+        internal uint c32a8e119c1cd4abb240ee0b1dfc23077 { get { return file; } set { file = value; } }
+        internal Set<uint> c292c9013493e15f93c2c5ad1c9317254 { get { return zips; } set { zips = value; } }
+        internal Set<uint> cfec9f79f53f20f58b45a43be9434e3a6 { get { return offsets; } set { offsets = value; } }
+        internal List<Street> cfc7c1bce42828f9989623bab07d4b30a { get { return streets; } set { streets = value; } }
+        internal Dictionary<string, StreetData> cab39fd0885f8b4c74f1074ffd2366153 { get { return streetData; } set { streetData = value; } }
+        internal Set<string>[] c7ac97fb8d2d840854ceb616cf6143adc { get { return namesOnNegativeSides; } set { namesOnNegativeSides = value; } }
+        internal Set<string>[] c224e1ff7e6e2ef749ebe2377cfb4a75a { get { return namesOnPositiveSides; } set { namesOnPositiveSides = value; } }
+        internal string[] ce9cf238f3edc65453f7e9bb11614ea5b { get { return secondaryNames; } set { secondaryNames = value; } }
+        internal string[] c07df863dfda29793223c311ef2fc75b3 { get { return primaryNames; } set { primaryNames = value; } }
+        internal Set<string> cd6b3496e41cee763d37edb7d8ae308bf { get { return postcodeNames; } set { postcodeNames = value; } }
+        internal LatLon cfcb9c613e8bab4e86be0f0610b27b7c3 { get { return crossPoint; } set { crossPoint = value; } }
+        internal string c4f63ad1e654e4378ba34f77d2e7a11a5 { get { return PrimaryName; } }
+        internal StreetData c8ae804891e973931f215904369c90641 { get { return existingMatch; } set { existingMatch = value; } }
+        internal Dictionary<string, string> caa82dd6dee0068a53ffb1d791df54f0b { get { return namedIntersections; } }
+        internal Dictionary<string, string> c72a9314ee9f66b781a26fbda8290a586 { get { return namedIntersections; } }
+
+        internal IEnumerable<List<uint>> c961a6ab557388d9a7113741d4ecc30c9() { return GetZipGroups(); }
+        internal StreetData[] cab6181d652c74d8fb44a455c8b3ce69c(IEnumerable<List<uint>> groups, Func<StreetData, bool> filter) { return SplitGroups(groups, filter); }
+        internal StreetData c9a64e1323b19a33bf39b3ecb5bc013ab(uint offset, SearchOptions filter) { return ApplyOptions(offset, filter); }
+        internal StreetData cf12400816f46849e2bc7951a435e279a(uint[] segmentOffsets, Func<StreetData, bool> filter) { return FromOffsets(segmentOffsets, filter); }
+        internal void c2f4da0aaf64a5fdb58d96d756de18f93() { ResetSides(); }
+        internal void cda4f564947c343505d7957ca91c2fa2f() { ResetSides(); LoadSides(); }
+        internal void c01aabe46248146e1cbb7ea132b2c68d5() { SetNames(); }
+        internal void c4a6dd8da2bdf107b66c49faaa19014b4() { SetNames(); }
+        internal void ccaec6ff803ca57bbc2f48866b09e8d35() { ResolveNames(); }
+        internal void cfcf76f36df61ce4bb0f45a5ae81fdcef(string[] newNames, bool primary) { AddNamesCore(newNames, primary); }
+        internal void cedaebbf51e989cda48a15ef0dbfd2bb1() { UpdateCollatedName(); }
+        internal StreetLink c6c7a901ebb34481ac0aeba2c6c889971() { return FirstLink(); }
+
+        #endregion
+    }
+}

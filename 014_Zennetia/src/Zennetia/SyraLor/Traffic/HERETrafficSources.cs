@@ -1,0 +1,95 @@
+using System;
+using System.Globalization;
+using System.Collections.Generic;
+using System.Xml;
+using NativeInterop;
+using Zennetia.SyraLor.Routing;
+
+namespace Zennetia.SyraLor.Traffic
+{
+    /// <summary>
+    /// HERE predictive traffic (TrafficML predictive feed). The feed is read like the real-time
+    /// one: each location gets the speed of the feed, valid around the feed time.
+    /// </summary>
+    public class HEREPredictiveRealTimeTrafficSource : HERERealTimeTrafficSource
+    {
+        public HEREPredictiveRealTimeTrafficSource(XmlReader reader)
+            : base(reader)
+        {
+        }
+    }
+
+    /// <summary>
+    /// HERE traffic incidents (TrafficML incidents feed). A road closure blocks its TMC locations
+    /// (a speed of 1) from its start to its end time; other incidents are left out.
+    /// </summary>
+    public class HEREIncidentTrafficSource : TMCTrafficBase
+    {
+        public HEREIncidentTrafficSource(XmlReader reader)
+        {
+            ulong startTime = 0, endTime = 0;
+            bool closure = false;
+            var itemLocations = new List<TmcLocation>();
+
+            while (reader.Read())
+            {
+                if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "TRAFFIC_ITEM")
+                {
+                    if (closure && endTime > startTime)
+                    {
+                        foreach (TmcLocation tmc in itemLocations)
+                            NativeTrafficMethods.AddRealTimeEntry(native, startTime, endTime, LinkIdToTMC.PackTMC(tmc.ToString()), 1);
+                    }
+                    itemLocations.Clear();
+                    closure = false;
+                    startTime = endTime = 0;
+                    continue;
+                }
+
+                if (reader.NodeType != XmlNodeType.Element)
+                    continue;
+
+                switch (reader.Name)
+                {
+                    case "TRAFFIC_ITEMS":
+                    case "TRAFFICML_INCIDENTS":
+                        {
+                            string created = reader.GetAttribute("TIMESTAMP") ?? reader.GetAttribute("CREATED_TIMESTAMP");
+                            DateTime createdTime;
+                            if (created != null && DateTime.TryParse(created, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out createdTime))
+                                m_CreatedTime = DateTime.SpecifyKind(createdTime, DateTimeKind.Utc);
+                        }
+                        break;
+                    case "START_TIME":
+                        startTime = ReadTime(reader);
+                        break;
+                    case "END_TIME":
+                        endTime = ReadTime(reader);
+                        break;
+                    case "TRAFFIC_ITEM_TYPE_DESC":
+                        closure |= reader.ReadElementContentAsString().IndexOf("CLOSURE", StringComparison.OrdinalIgnoreCase) >= 0;
+                        break;
+                    case "ROAD_CLOSED":
+                        closure |= reader.ReadElementContentAsString().Trim().Equals("true", StringComparison.OrdinalIgnoreCase);
+                        break;
+                    case "TMC":
+                    case "LOCATION":
+                        if (reader.GetAttribute("EBU_COUNTRY_CODE") != null || reader.Name == "TMC")
+                            itemLocations.AddRange(TrafficMlParser.ReadLocation(reader));
+                        break;
+                }
+            }
+
+            reader.Close();
+        }
+
+        private static ulong ReadTime(XmlReader reader)
+        {
+            string text = reader.ReadElementContentAsString();
+            DateTime time;
+            if (!DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out time))
+                return 0;
+            return (ulong)NativeRouting.ConvertRoutingTime(time);
+        }
+    }
+}
