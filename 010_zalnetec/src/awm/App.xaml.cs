@@ -27,9 +27,6 @@ using Zalnetec.Library.BugReports;
 using zalnetec.awm.BugReports;
 using zalnetec.awm.Waste.Management;
 using Zalnetec.Gip;
-using Zalnetec.Library.Data.ObjectMapping;
-using zalnetec.awm.Waste.Management.BinDumps;
-using zalnetec.awm.Notifications;
 using System.Windows.Documents;
 
 

@@ -1,8 +1,6 @@
 using Zalnetec.Library;
 using Zalnetec.Library.Extensions;
-using Zalnetec.Library.Types;
 using System.Xml.Serialization;
-using zalnetec.awm.Database.Managers;
 using Zalnetec.Library.IO;
 using zalnetec.awm.Database.DirtyHandlers;
 using Zalnetec.Library.Data;

@@ -6,7 +6,6 @@ using System.Windows;
 
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Database;
-using zalnetec.awm.Database.DAO;
 using zalnetec.awm.Maps.Rendering;
 using zalnetec.awm.Protocols;
 using zalnetec.awm.Protocols.ZalnetecAdmin;
@@ -15,7 +14,6 @@ using Zalnetec.Library.Database;
 using Zalnetec.Library.Logging;
 using Zalnetec.Library.Xml;
 using System.Reflection;
-using Zalnetec.Library.Logging.RemoteLogging;
 
 namespace zalnetec.awm
 {

@@ -1,11 +1,4 @@
-using Esri.ArcGISRuntime.Http;
 using Zalnetec.Library.Controllers;
-using Zalnetec.Library.Gpx.GpxV10;
-using Zalnetec.Library.Gpx10;
-using Zalnetec.Library.Logging.RemoteLogging;
-using Zalnetec.Library.Maps;
-using Zalnetec.Library.Visuals.Maps;
-using Zalnetec.Road_Network.Server.Protocols;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -28,7 +21,6 @@ using zalnetec.awm.Protocols;
 using zalnetec.awm.Protocols.ZalnetecAdmin;
 using Zalnetec.Library.Logging;
 using Newtonsoft.Json;
-using Zalnetec.RoadNetwork.Sdk.Http;
 
 namespace zalnetec.awm
 {
@@ -149,14 +141,14 @@ namespace zalnetec.awm
                             // accounts with a server value that is no URL are reset to the default server
                             if (!selectedAccount.Server.StartsWith("http"))
                             {
-                                selectedAccount.Server = "https://admin.example";
+                                selectedAccount.Server = PrisatraConfiguration.Instance.DefaultServer;
                                 PrisatraConfiguration.Instance.Save();
                             }
 
                             // accounts that still point to the old services host are reset to the default server
                             if (new Uri(selectedAccount.Server).Host == "services.example")
                             {
-                                selectedAccount.Server = "https://admin.example";
+                                selectedAccount.Server = PrisatraConfiguration.Instance.DefaultServer;
                                 PrisatraConfiguration.Instance.Save();
                             }
 
@@ -261,7 +253,7 @@ namespace zalnetec.awm
         private void buttonNew_MouseUp(object sender, MouseButtonEventArgs e)
         {
             this.cmbConnections.SelectedItem = null;
-            this.selectedAccount = new PrisatraCustomerAccount() { Server = "https://admin.example" };
+            this.selectedAccount = new PrisatraCustomerAccount() { Server = PrisatraConfiguration.Instance.DefaultServer };
             DisplaySelectedAccount();
         }
 
@@ -375,7 +367,7 @@ namespace zalnetec.awm
         {
             try
             {
-                var url = "https://admin.example/request/awm";
+                var url = PrisatraConfiguration.Instance.DefaultServer + "/request/awm";
                 Process.Start(url);
             }
             catch( Exception exc)

@@ -7,7 +7,6 @@ using zalnetec.awm.Vehicles;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Waste.CollectionPoints;
 using Zalnetec.Library.Controllers;
-using Zalnetec.Library.Data.Criterias;
 using Zalnetec.Library.Database.Updates;
 using System;
 using System.Windows.Controls;

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Geocoding;
-using Zennetia.SyraLor.Matching;
 using Zennetia.SyraLor.Normalization;
 using Zennetia.SyraLor.PointAddressData;
 using Zennetia.SyraLor.Repositories;
-using Zennetia.RiverRuntime.Common;
 
 namespace NativeInterop
 {

@@ -376,7 +376,7 @@ namespace NativeInterop
                 // The two costs are compared with an empty extra-score list, so only each side's
                 // group decides which side is cheaper.
                 int mainCost = AutocompleteCore.CombineErrors(new List<MatchScore>(), candidateStreet.Group).TotalCost;
-                int crossCost = AutocompleteCore.CombineErrors(new List<MatchScore>(), candidateStreet.CrossStreet.CrossStreetName.Group).TotalCost;
+                int crossCost = AutocompleteCore.CombineErrors(new List<MatchScore>(), candidateStreet.CrossStreet.Route.Group).TotalCost;
                 int lowestCost = Math.Min(mainCost, crossCost);
 
                 sides.Add(new SideCandidate()
@@ -387,12 +387,12 @@ namespace NativeInterop
                 sides.Add(new SideCandidate()
                 {
                     CostDelta = crossCost - lowestCost,
-                    Side = candidateStreet.CrossStreet.CrossStreetName.Group.Profile
+                    Side = candidateStreet.CrossStreet.Route.Group.Profile
                 });
 
                 // Step6 acts as a neutral value, and two Step6 sides together give Step9, which
                 // rejects the pair.
-                Step combinedStep = CombineSteps(candidateStreet.Group.Profile, candidateStreet.CrossStreet.CrossStreetName.Group.Profile);
+                Step combinedStep = CombineSteps(candidateStreet.Group.Profile, candidateStreet.CrossStreet.Route.Group.Profile);
                 if (combinedStep == Step.Step9)
                 {
                     return false;
@@ -403,11 +403,11 @@ namespace NativeInterop
                 // copy in the cheaper side's data and add only its counts.
                 if (crossCost < mainCost)
                 {
-                    candidateStreet.CopyFrom(candidateStreet.CrossStreet.CrossStreetName);
+                    candidateStreet.CopyFrom(candidateStreet.CrossStreet.Route);
                 }
                 else if (crossCost == mainCost)
                 {
-                    candidateStreet.AddStreet(candidateStreet.CrossStreet.CrossStreetName.Streets[0]);
+                    candidateStreet.AddStreet(candidateStreet.CrossStreet.Route.Streets[0]);
                 }
 
                 if (crossCost >= mainCost)
@@ -416,7 +416,7 @@ namespace NativeInterop
                 }
                 if (crossCost <= mainCost)
                 {
-                    candidateStreet.AddZipCounts(candidateStreet.CrossStreet.CrossStreetName.Streets[0]);
+                    candidateStreet.AddZipCounts(candidateStreet.CrossStreet.Route.Streets[0]);
                 }
                 candidateStreet.Group.Profile = combinedStep;
             }
@@ -769,7 +769,7 @@ namespace NativeInterop
         {
             Func<AddressMatcher, AddressMatcher.NodeSpan, bool> filter =
                 (matcher, span) =>
-                   session.MatchSubstitute(query, node, matcher, span, location, allowedMatches, cancel);
+                   session.GraftCandidates(query, node, matcher, span, location, allowedMatches, cancel);
 
             query.QueryGraph.SearchWithFilter(node, filter);
         }

@@ -375,7 +375,7 @@ namespace NativeInterop
             // Results are cached per prefix even when empty, so a prefix with no postcodes is not
             // looked up again.
             if ((this.core.IndexCache.TryGetValue(prefix, out postcodeIds) == false)) {
-                postcodeIds = this.core.Postcoder.FindPostcodeIds(prefix, this.core.Country);
+                postcodeIds = this.core.Postcoder.LookupFileNumbers(prefix, this.core.Country);
                 lock (this) {
                     this.core.IndexCache[prefix] = postcodeIds;
                 }

@@ -7,5 +7,11 @@ namespace NativeInterop
     {
         First = 0,
         Second = 1,
+        /// <summary>
+        /// How an address format patch applies its flags: replacing the defaults, or combined
+        /// with them.
+        /// </summary>
+        Replace = First,
+        Combine = Second,
     }
 }

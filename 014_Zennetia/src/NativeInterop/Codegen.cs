@@ -501,7 +501,7 @@ namespace NativeInterop
 	class JumpTarget
 	{
 		public int Address;
-		public float Weight;		// No use now
+		public float RelativeCount;
 		public String LabelName;
 	}
 	

@@ -47,6 +47,14 @@ namespace NativeInterop
             return (T[])Enum.GetValues(typeof(T));
         }
 
+        /// <summary>
+        /// Every member of the enum, in order.
+        /// </summary>
+        public static IEnumerable<T> AllVals<T>() where T : struct
+        {
+            return GetValues<T>();
+        }
+
         private static bool IsFlags(Type type)
         {
             return type.IsDefined(typeof(FlagsAttribute), false);

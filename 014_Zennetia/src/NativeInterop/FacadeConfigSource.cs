@@ -13,8 +13,8 @@ namespace NativeInterop {
         public FacadeConfigSource() : base(FacadeSettings.TryLoadSettings) {
             ConfigFile = new ConfigFile(
                 name: ConfigFileName,
-                primaryFullPath: System.IO.Path.Combine(ConfigFileReloader.Instance.PrimaryConfigDirFullPath, ConfigFileName),
-                backupFullPath: System.IO.Path.Combine(DataSetRegistry.RootDirectory, ConfigFileName));
+                primaryPath: System.IO.Path.Combine(ConfigFileReloader.Instance.PrimaryConfigDirFullPath, ConfigFileName),
+                backupPath: System.IO.Path.Combine(DataSetRegistry.RootDirectory, ConfigFileName));
         }
 
         public override string Name {

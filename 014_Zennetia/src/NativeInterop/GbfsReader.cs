@@ -5,7 +5,6 @@ using System.Text;
 using Zennetia.SyraLor;
 using System.IO;
 using NativeInterop;
-using Zennetia.SyraLor.Fast;
 
 namespace NativeInterop
 {

@@ -321,7 +321,7 @@ namespace NativeInterop
         public void TestConnection()
         {
             var call = new JSONCall("Settings.ashx", this);
-            call.Invoke(repository, "Test", GeoStreamMode.NotSpecified);
+            call.Invoke(repository, "Test", GeoStreamMode.NotSpecified, new object[0]);
         }
 
         private void VerifyAuthentication()
@@ -330,7 +330,7 @@ namespace NativeInterop
 		    // Reauthentication is turned off for this check so that a 401 during verification does
 		    // not recurse back into Authenticate.
 		    call.CanReauthenticate = false;
-            call.Invoke(repository, "GetCopyrightString", GeoStreamMode.NotSpecified);
+            call.Invoke(repository, "GetCopyrightString", GeoStreamMode.NotSpecified, new object[0]);
         }
 
         public string GetVersion()
@@ -338,7 +338,7 @@ namespace NativeInterop
             try
             {
                 JSONCall call = new JSONCall("Settings.ashx", this);
-                object version = call.Invoke(repository, "Version", GeoStreamMode.NotSpecified);
+                object version = call.Invoke(repository, "Version", GeoStreamMode.NotSpecified, new object[0]);
 
                 if (version is string)
                 {
@@ -585,7 +585,7 @@ namespace NativeInterop
             // held.
             bool tmp = !isTileRequest || (authenticationMode & GeoStreamRepository.AuthenticationMode.UnauthenticatedTileRequests) == 0;
             if (tmp &&
-                (((int)authenticationMode & (int)GeoStreamRepository.AuthenticationMode.Token) > 0))
+                (((int)authenticationMode & (int)GeoStreamRepository.AuthenticationMode.Url) > 0))
             {
                 url = AppendTokenToUrl(url);
             }

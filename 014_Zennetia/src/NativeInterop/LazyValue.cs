@@ -31,7 +31,7 @@ namespace NativeInterop
         /// The factory runs once; its result, even null, is returned from then on. The value
         /// constructor leaves factory null, so the value is returned as given.
         /// </summary>
-        public T Value2
+        public T Value
         {
             get
             {

@@ -220,7 +220,7 @@ namespace NativeInterop
                 // Only the first palette is read, and its "entries" array must exist.
                 JsonArray paletteEntries = (JsonArray) ((root["palettes"] as JsonArray)[0] as JSONObject)["entries"];
                 var entries = new List<LegendEntry>();
-                foreach (object item in paletteEntries.Items)
+                foreach (object item in paletteEntries.Values)
                 {
                     var entry = item as JSONObject;
                     Color color = ParseColor(entry["color"] as string);

@@ -111,6 +111,16 @@ namespace NativeInterop
             return resultList;
         }
 
+        /// <summary>
+        /// The mile marker entries of <paramref name="highway"/> in the region filed under
+        /// <paramref name="regionKey"/> at <paramref name="mileMarker"/>, snapped to the street,
+        /// as <see cref="GetMileMarkers(Repository, Country, string, string, double)"/> finds them.
+        /// </summary>
+        public static List<MileMarkerEntry> GetEntries(Repository rep, Country country, string highway, string regionKey, double mileMarker)
+        {
+            return GetMileMarkers(rep, country, highway ?? string.Empty, regionKey ?? string.Empty, mileMarker);
+        }
+
         private static List<MileMarkerEntry> GetMileMarkers(SimpleRepository rep, Country country, string highwayQuery, string regionQuery, double milemarker)
         {
             List<MileMarkerEntry> mmList = new List<MileMarkerEntry>();

@@ -37,7 +37,7 @@ namespace NativeInterop
             // Each child logger gets the same requester, and it reads one shared LazyValue built
             // from req.
             var request = new LazyValue<string>(() => req());
-            RequestStringDelegate requester = () => request.Value2;
+            RequestStringDelegate requester = () => request.Value;
             return new MultiLogger(Loggers.ConvertAll<ILogger>(logger => logger.WithRequest(requestId, requester)).ToArray());
         }
     }

@@ -1,6 +1,8 @@
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Internal;
 
+using GeocodeAllocator = System.IntPtr;
+
 namespace NativeInterop
 {
     /// <summary>

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using NativeInterop;
 using Zennetia.SyraLor;
-using Zennetia.SyraLor.Fast;
-using Zennetia.SyraLor.Enhanced;
 
 namespace NativeInterop
 {

@@ -28,6 +28,18 @@ namespace NativeInterop
       }
     }
 
+    /// <summary>
+    /// The points where the set's streets meet the other street: its best-ranked nodes.
+    /// </summary>
+    public List<GeocodeResult> Intersections
+    {
+      get
+      {
+        EnsureIndexed();
+        return _candidates.ConvertAll(candidate => candidate.Node);
+      }
+    }
+
     public MatchQuality MinRank
     {
       get

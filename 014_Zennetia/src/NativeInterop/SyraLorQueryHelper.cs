@@ -474,8 +474,9 @@ namespace NativeInterop {
 
                     // The caller's last answer is saved in action, so the loop can stop once the
                     // caller asks for no more.
+                    // FinishStep lets the current box run to its end; only Stop ends it early.
                     action = currentFilter(poi);
-                    return action == DataQueryContinue.KeepGoing;
+                    return action != DataQueryContinue.Stop;
                 };
                 var newBB = new BoundingBox(boundingBox);
                 newBB.InflateBy(expandSize);
@@ -666,7 +667,7 @@ namespace NativeInterop {
                     // least 64 elements.
                     fixed (FeatureInfo* idArray = &idInfos[0]) {
                         NativeMethods2.QueryFeaturesInRect(ref rect, idArray, ref count,
-                            cancellationToken.NativeStructPointer);
+                            cancellationToken.NativeFlagPointer);
                     }
                 }
 

@@ -162,7 +162,7 @@ namespace NativeInterop
 			// The handler is attached before the IsCancellationRequested check so a cancel raised
 			// between creation and the check still aborts the call; the null test covers a cancel
 			// arriving after the reference is cleared.
-			token.Cancel += delegate (object sender, EventArgs e) { if (call != null) call.Abort(); };
+			token.CancelledHandler += delegate (object sender, EventArgs e) { if (call != null) call.Abort(); };
 			// A token already cancelled before the request starts ends the query here with
 			// DataQueryCanceledException, and no request is sent.
 			if (token.IsCancellationRequested) {

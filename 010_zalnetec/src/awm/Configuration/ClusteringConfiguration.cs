@@ -1,7 +1,5 @@
 using Zalnetec.Library.Configuration;
 using zalnetec.awm.Transport.RoadNetworks.Turns;
-using zalnetec.awm.Attribution.Objects;
-using zalnetec.awm.ArcGis.Rendering;
 using Zennetia.SyraLor;
 using zalnetec.awm.Transport;
 using System.Windows;
@@ -9,8 +7,6 @@ using Zalnetec.Library;
 using Zalnetec.Library.Extensions;
 using zalnetec.awm.Algorithms.ClusterOptimization;
 using zalnetec.awm.ArcGis.Objects;
-using zalnetec.awm.Planning.Clustering.Export.TourView;
-using zalnetec.awm.Planning.Clustering.Export.CollectionPointView;
 using zalnetec.awm.Planning.Clustering.Export;
 using zalnetec.awm.Planning.Clustering.Export.ClusterExport;
 using zalnetec.awm.Planning.Clustering.Export.ClusterDetailsExport;

@@ -8,11 +8,6 @@ using System.Windows.Input;
 using Zalnetec.Library.Visuals.Extensions;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Visuals;
-using zalnetec.awm.Gis.Map;
-using AvmResources = zalnetec.awm.Properties.Resources;
-using zalnetec.awm.Gis.Map.Layers;
-using zalnetec.awm.Sortation.Vats;
-using zalnetec.awm.Data.EventArguments;
 using zalnetec.awm.Visuals;
 
 namespace zalnetec.awm.Configuration

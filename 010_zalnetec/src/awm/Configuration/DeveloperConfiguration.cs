@@ -3,9 +3,7 @@ using System.Xml.Serialization;
 using Zalnetec.Library;
 using Zalnetec.Library.Configuration;
 using Zalnetec.Library.Extensions;
-using Zalnetec.Library.Security;
 using Zalnetec.Library.Visuals.Extensions;
-using Zalnetec.Library.Extensions.WPF;
 
 namespace zalnetec.awm.Configuration
 {

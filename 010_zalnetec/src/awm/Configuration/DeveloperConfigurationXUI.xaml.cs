@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Zalnetec.Library.Visuals.Extensions;
 using Zalnetec.Library.Visuals;
-using Zalnetec.Library.Visuals.Windows;
-using Zalnetec.Library.Extensions.WPF;
 
 namespace zalnetec.awm.Configuration
 {

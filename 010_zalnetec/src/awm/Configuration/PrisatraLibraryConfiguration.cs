@@ -1,4 +1,3 @@
-using zalnetec.awm.Starter;
 using System;
 
 namespace zalnetec.awm.Configuration

@@ -7,10 +7,8 @@ using zalnetec.awm.Syralor;
 using Zalnetec.Library;
 using Zalnetec.Library.Visuals;
 using LogManager = Zalnetec.Library.Logging.LogManager;
-using zalnetec.awm.Maps.ZalnetecMap.Tools;
 using System.IO;
 using zalnetec.awm.Maps;
-using Zalnetec.Library.ArcGIS;
 using System.Diagnostics;
 using System.Windows.Forms;
 

@@ -33,7 +33,6 @@ using Zalnetec.Library.Data.Layers;
 using Zalnetec.Library.Database;
 using Zalnetec.Library.Database.MySql;
 using Zalnetec.Library.Extensions;
-using Zalnetec.Library.Serialization.Json;
 using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;

@@ -8,10 +8,11 @@ using System.IO;
 using System.Net.Http;
 using System.Web;
 using RestSharp;
+using System.Threading.Tasks;
 
 namespace zalnetec.awm.Maps
 {
-        public class GoogleElevationApi
+        public class ZalnetecAltitudeApi
         {
             private const string ELEVATION_API_URL = "https://maps.googleapis.com/maps/api/elevation/json";
             private const string ELEVATION_API_KEY = "YOUR_API_KEY";
@@ -22,7 +23,7 @@ namespace zalnetec.awm.Maps
             /// </summary>
             public static double CalculateElevation(double latitude, double longitude)
             {
-                var azimuths = CalculateElevations(new List<(double latitude, double longitude)>() {(latitude, longitude)});
+                var azimuths = CalculateElevations(new List<(double latitude, double longitude)>() {(latitude, longitude)}).Result;
                 return azimuths?.FirstOrDefault() ?? 0;
             }
 
@@ -30,7 +31,7 @@ namespace zalnetec.awm.Maps
             /// Null input gives an empty list. Points are sent in batches of 300, e.g. 650 points
             /// make requests of 300, 300 and 50. Elevations are appended in batch order.
             /// </summary>
-            public static IReadOnlyCollection<double> CalculateElevations(IReadOnlyCollection<(double latitude, double longitude)> coordinates)
+            public static async Task<IReadOnlyCollection<double>> CalculateElevations(IReadOnlyCollection<(double latitude, double longitude)> coordinates)
             {
                 var azimuths = new List<double>();
                 if (coordinates == null)
@@ -41,7 +42,7 @@ namespace zalnetec.awm.Maps
                 const int apiAllowedLocationsCount = 300;
                 for (var connectionIndex = 0; connectionIndex < coordinates.Count; connectionIndex += apiAllowedLocationsCount)
                 {
-                    var requestContent = new StringBuilder("https://maps.googleapis.com/maps/api/elevation/json?locations=");
+                    var requestContent = new StringBuilder((System.Configuration.ConfigurationManager.AppSettings["ElevationApiUrl"] ?? ELEVATION_API_URL) + "?locations=");
 
                     //fill req with locations
                     foreach (var coord in coordinates.Skip(connectionIndex).Take(apiAllowedLocationsCount))
@@ -59,7 +60,7 @@ namespace zalnetec.awm.Maps
                     var request = WebRequest.Create(requestContent.ToString());
                     // An HTTP error status makes GetResponse throw a WebException, which aborts
                     // the remaining batches.
-                    using (var response = (HttpWebResponse)request.GetResponse()) //IDisposable -> using
+                    using (var response = (HttpWebResponse)await request.GetResponseAsync().ConfigureAwait(false)) //IDisposable -> using
                     {
                         using (var streamReader = new StreamReader(response.GetResponseStream()))
                         {
@@ -89,7 +90,7 @@ namespace zalnetec.awm.Maps
 
             public class ElevationApiResponse
             {
-                public GoogleElevationApi.ElevationApiResponseResult[] Results { get; set; }
+                public ZalnetecAltitudeApi.ElevationApiResponseResult[] Results { get; set; }
             }
         }
     

@@ -12,7 +12,7 @@ namespace zalnetec.awm.Optimus
         public CostMatrixEntry GetRemoteCostMatrixEntry(LatLon from, LatLon to)
         {
             // A new client is created for every call.
-            var client = new RestClient("https://services.example/optimus/api/");
+            var client = new RestClient(System.Configuration.ConfigurationManager.AppSettings["OptimusWebServiceUrl"] ?? "https://services.example/optimus/api/");
 
             var request = new RestRequest("costmatrix/zennetia/", Method.GET);
             request.AddParameter("fromLatitude", from.Lat.ToInvariantString());
@@ -32,7 +32,7 @@ namespace zalnetec.awm.Optimus
 
         public void SaveEntry(CostMatrixEntry entry)
         {
-            var client = new RestClient("https://services.example/optimus/api/");
+            var client = new RestClient(System.Configuration.ConfigurationManager.AppSettings["OptimusWebServiceUrl"] ?? "https://services.example/optimus/api/");
 
             var request = new RestRequest("costmatrix/", Method.POST);
             request.AddHeader("Content-type", "application/json");

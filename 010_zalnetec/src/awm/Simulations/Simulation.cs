@@ -39,4 +39,19 @@ namespace zalnetec.awm.Simulations
         /// </summary>
         AverageValues = 0
     }
+
+    /// <summary>
+    /// Simulation eines Planungsprojekts (Tabelle simulation, über id_scenario mit dem Szenario verknüpft).
+    /// </summary>
+    [Zalnetec.Library.Data.FriendlyName("Die", "Simulation", "Die", "Simulationen")]
+    public class Simulation : Zalnetec.Library.Data.Layers.LayerObject
+    {
+        private Scenario scenario;
+
+        public Scenario Scenario
+        {
+            get { return scenario; }
+            set { SetDirty(scenario, value); scenario = value; OnPropertyChanged(nameof(Scenario)); }
+        }
+    }
 }

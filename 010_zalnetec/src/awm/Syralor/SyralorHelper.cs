@@ -51,7 +51,7 @@ namespace zalnetec.awm.Syralor
             {
                 return Country.France;
             }
-            else if (defaultIfParseFails == Country.None)
+            else if (defaultIfParseFails == Country.Unknown)
             {
                 throw new Exception("Country name could not be identified, please check SyralorHelper.ParseCountry");
             }
@@ -458,7 +458,7 @@ namespace zalnetec.awm.Syralor
             return retVal;
         }
 
-        public static double Distance(IList<LatLon> list)
+        public static double Distance(this IList<LatLon> list)
         {
             double distance = 0.0;
             for (int i = 0; i < list.Count - 1; i++)

@@ -39,7 +39,7 @@ namespace zalnetec.awm.Syralor
         /// Builds a new route with the same stop objects in reverse order; the original route is
         /// not changed.
         /// </summary>
-        public static Route GetReverse(Route route)
+        public static Route GetReverse(this Route route)
         {
             Route retVal = new Route();
             for (int i = route.StopCount - 1; i >= 0; i--)

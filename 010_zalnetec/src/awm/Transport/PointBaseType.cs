@@ -14,6 +14,12 @@ namespace zalnetec.awm.Transport
         /// </summary>
         [Description("Wegpunkt")]
         WEGPUNKT = 0,
+
+        /// <summary>
+        /// Punkt, an dem das Fahrzeug steht (Grundlage der Pausenerkennung)
+        /// </summary>
+        [Description("Stoppunkt")]
+        STOPPUNKT = 1,
         
         /// <summary>
         /// Kreuzung

@@ -8,6 +8,11 @@ namespace zalnetec.awm.Transport
     public enum TurnType
     {
         /// <summary>
+        /// No turn information; never stored for an arc connection.
+        /// </summary>
+        NONE = -1,
+
+        /// <summary>
         /// Straight ahead is zero and therefore the default turn type.
         /// </summary>
         STRAIGHT_AHEAD = 0,

@@ -33,7 +33,7 @@ namespace zalnetec.awm.Validators
             }
 
             // Every scenario link must reference a collection point.
-            foreach(ScenarioLink link in item.GetLinks(null))
+            foreach(ScenarioLink link in item.GetLinks((zalnetec.awm.Geographic.Regions.GeographicRegion)null))
             {
                 if (link.CollectionPoint == null)
                     throw new ValidationException("Der Szenario-Link besitzt keine Sammelstelle");

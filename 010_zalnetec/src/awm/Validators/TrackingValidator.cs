@@ -1,8 +1,6 @@
-using zalnetec.awm.Notifications;
 using Zalnetec.Library.Data;
 using Zalnetec.Library;
 using zalnetec.awm.Transport.Trackings;
-using zalnetec.awm.Work.Collectings;
 
 namespace zalnetec.awm.Validators {
   public class TrackingValidator : LayerObjectValidator<Tracking> {

@@ -63,11 +63,11 @@ namespace zalnetec.awm.WebService
         protected string GenerateQueryParameters(List<(string, string)> parameters = null)
         {
             parameters ??= new List<(string, string)>();
-            var authToken = zalnetec.Implementations.Impl.Instance.ZalnetecAdmin.GetAuthTokenForWebAccess(
-                zalnetec.Implementations.Impl.Instance.Account.Customer,
-                zalnetec.Implementations.Impl.Instance.Account.Username);
-            parameters.Add(("customer", HttpUtility.UrlEncode(zalnetec.Implementations.Impl.Instance.Account.Customer)));
-            parameters.Add(("username", HttpUtility.UrlEncode(zalnetec.Implementations.Impl.Instance.Account.Username)));
+            var authToken = Impl.Instance.ZalnetecAdmin.GetAuthTokenForWebAccess(
+                Impl.Instance.Account.Customer,
+                Impl.Instance.Account.Username);
+            parameters.Add(("customer", HttpUtility.UrlEncode(Impl.Instance.Account.Customer)));
+            parameters.Add(("username", HttpUtility.UrlEncode(Impl.Instance.Account.Username)));
             parameters.Add(("authToken", HttpUtility.UrlEncode(authToken)));
             System.Text.StringBuilder queryParameters = new System.Text.StringBuilder();
             // Always true here, since three entries were added just above.

@@ -1,3 +1,4 @@
+using ColorChooser = Zalnetec.Library.Visuals.ColorChooser;
 using Zalnetec.Library.Visuals;
 using zalnetec.awm.Visuals;
 using System.Windows;

@@ -204,8 +204,8 @@ namespace zalnetec.awm.Data
 
             int axis = depth % 2;
             double key = Key(position, depth);
-            // Gleiche Schlüssel werden rechts eingefügt, der linke Teilbaum enthält nur kleinere.
-            if (min[axis] < key)
+            // Gleiche Schlüssel können in beiden Teilbäumen liegen (Aufbau über den Median).
+            if (min[axis] <= key)
                 SearchBox(node.LeftChild, depth + 1, min, max, location, range, exactDistance, result);
             if (max[axis] >= key)
                 SearchBox(node.RightChild, depth + 1, min, max, location, range, exactDistance, result);

@@ -37,7 +37,7 @@ namespace zalnetec.awm.Transport
                         TrackingWaypoint trackingNextWaypoint = sequence[currentIndex + 1] as TrackingWaypoint;
                         // The meta point is kept and the pair is skipped, without also trying the
                         // earlier point.
-                        if (trackingNextWaypoint != null && trackingNextWaypoint.MetaTag != TrackingMetaTag.undefined)
+                        if (trackingNextWaypoint != null && trackingNextWaypoint.MetaTag != MetaTag.UNKNOWN)
                         {
                             currentIndex++;
                             continue;
@@ -51,7 +51,7 @@ namespace zalnetec.awm.Transport
                     {
                         // Metapunkte nicht löschen
                         TrackingWaypoint trackingCurrentWaypoint = sequence[currentIndex] as TrackingWaypoint;
-                        if (trackingCurrentWaypoint != null && trackingCurrentWaypoint.MetaTag != TrackingMetaTag.undefined)
+                        if (trackingCurrentWaypoint != null && trackingCurrentWaypoint.MetaTag != MetaTag.UNKNOWN)
                         {
                             currentIndex++;
                             continue;
@@ -129,7 +129,7 @@ namespace zalnetec.awm.Transport
                 }
 
                 var waypoint = tracking[index + 1] as TrackingWaypoint;
-                if (waypoint != null && waypoint.MetaTag != TrackingMetaTag.undefined)
+                if (waypoint != null && waypoint.MetaTag != MetaTag.UNKNOWN)
                 {
                     index++;
                     continue;

@@ -54,6 +54,16 @@ namespace Zennetia.SyraLor
             return items == null || items.Count == 0;
         }
 
+        public static bool IsNullOrEmpty<T>(T[] items)
+        {
+            return items == null || items.Length == 0;
+        }
+
+        public static bool IsNullOrEmpty(Array items)
+        {
+            return items == null || items.Length == 0;
+        }
+
         public static bool Contains<T>(IEnumerable<T> items, T value)
         {
             var comparer = EqualityComparer<T>.Default;

@@ -82,6 +82,46 @@ namespace Zennetia.SyraLor
                 : SyraLorQueryHelper.QueryPois(bounds, types, name, token);
         }
 
+        /// <summary>
+        /// Points of interest in <paramref name="bounds"/>, searched in growing boxes around it
+        /// (<paramref name="boxGrowCount"/> steps, see
+        /// <see cref="SyraLorQueryHelper.QueryPoisByRadiusSteps"/>). Each point of interest is
+        /// handed to <paramref name="filter"/> as it is found; its answer decides whether the
+        /// search goes on (<see cref="DataQueryContinue"/>).
+        /// </summary>
+        internal static Poi[] QueryPoiInSteps(BoundingBox bounds, PoiType[] types, string name, Country[] countries, Func<Poi, DataQueryContinue> filter, int boxGrowCount)
+        {
+            if (!Remote)
+                return SyraLorQueryHelper.QueryPoisByRadiusSteps(bounds, types, name, countries, filter, boxGrowCount);
+
+            // The server answers the whole box at once; the filter still sees the results one
+            // by one and can end the list early.
+            var found = new System.Collections.Generic.List<Poi>();
+            foreach (Poi poi in DataQueryClient.GetPois(bounds, types, name, new CancellationToken()))
+            {
+                found.Add(poi);
+                if (filter(poi) == DataQueryContinue.Stop)
+                    break;
+            }
+            return found.ToArray();
+        }
+
+        /// <summary>Generated name of <see cref="QueryPoiInSteps"/>, as called by PoiLookup.</summary>
+        internal static Poi[] c26632a75d622284504113b909bdecd41(BoundingBox bounds, PoiType[] types, string name, Country[] countries, Func<Poi, DataQueryContinue> filter, int boxGrowCount)
+        {
+            return QueryPoiInSteps(bounds, types, name, countries, filter, boxGrowCount);
+        }
+
+        /// <summary>
+        /// Generated names of the <see cref="DataQueryContinue"/> answers, as used by PoiLookup.
+        /// </summary>
+        internal static class c6072dc3d89a649ffe4265e30b0249189
+        {
+            public const DataQueryContinue cd3f96de7eda9d410c274acb0c5007b94 = DataQueryContinue.KeepGoing;
+            public const DataQueryContinue ce26c1aae16512e7aa133737d3251e867 = DataQueryContinue.FinishStep;
+            public const DataQueryContinue cc6e79c336b24c841aab6f86d2738410f = DataQueryContinue.Stop;
+        }
+
         public static Polygon[] QueryPolygons(BoundingBox bounds, string table)
         {
             return QueryPolygons(bounds, table, 0, new CancellationToken());

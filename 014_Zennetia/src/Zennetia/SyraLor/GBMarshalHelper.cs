@@ -45,11 +45,11 @@ namespace Zennetia.SyraLor
         internal struct gb_street
         {
             public FeatureInfo offset;
-            public uint flags;
+            public int flags;
             public uint flags2;
             public IntPtr points;
             public int num_points;
-            public int num_links;
+            public uint num_links;
             public uint leftzip;
             public uint rightzip;
             public gb_string names0, names1, names2, names3, names4, names5, names6, names7;
@@ -97,9 +97,9 @@ namespace Zennetia.SyraLor
             {
                 get
                 {
-                    var names = ExtractConsecutiveNativeStrings((uint)(street_name == IntPtr.Zero ? 0 : Math.Max(name_count, 1)),
+                    var nameStrings = ExtractConsecutiveNativeStrings((uint)(street_name == IntPtr.Zero ? 0 : Math.Max(name_count, 1)),
                         names == IntPtr.Zero ? street_name : names);
-                    return ArrayUtils.ConvertAll(names, n => new Address.NameInfo(n));
+                    return ArrayUtils.ConvertAll(nameStrings, n => new Address.NameInfo(n));
                 }
             }
 
@@ -380,8 +380,9 @@ namespace Zennetia.SyraLor
         /// <summary>
         /// Builds a native list of the converted items, allocated through <paramref name="allocator"/>.
         /// </summary>
-        internal static NativeList* ToNativeList<T>(IntPtr allocator, IList<T> items, Func<T, IntPtr> convert)
+        internal static NativeList* ToNativeList<T>(IntPtr allocator, IEnumerable<T> source, Func<T, IntPtr> convert)
         {
+            var items = new List<T>(source);
             var list = (NativeList*)Alloc(allocator, sizeof(NativeList));
             list->count = items.Count;
             list->items = (IntPtr*)Alloc(allocator, IntPtr.Size * Math.Max(1, items.Count));
@@ -396,10 +397,10 @@ namespace Zennetia.SyraLor
         /// <paramref name="startY"/>). With <paramref name="hasZLevels"/> each pair is followed by a
         /// byte holding the point's Z level. <paramref name="data"/> is left after the last point.
         /// </summary>
-        internal static LatLon[] DeDeltaPoints(ref IntPtr data, int count, int startX, int startY, bool hasZLevels = false)
+        internal static LatLon[] DeDeltaPoints(ref IntPtr data, int count, uint startX, uint startY, bool hasZLevels = false)
         {
             var result = new LatLon[count];
-            uint x = (uint)startX, y = (uint)startY;
+            uint x = startX, y = startY;
             byte* p = (byte*)data;
             for (int i = 0; i < count; i++)
             {
@@ -596,7 +597,7 @@ namespace Zennetia.SyraLor
             throw EngineNotLoaded("The point query");
         }
 
-        internal static PointFeature[] FindNearestPoints(LatLon point, string type, uint maximumCount, CancellationToken cancellationToken)
+        internal static PointFeature[] FindNearestPoints(LatLon point, string type, uint maximumCount, double preferLargerPopulation, CancellationToken cancellationToken)
         {
             throw EngineNotLoaded("The point query");
         }
@@ -656,7 +657,7 @@ namespace Zennetia.SyraLor
             throw EngineNotLoaded("The city location query");
         }
 
-        internal static LatLon GetPointAlongLinkFromNumber(FeatureInfo feature, int streetNumber, string streetNumberText, out string normalizedStreetNumber, out int pointIndex)
+        internal static LatLonSpan GetPointAlongLinkFromNumber(FeatureInfo feature, int streetNumber, string streetNumberText, out string normalizedStreetNumber, out int pointIndex)
         {
             throw EngineNotLoaded("The street number query");
         }

@@ -55,7 +55,7 @@ namespace Zennetia.SyraLor
         {
             get
             {
-                StreetLocationPair pair = LazyCrossStreet == null ? null : LazyCrossStreet.Value2;
+                StreetLocationPair pair = LazyCrossStreet == null ? null : LazyCrossStreet.Value;
                 return pair == null ? null : pair.Street;
             }
         }
@@ -67,7 +67,7 @@ namespace Zennetia.SyraLor
         {
             get
             {
-                StreetLocationPair pair = LazyCrossStreet == null ? null : LazyCrossStreet.Value2;
+                StreetLocationPair pair = LazyCrossStreet == null ? null : LazyCrossStreet.Value;
                 return pair == null ? LatLon.Empty : pair.Point;
             }
         }

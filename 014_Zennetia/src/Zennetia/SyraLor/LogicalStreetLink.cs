@@ -121,13 +121,13 @@ namespace Zennetia.SyraLor
             var skip = 1;
             
             // Advances by the run length, so each link lands in exactly one piece.
-            for (var i = 0; i < links.Count; i += skip)
+            for (var i = 0; i < links.Length; i += skip)
             {
                 skip = 1;
                 // Extends the run while the next link has the same LinkId and Vendor, so only
                 // adjacent matching links are merged; the same id appearing later starts a new
                 // piece.
-                for (; i + skip < links.Count && links[i].LinkId == links[i + skip].LinkId && links[i].Vendor == links[i+skip].Vendor; skip++) ;
+                for (; i + skip < links.Length && links[i].LinkId == links[i + skip].LinkId && links[i].Vendor == links[i+skip].Vendor; skip++) ;
                 
                 logicallinks.Add(
                     new LogicalStreetLink(ArrayUtils.Take(ArrayUtils.Skip(links, i), skip)));

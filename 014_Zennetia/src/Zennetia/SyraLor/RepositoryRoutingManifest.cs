@@ -55,7 +55,7 @@ namespace Zennetia.SyraLor
             /// <summary>
             /// First of 48 contiguous doubles; element i is i * 8 bytes after this one.
             /// </summary>
-            public double Element;
+            public double First;
         }
         #endregion
         #region Nested type: SpeedLimitBuffer
@@ -66,7 +66,7 @@ namespace Zennetia.SyraLor
         [StructLayout( LayoutKind.Sequential, Size = 8 * sizeof( double ) ), UnsafeValueType]
         public struct SpeedLimitBuffer
         {
-            public double Element;
+            public double First;
         }
         #endregion
     }

@@ -745,11 +745,9 @@ namespace Zennetia.SyraLor
             {
                 foreach (var link in street.Links)
                 {
-                    var local = link as LocalStreetLink;
-                    if (local == null)
-                        continue;
-                    AddRange(result, local.LAddrRef, local.LAddrNRef);
-                    AddRange(result, local.RAddrRef, local.RAddrNRef);
+                    // The second number of a side is given relative to the first.
+                    AddRange(result, link.LAddrRef, link.LAddrRef + link.LAddrNRef);
+                    AddRange(result, link.RAddrRef, link.RAddrRef + link.RAddrNRef);
                 }
             }
             return result.ToArray();

@@ -7,11 +7,8 @@ using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.Intersections;
 using zalnetec.awm.Transport.RoadNetworks;
 using Zalnetec.Library.Data;
-using Zalnetec.Library.Data.Mathematics;
 using Zalnetec.Library.Database;
 using Zalnetec.Library.Database.MySql;
-using Zalnetec.Library.Exceptions;
-using Zalnetec.Library.SyraLor;
 
 namespace zalnetec.awm.Database.Brokers
 {

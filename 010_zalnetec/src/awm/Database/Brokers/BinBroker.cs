@@ -10,7 +10,6 @@ using zalnetec.awm.Data;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Waste.CollectionVats;
 using zalnetec.awm.Waste.Management;
-using zalnetec.awm.Waste.Trash;
 using System.Data.Common;
 using log4net;
 using Zalnetec.Library.Logging;

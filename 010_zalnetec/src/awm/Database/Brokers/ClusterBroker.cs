@@ -10,7 +10,6 @@ using Zalnetec.Library.Database;
 using Zalnetec.Library.Database.MySql;
 using Zalnetec.Library.Extensions;
 using zalnetec.awm.Waste.Management;
-using zalnetec.awm.Planning.Clustering.BinGroups;
 using zalnetec.awm.Planning.Tours;
 using log4net;
 

@@ -1,5 +1,4 @@
 using Zalnetec.Library.Database.MySql;
-using Zalnetec.Library.Database.MySql.Broker;
 using MySql.Data.MySqlClient;
 using System.Collections.Generic;
 using System.Data;

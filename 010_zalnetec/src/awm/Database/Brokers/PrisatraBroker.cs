@@ -8,11 +8,8 @@ using zalnetec.awm.Transport.Intersections;
 using zalnetec.awm.Transport.RoadNetworks;
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Data.Layers;
-using Zalnetec.Library.Data.Mathematics;
 using Zalnetec.Library.Database;
 using Zalnetec.Library.Database.MySql;
-using Zalnetec.Library.Diagnostics;
-using Zalnetec.Library.Exceptions;
 using Zalnetec.Library.Extensions;
 
 namespace zalnetec.awm.Database.Brokers

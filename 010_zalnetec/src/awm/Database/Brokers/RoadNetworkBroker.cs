@@ -1,5 +1,4 @@
 using System;
-using Zalnetec.Library.Collections;
 using Zalnetec.Library.Database;
 using Zalnetec.Library.Database.MySql;
 using Zalnetec.Library.Extensions;

@@ -7,8 +7,6 @@ using Zalnetec.Library.Database.MySql;
 using Zalnetec.Library.Extensions;
 using zalnetec.awm.Geographic.Locations;
 using zalnetec.awm.Geographic.Regions;
-using zalnetec.awm.Geographic.Routes;
-using zalnetec.awm.Geographic.Timetables;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json;
 using Zennetia.SyraLor;

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Data;
 using Zalnetec.Library.Logging;
 using System.Linq;
-using Zalnetec.Library.GIP;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Waste.CollectionVatDepots;
 

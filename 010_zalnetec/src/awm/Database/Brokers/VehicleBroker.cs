@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using Zalnetec.Library.Data;
-using Zalnetec.Library.Log;
 using Zalnetec.Library.Extensions;
 using zalnetec.awm.Vehicles;
 using Zalnetec.Library.Database;

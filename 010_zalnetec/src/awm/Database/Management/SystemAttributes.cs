@@ -1,5 +1,4 @@
 using Zalnetec.Library.Database;
-using Zalnetec.Library.Exceptions;
 
 namespace zalnetec.awm.Database.Management
 {

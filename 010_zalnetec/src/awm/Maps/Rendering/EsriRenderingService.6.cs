@@ -149,6 +149,14 @@ namespace zalnetec.awm.Maps.Rendering
 		}
 
 		/// <summary>
+		/// Selection highlight in the default colour (black, as the other selection highlights).
+		/// </summary>
+		public void SetHighlightedPoints<T>(object businessObject, ICollection<T> highlight) where T : PointObject
+		{
+			SetHighlightedPoints(businessObject, highlight, Color.Black);
+		}
+
+		/// <summary>
 		/// Replaces rather than merges: points highlighted earlier in this colour that are not in
 		/// the new collection are removed first. A null or empty collection therefore just clears
 		/// the colour.

@@ -343,7 +343,7 @@ namespace zalnetec.awm.Planning.Clustering
                     filteredPoints = filteredPoints
                         .OrderBy(i => i.Address.City)
                         .ThenBy(i => i.Address.Street)
-                        .ThenBy(i => i.Address.Housenumber, new NaturalComparer()).ToList();
+                        .ThenBy(i => i.Address.Housenumber, new zalnetec.awm.Data.NaturalSortComparer<string>()).ToList();
 
                     listScenarioLinks.ItemsSource = list.Where(l => filteredPoints.Contains(l.CollectionPoint));
                 }
@@ -1394,7 +1394,7 @@ namespace zalnetec.awm.Planning.Clustering
                     filteredPoints = filteredPoints
                         .OrderBy(i => i.Address.City)
                         .ThenBy(i => i.Address.Street)
-                        .ThenBy(i => i.Address.Housenumber, new NaturalComparer()).ToList();
+                        .ThenBy(i => i.Address.Housenumber, new zalnetec.awm.Data.NaturalSortComparer<string>()).ToList();
 
                     links = links.Where(l => filteredPoints.Contains(l.CollectionPoint)).ToList();
                 }
@@ -1799,7 +1799,7 @@ namespace zalnetec.awm.Planning.Clustering
                     {
                         // Only the first linked node is used. The break stops after it, and points
                         // without links keep their side.
-                        point.Side = node.Arc.Type == zalnetec.awm.Transport.RoadNetworks.ArcType.BothSides ? CollectionSide.DoubleSided : CollectionSide.SingleSided;
+                        point.Side = node.Arc.Type == zalnetec.awm.Transport.RoadNetworks.ArcType.BothSides ? CollectionSide.Beidseitig : CollectionSide.Rechtsseitig;
                         break;
                     }
                 }

@@ -36,13 +36,14 @@ namespace zalnetec.awm.Planning.Clustering
             watch.Start();
             try
             {
-                var verpackungen = ((Scenario)_manager.Scenario).Settings.GarbageFractionContainer.GetGarbageFraction(GarbageFractionDefNumber.Verpackungen);
-                var restabfall = ((Scenario)_manager.Scenario).Settings.GarbageFractionContainer.GetGarbageFraction(GarbageFractionDefNumber.Restabfall);
-                var altpapier = ((Scenario)_manager.Scenario).Settings.GarbageFractionContainer.GetGarbageFraction(GarbageFractionDefNumber.Altpapier);
+                var fractions = Impl.Instance.Resources.GetAll<Waste.Fraction>();
+                var verpackungen = fractions.FirstOrDefault(f => f.Name == "Verpackungen");
+                var restabfall = fractions.FirstOrDefault(f => f.Name == "Restabfall");
+                var altpapier = fractions.FirstOrDefault(f => f.Name == "Altpapier");
 
 
                 //Select Cluster
-                var selectedClusters = _dataGrid.SelectedItems.OfType<Cluster>();
+                var selectedClusters = listClusters.SelectedItems.OfType<Cluster>();
 
 
                 var dialog = new System.Windows.Forms.FolderBrowserDialog();

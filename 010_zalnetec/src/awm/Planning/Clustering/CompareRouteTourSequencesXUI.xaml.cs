@@ -12,7 +12,6 @@ using Zalnetec.Library.Serialization;
 using System;
 using zalnetec.awm.Planning.Tours;
 using Microsoft.Win32;
-using Zalnetec.Library.Serialization.Planio;
 using System.Linq;
 
 namespace zalnetec.awm.Planning.Clustering

@@ -217,7 +217,7 @@ namespace zalnetec.awm.Transport.ArcRoutes
     {
       this.Dispatcher.Invoke(() =>
       {
-        cluster.UpdateRouteStatus();
+        cluster.UpdateRouteStatus(false);
 
         //som percentage, dass Route zulässig ist nicht immer verfügbar z.B. wenn nur Abholpunkte 
         if (cluster.Coverage.Percentage.IsNumber())
@@ -1921,7 +1921,7 @@ namespace zalnetec.awm.Transport.ArcRoutes
     {
       try
       {
-        var cpTool = new CreateCollectionPointToolArcGis(Impl.Instance.RenderingService, PrisatraLibraryConfiguration.Instance.Search.ClickRadius, cluster)
+        var cpTool = new CreateCollectionPointToolArcGis(Impl.Instance.RenderingService, PrisatraLibraryConfiguration.Instance.Search.ClickRadius, new List<Cluster> { cluster })
         {
           IsCreateEnabled = true,
           ShowRoadNetwork = false
@@ -2278,7 +2278,7 @@ namespace zalnetec.awm.Transport.ArcRoutes
         var scenarioController = new ScenarioController(Impl.Instance.Resources, cluster.Set.Scenario);
 
         // Max Distance Value
-        var dlgMaxDistance = new TextInputXUI("Maximale Veränderung des Abholpunktes (m)", false)
+        var dlgMaxDistance = new SimpleTextInputXUI("Maximale Veränderung des Abholpunktes (m)", false)
         {
           Topmost = true,
           Width = 300

@@ -117,11 +117,11 @@ namespace zalnetec.awm.Transport.PointRoutes
                 // Falls eine Fraktion ausgewählt wurde, wird gefiltert.
                 Fraction filterFraction = selectedFraction as Fraction;
                 if (filterFraction != null)
-                    this.cmbTour.ItemsSource = Impl.Instance.Resources.GetAllWithEmpty<Planning.Tours.Tour>(filter: x => (!x.IsArchived && !x.IsDeleted && ((x.FirstFraction == filterFraction) || (x.SecondFraction == filterFraction))));
+                    this.cmbTour.ItemsSource = Impl.Instance.Resources.GetAllWithEmpty<Planning.Tours.Tour>(where: x => (!x.IsArchived && !x.IsDeleted && ((x.FirstFraction == filterFraction) || (x.SecondFraction == filterFraction))));
 
                 // Falls keine Fraktion ausgewählt wurde, werden einfach alle Touren aufgelistet.
                 else
-                    this.cmbTour.ItemsSource = Impl.Instance.Resources.GetAllWithEmpty<Planning.Tours.Tour>(filter: x => (!x.IsArchived && !x.IsDeleted));
+                    this.cmbTour.ItemsSource = Impl.Instance.Resources.GetAllWithEmpty<Planning.Tours.Tour>(where: x => (!x.IsArchived && !x.IsDeleted));
             }
             catch (Exception exc)
             {

@@ -1,6 +1,5 @@
 using Zalnetec.Library;
 using Zalnetec.Library.Extensions;
-using Zalnetec.Library.I18N;
 using Zalnetec.Library.Visuals;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Transport.Trackings;

@@ -589,7 +589,7 @@ namespace zalnetec.awm.Transport.PointRoutes
 			{
 				if (pointRoutes.Count > 0)
 				{
-					Zalnetec.Library.Visuals.TextInputXUI tiXui = new Zalnetec.Library.Visuals.TextInputXUI("Maximaler Abstand von Wegpunkten (m)", false);
+					SimpleTextInputXUI tiXui = new SimpleTextInputXUI("Maximaler Abstand von Wegpunkten (m)", false);
 					if (tiXui.ShowDialog() == true)
 					{
 						PointRouteHelper prHelper = new PointRouteHelper();

@@ -695,7 +695,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
                 {
                     // Positions of the inner nodes only; the first and last inner nodes stand in
                     // for the missing begin and end intersections when searching nearby.
-                    var nonIntersections = arc.GetAllNodes(includeBeginAndEnd: false).Select(x => x.Position).ToList();
+                    var nonIntersections = arc.GetAllNodes(includeIntersections: false).Select(x => x.Position).ToList();
                     if (arc.Begin == null || arc.End == null)
                     {
                         // An arc without inner nodes has no position to search from, so it is

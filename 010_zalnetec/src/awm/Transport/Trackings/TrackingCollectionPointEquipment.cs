@@ -13,7 +13,6 @@ namespace zalnetec.awm.Transport.Trackings
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
-	using System.Resources;
 	using System.Text;
 	using System.Threading;
 	using Zennetia.SyraLor;

@@ -15,6 +15,7 @@ using zalnetec.awm.Analysis.Trackings.Blocks.Drawing;
 using Gef = zalnetec.awm.Geographic.Regions;
 using zalnetec.awm.Waste.CollectionEvents;
 using Zalnetec.Library.Extensions;
+using Zalnetec.Library.Logging;
 using zalnetec.awm.Configuration;
 using System.Windows.Threading;
 using zalnetec.awm.Analysis.Trackings.Blocks;
@@ -282,7 +283,8 @@ namespace zalnetec.awm.Transport.Trackings {
                 if (trackingColor == System.Drawing.Color.Transparent) {
                     trackingColor = Configuration.PrisatraLibraryConfiguration.Instance.Trackings.LineColor;
                 }
-                Impl.Instance.RenderingService.SetHighlightedLines(this, new[] { Tracking.CreateWaypointCopy(this.listWaypoints.SelectedItems.Cast<TrackingWaypoint>()) }, trackingColor, thickness: 8, clearOtherHighlights: true);
+                Impl.Instance.RenderingService.ClearHighlightedLines(this);
+                Impl.Instance.RenderingService.SetHighlightedLines(this, new[] { Tracking.CreateWaypointCopy(this.listWaypoints.SelectedItems.Cast<TrackingWaypoint>()) }, trackingColor, thickness: 8);
             }
         }
 
@@ -597,7 +599,7 @@ namespace zalnetec.awm.Transport.Trackings {
         /// Selects the point whose time is nearest to the given time, as returned by the tracking.
         /// </summary>
         private void JumpToTime(DateTime time) {
-            this.listWaypoints.SelectedItem = this.tracking.GetNearestWaypoint(time);
+            this.listWaypoints.SelectedItem = TrackingHelper.GetNearestWaypoint(this.tracking, time);
             if (this.listWaypoints.SelectedItem != null) {
                 this.listWaypoints.ScrollIntoView(this.listWaypoints.SelectedItem);
             }

@@ -1543,7 +1543,7 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
                     }
                     dlg.Color = curCol;
 
-                    if (dlg.ShowDialog(this) == System.Windows.Forms.DialogResult.OK)
+                    if (WinFormsDialogHelper.ShowDialog(dlg, this) == System.Windows.Forms.DialogResult.OK)
                     {
                         target.Color = dlg.Color;
                     }

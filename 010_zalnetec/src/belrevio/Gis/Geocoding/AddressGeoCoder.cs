@@ -118,8 +118,8 @@ namespace zalnetec.awm.Gis.Geocoding
                     }
                     break;
                 case GeoCodingDirection.Positionsberechnung:
-                    // Country.None counts as missing, just like an empty string field.
-                    int notFilledAddressCount = Items.Count(al => string.IsNullOrEmpty(al.Address.Street) || string.IsNullOrEmpty(al.Address.Housenumber) || string.IsNullOrEmpty(al.Address.Zipcode) || string.IsNullOrEmpty(al.Address.City) || al.Address.Country == Country.None);
+                    // Country.Unknown counts as missing, just like an empty string field.
+                    int notFilledAddressCount = Items.Count(al => string.IsNullOrEmpty(al.Address.Street) || string.IsNullOrEmpty(al.Address.Housenumber) || string.IsNullOrEmpty(al.Address.Zipcode) || string.IsNullOrEmpty(al.Address.City) || al.Address.Country == Country.Unknown);
                     if (notFilledAddressCount > 0 && FailOnMissingInputValues)
                     {
                         // A single incomplete entry gets a message phrased for one address.

@@ -128,7 +128,7 @@ namespace zalnetec.awm.Planning.Clustering
 				bool collectionsPerYearMatches = cluster.GetCollectionsPerYear().Contains(collectionsPerYear);
 				// A vat without a type always passes the kind check.
 				bool kindMatches = vat.Type == null ||
-					(vat.Type.Kind == BinTypeKind.Base && cluster.UseBinTypeKind) ||
+					(vat.Type.Kind == BinTypeKind.Behälter && cluster.UseBinTypeKind) ||
 					(vat.Type.Kind == BinTypeKind.Sack && cluster.UseBagTypeKind);
 				bool typeMatches = !cluster.BinTypes.Any() || cluster.BinTypes.Contains(vat.Type);
 				//CollectionInformation isEmpty - > did not resolve CollectionPoint -> Collectiontariff

@@ -83,7 +83,7 @@ namespace zalnetec.awm.Planning.Clustering {
                 if (filters.Count > 0) {
                     list = filterCtrl.GetFilteredCollectionpoints(list, filters).ToList();
                     // sort nach city, street, hnr
-                    list = list.OrderBy(i => i.Address.City).ThenBy(i => i.Address.Street).ThenBy(i => i.Address.Housenumber, new NaturalComparer()).ToList();
+                    list = list.OrderBy(i => i.Address.City).ThenBy(i => i.Address.Street).ThenBy(i => i.Address.Housenumber, new zalnetec.awm.Data.NaturalSortComparer<string>()).ToList();
                 }
 
                 // The source is replaced on every keystroke in any filter box, which also resets

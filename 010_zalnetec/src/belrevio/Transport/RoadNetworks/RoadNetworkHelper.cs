@@ -538,12 +538,12 @@ namespace zalnetec.awm.Transport.RoadNetworks
         public static int ForArcsInRegion(RoadNetwork network, GeographicRegion region, Action<Arc> action)
         {
             var affectedArcs = 0;
-            var polygon = new Polygon(region.GetCoordinates().Select<LatLon, ArcGis.Objects.MapPoint>(c => new PointObject(c).Location));
+            var polygon = new ArcGis.Objects.Polygon(region.GetCoordinates().Select<LatLon, ArcGis.Objects.MapPoint>(c => new PointObject(c).Location));
 
             foreach (Arc arc in network)
             {
-                var polyline = new Polyline(arc.GetCoordinates().Select<LatLon, ArcGis.Objects.MapPoint>(c => new PointObject(c).Location));
-                if (!arc.IsOneway && polyline.Intersects(polygon))
+                var polyline = new ArcGis.Objects.Polyline(arc.GetCoordinates().Select<LatLon, ArcGis.Objects.MapPoint>(c => new PointObject(c).Location));
+                if (!arc.IsOneway && ArcGisHelper.Intersects(polyline, polygon))
                 {
                     action(arc);
                     affectedArcs++;

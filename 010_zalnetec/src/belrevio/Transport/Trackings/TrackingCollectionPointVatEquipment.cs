@@ -6,6 +6,7 @@ using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Data.Collections;
 using zalnetec.awm.Data;
 using zalnetec.awm.Geographic.Notes;
+using zalnetec.awm.Waste;
 using zalnetec.awm.Waste.CollectionEvents;
 using zalnetec.awm.Waste.CollectionPoints;
 using zalnetec.awm.Waste.CollectionVats;
@@ -188,15 +189,15 @@ namespace zalnetec.awm.Transport.Trackings
 
                             #region Ermittle Seite
 
-                            // Left and Right both map to RECHTSSEITIG; only Both differs. Any
-                            // other category aborts the whole run through the catch below.
-                            switch (point.Type.Category)
+                            // Left and right side both map to RECHTSSEITIG; only both sides differs. Any
+                            // other side aborts the whole run through the catch below.
+                            switch (point.Side)
                             {
-                                case CollectionPointTypeCategory.Both:
+                                case CollectionSide.Beidseitig:
                                     twp.Type = PointBaseType.BEIDSEITIG;
                                     break;
-                                case CollectionPointTypeCategory.Left:
-                                case CollectionPointTypeCategory.Right:
+                                case CollectionSide.Linksseitig:
+                                case CollectionSide.Rechtsseitig:
                                     twp.Type = PointBaseType.RECHTSSEITIG;
                                     break;
                                 default:
@@ -264,13 +265,13 @@ namespace zalnetec.awm.Transport.Trackings
 
                     #region Ermittle Seite
 
-                    switch (point.Type.Category)
+                    switch (point.Side)
                     {
-                        case CollectionPointTypeCategory.Both:
+                        case CollectionSide.Beidseitig:
                             twp.Type = PointBaseType.BEIDSEITIG;
                             break;
-                        case CollectionPointTypeCategory.Left:
-                        case CollectionPointTypeCategory.Right:
+                        case CollectionSide.Linksseitig:
+                        case CollectionSide.Rechtsseitig:
                             twp.Type = PointBaseType.RECHTSSEITIG;
                             break;
                         default:

@@ -47,7 +47,7 @@ namespace zalnetec.awm.Transport.Trackings
 
                 // Only collection points get a duration, namely the time the vehicle stayed within
                 // searchRadius metres of that point.
-                foreach (TrackingWaypoint waypoint in tracking.WithPointBaseTypes<TrackingWaypoint>( zalnetec.awm.Base.Trackings.PointBaseTypes.Collection))
+                foreach (TrackingWaypoint waypoint in tracking.WithPointBaseTypes<TrackingWaypoint>( zalnetec.awm.Transport.PointBaseTypes.Collection))
                 {
                     TrackingWaypoint wpStart = null;
                     TrackingWaypoint wpEnd = null;
@@ -317,7 +317,7 @@ namespace zalnetec.awm.Transport.Trackings
         {
             // Candidates are looked up by vehicle and date with no tour filter. FindMatch applies
             // the tour check.
-            List<Tracking> matchCandidates = resources.GetTrackings(tracking.Vehicle, (Tour)null, tracking.Recorded);
+            IList<Tracking> matchCandidates = resources.GetTrackings(tracking.Vehicle, (Tour)null, tracking.Recorded);
             return FindMatch(matchCandidates, tracking);
         }
 
@@ -628,7 +628,7 @@ namespace zalnetec.awm.Transport.Trackings
         {
             // Elevations are requested for all points in list order, and result i is written to
             // waypoint i.
-            var elevations = await ZalnetecAltitudeApi.CalculateElevations(tracking.Select(wp => (wp.Latitude, wp.Longitude)).ToList());
+            var elevations = await Maps.ZalnetecAltitudeApi.CalculateElevations(tracking.Select(wp => (wp.Latitude, wp.Longitude)).ToList());
 
             for (int i = 0; i < elevations.Count; i++)
                 tracking[i].Altitude = elevations.ElementAt(i);

@@ -58,7 +58,7 @@ namespace zalnetec.awm.Transport.Trackings
                 foreach (var waypoint in activeTracking)
                 {
                     // Neuen Abschnitt starten
-                    if (waypoint.Type == Base.Trackings.PointBaseType.RÜCKWÄRTS)
+                    if (waypoint.Type == PointBaseType.RÜCKWÄRTS)
                     {
                         // Vorigen auswerten
                         if (currentList.Count > 0 && currentDistance >= MinSequenceLength && currentDistance <= MaxSequenceLength)
@@ -85,7 +85,7 @@ namespace zalnetec.awm.Transport.Trackings
                         // A stretch is cut when adding the step would reach the maximum, or, with
                         // turn detection on, when a turn occurs after the minimum length. A cut
                         // stretch is stored without a length check.
-                        if ((currentDistance + addDist >= MaxSequenceLength) || ( DetectTurns && currentList.Count > 1 && turn != TurnType.NONE && currentDistance >= MinSequenceLength))
+                        if ((currentDistance + addDist >= MaxSequenceLength) || ( DetectTurns && currentList.Count > 1 && turn != TurnType.STRAIGHT_AHEAD && currentDistance >= MinSequenceLength))
                         {
                             // The point that caused the cut is not added, and the new list stays
                             // empty. Later points are ignored until the next reverse point.

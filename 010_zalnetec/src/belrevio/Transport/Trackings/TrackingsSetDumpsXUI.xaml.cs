@@ -13,6 +13,10 @@ using zalnetec.awm.Maps.Rendering;
 using zalnetec.awm.Visuals;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Waste.DumpLocations;
+using Zalnetec.Library.Controllers;
+using Zalnetec.Library.Data.Layers;
+using Zalnetec.Library.Extensions;
+using Zalnetec.Library.Visuals;
 using Zennetia.SyraLor;
 
 namespace zalnetec.awm.Transport.Trackings
@@ -37,7 +41,7 @@ namespace zalnetec.awm.Transport.Trackings
             var dumps = new List<DumpRegion>();
             foreach (DumpLocation dump in Impl.Instance.Resources.GetAll<DumpLocation>())
             {
-                var dr = new DumpRegion(dump);
+                var dr = new DumpRegion(dump, null);
                 dr.PropertyChanged += dr_PropertyChanged;
                 dumps.Add(dr);
             }

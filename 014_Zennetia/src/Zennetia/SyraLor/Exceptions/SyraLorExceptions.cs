@@ -75,6 +75,22 @@ namespace Zennetia.SyraLor.Exceptions
         {
         }
 
+        /// <summary>
+        /// An exception a server raised, with where it came from: the source, the server's stack
+        /// trace and the name of the server's exception type.
+        /// </summary>
+        public ServerException(string message, Exception innerException, string source, string remoteStackTrace, string originalExceptionType)
+            : base(message, innerException)
+        {
+            Source = source;
+            RemoteStackTrace = remoteStackTrace;
+            OriginalExceptionType = originalExceptionType;
+        }
+
+        public string RemoteStackTrace { get; private set; }
+
+        public string OriginalExceptionType { get; private set; }
+
         protected ServerException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
@@ -1390,6 +1406,110 @@ namespace Zennetia.SyraLor.Exceptions
     }
 
     /// <summary>
+    /// A configuration file or setting is missing or invalid.
+    /// </summary>
+    [Serializable]
+    public class ConfigurationException : Exception
+    {
+        public ConfigurationException()
+        {
+        }
+
+        public ConfigurationException(string message)
+            : base(message)
+        {
+        }
+
+        public ConfigurationException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        protected ConfigurationException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A trial licence has expired or reached its usage limit.
+    /// </summary>
+    [Serializable]
+    public class TrialExpiredException : Exception
+    {
+        public TrialExpiredException()
+        {
+        }
+
+        public TrialExpiredException(string message)
+            : base(message)
+        {
+        }
+
+        public TrialExpiredException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        protected TrialExpiredException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
+    /// An SDK or test licence has reached its usage limit.
+    /// </summary>
+    [Serializable]
+    public class SDKExpiredException : Exception
+    {
+        public SDKExpiredException()
+        {
+        }
+
+        public SDKExpiredException(string message)
+            : base(message)
+        {
+        }
+
+        public SDKExpiredException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        protected SDKExpiredException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A test licence has passed its time limit.
+    /// </summary>
+    [Serializable]
+    public class TestLicenseExpiredException : Exception
+    {
+        public TestLicenseExpiredException()
+        {
+        }
+
+        public TestLicenseExpiredException(string message)
+            : base(message)
+        {
+        }
+
+        public TestLicenseExpiredException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        protected TestLicenseExpiredException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
     /// A file of a repository (GBFS) is invalid or corrupted; FileName names the file.
     /// </summary>
     public partial class InvalidGBFSException
@@ -1431,6 +1551,12 @@ namespace Zennetia.SyraLor.Exceptions
 
         internal SyraLorInternalException(InternalExceptions code)
             : base("Internal error " + (int)code + " (" + code + ")")
+        {
+            Code = code;
+        }
+
+        internal SyraLorInternalException(string message, InternalExceptions code)
+            : base(message)
         {
             Code = code;
         }

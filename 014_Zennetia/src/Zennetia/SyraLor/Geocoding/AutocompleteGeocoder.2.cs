@@ -291,7 +291,7 @@ namespace Zennetia.SyraLor.Geocoding
                 {
                     name = StreetData.CrossStreetName + " & " + name;
                     searchText =
-                        StreetData.CrossStreet.CrossStreetName.SearchText + " & " + searchText;
+                        StreetData.CrossStreet.Route.SearchText + " & " + searchText;
                 }
 
                 Name = name;

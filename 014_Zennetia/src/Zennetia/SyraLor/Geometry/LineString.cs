@@ -27,6 +27,7 @@ namespace Zennetia.SyraLor.Geometry
         public LatLon[] Points
         {
             get { return points; }
+            internal set { points = value ?? new LatLon[0]; }
         }
 
         public int Length
@@ -109,6 +110,15 @@ namespace Zennetia.SyraLor.Geometry
         public double DistanceTo(LatLon location)
         {
             int segment;
+            return DistanceTo(location, out segment);
+        }
+
+        /// <summary>
+        /// The distance in degrees from <paramref name="location"/> to the line;
+        /// <paramref name="segment"/> is the index of the nearest segment.
+        /// </summary>
+        public double DistanceTo(LatLon location, out int segment)
+        {
             MathUtil.Distance(points, out segment, location);
             if (points.Length == 1)
                 return points[0].DistanceTo(location, DistanceUnit.DEGREES);

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
 using Zennetia.SyraLor.Routing;
+using Zennetia.SyraLor.InternalAPI.Routing.AccessPath;
 using NiiJSONObject = Zennetia.SyraLor.Nii.JSON.JSONObject;
 using NiiJsonArray = Zennetia.SyraLor.Nii.JSON.JsonArray;
 

@@ -123,10 +123,10 @@ namespace Zennetia.SyraLor.Internal
                     // rectangle is the street's whole bounding box.
                     RStarTree.typinfo tinfo = new RStarTree.typinfo { contents = street.Links[0].linkid.offset };
                     RStarTree.typrect trect;
-                    trect.lx = LatLon.from_real(street.BoundingBox.lon1);
-                    trect.ly = LatLon.from_real(street.BoundingBox.lat1);
-                    trect.hx = LatLon.from_real(street.BoundingBox.lon2);
-                    trect.hy = LatLon.from_real(street.BoundingBox.lat2);
+                    trect.MinX = LatLon.from_real(street.BoundingBox.lon1);
+                    trect.MinY = LatLon.from_real(street.BoundingBox.lat1);
+                    trect.MaxX = LatLon.from_real(street.BoundingBox.lon2);
+                    trect.MaxY = LatLon.from_real(street.BoundingBox.lat2);
 
                     tree.Insert(trect, tinfo);
                 }

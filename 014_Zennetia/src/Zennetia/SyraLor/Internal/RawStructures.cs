@@ -64,6 +64,17 @@ namespace Zennetia.SyraLor.Internal
 		/// The order here matches the FieldOrder slots filled in the constructors, and the lang
 		/// argument is ignored.
 		/// </summary>
+		/// <summary>
+		/// The slot of each field in m_values, in the order GetFields names them.
+		/// </summary>
+		private enum FieldOrder
+		{
+			Primary = 0,
+			Secondary = 1,
+			Tertiary = 2,
+			Postal = 3,
+		}
+
 		public override string[] GetFields( string lang ) { return new string[] { "street", "city", "region", "postcode" }; }
 
 		/// <summary>

@@ -183,6 +183,14 @@ namespace Zennetia.SyraLor.Repositories
             action(this);
         }
 
+        /// <summary>
+        /// The single repositories this one is made of.
+        /// </summary>
+        internal IEnumerable<Repository> GetSubRepositories()
+        {
+            return CascadeOrder();
+        }
+
         internal IEnumerable<Repository> CascadeOrder()
         {
             var result = new List<Repository>();

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using Zennetia.SyraLor.Serialization;
+using static Zennetia.SyraLor.Internal.InternalJSONFormatter;
 
 namespace Zennetia.SyraLor.Repositories
 {

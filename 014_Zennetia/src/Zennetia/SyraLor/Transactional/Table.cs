@@ -15,6 +15,8 @@ using Zennetia.SyraLor.Util;
 
 namespace Zennetia.SyraLor.Transactional
 {
+    using Polygon = Zennetia.SyraLor.Geometry.Polygon;
+
     public class Table : IDisposable
     {
         private const string POSTFIX_X = "_x";

@@ -2,6 +2,7 @@ using zalnetec.awm.Analysis.Trackings;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation;
 using zalnetec.awm.Transport.Trackings;
+using zalnetec.awm.Transport.Trackings.Serialization;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Serialization;
 using Zalnetec.Library.Visuals;

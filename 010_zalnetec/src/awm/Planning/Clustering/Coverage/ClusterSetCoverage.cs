@@ -90,7 +90,7 @@ namespace zalnetec.awm.Planning.Clustering.Coverage
             var collectionInformation = CollectionVatHelper.GetCollectionInformationForDate(binsOfBinCoverage, binCoverage.EffectiveDate);
             var collectionsPerYearForBinCoverage = binCoverage.CollectionInformationForEffectiveDate.Sum(x => x.collectionsPerWeek);
             // A bin with no collection information for the effective date counts as 0.
-            return binsOfBinCoverage.Any(bin => (collectionInformation.TryGetValue(bin, out var ll) ? (ll?.Sum(ci => ci.collectionsPerWeek) ?? 0) : 0) != collectionsPerYearForBinCoverage);
+            return binsOfBinCoverage.Any(bin => (collectionInformation.TryGetValue(bin, out var ll) ? (ll?.Sum(ci => ci.Item1) ?? 0) : 0) != collectionsPerYearForBinCoverage);
         }
 
         public IEnumerable<BinCoverage> GetIncomplete()
@@ -279,7 +279,7 @@ namespace zalnetec.awm.Planning.Clustering.Coverage
             bool isCollectionPointTypeIncludedInCluster = !cluster.CollectionPointTypes.Any() || cluster.CollectionPointTypes.Contains(cp.Type);
             bool isBinTypeIncludedInCluster = !cluster.BinTypes.Any() || cp.Vats.Any(bin => cluster.BinTypes.Contains(bin.Type));
             bool isBinWithinSeason = serviceInfos.Count == 0 || CalendarHelper.Contains(cluster.Set.EffectiveDate, serviceInfos);
-            bool isCollectionTariffCorrect = !cluster.CollectionTariffs.Any() || cp.Vats.Any(bin => collectionInformationFromThisCp[bin] != null && collectionInformationFromThisCp[bin].Select(x => x.tariff).Intersect(cluster.CollectionTariffs).Any());
+            bool isCollectionTariffCorrect = !cluster.CollectionTariffs.Any() || cp.Vats.Any(bin => collectionInformationFromThisCp[bin] != null && collectionInformationFromThisCp[bin].Select(x => x.Item2).Intersect(cluster.CollectionTariffs).Any());
 
             if (!cpIncludedInScenario)
             {

@@ -170,7 +170,7 @@ namespace zalnetec.awm.Transport.Trackings.Serialization {
     public void ReverseGeocode(TrackingComment tc) {
       try {
         // Addresses farther than 100 m from the position are not accepted as a match.
-        ZalnetecGeoCodingService service = new ZalnetecGeoCodingService(maxGeocodeDistanceMeters: 100);
+        ZalnetecGeoCodingService service = new ZalnetecGeoCodingService(maxDistanceInMetersForReverseGeocoding: 100);
         tc.Address = service.ReverseGeoCode(tc.Position);
       }
       catch (Exception) {

@@ -1,6 +1,5 @@
 using Zalnetec.Library.Data;
 using Zalnetec.Library.Extensions;
-using Zalnetec.Library.Visuals.Messages;
 using zalnetec.awm.Planning.Tours;
 using zalnetec.awm.Vehicles;
 using System;

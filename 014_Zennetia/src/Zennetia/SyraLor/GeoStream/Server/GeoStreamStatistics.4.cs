@@ -14,7 +14,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		{
 			var tileType = TileType.Raster;
 
-			StatisticRegistry.RegisterStatisticView(PrefixWithTileTypeName("Legacy Tiles Served", tileType), (
+			Collector.RegisterStatisticView(PrefixWithTileTypeName("Legacy Tiles Served", tileType), (
 				"The number of legacy map tiles (300px x 300px) served."),
 				BuildKey(LegacyTilesServed, tileType),
 				PrimaryTag.GetCombinedTag(PrimaryTag.Tiles, tileType),
@@ -29,7 +29,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 			// A mean view is fed two keys: the count key first, then the accumulated-time key. It
 			// shows their quotient, so 4 tiles totalling 200 ms read as 50 ms. Reusing the count
 			// key of the view above means that one counter drives both the count and the mean.
-			StatisticRegistry.RegisterMeanStatisticView(PrefixWithTileTypeName("Mean Legacy Tile Serve Time (ms)", tileType), (
+			Collector.RegisterMeanStatisticView(PrefixWithTileTypeName("Mean Legacy Tile Serve Time (ms)", tileType), (
 				"The mean time required, in milliseconds, to serve legacy map tiles (300px x 300px)."),
 				BuildKey(LegacyTilesServed, tileType),
 				BuildKey(LegacyTileServeTimeMs, tileType),
@@ -44,7 +44,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 			// Satellite tiles are filed under the ExternalImagery primary tag rather than Tiles,
 			// so they group with other external imagery.
-			StatisticRegistry.RegisterStatisticView(PrefixWithTileTypeName("Legacy Satellite Tiles Served", tileType), (
+			Collector.RegisterStatisticView(PrefixWithTileTypeName("Legacy Satellite Tiles Served", tileType), (
 				"The number of legacy satellite tiles (300px x 300px) served."),
 				BuildKey(LegacySatelliteTilesServed, tileType),
 				PrimaryTag.GetCombinedTag(PrimaryTag.ExternalImagery, tileType),
@@ -56,7 +56,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			);
 
-			StatisticRegistry.RegisterMeanStatisticView(PrefixWithTileTypeName("Mean Legacy Satellite Tile Serve Time (ms)", tileType), (
+			Collector.RegisterMeanStatisticView(PrefixWithTileTypeName("Mean Legacy Satellite Tile Serve Time (ms)", tileType), (
 				"The mean time required, in milliseconds, to serve legacy satellite tiles (300px x 300px)."),
 				BuildKey(LegacySatelliteTilesServed, tileType),
 				BuildKey(LegacySatelliteServeTimeMs, tileType),
@@ -78,7 +78,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		{
 			var tileType = TileType.Raster;
 
-			StatisticRegistry.RegisterStatisticView(PrefixWithTileTypeName("XYZ Tiles Served", tileType), (
+			Collector.RegisterStatisticView(PrefixWithTileTypeName("XYZ Tiles Served", tileType), (
 				"The number of XYZ map tiles served."),
 				BuildKey(XyzTilesServed, tileType),
 				PrimaryTag.GetCombinedTag(PrimaryTag.Tiles, tileType),
@@ -92,7 +92,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 			// Shares its count key with "XYZ Tiles Served", so every recorded XYZ tile both bumps
 			// the count and forms the denominator of this mean.
-			StatisticRegistry.RegisterMeanStatisticView(PrefixWithTileTypeName("Mean XYZ Tile Serve Time (ms)", tileType), (
+			Collector.RegisterMeanStatisticView(PrefixWithTileTypeName("Mean XYZ Tile Serve Time (ms)", tileType), (
 				"The mean time required, in milliseconds, to serve XYZ map tiles"),
 				BuildKey(XyzTilesServed, tileType),
 				BuildKey(XyzTileServeTimeMs, tileType),
@@ -105,7 +105,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			);
 
-			StatisticRegistry.RegisterStatisticView(PrefixWithTileTypeName("XYZ Satellite Tiles Served", tileType), (
+			Collector.RegisterStatisticView(PrefixWithTileTypeName("XYZ Satellite Tiles Served", tileType), (
 				"The number of XYZ satellite tiles served."),
 				BuildKey(XyzSatelliteTilesServed, tileType),
 				PrimaryTag.GetCombinedTag(PrimaryTag.ExternalImagery, tileType),
@@ -117,7 +117,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			);
 
-			StatisticRegistry.RegisterMeanStatisticView(PrefixWithTileTypeName("Mean XYZ Satellite Tile Serve Time (ms)", tileType), (
+			Collector.RegisterMeanStatisticView(PrefixWithTileTypeName("Mean XYZ Satellite Tile Serve Time (ms)", tileType), (
 				"The mean time required, in milliseconds, to serve XYZ satellite tiles"),
 				BuildKey(XyzSatelliteTilesServed, tileType),
 				BuildKey(XyzSatelliteServeTimeMs, tileType),
@@ -138,7 +138,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		/// </summary>
 		private static void RegisterSeedingStatistics()
 		{
-			StatisticRegistry.RegisterStatisticView("On going seeding generated tiles served from cache", (
+			Collector.RegisterStatisticView("On going seeding generated tiles served from cache", (
 				"The number of map tiles of any type that were generated while seeding, with requests from the seeding server, and served from the persistent tile cache."),
 				OngoingSeedingGeneratedTilesServedFromCache,
 				PrimaryTag.GetCombinedTag(PrimaryTag.Tiles, PrimaryTag.Seeding),
@@ -149,7 +149,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			);
 
-			StatisticRegistry.RegisterStatisticView("Initial Seeding generated tiles served from cache", (
+			Collector.RegisterStatisticView("Initial Seeding generated tiles served from cache", (
 				"The number of map tiles of any type that were generated during initial cache seeding and served from the persistent tile cache."),
 				InitialSeedingGeneratedTilesServedFromCache,
 				PrimaryTag.GetCombinedTag(PrimaryTag.Tiles, PrimaryTag.Seeding),
@@ -161,7 +161,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			);
 
-			StatisticRegistry.RegisterStatisticView("[Seeding] Tiles Generated", (
+			Collector.RegisterStatisticView("[Seeding] Tiles Generated", (
 				"The number of map tiles of all types generated while seeding by the GeoStream server (including base map, satellite imagery, External (WMS or WMTS) and traffic tiles, among others)."),
 				TilesGeneratedWhilePreseeding,
 				PrimaryTag.GetCombinedTag(PrimaryTag.Tiles, PrimaryTag.Seeding),
@@ -174,7 +174,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 			// The mean is the generation time total divided by the seeding tiles-generated count.
 			// Both must be updated for the same tiles or the mean drifts.
-			StatisticRegistry.RegisterMeanStatisticView("[Seeding] Mean Tile Generation Time (ms)", (
+			Collector.RegisterMeanStatisticView("[Seeding] Mean Tile Generation Time (ms)", (
 				"The mean time taken, in milliseconds, to generate map tiles of all types while seeding."),
 				TilesGeneratedWhilePreseeding,
 				TileGenerationTimeWhilePreseedingMs,
@@ -186,7 +186,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			);
 
-			StatisticRegistry.RegisterStatisticView("[Seeding] Tiles Served from Cache After Queuing", (
+			Collector.RegisterStatisticView("[Seeding] Tiles Served from Cache After Queuing", (
 				"The number of map tiles of any type that were served from the persistent tile cache where the request was first queued in the WorkerPool while seeding. This happens when a tile doesn't exist in the cache at the time the request is received, but has been added to the cache while the request was waiting a worker slot"),
 				CachedTilesRetrievedWhilePreseeding,
 				PrimaryTag.GetCombinedTag(PrimaryTag.Tiles, PrimaryTag.Seeding),
@@ -198,7 +198,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			);
 
-			StatisticRegistry.RegisterStatisticView("[Seeding] Tiles Served from Cache", (
+			Collector.RegisterStatisticView("[Seeding] Tiles Served from Cache", (
 				"The mean time required, in milliseconds, to process map tile seed requests where the requested tile was already in the persistent tile cache when execution of the seed request started.The WorkerPool is used when server requests cannot be completed synchronously (for example, when requesting tiles that are not available in memory or in the cache) or if completing the request immediately would unnecessarily consume synchronous threads."),
 				TilesServedInstantlyWhilePreseeding,
 				PrimaryTag.GetCombinedTag(PrimaryTag.Tiles, PrimaryTag.Seeding),
@@ -212,7 +212,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 			// This mean is over tiles served straight from the cache without queuing. Its
 			// denominator is the count key of the "[Seeding] Tiles Served from Cache" view.
-			StatisticRegistry.RegisterMeanStatisticView("[Seeding] Mean Tile Serve Time (from cache) (ms)", (
+			Collector.RegisterMeanStatisticView("[Seeding] Mean Tile Serve Time (from cache) (ms)", (
 				 "The mean time, in milliseconds, required to instantaneously serve map tiles of any type from the persistent cache, without the need for queuing in the WorkerPool for later asynchronous completion, while seeding. The WorkerPool is used when server requests cannot be completed synchronously (for example, when requesting tiles that are not available in memory or in the cache) or if completing the request immediately would unnecessarily consume synchronous threads. Tile types include local (conventional map) tiles, satellite imagery tiles, External (WMS or WMTS) tiles and traffic tiles, among others."),
 				TilesServedInstantlyWhilePreseeding,
 				TileServedInstantlyTimeWhilePreseedingMs,
@@ -228,7 +228,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 			// This mean is over tiles that were queued in the WorkerPool before being served from
 			// the cache. Its denominator is the queued-retrieval count above.
-			StatisticRegistry.RegisterMeanStatisticView("[Seeding] Mean Tile Serve Time (from Cache After Queuing) (ms)", (
+			Collector.RegisterMeanStatisticView("[Seeding] Mean Tile Serve Time (from Cache After Queuing) (ms)", (
 				"The mean time required, in milliseconds, to serve map tiles from the persistent tile cache while seeding, where the request was first queued in the WorkerPool."),
 				CachedTilesRetrievedWhilePreseeding,
 				CachedTilesRetrieveTimeWhilePreseedingMs,
@@ -241,7 +241,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			);
 
-			StatisticRegistry.RegisterStatisticView("[Seeding] Sat Tiles Generated", (
+			Collector.RegisterStatisticView("[Seeding] Sat Tiles Generated", (
 				"The number of satellite imagery tiles generated while seeding, as opposed to base map, other External (WMS or WMTS) traffic or other tiles."),
 				SatelliteTilesGeneratedWhilePreseeding,
 				PrimaryTag.GetCombinedTag(PrimaryTag.ExternalImagery, PrimaryTag.Seeding),
@@ -252,7 +252,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			);
 
-			StatisticRegistry.RegisterStatisticView("[Seeding] Upstream Sat Supertiles", (
+			Collector.RegisterStatisticView("[Seeding] Upstream Sat Supertiles", (
 				"The number of upstream satellite Supertile requests made while seeding. These Supertiles are requested from an external source, not from the GeoStream server."),
 				UpstreamSatelliteSupertilesWhilePreseeding,
 				PrimaryTag.GetCombinedTag(PrimaryTag.ExternalImagery, PrimaryTag.Seeding),
@@ -263,7 +263,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			);
 
-			StatisticRegistry.RegisterStatisticView("[Seeding] External (WMS or WMTS) Tiles Generated", (
+			Collector.RegisterStatisticView("[Seeding] External (WMS or WMTS) Tiles Generated", (
 				"The number of External (WMS or WMTS, including satellite imagery) tiles, as opposed to base map or traffic tiles, generated by the GeoStream server while seeding."),
 				ExternalTilesGeneratedWhilePreseeding,
 				PrimaryTag.GetCombinedTag(PrimaryTag.ExternalImagery, PrimaryTag.Seeding),
@@ -274,7 +274,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			);
 
-			StatisticRegistry.RegisterStatisticView("[Seeding] External SuperTiles Rendered", (
+			Collector.RegisterStatisticView("[Seeding] External SuperTiles Rendered", (
 				"The number of External (WMS or WMTS, including satellite imagery) SuperTiles rendered while seeding, as opposed to traffic or base map SuperTiles."),
 				ExternalSuperTilesRenderedWhilePreseeding,
 				PrimaryTag.GetCombinedTag(PrimaryTag.ExternalImagery, PrimaryTag.Seeding),
@@ -285,7 +285,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			);
 
-			StatisticRegistry.RegisterMeanStatisticView("[Seeding] Mean External (WMS or WMTS) SuperTile Render Time (ms)", (
+			Collector.RegisterMeanStatisticView("[Seeding] Mean External (WMS or WMTS) SuperTile Render Time (ms)", (
 				"The mean time, in milliseconds, required to render External (WMS or WMTS, including satellite imagery) SuperTiles while seeding, as opposed traffic or base map SuperTiles."),
 				ExternalSuperTilesRenderedWhilePreseeding,
 				ExternalSuperTileRenderTimeWhilePreseedingMs,
@@ -297,7 +297,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			);
 
-			StatisticRegistry.RegisterStatisticView("[Seeding] SuperTiles Rendered", (
+			Collector.RegisterStatisticView("[Seeding] SuperTiles Rendered", (
 				"The number of SuperTiles (larger map images used to generate the smaller individual tiles) rendered while seeding. SuperTiles are used to generate individual map tiles. These individual map tiles are stored in the persistent cache and can be drawn on a canvas to represent a small segment of a geographical map."),
 				SuperTilesRenderedWhilePreseeding,
 				PrimaryTag.GetCombinedTag(PrimaryTag.ExternalImagery, PrimaryTag.Seeding),
@@ -309,7 +309,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 			);
 
 			// Shares its count key with "[Seeding] SuperTiles Rendered".
-			StatisticRegistry.RegisterMeanStatisticView("[Seeding] Mean SuperTile Render Time (ms)", (
+			Collector.RegisterMeanStatisticView("[Seeding] Mean SuperTile Render Time (ms)", (
 				"The mean time, in milliseconds, needed to render SuperTiles while seeding. SuperTiles are used to generate individual map tiles. "),
 				SuperTilesRenderedWhilePreseeding,
 				SuperTileRenderTimeWhilePreseedingMs,
@@ -321,7 +321,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			);
 
-			StatisticRegistry.RegisterStatisticView("[Seeding] Tiles Failed", (
+			Collector.RegisterStatisticView("[Seeding] Tiles Failed", (
 				"The number of seeding map tiles that failed to be generated. These failures are typically the result of insufficient memory, but may also result from any other unexpected error or problem, such as traffic or WMS server connection failures, or the inability to locate a suitable GBFS map data source. Tile types include local (conventional map) tiles, satellite imagery tiles, External (WMS or WMTS) tiles and traffic tiles, among others."),
 				PreseedingTilesFailed,
 				PrimaryTag.GetCombinedTag(PrimaryTag.Tiles, PrimaryTag.Seeding),
@@ -333,7 +333,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			);
 
-			StatisticRegistry.RegisterStatisticView("[Seeding] Bad Tile Requests", (
+			Collector.RegisterStatisticView("[Seeding] Bad Tile Requests", (
 				"The number of seeding tile requests that were rejected due to incorrect tile parameters or because the client was not authenticated."),
 				BadPreseedingTileRequests,
 				PrimaryTag.GetCombinedTag(PrimaryTag.Tiles, PrimaryTag.Seeding),
@@ -352,7 +352,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		/// </summary>
 		private static void RegisterGeocodingStatistics()
 		{
-			StatisticRegistry.RegisterStatisticView("Facade Reverse GeoCodes", (
+			Collector.RegisterStatisticView("Facade Reverse GeoCodes", (
 				"The number of reverse geocoding requests successfully completed with the GeoStream Facade."),
 				FacadeReverseGeoCodeRequestsPerformed,
 				PrimaryTag.Geocoding,
@@ -364,7 +364,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 			// The mean is the total reverse geocode time divided by the completed-request count.
 			// An update counted in one but not the other skews it.
-			StatisticRegistry.RegisterMeanStatisticView("Mean Facade Reverse Geocode Time (ms)", (
+			Collector.RegisterMeanStatisticView("Mean Facade Reverse Geocode Time (ms)", (
 				"The mean time, in milliseconds, taken to successfully complete a reverse geocoding request with the GeoStream Facade."),
 				FacadeReverseGeoCodeRequestsPerformed,
 				FacadeReverseGeoCodeRequestsPerformedTimeMs,
@@ -375,7 +375,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			);
 
-			StatisticRegistry.RegisterStatisticView("Facade Authentication Failures", (
+			Collector.RegisterStatisticView("Facade Authentication Failures", (
 				"The number of authentication failures for the GeoStream Facade"),
 				FacadeAuthenticationFailed2,
 				PrimaryTag.Geocoding,
@@ -385,7 +385,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			);
 
-			StatisticRegistry.RegisterStatisticView("Facade Request Validation Failures", (
+			Collector.RegisterStatisticView("Facade Request Validation Failures", (
 				"The number of facade requests that failed due to invalid parameter values"),
 				FacadeRequestValidationFailed2,
 				PrimaryTag.Geocoding,
@@ -402,34 +402,34 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		/// </summary>
 		private static void AddDefaultTags()
 		{
-			StatisticRegistry.DefaultPrimaryTags.Add(PrimaryTag.GeneralTiles);
-			StatisticRegistry.DefaultPrimaryTags.Add(PrimaryTag.JsonRequest);
-			StatisticRegistry.DefaultPrimaryTags.Add(PrimaryTag.Geocoding);
-			StatisticRegistry.DefaultPrimaryTags.Add(PrimaryTag.Routing);
-			StatisticRegistry.DefaultPrimaryTags.Add(PrimaryTag.WorkerPool);
+			Collector.DefaultPrimaryTags.Add(PrimaryTag.GeneralTiles);
+			Collector.DefaultPrimaryTags.Add(PrimaryTag.JsonRequest);
+			Collector.DefaultPrimaryTags.Add(PrimaryTag.Geocoding);
+			Collector.DefaultPrimaryTags.Add(PrimaryTag.Routing);
+			Collector.DefaultPrimaryTags.Add(PrimaryTag.WorkerPool);
 			// The Tiles and ExternalImagery tags are each combined with both Raster and Vector,
 			// giving four primary tags in all.
-			StatisticRegistry.DefaultPrimaryTags.Add(PrimaryTag.GetCombinedTag(PrimaryTag.Tiles, TileType.Raster));
-			StatisticRegistry.DefaultPrimaryTags.Add(
+			Collector.DefaultPrimaryTags.Add(PrimaryTag.GetCombinedTag(PrimaryTag.Tiles, TileType.Raster));
+			Collector.DefaultPrimaryTags.Add(
 				PrimaryTag.GetCombinedTag(PrimaryTag.Tiles, TileType.Vector));
-			StatisticRegistry.DefaultPrimaryTags.Add(PrimaryTag.GetCombinedTag(
+			Collector.DefaultPrimaryTags.Add(PrimaryTag.GetCombinedTag(
 				PrimaryTag.ExternalImagery, TileType.Raster));
-			StatisticRegistry.DefaultPrimaryTags.Add(PrimaryTag.GetCombinedTag(
+			Collector.DefaultPrimaryTags.Add(PrimaryTag.GetCombinedTag(
 				PrimaryTag.ExternalImagery, TileType.Vector));
 
 			// SECONDARY TAGS
-			StatisticRegistry.DefaultSecondaryTags.Add(SecondaryTag.Duration);
-			StatisticRegistry.DefaultSecondaryTags.Add(SecondaryTag.Counts);
-			StatisticRegistry.DefaultSecondaryTags.Add(SecondaryTag.Errors);
-			StatisticRegistry.DefaultSecondaryTags.Add(SecondaryTag.Rejections);
-			StatisticRegistry.DefaultSecondaryTags.Add(SecondaryTag.SubTiles);
-			StatisticRegistry.DefaultSecondaryTags.Add(SecondaryTag.CacheRequests);
-			StatisticRegistry.DefaultSecondaryTags.Add(SecondaryTag.Fallbacks);
-			StatisticRegistry.DefaultSecondaryTags.Add(SecondaryTag.SuperTiles);
+			Collector.DefaultSecondaryTags.Add(SecondaryTag.Duration);
+			Collector.DefaultSecondaryTags.Add(SecondaryTag.Counts);
+			Collector.DefaultSecondaryTags.Add(SecondaryTag.Errors);
+			Collector.DefaultSecondaryTags.Add(SecondaryTag.Rejections);
+			Collector.DefaultSecondaryTags.Add(SecondaryTag.SubTiles);
+			Collector.DefaultSecondaryTags.Add(SecondaryTag.CacheRequests);
+			Collector.DefaultSecondaryTags.Add(SecondaryTag.Fallbacks);
+			Collector.DefaultSecondaryTags.Add(SecondaryTag.SuperTiles);
 			// Adds one secondary tag for each worker pool in WorkerPool.AllPools at the time this
 			// runs. A pool created later gets no default tag from here.
 			foreach (var pool in WorkerPool.AllPools)
-				StatisticRegistry.DefaultSecondaryTags.Add(new SecondaryTag(pool));
+				Collector.DefaultSecondaryTags.Add(new SecondaryTag(pool));
 		}
 
 		/// <summary>
@@ -440,7 +440,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		internal static void RecordTileCount(int amount, TileType tileType)
 		{
 			var updater = new TileCountBlockUpdater { Kind = tileType, Amount = amount };
-			StatisticRegistry.UpdateCurrentStatBlock(updater.ApplyAmount);
+			Collector.UpdateCurrentStatBlock(updater.ApplyAmount);
 		}
 
 		/// <summary>
@@ -450,39 +450,39 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		private static void RecordTileServeTime(TimeSpan elapsed, TileType tileType, bool isSecondary)
 		{
 			var updater = new TileTimeBlockUpdater { Kind = tileType, Elapsed = elapsed, IsSecondary = isSecondary };
-			StatisticRegistry.UpdateCurrentStatBlock(updater.RecordTileTiming);
+			Collector.UpdateCurrentStatBlock(updater.RecordTileTiming);
 		}
 
 		internal static void RecordCachedTileServeTime(TimeSpan elapsed, TileType tileType, bool isSecondary)
 		{
 			var updater = new CachedTileTimeUpdater { Kind = tileType, Elapsed = elapsed, IsSecondary = isSecondary };
-			StatisticRegistry.UpdateCurrentStatBlock(updater.RecordTileCompletion);
+			Collector.UpdateCurrentStatBlock(updater.RecordTileCompletion);
 		}
 
 		internal static void RecordQueuedTileServeTime(TimeSpan elapsed, TileType tileType, bool isSecondary)
 		{
 			var updater = new QueuedTileTimeUpdater { Kind = tileType, Elapsed = elapsed, IsSecondary = isSecondary };
-			StatisticRegistry.UpdateCurrentStatBlock(updater.RecordWorkerPoolTiming);
+			Collector.UpdateCurrentStatBlock(updater.RecordWorkerPoolTiming);
 		}
 
 		internal static void RecordAuthenticationFailure()
 		{
 			// The delegate is created on first use and kept in DelegateCache.StatAction1. Later
 			// calls reuse it instead of allocating a new delegate on each failure.
-			StatisticRegistry.UpdateCurrentStatBlock(DelegateCache.StatAction1 ??
+			Collector.UpdateCurrentStatBlock(DelegateCache.StatAction1 ??
 				(DelegateCache.StatAction1 = DelegateCache.Instance.IncrementMetric1));
 		}
 
 		internal static void RecordTileFailure(TileType tileType)
 		{
 			var updater = new TileFailureUpdater { Kind = tileType };
-			StatisticRegistry.UpdateCurrentStatBlock(updater.RecordTileKind);
+			Collector.UpdateCurrentStatBlock(updater.RecordTileKind);
 		}
 
 		internal static void RecordRequestValidationFailure()
 		{
 			// Same lazy delegate caching as for authentication failures, using StatAction2.
-			StatisticRegistry.UpdateCurrentStatBlock(DelegateCache.StatAction2 ??
+			Collector.UpdateCurrentStatBlock(DelegateCache.StatAction2 ??
 				(DelegateCache.StatAction2 = DelegateCache.Instance.IncrementMetric2));
 		}
 
@@ -491,38 +491,38 @@ namespace Zennetia.SyraLor.GeoStream.Server
 			// Same lazy delegate caching, using StatAction3. The reverse geocode counter is only
 			// bumped by this call, so it must be paired with whatever records the matching time
 			// for the mean view to be right.
-			StatisticRegistry.UpdateCurrentStatBlock(DelegateCache.StatAction3 ??
+			Collector.UpdateCurrentStatBlock(DelegateCache.StatAction3 ??
 				(DelegateCache.StatAction3 = DelegateCache.Instance.IncrementMetric3));
 		}
 
 		internal static void RecordTileGenerationTime(TimeSpan duration, TileType tileType)
 		{
 			var updater = new TileDurationRecorder { Kind = tileType, Duration = duration };
-			StatisticRegistry.UpdateCurrentStatBlock(updater.RecordTileDuration);
+			Collector.UpdateCurrentStatBlock(updater.RecordTileDuration);
 		}
 
 		internal static void RecordSynchronousServeTime(TimeSpan duration, TileType tileType)
 		{
 			var updater = new SynchronousServeTimeUpdater { Kind = tileType, Duration = duration };
-			StatisticRegistry.UpdateCurrentStatBlock(updater.RecordTileLatency);
+			Collector.UpdateCurrentStatBlock(updater.RecordTileLatency);
 		}
 
 		internal static void RecordCacheServeTime(TimeSpan duration, TileType tileType)
 		{
 			var updater = new CacheServeTimeUpdater { Kind = tileType, Duration = duration };
-			StatisticRegistry.UpdateCurrentStatBlock(updater.RecordTileRender);
+			Collector.UpdateCurrentStatBlock(updater.RecordTileRender);
 		}
 
 		internal static void RecordSuperTileRenderTime(TimeSpan duration, TileType tileType)
 		{
 			var updater = new SuperTileRenderTimeUpdater { Kind = tileType, Duration = duration };
-			StatisticRegistry.UpdateCurrentStatBlock(updater.RecordTileEncode);
+			Collector.UpdateCurrentStatBlock(updater.RecordTileEncode);
 		}
 
 		internal static void RecordExternalSuperTileRenderTime(TimeSpan duration, TileType tileType)
 		{
 			var updater = new ExternalSuperTileRenderTimeUpdater { Kind = tileType, Duration = duration };
-			StatisticRegistry.UpdateCurrentStatBlock(updater.RecordTileSend);
+			Collector.UpdateCurrentStatBlock(updater.RecordTileSend);
 		}
 
 		/// <summary>
@@ -532,7 +532,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		internal static void RecordTileRequestRejection(TileType tileType)
 		{
 			var holder = new TileKindHolder { Kind = tileType };
-			StatisticRegistry.UpdateCurrentStatBlock(holder.Count);
+			Collector.UpdateCurrentStatBlock(holder.Count);
 		}
 	}
 }

@@ -30,10 +30,10 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions08x
             cols.Add(weightSchema);
             cols.Add(idCollectionvatSchema);
             // The table must exist before the foreign key below can be added to it.
-            MySqlSchema.CreateTable(connection as MySqlConnection, "collection_event", cols, "id", Engine.innodb);
+            MySqlSchema.CreateTable(connection as MySqlConnection, "collection_event", cols, "id", Engine.InnoDB);
 
             //Fremdschlüssel collectionvat anlegen
-            MySqlSchema.AddForeignKey(connection as MySqlConnection, "collection_event", "id_collectionvat", "collectionvat", "id", "FK_collectionevent_id_collectionvat", ForeignKeyAction.noAction, ForeignKeyAction.noAction);
+            MySqlSchema.AddForeignKey(connection as MySqlConnection, "collection_event", "id_collectionvat", "collectionvat", "id", "FK_collectionevent_id_collectionvat", ForeignKeyAction.NoAction, ForeignKeyAction.NoAction);
         }
     }
 }

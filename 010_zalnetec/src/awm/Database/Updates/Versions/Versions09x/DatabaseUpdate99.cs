@@ -402,7 +402,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions09x
                 }
             }
 
-            using (IDbCommand updateCommand = connection.CreateUpdateCommand("tracking", "id", "duration", "length"))
+            using (IDbCommand updateCommand = connection.CreateUpdateCommand("tracking", "id", new[] { "duration", "length" }))
             {
                 updateCommand.Parameters.Add(MySqlQueryHelper.CreateParam("id", MySqlDbType.Int32, t.Id));
                 // Length is stored in meters and duration as TimeSpan ticks, which fit the Int64

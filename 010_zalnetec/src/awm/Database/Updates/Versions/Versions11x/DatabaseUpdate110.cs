@@ -1,5 +1,4 @@
 using Zalnetec.Library.Database.Updates;
-using zalnetec.Library.Position;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -7,9 +6,7 @@ using System.Data.Common;
 using Zalnetec.Library.Database;
 using Zalnetec.Library.Database.MySql;
 using MySql.Data.MySqlClient;
-using zalnetec.Library.Net;
 using Zalnetec.Library.Serialization;
-using zalnetec.awm.Gip;
 
 
 namespace zalnetec.awm.Database.Updates.Versions.Versions11x

@@ -1,12 +1,8 @@
 using Zalnetec.Library.Database.Updates;
 using Zalnetec.Library.Database.MySql;
-using Zalnetec.Library.Structs;
-using zalnetec.awm.Waste.Collections;
 using System.Data;
 using MySql.Data.MySqlClient;
 using System;
-using Zalnetec.Library.UnitsOfWork;
-using Zalnetec.Library.Database.Brokers;
 using zalnetec.awm.Waste.CollectionVats;
 using System.Collections.Generic;
 using zalnetec.awm.Database.Brokers;

@@ -1,4 +1,3 @@
-using zalnetec.awm.Celebration;
 using zalnetec.awm.Database.Brokers;
 using Zalnetec.Library.Database.MySql;
 using Zalnetec.Library.Database.Updates;

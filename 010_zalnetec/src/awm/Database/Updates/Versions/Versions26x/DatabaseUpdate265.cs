@@ -1,6 +1,4 @@
-using zalnetec.awm.Database.Settings;
 using Zalnetec.Library.Database.MySql;
-using Zalnetec.Library.Database.Queries;
 using Zalnetec.Library.Database.Updates;
 using MySql.Data.MySqlClient;
 using System.Data;

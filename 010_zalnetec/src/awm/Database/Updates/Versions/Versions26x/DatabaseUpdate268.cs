@@ -1,7 +1,4 @@
-using zalnetec.awm.Database.Settings;
-using zalnetec.awm.Database.Settings.Generic;
 using Zalnetec.Library.Database.MySql;
-using Zalnetec.Library.Database.Queries;
 using Zalnetec.Library.Database.Updates;
 using MySql.Data.MySqlClient;
 using System.Data;
@@ -36,7 +33,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions26x
                 "branch_access_region",
                 "region",
                 MySqlDbType.LongText,
-                allowNull: true, 
+                notNull: false, 
                 defaultValue: null);
         }
     }

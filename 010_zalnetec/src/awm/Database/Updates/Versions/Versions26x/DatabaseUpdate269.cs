@@ -1,6 +1,4 @@
-using zalnetec.awm.Database.Settings;
 using Zalnetec.Library.Database.MySql;
-using Zalnetec.Library.Database.Queries;
 using Zalnetec.Library.Database.Updates;
 using MySql.Data.MySqlClient;
 using System.Data;
@@ -71,7 +69,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions26x
                 (MySqlConnection)connection,
                 "bin_snapshot",
                 "INDEX_bin_id_valid_from",
-                Zalnetec.Library.Database.MySql.IndexType.BTree,
+                Zalnetec.Library.Database.MySql.IndexType.BTREE,
                 false,
                 new string[] { "bin_id", "valid_from" });
 

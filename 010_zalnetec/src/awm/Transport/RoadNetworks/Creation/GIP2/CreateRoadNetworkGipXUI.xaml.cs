@@ -55,7 +55,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.GIP2
                 // All five lookups are started before any of them is awaited, so they run at the
                 // same time and the total wait is about as long as the slowest one.
                 var constructionStateTask = GipRoadNetworkService.GetGipLookupTables(LookupTableName.CONSTRUCTION_STATE);
-                var interestBitTask = GipRoadNetworkService.GetGipLookupTables(LookupTableName.INTEREST_BIT);
+                var interestBitTask = GipRoadNetworkService.GetGipLookupTables(LookupTableName.INTREST_BIT);
                 var functionalClassTask = GipRoadNetworkService.GetGipLookupTables(LookupTableName.FUNCTIONAL_CLASS);
                 var subnetTask = GipRoadNetworkService.GetGipLookupTables(LookupTableName.SUBNET);
                 var regionalCodeTask = GipRoadNetworkService.GetGipLookupTables(LookupTableName.REGIONAL_CODE);
@@ -141,7 +141,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.GIP2
                 // This is looked up even when updating. The duplicate check below matters only
                 // when a new network is being created, since in that case the name field can be
                 // edited.
-                var existingRoadNetwork = Impl.Instance.Resources.GetRoadNetwork(this.TextRoadNetworkName.Text, noException: true);
+                var existingRoadNetwork = Impl.Instance.Resources.GetRoadNetwork(this.TextRoadNetworkName.Text);
 
                 if (this.roadNetwork == null && existingRoadNetwork != null)
                 {

@@ -76,7 +76,7 @@ namespace zalnetec.awm.ArcGis.MapTools.Transport.Intersections
                 return;
             }
 
-            if (controller.RemoveIntersection(obj))
+            if (controller.RemoveIntersection(obj, true))
             {
                 Candidates.Remove(obj);
                 selectedObjects = new LinkedList<Intersection>();

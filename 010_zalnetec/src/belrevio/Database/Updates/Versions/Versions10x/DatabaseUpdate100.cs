@@ -56,7 +56,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions10x
                         new ColumnSchema("company", MySqlDbType.VarChar, true, false, false, "")
                 },
                 "id",
-                Zalnetec.Library.Database.MySql.Engine.INNODB
+                Zalnetec.Library.Database.MySql.Engine.InnoDB
                 );
 
             // Both name and reference_number must be unique, so two customers can never share

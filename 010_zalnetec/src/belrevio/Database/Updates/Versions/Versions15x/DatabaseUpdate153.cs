@@ -1,9 +1,7 @@
-using zalnetec.Common.Synchronization;
 using Zalnetec.Library;
 using Zalnetec.Library.Database;
 using Zalnetec.Library.Database.MySql;
 using Zalnetec.Library.Database.Updates;
-using Zalnetec.Utils.LogOutput;
 using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;

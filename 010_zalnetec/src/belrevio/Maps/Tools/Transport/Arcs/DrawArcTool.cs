@@ -271,7 +271,7 @@ namespace zalnetec.awm.Maps.Tools.Transport.Arcs
                     {
                         l.Add(arc.End.Position);
                     }
-                    System.Drawing.Point[] points = Syralor.SyralorHelper.Convert(rc.Map, l);
+                    System.Drawing.Point[] points = awm.Syralor.SyralorHelper.Convert(rc.Map, l);
                     // DrawLines needs at least two points, so a begin with no nodes and no end
                     // shows only the circle.
                     if (points.Length >= 2)

@@ -553,9 +553,9 @@ namespace zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation
             {
                 if (tracking.Last().Position.Equals(waypoint.Position))
                 {
-                    if (tracking.Last().Type == PointBaseType.WEGPUNKT && tracking.Last().MetaTag == zalnetec.awm.Transport.Trackings.MetaTag.NONE)
+                    if (tracking.Last().Type == PointBaseType.WEGPUNKT && tracking.Last().MetaTag == zalnetec.awm.Transport.Trackings.MetaTag.UNKNOWN)
                         newWaypointEqualLastMetaPosition = true;
-                    else if (waypoint.Type == PointBaseType.WEGPUNKT && waypoint.MetaTag == zalnetec.awm.Transport.Trackings.MetaTag.NONE)
+                    else if (waypoint.Type == PointBaseType.WEGPUNKT && waypoint.MetaTag == zalnetec.awm.Transport.Trackings.MetaTag.UNKNOWN)
                         equalMetaPosition = true;
                 }
             }

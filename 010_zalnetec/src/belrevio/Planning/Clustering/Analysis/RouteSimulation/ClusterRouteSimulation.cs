@@ -93,7 +93,7 @@ namespace zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation
             network.AddRange(this.Cluster.Set.Scenario.Network.Where(a => a.IsArcVehicleCategoryCompatible(this.Cluster.Vehicle.Category)).ToList());
             // Only arcs the vehicle's category may use go into this network, so every route the
             // router finds stays drivable for this vehicle.
-            this.vehicle = new ClusterRouteSimulationVehicle(Dijkstra.Instance(network),
+            this.vehicle = new ClusterRouteSimulationVehicle(Dijkstra.Instance(network, false),
                                                        this.Cluster.FirstFraction,
                                                        this.Cluster.FirstFractionAlternativeDensityCompressed,
                                                        this.Cluster.Vehicle.FirstCompartment,

@@ -45,7 +45,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.Syralor
                     }
                     else if (link.LastPoint.Equals(points[points.Count - 1]))
                     {
-                        points.AddRange(link.Points.Reverse());
+                        points.AddRange(Enumerable.Reverse(link.Points));
                     }
                     else if (link.LastPoint.Equals(points.First()))
                     {
@@ -53,7 +53,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.Syralor
                     }
                     else if (link.FirstPoint.Equals(points.First()))
                     {
-                        points.InsertRange(0, link.Points.Reverse());
+                        points.InsertRange(0, Enumerable.Reverse(link.Points));
                     }
                     else //Link setzt sich nicht am Anfang oder Ende fort => Link wird ans zurücksortiert, weil sie noch nicht passen
                     {

@@ -451,7 +451,7 @@ namespace Zennetia.SyraLor.GeoStream.Server.Config
 
             // By this point the tile source may have come from the variant or from the version; if
             // neither level gave one, the object is empty and the variant is rejected.
-            if (baseTileJson.Length() == 0)
+            if (baseTileJson.Count == 0)
             {
                 throw new VectorSupplementLoaderError(
                     string.Format("Supplement {0}," +
@@ -813,7 +813,7 @@ namespace Zennetia.SyraLor.GeoStream.Server.Config
                     { IsOptionalKey, isOptionalString }
                 };
                 JSONObject tokenJson = new JSONObject(definition);
-                tokens.AddToken(tokenJson);
+                tokens.Add(tokenJson);
             }
             return tokens;
         }

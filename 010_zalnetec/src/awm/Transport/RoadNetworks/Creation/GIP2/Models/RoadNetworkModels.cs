@@ -95,13 +95,13 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.GIP2.Models
         private bool KeyInToString => keyInToString;
         private bool ValueInToString => valueInToString;
 
-        public LookupTableEntryWithCustomToString(LookupTableEntry lookupTableEntry, bool keyInToString = false, bool valueInToString = true)
+        public LookupTableEntryWithCustomToString(LookupTableEntry lookupTableEntry, bool showKeyInToString = false, bool showValueInToString = true)
         {
             key = lookupTableEntry.Key;
             value = lookupTableEntry.Value;
 
-            this.keyInToString = keyInToString;
-            this.valueInToString = valueInToString;
+            this.keyInToString = showKeyInToString;
+            this.valueInToString = showValueInToString;
         }
 
         /// <summary>

@@ -1,0 +1,45 @@
+using System;
+
+namespace Zennetia.SyraLor.Util
+{
+    /// <summary>
+    /// Array helpers as extension methods.
+    /// </summary>
+    public static class ArrayExtensions
+    {
+        public static TOut[] ConvertAll<T, TOut>(this T[] array, Func<T, TOut> converter)
+        {
+            var result = new TOut[array.Length];
+            for (int i = 0; i < array.Length; i++)
+                result[i] = converter(array[i]);
+            return result;
+        }
+
+        /// <summary>
+        /// A copy of <paramref name="length"/> items from <paramref name="start"/>.
+        /// </summary>
+        public static T[] SubArray<T>(this T[] array, int start, int length)
+        {
+            var result = new T[length];
+            Array.Copy(array, start, result, 0, length);
+            return result;
+        }
+
+        /// <summary>
+        /// Every item but the first.
+        /// </summary>
+        public static T[] Tail<T>(this T[] array)
+        {
+            return array.Length == 0 ? new T[0] : array.SubArray(1, array.Length - 1);
+        }
+
+        /// <summary>
+        /// Sets every item to <paramref name="value"/>.
+        /// </summary>
+        public static void SetAllTo<T>(this T[] array, T value)
+        {
+            for (int i = 0; i < array.Length; i++)
+                array[i] = value;
+        }
+    }
+}
