@@ -50,6 +50,14 @@ namespace NativeInterop
 		{
 			public string Value;
 
+			/// <summary>
+			/// The candidate text without leading and trailing spaces.
+			/// </summary>
+			public string TrimmedWholeString
+			{
+				get { return Value == null ? string.Empty : Value.Trim(); }
+			}
+
 			public int Index;
 		}
 

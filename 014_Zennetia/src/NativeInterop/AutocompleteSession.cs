@@ -139,7 +139,7 @@ namespace NativeInterop
                         (CachedStreetData candidateStreet, Boolean isIncomplete) =>
                         {
                             incomplete |= isIncomplete;
-                        });
+                        }, shouldContinue);
                     candidates.IsIncomplete = incomplete;
                     return candidates;
                 };
@@ -250,7 +250,7 @@ namespace NativeInterop
                     // Only the house number is lowercased, and both the name and the suffix are
                     // compared ordinally, so differences in case between them still cause a
                     // mismatch.
-                    var streetNumber = candidateStreet.HouseNumberText.ToLower();
+                    var streetNumber = candidateStreet.Suffix.ToLower();
                     if (name != null && name.IndexOf(streetNumber, StringComparison.Ordinal) >= 0)
                     {
                         return true;

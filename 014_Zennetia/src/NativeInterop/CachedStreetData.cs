@@ -55,6 +55,30 @@ namespace NativeInterop
 		{
 		}
 
+		/// <summary>
+		/// The number of single streets the data holds.
+		/// </summary>
+		internal int NumberOfIndividualStreets
+		{
+			get { return IndividualStreets.Length; }
+		}
+
+		/// <summary>
+		/// The names the street was searched by: the normalized search names, else its names.
+		/// </summary>
+		internal string[] SearchedNames
+		{
+			get { return NormalizedSearchNames != null && NormalizedSearchNames.Length > 0 ? NormalizedSearchNames : Names; }
+		}
+
+		/// <summary>
+		/// The number of the data file the street is in.
+		/// </summary>
+		internal uint FileNo
+		{
+			get { return file; }
+		}
+
 		internal int HouseNumber
 		{
 			get

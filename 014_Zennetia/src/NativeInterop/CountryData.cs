@@ -46,6 +46,24 @@ namespace NativeInterop
             get { return MaxDepth; }
         }
 
+        /// <summary>
+        /// The number of levels the data holds beside the region levels: the levels stored above
+        /// level 0 (searched as levels -1 … -ExtraLevels).
+        /// </summary>
+        internal int ExtraLevels
+        {
+            get { return DepthOffset; }
+        }
+
+        /// <summary>
+        /// How far below level 0 the region levels go: suburbs are kept as the levels
+        /// -1 … -SuburbLevel, so a search over all kinds runs down to -SuburbLevel.
+        /// </summary>
+        internal int SuburbLevel
+        {
+            get { return DepthOffset; }
+        }
+
         internal abstract RegionData[] FindRegions(int level, RegionBucket region, string name, DetailLevel detail, uint maxResults,
             bool includeAbove, Func<bool> cancelCheck, out SearchResult result, GeocodingCancellation.CancelToken cancellation);
 
@@ -74,6 +92,16 @@ namespace NativeInterop
         {
             return FindRegions(level, region, name, detail, maxResults, includeAbove, cancelCheck, out result,
                 cancellation ?? new GeocodingCancellation().CreateToken());
+        }
+
+        /// <summary>
+        /// <see cref="GetRegions"/> with an int limit (a negative limit finds nothing) and no
+        /// cancellation token.
+        /// </summary>
+        internal RegionData[] SearchForRegion(int level, RegionBucket region, string name, DetailLevel detail, int maxResults,
+            bool includeAbove, Func<bool> cancelCheck, out SearchResult result)
+        {
+            return GetRegions(level, region, name, detail, maxResults < 0 ? 0u : (uint)maxResults, includeAbove, cancelCheck, out result);
         }
 
         /// <summary>
@@ -113,6 +141,20 @@ namespace NativeInterop
             {
                 exact = lookup.IsValidPostcode(postcode);
                 return lookup.GetFileNumbers(postcode);
+            }
+        }
+
+        /// <summary>
+        /// Whether this data holds <paramref name="postcode"/>: the postcode lookup of the data
+        /// file finds at least one postcode area for it.
+        /// </summary>
+        internal bool HasPostcode(string postcode)
+        {
+            if (string.IsNullOrEmpty(postcode))
+                return false;
+            using (var lookup = new PostcodeLookup((int)CountryId, Country))
+            {
+                return lookup.GetFileNumbers(postcode).Length > 0;
             }
         }
 

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Web;
 using System.Web.Hosting;
 using Collation = Zennetia.SyraLor.GeoStream.Server.Statistics.Collation;
+using static Zennetia.SyraLor.GeoStream.Server.Statistics;
 
 namespace NativeInterop
 {
@@ -536,6 +537,10 @@ namespace NativeInterop
 		/// <summary>
 		/// Whether to warn that an exception was produced (instead of silently hiding)
 		/// </summary>
+		/// <summary>
+		/// Stored as a server's day entry while its statistics for that day are kept only locally.
+		/// </summary>
+		private const string LocalHeader = "LocalOnly";
 		private bool throwExceptions = true;
 		private IServer serverMonitor = Server.Instance;
 		private string selfHeader = null;

@@ -56,5 +56,34 @@ namespace NativeInterop
         void Restart();
         
         void Shutdown();
+            void RecordCachedTileServeTime(System.TimeSpan elapsed, bool isSecondary);
+
+        void RecordQueuedTileServeTime(System.TimeSpan elapsed, Zennetia.SyraLor.GeoStream.Server.TileRequestType requestType, bool isSecondary);
+
+        void RecordTileCacheTime(System.TimeSpan elapsed, bool isSeedRequest);
+
+        void RecordTileCount(int imageSizeBytes);
+
+        void TileCacheHit();
+
+        void RecordTileFailure();
+
+        void RecordAuthenticationFailure();
+
+        void RecordFacadeReverseGeocode();
+
+        void RecordRenderTime(System.TimeSpan duration);
+
+        void RecordTileCompose(System.TimeSpan duration);
+
+        void RecordTileComposePlus();
+
+        void RecordTileComposePlusAfter();
+
+        void RecordSatelliteGenerate(System.TimeSpan duration);
+
+        void RecordOverlayGenerate();
+
+        void RecordBaseMapGenerate();
     }
 }

@@ -21,7 +21,7 @@ namespace NativeInterop
             ready = new Deferred();
         }
 
-        internal TValue GetValue()
+        internal TValue Get()
         {
             return EndGet(BeginGet(null, null));
         }

@@ -61,7 +61,7 @@ namespace NativeInterop
             return query;
         }
 
-        public static List<MileMarkerEntry> GetMileMarkers(Repository rep, Country country, string highwayQuery, double milemarker)
+        public static List<MileMarkerEntry> FindMileMarkers(Repository rep, Country country, string highwayQuery, double milemarker)
         {
             // Queries shorter than three characters return nothing, keeping very short text from
             // matching many highways.
@@ -72,10 +72,10 @@ namespace NativeInterop
             // Text after the first comma is taken as the region; anything after a second comma is
             // ignored.
             string r = (expanded.Length > 1 ? expanded[1] : string.Empty);
-            return GetMileMarkers(rep, country, hw, r, milemarker);
+            return GetEntries(rep, country, hw, r, milemarker);
         }
 
-        public static List<MileMarkerEntry> GetMileMarkers(Repository rep, Country country, string highwayQuery, string regionQuery, double milemarker)
+        public static List<MileMarkerEntry> GetEntries(Repository rep, Country country, string highwayQuery, string regionQuery, double milemarker)
         {
             Set<LatLon> addedPoints = new Set<LatLon>();
             List<MileMarkerEntry> resultList = new List<MileMarkerEntry>();
@@ -109,16 +109,6 @@ namespace NativeInterop
                 });
 
             return resultList;
-        }
-
-        /// <summary>
-        /// The mile marker entries of <paramref name="highway"/> in the region filed under
-        /// <paramref name="regionKey"/> at <paramref name="mileMarker"/>, snapped to the street,
-        /// as <see cref="GetMileMarkers(Repository, Country, string, string, double)"/> finds them.
-        /// </summary>
-        public static List<MileMarkerEntry> GetEntries(Repository rep, Country country, string highway, string regionKey, double mileMarker)
-        {
-            return GetMileMarkers(rep, country, highway ?? string.Empty, regionKey ?? string.Empty, mileMarker);
         }
 
         private static List<MileMarkerEntry> GetMileMarkers(SimpleRepository rep, Country country, string highwayQuery, string regionQuery, double milemarker)

@@ -85,6 +85,15 @@ namespace NativeInterop
         Level1 = 1,
         Level2 = 2,
         Level3 = 3,
+
+        /// <summary>A name matches when it starts with the searched text (same as Level1).</summary>
+        PartialMatch = Level1,
+
+        /// <summary>
+        /// Set beside PartialMatch when no name is searched, so the country is not narrowed by
+        /// name (same as Level2; PartialMatch | LeaveCountryOpen is Level3, which matches all).
+        /// </summary>
+        LeaveCountryOpen = Level2,
     }
 
     internal enum ErrorCode

@@ -105,9 +105,6 @@ namespace NativeInterop
 		{
 		}
 
-		public virtual void RecordRenderTime(TimeSpan duration)
-		{
-		}
 
 		public virtual void RecordEncodeTime(TimeSpan duration)
 		{
@@ -196,5 +193,77 @@ namespace NativeInterop
 		public virtual void Shutdown()
 		{
 		}
+		public virtual void RecordCachedTileServeTime(TimeSpan elapsed, bool isSecondary)
+		{
+			GeoStreamStatistics.RecordCachedTileServeTime(elapsed, TileType, isSecondary);
+		}
+
+		public virtual void RecordQueuedTileServeTime(TimeSpan elapsed, TileRequestType requestType, bool isSecondary)
+		{
+			GeoStreamStatistics.RecordTileRequest(elapsed, TileType, requestType, isSecondary);
+		}
+
+		public virtual void RecordTileCacheTime(TimeSpan elapsed, bool isSeedRequest)
+		{
+			GeoStreamStatistics.RecordTileCacheTime(elapsed, TileType, isSeedRequest);
+		}
+
+		public virtual void RecordTileCount(int imageSizeBytes)
+		{
+			GeoStreamStatistics.RecordTileCount(imageSizeBytes, TileType);
+		}
+
+		public virtual void TileCacheHit()
+		{
+			GeoStreamStatistics.TileCacheHit(TileType);
+		}
+
+		public virtual void RecordTileFailure()
+		{
+			GeoStreamStatistics.RecordTileFailure(TileType);
+		}
+
+		public virtual void RecordAuthenticationFailure()
+		{
+			GeoStreamStatistics.RecordAuthenticationFailure();
+		}
+
+		public virtual void RecordFacadeReverseGeocode()
+		{
+			GeoStreamStatistics.RecordFacadeReverseGeocode();
+		}
+
+		public virtual void RecordRenderTime(TimeSpan duration)
+		{
+			GeoStreamStatistics.RecordSuperTileRenderTime(duration, TileType);
+		}
+
+		public virtual void RecordTileCompose(TimeSpan duration)
+		{
+			GeoStreamStatistics.RecordTileGenerationTime(duration, TileType);
+		}
+
+		public virtual void RecordTileComposePlus()
+		{
+			GeoStreamStatistics.SuperTileMerged();
+		}
+
+		public virtual void RecordTileComposePlusAfter()
+		{
+		}
+
+		public virtual void RecordSatelliteGenerate(TimeSpan duration)
+		{
+			GeoStreamStatistics.RecordExternalSuperTileRenderTime(duration, TileType);
+		}
+
+		public virtual void RecordOverlayGenerate()
+		{
+		}
+
+		public virtual void RecordBaseMapGenerate()
+		{
+		}
+
 	}
 }

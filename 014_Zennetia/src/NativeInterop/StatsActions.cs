@@ -35,7 +35,7 @@ namespace NativeInterop
 			GetStatsAction =
 				delegate(List<StatView> statViews, DateTime start, DateTime end, DateTime requestTime, int intervalSize, string server)
 					{
-						return statsProvider.GetStats(statViews, start, end, requestTime, intervalSize, server);
+						return statsProvider.GetStatsForRange(statViews, start, end, requestTime, intervalSize, server);
 					};
 
 			WriteStatsAction = delegate(StatBlock[] statsToWrite, int currentIndex, int lastIndex, DateTime writeTime)

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using zalnetec.awm.Syralor;
 using Zalnetec.Library;
 using Zalnetec.Library.Visuals;
-using LogManager = Zalnetec.Library.Logging.LogManager;
+using Zalnetec.Library.Extensions;
 using System.IO;
 using zalnetec.awm.Maps;
 using System.Diagnostics;

@@ -3,7 +3,6 @@ using zalnetec.awm.Database.Brokers;
 using zalnetec.awm.Database.DirtyHandlers;
 using zalnetec.awm.Database.Management;
 using zalnetec.awm.Database.Updates;
-using zalnetec.awm.Exceptions;
 using zalnetec.awm.Geographic.Addresses;
 using zalnetec.awm.Geographic.Locations;
 using zalnetec.awm.Geographic.Notes;
@@ -13,6 +12,7 @@ using zalnetec.awm.Planning.Clustering;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.Planning.Tours;
 using zalnetec.awm.RuleEngine.Models;
+using Rule = zalnetec.awm.RuleEngine.Models.Rule;
 using zalnetec.awm.Simulations;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.ArcRoutes;
@@ -179,7 +179,7 @@ namespace zalnetec.awm.Database
                 string tablename = PrisatraTable.GetTable(typeof(T));
                 if (tablename != null)
                 {
-                    return MySqlQueryHelper.GetAllNames(connection, tablename);
+                    return MySqlQueryHelper.GetAllNames(connection, tablename, MySqlOrdering.ASC);
                 }
 
                 // Thrown when T has no table mapping. The message names the type.

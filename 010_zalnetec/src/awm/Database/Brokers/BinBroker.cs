@@ -265,9 +265,9 @@ WHERE bin.is_deleted = 0;";
                     }
                 }
 
-                var binDumpLocations = facade.GetAll<BinDumpLocation>().ToLookup((BinDumpLocation binDumpLocation) => binDumpLocation.BinId);
+                var binDumpLocations = ((PrisatraDatabaseFacade)facade).GetAll<BinDumpLocation>().ToLookup((BinDumpLocation binDumpLocation) => binDumpLocation.BinId);
                 // Blocklist entries with a Deleted date are soft-deleted and are left out.
-                var binBlocklistEntryLocations = facade.GetAll<BinBlocklistEntry>().Where((BinBlocklistEntry binBlocklistEntry) => !binBlocklistEntry.Deleted.HasValue).ToLookup((BinBlocklistEntry binBlocklistEntry) => binBlocklistEntry.BinId);
+                var binBlocklistEntryLocations = ((PrisatraDatabaseFacade)facade).GetAll<BinBlocklistEntry>().Where((BinBlocklistEntry binBlocklistEntry) => !binBlocklistEntry.Deleted.HasValue).ToLookup((BinBlocklistEntry binBlocklistEntry) => binBlocklistEntry.BinId);
 
                 Dictionary<int, (string, string)> customerNameAndReferenceNumberCache = new Dictionary<int, (string, string)>();
                 // Only assignments valid today are read, and an open valid_until counts as still

@@ -92,19 +92,19 @@ namespace zalnetec.awm.Database.Brokers
             List<IDbDataParameter> result = new()
             {
                 MySqlQueryHelper.CreateParam("name", VarChar, item.Name),
-                MySqlQueryHelper.CreateParam("id_scenario", Int32, item.Scenario.Id),
-                MySqlQueryHelper.CreateParam("is_synchronized", Int32, item.IsSynchronized),
-                MySqlQueryHelper.CreateParam("effective_date", DateTime, item.EffectiveDate)
+                MySqlQueryHelper.CreateParam("id_scenario", MySql.Data.MySqlClient.MySqlDbType.Int32, item.Scenario.Id),
+                MySqlQueryHelper.CreateParam("is_synchronized", MySql.Data.MySqlClient.MySqlDbType.Int32, item.IsSynchronized),
+                MySqlQueryHelper.CreateParam("effective_date", MySql.Data.MySqlClient.MySqlDbType.DateTime, item.EffectiveDate)
             };
             if (item.DefaultFraction != null)
             {
-                result.Add(MySqlQueryHelper.CreateParam("fraction_id", Int32, item.DefaultFraction.Id));
+                result.Add(MySqlQueryHelper.CreateParam("fraction_id", MySql.Data.MySqlClient.MySqlDbType.Int32, item.DefaultFraction.Id));
             }
             else
             {
                 // With no default fraction the column is written as NULL rather than skipped, so
                 // an update clears any earlier fraction.
-                result.Add(MySqlQueryHelper.CreateParam("fraction_id", Int32, DBNull.Value));
+                result.Add(MySqlQueryHelper.CreateParam("fraction_id", MySql.Data.MySqlClient.MySqlDbType.Int32, DBNull.Value));
             }
             return result;
         }

@@ -31,7 +31,7 @@ namespace zalnetec.awm.Database.Brokers
         /// </summary>
         private const string NULL_OBJECT_VALUE = "\\N";
 
-        public PrisatraBroker(IFacade facade, string table, bool hasUniqueName, bool hasLastChangeColumn) : base(facade, table, hasUniqueName, hasLastChangeColumn) { }
+        public PrisatraBroker(IFacade facade, string table, bool hasUniqueName = false, bool hasLastChangeColumn = false) : base(facade, table, hasUniqueName, hasLastChangeColumn) { }
 
         /// <summary>
         /// Formats one value as LOAD DATA text: doubles in invariant culture so the decimal point

@@ -5,6 +5,7 @@ using System.Data;
 using MySql.Data.MySqlClient;
 using Zalnetec.Library.Database;
 using zalnetec.awm.RuleEngine.Models;
+using Rule = zalnetec.awm.RuleEngine.Models.Rule;
 using zalnetec.awm.RuleEngine.Enum;
 
 namespace zalnetec.awm.Database.Brokers

@@ -16,6 +16,7 @@ using zalnetec.awm.Planning.Clustering;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.Planning.Tours;
 using zalnetec.awm.RuleEngine.Models;
+using Rule = zalnetec.awm.RuleEngine.Models.Rule;
 using zalnetec.awm.RuleEngine.Prioritization.Enum;
 using zalnetec.awm.Simulations.Crews;
 using zalnetec.awm.Transport;

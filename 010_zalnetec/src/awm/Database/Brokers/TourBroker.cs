@@ -6,7 +6,6 @@ using System.Text;
 using zalnetec.awm.Extensions;
 using zalnetec.awm.Extensions.Database;
 using zalnetec.awm.Planning.Tours;
-using zalnetec.awm.Scheduling.Rules;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Waste.CollectionPoints;
 using zalnetec.awm.Waste.DumpLocations;

@@ -14,7 +14,6 @@ using zalnetec.awm.Waste.Weighing;
 
 using MySql.Data.MySqlClient;
 
-using static zalnetec.awm.AwmGlobals;
 
 using Zennetia.SyraLor;
 

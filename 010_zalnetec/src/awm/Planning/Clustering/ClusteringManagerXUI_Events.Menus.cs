@@ -454,5 +454,73 @@ namespace zalnetec.awm.Planning.Clustering
                 ExceptionXUI.Show("Fehler beim Festlegen der Fraktion", ex);
             }
         }
+
+        private void menuItemMoveCluster_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                var clusters = listClusters.SelectedItems.Cast<Cluster>().ToList();
+                var select = new SelectClusterSetXUI() { Items = controller.Scenario.Clusterings.Where(c => c != controller.Clustering).ToList() };
+                if (clusters.Count > 0 && select.ShowDialog().GetValueOrDefault() && select.SelectedItem != null)
+                {
+                    foreach (var cluster in clusters)
+                    {
+                        controller.Clustering.Clusters.Remove(cluster);
+                        select.SelectedItem.Clusters.Add(cluster);
+                    }
+                    UpdateClusterList();
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionXUI.Show("Fehler beim Verschieben der Cluster", ex);
+            }
+        }
+
+        private void menuItemAddCollectionPointsToClusterByExternalId_click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (listClusters.SelectedItem is Cluster cluster)
+                {
+                    var input = new SimpleTextInputXUI("Externe IDs der Sammelstellen");
+                    if (input.ShowDialog().GetValueOrDefault())
+                    {
+                        AddCollectionPointsByExternalIds(cluster, input.Value);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionXUI.Show("Fehler beim Hinzufügen der Sammelstellen", ex);
+            }
+        }
+
+        private void menuItemAddCpsByExternalIdsFromClipboard_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (listClusters.SelectedItem is Cluster cluster)
+                {
+                    AddCollectionPointsByExternalIds(cluster, Clipboard.GetText());
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionXUI.Show("Fehler beim Hinzufügen der Sammelstellen aus der Zwischenablage", ex);
+            }
+        }
+
+        /// <summary>
+        /// Adds the collection points of the planning project whose external id is listed in the
+        /// text (separated by line breaks, ";", "," or blanks) and reports how many were found.
+        /// </summary>
+        private void AddCollectionPointsByExternalIds(Cluster cluster, string text)
+        {
+            var ids = new HashSet<string>((text ?? string.Empty).Split(new[] { '\r', '\n', ';', ',', ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries));
+            var points = controller.Scenario.CollectionPoints.Where(cp => cp.ExternalId != null && ids.Contains(cp.ExternalId)).ToList();
+            cluster.Add(points);
+            MessageBox.Show($"Es wurden {points.Count} von {ids.Count} Sammelstellen hinzugefügt", "Sammelstellen hinzufügen");
+        }
     }
 }

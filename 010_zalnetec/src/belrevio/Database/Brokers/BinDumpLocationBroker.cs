@@ -14,7 +14,7 @@ namespace zalnetec.awm.Database.Brokers
     /// </summary>
     public sealed class BinDumpLocationBroker : PrisatraBroker<BinDumpLocation>
     {
-        public BinDumpLocationBroker(IFacade facade) : base(facade, "bin_dump_location", canInsert: false, canUpdate: true)
+        public BinDumpLocationBroker(IFacade facade) : base(facade, "bin_dump_location", hasUniqueName: false, hasLastChangeColumn: true)
         {
             TableColumns = new string[] { "bin_id", "dump_location_id" };
         }

@@ -16,7 +16,7 @@ namespace zalnetec.awm.Database.Brokers
     /// </summary>
     public class BinServiceInfoBroker : PrisatraBroker<BinServiceInfo>
     {
-        public BinServiceInfoBroker(PrisatraDatabaseFacade facade) : base(facade, "bin_service_info", canInsert: false, canUpdate: true)
+        public BinServiceInfoBroker(PrisatraDatabaseFacade facade) : base(facade, "bin_service_info", hasUniqueName: false, hasLastChangeColumn: true)
         {
             SupportsBulkQuery = true;
             UseTransactionWhenDeleting = true;

@@ -16,7 +16,7 @@ namespace zalnetec.awm.Database.Brokers
     /// </summary>
     public class BinSnapshotBroker : PrisatraBroker<BinSnapshot>
     {
-        public BinSnapshotBroker(IFacade facade) : base(facade, "bin_snapshot", canInsert: false, canUpdate: false)
+        public BinSnapshotBroker(IFacade facade) : base(facade, "bin_snapshot", hasUniqueName: false, hasLastChangeColumn: false)
         {
             SupportsBulkQuery = true;
             UseTransactionWhenDeleting = true;

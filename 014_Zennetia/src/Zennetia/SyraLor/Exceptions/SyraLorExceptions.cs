@@ -1602,6 +1602,136 @@ namespace Zennetia.SyraLor.Exceptions
         {
         }
     }
+
+    /// <summary>
+    /// A messages bundle (the phrases of a culture) is missing, invalid or defined twice.
+    /// </summary>
+    [Serializable]
+    public class MessagesBundleException : Exception
+    {
+        public MessagesBundleException()
+        {
+        }
+
+        public MessagesBundleException(string message)
+            : base(message)
+        {
+        }
+
+        public MessagesBundleException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        protected MessagesBundleException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The messages bundle of the chosen culture has no phrases of the requested type.
+    /// </summary>
+    [Serializable]
+    public class MessagesBundleTypeMissingException : MessagesBundleException
+    {
+        public MessagesBundleTypeMissingException()
+        {
+        }
+
+        public MessagesBundleTypeMissingException(string message)
+            : base(message)
+        {
+        }
+
+        public MessagesBundleTypeMissingException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        protected MessagesBundleTypeMissingException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The chosen culture has no text directions.
+    /// </summary>
+    [Serializable]
+    public class TextDirectionsNotSupportedException : MessagesBundleTypeMissingException
+    {
+        public TextDirectionsNotSupportedException()
+        {
+        }
+
+        public TextDirectionsNotSupportedException(string message)
+            : base(message)
+        {
+        }
+
+        public TextDirectionsNotSupportedException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        protected TextDirectionsNotSupportedException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The chosen culture has no navigation strings.
+    /// </summary>
+    [Serializable]
+    public class StringsNotSupportedException : MessagesBundleTypeMissingException
+    {
+        public StringsNotSupportedException()
+        {
+        }
+
+        public StringsNotSupportedException(string message)
+            : base(message)
+        {
+        }
+
+        public StringsNotSupportedException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        protected StringsNotSupportedException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The chosen culture has no (TTS) announcements.
+    /// </summary>
+    [Serializable]
+    public class AnouncementsNotSupportedException : MessagesBundleTypeMissingException
+    {
+        public AnouncementsNotSupportedException()
+        {
+        }
+
+        public AnouncementsNotSupportedException(string message)
+            : base(message)
+        {
+        }
+
+        public AnouncementsNotSupportedException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        protected AnouncementsNotSupportedException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
 }
 
 namespace Zennetia.SyraLor

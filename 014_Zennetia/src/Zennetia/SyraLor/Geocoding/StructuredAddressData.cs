@@ -72,6 +72,11 @@ namespace Zennetia.SyraLor.Addresses
         public bool IsPostCodeOnly { get; set; }
 
         /// <summary>
+        /// Whether the location was moved to the start of the road (a postcode level match).
+        /// </summary>
+        public bool LocationWasProcessedToBeAtStartOfRoad { get; set; }
+
+        /// <summary>
         /// Formats the address as versions before 10 did: no area field is added to an address
         /// without street.
         /// </summary>

@@ -104,6 +104,20 @@ namespace Zennetia.SyraLor.GeoStream.Server
             set { secondaryToPrimaryTags = value; }
         }
 
+        /// <summary>
+        /// The addresses of the running servers that share their statistics with this one.
+        /// </summary>
+        internal static List<string> GetAllLiveServerURLs()
+        {
+            var urls = new List<string>();
+            foreach (var source in GeoStreamStatistics.Collector.sources)
+            {
+                if (source.GetRunningServerUrlsAction != null)
+                    urls.AddRange(source.GetRunningServerUrlsAction());
+            }
+            return urls;
+        }
+
         public static HttpRequest CurrentRequest { get; set; }
         internal int MinMaxIntervalSize
         {
