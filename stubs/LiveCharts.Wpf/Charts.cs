@@ -94,8 +94,8 @@ namespace LiveCharts.Wpf
             set { SetValue(LegendLocationProperty, value); }
         }
 
-        public AxesCollection AxisX { get; private set; }
-        public AxesCollection AxisY { get; private set; }
+        public AxesCollection AxisX { get; }
+        public AxesCollection AxisY { get; }
 
         protected override IEnumerator LogicalChildren
         {

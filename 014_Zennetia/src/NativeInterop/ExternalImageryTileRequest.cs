@@ -110,7 +110,7 @@ namespace NativeInterop
                 // Any failure produces the fallback tile, null by default, with zero max-age so
                 // clients do not keep it.
                 tile = CreateFallbackImage();
-                responseState.ErrorMessage = ex.Message;
+                responseState.Body = ex.Message;
                 ResponseMaxAge = TimeSpan.Zero;
             }
 

@@ -242,7 +242,7 @@ namespace NativeInterop
                 tileParams = new TileParams(Parameters, true);
             }
 
-            var map = SuperTile.GetMap(tileParams, MapType);
+            var map = SuperTile.InitialiseMap(tileParams, MapType);
 
             var e = (map.Zoom == map.MaxZoom);
             // A 50 pixel margin, scaled by display scale, is trimmed from every edge except at

@@ -23,6 +23,29 @@ namespace  NativeInterop
         private GbfsReader reader;
         #endregion
 
+        private NameIndex substitutions;
+        private NameLookup matchOptions;
+        private PostcodeLookup locator;
+
+        /// <summary>
+        /// The country's street type and abbreviation words, the words that may end a name, and
+        /// its postcodes, each made on first use.
+        /// </summary>
+        private NameIndex Substitutions
+        {
+            get { return substitutions ?? (substitutions = new NameIndex(CountryId, Country)); }
+        }
+
+        private NameLookup MatchOptions
+        {
+            get { return matchOptions ?? (matchOptions = new NameLookup(CountryId, Country)); }
+        }
+
+        private PostcodeLookup Locator
+        {
+            get { return locator ?? (locator = new PostcodeLookup((int)CountryId, Country)); }
+        }
+
         #region Constructors and Destructors
 
         public LocationTrieIndex(uint countryId, Country country)
@@ -256,6 +279,28 @@ namespace  NativeInterop
         }
 
         /// <summary>
+        /// Records on each found segment the address that was searched: the query as street, the
+        /// names of the last region (smallest first) and the zip.
+        /// </summary>
+        private void MergeResults(List<RegionBucket> regions, List<StreetSegment> localities, string query, string zip)
+        {
+            List<string> regionNames = regions.Count > 0 ? regions[regions.Count - 1].GetReversedNames() : new List<string>();
+            foreach (StreetSegment locality in localities)
+            {
+                if (locality.RawAddress != null)
+                    continue;
+                locality.RawAddress = new Zennetia.SyraLor.Addresses.StructuredAddressData
+                {
+                    StreetNames = new[] { query },
+                    City = regionNames.Count > 0 ? regionNames[0] : string.Empty,
+                    Regions = regionNames.ToArray(),
+                    PostCode = zip ?? string.Empty,
+                    Country = Country
+                };
+            }
+        }
+
+        /// <summary>
         /// Segments that have cross streets win. Plain matches are added only when none of the
         /// found segments has any.
         /// </summary>
@@ -374,7 +419,7 @@ namespace  NativeInterop
 
                                 bool hasMileMarker = ArrayUtils.Any<StreetData>(segment.IndividualStreets, individual => ((StreetSegment)individual).HasMileMarker);
 
-                                CountryData.AddLocality(includeAll, localities, hasMileMarker,
+                                CountryData.AddLocality(includeAll, (List<StreetSegment>)localities, hasMileMarker,
                                                                          localitiesByName, ref count, zipFilter,
                                                                          record.Revision, new[] { streetInfo.LeftZip, streetInfo.RightZip }, segment);
                             }

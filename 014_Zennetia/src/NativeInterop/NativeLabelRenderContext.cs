@@ -88,7 +88,7 @@ namespace NativeInterop {
         /// switches to the new map but keeps its handles.
         /// </summary>
         internal override bool CanReuse(IMap map) {
-            if (Repository.offline) {
+            if (!Repository.IsAvailable) {
                 return false;
             }
             //If the map is not the same size (because of rotation) don't use it

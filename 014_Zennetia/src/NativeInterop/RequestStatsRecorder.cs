@@ -4,8 +4,9 @@ using Zennetia.SyraLor.GeoStream.Server;
 namespace NativeInterop
 {
 	/// <summary>
-	/// Collects the statistics of one tile request. Every report is ignored here; the recorder
-	/// of each tile type overrides those it keeps.
+	/// Collects the statistics of one tile request. The reports the tile code makes go to
+	/// GeoStreamStatistics under this recorder's tile type; the others are ignored here unless
+	/// the recorder of a tile type overrides them.
 	/// </summary>
 	internal abstract class RequestStatsRecorder : ITileClient
 	{

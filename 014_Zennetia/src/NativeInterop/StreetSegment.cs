@@ -13,6 +13,20 @@ namespace NativeInterop
 
         internal string MatchPrefix;
 
+        /// <summary>
+        /// The address the search asked for when it found this segment.
+        /// </summary>
+        internal Zennetia.SyraLor.Addresses.IAddressData RawAddress { get; set; }
+
+        /// <summary>
+        /// The number of the data file the segment was read from.
+        /// </summary>
+        internal uint SourceFile
+        {
+            get { return file; }
+            set { file = value; }
+        }
+
         private bool checkedMask = false;
 
         private readonly Set<string> accessTypes = new Set<string>();

@@ -49,14 +49,14 @@ namespace NativeInterop
 
             if (renderContext == null)
             {
-                renderContext = Style.CreateRenderContext();
+                renderContext = Style.CreateParameterReader();
             }
 
             try
             {
                 PixelBlendCallback callback = new PixelBlendCallback((p1, p2, p3, p4) => { });
 
-                renderContext.Prepare(MapScale, z, ViewSettings.MapQuality, Center,
+                renderContext.SetRenderParameters(MapScale, z, ViewSettings.MapQuality, Center,
                                                                     true,
                                                                     MapQueryFactory2.Default, callback,
                                                                     ViewSettings.DisplayScale);
@@ -65,7 +65,7 @@ namespace NativeInterop
             }
             finally
             {
-                lastRenderResult = renderContext.Finish();
+                lastRenderResult = renderContext.GetTimeStatistics();
             }
         }
 

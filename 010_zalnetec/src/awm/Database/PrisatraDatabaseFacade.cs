@@ -665,7 +665,7 @@ ORDER BY recorded DESC;";
             return intersections;
         }
 
-        public IEnumerable<string> GetRoadNetworkNamesLinkedInSimulation(string name)
+        public IList<string> GetRoadNetworkNamesLinkedInSimulation(string name)
         {
             var result = new List<string>();
             // This method releases its connection explicitly in the finally block rather than

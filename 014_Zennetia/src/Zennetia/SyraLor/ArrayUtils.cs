@@ -20,7 +20,7 @@ namespace Zennetia.SyraLor
             return result.ToArray();
         }
 
-        public static T[] FindAll<T>(IEnumerable<T> items, Predicate<T> match)
+        public static T[] FindAll<T>(this IEnumerable<T> items, Predicate<T> match)
         {
             var result = new List<T>();
             foreach (var item in items)
@@ -54,7 +54,7 @@ namespace Zennetia.SyraLor
             return items == null || items.Count == 0;
         }
 
-        public static bool IsNullOrEmpty<T>(T[] items)
+        public static bool IsNullOrEmpty<T>(this T[] items)
         {
             return items == null || items.Length == 0;
         }
@@ -71,6 +71,22 @@ namespace Zennetia.SyraLor
                 if (comparer.Equals(item, value))
                     return true;
             return false;
+        }
+
+        /// <summary>
+        /// The items of <paramref name="first"/> followed by those of <paramref name="second"/>,
+        /// as a new array (a null array counts as empty).
+        /// </summary>
+        public static T[] Concat<T>(this T[] first, T[] second)
+        {
+            if (first == null)
+                first = new T[0];
+            if (second == null)
+                second = new T[0];
+            var result = new T[first.Length + second.Length];
+            Array.Copy(first, result, first.Length);
+            Array.Copy(second, 0, result, first.Length, second.Length);
+            return result;
         }
 
         public static T[] Concat<T>(params IEnumerable<T>[] sequences)
@@ -90,7 +106,7 @@ namespace Zennetia.SyraLor
             return false;
         }
 
-        public static bool Exists<T>(IEnumerable<T> items, Predicate<T> match)
+        public static bool Exists<T>(this IEnumerable<T> items, Predicate<T> match)
         {
             return Any(items, match);
         }
@@ -212,7 +228,7 @@ namespace Zennetia.SyraLor
             return AreEqual(first, second);
         }
 
-        public static T[] SubArray<T>(T[] array, int start, int length)
+        public static T[] SubArray<T>(this T[] array, int start, int length)
         {
             var result = new T[length];
             Array.Copy(array, start, result, 0, length);
@@ -220,11 +236,19 @@ namespace Zennetia.SyraLor
         }
 
         /// <summary>
-        /// A new array in ascending order of <paramref name="key"/>; equal keys keep their order.
+        /// The items in ascending order of <paramref name="key"/>, each as an entry with
+        /// Key = the item, Value = its key and Rank = its index in <paramref name="items"/>;
+        /// equal keys keep their order.
         /// </summary>
-        public static T[] SortBy<T, TKey>(IEnumerable<T> items, Func<T, TKey> key)
+        internal static NativeInterop.SortableEntry<T, TKey>[] SortBy<T, TKey>(IEnumerable<T> items, Func<T, TKey> key)
+            where TKey : IComparable<TKey>
         {
-            return items.OrderBy(key).ToArray();
+            var entries = new List<NativeInterop.SortableEntry<T, TKey>>();
+            int rank = 0;
+            foreach (var item in items)
+                entries.Add(new NativeInterop.SortableEntry<T, TKey> { Key = item, Rank = rank++, Value = key(item) });
+            // OrderBy is stable, so entries with equal keys stay in input order.
+            return entries.OrderBy(e => e.Value).ToArray();
         }
 
         public static T LastOrNull<T>(IList<T> items) where T : class

@@ -61,5 +61,17 @@ namespace Zennetia.SyraLor
         ///Distance measured in decameters
         ///</summary>
         DECAMETERS = 1024,
+
+        /// <summary>
+        ///The names awm uses for the same units.
+        ///</summary>
+        Feet = FEET,
+        Mile = MILES,
+        Meter = METERS,
+        Meters = METERS,
+        Kilometer = KILOMETERS,
+        Kilometers = KILOMETERS,
+        Kilometres = KILOMETERS,
+        KM = KILOMETERS,
     }
 }

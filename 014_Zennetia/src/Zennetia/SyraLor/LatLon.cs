@@ -544,7 +544,7 @@ namespace Zennetia.SyraLor
         /// <param name="other"></param>
         /// <param name="units"></param>
         /// <returns>The distance between two locations in terms of the units parameter</returns>
-        public double QuickDistanceTo( LatLon other, DistanceUnit units )
+        public double QuickDistanceTo( LatLon other, DistanceUnit units = DistanceUnit.METERS )
         {
             var deltaLat = Math.Abs( other.Lat - Lat );
             var deltaLon = Math.Abs( other.Lon - Lon );

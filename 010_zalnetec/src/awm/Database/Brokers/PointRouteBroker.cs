@@ -1,4 +1,5 @@
 using zalnetec.awm.Planning.Tours;
+using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.PointRoutes;
 using Zalnetec.Library.Database;
 using Zalnetec.Library.Database.MySql;

@@ -154,6 +154,14 @@ namespace zalnetec.awm.Database.Brokers
             
         }
 
+        /// <summary>
+        /// A row of the road network table gives the whole network, loaded through Get.
+        /// </summary>
+        protected override RoadNetwork FillObject(DataRow row, IDbConnection connection)
+        {
+            return Get(connection, row.GetInt("id"));
+        }
+
         public override RoadNetwork Get(IDbConnection connection, int id)
         {
             try

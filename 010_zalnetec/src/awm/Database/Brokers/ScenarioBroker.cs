@@ -106,10 +106,10 @@ namespace zalnetec.awm.Database.Brokers
             }
 
             // Zero or a negative value counts as "not set" and is stored as the default. For
-            // example, a FirstPrioritization of 0 is written as Type and a SecondPrioritization of
-            // 0 as Fraction.
-            parameterRepresentation.FirstPrioritization = item.CreationParameters.FirstPrioritization > 0 ? item.CreationParameters.FirstPrioritization : PrioritizationVariants.Type;
-            parameterRepresentation.SecondPrioritization = item.CreationParameters.SecondPrioritization > 0 ? item.CreationParameters.SecondPrioritization : PrioritizationVariants.Fraction;
+            // example, a FirstPrioritization of 0 is written as Neighborhood and a SecondPrioritization of
+            // 0 as VatCount, the defaults of ScenarioParameters.
+            parameterRepresentation.FirstPrioritization = item.CreationParameters.FirstPrioritization > 0 ? item.CreationParameters.FirstPrioritization : PrioritizationVariants.Neighborhood;
+            parameterRepresentation.SecondPrioritization = item.CreationParameters.SecondPrioritization > 0 ? item.CreationParameters.SecondPrioritization : PrioritizationVariants.VatCount;
 
             // Regions, fractions and collection point types are stored only as id lists inside the
             // XML, not as foreign keys.

@@ -554,7 +554,7 @@ WHERE t.id = '{1}' ORDER BY wp.sequence;", id, id), connection as MySqlConnectio
         /// </summary>
         public List<TrackingLogMessage> GetLogMessages(Tracking t)
         {
-            using (var connection = facade.GetConnection(readOnly: true))
+            using (var connection = facade.GetConnection())
             {
                 var logMsgs= logMsgBroker.GetLogMessages(connection, t);
                 t.Log = logMsgs;
@@ -685,7 +685,7 @@ WHERE t.id = '{1}' ORDER BY wp.sequence;", id, id), connection as MySqlConnectio
         {
             List<int> trackingIds = new List<int>();
 
-            using (IDbConnection connection = facade.GetConnection(readOnly: true))
+            using (IDbConnection connection = facade.GetConnection())
             {
                 StringBuilder sbSql = new StringBuilder();
                 sbSql.AppendFormat("SELECT {0} FROM {1} WHERE {2} = '{3}'", "id", "tracking", "id_vehicle", vehicleId);
@@ -709,7 +709,7 @@ WHERE t.id = '{1}' ORDER BY wp.sequence;", id, id), connection as MySqlConnectio
         {
             List<int> trackingIds = new List<int>();
 
-            using (IDbConnection connection = facade.GetConnection(readOnly: true))
+            using (IDbConnection connection = facade.GetConnection())
             {
                 StringBuilder sbSql = new StringBuilder();
                 sbSql.AppendFormat("SELECT {0} FROM {1} WHERE {2} = '{3}'", "id", "tracking", "id_tour", tourId);

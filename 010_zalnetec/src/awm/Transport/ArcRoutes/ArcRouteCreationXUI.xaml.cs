@@ -24,6 +24,7 @@ namespace zalnetec.awm.Transport.ArcRoutes
 			this.controller = new ArcRouteCreation(roadNetwork);
 			this.resources = resources;
 			this.listLocations.ItemsSource = resources.GetAll<VehicleLocation>();
+			this.listRoutes.ItemsSource = resources.GetAll<ArcRoute>();
 		}
 
 		private ResourceManager resources;

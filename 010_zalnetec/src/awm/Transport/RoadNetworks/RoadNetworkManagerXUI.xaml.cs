@@ -469,7 +469,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
             try
             {
                 // With no selection rn is null and is passed on unchanged to BestViewForBounds.
-                BoundingBox rn = (listRoadNetworks.SelectedItem as RoadNetwork)?.GetBoundingBox();
+                Zennetia.SyraLor.BoundingBox rn = (listRoadNetworks.SelectedItem as RoadNetwork)?.GetBoundingBox();
                 MapHost.BestViewForBounds(rn);
             }
             catch (Exception ex)

@@ -80,7 +80,7 @@ namespace Zennetia.SyraLor.DataSources
 			{
 				// The writer lock is taken only when a refresh is due, so ordinary queries share
 				// the reader lock.
-				if (LockHelpers.Upgrade(locker, ShouldRefresh))
+				if (LockHelpers.TryUpgradeLock(locker, ShouldRefresh))
 				{
 					features = refresh();
 					// The expiry counts from the end of the refresh, e.g. a refresh finishing at

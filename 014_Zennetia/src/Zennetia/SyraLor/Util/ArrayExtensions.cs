@@ -3,7 +3,8 @@ using System;
 namespace Zennetia.SyraLor.Util
 {
     /// <summary>
-    /// Array helpers as extension methods.
+    /// Array helpers as extension methods (SubArray, FindAll, Exists, Concat and IsNullOrEmpty
+    /// are extension methods of <see cref="ArrayUtils"/>).
     /// </summary>
     public static class ArrayExtensions
     {
@@ -16,21 +17,11 @@ namespace Zennetia.SyraLor.Util
         }
 
         /// <summary>
-        /// A copy of <paramref name="length"/> items from <paramref name="start"/>.
-        /// </summary>
-        public static T[] SubArray<T>(this T[] array, int start, int length)
-        {
-            var result = new T[length];
-            Array.Copy(array, start, result, 0, length);
-            return result;
-        }
-
-        /// <summary>
         /// Every item but the first.
         /// </summary>
         public static T[] Tail<T>(this T[] array)
         {
-            return array.Length == 0 ? new T[0] : array.SubArray(1, array.Length - 1);
+            return array.Length == 0 ? new T[0] : ArrayUtils.SubArray(array, 1, array.Length - 1);
         }
 
         /// <summary>

@@ -426,7 +426,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             tileRequest.Repository = Repository.CurrentThreadRepository as LocalRepository;
             // This ThreadResult has no ASP.NET callback; it only records the serve time when the
             // tile was already in the cache.
-            tileRequest.responseState.ThreadResult = new ThreadResult(result =>
+            tileRequest.responseState.Result = new ThreadResult(result =>
             {
                 var completedRequest = (TileRequest) result.AsyncState;
                 if (completedRequest.WasServedFromCache)
@@ -444,13 +444,13 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 else
                 {
                     tileRequest.WasServedFromCache = true;
-                    tileRequest.responseState.ThreadResult.Done();
+                    tileRequest.responseState.Result.Done();
                 }
             }
             catch (Exception ex)
             {
                 SetInternalError(tileRequest, ex);
-                tileRequest.responseState.ThreadResult.Done();
+                tileRequest.responseState.Result.Done();
             }
         }
 
@@ -685,7 +685,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             // The ThreadResult wraps the ASP.NET callback, and every path below must call Done on
             // it, directly or through the worker pool, or the page never reaches
             // WriteTileResponse.
-            request.responseState.ThreadResult = new ThreadResult(cb, request);
+            request.responseState.Result = new ThreadResult(cb, request);
 
             try
             {
@@ -694,7 +694,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 if (MarkedWaitingFromCache(request))
                 {
                     request.StopTimer();
-                    return request.responseState.ThreadResult;
+                    return request.responseState.Result;
                 }
 
                 DoSyncTileRequest(request);
@@ -704,9 +704,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 // SetInternalError keeps the first error message already set, so an earlier, more
                 // specific message stays in the response.
                 SetInternalError(request, ex);
-                request.responseState.ThreadResult.Done();
+                request.responseState.Result.Done();
             }
-            return request.responseState.ThreadResult;
+            return request.responseState.Result;
         }
 
         private static bool MarkedWaitingFromCache(TileRequest request)
@@ -716,10 +716,10 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         internal static void SetNoContentError(TileRequest request, Exception ex)
         {
-            if (string.IsNullOrEmpty(request.responseState.ErrorMessage))
+            if (string.IsNullOrEmpty(request.responseState.Body))
             {
-                request.responseState.ErrorMessage = StringUtil.DescribeException(ex);
-                request.responseState.HttpStatusCode = HttpStatusCode.NoContent;
+                request.responseState.Body = StringUtil.DescribeException(ex);
+                request.responseState.StatusCode = HttpStatusCode.NoContent;
             }
             request.StatsRecorder.RecordTileFailure();
         }
@@ -728,10 +728,10 @@ namespace Zennetia.SyraLor.GeoStream.Server
         {
             request.Logger.LogException(ex, "Tile request failed. {0}.", request);
 
-            if (string.IsNullOrEmpty(request.responseState.ErrorMessage))
+            if (string.IsNullOrEmpty(request.responseState.Body))
             {
-                request.responseState.ErrorMessage = StringUtil.DescribeException(ex);
-                request.responseState.HttpStatusCode = HttpStatusCode.InternalServerError;
+                request.responseState.Body = StringUtil.DescribeException(ex);
+                request.responseState.StatusCode = HttpStatusCode.InternalServerError;
             }
             request.StatsRecorder.RecordTileFailure();
         }
@@ -765,9 +765,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         private static void SetQueueFullResponse(TileRequest request)
         {
-            request.responseState.HttpStatusCode = HttpStatusCode.ServiceUnavailable;
-            request.responseState.ErrorMessage = "Server busy. Please try again later.";
-            request.responseState.ThreadResult.Done();
+            request.responseState.StatusCode = HttpStatusCode.ServiceUnavailable;
+            request.responseState.Body = "Server busy. Please try again later.";
+            request.responseState.Result.Done();
         }
 
         internal static void WriteTileResponse(IAsyncResult result)
@@ -780,13 +780,13 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
             // An error message is written first, and the image, when there is one, is still
             // written after it; this is how an error tile is returned alongside an error status.
-            if (request.responseState.ErrorMessage != null)
+            if (request.responseState.Body != null)
             {
-                request.Page.RespondErrorMessage(request.responseState.ErrorMessage,
-                    request.responseState.HttpStatusCode);
+                request.Page.RespondErrorMessage(request.responseState.Body,
+                    request.responseState.StatusCode);
             }
 
-            var image = request.responseState.Image;
+            var image = request.responseState.TileImage;
             if (image != null)
             {
                 // a wrapped plugin might still be holding a lock on the image from the cache
@@ -834,7 +834,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 }
                 // When the head request failed, the copied status and message are sent as they
                 // are, without running the job.
-                if (suppressedRequest.responseState.HttpStatusCode != HttpStatusCode.OK)
+                if (suppressedRequest.responseState.StatusCode != HttpStatusCode.OK)
                 {
                     suppressedRequest.CompleteResponse();
                     continue;

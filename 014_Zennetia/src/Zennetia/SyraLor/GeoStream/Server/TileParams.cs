@@ -41,6 +41,24 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				(ignoreCache == "1" || ignoreCache.Equals("true", StringComparison.OrdinalIgnoreCase));
 		}
 
+		/// <summary>
+		/// A copy of other; with noRetina the tile is asked for at display scale 1, its base size.
+		/// </summary>
+		public TileParams(TileParams other, bool noRetina)
+		{
+			RawString = other.RawString;
+			X = other.X;
+			Y = other.Y;
+			Zoom = other.Zoom;
+			TileSize = noRetina ? other.BaseTileSize : other.TileSize;
+			TilesPerSuperTile = other.TilesPerSuperTile;
+			DisplayScale = noRetina ? 1 : other.DisplayScale;
+			IsVectorTile = other.IsVectorTile;
+			RequestedAerialSatellite = other.RequestedAerialSatellite;
+			IgnoreCache = other.IgnoreCache;
+			BasemapLayer = other.BasemapLayer;
+		}
+
 		static int ParseInt(string text, string name)
 		{
 			int value;
