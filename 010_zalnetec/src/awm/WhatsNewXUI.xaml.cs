@@ -25,7 +25,7 @@ namespace zalnetec.awm
             try
             {
                 var reader = new MediaWikiChangelogReader(new HttpClient());
-                var changelogEntries = await reader.ReadChangelogs("https://wiki.example/rest.php/v1/page/%C3%84nderungshistorie_(awm_desktop)/html");
+                var changelogEntries = await reader.ReadChangelogs(Configuration.PrisatraConfiguration.Instance.ChangelogUrl);
 
                 var version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
                 var versionWithBuild = $"2.{version.Minor}.{version.Build}.{version.Revision}";

@@ -5,6 +5,15 @@ namespace Zalnetec.Library.Database
         CASCADE,
         NO_ACTION,
         SET_NULL,
-        RESTRICT
+        RESTRICT,
+        // The forms the schema updates name
+        Cascade = CASCADE,
+        NoAction = NO_ACTION,
+        SetNull = SET_NULL,
+        Restrict = RESTRICT,
+        /// <summary>
+        /// The database's own behaviour (RESTRICT)
+        /// </summary>
+        Default
     }
 }

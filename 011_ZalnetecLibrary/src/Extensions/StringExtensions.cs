@@ -137,6 +137,17 @@ namespace Zalnetec.Library.Extensions
                     }
                     break;
 
+                case StringSplitExtendedOptions.EmptyCheckTrim:
+                    // ", a ,, b " gives "a", "b".
+                    foreach (var item in binding)
+                    {
+                        if (!string.IsNullOrWhiteSpace(item))
+                        {
+                            unique.Add(item.Trim());
+                        }
+                    }
+                    break;
+
                 // StringSplitExtendedOptions values not handled above return every entry.
                 default:
                     unique = binding;

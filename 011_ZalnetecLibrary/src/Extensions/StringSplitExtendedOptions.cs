@@ -23,6 +23,11 @@ namespace Zalnetec.Library.Extensions
         /// <summary>
         /// Indicates that trailing empty strings should be removed, but interior and leading empty strings should be preserved.
         /// </summary>
-        RemoveTrailingEmptyEntries = 0x03
+        RemoveTrailingEmptyEntries = 0x03,
+
+        /// <summary>
+        /// Indicates that every entry is trimmed and entries that are empty after trimming are removed.
+        /// </summary>
+        EmptyCheckTrim = 0x04
     }
 }

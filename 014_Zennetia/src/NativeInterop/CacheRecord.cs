@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Zennetia.SyraLor;
-using Zennetia.SyraLor.AddressNormalisation;
-using Zennetia.SyraLor.Converter;
 using Zennetia.SyraLor.Geocoding;
 using Zennetia.SyraLor.Internal;
 

@@ -76,6 +76,8 @@ namespace NativeInterop
 
         void RecordTileCompose(System.TimeSpan duration);
 
+        void RecordTileDraw(System.TimeSpan duration);
+
         void RecordTileComposePlus();
 
         void RecordTileComposePlusAfter();

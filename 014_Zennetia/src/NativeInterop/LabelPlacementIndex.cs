@@ -73,6 +73,43 @@ namespace NativeInterop
 		}
 
 		/// <summary>
+		/// The raster map draws into managed bitmaps, so it has no native surface to attach.
+		/// </summary>
+		internal IntPtr NativeHandle
+		{
+			get { return IntPtr.Zero; }
+		}
+
+		/// <summary>
+		/// The image of the last RenderMap.
+		/// </summary>
+		internal Image RenderedImage { get; private set; }
+
+		/// <summary>
+		/// Draws the view with the given renderers; their render context names contextMap as the
+		/// map being drawn.
+		/// </summary>
+		internal Image RenderMap(IMapRenderer renderers, IMap contextMap)
+		{
+			var bitmap = new Bitmap(Math.Max(1, Size.Width), Math.Max(1, Size.Height));
+			using (var graphics = Graphics.FromImage(bitmap))
+			{
+				Draw(graphics, renderers, contextMap);
+			}
+			RenderedImage = bitmap;
+			return bitmap;
+		}
+
+		/// <summary>
+		/// Draws like Draw. The native map engine hands the links it draws to processLinks
+		/// first; this managed map draws no links, so processLinks is not called.
+		/// </summary>
+		internal void Render(Graphics graphics, Action<IntPtr, int> processLinks, IntPtr mask, MapStyle style, bool showLabels)
+		{
+			Draw(graphics, null, mask, style, showLabels);
+		}
+
+		/// <summary>
 		/// One image per basemap layer; the raster map draws only the flat layer.
 		/// </summary>
 		internal ImageTile[] GetIndividualMaps()

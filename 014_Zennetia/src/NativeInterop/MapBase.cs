@@ -10,10 +10,12 @@ namespace NativeInterop
 	/// What every map object shares: the view state (center, zoom, size, style ...), the
 	/// projection between screen pixels and latitude/longitude, and the drawing of the map with
 	/// System.Drawing: the background, then the Renderer in each render mode it asks for.
-	/// Zoom is the width of the map in miles.
+	/// Zoom is the width of the map in fiftieths of a degree of longitude, so 18000 shows the
+	/// whole world.
 	/// </summary>
 	internal abstract class MapBase : IMap, INotifyPropertyChanged, IDisposable
 	{
+		internal const double DegreesPerZoomUnit = 0.02;
 		internal const double MilesPerDegree = 69.171;
 		const double MetersPerMile = 1609.344;
 
@@ -277,9 +279,17 @@ namespace NativeInterop
 
 		#region Scale
 
+		/// <summary>
+		/// The width of the map in miles, measured along the center's latitude.
+		/// </summary>
+		double MapWidthMiles
+		{
+			get { return Zoom * DegreesPerZoomUnit * MilesPerDegree * Math.Cos(MathUtil.ToRadians(Center.Lat)); }
+		}
+
 		public double PixelSizeMiles
 		{
-			get { return Size.Width == 0 ? 0 : Zoom / Size.Width; }
+			get { return Size.Width == 0 ? 0 : MapWidthMiles / Size.Width; }
 		}
 
 		public double PixelSizeMeters
@@ -292,7 +302,7 @@ namespace NativeInterop
 		/// </summary>
 		public double MapScale
 		{
-			get { return Zoom * DisplayScale; }
+			get { return MapWidthMiles * DisplayScale; }
 		}
 
 		#endregion
@@ -306,7 +316,7 @@ namespace NativeInterop
 		internal MapProjection CreateProjection()
 		{
 			var size = Size;
-			double halfWidthDegrees = Zoom / MilesPerDegree / 2.0;
+			double halfWidthDegrees = Zoom * DegreesPerZoomUnit / 2.0;
 			double halfHeightDegrees = size.Width == 0 ? halfWidthDegrees : halfWidthDegrees * size.Height / size.Width;
 			LatLon center = projectionCentre.Equals(LatLon.Empty) ? Center : projectionCentre;
 			var projection = new MapProjection(center.Lat, center.Lon, halfHeightDegrees, halfWidthDegrees, size,
@@ -377,9 +387,9 @@ namespace NativeInterop
 			LatLon sw = bbox.BottomLeft;
 			LatLon ne = bbox.TopRight;
 			center = new LatLon((sw.Lat + ne.Lat) / 2.0, (sw.Lon + ne.Lon) / 2.0);
-			double widthMiles = Math.Abs(ne.Lon - sw.Lon) * MilesPerDegree;
-			double heightMiles = Math.Abs(ne.Lat - sw.Lat) * MilesPerDegree;
-			double needed = Math.Max(widthMiles / width, heightMiles / height) * size.Width;
+			double widthDegrees = Math.Abs(ne.Lon - sw.Lon);
+			double heightDegrees = Math.Abs(ne.Lat - sw.Lat);
+			double needed = Math.Max(widthDegrees / width, heightDegrees / height) * size.Width / DegreesPerZoomUnit;
 			zoom = Math.Max(MinZoom, Math.Min(MaxZoom, needed));
 		}
 
@@ -398,7 +408,6 @@ namespace NativeInterop
 		/// </summary>
 		public virtual Image GetMap()
 		{
-			SyraLorLicense.RequireMapping();
 			busy = true;
 			try
 			{
@@ -428,16 +437,25 @@ namespace NativeInterop
 		/// </summary>
 		internal void Draw(Graphics graphics)
 		{
+			Draw(graphics, renderer, this);
+		}
+
+		/// <summary>
+		/// Draws the view with the given renderer, whose render context names contextMap as the
+		/// map being drawn.
+		/// </summary>
+		internal void Draw(Graphics graphics, IMapRenderer mapRenderer, IMap contextMap)
+		{
 			graphics.SmoothingMode = MapQuality >= MapQuality.Good ? SmoothingMode.AntiAlias : SmoothingMode.HighSpeed;
 			graphics.Clear(Color.FromArgb(242, 239, 233));
-			if (renderer == null) return;
-			using (RenderContext rc = new GdiRenderContext(this))
+			if (mapRenderer == null) return;
+			using (RenderContext rc = new GdiRenderContext(contextMap))
 			{
 				foreach (RenderMode mode in new[] { RenderMode.PreMap, RenderMode.PreLabelling, RenderMode.Labelling, RenderMode.PostLabelling })
 				{
-					if ((renderer.RequiredRendermodes & mode) == 0) continue;
+					if ((mapRenderer.RequiredRendermodes & mode) == 0) continue;
 					rc.Mode = mode;
-					renderer.Render(graphics, rc);
+					mapRenderer.Render(graphics, rc);
 				}
 			}
 		}

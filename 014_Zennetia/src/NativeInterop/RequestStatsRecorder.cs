@@ -244,6 +244,11 @@ namespace NativeInterop
 			GeoStreamStatistics.RecordTileGenerationTime(duration, TileType);
 		}
 
+		public virtual void RecordTileDraw(TimeSpan duration)
+		{
+			GeoStreamStatistics.RecordSuperTileRenderTime(duration, TileType);
+		}
+
 		public virtual void RecordTileComposePlus()
 		{
 			GeoStreamStatistics.SuperTileMerged();

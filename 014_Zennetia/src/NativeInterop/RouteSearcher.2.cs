@@ -236,7 +236,7 @@ namespace NativeInterop
             {
                 kind = EntryKind.NoUTurn;
             }
-            AddressMatch match = this.CreateMatch(
+            AddressMatch match = this.SeedTreeNode(
                                             source, kind,
                                             segmentId,
                                             offset, reverse, result,
@@ -359,7 +359,7 @@ namespace NativeInterop
                                                                   .IsComplete) ||
                                                          (candidate.Mode !=
                                                           null && wordIndex < 3);
-                AddressMatch match = this.CreateMatch(
+                AddressMatch match = this.SeedTreeNode(
                     source,
                     kind, segmentId,
                     offset,

@@ -240,7 +240,7 @@ namespace NativeInterop
 
             // Non-short-circuit & is used, so every operand is always evaluated, even after one is
             // false.
-            return (candidate.Span.IsEnd && !nodeGroup.IsTerminal) & allFlagged & singleTarget;
+            return (candidate.Span.IsComplete && !nodeGroup.IsTerminal) & allFlagged & singleTarget;
         }
 
         private void OnSearchTermination(PriorityQueue<AddressMatch> seeds, AddressMatch child)
@@ -299,7 +299,7 @@ namespace NativeInterop
                         {
                             // The OR keeps covered true once any leaf seeds, while still letting
                             // every leaf be tried.
-                            covered = GetSubTokensAndSeed(seeds, chld, matches, leaf, isLeft, 0) | covered;
+                            covered = AddLeafStates(seeds, chld, matches, leaf, isLeft, 0) | covered;
                         }
                     }
 

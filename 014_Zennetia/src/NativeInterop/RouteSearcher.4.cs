@@ -109,7 +109,7 @@ namespace NativeInterop {
                         var filter = new ExclusionFilter();
                         filter.Origin = graph.Nodes[target.NodeIndex3];
                         if (filter.Origin.ParentNodeInfo != null && target.Length == 0) {
-                            link = filter.Origin.ParentNodeInfo.Links.Find(filter.IsOtherLinkFlagged);
+                            link = filter.Origin.ParentNodeInfo.Children.Find(filter.IsOtherLinkFlagged);
                         }
                     }
                 }
@@ -195,7 +195,7 @@ namespace NativeInterop {
             evaluator.Subject = subject;
             evaluator.Queue = queue;
             // A state already seen ends the expansion before any tree node is read.
-            if (MarkVisited(evaluator.Subject, options.VisitedKeys)) {
+            if (MarkVisited(evaluator.Subject, options.VisitedStates)) {
                 return;
             }
             var entries = trieReader.ReadLocationTreeNode(evaluator.Subject.Offset, evaluator.TryEvaluate);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Zennetia.SyraLor;
 
 namespace NativeInterop {
     /// internal class RouteSearcher
@@ -217,6 +218,16 @@ namespace NativeInterop {
             Toll,
             /// Closed
             Closed,
+            /// <summary>
+            /// The names the search steps use for the kinds: a label walk (Expand, ExpandSide in a
+            /// subtrie), a leaf's location tree (Complete), a skip that goes on matching roads
+            /// (Skip2) and a reversed transfer (Transfer).
+            /// </summary>
+            Expand = NoLeftTurn,
+            ExpandSide = NoStraight,
+            Complete = Toll,
+            Skip2 = NoRightTurn,
+            Transfer = NoUTurn,
         }
         /// private sealed class CandidateEvaluator
         private sealed class CandidateEvaluator {
@@ -326,6 +337,12 @@ namespace NativeInterop {
             Refining = 2,
             /// Finished
             Finished = 3,
+            /// <summary>
+            /// The tables a child search of a fallback node uses: Accessible for tries with side
+            /// tries, Standard otherwise.
+            /// </summary>
+            Standard = Initial,
+            Accessible = Expanding,
         }
     }
 }

@@ -78,7 +78,7 @@ namespace NativeInterop
             public StreetAddress2 Metadata;
             public AddressMatcher.AddressGroup Mode;
             public AddressMatcher.AddressGroup Group;
-            public AddressMatcher.NodeGroup PendingGroup;
+            public NodeGroup PendingGroup;
             public AddressMatcher.BindOptions Rules;
             public EditDistance2.IncrementalState Window;
             public SearchNode Observer;

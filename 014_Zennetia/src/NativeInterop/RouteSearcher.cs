@@ -278,7 +278,7 @@ GeocodingCancellation.CancelToken cancelToken, AddressMatcher.SubstituteKind fil
                 MatchRoads(queue, match, false);
                 break;
             case EntryKind.NoLeftTurn:
-                ExpandChildren(queue, match, false);
+                CheckTreeNodeForMatches(queue, match, false);
                 break;
             case EntryKind.Toll:
                 ExpandLocationTree(queue, match);
@@ -288,7 +288,7 @@ GeocodingCancellation.CancelToken cancelToken, AddressMatcher.SubstituteKind fil
                 MatchRoads(queue, match, true);
                 break;
             case EntryKind.NoStraight:
-                ExpandChildren(queue, match, true);
+                CheckTreeNodeForMatches(queue, match, true);
                 break;
             case EntryKind.Closed:
                 bool unused;

@@ -55,7 +55,7 @@ namespace NativeInterop
 
                 // Tele maps are drawn locally after switching on the style parameter; other map
                 // types use the fetched image directly.
-                if (renderer.RendererMapType == MapType.Tele)
+                if (renderer.RendererMapType == MapType.LocalMap)
                 {
                     if (Map.Style.HasParameter(RenderHybridMap))
                     {
@@ -74,7 +74,7 @@ namespace NativeInterop
                     }
 
                     var map = renderer.FetchImage(_renderHybridMap, out imageFlag, out issuedTimestamp, out updateInterval);
-                    Images =  new[]{ new ImageTile(map) };
+                    tileImages =  new[]{ new ImageTile(map) };
                 }
 
 	            // Expiry comes from the configured lifetime together with the issue time and
@@ -92,7 +92,7 @@ namespace NativeInterop
                         StatsRecorder.RecordOverlayGenerate();
                     }
 
-                    if (BaseMapIsNull)
+                    if (((ExternalImageryRenderer)_renderer).RendererMapType != MapType.LocalMap)
                     {
                         StatsRecorder.RecordBaseMapGenerate();
                     }

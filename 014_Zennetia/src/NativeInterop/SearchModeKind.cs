@@ -17,5 +17,18 @@ namespace NativeInterop
         Regex = 8,
         Soundex = 9,
         Ranked = 10,
+        /// <summary>
+        /// The names the street search gives the points it finds: intersections (graded as exact
+        /// matches) and the ends of connectors and ramps (street-level points).
+        /// </summary>
+        Junction = Exact,
+        MajorJunction = Prefix,
+        RampJunction = Suffix,
+        ConnectorStart = Phonetic,
+        ConnectorEnd = Wildcard,
+        RampOnStart = Fuzzy,
+        RampOnEnd = Fuzzy,
+        RampOffStart = Soundex,
+        RampOffEnd = Ranked,
     }
 }

@@ -94,6 +94,20 @@ namespace NativeInterop
 		/// <param name="match">Match detail</param>
 		/// <param name="keepGoing">Output, whether the search should go on</param>
 		/// <returns>Whether the segment connects to the segments already found</returns>
+		/// <summary>
+		/// Adds a segment found by a searcher; a segment that ends the search stops the searcher's
+		/// fallback from going on.
+		/// </summary>
+		/// <returns>Whether the segment connects to the segments already found</returns>
+		public bool TryFindForward(uint segmentId, RouteSearcher.AddressMatch match, RouteSearcher searcher, uint segmentRef, uint[] segmentIds)
+		{
+			bool keepGoing;
+			bool connected = TryFindForward(segmentId, match, out keepGoing);
+			if (!keepGoing)
+				IsDirty = true;
+			return connected;
+		}
+
 		public bool TryFindForward(uint segmentId, RouteSearcher.AddressMatch match, out bool keepGoing)
 		{
 			keepGoing = true;

@@ -17,7 +17,7 @@ namespace NativeInterop
         _style.ShortId,
         DatasetHash,
         vehicleSpec.GetHashCode(),
-        GetParameterString(_tileParams));
+        GetParameterString(requestParameters));
     }
 
     public override TileRequestType TileRequestType

@@ -39,7 +39,7 @@ namespace NativeInterop
 
 		internal static int ToIntervalCount(int minutes)
 		{
-			var byFive = MathUtil.Clamp(minutes, 5, 1440);
+			var byFive = (int)MathUtil.Clamp(minutes, 5, 1440);
 			return byFive / 5;
 		}
 	}

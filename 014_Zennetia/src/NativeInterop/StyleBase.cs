@@ -8,7 +8,7 @@ namespace NativeInterop
     {
         public const string StyleNameKey = "styleName";
 
-        protected ISerializationStrategy serializationStrategy = new JsonSerializationStrategy();
+        protected ISerializationStrategy serializationStrategy = new JsonSerializationStrategy(new Zennetia.SyraLor.Nii.JSON.JSONObject());
 
         protected StyleBase()
         {

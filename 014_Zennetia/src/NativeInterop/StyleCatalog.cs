@@ -4,6 +4,7 @@ using System.Configuration;
 using System.IO;
 using Zennetia.SyraLor.GeoStream.Server.Config;
 using Zennetia.SyraLor.Mapping.VectorStyles;
+using static Zennetia.SyraLor.GeoStream.GeoStreamSettings;
 
 #pragma warning disable 1591
 
@@ -57,7 +58,7 @@ namespace NativeInterop
                 var styles = new Dictionary<string, int[]>();
 
                 foreach (var style in styleDictionary.Values)
-                    styles.Add(style.Name, style.IDs);
+                    styles.Add(style.Name, style.Specs);
 
                 return styles;
             }
@@ -120,7 +121,7 @@ namespace NativeInterop
                 var style = ReadStyle(styleDir, Path.GetFileName(styleDir));
                 // Styles with no usable versions are left out, so they can never become the
                 // default or be found by name.
-                if (style.IDs.Length == 0)
+                if (style.Specs.Length == 0)
                     GeoStreamLog.Warn("No versions of style '{0}' could be parsed.", style.Name);
                 else
                     styles[style.Name] = style;
@@ -142,7 +143,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    style.AddVersion(file);
+                    style.LoadStyle(file);
                 }
                 catch (Exception e)
                 {
@@ -189,8 +190,8 @@ namespace NativeInterop
             }
 
             // On failure style is reset to null here; the reference-number overload leaves it as
-            // set by FindReferenceVersion.
-            if (!vsd.FindVersion(version, out style))
+            // set by TryGetLatestBetween.
+            if (!vsd.TryGetAtLeast(version, out style))
             {
                 style = null;
                 error = string.Format(cNoSVersion, name);
@@ -212,7 +213,7 @@ namespace NativeInterop
                 return false;
             }
 
-            if (!vsd.FindReferenceVersion(referenceDevice, referencePackage, out style))
+            if (!vsd.TryGetLatestBetween(referenceDevice, referencePackage, out style))
             {
                 error = string.Format(cNoSVersion, name);
                 return false;

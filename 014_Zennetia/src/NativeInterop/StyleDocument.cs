@@ -9,6 +9,9 @@ namespace NativeInterop
 	/// </summary>
 	internal abstract class StyleDocument : IJSONSerializable
 	{
+		protected const string NameKey = "name";
+		protected const string VersionKey = "version";
+
 		public string Name { get; set; }
 
 		public VectorStyleVersion Version { get; set; }

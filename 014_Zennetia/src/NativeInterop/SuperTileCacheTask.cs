@@ -16,7 +16,7 @@ namespace NativeInterop{
 
 		internal SuperTileCacheTask(SuperTile superTile)
 			: base (WorkerPoolType.WorkIntensive, GeoStreamSettings.GeoStreamLog, taskTimeout) {
-			superTileKey = superTile.Key;
+			superTileKey = superTile.CacheKey;
 			superTileRef = new WeakReference(superTile);
 		}
 		private static readonly TimeSpan taskTimeout = TimeSpan.FromSeconds(300);
@@ -36,6 +36,7 @@ namespace NativeInterop{
 				SliceSuperTile(superTile);
 				CacheSuperTile(superTile);
 				cached = true;
+				superTile.IsCached = true;
 			}
 		}
 
@@ -95,7 +96,7 @@ namespace NativeInterop{
 
 			ForEachSubTile(superTile, (subTile, image) => {
 					Tile.CacheTile(
-						Tile.BuildTileKey(superTile.Key, subTile.X, subTile.Y), subTile.BasemapLayer,
+						Tile.BuildTileKey(superTile.CacheKey, subTile.X, subTile.Y), subTile.BasemapLayer,
 						superTile.CreationTime, image, superTile.StoreInMemory, superTile.StoreOnDisk);
 					subTile.HasPersistentCacheEntry = true;
 				});

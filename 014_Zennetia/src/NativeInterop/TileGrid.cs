@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using Rectangle = System.Drawing.Rectangle;
 using Zennetia.SyraLor;
 
 namespace NativeInterop

@@ -19,7 +19,7 @@ namespace NativeInterop
 		{
 			// Renders at size 1024; the fifth-argument value is 0 at zoom 1 and 50 otherwise.
 			// Map.MapObject must be a TileMapRenderer or this throws NullReferenceException.
-			Image = (Map.MapObject as TileMapRenderer).GetTrafficTile(1024, TileParams.Zoom == 1 ? 0 : 50, TileParams.LayerIndex, traffic);
+			Image = (Map.MapObject as TileMapRenderer).GetTrafficTile(1024, Params.Zoom == 1 ? 0 : 50, Params.LayerIndex, traffic);
 		}
 	}
 }

@@ -25,7 +25,7 @@ namespace NativeInterop
             this.maxUpdateTime = maxUpdateTime;
             // The max update time's ticks are part of the cache path, so each traffic update gets
             // separate cache entries.
-            _basePath = string.Format("{0}/{1}/{2}/{3}/{4}/TrafficVectorTiles", _style.ShortId, DatasetHash, outputFormat, GetParameterString(compressionType), maxUpdateTime.Ticks);
+            _basePath = string.Format("{0}/{1}/{2}/{3}/{4}/TrafficVectorTiles", _style.ShortId, DatasetHash, outputFormat, GetParameterString(requestParameters), maxUpdateTime.Ticks);
         }
 
         protected override SuperTile GetSuperTile()
@@ -38,7 +38,7 @@ namespace NativeInterop
                 IsSeeding = IsSeedingRequest
             };
 
-            return GetSuperTile(compressionType, String.Empty, null, settings);
+            return GetSuperTile(requestParameters, String.Empty, null, settings);
         }
 
     }

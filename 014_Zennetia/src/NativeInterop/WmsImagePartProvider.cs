@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using System.Drawing;
+using Rectangle = System.Drawing.Rectangle;
 using System.Text;
 using System.Globalization;
 

@@ -27,7 +27,7 @@ namespace NativeInterop
 		    _basePath = string.Format("{0}/{1}", (object) FolderPrefix, (object) layer.Name);
 		    // A display scale of 2 is passed on as a flag, so any other scale counts as the normal
 		    // one.
-		    this.fetcher = new ExternalImageryFetcher2(layer, tileParams.X, tileParams.Y, tileParams.cbec9fa2a56473c7d86901bf574c99abc, tileParams.DisplayScale == 2, logger);
+		    this.fetcher = new ExternalImageryFetcher2(layer, tileParams.X, tileParams.Y, tileParams.Zoom, tileParams.DisplayScale == 2, logger);
 		}
 
 		protected override string BaseFolder

@@ -109,7 +109,7 @@ namespace NativeInterop
 
                     // The flag passed here is true only when the span ends at the last word of the
                     // query.
-                    candidates.AddRange(profile.SubstituteDetector.DetectSubstitutes(text, start, text.Length, wordIndex == wordCount - wordsInCandidate, false, NormalizationProfile.SubstituteTypes.Subregion, position, maxResults, true));
+                    candidates.AddRange(profile.SubstituteDetector.FindSubstitutions(text, start, text.Length, wordIndex == wordCount - wordsInCandidate, false, NormalizationProfile.SubstituteTypes.Subregion, position, maxResults, true));
 
                     if (position == NormalizationProfile.WordPosition.Whole || position == NormalizationProfile.WordPosition.Suffix)
                     {
@@ -118,7 +118,7 @@ namespace NativeInterop
                         // it still passes the untrimmed length so the candidate covers the same
                         // characters.
                         if (trimmed.Length != text.Length)
-                            candidates.AddRange(profile.SubstituteDetector.DetectSubstitutes(trimmed, start, text.Length, false, false, NormalizationProfile.SubstituteTypes.Subregion, position, maxResults, false));
+                            candidates.AddRange(profile.SubstituteDetector.FindSubstitutions(trimmed, start, text.Length, false, false, NormalizationProfile.SubstituteTypes.Subregion, position, maxResults, false));
                     }
                 }
             }

@@ -1,12 +1,8 @@
-using Zennetia.SyraLor.Json;
 using Zennetia.SyraLor.Util;
 using System.Linq;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Geocoding;
-using Zennetia.SyraLor.Geocoding.Service;
-using Location=Zennetia.SyraLor.Location;
 using Zennetia.SyraLor.Normalization;
-using Zennetia.SyraLor.Spatial;
 using Zennetia.SyraLor.IO;
 
 namespace NativeInterop

@@ -65,6 +65,11 @@ namespace zalnetec.awm.Configuration
         /// </summary>
         public string DefaultServer { get; set; } = "https://admin.example";
 
+        /// <summary>
+        /// page of the changelog that the what's new dialog reads
+        /// </summary>
+        public string ChangelogUrl { get; set; } = "https://wiki.example/rest.php/v1/page/%C3%84nderungshistorie_(awm_desktop)/html";
+
         public ProxyServerType ProxyType { get; set; }
         public string ProxyServerAddress { get; set; }
         public int ProxyServerPort { get; set; }

@@ -14,7 +14,7 @@ namespace Zalnetec.Library.Database.MySql
         public ColumnSchema()
         { }
 
-        public ColumnSchema(string name, MySqlDbType datatype, bool notnull, bool autoincrement, bool unsigned, object defaultValue)
+        public ColumnSchema(string name, MySqlDbType datatype, bool notnull, bool autoincrement, bool unsigned, object defaultValue = null)
         {
             this.Name = name;
             this.DataType = datatype;
@@ -26,7 +26,7 @@ namespace Zalnetec.Library.Database.MySql
         /// <summary>
         /// Same as the full constructor with Unsigned set to false.
         /// </summary>
-        public ColumnSchema(string name, MySqlDbType datatype, bool notnull, bool autoincrement, object defaultValue)
+        public ColumnSchema(string name, MySqlDbType datatype, bool notnull, bool autoincrement = false, object defaultValue = null)
         {
             this.Name = name;
             this.DataType = datatype;

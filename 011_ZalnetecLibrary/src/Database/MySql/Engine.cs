@@ -2,6 +2,11 @@ namespace Zalnetec.Library.Database.MySql
 {
     public enum Engine
     {
-        InnoDB
+        InnoDB,
+        MyISAM,
+        /// <summary>
+        /// No ENGINE clause: the server's default engine
+        /// </summary>
+        Default
     }
 }

@@ -46,7 +46,7 @@ namespace Zalnetec.Library.Database.MySql
         /// <summary>
         /// Führt die übergebene Abfrage auf der Datenbank aus
         /// </summary>        
-        public static void Execute(string query, IDbConnection connection)
+        public static void Execute(this string query, IDbConnection connection)
         {            
             new MySqlCommand(query, connection as MySqlConnection).ExecuteNonQuery();
         }
@@ -465,7 +465,7 @@ namespace Zalnetec.Library.Database.MySql
         /// <summary>
         /// Gibt eine INSERT Anweisung aus den übergebenen Spalten zurück. Die Werte müssen auf dem Command noch gesetzt werden.
         /// </summary>
-        public static IDbCommand Insert(IDbConnection connection, string table, string[] columns)
+        public static IDbCommand Insert(IDbConnection connection, string table, params string[] columns)
         {
             if (columns.Length == 0)
                 throw new ArgumentOutOfRangeException("Keine Spalten in InsertQuery");
@@ -516,7 +516,7 @@ namespace Zalnetec.Library.Database.MySql
         /// <summary>
         /// Führt eine Datenbankabfrage mit den übergebenen Parametern aus, und gibt einen MySqlReader zurück.
         /// </summary>
-        public static MySqlDataReader ExecuteReader(string sql, IDbConnection connection, MySqlParameter[] parameters = null)
+        public static MySqlDataReader ExecuteReader(this string sql, IDbConnection connection, MySqlParameter[] parameters = null)
         {
             MySqlCommand command = new MySqlCommand(sql, connection as MySqlConnection);
             // The reader keeps the connection busy until it is closed.

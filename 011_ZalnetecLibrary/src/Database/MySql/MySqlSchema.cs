@@ -54,7 +54,7 @@ namespace Zalnetec.Library.Database.MySql
         /// <param name="primaryKeys">Die Liste mit den Spalten des Primary Keys</param>
         /// <param name="engine">Die Engine mit der die Tabelle erstellt werden soll</param>
         /// <exception cref="Exception">Falls eine Parameter ungültig ist</exception>
-        public static void CreateTable(MySqlConnection connection, string table, IList<ColumnSchema> columns, IList<string> primaryKeys, Engine engine)
+        public static void CreateTable(MySqlConnection connection, string table, IList<ColumnSchema> columns, IList<string> primaryKeys, Engine engine = Engine.InnoDB)
         {
             // The whole statement is built first and then run. Any exception from building or
             // running it is wrapped in a DatabaseException that names the table.
@@ -95,7 +95,7 @@ namespace Zalnetec.Library.Database.MySql
                 buffer.AppendLine(") ");
                 // The enum member name is written verbatim, so Engine names must match MySQL
                 // engine names.
-                buffer.AppendLine("ENGINE = " + engine.ToString() + ";");
+                buffer.AppendLine(engine == Engine.Default ? ";" : "ENGINE = " + engine.ToString() + ";");
 
                 MySqlCommand command = new MySqlCommand(buffer.ToString(), connection);
                 command.ExecuteNonQuery();
@@ -110,13 +110,14 @@ namespace Zalnetec.Library.Database.MySql
         /// Erstellt eine Tabelle mit einem vorhandenen <see cref="MySqlConnection"/>
         /// </summary>
         /// <param name="connection">Eine geöffnete Datenbankverbindung über die der SQL-Befehl ausgeführt wird</param>
-        /// <param name="table">Der Name der Tabelle</param>
+        /// <param name="tableName">Der Name der Tabelle</param>
         /// <param name="columns">Einen Liste mit den Spalteninformationen</param>
-        /// <param name="primaryKey">Der Primary Key der Tabelle</param>
+        /// <param name="primaryKey">Der Primary Key der Tabelle (standardmäßig "id")</param>
         /// <param name="engine">Die Engine mit der die Tabelle erstellt werden soll</param>
         /// <exception cref="Exception">Falls eine Parameter ungültig ist</exception>
-        public static void CreateTable(MySqlConnection connection, string table, IList<ColumnSchema> columns, string primaryKey, Engine engine)
+        public static void CreateTable(MySqlConnection connection, string tableName, IList<ColumnSchema> columns, string primaryKey = "id", Engine engine = Engine.InnoDB)
         {
+            string table = tableName;
             // A null or empty key gives an empty list, so the table is created without a PRIMARY
             // KEY clause.
             IList<string> primaryKeys = new List<string>();
@@ -137,8 +138,10 @@ namespace Zalnetec.Library.Database.MySql
         /// <param name="unsigned">[Optional] Falls der Datentyp ein numerischer Datentyp ist kann angegeben werden ob er nichts negatives umfasst, standardmäßig ist das aus</param>
         /// <param name="auto_increment">[Optional] Falls der Datentyp ein numerischer ist kann angegeben werden ob bestehende Werte inkrementell alloziiert werden. Standardmäßig ist das aus.</param>
         /// <param name="not_null">[Optional] Falls die Spalte keine NULL-Werte beinhalten darf setzen Sie den Regler auf <c>true</c> andernfalls einfach <c>false</c>, standardmäßig ist das aus.</param>
-        public static void AddColumn(IDbConnection connection, string schema, string table, string column, MySqlDbType datatype, bool unsigned, bool auto_increment, bool not_null, bool primary_key, string defaultValue, string additionalQuery = null)
+        public static void AddColumn(IDbConnection connection, string schema, string tableName, string columnName, MySqlDbType dbType, bool unsigned = false, bool auto_increment = false, bool not_null = false, bool primary_key = false, string defaultValue = null, string after = null)
         {
+            string table = tableName, column = columnName, additionalQuery = after;
+            MySqlDbType datatype = dbType;
             // The column is added only if it is missing, so repeated calls do nothing once it
             // exists.
             MySqlDataReader reader = null;
@@ -228,13 +231,22 @@ namespace Zalnetec.Library.Database.MySql
         }
 
         /// <summary>
+        /// Fügt einer bestehenden Tabelle eine Spalte hinzu, mit der Angabe ob sie NULL-Werte enthalten darf
+        /// </summary>
+        public static void AddColumn(IDbConnection connection, string schema, string tableName, string columnName, MySqlDbType dbType, bool allowsNull, bool isUnsigned, bool isAutoInc, string defaultValue, string after = null)
+        {
+            AddColumn(connection, schema, tableName, columnName, dbType, isUnsigned, isAutoInc, !allowsNull, false, defaultValue, after);
+        }
+
+        /// <summary>
         /// Fügt einer bestehenden Spalte ein UNIQUE-INDEX hinzu
         /// </summary>
         /// <param name="connection">Eine geöffnete Datenbank-verbindung</param>
-        /// <param name="table">Der Name der Tabelle</param>
-        /// <param name="column">Der Name der Spalte</param>
-        public static void AddUnique(MySqlConnection connection, string table, string column, string key)
+        /// <param name="tableName">Der Name der Tabelle</param>
+        /// <param name="columnName">Der Name der Spalte</param>
+        public static void AddUnique(MySqlConnection connection, string tableName, string columnName, string indexName)
         {
+            string table = tableName, column = columnName, key = indexName;
             IList<string> columns = new List<string>();
             columns.Add(column);
             AddUnique(connection, table, columns, key);
@@ -244,11 +256,13 @@ namespace Zalnetec.Library.Database.MySql
         /// Fügt einer bestehenden Spalte ein UNIQUE-INDEX hinzu
         /// </summary>
         /// <param name="connection">Eine geöffnete Datenbank-verbindung</param>
-        /// <param name="table">Der Name der Tabelle</param>
-        /// <param name="uniqueColumns">Die Namen der Spalten</param>
-        /// <param name="key">Der Schlüssel unter dem das INDEX gespeichert werden soll.</param>
-        public static void AddUnique(MySqlConnection connection, string table, IList<string> uniqueColumns, string key)
+        /// <param name="tableName">Der Name der Tabelle</param>
+        /// <param name="columns">Die Namen der Spalten</param>
+        /// <param name="indexName">Der Schlüssel unter dem das INDEX gespeichert werden soll.</param>
+        public static void AddUnique(MySqlConnection connection, string tableName, IList<string> columns, string indexName)
         {
+            string table = tableName, key = indexName;
+            IList<string> uniqueColumns = columns;
             // Only the index name is checked. An existing unique index with this name is kept as
             // is, even if it covers other columns.
             if (!ExistsUniqueIndex(connection, table, key))
@@ -280,13 +294,14 @@ namespace Zalnetec.Library.Database.MySql
         /// Fügt einer bestehenden Tabelle einen Index hinzu
         /// </summary>
         /// <param name="connection">Eine geöffnete Datenbankverbindung</param>
-        /// <param name="table">Der Name der Tabelle in die der Index eingetragen werden soll</param>
-        /// <param name="name">Der Name des Index</param>
+        /// <param name="tableName">Der Name der Tabelle in die der Index eingetragen werden soll</param>
+        /// <param name="indexName">Der Name des Index</param>
         /// <param name="indexType">Der Typ des Index</param>
         /// <param name="isPrimaryKey">Wenn der Index ein Primärmodul werden soll muss dieser Parmeter auf <see langword="true"/> gesetzt werden</param>
         /// <param name="columns">Die Liste der Spalten die in den Index aufgenommen werden sollen</param>
-        public static void AddIndex(MySqlConnection connection, string table, string name, IndexType indexType, bool isPrimaryKey, params string[] columns)
+        public static void AddIndex(MySqlConnection connection, string tableName, string indexName, IndexType indexType = IndexType.DEFAULT, bool isPrimaryKey = false, params string[] columns)
         {
+            string table = tableName, name = indexName;
             // An index needs at least one column, so an empty list is rejected before any SQL is
             // built.
             if (columns.Length == 0)
@@ -357,11 +372,12 @@ namespace Zalnetec.Library.Database.MySql
         /// Fügt einem bestehenden INDEX eine Spalte hinzu
         /// </summary>
         /// <param name="connection">Eine geöffnete Datenbankverbindung</param>
-        /// <param name="table">Der Name der Tabelle der der INDEX hinzugefügt werden soll</param>
-        /// <param name="name">Der Name des INDEX's</param>
-        /// <param name="column">Der Name der Spalte die geindexed werden soll</param>
-        public static void AddIndex(MySqlConnection connection, string table, string column, string name)
+        /// <param name="tableName">Der Name der Tabelle der der INDEX hinzugefügt werden soll</param>
+        /// <param name="indexName">Der Name des INDEX's</param>
+        /// <param name="columnName">Der Name der Spalte die geindexed werden soll</param>
+        public static void AddIndex(MySqlConnection connection, string tableName, string columnName, string indexName)
         {
+            string table = tableName, column = columnName, name = indexName;
             // The parameter order differs from the overload above: here the column comes before
             // the index name.
             AddIndex(connection, table, name, IndexType.DEFAULT, false, column);
@@ -384,13 +400,14 @@ namespace Zalnetec.Library.Database.MySql
         /// Fügt einer bestehenden Spalte einen FOREIGN KEY hinzu
         /// </summary>
         /// <param name="connection">Eine geöffnete Datenbankverbindung</param>
-        /// <param name="table">Der Name der Tabelle</param>
-        /// <param name="column">Der Name der Spalte</param>
-        /// <param name="reference_table">Die Name der Referenz-Tabelle</param>
-        /// <param name="reference_column">Der Name der Referenz-Spalte</param>
-        /// <param name="key">Der Name des Schlüssels</param>
-        public static void AddForeignKey(MySqlConnection connection, string table, string column, string reference_table, string reference_column, string key, ForeignKeyAction onUpdate, ForeignKeyAction onDelete)
+        /// <param name="tableName">Der Name der Tabelle</param>
+        /// <param name="columnName">Der Name der Spalte</param>
+        /// <param name="referencedTable">Die Name der Referenz-Tabelle</param>
+        /// <param name="referencedColumn">Der Name der Referenz-Spalte</param>
+        /// <param name="foreignKeyName">Der Name des Schlüssels</param>
+        public static void AddForeignKey(MySqlConnection connection, string tableName, string columnName, string referencedTable, string referencedColumn, string foreignKeyName, ForeignKeyAction onUpdate = ForeignKeyAction.Default, ForeignKeyAction onDelete = ForeignKeyAction.Default)
         {
+            string table = tableName, column = columnName, reference_table = referencedTable, reference_column = referencedColumn, key = foreignKeyName;
             // Skipped when a foreign key with this name exists. The key is used both as the
             // constraint name and as the index name. ON DELETE gets onDelete and ON UPDATE gets
             // onUpdate, although the parameters come in the opposite order.
@@ -438,7 +455,7 @@ namespace Zalnetec.Library.Database.MySql
         /// <param name="notNull">Darf sie NULL-Werte enthalten</param>
         /// <param name="unsigend">Ist es ein Unsigned Bit</param>
         /// <param name="defaultValue">Der default Wert</param>
-        public static void Rename(IDbConnection connection, string table, string column, string newName, MySqlDbType type, bool notNull, bool unsigend, string defaultValue)
+        public static void Rename(IDbConnection connection, string table, string column, string newName, MySqlDbType type, bool notNull = false, bool unsigend = false, string defaultValue = null)
         {
             StringBuilder restSql = new StringBuilder();
 
@@ -478,6 +495,7 @@ namespace Zalnetec.Library.Database.MySql
                 case ForeignKeyAction.SET_NULL:
                     return "SET NULL";
                 case ForeignKeyAction.RESTRICT:
+                case ForeignKeyAction.Default:
                     return "RESTRICT";
                 default:
                     return "";
@@ -730,7 +748,7 @@ namespace Zalnetec.Library.Database.MySql
         /// MODIFY restates the full definition. Passing notNull false or no default removes an
         /// existing NOT NULL or DEFAULT.
         /// </summary>
-        public static void Modify(IDbConnection connection, string table, string column, MySqlDbType dataType, bool notNull, string defaultValue)
+        public static void Modify(IDbConnection connection, string table, string column, MySqlDbType dataType, bool notNull = false, string defaultValue = null)
         {
             string notNullString = "";
             if (notNull) notNullString = "NOT NULL";

@@ -256,6 +256,14 @@ namespace Zennetia.SyraLor
         }
 
         /// <summary>
+        /// Returns a list of the top level regions, up to a default maximum of results.
+        /// </summary>
+        public RegionSearchResult GetRegions()
+        {
+            return GetRegions(0);
+        }
+
+        /// <summary>
         /// Returns a list of the regions on a certain level.
         /// </summary>
         /// <param name="level">The region level to list regions for.</param>

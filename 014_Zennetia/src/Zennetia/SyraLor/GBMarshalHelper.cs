@@ -652,9 +652,44 @@ namespace Zennetia.SyraLor
             throw EngineNotLoaded("The ramp query");
         }
 
-        internal static LatLon GetCityLocation(uint[] countryIds, string name, Country country, Country regionCountry, BoundingBox bounds)
+        /// <summary>
+        /// The location of the city <paramref name="name"/> in the region (state) named
+        /// <paramref name="state"/>, looked up in the data files <paramref name="countryIds"/>;
+        /// with <paramref name="bounds"/>, only a city within them is found. Returns
+        /// <see cref="LatLon.Empty"/> when the engine finds none. The file list is passed on
+        /// ended by -1.
+        /// </summary>
+        internal static unsafe LatLon GetCityLocation(int[] countryIds, string name, string state, Country regionCountry, BoundingBox bounds)
         {
-            throw EngineNotLoaded("The city location query");
+            var files = new int[(countryIds == null ? 0 : countryIds.Length) + 1];
+            if (countryIds != null)
+                Array.Copy(countryIds, files, countryIds.Length);
+            files[files.Length - 1] = -1;
+
+            LatLon point = LatLon.Empty;
+            IntPtr allocator = NativeMethods.CreateGeocoderAllocator();
+            try
+            {
+                fixed (int* searchFiles = files)
+                {
+                    if (bounds != null)
+                    {
+                        Rectangle within = bounds.Rectangle;
+                        NativeMethods.GetCityLocationWithinBounds(allocator, searchFiles, name ?? string.Empty, state ?? string.Empty,
+                            regionCountry, ref point, ref within);
+                    }
+                    else
+                    {
+                        NativeMethods.GetCityLocation(allocator, searchFiles, name ?? string.Empty, state ?? string.Empty,
+                            regionCountry, ref point);
+                    }
+                }
+            }
+            finally
+            {
+                NativeMethods.DeleteGeocoderAllocator(allocator);
+            }
+            return point;
         }
 
         internal static LatLonSpan GetPointAlongLinkFromNumber(FeatureInfo feature, int streetNumber, string streetNumberText, out string normalizedStreetNumber, out int pointIndex)

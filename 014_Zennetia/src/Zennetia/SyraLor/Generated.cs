@@ -287,7 +287,7 @@ namespace Zennetia.SyraLor
 			//of the compass rose, then rotate the compass rose to account for the map rotation.
 			graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 			graphics.TranslateTransform(X, Y);
-			graphics.RotateTransform(-rc.Map.Heading);
+			graphics.RotateTransform((float)-rc.Map.Heading);
 
 			// Reuse the same pen for drawing the circle and compass points.
 			using (System.Drawing.Pen pn = new System.Drawing.Pen(Color, 1))

@@ -278,7 +278,7 @@ namespace Zennetia.SyraLor
             Zennetia.SyraLor.Country country = this.Country;
             // Formatted text may be empty; the separator is added only when there is text before
             // the country, so an address-less result gives just the country name.
-            if (country != Zennetia.SyraLor.Country.NotSet) {
+            if (country != Zennetia.SyraLor.Country.Unknown) {
                 if (text.Length != 0) {
                     text += ", ";
                 }

@@ -179,7 +179,7 @@ namespace Zennetia.SyraLor
 			List<LatLon> tmp = new List<LatLon>(origLink.Points);
 			// Find closest point on link to location.
 			int i;
-			MathUtil.Distance(tmp, out i, location);
+			MathUtil.Distance(tmp.ToArray(), out i, location);
 
 			// Get the bearing of link at the point of location.
 			double poslinkheading = MathUtil.GetHeading(tmp[i], tmp[i + 1]);
@@ -322,7 +322,7 @@ namespace Zennetia.SyraLor
 				dy = (int)(tmpy * mod);
 			}
 			// Define the size and position of the rectangle the text will fit.
-			Rectangle r = new Rectangle(x1 + dx, y1 + dy, (int)textSize.Width, (int)textSize.Height);
+			System.Drawing.Rectangle r = new System.Drawing.Rectangle(x1 + dx, y1 + dy, (int)textSize.Width, (int)textSize.Height);
 
 			// When the offset is mostly horizontal, the text is centred vertically and sits left
 			// of the point when it points left. Otherwise it is centred horizontally and sits

@@ -684,7 +684,7 @@ namespace Zennetia.SyraLor {
         void HandleMouseWheel(object sender, System.Windows.Forms.MouseEventArgs e) {
             // Each input handler gives the event either to the custom behavior, when it overrides
             // that event, or to the default behavior, never to both.
-            if (CustomMapBehavior != null && CustomMapBehavior.MouseWheelState == BehaviorAction.Override)
+            if (CustomMapBehavior != null && CustomMapBehavior.MouseWheelState == NativeInterop.Toggle.Disabled)
                 CustomMapBehavior.OnMouseWheel(sender, e);
             else
                 DefaultMapCtrlBehavior.MouseWheel(sender, e);
@@ -1014,7 +1014,7 @@ namespace Zennetia.SyraLor {
                 return null;
         }
         void HandleMouseDown(object sender, System.Windows.Forms.MouseEventArgs e) {
-            if (CustomMapBehavior != null && CustomMapBehavior.MouseDownState == BehaviorAction.Override)
+            if (CustomMapBehavior != null && CustomMapBehavior.MouseDownState == NativeInterop.Toggle.Disabled)
                 CustomMapBehavior.OnMouseDown(sender, e);
             else
                 DefaultMapCtrlBehavior.MouseDown(sender, e);
@@ -1028,7 +1028,7 @@ namespace Zennetia.SyraLor {
                 senderObjects.Item = activeMouseHandler;
                 activeMouseHandler.MapMouseEventsHandler.FireMouseUp(senderObjects, e);
             }
-            if (CustomMapBehavior != null && CustomMapBehavior.MouseUpState == BehaviorAction.Override) {
+            if (CustomMapBehavior != null && CustomMapBehavior.MouseUpState == NativeInterop.Toggle.Disabled) {
                 CustomMapBehavior.OnMouseUp(sender, e);
             }
             else {
@@ -1077,12 +1077,12 @@ namespace Zennetia.SyraLor {
                 // When an item is hit, the default behavior is skipped. Only an overriding custom
                 // behavior still sees the move.
                 if (hit != null) {
-                    if (CustomMapBehavior != null && CustomMapBehavior.MouseMoveState == BehaviorAction.Override)
+                    if (CustomMapBehavior != null && CustomMapBehavior.MouseMoveState == NativeInterop.Toggle.Disabled)
                         CustomMapBehavior.OnMouseMove(sender, e);
                     return;
                 }
             }
-            if (CustomMapBehavior != null && CustomMapBehavior.MouseMoveState == BehaviorAction.Override)
+            if (CustomMapBehavior != null && CustomMapBehavior.MouseMoveState == NativeInterop.Toggle.Disabled)
                 CustomMapBehavior.OnMouseMove(sender, e);
             else
                 DefaultMapCtrlBehavior.MouseMove(sender, e);
@@ -1096,7 +1096,7 @@ namespace Zennetia.SyraLor {
                 senderObjects.Item = activeMouseHandler;
                 activeMouseHandler.MapMouseEventsHandler.FireOnMouseLeave(senderObjects, e);
             }
-            if (CustomMapBehavior != null && CustomMapBehavior.MouseLeaveState == BehaviorAction.Override)
+            if (CustomMapBehavior != null && CustomMapBehavior.MouseLeaveState == NativeInterop.Toggle.Disabled)
                 CustomMapBehavior.OnMouseLeave(sender, e);
             else
                 DefaultMapCtrlBehavior.MouseLeave(sender, e);
@@ -1134,14 +1134,14 @@ namespace Zennetia.SyraLor {
             }
         }
         void HandleKeyDown(object sender, System.Windows.Forms.KeyEventArgs e) {
-            if (CustomMapBehavior != null && CustomMapBehavior.KeyDownState == BehaviorAction.Override)
+            if (CustomMapBehavior != null && CustomMapBehavior.KeyDownState == NativeInterop.Toggle.Disabled)
                 CustomMapBehavior.OnKeyDown(sender, e);
             else
                 DefaultMapCtrlBehavior.KeyDown(sender, e);
             return;
         }
         void HandleKeyUp(object sender, System.Windows.Forms.KeyEventArgs e) {
-            if (CustomMapBehavior != null && CustomMapBehavior.KeyUpState == BehaviorAction.Override)
+            if (CustomMapBehavior != null && CustomMapBehavior.KeyUpState == NativeInterop.Toggle.Disabled)
                 CustomMapBehavior.OnKeyUp(sender, e);
             else
                 DefaultMapCtrlBehavior.KeyUp(sender, e);

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Linq;
 using System.Threading;
 using Zennetia.SyraLor.Diagnostics;
@@ -122,7 +122,11 @@ namespace Zennetia.SyraLor
         /// <summary>
         /// Draw at the end after the labels. Allows you to put something over the top of the labels.
         /// </summary>
-        PostLabelling = 8
+        PostLabelling = 8,
+        /// <summary>
+        /// The renderer reads the database while it draws.
+        /// </summary>
+        DbAccess = 16
     }
 
     /// <summary>

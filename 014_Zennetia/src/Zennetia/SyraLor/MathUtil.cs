@@ -28,9 +28,18 @@ namespace Zennetia.SyraLor
         /// Converts a distance by going through radians of arc; for example 1852 METERS is one
         /// nautical mile, which comes back as 1.852 KILOMETERS.
         /// </summary>
-        public static double ConvertUnits(double input, DistanceUnit inputType, DistanceUnit outputType)
+        public static double ConvertUnits(this double input, DistanceUnit inputType, DistanceUnit outputType)
         {
             return DistToUnits(UnitsToRadians(input, inputType), outputType);
+        }
+
+        /// <summary>
+        /// <see cref="ConvertUnits(double, DistanceUnit, DistanceUnit)"/> rounded to the nearest
+        /// whole number.
+        /// </summary>
+        public static int ConvertUnitsInt(double input, DistanceUnit inputType, DistanceUnit outputType)
+        {
+            return (int)Math.Round(ConvertUnits(input, inputType, outputType));
         }
 
         public static double UnitsToRadians(double dist, DistanceUnit unit)
@@ -179,9 +188,10 @@ namespace Zennetia.SyraLor
 
         /// <summary>
         /// The point <paramref name="distance"/> from <paramref name="start"/> along
-        /// <paramref name="heading"/> on a great circle.
+        /// <paramref name="heading"/> on a great circle; the distance is in metres unless
+        /// <paramref name="unit"/> says otherwise.
         /// </summary>
-        public static LatLon MoveAhead(LatLon start, double heading, double distance, DistanceUnit unit)
+        public static LatLon MoveAhead(LatLon start, double heading, double distance, DistanceUnit unit = DistanceUnit.METERS)
         {
             double d = UnitsToRadians(distance, unit);
             double h = ToRadians(heading);
@@ -263,14 +273,14 @@ namespace Zennetia.SyraLor
         /// <paramref name="fraction"/> is where along a→b the nearest point of the line lies (below 0
         /// before a, above 1 past b).
         /// </summary>
-        public static double QuickDistanceFromPointToLine(LatLon p, LatLon a, LatLon b, DistanceUnit units, out double fraction)
+        public static double QuickDistanceFromPointToLine(this LatLon p, LatLon a, LatLon b, DistanceUnit units, out double fraction)
         {
             if (!FindClosestPointToLineSegment(p, a, b, out fraction))
                 return p.DistanceTo(a, units);
             return Interpolate(a, b, Clamp(fraction, 0, 1)).DistanceTo(p, units);
         }
 
-        public static double QuickDistanceFromPointToLine(LatLon p, LatLon a, LatLon b, DistanceUnit units)
+        public static double QuickDistanceFromPointToLine(this LatLon p, LatLon a, LatLon b, DistanceUnit units)
         {
             double fraction;
             return QuickDistanceFromPointToLine(p, a, b, units, out fraction);

@@ -492,6 +492,40 @@ namespace Zennetia.SyraLor
                 namesOnPositiveSides = new Set<string>[0];
         }
 
+        /// <summary>
+        /// The place names of the street's postcodes on the levels above level 0 (the negative
+        /// sides, side -1 first), as <see cref="LoadSides"/> reads them.
+        /// </summary>
+        internal string[] LeftNames
+        {
+            get
+            {
+                LoadSides();
+                return Flatten(namesOnNegativeSides);
+            }
+        }
+
+        /// <summary>
+        /// The place names of the street's postcodes on the levels from 0 down (the positive
+        /// sides, side 0 first).
+        /// </summary>
+        internal string[] RightNames
+        {
+            get
+            {
+                LoadSides();
+                return Flatten(namesOnPositiveSides);
+            }
+        }
+
+        private static string[] Flatten(Set<string>[] namesPerLevel)
+        {
+            var result = new List<string>();
+            foreach (var level in namesPerLevel)
+                result.AddRange(level);
+            return result.ToArray();
+        }
+
         private static Set<string>[] NewSets(int count)
         {
             var sets = new Set<string>[count];
@@ -527,9 +561,12 @@ namespace Zennetia.SyraLor
 
         #region segments and matches
 
-        public IEnumerable<Street> Streets
+        /// <summary>
+        /// The street segments collected, in the order they were added (read-only).
+        /// </summary>
+        public IList<Street> Streets
         {
-            get { return streets; }
+            get { return streets.AsReadOnly(); }
         }
 
         /// <summary>

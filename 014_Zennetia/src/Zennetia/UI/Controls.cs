@@ -148,7 +148,7 @@ namespace Zennetia.UI
             if (info == null)
                 return null;
 
-            return (c.Parent as Panel).SplitRoot.Splits[info.Split];
+            return (c.Parent as Panel).SplitRoot.GetSplit(info.Split);
         }
 
         //

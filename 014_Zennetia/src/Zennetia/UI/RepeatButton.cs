@@ -42,7 +42,7 @@ namespace Zennetia.UI
 		/// <param name="e"></param>
 		protected override void OnPaint(PaintEventArgs e)
 		{
-			ControlStyle.RenderBox(e.Graphics, 0, 0, Width, Height, bDown ? ControlStyleStatus.Highlight : ControlStyleStatus.Idle);
+			ControlStyle.RenderBox(e.Graphics, 0, 0, Width, Height, bDown ? ControlStyleStatus.Pressed : ControlStyleStatus.Normal);
 		}
 
 		private void FireOnClick()

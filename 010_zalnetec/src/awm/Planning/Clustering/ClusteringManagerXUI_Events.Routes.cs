@@ -8,6 +8,7 @@ using zalnetec.awm.Transport.PointRoutes;
 using Microsoft.Win32;
 using System;
 using System.Windows;
+using zalnetec.awm.Transport.ArcRoutes.Serialization;
 
 namespace zalnetec.awm.Planning.Clustering
 {

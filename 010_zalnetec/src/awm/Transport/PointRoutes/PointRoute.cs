@@ -124,6 +124,19 @@ namespace zalnetec.awm.Transport.PointRoutes
         }
 
         /// <summary>
+        /// Removes the collection point from the points it is assigned to: from every point, or
+        /// only from the first one when removeFromAllPoints is false.
+        /// </summary>
+        public void Remove(CollectionPoint collectionPoint, bool removeFromAllPoints)
+        {
+            foreach (var point in points.Where(p => p.CollectionPoints.Contains(collectionPoint)).ToList())
+            {
+                point.CollectionPoints.Remove(collectionPoint);
+                if (!removeFromAllPoints) break;
+            }
+        }
+
+        /// <summary>
         /// Collection stops that have no collection point assigned.
         /// </summary>
         public IEnumerable<PointRoutePoint> GetUnassignedCollectionPoints()

@@ -317,6 +317,13 @@ namespace zalnetec.awm.Transport.Trackings
 				OnPropertyChanged("IsInvalid");
 			}
 		}
+		/// <summary>
+		/// The waypoints in order, read-only; changes go through Add, Insert and Remove.
+		/// </summary>
+		[XmlIgnore]
+		[Browsable(false)]
+		public IReadOnlyList<TrackingWaypoint> Waypoints => waypoints;
+
 		public event EventHandler WaypointsChanged;
 		protected void OnWaypointsChanged()
 		{

@@ -184,9 +184,9 @@ namespace zalnetec.awm.Transport.Trackings {
             contextMenu.SetVisibility("menuItemDeleteInsideRegion", Impl.Instance.IsUacAllowed("Trackings.Change"));
             contextMenu.SetVisibility("menuItemReplaceWaypointTypes", Impl.Instance.IsUacAllowed("Trackings.Change"));
 
-            cmbTour.SetEnabled(Impl.Instance.IsUacAllowed("Trackings.Change"));
-            cmbVehicle.SetEnabled(Impl.Instance.IsUacAllowed("Trackings.Change"));
-            cmbWaypointDetailType.SetEnabled(Impl.Instance.IsUacAllowed("Trackings.Change"));
+            UacVisualHelper.SetEnabled(cmbTour, Impl.Instance.IsUacAllowed("Trackings.Change"));
+            UacVisualHelper.SetEnabled(cmbVehicle, Impl.Instance.IsUacAllowed("Trackings.Change"));
+            UacVisualHelper.SetEnabled(cmbWaypointDetailType, Impl.Instance.IsUacAllowed("Trackings.Change"));
         }
 
         void tracking_PropertyChanged(object sender, PropertyChangedEventArgs e) {

@@ -1732,6 +1732,175 @@ namespace Zennetia.SyraLor.Exceptions
         {
         }
     }
+
+    /// <summary>
+    /// An encrypted or signed map style could not be read: unknown format version or a signature that is not supported or not valid.
+    /// </summary>
+    [Serializable]
+    public class MapStyleDecryptionException : Exception
+    {
+        public MapStyleDecryptionException()
+        {
+        }
+
+        public MapStyleDecryptionException(string message)
+            : base(message)
+        {
+        }
+
+        public MapStyleDecryptionException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        protected MapStyleDecryptionException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A time zone (or its daylight saving rule) cannot be used, possibly because the files it came from are not loaded.
+    /// </summary>
+    [Serializable]
+    public class UnsupportedTimeZoneException : Exception
+    {
+        public UnsupportedTimeZoneException()
+        {
+        }
+
+        public UnsupportedTimeZoneException(string message)
+            : base(message)
+        {
+        }
+
+        public UnsupportedTimeZoneException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        protected UnsupportedTimeZoneException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A map control operation was called from a thread other than the control's UI thread.
+    /// </summary>
+    [Serializable]
+    public class OperationOnNonUIThreadException : InvalidOperationException
+    {
+        public OperationOnNonUIThreadException()
+        {
+        }
+
+        public OperationOnNonUIThreadException(string message)
+            : base(message)
+        {
+        }
+
+        public OperationOnNonUIThreadException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        protected OperationOnNonUIThreadException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A GeoStream renderer has a setting it cannot work with.
+    /// </summary>
+    [Serializable]
+    public class GSRendererException : Exception
+    {
+        public GSRendererException()
+        {
+        }
+
+        public GSRendererException(string message)
+            : base(message)
+        {
+        }
+
+        public GSRendererException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        protected GSRendererException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The data files of a data set cover overlapping regions of the same country.
+    /// </summary>
+    [Serializable]
+    public class OverlappingRegionsException : Exception
+    {
+        public OverlappingRegionsException()
+        {
+        }
+
+        public OverlappingRegionsException(string message)
+            : base(message)
+        {
+        }
+
+        public OverlappingRegionsException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        protected OverlappingRegionsException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A method was called before the call it depends on (for example a tile read before its super tile was rendered).
+    /// </summary>
+    [Serializable]
+    public class MethodCalledOutOfOrderException : InvalidOperationException
+    {
+        public MethodCalledOutOfOrderException()
+        {
+        }
+
+        public MethodCalledOutOfOrderException(string message)
+            : base(message)
+        {
+        }
+
+        public MethodCalledOutOfOrderException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        protected MethodCalledOutOfOrderException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The exception an event reports (for example a failed map render).
+    /// </summary>
+    public class ExceptionEventArgs : EventArgs
+    {
+        public ExceptionEventArgs(Exception exception)
+        {
+            Exception = exception;
+        }
+
+        public Exception Exception { get; private set; }
+    }
 }
 
 namespace Zennetia.SyraLor

@@ -74,6 +74,7 @@ namespace Zennetia.SyraLor.Geocoding
             MustMatchSubstitutesOnly = 0x4,
             AllowPoBoxStreetMatch = 0x8,
             CascadeSegmentsIfNoResults = 0x10,
+            NamedStreets = 0x20,
             /// <summary>
             /// These flags start at 0x100, above Strict's 0xFF bits, so they combine with it
             /// without overlap. Permissive covers all of them.
@@ -739,9 +740,9 @@ namespace Zennetia.SyraLor.Geocoding
         {
             SearchResult status = SearchResult.Searching;
 
-            // Searching is returned only when the query needs the grid index. Country.None
+            // Searching is returned only when the query needs the grid index. Country.Unknown
             // completes at once, and a priority below 2 is reported as too generic.
-            if (country == Country.None)
+            if (country == Country.Unknown)
             {
                 status = SearchResult.SearchCompleted;
             }

@@ -25,6 +25,14 @@ namespace Zennetia.SyraLor.Geocoding
             public bool HasLeafOffsetMarks;
             public bool LeafOffsetsAreTagged;
             public bool HasNameComponents;
+
+            /// <summary>
+            /// Whether the trie has side tries that the search can step into.
+            /// </summary>
+            public bool IsAccessible
+            {
+                get { return HasTopLevelSubtries || HasSubtreeSubtries; }
+            }
         }
 
         [Flags]

@@ -135,7 +135,7 @@ namespace Zennetia.SyraLor.Addresses
 
         public JSONObject ToJSON()
         {
-            var units = new JsonArray();
+            var units = new JSONArray();
             foreach (AddressUnit unit in Units)
                 units.Add(unit.ToJSON());
 
@@ -164,7 +164,7 @@ namespace Zennetia.SyraLor.Addresses
         {
             Building = source.Get("b", string.Empty);
             List<AddressUnit> unitList = new List<AddressUnit>();
-            foreach (object unit in source.Get("us", new JsonArray()))
+            foreach (object unit in source.Get("us", new JSONArray()))
             {
                 AddressUnit addressUnit = new AddressUnit();
                 addressUnit.FromJSON((JSONObject)unit);
@@ -174,10 +174,10 @@ namespace Zennetia.SyraLor.Addresses
             StreetNumber = source.Get("n", string.Empty);
             MinStreetNumber = source.Get("nmin", string.Empty);
             MaxStreetNumber = source.Get("nmax", string.Empty);
-            StreetNames = ToStrings(source.Get("s", new JsonArray()));
-            Subregions = ToStrings(source.Get("sr", new JsonArray()));
+            StreetNames = ToStrings(source.Get("s", new JSONArray()));
+            Subregions = ToStrings(source.Get("sr", new JSONArray()));
             City = source.Get("c", string.Empty);
-            Regions = ToStrings(source.Get("r", new JsonArray()));
+            Regions = ToStrings(source.Get("r", new JSONArray()));
             PostCode = source.Get("p", string.Empty);
             County = source.Get("ct", string.Empty);
             State = source.Get("st", string.Empty);
@@ -193,15 +193,15 @@ namespace Zennetia.SyraLor.Addresses
                 Country = Country.Unknown;
         }
 
-        private static JsonArray ToJsonArray(string[] values)
+        private static JSONArray ToJsonArray(string[] values)
         {
-            var array = new JsonArray();
+            var array = new JSONArray();
             foreach (string value in values ?? new string[0])
                 array.Add(value);
             return array;
         }
 
-        private static string[] ToStrings(JsonArray array)
+        private static string[] ToStrings(JSONArray array)
         {
             List<string> result = new List<string>();
             foreach (object item in array)

@@ -126,6 +126,43 @@ namespace Zennetia.SyraLor.Geometry
         }
 
         /// <summary>
+        /// Where along the line the point of the line nearest <paramref name="location"/> lies,
+        /// as a fraction (0 to 1) of the line's length in metres; <paramref name="exact"/> is true
+        /// when <paramref name="location"/> lies on the line (within a metre, as
+        /// <see cref="MathUtil.IsInLineSegment"/>). A line without length gives 0.
+        /// </summary>
+        public double PercentAlong(LatLon location, out bool exact)
+        {
+            exact = false;
+            if (points.Length == 0)
+                return 0;
+            if (points.Length == 1)
+            {
+                exact = points[0].DistanceTo(location, DistanceUnit.METERS) < 1;
+                return 0;
+            }
+
+            double total = 0;
+            double bestAlong = 0;
+            double bestDistance = double.MaxValue;
+            for (int i = 0; i + 1 < points.Length; i++)
+            {
+                double segmentLength = points[i].DistanceTo(points[i + 1], DistanceUnit.METERS);
+                double fraction;
+                double distance = MathUtil.QuickDistanceFromPointToLine(location, points[i], points[i + 1], DistanceUnit.METERS, out fraction);
+                if (distance < bestDistance)
+                {
+                    bestDistance = distance;
+                    bestAlong = total + segmentLength * MathUtil.Clamp(fraction, 0d, 1d);
+                }
+                total += segmentLength;
+            }
+
+            exact = bestDistance < 1;
+            return total > 0 ? bestAlong / total : 0;
+        }
+
+        /// <summary>
         /// The line as the native engine's struct, allocated through <paramref name="alloc"/>.
         /// </summary>
         internal unsafe GBMarshalHelper.NativeLineString* ToNative(IntPtr alloc)

@@ -1,10 +1,12 @@
-using System;
+﻿using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Runtime.InteropServices;
 
 namespace Zennetia.SyraLor.ImageUtils
 {
+    using Rectangle = System.Drawing.Rectangle;
+
 	[ ComVisible(false) ]
 	public class Icons
 	{

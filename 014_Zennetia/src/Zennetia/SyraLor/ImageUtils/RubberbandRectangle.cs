@@ -11,9 +11,9 @@ namespace Zennetia.SyraLor.ImageUtils
 	/// </summary>
 	public class RubberbandRectangle
 	{
-		static Rectangle Normalize(int x1, int y1, int x2, int y2)
+		static System.Drawing.Rectangle Normalize(int x1, int y1, int x2, int y2)
 		{
-			return Rectangle.FromLTRB(Math.Min(x1, x2), Math.Min(y1, y2), Math.Max(x1, x2), Math.Max(y1, y2));
+			return System.Drawing.Rectangle.FromLTRB(Math.Min(x1, x2), Math.Min(y1, y2), Math.Max(x1, x2), Math.Max(y1, y2));
 		}
 
 		/// <summary>

@@ -9,7 +9,7 @@ namespace Zennetia.SyraLor.Internal
         {
             // The length is sent separately because the native side receives a bare array; a null
             // radii array throws here before the native call.
-            NativeInterop.NativeRouting2.Classify(parameters, radii.Length, radii);
+            NativeInterop.NativeRouting2.LinkClassifierClassify(parameters, radii.Length, radii);
         }
     }
 }

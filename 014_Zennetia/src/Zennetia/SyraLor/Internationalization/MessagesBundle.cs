@@ -102,6 +102,11 @@ namespace Zennetia.SyraLor.Internationalization
             get { return cultureID; }
         }
 
+        public string GetString(string type, string phrase)
+        {
+            return GetString(type, phrase, null);
+        }
+
         public string GetString(string type, string phrase, object obj)
         {
             // Runs of two or more spaces or tabs collapse to one, tidying the gaps left by empty

@@ -22,6 +22,17 @@ namespace Zennetia.SyraLor
 		}
 
 		/// <summary>
+		/// The distance in pixels from p to the segment from a to b.
+		/// </summary>
+		internal static double DistanceFrom(Point p, Point a, Point b)
+		{
+			double dx = b.X - a.X, dy = b.Y - a.Y;
+			double lengthSquared = dx * dx + dy * dy;
+			double t = lengthSquared == 0 ? 0 : Math.Max(0, Math.Min(1, ((p.X - a.X) * dx + (p.Y - a.Y) * dy) / lengthSquared));
+			return Distance(new PointD(p.X, p.Y), new PointD(a.X + t * dx, a.Y + t * dy));
+		}
+
+		/// <summary>
 		/// The unit vector pointing from 'from' to 'to'; zero when the points coincide.
 		/// </summary>
 		internal static PointD Direction(PointD to, PointD from)

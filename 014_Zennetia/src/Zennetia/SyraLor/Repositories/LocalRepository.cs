@@ -150,6 +150,15 @@ namespace Zennetia.SyraLor.Repositories
         }
 
         // This is required because the finalizer might otherwise be called while the repository is in use as a MultiRepository
+        /// <summary>
+        /// The single repositories this one holds (itself when it is not a multi-repository),
+        /// nested multi-repositories flattened.
+        /// </summary>
+        internal IEnumerable<Repository> RepositoriesIncludedInMultiStore()
+        {
+            return GetSubRepositories();
+        }
+
         internal void AcquireMultiUse()
         {
             // Finalization is suppressed before the disposed check, so a multi-repository holding

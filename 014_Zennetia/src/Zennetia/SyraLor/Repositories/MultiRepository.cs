@@ -31,6 +31,22 @@ namespace Zennetia.SyraLor.Repositories
         }
 
         /// <summary>
+        /// The data files (*.gbfs) found directly in <paramref name="directory"/>, in file-name
+        /// order, used as one repository.
+        /// </summary>
+        /// <exception cref="System.IO.DirectoryNotFoundException">The directory does not exist.</exception>
+        public MultiRepository(string directory)
+            : this()
+        {
+            if (directory == null)
+                throw new ArgumentNullException("directory");
+            var files = System.IO.Directory.GetFiles(directory, "*.gbfs", System.IO.SearchOption.TopDirectoryOnly);
+            Array.Sort(files, StringComparer.OrdinalIgnoreCase);
+            foreach (var file in files)
+                AddRepository(new SimpleRepository(file));
+        }
+
+        /// <summary>
         /// Wraps a multi-repository the engine made, with the repositories it holds.
         /// </summary>
         internal MultiRepository(IntPtr native)

@@ -73,6 +73,20 @@ namespace Zennetia.SyraLor.Repositories
             get { return CurrentThreadRepository is GeoStreamRepository; }
         }
 
+        /// <summary>
+        /// True when this thread has no data to work on: no repository at all, or the
+        /// <see cref="UnconfiguredRepository"/> of a server thread that has not chosen a data
+        /// set yet. Settings that need data (such as link edits) are then ignored.
+        /// </summary>
+        internal static bool s_NoneConfiguredMode
+        {
+            get
+            {
+                var repository = CurrentThreadRepository;
+                return repository == null || repository is UnconfiguredRepository;
+            }
+        }
+
         internal static bool IsUsingGeoStream { get { return IsGeoStream; } }
         internal static bool IsGeoStreamRepositoryActive { get { return IsGeoStream; } }
         internal static bool IsGeoStreammed { get { return IsGeoStream; } }

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using Zennetia.SyraLor.Geometry;
 using Zennetia.SyraLor.Indexes;
@@ -7,6 +7,9 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 
 namespace Zennetia.SyraLor.ShapeUI {
+    using Polygon = Zennetia.SyraLor.Geometry.Polygon;
+    using Rectangle = System.Drawing.Rectangle;
+
     /// <summary>
     /// Entity containing a polygon shape.
     /// </summary>

@@ -1,10 +1,12 @@
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
+using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
+using PdfSharpCore.Utils;
 using System;
 using System.IO;
 
-using Orientation = MigraDoc.DocumentObjectModel.Orientation;
+using Orientation = MigraDocCore.DocumentObjectModel.Orientation;
 
 namespace zalnetec.awm.Transport.PointRoutes.Serialization
 {
@@ -44,14 +46,14 @@ namespace zalnetec.awm.Transport.PointRoutes.Serialization
 
             var style = doc.Styles["Normal"];
             style.Font.Name = "Verdana";
-            style.Font.Color = new MigraDoc.DocumentObjectModel.Color(39, 39, 39);
+            style.Font.Color = new MigraDocCore.DocumentObjectModel.Color(39, 39, 39);
             style.ParagraphFormat.AddTabStop("6cm", TabAlignment.Left);
             style.ParagraphFormat.LineSpacingRule = LineSpacingRule.OnePtFive;
 
             var styleAddress = doc.Styles.AddStyle("Address", "Normal");
             styleAddress.Font.Name = "Verdana";
             styleAddress.Font.Size = new Unit(8);
-            styleAddress.Font.Color = new MigraDoc.DocumentObjectModel.Color(39, 39, 39);
+            styleAddress.Font.Color = new MigraDocCore.DocumentObjectModel.Color(39, 39, 39);
             styleAddress.ParagraphFormat.LineSpacingRule = LineSpacingRule.Single;
 
             var mapimgStyle = doc.Styles.AddStyle("MapImg", "Normal");
@@ -61,7 +63,7 @@ namespace zalnetec.awm.Transport.PointRoutes.Serialization
             styleHeadline.Font.Name = "Verdana";
             styleHeadline.Font.Size = new Unit(12);
             styleHeadline.Font.Bold = true;
-            styleHeadline.Font.Color = new MigraDoc.DocumentObjectModel.Color(39, 39, 39);
+            styleHeadline.Font.Color = new MigraDocCore.DocumentObjectModel.Color(39, 39, 39);
 
             // A null, empty or missing image path just skips the overview page instead of failing
             // in Image.FromFile.
@@ -89,7 +91,10 @@ namespace zalnetec.awm.Transport.PointRoutes.Serialization
                     dpiY = image.VerticalResolution;
                 }
 
-                var img = par.AddImage(imgFilePath);
+                // MigraDocCore reads images through an image source that has to be chosen once.
+                if (ImageSource.ImageSourceImpl == null)
+                    ImageSource.ImageSourceImpl = new ImageSharpImageSource<SixLabors.ImageSharp.PixelFormats.Rgba32>();
+                var img = par.AddImage(ImageSource.FromFile(imgFilePath));
                 // Physical size follows from pixels and DPI, e.g. 2480 px at 300 dpi gives 8.27
                 // in, about 21 cm. A resolution of zero would make this infinite.
                 var imgWidth = Unit.FromInch(bmpSourceWidth / dpiX).Centimeter;

@@ -26,7 +26,7 @@ namespace Zennetia.SyraLor.GeoStream.Authentication
 		{
 			Username = name;
 			PasswordHash = hash;
-			ID = id;
+			UserID = id;
 			if (userNode == null) return;
 			var expiryNode = userNode.SelectSingleNode("expiry");
 			if (expiryNode != null)
@@ -47,11 +47,7 @@ namespace Zennetia.SyraLor.GeoStream.Authentication
 
 		internal string PasswordHash { get; private set; }
 
-		public ulong ID { get; private set; }
-
-		public ulong UserID { get { return ID; } }
-
-		public ulong UserId { get { return ID; } }
+		public ulong UserID { get; private set; }
 
 		public bool AccountExpired()
 		{

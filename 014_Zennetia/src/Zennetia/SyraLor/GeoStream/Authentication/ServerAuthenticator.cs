@@ -146,7 +146,7 @@ namespace Zennetia.SyraLor.GeoStream.Authentication
 				expiry = DateTime.UtcNow + maxExpiryLength;
 			IPRange origin = new IPRange(ip, mask);
 
-			return new ActivityRecord(user.ID, origin, expiry);
+			return new ActivityRecord(user.UserID, origin, expiry);
 		}
 
 		internal static AuthenticatedUser ValidateRequest(HttpRequest request)
@@ -228,7 +228,7 @@ namespace Zennetia.SyraLor.GeoStream.Authentication
 			if (Users.ContainsKey(name))
 				throw new Exception("Already a user with that name.");
 			foreach (var user in Users)
-				if (user.Value.ID == id)
+				if (user.Value.UserID == id)
 					throw new Exception("UserID is already in use.");
 			lock (locker)
 			{

@@ -73,12 +73,12 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
         public static ulong GetUserID(string username)
         {
             
-            return ServerAuthenticator.Users[username].Id;
+            return ServerAuthenticator.Users[username].UserID;
         }
 
         public static UserConfig LoadUserData(string username)
         {
-            ulong userId = ServerAuthenticator.Users[username].Id;
+            ulong userId = ServerAuthenticator.Users[username].UserID;
 
             return CDOLT.LoadUserConfig(userId);
         }
@@ -86,28 +86,28 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
         public static bool AddUserToLayer(string username, string layername, string userNameToAdd)
         {
             return CDOLT.AddUserToLayerForOwner(layername,
-                        ServerAuthenticator.Users[username].Id,
-                        ServerAuthenticator.Users[userNameToAdd].Id);
+                        ServerAuthenticator.Users[username].UserID,
+                        ServerAuthenticator.Users[userNameToAdd].UserID);
         }
 
         public static bool DeleteUserFromLayer(string username, string layername, string userNameToRemove)
         {
             return CDOLT.RemoveUserFromLayerForOwner(layername,
-                    ServerAuthenticator.Users[username].Id,
-                    ServerAuthenticator.Users[userNameToRemove].Id);
+                    ServerAuthenticator.Users[username].UserID,
+                    ServerAuthenticator.Users[userNameToRemove].UserID);
         }
 
         public static bool DeleteLayer(string username, string layername)
         {
             return CDOLT.DeleteLayerForUser(username,
-                    ServerAuthenticator.Users[username].Id,
+                    ServerAuthenticator.Users[username].UserID,
                     layername);
         }
 
         public static void RenameLayer(string username, string oldLayerName, string newLayerName)
         {
             CDOLT.RenameLayerForUser(username, 
-                        ServerAuthenticator.Users[username].Id,
+                        ServerAuthenticator.Users[username].UserID,
                         oldLayerName, 
                         newLayerName);
         }
@@ -125,17 +125,17 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
 
         public static void UpdateGeoStreamServer(string username, string geostreamServer)
         {
-            CDOLT.SetUserGeoStreamServer(ServerAuthenticator.Users[username].Id, geostreamServer );
+            CDOLT.SetUserGeoStreamServer(ServerAuthenticator.Users[username].UserID, geostreamServer );
         }
 
         public static void DeleteCDOLTUser(string username)
         {
-            ServerAuthenticator.RemoveUser(ServerAuthenticator.Users[username].Id);
+            ServerAuthenticator.RemoveUser(ServerAuthenticator.Users[username].UserID);
         }
 
         public static void SetPassword(string username, string newPassword)
         {
-            ServerAuthenticator.ChangePassword(ServerAuthenticator.Users[username].Id, newPassword);
+            ServerAuthenticator.ChangePassword(ServerAuthenticator.Users[username].UserID, newPassword);
         }
     }
 

@@ -35,7 +35,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 			// With no global vendor and no countries, an empty MultiRepository is returned instead
 			// of running discovery.
 			if(!m_hasGlobal && m_countryList.Count <= 0)
-				return new MultiRepository(null);
+				return new MultiRepository();
 				
 			RepositoryDiscoverer discoverer = new RepositoryDiscoverer();
 

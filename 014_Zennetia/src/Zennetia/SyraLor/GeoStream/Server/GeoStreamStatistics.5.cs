@@ -212,11 +212,11 @@ namespace Zennetia.SyraLor.GeoStream.Server
                                                  // counters. Any other request type is still counted
                                                  // once by RecordQueuedTileServeTime above, and then
                                                  // nothing more.
-                                                 if (requestType == TileRequestType.Image)
+                                                 if (requestType == TileRequestType.External)
                                                  {
                                                      IncrementTileStats(stats, "FirstImageXyzPipelineTileServed", "TotalFirstImageXyzPipelineTileServeTime", tile, time);
                                                  }
-                                                 else if (requestType == TileRequestType.Grid)
+                                                 else if (requestType == TileRequestType.GBMap)
                                                  {
                                                      IncrementTileStats(stats, "FirstGridXyzPipelineTileServed", "TotalFirstGridXyzPipelineTileServeTime", tile, time);
                                                  }

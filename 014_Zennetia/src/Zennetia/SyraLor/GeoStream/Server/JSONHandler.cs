@@ -1154,7 +1154,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
                 WithCustomAttributes(method, (JsonRpcMethodAttribute attrib) => isSynchronous = attrib.IsSynchronous);                    
 
-                WithCustomAttributes(method, (JsonRpcMethodAttribute attrib) => { if (attrib.GeoStreamMode != DeserializeStreamMode.FullDeserialize) { formatter.GeoStreamMode = attrib.GeoStreamMode; } });
+                WithCustomAttributes(method, (JsonRpcMethodAttribute attrib) => { if (attrib.GeoStreamMode != GeoStreamMode.NotSpecified) { formatter.GeoStreamMode = attrib.GeoStreamMode; } });
 
                 OutStandingRequest outstandingRequest = new OutStandingRequest(method.Name);
                 Logger.Trace("Non-tile Request START {0}", outstandingRequest.ToString());

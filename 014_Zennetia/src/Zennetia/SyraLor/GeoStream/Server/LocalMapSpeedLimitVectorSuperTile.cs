@@ -30,7 +30,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             var map = Map.MapObject as TileMapRenderer;
             // Renders a 1024-pixel routed tile for this vehicle; zoom level 1 passes 0 as the
             // second argument, every other zoom passes 50.
-            Image = map.GetRoutedTile(1024, SuperParams.Zoom == 1 ? 0 : 50, SuperParams.LayerIndex, this.vehicleSpec);
+            Image = map.GetRoutedTile(1024, Params.Zoom == 1 ? 0 : 50, Params.LayerIndex, this.vehicleSpec);
         }
     }
 }

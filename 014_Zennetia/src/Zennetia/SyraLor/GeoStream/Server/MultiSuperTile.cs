@@ -35,7 +35,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             {
                 throw new ArgumentException("MultiSuperTiles must be created from at least 2 SuperTiles");
             }
-            return superTiles[0].cbdbb818fd4a237501f74eca0b336a23a;
+            return superTiles[0].Params;
         }
 
         Size GetImageSize(ImageTile layer)
@@ -59,10 +59,10 @@ namespace Zennetia.SyraLor.GeoStream.Server
                     tile.Render(style);
                 }
                 // A child with no layers is skipped when finding the widest image.
-                if (tile.c9dbef6cedcfb08eccfb8e49d8f4d9353.Length != 0)
+                if (tile.tileImages.Length != 0)
                 {
                     Size tileSize = GetImageSize(
-                        tile.c9dbef6cedcfb08eccfb8e49d8f4d9353[0]);
+                        tile.tileImages[0]);
                     // Only width is compared; with widths 256 and 512 the 512 image's full size
                     // becomes the target.
                     if (tileSize.Width > maxSize.Width)
@@ -75,23 +75,23 @@ namespace Zennetia.SyraLor.GeoStream.Server
             // known.
             foreach (RasterSuperTile tile in childTiles)
             {
-                ImageTile[] layers = tile.c9dbef6cedcfb08eccfb8e49d8f4d9353;
-                if (tile.c9dbef6cedcfb08eccfb8e49d8f4d9353.Length != 0)
+                ImageTile[] layers = tile.tileImages;
+                if (tile.tileImages.Length != 0)
                 {
                     Size tileSize = GetImageSize(
-                        tile.c9dbef6cedcfb08eccfb8e49d8f4d9353[0]);
+                        tile.tileImages[0]);
                     if (tileSize.Width < maxSize.Width)
                     {
                         // Narrower children get fresh scaled copies, so their own layer images are
                         // left untouched.
-                        layers = new ImageTile[tile.c9dbef6cedcfb08eccfb8e49d8f4d9353.Length];
+                        layers = new ImageTile[tile.tileImages.Length];
                         for (int i = 0; i < 
-                            tile.c9dbef6cedcfb08eccfb8e49d8f4d9353.Length; i++)
+                            tile.tileImages.Length; i++)
                         {
-                            lock (tile.c9dbef6cedcfb08eccfb8e49d8f4d9353[i].Image)
+                            lock (tile.tileImages[i].Image)
                             {
                                 ImageTile resized = new ImageTile(
-                                    new Bitmap(tile.c9dbef6cedcfb08eccfb8e49d8f4d9353[i].Image, 
+                                    new Bitmap(tile.tileImages[i].Image, 
                                         maxSize));
                                 layers[i] = resized;
                             }
@@ -110,13 +110,13 @@ namespace Zennetia.SyraLor.GeoStream.Server
             }
             // The combined layer count is the largest basemap count among the children, and at
             // least 1.
-            c9dbef6cedcfb08eccfb8e49d8f4d9353 = new ImageTile[layerCount];
+            tileImages = new ImageTile[layerCount];
             for (int index = 0; index < layerCount; 
                 index++)
             {
                 // Every child set must hold at least layerCount entries, or set[index] throws
                 // IndexOutOfRangeException.
-                c9dbef6cedcfb08eccfb8e49d8f4d9353[index] =
+                tileImages[index] =
                     new ImageTile(layerSets.ConvertAll(
                         set => set[index]).ToArray());
             }
@@ -127,6 +127,6 @@ namespace Zennetia.SyraLor.GeoStream.Server
         /// every child costs n squared comparisons.
         /// </summary>
         bool HasSizeMismatch(RasterSuperTile tile) => childTiles.Exists(
-            other => tile.cbd22a9c5a8baa914b86206bd74ff889d != other.cbd22a9c5a8baa914b86206bd74ff889d);
+            other => tile.MapSize != other.MapSize);
     }
 }

@@ -58,7 +58,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				string ErrorMessage;
 
 				//get the user's configuration to see which layers they're allowed to see
-				UserConfig userConfig = CDOLT.CDOLT.LoadUserConfig(user.UserId);
+				UserConfig userConfig = CDOLT.CDOLT.LoadUserConfig(user.UserID);
 
 				if (userConfig != null)
 					layersToRun = ResolveLayers(out runLayers, user.Username, userConfig, tileParams);

@@ -192,6 +192,37 @@ namespace Zennetia.SyraLor.GeoStream.Server
             get { return DateTime.UtcNow > Expiry; }
         }
 
+        /// <summary>
+        /// When this super tile was made; cached tiles are dated with it.
+        /// </summary>
+        internal DateTime CreationTime { get; } = DateTime.UtcNow;
+
+        /// <summary>
+        /// Set once the sub-tiles have been put into the tile cache.
+        /// </summary>
+        internal bool IsCached { get; set; }
+
+        /// <summary>
+        /// Seeded tiles go to the disk cache only; served tiles are also kept in memory.
+        /// </summary>
+        internal bool StoreInMemory
+        {
+            get { return !IsSeeding; }
+        }
+
+        internal bool StoreOnDisk
+        {
+            get { return true; }
+        }
+
+        /// <summary>
+        /// Whether some of the imagery is fallback content from an upstream source.
+        /// </summary>
+        internal virtual bool HasFallback
+        {
+            get { return false; }
+        }
+
         internal bool IsSeeding
         {
             get { return _cacheSettings.IsSeeding; }

@@ -180,7 +180,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                         {
                             tile = GetBlankTile();
                         }
-                        else if (Tile.superTileCache.TryGetSuperTile(_superTile.Key, out superTile))
+                        else if (Tile.superTileCache.TryGetSuperTile(_superTile.CacheKey, out superTile))
                         {
                             _superTile = superTile;
                             tile = SliceTileImage(_superTile);
@@ -360,7 +360,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         {
             const string paramPrefix = "param_";
             var parameters = new Dictionary<string, float>();
-            foreach (var key in Page.RequestParams.Keys)
+            foreach (string key in Page.RequestParams.Keys)
             {
                 if (key != null && key.StartsWith(paramPrefix))
                 {

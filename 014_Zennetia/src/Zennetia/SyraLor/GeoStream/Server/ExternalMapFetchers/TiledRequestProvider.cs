@@ -69,9 +69,9 @@ namespace Zennetia.SyraLor.GeoStream.Server.ExternalMapFetchers
 
                     var stitchParams = new StitchParams
                     {
-                        DestinationRect = new Rectangle(tileCornerLeft, tileCornerTop, outputImageTileWidth,
+                        DestinationRect = new System.Drawing.Rectangle(tileCornerLeft, tileCornerTop, outputImageTileWidth,
                         outputImageTileHeight),
-                        SourceRect = new Rectangle(tile.Bounds.X, tile.Bounds.Y, tile.Bounds.Width, tile.Bounds.Height)
+                        SourceRect = new System.Drawing.Rectangle(tile.Bounds.X, tile.Bounds.Y, tile.Bounds.Width, tile.Bounds.Height)
                     };
                     requestList.Add((ImageryFetcherBase)_layerConfig.GetLayerRequest(new Point(tile.Column, tile.Row),
                         _segment.Zoom, stitchParams));

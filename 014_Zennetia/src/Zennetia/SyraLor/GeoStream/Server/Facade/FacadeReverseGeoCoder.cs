@@ -114,7 +114,7 @@ namespace Zennetia.SyraLor.GeoStream.Server.Facade {
                     list.Add(new RegionInfo {
                                                 Name = subregion, 
                                                 ShortName = subregion, 
-                                                Descriptor = (address.Country == Country.USA) ? RegionDescriptor.County : RegionDescriptor.Locality
+                                                Descriptor = (address.Country == Country.USA) ? RegionDescriptor.County : RegionDescriptor.City
                                             });
                 }
             }
@@ -130,7 +130,7 @@ namespace Zennetia.SyraLor.GeoStream.Server.Facade {
                 var info = new RegionInfo {
                                               Name = regionName, 
                                               ShortName = regionName, 
-                                              Descriptor = (address.Country == Country.USA) ? GetUsRegionDescriptor(i) : RegionDescriptor.Locality
+                                              Descriptor = (address.Country == Country.USA) ? GetUsRegionDescriptor(i) : RegionDescriptor.City
                                           };
                 // Only the last region is shortened, and only when address.Region is set and the
                 // country is Canada, USA or Australia.
@@ -179,7 +179,7 @@ namespace Zennetia.SyraLor.GeoStream.Server.Facade {
                 return ResultType.StreetWithoutNumber;
             }
 
-            if (address.Regions.Any() || (address.Country != Country.Undefined) || address.SubRegions.Any() || !string.IsNullOrEmpty(address.PostalCode)) {
+            if (address.Regions.Any() || (address.Country != Country.Unknown) || address.SubRegions.Any() || !string.IsNullOrEmpty(address.PostalCode)) {
                 return ResultType.Region;
             }
 

@@ -72,7 +72,7 @@ namespace Zennetia.SyraLor.GeoStream.Server.Facade
     {
       if (!File.Exists(settingsPath))
       {
-        FacadeLogger.GeoStreamLog.Info("{0} file not found at {1}. No requests will pass authorization.", "facade.config", settingsPath);
+        GeoStreamSettings.GeoStreamLog.Info("{0} file not found at {1}. No requests will pass authorization.", "facade.config", settingsPath);
         return;
       }
       var configFile = new XmlDocument();
@@ -220,7 +220,7 @@ namespace Zennetia.SyraLor.GeoStream.Server.Facade
                   if (wasTimeOut)
                   {
                     discoveryRequestState.Request.Abort();
-                    FacadeLogger.GeoStreamLog.Warn("Request to {0} timed out.", discoveryRequestState.Url);
+                    GeoStreamSettings.GeoStreamLog.Warn("Request to {0} timed out.", discoveryRequestState.Url);
                   }
                   if (discoveryRequestState.timeoutRegistration != null)
                   {
@@ -230,14 +230,14 @@ namespace Zennetia.SyraLor.GeoStream.Server.Facade
               }
               catch(Exception exception)
               {
-                FacadeLogger.GeoStreamLog.LogException(exception, "An unexpected exception occurred when aborting a JWT request.");
+                GeoStreamSettings.GeoStreamLog.LogException(exception, "An unexpected exception occurred when aborting a JWT request.");
                 DecrementPendingRequests();
               }
             }), state, CertificateRequestTimeout, true);
         }
         catch (Exception exception)
         {
-          FacadeLogger.GeoStreamLog.LogException(exception, "An unexpected exception occured when requesting the JWT Issuers. Retrying in {0} ms", state.BackOff.TotalMilliseconds);
+          GeoStreamSettings.GeoStreamLog.LogException(exception, "An unexpected exception occured when requesting the JWT Issuers. Retrying in {0} ms", state.BackOff.TotalMilliseconds);
           SetTimerToRetryRequest(state);
         }
       }
@@ -291,7 +291,7 @@ namespace Zennetia.SyraLor.GeoStream.Server.Facade
             // keys being stored.
             if (httpWebResponse.StatusCode == HttpStatusCode.BadRequest || httpWebResponse.StatusCode == HttpStatusCode.NotFound)
             {
-              FacadeLogger.GeoStreamLog.LogException(webException, "Failed to retrieve response from {0}. Server responded with {1}. No use retrying.", state.Url, httpWebResponse.StatusCode);
+              GeoStreamSettings.GeoStreamLog.LogException(webException, "Failed to retrieve response from {0}. Server responded with {1}. No use retrying.", state.Url, httpWebResponse.StatusCode);
               DecrementPendingRequests();
               return;
             }
@@ -300,17 +300,17 @@ namespace Zennetia.SyraLor.GeoStream.Server.Facade
           // failure is logged as an exception, not a warning.
           if (state.BackOff == CertificateRequestMaxBackOff)
           {
-            FacadeLogger.GeoStreamLog.LogException(webException, "Failed to retrieve response from {0}. Max back off time reached. Retrying in {1} ms.", state.Url, CertificateRequestMaxBackOff.TotalMilliseconds);
+            GeoStreamSettings.GeoStreamLog.LogException(webException, "Failed to retrieve response from {0}. Max back off time reached. Retrying in {1} ms.", state.Url, CertificateRequestMaxBackOff.TotalMilliseconds);
           }
           else
           {
-            FacadeLogger.GeoStreamLog.Warn("Failed to retrieve response from {0} with exception: {1}. Retrying in {2} ms.", state.Url, webException.Message, state.BackOff.TotalMilliseconds);
+            GeoStreamSettings.GeoStreamLog.Warn("Failed to retrieve response from {0} with exception: {1}. Retrying in {2} ms.", state.Url, webException.Message, state.BackOff.TotalMilliseconds);
           }
           SetTimerToRetryRequest(state);
         }
         catch(Exception exception)
         {
-          FacadeLogger.GeoStreamLog.LogException(exception, "An unexpected exception occured. Retrying in {0} ms", state.BackOff.TotalMilliseconds);
+          GeoStreamSettings.GeoStreamLog.LogException(exception, "An unexpected exception occured. Retrying in {0} ms", state.BackOff.TotalMilliseconds);
           SetTimerToRetryRequest(state);
         }
       }
@@ -321,7 +321,7 @@ namespace Zennetia.SyraLor.GeoStream.Server.Facade
       Interlocked.Decrement(ref pendingRequests);
       if (!RequestsPending())
       {
-        FacadeLogger.GeoStreamLog.Info("All requests for the GeoStream Facade JWK issuers have finished");
+        GeoStreamSettings.GeoStreamLog.Info("All requests for the GeoStream Facade JWK issuers have finished");
       }
     }
 
@@ -379,7 +379,7 @@ namespace Zennetia.SyraLor.GeoStream.Server.Facade
         }
         catch (Exception exception)
         {
-          FacadeLogger.GeoStreamLog.LogException(exception, "Failed to load facade settings from {0}. Exception: {1}", settingsPath, exception.Message);
+          GeoStreamSettings.GeoStreamLog.LogException(exception, "Failed to load facade settings from {0}. Exception: {1}", settingsPath, exception.Message);
           return false;
         }
       }
