@@ -108,7 +108,7 @@ namespace Zalnetec.MapMatching.Algorithm
 
 
             double pointHeading = wp.Heading;
-            double streetSegmentHeading = streetSegmentStart.GetHeading(streetSegmentEnd);
+            double streetSegmentHeading = MathUtil.GetHeading(streetSegmentStart, streetSegmentEnd);
 
             double headingDifference = Math.Min(
                 MathUtil.HeadingDiff(pointHeading, streetSegmentHeading),
@@ -116,9 +116,9 @@ namespace Zalnetec.MapMatching.Algorithm
                 );
 
 
-            double parallelAngleScore = weight1 * Math.Cos(headingDifference.ToRadians());
+            double parallelAngleScore = weight1 * Math.Cos(MathUtil.ToRadians(headingDifference));
 
-            double absolutDistance = wp.Position.DistanceFromPointToLine(streetSegmentStart, streetSegmentEnd, DistanceUnit.Metres);
+            double absolutDistance = MathUtil.DistanceFromPointToLine(wp.Position, streetSegmentStart, streetSegmentEnd, DistanceUnit.METERS);
             double orthogonalDistanceFactor = 1.0;
 
             // Under 5 m the factor stays 1. Between 5 and 100 m it drops by 0.01 per metre, so 30
@@ -131,8 +131,8 @@ namespace Zalnetec.MapMatching.Algorithm
             orthogonalScore = w * orthogonalDistanceFactor;
 
 
-            double secondHeadingDifference = streetSegmentHeading.HeadingDiff(streetSegmentStart.GetHeading(wp.Position));
-            parallelScore = weight2 * Math.Cos(secondHeadingDifference.ToRadians());
+            double secondHeadingDifference = MathUtil.HeadingDiff(streetSegmentHeading, MathUtil.GetHeading(streetSegmentStart, wp.Position));
+            parallelScore = weight2 * Math.Cos(MathUtil.ToRadians(secondHeadingDifference));
 
 
             return parallelAngleScore + orthogonalScore + parallelScore;
@@ -224,14 +224,14 @@ namespace Zalnetec.MapMatching.Algorithm
             if (orthoMinBearing < 0)
                 orthoMinBearing += 360;
 
-            orthogonalMin = junctionPoint.MoveAhead(bearing, halfParallelWidth, DistanceUnit.Metres);
-            backwards = junctionPoint.MoveAhead(backbearing, halfParallelWidth, DistanceUnit.Metres);
+            orthogonalMin = MathUtil.MoveAhead(junctionPoint, bearing, halfParallelWidth, DistanceUnit.METERS);
+            backwards = MathUtil.MoveAhead(junctionPoint, backbearing, halfParallelWidth, DistanceUnit.METERS);
 
-            parallelMin = orthogonalMin.MoveAhead(orthoMinBearing, halfOrthogonalWidth, DistanceUnit.Metres);
-            parallelPlus = backwards.MoveAhead(orthoMinBearing, halfOrthogonalWidth, DistanceUnit.Metres);
+            parallelMin = MathUtil.MoveAhead(orthogonalMin, orthoMinBearing, halfOrthogonalWidth, DistanceUnit.METERS);
+            parallelPlus = MathUtil.MoveAhead(backwards, orthoMinBearing, halfOrthogonalWidth, DistanceUnit.METERS);
 
-            orthogonalPlus = orthogonalMin.MoveAhead(orthoPlusBearing, halfOrthogonalWidth, DistanceUnit.Metres);
-            backwardsOrthogonalPlus = backwards.MoveAhead(orthoPlusBearing, halfOrthogonalWidth, DistanceUnit.Metres);
+            orthogonalPlus = MathUtil.MoveAhead(orthogonalMin, orthoPlusBearing, halfOrthogonalWidth, DistanceUnit.METERS);
+            backwardsOrthogonalPlus = MathUtil.MoveAhead(backwards, orthoPlusBearing, halfOrthogonalWidth, DistanceUnit.METERS);
             return new BoundingBox(new LatLon[] { parallelMin, parallelPlus, backwardsOrthogonalPlus, orthogonalPlus });
 
         }

@@ -1,6 +1,5 @@
 using Zalnetec.MapMatching.Domain;
 using Zalnetec.MapMatching.GIS;
-using Zalnetec.MapMatching.Structures;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -128,7 +127,7 @@ namespace Zalnetec.MapMatching.Algorithm
             // When resuming, lastPoint is the waypoint just before the one to be processed, so the
             // first distance and time gap are measured against the point handled in the previous
             // step.
-            IMapMatchingTimePoint lastPoint = (state.NextWaypoint > 0 ? SourceTracking[state.NextWaypoint - 1] : SourceTracking[0]);
+            IMapMatchingTimePoint lastPoint = (IMapMatchingTimePoint)(state.NextWaypoint > 0 ? SourceTracking[state.NextWaypoint - 1] : SourceTracking[0]);
 
             IMapMatchingTimePoint actPoint;
 
@@ -151,7 +150,7 @@ namespace Zalnetec.MapMatching.Algorithm
                 // after it even if this call returns early on Abort.
                 state.NextWaypoint = j + 1;
 
-                actPoint = this.SourceTracking[j];
+                actPoint = (IMapMatchingTimePoint)this.SourceTracking[j];
 
                 if (state.CurrentPaths.Count == 0)
                 {
@@ -446,7 +445,7 @@ namespace Zalnetec.MapMatching.Algorithm
             long maxTimePointDifference = 10000000L * SECONDS_BETWEEN_POINTS_TO_SPLIT;
 
             List<Zalnetec.MapMatching.Domain.Path> extendedPathList = new List<Zalnetec.MapMatching.Domain.Path>();
-            IMapMatchingTimePoint lastPoint = (state.NextWaypoint > 0 ? SourceTracking[state.NextWaypoint - 1] : SourceTracking[0]);
+            IMapMatchingTimePoint lastPoint = (IMapMatchingTimePoint)(state.NextWaypoint > 0 ? SourceTracking[state.NextWaypoint - 1] : SourceTracking[0]);
 
             // Unlike MatchStep, this loop has no distance limit, so one call always runs to the
             // end of the track unless aborted.
@@ -461,7 +460,7 @@ namespace Zalnetec.MapMatching.Algorithm
 
                 OnProgressChanged(j, SourceTracking.Count);
 
-                IMapMatchingTimePoint actPoint = this.SourceTracking[j];
+                IMapMatchingTimePoint actPoint = (IMapMatchingTimePoint)this.SourceTracking[j];
 
                 if (state.CurrentPaths.Count == 0)
                 {

@@ -150,7 +150,7 @@ namespace Zalnetec.MapMatching.Algorithm
 
                 // A gap in both time and distance closes the current segment: its best path is
                 // stored and candidates restart around this waypoint.
-                if (waypoint.Time.Ticks - lastWaypoint.Time.Ticks > maxElapsedTime && waypoint.Position.QuickDistanceTo(lastWaypoint.Position, DistanceUnit.Metres) > MAX_DISTANCE_BETWEEN_POINTS)
+                if (waypoint.Time.Ticks - lastWaypoint.Time.Ticks > maxElapsedTime && waypoint.Position.QuickDistanceTo(lastWaypoint.Position, DistanceUnit.METERS) > MAX_DISTANCE_BETWEEN_POINTS)
                 {
                     List<Path> paths = new List<Path>(state.CurrentPaths.Keys);
                     paths.Sort();
@@ -208,9 +208,9 @@ namespace Zalnetec.MapMatching.Algorithm
                     int nextStreetSegment = StreetLinkHelper.GetNearestStreetSegment(lastStreetLink, waypoint.Position);
                     // Indexing nextStreetSegment + 1 requires the link to have at least two
                     // points.
-                    LatLon candidateStreetSegmentPoint = waypoint.Position.ClosestPoint(lastStreetLink.Points[nextStreetSegment], lastStreetLink.Points[nextStreetSegment + 1]);
+                    LatLon candidateStreetSegmentPoint = MathUtil.ClosestPoint(waypoint.Position, lastStreetLink.Points[nextStreetSegment], lastStreetLink.Points[nextStreetSegment + 1]);
 
-                    currentPath.Key.UpdateScore(candidateStreetSegmentPoint.QuickDistanceTo(waypoint.Position, DistanceUnit.Metres));
+                    currentPath.Key.UpdateScore(candidateStreetSegmentPoint.QuickDistanceTo(waypoint.Position, DistanceUnit.METERS));
                     var pointCopy = waypoint.CreateCopy();
                     pointCopy.Position = candidateStreetSegmentPoint;
                     currentPath.Key.MMResult.AddPointPair(waypoint, pointCopy, lastStreetLink);
@@ -219,10 +219,10 @@ namespace Zalnetec.MapMatching.Algorithm
                 foreach (var path in newPaths)
                 {
                     int nextStreetSegment = StreetLinkHelper.GetNearestStreetSegment(path.LastStreetLink, waypoint.Position);
-                    LatLon candidateStreetSegmentPoint = waypoint.Position.ClosestPoint(path.LastStreetLink.Points[nextStreetSegment],
+                    LatLon candidateStreetSegmentPoint = MathUtil.ClosestPoint(waypoint.Position, path.LastStreetLink.Points[nextStreetSegment],
                         path.LastStreetLink.Points[nextStreetSegment + 1]);
 
-                    path.UpdateScore(candidateStreetSegmentPoint.QuickDistanceTo(waypoint.Position, DistanceUnit.Metres));
+                    path.UpdateScore(candidateStreetSegmentPoint.QuickDistanceTo(waypoint.Position, DistanceUnit.METERS));
                     var pointCopy = waypoint.CreateCopy();
                     pointCopy.Position = candidateStreetSegmentPoint;
                     path.MMResult.AddPointPair(waypoint, pointCopy, path.LastStreetLink);

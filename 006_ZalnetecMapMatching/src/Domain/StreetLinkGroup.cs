@@ -89,7 +89,7 @@ namespace Zalnetec.MapMatching.Domain
 
                 // Sums the segment lengths. A group with fewer than two points has length 0.
                 for (int i = 0; i < this.Points.Count - 1; i++)
-                    result += this.Points[i].QuickDistanceTo(Points[i + 1], DistanceUnit.Metres);
+                    result += this.Points[i].QuickDistanceTo(Points[i + 1], DistanceUnit.METERS);
 
                 return result;
             }
@@ -130,8 +130,8 @@ namespace Zalnetec.MapMatching.Domain
                 // Returns the summed endpoint distances in whole metres. The result is never
                 // negative, so it says how far apart two links are rather than which comes first;
                 // a non-link argument gives 0.
-                return (int)(this.FirstPoint.QuickDistanceTo(other.FirstPoint, DistanceUnit.Metres)
-                    + this.LastPoint.QuickDistanceTo(other.LastPoint, DistanceUnit.Metres));
+                return (int)(this.FirstPoint.QuickDistanceTo(other.FirstPoint, DistanceUnit.METERS)
+                    + this.LastPoint.QuickDistanceTo(other.LastPoint, DistanceUnit.METERS));
             }
             else
                 return 0;

@@ -11,6 +11,7 @@ namespace NativeInterop
 	/// "parameter NAME = NUMBER" (a value clients may set) and "declare TYPE NAME" (a variable).
 	/// The drawing statements are for the native map engine, which draws from them; they are
 	/// checked for balanced "begin"/"end" blocks and their line numbers are kept in the code.
+	/// "LINE n" lines, written by the template engine, give the source line of what follows.
 	/// </summary>
 	internal class StyleCompiler2 : StyleCompiler
 	{
@@ -52,11 +53,20 @@ namespace NativeInterop
 			ResetBuffer();
 			int depth = 0;
 			int lineNumber;
+			int lineOffset = 0;
 			string statement;
 			while (tokenizer.NextStatement(out lineNumber, out statement))
 			{
-				CurrentLine = lineNumber;
 				string[] words = statement.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+				int sourceLine;
+				// "LINE n" markers from the template engine give the source line of what follows.
+				if (words.Length == 2 && words[0] == "LINE" && int.TryParse(words[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out sourceLine))
+				{
+					lineOffset = sourceLine - (lineNumber + 1);
+					continue;
+				}
+				lineNumber += lineOffset;
+				CurrentLine = lineNumber;
 				switch (words[0].ToLowerInvariant())
 				{
 					case "property":

@@ -14,7 +14,6 @@ using Microsoft.Windows.Controls;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Geometry;
 using System.Windows.Threading;
-using Point = Zennetia.SyraLor.Geometry.Point;
 using zalnetec.awm.Syralor;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.Waste;

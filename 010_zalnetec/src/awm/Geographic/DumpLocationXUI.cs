@@ -13,7 +13,6 @@ using Microsoft.Windows.Controls;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Geometry;
 using System.Windows.Threading;
-using Point = Zennetia.SyraLor.Geometry.Point;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Syralor;
 using zalnetec.awm.Planning;

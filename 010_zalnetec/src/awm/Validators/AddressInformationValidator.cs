@@ -20,8 +20,8 @@ namespace zalnetec.awm.Validators
                 throw new ValidationException("Die Adresse benötigt eine Postleitzahl");
             if (string.IsNullOrEmpty(item.City))
                 throw new ValidationException("Die Adresse benötigt einen Stadtnamen");
-            // Country.None is the SyraLor value for an unset country.
-            if (item.Country == Zennetia.SyraLor.Country.None)
+            // Country.Unknown is the SyraLor value for an unset country.
+            if (item.Country == Zennetia.SyraLor.Country.Unknown)
                 throw new ValidationException("Die Adresse benötigt ein Land");
         }
     }

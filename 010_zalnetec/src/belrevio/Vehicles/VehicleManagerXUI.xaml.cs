@@ -218,7 +218,7 @@ namespace zalnetec.awm.Vehicles
             {
                 if (e.LeftButton == MouseButtonState.Pressed)
                 {
-                    Vehicle vehicle = (sender as Rectangle)?.Tag as Vehicle;
+                    Vehicle vehicle = (sender as System.Windows.Shapes.Rectangle)?.Tag as Vehicle;
                     if (vehicle != null)
                     {
                         // The row is selected first so the vehicle being recoloured is the current

@@ -343,11 +343,13 @@ namespace Zennetia.SyraLor
         private static readonly Dictionary<long, c8ff0f666b0dcd9287e0f654cd2486d15> fakeZipCache = new Dictionary<long, c8ff0f666b0dcd9287e0f654cd2486d15>();
 
         /// <summary>
-        /// Raised by every query that the native engine serves when the engine is not loaded.
+        /// Raised by the queries that only the native engine serves and whose marshalling of the
+        /// engine's results is not part of this build: the engine's load error when it is not
+        /// loaded, else NotSupportedException.
         /// </summary>
         private static Exception EngineNotLoaded(string query)
         {
-            return Settings.LoadError ?? new NotSupportedException(query + " needs the native SyraLor engine, which is not loaded.");
+            return Settings.LoadError ?? new NotSupportedException(query + " is served by the native SyraLor engine; reading its results is not supported in this build.");
         }
 
         /// <summary>

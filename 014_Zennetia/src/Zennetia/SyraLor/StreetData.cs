@@ -790,6 +790,103 @@ namespace Zennetia.SyraLor
             return result.ToArray();
         }
 
+        /// <summary>
+        /// The name of the place (city) the street lies in: the first place name of its
+        /// postcodes; empty when none is known.
+        /// </summary>
+        public string City
+        {
+            get
+            {
+                LoadSides();
+                return FirstName(primaryNames);
+            }
+        }
+
+        private static string FirstName(string[] names)
+        {
+            if (names != null)
+                foreach (var name in names)
+                    if (!string.IsNullOrEmpty(name))
+                        return name;
+            return string.Empty;
+        }
+
+        /// <summary>
+        /// The addresses of <paramref name="houseNumber"/> on the street: one per link side whose
+        /// house number range holds it (a side numbered odd or even only holds numbers of that
+        /// parity), placed by interpolating the number between the side's first and last number
+        /// along the link. Empty when no side holds the number.
+        /// </summary>
+        public GeocodeAddress[] GetAddressLocation(int houseNumber)
+        {
+            var result = new List<GeocodeAddress>();
+            var found = new Set<LatLon>();
+            foreach (var street in streets)
+            {
+                if (street.Links == null)
+                    continue;
+                foreach (var link in street.Links)
+                {
+                    AddAddressOnSide(result, found, link, houseNumber, link.LAddrRef, link.LAddrRef + link.LAddrNRef);
+                    AddAddressOnSide(result, found, link, houseNumber, link.RAddrRef, link.RAddrRef + link.RAddrNRef);
+                }
+            }
+            return result.ToArray();
+        }
+
+        private void AddAddressOnSide(List<GeocodeAddress> result, Set<LatLon> found, StreetLink link, int number, int from, int to)
+        {
+            if (from <= 0 && to <= 0)
+                return;
+            if (number < Math.Min(from, to) || number > Math.Max(from, to))
+                return;
+            // A side whose first and last numbers have the same parity holds only that parity.
+            if (from % 2 == to % 2 && Math.Abs(number % 2) != Math.Abs(from % 2))
+                return;
+
+            var points = link.Points;
+            if (points == null || points.Length == 0)
+                return;
+            // The first number is at the link's first point and the last at its last point; a
+            // side with a single number puts it in the middle.
+            double fraction = to == from ? 0.5 : (double)(number - from) / (to - from);
+            var location = PointAlong(points, fraction);
+            if (!found.Add(location))
+                return;
+
+            var postcodes = Postcodes;
+            GeocodeAddress address = new UnknownGeocodeAddress(PrimaryName ?? CollatedName ?? string.Empty, string.Empty, City,
+                FirstName(secondaryNames), postcodes.Length > 0 ? postcodes[0] : string.Empty);
+            address.Number = number;
+            address.Location = location;
+            address.Country = Country;
+            result.Add(address);
+        }
+
+        /// <summary>
+        /// The point at <paramref name="fraction"/> (0 to 1) of the polyline's length in metres.
+        /// </summary>
+        private static LatLon PointAlong(LatLon[] points, double fraction)
+        {
+            if (points.Length == 1 || fraction <= 0)
+                return points[0];
+            if (fraction >= 1)
+                return points[points.Length - 1];
+            double total = 0;
+            for (int i = 0; i + 1 < points.Length; i++)
+                total += points[i].DistanceTo(points[i + 1], DistanceUnit.METERS);
+            double wanted = total * fraction;
+            for (int i = 0; i + 1 < points.Length; i++)
+            {
+                double segment = points[i].DistanceTo(points[i + 1], DistanceUnit.METERS);
+                if (wanted <= segment && segment > 0)
+                    return MathUtil.Interpolate(points[i], points[i + 1], wanted / segment);
+                wanted -= segment;
+            }
+            return points[points.Length - 1];
+        }
+
         private static void AddRange(List<AddressRange> ranges, int from, int to)
         {
             if (from <= 0 && to <= 0)

@@ -32,6 +32,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
+using Esri.ArcGISRuntime.UI;
 using zalnetec.awm.Transport.ArcRoutes.Serialization;
 
 namespace zalnetec.awm.Planning.Clustering

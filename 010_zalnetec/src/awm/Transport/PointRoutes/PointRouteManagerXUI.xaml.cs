@@ -677,7 +677,7 @@ namespace zalnetec.awm.Transport.PointRoutes
 						{
 							collectionPoints.AddRange(routePoint.CollectionPoints);
 						}
-						new CollectionPointSerializer(Impl.Instance.Resources).Write(collectionPoints, dlg.FileName);
+						new CollectionPointSerializer(Impl.Instance.Resources).Write(collectionPoints, dlg.FileName, null, null);
 					}
 				}
 			}
@@ -701,7 +701,7 @@ namespace zalnetec.awm.Transport.PointRoutes
 
 					if (dlg.ShowDialog().Value)
 					{
-						new CollectionPointSerializer(Impl.Instance.Resources).Write(SelectedRoute.GetCollectionPoints(), dlg.FileName);
+						new CollectionPointSerializer(Impl.Instance.Resources).Write(SelectedRoute, dlg.FileName);
 					}
 				}
 			}

@@ -118,7 +118,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
 				{
 					foreach (BoundingBox box in searchResult.Results[k].GetBoundingBoxes())
 					{
-						Street[] streets = DataQuery.QueryStreets(box, StreetType.All);
+						Street[] streets = DataQuery.QueryStreets(box, StreetType.ALL);
 						// Streets are still queried for boxes outside the region, but only boxes
 						// touching the region's bounding box are walked.
 						if (box.Intersects(Region.GetBoundingBox()))

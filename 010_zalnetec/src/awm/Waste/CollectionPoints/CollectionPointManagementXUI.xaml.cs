@@ -1900,7 +1900,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
                 if (MessageBox.Show("Land hinterlegen?", "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     foreach (var p in listCollectionPoints.SelectedItems.Cast<CollectionPoint>())
-                        p.Address.Country = Country.AT;
+                        p.Address.Country = Country.Austria;
                 }
 
                 if (MessageBox.Show("Leerstellen in Hausnummern entfernen?", "", MessageBoxButton.YesNo) ==
@@ -2037,7 +2037,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
                         fromExcel.Address.Housenumber = row["Hausnummer"].ToString();
                         fromExcel.Address.Zipcode = row["PLZ"].ToString();
                         fromExcel.Address.City = row["Ort"].ToString();
-                        fromExcel.Address.Country = Country.AT;
+                        fromExcel.Address.Country = Country.Austria;
                         StringBuilder ownerName = new StringBuilder();
                         ownerName.Append(row["Firma"].ToStringIfNotNull());
                         // The contact person is appended only when a company name is present. A

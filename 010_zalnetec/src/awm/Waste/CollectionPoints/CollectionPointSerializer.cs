@@ -5,6 +5,11 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Zennetia.SyraLor;
+using zalnetec.awm.Configuration;
+using zalnetec.awm.Gis;
+using zalnetec.awm.Gis.Transformations.Coordinates;
+using zalnetec.awm.Syralor;
+using zalnetec.awm.Transport.PointRoutes;
 using zalnetec.awm.Waste.CollectionVats;
 using Zalnetec.Library;
 using Zalnetec.Library.Controllers;
@@ -39,6 +44,28 @@ namespace zalnetec.awm.Waste.CollectionPoints
         private const string COLUMN_BIN_CHIPNUMBER = "Chipnummer";
         private const string COLUMN_BIN_VOLUME = "Volumen";
         private const string COLUMN_BIN_FRACTION = "Fraktion";
+        private const string COLUMN_BIN_COUNT = "Anzahl Behälter";
+        private const string COLUMN_BIN_COLLECTIONS_PER_YEAR = "Leerungen pro Jahr";
+        private const string COLUMN_ID = "ID";
+        private const string COLUMN_COUNTRY = "Land";
+        private const string COLUMN_LV95_EAST = "LV95 E";
+        private const string COLUMN_LV95_NORTH = "LV95 N";
+        private const string COLUMN_WEEKPARITY = "Kalenderwoche";
+        private const string COLUMN_WEEKDAYS = "Wochentage";
+        private const string COLUMN_TOURS = "Touren";
+        private const string COLUMN_CREATED = "Erstellt";
+        private const string COLUMN_PICKUP_DESCRIPTION = "Abholpunkt";
+        private const string COLUMN_PICKUP_LATITUDE = "Abholpunkt Breitengrad";
+        private const string COLUMN_PICKUP_LONGITUDE = "Abholpunkt Längengrad";
+        private const string COLUMN_HEADING = "Richtung";
+        private const string COLUMN_SIDE = "Seite";
+        private const string COLUMN_SERVICE = "Service";
+        private const string COLUMN_ZONE = "Zone";
+        private const string COLUMN_TARIFFS = "Tarife";
+        private const string COLUMN_LOCATION_INFORMATION = "Standortinformation";
+        private const string COLUMN_SEQUENCE = "Reihenfolge";
+
+        private static readonly CultureInfo German = CultureInfo.GetCultureInfo("de-DE");
 
         private static readonly string[] Columns =
         {
@@ -172,6 +199,193 @@ namespace zalnetec.awm.Waste.CollectionPoints
                 table.Rows.Add(row);
             }
 
+            WriteTable(table, filename);
+        }
+
+        /// <summary>
+        /// Schreibt die Sammelstellen mit den Spalten, die die Exportoptionen wählen (ohne Optionen
+        /// die Standardauswahl). Die Behälter der gewählten Fraktionen (ohne Auswahl: alle) stehen
+        /// je nach FractionExportType in einer Spalte je Fraktion oder in einer Zeile je Fraktion.
+        /// Sammelstellen mit Behältern, aber keinem der gewählten Fraktionen, werden ausgelassen;
+        /// Sammelstellen ganz ohne Behälter nur mit ShowCollectionPointWithNoVat.
+        /// </summary>
+        public void Write(IEnumerable<CollectionPoint> points, string filename, IEnumerable<Fraction> fractions, CollectionPointExportOptions options)
+        {
+            options = options ?? new CollectionPointExportOptions();
+            var pointList = points.ToList();
+            var fractionList = (fractions ?? pointList.SelectMany(p => p.Vats).Select(v => v.Fraction))
+                .Where(f => f != null).Distinct().OrderBy(f => f.Name).ToList();
+            bool columnPerFraction = options.FractionExportType == FractionExportType.ColumnPerFraction;
+
+            var table = new DataTable();
+            var columns = new List<KeyValuePair<string, Func<CollectionPoint, string>>>();
+            void Add(bool show, string column, Func<CollectionPoint, string> value)
+            {
+                if (show) columns.Add(new KeyValuePair<string, Func<CollectionPoint, string>>(column, value));
+            }
+
+            Add(options.ShowId, COLUMN_ID, cp => cp.Id.ToString(CultureInfo.InvariantCulture));
+            Add(options.ShowExternalId, COLUMN_EXTERNAL_ID, cp => cp.ExternalId);
+            Add(options.ShowName, COLUMN_NAME, cp => cp.Name);
+            Add(options.ShowStreet, COLUMN_STREET, cp => cp.Address.Street);
+            Add(options.ShowHousenumber, COLUMN_HOUSENUMBER, cp => cp.Address.Housenumber);
+            Add(options.ShowHousenumber, COLUMN_TOPNUMBER, cp => cp.Address.Topnumber);
+            Add(options.ShowZipcode, COLUMN_ZIPCODE, cp => cp.Address.Zipcode);
+            Add(options.ShowCity, COLUMN_CITY, cp => cp.Address.City);
+            Add(options.ShowDistrict, COLUMN_DISTRICT, cp => cp.Address.District);
+            Add(options.ShowCountry, COLUMN_COUNTRY, cp => cp.Address.CountryCode);
+            if (options.ShowCoordinate && options.CoordinateSystem == CoordinateSystem.LV95)
+            {
+                // LV95 comes from the geocoding web service, one request per point.
+                var geocoding = new ZalnetecGeoCodingService();
+                var lv95 = new Dictionary<CollectionPoint, Coordinate>();
+                Func<CollectionPoint, Coordinate> convert = cp =>
+                {
+                    if (!lv95.TryGetValue(cp, out Coordinate c))
+                    {
+                        c = geocoding.ConvertWGS84ToLV95(cp.Position);
+                        lv95.Add(cp, c);
+                    }
+                    return c;
+                };
+                Add(true, COLUMN_LV95_EAST, cp => convert(cp)?.X.ToString(CultureInfo.InvariantCulture));
+                Add(true, COLUMN_LV95_NORTH, cp => convert(cp)?.Y.ToString(CultureInfo.InvariantCulture));
+            }
+            else
+            {
+                Add(options.ShowCoordinate, COLUMN_LATITUDE, cp => cp.Position.Lat.ToString(CultureInfo.InvariantCulture));
+                Add(options.ShowCoordinate, COLUMN_LONGITUDE, cp => cp.Position.Lon.ToString(CultureInfo.InvariantCulture));
+            }
+            Add(options.ShowType, COLUMN_TYPE, cp => cp.Type != null ? cp.Type.Name : string.Empty);
+            Add(options.ShowGroup, COLUMN_GROUP, cp => cp.Group);
+            Add(options.ShowOwnername, COLUMN_OWNER, cp => cp.OwnerName);
+            Add(options.ShowComment, COLUMN_COMMENT, cp => cp.Comment);
+            Add(options.ShowInhabitants, COLUMN_INHABITANTS, cp => cp.Inhabitants.ToString(CultureInfo.InvariantCulture));
+            Add(options.ShowServicetime, COLUMN_SERVICETIME, cp => cp.ServiceTime.ToString(CultureInfo.InvariantCulture));
+            Add(options.ShowWeekParity, COLUMN_WEEKPARITY, cp => cp.WeekParity.GetDescription());
+            Add(options.ShowWeekdays, COLUMN_WEEKDAYS, cp => string.Join(", ", cp.Weekdays.Select(d => German.DateTimeFormat.GetAbbreviatedDayName(d))));
+            Add(options.ShowTourNames, COLUMN_TOURS, cp => (options.UseFractionFilterForTours
+                ? cp.TourList.Where(t => fractionList.Any(t.HasFraction))
+                : cp.TourList).Select(t => t.Name).ToStringList());
+            Add(options.ShowCreationDate, COLUMN_CREATED, cp => cp.Created.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture));
+            Add(options.ShowPickupPointDescription, COLUMN_PICKUP_DESCRIPTION, cp => cp.PickupPointDescription);
+            Add(options.ShowPickupAddress, COLUMN_PICKUP_LATITUDE, cp => !cp.PickupPoint.IsReallyValid() ? string.Empty : cp.PickupPoint.Lat.ToString(CultureInfo.InvariantCulture));
+            Add(options.ShowPickupAddress, COLUMN_PICKUP_LONGITUDE, cp => !cp.PickupPoint.IsReallyValid() ? string.Empty : cp.PickupPoint.Lon.ToString(CultureInfo.InvariantCulture));
+            Add(options.ShowHeading, COLUMN_HEADING, cp => cp.Heading.ToString(CultureInfo.InvariantCulture));
+            Add(options.ShowSide, COLUMN_SIDE, cp => cp.Side.ToString());
+            Add(options.ShowService, COLUMN_SERVICE, cp => cp.Service != null ? cp.Service.Name : string.Empty);
+            Add(options.ShowZone, COLUMN_ZONE, cp => cp.Zone);
+            Add(options.ShowTariffs, COLUMN_TARIFFS, cp => cp.TariffNames);
+            Add(options.ShowLocationInformation, COLUMN_LOCATION_INFORMATION, cp => cp.LocationInformation);
+
+            foreach (var column in columns)
+            {
+                table.Columns.Add(new DataColumn(column.Key, typeof(string)));
+            }
+            if (columnPerFraction)
+            {
+                foreach (var fraction in fractionList)
+                {
+                    table.Columns.Add(new DataColumn(fraction.Name, typeof(string)));
+                }
+            }
+            else
+            {
+                table.Columns.Add(new DataColumn(COLUMN_BIN_FRACTION, typeof(string)));
+                table.Columns.Add(new DataColumn(COLUMN_BIN_COUNT, typeof(string)));
+                table.Columns.Add(new DataColumn(COLUMN_BIN_VOLUME, typeof(string)));
+                if (options.ExportBinsWithCollectionPerYears)
+                {
+                    table.Columns.Add(new DataColumn(COLUMN_BIN_COLLECTIONS_PER_YEAR, typeof(string)));
+                }
+            }
+
+            for (int i = 0; i < pointList.Count; i++)
+            {
+                var cp = pointList[i];
+                var bins = cp.Vats.Where(v => fractionList.Contains(v.Fraction)).ToList();
+                if (bins.Count > 0 || (cp.Vats.Count == 0 && options.ShowCollectionPointWithNoVat))
+                {
+                    var rowValues = columns.Select(c => c.Value(cp) ?? string.Empty).ToList();
+                    if (columnPerFraction)
+                    {
+                        var row = NewRow(table, rowValues);
+                        foreach (var fraction in fractionList)
+                        {
+                            row[fraction.Name] = string.Join(", ", bins.Where(b => b.Fraction == fraction)
+                                .GroupBy(b => new { b.Volume, b.CollectionsPerYear })
+                                .OrderBy(g => g.Key.Volume)
+                                .Select(g => string.Format(CultureInfo.InvariantCulture, "{0}x{1}l", g.Count(), g.Key.Volume)
+                                    + (options.ExportBinsWithCollectionPerYears ? string.Format(CultureInfo.InvariantCulture, " ({0}/Jahr)", g.Key.CollectionsPerYear) : string.Empty)));
+                        }
+                        table.Rows.Add(row);
+                    }
+                    else if (bins.Count == 0)
+                    {
+                        table.Rows.Add(NewRow(table, rowValues));
+                    }
+                    else
+                    {
+                        foreach (var group in bins.GroupBy(b => b.Fraction).OrderBy(g => g.Key.Name))
+                        {
+                            var row = NewRow(table, rowValues);
+                            row[COLUMN_BIN_FRACTION] = group.Key.Name;
+                            row[COLUMN_BIN_COUNT] = group.Count().ToString(CultureInfo.InvariantCulture);
+                            row[COLUMN_BIN_VOLUME] = group.Sum(b => b.Volume).ToString(CultureInfo.InvariantCulture);
+                            if (options.ExportBinsWithCollectionPerYears)
+                            {
+                                row[COLUMN_BIN_COLLECTIONS_PER_YEAR] = string.Join(", ", group.Select(b => b.CollectionsPerYear).Distinct().OrderBy(x => x));
+                            }
+                            table.Rows.Add(row);
+                        }
+                    }
+                }
+                OnProgressChanged(i + 1, pointList.Count);
+            }
+
+            WriteTable(table, filename);
+        }
+
+        /// <summary>
+        /// Schreibt die Sammelstellenmarker der Route: eine Zeile je Sammelstelle an einem Routenpunkt,
+        /// in der Reihenfolge der Route, mit der Position des Routenpunkts.
+        /// </summary>
+        public void Write(PointRoute route, string filename)
+        {
+            var table = new DataTable();
+            foreach (var column in new[] { COLUMN_SEQUENCE, COLUMN_NAME, COLUMN_STREET, COLUMN_HOUSENUMBER, COLUMN_ZIPCODE, COLUMN_CITY, COLUMN_EXTERNAL_ID, COLUMN_LATITUDE, COLUMN_LONGITUDE })
+            {
+                table.Columns.Add(new DataColumn(column, typeof(string)));
+            }
+
+            foreach (PointRoutePoint routePoint in route)
+            {
+                foreach (var cp in routePoint.CollectionPoints)
+                {
+                    table.Rows.Add(NewRow(table, new List<string>
+                    {
+                        routePoint.Sequence.ToString(CultureInfo.InvariantCulture), cp.Name, cp.Address.Street, cp.Address.Housenumber,
+                        cp.Address.Zipcode, cp.Address.City, cp.ExternalId,
+                        routePoint.Position.Lat.ToString(CultureInfo.InvariantCulture), routePoint.Position.Lon.ToString(CultureInfo.InvariantCulture)
+                    }));
+                }
+            }
+
+            WriteTable(table, filename);
+        }
+
+        private static DataRow NewRow(DataTable table, List<string> values)
+        {
+            var row = table.NewRow();
+            for (int i = 0; i < values.Count; i++)
+            {
+                row[i] = values[i];
+            }
+            return row;
+        }
+
+        private static void WriteTable(DataTable table, string filename)
+        {
             var extension = Path.GetExtension(filename).ToLower();
             if (extension == ".xlsx")
             {

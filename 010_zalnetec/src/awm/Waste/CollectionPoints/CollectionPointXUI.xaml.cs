@@ -655,7 +655,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
                 {
                     // The copy is assigned to this collection point through a movement with no
                     // source point. No save happens here.
-                    var newVat = CollectionVatHelper.Create((listVats.SelectedItem as CollectionVat));
+                    var newVat = CollectionVatHelper.Create(null, listVats.SelectedItem as CollectionVat);
                     newVat.Movements.Add(
                     CollectionVatHelper.Move(newVat, null, SelectedObject));
                 }

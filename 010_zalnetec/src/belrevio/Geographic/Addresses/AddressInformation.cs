@@ -53,11 +53,11 @@ namespace zalnetec.awm.Geographic.Addresses
         static Dictionary<Country, string> CountryEnumIsoCodeMapping = new Dictionary<Country, string>()
         {
             { Country.Unknown, string.Empty },
-            { Country.AUSTRIA, "AT" },
-            { Country.GERMANY, "DE" },
-            { Country.SWITZERLAND, "CH" },
-            { Country.LIECHTENSTEIN, "LI" },
-            { Country.ITALY, "IT" },            
+            { Country.Austria, "AT" },
+            { Country.Germany, "DE" },
+            { Country.Switzerland, "CH" },
+            { Country.Liechtenstein, "LI" },
+            { Country.Italy, "IT" },            
         };
 
 

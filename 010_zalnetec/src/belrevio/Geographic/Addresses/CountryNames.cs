@@ -41,23 +41,23 @@ namespace zalnetec.awm.Geographic.Addresses
             countryToName = new Dictionary<Country, string>();
 
             // Add all default names
-            nameToCountry.Add(DE_Austria, Country.AUSTRIA);
-            nameToCountry.Add(DE_AT, Country.AUSTRIA);
+            nameToCountry.Add(DE_Austria, Country.Austria);
+            nameToCountry.Add(DE_AT, Country.Austria);
 
-            nameToCountry.Add(DE_Germany, Country.GERMANY);
-            nameToCountry.Add(DE_DE, Country.GERMANY);
+            nameToCountry.Add(DE_Germany, Country.Germany);
+            nameToCountry.Add(DE_DE, Country.Germany);
 
-            nameToCountry.Add(DE_France, Country.FRANCE);
+            nameToCountry.Add(DE_France, Country.France);
 
-            nameToCountry.Add(DE_Switzerland, Country.SWITZERLAND);
-            nameToCountry.Add(DE_CH, Country.SWITZERLAND);
+            nameToCountry.Add(DE_Switzerland, Country.Switzerland);
+            nameToCountry.Add(DE_CH, Country.Switzerland);
 
             nameToCountry.Add(DE_Unknown, Country.Unknown);
 
-            countryToName.Add(Country.AUSTRIA, DE_Austria);
-            countryToName.Add(Country.GERMANY, DE_Germany);
-            countryToName.Add(Country.FRANCE, DE_France);
-            countryToName.Add(Country.SWITZERLAND, DE_Switzerland);
+            countryToName.Add(Country.Austria, DE_Austria);
+            countryToName.Add(Country.Germany, DE_Germany);
+            countryToName.Add(Country.France, DE_France);
+            countryToName.Add(Country.Switzerland, DE_Switzerland);
             countryToName.Add(Country.Unknown, DE_Unknown);
         }
 
@@ -78,7 +78,7 @@ namespace zalnetec.awm.Geographic.Addresses
         /// <summary>
         /// Convert the passed country name to the ENUM type.
         /// 
-        /// Converts passed "Österreich" oder "AT" zu Country.AUSTRIA
+        /// Converts passed "Österreich" oder "AT" zu Country.Austria
         /// 
         /// </summary>
         public static Country ToCountry(string name, Country fallbackValue = Country.Unknown)

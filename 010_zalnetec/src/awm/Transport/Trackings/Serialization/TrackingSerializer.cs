@@ -14,17 +14,22 @@ namespace zalnetec.awm.Transport.Trackings.Serialization
     {
         private const string TimeFormat = "yyyy-MM-dd HH:mm:ss.fff";
         private const string Header = "Zeit;Breite;Länge;Höhe;Typ;Kommentar;Metatag;Metawert";
+        private const string DetailsHeader = ";Geschwindigkeit;Blocktyp;Beladung;Log";
 
         /// <summary>
         /// When set, each tracking read is added to these resources.
         /// </summary>
         public ResourceManager Resources { get; set; }
 
-        public void Write(Tracking tracking, string filename)
+        /// <summary>
+        /// With writeDetails, each line also gets speed, block type, loaded weight and log (the
+        /// values a simulated tracking carries); <see cref="Read"/> skips these columns.
+        /// </summary>
+        public void Write(Tracking tracking, string filename, bool writeDetails = false)
         {
             using (var writer = new StreamWriter(filename, false, Encoding.UTF8))
             {
-                writer.WriteLine(Header);
+                writer.WriteLine(writeDetails ? Header + DetailsHeader : Header);
                 foreach (var waypoint in tracking)
                 {
                     writer.WriteLine(string.Join(";",
@@ -35,7 +40,12 @@ namespace zalnetec.awm.Transport.Trackings.Serialization
                         ((int)waypoint.Type).ToString(CultureInfo.InvariantCulture),
                         Escape(waypoint.Comment),
                         ((int)waypoint.MetaTag).ToString(CultureInfo.InvariantCulture),
-                        Escape(waypoint.MetaValue)));
+                        Escape(waypoint.MetaValue))
+                        + (writeDetails ? ";" + string.Join(";",
+                            waypoint.Speed.ToString(CultureInfo.InvariantCulture),
+                            waypoint.BlockType,
+                            waypoint.LoadedWeight.ToString(CultureInfo.InvariantCulture),
+                            Escape(waypoint.Log)) : ""));
                 }
             }
         }

@@ -247,10 +247,10 @@ namespace zalnetec.awm.ArcGis.MapTools.Transport.Arcs
             {
                 concatenatedArc = RoadNetworkHelper.Concat(selectedArcs.ToList(), RoadNetwork);
                 var reversed = selectedArcs.Reverse().Select(a => a.Reverse).ToList();
-                // External arcs get their reverse by joining the reversed arcs in reverse order;
+                // Right-side arcs get their reverse by joining the reversed arcs in reverse order;
                 // other arcs get a new reverse built from the joined arc and the configured road
                 // size.
-                concatenatedReverseArc = concatenatedArc.Type == ArcType.EXTERN
+                concatenatedReverseArc = concatenatedArc.Type == ArcType.RightSide
                     ? RoadNetworkHelper.Concat(reversed, RoadNetwork)
                     : new ArcToolHelper().CreateReverse(concatenatedArc, PrisatraLibraryConfiguration.Instance.RoadNetworks.RoadSize);
                 return true;
