@@ -3,7 +3,6 @@ namespace Zalnetec.Library.Database.MySql
     public enum Engine
     {
         InnoDB,
-        MyISAM,
         /// <summary>
         /// No ENGINE clause: the server's default engine
         /// </summary>

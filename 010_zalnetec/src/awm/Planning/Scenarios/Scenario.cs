@@ -323,6 +323,11 @@ namespace zalnetec.awm.Planning.Scenarios
             return arc != null && links.Values.Any(list => list.Any(l => l.Arc == arc));
         }
 
+        public bool IsLinked(Node node)
+        {
+            return node != null && links.Values.Any(list => list.Any(l => l.Node == node));
+        }
+
         /// <summary>
         /// True, wenn mit der Kante eine Sammelstelle verknüpft ist, die einen Behälter der Fraktion
         /// (oder einer ihrer Unterfraktionen) hat.

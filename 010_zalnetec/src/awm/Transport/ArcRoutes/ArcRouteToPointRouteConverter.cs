@@ -528,7 +528,7 @@ namespace zalnetec.awm.Transport.ArcRoutes
 
                 // Collection points are only attached on sections with demand, and each collection
                 // point only on the first node it is seen at.
-                if (section.Demand && Cluster.Set.Scenario.GetCollectionPoints(node).Any())
+                if (section.Demand && Cluster.Set.Scenario.IsLinked(node))
                 {
                     var cps = Cluster.Set.Scenario.GetCollectionPoints(node).Where(x => !visited.Contains(x)).ToList();
                     var convertedPoints = new List<CollectionPoint>();

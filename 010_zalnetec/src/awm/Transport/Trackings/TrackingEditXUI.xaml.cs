@@ -85,6 +85,7 @@ namespace zalnetec.awm.Transport.Trackings {
             this.txtDuration.Text = tracking.GetDuration().ToGermanHourString();
 
             this.trackBlockUI.SizeChanged += trackBlockUI_SizeChanged;
+            this.trackBlockUI.MouseLeftButtonUp += trackBlockUI_MouseLeftButtonUp;
             this.UpdateTrackingBlockUI();
  
             this.tracking.PropertyChanged += tracking_PropertyChanged;

@@ -213,8 +213,11 @@ namespace zalnetec.awm.Waste.CollectionPoints
         {
             options = options ?? new CollectionPointExportOptions();
             var pointList = points.ToList();
-            var fractionList = (fractions ?? pointList.SelectMany(p => p.Vats).Select(v => v.Fraction))
-                .Where(f => f != null).Distinct().OrderBy(f => f.Name).ToList();
+            var fractionList = (fractions ?? Enumerable.Empty<Fraction>()).Where(f => f != null).Distinct().OrderBy(f => f.Name).ToList();
+            if (fractionList.Count == 0)
+            {
+                fractionList = pointList.SelectMany(p => p.Vats).Select(v => v.Fraction).Where(f => f != null).Distinct().OrderBy(f => f.Name).ToList();
+            }
             bool columnPerFraction = options.FractionExportType == FractionExportType.ColumnPerFraction;
 
             var table = new DataTable();
@@ -236,17 +239,19 @@ namespace zalnetec.awm.Waste.CollectionPoints
             Add(options.ShowCountry, COLUMN_COUNTRY, cp => cp.Address.CountryCode);
             if (options.ShowCoordinate && options.CoordinateSystem == CoordinateSystem.LV95)
             {
-                // LV95 comes from the geocoding web service, one request per point.
+                // LV95 comes from the geocoding web service, one request per point: the east and
+                // north columns of a row are filled one after the other from the same answer.
                 var geocoding = new ZalnetecGeoCodingService();
-                var lv95 = new Dictionary<CollectionPoint, Coordinate>();
+                CollectionPoint lastPoint = null;
+                Coordinate lastCoordinate = null;
                 Func<CollectionPoint, Coordinate> convert = cp =>
                 {
-                    if (!lv95.TryGetValue(cp, out Coordinate c))
+                    if (!ReferenceEquals(cp, lastPoint))
                     {
-                        c = geocoding.ConvertWGS84ToLV95(cp.Position);
-                        lv95.Add(cp, c);
+                        lastCoordinate = geocoding.ConvertWGS84ToLV95(cp.Position);
+                        lastPoint = cp;
                     }
-                    return c;
+                    return lastCoordinate;
                 };
                 Add(true, COLUMN_LV95_EAST, cp => convert(cp)?.X.ToString(CultureInfo.InvariantCulture));
                 Add(true, COLUMN_LV95_NORTH, cp => convert(cp)?.Y.ToString(CultureInfo.InvariantCulture));

@@ -1,3 +1,4 @@
+// Stand-in for the Elrora licence server / licence provider (not available here): it always refuses.
 using System;
 using System.ComponentModel;
 

@@ -39,7 +39,7 @@ namespace zalnetec.awm.Waste.CollectionPoints.Serialization
             
             // Options are bound to the shared configuration view, so changes made here stay after
             // the dialog is closed.
-            this.DataContext = new CollectionPointExportOptions(PrisatraLibraryConfiguration.Instance.CollectionPoints.CpExportView);
+            this.DataContext = PrisatraLibraryConfiguration.Instance.CollectionPoints.CpExportView;
         }
 
         /// <summary>
