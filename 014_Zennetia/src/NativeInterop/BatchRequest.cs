@@ -116,6 +116,16 @@ namespace NativeInterop
                 _requests[i].ProcessXmlResponse((System.Xml.XmlElement) chResponses[i]);
             }
         }
+
+        internal override void ProcessJsonResponse(JSONObject jsonResponse)
+        {
+            throw new NotSupportedException();
+        }
+
+        internal override void ProcessBinaryResponseStream(ResponseStream stream)
+        {
+            throw new NotSupportedException();
+        }
     }
 
     // Exceptions

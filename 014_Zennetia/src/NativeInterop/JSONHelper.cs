@@ -109,7 +109,7 @@ namespace NativeInterop
 
                 var path = new RoutePath() {
                     Points = points.ToArray(),
-                    Cost = new Cost(new[] { CostType.Time, CostType.Distance }) {
+                    Cost = new Cost(new CostType[] { CostType.Time, CostType.Distance }) {
                         TimeSeconds = time,
                         DistanceMeters = distance
                     },

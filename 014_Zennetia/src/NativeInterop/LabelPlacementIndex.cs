@@ -52,27 +52,6 @@ namespace NativeInterop
 		}
 
 		/// <summary>
-		/// Draws the view with the given style into graphics; labels are drawn unless showLabels
-		/// is false.
-		/// </summary>
-		internal void Draw(Graphics graphics, Graphics labelGraphics, IntPtr mask, MapStyle style, bool showLabels)
-		{
-			var oldStyle = Style;
-			bool oldLabels = RenderLabels;
-			try
-			{
-				if (style != null) Style = style;
-				RenderLabels = showLabels;
-				Draw(graphics);
-			}
-			finally
-			{
-				Style = oldStyle;
-				RenderLabels = oldLabels;
-			}
-		}
-
-		/// <summary>
 		/// The raster map draws into managed bitmaps, so it has no native surface to attach.
 		/// </summary>
 		internal IntPtr NativeHandle
@@ -101,12 +80,13 @@ namespace NativeInterop
 		}
 
 		/// <summary>
-		/// Draws like Draw. The native map engine hands the links it draws to processLinks
-		/// first; this managed map draws no links, so processLinks is not called.
+		/// Draws the map features of the style into graphics over what is there, handing the
+		/// links drawn to processLinks first and adding the native line renderer customRenderer.
+		/// The features come from the native map engine; without it there are none, so nothing
+		/// is drawn.
 		/// </summary>
-		internal void Render(Graphics graphics, Action<IntPtr, int> processLinks, IntPtr mask, MapStyle style, bool showLabels)
+		internal void Render(Graphics graphics, Action<IntPtr, int> processLinks, IntPtr customRenderer, MapStyle style, bool showLabels)
 		{
-			Draw(graphics, null, mask, style, showLabels);
 		}
 
 		/// <summary>

@@ -7,7 +7,7 @@ using CancellationToken = Zennetia.SyraLor.Concurrency.CancellationToken;
 namespace NativeInterop
 {
     /// <summary>The part of a route matrix that calculates it (on this machine or on a server).</summary>
-    internal interface IRouteMatrixBackend : IRouteMatrix
+    internal interface IRouteMatrixBackend : IRouteMatrix, IContractionHierarchySettings
     {
     }
 
@@ -128,6 +128,18 @@ namespace NativeInterop
         public LatLon[] LocationsToCalculate
         {
             set { locationsToCalculate = value; }
+        }
+
+        public string ContractionHierarchyServerHostName
+        {
+            get { return route.ContractionHierarchyServerHostName; }
+            set { route.ContractionHierarchyServerHostName = value; }
+        }
+
+        public int ContractionHierarchyServerPort
+        {
+            get { return route.ContractionHierarchyServerPort; }
+            set { route.ContractionHierarchyServerPort = value; }
         }
 
         /// <summary>The calculated row of a stop; null while the matrix has fewer than two stops.</summary>

@@ -28,7 +28,6 @@ namespace NativeInterop
 		RenderMode layersRenderMode = RenderMode.PreMap;
 		Point centerPixelOffset;
 		LatLon projectionCentre = LatLon.Empty;
-		Point tileOffset;
 		bool busy;
 		protected NativeMapHandle renderContext;
 		protected TimeStatistics lastRenderResult;
@@ -310,33 +309,53 @@ namespace NativeInterop
 		#region Projection
 
 		/// <summary>
-		/// The projection of the current view; the center is moved by CenterPixelOffset and the
-		/// tile offset, and the map is turned by Heading.
+		/// Spherical mercator: the view's center (ProjectionCentre when set) is drawn at the middle
+		/// of the map moved by CenterPixelOffset, the map is Zoom * 0.02 degrees of longitude
+		/// wide, and it is turned so that Heading (degrees clockwise from north) points up.
 		/// </summary>
-		internal MapProjection CreateProjection()
+		void GetView(out double centerX, out double centerY, out double pixelsPerRadian, out double screenX, out double screenY, out double cos, out double sin)
 		{
 			var size = Size;
-			double halfWidthDegrees = Zoom * DegreesPerZoomUnit / 2.0;
-			double halfHeightDegrees = size.Width == 0 ? halfWidthDegrees : halfWidthDegrees * size.Height / size.Width;
 			LatLon center = projectionCentre.Equals(LatLon.Empty) ? Center : projectionCentre;
-			var projection = new MapProjection(center.Lat, center.Lon, halfHeightDegrees, halfWidthDegrees, size,
-				MathUtil.ToRadians(Heading), Perspective);
-			int dx = centerPixelOffset.X + tileOffset.X;
-			int dy = centerPixelOffset.Y + tileOffset.Y;
-			if (dx == 0 && dy == 0) return projection;
-			LatLon shifted = projection.LocateNearest(size.Width / 2 + dx, size.Height / 2 + dy);
-			return new MapProjection(shifted.Lat, shifted.Lon, halfHeightDegrees, halfWidthDegrees, size,
-				MathUtil.ToRadians(Heading), Perspective);
+			double widthRadians = MathUtil.ToRadians(Zoom * DegreesPerZoomUnit);
+			pixelsPerRadian = widthRadians <= 0 ? 0 : size.Width / widthRadians;
+			centerX = MathUtil.ToRadians(center.Lon);
+			centerY = MercatorY(center.Lat);
+			screenX = size.Width / 2.0 + centerPixelOffset.X;
+			screenY = size.Height / 2.0 + centerPixelOffset.Y;
+			double heading = MathUtil.ToRadians(Heading);
+			cos = Math.Cos(heading);
+			sin = Math.Sin(heading);
+		}
+
+		static double MercatorY(double lat)
+		{
+			lat = Math.Max(-85.05112878, Math.Min(85.05112878, lat));
+			return Math.Log(Math.Tan(Math.PI / 4 + MathUtil.ToRadians(lat) / 2));
 		}
 
 		public void LatLontoXY(out int x, out int y, LatLon loc)
 		{
-			CreateProjection().ReadCoordinates(out x, out y, loc);
+			double cx, cy, ppr, sx, sy, cos, sin;
+			GetView(out cx, out cy, out ppr, out sx, out sy, out cos, out sin);
+			double dx = (MathUtil.ToRadians(loc.Lon) - cx) * ppr;
+			double dy = (cy - MercatorY(loc.Lat)) * ppr;
+			// Turned so that the heading points up.
+			x = (int)Math.Round(sx + dx * cos + dy * sin);
+			y = (int)Math.Round(sy - dx * sin + dy * cos);
 		}
 
 		public LatLon XYtoLatLon(int x, int y)
 		{
-			return CreateProjection().LocateNearest(x, y);
+			double cx, cy, ppr, sx, sy, cos, sin;
+			GetView(out cx, out cy, out ppr, out sx, out sy, out cos, out sin);
+			if (ppr == 0) return projectionCentre.Equals(LatLon.Empty) ? Center : projectionCentre;
+			double rx = x - sx, ry = y - sy;
+			double dx = rx * cos - ry * sin;
+			double dy = rx * sin + ry * cos;
+			double lon = MathUtil.ToDegrees(cx + dx / ppr);
+			double lat = MathUtil.ToDegrees(2 * Math.Atan(Math.Exp(cy - dy / ppr)) - Math.PI / 2);
+			return new LatLon(lat, lon);
 		}
 
 		public BoundingBox GetBoundingBox()
@@ -346,11 +365,9 @@ namespace NativeInterop
 
 		public BoundingBox XYtoBoundingBox(int x1, int y1, int x2, int y2)
 		{
-			var projection = CreateProjection();
 			return new BoundingBox(new[]
 			{
-				projection.LocateNearest(x1, y1), projection.LocateNearest(x2, y1),
-				projection.LocateNearest(x1, y2), projection.LocateNearest(x2, y2)
+				XYtoLatLon(x1, y1), XYtoLatLon(x2, y1), XYtoLatLon(x1, y2), XYtoLatLon(x2, y2)
 			});
 		}
 
@@ -393,10 +410,13 @@ namespace NativeInterop
 			zoom = Math.Max(MinZoom, Math.Min(MaxZoom, needed));
 		}
 
+		/// <summary>
+		/// Centers the view on the given pixel of the current view, as a tile of a larger map is
+		/// cut out of it.
+		/// </summary>
 		internal void SetTileOffset(int offsetX, int offsetY)
 		{
-			tileOffset = new Point(offsetX - Size.Width / 2, offsetY - Size.Height / 2);
-			OnPropertyChanged("Center");
+			Center = XYtoLatLon(offsetX, offsetY);
 		}
 
 		#endregion

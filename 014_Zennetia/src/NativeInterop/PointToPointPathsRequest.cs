@@ -131,7 +131,7 @@ namespace NativeInterop
                 throw ChErrorFactory.CreateException(iResponse);
             }
 
-            resultHandler(XmlPathParser.ParsePaths(iResponse));
+            resultHandler(CostPathReader.ReadFromXml(iResponse));
         }
 
         /// <summary>

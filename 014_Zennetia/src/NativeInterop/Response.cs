@@ -215,6 +215,18 @@ namespace Zennetia.SyraLor.Internal.Routing.ContractionHierarchy
                 _rowCallback(rowIndex, costs);
             }
         }
+        /// <summary>
+        /// The element form of ProcessXmlResponseStream (a reply inside a batch): the Costs element
+        /// holds the whole matrix, one row of stop count costs after another.
+        /// </summary>
+        internal override void ProcessXmlResponse(XmlElement iResponse)
+        {
+            if (iResponse.Name != ResponseTypeXmlElement)
+                throw ChErrorFactory.CreateException(iResponse);
+            var costs = CostDecoder.DecodeXml((XmlElement)iResponse.SelectSingleNode(ResponseCostsXmlElement), penaltyTranscoder);
+            for (var index = 0; index < _stops.Length; index++)
+                _rowCallback(index, costs.SubArray(index * _stops.Length, _stops.Length));
+        }
         internal void ProcessXmlResponseStream(ResponseStream iResponse)
         {
             using(var reader = XmlReader.Create(iResponse))

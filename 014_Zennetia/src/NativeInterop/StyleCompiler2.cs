@@ -8,9 +8,10 @@ namespace NativeInterop
 {
 	/// <summary>
 	/// Compiles map style text. It reads the style's settings itself: "property NAME = VALUE",
-	/// "parameter NAME = NUMBER" (a value clients may set) and "declare TYPE NAME" (a variable).
-	/// The drawing statements are for the native map engine, which draws from them; they are
-	/// checked for balanced "begin"/"end" blocks and their line numbers are kept in the code.
+	/// "parameter NAME = NUMBER" (a value clients may set, known as "%NAME") and
+	/// "declare TYPE NAME" (a variable). The drawing statements are for the native map engine,
+	/// which draws from them; they are checked for balanced "begin"/"end" blocks and their line
+	/// numbers are kept in the code.
 	/// "LINE n" lines, written by the template engine, give the source line of what follows.
 	/// </summary>
 	internal class StyleCompiler2 : StyleCompiler
@@ -93,7 +94,7 @@ namespace NativeInterop
 						break;
 				}
 			}
-			if (depth > 0) errors.SynErr(lineNumber, 1, 13);
+			if (depth > 0) errors.SynErr(CurrentLine, 1, 13);
 		}
 
 		/// <summary>
@@ -137,6 +138,8 @@ namespace NativeInterop
 				errors.SynErr(lineNumber, statement.IndexOf('=') + 2, 6);
 				return;
 			}
+			// Parameters are known as "%NAME", the form MapStyle looks them up by.
+			name = (name.StartsWith("%") ? name : "%" + name).ToUpperInvariant();
 			if (paramNames.ContainsKey(name))
 			{
 				ReportError("Parameter '{0}' is declared twice", name);

@@ -126,7 +126,11 @@ namespace Zennetia.SyraLor
         /// <summary>
         /// The renderer reads the database while it draws.
         /// </summary>
-        DbAccess = 16
+        DbAccess = 16,
+        /// <summary>
+        /// Points of interest are drawn.
+        /// </summary>
+        POIS = 32
     }
 
     /// <summary>

@@ -391,6 +391,12 @@ namespace Zennetia.SyraLor.Exceptions
         {
         }
 
+        public RouteStopTooFarAwayException(string[] messages)
+            : base(string.Join(Environment.NewLine, messages))
+        {
+            StopIndex = -1;
+        }
+
         public RouteStopTooFarAwayException(RouteStop stop, int stopIndex)
             : base(string.Format("Stop {0} at {1} is too far away from a road", stopIndex, stop.Location))
         {

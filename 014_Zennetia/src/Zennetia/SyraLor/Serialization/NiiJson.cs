@@ -63,6 +63,14 @@ namespace Zennetia.SyraLor.Nii.JSON
             get { return myKeyIndexList.Count; }
         }
 
+        /// <summary>
+        /// The number of keys in the object.
+        /// </summary>
+        public int Length()
+        {
+            return myKeyIndexList.Count;
+        }
+
         public JSONObject put(string key, object value)
         {
             if (key == null)
