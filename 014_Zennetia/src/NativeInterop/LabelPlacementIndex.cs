@@ -85,8 +85,16 @@ namespace NativeInterop
 		/// The features come from the native map engine; without it there are none, so nothing
 		/// is drawn.
 		/// </summary>
-		internal void Render(Graphics graphics, Action<IntPtr, int> processLinks, IntPtr customRenderer, MapStyle style, bool showLabels)
+		internal void DrawLinks(Graphics graphics, Action<IntPtr, int> processLinks, IntPtr customRenderer, MapStyle style, bool showLabels)
 		{
+		}
+
+		/// <summary>
+		/// Draws the native line renderer polyline into graphics, as DrawLinks does.
+		/// </summary>
+		internal void RenderPolyline(Graphics graphics, Action<IntPtr, int> processLinks, IntPtr polyline, MapStyle style, bool showLabels)
+		{
+			DrawLinks(graphics, processLinks, polyline, style, showLabels);
 		}
 
 		/// <summary>

@@ -47,7 +47,7 @@ namespace Zennetia.SyraLor
 						
 				// No second graphics object and a zero handle are passed; drawing goes only to the
 				// given graphics.
-				cam.Render(graphics, null, IntPtr.Zero, mapStyle, showLabels);
+				cam.DrawLinks(graphics, null, IntPtr.Zero, mapStyle, showLabels);
 					
 			} //End using
 

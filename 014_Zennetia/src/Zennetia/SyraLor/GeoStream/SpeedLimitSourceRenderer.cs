@@ -142,7 +142,7 @@ namespace Zennetia.SyraLor.GeoStream
             var links = rc.GetLocalMap();
             if (links != null)
             {
-                links.Render(graphics, ApplySpeedLimitSources, IntPtr.Zero, mapStyle, false);
+                links.DrawLinks(graphics, ApplySpeedLimitSources, IntPtr.Zero, mapStyle, false);
             }
         }
 

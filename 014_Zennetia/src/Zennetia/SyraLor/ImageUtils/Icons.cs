@@ -329,7 +329,10 @@ namespace Zennetia.SyraLor.ImageUtils
 
 					//Load up the image in question and make it transparent...
 					Bitmap theIcon; 
-					theIcon = new Bitmap(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(theName));
+					// The icon bitmaps are not part of the sources; a missing one is a blank 16x16
+					// placeholder.
+					var iconStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(theName);
+					theIcon = iconStream != null ? new Bitmap(iconStream) : new Bitmap(16, 16);
 					// With no argument, MakeTransparent uses the bottom-left pixel as the
 					// transparent colour. The anchor scan depends on this, because it treats alpha
 					// 0 as empty.

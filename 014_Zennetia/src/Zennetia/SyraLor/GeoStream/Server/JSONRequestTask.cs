@@ -10,7 +10,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 	/// </summary>
 	internal class JSONRequestTask : WorkerPoolTask
 	{
-		private static readonly TimeSpan QueueTimeout = TimeSpan.FromSeconds(60);
+		private static readonly TimeSpan MaxQueueTime = TimeSpan.FromSeconds(60);
 		private readonly string _description;
 		private readonly string _requestKey;
 		private readonly HttpContext _context;
@@ -18,7 +18,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		private readonly Action<string> _onFail;
 
 		internal JSONRequestTask(string description, HttpContext context, ILogger logger, Action job, Action<string> onFail)
-			: base(WorkerPoolType.WaitIntensive, logger, QueueTimeout)
+			: base(WorkerPoolType.WaitIntensive, logger, MaxQueueTime)
 		{
 			_description = description;
 			_context = context;
