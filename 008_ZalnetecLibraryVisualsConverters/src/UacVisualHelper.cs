@@ -34,19 +34,19 @@ namespace Zalnetec.Library.Visuals
                 SetVisibility(LogicalTreeHelper.FindLogicalNode(parent, name) as UIElement, isAllowed);
         }
 
-        public static void SetEnabled(UIElement element, bool isAllowed)
+        public static void SetEnabled(this UIElement element, bool isAllowed)
         {
             if (element != null)
                 element.IsEnabled = isAllowed;
         }
 
-        public static void SetReadOnly(DataGridColumn column, bool isReadOnly)
+        public static void SetReadOnly(this DataGridColumn column, bool isReadOnly)
         {
             if (column != null)
                 column.IsReadOnly = isReadOnly;
         }
 
-        public static void SetReadOnly(TextBox textBox, bool isReadOnly)
+        public static void SetReadOnly(this TextBox textBox, bool isReadOnly)
         {
             if (textBox != null)
                 textBox.IsReadOnly = isReadOnly;
@@ -56,7 +56,7 @@ namespace Zalnetec.Library.Visuals
         /// Combo boxes and check boxes have no read-only state that stops a change of the selection, so they are
         /// disabled instead.
         /// </summary>
-        public static void SetReadOnly(Control control, bool isReadOnly)
+        public static void SetReadOnly(this Control control, bool isReadOnly)
         {
             if (control != null)
                 control.IsEnabled = !isReadOnly;
