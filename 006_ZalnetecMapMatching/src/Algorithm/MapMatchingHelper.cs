@@ -111,8 +111,8 @@ namespace Zalnetec.MapMatching.Algorithm
             double streetSegmentHeading = MathUtil.GetHeading(streetSegmentStart, streetSegmentEnd);
 
             double headingDifference = Math.Min(
-                MathUtil.HeadingDiff(pointHeading, streetSegmentHeading),
-                MathUtil.HeadingDiff(pointHeading, MathHelper.RevertAngle(streetSegmentHeading))
+                Math.Abs(MathUtil.HeadingDiff(pointHeading, streetSegmentHeading)),
+                Math.Abs(MathUtil.HeadingDiff(pointHeading, MathHelper.RevertAngle(streetSegmentHeading)))
                 );
 
 

@@ -80,7 +80,7 @@ namespace Zalnetec.MapMatching.Algorithm
 
         protected override void Match()
         {
-            MatchStep(null, SourceTracking.Count);
+            MatchStep(null, Double.PositiveInfinity);
 
             OnFinished("Map-Matching abgeschlossen!");
         }
@@ -115,7 +115,10 @@ namespace Zalnetec.MapMatching.Algorithm
             if (state.MatchingCompleted)
                 return state;
 
-            int lastIndex = 0;
+            // The step ends at the point where the distance walked along the tracking passes maxMatchingDistance.
+            int lastIndex = state.NextWaypoint;
+            for (double walked = 0; lastIndex < SourceTracking.Count - 2 && walked <= maxMatchingDistance; lastIndex++)
+                walked += SourceTracking[lastIndex].Position.DistanceTo(SourceTracking[lastIndex + 1].Position, DistanceUnit.METERS);
 
             long maxElapsedTime = TimeSpan.TicksPerSecond * SECONDS_BETWEEN_POINTS_TO_SPLIT;
 

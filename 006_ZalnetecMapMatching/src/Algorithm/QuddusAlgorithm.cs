@@ -34,13 +34,11 @@ namespace Zalnetec.MapMatching.Algorithm
         }
 
         /// <summary>
-        /// currentMatchedPoints is always 0, so at most the point at index 1 is matched in a call
-        /// and NextWaypoint is then set to 1.
+        /// Matches the points up to the one where the distance walked along the tracking passes
+        /// maxMatchingDistance.
         /// </summary>
         private QuddusMapMatchingState MatchStep(QuddusMapMatchingState state, double maxMatchingDistance)
         {
-            int currentMatchedPoints = 0;
-
             if (SourceTracking == null)
                 return null;
 
@@ -63,6 +61,10 @@ namespace Zalnetec.MapMatching.Algorithm
                 state.NextWaypoint = 1;
             }
 
+            int currentMatchedPoints = state.NextWaypoint;
+            for (double walked = 0; currentMatchedPoints < SourceTracking.Count - 2 && walked <= maxMatchingDistance; currentMatchedPoints++)
+                walked += SourceTracking[currentMatchedPoints].Position.DistanceTo(SourceTracking[currentMatchedPoints + 1].Position, DistanceUnit.METERS);
+
             for (int i = state.NextWaypoint; i < SourceTracking.Count - 1 && i <= currentMatchedPoints; i++)
             {
                 if (Abort)
@@ -78,11 +80,11 @@ namespace Zalnetec.MapMatching.Algorithm
                 // A new link is searched when the track turns more than 45°, the heading changes
                 // more than 45°, or the point lies outside the angular span of the current link's
                 // ends.
-                if (MathUtil.HeadingDiff(MathUtil.GetHeading(trackingPointBefore.Position, currentTrackingPoint.Position),
-                    MathUtil.GetHeading(currentTrackingPoint.Position, nextTrackingPoint.Position)) > MAX_CHANGE_FOR_ANGLE ||
-                    MathUtil.HeadingDiff(trackingPointBefore.Heading, currentTrackingPoint.Heading) > MAX_CHANGE_FOR_ANGLE ||
-                    MathUtil.HeadingDiff(angelOfLink, MathUtil.GetHeading(state.CurrentStreetLink.FirstPoint, currentTrackingPoint.Position)) > MAX_ANGLE_BETWEEN_WP_AND_SL ||
-                    MathUtil.HeadingDiff(MathHelper.RevertAngle(angelOfLink), MathUtil.GetHeading(state.CurrentStreetLink.LastPoint, currentTrackingPoint.Position)) > MAX_ANGLE_BETWEEN_WP_AND_SL)
+                if (Math.Abs(MathUtil.HeadingDiff(MathUtil.GetHeading(trackingPointBefore.Position, currentTrackingPoint.Position),
+                    MathUtil.GetHeading(currentTrackingPoint.Position, nextTrackingPoint.Position))) > MAX_CHANGE_FOR_ANGLE ||
+                    Math.Abs(MathUtil.HeadingDiff(trackingPointBefore.Heading, currentTrackingPoint.Heading)) > MAX_CHANGE_FOR_ANGLE ||
+                    Math.Abs(MathUtil.HeadingDiff(angelOfLink, MathUtil.GetHeading(state.CurrentStreetLink.FirstPoint, currentTrackingPoint.Position))) > MAX_ANGLE_BETWEEN_WP_AND_SL ||
+                    Math.Abs(MathUtil.HeadingDiff(MathHelper.RevertAngle(angelOfLink), MathUtil.GetHeading(state.CurrentStreetLink.LastPoint, currentTrackingPoint.Position))) > MAX_ANGLE_BETWEEN_WP_AND_SL)
                 {
                     var streetLinks = StreetQueryHelper.GetLinksWithNearestJunction(currentTrackingPoint.Position, MAX_DISTANCE_TO_NEAREST_JUNCTION, RoadNetwork, out lastJunctionPoint);
 

@@ -18,7 +18,7 @@ namespace zalnetec.awm.Transport.Trackings
     /// </summary>
     [XmlRoot("Waypoint")]
     [FriendlyNameAttribute("Der", "Wegpunkt", "Die", "Wegpunkte")]
-    public class TrackingWaypoint : PointBase, INotifyPropertyChanged, IMapMatchingPoint
+    public class TrackingWaypoint : PointBase, INotifyPropertyChanged, IMapMatchingTimePoint
     {
         [XmlIgnore]
         private BindingList<CollectionEvent> collectionEvents = new BindingList<CollectionEvent>();
