@@ -100,6 +100,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
             try
             {
                 DataTable table = ReadTable(filename, sheetIndex);
+                ImportedPoints.Clear();
                 for (int i = 0; i < table.Rows.Count; i++)
                 {
                     ImportedPoints.Add(CreatePoint(table, table.Rows[i]));
