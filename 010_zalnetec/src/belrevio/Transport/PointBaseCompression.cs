@@ -93,7 +93,7 @@ namespace zalnetec.awm.Transport
         /// <summary>
         /// Keeps a point only when it is more than minTimeSpan after the last kept point. Type,
         /// comment and meta tag are not checked, and the first point always survives. For example,
-        /// with 5 s and times 0, 3, 7, 12, the kept points are 0, 7 and 12.
+        /// with 5 s and times 0, 3, 7, 12, 13, the kept points are 0, 7 and 13.
         /// </summary>
         public void DeleteByMinTimeSpan<T>(IPointBaseSequence<T> tracking, double minTimeSpanInSeconds) where T : TrackingWaypoint
         {

@@ -22,7 +22,8 @@ namespace zalnetec.awm.Transport.Trackings.Serialization
 		{
 			int line = 0;
 			string str = null;
-			var track = new Tracking();
+			// NMEA holds no recording date: MinValue lets TrackingImporter take the first waypoint's time.
+			var track = new Tracking { Recorded = DateTime.MinValue };
 
 			try
 			{

@@ -61,7 +61,8 @@ namespace zalnetec.awm.Transport.Trackings.Serialization
 			{
 				using (StreamReader sr = new StreamReader(filename, Encoding.Default))
 				{
-					result = new Tracking();
+					// The file holds no recording date: MinValue lets TrackingImporter take the first waypoint's time.
+					result = new Tracking { Recorded = DateTime.MinValue };
 					result.Tour = this.Tour;
 
 					while ((str = sr.ReadLine()) != null)

@@ -21,11 +21,12 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps
             {
                 Arc arc = new Arc();
                 roadNetwork.Add(arc);
+                int index = -1;
                 foreach (Interfaces.INode node in way.Nodes)
                 {
-                    // IndexOf returns the first occurrence, so in a closed way where the last node
-                    // equals the first the last node gets index 0 and End is never set.
-                    if (way.Nodes.IndexOf(node) == 0)
+                    // The position in the way, not IndexOf: in a closed way the last node equals
+                    // the first and must still become End.
+                    if (++index == 0)
                     {
                         // Each arc gets fresh Intersection objects, so arcs sharing an OSM node
                         // are not joined at one intersection here.
@@ -34,7 +35,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps
                     }
                     // Only nodes between the first and last become inner arc nodes; a one-node way
                     // gets Begin but no End.
-                    if (way.Nodes.IndexOf(node) == way.Nodes.Count - 1)
+                    if (index == way.Nodes.Count - 1)
                     {
                         arc.End = new Intersection { Latitude = node.Latitude, Longitude = node.Longitude };
                         continue;

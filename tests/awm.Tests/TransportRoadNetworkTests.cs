@@ -1,0 +1,113 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.RoadNetworks;
+using zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps;
+using zalnetec.awm.Transport.RoadNetworks.Validation;
+
+namespace awm.Tests
+{
+    public class TransportRoadNetworkTests
+    {
+        /// <summary>
+        /// The road network manager's "import from OSM" menu: OSMRoadNetworkFactory.Create on the chosen file
+        /// (nodes 1, 2, 3 going north-east and the given ways).
+        /// </summary>
+        private static RoadNetwork FromOsmFile(string ways)
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, @"<?xml version=""1.0""?><osm>
+ <node id=""1"" lat=""48.0"" lon=""16.0""/><node id=""2"" lat=""48.001"" lon=""16.0""/><node id=""3"" lat=""48.002"" lon=""16.001""/>" + ways + "</osm>");
+            return new OSMRoadNetworkFactory().Create(file, "Test");
+        }
+
+        [Fact]
+        public void An_osm_file_becomes_a_road_network_of_its_drivable_ways()
+        {
+            var network = FromOsmFile(@"<way id=""10""><nd ref=""1""/><nd ref=""2""/><nd ref=""3""/><tag k=""highway"" v=""residential""/></way>
+ <way id=""11""><nd ref=""3""/><nd ref=""1""/><tag k=""highway"" v=""footway""/></way>");
+
+            Assert.Equal("Test", network.Name);
+            var arc = Assert.Single(network);
+            Assert.Equal(48.0, arc.Begin.Latitude, 5);
+            Assert.Equal(16.001, arc.End.Longitude, 5);
+            Assert.Equal(48.001, Assert.Single(arc.Nodes).Latitude, 5);
+        }
+
+        [Fact]
+        public void A_closed_way_becomes_an_arc_that_ends_where_it_begins()
+        {
+            var arc = Assert.Single(FromOsmFile(@"<way id=""10""><nd ref=""1""/><nd ref=""2""/><nd ref=""3""/><nd ref=""1""/><tag k=""highway"" v=""residential""/></way>"));
+
+            Assert.Equal(2, arc.Nodes.Count);
+            Assert.Equal((arc.Begin.Latitude, arc.Begin.Longitude), (arc.End.Latitude, arc.End.Longitude));
+        }
+
+        [Theory]
+        [InlineData(@"<tag k=""highway"" v=""primary""/>", true)]
+        [InlineData(@"<tag k=""highway"" v=""track""/>", false)]
+        [InlineData(@"<tag k=""highway"" v=""primary""/><tag k=""building"" v=""yes""/>", false)]
+        [InlineData(@"<tag k=""highway"" v=""primary""/><tag k=""area"" v=""yes""/>", false)]
+        [InlineData(@"<tag k=""name"" v=""Ring""/>", false)]
+        public void Only_ways_with_a_drivable_highway_tag_are_kept(string tags, bool kept)
+        {
+            var document = new System.Xml.XmlDocument();
+            document.LoadXml(@"<?xml version=""1.0""?><osm><node id=""1"" lat=""48"" lon=""16""/><node id=""2"" lat=""48.1"" lon=""16""/>" +
+                @"<way id=""10""><nd ref=""1""/><nd ref=""2""/><tag k=""oneway"" v=""yes""/>" + tags + "</way></osm>");
+
+            var data = new OSMParser().Parse(document);
+
+            Assert.Equal(kept, data.Ways.Count == 1);
+            Assert.True(!kept || data.Ways[0].Oneway);
+        }
+
+        /// <summary>
+        /// The validation window checks the components first and runs the other validators only on one component.
+        /// </summary>
+        [Fact]
+        public void Validation_reports_a_network_that_falls_into_components()
+        {
+            var a = new Intersection { Latitude = 48.0, Longitude = 16.0 };
+            var b = new Intersection { Latitude = 48.0, Longitude = 16.001 };
+            var network = new RoadNetwork { Name = "rn" };
+            network.Add(new Arc { Begin = a, End = b, Type = ArcType.BothSides, IsOneway = true });
+
+            var validator = new ComponentValidator(network, false);
+            validator.Validate();
+
+            Assert.Equal(2, validator.Problems.Count());
+            Assert.Single(validator.Problems.First().Arcs);
+        }
+
+        [Fact]
+        public void Validators_report_loops_duplicate_connections_and_oneway_mismatches()
+        {
+            var a = new Intersection { Latitude = 48.0, Longitude = 16.0 };
+            var b = new Intersection { Latitude = 48.0, Longitude = 16.001 };
+            var loop = new Arc { Begin = a, End = a };
+            var first = new Arc { Begin = a, End = b };
+            var duplicate = new Arc { Begin = a, End = b };
+            var back = new Arc { Begin = b, End = a, Type = ArcType.BothSides, IsOneway = true };
+            first.Reverse = back;
+            back.Reverse = first;
+            var network = new RoadNetwork { Name = "rn" };
+            network.AddWithoutReverse(loop);
+            network.AddWithoutReverse(first);
+            network.AddWithoutReverse(duplicate);
+            network.AddWithoutReverse(back);
+
+            var loops = new LoopsValidator(network, false);
+            var multi = new MultiConnectivityValidator(network, false);
+            var oneway = new OnewayValidator(network, false);
+            loops.Validate();
+            multi.Validate();
+            oneway.Validate();
+
+            Assert.Same(loop, Assert.Single(loops.Problems).Arc);
+            var problem = Assert.Single(multi.Problems);
+            Assert.Equal(new[] { first, duplicate }, new[] { problem.FirstArc, problem.DuplicateArc }.OrderBy(x => x == duplicate));
+            Assert.True(new[] { loop, duplicate, back }.ToHashSet().SetEquals(oneway.Problems.Select(p => p.Arc)));
+        }
+    }
+}

@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+using zalnetec.awm;
+using zalnetec.awm.Database;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.Trackings;
+using zalnetec.awm.Transport.Trackings.Serialization;
+using Zalnetec.Library.Database;
+using Zennetia.SyraLor;
+
+namespace awm.Tests
+{
+    public class TransportTrackingTests
+    {
+        /// <summary>
+        /// The NMEA import window: TrackingImporter.Import with an NmeaSerializer on the chosen file.
+        /// </summary>
+        [Fact]
+        public void An_nmea_file_becomes_a_tracking_of_its_valid_rmc_sentences()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "Tour12.nmea");
+            File.WriteAllLines(file, new[]
+            {
+                "$GPGGA,120000,4800.000,N,01600.000,E,1,08,0.9,180.0,M,,,,*00",
+                "$GPRMC,120000,A,4800.000,N,01600.000,E,0.0,0.0,130324,,,A*00",
+                "$GPRMC,120010.50,A,4800.060,N,01600.000,E,0.0,0.0,130324,,,A*00",
+                "$GPRMC,120020,V,4800.120,N,01600.000,E,0.0,0.0,130324,,,A*00",
+            });
+
+            var tracking = new TrackingImporter().Import(new NmeaSerializer { IgnoreInvalidPoints = true }, file);
+
+            Assert.Equal("Tour12", tracking.Name);
+            Assert.Equal(new DateTime(2024, 3, 13, 12, 0, 0), tracking.Recorded);
+            Assert.Equal(new[] { 48.0, 48.001 }, tracking.Select(wp => Math.Round(wp.Position.Lat, 6)));
+            Assert.Equal(new DateTime(2024, 3, 13, 12, 0, 10), tracking[1].Time);
+        }
+
+        [Theory]
+        [InlineData("$GPRMC,120020,V,4800.120,N,01630.000,E,0.0,0.0,130324,,,A*00", false, 16.5)]
+        [InlineData("$GPRMC,120020,V,4800.120,N,01630.000,E,0.0,0.0,130324,,,A*00", true, null)]
+        public void Void_fixes_and_invalid_positions_are_dropped(string sentence, bool ignoreInvalid, double? longitude)
+        {
+            var point = NmeaSerializer.ReadGprmc(sentence, ignoreInvalid);
+
+            Assert.Equal(longitude, point == null ? (double?)null : Math.Round(point.Position.Lon, 6));
+        }
+
+        [Fact]
+        public void A_sentence_without_a_valid_date_takes_todays_date()
+        {
+            var point = NmeaSerializer.ReadGprmc("$GPRMC,120020,A,4800.120,N,01630.000,E,0.0,0.0,,,,A*00", true);
+
+            Assert.Equal(DateTime.Today.Add(new TimeSpan(12, 0, 20)), point.Time);
+        }
+
+        /// <summary>
+        /// The compression window's steps in its order: duplicates (distance 0), then path points by heading.
+        /// </summary>
+        [Fact]
+        public void Compression_drops_duplicates_and_the_points_of_a_straight_path()
+        {
+            var tracking = Line(0, 0, 1, 2, 3, 4);
+            var compression = new PointBaseCompression();
+
+            var duplicates = compression.DeleteNearNeighbours<TrackingWaypoint>(tracking, PointBaseType.WEGPUNKT, 0);
+            compression.DeleteByHeadingDifference<TrackingWaypoint>(tracking, PointBaseTypes.Removables, 5, 100, 1000);
+
+            Assert.Equal(1, duplicates);
+            Assert.Equal(new[] { 0, 4 }, Steps(tracking));
+        }
+
+        [Fact]
+        public void Compression_keeps_commented_and_tagged_points()
+        {
+            var near = Marked(Line(0, 1, 2, 3));
+            var path = Marked(Line(0, 1, 2, 3));
+            var compression = new PointBaseCompression();
+
+            compression.DeleteNearNeighbours<TrackingWaypoint>(near, PointBaseType.WEGPUNKT, 100);
+            compression.DeleteByHeadingDifference<TrackingWaypoint>(path, PointBaseTypes.Removables, 5, 100, 1000);
+
+            // Beside a kept point the plain neighbour goes instead, the first point too.
+            Assert.Equal(new[] { 1, 2 }, Steps(near));
+            Assert.Equal(new[] { 0, 1, 2, 3 }, Steps(path));
+        }
+
+        private static Tracking Marked(Tracking tracking)
+        {
+            tracking[1].Comment = "Tor";
+            tracking[2].MetaTag = MetaTag.NR_OF_LOADERS;
+            return tracking;
+        }
+
+        [Fact]
+        public void Compression_by_time_keeps_a_point_only_after_the_time_span()
+        {
+            var tracking = Line(0, 3, 7, 12, 13);
+
+            new PointBaseCompression().DeleteByMinTimeSpan<TrackingWaypoint>(tracking, 5);
+
+            Assert.Equal(new[] { 0, 7, 13 }, Steps(tracking));
+        }
+
+        /// <summary>
+        /// The "route from tracking" window: a TrackingToPointRouteConverter with the window's settings.
+        /// </summary>
+        [Fact]
+        public void A_tracking_becomes_a_point_route_without_approach_and_return()
+        {
+            var tracking = Line(0, 1, 2, 3, 4);
+            tracking[1].Type = PointBaseType.RECHTSSEITIG;
+            tracking[2].Type = PointBaseType.KOMMENTAR;
+            tracking[2].Comment = "Tor; links";
+            tracking[3].Type = PointBaseType.BEIDSEITIG;
+            var converter = new TrackingToPointRouteConverter
+            {
+                Resources = new ResourceManager(new PrisatraDatabaseFacade(new DatabaseAccessConfiguration())),
+                RemoveApproach = true,
+                RemoveReturn = true,
+                RouteName = "Route 1",
+                Tracking = tracking,
+                Comments = new List<TrackingToPointRouteConverter.TrackingRouteComment>
+                {
+                    new TrackingToPointRouteConverter.TrackingRouteComment { TrackingComment = "Tor; links", RouteComment = "Tor; links", IsPopup = true }
+                },
+            };
+            Exception aborted = null;
+            converter.Aborted += (sender, ex) => aborted = ex;
+
+            converter.Execute();
+
+            Assert.Null(aborted);
+            Assert.Equal("Route 1", converter.Route.Name);
+            Assert.Equal(new[] { PointBaseType.RECHTSSEITIG, PointBaseType.WEGPUNKT, PointBaseType.BEIDSEITIG }, converter.Route.Select(p => p.Type).ToArray());
+            Assert.Equal(("Tor, links", true), (converter.Route[1].Comment, converter.Route[1].IsPopup));
+        }
+
+        [Fact]
+        public void Converting_without_a_resource_manager_is_refused()
+        {
+            var converter = new TrackingToPointRouteConverter { RouteName = "Route 1", Tracking = Line(0, 1) };
+
+            Assert.Throws<Zalnetec.Library.ValidationException>(() => converter.Execute());
+        }
+
+        /// <summary>
+        /// Waypoints northwards, about 11 m and 1 s apart per step.
+        /// </summary>
+        internal static Tracking Line(params int[] steps)
+        {
+            var tracking = new Tracking { Name = "T" };
+            foreach (var step in steps)
+            {
+                tracking.Add(new TrackingWaypoint(new LatLon(48 + step * 0.0001, 16), new DateTime(2024, 3, 13, 12, 0, 0).AddSeconds(step)));
+            }
+            return tracking;
+        }
+
+        private static IEnumerable<int> Steps(Tracking tracking) => tracking.Select(wp => (int)(wp.Time - new DateTime(2024, 3, 13, 12, 0, 0)).TotalSeconds);
+    }
+}
