@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+using zalnetec.awm.Database;
+using Zalnetec.Library.Database;
+using AdminClient = zalnetec.awm.Protocols.ZalnetecAdmin.ZalnetecAdminWebService;
+
+namespace awm.Tests
+{
+    [Collection("Database")]
+    public class DatabaseLoginTests
+    {
+        private readonly DatabaseSchemaFixture db;
+        public DatabaseLoginTests(DatabaseSchemaFixture db) { this.db = db; }
+
+        [Fact]
+        public void LoginHandsBackTheDatabaseAccessThatIsOpened()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            string server = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var access = new ZalnetecAdminWebService.DatabaseAccess { Server = db.Access.DatabaseHostname, Port = db.Access.DatabasePort, Database = db.Access.DatabaseName, Username = db.Access.DatabaseUsername, Password = db.Access.DatabasePassword };
+            using (var admin = new ZalnetecAdminWebService.AdminServer(server + "/", access, Path.Combine(Path.GetTempPath(), "awm-admin-test"), true, ""))
+            {
+                admin.Start();
+                // as LoginXUI through Impl.CreateWithWebService, without the window
+                var client = new AdminClient(server);
+                var login = client.Login("kunde", "anna", "geheim", Environment.MachineName, Environment.UserName, "1.0.0.0");
+                var facade = new PrisatraDatabaseFacade(new DatabaseAccessConfiguration
+                {
+                    DatabaseHostname = login.DatabaseAccess.Server,
+                    DatabaseName = login.DatabaseAccess.Database,
+                    DatabaseUsername = login.DatabaseAccess.Username,
+                    DatabasePassword = login.DatabaseAccess.Password,
+                    DatabasePort = login.DatabaseAccess.Port,
+                    UseSsl = false
+                });
+                Assert.Equal(DatabaseSchemaFixture.LastVersion, facade.GetInstalledVersion());
+                Assert.False(string.IsNullOrEmpty(login.SessionToken));
+                client.Logout(login.SessionToken);
+            }
+        }
+    }
+}
