@@ -168,8 +168,10 @@ namespace zalnetec.awm.RuleEngine
             Type propertyType = memberExpression.Type;
 
             // An operator that names an ExpressionType, such as "Equal" or "GreaterThan", becomes
-            // a binary expression. Any other operator is treated as a method name.
-            if (System.Enum.TryParse(condition.Operator, out ExpressionType expressionType))
+            // a binary expression. Any other operator is treated as a method name. The comparison
+            // operators of the rule editor (Operator enum) are named apart from ExpressionType.
+            string binaryOperator = condition.Operator switch { "Greater" => "GreaterThan", "GreaterOrEquals" => "GreaterThanOrEqual", "Smaller" => "LessThan", "SmallerOrEquals" => "LessThanOrEqual", _ => condition.Operator };
+            if (System.Enum.TryParse(binaryOperator, out ExpressionType expressionType))
             {
                 Expression target = CreateExpressionFromTargetValue(condition, propertyType);
                 return Expression.MakeBinary(expressionType, memberExpression, target);

@@ -98,6 +98,10 @@ namespace zalnetec.awm.Planning.Scenarios
                 {
                     rules.ListChanged += (sender, e) =>
                     {
+                        if (e.ListChangedType == ListChangedType.ItemAdded)
+                        {
+                            rules[e.NewIndex].Scenario = this;
+                        }
                         if (e.ListChangedType != ListChangedType.ItemChanged)
                         {
                             base.HasDirtyComponents = true;

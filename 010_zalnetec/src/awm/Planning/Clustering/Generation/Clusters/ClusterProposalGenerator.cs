@@ -295,6 +295,13 @@ namespace zalnetec.awm.Planning.Clustering.Generation.Clusters
 
                     ClusterOptimizationSolution result = heuristic.SolveNew(optimization, resources, Path.GetTempPath());
 
+                    // The solver gives no route for a cluster of fewer than three stops (or when
+                    // it aborts); such a cluster may grow without a route to simulate.
+                    if (result.Routes.Count == 0)
+                    {
+                        return true;
+                    }
+
                     // Only the first route of the solution is used. The cluster gets a single
                     // optimisation task.
                     cluster.Route = result.Routes[0];
