@@ -18,3 +18,4 @@ using System.Runtime.InteropServices;
 
 // Versioning
 [assembly: AssemblyVersion("4.96.0.0")]
+[assembly: InternalsVisibleTo("Zennetia.SyraLor.Tests")]

@@ -43,7 +43,7 @@ namespace ZennetiaExample
             });
             Step("map image " + png, () =>
             {
-                using (Map map = new Map(new LatLon(48.2058, 16.3711), 512, 512, 5))
+                using (Map map = new Map(new LatLon(48.2058, 16.3711), 512, 512, 1))
                 {
                     map.Renderer = new ArrowRenderer(Color.Red, 5, new ArrowProperties { Color = Color.Red, Length = 0 }) { LatLons = new[] { From, To } };
                     using (Image img = map.GetMap())

@@ -442,7 +442,12 @@ namespace Zennetia.SyraLor.Internal
         private object ReadObject(Serialization.JSONObject obj, Type expected)
         {
             object tagValue;
-            if (!obj.TryGetValue(ClassKey, out tagValue) || !(tagValue is string))
+            obj.TryGetValue(ClassKey, out tagValue);
+            // The tag may also be [type name, assembly name] (FastRouteMatrixSettings.Deserialize).
+            var tagArray = tagValue as Serialization.JSONArray;
+            if (tagArray != null && tagArray.Count > 0)
+                tagValue = tagArray[0];
+            if (!(tagValue is string))
             {
                 // Untyped objects stay JSON objects.
                 return obj;

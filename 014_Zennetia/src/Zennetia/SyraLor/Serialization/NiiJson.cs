@@ -333,9 +333,14 @@ namespace Zennetia.SyraLor.Nii.JSON
             Back();
             while (true)
             {
-                if (NextClean() != '"')
+                char first = NextClean();
+                // A key may also stand unquoted (FastRouteMatrixSettings.Deserialize writes _class so).
+                if (first != '"' && first != '_' && !char.IsLetter(first))
                     throw SyntaxError("A JSONObject key must be a string");
-                var key = ReadString();
+                int keyStart = myIndex - 1;
+                while (first != '"' && myIndex < mySource.Length && mySource[myIndex] != ':' && !char.IsWhiteSpace(mySource[myIndex]))
+                    myIndex++;
+                var key = first == '"' ? ReadString() : mySource.Substring(keyStart, myIndex - keyStart);
                 if (NextClean() != ':')
                     throw SyntaxError("Expected a ':' after a key");
                 target.put(key, ReadValue());

@@ -1553,9 +1553,9 @@ namespace Zennetia.SyraLor.InternalAPI.Routing
                     return false;
                 }
 
-                // Stops are compared with Contains, so RouteStop equality decides whether a stop
-                // counts as missing.
-                var missingStops = ArrayUtils.FindAll<RouteStop>(stops, route => !ArrayUtils.Contains<RouteStop>(matrixStops, route));
+                // The file holds only locations, so a stop counts as missing when no stop of the
+                // file has its location.
+                var missingStops = ArrayUtils.FindAll<RouteStop>(stops, route => !ArrayUtils.Exists<RouteStop>(matrixStops, m => m.Location == route.Location));
 
                 if (missingStops.Length != 0)
                 {

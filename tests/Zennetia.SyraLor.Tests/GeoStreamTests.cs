@@ -1,0 +1,45 @@
+using System.IO;
+using System.Text;
+using System.Web;
+using Xunit;
+using Zennetia.SyraLor.GeoStream;
+using Zennetia.SyraLor.GeoStream.Server;
+using Zennetia.SyraLor.Internal;
+
+namespace Zennetia.SyraLor.Tests
+{
+    public class GeoStreamTests
+    {
+        [Fact]
+        public void JsonGeocoderAnswersARequestWithTheLicenceRefusal()
+        {
+            var body = new StringWriter();
+            var response = new HttpResponse(body);
+            var context = new HttpContext(new HttpRequest("", "http://localhost/geostream/json", ""), response);
+
+            var handler = new JSONGeocoder();
+            bool called = false;
+            var result = handler.BeginProcessRequest(context, r => called = true, null);
+            handler.EndProcessRequest(result);
+
+            Assert.True(called);
+            Assert.Equal(500, response.StatusCode);
+            Assert.Equal("An internal error occurred in GeoStream: Failed to validate license", body.ToString());
+        }
+
+        [Fact]
+        public void RequestReadsBackAsTheServerTakesIt()
+        {
+            var formatter = new InternalJSONFormatter();
+            var text = new MemoryStream();
+            formatter.Serialize(text, new JSONRequest("GeoCode", null, new object[] { "Stephansplatz 1, 1010 Wien", "Austria" }, 7), InternalJSONFormatter.JSONFormat.StandardJSON);
+            text.Position = 0;
+
+            var request = (JSONRequest)formatter.Deserialize(formatter.Tokenize(text), JSONDeserializeStage.Quick);
+
+            Assert.Equal("GeoCode", request.method);
+            Assert.Equal(7, request.id);
+            Assert.Equal(new object[] { "Stephansplatz 1, 1010 Wien", "Austria" }, request.parameters);
+        }
+    }
+}

@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+using NativeInterop;
+using Xunit;
+using Zennetia.SyraLor;
+using Zennetia.SyraLor.Exceptions;
+using Zennetia.SyraLor.Geocoding;
+using Zennetia.SyraLor.Internal;
+using Zennetia.SyraLor.Normalization;
+
+namespace Zennetia.SyraLor.Tests
+{
+    public class GeocodingTests
+    {
+        [Fact]
+        public void ForwardGeocodingIsRefusedByTheLicence()
+        {
+            Assert.Throws<InvalidLicenseException>(() => GeoCoder.GeoCode("Stephansplatz 1, 1010 Wien", Country.Austria));
+        }
+
+        [Fact]
+        public void ReverseGeocodingIsRefusedByTheLicence()
+        {
+            // awm's SyralorHelper.GetStreetName.
+            Assert.Throws<InvalidLicenseException>(() => GeoCoder.ReverseGeoCodeFull(new ReverseGeoCodeArgs(new LatLon(48.2085, 16.3731)) { Heading = 90 }));
+        }
+
+        /// <summary>An external geocoder as the registry holds them.</summary>
+        class ListGeocoder : IExternalGeocoder
+        {
+            internal GeocodeAddress[] Results = new GeocodeAddress[0];
+            public Dictionary<string, string> Arguments { get { return new Dictionary<string, string>(); } }
+            public GeocodeAddress[] Geocode(string address, Country cntry) { return Results; }
+            public GeocodeAddress[] Geocode(string address, string city, string region, string postalCode, Country country) { return Results; }
+        }
+
+        [Fact]
+        public void RefusedInternalSearchFallsBackToTheExternalGeocoderElseRethrows()
+        {
+            var external = new ListGeocoder();
+            GeocoderRegistry.Instance.RegisterGeocoderFor(external, Country.Liechtenstein);
+            try
+            {
+                var args = new OneLineGeoCodeArgs { OneLineAddress = "Städtle 1, Vaduz", Country = Country.Liechtenstein };
+                Assert.Throws<InvalidLicenseException>(() => GeoCoder.GeoCode(args));
+
+                external.Results = new GeocodeAddress[]
+                {
+                    new HMMGeocodeAddress("Städtle 1", "Vaduz", "", "9490", Country.Liechtenstein, new LatLon(47.139, 9.522)),
+                    new HMMGeocodeAddress("Städtle 3", "Vaduz", "", "9490", Country.Liechtenstein, new LatLon(47.140, 9.522)),
+                };
+                args = new OneLineGeoCodeArgs { OneLineAddress = "Städtle 1, Vaduz", Country = Country.Liechtenstein, MaxResults = 1 };
+                GeocodeAddress[] found = GeoCoder.GeoCode(args);
+
+                Assert.Single(found);
+                Assert.Equal("Städtle 1", found[0].Street);
+                Assert.NotNull(found[0].RawAddress);
+            }
+            finally
+            {
+                GeocoderRegistry.Instance.ClearGeocoders();
+            }
+        }
+
+        [Theory]
+        [InlineData("California", Country.USA, "CA")]
+        [InlineData("ca", Country.USA, "CA")]
+        [InlineData("Tirol", Country.Austria, "Tirol")]
+        public void StatesAreShortenedWithoutARepository(string state, Country country, string expected)
+        {
+            Assert.Equal(expected, GeoCoder.ShortenState(state, country));
+        }
+
+        [Theory]
+        [InlineData("  Stephans-Platz  1, 1010 WIEN ", (int)AutocompleteGeocoder.NormalizationLevel.ACGCLocationTrie, "stephans platz 1,1010 wien")]
+        [InlineData("Łódź, Piotrkowska 'Ulica'", (int)AutocompleteGeocoder.NormalizationLevel.ACGCLocationTrie, "lodz,piotrkowska ulica")]
+        [InlineData("Straße 1 , , 1010 Wien", (int)AutocompleteGeocoder.NormalizationLevel.ACGCLocationTrieWithQueryTreeSafeIndexing, "strasse 1, 1010 wien")]
+        [InlineData(" Straße 1 ", (int)AutocompleteGeocoder.NormalizationLevel.Trim, "Straße 1")]
+        public void AddressQueriesAreNormalisedByLevel(string query, int level, string expected)
+        {
+            Assert.Equal(expected, AutocompleteGeocoder.NormalizeQueryString(query, (AutocompleteGeocoder.NormalizationLevel)level));
+        }
+
+        [Fact]
+        public void AddressIsParsedIntoStreetNumberStreetAndRegions()
+        {
+            // The query parts the location trie search starts from (Austrian order: number last).
+            var query = new AutocompleteQuery2("Stephansplatz 12, 1010 Wien", AutocompleteGeocoder.ExcludedResults.None, AddressFormatFlags.StreetNumLast);
+
+            Assert.Equal("stephansplatz 12", query.PrimaryQuery.Value);
+            var region = Assert.Single(query.RegionQueries);
+            Assert.Equal("1010 wien", region.Value);
+            Assert.Equal(18, region.Index);
+            var number = Assert.Single(query.PossibleStreetNumbers);
+            Assert.Equal("12", number.StreetNumber.StreetNumber);
+            Assert.Equal(14, number.Start);
+        }
+    }
+}

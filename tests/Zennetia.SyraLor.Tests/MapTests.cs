@@ -1,0 +1,90 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using NativeInterop;
+using Xunit;
+using Zennetia.SyraLor.Clustering;
+using Zennetia.SyraLor.DataSources;
+using Zennetia.SyraLor.Exceptions;
+using Zennetia.SyraLor.GeoFence;
+using Zennetia.SyraLor.Mapping;
+
+namespace Zennetia.SyraLor.Tests
+{
+    public class MapTests
+    {
+        static readonly LatLon Stephansplatz = new LatLon(48.2085, 16.3731);
+        static readonly LatLon Karlsplatz = new LatLon(48.2003, 16.3699);
+
+        [Fact]
+        public void MapImageShowsTheRouteOverTheBackground()
+        {
+            using (var map = new Map(new LatLon(48.2044, 16.3715), 256, 256, 1))
+            {
+                map.Renderer = new ArrowRenderer(Color.Red, 5, new ArrowProperties { Color = Color.Red, Length = 0 }) { LatLons = new[] { Stephansplatz, Karlsplatz } };
+                Bitmap image;
+                using (var png = new MemoryStream())
+                {
+                    using (Image drawn = map.GetMap())
+                        drawn.Save(png, ImageFormat.Png);
+                    png.Position = 0;
+                    image = new Bitmap(png);
+                }
+
+                int x, y;
+                map.LatLontoXY(out x, out y, new LatLon(48.2044, 16.3715));
+                Assert.Equal(new Point(128, 128), new Point(x, y));
+                Assert.Equal(Color.Red.ToArgb(), image.GetPixel(x, y).ToArgb());
+                Assert.NotEqual(Color.Red.ToArgb(), image.GetPixel(5, 5).ToArgb());
+
+                // Screen and map positions convert both ways.
+                LatLon back = map.XYtoLatLon(x, y);
+                Assert.InRange(back.Lat, 48.2043, 48.2045);
+                Assert.InRange(back.Lon, 16.3714, 16.3716);
+            }
+        }
+
+        [Fact]
+        public void ClusteringIsRefusedByTheLicenceAfterItsArgumentsAreChecked()
+        {
+            using (var map = new Map(Stephansplatz, 256, 256, 1))
+            {
+                var features = new IPointFeature[] { new SimpleFeature(Stephansplatz, "bin"), new SimpleFeature(Karlsplatz, "bin") };
+                var clustering = new ColumnClustering();
+                Assert.Throws<ArgumentNullException>(() => clustering.CalculateClusters(null, features, new ClusterVisualizationDot()));
+                Assert.Throws<InvalidLicenseException>(() => clustering.CalculateClusters(map, features, new ClusterVisualizationDot()));
+            }
+        }
+
+        [Fact]
+        public void NearbyFeaturesShareAGridCell()
+        {
+            var grid = new FeatureGrid(100, new ClusterSettings(new Size(20, 20), new Size(8, 8)));
+            grid.AddFeature(new SimpleFeature(Stephansplatz, "bin"), new Point(45, 19));
+            grid.AddFeature(new SimpleFeature(Stephansplatz, "bin"), new Point(41, 2));
+            grid.AddFeature(new SimpleFeature(Karlsplatz, "bin"), new Point(5, 5));
+
+            Assert.Equal(2, grid.CellValues.Count);
+            Assert.Equal(2, grid[new Point(2, 0)].NumberOfFeatures);
+            Assert.Equal(1, grid[new Point(0, 0)].NumberOfFeatures);
+            Assert.Equal(new Point(8, 7), new ClusterBuilder(grid, 4, new ClusterSettings(new Size(20, 20), new Size(8, 8))).SnapToGrid(new Point(9, 8)));
+        }
+
+        [Fact]
+        public void GeofenceIsRefusedByTheLicence()
+        {
+            Assert.Throws<InvalidLicenseException>(() => new PolygonFence());
+        }
+
+        [Theory]
+        [InlineData(48.20, 16.37, true)]
+        [InlineData(48.25, 16.37, false)]
+        [InlineData(48.20, 16.40, false)]
+        public void BoundingBoxContainsWhatFencesTest(double lat, double lon, bool inside)
+        {
+            var box = new BoundingBox(Stephansplatz, Karlsplatz, new LatLon(48.19, 16.36));
+            Assert.Equal(inside, box.Contains(new LatLon(lat, lon)));
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using NativeInterop;
+using Xunit;
+using Zennetia.SyraLor.Exceptions;
+using Zennetia.SyraLor.Internationalization;
+using Zennetia.SyraLor.Navigation;
+using Zennetia.SyraLor.Navigation.Announcements;
+
+namespace Zennetia.SyraLor.Tests
+{
+    public class NavigationTests
+    {
+        // Data/de-AT/lang.xml: the smallest announcement bundle (the bundle format has no writer).
+        static readonly string LangsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
+
+        [Fact]
+        public void AnnouncerFindsTheCultureButCannotPlayWithoutTheEngineSoundHelper()
+        {
+            var cultures = XmlWaveAnnouncer.GetAvailableCultures(LangsPath);
+            Assert.Equal("Deutsch (Österreich)", cultures["de-AT"]);
+
+            Exception e = Record.Exception(() => new XmlWaveAnnouncer(LangsPath, "de-AT", false));
+            Assert.IsType<TypeInitializationException>(e);
+        }
+
+        [Fact]
+        public void InstructionIsAnnouncedWithItsDistanceOnlyWhenTheDistanceIsAnnounceable()
+        {
+            var bundle = new DirectoryMessagesBundle(LangsPath, "lang.xml", "de-AT", false);
+            var set = new BundleAnnouncementSet { Messages = bundle };
+            Instruction turn = set.CreateInstruction();
+            turn.type = RoadClassKind.Class7;
+            turn.units = UnitSystem.Metric;
+
+            turn.dist = 200;
+            Assert.Equal("In 200 Metern abbiegen", turn.InstructionString.ToString().Trim());
+            turn.dist = 4;
+            Assert.Equal("abbiegen", turn.InstructionString.ToString().Trim());
+            Assert.Equal("bell.wav", set.GetPrefixText().ToString());
+            Assert.Throws<TextDirectionsNotSupportedException>(() => bundle.GetString("Directions", "gb_turn_instruction"));
+        }
+    }
+}

@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using Xunit;
+using Zennetia.SyraLor;
+using Zennetia.SyraLor.Exceptions;
+using Zennetia.SyraLor.InternalAPI.Routing;
+using Zennetia.SyraLor.Navigation;
+using Zennetia.SyraLor.Routing;
+
+namespace Zennetia.SyraLor.Tests
+{
+    public class RoutingTests
+    {
+        static readonly LatLon Stephansplatz = new LatLon(48.2085, 16.3731);
+        static readonly LatLon Karlsplatz = new LatLon(48.2003, 16.3699);
+        static readonly LatLon Schwedenplatz = new LatLon(48.2117, 16.3779);
+
+        [Fact]
+        public void RouteWithDirectionsStopsWhereTheEngineIsAbsent()
+        {
+            // awm's SyralorRouteHelper.GetDirections: routing has no licence check, it needs the
+            // native engine, which is not part of the project.
+            Exception e = Record.Exception(() =>
+            {
+                Route r = new Route();
+                r.AddStop(new RouteStop(Stephansplatz));
+                r.AddStop(new RouteStop(Karlsplatz));
+                r.GetDirections();
+            });
+            Assert.IsType<DllNotFoundException>(LicenceTests.Innermost(e));
+        }
+
+        [Theory]
+        [InlineData(100.0, (int)UnitSystem.ImperialYards, "110 yd")]
+        [InlineData(183.3, (int)UnitSystem.Metric, "180m")]
+        [InlineData(1609.344, (int)UnitSystem.ImperialYards, "1 mi")]
+        public void DistancesOfDirectionsAreRoundedForDisplay(double metres, int units, string expected)
+        {
+            Assert.Equal(expected, DistanceFormatter.Format(MathUtil.ConvertUnits(metres, DistanceUnit.METERS, DistanceUnit.RADIANS), (UnitSystem)units));
+        }
+
+        [Fact]
+        public void RouteMatrixIsRefusedByTheLicence()
+        {
+            var stops = new[] { new RouteStop(Stephansplatz), new RouteStop(Karlsplatz) };
+            Assert.Throws<InvalidLicenseException>(() => new RouteMatrix(stops, new RoutingStrategyShortest()));
+        }
+
+        [Fact]
+        public void RouteMatrixFileIsReadBackByTheMatrixAndTheLookup()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "zen-matrix-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                // The smallest matrix file: three locations, written with the project's writer.
+                LatLon[] at = { Stephansplatz, Karlsplatz, Schwedenplatz };
+                MatrixFile file = MatrixFile.Create(Path.Combine(dir, "vienna.gb"), 3, 5);
+                file.WriteRow(at[0], 0, new double[] { 0, 1350, 620 }, new double[] { 0, 300, 150 });
+                file.WriteRow(at[1], 1, new double[] { 1420, 0, 1900 }, new double[] { 330, 0, 420 });
+                file.WriteRow(at[2], 2, new double[] { 600, 1880, 0 }, new double[] { 140, 400, 0 });
+
+                var matrix = new FastRouteMatrix(new[] { new RouteStop(Karlsplatz), new RouteStop(Stephansplatz) })
+                {
+                    Path = dir,
+                    FileName = "vienna",
+                    Strategy = new RoutingStrategyShortest()
+                };
+                matrix.Create();
+                Assert.Equal(RouteMatrixType.FileMatrix, matrix.MatrixType);
+                Assert.Equal(1350u, matrix.GetDistance(Stephansplatz, Karlsplatz));
+                Assert.Equal(5f, matrix.GetTime(Stephansplatz, Karlsplatz));
+
+                FileMatrixLookup lookup = FileMatrixLookup.Create(dir, "vienna.gb");
+                TimeAndDistance? back = lookup.GetTimeAndDistance(Schwedenplatz, Karlsplatz);
+                Assert.Equal(1880, back.Value.Distance);
+                Assert.Equal(TimeSpan.FromSeconds(400), back.Value.Time);
+                Assert.Null(lookup.GetTimeAndDistance(new LatLon(47.0, 15.4), Karlsplatz));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}
