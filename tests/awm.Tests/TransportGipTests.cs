@@ -22,11 +22,11 @@ namespace awm.Tests
     {
         /// <summary>
         /// Runs the body against the stand-in serving the data set at the RoadNetworkServiceUrl setting. The import
-        /// registers intersections and the new network with Impl.Instance.Resources (WasteImpl: one in memory).
+        /// registers intersections and the new network with Impl.Instance.Resources (PlanningResources: one in memory).
         /// </summary>
         private static async Task WithService(string gipDataSet, Func<GipRoadNetworkService, Task> body)
         {
-            WasteImpl.Ensure();
+            PlanningResources.Get();
             using (var server = new RoadNetworkService.RoadNetworkServer(ConfigurationManager.AppSettings["RoadNetworkServiceUrl"] + "/", gipDataSet))
             {
                 server.Start();

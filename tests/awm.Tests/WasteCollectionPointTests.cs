@@ -33,7 +33,7 @@ namespace awm.Tests
 
         public WasteCollectionPointTests()
         {
-            WasteImpl.Ensure();
+            PlanningResources.Get();
             Directory.CreateDirectory(dir);
         }
 
@@ -325,24 +325,4 @@ namespace awm.Tests
         }
     }
 
-    /// <summary>
-    /// Impl.Instance is set only by the login (Impl.CreateWithWebService), which also needs a WPF
-    /// dispatcher; a bin's fraction and a point's tariffs are checked through
-    /// Impl.Instance.Resources, so the tests set one Impl with a resource manager in memory.
-    /// </summary>
-    internal static class WasteImpl
-    {
-        private static readonly object Lock = new object();
-
-        internal static void Ensure()
-        {
-            lock (Lock)
-            {
-                if (Impl.Instance == null)
-                {
-                    typeof(Impl).GetProperty(nameof(Impl.Instance)).SetValue(null, new Impl { Resources = new ResourceManager(new PrisatraDatabaseFacade(new DatabaseAccessConfiguration())) });
-                }
-            }
-        }
-    }
 }
