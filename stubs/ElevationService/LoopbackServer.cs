@@ -1,4 +1,4 @@
-// Stand-in base of the loopback web service stand-ins (elevation, awm web service): an HttpListener
+// Stand-in base of the loopback web service stand-ins of stubs/: an HttpListener
 // that hands each request to Handle and writes JSON answers.
 using System;
 using System.Net;

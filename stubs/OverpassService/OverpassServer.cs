@@ -6,61 +6,38 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Web;
 
 namespace OverpassService
 {
-    public sealed class OverpassServer : IDisposable
+    public sealed class OverpassServer : StandIns.LoopbackServer
     {
         private readonly OverpassDatabase _database;
-        private readonly HttpListener _listener = new HttpListener();
 
         /// <summary>The interpreter address, e.g. http://127.0.0.1:PORT/api/interpreter.</summary>
-        public Uri Url { get; private set; }
+        public Uri Url { get; }
 
-        public OverpassServer(string osmXml)
+        /// <summary>Listens on 127.0.0.1 once started; port 0 takes a free port.</summary>
+        public OverpassServer(string osmXml, int port = 0) : this(osmXml, $"http://127.0.0.1:{(port == 0 ? FreePort() : port)}/")
+        {
+        }
+
+        private OverpassServer(string osmXml, string prefix) : base(prefix)
         {
             _database = new OverpassDatabase(osmXml);
+            Url = new Uri(prefix + "api/interpreter");
         }
 
-        /// <summary>Starts listening on 127.0.0.1; port 0 takes a free port.</summary>
-        public Uri Start(int port = 0)
+        private static int FreePort()
         {
-            if (port == 0)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
-
-            _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            _listener.Start();
-            Url = new Uri($"http://127.0.0.1:{port}/api/interpreter");
-            new Thread(Serve) { IsBackground = true }.Start();
-            return Url;
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
-        private void Serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                ThreadPool.QueueUserWorkItem(_ => Answer(context));
-            }
-        }
-
-        private void Answer(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             string query = context.Request.QueryString["data"];
             if (context.Request.HttpMethod == "POST")
@@ -94,11 +71,6 @@ namespace OverpassService
             context.Response.Close();
         }
 
-        public void Dispose()
-        {
-            _listener.Close();
-        }
-
         /// <summary>OverpassService.exe FILE.osm [PORT]: serves the file until Enter is pressed.</summary>
         public static int Main(string[] args)
         {
@@ -108,8 +80,9 @@ namespace OverpassService
                 return 1;
             }
 
-            using var server = new OverpassServer(File.ReadAllText(args[0]));
-            Console.WriteLine(server.Start(args.Length > 1 ? int.Parse(args[1]) : 0));
+            using var server = new OverpassServer(File.ReadAllText(args[0]), args.Length > 1 ? int.Parse(args[1]) : 0);
+            server.Start();
+            Console.WriteLine(server.Url);
             Console.ReadLine();
             return 0;
         }

@@ -17,9 +17,8 @@ using zalnetec.Road_Network.Objects.Osm;
 
 namespace RoadNetworkService
 {
-    public sealed class RoadNetworkServer : IDisposable
+    public sealed class RoadNetworkServer : StandIns.LoopbackServer
     {
-        private readonly HttpListener _listener = new HttpListener();
         private readonly string _basePath;
         private readonly string _gipDataSetPath;
         private readonly string _osmFilePath;
@@ -27,48 +26,16 @@ namespace RoadNetworkService
         /// <param name="prefix">e.g. http://127.0.0.1:5081/api/</param>
         /// <param name="gipDataSetPath">Directory of the GIP data set.</param>
         /// <param name="osmFilePath">OSM XML file holding the boundary relations and roads.</param>
-        public RoadNetworkServer(string prefix, string gipDataSetPath, string osmFilePath = null)
+        public RoadNetworkServer(string prefix, string gipDataSetPath, string osmFilePath = null) : base(prefix)
         {
-            _listener.Prefixes.Add(prefix);
             _basePath = new Uri(prefix).AbsolutePath.TrimEnd('/');
             _gipDataSetPath = gipDataSetPath;
             _osmFilePath = osmFilePath;
         }
 
-        public void Start()
-        {
-            _listener.Start();
-            Task.Run(AcceptLoop);
-        }
+        protected override void Handle(HttpListenerContext context) => Answer(context).Wait();
 
-        public void Dispose()
-        {
-            _listener.Close();
-        }
-
-        private async Task AcceptLoop()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await _listener.GetContextAsync();
-                }
-                catch (Exception) when (!_listener.IsListening)
-                {
-                    return;
-                }
-                catch (HttpListenerException)
-                {
-                    return;
-                }
-
-                _ = Task.Run(() => Handle(context));
-            }
-        }
-
-        private async Task Handle(HttpListenerContext context)
+        private async Task Answer(HttpListenerContext context)
         {
             var response = context.Response;
             try

@@ -9,7 +9,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json;
 
 namespace ZalnetecAdminWebService
@@ -25,9 +24,8 @@ namespace ZalnetecAdminWebService
         public string AccessToken { get; set; }
     }
 
-    public sealed class AdminServer : IDisposable
+    public sealed class AdminServer : StandIns.LoopbackServer
     {
-        private readonly HttpListener _listener = new HttpListener();
         private readonly DatabaseAccess _access;
         private readonly string _dataDirectory;
         private readonly bool _isAdmin;
@@ -36,40 +34,16 @@ namespace ZalnetecAdminWebService
         /// <summary>session token -> (customer, username)</summary>
         private readonly ConcurrentDictionary<string, Tuple<string, string>> _sessions = new ConcurrentDictionary<string, Tuple<string, string>>();
 
-        public AdminServer(string prefix, DatabaseAccess access, string dataDirectory, bool isAdmin, string uac)
+        public AdminServer(string prefix, DatabaseAccess access, string dataDirectory, bool isAdmin, string uac) : base(prefix)
         {
-            _listener.Prefixes.Add(prefix);
             _access = access;
             _dataDirectory = dataDirectory;
             _isAdmin = isAdmin;
             _uac = (uac ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim().ToLower()).ToList();
-        }
-
-        public void Start()
-        {
             Directory.CreateDirectory(_dataDirectory);
-            _listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
         }
 
-        private void Serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                ThreadPool.QueueUserWorkItem(_ => Answer(context));
-            }
-        }
-
-        private void Answer(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             var request = context.Request;
             var query = request.QueryString;
@@ -213,11 +187,6 @@ namespace ZalnetecAdminWebService
         private static string Safe(string name)
         {
             return string.Concat((name ?? "").Select(c => char.IsLetterOrDigit(c) ? c : '_'));
-        }
-
-        public void Dispose()
-        {
-            _listener.Close();
         }
     }
 }

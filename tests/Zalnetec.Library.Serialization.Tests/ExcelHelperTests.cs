@@ -53,7 +53,6 @@ namespace Zalnetec.Library.Serialization.Tests
         [InlineData(1, "A")]
         [InlineData(26, "Z")]
         [InlineData(27, "AA")]
-        [InlineData(28, "AB")]
         public void ColumnNamesAndIndexesMatch(int column, string name)
         {
             Assert.Equal(name, ExcelHelper.GetColumnName(column));

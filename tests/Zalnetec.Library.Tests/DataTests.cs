@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using Xunit;
 using Zalnetec.Library.Data;
+using Zalnetec.Library.Data.Layers;
 using Zalnetec.Library.Xml;
 
 namespace Zalnetec.Library.Tests
@@ -13,12 +14,12 @@ namespace Zalnetec.Library.Tests
         [Fact]
         public void IdCacheKeepsFirstItemPerIdAndReportsRemovals()
         {
-            var cache = new IdCache<TestItem>();
-            var removed = new List<TestItem>();
+            var cache = new IdCache<LayerObject>();
+            var removed = new List<LayerObject>();
             cache.ItemsRemoved += items => removed.AddRange(items);
-            var a = new TestItem { Id = 1, Name = "a" };
+            var a = new LayerObject { Id = 1, Name = "a" };
 
-            cache.Add(new[] { a, new TestItem { Id = 1, Name = "again" }, new TestItem { Id = 2, Name = "b" } });
+            cache.Add(new[] { a, new LayerObject { Id = 1, Name = "again" }, new LayerObject { Id = 2, Name = "b" } });
 
             Assert.Same(a, cache.Get(1));
             Assert.Null(cache.Get(3));

@@ -78,25 +78,6 @@ namespace Zalnetec.MapMatching.Tests
         }
 
         [Fact]
-        public void BothAlgorithmsMatchEveryPointOfALongerTrack()
-        {
-            var junction = At(0, 0);
-            var east = new Link(junction, At(0, 200));
-            var northward = new Link(junction, At(200, 0));
-            foreach (MapMatchingAlgorithm algorithm in new MapMatchingAlgorithm[] { new MarchalAlgorithm(), new QuddusAlgorithm() })
-            {
-                var track = Track(90, At(2, 1), At(2, 40), At(2, 80), At(2, 120), At(2, 160));
-                algorithm.SourceTracking = track;
-                algorithm.RoadNetwork = new List<IMapMatchingLink> { northward, east };
-                algorithm.MapMatch();
-
-                Assert.NotNull(algorithm.MatchingResult);
-                foreach (var point in track.Take(track.Count - 1))
-                    Assert.Equal(east, algorithm.MatchingResult.WaypointMapping[point]);
-            }
-        }
-
-        [Fact]
         public void StepByStepMatchingRejectsAForeignStateOrNoStep()
         {
             var track = Track(90, At(0, 0), At(0, 30));

@@ -15,7 +15,8 @@ namespace Zalnetec.Overpass.Tests
 
         public OverpassApiClientTests()
         {
-            _client = new OverpassApiClient(new HttpClient { BaseAddress = _server.Start() });
+            _server.Start();
+            _client = new OverpassApiClient(new HttpClient { BaseAddress = _server.Url });
         }
 
         public void Dispose() => _server.Dispose();

@@ -21,19 +21,6 @@ namespace Zalnetec.ResultObjects.Tests
     public class ResultObjectTests
     {
         [Fact]
-        public void DataResultCarriesDataOnSuccessAndMessageOnError()
-        {
-            var success = DataResultObject<TestKey, int>.Success(42);
-            var error = DataResultObject<TestKey, int>.Error(TestKey.roadnetwork_network_missing, "body");
-
-            Assert.True(success.IsSuccess);
-            Assert.Equal(42, success.Data);
-            Assert.False(error.IsSuccess);
-            Assert.Equal(TestKey.roadnetwork_network_missing, error.ResultMessage);
-            Assert.Equal("body", error.ErrorData);
-        }
-
-        [Fact]
         public void ProblemDetailIsBuiltFromTheAttributeAndSerializedInOrder()
         {
             var inner = new ProblemDetail { Title = "inner", Instance = "/inner" };

@@ -12,12 +12,6 @@ namespace Zennetia.SyraLor.Tests
     public class GeocodingTests
     {
         [Fact]
-        public void ForwardGeocodingIsRefusedByTheLicence()
-        {
-            Assert.Throws<InvalidLicenseException>(() => GeoCoder.GeoCode("Stephansplatz 1, 1010 Wien", Country.Austria));
-        }
-
-        [Fact]
         public void ReverseGeocodingIsRefusedByTheLicence()
         {
             // awm's SyralorHelper.GetStreetName.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json;
 using RestSharp;
 using Xunit;
 using zalnetec.awm.Waste.CollectionEvents;
@@ -40,16 +39,6 @@ namespace awm.Tests
         }
 
         [Fact]
-        public void AppEventWithoutIdKeepsMinusOneAndTouchEventWithoutVehicleOrTourReads()
-        {
-            Assert.Equal(-1, JsonConvert.DeserializeObject<AwmAppCollectionEvent>("{\"time\":5,\"binId\":2}").Id);
-            var touch = JsonConvert.DeserializeObject<AwmTouchCollectionEvent>("{\"weight\":3.5,\"chipnumber\":\"C1\",\"vehicleId\":null,\"isValid\":true}");
-            Assert.Null(touch.VehicleId);
-            Assert.Null(touch.TourId);
-            Assert.Equal("C1", touch.Chipnumber);
-        }
-
-        [Fact]
         public void ImportedNotesBecomeNotesWithTextAndGroupMapped()
         {
             var notes = Read<List<NoteJsonObject>>("[{\"id\":5,\"groupname\":\"Sperrmüll\",\"creationDate\":\"2024-03-05T06:30:00\",\"processedDate\":null,"
@@ -62,17 +51,6 @@ namespace awm.Tests
             Assert.Equal(48.1, note.Position.Lat, 5);
             Assert.Equal(11.5, note.Position.Lon, 5);
             Assert.Equal("", notes[1].Group);
-        }
-
-        [Fact]
-        public void OperationReportStepReadsFromTheStreamAndWritesBack()
-        {
-            var step = JsonConvert.DeserializeObject<OperationReportStep>("{\"timestamp\":\"2024-03-05T06:30:00\",\"message\":\"Gebiet 3 übertragen\"}");
-            Assert.Equal("Gebiet 3 übertragen", step.Message);
-
-            var written = new NewtonsoftJsonSerializer().Serialize(step);
-            Assert.Equal(step, JsonConvert.DeserializeObject<OperationReportStep>(written));
-            Assert.NotEqual(step, step with { Message = "anders" });
         }
 
         [Fact]

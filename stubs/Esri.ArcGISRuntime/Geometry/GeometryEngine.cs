@@ -80,7 +80,7 @@ namespace Esri.ArcGISRuntime.Geometry
         {
             point = (MapPoint)Align(point, geometry);
             if ((geometry is Polygon || geometry is Envelope) && ToNts(geometry).Covers(ToNts(point)))
-                return new ProximityResult(new MapPoint(point.X, point.Y, geometry.SpatialReference), 0, 0, 0);
+                return new ProximityResult(new MapPoint(point.X, point.Y, geometry.SpatialReference), 0, 0);
 
             ProximityResult best = null;
             var parts = Paths(geometry, out var rings);
@@ -89,7 +89,7 @@ namespace Esri.ArcGISRuntime.Geometry
                 var path = parts[partIndex];
                 var segments = rings && path.Count > 2 ? path.Count : path.Count - 1;
                 if (path.Count == 1)
-                    best = Closer(best, path[0], point, partIndex, 0, geometry.SpatialReference);
+                    best = Closer(best, path[0], point, 0, geometry.SpatialReference);
                 for (int i = 0; i < segments; i++)
                 {
                     var a = path[i];
@@ -98,7 +98,7 @@ namespace Esri.ArcGISRuntime.Geometry
                     var dy = b.Y - a.Y;
                     var lengthSquared = dx * dx + dy * dy;
                     var t = lengthSquared == 0 ? 0 : Math.Max(0, Math.Min(1, ((point.X - a.X) * dx + (point.Y - a.Y) * dy) / lengthSquared));
-                    best = Closer(best, new MapPoint(a.X + t * dx, a.Y + t * dy, geometry.SpatialReference), point, partIndex, i, geometry.SpatialReference);
+                    best = Closer(best, new MapPoint(a.X + t * dx, a.Y + t * dy, geometry.SpatialReference), point, i, geometry.SpatialReference);
                 }
             }
             return best;
@@ -112,16 +112,16 @@ namespace Esri.ArcGISRuntime.Geometry
             var parts = Paths(geometry, out _);
             for (int partIndex = 0; partIndex < parts.Count; partIndex++)
                 for (int i = 0; i < parts[partIndex].Count; i++)
-                    best = Closer(best, parts[partIndex][i], point, partIndex, i, geometry.SpatialReference);
+                    best = Closer(best, parts[partIndex][i], point, i, geometry.SpatialReference);
             return best;
         }
 
-        private static ProximityResult Closer(ProximityResult best, MapPoint candidate, MapPoint point, int partIndex, int pointIndex, SpatialReference spatialReference)
+        private static ProximityResult Closer(ProximityResult best, MapPoint candidate, MapPoint point, int pointIndex, SpatialReference spatialReference)
         {
             var distance = Math.Sqrt((candidate.X - point.X) * (candidate.X - point.X) + (candidate.Y - point.Y) * (candidate.Y - point.Y));
             if (best != null && best.Distance <= distance)
                 return best;
-            return new ProximityResult(new MapPoint(candidate.X, candidate.Y, candidate.Z, spatialReference), distance, partIndex, pointIndex);
+            return new ProximityResult(new MapPoint(candidate.X, candidate.Y, candidate.Z, spatialReference), distance, pointIndex);
         }
 
         private static List<List<MapPoint>> Paths(Geometry geometry, out bool rings)
@@ -148,9 +148,8 @@ namespace Esri.ArcGISRuntime.Geometry
         {
             var p1 = ToWgs84(point1);
             var p2 = ToWgs84(point2);
-            Geodesy.Inverse(p1.Y, p1.X, p2.Y, p2.X, out var meters, out var azimuth1, out var azimuth2);
-            return new GeodeticDistanceResult(distanceUnit.ConvertFromMeters(meters), distanceUnit,
-                azimuthUnit.ConvertFromRadians(azimuth1), azimuthUnit.ConvertFromRadians(azimuth2), azimuthUnit);
+            Geodesy.Inverse(p1.Y, p1.X, p2.Y, p2.X, out var meters, out var azimuth1);
+            return new GeodeticDistanceResult(distanceUnit.ConvertFromMeters(meters), distanceUnit, azimuthUnit.ConvertFromRadians(azimuth1));
         }
 
         /// <summary>Moves every point by the distance in the azimuth's direction (clockwise from north).</summary>
@@ -247,8 +246,8 @@ namespace Esri.ArcGISRuntime.Geometry
         private const double F = 1 / 298.257223563;
         private const double B = A * (1 - F);
 
-        /// <summary>Distance in meters and the forward azimuth at point 1 and the back azimuth at point 2 (radians, clockwise from north).</summary>
-        internal static void Inverse(double lat1Deg, double lon1Deg, double lat2Deg, double lon2Deg, out double distance, out double azimuth1, out double azimuth2)
+        /// <summary>Distance in meters and the forward azimuth at point 1 (radians, clockwise from north).</summary>
+        internal static void Inverse(double lat1Deg, double lon1Deg, double lat2Deg, double lon2Deg, out double distance, out double azimuth1)
         {
             var l = (lon2Deg - lon1Deg) * Math.PI / 180;
             var u1 = Math.Atan((1 - F) * Math.Tan(lat1Deg * Math.PI / 180));
@@ -265,7 +264,6 @@ namespace Esri.ArcGISRuntime.Geometry
                 {
                     distance = 0;
                     azimuth1 = 0;
-                    azimuth2 = Math.PI;
                     return;
                 }
                 cosSigma = sinU1 * sinU2 + cosU1 * cosU2 * cosLambda;
@@ -290,8 +288,6 @@ namespace Esri.ArcGISRuntime.Geometry
             sinLambda = Math.Sin(lambda);
             cosLambda = Math.Cos(lambda);
             azimuth1 = Math.Atan2(cosU2 * sinLambda, cosU1 * sinU2 - sinU1 * cosU2 * cosLambda);
-            var forward2 = Math.Atan2(cosU1 * sinLambda, -sinU1 * cosU2 + cosU1 * sinU2 * cosLambda);
-            azimuth2 = forward2 > 0 ? forward2 - Math.PI : forward2 + Math.PI;
         }
 
         /// <summary>The point reached from (lat1, lon1) in degrees after distance meters at the azimuth (radians, clockwise from north).</summary>

@@ -134,8 +134,6 @@ namespace Esri.ArcGISRuntime.Geometry
 
         public int PointCount => _points.Count;
 
-        public int SegmentCount => _segments.Count;
-
         public MapPoint StartPoint => _points.FirstOrDefault();
 
         public MapPoint EndPoint => _points.LastOrDefault();

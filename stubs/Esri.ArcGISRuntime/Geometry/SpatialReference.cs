@@ -27,8 +27,6 @@ namespace Esri.ArcGISRuntime.Geometry
         /// <summary>Geographic systems are the EPSG range 4000-4999 (WGS84 is 4326).</summary>
         public bool IsGeographic => Wkid >= 4000 && Wkid < 5000;
 
-        public bool IsProjected => !IsGeographic;
-
         /// <summary>Meters per unit of this system along the equator.</summary>
         internal double MetersPerUnit => IsGeographic ? Math.PI * 6378137.0 / 180.0 : 1.0;
 
@@ -48,7 +46,5 @@ namespace Esri.ArcGISRuntime.Geometry
     public static class SpatialReferences
     {
         public static SpatialReference Wgs84 => SpatialReference.Create(4326);
-
-        public static SpatialReference WebMercator => SpatialReference.Create(3857);
     }
 }

@@ -57,38 +57,31 @@ namespace Esri.ArcGISRuntime.Geometry
 
     public sealed class GeodeticDistanceResult
     {
-        internal GeodeticDistanceResult(double distance, LinearUnit distanceUnit, double azimuth1, double azimuth2, AngularUnit azimuthUnit)
+        internal GeodeticDistanceResult(double distance, LinearUnit distanceUnit, double azimuth1)
         {
             Distance = distance;
             DistanceUnit = distanceUnit;
             Azimuth1 = azimuth1;
-            Azimuth2 = azimuth2;
-            AzimuthUnit = azimuthUnit;
         }
 
         public double Distance { get; }
         public LinearUnit DistanceUnit { get; }
         /// <summary>Direction at the first point towards the second, clockwise from north.</summary>
         public double Azimuth1 { get; }
-        /// <summary>Direction at the second point back towards the first, clockwise from north.</summary>
-        public double Azimuth2 { get; }
-        public AngularUnit AzimuthUnit { get; }
     }
 
     public sealed class ProximityResult
     {
-        internal ProximityResult(MapPoint coordinate, double distance, int partIndex, int pointIndex)
+        internal ProximityResult(MapPoint coordinate, double distance, int pointIndex)
         {
             Coordinate = coordinate;
             Distance = distance;
-            PartIndex = partIndex;
             PointIndex = pointIndex;
         }
 
         public MapPoint Coordinate { get; }
         /// <summary>Planar distance in the units of the geometry's spatial reference.</summary>
         public double Distance { get; }
-        public int PartIndex { get; }
         public int PointIndex { get; }
     }
 }

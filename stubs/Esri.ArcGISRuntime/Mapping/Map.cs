@@ -136,7 +136,7 @@ namespace Esri.ArcGISRuntime.Mapping
         public LayerCollection ReferenceLayers { get; } = new LayerCollection();
 
         /// <summary>The first base layer's spatial reference; the styled basemaps (and tiles of unknown kind) are Web Mercator.</summary>
-        internal SpatialReference SpatialReference => BaseLayers.Select(l => l.SpatialReference).FirstOrDefault(sr => sr != null) ?? SpatialReferences.WebMercator;
+        internal SpatialReference SpatialReference => BaseLayers.Select(l => l.SpatialReference).FirstOrDefault(sr => sr != null) ?? SpatialReference.Create(3857);
     }
 
     public class Map : LoadableBase
@@ -293,16 +293,11 @@ namespace Esri.ArcGISRuntime.Mapping
 
     public sealed class IdentifyLayerResult
     {
-        internal IdentifyLayerResult(Layer layerContent)
+        internal IdentifyLayerResult()
         {
-            LayerContent = layerContent;
         }
 
-        public Layer LayerContent { get; }
-
         public IReadOnlyList<Esri.ArcGISRuntime.Data.GeoElement> GeoElements { get; } = new Esri.ArcGISRuntime.Data.GeoElement[0];
-
-        public IReadOnlyList<IdentifyLayerResult> SublayerResults { get; } = new IdentifyLayerResult[0];
 
         public Exception Error => null;
 

@@ -101,11 +101,8 @@ namespace RuntimeCoreNet.GeneratedWrappers
 
     public static class CoreArcGISRuntimeEnvironment
     {
-        public static CoreGraphicAPIType GraphicsAPI { get; private set; }
-
         public static void SetGraphicsAPI(CoreGraphicAPIType type)
         {
-            GraphicsAPI = type;
         }
     }
 }

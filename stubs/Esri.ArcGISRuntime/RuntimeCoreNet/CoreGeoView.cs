@@ -151,7 +151,7 @@ namespace RuntimeCoreNet.GeneratedWrappers
             var managed = Layers().FirstOrDefault(l => l.CoreLayer.InstanceId == layer.InstanceId);
             if (managed == null)
                 return CoreTask.FromException(new ArgumentException("The layer is not in the view."));
-            return CoreTask.FromResult(new CoreIdentifyLayerResult(new IdentifyLayerResult(managed)));
+            return CoreTask.FromResult(new CoreIdentifyLayerResult(new IdentifyLayerResult()));
         }
 
         public CoreTask IdentifyLayers(CoreCoordinate2D screenPoint, double tolerance, bool returnPopupsOnly) =>

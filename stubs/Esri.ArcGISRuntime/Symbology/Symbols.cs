@@ -43,8 +43,6 @@ namespace Esri.ArcGISRuntime.Symbology
 
     public enum FontStyle { Normal = 0, Italic = 1, Oblique = 2 }
 
-    public enum FontDecoration { None = 0, Underline = 1, LineThrough = 2 }
-
     public abstract class MarkerSymbol : Symbol
     {
         /// <summary>Degrees, clockwise.</summary>
@@ -108,7 +106,6 @@ namespace Esri.ArcGISRuntime.Symbology
         public string FontFamily { get; set; }
         public FontWeight FontWeight { get; set; }
         public FontStyle FontStyle { get; set; }
-        public FontDecoration FontDecoration { get; set; }
         public Color BackgroundColor { get; set; } = Color.Transparent;
         public Color OutlineColor { get; set; } = Color.Transparent;
         public double OutlineWidth { get; set; }

@@ -185,8 +185,6 @@ namespace Esri.ArcGISRuntime.UI
         }
 
         public System.Drawing.Color Color { get => _color; set { _color = value; OnPropertyChanged(nameof(Color)); } }
-        public System.Drawing.Color GridLineColor { get => _gridLineColor; set { _gridLineColor = value; OnPropertyChanged(nameof(GridLineColor)); } }
-        public float GridLineWidth { get => _gridLineWidth; set { _gridLineWidth = value; OnPropertyChanged(nameof(GridLineWidth)); } }
         public float GridSize { get => _gridSize; set { _gridSize = value; OnPropertyChanged(nameof(GridSize)); } }
         public bool IsVisible { get => _isVisible; set { _isVisible = value; OnPropertyChanged(nameof(IsVisible)); } }
 
