@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -7,8 +8,8 @@ using System.Text;
 namespace Zalnetec.Library.Serialization
 {
 	/// <summary>
-	/// Writes and reads DataTables as delimited text, one line per row. Values are written as they
-	/// are (no quoting), and read back by splitting at the delimiter.
+	/// Writes and reads DataTables as delimited text, one line per row. A value holding the
+	/// delimiter or a quote is written in quotes (inner quotes doubled) and read back unquoted.
 	/// </summary>
 	public class DataTableCsvSerializer
 	{
@@ -19,9 +20,9 @@ namespace Zalnetec.Library.Serialization
 		{
 			using (var writer = new StreamWriter(filename, false, Encoding.UTF8))
 			{
-				writer.WriteLine(String.Join(delimiter, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName)));
+				writer.WriteLine(String.Join(delimiter, table.Columns.Cast<DataColumn>().Select(c => Quote(c.ColumnName, delimiter))));
 				foreach (DataRow row in table.Rows)
-					writer.WriteLine(String.Join(delimiter, row.ItemArray.Select(v => v.ToString())));
+					writer.WriteLine(String.Join(delimiter, row.ItemArray.Select(v => Quote(v.ToString(), delimiter))));
 			}
 		}
 
@@ -37,13 +38,41 @@ namespace Zalnetec.Library.Serialization
 			if (lines.Count == 0)
 				return table;
 
-			var first = lines[0].Split(delimiter);
+			var first = Split(lines[0], delimiter);
 			foreach (var name in first)
 				table.Columns.Add(headerIncluded ? name : null);
 
 			foreach (var line in lines.Skip(headerIncluded ? 1 : 0))
-				table.Rows.Add(line.Split(delimiter));
+				table.Rows.Add(Split(line, delimiter));
 			return table;
+		}
+
+		private static string Quote(string cell, string delimiter)
+		{
+			return cell.Contains(delimiter) || cell.Contains("\"") ? "\"" + cell.Replace("\"", "\"\"") + "\"" : cell;
+		}
+
+		private static string[] Split(string line, char delimiter)
+		{
+			var cells = new List<string>();
+			var cell = new StringBuilder();
+			bool quoted = false;
+			for (int i = 0; i < line.Length; i++)
+			{
+				if (line[i] == '"' && quoted && i + 1 < line.Length && line[i + 1] == '"')
+					cell.Append(line[++i]);
+				else if (line[i] == '"' && (quoted || cell.Length == 0))
+					quoted = !quoted;
+				else if (line[i] == delimiter && !quoted)
+				{
+					cells.Add(cell.ToString());
+					cell.Clear();
+				}
+				else
+					cell.Append(line[i]);
+			}
+			cells.Add(cell.ToString());
+			return cells.ToArray();
 		}
 	}
 }

@@ -63,8 +63,9 @@ namespace Zalnetec.Library.Serialization.Tests
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
             try
             {
+                // The second plate holds the CSV delimiter and quotes.
                 var table = CreateTable(new Truck { Plate = "W-123 AB", Zipcode = "01067", EmptyWeight = 12000, Volume = 3.5, Filter = true },
-                                        new Truck { Plate = "Straße 7", Zipcode = "", EmptyWeight = 0, Volume = 0.25 });
+                                        new Truck { Plate = "Straße; \"7\"", Zipcode = "", EmptyWeight = 0, Volume = 0.25 });
                 DataTable read;
                 if (extension == ".xlsx")
                 {
@@ -82,7 +83,7 @@ namespace Zalnetec.Library.Serialization.Tests
                 var first = ReadTruck(read, read.Rows[0]);
                 Assert.Equal(("W-123 AB", "01067", 12000, 3.5, true), (first.Plate, first.Zipcode, first.EmptyWeight, first.Volume, first.Filter));
                 var second = ReadTruck(read, read.Rows[1]);
-                Assert.Equal(("Straße 7", "", 0, 0.25, false), (second.Plate, second.Zipcode, second.EmptyWeight, second.Volume, second.Filter));
+                Assert.Equal(("Straße; \"7\"", "", 0, 0.25, false), (second.Plate, second.Zipcode, second.EmptyWeight, second.Volume, second.Filter));
             }
             finally
             {

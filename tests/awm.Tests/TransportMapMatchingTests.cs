@@ -57,10 +57,12 @@ namespace awm.Tests
             Assert.Equal(3, MetresNorth(controller.Tracking[0].Position), 0);
         }
 
-        [Fact]
-        public void Matching_to_the_side_of_the_street_moves_the_points_half_the_width_to_the_right()
+        [Theory]
+        [InlineData(MapMatchingAlgorithms.Marchal)]
+        [InlineData(MapMatchingAlgorithms.Quddus)]
+        public void Matching_to_the_side_of_the_street_moves_the_points_half_the_width_to_the_right(MapMatchingAlgorithms algorithm)
         {
-            var controller = Controller(MapMatchingAlgorithms.Marchal, true);
+            var controller = Controller(algorithm, true);
 
             controller.Execute();
 

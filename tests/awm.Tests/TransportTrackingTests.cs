@@ -1,14 +1,24 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 using zalnetec.awm;
+using zalnetec.awm.Analysis.Trackings;
+using zalnetec.awm.Configuration;
 using zalnetec.awm.Database;
+using zalnetec.awm.Geographic.Locations;
+using zalnetec.awm.Planning.Tours;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.Trackings;
+using zalnetec.awm.Transport.Trackings.Markers;
 using zalnetec.awm.Transport.Trackings.Serialization;
+using zalnetec.awm.Vehicles;
+using zalnetec.awm.Waste;
 using Zalnetec.Library.Database;
+using Zalnetec.Library.Serialization;
 using Zennetia.SyraLor;
 
 namespace awm.Tests
@@ -144,6 +154,54 @@ namespace awm.Tests
             var converter = new TrackingToPointRouteConverter { RouteName = "Route 1", Tracking = Line(0, 1) };
 
             Assert.Throws<Zalnetec.Library.ValidationException>(() => converter.Execute());
+        }
+
+        /// <summary>
+        /// The comments export window with one tracking chosen: Generate for each commented waypoint, then ExportXlsx.
+        /// </summary>
+        [Fact]
+        public void The_comments_of_one_tracking_are_exported()
+        {
+            var tracking = Line(0, 1, 2);
+            tracking.Tour = new Tour("T1");
+            tracking.Vehicle = new Vehicle { Name = "MUE-1" };
+            tracking.Recorded = new DateTime(2024, 3, 13);
+            tracking[1].Comment = "Tor; hinten";
+            var exporter = new TrackingCommentExporter(PlanningResources.Get());
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+
+            exporter.ExportXlsx(file, tracking.Where(wp => wp.HasComment).Select(exporter.Generate).ToList(), false);
+
+            var row = new DataTableExcelSerializer().Read(file, 0, true).Rows.Cast<DataRow>().Single();
+            File.Delete(file);
+            Assert.Equal("13.03.2024|MUE-1|T1|12:00:01|Tor; hinten|", string.Join("|", row.ItemArray.Take(6)));
+        }
+
+        /// <summary>
+        /// The batch analysis of a tracking without markers, in the window's order: markers first, as the single
+        /// analysis does, then the analysis. TrackingMarker.CalculateMarkers shows its errors in WPF's ExceptionXUI,
+        /// which Mono cannot load: its steps that set the block types run here in its order, and the analysis stops
+        /// at the same point after its distances.
+        /// </summary>
+        [Fact]
+        public void A_tracking_without_markers_is_marked_before_it_is_analysed()
+        {
+            var tracking = Line(Enumerable.Range(0, 40).ToArray());
+            tracking.Tour = new Tour("T1") { FirstFraction = new Fraction { Name = "Restmüll" } };
+            tracking.Vehicle = new Vehicle { Name = "MUE-1" };
+            for (int i = 10; i <= 30; i++) tracking[i].Type = PointBaseType.RECHTSSEITIG;
+            var settings = PrisatraLibraryConfiguration.Instance.Analysis;
+            var marker = new TrackingMarker();
+            object Step(string name, params object[] args) => typeof(TrackingMarker).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(marker, args);
+
+            Assert.True(marker.HasInvalidTrackBlockTypes(tracking));
+            Step("SetMarkers", tracking, settings.MinConnectionLength, Step("GetDumpGroups", tracking, settings.DumpArea));
+            Assert.False(marker.HasInvalidTrackBlockTypes(tracking));
+            var analysis = new TrackingAnalysis(tracking, new List<TourLocation>(), new List<EnergyConsumption>());
+            analysis.Execute(false);
+
+            Assert.Equal(0.43, analysis.Result.Distances.Total, 2);
+            Assert.Equal(0.23, analysis.Result.Distances.Collection, 2);
         }
 
         /// <summary>

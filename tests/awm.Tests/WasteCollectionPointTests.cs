@@ -87,12 +87,19 @@ namespace awm.Tests
         [Fact]
         public void ImportOfAnotherFileHoldsOnlyThatFilesPoints()
         {
-            // TrackingCollectionPointEquipment reads file after file with one serializer and takes
-            // ImportedPoints of each read as that file's list.
+            // TrackingCollectionPointEquipment reads file after file with one serializer, sheet 1, and
+            // takes ImportedPoints of each read as that file's list.
+            var table = new DataTable();
+            table.Columns.Add("Name");
+            table.Rows.Add("A");
+            table.Rows.Add("B");
+            var xlsx = Path.Combine(dir, "1.xlsx");
+            new DataTableExcelSerializer().Write(table, xlsx, 0, "Sammelstellen");
             var serializer = new CollectionPointSerializer(resources);
-            serializer.Read(Csv("1.csv", "Name", "A", "B"), -1);
-            serializer.Read(Csv("2.csv", "Name", "C"), -1);
 
+            serializer.Read(xlsx, 1);
+            Assert.Equal(new[] { "A", "B" }, serializer.ImportedPoints.Select(p => p.Name));
+            serializer.Read(Csv("2.csv", "Name", "C"), 1);
             Assert.Equal("C", Assert.Single(serializer.ImportedPoints).Name);
         }
 

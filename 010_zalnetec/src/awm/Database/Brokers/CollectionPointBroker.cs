@@ -41,7 +41,7 @@ namespace zalnetec.awm.Database.Brokers
                 "pickup_point_latitude", "pickup_point_longitude", "pickup_point_description", "pickup_point_external_id", "pickup_point_last_change",
                 "location_information", "is_lockable", "is_bag_collection",
                 "owner_name", "owner_number", "owner_phonenumber", "owner_email", "facility_number",
-                "zone", "debitor", "charge_id", "created", "is_deleted"
+                "zone", "debitor", "charge_id", "created", "is_deleted", "week_parity"
             };
         }
 
@@ -94,7 +94,8 @@ namespace zalnetec.awm.Database.Brokers
                 MySqlQueryHelper.CreateParam("debitor", MySqlDbType.Text, item.Debitor),
                 MySqlQueryHelper.CreateParam("charge_id", MySqlDbType.VarChar, item.ChargeId),
                 MySqlQueryHelper.CreateParam("created", MySqlDbType.DateTime, item.Created),
-                MySqlQueryHelper.CreateParam("is_deleted", MySqlDbType.Int32, item.IsDeleted ? 1 : 0)
+                MySqlQueryHelper.CreateParam("is_deleted", MySqlDbType.Int32, item.IsDeleted ? 1 : 0),
+                MySqlQueryHelper.CreateParam("week_parity", MySqlDbType.Int32, (int)item.WeekParity)
             };
         }
 
@@ -132,6 +133,7 @@ namespace zalnetec.awm.Database.Brokers
                 ChargeId = row.GetString("charge_id"),
                 Created = row.GetValidDateOrNow("created"),
                 IsDeleted = row.GetBool("is_deleted"),
+                WeekParity = (WeekParity)row.GetInt("week_parity"),
                 LastChange = row.GetValidDateOrNow("last_change")
             };
 
@@ -271,19 +273,23 @@ namespace zalnetec.awm.Database.Brokers
 
         /// <summary>
         /// Saves the points, rewrites their tour assignments and additional addresses, and then
-        /// saves their bins, so each bin is written after the point it refers to.
+        /// saves their bins, so each bin is written after the point it refers to. Bins stored on a
+        /// point that have left it since (to a depot or another point) are saved with them.
         /// </summary>
         public override void Save(IDbConnection connection, IReadOnlyCollection<CollectionPoint> items)
         {
             base.Save(connection, items);
+            var bins = items.SelectMany(point => point.Vats).ToList();
 
             using (IDbCommand cmd = connection.CreateCommand())
             {
                 foreach (var point in items)
                 {
                     cmd.Parameters.Clear();
-                    cmd.CommandText = "DELETE FROM collectionpoint_tour WHERE collectionpoint_id = @cp; DELETE FROM cp_additional_address WHERE id_collectionpoint = @cp;";
                     cmd.Parameters.Add(MySqlQueryHelper.CreateParam("@cp", MySqlDbType.Int32, point.Id));
+                    cmd.CommandText = "SELECT id FROM bin WHERE current_collectionpoint_id = @cp";
+                    bins.AddRange(Fill(cmd).Rows.Cast<DataRow>().Select(row => facade.Get<CollectionVat>(connection, row.GetInt("id"))).Where(bin => bin != null && bin.CollectionPoint != point));
+                    cmd.CommandText = "DELETE FROM collectionpoint_tour WHERE collectionpoint_id = @cp; DELETE FROM cp_additional_address WHERE id_collectionpoint = @cp;";
                     cmd.ExecuteNonQuery();
 
                     foreach (var tourSequence in point.TourSequences.Where(ts => ts.Tour != null))
@@ -326,7 +332,7 @@ namespace zalnetec.awm.Database.Brokers
                 }
             }
 
-            facade.Save(connection, items.SelectMany(point => point.Vats).ToList());
+            facade.Save(connection, bins.Distinct().ToList());
         }
 
         /// <summary>

@@ -203,6 +203,14 @@ namespace zalnetec.awm.Transport.PointRoutes
             AddRange(items);
         }
 
+        /// <summary>
+        /// Appends copies of the points of the given route (shared collection points), as a merge does.
+        /// </summary>
+        public void Add(PointRoute route)
+        {
+            AddRange(route.Select(p => new PointRoutePoint(p)).ToList());
+        }
+
         public void AddRange(IEnumerable<PointRoutePoint> items)
         {
             try
@@ -229,6 +237,17 @@ namespace zalnetec.awm.Transport.PointRoutes
             point.Route = this;
             boundingBox = null;
             HasDirtyComponents = true;
+        }
+
+        /// <summary>
+        /// Inserts the points as one block at the index, in their order.
+        /// </summary>
+        public void Insert(int index, IEnumerable<PointRoutePoint> items)
+        {
+            foreach (var point in items)
+            {
+                Insert(index++, point);
+            }
         }
 
         public void Remove(IReadOnlyCollection<PointRoutePoint> range)

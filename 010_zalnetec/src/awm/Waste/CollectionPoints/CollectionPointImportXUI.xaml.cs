@@ -280,7 +280,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
                             Visuals.ExcelSheetChooserXUI excelSheetChooserXui = new Visuals.ExcelSheetChooserXUI(ofd.FileName, sheets, false, "Wählen Sie das Arbeitsbaltt aus der Daten importiert werden sollen!");
                             if (excelSheetChooserXui.ShowDialog() == true)
                             {
-                                sheetIndex = excelSheetChooserXui.SelectedItem.Index;
+                                sheetIndex = excelSheetChooserXui.SelectedItem.Index + 1;
                             }
                             else return;
                         }

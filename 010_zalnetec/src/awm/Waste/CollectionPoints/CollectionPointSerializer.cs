@@ -93,7 +93,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
         public List<CollectionVat> ImportedBins { get; } = new List<CollectionVat>();
 
         /// <summary>
-        /// Liest eine Sammelstelle je Zeile. A negative sheet index reads the first sheet.
+        /// Liest eine Sammelstelle je Zeile. Sheets count from 1; 0 or a negative number reads the first sheet.
         /// </summary>
         public void Read(string filename, int sheetIndex)
         {
@@ -412,7 +412,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
             var extension = Path.GetExtension(filename).ToLower();
             if (extension == ".xlsx")
             {
-                return new DataTableExcelSerializer().Read(filename, Math.Max(0, sheetIndex), true);
+                return new DataTableExcelSerializer().Read(filename, Math.Max(0, sheetIndex - 1), true);
             }
             if (extension == ".csv")
             {
@@ -468,7 +468,6 @@ namespace zalnetec.awm.Waste.CollectionPoints
                 cp.Type = type;
             }
 
-            cp.MarkAsNotDirty();
             return cp;
         }
 

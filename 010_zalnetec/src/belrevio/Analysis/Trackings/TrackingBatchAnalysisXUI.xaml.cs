@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Diagnostics;
 using zalnetec.awm.Geographic.Locations;
 using zalnetec.awm.Transport.Trackings;
+using zalnetec.awm.Transport.Trackings.Markers;
 using Zalnetec.Library.Visuals;
 using zalnetec.awm.Vehicles;
 using zalnetec.awm.Waste.DumpLocations;
@@ -62,6 +63,14 @@ namespace zalnetec.awm.Analysis.Trackings
                     {
                         TrackingAnalysisPreparation trackingAnalysisPreparation = new TrackingAnalysisPreparation(tracking, Impl.Instance.Resources.GetAll<VehicleLocation>(null), Impl.Instance.Resources.GetAll<DumpLocation>(null));
                         trackingAnalysisPreparation.Execute();
+                    }
+                    // As in the single analysis, a tracking without complete markers gets them
+                    // first, with this window's connection length and dump area.
+                    var marker = new TrackingMarker { TourLocations = Impl.Instance.Resources.GetAll<TourLocation>(null) };
+                    if (marker.HasInvalidTrackBlockTypes(tracking))
+                    {
+                        var settings = PrisatraLibraryConfiguration.Instance.Analysis;
+                        marker.CalculateMarkers(tracking, txtMinConnectionLength.Text.ToInt(), txtDumpArea.Text.ToInt(), settings.MinBreakTimeLeap, settings.MaxBreakMovementRange, settings.SearchRadiusBreakLocations);
                     }
                     TrackingAnalysis analysis = new TrackingAnalysis(tracking, Impl.Instance.Resources.GetAll<TourLocation>(null), Impl.Instance.Resources.GetEnergyConsumptionsForTracking(tracking.Id));
                     // Any exception stops the whole batch and shows one error window. Trackings

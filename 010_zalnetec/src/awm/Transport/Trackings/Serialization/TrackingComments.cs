@@ -30,7 +30,7 @@ namespace zalnetec.awm.Transport.Trackings.Serialization {
     /// <summary>
     /// When reverseGeocode is set, addresses are resolved for every comment before the table is
     /// built. Without it, the address column holds whatever Address was already set, which is an
-    /// empty AddressInformation for comments loaded by Get.
+    /// empty AddressInformation for comments loaded by Get or built by Generate.
     /// </summary>
     public void ExportXlsx(string filename, IReadOnlyCollection<TrackingComment> comments, bool reverseGeocode) {
       if (reverseGeocode) {
@@ -57,8 +57,6 @@ namespace zalnetec.awm.Transport.Trackings.Serialization {
         row["Tour"] = tc.TourName;
         row["Uhrzeit"] = tc.WaypointTime.ToString("HH:mm:ss");
         row["Kommentar"] = tc.Comment;
-        // Throws if Address is null, so comments created by Generate need an address assigned
-        // before export.
         row["Adresse"] = tc.Address.FullAddress;
         row["Google Maps Link"] = tc.GoogleMapsLink;
 
@@ -150,7 +148,7 @@ namespace zalnetec.awm.Transport.Trackings.Serialization {
 
     /// <summary>
     /// Builds a comment from an in-memory waypoint. The waypoint must have a Tracking with a Tour
-    /// and a Vehicle. TrackingDate and Address are left unset.
+    /// and a Vehicle. The address is empty, as for comments loaded by Get.
     /// </summary>
     public TrackingComment Generate(TrackingWaypoint wp) {
       var tc = new TrackingComment();
@@ -163,7 +161,9 @@ namespace zalnetec.awm.Transport.Trackings.Serialization {
       tc.TrackingId = wp.Tracking.Id;
       tc.WaypointId = wp.Id;
       tc.WaypointTime = wp.Time;
+      tc.TrackingDate = wp.Tracking.Recorded;
       tc.GenerateGoogleMapsLink();
+      tc.Address = new AddressInformation();
       return tc;
     }
 

@@ -155,7 +155,7 @@ namespace zalnetec.awm.Transport.Trackings.MapMatching
                                 double offsetHeading = 0;
 
                                 // in Fahrtrichtung nach rechts verschieben
-                                if (MathUtil.HeadingDiff(linkHeading, drivingHeading) < 100)
+                                if (Math.Abs(MathUtil.HeadingDiff(linkHeading, drivingHeading)) < 100)
                                 {
                                     offsetHeading = linkHeading + 90;
                                     if (offsetHeading > 360)
