@@ -14,7 +14,7 @@ namespace awm.Tests
         public void AnExportedVehicleListImportsAgain(string extension)
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
-            var vehicle = new Vehicle { Name = "LKW Süd", Plate = "W-123 AB", BodyType = CollectorType.Seitenlader, Euroclass = Euroclass.Get(EuroclassName.Euro6), Filter = true, EmptyWeight = 12000, FirstCompartment = 3.5 };
+            var vehicle = new Vehicle { Name = "LKW; \"Süd\"", Plate = "W-123 AB", BodyType = CollectorType.Seitenlader, Euroclass = Euroclass.Get(EuroclassName.Euro6), Filter = true, EmptyWeight = 12000, FirstCompartment = 3.5 };
             try
             {
                 new VehicleSerializer().Write(file, new[] { vehicle, new Vehicle { Name = "Leer" } });
@@ -23,7 +23,7 @@ namespace awm.Tests
 
                 Assert.Equal(2, read.Count);
                 var v = read[0];
-                Assert.Equal(("LKW Süd", "W-123 AB", CollectorType.Seitenlader, EuroclassName.Euro6, true, 12000, 3.5), (v.Name, v.Plate, v.BodyType, v.Euroclass.Name, v.Filter, v.EmptyWeight, v.FirstCompartment));
+                Assert.Equal(("LKW; \"Süd\"", "W-123 AB", CollectorType.Seitenlader, EuroclassName.Euro6, true, 12000, 3.5), (v.Name, v.Plate, v.BodyType, v.Euroclass.Name, v.Filter, v.EmptyWeight, v.FirstCompartment));
                 Assert.Equal(("Leer", "", EuroclassName.EEV), (read[1].Name, read[1].Plate, read[1].Euroclass.Name));
             }
             finally
