@@ -72,6 +72,18 @@ namespace Zennetia.SyraLor.Tests
         }
 
         [Fact]
+        public void MapControlInAFormIsRefusedByTheLicence()
+        {
+            // WinForms under Mono needs an X display (Xvfb, see .ci/run).
+            using (var form = new System.Windows.Forms.Form())
+            {
+                var refused = Assert.Throws<InvalidLicenseException>(() => form.Controls.Add(new MapCtrl()));
+                Assert.Equal("Failed to validate license", refused.Message);
+                Assert.Empty(form.Controls);
+            }
+        }
+
+        [Fact]
         public void GeofenceIsRefusedByTheLicence()
         {
             Assert.Throws<InvalidLicenseException>(() => new PolygonFence());

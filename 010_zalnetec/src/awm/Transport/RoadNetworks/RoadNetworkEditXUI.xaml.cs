@@ -41,13 +41,48 @@ namespace zalnetec.awm.Transport.RoadNetworks
             }
         }
 
-        private void buttonEditArcs_MouseUp(object sender, MouseButtonEventArgs e) => Activate(new EditArcToolArcGis(Impl.Instance.RenderingService, ClickRadius));
+        // Each tool works on the edited network's arcs with the actions its entry names, as the arc route editor
+        // sets them up.
+        private void buttonEditArcs_MouseUp(object sender, MouseButtonEventArgs e) => Activate(new EditArcToolArcGis(Impl.Instance.RenderingService, ClickRadius)
+        {
+            IsSelectEnabled = true,
+            IsSplitEnabled = true,
+            IsDeleteEnabled = true,
+            Candidates = roadNetwork,
+            RoadNetwork = roadNetwork
+        });
 
-        private void buttonConcatArcs_MouseUp(object sender, MouseButtonEventArgs e) => Activate(new ConcatArcToolArcGis(Impl.Instance.RenderingService, ClickRadius));
+        private void buttonConcatArcs_MouseUp(object sender, MouseButtonEventArgs e) => Activate(new ConcatArcToolArcGis(Impl.Instance.RenderingService, ClickRadius)
+        {
+            Candidates = roadNetwork,
+            RoadNetwork = roadNetwork
+        });
 
-        private void buttonArcConnections_MouseUp(object sender, MouseButtonEventArgs e) => Activate(new SetArcConnectionToolArcGis(Impl.Instance.RenderingService, ClickRadius));
+        private void buttonArcConnections_MouseUp(object sender, MouseButtonEventArgs e)
+        {
+            var tool = new SetArcConnectionToolArcGis(Impl.Instance.RenderingService, ClickRadius)
+            {
+                Candidates = roadNetwork,
+                RoadNetwork = roadNetwork
+            };
+            // The chosen turn is edited in its own window; closing it starts the next pair.
+            tool.CustomChanged += (toolSender, arcs) =>
+            {
+                var ui = new ArcConnectionXUI(arcs.Item1, arcs.Item2) { Topmost = true };
+                ui.Closed += (a, b) => tool.SelectedObjects = null;
+                ui.Show();
+            };
+            Activate(tool);
+        }
 
-        private void buttonArcFlags_MouseUp(object sender, MouseButtonEventArgs e) => Activate(new SetArcFlagToolArcGis(Impl.Instance.RenderingService, ClickRadius));
+        // Shift + click marks an arc as preferred, Alt + click takes the mark away.
+        private void buttonArcFlags_MouseUp(object sender, MouseButtonEventArgs e) => Activate(new SetArcFlagToolArcGis(Impl.Instance.RenderingService, ClickRadius)
+        {
+            ChangePreferred = true,
+            IsCreateEnabled = true,
+            IsDeleteEnabled = true,
+            Candidates = roadNetwork
+        });
 
         private void buttonSave_MouseUp(object sender, MouseButtonEventArgs e)
         {
