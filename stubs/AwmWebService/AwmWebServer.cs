@@ -2,14 +2,22 @@
 // GET collection-events and GET weighing-events page through the collection_event and weighing_event
 // tables of the awm database (filters from, until, vehicles, types, fractions; startIndex, count) and
 // answer {"items":[…]}, times in UTC. Every call needs the customer, username and authToken parameters
-// (401 without). The notes import, tour folder export, file download and SAP sync have no data source
-// here and answer 501. Errors carry the body {"message","trace"}.
+// (401 without). POST import-tortatix-notes reads the uploaded gzip file "importfile" (lines
+// "time;latitude;longitude;group;text" after a header line, time "yyyy-MM-dd HH:mm:ss") and answers its
+// notes. POST tour-folder-export makes the tour folder file (Tourmappe.csv: one line per cluster with its
+// images) and answers its id, which GET {parent of prefix}files/{id} serves as an attachment (no sign-in).
+// The SAP sync (SAP is a host program: a plain stand-in) streams one step "data: {timestamp,message}" per
+// cluster id sent, the cluster named (as awm names it) by its tour. Errors carry the body {"message","trace"}.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
+using System.Text;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -23,8 +31,12 @@ namespace AwmWebServiceStandIn
             ContractResolver = new CamelCasePropertyNamesContractResolver()
         };
 
+        private static readonly Encoding Bytes = Encoding.GetEncoding("ISO-8859-1");
+
         private readonly string _basePath;
+        private readonly string _filesPath;
         private readonly string _connectionString;
+        private readonly ConcurrentDictionary<string, byte[]> _files = new ConcurrentDictionary<string, byte[]>();
 
         /// <param name="prefix">e.g. http://127.0.0.1:5084/api/awm-desktop/</param>
         /// <param name="connectionString">The awm database.</param>
@@ -34,6 +46,7 @@ namespace AwmWebServiceStandIn
             : base(new Uri(new Uri(prefix), "..").AbsoluteUri)
         {
             _basePath = new Uri(prefix).AbsolutePath.TrimEnd('/');
+            _filesPath = new Uri(new Uri(prefix), "../files/").AbsolutePath;
             _connectionString = connectionString;
         }
 
@@ -45,7 +58,11 @@ namespace AwmWebServiceStandIn
             var query = request.QueryString;
             try
             {
-                if (string.IsNullOrEmpty(query["customer"]) || string.IsNullOrEmpty(query["username"]) || string.IsNullOrEmpty(query["authToken"]))
+                if (request.HttpMethod == "GET" && path.StartsWith(_filesPath))
+                {
+                    Download(context.Response, path.Substring(_filesPath.Length).Trim('/'));
+                }
+                else if (string.IsNullOrEmpty(query["customer"]) || string.IsNullOrEmpty(query["username"]) || string.IsNullOrEmpty(query["authToken"]))
                 {
                     WriteError(context.Response, 401, "Kunde, Benutzer und Token werden benötigt.");
                 }
@@ -57,9 +74,17 @@ namespace AwmWebServiceStandIn
                 {
                     Write(context.Response, 200, new { items = GetWeighingEvents(query) }, JsonSettings);
                 }
-                else if (route == "import-tortatix-notes" || route == "tour-folder-export" || route.EndsWith("/sap-sync/sync-container-plans-back"))
+                else if (request.HttpMethod == "POST" && route == "import-tortatix-notes")
                 {
-                    WriteError(context.Response, 501, $"Die Route '{route}' wird vom Stand-in des awm-Webservice nicht bedient.");
+                    Write(context.Response, 200, ReadNotes(ReadUpload(request, "importfile")), JsonSettings);
+                }
+                else if (request.HttpMethod == "POST" && route == "tour-folder-export")
+                {
+                    Write(context.Response, 200, ExportTourFolder(ReadBody(request)), JsonSettings);
+                }
+                else if (request.HttpMethod == "POST" && route.EndsWith("/sap-sync/sync-container-plans-back"))
+                {
+                    SyncToSap(context.Response, JsonConvert.DeserializeObject<List<int>>(ReadBody(request)));
                 }
                 else
                 {
@@ -177,6 +202,131 @@ namespace AwmWebServiceStandIn
         private static DateTime ToUtc(DateTime local)
         {
             return DateTime.SpecifyKind(local, DateTimeKind.Local).ToUniversalTime();
+        }
+
+        private static string ReadBody(HttpListenerRequest request)
+        {
+            using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        /// <summary>The bytes of the multipart/form-data part of that name.</summary>
+        private static byte[] ReadUpload(HttpListenerRequest request, string name)
+        {
+            var boundary = "--" + request.ContentType.Split(new[] { "boundary=" }, StringSplitOptions.None)[1].Trim('"');
+            var body = new MemoryStream();
+            request.InputStream.CopyTo(body);
+            // ISO-8859-1 maps every byte to one char and back.
+            foreach (var part in Bytes.GetString(body.ToArray()).Split(new[] { boundary }, StringSplitOptions.None))
+            {
+                var headerEnd = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                if (headerEnd >= 0 && part.Substring(0, headerEnd).Contains($"name=\"{name}\""))
+                {
+                    return Bytes.GetBytes(part.Substring(headerEnd + 4, part.Length - headerEnd - 6));
+                }
+            }
+
+            throw new InvalidDataException($"Die Anfrage enthält keine Datei '{name}'.");
+        }
+
+        private static List<object> ReadNotes(byte[] file)
+        {
+            var notes = new List<object>();
+            using (var reader = new StreamReader(new GZipStream(new MemoryStream(file), CompressionMode.Decompress), Encoding.UTF8))
+            {
+                reader.ReadLine();
+                for (var line = reader.ReadLine(); line != null; line = reader.ReadLine())
+                {
+                    var fields = line.Split(new[] { ';' }, 5);
+                    if (fields.Length < 5)
+                    {
+                        throw new InvalidDataException($"Die Zeile '{line}' ist keine Notiz.");
+                    }
+
+                    notes.Add(new
+                    {
+                        Id = 0,
+                        LastChange = DateTime.Now,
+                        Groupname = fields[3],
+                        CreationDate = DateTime.ParseExact(fields[0], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+                        Text = fields[4],
+                        Latitude = double.Parse(fields[1], CultureInfo.InvariantCulture),
+                        Longitude = double.Parse(fields[2], CultureInfo.InvariantCulture),
+                        EditState = 0
+                    });
+                }
+            }
+
+            return notes;
+        }
+
+        private string ExportTourFolder(string json)
+        {
+            var text = new StringBuilder("Abfuhrgebiet;Bilder\r\n");
+            foreach (var cluster in JsonConvert.DeserializeAnonymousType(json, new { Data = new[] { new { ClusterId = 0, Images = new string[0] } } }).Data)
+            {
+                text.Append(cluster.ClusterId.ToString(CultureInfo.InvariantCulture)).Append(';').Append(string.Join(",", cluster.Images ?? new string[0])).Append("\r\n");
+            }
+
+            var id = Guid.NewGuid().ToString("N");
+            _files[id] = Encoding.UTF8.GetBytes(text.ToString());
+            return id;
+        }
+
+        private void Download(HttpListenerResponse response, string id)
+        {
+            if (!_files.TryGetValue(id, out var bytes))
+            {
+                WriteError(response, 404, $"Die Datei '{id}' gibt es nicht.");
+                return;
+            }
+
+            response.AddHeader("Content-Disposition", "attachment; filename=\"Tourmappe.csv\"");
+            response.ContentType = "text/csv";
+            response.ContentLength64 = bytes.Length;
+            response.OutputStream.Write(bytes, 0, bytes.Length);
+            response.Close();
+        }
+
+        private void SyncToSap(HttpListenerResponse response, List<int> clusterIds)
+        {
+            var names = new Dictionary<int, string>();
+            using (var connection = new MySqlConnection(_connectionString))
+            using (var command = connection.CreateCommand())
+            {
+                connection.Open();
+                command.CommandText = "SELECT c.id, t.name FROM cluster AS c LEFT JOIN tour AS t ON t.id = c.id_tour WHERE 1 = 1" + InFilter(command, "c.id", "cluster", clusterIds.Select(id => id.ToString(CultureInfo.InvariantCulture)).ToArray());
+                using (var reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        names[reader.GetInt32(0)] = reader.IsDBNull(1) ? "" : reader.GetString(1);
+                    }
+                }
+            }
+
+            var missing = clusterIds.Where(id => !names.ContainsKey(id)).ToList();
+            if (missing.Count > 0)
+            {
+                WriteError(response, 404, $"Unbekannte Abfuhrgebiete: {string.Join(", ", missing)}");
+                return;
+            }
+
+            response.ContentType = "text/event-stream";
+            response.SendChunked = true;
+            using (var writer = new StreamWriter(response.OutputStream, new UTF8Encoding(false)))
+            {
+                foreach (var id in clusterIds)
+                {
+                    var step = new { Timestamp = DateTime.Now, Message = $"Abfuhrgebiet '{names[id]}' ({id}) an SAP übertragen" };
+                    writer.Write("data: " + JsonConvert.SerializeObject(step, JsonSettings) + "\n\n");
+                    writer.Flush();
+                }
+            }
+
+            response.Close();
         }
 
         private static void WriteError(HttpListenerResponse response, int status, string message, string trace = "")
