@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using Xunit;
 using zalnetec.awm.Database;
+using zalnetec.awm.Database.Updates;
 using Zalnetec.Library.Database;
 using AdminClient = zalnetec.awm.Protocols.ZalnetecAdmin.ZalnetecAdminWebService;
 
@@ -38,7 +39,7 @@ namespace awm.Tests
                     DatabasePort = login.DatabaseAccess.Port,
                     UseSsl = false
                 });
-                Assert.Equal(DatabaseSchemaFixture.LastVersion, facade.GetInstalledVersion());
+                Assert.Equal(new AwmDatabaseUpdater(db.Access).SupportedVersion, facade.GetInstalledVersion());
                 Assert.False(string.IsNullOrEmpty(login.SessionToken));
                 client.Logout(login.SessionToken);
             }

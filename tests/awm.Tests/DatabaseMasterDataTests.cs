@@ -12,7 +12,7 @@ using Zennetia.SyraLor;
 
 namespace awm.Tests
 {
-    /// <summary>Insert, load, update and delete of each kind of master data through PrisatraDatabaseFacade at schema 294.</summary>
+    /// <summary>Insert, load, update and delete of each kind of master data through PrisatraDatabaseFacade.</summary>
     [Collection("Database")]
     public class DatabaseMasterDataTests
     {

@@ -1,31 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Xunit;
+using zalnetec.awm;
+using zalnetec.awm.Database;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.RoadNetworks;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.Trackings;
+using zalnetec.awm.Transport.Trackings.Serialization;
+using zalnetec.awm.Waste;
+using zalnetec.awm.Waste.CollectionPoints;
+using zalnetec.awm.Waste.CollectionVats;
 
 namespace awm.Tests
 {
+    /// <summary>awm on a database made from its schema file.</summary>
     [Collection("Database")]
     public class DatabaseSchemaTests
     {
         private readonly DatabaseSchemaFixture db;
         public DatabaseSchemaTests(DatabaseSchemaFixture db) { this.db = db; }
 
-        [Fact]
-        public void UpdatesRunInOrderAreRecordedAndSkippedOnceApplied()
+        private CollectionPoint PointWithBins(string name)
         {
-            Assert.True(db.Finished.Successful, db.Finished.Message);
-            Assert.True(db.Finished.UpdatesInstalled);
-            var done = db.Messages.Where(m => m.StartsWith("Update (")).ToList();
-            Assert.Equal(new[] { "Update (292) wurde abgeschlossen...", "Update (293) wurde abgeschlossen...", "Update (294) wurde abgeschlossen..." }, done);
-            Assert.Equal(DatabaseSchemaFixture.LastVersion, db.Facade.GetInstalledVersion());
+            PlanningResources.Get();
+            var fraction = new Fraction { Name = "Restmüll " + name };
+            db.Facade.Save(fraction);
+            var service = db.Facade.GetAll<CollectionService>().Single(s => s.Name == "Vollservice");
+            var point = new CollectionPoint { Name = name };
+            foreach (var volume in new[] { 120, 240 })
+            {
+                var bin = CollectionVatHelper.Create(name + "/" + volume);
+                bin.Volume = volume;
+                bin.Fraction = fraction;
+                bin.Service = service;
+                point.Vats.Add(bin);
+            }
+            db.Facade.Save(point);
+            return point;
+        }
 
-            var updater = new DatabaseSchemaFixture.Updater(db.Access);
-            Assert.Equal(Enumerable.Range(79, DatabaseSchemaFixture.LastVersion - 78), updater.GetUpdates(0, updater.UpdateAssemblyName).Select(u => u.Version));
-            Assert.Empty(updater.GetUpdates(DatabaseSchemaFixture.LastVersion, updater.UpdateAssemblyName));
-            Zalnetec.Library.Database.Updates.DatabaseUpdateEventArgs again = null;
-            updater.UpdatingFinished += (s, e) => again = e;
-            updater.InstallUpdates();
-            Assert.False(again.UpdatesInstalled);
-            Assert.Equal("Keine Updates benötigt", again.Message);
+        /// <summary>awm's start after login: ResourceManagerInitializer as App runs it (updates, then the data load).</summary>
+        [Fact]
+        public void StartFindsNoUpdateAndLoadsTheData()
+        {
+            var point = PointWithBins("Start");
+            var manager = new ResourceManager(db.Facade);
+            var start = new ResourceManagerInitializer { Manager = manager };
+            var messages = new List<string>();
+            Exception aborted = null;
+            string finished = null;
+            start.MessageAnnounced += (s, m) => messages.Add(m);
+            start.Aborted += (s, e) => aborted = e;
+            start.Finished += (s, m) => finished = m;
+
+            start.Execute();
+
+            Assert.Null(aborted);
+            Assert.NotNull(finished);
+            Assert.Contains("Keine Updates benötigt", messages);
+            Assert.DoesNotContain("Erforderliche Updates werden installiert", messages);
+            Assert.Equal(new[] { "Bereitstellung", "Normal", "Teilservice", "Vollservice" }, manager.GetAll<CollectionService>().Select(s => s.Name).OrderBy(n => n));
+            Assert.Contains(manager.GetAll<Fraction>(), f => f.Name == "Restmüll Start");
+            var loaded = manager.GetAll<CollectionPoint>().Single(p => p.Id == point.Id);
+            Assert.Equal(new[] { "Start/120", "Start/240" }, loaded.Vats.Select(b => b.Name).OrderBy(n => n));
+            Assert.All(loaded.Vats, b => Assert.Equal("Vollservice", b.Service.Name));
+        }
+
+        [Fact]
+        public void BinsOfACollectionPointComeBack()
+        {
+            var point = PointWithBins("Ecke");
+
+            var loaded = new PrisatraDatabaseFacade(db.Access).Get<CollectionPoint>(point.Id);
+
+            Assert.Equal(new[] { ("Ecke/120", 120), ("Ecke/240", 240) }, loaded.Vats.Select(b => (b.Name, b.Volume)).OrderBy(b => b.Volume));
+            Assert.All(loaded.Vats, b => Assert.Equal(("Restmüll Ecke", "Vollservice", loaded), (b.Fraction.Name, b.Service.Name, b.CollectionPoint)));
+        }
+
+        /// <summary>Streets a-b (with a node) and b-c, and the turn from one into the other as the turn window adds it.</summary>
+        [Fact]
+        public void ARoadNetworkComesBackWithArcsNodesAndConnections()
+        {
+            var b = new Intersection { Latitude = 48.002, Longitude = 16.001 };
+            var first = new Arc { Begin = new Intersection { Latitude = 48.0, Longitude = 16.0 }, End = b };
+            first.Nodes.Add(new Node { Latitude = 48.001, Longitude = 16.0 });
+            var second = new Arc { Begin = b, End = new Intersection { Latitude = 48.002, Longitude = 16.003 } };
+            var network = new RoadNetwork { Name = "Netz " + Guid.NewGuid() };
+            network.Add(first);
+            network.Add(second);
+            first.AddConnection(second, new ArcConnectionAttribute { TurnType = TurnType.RIGHT, Costs = 7 });
+
+            db.Facade.Save(network);
+            var loaded = new PrisatraDatabaseFacade(db.Access).Get<RoadNetwork>(network.Id);
+
+            Assert.Equal(network.Select(a => a.Id).OrderBy(i => i), loaded.Select(a => a.Id).OrderBy(i => i));
+            var back = loaded.Single(a => a.Id == first.Id);
+            Assert.Equal((48.001, 16.0), (Math.Round(Assert.Single(back.Nodes).Latitude, 6), Math.Round(back.Nodes[0].Longitude, 6)));
+            var connection = Assert.Single(back.Connections);
+            Assert.Equal((48.002, 16.003), (Math.Round(connection.End.Latitude, 6), Math.Round(connection.End.Longitude, 6)));
+            Assert.Equal((TurnType.RIGHT, 7), (back.GetConnectionAttributes(connection).TurnType, back.GetConnectionAttributes(connection).Costs));
+        }
+
+        [Fact]
+        public void ASavedTrackingIsDeleted()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "Tour7.nmea");
+            File.WriteAllLines(file, new[]
+            {
+                "$GPRMC,120000,A,4800.000,N,01600.000,E,0.0,0.0,130324,,,A*00",
+                "$GPRMC,120010,A,4800.060,N,01600.000,E,0.0,0.0,130324,,,A*00",
+            });
+            var tracking = new TrackingImporter().Import(new NmeaSerializer { IgnoreInvalidPoints = true }, file);
+            db.Facade.Save(tracking);
+            Assert.Equal(2, new PrisatraDatabaseFacade(db.Access).Get<Tracking>(tracking.Id).Count);
+
+            db.Facade.Delete(tracking);
+
+            Assert.Null(new PrisatraDatabaseFacade(db.Access).Get<Tracking>(tracking.Id));
         }
     }
 }

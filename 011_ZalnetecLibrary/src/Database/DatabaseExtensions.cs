@@ -440,7 +440,7 @@ namespace Zalnetec.Library.Database
             /// <summary>
             /// Erzeugt einen Command für einen Updatebefehl
             /// </summary>
-            public static IDbCommand CreateUpdateCommand(this IDbConnection connection, string table, string whereColumn, string[] columns)
+            public static IDbCommand CreateUpdateCommand(this IDbConnection connection, string table, string whereColumn, params string[] columns)
             {
                 IDbCommand command = connection.CreateCommand();
 

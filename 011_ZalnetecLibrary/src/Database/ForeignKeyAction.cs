@@ -14,6 +14,9 @@ namespace Zalnetec.Library.Database
         /// <summary>
         /// The database's own behaviour (RESTRICT)
         /// </summary>
-        Default
+        Default,
+        cascade = CASCADE,
+        noAction = NO_ACTION,
+        Set_Null = SET_NULL
     }
 }

@@ -14,24 +14,24 @@ namespace Zalnetec.Library.Database.MySql
         public ColumnSchema()
         { }
 
-        public ColumnSchema(string name, MySqlDbType datatype, bool notnull, bool autoincrement, bool unsigned, object defaultValue = null)
+        public ColumnSchema(string name, MySqlDbType datatype, bool notnull, bool autoincrement, bool unsigned, object typeDefaultValue = null)
         {
             this.Name = name;
             this.DataType = datatype;
             this.NotNull = notnull;
             this.AutoIncrement = autoincrement;
-            this.DefaultValue = defaultValue;
+            this.DefaultValue = typeDefaultValue;
             this.Unsigned = unsigned;
         }
         /// <summary>
-        /// Same as the full constructor with Unsigned set to false.
+        /// Same as the full constructor with Unsigned set to false; a key column is NOT NULL.
         /// </summary>
-        public ColumnSchema(string name, MySqlDbType datatype, bool notnull, bool autoincrement = false, object defaultValue = null)
+        public ColumnSchema(string name, MySqlDbType datatype, bool isKeyColumn, bool autoIncrement = false, object defaultValue = null)
         {
             this.Name = name;
             this.DataType = datatype;
-            this.NotNull = notnull;
-            this.AutoIncrement = autoincrement;
+            this.NotNull = isKeyColumn;
+            this.AutoIncrement = autoIncrement;
             this.DefaultValue = defaultValue;
             this.Unsigned = false;
         }

@@ -6,6 +6,11 @@ namespace Zalnetec.Library.Database.MySql
         /// <summary>
         /// No ENGINE clause: the server's default engine
         /// </summary>
-        Default
+        Default,
+        // The spellings the schema updates name (MySQL takes engine names in any case)
+        INNODB,
+        InnoDb,
+        innodb,
+        MyISAM
     }
 }

@@ -5,6 +5,9 @@ namespace Zalnetec.Library.Database.MySql
         DEFAULT,
         HASH,
         BTREE,
-        RTREE
+        RTREE,
+        // The forms the schema updates name
+        Index = DEFAULT,
+        BTree = BTREE
     }
 }

@@ -231,6 +231,14 @@ namespace Zalnetec.Library.Database.MySql
         }
 
         /// <summary>
+        /// Fügt einer bestehenden Tabelle eine Spalte ohne weitere Angaben hinzu
+        /// </summary>
+        public static void AddColumn(IDbConnection connection, string schema, string table, string columnName, MySqlDbType columnType)
+        {
+            AddColumn(connection, schema, table, columnName, columnType, false);
+        }
+
+        /// <summary>
         /// Fügt einer bestehenden Tabelle eine Spalte hinzu, mit der Angabe ob sie NULL-Werte enthalten darf
         /// </summary>
         public static void AddColumn(IDbConnection connection, string schema, string tableName, string columnName, MySqlDbType dbType, bool allowsNull, bool isUnsigned, bool isAutoInc, string defaultValue, string after = null)
@@ -405,7 +413,7 @@ namespace Zalnetec.Library.Database.MySql
         /// <param name="referencedTable">Die Name der Referenz-Tabelle</param>
         /// <param name="referencedColumn">Der Name der Referenz-Spalte</param>
         /// <param name="foreignKeyName">Der Name des Schlüssels</param>
-        public static void AddForeignKey(MySqlConnection connection, string tableName, string columnName, string referencedTable, string referencedColumn, string foreignKeyName, ForeignKeyAction onUpdate = ForeignKeyAction.Default, ForeignKeyAction onDelete = ForeignKeyAction.Default)
+        public static void AddForeignKey(IDbConnection connection, string tableName, string columnName, string referencedTable, string referencedColumn, string foreignKeyName, ForeignKeyAction onUpdate = ForeignKeyAction.Default, ForeignKeyAction onDelete = ForeignKeyAction.Default)
         {
             string table = tableName, column = columnName, reference_table = referencedTable, reference_column = referencedColumn, key = foreignKeyName;
             // Skipped when a foreign key with this name exists. The key is used both as the
@@ -413,7 +421,7 @@ namespace Zalnetec.Library.Database.MySql
             // onUpdate, although the parameters come in the opposite order.
             if (!ExistsForeignKey(connection, table, key))
             {
-                MySqlCommand command = new MySqlCommand(string.Format("ALTER TABLE {0} ADD CONSTRAINT {1} FOREIGN KEY {2} ({3}) REFERENCES {4} ({5}) ON DELETE {6} ON UPDATE {7}", table, key, key, column, reference_table, reference_column, ConvertToSqlForeignKeyAction(onDelete), ConvertToSqlForeignKeyAction(onUpdate)), connection);
+                MySqlCommand command = new MySqlCommand(string.Format("ALTER TABLE {0} ADD CONSTRAINT {1} FOREIGN KEY {2} ({3}) REFERENCES {4} ({5}) ON DELETE {6} ON UPDATE {7}", table, key, key, column, reference_table, reference_column, ConvertToSqlForeignKeyAction(onDelete), ConvertToSqlForeignKeyAction(onUpdate)), connection as MySqlConnection);
                 command.ExecuteNonQuery();
             }
         }
@@ -476,6 +484,14 @@ namespace Zalnetec.Library.Database.MySql
 
             MySqlCommand command = new MySqlCommand(restSql.ToString(), connection as MySqlConnection);
             command.ExecuteNonQuery();
+        }
+
+        /// <summary>
+        /// Umbenennen einer Spalte, mit der Angabe ob sie NULL-Werte enthalten darf
+        /// </summary>
+        public static void Rename(IDbConnection connection, string tableName, string oldName, string newName, MySqlDbType newDbType, bool newAllowsNull, bool newIsUnsigned, object newDefaultValue)
+        {
+            Rename(connection, tableName, oldName, newName, newDbType, !newAllowsNull, newIsUnsigned, newDefaultValue?.ToString());
         }
 
         /// <summary>
@@ -758,6 +774,14 @@ namespace Zalnetec.Library.Database.MySql
 
             MySqlCommand command = new MySqlCommand(string.Format("ALTER TABLE {0} MODIFY COLUMN {1} {2} {3} {4}", table, column, ConvertToSqlType(dataType), notNullString, defaultString), connection as MySqlConnection);
             command.ExecuteNonQuery();
+        }
+
+        /// <summary>
+        /// MODIFY with the statement whether the column may hold NULL values
+        /// </summary>
+        public static void Modify(IDbConnection connection, string table, string column, MySqlDbType dataType, bool allowNull, object defaultValue)
+        {
+            Modify(connection, table, column, dataType, !allowNull, defaultValue?.ToString());
         }
 
         private static void AddParameter(IDbCommand command, string name, string value)

@@ -169,7 +169,7 @@ namespace zalnetec.awm.Database.Brokers
             CollectionPoint item = base.Get(connection, itemId);
             if (item != null)
             {
-                LoadComponents(connection, new Dictionary<int, CollectionPoint> { { item.Id, item } }, " = " + item.Id);
+                LoadComponents(connection, new Dictionary<int, CollectionPoint> { { item.Id, item } }, " = @cp");
             }
             return item;
         }
@@ -195,6 +195,8 @@ namespace zalnetec.awm.Database.Brokers
         {
             using (IDbCommand cmd = connection.CreateCommand())
             {
+                // A single point is read by its id, which the condition takes as @cp.
+                cmd.Parameters.Add(MySqlQueryHelper.CreateParam("@cp", MySqlDbType.Int32, points.Keys.FirstOrDefault()));
                 cmd.CommandText = "SELECT id, current_collectionpoint_id FROM bin WHERE is_deleted = 0 AND current_collectionpoint_id" + idCondition;
                 foreach (DataRow row in Fill(cmd).Rows)
                 {
@@ -341,7 +343,9 @@ namespace zalnetec.awm.Database.Brokers
 
             using (var command = connection.CreateCommand())
             {
-                command.CommandText = "UPDATE collectionpoint SET is_deleted = 1 WHERE id IN (" + string.Join(",", itemIds) + ");";
+                var ids = itemIds.Select((id, i) => MySqlQueryHelper.CreateParam("@id" + i, MySqlDbType.Int32, id)).ToList();
+                command.CommandText = "UPDATE collectionpoint SET is_deleted = 1 WHERE id IN (" + string.Join(",", ids.Select(p => p.ParameterName)) + ");";
+                ids.ForEach(p => command.Parameters.Add(p));
                 command.ExecuteNonQuery();
             }
         }

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace zalnetec.awm.Database.Updates.Versions.Versions08x
 {
     /// <summary>
-    /// Creates the collectionevent table (update 136 renames it to collection_event), which records a timestamped weight per bin and is keyed
+    /// Creates the collection_event table, which records a timestamped weight per bin and is keyed
     /// to collectionvat.
     /// </summary>
     public class DatabaseUpdate80 : Zalnetec.Library.Database.Updates.DatabaseUpdate
@@ -30,10 +30,10 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions08x
             cols.Add(weightSchema);
             cols.Add(idCollectionvatSchema);
             // The table must exist before the foreign key below can be added to it.
-            MySqlSchema.CreateTable(connection as MySqlConnection, "collectionevent", cols, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable(connection as MySqlConnection, "collection_event", cols, "id", Engine.innodb);
 
             //Fremdschlüssel collectionvat anlegen
-            MySqlSchema.AddForeignKey(connection as MySqlConnection, "collectionevent", "id_collectionvat", "collectionvat", "id", "FK_collectionevent_id_collectionvat", ForeignKeyAction.NoAction, ForeignKeyAction.NoAction);
+            MySqlSchema.AddForeignKey(connection as MySqlConnection, "collection_event", "id_collectionvat", "collectionvat", "id", "FK_collectionevent_id_collectionvat", ForeignKeyAction.noAction, ForeignKeyAction.noAction);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions08x
         protected override void Execute(System.Data.IDbConnection connection)
         {
             //Spalte hinzufügen
-            MySqlSchema.AddColumn(connection, connection.Database, "collectionevent", "last_change", MySqlDbType.Timestamp, false, false, false, false, "CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP");
+            MySqlSchema.AddColumn(connection, connection.Database, "collection_event", "last_change", MySqlDbType.Timestamp, false, false, false, false, "CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP");
         }
     }
 }

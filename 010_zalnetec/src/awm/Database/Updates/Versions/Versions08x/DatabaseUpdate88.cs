@@ -28,7 +28,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions08x
             OnMessageAnnounced("Fremdschlüssel von MISSION_LIST.ID_DUMP auf LOCATION.ID wird hinzugefügt");
             // Links id_dump to location with the same noAction/cascade pair used for the other
             // mission_list location keys.
-            MySqlSchema.AddForeignKey(connection as MySqlConnection, "mission_list", "id_dump", "location", "id", "FK_missionlist_dump", ForeignKeyAction.NoAction, ForeignKeyAction.Cascade);
+            MySqlSchema.AddForeignKey(connection as MySqlConnection, "mission_list", "id_dump", "location", "id", "FK_missionlist_dump", ForeignKeyAction.noAction, ForeignKeyAction.cascade);
 
             //Neue Spalte Farbe der Mission
             OnMessageAnnounced("Spalte COLOR wird zur Tabelle MISSION_LIST hinzugefügt");

@@ -156,11 +156,11 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions09x
 
             // The new collection_event links use SET NULL, so deleting a waypoint or vehicle
             // clears the reference instead of blocking the delete.
-            MySqlSchema.AddColumn((MySqlConnection)connection, connection.Database, "collectionevent", "id_waypoint", MySqlDbType.Int32);
-            MySqlSchema.AddColumn((MySqlConnection)connection, connection.Database, "collectionevent", "id_vehicle", MySqlDbType.Int32);
-            MySqlSchema.AddColumn((MySqlConnection)connection, connection.Database, "collectionevent", "position", MySqlDbType.Int64, true, false, false);
-            MySqlSchema.AddForeignKey((MySqlConnection)connection, "collectionevent", "id_waypoint", "waypoint", "id", "FK_collectionevent_id_waypoint_waypoint_id", ForeignKeyAction.SetNull, ForeignKeyAction.SetNull);
-            MySqlSchema.AddForeignKey((MySqlConnection)connection, "collectionevent", "id_vehicle", "vehicle", "id", "FK_collectionevent_id_vehicle_vehicle_id", ForeignKeyAction.SetNull, ForeignKeyAction.SetNull);
+            MySqlSchema.AddColumn((MySqlConnection)connection, connection.Database, "collection_event", "id_waypoint", MySqlDbType.Int32);
+            MySqlSchema.AddColumn((MySqlConnection)connection, connection.Database, "collection_event", "id_vehicle", MySqlDbType.Int32);
+            MySqlSchema.AddColumn((MySqlConnection)connection, connection.Database, "collection_event", "position", MySqlDbType.Int64, true, false, false);
+            MySqlSchema.AddForeignKey((MySqlConnection)connection, "collection_event", "id_waypoint", "waypoint", "id", "FK_collectionevent_id_waypoint_waypoint_id", ForeignKeyAction.SetNull, ForeignKeyAction.SetNull);
+            MySqlSchema.AddForeignKey((MySqlConnection)connection, "collection_event", "id_vehicle", "vehicle", "id", "FK_collectionevent_id_vehicle_vehicle_id", ForeignKeyAction.SetNull, ForeignKeyAction.SetNull);
            
             
             OnMessageAnnounced("Füge die Tabelle 'pointroutepoint' hinzu");
@@ -402,7 +402,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions09x
                 }
             }
 
-            using (IDbCommand updateCommand = connection.CreateUpdateCommand("tracking", "id", new[] { "duration", "length" }))
+            using (IDbCommand updateCommand = connection.CreateUpdateCommand("tracking", "id", "duration", "length"))
             {
                 updateCommand.Parameters.Add(MySqlQueryHelper.CreateParam("id", MySqlDbType.Int32, t.Id));
                 // Length is stored in meters and duration as TimeSpan ticks, which fit the Int64

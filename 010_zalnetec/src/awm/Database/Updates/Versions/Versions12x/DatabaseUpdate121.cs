@@ -31,7 +31,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions12x
             columnSchemata.Add(new ColumnSchema("id_tour", MySqlDbType.Int32, true, false, false, ""));
             // The link table is created before the old column is read; DatabaseUpdate122 drops
             // collectionpoint.id_tour, so this update must run first.
-            MySqlSchema.CreateTable((MySqlConnection)connection, "collectionpoint_tour", columnSchemata, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "collectionpoint_tour", columnSchemata, "id", Engine.MyISAM);
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "collectionpoint_tour", "id_collectionpoint", "collectionpoint", "id", "FK_collectionpoint_tour_id_collectionpoint");
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "collectionpoint_tour", "id_tour", "tour", "id", "FK_collectionpoint_tour_id_tour");
 

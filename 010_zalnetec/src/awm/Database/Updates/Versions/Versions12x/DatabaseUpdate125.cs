@@ -25,7 +25,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions12x
             tariff.Add(new ColumnSchema("id", MySqlDbType.Int32, true, true, false, null));
             tariff.Add(new ColumnSchema("name", MySqlDbType.VarChar, true, false, false, ""));
             tariff.Add(new ColumnSchema("description", MySqlDbType.Text, false, false, false, ""));
-            MySqlSchema.CreateTable((MySqlConnection)connection, "collection_tariff", tariff, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "collection_tariff", tariff, "id", Engine.MyISAM);
 
             // --------------------------------------------------------------- //
             //  Load existing data

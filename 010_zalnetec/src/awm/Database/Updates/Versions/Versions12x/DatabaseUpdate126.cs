@@ -25,7 +25,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions12x
             service.Add(new ColumnSchema("id", MySqlDbType.Int32, true, true, false, null));
             service.Add(new ColumnSchema("name", MySqlDbType.VarChar, true, false, false, ""));
             service.Add(new ColumnSchema("description", MySqlDbType.Text, false, false, false, ""));
-            MySqlSchema.CreateTable((MySqlConnection)connection, "collection_service", service, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "collection_service", service, "id", Engine.MyISAM);
 
             OnMessageAnnounced("Korrigere Collection-Service Werte");
             // Insertion order fixes the ids 1 to 4 in a freshly created table, so old value 0 maps

@@ -32,7 +32,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions12x
                     new ColumnSchema("position", MySqlDbType.Int64, false, false, true, "")
                 };
 
-            MySqlSchema.CreateTable((MySqlConnection)connection, "collectionvatdepot", vatDepot, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "collectionvatdepot", vatDepot, "id", Engine.MyISAM);
 
             OnMessageAnnounced("Füge Spalte ID_COLLECTIONVATDEPOT zur Tabelle COLLECTIONVAT hinzu");
             // Nullable so containers that are not in a depot keep NULL.

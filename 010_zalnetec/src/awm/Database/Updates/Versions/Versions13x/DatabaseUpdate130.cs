@@ -85,12 +85,12 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions13x
          columns.Add( new Zalnetec.Library.Database.MySql.ColumnSchema( "id_fraction", MySql.Data.MySqlClient.MySqlDbType.Int32, true, false, false ) );
          columns.Add( new Zalnetec.Library.Database.MySql.ColumnSchema( "id_dumplocation", MySql.Data.MySqlClient.MySqlDbType.Int32, true, false, false ) );
          columns.Add( new Zalnetec.Library.Database.MySql.ColumnSchema( "dump_amount", MySql.Data.MySqlClient.MySqlDbType.Int16, true, false, false, "0" ) );
-         Zalnetec.Library.Database.MySql.MySqlSchema.CreateTable( (MySql.Data.MySqlClient.MySqlConnection)connection, "dumplocation_fractions", columns, "id", Zalnetec.Library.Database.MySql.Engine.InnoDB );
+         Zalnetec.Library.Database.MySql.MySqlSchema.CreateTable( (MySql.Data.MySqlClient.MySqlConnection)connection, "dump_location_fractions", columns, "id", Zalnetec.Library.Database.MySql.Engine.InnoDB );
 
          // Add Foreignkeys for 'DUMPLOCATION_FRACTIONS'.
          OnMessageAnnounced( "Füge Fremdschlüssel für Tabelle DUMPLOCATION_FRACTIONS hinzu" );
-         Zalnetec.Library.Database.MySql.MySqlSchema.AddForeignKey( (MySql.Data.MySqlClient.MySqlConnection)connection, "dumplocation_fractions", "id_dumplocation", "dump_location", "id", "FK_dumplocation_fractions_id_dumplocation", Zalnetec.Library.Database.ForeignKeyAction.Cascade, Zalnetec.Library.Database.ForeignKeyAction.Cascade );
-         Zalnetec.Library.Database.MySql.MySqlSchema.AddForeignKey( (MySql.Data.MySqlClient.MySqlConnection)connection, "dumplocation_fractions", "id_fraction", "fraction", "id", "FK_dumplocation_fractions_id_fraction", Zalnetec.Library.Database.ForeignKeyAction.Cascade, Zalnetec.Library.Database.ForeignKeyAction.Cascade );
+         Zalnetec.Library.Database.MySql.MySqlSchema.AddForeignKey( (MySql.Data.MySqlClient.MySqlConnection)connection, "dump_location_fractions", "id_dumplocation", "dump_location", "id", "FK_dump_location_fractions_id_dumplocation", Zalnetec.Library.Database.ForeignKeyAction.Cascade, Zalnetec.Library.Database.ForeignKeyAction.Cascade );
+         Zalnetec.Library.Database.MySql.MySqlSchema.AddForeignKey( (MySql.Data.MySqlClient.MySqlConnection)connection, "dump_location_fractions", "id_fraction", "fraction", "id", "FK_dump_location_fractions_id_fraction", Zalnetec.Library.Database.ForeignKeyAction.Cascade, Zalnetec.Library.Database.ForeignKeyAction.Cascade );
 
          // Konvertiere Standortdaten aus der Tabelle 'location'.
          Dictionary<int, int> dumpMap = new Dictionary<int, int>();

@@ -57,8 +57,8 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions13x
 
          // Benenne Tabelle 'dumplocation_fractions' um
          OnMessageAnnounced( "Benenne Tabelle DUMPLOCATION_FRACTIONS um" );
-         // Update 130 creates the table as dumplocation_fractions; from here on it is
-         // dump_location_fractions.
+         // Update 130 creates the table as dump_location_fractions, so this rename goes from the
+         // name dumplocation_fractions.
          MySqlSchema.Rename( connection, "dumplocation_fractions", "dump_location_fractions" );
       }
    }

@@ -27,9 +27,9 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions13x
 
             // This overload of ColumnSchema marks the key column directly, unlike the property
             // initialisers used in update 135.
-            columns.Add(new ColumnSchema("id", MySql.Data.MySqlClient.MySqlDbType.Int32, notnull: true, autoincrement: true, defaultValue: null));
-            columns.Add(new ColumnSchema("code", MySql.Data.MySqlClient.MySqlDbType.VarChar, notnull: false, autoincrement: false, defaultValue: ""));
-            columns.Add(new ColumnSchema("name", MySql.Data.MySqlClient.MySqlDbType.VarChar, notnull: false, autoincrement: false, defaultValue: ""));
+            columns.Add(new ColumnSchema("id", MySql.Data.MySqlClient.MySqlDbType.Int32, isKeyColumn: true, autoIncrement: true, defaultValue: null));
+            columns.Add(new ColumnSchema("code", MySql.Data.MySqlClient.MySqlDbType.VarChar, isKeyColumn: false, autoIncrement: false, defaultValue: ""));
+            columns.Add(new ColumnSchema("name", MySql.Data.MySqlClient.MySqlDbType.VarChar, isKeyColumn: false, autoIncrement: false, defaultValue: ""));
 
             MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "street", columns, "id", Engine.InnoDB);
 

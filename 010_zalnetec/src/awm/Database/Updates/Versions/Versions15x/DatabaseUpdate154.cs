@@ -31,7 +31,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions15x
             List < Zalnetec.Library.Database.MySql.ColumnSchema > columnsType = new List<Zalnetec.Library.Database.MySql.ColumnSchema>();
             columnsType.Add(new Zalnetec.Library.Database.MySql.ColumnSchema("id", MySql.Data.MySqlClient.MySqlDbType.Int32, true, true));
             columnsType.Add(new Zalnetec.Library.Database.MySql.ColumnSchema("name", MySql.Data.MySqlClient.MySqlDbType.VarChar, true, false));
-            Zalnetec.Library.Database.MySql.MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "complaint_type", columnsType, "id", Zalnetec.Library.Database.MySql.Engine.InnoDB);
+            Zalnetec.Library.Database.MySql.MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "complaint_type", columnsType, "id", Zalnetec.Library.Database.MySql.Engine.INNODB);
 
             OnMessageAnnounced("Erstelle Tabelle COMPLAINT");
             List<Zalnetec.Library.Database.MySql.ColumnSchema> columns = new List<Zalnetec.Library.Database.MySql.ColumnSchema>();
@@ -52,7 +52,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions15x
             // No default is given here, unlike the neighbouring optional columns.
             columns.Add(new Zalnetec.Library.Database.MySql.ColumnSchema("complaint_type_id", MySql.Data.MySqlClient.MySqlDbType.Int32, false, false));
             columns.Add(new Zalnetec.Library.Database.MySql.ColumnSchema("contact", MySql.Data.MySqlClient.MySqlDbType.Text, false, false, false, "NULL"));
-            Zalnetec.Library.Database.MySql.MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "complaint", columns, "id", Zalnetec.Library.Database.MySql.Engine.InnoDB);
+            Zalnetec.Library.Database.MySql.MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "complaint", columns, "id", Zalnetec.Library.Database.MySql.Engine.INNODB);
 
             // Foreign keys are added after CreateTable because the referenced tables vehicle, tour
             // and collectionpoint must already exist. The last argument is CASCADE, while every
@@ -70,7 +70,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions15x
             // LONGBLOB holds the raw image bytes inside the database row.
             columnsPicture.Add(new Zalnetec.Library.Database.MySql.ColumnSchema("image", MySql.Data.MySqlClient.MySqlDbType.LongBlob, true, false));
             columnsPicture.Add(new Zalnetec.Library.Database.MySql.ColumnSchema("complaint_id", MySql.Data.MySqlClient.MySqlDbType.Int32, true, false));
-            Zalnetec.Library.Database.MySql.MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "complaint_picture", columnsPicture, "id", Zalnetec.Library.Database.MySql.Engine.InnoDB);
+            Zalnetec.Library.Database.MySql.MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "complaint_picture", columnsPicture, "id", Zalnetec.Library.Database.MySql.Engine.INNODB);
             // Both actions are NO_ACTION here, so a complaint that still has pictures cannot be
             // deleted until they are removed.
             Zalnetec.Library.Database.MySql.MySqlSchema.AddForeignKey((MySql.Data.MySqlClient.MySqlConnection)connection, "complaint_picture", "complaint_id", "complaint", "id", "FK_complaint_picture_complaint", Zalnetec.Library.Database.ForeignKeyAction.NO_ACTION, Zalnetec.Library.Database.ForeignKeyAction.NO_ACTION);

@@ -27,7 +27,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions15x
             columnsInventory.Add(new Zalnetec.Library.Database.MySql.ColumnSchema("container_type_id", MySql.Data.MySqlClient.MySqlDbType.Int32, true, false, false));
             // count defaults to 0, so a new inventory row starts empty.
             columnsInventory.Add(new Zalnetec.Library.Database.MySql.ColumnSchema("count", MySql.Data.MySqlClient.MySqlDbType.Int32, true, false, false, "0"));
-            Zalnetec.Library.Database.MySql.MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "container_depot_inventory", columnsInventory, "id", Zalnetec.Library.Database.MySql.Engine.InnoDB);
+            Zalnetec.Library.Database.MySql.MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "container_depot_inventory", columnsInventory, "id", Zalnetec.Library.Database.MySql.Engine.INNODB);
 
             // Both inventory keys use NO_ACTION, so a depot or container type that still has
             // inventory rows cannot be deleted.
@@ -43,7 +43,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions15x
             columnsContainerDepotTimeWindow.Add(new Zalnetec.Library.Database.MySql.ColumnSchema("time_window_end", MySql.Data.MySqlClient.MySqlDbType.Int32, true, false, false, "0"));
             columnsContainerDepotTimeWindow.Add(new Zalnetec.Library.Database.MySql.ColumnSchema("container_depot_id", MySql.Data.MySqlClient.MySqlDbType.Int32, true, false, false));
             // Nothing here checks that time_window_start is before time_window_end.
-            Zalnetec.Library.Database.MySql.MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "container_depot_time_window", columnsContainerDepotTimeWindow, "id", Zalnetec.Library.Database.MySql.Engine.InnoDB);
+            Zalnetec.Library.Database.MySql.MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "container_depot_time_window", columnsContainerDepotTimeWindow, "id", Zalnetec.Library.Database.MySql.Engine.INNODB);
 
             MySqlSchema.AddForeignKey((MySql.Data.MySqlClient.MySqlConnection)connection, "container_depot_time_window", "container_depot_id", "container_depot", "id", "FK_container_depot_time_window_container_depot_id", Zalnetec.Library.Database.ForeignKeyAction.NO_ACTION, Zalnetec.Library.Database.ForeignKeyAction.NO_ACTION);
 
@@ -54,7 +54,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions15x
             columnsDumpLocationTimeWindow.Add(new Zalnetec.Library.Database.MySql.ColumnSchema("time_window_start", MySql.Data.MySqlClient.MySqlDbType.Int32, true, false, false, "0"));
             columnsDumpLocationTimeWindow.Add(new Zalnetec.Library.Database.MySql.ColumnSchema("time_window_end", MySql.Data.MySqlClient.MySqlDbType.Int32, true, false, false, "0"));
             columnsDumpLocationTimeWindow.Add(new Zalnetec.Library.Database.MySql.ColumnSchema("dump_location_id", MySql.Data.MySqlClient.MySqlDbType.Int32, true, false, false));
-            Zalnetec.Library.Database.MySql.MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "dump_location_time_window", columnsDumpLocationTimeWindow, "id", Zalnetec.Library.Database.MySql.Engine.InnoDB);
+            Zalnetec.Library.Database.MySql.MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "dump_location_time_window", columnsDumpLocationTimeWindow, "id", Zalnetec.Library.Database.MySql.Engine.INNODB);
 
             MySqlSchema.AddForeignKey((MySql.Data.MySqlClient.MySqlConnection)connection, "dump_location_time_window", "dump_location_id", "dump_location", "id", "FK_dump_location_time_window_dump_location_id", Zalnetec.Library.Database.ForeignKeyAction.NO_ACTION, Zalnetec.Library.Database.ForeignKeyAction.NO_ACTION);
 
@@ -70,7 +70,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions15x
             columnsOrderOptimizationJob.Add(new Zalnetec.Library.Database.MySql.ColumnSchema("end", MySql.Data.MySqlClient.MySqlDbType.DateTime, false, false, false));
             // state begins at 0 for a newly created job.
             columnsOrderOptimizationJob.Add(new Zalnetec.Library.Database.MySql.ColumnSchema("state", MySql.Data.MySqlClient.MySqlDbType.Int32, true, false, false, "0"));
-            Zalnetec.Library.Database.MySql.MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "order_optimization_job", columnsOrderOptimizationJob, "id", Zalnetec.Library.Database.MySql.Engine.InnoDB);
+            Zalnetec.Library.Database.MySql.MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "order_optimization_job", columnsOrderOptimizationJob, "id", Zalnetec.Library.Database.MySql.Engine.INNODB);
 
             // The unique key makes a second job with the same guid fail on insert.
             MySqlSchema.AddUnique((MySql.Data.MySqlClient.MySqlConnection)connection, "order_optimization_job", "guid", "UNIQUE_ORDER_OPT_JOB_GUID");

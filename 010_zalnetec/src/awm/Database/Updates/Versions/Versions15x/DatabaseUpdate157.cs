@@ -32,7 +32,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions15x
             columns.Add(new ColumnSchema("customer_id", MySql.Data.MySqlClient.MySqlDbType.Int32, false, false, "NULL"));
             columns.Add(new ColumnSchema("customer_location_id", MySql.Data.MySqlClient.MySqlDbType.Int32, false, false, "NULL"));
             columns.Add(new ColumnSchema("last_change", MySql.Data.MySqlClient.MySqlDbType.DateTime, true, false, false, "CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP"));
-            MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "orders", columns, "id", Zalnetec.Library.Database.MySql.Engine.InnoDB);
+            MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "orders", columns, "id", Zalnetec.Library.Database.MySql.Engine.INNODB);
             // Unique on reference_number. MySQL allows several NULLs in a unique key, so orders
             // without a reference number do not clash.
             MySqlSchema.AddUnique((MySql.Data.MySqlClient.MySqlConnection)connection, "orders", "reference_number", "UNIQUE_orders_reference_number");
@@ -75,7 +75,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions15x
             columnsCustomerLocationTimeWindow.Add(new ColumnSchema("time_window_start", MySql.Data.MySqlClient.MySqlDbType.Int32, true, false, false, "0"));
             columnsCustomerLocationTimeWindow.Add(new ColumnSchema("time_window_end", MySql.Data.MySqlClient.MySqlDbType.Int32, true, false, false, "0"));
             columnsCustomerLocationTimeWindow.Add(new ColumnSchema("customer_location_id", MySql.Data.MySqlClient.MySqlDbType.Int32, true, false, false));
-            MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "customer_location_time_window", columnsCustomerLocationTimeWindow, "id", Zalnetec.Library.Database.MySql.Engine.InnoDB);
+            MySqlSchema.CreateTable((MySql.Data.MySqlClient.MySqlConnection)connection, "customer_location_time_window", columnsCustomerLocationTimeWindow, "id", Zalnetec.Library.Database.MySql.Engine.INNODB);
             MySqlSchema.AddForeignKey((MySql.Data.MySqlClient.MySqlConnection)connection, "customer_location_time_window", "customer_location_id", "customer_location", "id", "FK_custloc_time_window_customer_location", Zalnetec.Library.Database.ForeignKeyAction.NO_ACTION, Zalnetec.Library.Database.ForeignKeyAction.NO_ACTION);
 
             OnMessageAnnounced("Füge Spalte KIND zur Tabelle VEHICLE hinzu");

@@ -36,7 +36,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
                 new ColumnSchema("external_id", MySqlDbType.VarChar, false, false, null),
             };
             // create table
-            MySqlSchema.CreateTable((MySqlConnection)connection, "bin_filllevel", columns, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "bin_filllevel", columns, "id", Engine.MyISAM);
             // The fill-level rows refer to collectionvat, not to a table named bin; bin_id holds
             // collectionvat ids. Both rule arguments are NoAction, so referenced rows are not
             // changed along with them.

@@ -83,7 +83,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
                 new ColumnSchema("last_change", MySqlDbType.DateTime, true, false, false, "CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP"),
             };
             // create table
-            MySqlSchema.CreateTable((MySqlConnection)connection, "bulky_waste_address", columns, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "bulky_waste_address", columns, "id", Engine.MyISAM);
             // no constraints
 
             // Tabelle für Feiertage bei Sperrmüll
@@ -96,7 +96,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
                 new ColumnSchema("date", MySqlDbType.DateTime, true, false, false, null),
             };
             // create table
-            MySqlSchema.CreateTable((MySqlConnection)connection, "bulky_waste_holidays", columns2, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "bulky_waste_holidays", columns2, "id", Engine.MyISAM);
 
             // Die Spalte collectionpoint_id entfernen. Wird nicht mehr benötigt nach Umstellung für Adressen
             OnMessageAnnounced("Entferne Spalte collectionpoint__id aus Tabelle BULKY__WASTE__ORDER");

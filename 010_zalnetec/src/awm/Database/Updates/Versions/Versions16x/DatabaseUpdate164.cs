@@ -66,7 +66,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
             employeeCalendarEntryColumns.Add(new ColumnSchema("date", MySqlDbType.DateTime, true, false, false, ""));
             // New entries start with state 0 unless a value is given.
             employeeCalendarEntryColumns.Add(new ColumnSchema("state", MySqlDbType.Int32, true, false, false, "0"));
-            MySqlSchema.CreateTable((MySqlConnection)connection, "employee_calendar_entry", employeeCalendarEntryColumns, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "employee_calendar_entry", employeeCalendarEntryColumns, "id", Engine.InnoDb);
             // NoAction on delete: an employee with calendar entries cannot be deleted until those
             // entries are removed.
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "employee_calendar_entry", "id_employee", "employee", "id", "FK_employee_calendar_item_id_employee", ForeignKeyAction.NoAction, ForeignKeyAction.NoAction);
@@ -88,7 +88,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
             // Int16 columns with default 0 act as yes/no flags here and in the staff_planning
             // table.
             staffPlanningEntryColumns.Add(new ColumnSchema("is_additional", MySqlDbType.Int16, false, false, false, "0"));
-            MySqlSchema.CreateTable((MySqlConnection)connection, "staff_planning_entry", staffPlanningEntryColumns, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "staff_planning_entry", staffPlanningEntryColumns, "id", Engine.InnoDb);
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "staff_planning_entry", "tour_id", "tour", "id", "FK_staff_planning_entry_tour_id", ForeignKeyAction.NoAction, ForeignKeyAction.Cascade);
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "staff_planning_entry", "vehicle_id", "vehicle", "id", "FK_staff_planning_entry_vehicle_id", ForeignKeyAction.NoAction, ForeignKeyAction.Cascade);
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "staff_planning_entry", "driver_id", "employee", "id", "FK_staff_planning_entry_driver_id", ForeignKeyAction.NoAction, ForeignKeyAction.Cascade);
@@ -111,7 +111,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
             staffPlanningColumns.Add(new ColumnSchema("employees_available", MySqlDbType.Int16, false, false, false, "0"));
             staffPlanningColumns.Add(new ColumnSchema("employees_used_multiply", MySqlDbType.Int16, false, false, false, "0"));
             staffPlanningColumns.Add(new ColumnSchema("vehicles_used_multiply", MySqlDbType.Int16, false, false, false, "0"));
-            MySqlSchema.CreateTable((MySqlConnection)connection, "staff_planning", staffPlanningColumns, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "staff_planning", staffPlanningColumns, "id", Engine.InnoDb);
 
             OnMessageAnnounced("Unnötige Spalten löschen");
             // Undoes the replacement_date column added earlier in this update.
@@ -137,7 +137,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
             // after an account changes.
             staffPlanningLogColumns.Add(new ColumnSchema("useraccount", MySqlDbType.VarChar, true, false, false, ""));
             staffPlanningLogColumns.Add(new ColumnSchema("description", MySqlDbType.Text, true, false, false, ""));
-            MySqlSchema.CreateTable((MySqlConnection)connection, "staff_planning_log", staffPlanningLogColumns, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "staff_planning_log", staffPlanningLogColumns, "id", Engine.InnoDb);
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "staff_planning_log", "id_employee", "employee", "id", "FK_staff_planning_log_employee_id", ForeignKeyAction.NoAction, ForeignKeyAction.NoAction);
         }
     }

@@ -32,14 +32,14 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
             employeeAvailabilityColumns.Add(new ColumnSchema("begin", MySqlDbType.DateTime, true, false, false, ""));
             // A NULL end marks an availability with no end date yet.
             employeeAvailabilityColumns.Add(new ColumnSchema("end", MySqlDbType.DateTime, false, false, false, "NULL"));
-            MySqlSchema.CreateTable((MySqlConnection)connection, "employee_availability", employeeAvailabilityColumns, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "employee_availability", employeeAvailabilityColumns, "id", Engine.InnoDb);
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "employee_availability", "id_employee", "employee", "id", "FK_employee_availability_employee_id", ForeignKeyAction.NoAction, ForeignKeyAction.NoAction);
 
             OnMessageAnnounced("Erstelle Tabelle EMPLOYEE__CONTRACT__TYPE");
             var employeeContractTypeColumns = new List<ColumnSchema>();
             employeeContractTypeColumns.Add(new ColumnSchema("id", MySqlDbType.Int32, true, true, false, ""));
             employeeContractTypeColumns.Add(new ColumnSchema("name", MySqlDbType.VarChar, true, false, false, ""));
-            MySqlSchema.CreateTable((MySqlConnection)connection, "employee_contract_type", employeeContractTypeColumns, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "employee_contract_type", employeeContractTypeColumns, "id", Engine.InnoDb);
             // The unique key rejects two contract types with the same name; an insert with a
             // duplicate name fails.
             MySqlSchema.AddUnique((MySqlConnection)connection, "employee_contract_type", "name", "UNIQUE_employee_contract_type_name");

@@ -33,7 +33,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
             containerCompatibilityClassColumns.Add(new ColumnSchema("id", MySqlDbType.Int32, true, true, false, ""));
             containerCompatibilityClassColumns.Add(new ColumnSchema("name", MySqlDbType.VarChar, true, false, false, ""));
             containerCompatibilityClassColumns.Add(new ColumnSchema("container_kind", MySqlDbType.Int16, true, false, false, ""));
-            MySqlSchema.CreateTable((MySqlConnection)connection, "container_compatibility_class", containerCompatibilityClassColumns, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "container_compatibility_class", containerCompatibilityClassColumns, "id", Engine.InnoDb);
             using (var command = connection.CreateCommand())
             {
                 // Seeds class id 1. The backfill below and the NOT NULL change depend on this row

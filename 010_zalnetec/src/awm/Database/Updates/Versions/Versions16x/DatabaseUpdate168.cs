@@ -23,15 +23,15 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
             var orderPlanningColumns = new List<ColumnSchema>();
             orderPlanningColumns.Add(new ColumnSchema("id", MySqlDbType.Int32, true, true, false, string.Empty));
             // The date column is required and has no default value.
-            orderPlanningColumns.Add(new ColumnSchema("date", MySqlDbType.DateTime, true, false, false, defaultValue: null));
+            orderPlanningColumns.Add(new ColumnSchema("date", MySqlDbType.DateTime, true, false, false, typeDefaultValue: null));
             orderPlanningColumns.Add(new ColumnSchema("state", MySqlDbType.Int16, true, false, false, "0"));
             MySqlSchema.CreateTable((MySqlConnection)connection, "order_planning", orderPlanningColumns);
 
             OnMessageAnnounced($"Erstelle Tabelle ORDER__PLANNING__VEHICLES");
             var orderPlanningVehicles = new List<ColumnSchema>();
             orderPlanningVehicles.Add(new ColumnSchema("id", MySqlDbType.Int32, true, true, false, string.Empty));
-            orderPlanningVehicles.Add(new ColumnSchema("order_planning_id", MySqlDbType.Int32, true, false, false, defaultValue: null));
-            orderPlanningVehicles.Add(new ColumnSchema("vehicle_id", MySqlDbType.Int32, true, false, false, defaultValue: null));
+            orderPlanningVehicles.Add(new ColumnSchema("order_planning_id", MySqlDbType.Int32, true, false, false, typeDefaultValue: null));
+            orderPlanningVehicles.Add(new ColumnSchema("vehicle_id", MySqlDbType.Int32, true, false, false, typeDefaultValue: null));
             MySqlSchema.CreateTable((MySqlConnection)connection, "order_planning_vehicles", orderPlanningVehicles);
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "order_planning_vehicles", "order_planning_id", "order_planning", "id", "FK_order_planning_vehicles_order_planning_id");
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "order_planning_vehicles", "vehicle_id", "vehicle", "id", "FK_order_planning_vehicles_vehicle_id");
@@ -39,8 +39,8 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
             OnMessageAnnounced($"Erstelle Tabelle ORDER__PLANNING__ORDERS");
             var orderPlanningOrders = new List<ColumnSchema>();
             orderPlanningOrders.Add(new ColumnSchema("id", MySqlDbType.Int32, true, true, false, string.Empty));
-            orderPlanningOrders.Add(new ColumnSchema("order_planning_id", MySqlDbType.Int32, true, false, false, defaultValue: null));
-            orderPlanningOrders.Add(new ColumnSchema("order_id", MySqlDbType.Int32, true, false, false, defaultValue: null));
+            orderPlanningOrders.Add(new ColumnSchema("order_planning_id", MySqlDbType.Int32, true, false, false, typeDefaultValue: null));
+            orderPlanningOrders.Add(new ColumnSchema("order_id", MySqlDbType.Int32, true, false, false, typeDefaultValue: null));
             MySqlSchema.CreateTable((MySqlConnection)connection, "order_planning_orders", orderPlanningOrders);
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "order_planning_orders", "order_planning_id", "order_planning", "id", "FK_order_planning_orders_order_planning_id");
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "order_planning_orders", "order_id", "orders", "id", "FK_order_planning_orders_order_id");
@@ -48,8 +48,8 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
             OnMessageAnnounced($"Erstelle Tabelle ORDER__PLANNING__CONTAINER__DEPOTS");
             var orderPlanningContainerDepots = new List<ColumnSchema>();
             orderPlanningContainerDepots.Add(new ColumnSchema("id", MySqlDbType.Int32, true, true, false, string.Empty));
-            orderPlanningContainerDepots.Add(new ColumnSchema("order_planning_id", MySqlDbType.Int32, true, false, false, defaultValue: null));
-            orderPlanningContainerDepots.Add(new ColumnSchema("container_depot_id", MySqlDbType.Int32, true, false, false, defaultValue: null));
+            orderPlanningContainerDepots.Add(new ColumnSchema("order_planning_id", MySqlDbType.Int32, true, false, false, typeDefaultValue: null));
+            orderPlanningContainerDepots.Add(new ColumnSchema("container_depot_id", MySqlDbType.Int32, true, false, false, typeDefaultValue: null));
             MySqlSchema.CreateTable((MySqlConnection)connection, "order_planning_container_depots", orderPlanningContainerDepots);
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "order_planning_container_depots", "order_planning_id", "order_planning", "id", "FK_order_planning_container_depots_order_planning_id");
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "order_planning_container_depots", "container_depot_id", "container_depot", "id", "FK_order_planning_container_depots_container_depot_id");
@@ -57,8 +57,8 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
             OnMessageAnnounced($"Erstelle Tabelle ORDER__PLANNING__DUMP__LOCATIONS");
             var orderPlanningDumpLocations = new List<ColumnSchema>();
             orderPlanningDumpLocations.Add(new ColumnSchema("id", MySqlDbType.Int32, true, true, false, string.Empty));
-            orderPlanningDumpLocations.Add(new ColumnSchema("order_planning_id", MySqlDbType.Int32, true, false, false, defaultValue: null));
-            orderPlanningDumpLocations.Add(new ColumnSchema("dump_location_id", MySqlDbType.Int32, true, false, false, defaultValue: null));
+            orderPlanningDumpLocations.Add(new ColumnSchema("order_planning_id", MySqlDbType.Int32, true, false, false, typeDefaultValue: null));
+            orderPlanningDumpLocations.Add(new ColumnSchema("dump_location_id", MySqlDbType.Int32, true, false, false, typeDefaultValue: null));
             MySqlSchema.CreateTable((MySqlConnection)connection, "order_planning_dump_locations", orderPlanningDumpLocations);
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "order_planning_dump_locations", "order_planning_id", "order_planning", "id", "FK_order_planning_dump_locations_order_planning_id");
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "order_planning_dump_locations", "dump_location_id", "dump_location", "id", "FK_order_planning_dump_locations_dump_location_id");

@@ -29,10 +29,10 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions19x
             OnMessageAnnounced("Neue Spalte VEHICLE.YEAR_OF_CONSTRUCTION");
             // No default is given, so the library's defaults for the new column apply to existing
             // vehicles.
-            MySqlSchema.AddColumn(connection, connection.Database, tableName: "vehicle", columnName: "year_of_construction", dbType: MySqlDbType.Int32);
+            MySqlSchema.AddColumn(connection, connection.Database, table: "vehicle", columnName: "year_of_construction", columnType: MySqlDbType.Int32);
 
             OnMessageAnnounced("Neue Spalte VEHICLE.FIRST_REGISTRATION");
-            MySqlSchema.AddColumn(connection, connection.Database, tableName: "vehicle", columnName: "first_registration", dbType: MySqlDbType.DateTime);
+            MySqlSchema.AddColumn(connection, connection.Database, table: "vehicle", columnName: "first_registration", columnType: MySqlDbType.DateTime);
 
             // Only the name changes; the stored depot ids stay.
             OnMessageAnnounced("Spalte umbenennen COLLECTIONVAT.ID__COLLECTIONVATDEPOT");

@@ -82,7 +82,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions19x
             // The column must exist, with NULL as its start value, before the foreign key on the
             // next line can refer to it.
             MySqlSchema.AddColumn(connection, connection.Database, "collection_event", "collectionpoint_id", MySqlDbType.Int32, defaultValue: "NULL");
-            MySqlSchema.AddForeignKey((MySqlConnection)connection, "collection_event", "collectionpoint_id", "collectionpoint", "id", "FK_collectionevent_collectionpoint_id", ForeignKeyAction.Restrict, ForeignKeyAction.SetNull);
+            MySqlSchema.AddForeignKey((MySqlConnection)connection, "collection_event", "collectionpoint_id", "collectionpoint", "id", "FK_collectionevent_collectionpoint_id", ForeignKeyAction.Restrict, ForeignKeyAction.Set_Null);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions20x
             MySqlSchema.AddColumn(connection, connection.Database, "tour", "successor_tour_id", MySqlDbType.Int32, false, false, false, false, "NULL");
             // This is a self-reference on tour, and the column must already exist for the key to
             // be added.
-            MySqlSchema.AddForeignKey((MySqlConnection)connection, "tour", "successor_tour_id", "tour", "id", "FK_successor_tour", ForeignKeyAction.NoAction, ForeignKeyAction.Cascade);
+            MySqlSchema.AddForeignKey((MySqlConnection)connection, "tour", "successor_tour_id", "tour", "id", "FK_successor_tour", ForeignKeyAction.noAction, ForeignKeyAction.cascade);
 
 
             OnMessageAnnounced("Füge Spalten für Einsatzzeiten bei Tour hinzu");

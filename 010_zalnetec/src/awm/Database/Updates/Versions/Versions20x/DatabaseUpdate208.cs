@@ -25,11 +25,11 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions20x
             columns.Add(new ColumnSchema("collectionpoint_id", MySqlDbType.Int32, true, false, false, null));
             columns.Add(new ColumnSchema("action", MySqlDbType.Int32, true, false, false, null));
             columns.Add(new ColumnSchema("date", MySqlDbType.DateTime, true, false, false, null));
-            MySqlSchema.CreateTable((MySqlConnection)connection, "collectionpoint_tour_change", columns, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "collectionpoint_tour_change", columns, "id", Engine.innodb);
             // Both keys use noAction, so tours and collection points with recorded changes cannot
             // simply be removed.
-            MySqlSchema.AddForeignKey((MySqlConnection)connection, "collectionpoint_tour_change", "tour_id", "tour", "id", "FK_collectionpoint_tour_change_tour_id", ForeignKeyAction.NoAction, ForeignKeyAction.NoAction);
-            MySqlSchema.AddForeignKey((MySqlConnection)connection, "collectionpoint_tour_change", "collectionpoint_id", "collectionpoint", "id", "FK_collectionpoint_tour_change_collectionpoint_id", ForeignKeyAction.NoAction, ForeignKeyAction.NoAction);
+            MySqlSchema.AddForeignKey((MySqlConnection)connection, "collectionpoint_tour_change", "tour_id", "tour", "id", "FK_collectionpoint_tour_change_tour_id", ForeignKeyAction.noAction, ForeignKeyAction.noAction);
+            MySqlSchema.AddForeignKey((MySqlConnection)connection, "collectionpoint_tour_change", "collectionpoint_id", "collectionpoint", "id", "FK_collectionpoint_tour_change_collectionpoint_id", ForeignKeyAction.noAction, ForeignKeyAction.noAction);
         }
     }
 }

@@ -33,7 +33,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions26x
                 "branch_access_region",
                 "region",
                 MySqlDbType.LongText,
-                notNull: false, 
+                allowNull: true, 
                 defaultValue: null);
         }
     }

@@ -69,7 +69,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions26x
                 (MySqlConnection)connection,
                 "bin_snapshot",
                 "INDEX_bin_id_valid_from",
-                Zalnetec.Library.Database.MySql.IndexType.BTREE,
+                Zalnetec.Library.Database.MySql.IndexType.BTree,
                 false,
                 new string[] { "bin_id", "valid_from" });
 

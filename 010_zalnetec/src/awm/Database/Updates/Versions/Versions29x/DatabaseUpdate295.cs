@@ -47,13 +47,13 @@ public class DatabaseUpdate295 : DatabaseUpdate
         // NULL leaves it empty.
         MySqlSchema.Rename(
             connection,
-            table: "route_status_entry",
-            column: "time",
+            tableName: "route_status_entry",
+            oldName: "time",
             newName: "last_change",
-            type: MySqlDbType.DateTime,
-            notNull: false,
-            unsigend: false,
-            defaultValue: "CURRENT_TIMESTAMP");
+            newDbType: MySqlDbType.DateTime,
+            newAllowsNull: true,
+            newIsUnsigned: false,
+            newDefaultValue: "CURRENT_TIMESTAMP");
 
         OnMessageAnnounced("Füge neue Spalten zu route_status_entry hinzu…");
         // Both columns must exist before the data migration below fills them.

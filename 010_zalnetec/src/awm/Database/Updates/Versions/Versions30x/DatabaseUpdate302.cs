@@ -29,8 +29,8 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions30x
             OnMessageAnnounced("Erzeuge Indizes auf „bin“-Tabelle für Chipnummern-Kreuzvergleich");
             // The two indexes have their columns in opposite order, so a lookup led by either chip
             // number column can use an index.
-            MySqlSchema.AddIndex((MySqlConnection)connection, "bin", "INDEX_bin_chipnumber_chipnumber_alternative", IndexType.DEFAULT, false, "chipnumber", "chipnumber_alternative");
-            MySqlSchema.AddIndex((MySqlConnection)connection, "bin", "INDEX_bin_chipnumber_alternative_chipnumber", IndexType.DEFAULT, false, "chipnumber_alternative", "chipnumber");
+            MySqlSchema.AddIndex((MySqlConnection)connection, "bin", "INDEX_bin_chipnumber_chipnumber_alternative", IndexType.Index, false, "chipnumber", "chipnumber_alternative");
+            MySqlSchema.AddIndex((MySqlConnection)connection, "bin", "INDEX_bin_chipnumber_alternative_chipnumber", IndexType.Index, false, "chipnumber_alternative", "chipnumber");
 
             //#37655 Erstelle virtuelle Spalte date und Index belt_checks
             OnMessageAnnounced("Erzeuge virtuelle Spalte „collection_event.date“");
@@ -43,7 +43,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions30x
             }
             // Lets queries filter by calendar day and vehicle without applying DATE() to time for
             // each row.
-            MySqlSchema.AddIndex((MySqlConnection)connection, "collection_event", "INDEX_collection_event_date_id_vehicle", IndexType.DEFAULT, false, "date", "id_vehicle");
+            MySqlSchema.AddIndex((MySqlConnection)connection, "collection_event", "INDEX_collection_event_date_id_vehicle", IndexType.Index, false, "date", "id_vehicle");
         }
 
         #endregion

@@ -36,14 +36,14 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions31x
             OnMessageAnnounced("Erstelle Index für „collectionpoint (is_deleted, name, id)“");
             // Composite index ordered is_deleted, name, id, so lookups must filter on is_deleted
             // before name to use it.
-            MySqlSchema.AddIndex((MySqlConnection)connection, "collectionpoint", "INDEX_collectionpoint_is_deleted_name_id", IndexType.DEFAULT, false,
+            MySqlSchema.AddIndex((MySqlConnection)connection, "collectionpoint", "INDEX_collectionpoint_is_deleted_name_id", IndexType.Index, false,
                 "is_deleted", "name", "id");
 
             // #36877 Erstelle Index für "bin"
             OnMessageAnnounced("Erstelle Index für bin (is_deleted, current_collectionpoint_id)");
             // Index ordered is_deleted, current_collectionpoint_id to serve queries that filter on
             // both, with is_deleted first.
-            MySqlSchema.AddIndex((MySqlConnection)connection, "bin", "INDEX_bin_is_deleted_current_collectionpoint_id", IndexType.DEFAULT, false,
+            MySqlSchema.AddIndex((MySqlConnection)connection, "bin", "INDEX_bin_is_deleted_current_collectionpoint_id", IndexType.Index, false,
                 "is_deleted", "current_collectionpoint_id");
         }
 
@@ -71,7 +71,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions31x
             {
                 // Erstellen Sie den Index für "waypoint"
                 OnMessageAnnounced("Erstelle Index für „waypoint (meta_tag, id_tracking)“");
-                MySqlSchema.AddIndex((MySqlConnection)connection, "waypoint", "INDEX_waypoint_meta_tag_id_tracking", IndexType.DEFAULT, false,
+                MySqlSchema.AddIndex((MySqlConnection)connection, "waypoint", "INDEX_waypoint_meta_tag_id_tracking", IndexType.Index, false,
                     "meta_tag", "id_tracking");
             }
         }

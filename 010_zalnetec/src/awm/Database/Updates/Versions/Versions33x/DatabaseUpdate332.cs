@@ -22,7 +22,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions33x
             MySqlSchema.AddColumn(connection, connection.Database, "cluster", "parent_id", MySql.Data.MySqlClient.MySqlDbType.Int32);
             // Deleting a parent cluster cascades to its child clusters, so a whole subtree is
             // removed with one delete.
-            MySqlSchema.AddForeignKey((MySql.Data.MySqlClient.MySqlConnection)connection, "cluster", "parent_id", "cluster", "id", "FK_cluster_parent_id", ForeignKeyAction.Cascade, ForeignKeyAction.NoAction);
+            MySqlSchema.AddForeignKey(connection, "cluster", "parent_id", "cluster", "id", "FK_cluster_parent_id", ForeignKeyAction.Cascade, ForeignKeyAction.NoAction);
 
             OnMessageAnnounced("Neue Spalte 'collection_tariff.description_app' hinzufügen...");
             // Inserted after description so that both descriptions sit next to each other in the

@@ -56,7 +56,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions10x
                         new ColumnSchema("company", MySqlDbType.VarChar, true, false, false, "")
                 },
                 "id",
-                Zalnetec.Library.Database.MySql.Engine.InnoDB
+                Zalnetec.Library.Database.MySql.Engine.INNODB
                 );
 
             // Both name and reference_number must be unique, so two customers can never share

@@ -39,7 +39,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions11x
                  "cluster_collectionpoint",
                  colums,
                  "id",
-                 Engine.InnoDB);
+                 Engine.INNODB);
             // Both foreign keys cascade on delete and update, so removing a cluster or a
             // collection point also removes its link rows.
             MySqlSchema.AddForeignKey(
