@@ -73,10 +73,8 @@ namespace awm.Tests
         [Fact]
         public void EventsOfAVehicleAndDayComeFromTheDatabase()
         {
-            // is_locked comes with update 295 (MySQL 8 SQL)
-            Sql(@"ALTER TABLE collection_event ADD COLUMN IF NOT EXISTS is_locked BIT NOT NULL DEFAULT 0;
-                INSERT INTO collection_event (id, time, weight, chipnumber, latitude, longitude, id_vehicle) VALUES
-                (1, '2024-03-13 07:00:00', 12.5, 'C1', 48.1, 16.3, 7), (2, '2024-03-13 08:00:00', 9, 'C2', 48.2, 16.4, 8), (3, '2024-03-15 07:00:00', 3, 'C3', 48.1, 16.3, 7);
+            Sql(@"INSERT INTO collection_event (id, time, weight, chipnumber, chipnumber_alternative, latitude, longitude, id_vehicle) VALUES
+                (1, '2024-03-13 07:00:00', 12.5, 'C1', '', 48.1, 16.3, 7), (2, '2024-03-13 08:00:00', 9, 'C2', '', 48.2, 16.4, 8), (3, '2024-03-15 07:00:00', 3, 'C3', '', 48.1, 16.3, 7);
                 INSERT INTO weighing_event (id, time, weight_net, vehicle_id, tour_id, fraction_id, weighing_event_type) VALUES
                 (1, '2024-03-13 12:00:00', 8.5, 7, 3, 2, 1), (2, '2024-03-13 13:00:00', 4, 8, 3, 2, 1)");
             var client = new AwmWebService();
