@@ -267,9 +267,9 @@ namespace Zalnetec.Gip
 					// more wrap, because C# masks an int shift count to five bits.
 					interestBitCode |= 1 << interestBit;
 				}
-				// A segment matches only if some requested bit is set in both access_tow and
-				// access_bkw.
-				query.AppendFormat(" AND (`access_tow` & `access_bkw` & {0}) > 0", interestBitCode);
+				// A segment matches if some requested bit is set in access_tow or access_bkw, that
+				// is, if it is open in either direction.
+				query.AppendFormat(" AND ((`access_tow` | `access_bkw`) & {0}) > 0", interestBitCode);
 			}
 
 			if (filter.RegionalCodeAllowList.Any())

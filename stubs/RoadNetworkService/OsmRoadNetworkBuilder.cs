@@ -23,7 +23,8 @@ namespace RoadNetworkService
 
         /// <summary>
         /// Ways whose highway tag names an included street type and that have a node inside one of
-        /// the relations' areas become arcs, split at every node shared with another such way.
+        /// the relations' areas become arcs, split at every node shared with another such way; an arc
+        /// of a way that is not oneway is followed by its reverse arc.
         /// </summary>
         public static OsmRoadNetwork Build(string osmFilePath, OsmGenerateRoadNetworkDto model)
         {
@@ -120,6 +121,11 @@ namespace RoadNetworkService
                     }
 
                     network.Arcs.Add(arc);
+                    if (!arc.IsOneway)
+                    {
+                        network.Arcs.Add(RoadNetworkServer.Reverse(arc));
+                    }
+
                     foreach (var intersectionId in new[] { nodeIds[start], nodeIds[i] }.Where(intersectionIds.Add))
                     {
                         network.Intersections.Add(new Intersection { Id = intersectionId, Latitude = nodes[intersectionId].Y, Longitude = nodes[intersectionId].X });

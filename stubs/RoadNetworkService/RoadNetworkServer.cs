@@ -1,6 +1,6 @@
 // Stand-in of the road network web service: answers the routes that RoadNetworkServiceClient calls,
 // computing GIP lookup tables and GIP road networks from a local GIP data set through Zalnetec.Gip and
-// OSM road networks from a local OSM XML file.
+// OSM road networks from a local OSM XML file; a street open both ways comes with its reverse arc.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -125,7 +125,8 @@ namespace RoadNetworkService
 
         /// <summary>
         /// Each GIP link becomes one arc between the intersections of its two nodes; a link open to the
-        /// requested modes in one direction only becomes a oneway arc in that direction.
+        /// requested modes in one direction only becomes a oneway arc in that direction, one open both ways
+        /// gets its reverse arc as well.
         /// </summary>
         private async Task<GipRoadNetwork> GetGipRoadNetwork(GipFilter filter)
         {
@@ -172,10 +173,37 @@ namespace RoadNetworkService
                     }
 
                     roadNetwork.Arcs.Add(arc);
+                    if (towards && backwards)
+                    {
+                        roadNetwork.Arcs.Add(Reverse(arc));
+                    }
                 }
 
                 return roadNetwork;
             }
+        }
+
+        /// <summary>
+        /// The arc of the other direction of a street open both ways, as the service's callers read it: it
+        /// follows the arc, its id is the arc's with a leading "-", the two name each other as ReverseArcId,
+        /// and its intersections and nodes come in the other order.
+        /// </summary>
+        internal static T Reverse<T>(T arc) where T : Arc
+        {
+            var reverse = JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(arc));
+            reverse.Id = "-" + arc.Id;
+            reverse.StartIntersectionId = arc.EndIntersectionId;
+            reverse.EndIntersectionId = arc.StartIntersectionId;
+            reverse.Nodes.Reverse();
+            for (var i = 0; i < reverse.Nodes.Count; i++)
+            {
+                reverse.Nodes[i].Ordering = i;
+                reverse.Nodes[i].ArcId = reverse.Id;
+            }
+
+            arc.ReverseArcId = reverse.Id;
+            reverse.ReverseArcId = arc.Id;
+            return reverse;
         }
 
         private static int ToInt(string value)

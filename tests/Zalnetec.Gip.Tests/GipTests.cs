@@ -39,7 +39,7 @@ namespace Zalnetec.Gip.Tests
         [Theory]
         [InlineData(new int[0], new int[0], new int[0], null, "L1,L2,L3")]
         [InlineData(new[] { 6 }, new int[0], new[] { 1 }, null, "L1,L2")]
-        [InlineData(new int[0], new[] { 2 }, new int[0], null, "L1")]
+        [InlineData(new int[0], new[] { 2 }, new int[0], null, "L1,L2")]
         [InlineData(new int[0], new[] { 0, 7 }, new int[0], null, "L3")]
         [InlineData(new int[0], new int[0], new int[0], "90002", "L3")]
         public void Links_are_filtered_by_state_interest_bits_subnet_and_region(int[] states, int[] interestBits, int[] subnets, string regionalCode, string expected)

@@ -35,10 +35,11 @@ namespace Zalnetec.Road_Network.Sdk.Tests
 
                 Assert.True(network.IsSuccess, network.ErrorData as string);
                 Assert.Equal("V_1_10", network.Data.Version);
-                var arc = Assert.Single(network.Data.Arcs);
+                Assert.Equal(new[] { "L1", "-L1", "L2" }, network.Data.Arcs.Select(a => a.Id));
+                var arc = network.Data.Arcs[0];
                 Assert.Equal(("L1", "Hauptstraße", "Wien 1", "N1", "N2"), (arc.Id, arc.Street, arc.City, arc.StartIntersectionId, arc.EndIntersectionId));
                 Assert.Equal(new[] { 16.0, 16.1 }, arc.Nodes.Select(node => node.Longitude));
-                Assert.Equal(new[] { "N1", "N2" }, network.Data.Intersections.Select(intersection => intersection.Id).OrderBy(id => id));
+                Assert.Equal(new[] { "N1", "N2", "N3" }, network.Data.Intersections.Select(intersection => intersection.Id).OrderBy(id => id));
                 Assert.True(table.IsSuccess);
                 Assert.Equal(new[] { "Wien 1", "Wien 2" }, table.Data.Select(entry => entry.Value));
             }

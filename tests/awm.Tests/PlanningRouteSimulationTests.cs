@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 using zalnetec.awm.Planning;
@@ -20,9 +21,9 @@ namespace awm.Tests
     public class PlanningRouteSimulationTests
     {
         // A cluster as the cluster broker loads it: two points with 100 kg bins linked to the
-        // street, start and end at its west end, the dump at its east end, a route collecting on
-        // the street and driving back on its reverse.
-        static Cluster Cluster(out ArcRoute route)
+        // street (the second to its reverse if asked), start and end at its west end, the dump at its
+        // east end, a route collecting on the street and driving back on its reverse.
+        internal static Cluster Cluster(out ArcRoute route, bool secondOnReverse = false)
         {
             PlanningResources.Get();
             var scenario = new Scenario { Network = PlanningScenarioTests.Street(out var arc) };
@@ -49,26 +50,47 @@ namespace awm.Tests
                 bin.Volume = 240;
                 bin.ServiceInfos.Add(new BinServiceInfo { CollectionsPerYear = 52, ValidFrom = new DateTime(2020, 1, 1) });
                 point.Vats.Add(bin);
-                scenario.AddLink(point, arc, arc.Nodes[i]);
+                var street = secondOnReverse && i == 2 ? arc.Reverse : arc;
+                scenario.AddLink(point, street, street.Nodes[i]);
                 cluster.Add(point);
             }
             route = new ArcRoute { Name = "Sim-1" };
             route.Add(arc, true);
-            route.Add(arc.Reverse, false);
+            route.Add(arc.Reverse, secondOnReverse);
             cluster.Route = route;
             return cluster;
         }
 
         // The program's route simulation (ScenarioHelper.AnalyseClusterWithSimulation) drives the
-        // cluster but its results go through TrackingMarker.CalculateMarkers, whose error dialog
-        // (ExceptionXUI) needs WPF: under Mono only the checks before the drive are tested.
-
-        [Fact]
-        public void RouteCollectingTheClusterStreetsIsInStep()
+        // cluster and then prepares its results through TrackingMarker.CalculateMarkers, whose error
+        // dialog (ExceptionXUI) needs WPF: under Mono the run stops there, after the drive, so the
+        // drive is read from the dumps it announces.
+        private static List<string> Dumps(ClusterRouteSimulation simulation)
         {
-            var cluster = Cluster(out var route);
+            var dumps = new List<string>();
+            simulation.MessageAnnounced += (sender, message) => { if (message.StartsWith("Entleerung")) dumps.Add(message); };
+            var error = Record.Exception(() => simulation.Execute(null));
+            Assert.True(error == null || error.Message.Contains("PresentationFramework"), error?.ToString());
+            return dumps;
+        }
 
-            new ClusterRouteSimulation(cluster) { Route = route }.CheckIfSynchronized();
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void NewClusterDumpsOnlyWhenFull(bool bothSides)
+        {
+            // Full means at the new cluster's loading percentage of the vehicle's net load.
+            var cluster = Cluster(out var route, !bothSides);
+            if (bothSides)
+            {
+                // A street collected from both sides serves its reverse too.
+                route.Sections[0].Arc.Type = ArcType.BothSides;
+                cluster.Set.Scenario.AddLink(cluster.CollectionPoints.First(), route.Sections[1].Arc, route.Sections[1].Arc.Nodes[1]);
+            }
+
+            var dumps = Dumps(new ClusterRouteSimulation(cluster) { Route = route });
+
+            Assert.Equal(new[] { "Entleerung: 200 kg, 0 kg" }, dumps);
         }
 
         [Theory]
@@ -82,17 +104,6 @@ namespace awm.Tests
 
             var ex = Assert.Throws<Zalnetec.Library.ValidationException>(() => new ClusterRouteSimulation(cluster) { Route = route }.Execute(null));
             Assert.Contains(message, ex.Message);
-        }
-
-        [Fact]
-        public void StreetCollectedFromBothSidesServesItsReverseToo()
-        {
-            var cluster = Cluster(out var route);
-            var street = route.Sections[0].Arc;
-            street.Type = ArcType.BothSides;
-            cluster.Set.Scenario.AddLink(cluster.CollectionPoints.First(), street.Reverse, street.Reverse.Nodes[1]);
-
-            new ClusterRouteSimulation(cluster) { Route = route }.CheckIfSynchronized();
         }
 
         [Fact]

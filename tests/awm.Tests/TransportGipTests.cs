@@ -18,6 +18,7 @@ namespace awm.Tests
     /// The GIP window: GipRoadNetworkService downloads the network from the road network service (the loopback
     /// stand-in serving a small GIP data set, at the RoadNetworkServiceUrl setting) and imports it.
     /// </summary>
+    [Collection("RoadNetworkServiceUrl")]
     public class TransportGipTests
     {
         /// <summary>
@@ -37,20 +38,26 @@ namespace awm.Tests
         private static GenerateRoadNetworkViaGipModel Model(params int[] functionalClasses) =>
             new GenerateRoadNetworkViaGipModel { Filter = new GipFilter { FunctionalRoadClassAllowList = functionalClasses.ToList() }, Settings = new PostProcessingSettings() };
 
+        /// <summary>
+        /// For cars (interest bit 2): L1, open both ways, comes with its reverse, L2 is a one-way street for cars.
+        /// </summary>
         [Fact]
         public Task A_gip_data_set_from_the_road_network_service_becomes_a_road_network() => WithService(GipTestDataSet.Create(), async service =>
         {
             var mappings = new[] { Mapping("1", ArcType.BothSides), Mapping("2", ArcType.RightSide) };
+            var model = Model(1, 2);
+            model.Filter.InterestBitIndexAllowList.Add(2);
 
-            var gipRoadNetwork = await service.GetGipRoadNetwork(Model(1, 2));
+            var gipRoadNetwork = await service.GetGipRoadNetwork(model);
             service.ImportRoadNetwork(gipRoadNetwork, null, new ImportFromGipModel { Mappings = mappings, RoadNetworkName = "GIP 1" });
 
             var network = Impl.Instance.Resources.GetAll<RoadNetwork>().Single(n => n.Name == "GIP 1");
-            var arcs = network.OrderBy(arc => arc.ExternalId).ToList();
-            Assert.Equal(new[] { "#L1@gip2;", "#L2@gip2;", "#L3@gip2;" }, arcs.Select(arc => arc.ExternalId));
-            Assert.Equal(("Hauptstraße", "Wien 1", ArcType.BothSides, false), (arcs[0].Address.Street, arcs[0].Address.City, arcs[0].Type, arcs[0].IsOneway));
-            Assert.Equal((ArcType.BothSides, true), (arcs[1].Type, arcs[1].IsOneway));
-            Assert.Same(arcs[0].End, arcs[1].Begin);
+            var arcs = network.OrderBy(arc => arc.ExternalId, StringComparer.Ordinal).ToList();
+            Assert.Equal(new[] { "#-L1@gip2;", "#L1@gip2;", "#L2@gip2;" }, arcs.Select(arc => arc.ExternalId));
+            Assert.Equal(("Hauptstraße", "Wien 1", ArcType.BothSides, false), (arcs[1].Address.Street, arcs[1].Address.City, arcs[1].Type, arcs[1].IsOneway));
+            Assert.Equal((arcs[1].End, arcs[1].Begin, arcs[0]), (arcs[0].Begin, arcs[0].End, arcs[1].Reverse));
+            Assert.Equal((ArcType.BothSides, true, false), (arcs[2].Type, arcs[2].IsOneway, arcs[2].Reverse != null));
+            Assert.Same(arcs[1].End, arcs[2].Begin);
         });
 
         /// <summary>

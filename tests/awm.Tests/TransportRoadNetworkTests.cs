@@ -1,25 +1,69 @@
+using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
+using zalnetec.awm;
 using zalnetec.awm.Transport.Intersections;
 using zalnetec.awm.Transport.RoadNetworks;
 using zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps;
+using zalnetec.awm.Transport.RoadNetworks.Creation.RoadNetworkingMicroservice;
 using zalnetec.awm.Transport.RoadNetworks.Validation;
+using zalnetec.awm.Transport.RoadNetworks.Validation.Problems;
+using zalnetec.Road_Network.Objects.Osm;
 
 namespace awm.Tests
 {
+    [Collection("RoadNetworkServiceUrl")]
     public class TransportRoadNetworkTests
     {
         /// <summary>
         /// The road network manager's "import from OSM" menu: OSMRoadNetworkFactory.Create on the chosen file
         /// (nodes 1, 2, 3 going north-east and the given ways).
         /// </summary>
-        private static RoadNetwork FromOsmFile(string ways)
+        private static RoadNetwork FromOsmFile(string ways) => new OSMRoadNetworkFactory().Create(OsmFile(ways), "Test");
+
+        private static string OsmFile(string ways)
         {
             var file = Path.GetTempFileName();
             File.WriteAllText(file, @"<?xml version=""1.0""?><osm>
  <node id=""1"" lat=""48.0"" lon=""16.0""/><node id=""2"" lat=""48.001"" lon=""16.0""/><node id=""3"" lat=""48.002"" lon=""16.001""/>" + ways + "</osm>");
-            return new OSMRoadNetworkFactory().Create(file, "Test");
+            return file;
+        }
+
+        /// <summary>
+        /// The Overpass window's generation: RNRoadNetworkFactory gets the ways of a boundary relation from the road
+        /// network service (the stand-in at the RoadNetworkServiceUrl setting, on an OSM file); the validation window
+        /// finds nothing to report on the two-way street it makes.
+        /// </summary>
+        [Fact]
+        public async Task A_road_network_from_the_road_network_service_validates_without_problems()
+        {
+            var file = OsmFile(@"<node id=""11"" lat=""47.99"" lon=""15.99""/><node id=""12"" lat=""47.99"" lon=""16.01""/><node id=""13"" lat=""48.01"" lon=""16.01""/><node id=""14"" lat=""48.01"" lon=""15.99""/>
+ <way id=""10""><nd ref=""1""/><nd ref=""2""/><nd ref=""3""/><tag k=""highway"" v=""residential""/></way>
+ <way id=""20""><nd ref=""11""/><nd ref=""12""/><nd ref=""13""/><nd ref=""14""/><nd ref=""11""/></way><relation id=""100""><member type=""way"" ref=""20""/></relation>");
+            PlanningResources.Get();
+            RoadNetwork network;
+            using (var server = new RoadNetworkService.RoadNetworkServer(ConfigurationManager.AppSettings["RoadNetworkServiceUrl"] + "/", null, file))
+            {
+                server.Start();
+                var settings = new OsmGenerateRoadNetworkDto { OsmRelationIds = { "100" }, StreetTypesToInclude = new OsmStreetTypes { Residential = true } };
+                network = await new RNRoadNetworkFactory(new IntersectionController(Impl.Instance.Resources)).GenerateRoadNetwork(settings, 0.1);
+            }
+
+            var street = network.Single(arc => arc.Begin.Latitude == 48.0);
+            Assert.Equal(new[] { street, street.Reverse }, network);
+            Valid(new ComponentValidator(network, false));
+            Valid(new MultiConnectivityValidator(network, false));
+            Valid(new LoopsValidator(network, false));
+            Valid(new OnewayValidator(network, false));
+            Valid(new ReverseProblemValidator(network, false));
+        }
+
+        private static void Valid<T>(AbstractRoadNetworkValidator<T> validator) where T : AbstractRoadNetworkValidationProblem
+        {
+            validator.Validate();
+            Assert.Empty(validator.Problems);
         }
 
         [Fact]

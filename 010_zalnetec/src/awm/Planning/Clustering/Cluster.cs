@@ -81,7 +81,7 @@ namespace zalnetec.awm.Planning.Clustering
         private bool useBinServiceTime;
         private bool useBinAlternativeServiceTime;
         private bool useBinCollectionTime;
-        private double loadingPercentage;
+        private double loadingPercentage = 100;
         private string collectionsPerYear = "";
         private Loaders nrOfLoaders;
         private int breakDuration1;

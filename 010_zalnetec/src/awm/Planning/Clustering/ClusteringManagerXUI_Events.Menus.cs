@@ -183,7 +183,12 @@ namespace zalnetec.awm.Planning.Clustering
             {
                 if (controller?.Scenario != null)
                 {
+                    // The scenario's row and its clusterings' rows, then each clustering with its clusters.
                     Impl.Instance.Resources.Save(controller.Scenario);
+                    foreach (var clustering in controller.Scenario.Clusterings)
+                    {
+                        Impl.Instance.Resources.Save(clustering);
+                    }
                 }
             }
             catch (Exception ex)
@@ -316,7 +321,7 @@ namespace zalnetec.awm.Planning.Clustering
         {
             try
             {
-                ExportSelectedClusters("CSV-Datei|*.csv", "Orte.csv", (file, clusters) => new ClusterCityCountMatrixExporter().Write(file, clusters));
+                ExportSelectedClusters("XLSX-Datei|*.xlsx", "Orte.xlsx", (file, clusters) => new ClusterCityCountMatrixExporter().Write(file, clusters));
             }
             catch (Exception ex)
             {
@@ -331,7 +336,7 @@ namespace zalnetec.awm.Planning.Clustering
                 if (controller?.Scenario != null)
                 {
                     var analysis = new ClusteringZoneSynchronisationAnalysis { Clusterings = controller.Scenario.Clusterings.ToList() };
-                    var saveDlg = new Microsoft.Win32.SaveFileDialog { Filter = "CSV-Datei|*.csv", FileName = "Zonensynchronisation.csv" };
+                    var saveDlg = new Microsoft.Win32.SaveFileDialog { Filter = "XLSX-Datei|*.xlsx", FileName = "Zonensynchronisation.xlsx" };
                     if (saveDlg.ShowDialog().GetValueOrDefault())
                     {
                         analysis.Write(saveDlg.FileName, analysis.Execute());
@@ -409,7 +414,13 @@ namespace zalnetec.awm.Planning.Clustering
                 if (scenario != null && MessageBox.Show($"Soll das Planungsprojekt '{scenario.Name}' gelöscht werden?", "Löschen", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     cmbScenario.SelectedItem = null;
-                    Impl.Instance.Resources.Remove(scenario);
+                    // Its clusterings with their clusters first, then the scenario.
+                    foreach (var clustering in scenario.Clusterings.ToList())
+                    {
+                        clustering.Clusters.ToList().ForEach(Impl.Instance.Resources.Delete);
+                        Impl.Instance.Resources.Delete<ClusterSet>(clustering);
+                    }
+                    Impl.Instance.Resources.Delete(scenario);
                 }
             }
             catch (Exception ex)

@@ -251,7 +251,7 @@ namespace Zennetia.SyraLor.Routing
         private void ClearManagedNetwork()
         {
             RoutingNetwork.Clear();
-            InterDescs.Clear();
+            InterDescs?.Clear();
             Virtuals.Clear();
             StartAppearance = null;
             BeenCulled = false;

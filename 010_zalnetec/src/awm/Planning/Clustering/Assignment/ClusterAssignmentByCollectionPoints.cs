@@ -153,8 +153,8 @@ namespace zalnetec.awm.Planning.Clustering.Assignment
 				// check cluster criteria
 				foreach (CollectionPoint collectionPoint in collectionPoints.ToList())
 				{
-					// Points are checked against the cluster only when this flag is set.
-					if ((this.AddPointsWithoutCheckingClusterCriteria) && !ClusterHelper.CanAdd(collectionPoint, this.Cluster, true, true))
+					// Points are checked against the cluster unless this flag is set.
+					if (!this.AddPointsWithoutCheckingClusterCriteria && !ClusterHelper.CanAdd(collectionPoint, this.Cluster, true, true))
 						collectionPoints.Remove(collectionPoint);
 				}
 

@@ -291,22 +291,17 @@ namespace zalnetec.awm.Planning.Clustering.Generation.Clusters
                     optimization.LeftTurnCosts = (int)PrisatraLibraryConfiguration.Instance.Clustering.DefaultLeftTurnCosts;
                     optimization.RightTurnCosts = (int)PrisatraLibraryConfiguration.Instance.Clustering.DefaultRightTurnCosts;
 
-                    optimization.Tasks.Add(new ClusterOptimizationTask(cluster));
+                    var task = new ClusterOptimizationTask(cluster);
+                    task.SetStartAndEndIntersection(optimization);
+                    optimization.Tasks.Add(task);
 
                     ClusterOptimizationSolution result = heuristic.SolveNew(optimization, resources, Path.GetTempPath());
-
-                    // The solver gives no route for a cluster of fewer than three stops (or when
-                    // it aborts); such a cluster may grow without a route to simulate.
-                    if (result.Routes.Count == 0)
-                    {
-                        return true;
-                    }
 
                     // Only the first route of the solution is used. The cluster gets a single
                     // optimisation task.
                     cluster.Route = result.Routes[0];
 
-                    var routeSimulation = new ClusterRouteSimulation(cluster);
+                    var routeSimulation = new ClusterRouteSimulation(cluster) { Route = cluster.Route };
                     // The simulation runs after the route is set, so it works on the newly
                     // optimised route.
                     routeSimulation.Execute(null);
