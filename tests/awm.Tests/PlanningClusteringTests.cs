@@ -79,6 +79,10 @@ namespace awm.Tests
             var controller = new ClusteringController(PlanningResources.Get(), Dispatcher.CurrentDispatcher) { Scenario = cluster.Set.Scenario, Clustering = cluster.Set };
             var generator = new ClusterProposalGenerator(controller, PlanningResources.Get()) { NrOfDumps = 1 };
             var canGrow = typeof(ClusterProposalGenerator).GetMethod("CanGrow", BindingFlags.NonPublic | BindingFlags.Instance);
+            var second = cluster.CollectionPoints.Last();
+            cluster.Remove(second);
+            Assert.True((bool)canGrow.Invoke(generator, new object[] { cluster }), "the first point alone needs no route");
+            cluster.Add(second);
 
             var error = Record.Exception(() => canGrow.Invoke(generator, new object[] { cluster }));
 

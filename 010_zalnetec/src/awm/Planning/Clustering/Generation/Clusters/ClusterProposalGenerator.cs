@@ -277,6 +277,11 @@ namespace zalnetec.awm.Planning.Clustering.Generation.Clusters
                 {
                     return false;
                 }
+                // SolveNew gives no route for a single point (it has only one order): it may grow.
+                else if (cluster.Count <= 1)
+                {
+                    return true;
+                }
                 else
                 {
                     var heuristic = new HeuristicClusterSolver();
