@@ -41,6 +41,9 @@ namespace awm.Tests
 
         public ProtocolsAwmWebServiceTests(DatabaseSchemaFixture db)
         {
+            // AwmWebService encodes with System.Web's HttpUtility: Mono's looks up its encoder in the web
+            // configuration, which then takes over the process's appSettings. The default encoder needs none.
+            System.Web.Util.HttpEncoder.Current = System.Web.Util.HttpEncoder.Default;
             this.db = db;
             string url = FreeUrl(), adminUrl = FreeUrl();
             server = new AwmWebServiceStandIn.AwmWebServer(url + "api/awm-desktop/", db.Access.ToMySqlConnectionString());
