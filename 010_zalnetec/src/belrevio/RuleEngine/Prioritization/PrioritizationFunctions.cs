@@ -103,7 +103,7 @@ namespace zalnetec.awm.RuleEngine.Prioritization
             {
                 // Every cluster is simulated once up front, so this ordering is the slow one and
                 // may show a dialog per cluster.
-                ClusterRouteSimulation simulation = new ClusterRouteSimulation(item);
+                ClusterRouteSimulation simulation = new ClusterRouteSimulation(item) { Route = item.Route };
                 ClusterRouteSimulationResult result = simulation.Execute(ignoreUnsynchronizedRouteSimulation);
                 // A duplicate cluster in the input makes Add throw.
                 dictionary.Add(item, result.Result.Durations.Total);
