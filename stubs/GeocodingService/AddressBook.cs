@@ -1,7 +1,7 @@
 // Stand-in of the geocoding web service: the address data, the nodes and ways of one OSM XML file that
 // carry addr:street and addr:housenumber (with addr:postcode, addr:city, addr:country). Positions come
 // from the OpenStreetMaps parser, a way's at the mean of its nodes; the tags are read from the XML beside
-// it, as the Overpass stand-in does.
+// it, as the Overpass stand-in does. Addresses saved to the service join them (in memory).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -73,12 +73,36 @@ namespace GeocodingService
                 && Same(a.City, city) && Same(a.Street, street) && Same(a.Housenumber, housenumber));
         }
 
+        /// <summary>
+        /// The address whose street and house number the search term names, every other word of the term
+        /// being a word of its postcode or city (without case; words apart by blanks and commas), e.g.
+        /// "Stephansplatz 1, 1010 Wien" or, as the collection point list asks, "Hauptstraße 5, Köln".
+        /// </summary>
+        public Address Find(string searchTerm)
+        {
+            var words = Words(searchTerm);
+            return Addresses.FirstOrDefault(a => !Words(a.Street + " " + a.Housenumber).Except(words).Any()
+                && !words.Except(Words(string.Join(" ", a.Street, a.Housenumber, a.Postcode, a.City))).Any());
+        }
+
+        /// <summary>Keeps the address in place of the one with the same parts.</summary>
+        public void Save(Address address)
+        {
+            Addresses.Remove(Find(address.Country, address.Postcode, address.City, address.Street, address.Housenumber));
+            Addresses.Insert(0, address);
+        }
+
         /// <summary>The nearest address to the position, or null without addresses.</summary>
         public Address Nearest(LatLon position, out double distanceInMeters)
         {
             var nearest = Addresses.OrderBy(a => a.Position.DistanceTo(position, DistanceUnit.METERS)).FirstOrDefault();
             distanceInMeters = nearest?.Position.DistanceTo(position, DistanceUnit.METERS) ?? double.PositiveInfinity;
             return nearest;
+        }
+
+        private static string[] Words(string text)
+        {
+            return (text ?? "").ToUpperInvariant().Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         private static bool Same(string a, string b)

@@ -3,17 +3,35 @@
 // number) answers {"found","latitude","longitude"}; GET {prefix}ReverseGeocoding?latitude&longitude&
 // maxDistanceInMeters answers the nearest address within the distance as {"found","distanceInMeters",
 // "country" (name of the Country),"zipCode","city","street","housenumber"}. Not found: found false.
+// GET {prefix}Geocoding/search-term?searchTerm answers as the address query; POST {prefix}Geocoding with
+// the GeocodedAddress JSON keeps that address (in memory) for later queries. GET {prefix}coordinates/
+// transform?x=longitude&y=latitude&input=WGS84&output=LV95 answers {"x" (east),"y" (north),"format"},
+// transformed by ProjNET (EPSG:2056: Bessel ellipsoid, datum shift, Swiss oblique Mercator); other
+// pairs are unknown requests.
 using System;
 using System.Collections.Specialized;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net;
+using Newtonsoft.Json.Linq;
+using ProjNet.CoordinateSystems;
+using ProjNet.CoordinateSystems.Transformations;
 using Zennetia.SyraLor;
 
 namespace GeocodingService
 {
     public sealed class GeocodingServer : StandIns.LoopbackServer
     {
+        private const string Lv95Wkt = "PROJCS[\"CH1903+ / LV95\",GEOGCS[\"CH1903+\",DATUM[\"CH1903+\",SPHEROID[\"Bessel 1841\",6377397.155,299.1528128],"
+            + "TOWGS84[674.374,15.056,405.346,0,0,0,0]],PRIMEM[\"Greenwich\",0],UNIT[\"degree\",0.0174532925199433]],"
+            + "PROJECTION[\"Hotine_Oblique_Mercator_Azimuth_Center\"],PARAMETER[\"latitude_of_center\",46.9524055555556],"
+            + "PARAMETER[\"longitude_of_center\",7.43958333333333],PARAMETER[\"azimuth\",90],PARAMETER[\"rectified_grid_angle\",90],"
+            + "PARAMETER[\"scale_factor\",1],PARAMETER[\"false_easting\",2600000],PARAMETER[\"false_northing\",1200000],UNIT[\"metre\",1]]";
+
+        private static readonly ICoordinateTransformation Wgs84ToLv95 = new CoordinateTransformationFactory().CreateFromCoordinateSystems(
+            GeographicCoordinateSystem.WGS84, new CoordinateSystemFactory().CreateFromWkt(Lv95Wkt));
+
         private readonly string _basePath;
         private readonly AddressBook _addresses;
 
@@ -45,6 +63,27 @@ namespace GeocodingService
                     var country = CountryToIso3166.ToString((Country)int.Parse(query["country"], CultureInfo.InvariantCulture));
                     var address = _addresses.Find(country, query["zipcode"], query["city"], query["street"], query["housenumber"]);
                     Write(context.Response, 200, new { found = address != null, latitude = address?.Position.Lat ?? 0, longitude = address?.Position.Lon ?? 0 });
+                }
+                else if (request.HttpMethod == "GET" && route.Equals("Geocoding/search-term", StringComparison.OrdinalIgnoreCase))
+                {
+                    var address = _addresses.Find(query["searchTerm"]);
+                    Write(context.Response, 200, new { found = address != null, latitude = address?.Position.Lat ?? 0, longitude = address?.Position.Lon ?? 0 });
+                }
+                else if (request.HttpMethod == "POST" && route.Equals("Geocoding", StringComparison.OrdinalIgnoreCase))
+                {
+                    var body = JObject.Parse(new StreamReader(request.InputStream).ReadToEnd());
+                    _addresses.Save(new Address
+                    {
+                        Country = CountryToIso3166.ToString((Country)(int)body["Country"]), Postcode = (string)body["ZipCode"], City = (string)body["City"],
+                        Street = (string)body["Street"], Housenumber = (string)body["Housenumber"], Position = new LatLon((double)body["Latitude"], (double)body["Longitude"])
+                    });
+                    Write(context.Response, 200, new { saved = true });
+                }
+                else if (request.HttpMethod == "GET" && route.Equals("coordinates/transform", StringComparison.OrdinalIgnoreCase)
+                    && query["input"] == "WGS84" && query["output"] == "LV95")
+                {
+                    var lv95 = Wgs84ToLv95.MathTransform.Transform(new[] { Number(query["x"]), Number(query["y"]) });
+                    Write(context.Response, 200, new { x = lv95[0], y = lv95[1], format = "LV95" });
                 }
                 else if (request.HttpMethod == "GET" && route.Equals("ReverseGeocoding", StringComparison.OrdinalIgnoreCase))
                 {
