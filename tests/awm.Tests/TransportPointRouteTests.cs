@@ -1,6 +1,11 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
+using zalnetec.awm.Analysis.Statistics;
+using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.PointRoutes;
+using Zennetia.SyraLor;
 
 namespace awm.Tests
 {
@@ -45,6 +50,26 @@ namespace awm.Tests
 
             Assert.Equal(new[] { "p0", "p3", "p2", "p1", "p4" }, route.Select(p => p.Name));
             Assert.All(route, p => Assert.Same(route, p.Route));
+        }
+
+        /// <summary>
+        /// PointRouteManagerXUI's "Abstände von Sammelstellen": collection points 100, 100 and 50 m apart (a waypoint
+        /// between the first two), with a waypoint before the first and after the last, and with none before.
+        /// </summary>
+        [Theory]
+        [InlineData(-50)]
+        [InlineData(null)]
+        public void Collection_point_distances_are_those_between_consecutive_collection_points(int? before)
+        {
+            var route = new PointRoute();
+            void Add(int? metres, PointBaseType type) { if (metres != null) route.Add(new PointRoutePoint { Type = type, Position = new LatLon(48 + metres.Value / 111195.0, 16) }); }
+            Add(before, PointBaseType.WEGPUNKT);
+            foreach (var m in new[] { 0, 50, 100, 200, 250 }) Add(m, m == 50 ? PointBaseType.WEGPUNKT : PointBaseType.RECHTSSEITIG);
+            Add(300, PointBaseType.WEGPUNKT);
+
+            var histogram = new CollectionPointDistanceStatistics().Calculate(route, new List<Tuple<double, double>> { Tuple.Create(0.0, double.MaxValue) });
+
+            Assert.Equal(new[] { 100.0, 100, 50 }, histogram.ClassValues.Single().Values.Select(v => Math.Round(v)));
         }
     }
 }

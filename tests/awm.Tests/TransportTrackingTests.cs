@@ -23,8 +23,12 @@ using Zennetia.SyraLor;
 
 namespace awm.Tests
 {
+    [Collection("Database")]
     public class TransportTrackingTests
     {
+        private readonly DatabaseSchemaFixture db;
+        public TransportTrackingTests(DatabaseSchemaFixture db) { this.db = db; }
+
         /// <summary>
         /// The NMEA import window: TrackingImporter.Import with an NmeaSerializer on the chosen file.
         /// </summary>
@@ -202,6 +206,34 @@ namespace awm.Tests
 
             Assert.Equal(0.43, analysis.Result.Distances.Total, 2);
             Assert.Equal(0.23, analysis.Result.Distances.Collection, 2);
+        }
+
+        /// <summary>TourReportXUI: TrackingOverviewExporter on the day of a saved tracking 0.036° northwards (4.01 km).</summary>
+        [Fact]
+        public void A_saved_tracking_shows_its_length_in_kilometres_in_the_tour_report()
+        {
+            var tracking = Line(0, 360);
+            tracking.Recorded = new DateTime(2019, 5, 6, 7, 0, 0);
+            db.Facade.Save(tracking);
+            var file = Path.GetTempFileName();
+
+            new TrackingOverviewExporter().Export(new ResourceManager(db.Facade), null, tracking.Recorded.Date, tracking.Recorded.Date.AddDays(1).AddSeconds(-1), file);
+
+            var lines = File.ReadAllLines(file).Select(l => l.Split(';')[3]);
+            Assert.Equal(new[] { "Strecke (km)", "4,01" }, lines);
+        }
+
+        /// <summary>A tracking logged (as TrackingCompressionXUI logs) before its first save, read as TrackingLogMessagesXUI reads it.</summary>
+        [Fact]
+        public void A_new_trackings_log_message_is_saved_on_its_first_save()
+        {
+            var tracking = Line(0, 1);
+            tracking.LogMessage("awm", "Aufzeichnung komprimiert!");
+            db.Facade.Save(tracking);
+
+            var log = new PrisatraDatabaseFacade(db.Access).GetLogMessagesForTracking(tracking);
+
+            Assert.Equal(("awm", "Aufzeichnung komprimiert!"), (Assert.Single(log).UserAccount, log[0].Message));
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace zalnetec.awm.Analysis.Statistics
             int collPointStart = sequence.IndexOf(sequence.First(p => p.IsCollectionPoint));
             int collPointEnd = sequence.IndexOf(sequence.Last(p => p.IsCollectionPoint));
 
-            // GetRange takes a start index and a count, and collPointEnd is passed as the count.
+            // GetRange takes both indices inclusive: the first collection point to the last.
             foreach (T p in sequence.GetRange(collPointStart, collPointEnd))
             {
                 traveledPath.Add(p);
@@ -46,9 +46,6 @@ namespace zalnetec.awm.Analysis.Statistics
                     traveledPath.Add(p);
                 }
             }
-
-            /// Add remaining waypoints to the computed distance.
-            collPointDistances.Add(traveledPath.Distance(DistanceUnit.Meter, false));
 
             /// Group collection point distances in classes and build the relative frequency distribution.
             return Histogram.CreateFrom(collPointDistances, classes, "m");

@@ -354,6 +354,7 @@ ORDER BY time, id";
                 }
 
                 facade.Save(connection, waypoints);
+                logMsgBroker.Save(connection, items.Where(x => x.Log != null).SelectMany(x => x.Log).Where(m => !m.HasId).ToList());
             }
             finally
             {

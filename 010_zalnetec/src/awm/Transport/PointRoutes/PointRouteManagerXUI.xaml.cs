@@ -2402,13 +2402,14 @@ namespace zalnetec.awm.Transport.PointRoutes
 				if (this.selectedRoute != null)
 				{
 					var txt = this.txtPointSearch.Text;
-					// Searches forward only, from the row after the selection, stops at the first
-					// match and does not wrap.
-					for (var i = Math.Max(0, this.listPoints.SelectedIndex) + 1; i < this.listPoints.Items.Count; i++)
-						if (selectedRoute[i].Comment.Contains(txt))
+					// Searches the shown rows forward only, from the row after the selection (row 0
+					// when none is selected), stops at the first match and does not wrap.
+					var rows = this.listPoints.Items.OfType<PointRoutePoint>().ToList();
+					for (var i = this.listPoints.SelectedIndex + 1; i < rows.Count; i++)
+						if (rows[i].Comment.Contains(txt))
 						{
 							listPoints.SelectedIndex = i;
-							listPoints.ScrollIntoView(selectedRoute[i]);
+							listPoints.ScrollIntoView(rows[i]);
 							break;
 						}
 				}

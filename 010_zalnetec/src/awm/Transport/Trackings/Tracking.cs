@@ -551,7 +551,7 @@ namespace zalnetec.awm.Transport.Trackings
 		{
 			return waypoints.GetRange(first, last);
 		}
-		public override double GetLength(DistanceUnit unit = DistanceUnit.FEET, bool considerAltitude = false)
+		public override double GetLength(DistanceUnit unit = DistanceUnit.KILOMETERS, bool considerAltitude = false)
 		{
 			return waypoints.Distance(unit, considerAltitude);
 		}
