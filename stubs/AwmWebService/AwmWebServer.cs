@@ -2,9 +2,9 @@
 // GET collection-events and GET weighing-events page through the collection_event and weighing_event
 // tables of the awm database (filters from, until, vehicles, types, fractions; startIndex, count) and
 // answer {"items":[…]}, times in UTC. Every call needs the customer, username and authToken parameters
-// (401 without). POST import-tortatix-notes reads the uploaded gzip file "importfile" (lines
-// "time;latitude;longitude;group;text" after a header line, time "yyyy-MM-dd HH:mm:ss") and answers its
-// notes. POST tour-folder-export makes the tour folder file (Tourmappe.csv: one line per cluster with its
+// (401 without). POST import-tortatix-notes reads the uploaded .xlsx file "importfile" through ClosedXML (first
+// sheet: a header row, then one note a row with the columns time, latitude, longitude, group, text) and answers
+// its notes. POST tour-folder-export makes the tour folder file (Tourmappe.csv: one line per cluster with its
 // images) and answers its id, which GET {parent of prefix}files/{id} serves as an attachment (no sign-in).
 // The SAP sync (SAP is a host program: a plain stand-in) streams one step "data: {timestamp,message}" per
 // cluster id sent, the cluster named (as awm names it) by its tour. Errors carry the body {"message","trace"}.
@@ -14,10 +14,10 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
+using ClosedXML.Excel;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -234,26 +234,19 @@ namespace AwmWebServiceStandIn
         private static List<object> ReadNotes(byte[] file)
         {
             var notes = new List<object>();
-            using (var reader = new StreamReader(new GZipStream(new MemoryStream(file), CompressionMode.Decompress), Encoding.UTF8))
+            using (var workbook = new XLWorkbook(new MemoryStream(file)))
             {
-                reader.ReadLine();
-                for (var line = reader.ReadLine(); line != null; line = reader.ReadLine())
+                foreach (var row in workbook.Worksheet(1).RowsUsed().Skip(1))
                 {
-                    var fields = line.Split(new[] { ';' }, 5);
-                    if (fields.Length < 5)
-                    {
-                        throw new InvalidDataException($"Die Zeile '{line}' ist keine Notiz.");
-                    }
-
                     notes.Add(new
                     {
                         Id = 0,
                         LastChange = DateTime.Now,
-                        Groupname = fields[3],
-                        CreationDate = DateTime.ParseExact(fields[0], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
-                        Text = fields[4],
-                        Latitude = double.Parse(fields[1], CultureInfo.InvariantCulture),
-                        Longitude = double.Parse(fields[2], CultureInfo.InvariantCulture),
+                        Groupname = row.Cell(4).GetString(),
+                        CreationDate = row.Cell(1).GetValue<DateTime>(),
+                        Text = row.Cell(5).GetString(),
+                        Latitude = row.Cell(2).GetValue<double>(),
+                        Longitude = row.Cell(3).GetValue<double>(),
                         EditState = 0
                     });
                 }

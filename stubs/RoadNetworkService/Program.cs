@@ -12,7 +12,7 @@ namespace RoadNetworkService
             var prefix = ConfigurationManager.AppSettings["Prefix"];
             var gipDataSetPath = ConfigurationManager.AppSettings["GipDataSetPath"];
             var osmFilePath = ConfigurationManager.AppSettings["OsmFilePath"];
-            using (var server = new RoadNetworkServer(prefix, gipDataSetPath, osmFilePath))
+            using (var server = new RoadNetworkServer(prefix, gipDataSetPath, osmFilePath, ConfigurationManager.AppSettings["GridPath"]))
             {
                 server.Start();
                 Console.WriteLine($"Road network service stand-in listening on {prefix}");

@@ -1,6 +1,7 @@
 // Stand-in of the road network web service: answers the routes that RoadNetworkServiceClient calls,
 // computing GIP lookup tables and GIP road networks from a local GIP data set through Zalnetec.Gip and
-// OSM road networks from a local OSM XML file; a street open both ways comes with its reverse arc.
+// OSM road networks from a local OSM XML file; a street open both ways comes with its reverse arc. With the
+// request's IncludeAltitude, intersections and nodes get their heights from an ESRI ASCII grid (GridPath).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,6 +9,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
+using ElevationService;
 using Newtonsoft.Json;
 using Zalnetec.Gip;
 using Zalnetec.Gip.Models;
@@ -22,15 +24,18 @@ namespace RoadNetworkService
         private readonly string _basePath;
         private readonly string _gipDataSetPath;
         private readonly string _osmFilePath;
+        private readonly ElevationGrid _grid;
 
         /// <param name="prefix">e.g. http://127.0.0.1:5081/api/</param>
         /// <param name="gipDataSetPath">Directory of the GIP data set.</param>
         /// <param name="osmFilePath">OSM XML file holding the boundary relations and roads.</param>
-        public RoadNetworkServer(string prefix, string gipDataSetPath, string osmFilePath = null) : base(prefix)
+        /// <param name="gridPath">ESRI ASCII grid of the heights, read by the elevation stand-in's grid code.</param>
+        public RoadNetworkServer(string prefix, string gipDataSetPath, string osmFilePath = null, string gridPath = null) : base(prefix)
         {
             _basePath = new Uri(prefix).AbsolutePath.TrimEnd('/');
             _gipDataSetPath = gipDataSetPath;
             _osmFilePath = osmFilePath;
+            _grid = string.IsNullOrEmpty(gridPath) ? null : ElevationGrid.Load(gridPath);
         }
 
         protected override void Handle(HttpListenerContext context) => Answer(context).Wait();
@@ -67,12 +72,12 @@ namespace RoadNetworkService
                 else if (method == "POST" && route == "gip/road-network")
                 {
                     var model = JsonConvert.DeserializeObject<GenerateRoadNetworkViaGipModel>(body);
-                    await Write(response, 200, JsonConvert.SerializeObject(await GetGipRoadNetwork(model.Filter ?? new GipFilter())));
+                    await Write(response, 200, JsonConvert.SerializeObject(AddAltitudes(await GetGipRoadNetwork(model.Filter ?? new GipFilter()), model.Settings?.IncludeAltitude == true)));
                 }
                 else if (method == "POST" && route == "osm/generate" && !string.IsNullOrEmpty(_osmFilePath))
                 {
                     var model = JsonConvert.DeserializeObject<OsmGenerateRoadNetworkDto>(body);
-                    await Write(response, 200, JsonConvert.SerializeObject(OsmRoadNetworkBuilder.Build(_osmFilePath, model)));
+                    await Write(response, 200, JsonConvert.SerializeObject(AddAltitudes(OsmRoadNetworkBuilder.Build(_osmFilePath, model), model.IncludeAltitude)));
                 }
                 else if (route == "osm/generate" || route.StartsWith("munich-lane-model/"))
                 {
@@ -148,6 +153,26 @@ namespace RoadNetworkService
 
                 return roadNetwork;
             }
+        }
+
+        /// <summary>
+        /// With includeAltitude, every intersection and node gets the height of the grid at its position (none
+        /// outside the grid); without it, none.
+        /// </summary>
+        private RoadNetwork<TArc> AddAltitudes<TArc>(RoadNetwork<TArc> network, bool includeAltitude) where TArc : Arc
+        {
+            if (includeAltitude)
+            {
+                if (_grid == null)
+                {
+                    throw new InvalidOperationException("No elevation grid (GridPath) is set for IncludeAltitude.");
+                }
+
+                network.Intersections.ForEach(intersection => intersection.Altitude = _grid.GetElevation(intersection.Latitude, intersection.Longitude));
+                network.Arcs.SelectMany(arc => arc.Nodes).ToList().ForEach(node => node.Altitude = _grid.GetElevation(node.Latitude, node.Longitude));
+            }
+
+            return network;
         }
 
         /// <summary>

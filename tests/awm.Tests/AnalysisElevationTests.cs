@@ -1,3 +1,4 @@
+extern alias ElevationStandIn;
 using System;
 using System.Configuration;
 using System.Linq;
@@ -18,8 +19,8 @@ namespace awm.Tests
         public async Task TheWaypointsOfATrackingGetTheHeightsOfTheGrid()
         {
             var url = ConfigurationManager.AppSettings["ElevationApiUrl"].Replace("elevation/json", "");
-            var grid = ElevationService.ElevationGrid.Parse("ncols 2 nrows 2 xllcenter 16 yllcenter 48 cellsize 1 100 200 300 400");
-            using (var server = new ElevationService.ElevationServer(url, grid))
+            var grid = ElevationStandIn::ElevationService.ElevationGrid.Parse("ncols 2 nrows 2 xllcenter 16 yllcenter 48 cellsize 1 100 200 300 400");
+            using (var server = new ElevationStandIn::ElevationService.ElevationServer(url, grid))
             {
                 server.Start();
                 var tracking = new Tracking { new TrackingWaypoint(new LatLon(48, 16), DateTime.Today), new TrackingWaypoint(new LatLon(48.5, 16.5), DateTime.Today) };

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using ClosedXML.Excel;
 using MySql.Data.MySqlClient;
 using Xunit;
 using zalnetec.awm;
@@ -92,20 +92,27 @@ namespace awm.Tests
             Assert.Contains("Token werden benötigt", Assert.Throws<Exception>(() => client.GetCollectionEvents(from, until)).Message);
         }
 
+        /// <summary>The notes screen's TortaTix import uploads the chosen .xlsx (a header row, then a note a row).</summary>
         [Fact]
-        public void TortaTixNotesAreReadFromTheGzipFile()
+        public void TortaTixNotesAreReadFromTheXlsxFile()
         {
-            var file = Path.GetTempFileName();
-            using (var gzip = new GZipStream(File.Create(file), CompressionMode.Compress))
+            var file = Path.GetTempFileName() + ".xlsx";
+            using (var workbook = new XLWorkbook())
             {
-                var bytes = Encoding.UTF8.GetBytes("Zeit;Breite;Länge;Gruppe;Text\n2024-03-13 07:15:00;48.21;16.37;Fahrer;Tonne fehlt; Hof\n");
-                gzip.Write(bytes, 0, bytes.Length);
+                workbook.AddWorksheet("Notizen").Cell(1, 1).InsertData(new[]
+                {
+                    new object[] { "Zeit", "Breite", "Länge", "Gruppe", "Text" },
+                    new object[] { new DateTime(2024, 3, 13, 7, 15, 0), 48.21, 16.37, "Fahrer", "Tonne fehlt; Hof" },
+                    new object[] { new DateTime(2024, 3, 13, 8, 0, 0), 48.22, 16.38, "Disposition", "Zufahrt gesperrt" }
+                });
+                workbook.SaveAs(file);
             }
 
-            var note = Assert.Single(new AwmWebService().ImportTortaTixNotes(file));
-            Assert.Equal(("Fahrer", "Tonne fehlt; Hof", 48.21, 16.37), (note.Group, note.Description, Math.Round(note.Position.Lat, 6), Math.Round(note.Position.Lon, 6)));
+            var notes = new AwmWebService().ImportTortaTixNotes(file);
+            Assert.Equal(new[] { ("Fahrer", "Tonne fehlt; Hof", 48.21, 16.37, 7), ("Disposition", "Zufahrt gesperrt", 48.22, 16.38, 8) },
+                notes.Select(n => (n.Group, n.Description, Math.Round(n.Position.Lat, 5), Math.Round(n.Position.Lon, 5), n.CreationDate.Hour)));
 
-            File.WriteAllText(file, "keine gzip-Datei");
+            File.WriteAllText(file, "keine Excel-Datei");
             Assert.StartsWith("Fehler am Server", Assert.Throws<Exception>(() => new AwmWebService().ImportTortaTixNotes(file)).Message);
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -7,6 +8,7 @@ using zalnetec.awm;
 using zalnetec.awm.Transport.Intersections;
 using zalnetec.awm.Transport.RoadNetworks;
 using zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps;
+using zalnetec.awm.Transport.RoadNetworks.Creation.OSM;
 using zalnetec.awm.Transport.RoadNetworks.Creation.RoadNetworkingMicroservice;
 using zalnetec.awm.Transport.RoadNetworks.Validation;
 using zalnetec.awm.Transport.RoadNetworks.Validation.Problems;
@@ -31,6 +33,11 @@ namespace awm.Tests
             return file;
         }
 
+        /// <summary>A residential way 10 over the nodes 1, 2, 3 inside the area of the boundary relation 100.</summary>
+        private const string StreetInRelation = @"<node id=""11"" lat=""47.99"" lon=""15.99""/><node id=""12"" lat=""47.99"" lon=""16.01""/><node id=""13"" lat=""48.01"" lon=""16.01""/><node id=""14"" lat=""48.01"" lon=""15.99""/>
+ <way id=""10""><nd ref=""1""/><nd ref=""2""/><nd ref=""3""/><tag k=""highway"" v=""residential""/></way>
+ <way id=""20""><nd ref=""11""/><nd ref=""12""/><nd ref=""13""/><nd ref=""14""/><nd ref=""11""/></way><relation id=""100""><member type=""way"" ref=""20""/></relation>";
+
         /// <summary>
         /// The Overpass window's generation: RNRoadNetworkFactory gets the ways of a boundary relation from the road
         /// network service (the stand-in at the RoadNetworkServiceUrl setting, on an OSM file); the validation window
@@ -39,9 +46,7 @@ namespace awm.Tests
         [Fact]
         public async Task A_road_network_from_the_road_network_service_validates_without_problems()
         {
-            var file = OsmFile(@"<node id=""11"" lat=""47.99"" lon=""15.99""/><node id=""12"" lat=""47.99"" lon=""16.01""/><node id=""13"" lat=""48.01"" lon=""16.01""/><node id=""14"" lat=""48.01"" lon=""15.99""/>
- <way id=""10""><nd ref=""1""/><nd ref=""2""/><nd ref=""3""/><tag k=""highway"" v=""residential""/></way>
- <way id=""20""><nd ref=""11""/><nd ref=""12""/><nd ref=""13""/><nd ref=""14""/><nd ref=""11""/></way><relation id=""100""><member type=""way"" ref=""20""/></relation>");
+            var file = OsmFile(StreetInRelation);
             PlanningResources.Get();
             RoadNetwork network;
             using (var server = new RoadNetworkService.RoadNetworkServer(ConfigurationManager.AppSettings["RoadNetworkServiceUrl"] + "/", null, file))
@@ -58,6 +63,28 @@ namespace awm.Tests
             Valid(new LoopsValidator(network, false));
             Valid(new OnewayValidator(network, false));
             Valid(new ReverseProblemValidator(network, false));
+        }
+
+        /// <summary>
+        /// The OSM creation window with "Höhenangaben übernehmen": OsmRoadNetworkService gets the network of the relation
+        /// from the road network service, whose GridPath is a 2 x 2 grid rising 100 m a thousandth of a degree north; without IncludeAltitude it has no heights.
+        /// </summary>
+        [Fact]
+        public async Task The_road_network_service_gives_an_osm_network_the_heights_of_its_grid()
+        {
+            var grid = Path.GetTempFileName();
+            File.WriteAllText(grid, "ncols 2\nnrows 2\nxllcenter 15.999\nyllcenter 47.999\ncellsize 0.004\n500 500\n100 100\n");
+            var settings = new OsmGenerateRoadNetworkDto { OsmRelationIds = { "100" }, StreetTypesToInclude = new OsmStreetTypes { Residential = true }, IncludeAltitude = true };
+            using (var server = new RoadNetworkService.RoadNetworkServer(ConfigurationManager.AppSettings["RoadNetworkServiceUrl"] + "/", null, OsmFile(StreetInRelation), grid))
+            {
+                server.Start();
+                var network = await new OsmRoadNetworkService().GetOsmRoadNetwork(settings);
+
+                Assert.Equal(new[] { 200.0, 400.0 }, network.Intersections.Select(intersection => Math.Round(intersection.Altitude.Value, 6)));
+                Assert.All(network.Arcs, arc => Assert.Equal(new[] { 200.0, 300.0, 400.0 }, arc.Nodes.Select(node => Math.Round(node.Altitude.Value, 6)).OrderBy(altitude => altitude)));
+                settings.IncludeAltitude = false;
+                Assert.All((await new OsmRoadNetworkService().GetOsmRoadNetwork(settings)).Intersections, intersection => Assert.Null(intersection.Altitude));
+            }
         }
 
         private static void Valid<T>(AbstractRoadNetworkValidator<T> validator) where T : AbstractRoadNetworkValidationProblem

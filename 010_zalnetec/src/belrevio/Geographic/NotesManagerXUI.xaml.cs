@@ -591,17 +591,26 @@ namespace zalnetec.awm.Geographic
                     // The file names are captured before the thread starts, so the dialog object
                     // is not read from the worker thread.
                     var filenames = ofd.FileNames;
-                    // The try/catch here does not cover exceptions thrown inside the thread,
-                    // because the thread starts and the method returns before the files are
-                    // processed.
+                    // The thread starts and the method returns before the files are processed, so
+                    // the thread catches its own errors and shows them through the dispatcher.
                     new Thread(() =>
                     {
-                        foreach (string filename in filenames)
+                        try
                         {
-                            var importedNotes = new zalnetec.awm.WebService.AwmWebService().ImportTortaTixNotes(filename);
-                            Dispatcher.Invoke(() =>
+                            foreach (string filename in filenames)
                             {
-                                Impl.Instance.Resources.SaveMany(importedNotes);
+                                var importedNotes = new zalnetec.awm.WebService.AwmWebService().ImportTortaTixNotes(filename);
+                                Dispatcher.Invoke(() =>
+                                {
+                                    Impl.Instance.Resources.SaveMany(importedNotes);
+                                });
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            this.Dispatcher.Invoke(() =>
+                            {
+                                ExceptionXUI.Show("Fehler beim Importieren der TortaTix-Notizen", ex);
                             });
                         }
 
