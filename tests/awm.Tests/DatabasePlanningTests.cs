@@ -1,9 +1,10 @@
 using System.Linq;
 using Xunit;
+using zalnetec.awm;
 using zalnetec.awm.Database;
 using zalnetec.awm.Planning.Clustering;
 using zalnetec.awm.Planning.Scenarios;
-using zalnetec.awm.Planning.Tours;
+using zalnetec.awm.RuleEngine.Models;
 
 namespace awm.Tests
 {
@@ -13,43 +14,43 @@ namespace awm.Tests
         private readonly DatabaseSchemaFixture db;
         public DatabasePlanningTests(DatabaseSchemaFixture db) { this.db = db; }
 
+        // The clustering window's "save project" (menuItemSaveModel_Click).
+        private static void SaveProject(ResourceManager resources, Scenario scenario)
+        {
+            resources.Save(scenario);
+            foreach (var clustering in scenario.Clusterings) resources.Save(clustering);
+        }
+
         /// <summary>
-        /// The clustering window's "save project" and "delete project" (menuItemSaveModel_Click, menuItemDeletePlanProj_MouseUp),
-        /// each read back by a new session: the project comes back with its clustering and cluster, and is gone once deleted.
-        /// ResourceManager validates a cluster through ClusterValidator, which needs WPF (MessageBox): the steps call the
-        /// facade as ResourceManager's Save and Delete do after validating.
+        /// A saved project is read back by a new session with its clustering; given a rule in the rules window ("Regel
+        /// hinzufügen") and saved again, "delete project" (menuItemDeletePlanProj_MouseUp) removes it, rule included, and a new
+        /// session no longer finds either. Its clustering has no cluster: saving one validates it through ClusterValidator,
+        /// which needs WPF (MessageBox).
         /// </summary>
         [Fact]
-        public void A_saved_project_is_read_back_with_its_clusters_and_is_gone_once_deleted()
+        public void A_project_with_a_rule_is_read_back_and_is_gone_once_deleted()
         {
-            var tour = new Tour { Name = "Projekt-1" };
-            db.Facade.Save(tour);
+            var resources = new ResourceManager(db.Facade);
             var scenario = new Scenario { Name = "Projekt", Network = PlanningScenarioTests.Street(out _) };
             scenario.Network.Name = "Projektnetz";
-            var set = new ClusterSet { Name = "Variante", Scenario = scenario };
-            set.Clusters.Add(new Cluster { Set = set, Tour = tour });
-            scenario.Clusterings.Add(set);
+            scenario.Clusterings.Add(new ClusterSet { Name = "Variante", Scenario = scenario });
+            SaveProject(resources, scenario);
+            Assert.Equal("Variante", Assert.Single(new ResourceManager(new PrisatraDatabaseFacade(db.Access)).Get<Scenario>(scenario.Id).Clusterings).Name);
+            scenario.Rules.Add(new Rule { Name = "1. Regel" });
+            SaveProject(resources, scenario);
+            Assert.Contains("1. Regel", new ResourceManager(new PrisatraDatabaseFacade(db.Access)).GetAllNames<Rule>());
 
-            db.Facade.Save(scenario);
-            foreach (var clustering in scenario.Clusterings)
+            foreach (var clustering in scenario.Clusterings.ToList())
             {
-                db.Facade.Save(clustering);
-                foreach (var cluster in clustering.Clusters) db.Facade.Save(cluster);
+                clustering.Clusters.ToList().ForEach(resources.Delete);
+                resources.Delete<ClusterSet>(clustering);
             }
+            resources.DeleteRules(scenario.Rules.ToList());
+            resources.Delete(scenario);
 
-            var loaded = new PrisatraDatabaseFacade(db.Access).Get<Scenario>(scenario.Id);
-            Assert.Equal("Projekt-1", Assert.Single(Assert.Single(loaded.Clusterings).Clusters).Tour.Name);
-
-            foreach (var clustering in scenario.Clusterings)
-            {
-                foreach (var cluster in clustering.Clusters) db.Facade.Delete(cluster);
-                db.Facade.Delete(clustering);
-            }
-            db.Facade.Delete(scenario);
-
-            var session = new PrisatraDatabaseFacade(db.Access);
+            var session = new ResourceManager(new PrisatraDatabaseFacade(db.Access));
             Assert.DoesNotContain("Projekt", session.GetAllNames<Scenario>());
-            Assert.DoesNotContain("Variante", session.GetAllNames<ClusterSet>());
+            Assert.DoesNotContain("1. Regel", session.GetAllNames<Rule>());
         }
     }
 }

@@ -12,9 +12,13 @@ using zalnetec.awm.Planning.Clustering.Assignment;
 using zalnetec.awm.Planning.Clustering.Generation.Clusters;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.Planning.Tours;
-using zalnetec.awm.Transport.ArcRoutes;
+using zalnetec.awm.Transport;
+using zalnetec.awm.Transport.Intersections;
+using zalnetec.awm.Transport.RoadNetworks;
 using zalnetec.awm.Vehicles;
 using zalnetec.awm.Waste;
+using zalnetec.awm.Waste.CollectionPoints;
+using Zennetia.SyraLor;
 
 namespace awm.Tests
 {
@@ -40,22 +44,49 @@ namespace awm.Tests
             Assert.Throws<Zalnetec.Library.ValidationException>(() => generator.Validate());
         }
 
-        // The route through the street and back, collecting on both (one point on each side).
-        private static void AssertRoutedBothWays(ArcRoute route)
-        {
-            var street = route.Sections[0].Arc;
-            Assert.Equal(new[] { (street, true), (street.Reverse, true) }, route.Sections.Select(s => (s.Arc, s.Demand)));
-        }
-
-        /// <summary>"Routen berechnen" (ClusterHeuristicOptimizationXUI): its default settings, start and end intersections as its validation sets them, then SolveNew.</summary>
+        /// <summary>
+        /// "Routen berechnen" (ClusterHeuristicOptimizationXUI) with "Genau" and its other defaults on a 3×4 street grid (blocks
+        /// 149 m east-west × 222 m north-south, each street collected on its right side and driven both ways, intersections with
+        /// their ids as loaded), start and end at the south-west corner, two points on each east-west street (westbound on the
+        /// westmost block of each row, else eastbound). With the costs cut to whole kilometres the solver saw only the turns: 4463 m.
+        /// </summary>
         [Fact]
-        public void HeuristicOptimisationRoutesTheCluster()
+        public void HeuristicOptimisationFindsTheShortRouteThroughAStreetGrid()
         {
-            var cluster = PlanningRouteSimulationTests.Cluster(out _, true);
+            PlanningResources.Get();
+            var scenario = new Scenario { Network = new RoadNetwork() };
+            var corner = new Intersection[3, 4];
+            for (int i = 0; i < 12; i++) corner[i / 4, i % 4] = new Intersection { Id = i + 1, Latitude = 48 + 0.002 * (i / 4), Longitude = 11 + 0.002 * (i % 4) };
+            var depot = new VehicleLocation { Name = "Hof", Position = corner[0, 0].Position };
+            var cluster = new Cluster { Set = new ClusterSet { Name = "Raster", Scenario = scenario }, Tour = new Tour { Name = "Raster-1" }, Vehicle = new Vehicle(), Begin = depot, End = depot };
+            Arc Street(Intersection begin, Intersection end)
+            {
+                var arc = new Arc { Begin = begin, End = end, Type = ArcType.RightSide };
+                foreach (var f in new[] { 1 / 3.0, 2 / 3.0 }) arc.Nodes.Add(new Node(new LatLon(begin.Latitude + f * (end.Latitude - begin.Latitude), begin.Longitude + f * (end.Longitude - begin.Longitude))));
+                new ArcToolHelper().CreateReverse(arc, 2);
+                scenario.Network.Add(arc);
+                return arc;
+            }
+            for (int r = 0; r < 3; r++)
+                for (int c = 0; c < 4; c++)
+                {
+                    if (c < 3)
+                    {
+                        var arc = Street(corner[r, c], corner[r, c + 1]);
+                        var street = c == 0 ? arc.Reverse : arc;
+                        foreach (var node in street.Nodes)
+                        {
+                            var point = new CollectionPoint { Name = "cp" + cluster.Count, Position = node.Position };
+                            scenario.AddLink(point, street, node);
+                            cluster.Add(point);
+                        }
+                    }
+                    if (r < 2) Street(corner[r, c], corner[r + 1, c]);
+                }
             var defaults = PrisatraLibraryConfiguration.Instance.Clustering;
             var optimization = new ClusterOptimization
             {
-                Scenario = cluster.Set.Scenario, MaxDistanceLocationToReference = (int)defaults.DefaultSearchRadiusStartEnd, OptimizationMethod = defaults.DefaultOptimizationMethod,
+                Scenario = scenario, MaxDistanceLocationToReference = (int)defaults.DefaultSearchRadiusStartEnd, OptimizationMethod = HeuristicClusterSolver.HeuristicClusterSolverMethod.FULL,
                 UTurnCosts = (int)defaults.DefaultUTurnCosts, LeftTurnCosts = (int)defaults.DefaultLeftTurnCosts, RightTurnCosts = (int)defaults.DefaultRightTurnCosts
             };
             var task = new ClusterOptimizationTask(cluster);
@@ -65,30 +96,54 @@ namespace awm.Tests
             Exception aborted = null;
             solver.Aborted += (sender, exception) => aborted = exception;
 
-            var solution = solver.SolveNew(optimization, PlanningResources.Get(), Path.GetTempPath());
+            var route = Assert.Single(solver.SolveNew(optimization, PlanningResources.Get(), Path.GetTempPath()).Routes);
 
             Assert.Null(aborted);
-            AssertRoutedBothWays(Assert.Single(solution.Routes));
+            Assert.Equal(9, route.Sections.Count(section => section.Demand));
+            var metres = Math.Round(route.GetLength(DistanceUnit.METERS));
+            Assert.True(metres < 4463, $"{metres} m");
         }
+
+        private static readonly MethodInfo canGrow = typeof(ClusterProposalGenerator).GetMethod("CanGrow", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        private static bool CanGrow(Cluster cluster) =>
+            (bool)canGrow.Invoke(new ClusterProposalGenerator(new ClusteringController(PlanningResources.Get(), Dispatcher.CurrentDispatcher) { Scenario = cluster.Set.Scenario, Clustering = cluster.Set }, PlanningResources.Get()) { NrOfDumps = 1 }, new object[] { cluster });
 
         [Fact]
         public void ProposedClusterGetsARouteAndGrowsOnItsSimulation()
         {
             var cluster = PlanningRouteSimulationTests.Cluster(out _, true);
             cluster.Route = null;
-            var controller = new ClusteringController(PlanningResources.Get(), Dispatcher.CurrentDispatcher) { Scenario = cluster.Set.Scenario, Clustering = cluster.Set };
-            var generator = new ClusterProposalGenerator(controller, PlanningResources.Get()) { NrOfDumps = 1 };
-            var canGrow = typeof(ClusterProposalGenerator).GetMethod("CanGrow", BindingFlags.NonPublic | BindingFlags.Instance);
             var second = cluster.CollectionPoints.Last();
             cluster.Remove(second);
-            Assert.True((bool)canGrow.Invoke(generator, new object[] { cluster }), "the first point alone needs no route");
+            Assert.True(CanGrow(cluster), "the first point alone needs no route");
             cluster.Add(second);
 
-            var error = Record.Exception(() => canGrow.Invoke(generator, new object[] { cluster }));
+            var error = Record.Exception(() => CanGrow(cluster));
 
-            AssertRoutedBothWays(cluster.Route);
+            // The route through the street and back, collecting on both (one point on each side).
+            var street = cluster.Route.Sections[0].Arc;
+            Assert.Equal(new[] { (street, true), (street.Reverse, true) }, cluster.Route.Sections.Select(s => (s.Arc, s.Demand)));
             // The simulation of the grown cluster follows; under Mono it stops where its results need WPF.
             Assert.True(error == null ? cluster.SimulationResult != null : error.InnerException.Message.Contains("PresentationFramework"), error?.ToString());
+        }
+
+        /// <summary>
+        /// Cluster proposals as ClusterGeneratorXUI starts them: no start, end or dump, so the clusters grow by weight and volume
+        /// without a route, up to the vehicle's payload.
+        /// </summary>
+        [Fact]
+        public void ProposedClusterFromTheWindowGrowsByWeightWithoutARoute()
+        {
+            var cluster = PlanningRouteSimulationTests.Cluster(out _);
+            cluster.Route = null;
+            cluster.Begin = cluster.End = null;
+            cluster.DumpLocation = null;
+
+            Assert.True(CanGrow(cluster));
+            Assert.Null(cluster.Route);
+            cluster.Vehicle.MaxWeight = cluster.Vehicle.EmptyWeight + 200;
+            Assert.False(CanGrow(cluster), "the two 100 kg bins fill the payload");
         }
 
         /// <summary>"Sammelstellen zuordnen": with "Punkte ohne Prüfung … hinzufügen" ticked every filtered point is added, else only those meeting the cluster's criteria.</summary>

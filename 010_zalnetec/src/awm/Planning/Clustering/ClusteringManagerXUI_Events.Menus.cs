@@ -414,12 +414,13 @@ namespace zalnetec.awm.Planning.Clustering
                 if (scenario != null && MessageBox.Show($"Soll das Planungsprojekt '{scenario.Name}' gelöscht werden?", "Löschen", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     cmbScenario.SelectedItem = null;
-                    // Its clusterings with their clusters first, then the scenario.
+                    // Its clusterings with their clusters and its rules first, then the scenario.
                     foreach (var clustering in scenario.Clusterings.ToList())
                     {
                         clustering.Clusters.ToList().ForEach(Impl.Instance.Resources.Delete);
                         Impl.Instance.Resources.Delete<ClusterSet>(clustering);
                     }
+                    Impl.Instance.Resources.DeleteRules(scenario.Rules.ToList());
                     Impl.Instance.Resources.Delete(scenario);
                 }
             }

@@ -91,9 +91,9 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Transformers
             // Arcs without demand, and arcs of a type not handled below, stay deadheading. They
             // can be driven but not collected.
             CollectionType collectionType = CollectionType.DEADHEADING;
-            // Both costs start as the arc length. Only the gadgets built later change them.
-            double collectionCosts = arc.Length;
-            double deadheadingCosts = arc.Length;
+            // Both costs start as the arc length in metres, the scale of the turn costs (the solver takes whole numbers). Only the gadgets built later change them.
+            double collectionCosts = arc.GetLength(Zennetia.SyraLor.DistanceUnit.METERS);
+            double deadheadingCosts = arc.GetLength(Zennetia.SyraLor.DistanceUnit.METERS);
             if (hasDemand)
             {
                 switch (arc.Type)

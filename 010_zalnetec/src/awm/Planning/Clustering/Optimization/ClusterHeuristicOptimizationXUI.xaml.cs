@@ -96,6 +96,7 @@ namespace zalnetec.awm.Planning.Clustering.Optimization
         #region Events
         private void cmbOptimizationMethod_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            optimization.OptimizationMethod = (HeuristicClusterSolverMethod)typeof(HeuristicClusterSolverMethod).GetEnumValueForDescription((string)cmbOptimizationMethod.SelectedItem);
         }
         #endregion
 

@@ -277,8 +277,8 @@ namespace zalnetec.awm.Planning.Clustering.Generation.Clusters
                 {
                     return false;
                 }
-                // SolveNew gives no route for a single point (it has only one order): it may grow.
-                else if (cluster.Count <= 1)
+                // SolveNew gives no route for a single point (it has only one order) nor without begin and end (the window sets none): it may grow.
+                else if (cluster.Count <= 1 || cluster.Begin == null || cluster.End == null)
                 {
                     return true;
                 }
