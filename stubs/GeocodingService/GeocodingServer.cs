@@ -62,12 +62,12 @@ namespace GeocodingService
                 {
                     var country = CountryToIso3166.ToString((Country)int.Parse(query["country"], CultureInfo.InvariantCulture));
                     var address = _addresses.Find(country, query["zipcode"], query["city"], query["street"], query["housenumber"]);
-                    Write(context.Response, 200, new { found = address != null, latitude = address?.Position.Lat ?? 0, longitude = address?.Position.Lon ?? 0 });
+                    WriteFound(context.Response, address);
                 }
                 else if (request.HttpMethod == "GET" && route.Equals("Geocoding/search-term", StringComparison.OrdinalIgnoreCase))
                 {
                     var address = _addresses.Find(query["searchTerm"]);
-                    Write(context.Response, 200, new { found = address != null, latitude = address?.Position.Lat ?? 0, longitude = address?.Position.Lon ?? 0 });
+                    WriteFound(context.Response, address);
                 }
                 else if (request.HttpMethod == "POST" && route.Equals("Geocoding", StringComparison.OrdinalIgnoreCase))
                 {
@@ -111,6 +111,12 @@ namespace GeocodingService
             {
                 Write(context.Response, 400, new { message = exception.Message });
             }
+        }
+
+        /// <summary>The answer of the address and search-term queries: the address's position, or found false.</summary>
+        private static void WriteFound(HttpListenerResponse response, Address address)
+        {
+            Write(response, 200, new { found = address != null, latitude = address?.Position.Lat ?? 0, longitude = address?.Position.Lon ?? 0 });
         }
 
         private static double Number(string text)

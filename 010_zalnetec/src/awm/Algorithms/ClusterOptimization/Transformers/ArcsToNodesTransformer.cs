@@ -93,7 +93,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Transformers
             CollectionType collectionType = CollectionType.DEADHEADING;
             // Both costs start as the arc length in metres, the scale of the turn costs (the solver takes whole numbers). Only the gadgets built later change them.
             double collectionCosts = arc.GetLength(Zennetia.SyraLor.DistanceUnit.METERS);
-            double deadheadingCosts = arc.GetLength(Zennetia.SyraLor.DistanceUnit.METERS);
+            double deadheadingCosts = collectionCosts;
             if (hasDemand)
             {
                 switch (arc.Type)
