@@ -1,7 +1,8 @@
 // Stand-in of the admin web service (ZalnetecAdminWebService), the maker's sign-in service: a plain
 // HttpListener server on 127.0.0.1 with the REST calls awm's client makes (token, login, keep-alive,
 // logout, settings, launcher update, error reports, log upload, web auth token). Its login accepts
-// every customer and user and answers with the database access from its own settings.
+// every customer and user and answers with the database access from its own settings, and a user without
+// saved settings with the service addresses from its own settings.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -9,6 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Xml.Linq;
 using Newtonsoft.Json;
 
 namespace ZalnetecAdminWebService
@@ -24,9 +26,18 @@ namespace ZalnetecAdminWebService
         public string AccessToken { get; set; }
     }
 
+    /// <summary>The service addresses the login hands to a user without saved settings.</summary>
+    public class ServiceAddresses
+    {
+        public string GeocodingWebServiceApi { get; set; }
+        public string AwmWebServiceUrl { get; set; }
+        public string AwmWebDownloadUrl { get; set; }
+    }
+
     public sealed class AdminServer : StandIns.LoopbackServer
     {
         private readonly DatabaseAccess _access;
+        private readonly string _newUserSettings;
         private readonly string _dataDirectory;
         private readonly bool _isAdmin;
         private readonly List<string> _uac;
@@ -34,9 +45,13 @@ namespace ZalnetecAdminWebService
         /// <summary>session token -> (customer, username)</summary>
         private readonly ConcurrentDictionary<string, Tuple<string, string>> _sessions = new ConcurrentDictionary<string, Tuple<string, string>>();
 
-        public AdminServer(string prefix, DatabaseAccess access, string dataDirectory, bool isAdmin, string uac) : base(prefix)
+        public AdminServer(string prefix, DatabaseAccess access, ServiceAddresses addresses, string dataDirectory, bool isAdmin, string uac) : base(prefix)
         {
             _access = access;
+            // awm's settings (PrisatraLibraryConfiguration) holding only these addresses: the rest keeps awm's defaults
+            _newUserSettings = new XElement("PrisatraLibraryConfiguration",
+                new XElement("Maps", new XElement("GeocodingWebServiceApi", addresses.GeocodingWebServiceApi)),
+                new XElement("Developer", new XElement("AwmWebDownloadUrl", addresses.AwmWebDownloadUrl), new XElement("AwmWebServiceUrl", addresses.AwmWebServiceUrl))).ToString();
             _dataDirectory = dataDirectory;
             _isAdmin = isAdmin;
             _uac = (uac ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim().ToLower()).ToList();
@@ -77,7 +92,7 @@ namespace ZalnetecAdminWebService
                     result = new
                     {
                         SessionToken = session,
-                        Settings = File.Exists(settingsFile) ? File.ReadAllText(settingsFile, Encoding.UTF8) : null,
+                        Settings = File.Exists(settingsFile) ? File.ReadAllText(settingsFile, Encoding.UTF8) : _newUserSettings,
                         IsAdmin = _isAdmin,
                         Uac = _uac,
                         DatabaseAccess = _access

@@ -18,7 +18,13 @@ namespace ZalnetecAdminWebService
                 Username = settings["DatabaseUsername"],
                 Password = settings["DatabasePassword"]
             };
-            using (var server = new AdminServer(settings["Prefix"], access, settings["DataDirectory"],
+            var addresses = new ServiceAddresses
+            {
+                GeocodingWebServiceApi = settings["GeocodingWebServiceApi"],
+                AwmWebServiceUrl = settings["AwmWebServiceUrl"],
+                AwmWebDownloadUrl = settings["AwmWebDownloadUrl"]
+            };
+            using (var server = new AdminServer(settings["Prefix"], access, addresses, settings["DataDirectory"],
                 bool.Parse(settings["IsAdmin"]), settings["Uac"]))
             {
                 server.Start();

@@ -47,7 +47,7 @@ namespace awm.Tests
             this.db = db;
             string url = FreeUrl(), adminUrl = FreeUrl();
             server = new AwmWebServiceStandIn.AwmWebServer(url + "api/awm-desktop/", db.Access.ToMySqlConnectionString());
-            admin = new ZalnetecAdminWebService.AdminServer(adminUrl, new ZalnetecAdminWebService.DatabaseAccess(), Path.GetTempPath(), true, "");
+            admin = new ZalnetecAdminWebService.AdminServer(adminUrl, new ZalnetecAdminWebService.DatabaseAccess(), new ZalnetecAdminWebService.ServiceAddresses(), Path.GetTempPath(), true, "");
             server.Start();
             admin.Start();
             PlanningResources.Get();
