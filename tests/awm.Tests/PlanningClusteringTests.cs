@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -7,6 +8,7 @@ using Xunit;
 using zalnetec.awm.Algorithms.ClusterOptimization;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Optimizations.Clustering;
+using zalnetec.awm.Planning;
 using zalnetec.awm.Planning.Clustering;
 using zalnetec.awm.Planning.Clustering.Assignment;
 using zalnetec.awm.Planning.Clustering.Generation.Clusters;
@@ -18,6 +20,7 @@ using zalnetec.awm.Transport.RoadNetworks;
 using zalnetec.awm.Vehicles;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Waste.CollectionPoints;
+using zalnetec.awm.Waste.CollectionVats;
 using Zennetia.SyraLor;
 
 namespace awm.Tests
@@ -129,21 +132,34 @@ namespace awm.Tests
         }
 
         /// <summary>
-        /// Cluster proposals as ClusterGeneratorXUI starts them: no start, end or dump, so the clusters grow by weight and volume
-        /// without a route, up to the vehicle's payload.
+        /// Cluster proposals as ClusterGeneratorXUI starts them (Abfallmenge 1; no start, end or dump): they grow without a route up
+        /// to the vehicle's payload, each weekly point counting its year's waste (2 inhabitants × 104 kg) over its 52 trips: 4 kg.
         /// </summary>
         [Fact]
-        public void ProposedClusterFromTheWindowGrowsByWeightWithoutARoute()
+        public void ProposedClusterFromTheWindowGrowsByEachTripsWasteToThePayload()
         {
             var cluster = PlanningRouteSimulationTests.Cluster(out _);
+            foreach (var point in cluster.CollectionPoints.ToList()) cluster.Remove(point);
             cluster.Route = null;
             cluster.Begin = cluster.End = null;
             cluster.DumpLocation = null;
+            cluster.FirstFractionWeightCalculationType = WeightCalculationType.Abfallmenge1;
+            cluster.Vehicle.MaxWeight = cluster.Vehicle.EmptyWeight + 100;
+            var open = new Queue<CollectionPoint>();
+            for (int i = 0; i < 30; i++)
+            {
+                var point = new CollectionPoint { Name = "w" + i, Inhabitants = 2, Weight1 = 104 };
+                point.Vats.Add(CollectionVatHelper.Create("w" + i));
+                point.Vats[0].Fraction = cluster.FirstFraction;
+                point.Vats[0].ServiceInfos.Add(new BinServiceInfo { CollectionsPerYear = 52, ValidFrom = new DateTime(2020, 1, 1) });
+                open.Enqueue(point);
+            }
 
-            Assert.True(CanGrow(cluster));
+            cluster.Add(open.Dequeue());
+            while (CanGrow(cluster) && open.Count > 0) cluster.Add(open.Dequeue());
+
             Assert.Null(cluster.Route);
-            cluster.Vehicle.MaxWeight = cluster.Vehicle.EmptyWeight + 200;
-            Assert.False(CanGrow(cluster), "the two 100 kg bins fill the payload");
+            Assert.Equal((25, 100.0), (cluster.Count, cluster.FirstFractionWeight));
         }
 
         /// <summary>"Sammelstellen zuordnen": with "Punkte ohne Prüfung … hinzufügen" ticked every filtered point is added, else only those meeting the cluster's criteria.</summary>

@@ -641,6 +641,25 @@ namespace zalnetec.awm.Planning.Clustering
             return RhythmHelper.GetRhythms(CollectionsPerYear);
         }
 
+        /// <summary>
+        /// This takes the highest collection frequency among the vats whose fraction matches the
+        /// cluster's first fraction. If no vat matches, it falls back to the cluster's trips per
+        /// year, which may be 0.
+        /// </summary>
+        public int GetCollectionsPerYear(CollectionPoint collectionPoint)
+        {
+            int? result = null;
+            foreach (var vat in collectionPoint.Vats)
+            {
+                if (vat.Fraction.IsEqualOrInHierarchy(FirstFraction))
+                {
+                    result = Math.Max(result ?? vat.CollectionsPerYear, vat.CollectionsPerYear);
+                }
+            }
+
+            return result ?? TripsPerYear;
+        }
+
         private static bool IsSmall(CollectionVat bin)
         {
             return bin.Volume <= PrisatraLibraryConfiguration.Instance.CollectionVats.SmallVatVolumeThreshold;
@@ -706,7 +725,6 @@ namespace zalnetec.awm.Planning.Clustering
             {
                 var bins = CurrentBins;
                 var binsByPoint = bins.ToLookup(b => b.CollectionPoint);
-                int trips = Math.Max(1, TripsPerYear);
                 double weight = 0;
                 switch (FirstFractionWeightCalculationType)
                 {
@@ -720,6 +738,7 @@ namespace zalnetec.awm.Planning.Clustering
                 }
                 foreach (var point in CollectionPoints)
                 {
+                    int trips = Math.Max(1, GetCollectionsPerYear(point));
                     switch (FirstFractionWeightCalculationType)
                     {
                         case WeightCalculationType.Abfallmenge1:

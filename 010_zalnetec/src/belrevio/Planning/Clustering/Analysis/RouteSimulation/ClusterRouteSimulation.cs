@@ -321,25 +321,6 @@ namespace zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation
 			return this.Route.Name;
 		}
 
-		/// <summary>
-		/// This takes the highest collection frequency among the vats whose fraction matches the
-		/// cluster's first fraction. If no vat matches, it falls back to the cluster's trips per
-		/// year, which may be 0. The caller rejects 0.
-		/// </summary>
-		private int GetCollectionsPerYear(CollectionPoint collectionPoint)
-		{
-			int? result = null;
-			foreach (var vat in collectionPoint.Vats)
-			{
-				if (vat.Fraction.IsEqualOrInHierarchy(this.Cluster.FirstFraction))
-				{
-					result = Math.Max(result ?? vat.CollectionsPerYear, vat.CollectionsPerYear);
-				}
-			}
-
-			return result ?? this.Cluster.TripsPerYear;
-		}
-
 		private static (List<CollectionVat> binsForFraction, double weightSum, double alternativeWeightSum, double volumeSum, double serviceTimeSum, double alternativeServiceTimeSum, double collectionTimeSum) SummarizeBins(CollectionPoint collectionPoint, IEnumerable<CollectionVat> bins, WeightCalculationType weightCalculationType)
         {
             var binsForFraction = new List<CollectionVat>();
@@ -404,7 +385,7 @@ namespace zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation
             double binStaticWeight = this.Cluster.FirstFractionStaticWeight / binTotalVolume;
             foreach (var collectionPoint in collectionPoints)
             {
-                int collectionsPerYear = this.GetCollectionsPerYear(collectionPoint);
+                int collectionsPerYear = this.Cluster.GetCollectionsPerYear(collectionPoint);
                 if (collectionsPerYear == 0)
                 {
                     throw new ArgumentOutOfRangeException($"Die Anzahl Leerungen pro Jahr für die Sammelstelle {collectionPoint} muss größer als 0 sein. Prüfen Sie auch die Anzahl Fahrten im Abfuhrgebiet.");
