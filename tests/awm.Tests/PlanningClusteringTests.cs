@@ -104,6 +104,53 @@ namespace awm.Tests
             Assert.True(metres < 4463, $"{metres} m");
         }
 
+        /// <summary>
+        /// "Routen berechnen" with its default method FAST ("Ungenau auf längere Distanzen") on a 3×4 grid of 74 m × 111 m blocks,
+        /// start and end at the south-west corner: from the end of the collected eastbound second block of the south street to the
+        /// start of its collected westbound reverse, the loop round the block (372 m) costs less than the U-turn (500). The search
+        /// left nodes queued at stale priorities, so the route drove the U-turn.
+        /// </summary>
+        [Fact]
+        public void FastOptimisationDrivesTheLoopItPriced()
+        {
+            var scenario = new Scenario { Network = new RoadNetwork() };
+            var corner = new Intersection[3, 4];
+            for (int i = 0; i < 12; i++) corner[i / 4, i % 4] = new Intersection { Id = i + 1, Latitude = 48 + 0.001 * (i / 4), Longitude = 11 + 0.001 * (i % 4) };
+            var depot = new VehicleLocation { Name = "Hof", Position = corner[0, 0].Position };
+            var cluster = new Cluster { Set = new ClusterSet { Name = "Raster", Scenario = scenario }, Tour = new Tour { Name = "Raster-1" }, Vehicle = new Vehicle(), Begin = depot, End = depot };
+            Arc block = null;
+            for (int r = 0; r < 3; r++)
+                for (int c = 0; c < 4; c++)
+                    foreach (var end in new[] { c < 3 ? corner[r, c + 1] : null, r < 2 ? corner[r + 1, c] : null }.Where(end => end != null))
+                    {
+                        var arc = new Arc { Begin = corner[r, c], End = end, Type = ArcType.RightSide };
+                        arc.Nodes.Add(new Node(new LatLon((arc.Begin.Latitude + end.Latitude) / 2, (arc.Begin.Longitude + end.Longitude) / 2)));
+                        new ArcToolHelper().CreateReverse(arc, 2);
+                        scenario.Network.Add(arc);
+                        if (end == corner[0, 2]) block = arc;
+                    }
+            foreach (var street in new[] { block, block.Reverse })
+            {
+                var point = new CollectionPoint { Name = "cp" + cluster.Count, Position = street.Nodes[0].Position };
+                scenario.AddLink(point, street, street.Nodes[0]);
+                cluster.Add(point);
+            }
+            var defaults = PrisatraLibraryConfiguration.Instance.Clustering;
+            var optimization = new ClusterOptimization
+            {
+                Scenario = scenario, MaxDistanceLocationToReference = (int)defaults.DefaultSearchRadiusStartEnd, OptimizationMethod = HeuristicClusterSolver.HeuristicClusterSolverMethod.FAST,
+                UTurnCosts = (int)defaults.DefaultUTurnCosts, LeftTurnCosts = (int)defaults.DefaultLeftTurnCosts, RightTurnCosts = (int)defaults.DefaultRightTurnCosts
+            };
+            var task = new ClusterOptimizationTask(cluster);
+            task.SetStartAndEndIntersection(optimization);
+            optimization.Tasks.Add(task);
+
+            var route = Assert.Single(new HeuristicClusterSolver().SolveNew(optimization, PlanningResources.Get(), Path.GetTempPath()).Routes);
+
+            var between = route.Sections.Select(section => section.Arc).SkipWhile(arc => arc != block).Skip(1).TakeWhile(arc => arc != block.Reverse);
+            Assert.Equal(372, Math.Round(between.Sum(arc => arc.GetLength(DistanceUnit.METERS))));
+        }
+
         private static readonly MethodInfo canGrow = typeof(ClusterProposalGenerator).GetMethod("CanGrow", BindingFlags.NonPublic | BindingFlags.Instance);
 
         private static bool CanGrow(Cluster cluster) =>

@@ -183,11 +183,9 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Routing
                             queueDistances[neighbourNetwork] = neighbourDistance;
                             pathPredecessors[neighbourNetwork] = network;
                             neighbourQueueDistance = neighbourDistance;
+                            if (queue.Contains(neighbourNetwork)) queue.UpdatePriority(neighbourNetwork, neighbourDistance);
                         }
 
-                        // Enqueues a node only once. A later improvement changes queueDistances
-                        // but not the queued priority, so the node can be dequeued at a stale
-                        // priority.
                         if (!visitedNodes.Contains(neighbourNetwork) && !queue.Contains(neighbourNetwork))
                         {
                             queue.Enqueue(neighbourNetwork, neighbourQueueDistance);
@@ -333,6 +331,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Routing
                                 // The edge is recorded as the node's predecessor on every
                                 // improvement, even for nodes that later lie beyond the radius.
                                 this.computedPaths[neighbourNetwork] = neighbour;
+                                if (queue.Contains(neighbourNetwork)) queue.UpdatePriority(neighbourNetwork, neighbourDistance);
                             }
 
                             if (!visitedNodes.Contains(neighbourNetwork) && !queue.Contains(neighbourNetwork))
