@@ -69,17 +69,22 @@ namespace awm.Tests
             Assert.Equal(LatLon.Empty, geocoding.GeoCode("Stephansplatz 1, 1010 Graz"));
         }
 
-        /// <summary>An address saved as CollectionPointXUI does is found by later queries.</summary>
+        /// <summary>
+        /// Addresses saved one after another, as CollectionPointGeocodingXUI's feedback tab saves them, are each
+        /// found by later queries (an undisposed response held one of the host's two connections a save).
+        /// </summary>
         [Fact]
-        public void ASavedAddressIsFoundByAddressAndSearchTerm()
+        public void AddressesSavedOneAfterAnotherAreEachFound()
         {
             var geocoding = new ZalnetecGeoCodingService(100);
-            var address = new AddressInformation { Country = Country.Austria, Zipcode = "1010", City = "Wien", Street = "Graben", Housenumber = "21" };
+            var positions = new[] { (48.209, 16.369), (48.208, 16.372), (48.21, 16.367) };
+            var addresses = positions.Select((position, i) => new AddressInformation { Country = Country.Austria, Zipcode = "1010", City = "Wien", Street = "Graben", Housenumber = (20 + i).ToString() }).ToList();
 
-            Assert.True(geocoding.SaveGeocodedAddress(address, new LatLon(48.209, 16.369)));
+            for (int i = 0; i < addresses.Count; i++)
+                Assert.True(geocoding.SaveGeocodedAddress(addresses[i], new LatLon(positions[i].Item1, positions[i].Item2)));
 
-            Assert.Equal((48.209, 16.369), Round(geocoding.GeoCode(address)));
-            Assert.Equal((48.209, 16.369), Round(geocoding.GeoCode("Graben 21, Wien")));
+            Assert.Equal(positions, addresses.Select(address => Round(geocoding.GeoCode(address))));
+            Assert.Equal(positions[1], Round(geocoding.GeoCode("Graben 21, Wien")));
         }
 
         /// <summary>The export window's export with coordinate system LV95 (CH1903+, EPSG:2056).</summary>

@@ -281,7 +281,7 @@ namespace zalnetec.awm.Gis
 
             try
             {
-                HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+                using HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
 
                 // Only status 200 counts as saved; any other success status returns false.
                 if (httpWebResponse.StatusCode == HttpStatusCode.OK)

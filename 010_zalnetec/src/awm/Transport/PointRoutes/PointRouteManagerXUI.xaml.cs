@@ -2553,7 +2553,7 @@ namespace zalnetec.awm.Transport.PointRoutes
 		{
 			try
 			{
-				var points = listPoints.SelectedItems.Cast<PointRoutePoint>().ToList();
+				var points = listPoints.SelectedItems.Cast<PointRoutePoint>().OrderBy(p => selectedRoute.IndexOf(p)).ToList();
 				if (points.Count <= 1)
 					throw new UserErrorException("Sie müssen mindestens zwei Wegpunkte auswählen");
 

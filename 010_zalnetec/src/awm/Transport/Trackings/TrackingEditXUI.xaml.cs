@@ -264,7 +264,7 @@ namespace zalnetec.awm.Transport.Trackings {
                             }
                         }
                         if (onlyContinousSelectionMade) {
-                            statusText.AppendFormat("Auswahl {0} km, {1} h, ", Math.Round(selectedItems.Distance(),1), Math.Round((selectedItems.Last().Time - selectedItems.First().Time).TotalHours ,1));
+                            statusText.AppendFormat("Auswahl {0} km, {1} h, ", Math.Round(selectedItems.Distance(Zennetia.SyraLor.DistanceUnit.Kilometers),1), Math.Round((selectedItems.Last().Time - selectedItems.First().Time).TotalHours ,1));
                         }
                     }
                     statusText.AppendFormat("{0} von {1} Sammelstellen", relevantPointsBeforeSelected, this.tracking.Count(p => PointBaseTypes.Collection.Contains(p.Type)));
