@@ -1,7 +1,8 @@
 // Stand-in of the LKH solver program (lkh.exe) that awm's LKHSolver starts with its parameter file: reads
 // PROBLEM_FILE (a TSP or ATSP with EDGE_WEIGHT_TYPE EXPLICIT and EDGE_WEIGHT_FORMAT FULL_MATRIX), TOUR_FILE and
-// RUNS, computes a short tour (nearest neighbour from RUNS start nodes, improved by segment reversals and
-// segment moves on the asymmetric costs) and writes it to TOUR_FILE as LKH does (TOUR_SECTION, nodes from 1, -1).
+// RUNS, computes a short tour (nearest neighbour from RUNS start nodes, improved by segment reversals and moves
+// of segments of any length in their direction, on the asymmetric costs) and writes it to TOUR_FILE as LKH does
+// (TOUR_SECTION, nodes from 1, -1).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -143,13 +144,13 @@ namespace LKH
         }
 
         /// <summary>
-        /// Applies the first move of a segment of one to three nodes, in its direction, between two other
+        /// Applies the first move of a segment of any length, in its direction, between two other
         /// neighbours that shortens the tour.
         /// </summary>
         private static bool Move(long[,] m, int[] t)
         {
             var n = t.Length;
-            for (var length = 1; length <= 3 && length < n - 1; length++)
+            for (var length = 1; length < n - 1; length++)
             {
                 for (var s = 0; s + length <= n; s++)
                 {

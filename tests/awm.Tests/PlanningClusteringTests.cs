@@ -47,8 +47,8 @@ namespace awm.Tests
         /// <summary>
         /// "Routen berechnen" (ClusterHeuristicOptimizationXUI) with "Genau" and its other defaults on a 3×4 street grid (blocks
         /// 149 m east-west × 222 m north-south, each street collected on its right side and driven both ways, intersections with
-        /// their ids as loaded), start and end at the south-west corner, two points on each east-west street (westbound on the
-        /// westmost block of each row, else eastbound). With the costs cut to whole kilometres the solver saw only the turns: 4463 m.
+        /// their ids as loaded), start and end at the south-west corner, two points on each east-west street, all eastbound. Moving
+        /// segments of at most three nodes, the LKH stand-in stopped at 4463 m.
         /// </summary>
         [Fact]
         public void HeuristicOptimisationFindsTheShortRouteThroughAStreetGrid()
@@ -72,8 +72,7 @@ namespace awm.Tests
                 {
                     if (c < 3)
                     {
-                        var arc = Street(corner[r, c], corner[r, c + 1]);
-                        var street = c == 0 ? arc.Reverse : arc;
+                        var street = Street(corner[r, c], corner[r, c + 1]);
                         foreach (var node in street.Nodes)
                         {
                             var point = new CollectionPoint { Name = "cp" + cluster.Count, Position = node.Position };
@@ -100,8 +99,7 @@ namespace awm.Tests
 
             Assert.Null(aborted);
             Assert.Equal(9, route.Sections.Count(section => section.Demand));
-            var metres = Math.Round(route.GetLength(DistanceUnit.METERS));
-            Assert.True(metres < 4463, $"{metres} m");
+            Assert.Equal(4018, route.GetLength(DistanceUnit.METERS), 1.0);
         }
 
         private static readonly MethodInfo canGrow = typeof(ClusterProposalGenerator).GetMethod("CanGrow", BindingFlags.NonPublic | BindingFlags.Instance);
