@@ -49,51 +49,14 @@ namespace awm.Tests
 
         /// <summary>
         /// "Routen berechnen" (ClusterHeuristicOptimizationXUI) with "Genau" and its other defaults on a 3×4 street grid (blocks
-        /// 149 m east-west × 222 m north-south, each street collected on its right side and driven both ways, intersections with
+        /// 1490 m east-west × 2224 m north-south, each street collected on its right side and driven both ways, intersections with
         /// their ids as loaded), start and end at the south-west corner, two points on each east-west street, all eastbound. Moving
-        /// segments of at most three nodes, the LKH stand-in stopped at 4463 m.
+        /// segments of at most three nodes, the LKH stand-in stopped at 44606 m.
         /// </summary>
         [Fact]
         public void HeuristicOptimisationFindsTheShortRouteThroughAStreetGrid()
         {
-            PlanningResources.Get();
-            var scenario = new Scenario { Network = new RoadNetwork() };
-            var corner = new Intersection[3, 4];
-            for (int i = 0; i < 12; i++) corner[i / 4, i % 4] = new Intersection { Id = i + 1, Latitude = 48 + 0.002 * (i / 4), Longitude = 11 + 0.002 * (i % 4) };
-            var depot = new VehicleLocation { Name = "Hof", Position = corner[0, 0].Position };
-            var cluster = new Cluster { Set = new ClusterSet { Name = "Raster", Scenario = scenario }, Tour = new Tour { Name = "Raster-1" }, Vehicle = new Vehicle(), Begin = depot, End = depot };
-            Arc Street(Intersection begin, Intersection end)
-            {
-                var arc = new Arc { Begin = begin, End = end, Type = ArcType.RightSide };
-                foreach (var f in new[] { 1 / 3.0, 2 / 3.0 }) arc.Nodes.Add(new Node(new LatLon(begin.Latitude + f * (end.Latitude - begin.Latitude), begin.Longitude + f * (end.Longitude - begin.Longitude))));
-                new ArcToolHelper().CreateReverse(arc, 2);
-                scenario.Network.Add(arc);
-                return arc;
-            }
-            for (int r = 0; r < 3; r++)
-                for (int c = 0; c < 4; c++)
-                {
-                    if (c < 3)
-                    {
-                        var street = Street(corner[r, c], corner[r, c + 1]);
-                        foreach (var node in street.Nodes)
-                        {
-                            var point = new CollectionPoint { Name = "cp" + cluster.Count, Position = node.Position };
-                            scenario.AddLink(point, street, node);
-                            cluster.Add(point);
-                        }
-                    }
-                    if (r < 2) Street(corner[r, c], corner[r + 1, c]);
-                }
-            var defaults = PrisatraLibraryConfiguration.Instance.Clustering;
-            var optimization = new ClusterOptimization
-            {
-                Scenario = scenario, MaxDistanceLocationToReference = (int)defaults.DefaultSearchRadiusStartEnd, OptimizationMethod = HeuristicClusterSolver.HeuristicClusterSolverMethod.FULL,
-                UTurnCosts = (int)defaults.DefaultUTurnCosts, LeftTurnCosts = (int)defaults.DefaultLeftTurnCosts, RightTurnCosts = (int)defaults.DefaultRightTurnCosts
-            };
-            var task = new ClusterOptimizationTask(cluster);
-            task.SetStartAndEndIntersection(optimization);
-            optimization.Tasks.Add(task);
+            var optimization = StreetGrid(0.02, HeuristicClusterSolver.HeuristicClusterSolverMethod.FULL, street => street.End.Id == street.Begin.Id + 1);
             var solver = new HeuristicClusterSolver();
             Exception aborted = null;
             solver.Aborted += (sender, exception) => aborted = exception;
@@ -102,7 +65,7 @@ namespace awm.Tests
 
             Assert.Null(aborted);
             Assert.Equal(9, route.Sections.Count(section => section.Demand));
-            Assert.Equal(4018, route.GetLength(DistanceUnit.METERS), 1.0);
+            Assert.Equal(40157, route.GetLength(DistanceUnit.METERS), 1.0);
         }
 
         /// <summary>
@@ -114,42 +77,55 @@ namespace awm.Tests
         [Fact]
         public void FastOptimisationDrivesTheLoopItPriced()
         {
+            var optimization = StreetGrid(0.001, HeuristicClusterSolver.HeuristicClusterSolverMethod.FAST, street => street.Begin.Id + street.End.Id == 5);
+
+            var route = Assert.Single(new HeuristicClusterSolver().SolveNew(optimization, PlanningResources.Get(), Path.GetTempPath()).Routes);
+
+            var arcs = route.Sections.Select(section => section.Arc).ToList();
+            var block = arcs.First(arc => arc.Begin.Id == 2 && arc.End.Id == 3);
+            var between = arcs.SkipWhile(arc => arc != block).Skip(1).TakeWhile(arc => arc != block.Reverse);
+            Assert.Equal(372, Math.Round(between.Sum(arc => arc.GetLength(DistanceUnit.METERS))));
+        }
+
+        /// <summary>
+        /// A 3×4 street grid, intersections <paramref name="spacing"/> degrees apart with their ids as loaded, each street with two
+        /// nodes, on its right side and driven both ways; a point on each node of the streets <paramref name="collected"/> picks,
+        /// start and end at the south-west corner; the optimisation as ClusterHeuristicOptimizationXUI sets it with its defaults.
+        /// </summary>
+        private static ClusterOptimization StreetGrid(double spacing, HeuristicClusterSolver.HeuristicClusterSolverMethod method, Func<Arc, bool> collected)
+        {
+            PlanningResources.Get();
             var scenario = new Scenario { Network = new RoadNetwork() };
             var corner = new Intersection[3, 4];
-            for (int i = 0; i < 12; i++) corner[i / 4, i % 4] = new Intersection { Id = i + 1, Latitude = 48 + 0.001 * (i / 4), Longitude = 11 + 0.001 * (i % 4) };
+            for (int i = 0; i < 12; i++) corner[i / 4, i % 4] = new Intersection { Id = i + 1, Latitude = 48 + spacing * (i / 4), Longitude = 11 + spacing * (i % 4) };
             var depot = new VehicleLocation { Name = "Hof", Position = corner[0, 0].Position };
             var cluster = new Cluster { Set = new ClusterSet { Name = "Raster", Scenario = scenario }, Tour = new Tour { Name = "Raster-1" }, Vehicle = new Vehicle(), Begin = depot, End = depot };
-            Arc block = null;
             for (int r = 0; r < 3; r++)
                 for (int c = 0; c < 4; c++)
                     foreach (var end in new[] { c < 3 ? corner[r, c + 1] : null, r < 2 ? corner[r + 1, c] : null }.Where(end => end != null))
                     {
                         var arc = new Arc { Begin = corner[r, c], End = end, Type = ArcType.RightSide };
-                        arc.Nodes.Add(new Node(new LatLon((arc.Begin.Latitude + end.Latitude) / 2, (arc.Begin.Longitude + end.Longitude) / 2)));
+                        foreach (var f in new[] { 1 / 3.0, 2 / 3.0 }) arc.Nodes.Add(new Node(new LatLon(arc.Begin.Latitude + f * (end.Latitude - arc.Begin.Latitude), arc.Begin.Longitude + f * (end.Longitude - arc.Begin.Longitude))));
                         new ArcToolHelper().CreateReverse(arc, 2);
                         scenario.Network.Add(arc);
-                        if (end == corner[0, 2]) block = arc;
+                        foreach (var street in new[] { arc, arc.Reverse }.Where(collected))
+                            foreach (var node in street.Nodes)
+                            {
+                                var point = new CollectionPoint { Name = "cp" + cluster.Count, Position = node.Position };
+                                scenario.AddLink(point, street, node);
+                                cluster.Add(point);
+                            }
                     }
-            foreach (var street in new[] { block, block.Reverse })
-            {
-                var point = new CollectionPoint { Name = "cp" + cluster.Count, Position = street.Nodes[0].Position };
-                scenario.AddLink(point, street, street.Nodes[0]);
-                cluster.Add(point);
-            }
             var defaults = PrisatraLibraryConfiguration.Instance.Clustering;
             var optimization = new ClusterOptimization
             {
-                Scenario = scenario, MaxDistanceLocationToReference = (int)defaults.DefaultSearchRadiusStartEnd, OptimizationMethod = HeuristicClusterSolver.HeuristicClusterSolverMethod.FAST,
+                Scenario = scenario, MaxDistanceLocationToReference = (int)defaults.DefaultSearchRadiusStartEnd, OptimizationMethod = method,
                 UTurnCosts = (int)defaults.DefaultUTurnCosts, LeftTurnCosts = (int)defaults.DefaultLeftTurnCosts, RightTurnCosts = (int)defaults.DefaultRightTurnCosts
             };
             var task = new ClusterOptimizationTask(cluster);
             task.SetStartAndEndIntersection(optimization);
             optimization.Tasks.Add(task);
-
-            var route = Assert.Single(new HeuristicClusterSolver().SolveNew(optimization, PlanningResources.Get(), Path.GetTempPath()).Routes);
-
-            var between = route.Sections.Select(section => section.Arc).SkipWhile(arc => arc != block).Skip(1).TakeWhile(arc => arc != block.Reverse);
-            Assert.Equal(372, Math.Round(between.Sum(arc => arc.GetLength(DistanceUnit.METERS))));
+            return optimization;
         }
 
         private static readonly MethodInfo canGrow = typeof(ClusterProposalGenerator).GetMethod("CanGrow", BindingFlags.NonPublic | BindingFlags.Instance);
