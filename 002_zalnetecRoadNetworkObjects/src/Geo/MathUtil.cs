@@ -162,6 +162,13 @@ namespace zalnetec.Road_Network.Objects.Geo
                 // This heading points back from the next point to the current one. It is averaged
                 // with the reversed incoming heading to get the bisector of the corner.
                 var heading = GetHeading(points[i + 1], points[i]);
+                // A zero-length segment has no heading, so it takes the direction of its neighbour.
+                if (double.IsNaN(heading))
+                    heading = GetNormalizedHeading(previousHeading + 180);
+                if (double.IsNaN(previousHeading))
+                    previousHeading = GetNormalizedHeading(heading + 180);
+                if (double.IsNaN(heading))
+                    continue;
                 var shiftHeading = (heading + previousHeading) / 2;
                 // The plain average of two headings can point the wrong way. Adding 180 puts it on
                 // the consistent side of the path.
@@ -173,8 +180,8 @@ namespace zalnetec.Road_Network.Objects.Geo
                 }
 
 
-                // Moves the point in place. If GetHeading returned NaN for duplicate points, the
-                // shift heading is NaN too.
+                // Moves the point in place. Headings that GetHeading returned as NaN for duplicate
+                // points have been replaced above.
                 points[i].MoveAhead(shiftHeading, shiftDistance, DistanceUnit.METERS);
 
                 // Reverses the outgoing heading so the next step compares it with its own incoming
