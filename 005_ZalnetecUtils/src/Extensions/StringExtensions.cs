@@ -462,16 +462,16 @@ namespace Zalnetec.Utils.Extensions
 
             // Backslashes must be replaced first; otherwise the backslashes added by the later
             // replacements would be escaped again.
-            valueValid = valueValid.Replace(@"\", @"\textbackslash");
-            valueValid = valueValid.Replace("~", @"\textasciitilde");
-            valueValid = valueValid.Replace("^", @"\textasciicirum");
+            valueValid = valueValid.Replace(@"\", @"\textbackslash ");
+            valueValid = valueValid.Replace("~", @"\textasciitilde ");
+            valueValid = valueValid.Replace("^", @"\textasciicircum ");
             valueValid = valueValid.Replace("&", @"\&");
             valueValid = valueValid.Replace("%", @"\%");
             valueValid = valueValid.Replace("$", @"\$");
             valueValid = valueValid.Replace("#", @"\#");
             valueValid = valueValid.Replace("_", @"\_");
-            // Braces are escaped after the backslash step, so the braces produced there are not
-            // escaped; "\x" becomes "\textbackslashx" with no separator.
+            // Braces are escaped after the backslash step, which produces no braces; "\x" becomes
+            // "\textbackslash x", the space ending the command name.
             valueValid = valueValid.Replace("{", @"\{");
             valueValid = valueValid.Replace("}", @"\}");
 
@@ -575,8 +575,19 @@ namespace Zalnetec.Utils.Extensions
                     }
                 }
                 // FromOADate throws ArgumentException when the number is outside the supported
-                // range, even if the default-value flag is set.
-                dateTime = DateTime.FromOADate(adate);
+                // range; with the default-value flag set, the default value is returned instead.
+                try
+                {
+                    dateTime = DateTime.FromOADate(adate);
+                }
+                catch (ArgumentException)
+                {
+                    if (returnDefaultValueInsteadOfException)
+                    {
+                        return new DateTime();
+                    }
+                    throw;
+                }
             }
 
             return dateTime;

@@ -586,9 +586,9 @@ namespace Zalnetec.Library.Extensions
 
             // The backslash must be replaced first. Otherwise the backslashes added by the later
             // escapes would themselves become \textbackslash.
-            return value.Replace(@"\", @"\textbackslash")
-                        .Replace(@"~", @"\textasciitilde")
-                        .Replace(@"^", @"\textasciicircum")
+            return value.Replace(@"\", @"\textbackslash ")
+                        .Replace(@"~", @"\textasciitilde ")
+                        .Replace(@"^", @"\textasciicircum ")
                         .Replace(@"&", @"\&")
                         .Replace(@"%", @"\%")
                         .Replace(@"$", @"\$")
