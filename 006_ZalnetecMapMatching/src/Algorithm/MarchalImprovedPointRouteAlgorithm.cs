@@ -289,7 +289,7 @@ namespace Zalnetec.MapMatching.Algorithm
 
             // NextWaypoint has been changed in this step => store new index
             if (i < state.AtLeastUntilPointIndex) state.NextWaypoint = state.AtLeastUntilPointIndex + 1;
-            else state.NextWaypoint = i + 1;
+            else state.NextWaypoint = i;
 
             // When the minimum point index forced matching past the distance limit, the limit is
             // raised in whole step sizes until it covers the distance matched, e.g. 250 m matched
