@@ -11,6 +11,8 @@ namespace Zalnetec.MapMatching.GIS
         private Dictionary<LatLon, List<StreetLink>> intersectionMapping;
         private LatLon lastStreetGroupsJunctionPoint = LatLon.Empty;
         private List<IMapMatchingLink> lastStreetGroupsQueryResult;
+        private LatLon lastCandidateGroupsJunctionPoint = LatLon.Empty;
+        private List<IMapMatchingLink> lastCandidateGroupsQueryResult;
 
         /// <summary>
         /// Creates candidates based on a bounding box around the point.
@@ -185,11 +187,11 @@ namespace Zalnetec.MapMatching.GIS
 
         public List<IMapMatchingLink> GetStreetGroupsForJunction(LatLon junctionPoint, IReadOnlyCollection<IMapMatchingLink> candidateLinks)
         {
-            // Shares a one-entry cache with the overload below. A hit returns the same list
-            // instance, not a copy.
-            if (junctionPoint.Equals(lastStreetGroupsJunctionPoint))
+            // Keeps its own one-entry cache, apart from the overload below. A hit returns the
+            // same list instance, not a copy.
+            if (junctionPoint.Equals(lastCandidateGroupsJunctionPoint))
             {
-                return lastStreetGroupsQueryResult;
+                return lastCandidateGroupsQueryResult;
             }
             List<IMapMatchingLink> result = new List<IMapMatchingLink>();
 
@@ -202,7 +204,8 @@ namespace Zalnetec.MapMatching.GIS
                 }
             }
 
-            lastStreetGroupsQueryResult = result;
+            lastCandidateGroupsJunctionPoint = junctionPoint;
+            lastCandidateGroupsQueryResult = result;
 
             return result;
         }
@@ -261,6 +264,10 @@ namespace Zalnetec.MapMatching.GIS
 
                         //We expect two streets, we skip all other junctions (2 streets = 1 connection) 
                         if (next.Count != 2)
+                        {
+                            break;
+                        }
+                        if (group.StreetLinks.Contains(next[0]) && group.StreetLinks.Contains(next[1]))
                         {
                             break;
                         }
