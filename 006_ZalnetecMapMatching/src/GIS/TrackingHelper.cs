@@ -19,9 +19,9 @@ namespace Zalnetec.MapMatching.GIS
                 IMapMatchingPoint p = null;
 
                 // Each step adds the leg to the next point, so the last leg ends at
-                // waypoints[lastIndex + 1] when that point exists. Parts that stop at the list's
+                // waypoints[lastIndex]. Parts that stop at the list's
                 // end are covered only up to the final point.
-                for (int i = firstIndex; i <= lastIndex && i < waypoints.Count - 1; i++)
+                for (int i = firstIndex; i < lastIndex && i < waypoints.Count - 1; i++)
                 {
                     p = waypoints[i + 1];
                     length += pp.Position.QuickDistanceTo(p.Position, DistanceUnit.Feet);
