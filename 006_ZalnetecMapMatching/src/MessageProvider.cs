@@ -34,8 +34,9 @@ namespace Zalnetec.MapMatching
                 if (asynchronously)
                 {
                     MessageProvider sender = this;
-                    // The handler delegate is read when the work item runs, not when it is queued.
-                    ThreadPool.QueueUserWorkItem(_ => MessageAnnounced(sender, message));
+                    // The handler delegate is read when the work item is queued, not when it runs.
+                    DataEventHandler<string> handler = MessageAnnounced;
+                    ThreadPool.QueueUserWorkItem(_ => handler(sender, message));
                 }
                 else
                 {
@@ -73,7 +74,8 @@ namespace Zalnetec.MapMatching
                 if (asynchronously)
                 {
                     MessageProvider sender = this;
-                    ThreadPool.QueueUserWorkItem(_ => ProgressChanged(sender, percent));
+                    DataEventHandler<int> handler = ProgressChanged;
+                    ThreadPool.QueueUserWorkItem(_ => handler(sender, percent));
                 }
                 else
                 {
@@ -96,7 +98,8 @@ namespace Zalnetec.MapMatching
                 if (asynchronously)
                 {
                     MessageProvider sender = this;
-                    ThreadPool.QueueUserWorkItem(_ => ProgressChanged(sender, newProgress));
+                    DataEventHandler<int> handler = ProgressChanged;
+                    ThreadPool.QueueUserWorkItem(_ => handler(sender, newProgress));
                 }
                 else
                 {
@@ -131,7 +134,8 @@ namespace Zalnetec.MapMatching
                 if (asynchronously)
                 {
                     MessageProvider sender = this;
-                    ThreadPool.QueueUserWorkItem(_ => Aborted(sender, ex));
+                    DataEventHandler<Exception> handler = Aborted;
+                    ThreadPool.QueueUserWorkItem(_ => handler(sender, ex));
                 }
                 else
                 {
@@ -148,7 +152,8 @@ namespace Zalnetec.MapMatching
                 if (asynchronously)
                 {
                     MessageProvider sender = this;
-                    ThreadPool.QueueUserWorkItem(_ => Finished(sender, message));
+                    DataEventHandler<string> handler = Finished;
+                    ThreadPool.QueueUserWorkItem(_ => handler(sender, message));
                 }
                 else
                 {

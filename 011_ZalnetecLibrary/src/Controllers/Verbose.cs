@@ -34,7 +34,8 @@ namespace Zalnetec.Library.Controllers
                 if (asynchronously)
                 {
                     Verbose sender = this;
-                    ThreadPool.QueueUserWorkItem(_ => MessageAnnounced(sender, message));
+                    DataEventHandler<string> handler = MessageAnnounced;
+                    ThreadPool.QueueUserWorkItem(_ => handler(sender, message));
                 }
                 else
                     MessageAnnounced(this, message);
@@ -79,7 +80,8 @@ namespace Zalnetec.Library.Controllers
                 if (asynchronously)
                 {
                     Verbose sender = this;
-                    ThreadPool.QueueUserWorkItem(_ => ProgressChanged(sender, percent));
+                    DataEventHandler<int> handler = ProgressChanged;
+                    ThreadPool.QueueUserWorkItem(_ => handler(sender, percent));
                 }
                 else
                     ProgressChanged(this, percent);
@@ -106,7 +108,8 @@ namespace Zalnetec.Library.Controllers
                 if (asynchronously)
                 {
                     Verbose sender = this;
-                    ThreadPool.QueueUserWorkItem(_ => ProgressChanged(sender, newProgress));
+                    DataEventHandler<int> handler = ProgressChanged;
+                    ThreadPool.QueueUserWorkItem(_ => handler(sender, newProgress));
                 }
                 else
                     ProgressChanged(this, newProgress);
@@ -149,7 +152,8 @@ namespace Zalnetec.Library.Controllers
                 if (asynchronously)
                 {
                     Verbose sender = this;
-                    ThreadPool.QueueUserWorkItem(_ => Aborted(sender, ex));
+                    DataEventHandler<Exception> handler = Aborted;
+                    ThreadPool.QueueUserWorkItem(_ => handler(sender, ex));
                 }
                 else
                     Aborted(this, ex);
@@ -167,7 +171,8 @@ namespace Zalnetec.Library.Controllers
                 if (asynchronously)
                 {
                     Verbose sender = this;
-                    ThreadPool.QueueUserWorkItem(_ => Finished(sender, message));
+                    DataEventHandler<string> handler = Finished;
+                    ThreadPool.QueueUserWorkItem(_ => handler(sender, message));
                 }
                 else
                     Finished(this, message);
