@@ -188,7 +188,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
                 {
                     // Scale falls back to NaN when no scale getter is set.
                     ViewOverlayArrangeParameters parameters = new ViewOverlayArrangeParameters(_viewpoint, new Size(_width, _height), p, GetScaleMethod ?.Invoke() ?? double.NaN, visibility); 
-                    ((IViewOverlay)child.Content).ArrangeOverlay(parameters);
+                    ((IViewOverlay)overlayCtrl).ArrangeOverlay(parameters);
                 }
             }
 
