@@ -730,7 +730,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
 
         private CoreCoordinate2D GetCenterOfView()
         {
-            return new CoreCoordinate2D() { X = ActualWidth * 0.5, Y = ActualHeight * 0.5 };
+            return TransformToDrawSurface(ActualWidth * 0.5, ActualHeight * 0.5);
         }
 
         /// <summary>

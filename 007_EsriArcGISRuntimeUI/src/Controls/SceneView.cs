@@ -279,8 +279,9 @@ namespace Esri.ArcGISRuntime.UI.Controls
 
         private CoreCoordinate2D GetCenterOfView()
         {
-            // This is half the control's actual size, e.g. 800x600 gives (400, 300).
-            return new CoreCoordinate2D() { X = ActualWidth * 0.5, Y = (ActualHeight) * 0.5 };
+            // The middle of the control, e.g. (400, 300) for 800x600, transformed into
+            // draw-surface coordinates.
+            return TransformToDrawSurface(ActualWidth * 0.5, ActualHeight * 0.5);
         }
 
         internal RuntimeCoreNet.GeneratedWrappers.CoreSceneView CoreReference
