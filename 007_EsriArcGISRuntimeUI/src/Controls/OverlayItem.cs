@@ -45,7 +45,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
                 if (maplayer != null)
                 {
                     // get content of content presenter
-                    var child = VisualTreeHelper.GetChild(this, 0) as FrameworkElement;
+                    var child = VisualTreeHelper.GetChildrenCount(this) > 0 ? VisualTreeHelper.GetChild(this, 0) as FrameworkElement : null;
                     // The check on the first visual child means the panel is only re-arranged once
                     // the template has produced content.
                     if (child != null)
