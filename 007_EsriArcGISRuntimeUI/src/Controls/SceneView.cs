@@ -421,8 +421,8 @@ namespace Esri.ArcGISRuntime.UI.Controls
         public async Task<MapPoint> ScreenToLocationAsync(Point screenPoint)
         {
             var mapPoint = await CoreReference.ScreenToLocationAsync(TransformToDrawSurface(screenPoint)).AsTask().ConfigureAwait(false);
-            // The 'as' cast yields null when the core returns no intersection.
-            return mapPoint as MapPoint;
+            // The wrapped result is null when the core returns no intersection.
+            return MapPoint.CreateFromCore(mapPoint as CorePoint);
         }
 
         /// <summary>Sets the view field of view with the given parameters.</summary>
