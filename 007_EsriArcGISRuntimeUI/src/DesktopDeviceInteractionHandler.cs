@@ -595,14 +595,15 @@ namespace Esri.ArcGISRuntime.UI
             // doing something with the MouseView such as panning, we need to stop that operation.
 
             // Reset the mouse states
+            bool wasActiveMouseButtonDown = _isActiveMouseButtonDown;
             _isActiveMouseButtonDown = false;
             _isTapInProgress = false;
 
             _eventElement?.ReleaseMouseCapture();
 
-            // _isActiveManipulation belongs to touch manipulation, so only an active touch
+            // _isActiveManipulation belongs to touch manipulation, so only an active mouse button
             // interaction is completed here.
-            if (_isActiveManipulation)
+            if (wasActiveMouseButtonDown)
             {
                 OnInteractionCompleted(e.GetPosition(Element), new DeviceIndependentPointingDevice(e.Device));
             }
