@@ -16,6 +16,11 @@ namespace Zalnetec.Library.Visuals.Converters
         private string lastConvertBackString = null;
 
         /// <summary>
+        /// Holds the value parsed from <see cref="lastConvertBackString"/>.
+        /// </summary>
+        private double lastConvertBackValue;
+
+        /// <summary>
         /// Converts a <see cref="Double"/> value.
         /// </summary>
         /// <param name="value">The <see cref="double"/> value.</param>
@@ -37,10 +42,12 @@ namespace Zalnetec.Library.Visuals.Converters
             if (convertCulture == null)
                 convertCulture = new CultureInfo("de-DE");
 
-            // Text just parsed by ConvertBack is shown as typed instead of being re-formatted, so
+            // Text just parsed by ConvertBack is shown as typed, while the value still matches it, instead of being re-formatted, so
             // "1.50" stays "1.50" instead of turning into "1,50" under F2. It is used once, then
             // cleared on the next line.
-            var result = this.lastConvertBackString ?? ((double)value).ToString(formatString, convertCulture);
+            var result = this.lastConvertBackString != null && (double)value == this.lastConvertBackValue
+                ? this.lastConvertBackString
+                : ((double)value).ToString(formatString, convertCulture);
             this.lastConvertBackString = null;
             return result;
         }
@@ -66,6 +73,7 @@ namespace Zalnetec.Library.Visuals.Converters
                 // The dot-normalised text is kept, so after editing, the display shows dots even
                 // under de-DE.
                 lastConvertBackString = input;
+                lastConvertBackValue = result;
                 return result;
             }
 
