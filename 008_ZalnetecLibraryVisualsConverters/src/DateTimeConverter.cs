@@ -2,6 +2,7 @@ namespace Zalnetec.Library.Visuals.Converters
 {
     using System;
     using System.Globalization;
+    using System.Windows;
     using System.Windows.Data;
 
     /// <summary>
@@ -41,7 +42,7 @@ namespace Zalnetec.Library.Visuals.Converters
         /// <param name="targetType">The <see cref="DateTime"/> type.</param>
         /// <param name="parameter">The date format string. If it's null the format 'dd.MM.yyyy' will be used.</param>
         /// <param name="culture">Not used.</param>
-        /// <returns>A <see cref="DateTime"/> representation of the original value, null for an empty value of a nullable target, or 0 if the conversion failed.</returns>
+        /// <returns>A <see cref="DateTime"/> representation of the original value, null for an empty value of a nullable target, or <see cref="DependencyProperty.UnsetValue"/> if the conversion failed.</returns>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             try
@@ -61,9 +62,9 @@ namespace Zalnetec.Library.Visuals.Converters
             }
             catch (Exception)
             {
-                // A failed parse, including a non-string value, returns the int 0 rather than a
-                // DateTime.
-                return 0;
+                // A failed parse, including a non-string value, is reported to the binding as a
+                // conversion failure.
+                return DependencyProperty.UnsetValue;
             }
         }
     }

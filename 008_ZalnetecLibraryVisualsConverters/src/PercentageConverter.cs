@@ -2,6 +2,7 @@ namespace Zalnetec.Library.Visuals.Converters
 {
     using System;
     using System.Globalization;
+    using System.Windows;
     using System.Windows.Data;
 
     using Zalnetec.Library.Extensions;
@@ -50,8 +51,8 @@ namespace Zalnetec.Library.Visuals.Converters
             }
             catch (Exception)
             {
-                // Null or unparseable input yields the int 0, not a double.
-                return 0;
+                // Null or unparseable input is reported to the binding as a conversion failure.
+                return DependencyProperty.UnsetValue;
             }
         }
 
