@@ -19,6 +19,8 @@ namespace zalnetec.awm.Algorithms.Routing
         private IDictionary<Intersection, double> h_score = new Dictionary<Intersection, double>();
         private IDictionary<Intersection, double> f_score = new Dictionary<Intersection, double>();
         private IDictionary<Intersection, Arc> came_from = new Dictionary<Intersection, Arc>();
+        // Order in which nodes were first scored, used to order nodes with equal f_score
+        private IDictionary<Intersection, int> insertion_order = new Dictionary<Intersection, int>();
 
         /// <summary>
         /// Static and not synchronized: concurrent Instance calls can race on this dictionary.
@@ -70,8 +72,8 @@ namespace zalnetec.awm.Algorithms.Routing
 
 
         /// <summary>
-        /// Orders the open set by f = g + h; two nodes with equal f compare as 0, which the
-        /// OrderedSet may treat as equal.
+        /// Orders the open set by f = g + h; nodes with equal f are ordered by the time they were
+        /// first scored, so the OrderedSet never treats two nodes as equal.
         /// </summary>
         private int CompareByFScore(Intersection n1, Intersection n2)
         {
@@ -79,7 +81,9 @@ namespace zalnetec.awm.Algorithms.Routing
                 return -1;
             else if (f_score[n1] > f_score[n2])
                 return 1;
-            return 0;
+            if (ReferenceEquals(n1, n2))
+                return 0;
+            return insertion_order[n1].CompareTo(insertion_order[n2]);
         }
 
         private IList<Arc> ReconstructPath(Intersection currentNode)
@@ -105,6 +109,7 @@ namespace zalnetec.awm.Algorithms.Routing
         /// </summary>
         public IList<Arc> GetShortestPath(Intersection start, Intersection end)
         {
+            insertion_order[start] = insertion_order.Count;
             open.Add(start);
             g_score[start] = 0;
             // Straight-line distance in meters as the heuristic; it must not exceed real road
@@ -138,14 +143,18 @@ namespace zalnetec.awm.Algorithms.Routing
                     if (!closed.Contains(n))
                     {
                         double tentativeG = g_score[ek] + (double)arc.GetLength(DistanceUnit.METERS, false);               
-                        // Scores are updated before the OPEN check so a node already in the
-                        // ordered set gets its new f score; the set may not reorder it.
+                        // A node already in the ordered set is taken out before its f score
+                        // changes and put back by the OPEN check below.
                         if (!g_score.ContainsKey(n) || tentativeG < g_score[n])
                         {
+                            if (g_score.ContainsKey(n))
+                                open.Remove(n);
                             came_from[n] = arc;
                             g_score[n] = tentativeG;
                             h_score[n] = n.Position.QuickDistanceTo(end.Position, DistanceUnit.METERS);
                             f_score[n] = g_score[n] + h_score[n];
+                            if (!insertion_order.ContainsKey(n))
+                                insertion_order[n] = insertion_order.Count;
                         }
 
                         // Trage Knoten in OPEN-Liste ein.
@@ -195,6 +204,7 @@ namespace zalnetec.awm.Algorithms.Routing
 
             came_from.Clear();
             closed.Clear();
+            insertion_order.Clear();
         }
 
 

@@ -38,6 +38,9 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Heuristics
         // Contains the last edge of the shortest path, used for backtracking when reaching goal
         private IDictionary<TVertex, TEdge> came_from = new Dictionary<TVertex, TEdge>();
 
+        // Order in which nodes were first scored, used to order nodes with equal f_score
+        private IDictionary<TVertex, int> insertion_order = new Dictionary<TVertex, int>();
+
 
         /// <summary>
         /// open stays sorted by f_score. All search state lives in fields and is never reset, so
@@ -62,8 +65,10 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Heuristics
                 return -1;
             else if (f_score[n1] > f_score[n2])
                 return 1;
-            // Nodes with equal f_score compare as equal.
-            return 0;
+            // Nodes with equal f_score are ordered by the time they were first scored.
+            if (ReferenceEquals(n1, n2))
+                return 0;
+            return insertion_order[n1].CompareTo(insertion_order[n2]);
         }
 
         /// <summary>
@@ -111,6 +116,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Heuristics
         public IList<TEdge> GetShortestPath(TVertex start, TVertex end, Dictionary<int, LatLon> positions)
         {
             //Initial-Values
+            insertion_order[start] = insertion_order.Count;
             open.Add(start);
             g_score[start] = 0;
             h_score[start] = GetHeuristicDistance(start, end, positions);
@@ -152,10 +158,14 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Heuristics
                         if (!g_score.ContainsKey(neighborNode) || tentativeGScore < g_score[neighborNode])
                         {
                             // Only an improving edge overwrites the predecessor and the scores.
+                            if (g_score.ContainsKey(neighborNode))
+                                open.Remove(neighborNode);
                             came_from[neighborNode] = edge;
                             g_score[neighborNode] = tentativeGScore;
                             h_score[neighborNode] = GetHeuristicDistance(neighborNode, end, positions);
                             f_score[neighborNode] = g_score[neighborNode] + h_score[neighborNode];
+                            if (!insertion_order.ContainsKey(neighborNode))
+                                insertion_order[neighborNode] = insertion_order.Count;
                         }
 
                         //Add neighbor to the hot list
