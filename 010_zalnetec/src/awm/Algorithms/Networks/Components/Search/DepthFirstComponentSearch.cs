@@ -90,6 +90,10 @@ namespace zalnetec.awm.Algorithms.Networks.Components.Search
                 {
                     DepthFirstSearch(reachableIntersection.Key, reachableIntersection.Value, allEdges, openList, closeList, component);
                 }
+                else
+                {
+                    component.Add(reachableIntersection.Value);
+                }
             }
             
         }
