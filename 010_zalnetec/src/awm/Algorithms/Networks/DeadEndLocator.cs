@@ -57,9 +57,8 @@ namespace zalnetec.awm.Algorithms.Networks
                             visited.Add(push.Reverse);
                         }
 
-                        // Only the first step excludes arcs already collected. Later steps use the
-                        // raw list, so a chain stops at an intersection with more than one
-                        // outgoing arc, which includes its own reverse arc.
+                        // Every step excludes arcs already collected, so a chain stops at an
+                        // intersection with more than one outgoing arc not yet collected.
                         var list = connections[push.End].Except(visited).ToList();
 
                         while (list.Count == 1)
@@ -72,7 +71,7 @@ namespace zalnetec.awm.Algorithms.Networks
                                 visited.Add(push.Reverse);
                             }
 
-                            list = connections[push.End];
+                            list = connections[push.End].Except(visited).ToList();
                         }
 
                         result.Add(visited);
