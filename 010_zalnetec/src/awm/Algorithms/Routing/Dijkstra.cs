@@ -137,8 +137,11 @@ namespace zalnetec.awm.Algorithms.Routing
             get
             {
                 // Built lazily; the returned copy shares its arc lists with the internal matrix.
-                InitializeConnections(useDisabledArcs);
-                return new Dictionary<Intersection, List<Arc>>(connections);
+                lock (this)
+                {
+                    InitializeConnections(useDisabledArcs);
+                    return new Dictionary<Intersection, List<Arc>>(connections);
+                }
             }
         }
 
@@ -176,7 +179,12 @@ namespace zalnetec.awm.Algorithms.Routing
                     return cachedTrees[from];
             }
 
-            InitializeConnections(this.useDisabledArcs);
+            Dictionary<Intersection, List<Arc>> currentConnections;
+            lock (this)
+            {
+                InitializeConnections(this.useDisabledArcs);
+                currentConnections = connections;
+            }
 
             HashSet<Intersection> visitedNodes = new HashSet<Intersection>();
             HashSet<Intersection> unvisitedNodes = new HashSet<Intersection>();
@@ -202,7 +210,10 @@ namespace zalnetec.awm.Algorithms.Routing
                 if (work == destination)
                     break;
 
-                foreach (Arc connection in GetConnections(work))
+                List<Arc> outgoing;
+                if (!currentConnections.TryGetValue(work, out outgoing))
+                    outgoing = new List<Arc>();
+                foreach (Arc connection in outgoing)
                 {
                     double candidate = distance + connection.GetLength(DistanceUnit.METERS, false);
                     if (!unvisitedNodes.Contains(connection.End) && !visitedNodes.Contains(connection.End))
@@ -222,9 +233,15 @@ namespace zalnetec.awm.Algorithms.Routing
 
             if (cacheTree)
             {
-                lock (cachedTrees)
+                lock (this)
                 {
-                    cachedTrees[from] = routes;
+                    if (connections == currentConnections)
+                    {
+                        lock (cachedTrees)
+                        {
+                            cachedTrees[from] = routes;
+                        }
+                    }
                 }
             }
 
@@ -270,11 +287,11 @@ namespace zalnetec.awm.Algorithms.Routing
 
             IDictionary<Intersection, Arc> minimalSpanningTree = null;
             // A tree cached earlier is reused even when cache is false.
-            if (cachedTrees.ContainsKey(from))
+            lock (cachedTrees)
             {
-                minimalSpanningTree = cachedTrees[from];
+                cachedTrees.TryGetValue(from, out minimalSpanningTree);
             }
-            else
+            if (minimalSpanningTree == null)
             {
                 // Without caching the search stops at to, and the resulting partial tree is only
                 // valid for that target.
@@ -288,7 +305,10 @@ namespace zalnetec.awm.Algorithms.Routing
         public void Clear()
         {
             connections = null;
-            cachedTrees.Clear();
+            lock (cachedTrees)
+            {
+                cachedTrees.Clear();
+            }
         }
 
         /// <summary>
