@@ -267,6 +267,10 @@ namespace zalnetec.awm.Analysis.Trackings.Blocks
                 {
                     values.Break += MathUtil.ConvertUnits(block.Distance, DistanceUnit.Mile, unit);
                 }
+                else if (block.Type == TrackingBlockType.TourInterruption)
+                {
+                    values.TourInterruption += MathUtil.ConvertUnits(block.Distance, DistanceUnit.Mile, unit);
+                }
             }
 
             return values;
