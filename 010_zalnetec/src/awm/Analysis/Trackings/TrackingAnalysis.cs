@@ -200,9 +200,9 @@ namespace zalnetec.awm.Analysis.Trackings
 
     private void CalculateCoDriverWorkTime(bool ignoreBreaksWithoutDetectedLocation)
     {
-      // Takes the first co-driver exit waypoint in the recording. Work time runs from the first
+      // Takes the last co-driver exit waypoint in the recording. Work time runs from the first
       // waypoint of the tracking up to that exit.
-      var lastCoDriverDone = this.Tracking.Where(x => x.Type == PointBaseType.BEIFAHRER_AUSSTIEG).FirstOrDefault();
+      var lastCoDriverDone = this.Tracking.Where(x => x.Type == PointBaseType.BEIFAHRER_AUSSTIEG).LastOrDefault();
       if(lastCoDriverDone != null)
       {
         TimeSpan ts = lastCoDriverDone.Time - this.Tracking.First().Time;
