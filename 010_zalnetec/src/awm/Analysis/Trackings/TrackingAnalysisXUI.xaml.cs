@@ -216,8 +216,11 @@ namespace zalnetec.awm.Analysis.Trackings
 
                         // The detected locations are assigned only after Execute returns, so they
                         // are set on the result object that Execute produced.
-                        this.analysis.Result.StartLocation = l_detectedStartLocation;
-                        this.analysis.Result.EndLocation = l_detectedEndLocation;
+                        if (this.analysis.Result != null)
+                        {
+                            this.analysis.Result.StartLocation = l_detectedStartLocation;
+                            this.analysis.Result.EndLocation = l_detectedEndLocation;
+                        }
                     }).Start();
                 }
 
