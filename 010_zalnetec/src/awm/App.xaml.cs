@@ -39,6 +39,7 @@ namespace zalnetec.awm
     {
         #region s
         public static Desktop MainDesktop;
+        private bool shutdownRequested;
         #endregion
         #region events and EventHandler
         /// <summary>
@@ -336,6 +337,7 @@ namespace zalnetec.awm
                 // log4net is stopped only after logout, so entries written during logout still
                 // reach the log.
                 LogManager.Shutdown();
+                shutdownRequested = true;
                 Current.Shutdown();
             }
             catch (Exception ex)
@@ -350,7 +352,8 @@ namespace zalnetec.awm
         /// </summary>
         private void Application_Exit(object sender, ExitEventArgs e)
         {
-            DoShutdown();
+            if (!shutdownRequested)
+                DoShutdown();
         }
         #endregion
 
