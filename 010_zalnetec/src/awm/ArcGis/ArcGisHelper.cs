@@ -174,14 +174,18 @@ namespace zalnetec.awm.ArcGis
             Parallel.For(0, candidates.Count, (i) =>
             {
                 // NearestCoordinate measures planar distance in the units of the line's
-                // coordinates and not in meters.
+                // coordinates and not in meters, so the geodetic distance to the nearest
+                // coordinate is compared with maxDistance, in meters.
                 var nearestCoordinateResult = GeometryEngine.NearestCoordinate(new zalnetec.awm.ArcGis.Objects.Polyline(candidates[i].GetCoordinates().Select(ll => new PointObject(ll).Location)), location);
-
-                // The fixed threshold 0.00035 applies instead of maxDistance, so maxDistance has
-                // no effect on the result.
-                if (nearestCoordinateResult != null && nearestCoordinateResult.Distance <= 0.00035)
+                if (nearestCoordinateResult == null)
                 {
-                    neighbourhood.Add((candidates[i], i, nearestCoordinateResult.Distance));
+                    return;
+                }
+
+                var distanceResult = GeometryEngine.DistanceGeodetic(location, nearestCoordinateResult.Coordinate, LinearUnits.Meters, AngularUnits.Grads, GeodeticCurveType.GreatElliptic);
+                if (distanceResult.Distance <= maxDistance)
+                {
+                    neighbourhood.Add((candidates[i], i, distanceResult.Distance));
                 }
             });
 
