@@ -78,9 +78,9 @@ namespace zalnetec.awm.ArcGis.MapTools
         public override void Deactivate()
         {
             base.Deactivate();
-            // Leaves the field null, so a select or delete that runs after deactivation without a
-            // new selection being assigned would fail on Clear.
-            selectedObjects = null;
+            // Resets the field to an empty list, so a select or delete that runs after
+            // deactivation without a new selection being assigned starts from an empty selection.
+            selectedObjects = new List<T>();
         }
 
 
