@@ -71,6 +71,7 @@ namespace zalnetec.awm.ArcGis.MapTools.Planning.Clustering
             {
                 createdPoint.IsActive = false;
                 RenderingService.UpdateLayerItem(createdPoint, true);
+                createdPoint = null;
             }
         }
 
