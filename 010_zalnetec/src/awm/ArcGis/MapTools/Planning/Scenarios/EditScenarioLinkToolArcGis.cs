@@ -39,8 +39,8 @@ namespace zalnetec.awm.ArcGis.MapTools.Planning.Scenarios
 
             SearchRadiusForArtificialNodes = searchRadiusForArtificialNodes;
             SearchRadiusForArtificialNeighbours = searchRadiusForArtificialNeighbours;
-            // Without a given set a new active set is made; its Scenario is not assigned here, and
-            // Create, Move and Delete all read clusterSet.Scenario.
+            // Without a given set a new active set is made; its Scenario is not assigned here, so
+            // Create, Move and Delete report an error until it is.
             this.clusterSet = clusterSet ?? new ClusterSet() { IsActive = true };
         }
 
@@ -95,6 +95,11 @@ namespace zalnetec.awm.ArcGis.MapTools.Planning.Scenarios
         #region Create
         protected override void CreateImplementation(MapPoint p)
         {
+            if (clusterSet.Scenario == null)
+            {
+                OnError("Es ist kein Szenario ausgewählt!");
+                return;
+            }
             if (!SelectedObjects.Any())
             {
                 OnError("Wählen Sie zuerst mindestens eine Sammelstelle aus!");
@@ -127,6 +132,11 @@ namespace zalnetec.awm.ArcGis.MapTools.Planning.Scenarios
 
         protected override void MoveImplementation(MapPoint p)
         {
+            if (clusterSet.Scenario == null)
+            {
+                OnError("Es ist kein Szenario ausgewählt!");
+                return;
+            }
             if (!SelectedObjects.Any())
             {
                 OnError("Wählen Sie zuerst mindestens eine Sammelstelle aus!");
@@ -149,6 +159,11 @@ namespace zalnetec.awm.ArcGis.MapTools.Planning.Scenarios
         #region Delete
         protected override void DeleteImplementation(MapPoint p, IList<CollectionPoint> candidates)
         {
+            if (clusterSet.Scenario == null)
+            {
+                OnError("Es ist kein Szenario ausgewählt!");
+                return;
+            }
             var candidatePointsWithDistance = p.GetNeighbourhoodPoints(candidates, ClickRadius);
             if (!candidatePointsWithDistance.Any())
             {
