@@ -48,9 +48,12 @@ namespace zalnetec.awm.ArcGis
 
                 var collectedObjects = objectsMap[(objType, actionIsUpdate)];
 
-                // The force flag is sticky: once true for an object, it stays true until the group
-                // is cleared.
-                collectedObjects[obj] = forceAction || (collectedObjects.TryGetValue(obj, out var p) && p);
+                // The force flag is sticky: once true for an object, it stays true until a run
+                // has handled the object.
+                lock (collectedObjects)
+                {
+                    collectedObjects[obj] = forceAction || (collectedObjects.TryGetValue(obj, out var p) && p);
+                }
 
                 if (tokenSourceMap.TryGetValue((objType, actionIsUpdate), out var cts))
                 {
@@ -79,11 +82,19 @@ namespace zalnetec.awm.ArcGis
                         var token = tokenSourceMap[(objType, actionIsUpdate)].Token;
                         var options = new ParallelOptions { CancellationToken = token };
 
+                        // The run works on its own copy, so later Debounce calls can add to the
+                        // shared dictionary meanwhile.
+                        Dictionary<LayerObject, bool> batch;
+                        lock (collectedObjects)
+                        {
+                            batch = new Dictionary<LayerObject, bool>(collectedObjects);
+                        }
+
                         try
                         {
                             Parallel.Invoke(options, () =>
                             {
-                                action(collectedObjects, options);
+                                action(batch, options);
                             });
                         }
                         catch (OperationCanceledException)
@@ -92,9 +103,18 @@ namespace zalnetec.awm.ArcGis
                             // handles them again.
                             return false;
                         }
-                        // Clears the group only after a run that was not cancelled. This shared
-                        // dictionary is the same instance that later Debounce calls add to.
-                        collectedObjects.Clear();
+                        // Removes only the objects of this run, and only when no later Debounce
+                        // call cancelled it; objects added since stay for the next run.
+                        lock (collectedObjects)
+                        {
+                            if (!token.IsCancellationRequested)
+                            {
+                                foreach (var handled in batch.Keys)
+                                {
+                                    collectedObjects.Remove(handled);
+                                }
+                            }
+                        }
                         return true;
                     });
                 });
