@@ -21,12 +21,15 @@ namespace zalnetec.awm.ArcGis.Objects
         public Envelope(MapPoint center, double width, double height, double depth) : base(center, width, height, depth) { }
 
         /// <summary>
-        /// Wraps the base centre so callers get this project's MapPoint type; the result is always
-        /// tagged as WGS84.
+        /// Wraps the base centre so callers get this project's MapPoint type; a centre in another
+        /// spatial reference is projected to WGS84 first.
         /// </summary>
         public MapPoint GetCenter()
         {
-            return new MapPoint(base.GetCenter());
+            var center = base.GetCenter();
+            if (center.SpatialReference != null && !center.SpatialReference.Equals(SpatialReferences.Wgs84))
+                center = (Esri.ArcGISRuntime.Geometry.MapPoint)GeometryEngine.Project(center, SpatialReferences.Wgs84);
+            return new MapPoint(center);
         }
     }
 }
