@@ -41,6 +41,7 @@ namespace zalnetec.awm.Configuration
 			ShowType = exportOptions.ShowType;
 			ShowInhabitants = exportOptions.ShowInhabitants;
 			ShowServicetime = exportOptions.ShowServicetime;
+			ShowWeekParity = exportOptions.ShowWeekParity;
 			ShowWeekdays = exportOptions.ShowWeekdays;
 			ShowTourNames = exportOptions.ShowTourNames;
 			ShowCreationDate = exportOptions.ShowCreationDate;
