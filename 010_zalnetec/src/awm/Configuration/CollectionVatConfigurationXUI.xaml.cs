@@ -46,6 +46,9 @@ namespace zalnetec.awm.Configuration
 				// close and keep the dialog open for correction.
 				ui.Closing += (sender1, e1) => {
 					try {
+						if(ui.DialogResult != true) {
+							return;
+						}
 						// read values and check for validity
 						string[] splits = ui.Value.Split(new char[] { ',', ';' }, StringSplitExtendedOptions.RemoveEmptyEntries);
 						List<int> values = new List<int>();
