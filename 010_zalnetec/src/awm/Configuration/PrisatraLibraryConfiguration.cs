@@ -184,11 +184,11 @@ namespace zalnetec.awm.Configuration
             }
             // These steps run after the host rewrites, so a replaced URL also gets its trailing
             // slash, e.g. ".../awm-desktop" becomes ".../awm-desktop/".
-            if (!Developer.AwmWebDownloadUrl.EndsWith("/"))
+            if (!string.IsNullOrEmpty(Developer.AwmWebDownloadUrl) && !Developer.AwmWebDownloadUrl.EndsWith("/"))
             {
                 Developer.AwmWebDownloadUrl += "/";
             }
-            if (!Developer.AwmWebServiceUrl.EndsWith("/"))
+            if (!string.IsNullOrEmpty(Developer.AwmWebServiceUrl) && !Developer.AwmWebServiceUrl.EndsWith("/"))
             {
                 Developer.AwmWebServiceUrl += "/";
             }
