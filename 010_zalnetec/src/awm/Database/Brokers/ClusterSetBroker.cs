@@ -32,7 +32,7 @@ namespace zalnetec.awm.Database.Brokers
                 Id = (int)row["id"],
                 Name = row.GetString("name"),
                 Scenario = facade.Get<Scenario>(connection, (int)row["id_scenario"]),
-                DefaultFraction = facade.Get<Fraction>(connection, row.GetInt("fraction_id")),
+                DefaultFraction = row["fraction_id"].Equals(DBNull.Value) ? null : facade.Get<Fraction>(connection, row.GetInt("fraction_id")),
                 IsSynchronized = row.GetBool("is_synchronized")
             };
             // A NULL effective date leaves EffectiveDate at its default; only a stored value is
