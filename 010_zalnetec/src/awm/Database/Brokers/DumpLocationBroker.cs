@@ -149,7 +149,7 @@ namespace zalnetec.awm.Database.Brokers
             if (!row[PrisatraColumn.MAX_TOURS].Equals(DBNull.Value))
                 dumpLocation.MaxTours = row.GetInt(PrisatraColumn.MAX_TOURS);
 
-            // These columns are read without a NULL check, so every row must hold a value in them.
+            // Except for id_type, these columns are read without a NULL check, so every row must hold a value in them.
             dumpLocation.Address.Country = (Zennetia.SyraLor.Country)row.GetInt("country");
             dumpLocation.Duration = new TimeSpan(row.GetLong("duration"));
             dumpLocation.Contact = row.GetString("contact");
@@ -158,7 +158,8 @@ namespace zalnetec.awm.Database.Brokers
             dumpLocation.HasParkingLot = (Zalnetec.Library.UnknownBoolean)row.GetInt("has_parking_lot");
             dumpLocation.Code = row.GetString("code");
             // The type is resolved through the facade on the same connection.
-            dumpLocation.Type = facade.Get<DumpLocationType>(connection, row.GetInt("id_type"));
+            if (!row["id_type"].Equals(DBNull.Value))
+                dumpLocation.Type = facade.Get<DumpLocationType>(connection, row.GetInt("id_type"));
             // Only the stored value 1 reads as true; any other value reads as false.
             dumpLocation.IsReleased = row.GetInt("released") == 1;
             dumpLocation.StaffRequirementGroup = row.GetString("staff_requirement_group");
