@@ -8,6 +8,7 @@ using Zalnetec.Library.Database.MySql;
 using MySql.Data.MySqlClient;
 using System.IO;
 using System.Drawing;
+using System.Drawing.Imaging;
 using zalnetec.awm.Waste.DumpLocations;
 
 namespace zalnetec.awm.Database.Brokers
@@ -44,14 +45,24 @@ namespace zalnetec.awm.Database.Brokers
         }
 
         /// <summary>
-        /// Only the name is passed as a parameter.
+        /// The name and the icon (as image bytes, or NULL) are passed as parameters.
         /// </summary>
         protected override List<IDbDataParameter> GetParameters(DumpLocationType item)
         {
             return new List<IDbDataParameter>
             {
-                MySqlQueryHelper.CreateParam("name", MySqlDbType.VarChar, item.Name)
+                MySqlQueryHelper.CreateParam("name", MySqlDbType.VarChar, item.Name),
+                MySqlQueryHelper.CreateParam("icon", MySqlDbType.Blob, item.Icon == null ? (object)DBNull.Value : ImageToBytes(item.Icon))
             };
+        }
+
+        private static byte[] ImageToBytes(Image image)
+        {
+            using (var stream = new MemoryStream())
+            {
+                image.Save(stream, ImageFormat.Png);
+                return stream.ToArray();
+            }
         }
 
 
