@@ -264,6 +264,11 @@ namespace zalnetec.awm.Database.Brokers
                             }
                         }
 
+                        if (!arcs.ContainsKey(arc.Id))
+                        {
+                            arcs.Add(arc.Id, arc);
+                        }
+
                         if (!arcsConnections.ContainsKey(arc))
                         {
                             arcsConnections.Add(arc, new HashSet<Node>());
@@ -331,8 +336,7 @@ namespace zalnetec.awm.Database.Brokers
                         {
                             arcConnLookup[a][arcOut].MarkAsNotDirty();
                             // arcs[arcOut] throws KeyNotFoundException if the connection target is
-                            // not an arc of this network, or was taken from the cache and so never
-                            // added to arcs.
+                            // not an arc of this network.
                             a.AddConnection(arcs[arcOut], arcConnLookup[a][arcOut], false);
                         }
                     }
@@ -354,7 +358,7 @@ namespace zalnetec.awm.Database.Brokers
                             this.GetLogger().ErrorFormat("arc {0} has an invalid reverse id {1}", a.Id, arcReverseLookup[a.Id]);
                         }
                     }
-                    a.Nodes.AddRange(arcsConnections[a]);
+                    a.Nodes.AddRange(arcsConnections[a].Where(x => !a.Nodes.Contains(x)).ToList());
 
                     a.Nodes.ToList().ForEach(x => x.MarkAsNotDirty());
                 }
