@@ -30,7 +30,7 @@ namespace zalnetec.awm.Database.Brokers
                 ? facade.Get<ConditionValue>(connection, row.GetInt("id_value"))
                 : condition.Values.FirstOrDefault(c => c.Id == row.GetInt("id_value"));
 
-            RuleCondition ruleCondition = new RuleCondition(condition.Type)
+            RuleCondition ruleCondition = new RuleCondition(condition?.Type ?? default)
             {
                 Id = row.GetInt("id"),
                 Operator = (Operator)row.GetInt("operator"),
