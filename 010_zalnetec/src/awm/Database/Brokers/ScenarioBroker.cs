@@ -89,6 +89,7 @@ namespace zalnetec.awm.Database.Brokers
                 Groups = item.CreationParameters.Groups,
                 BinGroups = item.CreationParameters.BinGroups,
                 Rhythms = item.CreationParameters.Rhythms,
+                CollectionsPerYear = item.CreationParameters.CollectionsPerYear,
                 HasVats = item.CreationParameters.HasVats,
                 NoVats = item.CreationParameters.NoVats,
             };
