@@ -426,8 +426,8 @@ ORDER BY time, id";
         protected override void Update(IDbConnection connection, IReadOnlyCollection<Tracking> items)
         {
             // The batch variant does the same as the single update, with one query covering all
-            // dirty trackings. Log messages are saved only for trackings that have dirty
-            // components.
+            // dirty trackings. Log messages are saved for all trackings, as in the single
+            // update.
             var dirtyItems = items.Where(x => x.HasDirtyComponents).ToList();
             foreach (var x in dirtyItems)
             {
@@ -435,7 +435,7 @@ ORDER BY time, id";
             }
             base.Update(connection, items);
 
-            var loggingItems = new List<TrackingLogMessage>();
+            var loggingItems = items.Where(x => x.Log != null).SelectMany(x => x.Log).ToList();
 
             if (dirtyItems.Count > 0)
             {
@@ -465,10 +465,6 @@ ORDER BY time, id";
 
                             if (!waypoint.HasId)
                                 waypoint.Tracking = item;
-                        }
-                        if (item.Log != null)
-                        {
-                            loggingItems.AddRange(item.Log);
                         }
                     }
 
