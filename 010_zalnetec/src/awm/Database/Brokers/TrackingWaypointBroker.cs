@@ -112,7 +112,9 @@ namespace zalnetec.awm.Database.Brokers
                 item.Type = (PointBaseType)(short)row["type"];
                 item.Speed = row.GetDouble("speed");
                 item.Heading = row.GetDouble("heading");
-                item.Duration = new TimeSpan(row.GetLong("wp_duration"));
+                // The tracking query joins the tracking table, whose own duration column comes
+                // first, so it passes the waypoint's duration as wp_duration.
+                item.Duration = new TimeSpan(row.GetLong(row.Table.Columns.Contains("wp_duration") ? "wp_duration" : "duration"));
                 if(!row["comment"].Equals(DBNull.Value))
                     item.Comment = ((string)row["comment"]);
                 if(!row["log"].Equals(DBNull.Value))
