@@ -127,6 +127,7 @@ namespace zalnetec.awm.Database.Brokers
                 ret.Add(MySqlQueryHelper.CreateParam("meta_value", MySqlDbType.Text, item.MetaValue));
             else
                 ret.Add(MySqlQueryHelper.CreateParam("meta_value", MySqlDbType.Text, DBNull.Value));
+            ret.Add(MySqlQueryHelper.CreateParam("external_id", MySqlDbType.VarChar, (object)item.ExternalId ?? DBNull.Value));
 
             return ret;
         }
