@@ -40,7 +40,7 @@ namespace zalnetec.awm.Database.Brokers
             VehicleTourMapping mapping = new VehicleTourMapping
             {
                 Vehicle = facade.Get<Vehicle>(connection, (int)row["id_vehicle"]),
-                Tour = facade.Get<Tour>(connection, (int)row["id_tour"]),
+                Tour = row.IsNull("id_tour") ? null : facade.Get<Tour>(connection, (int)row["id_tour"]),
                 Time = row.GetValidDateOrMinValue("time")
             };
 
