@@ -68,9 +68,9 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions09x
 
             // Foreign Keys
             MySqlSchema.AddForeignKey(conn, "device", "id_vehicle", "vehicle", "id", "FK_device_id_vehicle", ForeignKeyAction.Cascade, ForeignKeyAction.SetNull);
-            // Duplicate device names are rejected here. The copy below only filters duplicate
-            // IMEIs, so two vehicles with the same name and different IMEIs would make the insert
-            // fail.
+            // Duplicate device names are rejected here. The copy below skips vehicles whose IMEI
+            // was already taken and leaves the name empty where an earlier vehicle has it, so the
+            // insert violates neither unique index.
             MySqlSchema.AddUnique(conn, "device", "name", "UNIQUE_device_name");
             MySqlSchema.AddUnique(conn, "device", "IMEI", "UNIQUE_device_IMEI");
 
@@ -96,6 +96,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions09x
                 var dataSet = new DataSet();
                 adapter.Fill(dataSet);
                 var imeiList = new HashSet<string>();
+                var nameList = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
                 var insertCommandBuilder = new StringBuilder();
                 insertCommandBuilder.Append("INSERT INTO device (name, IMEI, id_vehicle, last_change) VALUES");
@@ -118,6 +119,13 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions09x
                     else
                     {
                         imeiList.Add(imei);
+                    }
+
+                    // A second vehicle with the same name keeps its IMEI and link; its device gets
+                    // no name, which the unique name index allows.
+                    if (name != null && !nameList.Add(name))
+                    {
+                        name = null;
                     }
 
                     // Every row gets its own numbered parameters, e.g. the third kept vehicle uses
