@@ -37,8 +37,8 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions09x
                     string uncompressedXML = string.Empty;
                     try
                     {
-                        // When decompression fails, uncompressedXML stays empty, and that empty
-                        // text is then compressed and written back over the row.
+                        // When decompression fails, the row is left untouched and is not
+                        // rewritten.
                         using (var reader = cmd.ExecuteReader())
                         {
                             if (reader.Read())
@@ -58,6 +58,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions09x
                     }
                     catch (System.Exception)
                     {
+                        continue;
                     }
 
                     //Repair xml
