@@ -78,7 +78,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions10x
 
             OnMessageAnnounced("Spalte MISSION_STOP.ID_FRACTION wird hinzugefügt");
             // The column is added before its key because the foreign key needs an existing column.
-            MySqlSchema.AddColumn(connection, connection.Database, "mission_stop", "id_fraction", MySqlDbType.Int32, false, false, true, false, null);
+            MySqlSchema.AddColumn(connection, connection.Database, "mission_stop", "id_fraction", MySqlDbType.Int32, false, false, false, false, null);
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "mission_stop", "id_fraction", "fraction", "id", "FK_mission_stop_fraction", ForeignKeyAction.Cascade, ForeignKeyAction.Cascade);
 
             OnMessageAnnounced("Spalte MISSION_LIST.ID_FRACTION wird hinzugefügt");
