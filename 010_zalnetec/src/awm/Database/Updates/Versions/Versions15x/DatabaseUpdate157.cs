@@ -41,8 +41,12 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions15x
             MySqlSchema.AddForeignKey((MySql.Data.MySqlClient.MySqlConnection)connection, "orders", "customer_location_id", "customer_location", "id", "FK_orders_customer_location", Zalnetec.Library.Database.ForeignKeyAction.NO_ACTION, Zalnetec.Library.Database.ForeignKeyAction.SET_NULL);
             MySqlSchema.AddForeignKey((MySql.Data.MySqlClient.MySqlConnection)connection, "orders", "customer_id", "customer", "id", "FK_orders_customer", Zalnetec.Library.Database.ForeignKeyAction.NO_ACTION, Zalnetec.Library.Database.ForeignKeyAction.SET_NULL);
 
+            // Each item's header data is copied to an order with the same id, so existing item ids
+            // stay valid as order ids.
+            ExecuteSql(connection, "INSERT INTO orders (id, reference_number, due_date, customer_location_id) SELECT id, reference_number, due_date, customer_location_id FROM order_item");
+
             // The foreign key and unique key must go before their columns are dropped. Data in
-            // these columns is dropped, not copied to orders.
+            // these columns has been copied to orders above.
             OnMessageAnnounced("Entferne unnötige Spalten aus Tabelle ORDER__ITEM");
             MySqlSchema.DropForeignKey(connection, "order_item", "FK_order_customer_location");
             MySqlSchema.DropUniqueKey((MySql.Data.MySqlClient.MySqlConnection)connection, "order_item", "UNIQUE_orders_reference_number");
@@ -57,14 +61,15 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions15x
             // The foreign key has to be dropped before the referencing column can be renamed and
             // pointed at orders.
             MySqlSchema.DropForeignKey(connection, "order_time_window", "FK_order_time_window_order");
-            // Existing values are kept under the new name, but they were item ids. The new foreign
-            // key fails unless each value matches an orders id.
+            // Existing values are kept under the new name. They were item ids, and each item's
+            // order was created above with the same id, so they match orders ids.
             MySqlSchema.Rename(connection, "order_time_window", "order_item_id", "orders_id", MySql.Data.MySqlClient.MySqlDbType.Int32, false, false, "NULL");
             MySqlSchema.AddForeignKey((MySql.Data.MySqlClient.MySqlConnection)connection, "order_time_window", "orders_id", "orders", "id", "FK_order_time_window_orders", Zalnetec.Library.Database.ForeignKeyAction.NO_ACTION, Zalnetec.Library.Database.ForeignKeyAction.NO_ACTION);
 
             OnMessageAnnounced("Füge Spalte ORDERS__ID der Tabelle ORDER__ITEM hinzu");
-            // Null by default, so existing items have no order until they are assigned one.
+            // Null by default; existing items are linked to the order created from them.
             MySqlSchema.AddColumn(connection, connection.Database, "order_item", "orders_id", MySql.Data.MySqlClient.MySqlDbType.Int32, false, false, true, false, null);
+            ExecuteSql(connection, "UPDATE order_item SET orders_id = id");
             MySqlSchema.AddForeignKey((MySql.Data.MySqlClient.MySqlConnection)connection, "order_item", "orders_id", "orders", "id", "FK_order_item_orders", Zalnetec.Library.Database.ForeignKeyAction.NO_ACTION, Zalnetec.Library.Database.ForeignKeyAction.NO_ACTION);
             
             // Opening hours per customer location, in the same integer start and end form as the
@@ -82,6 +87,15 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions15x
             // vehicle.kind is null for existing vehicles, unlike container_type.kind, which
             // defaults to 0.
             MySqlSchema.AddColumn(connection, connection.Database, "vehicle", "kind", MySql.Data.MySqlClient.MySqlDbType.Int32, false, false, false, false, "NULL");
+        }
+
+        private static void ExecuteSql(IDbConnection connection, string sql)
+        {
+            using (IDbCommand command = connection.CreateCommand())
+            {
+                command.CommandText = sql;
+                command.ExecuteNonQuery();
+            }
         }
     }
 }
