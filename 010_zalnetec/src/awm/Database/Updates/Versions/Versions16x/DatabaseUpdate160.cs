@@ -39,7 +39,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
                 new ColumnSchema("color", MySqlDbType.Int32, true, false, "0"),
             };
             // create table
-            MySqlSchema.CreateTable((MySqlConnection)connection, "bulky_waste_zone", columns, "id", Engine.MyISAM);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "bulky_waste_zone", columns, "id", Engine.InnoDB);
             // add unique identifier
             MySqlSchema.AddUnique((MySqlConnection)connection, "bulky_waste_zone", "name", "UNIQUE_bulky_waste_zone_name");
             // add constraints
@@ -66,7 +66,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
                 new ColumnSchema("color", MySqlDbType.Int32, true, false, "0"),
             };
             // create table
-            MySqlSchema.CreateTable((MySqlConnection)connection, "bulky_waste_zone_region", columns2, "id", Engine.MyISAM);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "bulky_waste_zone_region", columns2, "id", Engine.InnoDB);
             // add constraints
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "bulky_waste_zone_region", "zone_id", "bulky_waste_zone", "id", "FK_bulky_waste_zone_region_bulky_waste_zone", ForeignKeyAction.NoAction, ForeignKeyAction.NoAction);
 
@@ -90,7 +90,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
             // This table is created only after bulky_waste_zone exists, because its zone_id key
             // below refers to that table. The order of the CreateTable calls in this method must
             // stay as it is.
-            MySqlSchema.CreateTable((MySqlConnection)connection, "bulky_waste_tour", columns3, "id", Engine.MyISAM);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "bulky_waste_tour", columns3, "id", Engine.InnoDB);
             // add constraints
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "bulky_waste_tour", "zone_id", "bulky_waste_zone", "id", "FK_bulky_waste_tour_bulky_waste_zone", ForeignKeyAction.NoAction, ForeignKeyAction.Cascade);
             // Every reference column on this table is nullable with a NULL default. A tour can
@@ -128,7 +128,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
             // This must come after bulky_waste_tour, since tour_id below references it. Orders
             // have a nullable zone and tour, so an order can exist before it is planned into a
             // tour.
-            MySqlSchema.CreateTable((MySqlConnection)connection, "bulky_waste_order", columns4, "id", Engine.MyISAM);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "bulky_waste_order", columns4, "id", Engine.InnoDB);
             // add constraints
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "bulky_waste_order", "execution_vehicle_id", "vehicle", "id", "FK_bulky_waste_order_vehicle_executed", ForeignKeyAction.NoAction, ForeignKeyAction.SetNull);
             // Update 162 later drops this constraint by this exact name before it removes the

@@ -83,7 +83,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
                 new ColumnSchema("last_change", MySqlDbType.DateTime, true, false, false, "CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP"),
             };
             // create table
-            MySqlSchema.CreateTable((MySqlConnection)connection, "bulky_waste_address", columns, "id", Engine.MyISAM);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "bulky_waste_address", columns, "id", Engine.InnoDB);
             // no constraints
 
             // Tabelle für Feiertage bei Sperrmüll
