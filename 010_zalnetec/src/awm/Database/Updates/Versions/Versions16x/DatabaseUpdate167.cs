@@ -186,18 +186,18 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
 
         /// <summary>
         /// Entries are separated by ';' or line breaks. Each has the form "Street Number, Zip
-        /// City". Any field an entry leaves out is taken from this collection point. Any exception
-        /// stops parsing and returns only the addresses collected so far.
+        /// City". Any field an entry leaves out is taken from this collection point. An entry that
+        /// makes parsing throw is skipped, and the entries after it are still read.
         /// </summary>
         public List<Address> GetAdditionalAddresses()
         {
             var addressList = new List<Address>();
-            try
+            if (!string.IsNullOrEmpty(AdditionalAddresses))
             {
-                if (!string.IsNullOrEmpty(AdditionalAddresses))
+                var number = new char[10] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
+                foreach (var rawAdditionalAddress in AdditionalAddresses.Split(new char[] { ';', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    var number = new char[10] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
-                    foreach (var rawAdditionalAddress in AdditionalAddresses.Split(new char[] { ';', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+                    try
                     {
                         if (!string.IsNullOrEmpty(rawAdditionalAddress))
                         {
@@ -272,11 +272,11 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions16x
                             addressList.AddRange(this.createAddressesWithoutHousenumbersInRange(address));
                         }
                     }
+                    catch (Exception)
+                    {
+                        // Only this entry is skipped.
+                    }
                 }
-            }
-            catch (Exception)
-            {
-                // ignored
             }
 
             return addressList;
