@@ -94,9 +94,9 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions22x
             MySqlSchema.AddForeignKey((MySql.Data.MySqlClient.MySqlConnection)connection, "waste_flow_data", "hand_over_id", "waste_contractor", "id", "FK_waste_flow_data_hand_over_id", ForeignKeyAction.NO_ACTION, ForeignKeyAction.NO_ACTION);
             MySqlSchema.AddForeignKey((MySql.Data.MySqlClient.MySqlConnection)connection, "waste_flow_data", "hand_over_location_id", "vehicle_location", "id", "FK_waste_flow_data_hand_over_location_id", ForeignKeyAction.NO_ACTION, ForeignKeyAction.NO_ACTION);
             MySqlSchema.AddForeignKey((MySql.Data.MySqlClient.MySqlConnection)connection, "waste_flow_data", "hand_over_installation_id", "dump_location", "id", "FK_waste_flow_data_hand_over_installation_id", ForeignKeyAction.NO_ACTION, ForeignKeyAction.NO_ACTION);
-            // This key references waste_flow_data itself, not waste_contractor as the hand-over
+            // This key references waste_contractor, as the hand-over
             // side does.
-            MySqlSchema.AddForeignKey((MySql.Data.MySqlClient.MySqlConnection)connection, "waste_flow_data", "take_over_id", "waste_flow_data", "id", "FK_waste_flow_data_take_over_id", ForeignKeyAction.NO_ACTION, ForeignKeyAction.NO_ACTION);
+            MySqlSchema.AddForeignKey((MySql.Data.MySqlClient.MySqlConnection)connection, "waste_flow_data", "take_over_id", "waste_contractor", "id", "FK_waste_flow_data_take_over_id", ForeignKeyAction.NO_ACTION, ForeignKeyAction.NO_ACTION);
             // The installation and location columns point to vehicle_location and dump_location in
             // the opposite pairing from the hand-over side.
             MySqlSchema.AddForeignKey((MySql.Data.MySqlClient.MySqlConnection)connection, "waste_flow_data", "take_over_installation_id", "vehicle_location", "id", "FK_waste_flow_data_take_over_installation_id", ForeignKeyAction.NO_ACTION, ForeignKeyAction.NO_ACTION);
