@@ -287,6 +287,9 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions25x
                     }
                 }
 
+                command.CommandText = "SELECT IFNULL(MAX(id), 0) FROM weighing_event;";
+                var lastExistingEventId = Convert.ToInt64(command.ExecuteScalar());
+
                 // Gewiegte Fahrzeuge verarbeiten:
                 foreach (var tracking in trackings)
                 {
@@ -327,6 +330,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions25x
                         $"WHERE vehicle_id = {tracking.VehicleId} " +
                         $"AND tour_id = {tracking.TourId} " +
                         $"AND time LIKE '%{lastWaypoint.Time:yyyy-MM-dd}%' " +
+                        $"AND id <= {lastExistingEventId} " +
                         "AND weighing_event_type = 1;";
                     using (var reader = command.ExecuteReader())
                     {
@@ -337,8 +341,8 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions25x
                         }
                     }
 
-                    // A tracking that already has a type-1 weighing event for this vehicle and
-                    // tour on the same day counts as migrated. Only its old weight columns and the
+                    // A tracking that already had a type-1 weighing event for this vehicle and
+                    // tour on the same day before this run counts as migrated. Only its old weight columns and the
                     // meta tags 7 and 8 are cleared, with no new events written, so running the
                     // update again does not add duplicate events.
                     if (eventIds.Any())
@@ -695,12 +699,11 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions25x
             // With no waypoints at all, the fallback is returned before any indexing is attempted.
             if (!waypoints.Any()) return defaultTrackingWaypoint;
 
-            // When the type-7 waypoints match the total number of non-zero weights, the index is
-            // fractionNumber * (weightNumber - 1). Examples: first fraction, weight 2 gives 1 * 1
-            // = index 1. Second fraction, weight 1 gives 2 * 0 = index 0, and second fraction,
-            // weight 2 gives 2 * 1 = index 2. The result stays in range only while the product is
-            // below waypoints.Count.
-            if (waypoints.Count == countWeighingsFirst + countWeighingsSecond) return waypoints[fractionNumber * (weightNumber - 1)];
+            // When the type-7 waypoints match the total number of non-zero weights, the first
+            // fraction's weights take the first waypoints in order and the second fraction's
+            // weights follow them. Examples: first fraction, weight 2 gives index 1. Second
+            // fraction, weight 1 gives index countWeighingsFirst.
+            if (waypoints.Count == countWeighingsFirst + countWeighingsSecond) return waypoints[(fractionNumber == 2 ? countWeighingsFirst : 0) + weightNumber - 1];
             // When the waypoint count matches only this fraction's weighing count, the waypoints
             // are taken in order. The n-th non-zero weight of the fraction uses index n - 1.
             if (waypoints.Count == (fractionNumber == 2 ? countWeighingsSecond : countWeighingsFirst)) return waypoints[weightNumber - 1];
