@@ -47,7 +47,7 @@ public sealed class DatabaseUpdate297 : DatabaseUpdate
             {
                 new("id", MySqlDbType.Int32, true, true, null),
                 new("collection_event_id", MySqlDbType.Int32, true, false, null),
-                new("fraction_id", MySqlDbType.Int32, true, false, null),
+                new("fraction_id", MySqlDbType.Int32, false, false, null),
                 new("percentage", MySqlDbType.Double, true, false, true, null),
                 new("last_change", MySqlDbType.DateTime, true, false, "CURRENT_TIMESTAMP")
             },
@@ -62,8 +62,8 @@ public sealed class DatabaseUpdate297 : DatabaseUpdate
             onDelete: ForeignKeyAction.Cascade,
             onUpdate: ForeignKeyAction.Cascade);
 
-        // SetNull needs a nullable fraction_id. The column is created with the same required flag
-        // as the other ids, so a fraction delete can fail here.
+        // SetNull needs a nullable fraction_id. The column is therefore created without the
+        // required flag that the other ids carry.
         MySqlSchema.AddForeignKey(
             connection: (MySqlConnection)connection,
             tableName: "collection_event_detected_fraction",
