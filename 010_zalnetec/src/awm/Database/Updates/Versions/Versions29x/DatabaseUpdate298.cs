@@ -22,7 +22,7 @@ public sealed class DatabaseUpdate298 : DatabaseUpdate
             tableName: "bin_change_management",
             columnName: "customer_id",
             dbType: MySqlDbType.Int32,
-            allowsNull: false,
+            allowsNull: true,
             isUnsigned: false,
             isAutoInc: false,
             defaultValue: null,
