@@ -163,7 +163,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions30x
                         insertStatements.Add($@"    ({tempId}, {plannedDate}, {description ?? "null"}, {zoneId ?? "null"}, {invoiceStatus}, {lastChange},
     {tourId ?? "null"}, {addressId ?? "null"}, {customer ?? "null"}, {useraccount ?? "null"}, {created}, {invoiceStreet ?? "null"}, {invoiceHousenumber ?? "null"},
     {invoiceTopnumber ?? "null"}, {invoiceZipcode ?? "null"}, {invoiceCity ?? "null"}, {invoiceCountry ?? "null"},{invoiceEmail ?? "null"}, {invoicePhone ?? "null"},
-    {orderNumber ?? "null"}, {invoiceExternalId ?? "null"}, {external_id ?? "null"}, {pickupPointDescr ?? "null"}, {sendEmail}, {emailSent ?? "null"})");
+    {orderNumber ?? "null"}, {invoiceExternalId ?? "null"}, {external_id ?? "null"}, {pickupPointDescr ?? "null"}, {sendEmail ?? "null"}, {emailSent ?? "null"})");
                         updateStatements.Add($"({reader["order_item_id"]}, {tempId})");
                         // Raised once per duplicate item, so every copied order gets a distinct
                         // id.
