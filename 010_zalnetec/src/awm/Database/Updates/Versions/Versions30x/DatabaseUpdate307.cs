@@ -59,7 +59,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions30x
 
 		/// <summary>
 		/// Appends each item description to its order's description on a new line, or uses the item
-		/// text alone when the order has none. The LIKE filter skips items whose text already
+		/// text alone when the order has none. The LOCATE filter skips items whose text already
 		/// occurs in the order. Example: "Sofa" plus item "Schrank" gives "Sofa\nSchrank".
 		/// </summary>
 		private void MigrateBulkyWasteOrderItemDescriptions(IDbConnection connection)
@@ -73,9 +73,12 @@ SET o.description =
      IF (o.description IS NOT null AND o.description != """", 
          CONCAT(o.description, ""\n"", oi.description), 
          oi.description)
-WHERE (o.description IS NULL OR o.description NOT LIKE CONCAT('%', oi.description, '%'));"
+WHERE oi.description IS NOT NULL AND (o.description IS NULL OR LOCATE(oi.description, o.description) = 0);"
 ;
-				cmd.ExecuteNonQuery();
+				// Each pass appends at most one item per order, so it is repeated until no row is left.
+				while (cmd.ExecuteNonQuery() > 0)
+				{
+				}
 			}
 		}
 
