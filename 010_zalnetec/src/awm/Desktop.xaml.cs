@@ -442,10 +442,14 @@ namespace zalnetec.awm
                 int start = 0;
 
                 Visuals.SimpleTextInputXUI input = new Visuals.SimpleTextInputXUI("Von welcher ID starten?", false);
-                // If the dialog is cancelled, the conversion still runs, starting from id 0.
+                // If the dialog is cancelled, the conversion does not run.
                 if (input.ShowDialog().GetValueOrDefault())
                 {
                     start = input.Value.ToInt();
+                }
+                else
+                {
+                    return;
                 }
                 
                 using(var cmd = Impl.Instance.Database.GetConnection(true).CreateCommand())
