@@ -190,6 +190,8 @@ namespace zalnetec.awm
                 catch (Exception)
                 {
                     Log4NetExtensions.GetLogger<Impl>(Instance).Warn("Creating RemoteSettings from remoteSettingsText failed, creating new RemoteSettings on the client");
+                    PrisatraLibraryConfiguration.Instance = null;
+                    PrisatraLibraryConfiguration.Instance.Initialize();
                 }
             }
 
