@@ -119,6 +119,11 @@ namespace zalnetec.awm
                 {
                     if (!PrisatraConfiguration.Instance.Accounts.Contains(selectedAccount))
                     {
+                        if (!txtUsername.Text.Contains("@"))
+                        {
+                            MessageBox.Show("Bitte geben Sie den Benutzernamen im Format Benutzer@Kunde ein.", "Anmelden", MessageBoxButton.OK, MessageBoxImage.Warning);
+                            return;
+                        }
                         SaveUiValues();
 
                         if (MessageBox.Show("Wollen Sie diese Verbindung in ihre gespeicherten Verbindungen aufnehmen?", "Verbindung speichern", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
@@ -212,6 +217,11 @@ namespace zalnetec.awm
         {
             if (selectedAccount != null)
             {
+                if (!txtUsername.Text.Contains("@"))
+                {
+                    MessageBox.Show("Bitte geben Sie den Benutzernamen im Format Benutzer@Kunde ein.", "Verbindung speichern", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 SaveUiValues();
 
                 if (!PrisatraConfiguration.Instance.Accounts.Contains(selectedAccount))
