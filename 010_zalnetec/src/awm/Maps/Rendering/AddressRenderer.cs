@@ -25,7 +25,8 @@ namespace zalnetec.awm.Maps.Rendering
 				{
 					rc.Map.LatLontoXY(out x, out y, location.Position);
 					g.FillEllipse(Brushes.Orange, x - 3, y - 3, 6, 6);
-					g.DrawString(location.Address.Housenumber, new Font("Arial", 10), Brushes.Black, x + 2, y + 2);
+					using (Font font = new Font("Arial", 10))
+						g.DrawString(location.Address.Housenumber, font, Brushes.Black, x + 2, y + 2);
 				}
 				catch (System.Exception e)
 				{

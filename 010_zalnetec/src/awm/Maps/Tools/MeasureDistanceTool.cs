@@ -59,7 +59,8 @@ namespace zalnetec.awm.Maps.Tools
                     var endPoint = SyralorHelper.Convert(rc.Map, this.end);
                     g.DrawLine(Pens.Black, beginPoint, endPoint);
                     g.FillEllipse(Brushes.Black, new Rectangle(endPoint.X - 2, endPoint.Y - 2, 4, 4));
-                    g.DrawString(GetDistanceString(), new Font("Arial", 10), Brushes.Black, endPoint);
+                    using (Font font = new Font("Arial", 10))
+                        g.DrawString(GetDistanceString(), font, Brushes.Black, endPoint);
                 }
             }
         }
