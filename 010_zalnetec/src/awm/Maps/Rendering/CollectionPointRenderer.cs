@@ -212,7 +212,7 @@ namespace zalnetec.awm.Maps.Rendering
             {
                 // The arrow length is fixed at 10 pixels on screen, since the distance in meters
                 // scales with the current pixel size.
-                LatLon p = MathUtil.MoveAhead(point.Position, point.Heading, rc.Map.PixelSizeMeters * 10.0, DistanceUnit.Meters);
+                LatLon p = MathUtil.MoveAhead(renderPosition, point.Heading, rc.Map.PixelSizeMeters * 10.0, DistanceUnit.Meters);
                 int x3 = 0;
                 int y3 = 0;
                 rc.Map.LatLontoXY(out x3, out y3, p);
