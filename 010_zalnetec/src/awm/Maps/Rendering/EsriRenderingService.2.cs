@@ -43,6 +43,7 @@ namespace zalnetec.awm.Maps.Rendering
             // Keys are copied before the dictionary is cleared so that UpdateLayerItems below
             // finds no overlay for them and creates fresh ones.
             List<LayerObject> overlayKeys = overlays.Keys.ToList();
+            List<GraphicsOverlay> oldOverlays = overlays.Values.ToList();
             this.overlays.Clear();
 
             // clear existing items
@@ -67,6 +68,11 @@ namespace zalnetec.awm.Maps.Rendering
                 foreach (var overlay in MapView.GraphicsOverlays)
                 {
                     overlay.Graphics.Clear();
+                }
+
+                foreach (var oldOverlay in oldOverlays)
+                {
+                    MapView.GraphicsOverlays.Remove(oldOverlay);
                 }
             }
             
