@@ -95,10 +95,9 @@ namespace zalnetec.awm.Maps.Rendering
                         foreach (var region in collectionPoint.Region)
                         {
                             MapPoint point = new MapPoint(region.Lon, region.Lat);
-                            // The region uses collectionPoint.Type.Color without a null check,
-                            // unlike the radius color above, which falls back to blue when Type is
-                            // null.
-                            SimpleMarkerSymbol symbol = new SimpleMarkerSymbol(SimpleMarkerSymbolStyle.Circle, Color.FromArgb(255, collectionPoint.Type.Color), PrisatraLibraryConfiguration.Instance.Regions.PointSize);
+                            // The region uses collectionPoint.Type.Color and, like the radius
+                            // color above, falls back to blue when Type is null.
+                            SimpleMarkerSymbol symbol = new SimpleMarkerSymbol(SimpleMarkerSymbolStyle.Circle, Color.FromArgb(255, collectionPoint.Type?.Color ?? Color.Blue), PrisatraLibraryConfiguration.Instance.Regions.PointSize);
                             (Graphic regionGraphic, bool graphicCreated) = GetGraphic(graphics, graphicsIndex++, true);
                             if (graphicCreated)
                             {
@@ -113,8 +112,8 @@ namespace zalnetec.awm.Maps.Rendering
                         {
                             graphicsToAdd.Add(regionLineGraphic);
                         }
-                        SimpleLineSymbol lineSymbol = new SimpleLineSymbol(SimpleLineSymbolStyle.Solid, Color.FromArgb(255, collectionPoint.Type.Color), PrisatraLibraryConfiguration.Instance.Regions.LineThickness);
-                        SimpleFillSymbol fillSymbol = new SimpleFillSymbol(SimpleFillSymbolStyle.Solid, Color.FromArgb(100, collectionPoint.Type.Color), lineSymbol);
+                        SimpleLineSymbol lineSymbol = new SimpleLineSymbol(SimpleLineSymbolStyle.Solid, Color.FromArgb(255, collectionPoint.Type?.Color ?? Color.Blue), PrisatraLibraryConfiguration.Instance.Regions.LineThickness);
+                        SimpleFillSymbol fillSymbol = new SimpleFillSymbol(SimpleFillSymbolStyle.Solid, Color.FromArgb(100, collectionPoint.Type?.Color ?? Color.Blue), lineSymbol);
                         regionLineGraphic.Geometry = new ArcGis.Objects.Polygon(regionPoints);
                         regionLineGraphic.Symbol = fillSymbol;
                         // ZIndex 100 draws the region polygon above the region point markers,
