@@ -80,13 +80,14 @@ namespace zalnetec.awm.Maps.Rendering
 
             // Graphics belonging to waypoints no longer in the tracking are collected here and
             // removed from the overlay after the loop, together with the additions, under the
-            // lock.
+            // lock; their cache entries are dropped.
             currentTrackingGraphics
                 .Where(kvp => !tracking.Contains(kvp.Key))
-                .SelectMany(kvp => kvp.Value)
-                .ForEach(g =>
+                .ToList()
+                .ForEach(kvp =>
                 {
-                    graphicsToRemove.Add(g);
+                    currentTrackingGraphics.TryRemove(kvp.Key, out _);
+                    kvp.Value.ForEach(g => graphicsToRemove.Add(g));
                 });
 
             var color = tracking.Color;
@@ -102,7 +103,7 @@ namespace zalnetec.awm.Maps.Rendering
             }
 
             // The whole tracking is also drawn as a single polyline under a waypoint copy key; it
-            // gets slot 0 of its own list so that it is reused on each redraw.
+            // gets slot 0 of its own list, and the entry of the previous redraw is dropped above.
             var lastWaypoint = Tracking.CreateWaypointCopy(tracking);
 
             if (!currentTrackingGraphics.TryGetValue(lastWaypoint, out var currentLastWaypointGraphics))
