@@ -53,6 +53,7 @@ namespace zalnetec.awm.Maps
             {
                 var converted = BitmapHelper.Convert(image);
                 imageContainer.Source = converted;
+                image.Dispose();
             }
         }
 
@@ -63,7 +64,10 @@ namespace zalnetec.awm.Maps
                 var b = (Bitmap)this.image.Clone();
                 // The slider runs from -100 to 100, and the cast truncates toward zero, so 37.8
                 // becomes 37.
-                b = BitmapHelper.Contrast(b, (int)sliderContrast.Value);
+                var contrasted = BitmapHelper.Contrast(b, (int)sliderContrast.Value);
+                if (!ReferenceEquals(contrasted, b))
+                    b.Dispose();
+                b = contrasted;
 
                 // Have to add the infobox even if the image is going to be
                 // printed, because it does not get fetched again.
