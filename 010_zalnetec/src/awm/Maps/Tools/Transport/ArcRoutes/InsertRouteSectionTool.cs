@@ -48,10 +48,13 @@ namespace zalnetec.awm.Maps.Tools.Transport.ArcRoutes
         /// </summary>
         private void InsertSection(LatLon c, bool demand)
         {
-            // This reports the error but does not return, so execution still falls through to the
+            // This reports the error and returns, so execution does not reach the
             // nearest-line branch below.
             if ((checkCurrentSection) && (CurrentSection == null) && (cluster.Route.Sections.Count > 0))
+            {
                 OnError("Es wurde kein Streckenabschnitt ausgewählt");
+                return;
+            }
 
             if (CurrentSection != null)
             {
@@ -87,6 +90,11 @@ namespace zalnetec.awm.Maps.Tools.Transport.ArcRoutes
                 // Without a current section, any nearest line is taken, which lets the first
                 // section of a route start anywhere.
                 var l = GetNearestLine(c);
+                if (l == null)
+                {
+                    OnError("Es wurde kein Streckenabschnitt im Umkreis von {0} Metern gefunden!", ClickRadius);
+                    return;
+                }
                 ArcRouteSection section = new ArcRouteSection();
                 section.Arc = l;
                 section.Demand = demand;
