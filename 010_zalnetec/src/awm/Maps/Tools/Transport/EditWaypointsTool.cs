@@ -121,10 +121,10 @@ namespace zalnetec.awm.Maps.Tools.Transport
                 bool isTracking = typeof(T).Equals(typeof(TrackingWaypoint));
                 if (isTracking)
                 {
-                    // The share of the time span comes from the distance of the click to First,
-                    // not of the projected point. Example: click 30 m from First, segment 100 m
+                    // The share of the time span comes from the distance of the projected point
+                    // to First. Example: projected point 30 m from First, segment 100 m
                     // long, 60 s between the points, gives 0.3 * 60 = +18 s.
-                    double midpointFactor = c.QuickDistanceTo(result.First.Position) / result.First.Position.QuickDistanceTo(result.Second.Position);
+                    double midpointFactor = newpoint.Position.QuickDistanceTo(result.First.Position) / result.First.Position.QuickDistanceTo(result.Second.Position);
                     TimeSpan time = (result.Second as TrackingWaypoint).Time - (result.First as TrackingWaypoint).Time;
                     (newpoint as TrackingWaypoint).Time += new TimeSpan((long)(midpointFactor * time.TotalSeconds) * 10000000);
                 }
