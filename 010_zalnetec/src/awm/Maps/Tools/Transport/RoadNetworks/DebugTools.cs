@@ -82,6 +82,7 @@ namespace zalnetec.awm.Maps.Tools.Transport.RoadNetworks
 			if (begin == null)
 			{
 				OnMessage("Keine Beginnkreuzung gewählt");
+				return;
 			}
 
 			// The target uses the same search radius as the start. A miss returns before
@@ -174,7 +175,10 @@ namespace zalnetec.awm.Maps.Tools.Transport.RoadNetworks
 			if (IsKeyPressed(k, Keys.Shift))
 			{
 				if (begin == null)
+				{
 					OnError("Keine Beginnkreuzung gewählt");
+					return;
+				}
 
 				end = KDTreeController.Instance.GetNearestIntersectionNeighbour(c, graph, ClickRadius);
 
@@ -294,6 +298,11 @@ namespace zalnetec.awm.Maps.Tools.Transport.RoadNetworks
 			// Besides the two segment end nodes, this returns the arc that owns the segment, which
 			// is where the new node is inserted.
 			ValuePair<Node, Node> clicked = RoadNetworkHelper.GetNearestSegment(c, network, ClickRadius, out arc);
+			if (arc == null)
+			{
+				OnMessage("Kein Streckenabschnitt gefunden");
+				return;
+			}
 
 			// Der neue Punkt wird als Schnittpunkt der beiden gefundenen Segmente zum angeklickten Punkt berechnet
 			Node newNode = RoadNetworkHelper.ClosestPointTo(c, clicked);
