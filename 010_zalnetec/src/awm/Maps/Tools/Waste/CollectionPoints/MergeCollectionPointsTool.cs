@@ -71,6 +71,12 @@ namespace zalnetec.awm.Maps.Tools.Waste.CollectionPoints
 
                 if (nearest != null)
                 {
+                    if (selectedObject == null || selectedObject == nearest)
+                    {
+                        OnError("Wählen Sie zuerst ohne Strg eine andere Sammelstelle aus!");
+                        return;
+                    }
+
                     if(selectedObject.Fraction == null || nearest.Fraction == null)
                     {
                         OnError("Beide Sammelstellen benötigen eine Fraktion damit sie vereint werden können!");
@@ -89,6 +95,7 @@ namespace zalnetec.awm.Maps.Tools.Waste.CollectionPoints
                         // must run before Delete so the first point's data still exists.
                         CollectionPointMerger.Merge(selectedObject, nearest, DataMergeStrategy.Cummulative, PositionMergeStrategy<CollectionPoint>.None, true);
                         selectedObject.Delete();
+                        selectedObject = null;
                         return;
                     }
                 }
