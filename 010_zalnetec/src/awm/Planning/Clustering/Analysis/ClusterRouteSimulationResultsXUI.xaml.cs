@@ -92,12 +92,12 @@ namespace zalnetec.awm.Planning.Clustering.Analysis
                     var sfd = new SaveFileDialog()
                     {
                         Filter = "CSV-Datei|*.csv",
-                        FileName = results.First().Tracking.Name.ToValidFilename(),
+                        FileName = results[index].Tracking.Name.ToValidFilename(),
                     };
                     if (sfd.ShowDialog().GetValueOrDefault())
                     {
                         var serializer = new TrackingSerializer();
-                        serializer.Write(results.First().Tracking, sfd.FileName, true);
+                        serializer.Write(results[index].Tracking, sfd.FileName, true);
                     }
                 }
             }
