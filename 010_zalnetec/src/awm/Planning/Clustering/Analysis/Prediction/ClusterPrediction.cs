@@ -244,6 +244,12 @@ namespace zalnetec.awm.Planning.Clustering.Analysis.Prediction
             if (this.Cluster.AvgSpeedConnection <= 0)
                 throw new ValidationException($"Dem Cluster '{this.Cluster.Name}' wurde eine ungültige Verbindungsgeschwindigkeit zugeordnet. Die Analyse kann nicht durchgeführt werden!", "AvgSpeedConnection");
 
+            if (this.Cluster.AvgSpeedDumpDriving <= 0)
+                throw new ValidationException($"Dem Cluster '{this.Cluster.Name}' wurde eine ungültige Geschwindigkeit für Entleerfahrten zugeordnet. Die Analyse kann nicht durchgeführt werden!", "AvgSpeedDumpDriving");
+
+            if (this.Cluster.AvgSpeedReturn <= 0)
+                throw new ValidationException($"Dem Cluster '{this.Cluster.Name}' wurde eine ungültige Rückfahrtgeschwindigkeit zugeordnet. Die Analyse kann nicht durchgeführt werden!", "AvgSpeedReturn");
+
             if (this.Cluster.ConnectionsOverhead < 0)
                 throw new ValidationException($"Dem Cluster '{this.Cluster.Name}' wurde ein ungültiger Aufschlag für Verbindungsfahrten im Sammelgebiet zugeordnet. Die Analyse kann nicht durchgeführt werden!", "ConnectionsOverhead");
         }
