@@ -75,10 +75,9 @@ namespace zalnetec.awm.Planning.Clustering.Assignment
 
                 if(cbCity.IsChecked ?? false)
                 {
-                    // Cities are split only on semicolons, without trimming and without dropping
-                    // empty parts, unlike the other lists; "A; B" gives "A" and " B", and an empty
-                    // box gives one empty entry.
-                    controller.Cities   = txtCity.Text.Split(';').ToList();
+                    // Cities are split only on semicolons, unlike the other lists; parts are
+                    // trimmed and empty parts are dropped, so "A; B" gives "A" and "B".
+                    controller.Cities   = txtCity.Text.Split(';').Select(s => s.Trim()).Where(s => s.Length > 0).ToList();
                 }
                 if(cbStreetNames.IsChecked ?? false)
                 {
