@@ -78,11 +78,15 @@ namespace zalnetec.awm.Planning.Clustering.Assignment
         }
 
         /// <summary>
-        /// Only re-enables the controls; the exception is not shown to the user here.
+        /// Re-enables the controls and shows the exception to the user.
         /// </summary>
         private void controller_Aborted(object sender, Exception data)
         {
             SetEnabled(true);
+            this.Dispatcher.Invoke(() =>
+            {
+                Zalnetec.Library.Visuals.ExceptionXUI.Show("Fehler beim Ausführen der Zuweisung", data);
+            });
         }
 
         private void controller_Finished(object sender, string data)
