@@ -95,7 +95,7 @@ namespace zalnetec.awm.Planning.Clustering {
                 ArcRouteSection section = cluster.Route.GetSection(cp, cluster.Set.Scenario);
                 if (section != null){
                     ScenarioLink link = links.FirstOrDefault(x => x.Arc == section.Arc);
-                    if (link != null)
+                    if (link != null && link.Node != null)
                         position = link.Node.Position;
                 }
             }           
