@@ -61,7 +61,7 @@ namespace zalnetec.awm.Planning.Clustering
 
         public IEnumerable<CollectionPoint> GetMultipleAssignedPoints()
         {
-            if (Scenario != null)
+            if (Scenario != null && clustering != null)
             {
                 var assignments = new Dictionary<CollectionPoint, int>();
                 foreach (var cp in scenario.CollectionPoints)
@@ -74,7 +74,7 @@ namespace zalnetec.awm.Planning.Clustering
                     assignments.Add(cp, assignmentCount);
                 }
 
-                return assignments.Where(kv => kv.Value > 0).Select(kv => kv.Key).ToList();
+                return assignments.Where(kv => kv.Value > 1).Select(kv => kv.Key).ToList();
             }
             else return new List<CollectionPoint>();
         }
@@ -84,6 +84,9 @@ namespace zalnetec.awm.Planning.Clustering
             get => clustering;
             set
             {
+                // A set must belong to the current Scenario. The check runs before anything is
+                // changed, so the exception leaves the old set selected.
+                if (value != null && value.Scenario != Scenario) throw new Exception("Sie können kein Clustering auswählen, das nicht zum aktuellen Planungsprojekt gehört!");
                 // Handlers on the previous set's clusters are detached first. Otherwise their
                 // changes would keep updating the new index and raising Updated.
                 if (clustering != null)
@@ -104,10 +107,6 @@ namespace zalnetec.awm.Planning.Clustering
                 assignments = new Dictionary<CollectionPoint, List<Cluster>>();
 
                 clustering = value;
-                // A set must belong to the current Scenario. The check runs after the field has
-                // been replaced and the old handlers detached, so the exception leaves the old set
-                // unselected.
-                if (clustering != null && clustering.Scenario != Scenario) throw new Exception("Sie können kein Clustering auswählen, das nicht zum aktuellen Planungsprojekt gehört!");
                 if (clustering != null)
                 {
                     assignments = new Dictionary<CollectionPoint, List<Cluster>>();
@@ -302,6 +301,7 @@ namespace zalnetec.awm.Planning.Clustering
                 if (newCluster.FirstFraction == null)
                 {
                     var mostLikelyFraction = GetMostLikelyFraction(this.Scenario!);
+                    newCluster.FirstFraction = mostLikelyFraction;
                 }
 
                 // An explicitly passed vehicle takes precedence over the tour's default vehicle.
@@ -314,6 +314,7 @@ namespace zalnetec.awm.Planning.Clustering
                 if (newCluster.Vehicle == null)
                 {
                     var mostLikelyVehicle = GetMostLikelyVehicle();
+                    newCluster.Vehicle = mostLikelyVehicle;
                 }
 
                 // Tour speeds are copied only on request. UseCustomSpeeds marks the cluster as
@@ -512,7 +513,7 @@ namespace zalnetec.awm.Planning.Clustering
                     {
                         foreach (var cluster in mergedClusters)
                         {
-                            clustering.Remove(cluster);
+                            Delete(cluster);
                         }
                     }
                 }
@@ -650,7 +651,6 @@ namespace zalnetec.awm.Planning.Clustering
             // A snapshot of the modification time. It is used at the end to tell whether the
             // cluster changed while optimising.
             DateTime modification = c.LastModification;
-            c.RouteStatus = ClusterRouteStatus.Optimizing;
             var setting = new ClusterOptimization()
             {
                 LeftTurnCosts = (int)PrisatraLibraryConfiguration.Instance.Clustering.DefaultLeftTurnCosts,
@@ -695,6 +695,7 @@ namespace zalnetec.awm.Planning.Clustering
             // A cluster with zero or one edge is rejected, since there is nothing to order.
             if (task.Cluster.Count <= 1) throw new UserErrorException($"Der Cluster '{task.Cluster.Name}' muss nicht optimiert werden, da keine Optimierung mit {task.Cluster.Count} Kanten nötig ist");
             if (task.Cluster.Vehicle == null) throw new UserErrorException($"Für den Cluster '{task.Cluster.Name}' wurde kein Standardfahrzeug angegeben");
+            c.RouteStatus = ClusterRouteStatus.Optimizing;
             var solution = solver.SolveNew(setting, resources, Path.GetTempPath());
             if (solution.Routes.Count == 0) throw new UserErrorException($"Für den Cluster '{task.Cluster.Name}' konnte keine Route berechnet werden");
             // Exactly one task was added, so one route is expected; Single throws if there is more
