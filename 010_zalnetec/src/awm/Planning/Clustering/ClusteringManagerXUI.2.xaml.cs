@@ -371,7 +371,10 @@ namespace zalnetec.awm.Planning.Clustering
             {
                 // Setting IsActive raises RoadNetwork_PropertyChanged, which writes the value back
                 // to RenderRoadNetwork and the checkbox.
-                controller.Scenario.Network.IsActive = this.RenderRoadNetwork;
+                if (controller.Scenario?.Network != null)
+                {
+                    controller.Scenario.Network.IsActive = this.RenderRoadNetwork;
+                }
             }
             else if (((CheckBox)sender).Name.Equals(cbStreetNames.Name))
             {
@@ -688,6 +691,7 @@ namespace zalnetec.awm.Planning.Clustering
         
         private void buttonEditCluster_MouseUp(object sender, MouseButtonEventArgs e)
         {
+            if (controller.Scenario == null) return;
             EsriRenderingService renderingService = Impl.Instance.RenderingService;
             int clickRadius = PrisatraLibraryConfiguration.Instance.Search.ClickRadius;
             // Clusters is null when the variant combo box has no ClusterSet selected.
