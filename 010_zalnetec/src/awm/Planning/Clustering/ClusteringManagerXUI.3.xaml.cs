@@ -157,6 +157,10 @@ namespace zalnetec.awm.Planning.Clustering
                                     // already registered.
                                     Impl.Instance.Resources.Add(tour);
                                 }
+                                else
+                                {
+                                    return;
+                                }
                             }
                             App.MainDesktop.waitXUI.DoWait("Cluster werden übertragen...", () =>
                             {
