@@ -179,7 +179,7 @@ namespace zalnetec.awm.Planning.Clustering
 								// and does not affect the route status set above.
 								try
 								{
-									AnalyseWithSimulation(clusterUI.Cluster);
+									AnalyseWithSimulation(cluster);
 								}
 								catch (Exception ex)
 								{
