@@ -80,14 +80,16 @@ namespace zalnetec.awm.Planning.Clustering
         {
             try
             {
-                // This acts on the grid's SelectedItem and does nothing when there is none.
-                Cluster cluster = list.SelectedItem as Cluster;
+                // This acts on the clicked row's cluster and does nothing when there is none.
+                Cluster cluster = (sender as FrameworkElement)?.DataContext as Cluster;
                 if(cluster != null)
                 {
                     cluster.Remove(point);
-                    // The list is reloaded first so the removed cluster disappears. Then the
+                    // The list is reloaded first so the removed cluster disappears, and the
+                    // remaining clusters are selected again. Then the
                     // cluster's map layer item is redrawn.
                     UpdateList();
+                    SelectAllItems();
                     Impl.Instance.RenderingService.UpdateLayerItem(cluster, true);
                 }
             }
