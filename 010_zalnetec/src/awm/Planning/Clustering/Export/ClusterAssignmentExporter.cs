@@ -30,6 +30,16 @@ namespace zalnetec.awm.Planning.Clustering.Export
                     }
                 }
             }
+            else
+            {
+                foreach (AddressInformation address in map.Keys)
+                {
+                    if (map[address].Count == 1)
+                    {
+                        map[address].Clear();
+                    }
+                }
+            }
             WriteStreetClusterMap(filename, map);
         }
 
