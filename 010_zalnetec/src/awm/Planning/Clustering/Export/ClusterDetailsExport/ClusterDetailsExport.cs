@@ -201,7 +201,7 @@ namespace zalnetec.awm.Planning.Clustering.Export.ClusterDetailsExport
                 // Default order is natural sort of "street housenumber", so "Hauptstr 2" comes
                 // before "Hauptstr 10"; the route order below replaces it when requested.
                 var cpList = cluster.CollectionPoints.OrderBy(x => x.Address.Street + " " + x.Address.Housenumber, new NaturalSortComparer<string>(true)).ToList();
-                if (configuration.UseOrderOfRoute)
+                if (configuration.UseOrderOfRoute && cluster.Route != null)
                 {
                     cpList = cluster.Route.GetCollectionPoints(cluster.Set.Scenario, cluster).ToList();
                 }
@@ -489,9 +489,9 @@ namespace zalnetec.awm.Planning.Clustering.Export.ClusterDetailsExport
                 row[columnCollectionsPerYear] = years.Distinct().OrderBy(k => k).ToStringList(';');
             }
 
-            // With no count, frequency or bin-group output the row always counts as filled; with
+            // With no count or bin-group output the row always counts as filled; with
             // bin counts it counts as filled only if at least one volume passes the filter.
-            var rowFilled = !configuration.ExportBinsCount && !configuration.ExportCollectionsPerYear && !configuration.ExportBinGroup;
+            var rowFilled = !configuration.ExportBinsCount && !configuration.ExportBinGroup;
             if (configuration.ExportBinsCount)
             {
                 foreach (var volume in bins.Select(x => x.Volume).Distinct())
