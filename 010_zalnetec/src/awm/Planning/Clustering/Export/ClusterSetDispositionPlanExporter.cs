@@ -45,7 +45,7 @@ namespace zalnetec.awm.Planning.Clustering.Export
                 tourDates.Add(tour, new List<DateTime>());
                 // A start date after the planning year produces no dates, so that tour gets no
                 // rows.
-                while (next < planningEnd)
+                while (next <= planningEnd)
                 {
                     tourDates[tour].Add(next);
                     next = next.AddDays(7 * rhythm);
