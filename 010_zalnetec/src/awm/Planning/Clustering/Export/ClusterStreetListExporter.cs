@@ -20,8 +20,7 @@ namespace zalnetec.awm.Planning.Clustering.Export
                 streetCity.City = arc.Address.City;
                 streetCity.Street = arc.Address.Street;
 
-                // Contains uses StreetCity.Equals, which throws when an arc's city or street is
-                // null.
+                // Contains uses StreetCity.Equals, which also accepts a null city or street.
                 if (!streetCities.Contains(streetCity))
                 {
                     streetCities.Add(streetCity);

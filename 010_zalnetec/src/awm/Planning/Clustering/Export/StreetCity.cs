@@ -13,8 +13,8 @@ namespace zalnetec.awm.Planning.Clustering.Export
 
         public override bool Equals(object obj)
         {
-            // Both fields must be non-null, because City.Equals is called on this instance.
-            return obj is StreetCity && City.Equals((obj as StreetCity).City) && Street.Equals((obj as StreetCity).Street);
+            // Either field may be null; a null field equals only another null field.
+            return obj is StreetCity && string.Equals(City, (obj as StreetCity).City) && string.Equals(Street, (obj as StreetCity).Street);
         }
 
         public override int GetHashCode()

@@ -50,8 +50,8 @@ namespace zalnetec.awm.Planning.Clustering.Export
             if (obj is StreetHousenumberCity)
             {
                 var other = obj as StreetHousenumberCity;
-                return other.City.Equals(this.City)
-                    && other.Street.Equals(this.Street)
+                return string.Equals(other.City, this.City)
+                    && string.Equals(other.Street, this.Street)
                     && other.FromHousenumber.Equals(this.FromHousenumber)
                     && other.ToHousenumber.Equals(this.ToHousenumber);
             }
