@@ -200,8 +200,8 @@ namespace zalnetec.awm.Planning.Clustering.Generation.Clusters
         {
             networkBounds = controller.Scenario.Network.GetBoundingBox();
             // A point qualifies when one of its vats holds the selected fraction or a fraction in
-            // its hierarchy. The Union(...).Any() part is true whenever either list has any value.
-            openList = controller.Scenario.CollectionPoints.Where(cp => cp.Vats.Any(x => x.Fraction.IsEqualOrInHierarchy(Fraction)) && CollectionsPerYear.Union(cp.Vats.Select(x=>x.CollectionsPerYear)).Any()).ToList();
+            // its hierarchy. The Intersect(...).Any() part is true when a vat interval matches a selected value.
+            openList = controller.Scenario.CollectionPoints.Where(cp => cp.Vats.Any(x => x.Fraction.IsEqualOrInHierarchy(Fraction)) && CollectionsPerYear.Intersect(cp.Vats.Select(x=>x.CollectionsPerYear)).Any()).ToList();
             tree = KDTree<CollectionPoint>.Construct(openList);
         }
 
