@@ -78,13 +78,14 @@ namespace zalnetec.awm.Planning.Clustering.Generation.Reconstruction
                 points = tourSequences.Select(x => x.Point).ToList();
             }
             LocationIntersectionProvider intersectionProvider = new LocationIntersectionProvider(cluster.Set.Scenario.Network.GetIntersections(false));
-            if (tourSequences.Count() > 0)
+            TourSequence firstSequence = tourSequences.FirstOrDefault(x => !CheckIfCollectionPointIsInCluster || cluster.Contains(x.Point));
+            if (firstSequence != null)
             {
                 // The route starts from the intersection nearest the cluster's begin location. It
-                // runs to the first sequence point before the loop adds that point again, and
-                // Integrate then returns early because the last arc matches.
+                // runs to the first sequence point that passes the cluster check before the loop
+                // adds that point again, and Integrate then returns early because the last arc matches.
                 Intersection start = intersectionProvider.Get(cluster.Begin);               
-                Integrate(route, tourSequences.First().Point, start);
+                Integrate(route, firstSequence.Point, start);
             }
             foreach (var point in tourSequences)
             {
