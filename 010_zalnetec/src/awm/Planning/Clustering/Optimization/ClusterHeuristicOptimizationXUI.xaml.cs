@@ -83,6 +83,7 @@ namespace zalnetec.awm.Planning.Clustering.Optimization
             // The end-point column is refreshed whenever dump locations are added or removed while
             // the window is open.
             Impl.Instance.Resources.GetILayer<Waste.DumpLocations.DumpLocation>().ItemsChanged += new LayerDelegates.LayerItemsChangedEventHandler(DumpLocationLayer_ItemsChanged);
+            this.Closed += (s, e) => Impl.Instance.Resources.GetILayer<Waste.DumpLocations.DumpLocation>().ItemsChanged -= new LayerDelegates.LayerItemsChangedEventHandler(DumpLocationLayer_ItemsChanged);
         }
         #endregion
 
