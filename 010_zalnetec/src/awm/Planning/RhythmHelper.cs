@@ -109,7 +109,7 @@ namespace zalnetec.awm.Planning
             var rhythmMatch = true;
             foreach (var r in rhythms)
             {
-                if (week % r != 0)
+                if (r != 0 && week % r != 0)
                 {
                     rhythmMatch = false;
                     break;
