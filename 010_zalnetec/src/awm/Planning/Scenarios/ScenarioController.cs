@@ -413,6 +413,11 @@ namespace zalnetec.awm.Planning.Scenarios
 
                                 // Avoid using reverse arcs
                                 closestArcNode = zalnetec.awm.Data.KDTreeController.Instance.GetNearestNodeNeighbor(cp.Position, InnerSearchNetwork, searchRadiusForExistingNodes, false);
+                                if (closestArcNode == null)
+                                {
+                                    Interlocked.Increment(ref progress);
+                                    return;
+                                }
                             }
                             lock (lockObject)
                             {
