@@ -109,6 +109,8 @@ namespace zalnetec.awm.Planning.Tours
 
         public Tour()
         {
+            distances.PropertyChanged += subObject_PropertyChanged;
+            durations.PropertyChanged += subObject_PropertyChanged;
         }
 
         public Tour(string name)
