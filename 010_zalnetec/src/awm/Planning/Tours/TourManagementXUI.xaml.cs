@@ -182,6 +182,7 @@ namespace zalnetec.awm.Planning.Tours
         {
             List<string> tourNames = tours.Select(x => x.Name).Distinct().ToList();
             List<Tour> toursToImport = new List<Tour>(tours);
+            List<Tour> toursToReplace = new List<Tour>();
 
             // Example: names A, B, A give 2 distinct names against 3 tours, so nothing is
             // imported.
@@ -200,15 +201,15 @@ namespace zalnetec.awm.Planning.Tours
                         MessageBoxButton.YesNoCancel))
                     {
                         case MessageBoxResult.Yes:
-                            // The existing tour is deleted at once, before the new one is saved; a
-                            // later Cancel or a failing SaveMany leaves it deleted.
-                            Impl.Instance.Resources.Delete(existingTour);
+                            // The existing tour is only marked here and deleted after the new
+                            // tours have been saved.
+                            toursToReplace.Add(existingTour);
                             break;
                         case MessageBoxResult.No:
                             toursToImport.Remove(tour);
                             continue;
-                        // Cancel stops the import entirely; tours confirmed earlier have already
-                        // been deleted but none are saved.
+                        // Cancel stops the import entirely; nothing is deleted and nothing is
+                        // saved.
                         case MessageBoxResult.Cancel:
                             UpdateTourList();
                             return;
@@ -220,6 +221,10 @@ namespace zalnetec.awm.Planning.Tours
             }
 
             Impl.Instance.Resources.SaveMany(toursToImport);
+            foreach (Tour existingTour in toursToReplace)
+            {
+                Impl.Instance.Resources.Delete(existingTour);
+            }
             UpdateTourList();
         }
 
@@ -317,14 +322,14 @@ namespace zalnetec.awm.Planning.Tours
                         string searchText = txtSearch.Text.ToLower().Replace("ß", "ss");
                         if (!string.IsNullOrWhiteSpace(searchText))
                         {
-                            // Name and Region are used without a null guard, unlike the other
-                            // fields.
-                            tours = tours.Where(tour => tour.Name.ToLower().Replace("ß", "ss").Contains(searchText) ||
+                            // Every field is null-guarded, so tours with missing values still
+                            // take part.
+                            tours = tours.Where(tour => tour.Name.ToStringIfNotNull().ToLower().Replace("ß", "ss").Contains(searchText) ||
                             tour.ExternalId.ToStringIfNotNull().Replace("ß", "ss").ToLower().Contains(searchText) ||
                             tour.ExternalName.ToStringIfNotNull().Replace("ß", "ss").ToLower().Contains(searchText) ||
                             tour.ExternalNumber.ToStringIfNotNull().Replace("ß", "ss").ToLower().Contains(searchText) ||
                             tour.Description.ToStringIfNotNull().ToLower().Replace("ß", "ss").Contains(searchText) ||
-                            tour.Region.ToLower().Replace("ß", "ss").Contains(searchText)).ToList();
+                            tour.Region.ToStringIfNotNull().ToLower().Replace("ß", "ss").Contains(searchText)).ToList();
                         }
 
                         if (cbShowArchivedTours.IsChecked == false)
