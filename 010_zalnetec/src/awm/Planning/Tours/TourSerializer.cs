@@ -18,12 +18,15 @@ namespace zalnetec.awm.Planning.Tours
     {
         private ResourceManager resources;
 
+        private bool createFractionsIfNotFound;
+
         private char[] delimiters = new char[] { ';' };
 
         public TourSerializer(ResourceManager resources, bool createFractionsIfNotFound = false)
             : base(false)
         {
             this.resources = resources;
+            this.createFractionsIfNotFound = createFractionsIfNotFound;
         }
 
         public TourSerializer()
@@ -147,9 +150,9 @@ namespace zalnetec.awm.Planning.Tours
             {
                 actions.Add((Tour t, DataRow row) =>
                 {
-                    // The FractionConverter is built with false, and a name that does not resolve
-                    // gives a null fraction.
-                    t.FirstFraction = table.TryGetValue<Fraction>(row, new FractionConverter(resources.GetAll<Fraction>(), false), null, firstFractionColumn);
+                    // The FractionConverter is built with the create-fractions flag given to the
+                    // constructor.
+                    t.FirstFraction = table.TryGetValue<Fraction>(row, new FractionConverter(resources.GetAll<Fraction>(), createFractionsIfNotFound), null, firstFractionColumn);
                 });
             }
 
@@ -158,7 +161,7 @@ namespace zalnetec.awm.Planning.Tours
             {
                 actions.Add((Tour t, DataRow row) =>
                 {
-                    t.SecondFraction = table.TryGetValue<Fraction>(row, new FractionConverter(resources.GetAll<Fraction>(), false), null, secondFractionColumn);
+                    t.SecondFraction = table.TryGetValue<Fraction>(row, new FractionConverter(resources.GetAll<Fraction>(), createFractionsIfNotFound), null, secondFractionColumn);
                 });
             }
 
