@@ -67,11 +67,15 @@ namespace zalnetec.awm.Planning.Tours
                     return x.Name.CompareTo(y.Name);
 
                 case SortMode.FirstFraction:
-                    // A null fraction on either side skips the fraction key, so ordering falls
-                    // back to the name alone.
+                    // A tour without a fraction sorts before tours with one; equal fractions
+                    // fall back to the name.
                     if (x.FirstFraction != null && y.FirstFraction != null)
                     {
                         result = x.FirstFraction.Name.CompareTo(y.FirstFraction.Name) * 2;    
+                    }
+                    else if (x.FirstFraction != null || y.FirstFraction != null)
+                    {
+                        result = x.FirstFraction == null ? -2 : 2;
                     }
 
                     return result + x.Name.CompareTo(y.Name);
@@ -80,6 +84,10 @@ namespace zalnetec.awm.Planning.Tours
                     if (x.SecondFraction != null && y.SecondFraction != null)
                     {
                         result = x.SecondFraction.Name.CompareTo(y.SecondFraction.Name) * 2;    
+                    }
+                    else if (x.SecondFraction != null || y.SecondFraction != null)
+                    {
+                        result = x.SecondFraction == null ? -2 : 2;
                     }
 
                     return result + x.Name.CompareTo(y.Name);
