@@ -144,8 +144,8 @@ namespace zalnetec.awm.Planning.Tours
 			{
 				double speed = 0;
 				// Parsing uses the invariant culture, so "12.5" is read as 12.5. A comma is taken
-				// as a thousands separator, so "12,5" parses as 125.
-				if (double.TryParse(this.txtAvgSpeedForAllBlocks.Text, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out speed))
+				// as the decimal separator, so "12,5" is read as 12.5 as well.
+				if (double.TryParse(this.txtAvgSpeedForAllBlocks.Text.Replace(',', '.'), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out speed))
 				{
 					if (MessageBox.Show("Möchten Sie " + speed.ToGermanString(2) + " km/h als Durchschnittsgeschwindigkeit für alle Blocktypen setzen?", "Durchschnittsgeschwindigkeit übernehmen?", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes) == MessageBoxResult.Yes)
 					{
