@@ -29,6 +29,8 @@ namespace zalnetec.awm
 
         #region s/g
         public ResourceManager Manager { get; set; }
+
+        private bool updatesFailed;
         #endregion
 
         #region implements UseCase
@@ -47,7 +49,12 @@ namespace zalnetec.awm
             // Updates run before any fetch, so all entities are read only after the database has
             // been brought up to date.
             OnMessageAnnounced("Suche Updates");
+            updatesFailed = false;
             InstallUpdates();
+            if (updatesFailed)
+            {
+                return;
+            }
 
             OnMessageAnnounced("Kreuzungen werden geladen...");
             // Progress values rise from 5 to 84, then jump to 100 on completion. A step inserted
@@ -153,7 +160,7 @@ namespace zalnetec.awm
             updater.UpdatingStarted += (o, args) => { OnMessageAnnounced("Erforderliche Updates werden installiert"); };
             // A failed update is reported as an abort. App's Aborted handler shows the error and
             // shuts the application down.
-            updater.UpdatingFailed += (o, failedEventArgs) => { OnAborted(new Exception("Fehler beim Ausführen der Updates: " + failedEventArgs.Message)); };
+            updater.UpdatingFailed += (o, failedEventArgs) => { updatesFailed = true; OnAborted(new Exception("Fehler beim Ausführen der Updates: " + failedEventArgs.Message)); };
             updater.UpdatingFinished += (o, finishedEventArgs) =>
             {
                 OnMessageAnnounced(finishedEventArgs.Message);
