@@ -125,7 +125,7 @@ namespace zalnetec.awm.RuleEngine.Models
         public Rule()
         {
             // Subscribing in the constructor means every later Add goes through AddConstraint or
-            // AddCondition. Items removed through other paths keep their PropertyChanged
+            // AddCondition. Items cleared through a reset keep their PropertyChanged
             // subscription.
             RuleConstraints.CollectionChanged += RuleConstraints_CollectionChanged;
             RuleConditions.CollectionChanged += RuleConditions_CollectionChanged;
@@ -247,8 +247,16 @@ namespace zalnetec.awm.RuleEngine.Models
             // Filter for add action of collection changed
             if (e.Action != NotifyCollectionChangedAction.Add)
             {
-                // Only additions are handled here. Removals and resets neither unsubscribe items
-                // nor trigger recompilation.
+                // Removed or replaced items are unsubscribed and the constraints are recompiled.
+                // Resets do not unsubscribe items.
+                if (e.Action != NotifyCollectionChangedAction.Move && e.OldItems != null)
+                {
+                    foreach (var oldConstraint in e.OldItems.OfType<RuleCondition>())
+                    {
+                        oldConstraint.PropertyChanged -= RuleConstraint_PropertyChanged;
+                    }
+                }
+                CompileConstraints();
                 return;
             }
 
@@ -309,9 +317,9 @@ namespace zalnetec.awm.RuleEngine.Models
                             // constraint no longer feeds back into this rule.
                             removeCondition.PropertyChanged -= RuleConstraint_PropertyChanged;
                             RuleConstraints.Remove(removeCondition);
-                            // This line needs a non-null Scenario. It operates on a temporary list
+                            // This line is skipped without a Scenario. It operates on a temporary list
                             // produced by ToList, so it does not alter any rule's collection.
-                            this.Scenario.Rules.SelectMany(r => r.ruleConstraints).ToList().Remove(removeCondition);
+                            this.Scenario?.Rules.SelectMany(r => r.ruleConstraints).ToList().Remove(removeCondition);
                             // Each cut-off constraint is also deleted from the resource store, not
                             // just detached from this rule.
                             Impl.Instance.Resources.Delete(removeCondition);
@@ -359,7 +367,15 @@ namespace zalnetec.awm.RuleEngine.Models
             // Filter for add action of collection changed
             if (e.Action != NotifyCollectionChangedAction.Add)
             {
-                // Only additions are handled here, matching the constraint handler.
+                // Removals are handled here, matching the constraint handler.
+                if (e.Action != NotifyCollectionChangedAction.Move && e.OldItems != null)
+                {
+                    foreach (var oldCondition in e.OldItems.OfType<RuleCondition>())
+                    {
+                        oldCondition.PropertyChanged -= RuleCondition_PropertyChanged;
+                    }
+                }
+                CompileConditions();
                 return;
             }
 
@@ -426,9 +442,9 @@ namespace zalnetec.awm.RuleEngine.Models
                             // change this rule any more.
                             removeCondition.PropertyChanged -= RuleCondition_PropertyChanged;
                             RuleConditions.Remove(removeCondition);
-                            // A non-null Scenario is required here. The call only removes from a
+                            // Without a Scenario this call is skipped. The call only removes from a
                             // temporary list.
-                            this.Scenario.Rules.SelectMany(r => r.ruleConditions).ToList().Remove(removeCondition);
+                            this.Scenario?.Rules.SelectMany(r => r.ruleConditions).ToList().Remove(removeCondition);
                             // Each removed condition is also deleted from the resource store.
                             Impl.Instance.Resources.Delete(removeCondition);
                         }
