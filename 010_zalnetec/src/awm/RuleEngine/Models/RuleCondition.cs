@@ -279,11 +279,10 @@ namespace zalnetec.awm.RuleEngine.Models
                 // The getter can replace the collection as a side effect: when a clustering is
                 // available and a placeholder in braces remains, or no Operand is selected yet,
                 // the values are reloaded.
-                if (Rule != null && Rule.ClusteringController != null)
+                if (Rule != null && Rule.ClusteringController != null && operandOptions != null)
                 {
-                    // This getter reads the field, so operandOptions must be set before the getter
-                    // is used with a ClusteringController present. Otherwise Any throws an
-                    // exception on null.
+                    // This getter reads the field; while operandOptions is not set yet, nothing is
+                    // reloaded and null is returned.
                     if (operandOptions.Any(o => o.Value != null && o.Value.StartsWith("{")) || Operand == null)
                     {
                         LoadPrisatraCachedValues();
@@ -470,11 +469,11 @@ namespace zalnetec.awm.RuleEngine.Models
         {
             get
             {
-                // A typed OperandValue is not returned here. Only the selected Operand's Value
-                // reaches the rule.
+                // A typed OperandValue is returned only when no Operand is selected. Otherwise the
+                // selected Operand's Value reaches the rule.
                 if (Operand == null)
                 {
-                    return null;
+                    return OperandValue;
                 }
                 return Operand.Value;
             }
@@ -633,8 +632,13 @@ namespace zalnetec.awm.RuleEngine.Models
                 foreach (string delimeterValue in values)
                 {
                     // The parameter type is taken from the first queue element only, so every
-                    // element at one level must share that type. An empty queue makes First throw
-                    // an exception.
+                    // element at one level must share that type. An empty queue ends the path
+                    // evaluation with no values.
+                    if (queue.Count == 0)
+                    {
+                        break;
+                    }
+
                     Type currentPropertyType = queue.First().GetType();
                     var calculation = (System.Linq.Expressions.MemberExpression)null;
                     var par = System.Linq.Expressions.Expression.Parameter(currentPropertyType);
