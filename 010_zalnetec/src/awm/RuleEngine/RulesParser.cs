@@ -195,8 +195,8 @@ namespace zalnetec.awm.RuleEngine
             }
 
             // Index 0 is the argument only for instance methods. For extension methods it is the
-            // extended type, so the target is converted to that type instead.
-            Type targetType = methodInfo.GetParameters()[0].ParameterType;
+            // extended type, so the argument is read from index 1 instead.
+            Type targetType = methodInfo.GetParameters()[isExtensionMethod ? 1 : 0].ParameterType;
             Expression targetExpression = CreateExpressionFromTargetValue(condition, targetType);
             if (!isExtensionMethod)
             {
