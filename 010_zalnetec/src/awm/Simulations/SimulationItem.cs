@@ -546,8 +546,8 @@ namespace zalnetec.awm.Simulations
         /// <summary>
         /// The lists are new instances but hold the same break, dump and collection point type
         /// objects, so edits to an element show up in both items. IgnoreMaxWeight, the two
-        /// densities, MinimumConnectionLength, DumpZone and SpeedMethod are not copied and keep
-        /// their defaults. Assigning a non-null Route throws in the setter, so only items without a
+        /// densities, MinimumConnectionLength, DumpZone and SpeedMethod are copied as well.
+        /// Assigning a non-null Route throws in the setter, so only items without a
         /// route can be copied.
         /// </summary>
         public static SimulationItem Copy(SimulationItem item)
@@ -580,6 +580,12 @@ namespace zalnetec.awm.Simulations
                 Weekday = item.Weekday,
                 Weight = item.Weight,
                 WeightDistribution = item.WeightDistribution,
+                SpeedMethod = item.SpeedMethod,
+                IgnoreMaxWeight = item.IgnoreMaxWeight,
+                DensityCompressed = item.DensityCompressed,
+                DensityUncompressed = item.DensityUncompressed,
+                MinimumConnectionLength = item.MinimumConnectionLength,
+                DumpZone = item.DumpZone,
                 CollectionPointTypes = new List<CollectionPointType>(item.CollectionPointTypes)
             };
         }
