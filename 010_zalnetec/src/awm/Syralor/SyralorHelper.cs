@@ -135,14 +135,13 @@ namespace zalnetec.awm.Syralor
         /// <summary>
         /// Converts distance unit metric distance to pixels on the specified map view
         /// </summary>
-        /// <param name="distance">The distance in meters</param>
+        /// <param name="distance">The distance in the given unit</param>
         /// <param name="unit">The distance unit</param>
         /// <returns>The length in pixels</returns>
         public static int ConvertToPixel(this IMap map, double distance, DistanceUnit unit = DistanceUnit.Meter)
         {
-            // The result of this unit conversion is discarded, so distance is divided as given;
-            // with the default Meter unit that matches the pixel size in meters.
-            MathUtil.ConvertUnitsInt(distance, unit, DistanceUnit.Meter);
+            // Converts distance to meters so it matches the pixel size in meters.
+            distance = MathUtil.ConvertUnitsInt(distance, unit, DistanceUnit.Meter);
             // Truncates toward zero, e.g. 25 m at 2 m per pixel gives 12 pixels.
             return (int)(distance / map.PixelSizeMeters);
         }
