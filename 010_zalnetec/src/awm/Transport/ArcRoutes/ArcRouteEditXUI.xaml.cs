@@ -360,7 +360,7 @@ namespace zalnetec.awm.Transport.ArcRoutes
         var selectedIndex = cluster.Route.Sections.IndexOf(selectedSection) + 1;
 
         candidates = new List<ArcRouteSection>(cluster.Route.Sections.GetRange(selectedIndex,
-          cluster.Route.Sections.Count - 1));
+          cluster.Route.Sections.Count - selectedIndex));
         candidates.AddRange(cluster.Route.Sections.GetRange(0, selectedIndex - 1));
       }
 
@@ -885,7 +885,7 @@ namespace zalnetec.awm.Transport.ArcRoutes
         // Sums the lengths of the sections before the selected one and converts metres to km. For
         // example, lengths 400, 800 and 300 before the selection give 1.50 km. With no selection,
         // SelectedIndex is -1.
-        var soFarLength = cluster.Route.Sections.GetRange(0, listSections.SelectedIndex).Sum(x => x.Arc.Length) / 1000;
+        var soFarLength = cluster.Route.Sections.GetRange(0, Math.Max(0, listSections.SelectedIndex)).Sum(x => x.Arc.Length) / 1000;
         statusBar.DisplayMessage(soFarLength.ToInvariantString(2) + " von " + cluster.Route.GetLength().ToInvariantString(2) + " km");
         sw.Stop();
       }
@@ -1627,10 +1627,9 @@ namespace zalnetec.awm.Transport.ArcRoutes
 
         if (buttonRenderVisitedArcs.IsChecked.GetValueOrDefault())
         {
-          // Visited means the sections before the selection, minus any selected ones. GetRange(0,
-          // SelectedIndex - 1) stops one row short. For example, with row 5 selected, rows 0 to 3
-          // are taken.
-          visitedSections = cluster.Route.Sections.GetRange(0, listSections.SelectedIndex - 1).Except(selectedSections).ToList();
+          // Visited means the sections before the selection, minus any selected ones. For example,
+          // with row 5 selected, rows 0 to 4 are taken.
+          visitedSections = cluster.Route.Sections.GetRange(0, Math.Max(0, listSections.SelectedIndex)).Except(selectedSections).ToList();
         }
 
         Impl.Instance.RenderingService.AddOrUpdateHighlightedLines(this, new List<LineObject>() { followSection },
