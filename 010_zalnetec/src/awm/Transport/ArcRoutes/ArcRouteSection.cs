@@ -69,6 +69,7 @@ namespace zalnetec.awm.Transport.ArcRoutes
                 this.SetDirty(this.arc, value);
                 this.arc = value;
                 this.OnPropertyChanged("Arc");
+                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Arc"));
             }
         }
 
@@ -94,6 +95,7 @@ namespace zalnetec.awm.Transport.ArcRoutes
                 this.SetDirty(this.demand, value);
                 this.demand = value;
                 this.OnPropertyChanged("Demand");
+                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Demand"));
             }
         }
 
@@ -108,6 +110,7 @@ namespace zalnetec.awm.Transport.ArcRoutes
                 this.SetDirty(this.isBackwards, value);
                 this.isBackwards = value;
                 this.OnPropertyChanged("IsBackwards");
+                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsBackwards"));
             }
         }
 
