@@ -539,7 +539,7 @@ namespace zalnetec.awm.Transport.ArcRoutes
                     {
                         var scenarioIncludesCP = Cluster.Contains(cp);
                         var scenarioIncludesCPVat = Cluster.Set.Scenario.NoBins || cp.Vats.Intersect(bins).Any();
-                        var pointRouteContainsCPType = TypesToInclude.Contains(cp.Type);
+                        var pointRouteContainsCPType = TypesToInclude.Count == 0 || TypesToInclude.Contains(cp.Type);
                         bool include = scenarioIncludesCP && scenarioIncludesCPVat && pointRouteContainsCPType;
                         if (include)
                         {
@@ -577,7 +577,7 @@ namespace zalnetec.awm.Transport.ArcRoutes
                     // are never attached at a later node.
                     cps.ForEach(x => visited.Add(x));
 
-                    p.Type = PointRoutePointHelper.GetPointBaseType(p.CollectionPoints.ToList(), section.Arc.Type, TypesToInclude);
+                    p.Type = PointRoutePointHelper.GetPointBaseType(p.CollectionPoints.ToList(), section.Arc.Type, TypesToInclude.Count == 0 ? null : TypesToInclude);
                 }
 
                 p.Comment = comments.ToString();
