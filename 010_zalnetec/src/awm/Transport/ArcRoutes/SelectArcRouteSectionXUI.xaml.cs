@@ -89,9 +89,13 @@ namespace zalnetec.awm.Transport.ArcRoutes
 
         private void list_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // This assumes a selected wrapper; if the selection is cleared, SelectedItem is null
-            // and the property access throws.
-            this.RaiseSelectedSectionChanged((list.SelectedItem as ArcRouteSectionWrapper).Section);
+            // If the selection is cleared, SelectedItem is null and nothing is raised.
+            var wrapper = list.SelectedItem as ArcRouteSectionWrapper;
+            if (wrapper == null)
+            {
+                return;
+            }
+            this.RaiseSelectedSectionChanged(wrapper.Section);
             if (closeOnSelect)
             {
                 // Reuses the OK path, so the event is raised before the window closes or sets
