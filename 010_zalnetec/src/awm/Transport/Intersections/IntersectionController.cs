@@ -77,6 +77,9 @@ namespace zalnetec.awm.Transport.Intersections
             if (neighbour == null || forceCreation)
             {
                 alreadyExists = false;
+                // Taken before the save: a list loaded after it would already hold the new
+                // intersection, which then stood twice in the list and the tree.
+                var tree = KDTreeController.Instance.GetTree(Intersections, true);
 
                 // Save persists at once; Add only registers the object with the resource manager.
                 if (saveImmediately)
@@ -91,7 +94,7 @@ namespace zalnetec.awm.Transport.Intersections
 
                 // The tree is updated before the list; the list is the one the tree was built
                 // from, so both must receive the same object.
-                KDTreeController.Instance.GetTree(Intersections, true).Add(intersection);
+                tree.Add(intersection);
                 this.Intersections.Add(intersection);
 
                 return intersection;
@@ -126,15 +129,13 @@ namespace zalnetec.awm.Transport.Intersections
         /// </summary>
         public bool RemoveIntersection(Intersection toRemove, bool askIfUsed)
         {
-            IList<string> graphsUsingIntersection = new List<string>();
+            IList<string> graphsUsingIntersection = (Resources.Database as PrisatraDatabaseFacade).GetGraphNamesUsing(toRemove);
 
             #region ASK_IF_USED
-            // Without askIfUsed the list of graphs stays empty, so no arcs are removed and no
-            // dialog is shown before deletion.
+            // Without askIfUsed no dialog is shown before deletion; the affected arcs are still
+            // removed.
             if (askIfUsed)
             {
-                graphsUsingIntersection = (Resources.Database as PrisatraDatabaseFacade).GetGraphNamesUsing(toRemove);
-
                 StringBuilder sbGraphResult = new StringBuilder();
                 sbGraphResult.AppendLine("Diese Kreuzung wird von folgenden Graphen verwendet");
                 sbGraphResult.AppendLine();
@@ -200,7 +201,7 @@ namespace zalnetec.awm.Transport.Intersections
 			sb.AppendLine();
 			sb.AppendLine("Soll die Kreuzung gelöscht werden?");
 			
-			if (graphsToModify.Count > 0 || scenariosToModify.Count > 0)
+			if (askIfUsed && (graphsToModify.Count > 0 || scenariosToModify.Count > 0))
 			{
 				if(System.Windows.Forms.MessageBox.Show(sb.ToString(), "Komponenten speichern", System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.No)
 				{
@@ -219,9 +220,11 @@ namespace zalnetec.awm.Transport.Intersections
             Resources.SaveMany(graphsToModify);
 
 			// The intersection is deleted from the database and then removed from the resource
-			// manager; the cached Intersections list is not updated here.
+			// manager, the KD tree and the cached Intersections list.
 			Resources.Database.Delete(toRemove);
 			Resources.Remove(toRemove);
+			KDTreeController.Instance.GetTree(Intersections, true).Remove(toRemove);
+			this.Intersections.Remove(toRemove);
 
             return true;
         }
@@ -264,6 +267,14 @@ namespace zalnetec.awm.Transport.Intersections
         {
             List<Intersection> unused = GetUnusedIntersections().ToList();
             Resources.Delete(unused);
+            // The deleted intersections also leave the KD tree and the cached list, as in
+            // RemoveIntersection.
+            var tree = KDTreeController.Instance.GetTree(Intersections, true);
+            foreach (var intersection in unused)
+            {
+                tree.Remove(intersection);
+                this.Intersections.Remove(intersection);
+            }
             return unused.Count;
         }
 
@@ -274,11 +285,13 @@ namespace zalnetec.awm.Transport.Intersections
         public IEnumerable<Intersection> GetUnusedIntersections()
         {
             HashSet<Intersection> allUnusedIntersections = new HashSet<Intersection>((Resources.Database as PrisatraDatabaseFacade).GetUnusedIntersections()); // besser kleiner als größer
+            HashSet<Intersection> usedIntersections = new HashSet<Intersection>();
 
             IEnumerable<RoadNetwork> networks = Resources.GetAll<RoadNetwork>(null);
             foreach (RoadNetwork network in networks)
             {
                 List<Intersection> networkIntersections = network.GetIntersections(false).ToList();
+                usedIntersections.UnionWith(network.GetIntersections(true));
                 List<Intersection> previousNetworkIntersections = networkIntersections; 
                 // On the first call for a network no correction is applied; only the current state
                 // is stored as the baseline.
@@ -299,6 +312,10 @@ namespace zalnetec.awm.Transport.Intersections
                 intersectionsToRemoveFromUnused.ForEach(i => allUnusedIntersections.Remove(i));
                 intersectionsToAddToUnused.ForEach(i => allUnusedIntersections.Add(i));
             }
+
+            // An intersection that an arc of any loaded network still uses is never unused,
+            // whatever the database or an older snapshot says.
+            allUnusedIntersections.ExceptWith(usedIntersections);
 
             return allUnusedIntersections;
         }
