@@ -58,8 +58,7 @@ namespace zalnetec.awm.Transport.PointRoutes
 
             // Aktualisiere die Liste an verfügbaren Touren und Sammelstellen.
             this.UpdateTourList();
-            // Loads the starting selection with no fraction chosen, so only collection points that
-            // have a vat whose fraction equals null match.
+            // Loads the starting selection with no fraction chosen, so no fraction filter is applied.
             this.UpdateFilteredCollectionPoints();
         }
 
@@ -144,10 +143,9 @@ namespace zalnetec.awm.Transport.PointRoutes
 
                 // Filtere alle Sammelstellen, die mindestens eine geeignete Einrichtung für die gewählte Fraktion haben.
                 var filterFraction = selectedFraction as Fraction;
-                // The fraction filter is always applied; with nothing selected only points with a
-                // vat whose fraction is null remain.
+                // The fraction filter is applied only when a fraction is selected.
                 IEnumerable<CollectionPoint> filteredCollection = Impl.Instance.Resources.GetAll<CollectionPoint>().
-                    Where(cp => cp.Vats.Any(v => v.Fraction == filterFraction));
+                    Where(cp => filterFraction == null || cp.Vats.Any(v => v.Fraction == filterFraction));
 
                 // Filtere nach Gruppe.
                 if (filterGroupEnabled)
