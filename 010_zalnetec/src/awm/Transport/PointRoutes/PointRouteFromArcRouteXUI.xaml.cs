@@ -194,7 +194,8 @@ namespace zalnetec.awm.Transport.PointRoutes
 					var pbc = new PointBaseCompression();
 					// Only WEGPUNKT points are candidates for removal by heading difference; other
 					// point types stay.
-					pbc.DeleteByHeadingDifference(pr, new List<PointBaseType> { PointBaseType.WEGPUNKT }, this.txtPathDeviationForCompression.Text.ToDouble(), this.txtMinDistanceForCompression.Text.ToDouble(), this.txtMaxDistanceForCompression.Text.ToDouble());
+					if (this.cbDeletePathPoints.IsChecked.GetValueOrDefault())
+						pbc.DeleteByHeadingDifference(pr, new List<PointBaseType> { PointBaseType.WEGPUNKT }, this.txtPathDeviationForCompression.Text.ToDouble(), this.txtMinDistanceForCompression.Text.ToDouble(), this.txtMaxDistanceForCompression.Text.ToDouble());
 					if(this.cbInterpolateWaypoints.IsChecked.GetValueOrDefault())
 					{
 						var helper = new PointRouteHelper();
