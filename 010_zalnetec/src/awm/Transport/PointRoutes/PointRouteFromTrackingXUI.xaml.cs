@@ -83,9 +83,8 @@ namespace zalnetec.awm.Transport.PointRoutes
                         "Eine Route mit dem Namen '{0}' existiert bereits!\r\nWollen Sie die Route überschreiben?", txtPointRouteName.Text),
                         "Route existiert bereits", MessageBoxButton.YesNoCancel, MessageBoxImage.Question) == MessageBoxResult.Yes)
                     {
-                        // The old route is deleted before conversion starts, so it is gone even if
-                        // the conversion later fails or aborts.
-                        Impl.Instance.Resources.DeletePointRoute(txtPointRouteName.Text);
+                        // The old route is replaced only once the conversion has finished, so it
+                        // stays if the conversion fails or aborts.
                     }
                     else
                     {
@@ -145,6 +144,10 @@ namespace zalnetec.awm.Transport.PointRoutes
         {
             this.Dispatcher.Invoke(() =>
             {
+                if (Impl.Instance.Resources.ExistsAnywhere<PointRoute>(txtPointRouteName.Text))
+                {
+                    Impl.Instance.Resources.DeletePointRoute(txtPointRouteName.Text);
+                }
                 Impl.Instance.Resources.Add<PointRoute>(converter.Route);
 
                 int unassignedCollectionPointsCount = converter.Route.GetUnassignedCollectionPoints().Count();
