@@ -97,7 +97,10 @@ namespace zalnetec.awm.Transport.PointRoutes
                 }
                 catch (Exception ex)
                 {
-                    ExceptionXUI.Show("Fehler beim Laden der Routen", ex);
+                    this.Dispatcher.Invoke(() =>
+                    {
+                        ExceptionXUI.Show("Fehler beim Laden der Routen", ex);
+                    });
                 }
             });
             backgroundLoadThread.Start();
@@ -264,7 +267,10 @@ namespace zalnetec.awm.Transport.PointRoutes
             }
             catch (Exception ex)
             {
-                ExceptionXUI.Show("Fehler beim Aktualisieren der Tourliste", ex);
+                this.Dispatcher.Invoke(() =>
+                {
+                    ExceptionXUI.Show("Fehler beim Aktualisieren der Tourliste", ex);
+                });
             }
 
         }
@@ -283,7 +289,10 @@ namespace zalnetec.awm.Transport.PointRoutes
             }
             catch (Exception ex)
             {
-                ExceptionXUI.Show("Fehler beim Aktualisieren der Fraktionsliste", ex);
+                this.Dispatcher.Invoke(() =>
+                {
+                    ExceptionXUI.Show("Fehler beim Aktualisieren der Fraktionsliste", ex);
+                });
             }
         }
 
@@ -369,7 +378,10 @@ namespace zalnetec.awm.Transport.PointRoutes
             }
             catch (Exception ex)
             {
-                ExceptionXUI.Show("Fehler beim Aktualisieren der Routenliste", ex);
+                this.Dispatcher.Invoke(() =>
+                {
+                    ExceptionXUI.Show("Fehler beim Aktualisieren der Routenliste", ex);
+                });
             }
         }
         #endregion
