@@ -62,6 +62,12 @@ namespace zalnetec.awm.Transport.PointRoutes
                         i++;
                     } while (front.Position == back.Position);
 
+                    if (front == null)
+                    {
+                        foundIndex++;
+                        continue;
+                    }
+
                     double heading = Zennetia.SyraLor.MathUtil.GetHeading(front.Position, back.Position);
 
                     // Only the first collection point at this route point decides which road link
@@ -124,10 +130,11 @@ namespace zalnetec.awm.Transport.PointRoutes
                         double arcOneHeading = Zennetia.SyraLor.MathUtil.GetHeading(firstNodeFront.Position, firstNodeBack.Position);
                         double arcTwoHeading = Zennetia.SyraLor.MathUtil.GetHeading(secondNodeFront.Position, secondNodeBack.Position);
 
-                        // Plain difference without wrapping, so headings of 359 and 1 count as 358
-                        // apart, not 2.
+                        // Difference wrapped around 360, so headings of 359 and 1 count as 2 apart.
                         double diff1 = System.Math.Abs(heading - arcOneHeading);
                         double diff2 = System.Math.Abs(heading - arcTwoHeading);
+                        diff1 = System.Math.Min(diff1, 360 - diff1);
+                        diff2 = System.Math.Min(diff2, 360 - diff2);
 
                         // On a tie the second arc is chosen.
                         if (diff1 < diff2)
