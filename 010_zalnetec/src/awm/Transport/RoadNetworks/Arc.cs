@@ -313,7 +313,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
             // Removes this arc from each neighbour's outgoing list, which only clears links where
             // a neighbour points back at this arc; links from arcs that are not in this arc's own
             // list stay.
-            foreach (var outgoing in this.outgoingConnections.Keys)
+            foreach (var outgoing in this.outgoingConnections.Keys.ToList())
             {
                 outgoing.RemoveConnection(this);
             }
@@ -557,6 +557,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
                 // changed; both are rebuilt lazily on the next read.
                 length = double.NaN;
                 boundingBox = null;
+                coordinates = null;
                 OnPropertyChanged("Begin");
             }
         }
@@ -582,6 +583,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
                 }
                 length = double.NaN;
                 boundingBox = null;
+                coordinates = null;
                 OnPropertyChanged("End");
             }
         }
@@ -630,6 +632,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
 
                     length = double.NaN;
                     boundingBox = null;
+                    coordinates = null;
 
                     this.HasDirtyComponents = true;
                     OnPropertyChanged("Nodes");
@@ -637,6 +640,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
 
                 length = double.NaN;
                 boundingBox = null;
+                coordinates = null;
 
                 OnPropertyChanged("Nodes");
             }
@@ -654,6 +658,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
             {
                 length = double.NaN;
                 boundingBox = null;
+                coordinates = null;
             }
         }
 
