@@ -215,7 +215,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
 
                 route.Sections.RemoveAt(index);
 
-                foreach (var replacementArc in replacementArcs)
+                foreach (var replacementArc in section.IsBackwards ? replacementArcs.Reverse() : replacementArcs)
                 {
                     route.Insert(replacementArc, section.Demand, section.IsBackwards, index);
                     index++;
