@@ -278,7 +278,10 @@ namespace zalnetec.awm.Transport.RoadNetworks
 
 								DisplayMessage("Region auf Karte dargestellt");
 
-								MapView.SetViewpointGeometryAsync(region.Extent, 50);
+								Dispatcher.Invoke(() =>
+								{
+									MapView.SetViewpointGeometryAsync(region.Extent, 50);
+								});
 							}
 							catch (Exception ex)
 							{
