@@ -209,7 +209,10 @@ namespace zalnetec.awm.Transport.RoadNetworks
                                 DisplayMessage("Region auf Karte dargestellt");
                                 // The extent is padded by 50 so the region does not touch the map
                                 // edges.
-                                MapView.SetViewpointGeometryAsync(region.Extent, 50);
+                                this.Dispatcher.Invoke(() =>
+                                {
+                                    MapView.SetViewpointGeometryAsync(region.Extent, 50);
+                                });
                             }
                             catch (Exception ex)
                             {
