@@ -55,9 +55,9 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.GIP
             {
                 for (int j = 0; j < feature.Geometry.Coordinates[i].Count; j++)
                 {
-                    // Consecutive values k and k+1 are read as longitude and latitude. A two-value
-                    // position [lon, lat] gives exactly one node.
-                    for (int k = 0; k < feature.Geometry.Coordinates[i][j].Count - 1; k++)
+                    // Values k and k+1 are read as longitude and latitude. Each position gives at
+                    // most one node; further values such as elevation are ignored.
+                    for (int k = 0; k < Math.Min(1, feature.Geometry.Coordinates[i][j].Count - 1); k++)
                     {
                         var node = new Node();
                         node.Position = new LatLon(feature.Geometry.Coordinates[i][j][k + 1], feature.Geometry.Coordinates[i][j][k]);
