@@ -56,9 +56,9 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps
         {
             IDictionary<long, OSMNode> nodes = new Dictionary<long, OSMNode>();
             DataSet dataSet = new DataSet();
-            // ChildNodes[1] assumes the XML declaration is child 0 and the osm root is child 1; a
-            // document without a declaration would iterate the wrong node.
-            foreach (XmlNode node in osmData.ChildNodes[1])
+            // Iterates the children of the osm root element, wherever it sits among the document's
+            // top-level nodes.
+            foreach (XmlNode node in osmData.DocumentElement)
             {
                 string name = node.Name;
                 if (name.Equals("node"))
