@@ -84,7 +84,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.RoadNetworkingMicroservic
             
             
             var arcIdDictionary = new Dictionary<string, Transport.RoadNetworks.Arc>();
-            var arcsByIntersections = new Dictionary<long, List<Transport.RoadNetworks.Arc>>();
+            var arcsByIntersections = new Dictionary<Tuple<object, object>, List<Transport.RoadNetworks.Arc>>();
             for (var i = 0; i < networkModel.Arcs.Count; i++)
             {
                 var importedArc = networkModel.Arcs[i];
@@ -145,10 +145,13 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.RoadNetworkingMicroservic
                     arcIdDictionary[importedArc.Id.Substring(1)].Reverse = myArc;
                 }
 
-                // XOR is symmetric, so A→B and B→A land in the same bucket.
-                var multihash = myArc.Begin.GetHashCode() ^ myArc.End.GetHashCode();
+                // Both orders are looked up, so A→B and B→A land in the same bucket.
+                var multihash = new Tuple<object, object>(myArc.Begin, myArc.End);
+                var reverseKey = new Tuple<object, object>(myArc.End, myArc.Begin);
                 if (arcsByIntersections.ContainsKey(multihash))
                     arcsByIntersections[multihash].Add(myArc);
+                else if (arcsByIntersections.ContainsKey(reverseKey))
+                    arcsByIntersections[reverseKey].Add(myArc);
                 else
                     arcsByIntersections.Add(multihash, new List<Transport.RoadNetworks.Arc>{myArc});
             }
