@@ -119,6 +119,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
             {
                 ExceptionXUI.Show("Fehler beim Vereinen von Straßennetzwerken", ex);
                 this.statusBar.DisplayMessage("Fehler beim Vereinen der Straßennetzwerke", false);
+                this.SetEnabled(true);
             }
         }
 
