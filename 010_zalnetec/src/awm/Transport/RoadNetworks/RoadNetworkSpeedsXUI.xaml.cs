@@ -71,6 +71,9 @@ namespace zalnetec.awm.Transport.RoadNetworks
         {
             try
             {
+                Impl.Instance.Resources.GetILayer<GeographicRegion>().ItemsChanged
+                    -= this.RegionLayer_ItemsChanged;
+
                 // Clears the map highlight of the selected region so it does not stay active after
                 // the window is gone.
                 if (this.regionFilter != null)
