@@ -92,9 +92,10 @@ namespace zalnetec.awm.Transport.Trackings.Export
 					statusbar.VerboseImplementation = exporter;
 			
 					// Ausgewählte Kommentare exportieren
+					var commentsToExport = GetCommentsBySelectedGroups();
 					busyUI.DoWait("Kommentare werden exportiert", () =>
 					{
-						exporter.ExportXlsx(dialog.FileName, GetCommentsBySelectedGroups(), reverseGeocode);
+						exporter.ExportXlsx(dialog.FileName, commentsToExport, reverseGeocode);
 					});
 				}
 			}
