@@ -1245,10 +1245,15 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
             {
                 // Exports only active trackings. Each one becomes "<name>.csv" in the chosen
                 // folder, with the name passed through ToValidFilename. Two trackings whose names
-                // map to the same file name write to the same path.
+                // map to the same file name get a number, e.g. "<name>_2.csv".
+                var usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 foreach (var tracking in Impl.Instance.Resources.GetAllActive<Tracking>())
                 {
-                    var filePath = Path.Combine(folderDialog.SelectedPath, tracking.Name.ToValidFilename() + ".csv");
+                    string baseName = tracking.Name.ToValidFilename();
+                    string uniqueName = baseName;
+                    for (int k = 2; !usedNames.Add(uniqueName); k++)
+                        uniqueName = baseName + "_" + k;
+                    var filePath = Path.Combine(folderDialog.SelectedPath, uniqueName + ".csv");
                     serializer.Write(tracking, filePath);
                 }
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows;
@@ -30,20 +31,23 @@ namespace zalnetec.awm.Transport.Trackings.Export
 					// An unset picker gives DateTime.MinValue, which leaves that end of the range
 					// open.
 					DateTime from = dpFrom.SelectedDate.GetValueOrDefault();
-					DateTime until = dpUntil.SelectedDate.GetValueOrDefault();
+					DateTime until = dpUntil.SelectedDate ?? DateTime.MaxValue;
 
 					WaitXUI waitUI = WaitXUI.Create("Daten werden exportiert", this);
 					waitUI.Show();
 
 					// Loading and writing run on a separate thread, and the wait window closes
-					// only after the last file is written.
+					// when that work ends.
 					Thread thread = new Thread(() =>
 					{
+						try
+						{
 						var resources = Impl.Instance.Resources;
 						var trackings = resources.GetTrackingLoadItems()
 							.Where(x => x.RecordedDate >= from && x.RecordedDate <= until)
 							.ToList();
 
+						var usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 						for (int n = 0; n < trackings.Count; n++)
 						{
 							// Only the light load items are filtered by date; each full tracking
@@ -51,7 +55,11 @@ namespace zalnetec.awm.Transport.Trackings.Export
 							Tracking item = resources.Get<Tracking>(trackings[n].Id);
 							statusbar.DisplayMessage(item.Name, false);
 
-							string filename = System.IO.Path.Combine(folder, item.Name.ToValidFilename("") + ".json");
+							string baseName = item.Name.ToValidFilename("");
+							string uniqueName = baseName;
+							for (int k = 2; !usedNames.Add(uniqueName); k++)
+								uniqueName = baseName + "_" + k;
+							string filename = System.IO.Path.Combine(folder, uniqueName + ".json");
 							serializer.Write(filename, item);
 
 							// Progress is reported before n is incremented, so the loop ends at
@@ -59,8 +67,15 @@ namespace zalnetec.awm.Transport.Trackings.Export
 							statusbar.DisplayProgress(n, trackings.Count);
 						}
 						statusbar.DisplayMessageAndProgress("Export abgeschlossen", 100);
-
-						waitUI.DoClose();
+						}
+						catch (Exception ex)
+						{
+							Dispatcher.Invoke(() => ExceptionXUI.Show("Fehler", ex));
+						}
+						finally
+						{
+							waitUI.DoClose();
+						}
 					});
 					thread.Start();
 				}
