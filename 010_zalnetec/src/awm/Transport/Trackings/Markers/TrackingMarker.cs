@@ -405,7 +405,7 @@ namespace zalnetec.awm.Transport.Trackings.Markers
                     int upperWpIndex = tracking.IndexOf(nwps.Last());
                     // If this range starts inside the previous one, it takes the previous start so
                     // both end up in one entry.
-                    if (firstWpIndex < lowerWpIndex && lastWpIndex > lowerWpIndex)
+                    if (firstWpIndex < lowerWpIndex && lastWpIndex >= lowerWpIndex)
                     {
                         lowerWpIndex = firstWpIndex;
                     }
