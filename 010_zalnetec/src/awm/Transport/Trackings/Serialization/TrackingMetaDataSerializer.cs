@@ -93,9 +93,14 @@ namespace zalnetec.awm.Transport.Trackings.Serialization {
               report.AppendFormat("Zeile {0} enthält kein Fahrzeug und wird ignoriert.\r\n", line);
               continue;
             }
-            // Throws on any format other than dd.MM.yyyy, e.g. "05.03.2021", which aborts the
-            // whole read.
-            current.Date = DateTime.ParseExact(array[DATE], "dd.MM.yyyy", CultureInfo.InvariantCulture);
+            // Accepts only dd.MM.yyyy, e.g. "05.03.2021"; any other format is reported and the
+            // line is ignored.
+            DateTime date;
+            if (!DateTime.TryParseExact(array[DATE], "dd.MM.yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out date)) {
+              report.AppendFormat("Zeile {0} enthält ein ungültiges Datum und wird ignoriert.\r\n", line);
+              continue;
+            }
+            current.Date = date;
             current.VehiclePlate = array[PLATE];
 
             // Tour
