@@ -95,6 +95,7 @@ namespace zalnetec.awm.Transport.Trackings
 
 		public Tracking(Tracking tracking)
 		{
+			waypoints.ListChanged += waypoints_ListChanged;
 			// -1 marks the copy as not yet stored.
 			Id = -1;
 			NrOfLoaders = tracking.NrOfLoaders;
@@ -543,6 +544,7 @@ namespace zalnetec.awm.Transport.Trackings
 				// The replaced waypoint keeps its Tracking link and the new one does not get one
 				// here.
 				waypoints[index] = value;
+				HasDirtyComponents = true;
 				boundingBox = null;
 				OnPropertyChanged("Waypoints");
 			}
@@ -716,10 +718,10 @@ namespace zalnetec.awm.Transport.Trackings
 				// marker alone.
 				int start = GetPreviousOccurenceOf(i, new List<PointBaseType> { PointBaseType.ENTLADESTELLE_BEGINN });
 				int end = GetNextOccurenceOf(i, new List<PointBaseType> { PointBaseType.ENTLADESTELLE_ENDE });
-				// Strict on both sides, and -1 for a missing marker makes end fail, so a waypoint
+				// Strict on both sides, and -1 for a missing marker on either side fails, so a waypoint
 				// is in the dump zone only between an earlier begin marker and a later end marker;
 				// the marker waypoints themselves count as outside.
-				return (start < i) && (i < end);
+				return (start > -1) && (start < i) && (i < end);
 			}
 			return false;
 		}
