@@ -141,6 +141,7 @@ namespace zalnetec.awm.Transport.Trackings
             // All of this window's highlights are removed first, because each break is added as
             // its own call and would otherwise pile up.
             Impl.Instance.RenderingService.ClearHighlightedLines(this);
+            Impl.Instance.RenderingService.RemoveTextInformation();
 
             foreach (var item in this.listBreaks.Items)
             {
