@@ -249,9 +249,12 @@ namespace zalnetec.awm.Transport.Trackings
 				tracking = new Tracking(this.tracking);
 			}
 
-			// Existing stops are cleared before applying, so running this again does not pile up
-			// markings.
-			TrackingHelper.DeleteExistingCollectionPoints(tracking);
+			// If DeleteExistingCollectionPoints is set, existing stops are cleared before applying,
+			// so running this again does not pile up markings.
+			if (DeleteExistingCollectionPoints)
+			{
+				TrackingHelper.DeleteExistingCollectionPoints(tracking);
+			}
 			result.Problems = ApplyCollectionPoints(tracking, mergedCollectionPoints).ToList();
 
 			if (copyTracking)
@@ -277,7 +280,10 @@ namespace zalnetec.awm.Transport.Trackings
 				// Copies are named by list index, for example "Tour A (0)" and "Tour A (1)".
 				tracking.Name = String.Format("{0} ({1})", Tracking.Name, i);
 
-				TrackingHelper.DeleteExistingCollectionPoints(tracking);
+				if (DeleteExistingCollectionPoints)
+				{
+					TrackingHelper.DeleteExistingCollectionPoints(tracking);
+				}
 
 				IList<CollectionPoint> finalPoints = new List<CollectionPoint>();
 				foreach (CollectionPoint sourcePoint in collectionPointLists[i])
