@@ -108,10 +108,13 @@ namespace zalnetec.awm.Transport.Trackings
 				Tour filterTour = cmbTour.SelectedItem as Tour;
 
 
-				// The fraction filter always applies. With the empty entry selected, only points
-				// with a vat whose Fraction is null pass.
-				IEnumerable<CollectionPoint> points = Impl.Instance.Resources.GetAll<CollectionPoint>()
-					.Where(cp => cp.Vats.Any(v => v.Fraction == filterFraction));
+				// The fraction filter applies only when a fraction is selected. With the empty
+				// entry selected, no fraction filter is applied.
+				IEnumerable<CollectionPoint> points = Impl.Instance.Resources.GetAll<CollectionPoint>();
+				if (filterFraction != null)
+				{
+					points = points.Where(cp => cp.Vats.Any(v => v.Fraction == filterFraction));
+				}
 				// With the checkbox set, an empty group text matches only points whose Group
 				// equals the empty string.
 				if (cbFilterGroup.IsChecked == true)
@@ -128,10 +131,10 @@ namespace zalnetec.awm.Transport.Trackings
 				}
 
 				// The old selection is deactivated before it is replaced, so the map only
-				// highlights the current result. The query is lazy and is evaluated again on each
-				// enumeration.
+				// highlights the current result. The query is evaluated once and the result is
+				// kept.
 				filteredPoints.ForEach(cp => cp.IsActive = false);
-				filteredPoints = points;
+				filteredPoints = points.ToList();
 				filteredPoints.ForEach(cp => cp.IsActive = true);
 			}
 			catch (Exception ex)
