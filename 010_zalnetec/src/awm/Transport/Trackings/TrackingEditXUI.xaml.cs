@@ -782,7 +782,7 @@ namespace zalnetec.awm.Transport.Trackings {
                 // selected.
                 if (currentWaypointIndex >= 0) {
                     for (int i = currentWaypointIndex + 1; i < tracking.Count; i++) {
-                        if (tracking[i].Comment.Contains(txtSearchBox.Text)) {
+                        if (tracking[i].Comment != null && tracking[i].Comment.Contains(txtSearchBox.Text)) {
                             this.listWaypoints.SelectedIndex = i;
                             break;
                         }
