@@ -293,11 +293,11 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
                 }
 
                 isRefreshing = true;
+            }
 
-                // Invoke is synchronous, so the lock and the flag stay held until the grid has
-                // committed and refreshed. Callers on other threads wait at the lock during that
-                // time.
-                this.Dispatcher.Invoke(() =>
+            // Invoke is synchronous, so the flag stays set until the grid has committed and
+            // refreshed. The lock is not held meanwhile; other callers see the flag and return.
+            this.Dispatcher.Invoke(() =>
                 {
                     try
                     {
@@ -312,6 +312,8 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
                     }
                 });
 
+            lock (isRefreshingLock)
+            {
                 isRefreshing = false;
             }
         }
@@ -398,7 +400,6 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
         catch (Exception ex)
         {
             ExceptionXUI.Show("Fehler beim Speichern der Aufzeichnungen", ex);
-            throw;
         }
     }
 
@@ -897,9 +898,16 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
                 // worker never touches the dialog. The files are read one after another.
                 new Thread(() =>
                 {
-                    foreach (var filename in fileNames)
+                    try
                     {
-                        serializer.Read(filename);
+                        foreach (var filename in fileNames)
+                        {
+                            serializer.Read(filename);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Dispatcher.Invoke(() => ExceptionXUI.Show("Fehler beim Importieren der Aufzeichnung aus CSV-Datei", ex));
                     }
                 }).Start();
             }
