@@ -87,9 +87,10 @@ namespace zalnetec.awm.Transport.Trackings
             this.BlockType = w.BlockType;
             this.MetaTag = w.MetaTag;
             this.MetaValue = w.MetaValue;
+            this.LoadedWeight = w.LoadedWeight;
             if (w.CollectionEvents != null)
             {
-                this.collectionEvents = new BindingList<CollectionEvent>(w.CollectionEvents);
+                this.collectionEvents = new BindingList<CollectionEvent>(new System.Collections.Generic.List<CollectionEvent>(w.CollectionEvents));
             }
             else this.collectionEvents = new BindingList<CollectionEvent>();
             // The handler must be attached to the new list, so that changes to the copy's events
@@ -116,12 +117,16 @@ namespace zalnetec.awm.Transport.Trackings
         public BindingList<CollectionEvent> CollectionEvents
         {
             get { return this.collectionEvents; }
-            // Assigning a new list does not move ListChanged onto it, so later changes made inside
-            // a list assigned here do not mark the waypoint dirty.
+            // Assigning a new list moves ListChanged onto it, so later changes made inside
+            // a list assigned here mark the waypoint dirty.
             set
             {
                 SetDirty(this.collectionEvents, value);
+                if (this.collectionEvents != null)
+                    this.collectionEvents.ListChanged -= new ListChangedEventHandler(collectionEvents_ListChanged);
                 this.collectionEvents = value;
+                if (this.collectionEvents != null)
+                    this.collectionEvents.ListChanged += new ListChangedEventHandler(collectionEvents_ListChanged);
                 OnPropertyChanged("CollectionEvents");
             }
         }
