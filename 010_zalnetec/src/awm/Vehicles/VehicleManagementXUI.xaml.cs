@@ -28,7 +28,13 @@ namespace zalnetec.awm.Vehicles
         {
             InitializeComponent();
             //Ereignis initialisieren
-            Impl.Instance.Resources.GetILayer<Vehicle>().ItemsChanged += VehicleLayer_ItemsChanged;
+            Loaded += (s, e) =>
+            {
+                Impl.Instance.Resources.GetILayer<Vehicle>().ItemsChanged -= VehicleLayer_ItemsChanged;
+                Impl.Instance.Resources.GetILayer<Vehicle>().ItemsChanged += VehicleLayer_ItemsChanged;
+                Initialize();
+            };
+            Unloaded += (s, e) => Impl.Instance.Resources.GetILayer<Vehicle>().ItemsChanged -= VehicleLayer_ItemsChanged;
             UacVisualHelper.SetVisibility(buttonNew, Impl.Instance.IsUacAllowed("Vehicles.Create"));
             UacVisualHelper.SetVisibility(buttonSaveAll, Impl.Instance.IsUacAllowed("Vehicles.Change"));
             UacVisualHelper.SetVisibility(buttonImport, Impl.Instance.IsUacAllowed("Vehicles.Import"));
@@ -74,13 +80,13 @@ namespace zalnetec.awm.Vehicles
                     var vehicles = Impl.Instance.Resources.GetAll<Vehicle>();
 
                     // Both sides are lower-cased and "ß" becomes "ss", so "Strasse" finds
-                    // "Straße"; a null Name, Plate or Description throws here.
+                    // "Straße"; a null Name, Plate or Description counts as empty.
                     var searchText = txtSearch.Text.ToLower();
                     if (!string.IsNullOrWhiteSpace(searchText))
                     {
-                        vehicles = vehicles.Where(v => v.Name.ToLower().Replace("ß", "ss").Contains(searchText.Replace("ß", "ss"))
-                        || v.Plate.ToLower().Replace("ß", "ss").Contains(searchText.Replace("ß", "ss"))
-                        || v.Description.ToLower().Replace("ß", "ss").Contains(searchText.Replace("ß", "ss"))).ToList();
+                        vehicles = vehicles.Where(v => (v.Name ?? "").ToLower().Replace("ß", "ss").Contains(searchText.Replace("ß", "ss"))
+                        || (v.Plate ?? "").ToLower().Replace("ß", "ss").Contains(searchText.Replace("ß", "ss"))
+                        || (v.Description ?? "").ToLower().Replace("ß", "ss").Contains(searchText.Replace("ß", "ss"))).ToList();
                     }
 
                     // Archived vehicles are hidden unless the toggle is on; the search filter is
