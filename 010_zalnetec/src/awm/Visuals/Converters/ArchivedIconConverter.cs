@@ -3,6 +3,7 @@ using System;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Interop;
+using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
 
 namespace zalnetec.awm.Visuals.Converters
@@ -20,6 +21,10 @@ namespace zalnetec.awm.Visuals.Converters
 		private static BitmapSource iconArchivedDest { get; set; }
 		private static BitmapSource iconNotArchivedDest { get; set; }
 
+		[DllImport("gdi32.dll")]
+		[return: MarshalAs(UnmanagedType.Bool)]
+		private static extern bool DeleteObject(IntPtr hObject);
+
 		/// <summary>
 		/// Each new instance converts both bitmaps again and overwrites the static fields, so every
 		/// instance shares the most recently created images.
@@ -29,11 +34,13 @@ namespace zalnetec.awm.Visuals.Converters
 			IntPtr resArchived = iconArchived.GetHbitmap();
 			BitmapSizeOptions sizeOptions = BitmapSizeOptions.FromEmptyOptions();
 			ArchivedIconConverter.iconArchivedDest = Imaging.CreateBitmapSourceFromHBitmap(resArchived, IntPtr.Zero, Int32Rect.Empty, sizeOptions);
+			DeleteObject(resArchived);
 			// Frozen so the image can be used from any thread and shared across bindings.
 			ArchivedIconConverter.iconArchivedDest.Freeze();
 
 			IntPtr resNotArchived = iconNotArchived.GetHbitmap();
 			ArchivedIconConverter.iconNotArchivedDest = Imaging.CreateBitmapSourceFromHBitmap(resNotArchived, IntPtr.Zero, Int32Rect.Empty, sizeOptions);
+			DeleteObject(resNotArchived);
 			ArchivedIconConverter.iconNotArchivedDest.Freeze();
 		}
 
