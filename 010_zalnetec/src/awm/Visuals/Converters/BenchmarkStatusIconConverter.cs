@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Data;
 using System.Windows.Interop;
+using System.Runtime.InteropServices;
 using zalnetec.awm.Analysis.Benchmarks;
 
 namespace zalnetec.awm.Visuals.Converters
@@ -22,6 +23,9 @@ namespace zalnetec.awm.Visuals.Converters
         private System.Windows.Media.Imaging.BitmapSource iconWarningDest;
         private System.Windows.Media.Imaging.BitmapSource iconErrorDest;
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public BenchmarkStatusIconConverter()
         {
             IntPtr bitmapPending = iconPending.GetHbitmap();
@@ -30,18 +34,22 @@ namespace zalnetec.awm.Visuals.Converters
             iconPendingDest = Imaging.CreateBitmapSourceFromHBitmap(bitmapPending, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
             // Frozen so the image is read-only and can be shared across threads and bindings.
             iconPendingDest.Freeze();
+            DeleteObject(bitmapPending);
 
             IntPtr bitmapOk = iconOK.GetHbitmap();
             iconOkDest = Imaging.CreateBitmapSourceFromHBitmap(bitmapOk, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
             iconOkDest.Freeze();
+            DeleteObject(bitmapOk);
 
             IntPtr bitmapWarning = iconWarning.GetHbitmap();
             iconWarningDest = Imaging.CreateBitmapSourceFromHBitmap(bitmapWarning, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
             iconWarningDest.Freeze();
+            DeleteObject(bitmapWarning);
 
             IntPtr bitmapError = iconError.GetHbitmap();
             iconErrorDest = Imaging.CreateBitmapSourceFromHBitmap(bitmapError, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
             iconErrorDest.Freeze();
+            DeleteObject(bitmapError);
 		}
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
