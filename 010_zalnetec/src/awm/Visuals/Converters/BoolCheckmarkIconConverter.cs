@@ -2,6 +2,7 @@ using zalnetec.awm.Analysis.Benchmarks;
 using System;
 using System.Windows.Data;
 using System.Windows.Interop;
+using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
 
 namespace zalnetec.awm.Visuals.Converters
@@ -19,6 +20,9 @@ namespace zalnetec.awm.Visuals.Converters
         private BitmapSource iconTrueDest;
         private BitmapSource iconFalseDest;
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Converted once per instance and then frozen, so each Convert call returns the same
         /// shared image.
@@ -28,10 +32,12 @@ namespace zalnetec.awm.Visuals.Converters
             IntPtr resTrue = iconTrue.GetHbitmap();
             BitmapSizeOptions sizeOptions = BitmapSizeOptions.FromEmptyOptions();
             iconTrueDest = Imaging.CreateBitmapSourceFromHBitmap(resTrue, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+            DeleteObject(resTrue);
             iconTrueDest.Freeze();
 
             IntPtr resFalse = iconFalse.GetHbitmap();
             iconFalseDest = Imaging.CreateBitmapSourceFromHBitmap(resFalse, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+            DeleteObject(resFalse);
             iconFalseDest.Freeze();
 
         }

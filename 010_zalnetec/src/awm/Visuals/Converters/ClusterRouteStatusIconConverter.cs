@@ -3,6 +3,7 @@ using System;
 using System.Drawing;
 using System.Windows.Data;
 using System.Windows.Interop;
+using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
 
 namespace zalnetec.awm.Visuals.Converters
@@ -36,35 +37,43 @@ namespace zalnetec.awm.Visuals.Converters
 		private BitmapSource iconNoneDest;
 		private BitmapSource iconMultipleCoverageDest;
 
+		[DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
+
 		public ClusterRouteStatusIconConverter()
 		{
-			// Each GetHbitmap call creates a new GDI handle that is never released here, so every
-			// converter instance holds six more handles.
+			// Each GetHbitmap call creates a new GDI handle, which is deleted once it is copied.
 			var Hbitmap = iconOptimizing.GetHbitmap();
 			var sizeOptions = System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions();
 			this.iconOptimizingDest = Imaging.CreateBitmapSourceFromHBitmap(Hbitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+			DeleteObject(Hbitmap);
 			// Freezing makes the BitmapSource read-only and usable from threads other than the one
 			// that created it.
 			this.iconOptimizingDest.Freeze();
 
 			Hbitmap = iconError.GetHbitmap();
 			this.iconErrorDest = Imaging.CreateBitmapSourceFromHBitmap(Hbitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+			DeleteObject(Hbitmap);
 			this.iconErrorDest.Freeze();
 
 			Hbitmap = iconOk.GetHbitmap();
 			this.iconOkDest = Imaging.CreateBitmapSourceFromHBitmap(Hbitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+			DeleteObject(Hbitmap);
 			this.iconOkDest.Freeze();
 
 			Hbitmap = iconUncovered.GetHbitmap();
 			this.iconUncoveredDest = Imaging.CreateBitmapSourceFromHBitmap(Hbitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+			DeleteObject(Hbitmap);
 			this.iconUncoveredDest.Freeze();
 
 			Hbitmap = iconNone.GetHbitmap();
 			this.iconNoneDest = Imaging.CreateBitmapSourceFromHBitmap(Hbitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+			DeleteObject(Hbitmap);
 			this.iconNoneDest.Freeze();
 
 			Hbitmap = iconMultipleCoverage.GetHbitmap();
 			this.iconMultipleCoverageDest = Imaging.CreateBitmapSourceFromHBitmap(Hbitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+			DeleteObject(Hbitmap);
 			this.iconMultipleCoverageDest.Freeze();
 		}
 

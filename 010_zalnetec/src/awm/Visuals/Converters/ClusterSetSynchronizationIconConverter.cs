@@ -3,6 +3,7 @@ using System;
 using System.Drawing;
 using System.Windows.Data;
 using System.Windows.Interop;
+using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
 
 namespace zalnetec.awm.Visuals.Converters
@@ -19,17 +20,21 @@ namespace zalnetec.awm.Visuals.Converters
 		private BitmapSource iconSynchronizedDest;
 		private BitmapSource iconLockedDest;
 
+		[DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
+
 		public ClusterSetSynchronizationIconConverter()
 		{
-			// The HBITMAP from GetHbitmap is not freed here; one handle leaks per icon for each
-			// converter instance.
+			// The HBITMAP from GetHbitmap is deleted once it is copied.
 			var Hbitmap = iconSynchronized.GetHbitmap();
 			var sizeOptions = System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions();
 			this.iconSynchronizedDest = Imaging.CreateBitmapSourceFromHBitmap(Hbitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+			DeleteObject(Hbitmap);
 			this.iconSynchronizedDest.Freeze();
 
 			Hbitmap = iconLocked.GetHbitmap();
 			this.iconLockedDest = Imaging.CreateBitmapSourceFromHBitmap(Hbitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+			DeleteObject(Hbitmap);
 			this.iconLockedDest.Freeze();
 		}
 

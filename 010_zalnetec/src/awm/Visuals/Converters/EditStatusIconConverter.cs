@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Windows.Data;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
@@ -26,6 +27,10 @@ namespace zalnetec.awm.Visuals.Converters
         private BitmapSource iconErrorDest;
         private BitmapSource iconMasterDest;
 
+        [DllImport("gdi32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Converts each GDI bitmap into a frozen BitmapSource per instance so Convert returns
         /// ready, thread-shareable images.
@@ -36,18 +41,23 @@ namespace zalnetec.awm.Visuals.Converters
             BitmapSizeOptions sizeOptions = BitmapSizeOptions.FromEmptyOptions();
             iconPendingDest = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
             iconPendingDest.Freeze();
+            DeleteObject(hBitmap);
             hBitmap = iconOK.GetHbitmap();
             iconOkDest = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
             iconOkDest.Freeze();
+            DeleteObject(hBitmap);
             hBitmap = iconWarning.GetHbitmap();
             iconWarningDest = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
             iconWarningDest.Freeze();
+            DeleteObject(hBitmap);
             hBitmap = iconError.GetHbitmap();
             iconErrorDest = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
             iconErrorDest.Freeze();
+            DeleteObject(hBitmap);
             hBitmap = iconMaster.GetHbitmap();
             iconMasterDest = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
             iconMasterDest.Freeze();
+            DeleteObject(hBitmap);
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Data;
 using System.Windows.Interop;
+using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
 
 using zalnetec.awm.Syralor;
@@ -21,11 +22,15 @@ namespace zalnetec.awm.Visuals.Converters
 
 		private BitmapSource iconErrorDest;
 
+		[DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
+
 		public LatLonIsValidIconConverter()
 		{
 			var Hbitmap = iconError.GetHbitmap();
 			var sizeOptions = System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions();
 			this.iconErrorDest = Imaging.CreateBitmapSourceFromHBitmap(Hbitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+			DeleteObject(Hbitmap);
 			this.iconErrorDest.Freeze();
 		}
 

@@ -3,6 +3,7 @@ using System;
 using System.Drawing;
 using System.Windows.Data;
 using System.Windows.Interop;
+using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
 
 namespace zalnetec.awm.Visuals.Converters
@@ -27,24 +28,31 @@ namespace zalnetec.awm.Visuals.Converters
 		private BitmapSource iconWarningDest;
 		private BitmapSource iconErrorDest;
 
+		[DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
+
 		public LayerObjectEditStatusIconConverter()
 		{
-			// One GDI handle is created per icon for each instance and never released.
+			// One GDI handle is created per icon for each instance and deleted once it is copied.
 			var Hbitmap = iconPending.GetHbitmap();
 			var sizeOptions = System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions();
 			this.iconPendingDest = Imaging.CreateBitmapSourceFromHBitmap(Hbitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+			DeleteObject(Hbitmap);
 			this.iconPendingDest.Freeze();
 
 			Hbitmap = iconOK.GetHbitmap();
 			this.iconOkDest = Imaging.CreateBitmapSourceFromHBitmap(Hbitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+			DeleteObject(Hbitmap);
 			this.iconOkDest.Freeze();
 
 			Hbitmap = iconWarning.GetHbitmap();
 			this.iconWarningDest = Imaging.CreateBitmapSourceFromHBitmap(Hbitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+			DeleteObject(Hbitmap);
 			this.iconWarningDest.Freeze();
 
 			Hbitmap = iconError.GetHbitmap();
 			this.iconErrorDest = Imaging.CreateBitmapSourceFromHBitmap(Hbitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+			DeleteObject(Hbitmap);
 			this.iconErrorDest.Freeze();
 		}
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Data;
 using System.Windows.Interop;
+using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
 
 namespace zalnetec.awm.Visuals.Converters
@@ -19,6 +20,9 @@ namespace zalnetec.awm.Visuals.Converters
 		/// </summary>
 		private Dictionary<string, Tuple<Bitmap, BitmapSource>> icons = new Dictionary<string, Tuple<Bitmap, BitmapSource>>();
 
+		[DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
+
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
 			// A missing ConverterParameter throws here; an unknown resource name makes the Bitmap
@@ -32,6 +36,7 @@ namespace zalnetec.awm.Visuals.Converters
 				var Hbitmap = iconBase.GetHbitmap();
 				var sizeOptions = System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions();
 				var iconDest = Imaging.CreateBitmapSourceFromHBitmap(Hbitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+				DeleteObject(Hbitmap);
 				iconDest.Freeze();
 
 				icons.Add(parameterString, new Tuple<Bitmap, BitmapSource>(iconBase, iconDest));

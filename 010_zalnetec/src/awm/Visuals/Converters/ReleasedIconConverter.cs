@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Interop;
+using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
 
 namespace zalnetec.awm.Visuals.Converters
@@ -20,6 +21,9 @@ namespace zalnetec.awm.Visuals.Converters
         private BitmapSource iconReleasedDest;
         private BitmapSource iconNotReleasedDest;
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Each instance converts the shared GDI bitmaps into its own frozen BitmapSource, so
         /// bindings on any thread can use them.
@@ -29,10 +33,12 @@ namespace zalnetec.awm.Visuals.Converters
             IntPtr hBitmap = ReleasedIconConverter.iconReleased.GetHbitmap();
             BitmapSizeOptions sizeOptions = BitmapSizeOptions.FromEmptyOptions();
             iconReleasedDest = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+            DeleteObject(hBitmap);
             // Freezing makes the source immutable and shareable across threads and bindings.
             iconReleasedDest.Freeze();
             hBitmap = iconNotReleased.GetHbitmap();
             iconNotReleasedDest = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+            DeleteObject(hBitmap);
             iconNotReleasedDest.Freeze();
         }
 

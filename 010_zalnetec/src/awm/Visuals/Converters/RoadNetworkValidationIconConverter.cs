@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Data;
 using System.Windows.Interop;
+using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
 using System.Globalization;
 
@@ -19,6 +20,9 @@ namespace zalnetec.awm.Visuals.Converters
         private BitmapSource iconSuccessfulSource;
         private BitmapSource iconFailedSource;
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Builds one frozen BitmapSource per icon when the instance is created, so Convert only
         /// hands out ready images.
@@ -28,9 +32,11 @@ namespace zalnetec.awm.Visuals.Converters
             IntPtr hBitmap = iconSuccessful.GetHbitmap();
             BitmapSizeOptions sizeOptions = BitmapSizeOptions.FromEmptyOptions();
             iconSuccessfulSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+            DeleteObject(hBitmap);
             iconSuccessfulSource.Freeze();
             hBitmap = iconFailed.GetHbitmap();
             iconFailedSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
+            DeleteObject(hBitmap);
             iconFailedSource.Freeze();
         }
 
