@@ -20,7 +20,7 @@ namespace zalnetec.awm.Visuals.Converters
 				&& values[0].GetType() == typeof(Fraction)
 				&& values[1].GetType() == typeof(ComboBoxItem)
 				&& values[1].GetType().GetProperty("Content") != null
-				&& values[1].GetType().GetProperty("Content")?.GetValue(values[1], null).GetType() == typeof(Fraction))
+				&& values[1].GetType().GetProperty("Content")?.GetValue(values[1], null)?.GetType() == typeof(Fraction))
 			{
 				var fraction = (Fraction)values[0];
 				var rowFraction = ((Fraction)values[1].GetType().GetProperty("Content")?.GetValue(values[1], null));
