@@ -14,8 +14,8 @@ namespace zalnetec.awm.Visuals.Converters
         /// Resources are resolved from this converter's assembly; a missing name makes the type
         /// initializer throw.
         /// </summary>
-        private static System.Drawing.Bitmap iconSuccessful = new System.Drawing.Bitmap( typeof(RoadNetworkValidationIconConverter).Assembly.GetManifestResourceStream("zalnetec.awm.includes.icon_status_unknown.png"));
-        private static System.Drawing.Bitmap iconFailed = new System.Drawing.Bitmap(typeof(RoadNetworkValidationIconConverter).Assembly.GetManifestResourceStream("zalnetec.awm.includes.icon_status_accept.png"));
+        private static System.Drawing.Bitmap iconSuccessful = new System.Drawing.Bitmap( typeof(RoadNetworkValidationIconConverter).Assembly.GetManifestResourceStream("zalnetec.awm.includes.icon_status_accept.png"));
+        private static System.Drawing.Bitmap iconFailed = new System.Drawing.Bitmap(typeof(RoadNetworkValidationIconConverter).Assembly.GetManifestResourceStream("zalnetec.awm.includes.icon_status_unknown.png"));
 
         private BitmapSource iconSuccessfulSource;
         private BitmapSource iconFailedSource;
