@@ -2,6 +2,7 @@ using zalnetec.awm.Transport.Trackings;
 using System;
 using System.Drawing;
 using System.Globalization;
+using System.Runtime.InteropServices;
 using System.Windows.Data;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
@@ -26,6 +27,9 @@ namespace zalnetec.awm.Visuals.Converters
         private BitmapSource iconWarningDest;
         private BitmapSource iconErrorDest;
         private BitmapSource iconMasterDest;
+        [DllImport("gdi32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool DeleteObject(IntPtr hObject);
         /// <summary>
         /// Each icon goes through a GDI handle because the source images are System.Drawing bitmaps
         /// and WPF needs a BitmapSource.
@@ -39,18 +43,23 @@ namespace zalnetec.awm.Visuals.Converters
             // Freezing makes the image source read-only, so it can be shared across bindings and
             // used from threads other than the one that created it.
             iconPendingDest.Freeze();
+            DeleteObject(hBitmap);
             hBitmap = iconOK.GetHbitmap();
             iconOkDest = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, options);
             iconOkDest.Freeze();
+            DeleteObject(hBitmap);
             hBitmap = iconWarning.GetHbitmap();
             iconWarningDest = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, options);
             iconWarningDest.Freeze();
+            DeleteObject(hBitmap);
             hBitmap = iconError.GetHbitmap();
             iconErrorDest = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, options);
             iconErrorDest.Freeze();
+            DeleteObject(hBitmap);
             hBitmap = iconMaster.GetHbitmap();
             iconMasterDest = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, options);
             iconMasterDest.Freeze();
+            DeleteObject(hBitmap);
         }
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
