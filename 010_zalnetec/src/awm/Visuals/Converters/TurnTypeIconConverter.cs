@@ -3,6 +3,7 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Linq;
 using System.Windows.Interop;
+using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
 using zalnetec.awm.Transport.ArcRoutes;
 using zalnetec.awm.Transport.RoadNetworks;
@@ -27,6 +28,9 @@ namespace zalnetec.awm.Visuals.Converters
         private BitmapSource iconStraightAheadDest;
         private BitmapSource iconUTurnDest;
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Converts each GDI bitmap into a frozen BitmapSource once per instance so Convert returns
         /// ready images that can be shared across threads.
@@ -37,15 +41,19 @@ namespace zalnetec.awm.Visuals.Converters
             BitmapSizeOptions sizeOptions = BitmapSizeOptions.FromEmptyOptions();
             iconLeftDest = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
             iconLeftDest.Freeze();
+            DeleteObject(hBitmap);
             hBitmap = iconRight.GetHbitmap();
             iconRightDest = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
             iconRightDest.Freeze();
+            DeleteObject(hBitmap);
             hBitmap = iconStraightAhead.GetHbitmap();
             iconStraightAheadDest = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
             iconStraightAheadDest.Freeze();
+            DeleteObject(hBitmap);
             hBitmap = iconUTurn.GetHbitmap();
             iconUTurnDest = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, sizeOptions);
             iconUTurnDest.Freeze();
+            DeleteObject(hBitmap);
         }
 
         /// <summary>
