@@ -132,13 +132,23 @@ namespace zalnetec.awm.Visuals
 
             Thread actionThread = new Thread(() =>
             {
-                // An exception thrown by action is not caught here; it is raised on the worker
-                // thread and the overlay is never closed.
-                action.Invoke();
-                lock (lockObject)
+                // An exception thrown by action is caught here, so it cannot end the process; it
+                // is shown once the overlay has closed.
+                try
                 {
-                    hasActionFinished = true;
-                    this.DoClose();
+                    action.Invoke();
+                }
+                catch (Exception ex)
+                {
+                    this.Dispatcher.BeginInvoke(new Action(() => ExceptionXUI.Show("Fehler", ex)));
+                }
+                finally
+                {
+                    lock (lockObject)
+                    {
+                        hasActionFinished = true;
+                        this.DoClose();
+                    }
                 }
             });
 
