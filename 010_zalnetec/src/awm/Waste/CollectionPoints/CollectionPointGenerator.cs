@@ -157,7 +157,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
 															// country;zip;city;street;housenumber;lat;lon. Line1
 															// is split at its first space, so "12 Main St" gives
 															// street "Main St" and number "12"; Line1 without a
-															// space makes the second Substring throw. A
+															// space gives the whole line as street and no number. A
 															// semicolon inside a field would shift the fields
 															// read back below.
 															string collectionPoint = string.Format("{0};{1};{2};{3};{4};{5};{6}",
@@ -165,7 +165,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
 																geoAddr.PostalCode,
 																geoAddr.City,
 																geoAddr.Line1.Substring(geoAddr.Line1.IndexOf(' ') + 1),
-																geoAddr.Line1.Substring(0, geoAddr.Line1.IndexOf(' ')),
+																geoAddr.Line1.Substring(0, Math.Max(0, geoAddr.Line1.IndexOf(' '))),
 																geoAddr.Location.Lat.ToInvariantString(),
 																geoAddr.Location.Lon.ToInvariantString());
 															if (!definiveCollectionPoints.ContainsKey(geoAddr.Location))
