@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
 using zalnetec.awm;
+using zalnetec.awm.Algorithms.Networks;
 using zalnetec.awm.Transport.Intersections;
 using zalnetec.awm.Transport.RoadNetworks;
 using zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps;
@@ -179,6 +180,32 @@ namespace awm.Tests
             var problem = Assert.Single(multi.Problems);
             Assert.Equal(new[] { first, duplicate }, new[] { problem.FirstArc, problem.DuplicateArc }.OrderBy(x => x == duplicate));
             Assert.True(new[] { loop, duplicate, back }.ToHashSet().SetEquals(oneway.Problems.Select(p => p.Arc)));
+        }
+
+        /// <summary>
+        /// The road network info window's dead ends: a two-way street of three arcs from its tip to a junction of
+        /// a triangle is one dead end up to the junction.
+        /// </summary>
+        [Fact]
+        public void A_two_way_dead_end_is_followed_up_to_its_junction()
+        {
+            Intersection At(double lon) => new Intersection { Latitude = 48.0, Longitude = lon };
+            var (tip, a, b, junction, x, y) = (At(16.0), At(16.001), At(16.002), At(16.003), At(16.004), At(16.005));
+            var network = new RoadNetwork { Name = "rn" };
+            Arc TwoWay(Intersection from, Intersection to)
+            {
+                var arc = new Arc { Begin = from, End = to };
+                arc.Reverse = new Arc { Begin = to, End = from, Reverse = arc };
+                network.Add(arc);
+                return arc;
+            }
+            var street = new[] { TwoWay(tip, a), TwoWay(a, b), TwoWay(b, junction) };
+            TwoWay(junction, x); TwoWay(x, y); TwoWay(y, junction);
+
+            var deadEnd = Assert.Single(new DeadEndLocator().GetDeadEnds(network));
+
+            Assert.True(street.Concat(street.Select(arc => arc.Reverse)).ToHashSet().SetEquals(deadEnd));
+            Assert.Same(junction, deadEnd.Last().Begin);
         }
     }
 }
