@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -19,6 +20,29 @@ namespace Zalnetec.Changelog.Reader.Tests
         [Fact]
         public async Task PageIsReadIntoVersionsAndEntries()
         {
+            var changelogs = await Serve(Page);
+
+            Assert.Equal(new[] { "2.5.1", "2.5.0" }, changelogs.Keys);
+            Assert.Equal(new[] { "Tourenplanung: Fahrzeuge übernehmen Standorte", "Fehler beim Export behoben" }, changelogs["2.5.1"]);
+            Assert.Equal(new[] { "Straßennetze aus GIP" }, changelogs["2.5.0"]);
+        }
+
+        [Fact]
+        public async Task AVersionWithoutListGivesNoEntriesAndAPageWithoutVersionsNone()
+        {
+            var page = Page.Replace(@"<ul><li>Straßennetze aus GIP</li></ul>", "<p>Keine Änderungen.</p>");
+
+            var changelogs = await Serve(page);
+            var none = await Serve(@"<html><body><section><p>Änderungen an awm desktop.</p></section></body></html>");
+
+            Assert.Equal(new[] { "2.5.1", "2.5.0" }, changelogs.Keys);
+            Assert.Empty(changelogs["2.5.0"]);
+            Assert.Empty(none);
+        }
+
+        /// <summary>The changelog page served once on a loopback address, read as the what's-new window reads it.</summary>
+        private static async Task<Dictionary<string, List<string>>> Serve(string page)
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
@@ -29,17 +53,13 @@ namespace Zalnetec.Changelog.Reader.Tests
             var serving = Task.Run(() =>
             {
                 var context = listener.GetContext();
-                var body = Encoding.UTF8.GetBytes(Page);
+                var body = Encoding.UTF8.GetBytes(page);
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
             });
-
             var changelogs = await new MediaWikiChangelogReader(new HttpClient()).ReadChangelogs(url + "rest.php/v1/page/Changelog/html");
             await serving;
-
-            Assert.Equal(new[] { "2.5.1", "2.5.0" }, changelogs.Keys);
-            Assert.Equal(new[] { "Tourenplanung: Fahrzeuge übernehmen Standorte", "Fehler beim Export behoben" }, changelogs["2.5.1"]);
-            Assert.Equal(new[] { "Straßennetze aus GIP" }, changelogs["2.5.0"]);
+            return changelogs;
         }
     }
 }
