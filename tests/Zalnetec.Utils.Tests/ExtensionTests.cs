@@ -53,6 +53,7 @@ namespace Zalnetec.Utils.Tests
             Assert.Equal(new DateTime(1899, 12, 31, 12, 0, 0), "1,5".ConvertDateStringToDateTime());
             Assert.Equal(new DateTime(), "morgen".ConvertDateStringToDateTime(true));
             Assert.Throws<Exception>(() => "morgen".ConvertDateStringToDateTime());
+            Assert.Equal(new DateTime(), "20230312".ConvertDateStringToDateTime(true));
         }
 
         [Fact]
