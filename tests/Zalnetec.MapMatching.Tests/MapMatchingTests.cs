@@ -5,6 +5,7 @@ using Xunit;
 using Zalnetec.MapMatching;
 using Zalnetec.MapMatching.Algorithm;
 using Zalnetec.MapMatching.Domain;
+using Zalnetec.MapMatching.GIS;
 using Zennetia.SyraLor;
 
 namespace Zalnetec.MapMatching.Tests
@@ -84,6 +85,15 @@ namespace Zalnetec.MapMatching.Tests
             Assert.Throws<ArgumentException>(() => new MarchalAlgorithm { SourceTracking = track }.MatchStepByStep(new QuddusMapMatchingState(), 100));
             Assert.Throws<ArgumentException>(() => new QuddusAlgorithm { SourceTracking = track }.MatchStepByStep(new MarchalMapMatchingState(), 100));
             Assert.Throws<ArgumentException>(() => new QuddusAlgorithm { SourceTracking = track }.MatchStepByStep(null, 0));
+        }
+
+        [Fact]
+        public void ThePartOfATrackingEndsAtItsLastIndex()
+        {
+            var track = Track(90, At(0, 0), At(0, 30), At(0, 70), At(0, 120));
+
+            Assert.Equal(70, TrackingHelper.GetLengthForTrackingPart(track, 0, 2) * 0.3048, 0);
+            Assert.Equal(90, TrackingHelper.GetLengthForTrackingPart(track, 1, 3) * 0.3048, 0);
         }
 
         [Fact]
