@@ -52,5 +52,20 @@ namespace awm.Tests
             Assert.DoesNotContain("Projekt", session.GetAllNames<Scenario>());
             Assert.DoesNotContain("1. Regel", session.GetAllNames<Rule>());
         }
+
+        /// <summary>
+        /// The "Leerungen pro Jahr" of a project's creation parameters (which ScenarioController filters the rhythms by)
+        /// are saved with it and read back by a new session.
+        /// </summary>
+        [Fact]
+        public void A_projects_collections_per_year_are_read_back()
+        {
+            var scenario = new Scenario { Name = "Leerungen", Network = PlanningScenarioTests.Street(out _) };
+            scenario.Network.Name = "Leerungsnetz";
+            scenario.CreationParameters.CollectionsPerYear = "26;52";
+            new ResourceManager(db.Facade).Save(scenario);
+
+            Assert.Equal("26;52", new ResourceManager(new PrisatraDatabaseFacade(db.Access)).Get<Scenario>(scenario.Id).CreationParameters.CollectionsPerYear);
+        }
     }
 }
