@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -6,6 +7,8 @@ using System.Threading.Tasks;
 using Xunit;
 using zalnetec.awm;
 using zalnetec.awm.Algorithms.Networks;
+using zalnetec.awm.ArcGis;
+using zalnetec.awm.ArcGis.Objects;
 using zalnetec.awm.Transport.Intersections;
 using zalnetec.awm.Transport.RoadNetworks;
 using zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps;
@@ -206,6 +209,22 @@ namespace awm.Tests
 
             Assert.True(street.Concat(street.Select(arc => arc.Reverse)).ToHashSet().SetEquals(deadEnd));
             Assert.Same(junction, deadEnd.Last().Begin);
+        }
+
+        /// <summary>
+        /// The arc tools (RouteToolArcGis, EditArcToolArcGis, ...) take the arc nearest a click within ClickRadius
+        /// metres: an arc from 48.0/16.0 to 48.0/16.001 and a click the given metres south of its middle.
+        /// </summary>
+        [Theory]
+        [InlineData(25, 20, true)]
+        [InlineData(25, 60, false)]
+        [InlineData(100, 60, true)]
+        public void A_click_takes_the_nearest_arc_only_within_the_click_radius(int clickRadius, int metresAway, bool found)
+        {
+            var arc = new Arc { Begin = new Intersection { Latitude = 48.0, Longitude = 16.0 }, End = new Intersection { Latitude = 48.0, Longitude = 16.001 } };
+            var click = new MapPoint(16.0005, 48.0 - metresAway / 111195.0);
+
+            Assert.Equal(found, ArcGisHelper.GetNearestLine(click, new List<Arc> { arc }, clickRadius).Element == arc);
         }
     }
 }
