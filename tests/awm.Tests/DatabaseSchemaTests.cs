@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using MySql.Data.MySqlClient;
 using Xunit;
 using zalnetec.awm;
 using zalnetec.awm.Database;
+using zalnetec.awm.Database.Updates.Versions.Versions09x;
+using DatabaseUpdate167 = zalnetec.awm.Database.Updates.Versions.Versions16x.DatabaseUpdate167;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.RoadNetworks;
 using zalnetec.awm.Transport.Intersections;
@@ -13,6 +16,8 @@ using zalnetec.awm.Transport.Trackings.Serialization;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Waste.CollectionPoints;
 using zalnetec.awm.Waste.CollectionVats;
+using Zalnetec.Library.Database;
+using Zalnetec.Library.Database.Updates;
 
 namespace awm.Tests
 {
@@ -120,6 +125,67 @@ namespace awm.Tests
             db.Facade.Delete(tracking);
 
             Assert.Null(new PrisatraDatabaseFacade(db.Access).Get<Tracking>(tracking.Id));
+        }
+
+        /// <summary>Runs one schema update, as the updater does, on a database of its own holding the given older tables; returns the query's rows.</summary>
+        private List<object[]> RunUpdate(DatabaseUpdate update, string olderTables, string query)
+        {
+            Func<string, MySqlConnection> open = name =>
+            {
+                var connection = new MySqlConnection(new DatabaseAccessConfiguration { DatabaseHostname = db.Access.DatabaseHostname, DatabasePort = db.Access.DatabasePort, DatabaseUsername = db.Access.DatabaseUsername, DatabasePassword = db.Access.DatabasePassword, DatabaseName = name, UseSsl = false }.ToMySqlConnectionString());
+                connection.Open();
+                return connection;
+            };
+            var database = db.Access.DatabaseName + "_update";
+            using (var server = open("mysql"))
+                new MySqlCommand($"DROP DATABASE IF EXISTS `{database}`; CREATE DATABASE `{database}`", server).ExecuteNonQuery();
+            var rows = new List<object[]>();
+            try
+            {
+                using (var connection = open(database))
+                {
+                    new MySqlCommand($"CREATE TABLE system (attribute VARCHAR(50), value VARCHAR(50)); INSERT INTO system VALUES ('version', '{update.Version - 1}'); {olderTables}", connection).ExecuteNonQuery();
+                    update.ExecuteUpdate(connection);
+                    using (var reader = new MySqlCommand(query, connection).ExecuteReader())
+                        while (reader.Read())
+                        {
+                            var row = new object[reader.FieldCount];
+                            reader.GetValues(row);
+                            rows.Add(row);
+                        }
+                }
+            }
+            finally
+            {
+                using (var server = open("mysql"))
+                    new MySqlCommand($"DROP DATABASE `{database}`", server).ExecuteNonQuery();
+            }
+            return rows;
+        }
+
+        /// <summary>Update 96 moves the vehicles' IMEIs into devices; two vehicles may share a name.</summary>
+        [Fact]
+        public void Update96KeepsTheImeiOfEachVehicleWhenTwoShareAName()
+        {
+            var devices = RunUpdate(new DatabaseUpdate96(),
+                "CREATE TABLE vehicle (id INT AUTO_INCREMENT PRIMARY KEY, name VARCHAR(255), imei VARCHAR(255)) ENGINE = InnoDB;" +
+                "CREATE TABLE vehicle_history (id_vehicle INT);" +
+                "INSERT INTO vehicle (name, imei) VALUES ('LKW 1', '111'), ('LKW 1', '222'), ('LKW 2', '333');",
+                "SELECT d.IMEI, v.name FROM device d JOIN vehicle v ON v.id = d.id_vehicle ORDER BY d.IMEI");
+
+            Assert.Equal(new[] { "111 LKW 1", "222 LKW 1", "333 LKW 2" }, devices.Select(d => d[0] + " " + d[1]));
+        }
+
+        /// <summary>Update 167 moves a collection point's additional addresses into their own table, then drops the text.</summary>
+        [Fact]
+        public void Update167KeepsTheAddressesAfterAnEntryItCannotRead()
+        {
+            var addresses = RunUpdate(new DatabaseUpdate167(),
+                "CREATE TABLE collectionpoint (id INT AUTO_INCREMENT PRIMARY KEY, street VARCHAR(255), housenumber VARCHAR(255), topnumber VARCHAR(255), zipcode VARCHAR(255), city VARCHAR(255), country INT, additional_addresses TEXT) ENGINE = InnoDB;" +
+                "INSERT INTO collectionpoint (street, housenumber, topnumber, zipcode, city, country, additional_addresses) VALUES ('Hauptstraße', '1', '', '1010', 'Wien', 1, 'Hauptstraße 3;,,;Nebengasse 2, 1020 Wien');",
+                "SELECT street, housenumber, zipcode FROM cp_additional_address ORDER BY id");
+
+            Assert.Equal(new[] { "Hauptstraße 3 1010", "Nebengasse 2 1020" }, addresses.Select(a => a[0] + " " + a[1] + " " + a[2]));
         }
     }
 }
