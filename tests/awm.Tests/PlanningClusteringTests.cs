@@ -202,5 +202,18 @@ namespace awm.Tests
             Assert.Null(aborted);
             Assert.Equal(added, string.Join(",", cluster.CollectionPoints.Select(point => point.Name).OrderBy(name => name)));
         }
+
+        /// <summary>A cluster that cannot be optimised (here: no start) keeps its route status, so the background optimisation tries it again.</summary>
+        [Fact]
+        public void OptimisationRefusedForAMissingStartLeavesTheRouteStatus()
+        {
+            var cluster = PlanningRouteSimulationTests.Cluster(out _);
+            cluster.Begin = null;
+            var status = cluster.RouteStatus;
+            var controller = new ClusteringController(PlanningResources.Get(), Dispatcher.CurrentDispatcher) { Scenario = cluster.Set.Scenario, Clustering = cluster.Set };
+
+            Assert.Throws<Zalnetec.Library.UserErrorException>(() => controller.Optimize(cluster));
+            Assert.Equal(status, cluster.RouteStatus);
+        }
     }
 }
