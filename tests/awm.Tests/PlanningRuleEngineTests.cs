@@ -80,5 +80,31 @@ namespace awm.Tests
 
             Assert.Equal(new[] { "Nord" }, Names(rule, "Nord", "Süd"));
         }
+
+        [Fact]
+        public void RemovedConditionNoLongerCountsNorCutsTheRule()
+        {
+            var rule = new Rule();
+            var removed = Condition(ConditionType.Constraint, "Cluster.Name", Operator.NotEqual, "Nord-1", ConditionConclusion.And);
+            rule.RuleConstraints.Add(removed);
+            rule.RuleConstraints.Add(Condition(ConditionType.Constraint, "Cluster.Name", Operator.NotEqual, "Süd"));
+
+            rule.RuleConstraints.Remove(removed);
+            Assert.Equal(new[] { "Nord-1", "Nord-2" }, Names(rule, "Nord-1", "Süd", "Nord-2"));
+
+            removed.Conclusion = ConditionConclusion.Then;
+            Assert.Single(rule.RuleConstraints);
+        }
+
+        [Fact]
+        public void TypedValueIsComparedWhenTheFieldOffersNoValues()
+        {
+            var rule = new Rule();
+            var condition = new RuleCondition(ConditionType.Constraint) { BaseValue = new Condition { FieldName = "Cluster.Name", Operators = Operator.Equal, Type = ConditionType.Constraint } };
+            condition.OperandValue = "Süd";
+            rule.RuleConstraints.Add(condition);
+
+            Assert.Equal(new[] { "Süd" }, Names(rule, "Nord", "Süd"));
+        }
     }
 }
