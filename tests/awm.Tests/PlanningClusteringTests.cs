@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -11,6 +12,7 @@ using zalnetec.awm.Optimizations.Clustering;
 using zalnetec.awm.Planning;
 using zalnetec.awm.Planning.Clustering;
 using zalnetec.awm.Planning.Clustering.Assignment;
+using zalnetec.awm.Planning.Clustering.Export.ClusterDetailsExport;
 using zalnetec.awm.Planning.Clustering.Generation.Clusters;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.Planning.Tours;
@@ -21,6 +23,7 @@ using zalnetec.awm.Vehicles;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Waste.CollectionPoints;
 using zalnetec.awm.Waste.CollectionVats;
+using Zalnetec.Library.Serialization;
 using Zennetia.SyraLor;
 
 namespace awm.Tests
@@ -214,6 +217,22 @@ namespace awm.Tests
 
             Assert.Throws<Zalnetec.Library.UserErrorException>(() => controller.Optimize(cluster));
             Assert.Equal(status, cluster.RouteStatus);
+        }
+
+        /// <summary>Cluster details with collections per year, in route order, for a cluster that has no route yet.</summary>
+        [Fact]
+        public void DetailsExportListsEachPointWithItsCollectionsPerYear()
+        {
+            var cluster = PlanningRouteSimulationTests.Cluster(out _);
+            cluster.Route = null;
+            var configuration = new ClusterDetailsExportConfiguration { ExportCollectionPointName = true, ExportCollectionsPerYear = true, UseOrderOfRoute = true, ExportInOneSheet = true };
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+
+            new ClusterDetailsExporter().Write(file, new[] { cluster }, configuration);
+
+            var rows = new DataTableExcelSerializer().Read(file, 0, true).Rows.Cast<DataRow>().Select(row => string.Join("|", row.ItemArray)).ToList();
+            File.Delete(file);
+            Assert.Equal(new[] { "cp1|52", "cp2|52" }, rows);
         }
     }
 }
