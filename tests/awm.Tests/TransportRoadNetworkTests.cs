@@ -137,6 +137,34 @@ namespace awm.Tests
             Assert.True(!kept || data.Ways[0].Oneway);
         }
 
+        /// <summary>An OSM file without an XML declaration, or with a comment after it, is read like any other.</summary>
+        [Theory]
+        [InlineData("")]
+        [InlineData(@"<?xml version=""1.0""?><!-- export -->")]
+        public void An_osm_file_is_read_whatever_comes_before_its_root(string prolog)
+        {
+            var document = new System.Xml.XmlDocument();
+            document.LoadXml(prolog + @"<osm><node id=""1"" lat=""48"" lon=""16""/><node id=""2"" lat=""48.1"" lon=""16""/>" +
+                @"<way id=""10""><nd ref=""1""/><nd ref=""2""/><tag k=""highway"" v=""primary""/></way></osm>");
+
+            Assert.Single(new OSMParser().Parse(document).Ways);
+        }
+
+        /// <summary>The arc tool's delete (RoadNetwork.Remove) of a turning loop that connects to itself.</summary>
+        [Fact]
+        public void A_loop_arc_connected_to_itself_can_be_removed()
+        {
+            var a = new Intersection { Latitude = 48.0, Longitude = 16.0 };
+            var loop = new Arc { Begin = a, End = a };
+            loop.AddConnection(loop, new ArcConnectionAttribute());
+            var network = new RoadNetwork { Name = "rn" };
+            network.Add(loop);
+
+            Assert.True(network.Remove(loop));
+            Assert.Empty(network);
+            Assert.Empty(loop.Connections);
+        }
+
         /// <summary>
         /// The validation window checks the components first and runs the other validators only on one component.
         /// </summary>
