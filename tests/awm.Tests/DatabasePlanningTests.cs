@@ -5,6 +5,8 @@ using zalnetec.awm.Database;
 using zalnetec.awm.Planning.Clustering;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.RuleEngine.Models;
+using zalnetec.awm.Transport.Intersections;
+using Zennetia.SyraLor;
 
 namespace awm.Tests
 {
@@ -66,6 +68,24 @@ namespace awm.Tests
             new ResourceManager(db.Facade).Save(scenario);
 
             Assert.Equal("26;52", new ResourceManager(new PrisatraDatabaseFacade(db.Access)).Get<Scenario>(scenario.Id).CreationParameters.CollectionsPerYear);
+        }
+
+        /// <summary>
+        /// The intersection tool deletes an unused intersection (RemoveIntersection); an arc end drawn at the same
+        /// place afterwards gets a new intersection, not the deleted one.
+        /// </summary>
+        [Fact]
+        public void A_deleted_intersection_is_not_found_again_as_a_neighbour()
+        {
+            var controller = new IntersectionController(new ResourceManager(db.Facade));
+            var position = new LatLon(47.5, 13.5);
+            var deleted = controller.AddIntersection(position, true);
+
+            Assert.True(controller.RemoveIntersection(deleted, true));
+            var added = controller.AddIntersection(position, 10, false, out var alreadyExists);
+
+            Assert.False(alreadyExists);
+            Assert.NotSame(deleted, added);
         }
     }
 }
