@@ -7,6 +7,7 @@ using System.Reflection;
 using Xunit;
 using zalnetec.awm;
 using zalnetec.awm.Analysis.Trackings;
+using zalnetec.awm.Analysis.Trackings.Blocks;
 using zalnetec.awm.Configuration;
 using zalnetec.awm.Database;
 using zalnetec.awm.Geographic.Locations;
@@ -17,6 +18,7 @@ using zalnetec.awm.Transport.Trackings.Markers;
 using zalnetec.awm.Transport.Trackings.Serialization;
 using zalnetec.awm.Vehicles;
 using zalnetec.awm.Waste;
+using zalnetec.awm.Waste.CollectionEvents;
 using Zalnetec.Library.Database;
 using Zalnetec.Library.Serialization;
 using Zennetia.SyraLor;
@@ -206,6 +208,69 @@ namespace awm.Tests
 
             Assert.Equal(0.43, analysis.Result.Distances.Total, 2);
             Assert.Equal(0.23, analysis.Result.Distances.Collection, 2);
+        }
+
+        /// <summary>
+        /// Two unloading points whose dump ranges (25 m, two steps either way) meet at one waypoint: 3..7 and 7..11.
+        /// </summary>
+        [Fact]
+        public void Unloading_ranges_that_meet_are_marked_as_one_dump()
+        {
+            var tracking = Line(Enumerable.Range(0, 16).ToArray());
+            tracking[5].Type = PointBaseType.ENTLADESTELLE;
+            tracking[9].Type = PointBaseType.ENTLADESTELLE;
+            var marker = new TrackingMarker();
+            object Step(string name, params object[] args) => typeof(TrackingMarker).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(marker, args);
+
+            Step("SetMarkers", tracking, 100, Step("GetDumpGroups", tracking, 25));
+
+            Assert.Equal(Enumerable.Range(3, 9), Enumerable.Range(0, tracking.Count).Where(i => tracking[i].BlockType == TrackingBlockType.Dump));
+        }
+
+        /// <summary>A copied tracking (as the collection point equipment and the split make) owns its waypoints' values.</summary>
+        [Fact]
+        public void A_copied_tracking_keeps_the_loaded_weight_and_its_own_collection_events()
+        {
+            var tracking = Line(0, 1);
+            tracking[1].LoadedWeight = 120;
+            tracking[1].CollectionEvents.Add(new CollectionEvent());
+
+            var copy = new Tracking(tracking);
+            copy[1].CollectionEvents.Add(new CollectionEvent());
+
+            Assert.Equal(120, copy[1].LoadedWeight);
+            Assert.Single(tracking[1].CollectionEvents);
+            Assert.Equal(2, copy[1].CollectionEvents.Count);
+        }
+
+        /// <summary>
+        /// TrackingCollectionPointEquipmentXUI with "delete existing collection points" unchecked, all lists on the
+        /// original tracking: its marked stop stays, the imported point marks the waypoint beside it.
+        /// </summary>
+        [Fact]
+        public void Collection_points_put_on_the_original_tracking_keep_its_stops_when_asked_to()
+        {
+            var tracking = Line(Enumerable.Range(0, 10).ToArray());
+            tracking[2].Type = PointBaseType.RECHTSSEITIG;
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+            File.WriteAllLines(file, new[] { "Name;Breitengrad;Längengrad", "A;48.0008;16" });
+            var equipment = new TrackingCollectionPointEquipment(PlanningResources.Get())
+            {
+                Tracking = tracking,
+                Mode = TrackingCollectionPointEquipmentMode.AllOnOne,
+                DeleteExistingCollectionPoints = false,
+                MaxSpeed = 50,
+                Files = new List<string> { file },
+            };
+            Exception aborted = null;
+            equipment.Aborted += (_, ex) => aborted = ex;
+
+            equipment.Execute();
+            File.Delete(file);
+
+            Assert.Null(aborted);
+            Assert.Equal(PointBaseType.BEIDSEITIG, tracking[8].Type);
+            Assert.Equal(PointBaseType.RECHTSSEITIG, tracking[2].Type);
         }
 
         /// <summary>TourReportXUI: TrackingOverviewExporter on the day of a saved tracking 0.036° northwards (4.01 km).</summary>
