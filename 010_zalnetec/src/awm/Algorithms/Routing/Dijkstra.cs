@@ -117,7 +117,7 @@ namespace zalnetec.awm.Algorithms.Routing
 			return path;
 		}
 
-		private List<Arc> GetConnections(Intersection from)
+		private static List<Arc> GetConnections(Dictionary<Intersection, List<Arc>> connections, Intersection from)
 		{
 			if(connections.ContainsKey(from))
 			{
@@ -210,10 +210,7 @@ namespace zalnetec.awm.Algorithms.Routing
                 if (work == destination)
                     break;
 
-                List<Arc> outgoing;
-                if (!currentConnections.TryGetValue(work, out outgoing))
-                    outgoing = new List<Arc>();
-                foreach (Arc connection in outgoing)
+                foreach (Arc connection in GetConnections(currentConnections, work))
                 {
                     double candidate = distance + connection.GetLength(DistanceUnit.METERS, false);
                     if (!unvisitedNodes.Contains(connection.End) && !visitedNodes.Contains(connection.End))
