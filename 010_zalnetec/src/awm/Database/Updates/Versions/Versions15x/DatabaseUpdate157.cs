@@ -43,7 +43,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions15x
 
             // Each item's header data is copied to an order with the same id, so existing item ids
             // stay valid as order ids.
-            ExecuteSql(connection, "INSERT INTO orders (id, reference_number, due_date, customer_location_id) SELECT id, reference_number, due_date, customer_location_id FROM order_item");
+            MySqlQueryHelper.Execute("INSERT INTO orders (id, reference_number, due_date, customer_location_id) SELECT id, reference_number, due_date, customer_location_id FROM order_item", connection);
 
             // The foreign key and unique key must go before their columns are dropped. Data in
             // these columns has been copied to orders above.
@@ -69,7 +69,7 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions15x
             OnMessageAnnounced("Füge Spalte ORDERS__ID der Tabelle ORDER__ITEM hinzu");
             // Null by default; existing items are linked to the order created from them.
             MySqlSchema.AddColumn(connection, connection.Database, "order_item", "orders_id", MySql.Data.MySqlClient.MySqlDbType.Int32, false, false, true, false, null);
-            ExecuteSql(connection, "UPDATE order_item SET orders_id = id");
+            MySqlQueryHelper.Execute("UPDATE order_item SET orders_id = id", connection);
             MySqlSchema.AddForeignKey((MySql.Data.MySqlClient.MySqlConnection)connection, "order_item", "orders_id", "orders", "id", "FK_order_item_orders", Zalnetec.Library.Database.ForeignKeyAction.NO_ACTION, Zalnetec.Library.Database.ForeignKeyAction.NO_ACTION);
             
             // Opening hours per customer location, in the same integer start and end form as the
@@ -87,15 +87,6 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions15x
             // vehicle.kind is null for existing vehicles, unlike container_type.kind, which
             // defaults to 0.
             MySqlSchema.AddColumn(connection, connection.Database, "vehicle", "kind", MySql.Data.MySqlClient.MySqlDbType.Int32, false, false, false, false, "NULL");
-        }
-
-        private static void ExecuteSql(IDbConnection connection, string sql)
-        {
-            using (IDbCommand command = connection.CreateCommand())
-            {
-                command.CommandText = sql;
-                command.ExecuteNonQuery();
-            }
         }
     }
 }
