@@ -55,12 +55,12 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.GIP
             {
                 for (int j = 0; j < feature.Geometry.Coordinates[i].Count; j++)
                 {
-                    // Values k and k+1 are read as longitude and latitude. Each position gives at
+                    // Values 0 and 1 are read as longitude and latitude. Each position gives at
                     // most one node; further values such as elevation are ignored.
-                    for (int k = 0; k < Math.Min(1, feature.Geometry.Coordinates[i][j].Count - 1); k++)
+                    if (feature.Geometry.Coordinates[i][j].Count > 1)
                     {
                         var node = new Node();
-                        node.Position = new LatLon(feature.Geometry.Coordinates[i][j][k + 1], feature.Geometry.Coordinates[i][j][k]);
+                        node.Position = new LatLon(feature.Geometry.Coordinates[i][j][1], feature.Geometry.Coordinates[i][j][0]);
                         arcNodes.Add(node);
                     }
                 }
