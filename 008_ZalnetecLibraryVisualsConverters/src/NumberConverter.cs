@@ -42,9 +42,9 @@ namespace Zalnetec.Library.Visuals.Converters
             if (convertCulture == null)
                 convertCulture = new CultureInfo("de-DE");
 
-            // Text just parsed by ConvertBack is shown as typed, while the value still matches it, instead of being re-formatted, so
-            // "1.50" stays "1.50" instead of turning into "1,50" under F2. It is used once, then
-            // cleared on the next line.
+            // Text just parsed by ConvertBack is shown as typed, while the value still matches it,
+            // instead of being re-formatted, so "1.50" stays "1.50" instead of turning into "1,50"
+            // under F2. It is used once, then cleared on the next line.
             var result = this.lastConvertBackString != null && (double)value == this.lastConvertBackValue
                 ? this.lastConvertBackString
                 : ((double)value).ToString(formatString, convertCulture);

@@ -342,9 +342,9 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions25x
                     }
 
                     // A tracking that already had a type-1 weighing event for this vehicle and
-                    // tour on the same day before this run counts as migrated. Only its old weight columns and the
-                    // meta tags 7 and 8 are cleared, with no new events written, so running the
-                    // update again does not add duplicate events.
+                    // tour on the same day before this run counts as migrated. Only its old weight
+                    // columns and the meta tags 7 and 8 are cleared, with no new events written,
+                    // so running the update again does not add duplicate events.
                     if (eventIds.Any())
                     {
                         using (var transaction = connection.BeginTransaction())
