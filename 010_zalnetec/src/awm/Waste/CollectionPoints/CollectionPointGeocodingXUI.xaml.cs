@@ -125,8 +125,8 @@ namespace zalnetec.awm.Waste.CollectionPoints
                     geocoder.ShiftDegrees = shiftInDegrees;
                 }
 
-                // The distance is set even when shifting is unchecked.
-                geocoder.ShiftDistance = txtShift.Text.ToDouble();
+                // The distance is zero when shifting is unchecked.
+                geocoder.ShiftDistance = cbShift.IsChecked.GetValueOrDefault() ? txtShift.Text.ToDouble() : 0;
 
                 // The selected tab decides the mode. The controls are disabled before the thread
                 // starts, so the button cannot queue a second run.
