@@ -47,7 +47,7 @@ namespace awm.Tests
         }
 
         // The key CollectionPointImportXUI matches bins to points with.
-        private static string MatchFunction(CollectionPoint cp) => cp.Address.Street + cp.Address.Housenumber + cp.Address.Topnumber + cp.Address.Zipcode + cp.Address.City;
+        private static string MatchFunction(CollectionPoint cp) => string.Join("\u001F", cp.Address.Street, cp.Address.Housenumber, cp.Address.Topnumber, cp.Address.Zipcode, cp.Address.City);
 
         private static CollectionVat Bin(Fraction fraction, int volume)
         {

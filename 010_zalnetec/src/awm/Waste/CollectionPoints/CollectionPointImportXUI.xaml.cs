@@ -70,11 +70,11 @@ namespace zalnetec.awm.Waste.CollectionPoints
         private void buttonExecute_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // Builds the key used to match bins to collection points in the new import: address
-            // parts joined with no separator, so "Main 1" + "2" and "Main 12" + "" give the same
-            // key.
+            // parts joined with a separator, so "Main 1" + "2" and "Main 12" + "" give different
+            // keys.
             string MatchFunction(CollectionPoint cp)
             {
-                return cp.Address.Street + cp.Address.Housenumber + cp.Address.Topnumber + cp.Address.Zipcode + cp.Address.City;
+                return string.Join("\u001F", cp.Address.Street, cp.Address.Housenumber, cp.Address.Topnumber, cp.Address.Zipcode, cp.Address.City);
             }
             try
             {
@@ -208,8 +208,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
         {
             try
             {
-                // At least one point must be ticked. Note that SaveMany is passed every imported
-                // point, not only the active ones.
+                // At least one point must be ticked. Only the ticked points are passed to SaveMany.
                 if (importedPoints.Count(p => p.IsActive) == 0)
                 {
                     MessageBox.Show("Sie müssen mindestens eine Sammelstelle auswählen!", "Fehler", MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -225,7 +224,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
                     // Point types are saved first and each distinct type only once, so the points
                     // saved next can refer to them.
                     Impl.Instance.Resources.SaveMany<CollectionPointType>(importedPoints.Where(cp => cp.Type != null).Select(cp => cp.Type).Distinct().ToList());
-                    Impl.Instance.Resources.SaveMany(importedPoints);
+                    Impl.Instance.Resources.SaveMany(importedPoints.Where(p => p.IsActive).ToList());
                     // Emptied after saving so that Window_Closing does not detach bins that have
                     // just been stored.
                     serializer.ImportedBins.Clear();
