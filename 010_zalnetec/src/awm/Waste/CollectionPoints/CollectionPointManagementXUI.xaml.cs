@@ -1577,8 +1577,9 @@ namespace zalnetec.awm.Waste.CollectionPoints
             }
             catch(Exception ex)
             {
-                // Errors here are only logged; the user sees no error dialog.
+                // Errors here are logged and shown to the user in an error dialog.
                 this.GetLogger().Error(ex);
+                ExceptionXUI.Show("Fehler beim Zusammenführen der Sammelstellen", ex);
             }
         }
 
@@ -1893,7 +1894,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
                 if (MessageBox.Show("Zipcode angleichen?", "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     foreach (var cp in listCollectionPoints.SelectedItems.Cast<CollectionPoint>())
-                        cp.Address.Zipcode = allstreetcitysearchentries.FirstOrDefault(x => x.CityName == cp.Address.City)?.Zipcode;
+                        cp.Address.Zipcode = allstreetcitysearchentries.FirstOrDefault(x => x.CityName == cp.Address.City)?.Zipcode ?? cp.Address.Zipcode;
                 }
 
 
