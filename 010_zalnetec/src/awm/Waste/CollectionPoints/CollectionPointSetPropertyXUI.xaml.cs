@@ -28,6 +28,11 @@ namespace zalnetec.awm.Waste.CollectionPoints {
         private readonly IReadOnlyCollection<CollectionPoint> collectionPoints;
 
         /// <summary>
+        /// Checked tours that the current tour search hides from the list.
+        /// </summary>
+        private List<Tour> hiddenCheckedTours = new List<Tour>();
+
+        /// <summary>
         /// Combo sources are filled once here, except the dump location lists, which are rebuilt
         /// whenever the dump location layer changes.
         /// </summary>
@@ -160,13 +165,14 @@ namespace zalnetec.awm.Waste.CollectionPoints {
         }
 
         /// <summary>
-        /// Map redraws are switched off while the points change and switched back on at the end. An
-        /// exception on the way leaves them off.
+        /// Map redraws are switched off while the points change and switched back on at the end,
+        /// also when an exception occurs on the way.
         /// </summary>
         private int SetProperties() {
             CollectionPointMassOperations cpMassOperations = new CollectionPointMassOperations();
             Impl.Instance.RenderingService.MapUpdateDisabled = true;
             int cpAffected = 0;
+            try {
 
             if (this.cbSetInhabitants.IsChecked.GetValueOrDefault()) {
                 cpAffected += cpMassOperations.SetProperty(this.collectionPoints, CollectionPointPropertyEnum.Inhabitants, this.txtSetInhabitants.Text.ToDouble());
@@ -242,7 +248,7 @@ namespace zalnetec.awm.Waste.CollectionPoints {
             // Setting tours runs before resetting them. If both boxes are ticked, the reset runs
             // last and undoes the new assignment.
             if (this.cbSetTours.IsChecked.GetValueOrDefault()) {
-                cpAffected += cpMassOperations.SetTours(collectionPoints, this.cbTours.GetCheckedItems<Tour>());
+                cpAffected += cpMassOperations.SetTours(collectionPoints, this.cbTours.GetCheckedItems<Tour>().Union(this.hiddenCheckedTours).ToList());
             }
 
             if (this.cbSetOwnerName.IsChecked.GetValueOrDefault()) {
@@ -257,7 +263,9 @@ namespace zalnetec.awm.Waste.CollectionPoints {
                 cpAffected += cpMassOperations.ResetTours(collectionPoints);
             }
 
-            Impl.Instance.RenderingService.MapUpdateDisabled = false;
+            } finally {
+                Impl.Instance.RenderingService.MapUpdateDisabled = false;
+            }
             return cpAffected;
         }
 
@@ -301,16 +309,18 @@ namespace zalnetec.awm.Waste.CollectionPoints {
 
         /// <summary>
         /// Rebuilding the list drops the check marks, so the checked tours are saved first and
-        /// checked again afterwards. Tours hidden by the filter are dropped from that saved set.
+        /// checked again afterwards. Tours hidden by the filter are kept in that saved set.
         /// </summary>
         private void txtSearchTour_TextChanged(object sender, TextChangedEventArgs e) {
             try {
                 string searchTerm = this.txtSearchTour.Text.Trim().ToLower();
-                List<Tour> selectedItems = this.cbTours.GetCheckedItems<Tour>();
+                List<Tour> selectedItems = this.cbTours.GetCheckedItems<Tour>().Union(this.hiddenCheckedTours).ToList();
                 // Matching is case-insensitive and ignores outer spaces. An empty term matches
                 // every non-deleted, non-archived tour.
-                this.cbTours.ItemsSource = Impl.Instance.Resources.GetAll<Tour>(t => !t.IsDeleted && !t.IsArchived).Where(t => t.Name.ToLower().Trim().Contains(searchTerm)).ToList();
+                List<Tour> tours = Impl.Instance.Resources.GetAll<Tour>(t => !t.IsDeleted && !t.IsArchived).Where(t => t.Name.ToLower().Trim().Contains(searchTerm)).ToList();
+                this.cbTours.ItemsSource = tours;
                 cbTours.SetItemsChecked(selectedItems, true);
+                this.hiddenCheckedTours = selectedItems.Where(t => !tours.Contains(t)).ToList();
             } catch (Exception ex) {
                 ExceptionXUI.Show("Fehler beim Setzen Suchen durch die Tourenliste", ex);
             }   
