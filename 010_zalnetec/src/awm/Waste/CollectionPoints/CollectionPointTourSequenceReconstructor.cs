@@ -110,6 +110,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
                                     if (seq == null)
                                     {
                                         seq = new TourSequence(cp);
+                                        seq.Tour = Tour;
                                         cp.TourSequences.Add(seq);
                                     }
                                     seq.Sequence = sequenceCounter;
@@ -118,6 +119,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
                                 else
                                 {
                                     var sequence = new TourSequence(cp);
+                                    sequence.Tour = Tour;
                                     sequence.Sequence = sequenceCounter;
                                     newSequences.Add(cp, sequence);
                                 }
