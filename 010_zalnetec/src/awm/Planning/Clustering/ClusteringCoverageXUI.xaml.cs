@@ -244,6 +244,7 @@ namespace zalnetec.awm.Planning.Clustering
             // they keep it alive and call into a closed window.
             scenarioController.FilteredCollectionPointsChanged -= FilteredCollectionPointsChanged;
             scenarioController.Scenario.LinksChanged -= Scenario_LinksChanged;
+            collectionPointUI.Dispose();
         }
 
         /// <summary>

@@ -178,6 +178,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
             try
             {
                 Impl.Instance.RenderingService.ClearHighlightedPoints(this);
+                collectionPointUI.Dispose();
             }
             catch (Exception ex)
             {

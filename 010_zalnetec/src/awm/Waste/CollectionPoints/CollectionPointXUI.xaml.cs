@@ -86,7 +86,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
             columnService.ItemsSource = Impl.Instance.Resources.GetAllWithEmpty<CollectionService>();
 
             // These subscriptions keep the combo boxes and grid columns up to date when the shared
-            // resource layers change. The Dispose method below does not unsubscribe them.
+            // resource layers change. The Dispose method below unsubscribes them.
             Impl.Instance.Resources.GetILayer<Fraction>().ItemsChanged += new LayerDelegates.LayerItemsChangedEventHandler(FractionLayer_ItemsChanged);
             Impl.Instance.Resources.GetILayer<zalnetec.awm.Waste.Management.BinType>().ItemsChanged += new LayerDelegates.LayerItemsChangedEventHandler(BinTypeLayer_ItemsChanged);
             Impl.Instance.Resources.GetILayer<CollectionPointType>().ItemsChanged += new LayerDelegates.LayerItemsChangedEventHandler(CollectionPointTypes_ItemsChanged);
@@ -101,10 +101,23 @@ namespace zalnetec.awm.Waste.CollectionPoints
 
         public void Dispose()
         {
-            // Only the ListChanged handler of the current point is detached here.
+            // The layer and configuration handlers and the current point's bin handlers are detached here.
+            Impl.Instance.Resources.GetILayer<Fraction>().ItemsChanged -= new LayerDelegates.LayerItemsChangedEventHandler(FractionLayer_ItemsChanged);
+            Impl.Instance.Resources.GetILayer<zalnetec.awm.Waste.Management.BinType>().ItemsChanged -= new LayerDelegates.LayerItemsChangedEventHandler(BinTypeLayer_ItemsChanged);
+            Impl.Instance.Resources.GetILayer<CollectionPointType>().ItemsChanged -= new LayerDelegates.LayerItemsChangedEventHandler(CollectionPointTypes_ItemsChanged);
+            Impl.Instance.Resources.GetILayer<CollectionService>().ItemsChanged -= new LayerDelegates.LayerItemsChangedEventHandler(CollectionService_ItemsChanged);
+            Impl.Instance.Resources.GetILayer<Tour>().ItemsChanged -= new LayerDelegates.LayerItemsChangedEventHandler(Tours_ItemsChanged);
+            Impl.Instance.Resources.GetILayer<CollectionService>().ItemPropertyChanged -= new LayerDelegates.LayerItemPropertyChangedEventHandler(CollectionService_ItemPropertyChanged);
+            Impl.Instance.Resources.GetILayer<CollectionPointType>().ItemPropertyChanged -= new LayerDelegates.LayerItemPropertyChangedEventHandler(CollectionPointType_ItemPropertyChanged);
+            PrisatraLibraryConfiguration.Instance.CollectionVats.DetailsView.PropertyChanged -= DetailsViewColumnVisibility_PropertyChanged;
             if (SelectedObject != null)
             {
                 SelectedObject.Vats.ListChanged -= new ListChangedEventHandler(vatListChanged);
+                SelectedObject.Vats.BeforeRemove -= new EventHandler<ListChangedEventArgs>(vatListBeforeRemoveItem);
+                foreach (CollectionVat v in SelectedObject.Vats)
+                {
+                    v.VolumeChanged -= CollectionVat_VolumeChanged;
+                }
             }
         }
 
