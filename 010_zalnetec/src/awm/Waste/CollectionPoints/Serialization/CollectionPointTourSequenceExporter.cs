@@ -36,7 +36,7 @@ namespace zalnetec.awm.Waste.CollectionPoints.Serialization
 			// Volume columns come from both fractions' bins across all stops, deleted or blocked
 			// bins included, so every row shares the same sorted volume columns even where its own
 			// count is zero.
-			var allVats = sequence.SelectMany(s => s.Point.Vats).Where(v => v.Fraction == t.FirstFraction || v.Fraction == t.SecondFraction).Select(v => v.Volume).Distinct().OrderBy(v => v).ToList();
+			var allVats = sequence.SelectMany(s => s.Point.Vats).Where(v => v.Fraction.IsEqualOrInHierarchy(t.FirstFraction) || v.Fraction.IsEqualOrInHierarchy(t.SecondFraction)).Select(v => v.Volume).Distinct().OrderBy(v => v).ToList();
 			foreach (var v in allVats)
 			{
 				dataTable.Columns.Add((v).ToString());
