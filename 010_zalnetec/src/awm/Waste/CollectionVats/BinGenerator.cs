@@ -66,15 +66,18 @@ namespace zalnetec.awm.Waste.CollectionVats
                 throw new ValidationException("Die Anzahl Leerungen pro Jahr müssen eine positive Zahl sein");
             }
 
-            // Repeats the filtering the generation uses to count usable points. The
-            // equipped-points filter is applied here only for the count; during generation it is
-            // checked per draw instead.
+            // Repeats the filtering the generation uses to count usable points. Generation applies
+            // the same filters when it selects the points.
             List<CollectionPoint> CountOfCollectionPoints = Points?.ToList() ?? new List<CollectionPoint>();
             if (DontGenerateOnAlreadyEquippedPoints == true)
                 CountOfCollectionPoints = CountOfCollectionPoints.Where(p => p.Vats.Any(v => v.Fraction == Fraction) == false).ToList();
             if(DontGenerateOnCollectionPointsWithBinGroup != null)
                 CountOfCollectionPoints = CountOfCollectionPoints.Where(x => x.Vats.Any(v => v.Group.ToStringIfNotNull().ToLower() == DontGenerateOnCollectionPointsWithBinGroup.ToLower()) == false).ToList();
 
+            if(VatDepot == null && CountOfCollectionPoints.Count() == 0)
+            {
+                throw new ValidationException("Nach Anwendung aller Filter steht keine Sammelstelle zur Verfügung um die Behälter zu verteilen.");
+            }
             // Each remaining point gets one bin first, so Count must cover them all.
             if(EveryCollectionPointNeedsAtLeastOneBin && Count < CountOfCollectionPoints.Count())
             {
@@ -117,6 +120,8 @@ namespace zalnetec.awm.Waste.CollectionVats
             Dictionary<CollectionPoint, List<CollectionVat>> mapping = new Dictionary<CollectionPoint, List<CollectionVat>>();
             foreach (var p in Points)
             {
+                if (DontGenerateOnAlreadyEquippedPoints == true && p.Vats.Any(v => v.Fraction == Fraction))
+                    continue;
                 if (DontGenerateOnCollectionPointsWithBinGroup == null || (p.Vats.Any(x => x.Group.ToStringIfNotNull().ToLower() == DontGenerateOnCollectionPointsWithBinGroup.ToLower()) == false))
                     mapping.Add(p, new List<CollectionVat>());
             }
@@ -129,20 +134,20 @@ namespace zalnetec.awm.Waste.CollectionVats
                 // Count. Example: Count 10 with 4 points leaves 6 for random placement.
                 for(; i < mapping.Keys.Count; i++)
                 {
-                    GenerateAndMoveBin(mapping.Keys.ElementAt(i), CollectionsPerYear);
+                    var cpFirst = mapping.Keys.ElementAt(i);
+                    mapping[cpFirst].Add(GenerateAndMoveBin(cpFirst, CollectionsPerYear));
                     OnProgressChanged(i, this.Count, true);
                 }
             }
 
             var rnd = new Random();
-            // Draws run until Count bins exist. Draws that the filters reject add nothing, and if
-            // no point can ever accept a bin the loop does not end; Validate only guards this for
-            // some option combinations.
+            // Draws run until Count bins exist. Draws that the filters reject add nothing;
+            // Validate ensures that at least one point remains to accept a bin.
             while (i < this.Count)
             {
                 int x = rnd.Next(mapping.Keys.Count);
                 var cp = mapping.Keys.ElementAt(x);
-                if (DontGenerateOnAlreadyEquippedPoints == false || cp.Vats.Any(v => v.Fraction == Fraction) == false)
+                if (DontGenerateOnAlreadyEquippedPoints == false || mapping[cp].Count > 0 || cp.Vats.Any(v => v.Fraction == Fraction) == false)
                 { // Hier wird abgefangen, dass eine Sammelstelle bereits Behälter haben kann.
                     // With DontGenerateOnAlreadyDistributedPoints set, a point takes at most one
                     // bin from this run.
