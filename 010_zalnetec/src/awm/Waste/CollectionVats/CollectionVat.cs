@@ -853,7 +853,7 @@ namespace zalnetec.awm.Waste.CollectionVats
         }
         public int GetHashCode(CollectionVat obj)
         {
-            return obj.Name.GetHashCode();
+            return obj.Name?.GetHashCode() ?? 0;
         }
         public CollectionVatEqualityComparer()
         {
