@@ -86,6 +86,8 @@ namespace zalnetec.awm.Waste.CollectionVats
                     // Removed bins go to the selected depot, which is null if no depot exists or
                     // none is selected. SelectedDate may also be null.
                     movements.Add(CollectionVatHelper.Move(proxy.Vat, selectedDepot, null, dpMovementDate.SelectedDate));
+                    proxy.CollectionsPerYear = proxy.Vat.CollectionsPerYear;
+                    proxy.Fraction = proxy.Vat.Fraction;
                 }
                 foreach (var proxy in replacements)
                 {
@@ -97,8 +99,8 @@ namespace zalnetec.awm.Waste.CollectionVats
                 }
                 ((zalnetec.awm.Database.PrisatraDatabaseFacade)Impl.Instance.Resources.Database).SaveMovements(movements);
                 // Moved proxies switch lists: placed ones join the point list, removed ones join
-                // the depot list. Removed proxies keep CollectionsPerYear 0 and Fraction null, so
-                // placing them back without editing writes those values.
+                // the depot list. Removed proxies take the bin's current values, so placing them
+                // back without editing keeps those values.
                 var newReplacedBinList = listReplacedBins.ItemsSource.Cast<CollectionVatMovementProxy>().ToList();
                 newReplacedBinList.AddRange(replacements);
                 newReplacedBinList.RemoveRange(replaced);
