@@ -248,7 +248,9 @@ namespace zalnetec.awm.Waste.CollectionVats
         else if (oldCollectionServiceInfos.Count > 0)
         {
           // Falls die alten Service-Infos NICHT gelöscht werden sollen das Löschdatum ermitteln (1 Tag vor der ersten Info)
-          futureServiceInfosDeleteAt = oldCollectionServiceInfos.OrderBy(bsi => bsi.ValidFrom).Select(bsi => bsi.ValidFrom).FirstOrDefault().AddDays(-1);
+          // Infos starting today are replaced by the new info; only infos starting later are kept.
+          bin.ServiceInfos.RemoveRange(oldCollectionServiceInfos.Where(bsi => bsi.ValidFrom.Date <= DateTime.Now.Date).ToList());
+          futureServiceInfosDeleteAt = oldCollectionServiceInfos.Where(bsi => bsi.ValidFrom.Date > DateTime.Now.Date).Select(bsi => (DateTime?)bsi.ValidFrom).Min()?.AddDays(-1);
         }
 
         // Neue Service-Info mit Kopie der alten Daten erzeugen:
