@@ -547,7 +547,8 @@ namespace zalnetec.awm.Waste.CollectionPoints
         /// <summary>
         /// Rules: a positive weight is kept; without a fraction the given weight is kept; otherwise
         /// the first BinValues entry with the same fraction and volume is used, either
-        /// city-independent (empty City) or matching this point's city. If no entry matches, the
+        /// city-independent (empty City) or matching this point's city, where an entry for the
+        /// point's city wins over a city-independent one. If no entry matches, the
         /// given weight is returned. Example: weight 0, fraction with a 240 volume entry of 12 kg
         /// gives 12.
         /// </summary>
@@ -559,7 +560,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
 
             // Volume is compared with exact double equality, so a BinValues entry only matches the
             // exact same volume value.
-            var weightInfo = Impl.Instance.Resources.GetAll<BinValues>().FirstOrDefault(v => v.Fraction.Id == fraction.Id && v.Volume == volume && (String.IsNullOrEmpty(v.City) || v.City == this.SelectedObject.Address.City));
+            var weightInfo = Impl.Instance.Resources.GetAll<BinValues>().Where(v => v.Fraction.Id == fraction.Id && v.Volume == volume && (String.IsNullOrEmpty(v.City) || v.City == this.SelectedObject.Address.City)).OrderBy(v => String.IsNullOrEmpty(v.City)).FirstOrDefault();
 
             return weightInfo?.Weight ?? weight;
         }

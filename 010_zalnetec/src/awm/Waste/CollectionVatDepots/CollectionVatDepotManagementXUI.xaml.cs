@@ -499,12 +499,14 @@ namespace zalnetec.awm.Waste.CollectionVatDepots
         return weight;
       }
       // A BinValues entry applies when fraction and volume match exactly and its city is empty or
-      // equals the depot city; the first match is used. For example, fraction 5 and volume 240
+      // equals the depot city; a match for the depot city wins over one without a city, else the
+      // first match is used. For example, fraction 5 and volume 240
       // with city "" gives that entry's weight, and with no match the passed weight is returned.
       return Impl.Instance.Resources.GetAll<BinValues>()
         .Where(v => v.Fraction.Id == fraction.Id
                  && v.Volume == volume
                  && (string.IsNullOrEmpty(v.City) || v.City == this.SelectedItem.Address.City))
+        .OrderBy(v => string.IsNullOrEmpty(v.City))
         .FirstOrDefault()?.Weight ?? weight;
     }
 

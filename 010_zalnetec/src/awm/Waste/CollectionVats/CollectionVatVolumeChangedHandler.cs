@@ -18,10 +18,10 @@ namespace zalnetec.awm.Waste.CollectionVats
             try
             {
                 // Takes the first entry with matching volume and fraction whose City is empty or
-                // equals the collection point's city; a city-less entry can win over a
-                // city-specific one depending on list order. Reads
+                // equals the collection point's city; a city-specific entry wins over a
+                // city-less one. Reads
                 // vat.CollectionPoint.Address.City, and a failure there is caught below.
-                var volumeValues = Impl.Instance.Resources.GetAll<BinValues>().FirstOrDefault(x => x.Volume == vat.Volume && x.Fraction == vat.Fraction && (string.IsNullOrEmpty(x.City) || (!string.IsNullOrEmpty(x.City) && x.City == vat.CollectionPoint.Address.City)));
+                var volumeValues = Impl.Instance.Resources.GetAll<BinValues>().Where(x => x.Volume == vat.Volume && x.Fraction == vat.Fraction && (string.IsNullOrEmpty(x.City) || (!string.IsNullOrEmpty(x.City) && x.City == vat.CollectionPoint.Address.City))).OrderBy(x => string.IsNullOrEmpty(x.City)).FirstOrDefault();
                 if (volumeValues != null)
                 {
                     var result = MessageBox.Show("Wollen Sie das Entleergewicht für diesen Behälter anpassen?", "Entleergewicht anpassen", MessageBoxButton.YesNo, MessageBoxImage.Question);
