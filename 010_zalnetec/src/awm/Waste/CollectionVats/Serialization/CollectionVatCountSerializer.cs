@@ -122,7 +122,7 @@ namespace zalnetec.awm.Waste.CollectionVats.Serialization
 
 			foreach (var vat in vats)
 			{
-				var groupProp = GetGroupPropertyValue(vat, property);
+				var groupProp = GetGroupPropertyValue(vat, property) ?? "";
 				if (!result.ContainsKey(groupProp))
 					result.Add(groupProp, new List<CollectionVat>());
 				result[groupProp].Add(vat);
