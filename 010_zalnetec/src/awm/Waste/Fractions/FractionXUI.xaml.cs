@@ -65,8 +65,9 @@ namespace zalnetec.awm.Waste.Fractions
                 txtSmallVatLoadingTime.IsReadOnly = isReadOnly;
                 txtWeightPerPersonAndYear.IsReadOnly = isReadOnly;
                 cmbCategory.IsReadOnly = isReadOnly;
-                // A ComboBox's IsReadOnly does not stop picking from the list, so the parent list
-                // is disabled instead.
+                // A ComboBox's IsReadOnly does not stop picking from the list, so both lists
+                // are disabled instead.
+                cmbCategory.IsEnabled = !isReadOnly;
                 cmbParentFraction.IsEnabled = !isReadOnly;
             }
         }
