@@ -385,7 +385,7 @@ namespace zalnetec.awm.Algorithms
 
             copy.AddVertexRange(visitedGraph.Vertices);
 
-            var edgesCopy = new List<TEdge>(visitedGraph.Edges);
+            var edgesCopy = new List<TEdge>(visitedGraph.Edges.Distinct());
             foreach (var edge in edgesCopy)
             {
                 List<TEdge> edgeCopies = new List<TEdge>();
