@@ -62,9 +62,9 @@ namespace zalnetec.awm.Algorithms.Routing
         {
             this.network = network;
 
-            // Any change to arcs resets the search state; the cachedPaths results are kept.
-            network.ArcListChanged += (sender, args) => { Clear();};
-            network.ArcChanged += (sender, arc) => { Clear(); };
+            // Any change to arcs resets the search state and the cachedPaths results.
+            network.ArcListChanged += (sender, args) => { Clear(); cachedPaths.Clear(); };
+            network.ArcChanged += (sender, arc) => { Clear(); cachedPaths.Clear(); };
 
             open = new OrderedSet<Intersection>(CompareByFScore);
             closed = new HashSet<Intersection>();
