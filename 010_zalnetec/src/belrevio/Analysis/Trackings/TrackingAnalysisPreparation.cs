@@ -154,7 +154,7 @@ namespace zalnetec.awm.Analysis.Trackings
                     {
                         protocol.AppendLine("Als Tourende wurde " + lastLocation.Name + " ermittelt");
                         protocol.AppendLine("Es wurden " + (Tracking.Count - 1 - (index + 2)).ToString() + " Wegpunkte am Ende der Tour entfernt");
-                        Tracking.RemoveRange(index + 2, Tracking.Count - 1);
+                        Tracking.RemoveRange(index + 2, Tracking.Count - (index + 2));
                     }
                     return location;
                 }
