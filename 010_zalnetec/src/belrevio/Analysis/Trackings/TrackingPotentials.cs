@@ -84,7 +84,7 @@ namespace zalnetec.awm.Analysis.Trackings
                     // Both runs must reach the threshold. One long run on its own is not enough.
                     if (approachDistance >= InefficientCollectionDistance && connectionDistance >= InefficientCollectionDistance)
                     {
-                        InefficientCollections.Add(CreateInefficientCollection(Tracking[i], approachList, connectionList, tourDistance, tourDuration));
+                        InefficientCollections.Add(CreateInefficientCollection(connectionList.First(), approachList, connectionList, tourDistance, tourDuration));
                     }
                     // The finished run becomes the approach for the next collection. It is not
                     // copied, so a stored collection shares this list with the next one, which
@@ -102,7 +102,7 @@ namespace zalnetec.awm.Analysis.Trackings
                 double connectionDistance = connectionList.Distance(DistanceUnit.Meter);
                 if (approachDistance >= InefficientCollectionDistance && connectionDistance >= InefficientCollectionDistance)
                 {
-                    InefficientCollections.Add(CreateInefficientCollection(Tracking.Last(), approachList, connectionList, tourDistance, tourDuration));
+                    InefficientCollections.Add(CreateInefficientCollection(connectionList.First(), approachList, connectionList, tourDistance, tourDuration));
                 }
             }
         }
