@@ -258,8 +258,8 @@ namespace zalnetec.awm.ArcGis.MapTools
             // The selection is copied, so later changes to the caller's collection do not alter
             // SelectedObjects.
             selectedObjects = new LinkedList<T>(items);
-            RenderingService.RemoveHighlightedPoints(this, selectedColor);
-            // Highlights are removed under this tool but set under Owner when there is one.
+            RenderingService.RemoveHighlightedPoints(Owner ?? this, selectedColor);
+            // Highlights are removed and set under Owner when there is one.
             RenderingService.SetHighlightedPoints(Owner ?? this, SelectedObjects, selectedColor);
             Selected?.Invoke(this, items);
         }
@@ -294,7 +294,7 @@ namespace zalnetec.awm.ArcGis.MapTools
         protected void OnCreated(T item)
         {
             selectedObjects = new LinkedList<T>(new List<T>{ item });
-            RenderingService.RemoveHighlightedPoints(this, selectedColor);
+            RenderingService.RemoveHighlightedPoints(Owner ?? this, selectedColor);
             RenderingService.SetHighlightedPoints(Owner ?? this, SelectedObjects, selectedColor);
             Created?.Invoke(this, item);
         }
@@ -313,8 +313,8 @@ namespace zalnetec.awm.ArcGis.MapTools
         protected virtual void CreateImplementation(MapPoint p)
         {
             var obj = Activator.CreateInstance<T>();
-            // The position comes from PointObject's own MapPoint conversion; AddImplementation
-            // builds it from Y as latitude and X as longitude instead.
+            // The position comes from PointObject's own MapPoint conversion, as in
+            // AddImplementation.
             obj.Position = new PointObject(p).Position;
             Candidates.Add(obj);
             OnCreated(obj);
@@ -323,7 +323,7 @@ namespace zalnetec.awm.ArcGis.MapTools
         protected void OnMoved(ICollection<T> items)
         {
             selectedObjects = new LinkedList<T>(items);
-            RenderingService.RemoveHighlightedPoints(this, selectedColor);
+            RenderingService.RemoveHighlightedPoints(Owner ?? this, selectedColor);
             RenderingService.SetHighlightedPoints(Owner ?? this, SelectedObjects, selectedColor);
             Moved?.Invoke(this, items);
         }
@@ -413,9 +413,9 @@ namespace zalnetec.awm.ArcGis.MapTools
         protected virtual void AddImplementation(MapPoint p)
         {
             var p1 = Activator.CreateInstance<T>();
-            // Y is latitude and X longitude, so this assumes the map point is in geographic
-            // coordinates.
-            p1.Position = new LatLon(p.Y, p.X);
+            // The position comes from PointObject's own MapPoint conversion, as in
+            // CreateImplementation.
+            p1.Position = new PointObject(p).Position;
             Candidates.Add(p1);
             OnAdded(p1);
         }
@@ -537,7 +537,8 @@ namespace zalnetec.awm.ArcGis.MapTools
 
         private void Layer_ItemsRemoved(object sender, IEnumerable<LayerObject> itemsRemoved)
         {
-            UpdateCandidates(itemsRemoved);
+            foreach (var item in itemsRemoved.OfType<T>().ToList())
+                Candidates.Remove(item);
         }
 
         private void Layer_ItemsIsActiveChanged(IEnumerable<LayerObject> objects)
