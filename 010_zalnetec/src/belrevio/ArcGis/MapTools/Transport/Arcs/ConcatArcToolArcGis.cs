@@ -173,7 +173,12 @@ namespace zalnetec.awm.ArcGis.MapTools.Transport.Arcs
         {
             // The Shift click first adds the last arc to the chain and then joins the whole
             // selection.
+            var countBefore = SelectedObjects?.Count() ?? 0;
             SelectImplementation(p);
+            if ((SelectedObjects?.Count() ?? 0) <= countBefore)
+            {
+                return;
+            }
             var concat = DoConcat(SelectedObjects);
             if (concat != null)
             {
