@@ -63,13 +63,22 @@ namespace zalnetec.awm.Data
                         arcs.Add(arc);
                 }
 
-                // The search then runs on a new network made of just those arcs. The tree cache is
-                // keyed by network, so this tree is held apart from the tree of the full network.
+                // The search then runs on a new network made of just those arcs. Its tree is built
+                // apart and not cached, so it stays apart from the tree of the full network.
                 inNetwork = new RoadNetwork();
                 inNetwork.Add(arcs);
             }
 
-            KDTree<Node> tree = this.GetNodeTree(inNetwork);
+            KDTree<Node> tree;
+            if (cropSearchRegion)
+            {
+                List<Node> nodes = new List<Node>();
+                foreach (Arc arc in inNetwork)
+                    nodes.AddRange(arc.Nodes);
+                tree = GetTree(nodes);
+            }
+            else
+                tree = this.GetNodeTree(inNetwork);
             // FindInRange narrows the tree to candidates inside the radius, and GetNearestPoint
             // picks the closest of those.
             return GisExtensions.GetNearestPoint(searchLocation, tree.FindInRange(searchLocation, searchRadius, true), searchRadius);
