@@ -181,6 +181,7 @@ namespace zalnetec.awm.Database.Brokers
 
             ((IdNameObject)route).Name = DatabaseExtensions.GetString(row, "name");
             route.GroupName = DatabaseExtensions.GetString(row, "groupname");
+            route.IdCluster = row.IsNull("id_cluster") ? -1 : Convert.ToInt32(row["id_cluster"]);
             return route;
         }
 
