@@ -52,6 +52,7 @@ namespace zalnetec.awm.Database.Brokers
         {
             return new BinSnapshot()
             {
+                Id = row.GetInt("id"),
                 ValidFrom = row.GetValidDateOrMinValue("valid_from"),
                 Bin = facade.Get<CollectionVat>(connection, row.GetInt("bin_id")),
                 NewFraction = facade.Get<Fraction>(connection, row.GetInt("fraction_id")),
