@@ -171,8 +171,9 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions15x
             // The column is added before the foreign key, since the key needs the column to exist.
             MySqlSchema.AddColumn(connection, connection.Database, "vehicle", "home_location_id", MySqlDbType.Int32, false, false, false, false, "NULL");
             MySqlSchema.Modify(connection, "vehicle", "last_change", MySqlDbType.DateTime, true, "CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP");
-            // Deleting a vehicle_location deletes the vehicles whose home it is, while updating
-            // its id is blocked rather than passed on.
+            // AddForeignKey takes onUpdate before onDelete: updating a vehicle_location's id is
+            // passed on to its vehicles, while deleting one that is still a vehicle's home is
+            // blocked.
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "vehicle", "home_location_id", "vehicle_location", "id", "FK_vehicle_home_location_vehicle_location", ForeignKeyAction.Cascade, ForeignKeyAction.NoAction);
 
             OnMessageAnnounced("Tabelle CONTAINER_SLOT_GROUP wird erstellt");
