@@ -1851,10 +1851,10 @@ namespace zalnetec.awm.Waste.CollectionPoints
                         var similar = helper.GetTextSimilarities(CityWriting, searchentries);
                         if (similar.Count > 0)
                         {
-                            // For city names the last similarity entry is used; for street names
-                            // at 1694 the first one. Changed city names are collected in the
+                            // The list comes closest first, so its first entry is used, as for
+                            // street names below. Changed city names are collected in the
                             // change notes, which are shown at the end.
-                            var newCityWriting = similar.Last().Text;
+                            var newCityWriting = similar.First().Text;
                             if (newCityWriting != CityWriting)
                             {
                                 changeNotes.AppendFormat("Ortsname {0} geändert zu {1}\r\n", CityWriting, newCityWriting);

@@ -162,9 +162,9 @@ namespace zalnetec.awm.Geographic.Addresses
                 });
             }
 
-            // Sorted ascending by Similarity, so the least similar candidate comes first when the
+            // Sorted descending by Similarity, so the closest candidate comes first when the
             // value is higher for closer text.
-            return similarities.OrderBy(x => x.Similarity).ToList();
+            return similarities.OrderByDescending(x => x.Similarity).ToList();
         }
 
         /// <summary>
