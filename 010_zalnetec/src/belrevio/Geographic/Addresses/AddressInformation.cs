@@ -526,8 +526,8 @@ namespace zalnetec.awm.Geographic.Addresses
         {
             // Both sides are normalised the same way, so "Straße", "strasse" and "Str." compare
             // equal among themselves.
-            string thisStreet = this.Street.ToLower().Trim().Replace("straße", "strasse").Replace("str.", "strassse");
-            string thatStreet = other.Street.ToLower().Trim().Replace("straße", "strasse").Replace("str.", "strassse");
+            string thisStreet = this.Street.ToLower().Trim().Replace("straße", "strasse").Replace("str.", "strasse");
+            string thatStreet = other.Street.ToLower().Trim().Replace("straße", "strasse").Replace("str.", "strasse");
 
             string thisHousenumber = this.Housenumber.ToLower().Trim();
             string thatHousenumber = other.Housenumber.ToLower().Trim();
