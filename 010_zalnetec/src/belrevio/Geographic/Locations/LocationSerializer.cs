@@ -113,10 +113,10 @@ namespace zalnetec.awm.Geographic.Locations
             if (values.Length == 4)
             {
                 location = new VehicleLocation();
-                // The first field is passed as Lat and the second as Lon. Write produces lon
-                // first, so files written by Write come back with the two swapped.
-                location.Position = new LatLon(double.Parse(values[0], CultureInfo.InvariantCulture),
-                                               double.Parse(values[1], CultureInfo.InvariantCulture));
+                // The second field is passed as Lat and the first as Lon, matching the lon-first
+                // order that Write produces.
+                location.Position = new LatLon(double.Parse(values[1], CultureInfo.InvariantCulture),
+                                               double.Parse(values[0], CultureInfo.InvariantCulture));
                 // The third field is ignored. A name containing ';' yields more than 4 values, and
                 // the line is skipped.
                 location.Name = values[3];
@@ -134,8 +134,8 @@ namespace zalnetec.awm.Geographic.Locations
             if (values.Length == 4)
             {
                 location = new DumpLocation();
-                location.Position = new LatLon(double.Parse(values[0], CultureInfo.InvariantCulture),
-                                               double.Parse(values[1], CultureInfo.InvariantCulture));
+                location.Position = new LatLon(double.Parse(values[1], CultureInfo.InvariantCulture),
+                                               double.Parse(values[0], CultureInfo.InvariantCulture));
                 location.Name = values[3];
             }
 
