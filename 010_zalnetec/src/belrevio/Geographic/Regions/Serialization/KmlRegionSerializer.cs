@@ -10,7 +10,7 @@ namespace zalnetec.awm.Geographic.Regions.Serialization
 {
     public class KmlRegionSerializer
     {
-        private char[] splitChars = new Char[] { ' ' };
+        private char[] splitChars = new Char[] { ' ', '\t', '\r', '\n' };
 
         /// <summary>
         /// Reads every coordinates element as one region. The element names are tried in lower case
@@ -90,12 +90,12 @@ namespace zalnetec.awm.Geographic.Regions.Serialization
             var onboards = new List<LatLon>();
 
             // KML tuples are separated by spaces and written as "lon,lat[,alt]". Any altitude is
-            // ignored. Tuples separated only by line breaks are not split here.
+            // ignored. Tuples may also be separated by tabs or line breaks.
             var vals = coordinates.Split(splitChars);
 
             for (var i = 0; i < vals.Length; ++i)
             {
-                if (vals[i].Length == 0)
+                if (vals[i].Trim().Length == 0)
                 {
                     continue;
                 }
