@@ -140,9 +140,9 @@ namespace zalnetec.awm.Gis
                 Vector pointOffset = Vector.Subtract(new Vector(point.Position.Lon * 0.0174532925 * 6378137, point.Position.Lat * 0.0174532925 * 6378137), origin);
                 double projection = Vector.Multiply(pointOffset, direction);
                 double x = ((normalOffset * direction.Y) + (projection * direction.X)) / direction.LengthSquared;
-                // Dividing by direction.Y gives NaN or infinity when the first and last points
-                // share a latitude.
-                double y = (projection - (x * direction.X)) / direction.Y;
+                // Both coordinates are divided by direction.LengthSquared, so a line of constant
+                // latitude is handled as well.
+                double y = ((projection * direction.Y) - (normalOffset * direction.X)) / direction.LengthSquared;
                 point.Position = new LatLon(((y + origin.Y) / 6378137) * 180 / 3.141592653589793, ((x + origin.X) / 6378137) * 180 / 3.141592653589793);
                 point.SetDirty();
             }
@@ -163,16 +163,26 @@ namespace zalnetec.awm.Gis
             // for it.
             if (idx > 1 && idx + 1 < candidates.Count)
             {
-                result = MathUtil.GetHeading(candidates[idx - 1], candidates[idx]) * 2 + MathUtil.GetHeading(candidates[idx], candidates[idx + 1]) * 2;
+                var inner1 = MathUtil.GetHeading(candidates[idx - 1], candidates[idx]) * Math.PI / 180;
+                var inner2 = MathUtil.GetHeading(candidates[idx], candidates[idx + 1]) * Math.PI / 180;
+                double sinSum = Math.Sin(inner1) * 2 + Math.Sin(inner2) * 2;
+                double cosSum = Math.Cos(inner1) * 2 + Math.Cos(inner2) * 2;
                 count = 4;
                 if (idx > 2 && idx + 2 < candidates.Count)
                 {
-                    result += MathUtil.GetHeading(candidates[idx - 2], candidates[idx - 1]) + MathUtil.GetHeading(candidates[idx + 1], candidates[idx + 2]);
+                    var outer1 = MathUtil.GetHeading(candidates[idx - 2], candidates[idx - 1]) * Math.PI / 180;
+                    var outer2 = MathUtil.GetHeading(candidates[idx + 1], candidates[idx + 2]) * Math.PI / 180;
+                    sinSum += Math.Sin(outer1) + Math.Sin(outer2);
+                    cosSum += Math.Cos(outer1) + Math.Cos(outer2);
                     count += 2;
                 }
-                // The headings are averaged arithmetically, so headings on either side of north,
-                // such as 350 and 10, average to 180.
-                result = result / count;
+                // The headings are averaged as unit vectors, so headings on either side of north,
+                // such as 350 and 10, average to 0.
+                result = Math.Atan2(sinSum / count, cosSum / count) * 180 / Math.PI;
+                if (result < 0)
+                {
+                    result += 360;
+                }
             }
             else
             {
