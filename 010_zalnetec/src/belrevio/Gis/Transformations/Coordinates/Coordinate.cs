@@ -32,10 +32,19 @@ namespace zalnetec.awm.Gis.Transformations.Coordinates
             if (obj is Coordinate)
             {
                 var o = obj as Coordinate;
-                // Format is ignored when comparing, and GetHashCode is not overridden to match.
+                // Format is ignored when comparing, and GetHashCode likewise uses X and Y only.
                 return o.X == this.X && o.Y == this.Y;
             }
             return false;
+        }
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                // 0.0 and -0.0 compare equal, so both hash as 0.0.
+                return ((this.X == 0 ? 0.0 : this.X).GetHashCode() * 397) ^ (this.Y == 0 ? 0.0 : this.Y).GetHashCode();
+            }
         }
     }
 }
