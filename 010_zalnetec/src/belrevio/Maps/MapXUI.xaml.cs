@@ -785,7 +785,7 @@ namespace zalnetec.awm.Maps
       // The map is moved only for a valid result. The position is returned either way so callers
       // can check it.
       if(position.IsReallyValid()) {
-        MapView.SetViewpointCenterAsync(new PointObject(position.ToLatLon()).Location);
+        Dispatcher.Invoke(() => MapView.SetViewpointCenterAsync(new PointObject(position.ToLatLon()).Location));
       }
 
       return position;
