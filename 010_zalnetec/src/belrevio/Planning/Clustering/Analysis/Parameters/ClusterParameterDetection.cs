@@ -47,9 +47,11 @@ namespace zalnetec.awm.Planning.Clustering.Analysis.Parameters
                 var highwayArcs = c.Route.Sections.Select(s => s.Arc).Where(a => a.Address.Street.Contains("/A")).ToList();
                 classification.HighwayKilometersInRoute = highwayArcs.Sum(a => a.GetLength(DistanceUnit.Kilometers));
             }
-            // The name says points per kilometre, but this is kilometres per point. With zero
-            // points it yields infinity or NaN.
-            classification.PointsPerKilometer = classification.NetworkKilometersTotal / classification.NrOfCollectionPoints;
+            // Points per kilometre of network. Left at zero when the network has no length.
+            if (classification.NetworkKilometersTotal > 0)
+            {
+                classification.PointsPerKilometer = classification.NrOfCollectionPoints / classification.NetworkKilometersTotal;
+            }
 
             var distancesBetweenCollectionPoints = new List<double>();
             foreach (var arc in arcs)
@@ -66,8 +68,11 @@ namespace zalnetec.awm.Planning.Clustering.Analysis.Parameters
                     distancesBetweenCollectionPoints.Add(pointsOnArc.Distance(DistanceUnit.Meters));
                 }
             }
-            // Average throws when no arc holds two or more linked points.
-            classification.AverageCollectionPointDistance = distancesBetweenCollectionPoints.Average();
+            // Left at zero when no arc holds two or more linked points.
+            if (distancesBetweenCollectionPoints.Count > 0)
+            {
+                classification.AverageCollectionPointDistance = distancesBetweenCollectionPoints.Average();
+            }
 
             // The dump speed is fixed at 10. The other speeds are left at zero.
             classification.AvgSpeedDump = 10;
