@@ -85,7 +85,17 @@ namespace zalnetec.awm.Planning.Clustering
 		{
 			// Execute runs on a new thread and mutates the cluster there, so callers must wait for
 			// the finished notification before reading the cluster.
-			Thread calculationThread = new Thread(new ThreadStart(Execute));
+			Thread calculationThread = new Thread(new ThreadStart(() =>
+			{
+				try
+				{
+					Execute();
+				}
+				catch (Exception ex)
+				{
+					OnAborted(ex);
+				}
+			}));
 			calculationThread.Start();
 		}
 
