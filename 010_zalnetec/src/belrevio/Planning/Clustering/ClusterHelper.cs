@@ -108,8 +108,8 @@ namespace zalnetec.awm.Planning.Clustering
 				return false;
 			}
 
-			// An empty filter string splits into one empty id, so the list is never empty and only
-			// vats whose group text is empty pass.
+			// An empty filter string splits into one empty id, which IsEmpty counts as no filter, so
+			// the filter is then ignored.
 			List<string> binGroupFilterIds = cluster.BinGroupFilter.Split(';').ToList();
 
 			//Only use useful collection informations
@@ -122,7 +122,7 @@ namespace zalnetec.awm.Planning.Clustering
 				vatToCollectionInfo.TryGetValue(vat,out List<(int x, CollectionTariff)> collectionInformation);
 				// Sums the collections per year of the matching tariffs; with no tariff filter
 				// every entry counts, e.g. entries of 26 and 26 give 52.
-				int collectionsPerYear = GetCollectionsPerYearForTariffs(cluster.CollectionTariffs,collectionInformation);
+				int collectionsPerYear = GetCollectionsPerYearForTariffs(cluster.CollectionTariffs,collectionInformation ?? new List<(int x, CollectionTariff)>());
 
 				bool fractionMatches = FractionHelper.IsEqualOrInHierarchy(vat.Fraction,cluster.FirstFraction);
 				bool collectionsPerYearMatches = cluster.GetCollectionsPerYear().Contains(collectionsPerYear);
