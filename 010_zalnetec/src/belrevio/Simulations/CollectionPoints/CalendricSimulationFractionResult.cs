@@ -72,6 +72,7 @@ namespace zalnetec.awm.Simulations.CollectionPoints
             {
                 // The quotient is truncated toward zero, so 7 visited points over 2 rides reports
                 // 3.
+                if (this.NrOfRides == 0) return 0;
                 return (int)((double)this.NrOfVisitedCollectionPoints / this.NrOfRides);
             }
         }
@@ -108,6 +109,7 @@ namespace zalnetec.awm.Simulations.CollectionPoints
         {
             get
             {
+                if (this.NrOfRides == 0) return 0;
                 return (int)((double)this.NrOfCollectedCollectionPoints / this.NrOfRides);
             }
         }
@@ -116,6 +118,7 @@ namespace zalnetec.awm.Simulations.CollectionPoints
         {
             get
             {
+                if (this.NrOfRides == 0) return 0;
                 return (int)((double)this.NrOfCollectedSystemCollectionPoints / this.NrOfRides);
             }
         }
@@ -124,6 +127,7 @@ namespace zalnetec.awm.Simulations.CollectionPoints
         {
             get
             {
+                if (this.NrOfRides == 0) return 0;
                 return (int)((double)this.NrOfCollectedCommercialCollectionPoints / this.NrOfRides);
             }
         }
@@ -176,6 +180,7 @@ namespace zalnetec.awm.Simulations.CollectionPoints
         {
             get
             {
+                if (this.NrOfRides == 0) return 0;
                 return (int)((double)this.NrOfCollectedVats / this.NrOfRides);
             }
         }
@@ -184,6 +189,7 @@ namespace zalnetec.awm.Simulations.CollectionPoints
         {
             get
             {
+                if (this.NrOfRides == 0) return 0;
                 return (int)((double)this.NrOfCollectedSystemVats / this.NrOfRides);
             }
         }
@@ -192,6 +198,7 @@ namespace zalnetec.awm.Simulations.CollectionPoints
         {
             get
             {
+                if (this.NrOfRides == 0) return 0;
                 return (int)((double)this.NrOfCollectedCommercialVats / this.NrOfRides);
             }
         }
