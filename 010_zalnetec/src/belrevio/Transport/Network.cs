@@ -161,8 +161,9 @@ namespace zalnetec.awm.Transport
             arcs.ListChanged += new ListChangedEventHandler(arcs_ListChanged);
 
             // With the handler detached, the dirty flag and events are set here by hand. The
-            // cached bounding box is not cleared on this path.
+            // cached bounding box is cleared here as well.
             HasDirtyComponents = true;
+            boundingBox = null;
             OnArcsAdded(arcsToAddList);
             OnArcListChanged();
         }
@@ -202,6 +203,7 @@ namespace zalnetec.awm.Transport
             }
             arcs.ListChanged += new ListChangedEventHandler(arcs_ListChanged);
             HasDirtyComponents = true;
+            boundingBox = null;
             OnArcsRemoved(removedArcs);
             OnArcListChanged();
         }
