@@ -75,7 +75,7 @@ namespace zalnetec.awm.Transport.PointRoutes.Serialization
                             lastPointType = p.Type;
 
                             // Reaching a start marker closes the current no-collection segment; a
-                            // segment still open at the end of the route is never written.
+                            // segment still open at the end of the route is written after the loop.
                             if (nocollectionSB.Length > 0)
                             {
                                 nocollection.Add(nocollectionSB.ToString());
@@ -124,6 +124,12 @@ namespace zalnetec.awm.Transport.PointRoutes.Serialization
                     {
                         bothsidesSB.AppendFormat("{0},{1},2\n", p.Position.Lon.ToInvariantString(), p.Position.Lat.ToInvariantString());
                     }
+                }
+
+                if (nocollectionSB.Length > 0)
+                {
+                    nocollection.Add(nocollectionSB.ToString());
+                    nocollectionSB.Clear();
                 }
 
                 // Folder order is fixed: line folders first, then point folders.
