@@ -61,7 +61,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation
                 GeographicHelper.Shift(beginNode, this.ArtificialReverseEdgeShift / 2.0);
             }
 
-            return new EdgeProxy(reverseArc);
+            return reverseArc != null ? new EdgeProxy(reverseArc) : null;
         }
 
         public IIntersection CreateIntersection(double longitude, double latitude)
