@@ -205,7 +205,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.Syralor
             Dictionary<LatLon, StreetLinkGroup> intermediates = new Dictionary<LatLon, StreetLinkGroup>();
             foreach (var item in intersections)
             {
-                if (item.Value.Links.Count == 2)
+                if (item.Value.Links.Count == 2 && IsRealNeighbour(item.Value.Links.ElementAt(0), item.Value.Links.ElementAt(1)))
                 {
                     intermediates.Add(item.Key, item.Value);
                 }
