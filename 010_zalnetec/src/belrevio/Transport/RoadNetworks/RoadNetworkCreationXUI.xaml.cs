@@ -80,14 +80,15 @@ namespace zalnetec.awm.Transport.RoadNetworks
 
                     factory.Finished += factory_Finished;
                     factory.Aborted += factory_Aborted;
+                    generatedNetwork = null;
                     // Execute runs off the UI thread; Finished and Aborted may fire on that worker
                     // thread, which is why SetEnabled marshals through Dispatcher.Invoke.
                     await Task.Run(() => factory.Execute());                    
                                                                                 
                     // Reached after the factory returns, so generatedNetwork is whatever
-                    // factory_Finished stored; after an abort it keeps its earlier value, null on
-                    // a first run.
-                    if (MapHost != null)
+                    // factory_Finished stored; after an abort or cancel it stays null and the
+                    // validation is skipped.
+                    if (MapHost != null && generatedNetwork != null)
                     {
                         try
                         {
