@@ -124,15 +124,20 @@ namespace zalnetec.awm.Transport.RoadNetworks
         public static void ConcatAutomatically(Network graph, double maxEdgeLength)
         {
             // The intermediate list is built twice from the same graph, so every intermediate
-            // comes up twice in the loop.
+            // comes up twice in the loop; a pass that finds its arcs merged already skips it.
             var intermediates = GetIntermediates(graph).ToList();
             intermediates.AddRange( GetIntermediates( graph ) );
 
             foreach(var intermediate in intermediates)
             {
                 // only arcs that are unique and without reverse arcs
-                var arc1 = graph.WithEndIntersection(intermediate).Last();
-                var arc2 = graph.WithBeginIntersection(intermediate).Last();
+                var arc1 = graph.WithEndIntersection(intermediate).LastOrDefault();
+                var arc2 = graph.WithBeginIntersection(intermediate).LastOrDefault();
+
+                if (arc1 == null || arc2 == null)
+                {
+                    continue;
+                }
 
                 if (arc1.Type != arc2.Type)
                 {
