@@ -24,7 +24,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Validation
             Dictionary<Intersection, List<Intersection>> adjacencies = new Dictionary<Intersection, List<Intersection>>();
             // Adjacency comes from the connection matrix. Only intersections that are keys of the
             // matrix are used as starting points.
-            var matrix = Network.GetConnectionsMatrix(false);
+            var matrix = Network.GetConnectionsMatrix(UseDisabledArcs);
             foreach (var i in matrix.Keys)
             {
                 adjacencies[i] = new List<Intersection>();
