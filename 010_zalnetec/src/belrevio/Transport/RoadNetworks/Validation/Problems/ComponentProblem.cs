@@ -69,7 +69,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Validation.Problems
         /// <summary>
         /// The number of arcs in the component.
         /// </summary>
-        public int Count { get => arcs?.Count ?? 0; }
+        public int Count { get => Arcs.Count; }
 
         public override BoundingBox GetBoundingBox()
         {
