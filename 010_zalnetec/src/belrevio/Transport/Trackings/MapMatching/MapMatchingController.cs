@@ -216,7 +216,9 @@ namespace zalnetec.awm.Transport.Trackings.MapMatching
                                 ResultTrackingStreetLinks.Add(new TrackingWaypoint(point, DateTime.Now));
                         }
 
+                        RouteStop lastStop = stops[stops.Count - 1];
                         stops.Clear();
+                        stops.Add(lastStop);
                     }
 
                     TrackingWaypoint waypoint = ResultTracking[i];
@@ -236,8 +238,12 @@ namespace zalnetec.awm.Transport.Trackings.MapMatching
                     var route = new Zennetia.SyraLor.Routing.Route();
                     route.AddStops(stops.ToArray());
 
-                    foreach (LatLon point in route.GetDirections().Points)
-                        ResultTrackingStreetLinks.Add(new TrackingWaypoint(point, DateTime.Now));
+                    var directions = route.GetDirections();
+                    if (directions != null)
+                    {
+                        foreach (LatLon point in directions.Points)
+                            ResultTrackingStreetLinks.Add(new TrackingWaypoint(point, DateTime.Now));
+                    }
                 }
 
                 CalculationTime = algorithm.Duration.TotalMilliseconds;
