@@ -93,7 +93,7 @@ namespace zalnetec.awm.Transport.Trackings.Serialization
                         {
                             Name = System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetFileName(filename)) + "-" + key,
                             Vehicle = knownVehiclesWithMatchingId.FirstOrDefault(vehicle =>
-                                vehicle.ExternalId.Replace("-", "").Replace(" ", "").Contains(normalizedVehiclePlate + CWARE_POSTFIX.Replace("-", "")))
+                                MatchesPlate(vehicle.ExternalId, normalizedVehiclePlate))
                         });
                     }
 
@@ -112,6 +112,16 @@ namespace zalnetec.awm.Transport.Trackings.Serialization
             }
 
             return tracks.Values;
+        }
+
+        private static bool MatchesPlate(string externalId, string normalizedPlate)
+        {
+            string id = externalId.Replace("-", "").Replace(" ", "");
+            string token = normalizedPlate + CWARE_POSTFIX.Replace("-", "");
+            for (int i = id.IndexOf(token, StringComparison.Ordinal); i >= 0; i = id.IndexOf(token, i + 1, StringComparison.Ordinal))
+                if (i == 0 || !char.IsLetterOrDigit(id[i - 1]))
+                    return true;
+            return false;
         }
     }
 } // zalnetec.awm.Transport.Trackings.Serialization
