@@ -18,9 +18,8 @@ namespace zalnetec.awm.Planning.Clustering.Export
             using (StreamWriter writer = new StreamWriter(filename, false, Encoding.UTF8))
             {
                 var filenameOnly = Path.GetFileNameWithoutExtension(filename);
-                // File and cluster names go into the XML unescaped. A & or < in them makes the
-                // document invalid.
-                var header = "<name>" + filenameOnly + "</name>\r\n";
+                // File and cluster names are escaped before they go into the XML.
+                var header = "<name>" + System.Security.SecurityElement.Escape(filenameOnly) + "</name>\r\n";
 
 
                 //  File-Begin
@@ -37,7 +36,7 @@ namespace zalnetec.awm.Planning.Clustering.Export
                     if (exportCollectionArcs)
                     {
                         writer.WriteLine("<Folder>");
-                        writer.WriteLine("<name>" + cluster.Name + " Sammelstrecken</name>"); ;
+                        writer.WriteLine("<name>" + System.Security.SecurityElement.Escape(cluster.Name) + " Sammelstrecken</name>"); ;
                         writer.WriteLine("<description></description>");
 
                         //  Write all arcs of a group
@@ -69,7 +68,7 @@ namespace zalnetec.awm.Planning.Clustering.Export
                     if (exportCollectionPoints)
                     {
                         writer.WriteLine("<Folder>");
-                        writer.WriteLine("<name>" + cluster.Name + " Sammelstellen</name>"); ;
+                        writer.WriteLine("<name>" + System.Security.SecurityElement.Escape(cluster.Name) + " Sammelstellen</name>"); ;
                         writer.WriteLine("<description></description>");
 
                         //  Write all collection points of a group

@@ -19,9 +19,8 @@ namespace zalnetec.awm.Transport.PointRoutes.Serialization
             // header.
             using (StreamWriter writer = new StreamWriter(filename, false))
             {
-                // The route name is inserted without escaping, so characters such as & or < would
-                // break the XML.
-                string name = string.Format("<name>{0}</name>\r\n", route.Name);
+                // The route name is escaped before it is written into the XML.
+                string name = string.Format("<name>{0}</name>\r\n", System.Security.SecurityElement.Escape(route.Name));
 
                 writer.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                 writer.WriteLine("<kml xmlns=\"http://www.opengis.net/kml/2.2\">");

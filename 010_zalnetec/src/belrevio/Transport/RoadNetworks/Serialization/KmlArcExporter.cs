@@ -24,7 +24,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Serialization
             // Overwrites an existing file rather than appending.
             using (StreamWriter wr = new StreamWriter(filename, false, Encoding.UTF8))
             {
-                string name = String.Format("<name>{0}</name>\r\n", Path.GetFileNameWithoutExtension(filename));
+                string name = String.Format("<name>{0}</name>\r\n", System.Security.SecurityElement.Escape(Path.GetFileNameWithoutExtension(filename)));
                 wr.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                 wr.WriteLine("<kml xmlns=\"http://www.opengis.net/kml/2.2\">");
                 wr.WriteLine("<Document>");

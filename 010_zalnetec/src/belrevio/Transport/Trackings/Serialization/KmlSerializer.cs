@@ -17,8 +17,8 @@ namespace zalnetec.awm.Transport.Trackings.Serialization
 				sw.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
 				sw.WriteLine("<kml xmlns=\"http://www.opengis.net/kml/2.2\">");
 				sw.WriteLine("<Document>");
-				// The tracking name is written into the XML without escaping.
-				sw.WriteLine(string.Format("<name>{0}</name>\r\n", tracking.Name));
+				// The tracking name is escaped before it is written into the XML.
+				sw.WriteLine(string.Format("<name>{0}</name>\r\n", System.Security.SecurityElement.Escape(tracking.Name)));
 
 				sw.WriteLine(GetBothSidesCollectionPointIconStyle());
 				sw.WriteLine(GetRightSideCollectionPointIconStyle());
