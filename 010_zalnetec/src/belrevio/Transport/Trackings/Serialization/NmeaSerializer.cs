@@ -83,10 +83,14 @@ namespace zalnetec.awm.Transport.Trackings.Serialization
 			}
 
 			DateTime time = DateTime.ParseExact(subStrings[1], "HHmmss", CultureInfo.CurrentUICulture);
-			// The hemisphere fields 4 and 6 are not read, so every latitude is taken as north and
-			// every longitude as east.
+			// The hemisphere fields 4 and 6 give the sign: south latitudes and
+			// west longitudes are negative.
 			double lat = ParseLatitude(subStrings[3]);
+			if (subStrings[4] == "S")
+				lat = -lat;
 			double lon = ParseLongitude(subStrings[5]);
+			if (subStrings[6] == "W")
+				lon = -lon;
 			DateTime date = DateTime.Now;
 
 			// bei falscher Datums-Zeichenfolge aktuelles Datum benutzen
