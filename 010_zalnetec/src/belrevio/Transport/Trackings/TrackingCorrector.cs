@@ -102,7 +102,7 @@ namespace zalnetec.awm.Transport.Trackings
                             && prevPoint.Position.QuickDistanceTo(currPoint.Position, DistanceUnit.CENTIMETERS) < 50)
                         {
                             // check all coordinates after the position stop if their headingdifference is to high
-                            for (int j = i + 1; j < tracking.Count; j++)
+                            for (int j = i + 1; j < tracking.Count; )
                             {
                                 // After a stop, following points that turn more than 60 degrees
                                 // from the approach heading are deleted until one fits.
@@ -116,7 +116,7 @@ namespace zalnetec.awm.Transport.Trackings
                                 else
                                 {
                                     // RemoveAt shifts the list, so j then points at the element
-                                    // after the one just removed, which is skipped by j++.
+                                    // after the one just removed, which is checked next.
                                     tracking.RemoveAt(j);
                                 }
                             }
@@ -201,10 +201,11 @@ namespace zalnetec.awm.Transport.Trackings
             }
 
             //--------------- 2. Wegpunkte am Ende löschen ---------------
-            LatLon endPosition = CalcCenter(tracking, tracking.Count - intervalme - 1, tracking.Count - 1);
+            LatLon endPosition = CalcCenter(tracking, Math.Max(0, tracking.Count - intervalme - 1), tracking.Count - 1);
 
             count = 0;
-            // vorletzter keeps its value from the first scan until a border point is found here.
+            // vorletzter is reset so no border point from the first scan is used here.
+            vorletzter = 0;
             for (i = tracking.Count - 1; i > 0; i--)
             {
                 if (tracking[i].Type != PointBaseType.WEGPUNKT)
