@@ -343,8 +343,8 @@ namespace zalnetec.awm.Transport.Trackings
                         return matchCandidates[0];
                     }
 
-                // The tour is checked only on the first candidate. Later candidates are not
-                // checked against the tour.
+                // The tour is checked on the first candidate here and on every candidate in the
+                // loop below.
                 if (matchCandidates[0].Tour == null || tracking.Tour == null || matchCandidates[0].Tour.Equals(tracking.Tour))
                 {
                     Tracking nearestTracking = null;
@@ -353,6 +353,8 @@ namespace zalnetec.awm.Transport.Trackings
                     foreach (Tracking t in matchCandidates)
                     {
                         if (tracking[0].Time.CompareTo(t.Last().Time) < 0 && tracking.Last().Time.CompareTo(t[0].Time) > 0)
+                            continue;
+                        if (t.Tour != null && tracking.Tour != null && !t.Tour.Equals(tracking.Tour))
                             continue;
                         // Closeness is the smaller of two gaps: the candidate's end to the
                         // reference start, and the candidate's start to the reference end. The
@@ -526,9 +528,9 @@ namespace zalnetec.awm.Transport.Trackings
             }
             else return;
 
-            // GetRange takes a start index and a count, here startWaypointIndex and
-            // endWaypointIndex.
-            waypoints.AddRange(master.GetRange(startWaypointIndex, endWaypointIndex));
+            // GetRange takes a start index and a count, the count being derived from
+            // startWaypointIndex and endWaypointIndex.
+            waypoints.AddRange(master.GetRange(startWaypointIndex, Math.Max(0, endWaypointIndex - startWaypointIndex + 1)));
 
             master.Clear();
             master.Add(waypoints);
