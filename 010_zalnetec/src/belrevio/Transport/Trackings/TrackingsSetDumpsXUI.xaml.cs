@@ -115,18 +115,19 @@ namespace zalnetec.awm.Transport.Trackings
             catch (Exception ex)
             {
                 ExceptionXUI.Show("Fehler beim automatischen Erfassen von Entladestellen", ex);
+                SetEnabled(true);
             }
         }
         private void usecase_Aborted(object sender, Exception data)
         {
-            ExceptionXUI.Show("Fehler", data);
+            Dispatcher.Invoke(new Action(() => ExceptionXUI.Show("Fehler", data)));
             this.SetEnabled(true);
         }
         private void usecase_Finished(object sender, string data)
         {
             // ShowDialog blocks, so the controls stay disabled and the map is not refreshed until
             // the report window is closed.
-            new TextOutputXUI("Entladestellen wurden erstellt", data).ShowDialog();
+            Dispatcher.Invoke(new Action(() => new TextOutputXUI("Entladestellen wurden erstellt", data).ShowDialog()));
             this.SetEnabled(true);
             this.MapHost.UpdateMap();
         }
@@ -159,14 +160,22 @@ namespace zalnetec.awm.Transport.Trackings
                 ErrorService.Add(this, txtMaxDistanceDumpToTracking, "Sie müssen eine positive Ganzzahl angeben.");
             else if (txtMaxDistanceDumpToTracking.Text.ToInt() <= 0)
                 ErrorService.Add(this, txtMaxDistanceDumpToTracking, "Sie müssen eine positive Ganzzahl angeben.");
-            if (!txtMinDurationBetweenDumps.Text.IsDouble())
-                ErrorService.Add(this, txtMinDurationBetweenDumps, "Sie müssen eine positive Zahl angeben.");
+            if (!txtMinDurationBetweenDumps.Text.IsInteger())
+                ErrorService.Add(this, txtMinDurationBetweenDumps, "Sie müssen eine positive Ganzzahl angeben.");
             else if (txtMinDurationBetweenDumps.Text.ToDouble()<=0)
-                ErrorService.Add(this, txtMinDurationBetweenDumps, "Sie müssen eine positive Zahl angeben.");
-            if (!txtStartDuration.Text.IsDouble())
-                ErrorService.Add(this, txtStartDuration, "Sie müssen eine positive Zahl oder 0 angeben.");
+                ErrorService.Add(this, txtMinDurationBetweenDumps, "Sie müssen eine positive Ganzzahl angeben.");
+            if (!txtStartDuration.Text.IsInteger())
+                ErrorService.Add(this, txtStartDuration, "Sie müssen eine positive Ganzzahl oder 0 angeben.");
             else if (txtStartDuration.Text.ToDouble() < 0)
-                ErrorService.Add(this, txtStartDuration, "Sie müssen eine positive Zahl oder 0 angeben.");
+                ErrorService.Add(this, txtStartDuration, "Sie müssen eine positive Ganzzahl oder 0 angeben.");
+            if (!txtMinConnectionLength.Text.IsDouble())
+                ErrorService.Add(this, txtMinConnectionLength, "Sie müssen eine positive Zahl oder 0 angeben.");
+            else if (txtMinConnectionLength.Text.ToDouble() < 0)
+                ErrorService.Add(this, txtMinConnectionLength, "Sie müssen eine positive Zahl oder 0 angeben.");
+            if (!txtDumpZone.Text.IsDouble())
+                ErrorService.Add(this, txtDumpZone, "Sie müssen eine positive Zahl oder 0 angeben.");
+            else if (txtDumpZone.Text.ToDouble() < 0)
+                ErrorService.Add(this, txtDumpZone, "Sie müssen eine positive Zahl oder 0 angeben.");
             if (listTrackings.CheckedItems.Length == 0)
                 ErrorService.Add(this, listTrackings, "Sie müssen mindestens eine Aufzeichnung auswählen.");
             int count = 0;
