@@ -116,8 +116,8 @@ namespace zalnetec.awm.Visuals
                 {
                     list.Children.Clear();
 
-                    // Null clears the list and leaves itemsSource null, so the SetItemChecked and
-                    // Refresh calls that index into it will throw until a new source is set.
+                    // Null clears the list and leaves itemsSource null, so the SetItemChecked
+                    // calls that index into it will throw until a new source is set.
                     if (value == null)
                     {
                         itemsSource = null;
@@ -357,9 +357,9 @@ namespace zalnetec.awm.Visuals
                 bool found = false;
                 foreach (UIElement child in list.Children)
                 {
-                    // This compares references, not Equals, unlike SetItemChecked(object). A boxed
-                    // value or an equal copy is therefore not found and gives -1.
-                    if ((child as CheckBox).Tag == item)
+                    // This compares with Equals, like SetItemChecked(object), so a boxed value or
+                    // an equal copy is found as well.
+                    if (Equals((child as CheckBox).Tag, item))
                     {
                         found = true;
                         break;
@@ -395,11 +395,15 @@ namespace zalnetec.awm.Visuals
         /// </summary>
         public void Add(object item, bool isChecked = false)
         {
+            // The box is built and added to the list on the UI thread, so a call from a non-UI
+            // thread is passed on to it.
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.Invoke(() => Add(item, isChecked));
+                return;
+            }
             //create checkbox
             CheckBox cb = new CheckBox();
-            // The box is built on the calling thread and only added to the list through the
-            // dispatcher. A call from a non-UI thread would fail, because the box belongs to that
-            // thread.
             cb.Margin = new Thickness(2);
             cb.Tag = item;
             cb.IsChecked = isChecked;
@@ -436,13 +440,13 @@ namespace zalnetec.awm.Visuals
         /// </summary>
         public void Refresh()
         {
-            // Relies on list children and itemsSource having the same order and length. Items
-            // added directly with Add are not in itemsSource, so they can go out of range here.
+            // Reads each item from its checkbox Tag, so items added directly with Add are
+            // refreshed as well.
             for(int i = 0; i < list.Children.Count; i++)
             {
                 CheckBox box = list.Children[i] as CheckBox;
                 if(box != null)
-                    box.Content = itemsSource[i].ToString();
+                    box.Content = box.Tag == null ? "<Leer>" : box.Tag.ToString();
             }
         }
 
