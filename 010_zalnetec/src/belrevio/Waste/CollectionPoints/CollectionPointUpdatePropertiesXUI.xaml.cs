@@ -169,6 +169,11 @@ namespace zalnetec.awm.Waste.CollectionPoints
         {
             try
             {
+                if (this.input.StreetColumn == null || this.input.HousenumberColumn == null || this.input.ZipcodeColumn == null || this.input.CityColumn == null)
+                {
+                    MessageBox.Show("Die Spalten für Straße, Hausnummer, PLZ und Ort konnten nicht alle erkannt werden");
+                    return;
+                }
                 results = new List<ChangeResult>();
                 // Counts rows that found a point, for the summary message; rows without a match
                 // still produce a result.
