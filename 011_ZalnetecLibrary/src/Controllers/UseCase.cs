@@ -45,7 +45,7 @@ namespace Zalnetec.Library.Controllers
             {
                 if (this.thread != null)
                 {
-                    if (abort)
+                    if (!abort)
                     {
                         abortThread = true;
                     }
@@ -93,11 +93,11 @@ namespace Zalnetec.Library.Controllers
                 thread = new Thread(Implementation);
                 thread.Name = name;
                 thread.SetApartmentState(ApartmentState.STA);
-                thread.Start();
-
                 //Am schluss oder wenn abgebrochen wird lösche ich die Thread-Instanz
                 base.Finished += (sender, message) => { this.thread = null; };
                 base.Aborted += (sender, exception) => { this.thread = null; };
+
+                thread.Start();
             }
             catch (Exception ex)
             {
