@@ -31,12 +31,12 @@ namespace Zalnetec.Library.Tests
         }
 
         [Theory]
-        [InlineData(ListSortDirection.Ascending, "a|Halle 1|Halle 2|Halle 10|Halle 10b")]
-        // The shorter of two equal beginnings stays first either way.
-        [InlineData(ListSortDirection.Descending, "Halle 10|Halle 10b|Halle 2|Halle 1|a")]
+        [InlineData(ListSortDirection.Ascending, "a|Halle 1|Halle 2|Halle 10|Halle 10b|Halle 99999999999")]
+        // Descending is the exact reverse of ascending, the shorter of two equal beginnings included.
+        [InlineData(ListSortDirection.Descending, "Halle 99999999999|Halle 10b|Halle 10|Halle 2|Halle 1|a")]
         public void AlphanumComparatorSortsNumbersByValue(ListSortDirection direction, string expected)
         {
-            var names = new[] { "Halle 10", "a", "Halle 2", "Halle 10b", "Halle 1" };
+            var names = new[] { "Halle 10", "a", "Halle 99999999999", "Halle 2", "Halle 10b", "Halle 1" };
             Array.Sort(names, new AlphanumComparator { SortDirection = direction });
             Assert.Equal(expected, string.Join("|", names));
         }

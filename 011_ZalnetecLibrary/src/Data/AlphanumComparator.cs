@@ -55,23 +55,22 @@ namespace Zalnetec.Library.Data
 
             int marker1 = 0;
             int marker2 = 0;
-            int result2 = 0;
 
             // Walk through two the strings with two markers.
             while (marker1 < length1 || marker2 < length2)
             {
                 // The string that runs out of chunks first sorts before the other. This return
-                // does not pass through the SortDirection flip below.
+                // honours SortDirection as well.
                 if (marker1 >= length1)
                 {
                     // s1 is shorter
-                    return -1;
+                    return SortDirection == ListSortDirection.Descending ? 1 : -1;
                 }
 
                 if (marker2 >= length2)
                 {
                     // s2 is shorter
-                    return 1;
+                    return SortDirection == ListSortDirection.Descending ? -1 : 1;
                 }
 
                 // Walk through one chunk on each string
@@ -112,18 +111,17 @@ namespace Zalnetec.Library.Data
                 if (char.IsDigit(space1[0]) && char.IsDigit(space2[0]))
                 {
                     // Numeric chunks compare as integers, so "file2" sorts before "file10", and
-                    // "007" equals "7". A digit run beyond the int range throws OverflowException.
-                    int thisNumericChunk = Convert.ToInt32(space1.ToString());
-                    result2 = Convert.ToInt32(space2.ToString());
+                    // "007" equals "7". Digit runs of any length are supported.
+                    string thisNumericChunk = space1.ToString().TrimStart('0');
+                    string otherNumericChunk = space2.ToString().TrimStart('0');
 
-                    if (thisNumericChunk < result2)
+                    if (thisNumericChunk.Length != otherNumericChunk.Length)
                     {
-                        result = -1;
+                        result = thisNumericChunk.Length < otherNumericChunk.Length ? -1 : 1;
                     }
-
-                    if (thisNumericChunk > result2)
+                    else
                     {
-                        result = 1;
+                        result = Math.Sign(string.CompareOrdinal(thisNumericChunk, otherNumericChunk));
                     }
                 }
                 else
