@@ -27,7 +27,9 @@ namespace Zalnetec.Library.Data {
 				}
 				
 				maxSize = value; 
-				CheckCacheSize();
+				while (cache.Count > maxSize) {
+					CheckCacheSize();
+				}
 			}
 		}
 
