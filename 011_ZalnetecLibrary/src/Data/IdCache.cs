@@ -139,7 +139,7 @@ namespace Zalnetec.Library.Data
                 {
                     // Matching is by ID only. The event reports the objects passed in, which need
                     // not be the cached instances.
-                    if (cache.ContainsKey(obj.Id))
+                    if (obj.Id != LayerObject.NoId && cache.ContainsKey(obj.Id))
                     {
                         cache.Remove(obj.Id);
                         removedObjects.Add(obj);
@@ -176,11 +176,14 @@ namespace Zalnetec.Library.Data
             List<T> removedObjects = new List<T>();
             // Keys are first mapped to the cached instances, then removed through the object
             // overload so that ItemsRemoved is raised.
-            foreach (int key in keys)
+            lock (cache)
             {
-                if (cache.ContainsKey(key))
+                foreach (int key in keys)
                 {
-                  removedObjects.Add(cache[key]);
+                    if (key != LayerObject.NoId && cache.ContainsKey(key))
+                    {
+                      removedObjects.Add(cache[key]);
+                    }
                 }
             }
             Remove(removedObjects);
