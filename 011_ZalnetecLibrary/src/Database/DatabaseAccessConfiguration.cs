@@ -107,11 +107,11 @@ namespace Zalnetec.Library.Database
             // name containing a space is rejected last.
             if (String.IsNullOrEmpty(this.DatabaseUsername))
                 throw new ArgumentException("Der Datenbankzugriff benötigt einen Benutzernamen");
-            if (String.IsNullOrEmpty(this.Name))
+            if (String.IsNullOrEmpty(this.DatabaseName))
                 throw new ArgumentException("Der Datenbankzugriff benötigt einen Datenbanknamen");
             if (String.IsNullOrEmpty(this.DatabaseHostname))
                 throw new ArgumentException("Der Datenbankzugriff benötigt einen Datenbankserver");
-            if (this.Name.Contains(" "))
+            if (this.DatabaseName.Contains(" "))
                 throw new System.ArgumentException("Der Datenbankname darf keine Leerzeichen enthalten", "DatabaseName");
         }
 
