@@ -120,9 +120,8 @@ namespace Zalnetec.Library.Database
             {
                 if (!reader[columnName].Equals(DBNull.Value))
                 {
-                    // A direct unbox, so the column must hold exactly an Int32; other numeric
-                    // types throw, unlike the DataRow overload, which converts.
-                    return (int)reader[columnName];
+                    // Converted like the DataRow overload, so other numeric types are accepted.
+                    return Convert.ToInt32(reader[columnName]);
                 }
                 return 0;
             }
@@ -195,8 +194,8 @@ namespace Zalnetec.Library.Database
             {
                 if (!reader[columnName].Equals(DBNull.Value))
                 {
-                    // A direct unbox, so a float or decimal column throws here.
-                    return (double)reader[columnName];
+                    // Converted, so a float or decimal column is accepted here.
+                    return Convert.ToDouble(reader[columnName]);
                 }
                 return 0;
             }
@@ -208,20 +207,24 @@ namespace Zalnetec.Library.Database
             {
                 if (!row[columnName].Equals(DBNull.Value))
                 {
-                    // A direct unbox, as in the reader overload; a float or decimal column throws.
-                    return (double)row[columnName];
+                    // Converted, as in the reader overload; a float or decimal column is accepted.
+                    return Convert.ToDouble(row[columnName]);
                 }
                 return 0;
             }
 
             /// <summary>
             /// Liefert ein gültiges DateTime aus einem Wert. 
-            /// Ist der Wert NULL oder kein MySqlDateTime, wird der Standardwert zurückgeliefert
+            /// Ist der Wert NULL oder weder DateTime noch MySqlDateTime, wird der Standardwert zurückgeliefert
             /// </summary>
             private static DateTime ConvertToDateTime(object value, DateTime defaultValueOnFailure)
             {
-                // Only MySqlDateTime values are turned into a DateTime; a plain DateTime, such as
-                // one from SQLite, also falls back to the default.
+                // A plain DateTime, such as one from SQLite, is returned as it is; MySqlDateTime
+                // values are turned into a DateTime.
+                if (value is DateTime dateTime)
+                {
+                    return dateTime;
+                }
                 if (value != null && !value.Equals(DBNull.Value) && value is MySqlDateTime mySqlDateTime)
                 {
                     return mySqlDateTime.Value;
