@@ -32,7 +32,7 @@ namespace Zalnetec.Utils.Extensions
                     var items = (IEnumerable)item.Value;
                     foreach (var item1 in items)
                     {
-                        sb.AppendFormat("\t{0}", item1.ToString());
+                        sb.AppendFormat("\t{0}", item1 != null ? item1.ToString() : "NULL");
                         sb.AppendLine();
                     }
                 }

@@ -35,7 +35,7 @@ namespace Zalnetec.Library.Extensions
                 {
                     foreach (var item in (IEnumerable)field.Value)
                     {
-                        details.AppendFormat("\t{0}", item.ToString());
+                        details.AppendFormat("\t{0}", item != null ? item.ToString() : "NULL");
                         details.AppendLine();
                     }
                 }
