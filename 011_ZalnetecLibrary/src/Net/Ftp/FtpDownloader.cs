@@ -69,16 +69,18 @@ public class FtpDownloader : Controllers.Verbose
 					var folder = Path.Combine( localDirectory, content );
 					Directory.CreateDirectory( folder ); // Make a subfolder locally.
 					// The trailing slash keeps the URI a directory, so NLST lists its contents.
-					DownloadTree( folder, Path.Combine( remoteDirectory, content ) + "/", filenameHandler );
+					downloads.AddRange( DownloadTree( folder, Path.Combine( remoteDirectory, content ) + "/", filenameHandler ) );
 				}
 				else
 				{
 					Download( Path.Combine( remoteDirectory, content ), localDirectory, filenameHandler );
+					downloads.Add( Path.Combine( remoteDirectory, content ).Replace( '\\', '/' ) );
 				}
 			}
 		}
 		catch (Exception)
         {
+			throw;
         }
 		
 		return downloads;
@@ -144,7 +146,7 @@ public class FtpDownloader : Controllers.Verbose
 
 		try
 		{
-			var response = (FtpWebResponse)ftpRequest.GetResponse();
+			using var response = (FtpWebResponse)ftpRequest.GetResponse();
 		}
 		catch( WebException ex )
 		{
