@@ -111,9 +111,10 @@ namespace Zalnetec.Library.Serialization
         {
             ex._Workbook theWorkbook = null;
             ex._Worksheet theWorksheet = null;
+            ApplicationClass theApplication = null;
             try
             {
-                var theApplication = new ApplicationClass();
+                theApplication = new ApplicationClass();
                 theWorkbook = theApplication.Workbooks.Open(fileName);
                 theWorksheet = (ex._Worksheet)theWorkbook.Worksheets[workSheet];
 
@@ -135,6 +136,11 @@ namespace Zalnetec.Library.Serialization
             {
                 if (theWorkbook != null)
                     theWorkbook.Close();
+                if (theApplication != null)
+                {
+                    theApplication.Quit();
+                    ReleaseExcelObject(theApplication);
+                }
             }
 
         }
@@ -148,9 +154,10 @@ namespace Zalnetec.Library.Serialization
         {
             ex._Workbook theWorkbook = null;
             ex._Worksheet theWorksheet = null;
+            ApplicationClass theApplication = null;
             try
             {
-                var theApplication = new ApplicationClass();
+                theApplication = new ApplicationClass();
                 theWorkbook = theApplication.Workbooks.Open(fileName);
                 theWorksheet = (ex._Worksheet)theWorkbook.Worksheets[workSheet];
 
@@ -180,6 +187,7 @@ namespace Zalnetec.Library.Serialization
                 target.Value2 = dataContainer;
 
                 theWorksheet.Columns.AutoFit();
+                theWorkbook.Save();
                 ReleaseExcelObject(theWorksheet);
             }
             catch (Exception)
@@ -190,6 +198,11 @@ namespace Zalnetec.Library.Serialization
             {
                 if (theWorkbook != null)
                     theWorkbook.Close();
+                if (theApplication != null)
+                {
+                    theApplication.Quit();
+                    ReleaseExcelObject(theApplication);
+                }
             }
 
         }

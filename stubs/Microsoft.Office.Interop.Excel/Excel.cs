@@ -15,6 +15,11 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         public Workbooks Workbooks { get; private set; }
+
+        /// <summary>No Excel process runs here: the workbooks close themselves.</summary>
+        public void Quit()
+        {
+        }
     }
 
     public class Workbooks
