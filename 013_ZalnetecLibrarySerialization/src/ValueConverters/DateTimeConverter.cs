@@ -69,6 +69,7 @@ namespace Zalnetec.Library.Serialization.ValueConverters
 			// Output uses the first given format, or "dd.MM.yyyy" when none is set.
 			var format = formats.FirstOrDefault();
 			if (String.IsNullOrEmpty(format)) format = "dd.MM.yyyy";
+			if (format == "OADate") return ((DateTime)obj).ToOADate().ToString();
 			return ((DateTime)obj).ToString(format);
 		}
 	}
