@@ -428,16 +428,16 @@ namespace NativeInterop
                         // forward targets are searched, both here and in the named case.
                         if (jumpInstruction.target.RelativeCount > 0f)
                         {
+                            float remaining = jumpInstruction.target.RelativeCount;
                             for (int num4 = index + 1; num4 < this.Instructions.Count; num4++)
                             {
                                 StyleInstruction jump = this.Instructions[num4] as StyleInstruction;
                                 if (jump is LabelInstruction)
                                 {
-                                    // RelativeCount is decremented in place. If the loop runs
-                                    // again, a jump resolved in an earlier pass starts at 0 and
-                                    // falls through to the name lookup instead.
-                                    jumpInstruction.target.RelativeCount--;
-                                    if (jumpInstruction.target.RelativeCount == 0f)
+                                    // A local copy of RelativeCount is decremented, so a later
+                                    // pass of the loop resolves the same jump again.
+                                    remaining--;
+                                    if (remaining == 0f)
                                     {
                                         jumpInstruction.target.Address = jump.Offset;
                                         flag = true;
