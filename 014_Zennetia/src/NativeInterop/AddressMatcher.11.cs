@@ -94,8 +94,8 @@ NeedsRefinement=(true);return result;}
 /// <summary>
 /// Any child that is ForwardReady makes Accept return false before children report progress.
 /// </summary>
-public bool Accept(int step){bool result=(false);if(HasTerminalChild)return false;
-// Because result starts false and is only combined with &&, the loop cannot make it true; it still
+public bool Accept(int step){bool result=(true);if(HasTerminalChild)return false;
+// Result starts true and any dirty child makes it false; the loop still
 // runs ReportProgress on every child and may set NeedsRefinement.
 foreach(SearchNode child in childList){if(!child.ReportProgress(step))
 NeedsRefinement=(true);result=result&&((!child.IsDirty));}
