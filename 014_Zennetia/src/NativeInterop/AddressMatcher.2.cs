@@ -15,15 +15,16 @@ namespace NativeInterop {
                     // moves the span past the group's width and resets its length before
                     // recursing.
                     if (target.IsPureSubstitution && target.Edits.Count == 0) {
-                        span.NodeIndex3 = target.NodeIndex;
-                        span.Offset += node.Group.Width;
-                        span.Length = 0;
-                        this.UpdateSearchFlags(ref span);
-                        System.Collections.Generic.List<NodeSpan> expanded = this.ExpandCursors(span, selectTargets);
+                        NodeSpan branch = span;
+                        branch.NodeIndex3 = target.NodeIndex;
+                        branch.Offset += node.Group.Width;
+                        branch.Length = 0;
+                        this.UpdateSearchFlags(ref branch);
+                        System.Collections.Generic.List<NodeSpan> expanded = this.ExpandCursors(branch, selectTargets);
                         // A leaf with no further free substitutions is returned as itself, so
                         // every followed branch adds at least one span.
                         if (expanded.Count == 0) {
-                            expanded.Add(span);
+                            expanded.Add(branch);
                         }
                         results.AddRange(expanded);
                     }
@@ -233,7 +234,7 @@ namespace NativeInterop {
             // The search starts at index 1, so a leading space never yields an empty first word.
             // Each later word keeps its leading space because start is set to the space itself,
             // not one past it. "a b c" splits into "a", " b", " c".
-            for (int space = text.IndexOf( ' ', 1); space > 0; space = text.IndexOf(' ', space + 1)) {
+            for (int space = text.Length > 0 ? text.IndexOf( ' ', 1) : -1; space > 0; space = text.IndexOf(' ', space + 1)) {
                 words.Add(text.Substring(start, space - start));
                 start = space;
             }
