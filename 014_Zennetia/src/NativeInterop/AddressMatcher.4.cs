@@ -49,12 +49,15 @@ namespace NativeInterop
                 return results;
             }
 
-            // The span length is reset once, before the loop, so every candidate starts from the
-            // offset AppendSubstitutes left, not from the previous candidate's state.
+            // The span length is reset before the loop and the span is restored for each candidate,
+            // so every candidate starts from the offset AppendSubstitutes left, not from the
+            // previous candidate's state.
             span.Length = 0;
+            NodeSpan baseSpan = span;
 
             foreach (var candidate in node.Group.Children)
             {
+                span = baseSpan;
                 if (PassesProfileFilter(bindOptions, options.MaxResults, candidate)
                     && (candidate.IsOriginalPath || !useLocality))
                 {
@@ -66,10 +69,9 @@ namespace NativeInterop
                         if (!TryGetCandidates(candidate,
                             options, scores, out remainingScores))
                         {
-                            // One candidate whose required edits cannot be taken from the score
-                            // list stops the whole search, and the results collected so far are
-                            // discarded.
-                            return new List<SearchResult2>();
+                            // A candidate whose required edits cannot be taken from the score
+                            // list is skipped.
+                            continue;
                         }
 
                         bool withinDistance =
