@@ -28,10 +28,15 @@ namespace NativeInterop
                     return false;
                 }
                 // The result of Condition is worked out once per node. Setting IsInverted below
-                // stops later calls from running it again, so a rejection seen here is not
-                // reported on the next visit.
+                // stops later calls from running it again, so a rejection seen here is kept
+                // and reported on later visits.
                 isRejected = !wordSets.Condition(this, span);
+                wordSets.IsRejected = isRejected;
                 wordSets.IsInverted = true; // Internally computed and stored in cache.
+            }
+            else
+            {
+                isRejected = wordSets.IsRejected;
             }
             // A node with no child group gives false here even when the filter has passed.
             return node.Group != null; // if there is children in spelling index then check is hit
