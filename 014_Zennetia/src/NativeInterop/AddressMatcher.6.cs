@@ -194,7 +194,11 @@ namespace NativeInterop
 					includeEnd = true;
 					group = endNode.ParentNodeInfo;
 					if (group == null)
-						return null;
+					{
+						Set<int> single = new Set<int>();
+						single.Add(endNode.NodeIndex);
+						return CollectDescendants(new QueryNode[]{Nodes[startSpan.NodeIndex3]}, single);
+					}
 				}
 			}
 
