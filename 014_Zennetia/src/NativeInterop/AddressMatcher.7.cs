@@ -44,10 +44,10 @@ namespace NativeInterop
             // corrected hits into exact as well.
             combined = exact;
             combined.AddRange(corrected);
-            // With no corrected hits, minStart stays 0, so only hits starting at position 0 get
-            // Flag11. Otherwise the earliest start among all hits is used; for example, hits
+            // With no hits at all, minStart stays 0 and nothing is flagged. Otherwise the
+            // earliest start among all hits is used; for example, hits
             // starting at 4, 2 and 2 flag both ranges that start at 2.
-            var minStart = corrected.Count > 0 ? ArrayUtils.Min(combined, delegate(AddressCandidate item)
+            var minStart = combined.Count > 0 ? ArrayUtils.Min(combined, delegate(AddressCandidate item)
             {
                 return item.Start;
             }) : 0;
