@@ -136,10 +136,14 @@ namespace NativeInterop
             {
                 // Grouped nodes resolve to the target of their first match through the first-node
                 // lists, with no added error.
-                return CollectMatches(
+                var matches = CollectMatches(
                     span,
                     ErrorBudget.Empty,
-                    _ => _.FirstNodes)[0].Target;
+                    _ => _.FirstNodes);
+                if(matches.Count > 0)
+                {
+                    return matches[0].Target;
+                }
             }
             return this.ConsumeNode(span);
         }
@@ -296,6 +300,10 @@ namespace NativeInterop
                 }
                 var group = node.Group;
                 var results = new List<SearchResult2>();
+                if(group == null)
+                {
+                    return results;
+                }
                 foreach(var child in group.Children)
                 {
                     // Children are followed only when their substitute type overlaps the requested
