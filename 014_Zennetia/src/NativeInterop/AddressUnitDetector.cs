@@ -511,7 +511,7 @@ namespace NativeInterop
 
 				// This is the number, marker, number pattern with optional spaces around the
 				// marker. It is accepted only when a digit follows the marker; otherwise the
-				// spaces after the marker are rewound.
+				// marker and the spaces after it are rewound.
 				if (!asi.Complete && asi.CurrentChar == lexicon.TrailingMarker)
 				{
 					asi.IgnoreCurrentChar();
@@ -524,7 +524,7 @@ namespace NativeInterop
 						addressUnit = new AddressUnit(UnitType.Unit, unitNumber);
 						return true;
 					}
-					asi.ResetCurrentToken(skippedAfter);
+					asi.ResetCurrentToken(skippedAfter + 1);
 				}
 
 				// The spaces before the marker are rewound unless the next character is the
