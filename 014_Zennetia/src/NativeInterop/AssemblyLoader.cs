@@ -28,6 +28,7 @@ namespace NativeInterop
 				
 				try { loadedasm = Assembly.Load ( Path.GetFileNameWithoutExtension ( dll ) ); }
 				catch ( System.IO.IOException ) { }
+				catch ( BadImageFormatException ) { continue; }
 				
 				if ( ( loadedasm == null ) )
 				{
