@@ -20,6 +20,7 @@ namespace NativeInterop
 		int cmNumThreads;
 		int cmNumThreadsTotal;
 		int cmRetryDelay;
+		int cmMaxQueueLength = int.MaxValue;
 		GeoStreamClient httpInterface;
 		bool isCaching;
 		readonly object sync = new object();
@@ -73,8 +74,8 @@ namespace NativeInterop
 		}
 		public int MaxQueueLength
 		{
-			get { return cmRetryDelay; }
-			set { cmRetryDelay = value; }
+			get { return cmMaxQueueLength; }
+			set { cmMaxQueueLength = value; }
 		}
 		public void Request(string URL, StatusChangedHandler IfErrorCallback, StatusChangedHandler IfSuccessCallback, Object stateObject, string strFilename)
 		{
@@ -192,10 +193,17 @@ namespace NativeInterop
 						// BadRequest raises the error event, and any other status raises neither.
 						if (httpResponse == null || StatusCodeClassifier.Classify(httpResponse.StatusCode) == PriorityLevel.Level5)
 							RetryRequest(asyncRequest);
-						else if (httpResponse.StatusCode == HttpStatusCode.BadRequest)
-							asyncRequest.ThrowErrorEvent(this, asyncRequest);
+						else
+						{
+							if (httpResponse.StatusCode == HttpStatusCode.BadRequest)
+								asyncRequest.ThrowErrorEvent(this, asyncRequest);
+							m_dictRequestsWaiting.Remove(asyncRequest.URL);
+						}
 
-						// Skips the completion step, so after an error the URL stays in the
+						if (httpResponse != null)
+							httpResponse.Close();
+
+						// Skips the completion step; a URL awaiting retry stays in the
 						// waiting dictionary.
 						continue;
 					}
@@ -247,6 +255,7 @@ namespace NativeInterop
 			else
 			{
 				LogDetails("Giving up on request {0}", cpRequest.URL);
+				m_dictRequestsWaiting.Remove(cpRequest.URL);
 			}
 		}
 		void LogDetails(string message, params object[] p)
