@@ -49,7 +49,7 @@ namespace NativeInterop
 			FileNameLocationTrieRegions = GetTrieRegionsFileName(countryRestriction);
 			FileNameLocationTrieRegionsOther = GetRegionsFileName(countryRestriction);
 			Repository = simpleRepository;
-			Postcoder = CreatePostcoder((int)Repository.Id, countryRestriction);
+			Postcoder = CreatePostcoder(Repository == null ? -1 : (int)Repository.Id, countryRestriction);
 		}
 
 		protected virtual global::NativeInterop.PostcodeLookup CreatePostcoder(int sourceId, Country countryRestriction)
@@ -157,7 +157,7 @@ namespace NativeInterop
 				BoundingBox boundingBox = null;
 				foreach (BoundingBox newBounding in repo.BoundingBoxes)
 				{
-					if (boundingBox == null)
+					if (boundingBox == null && newBounding != null)
 						boundingBox = new BoundingBox(newBounding);
 					else if(newBounding != null)
 						boundingBox.Add(newBounding);
@@ -489,9 +489,9 @@ namespace NativeInterop
 								options.MaxResults = child.Level;
 								results.AddRange(query.QueryGraph.MatchText(normalizedText, null, span, 0, AddressMatcher.SubstituteKind.Flag2, substituteKind, options, AddressMatcher.BindOptions.None, true, false, out partial, out limited, null, null));
 								partialFound = partialFound | partial;
+								limitReached = limitReached | limited;
 							}
 						}
-						limitReached = limitReached | limited;
 
 						foreach (AddressMatcher.SearchResult2 result in results)
 						{
@@ -750,7 +750,7 @@ namespace NativeInterop
 			public SearchNode(SearchNode parent, List<NameTrieBuilder.NameTrieNode> children, string text, bool isPrefix, int regionLevel)
 				: this(parent.Token, children, regionLevel)
 			{
-				Data = parent.Data;
+				Data = new RouteState(parent.Data);
 				Cost = parent.Cost + (isPrefix ? PrefixPenalty : 0d);
 				Errors = parent.Errors;
 				SourceCandidate = parent.SourceCandidate;
