@@ -446,7 +446,7 @@ namespace NativeInterop
             var tokenCount = (place.Tags.Length + 1);
             int matched = 0;
             // The place has Tags.Length + 1 tokens, and the name is always compared last.
-            for (; (matched < tokenCount); matched = (matched + 1)) {
+            for (; ((matched < tokenCount) && (matched < (secondary.Length + primary.Length))); matched = (matched + 1)) {
                 var placeToken = ((matched == (tokenCount - 1)) 
                                 ? place.Name : place.Tags[((place.Tags.Length - matched) - 1)]);
                 var postcodeToken = ((matched < secondary.Length) 
