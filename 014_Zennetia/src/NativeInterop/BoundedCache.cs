@@ -31,6 +31,11 @@ namespace NativeInterop
         
         public void Add(TKey key, TValue value)
         {
+            if (nodes.ContainsKey(key))
+            {
+                throw new System.ArgumentException("An item with the same key has already been added.", "key");
+            }
+
             if ((nodes.Count == capacity))
             {
                     nodes.Remove(order.Last.Value.Key);
