@@ -14,15 +14,15 @@ namespace NativeInterop
             // These are out-slots that the native query fills with a pointer to the point array
             // and with the point count.
             var pointsPtr = Marshal.AllocHGlobal(IntPtr.Size);
-            var countPtr = Marshal.AllocHGlobal(IntPtr.Size);
+            var countPtr = Marshal.AllocHGlobal(sizeof(long));
             var result = new LatLon[0];
             try
             {
                 RepositoryNative.QueryIntersections(box.Rectangle.lat1, box.Rectangle.lon1,
                                                     box.Rectangle.lat2, box.Rectangle.lon2,
                                                     pointsPtr, countPtr);
-                // The count slot is read as 64 bits, but only IntPtr.Size bytes were allocated,
-                // which is 4 in a 32-bit process.
+                // The native side writes the count as a uint64, so its slot has eight bytes
+                // whatever the pointer width.
                 var count = (int)Marshal.ReadInt64(countPtr);
                 var points = Marshal.ReadIntPtr(pointsPtr);
                 result = new LatLon[count];
