@@ -248,8 +248,6 @@ namespace NativeInterop
                     // This needs a lock to avoid preemption of this method for the current thread
                     MergeEntry(layer, entry);
                 }
-
-                RecordEmptyResponse(layer);
             }
         }
 
