@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using Zennetia.SyraLor.Clustering;
@@ -191,8 +192,8 @@ namespace NativeInterop
         index.X++;
       }
 
-      // The rectangle is rebuilt from the range alone, so after a move it covers only the newly
-      // assigned cells.
+      // The rectangle is rebuilt from the range alone; TryMoveCluster widens it afterwards so it
+      // also covers the cells the cluster kept.
       CellRange bounds = this.grid.GetCellBounds(range);
       cluster.Rectangle.CopyFrom(bounds);
       cluster.UpdateCenterOfGravity();
@@ -241,6 +242,13 @@ namespace NativeInterop
       if (this.IsRegionFree(target))
       {
         this.AssignCellsToCluster(cluster, target);
+        CellRange combined = new CellRange(current.TopLeft, current.BottomRight);
+        combined.BottomLeftX = Math.Min(current.BottomLeftX, target.BottomLeftX);
+        combined.TopRightX = Math.Max(current.TopRightX, target.TopRightX);
+        combined.TopRightY = Math.Min(current.TopRightY, target.TopRightY);
+        combined.BottomLeftY = Math.Max(current.BottomLeftY, target.BottomLeftY);
+        cluster.Rectangle.CopyFrom(this.grid.GetCellBounds(combined));
+        cluster.UpdateCenterOfGravity();
         return true;
       }
 
