@@ -48,11 +48,14 @@ namespace NativeInterop {
             string key) {
             XmlNode section = this.LoadSectionNode();
             var values = new ArrayList();
+            string qualifiedKey = this.UseAppSettings ?
+                AppSettingsHelper.QualifySettingKey(key, this.SectionName)
+                : key;
             foreach (XmlNode entry in section.SelectNodes(
                 string.Format(System.Globalization.CultureInfo.
                               InvariantCulture,
                               "add[ @key = '{0}']",
-                              key))) {
+                              qualifiedKey))) {
                 if (entry.Attributes["value"] != null)
                     values.Add(entry.Attributes["value"].InnerText);
             }
@@ -169,9 +172,10 @@ namespace NativeInterop {
             XmlNode section = this.LoadSectionNode();
             // The matches are collected before the loop starts, so removing entries while looping
             // does not skip any.
-            foreach (XmlNode entry in section.SelectNodes(
-                String.Format("add[ @key = '{0}' ]", qualifiedKey))) {
-                section.RemoveChild(entry);
+            XmlNodeList matches = section.SelectNodes(
+                String.Format("add[ @key = '{0}' ]", qualifiedKey));
+            for (int i = matches.Count - 1; i >= 0; i--) {
+                section.RemoveChild(matches[i]);
             }
             section.OwnerDocument.Save(
                 this.ConfigFilePath == null ||
@@ -233,9 +237,9 @@ namespace NativeInterop {
                 if (node == null) {
                     node = document.
                         CreateElement("appSettings");
-                    // appSettings goes at the front so that configSections, if added later, can
-                    // still take the first position.
-                    parent.InsertBefore(node, parent.FirstChild);
+                    // appSettings goes right after configSections, or at the front when there
+                    // is none, so that configSections stays the first child.
+                    parent.InsertAfter(node, parent.SelectSingleNode("configSections"));
                 }
                 return node;
             }
@@ -273,7 +277,7 @@ namespace NativeInterop {
                 if (container == null) {
                     container = document.
                         CreateElement("appSettings");
-                    node.InsertBefore(container, node.FirstChild);
+                    node.InsertAfter(container, node.SelectSingleNode("configSections"));
                 }
                 return;
             }
