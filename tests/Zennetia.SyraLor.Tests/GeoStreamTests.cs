@@ -1,6 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Threading;
 using System.Web;
+using NativeInterop;
 using Xunit;
 using Zennetia.SyraLor.GeoStream;
 using Zennetia.SyraLor.GeoStream.Server;
@@ -40,6 +45,24 @@ namespace Zennetia.SyraLor.Tests
             Assert.Equal("GeoCode", request.method);
             Assert.Equal(7, request.id);
             Assert.Equal(new object[] { "Stephansplatz 1, 1010 Wien", "Austria" }, request.parameters);
+        }
+
+        [Fact]
+        public void CsvStatisticsKeepTheDecimalPointUnderAnAustrianCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-AT");
+            try
+            {
+                var view = new StatView("Load", "", "load", null, null);
+                var block = new StatBlock(new DateTime(2024, 1, 2, 3, 4, 5), new List<string> { "load" }, new List<double> { 1.5 });
+
+                Assert.Equal("Date,Load\r\n2024-01-02T03:04:05,1.5", new CsvStatFormatter().BuildStatReport(new List<StatView> { view }, new List<StatBlock> { block }));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Zennetia.SyraLor.GeoStream.Server;
 
 namespace NativeInterop
@@ -31,7 +32,7 @@ namespace NativeInterop
                 List<string> fields = new List<string> { block.Time.ToString("yyyy-MM-ddTHH:mm:ssK") };
                 fields.AddRange(
                     views.ConvertAll(view =>
-                        view.GetValue(block).ToString("0.###")));
+                        view.GetValue(block).ToString("0.###", CultureInfo.InvariantCulture)));
                 lines.Add(JoinFields(fields));
             }
             return lines;
