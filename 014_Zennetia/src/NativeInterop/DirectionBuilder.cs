@@ -852,9 +852,9 @@ namespace NativeInterop
                         }
                         if (entryLink != null)
                         {
-                            // The entry heading uses the link before the inbound one, not the
-                            // first link before the inner links that the loop found.
-                            outboundInter.EntryHeading = (float)inbounddir.Prev.EndHeading;
+                            // The entry heading uses the first link before the inner links that
+                            // the loop found.
+                            outboundInter.EntryHeading = (float)entryLink.EndHeading;
                         }
                     }
                     else if (outLink.Flags.MANEUVER)
@@ -1441,14 +1441,14 @@ namespace NativeInterop
                             string iDcardinal, usCardinal;
                             // Any bracketed part after " [" is dropped before comparing, so a name
                             // and its bracketed form still match.
-                            if (!string.IsNullOrEmpty(outDir.Name) && outDir.Name.IndexOf("[") > 0)
+                            if (!string.IsNullOrEmpty(outDir.Name) && outDir.Name.IndexOf(" [") >= 0)
                                 usCardinal = outDir.Name.Substring(0, outDir.Name.IndexOf(" ["));
                             else
                                 usCardinal = outDir.Name;
 
                             string iDCardinal;
 
-                            if (!string.IsNullOrEmpty(inDir.Name) && inDir.Name.IndexOf("[") > 0)
+                            if (!string.IsNullOrEmpty(inDir.Name) && inDir.Name.IndexOf(" [") >= 0)
                                 iDCardinal = inDir.Name.Substring(0, inDir.Name.IndexOf(" ["));
                             else
                                 iDCardinal = inDir.Name;
@@ -1458,7 +1458,7 @@ namespace NativeInterop
                             {
                                 if (s != null)
                                 {
-                                    if (s.IndexOf("[") > 0)
+                                    if (s.IndexOf(" [") >= 0)
                                         iDcardinal = s.Substring(0, s.IndexOf(" ["));
                                     else
                                         iDcardinal = s;
@@ -1492,7 +1492,7 @@ namespace NativeInterop
                             cardinalTakenCareOf = true;
                             // A link with no raw names, or a single blank name, clears isHighway,
                             // so Flag2 is false for the whole intersection.
-                            if (names.RawNamesArray.Length == 0 || (names.RawNamesArray.Length == 1 && names.RawNamesArray[0].Trim().Length == 0))
+                            if (names.RawNamesArray.Length == 0 || (names.RawNamesArray.Length == 1 && string.IsNullOrWhiteSpace(names.RawNamesArray[0])))
                             {
                                 isHighway = false;
                                 cardinalTakenCareOf = false;
