@@ -94,6 +94,7 @@ namespace NativeInterop
             // This keeps the watcher and its FileSystemWatcher reachable while the thread blocks.
             // Without it they could be collected and events would stop.
             GC.KeepAlive(w);
+            w.Stop();
         }
 
         protected virtual bool TryAcquireMutex(Mutex waiting)
@@ -222,9 +223,12 @@ namespace NativeInterop
                     stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     try
                     {
-                        // Bitmap keeps the stream for its lifetime, so closing it in finally can
-                        // leave the returned image unusable for later pixel access.
-                        image = new Bitmap(stream);
+                        // Bitmap keeps the stream for its lifetime, so the decoded image is copied
+                        // before the stream is closed in finally.
+                        using (Bitmap decoded = new Bitmap(stream))
+                        {
+                            image = new Bitmap(decoded);
+                        }
                     }
                     catch (ArgumentException)
                     {
@@ -393,12 +397,19 @@ namespace NativeInterop
                         }
                         catch (ArgumentException)
                         {
+                            m_DirectorySize_ -= ((CacheFileEntry)m_FileCreationTime_[idx]).Size;
                         }
                     }
                     // A null list marks the scan as done. From then on, events update the map
                     // directly.
                     m_FileCreationTime_ = null;
                 }
+            }
+
+            public void Stop()
+            {
+                watcher_.EnableRaisingEvents = false;
+                watcher_.Dispose();
             }
 
             private void MapDirectory(string dir)
@@ -409,8 +420,11 @@ namespace NativeInterop
                 {
                     FileInfo info = new FileInfo(filename);
 
-                    m_FileCreationTime_.Add(new CacheFileEntry(filename, info.CreationTime, info.Length));
-                    m_DirectorySize_ += info.Length;
+                    lock (currentContents_)
+                    {
+                        m_FileCreationTime_.Add(new CacheFileEntry(filename, info.CreationTime, info.Length));
+                        m_DirectorySize_ += info.Length;
+                    }
                 }
 
                 string[] arrDirectories = Directory.GetDirectories(dir);
