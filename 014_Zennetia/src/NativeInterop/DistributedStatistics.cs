@@ -412,17 +412,21 @@ namespace NativeInterop
 			statistics.Server = SERVERS_DIRECTORY;
 			string objectPath = GenerateObjectKey(statistics);
 
-			if (serverHeaderCache.ContainsKey(objectPath)) {
-				// A cached server entry is reused for up to one day (serverHeaderResilience). Only
-				// non-null reads are cached, so a missing entry is read again on each call.
-				if (this.CurrentTime.Subtract(serverHeaderCache[objectPath].ModificationDate) < (serverHeaderResilience)) {
-					return serverHeaderCache[objectPath].Content;
+			lock (serverHeaderCache) {
+				if (serverHeaderCache.ContainsKey(objectPath)) {
+					// A cached server entry is reused for up to one day (serverHeaderResilience). Only
+					// non-null reads are cached, so a missing entry is read again on each call.
+					if (this.CurrentTime.Subtract(serverHeaderCache[objectPath].ModificationDate) < (serverHeaderResilience)) {
+						return serverHeaderCache[objectPath].Content;
+					}
 				}
 			}
 			string serverHeader = GetStoredContent(statistics);
 
 			if (serverHeader != null) {
-				serverHeaderCache[objectPath] = new CachedContent(serverHeader, this.CurrentTime);
+				lock (serverHeaderCache) {
+					serverHeaderCache[objectPath] = new CachedContent(serverHeader, this.CurrentTime);
+				}
 			}
 
 			return serverHeader;
