@@ -672,11 +672,12 @@ namespace NativeInterop
 
 			// Right align so we can look for partials.
 			var min = -1;
+			var lastWord = needle[needle.Length - 1];
 			for (var i = underWordBoundaryTolerance; i <= overWordBoundaryTolerance; i++)
 			{
 				// Ordinal comparison means the prefix match is case-sensitive and does not depend
 				// on culture.
-				if (haystack[i - 1].StartsWith(needle[needle.Length - 1], StringComparison.Ordinal))
+				if (haystack[i - 1].StartsWith(lastWord, StringComparison.Ordinal))
 				{
 					// Since we're finding how many characters to match / edit distance, then we should match the whole word.
 					needle[needle.Length - 1] = haystack[i - 1];
@@ -687,9 +688,8 @@ namespace NativeInterop
 
 					if (distance != -1)
 					{
-						// This keeps the largest of the distances that qualified, even though the
-						// variable is named min.
-						if (min == -1 || min < distance)
+						// This keeps the smallest of the distances that qualified.
+						if (min == -1 || distance < min)
 						{
 							min = distance;
 						}
@@ -1070,7 +1070,7 @@ namespace NativeInterop
 					}
 				}
 
-				if (k >= commitIndex)
+				if (k >= commitIndex && cost <= state.MaxDistance)
 				{
 					if (cost <= endCost || endCost == -1)
 					{
@@ -1439,7 +1439,7 @@ namespace NativeInterop
 				{
 					// Walks from TailLimit down to TailLength1 looking for a space. The value
 					// returned is one less than the tail length at which it was found.
-					for (var i = TailLimit; i >= TailLength1; i--)
+					for (var i = TailLimit; i >= Math.Max(TailLength1, 1); i--)
 					{
 						if (Text1[Text1.Length - i] == ' ')
 						{
