@@ -164,7 +164,7 @@ namespace NativeInterop
 			var localIndex = GetBlockIndexForTime(dateTime, Statistics.Collation.TwoHourCollation);
 			lock (_statBlockLock)
 			{
-				if (_statBlock != null && !ReferenceEquals(_statBlock, statBlock))
+				if (_statBlock != null && !_statBlock.IsSameKey(statBlock))
 					AddArchiveData(dateTime, statList);
 
 				SaveMinuteBlock(statBlock, statList, localIndex, index);
@@ -548,10 +548,6 @@ namespace NativeInterop
 							continue;
 						}
 
-						// The time given is the start of the bucket this line falls into. With
-						// fetchBlockCount 3, buckets are 15 minutes, so the fourth bucket starts
-						// at 00:45.
-						statBlock = DeserializeFromString(day.Date.AddMinutes(minutesPerFetch * statblocks.Count), line);
 						// Indices missing from the file are filled with empty blocks so that later
 						// lines still land in the right fetch bucket.
 						for (; index < lineIndex; index++)
@@ -560,6 +556,10 @@ namespace NativeInterop
 							CombineStatBlocks(currentStatBlock, statblocks, index, fetchBlockCount);
 						}
 
+						// The time given is the start of the bucket this line falls into. With
+						// fetchBlockCount 3, buckets are 15 minutes, so the fourth bucket starts
+						// at 00:45.
+						statBlock = DeserializeFromString(day.Date.AddMinutes(minutesPerFetch * statblocks.Count), line);
 						CombineStatBlocks(statBlock, statblocks, index, fetchBlockCount);
 						index++;
 					}
