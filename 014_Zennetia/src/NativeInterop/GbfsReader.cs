@@ -84,7 +84,7 @@ namespace NativeInterop
                 {
                     // Skips the two-byte flags word at the start of the node record.
                     this.stream.Seek((long)((ulong)(offset + 2u)), SeekOrigin.Begin);
-                    offset = this.ReadUInt32();
+                    offset = this.ReadUInt32() & 1073741823u;
                     // Only the low 29 bits are the name offset; the top three carry other data.
                     uint nameOffset = this.ReadUInt32() & 536870911u;
                     text = this.ReadString(nameOffset);
