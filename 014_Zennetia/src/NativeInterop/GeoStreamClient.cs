@@ -510,7 +510,11 @@ namespace NativeInterop
                             }
                         }
 
-                        responseReady.WaitOne();
+                        if (!responseReady.WaitOne(request.Timeout)) {
+                            request.Abort();
+                            responseReady.WaitOne();
+                            throw new WebException("The operation has timed out", WebExceptionStatus.Timeout);
+                        }
 
                         if (error != null) {
                             throw error;
