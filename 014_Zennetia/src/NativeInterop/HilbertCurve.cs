@@ -128,7 +128,7 @@ namespace NativeInterop
 			{
 				// Stop splitting once quads reach k_SkipLevel, because ComputePrefixKey never
 				// encodes finer levels.
-				if (queue.Peek().Level <= k_SkipLevel)
+				if (queue.Count == 0 || queue.Peek().Level <= k_SkipLevel)
 					break;
 				// get level of item at top
 				HilbertQuad nextPCRData = queue.Dequeue();
