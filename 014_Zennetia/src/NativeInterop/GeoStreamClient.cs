@@ -506,6 +506,7 @@ namespace NativeInterop
                         // was published.
                         lock (syncRoot) {
                             if (activeRequest == null) {
+                                responseReady.WaitOne();
                                 throw new GeoStreamRequestAbortedException();
                             }
                         }

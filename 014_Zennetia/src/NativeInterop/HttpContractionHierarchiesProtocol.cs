@@ -156,12 +156,14 @@ internal class HttpContractionHierarchiesProtocol : Zennetia.SyraLor.Internal.Ro
                         if (cancellationToken != null && cancellationToken.IsCancellationRequested)
                         {
                             webRequest.Abort();
+                            requestStreamEvent.WaitOne();
                             throw new RouteCanceledException();
                         }
 
                         if (timeoutToken != null && timeoutToken.IsCancellationRequested)
                         {
                             webRequest.Abort();
+                            requestStreamEvent.WaitOne();
                             throw new TimeoutException();
                         }
                     }
@@ -206,12 +208,14 @@ internal class HttpContractionHierarchiesProtocol : Zennetia.SyraLor.Internal.Ro
 		            if (cancellationToken != null && cancellationToken.IsCancellationRequested)
 		            {
 		                webRequest.Abort();
+		                responseEvent.WaitOne();
 		                throw new RouteCanceledException();
 		            }
 
 		            if (timeoutToken != null && timeoutToken.IsCancellationRequested)
 		            {
 		                webRequest.Abort();
+		                responseEvent.WaitOne();
 		                throw new TimeoutException();
 		            }
 		        }
