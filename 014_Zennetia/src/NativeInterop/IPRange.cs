@@ -11,7 +11,7 @@ namespace NativeInterop {
         private static byte[] ToIPv6Bytes(byte[] ipv4Bytes) {
             byte[] result = new byte[16];
             for (int b = 0; b < 12; b++) {
-                result[b] = 0;
+                result[b] = (byte)(b < 10 ? 0 : 0xff);
             }
             for (int c = 0; c < 4; c++) {
                 result[12 + c] = ipv4Bytes[c];
@@ -24,18 +24,20 @@ namespace NativeInterop {
                 return true;
             }
             byte[] own = address.GetAddressBytes();
+            uint effectiveMask = mask;
             byte[] theirs = other.GetAddressBytes();
             if (theirs.Length != own.Length) {
                 if (theirs.Length == 4 && own.Length == 16) {
                     theirs = ToIPv6Bytes(theirs);
                 } else if (theirs.Length == 16 && own.Length == 4) {
                     own = ToIPv6Bytes(own);
+                    effectiveMask += 96;
                 } else {
                     return false;
                 }
             }
             for (int c = 0; c < own.Length; c++) {
-                int bits = System.Math.Min(System.Math.Max(0, (int)mask - c * 8), 8);
+                int bits = System.Math.Min(System.Math.Max(0, (int)effectiveMask - c * 8), 8);
                 if (bits == 0) {
                     break;
                 }
