@@ -83,6 +83,7 @@ namespace NativeInterop
                     // caller cannot be handed the same object.
                     Image image3 = new Bitmap(image2);
                     this.Add(key, new Bitmap(image2));
+                    image2.Dispose();
                     return image3;
                 }
             }
