@@ -169,7 +169,7 @@ namespace NativeInterop
                             // entry unless its outbound link is a maneuver. Otherwise the left and
                             // right counts carry forward to the next handler.
                             if ((TurnLeft || TurnRight) && (desc.SecondType != IntersectionType.int_IntersectionEntry
-                                                            || !desc.outbound.Flags.MANEUVER) &&
+                                                            || desc.outbound.Flags.MANEUVER) &&
                                 (desc.SecondType != IntersectionType.int_RampEntry &&
                                  desc.SecondType != IntersectionType.int_RoundAboutEntry))
                             {
@@ -210,7 +210,7 @@ namespace NativeInterop
                             if (desc.IsWaypoint)
                             {
                                 desc.AddNote(new WayPointEvent(desc, directions));
-                                return this;
+                                return ret;
                             }
                             else
                             {
