@@ -68,6 +68,9 @@ namespace NativeInterop
                         
                         return null;
                     }
+                    if (verdict == LinkVerdict.Hold) {
+                        continue;
+                    }
 
                     int weight = RoadWeight(candidate.Link.Flags);
                     if (weight < bestWeight)
