@@ -15,6 +15,7 @@ namespace NativeInterop
         private TValue value;
         private Function<TValue> valueFactory;
         private Deferred ready;
+        private Exception error;
         internal LazyValue2(Function<TValue> factory)
         {
             valueFactory = factory;
@@ -42,9 +43,15 @@ namespace NativeInterop
             }
 
             if (pendingFactory != null) {
-                value = pendingFactory();
-                hasValue = true;
-                ready.Set();
+                try {
+                    value = pendingFactory();
+                    hasValue = true;
+                } catch (Exception e) {
+                    error = e;
+                    throw;
+                } finally {
+                    ready.Set();
+                }
             }
 
             return ready.BeginWait(callback, state);
@@ -53,6 +60,9 @@ namespace NativeInterop
         internal TValue EndGet(IAsyncResult asyncResult)
         {
             ready.EndWait(asyncResult);
+            if (error != null) {
+                throw new InvalidOperationException("The value factory failed.", error);
+            }
             return value;
         }
     }
