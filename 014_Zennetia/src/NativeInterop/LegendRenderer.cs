@@ -191,14 +191,14 @@ namespace NativeInterop
                 return entries;
             }
             double ratio = entries.Count/(double) 15;
-            int step = (int) Math.Floor(ratio);
+            int step = Math.Max(1, (int) Math.Floor(ratio));
             // The step is raised to the ceiling only when 15 picks at that step still fit inside
             // the list.
             if (Math.Ceiling(ratio)*14 < entries.Count)
             {
                 step = (int) Math.Ceiling(ratio);
             }
-            int start = (entries.Count - 14*step)/2;
+            int start = Math.Max(0, (entries.Count - 14*step)/2);
             var selected = new List<LegendEntry>();
             // This bound stops short of the end when the list has fewer than 15 entries.
             for (int index = 0; index < 15 && start + index*step < entries.Count; index++)
