@@ -19,8 +19,8 @@ namespace NativeInterop
     {
         LocalRouteCalculator2 backingRouteCalculator;
         /// <summary>
-        /// Starts signalled so Dispose does not block when no calculation has ever run. The worker
-        /// resets it while it runs.
+        /// Starts signalled so Dispose does not block when no calculation has ever run. It is reset
+        /// when a worker is started and set again when the worker ends.
         /// </summary>
         ManualResetEvent backingCalculatorClosed = new ManualResetEvent(true);
         readonly LocalRepository localRepository;
@@ -175,6 +175,7 @@ namespace NativeInterop
                         // The worker clears calculationThread under this same lock when it exits,
                         // so null here means no worker will read routeToCalculate again.
                         calculationThread = GBThread.CreateThread(StartCalculationThread, localRepository, "Route Calculation Thread", ThreadPriority.Normal);
+                        backingCalculatorClosed.Reset();
                         calculationThread.Start();
                     }
                     localCalculationThread = calculationThread;
@@ -230,6 +231,7 @@ namespace NativeInterop
                 if (calculationThread == null)
                 {
                     calculationThread = GBThread.CreateThread(StartCalculationThread, localRepository, "Route Calculation Thread", ThreadPriority.Normal);
+                    backingCalculatorClosed.Reset();
                     calculationThread.Start();
                 }
                 return false;
