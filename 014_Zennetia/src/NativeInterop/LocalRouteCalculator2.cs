@@ -78,10 +78,14 @@ namespace NativeInterop
             // for the step and is restored afterwards.
             var oldRepo = Repository.ThreadRepository;
             Repository.CurrentThreadRepository = localRepository;
-            var ret = calcState.TryAdvance();
-            Repository.CurrentThreadRepository = oldRepo;
-
-            return ret;
+            try
+            {
+                return calcState.TryAdvance();
+            }
+            finally
+            {
+                Repository.CurrentThreadRepository = oldRepo;
+            }
         }
 
         public bool Completed
@@ -137,6 +141,7 @@ namespace NativeInterop
 
         public bool RecalculateRoute(RouteStop start, RouteStop dest, RoutingStrategy strategy, RouteProgress routeProgress)
         {
+            cancellationToken = new CancellationToken();
             var oldRepo = Repository.ThreadRepository;
             Repository.CurrentThreadRepository = localRepository;
             try
