@@ -655,6 +655,10 @@ namespace  NativeInterop
                             regionBounds.Add(neighbourBounds);
                         }
                     }
+                    else
+                    {
+                        regionBounds = neighbours.BoundingBoxWithNeighbours ?? regionBounds;
+                    }
 
                     neighbours.BoundingBoxWithNeighbours = regionBounds;
                 }
