@@ -96,14 +96,13 @@ namespace NativeInterop{
 		}
 
 		/// <summary>
-		/// Style files are added before the built-in presets, so a file whose name matches a preset
-		/// name makes Add throw and stops the rebuild.
+		/// Style files are added after the built-in presets, so a file whose name matches a preset
+		/// name or an earlier file is skipped.
 		/// </summary>
 		public static void InitializeStyles() {
 			WriteLocked(
 				() => {
 					styles = new Dictionary<string, MapStyle>();
-					LoadStyleFiles();
 
 					// Lets LookupStyle(string.Empty) resolve to the built-in default style.
 					styles.Add(string.Empty, MapStyle.DefaultStyle);
@@ -113,6 +112,7 @@ namespace NativeInterop{
 					styles.Add(VectorStyleName, MapStyle.VectorStyle);
 					styles.Add(VectorSpeedStyleName, MapStyle.SpeedLimitStyle);
 					styles.Add(VectorTrafficStyleName, MapStyle.TrafficStyle);
+					LoadStyleFiles();
 
 					// Must run last so the id map covers both file styles and presets.
 					BuildStyleIdMap();
@@ -125,11 +125,12 @@ namespace NativeInterop{
 			foreach(var file in files) {
 				var style = MapStyle.Create(file.FullName);
 				if(style != null) {
-					// The name stops at the first dot, e.g. "night.v2.cam" gives "night"; two
-					// files with the same name in different directories or extensions make Add
-					// throw.
+					// The name stops at the first dot, e.g. "night.v2.cam" gives "night"; a
+					// file whose name is already taken, by a preset or an earlier file, is
+					// skipped.
 					string name = file.Name.Substring(0, file.Name.IndexOf('.'));
-					styles.Add(name, style);
+					if(!styles.ContainsKey(name))
+						styles.Add(name, style);
 				}
 			}
 		}
