@@ -117,6 +117,7 @@ namespace NativeInterop
 			// directly.
 			zooms = other.zooms.Clone() as int[];
 			zoomLevel = other.zoomLevel;
+			isVector = other.isVector;
 		}
 
 		internal static readonly int[] LegacyZoomLevels = Zennetia.SyraLor.MappingConstants.LegacyZoomLevels;
