@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Database;
@@ -47,15 +48,15 @@ namespace NativeInterop
         {
             // Accepts forms like "mm12", "milemarker: 12.5" or "(milemarker 12)"; the remaining
             // text after the number is returned as the highway query.
-            Match m = Regex.Match(query, @"^(mm|\(?milemarker)[ :]?(?<distance>\d+\.?\d*)\)?(?<rest>.*)", RegexOptions.IgnoreCase);
+            Match m = Regex.Match(query, @"^(mm|\(?milemarker)[ :]*(?<distance>\d+\.?\d*)\)?(?<rest>.*)", RegexOptions.IgnoreCase);
             if (m.Success)
             {
                 Group group = m.Groups["distance"];
                 if (group.Value == string.Empty)
                     return query;
-                // Parses with the current culture, so the '.' in the pattern acts as the decimal
-                // point only where the culture uses it.
-                milemarker = double.Parse(group.Value);
+                // Parses with the invariant culture, so the '.' in the pattern always acts as the
+                // decimal point.
+                milemarker = double.Parse(group.Value, CultureInfo.InvariantCulture);
                 return m.Groups["rest"].Value;
             }
             return query;
