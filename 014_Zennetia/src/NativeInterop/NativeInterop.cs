@@ -307,6 +307,7 @@ namespace NativeInterop
                 var fastest = strategy as RoutingStrategyFastest;
                 ret.put(UTurnPenaltyKey, fastest.UTurnPenalty.TotalSeconds);
                 ret.put(CrossingTurnPenaltyKey, fastest.CrossingTurnPenalty.TotalSeconds);
+                ret.put(PenalizeCrossingKey, !fastest.CrossAtTrafficSignalsUnpenalized);
                 // The non-crossing turn penalty is always sent as 0. Penalties are sent in
                 // seconds, so a 2.5 s U-turn penalty is written as 2.5.
                 ret.put(NonCrossingTurnPenaltyKey, 0);
@@ -350,10 +351,10 @@ namespace NativeInterop
             // member makes Enum.Parse throw.
             ret.RoadCrossingBehavior = (RoadCrossingBehavior)Enum.Parse(typeof(RoadCrossingBehavior), roadCrossingBehavior, true);
             // A missing key leaves the current centisecond value unchanged.
-            uint uTurnPenalty = json.opt<uint>(UTurnPenaltyKey, ret.InternalUTurnPenaltyCentiseconds);
-            ret.InternalUTurnPenaltyCentiseconds = uTurnPenalty;
-            uint crossingTurnPenalty = json.opt<uint>(CrossingTurnPenaltyKey, ret.InternalCrossingTurnPenaltyCentiseconds);
-            ret.InternalCrossingTurnPenaltyCentiseconds = crossingTurnPenalty;
+            double uTurnPenalty = json.opt<double>(UTurnPenaltyKey, ret.InternalUTurnPenaltyCentiseconds / 100.0);
+            ret.InternalUTurnPenaltyCentiseconds = (uint)Math.Round(uTurnPenalty * 100);
+            double crossingTurnPenalty = json.opt<double>(CrossingTurnPenaltyKey, ret.InternalCrossingTurnPenaltyCentiseconds / 100.0);
+            ret.InternalCrossingTurnPenaltyCentiseconds = (uint)Math.Round(crossingTurnPenalty * 100);
 
             return ret;
         }
@@ -479,12 +480,12 @@ namespace NativeInterop
             {
                 if (strategyElement.HasAttribute(UTurnPenaltyAttribute))
                 {
-                    (ret as RoutingStrategyFastest).UTurnPenalty = TimeSpan.FromSeconds(Double.Parse(strategyElement.GetAttribute(UTurnPenaltyAttribute)));
+                    (ret as RoutingStrategyFastest).UTurnPenalty = TimeSpan.FromSeconds(Double.Parse(strategyElement.GetAttribute(UTurnPenaltyAttribute), System.Globalization.CultureInfo.InvariantCulture));
                 }
 
                 if (strategyElement.HasAttribute(CrossingTurnPenaltyAttribute))
                 {
-                    (ret as RoutingStrategyFastest).CrossingTurnPenalty = TimeSpan.FromSeconds(Double.Parse(strategyElement.GetAttribute(CrossingTurnPenaltyAttribute)));
+                    (ret as RoutingStrategyFastest).CrossingTurnPenalty = TimeSpan.FromSeconds(Double.Parse(strategyElement.GetAttribute(CrossingTurnPenaltyAttribute), System.Globalization.CultureInfo.InvariantCulture));
                 }
 
                 // PenalizeCrossingAtTrafficSignals is read last and holds the opposite sense, so
@@ -552,8 +553,8 @@ namespace NativeInterop
             if (strategy is RoutingStrategyFastest)
             {
                 var fastest = strategy as RoutingStrategyFastest;
-                strategyElement.SetAttribute(UTurnPenaltyAttribute, fastest.UTurnPenalty.TotalSeconds.ToString());
-                strategyElement.SetAttribute(CrossingTurnPenaltyAttribute, fastest.CrossingTurnPenalty.TotalSeconds.ToString());
+                strategyElement.SetAttribute(UTurnPenaltyAttribute, fastest.UTurnPenalty.TotalSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                strategyElement.SetAttribute(CrossingTurnPenaltyAttribute, fastest.CrossingTurnPenalty.TotalSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
                 // Written in the penalize sense, the opposite of the stored property, so that
                 // StrategyFromXml's last-read attribute restores the same value.
