@@ -4,10 +4,10 @@ using Zennetia.SyraLor.Internal;
 namespace NativeInterop
 {
     /// <summary>
-    /// Pack 1 removes padding, so the count is followed directly by the pointer, matching the
-    /// native num_points and points fields.
+    /// Default sequential layout keeps the native alignment of the pointer after the count,
+    /// matching the native num_points and points fields.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    [StructLayout(LayoutKind.Sequential)]
     internal struct NativePointList
     {
         [CustomNativeName("num_points")]
