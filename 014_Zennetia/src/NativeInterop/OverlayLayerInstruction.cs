@@ -29,19 +29,21 @@ namespace NativeInterop
 		}
 
 		/// <summary>
-		/// Static, so order is checked across every overlay instruction serialized in the process,
-		/// and it is never reset.
+		/// Static, so order is checked across every overlay instruction serialized into the same
+		/// output list; a new output list starts a fresh order check.
 		/// </summary>
 		private static Zennetia.SyraLor.RenderMode lastMode;
+		private static ArrayList lastOutput;
 		public override void Write(ArrayList output)
 		{
 
 			// Equal modes are allowed; only a decrease is rejected.
-			if (lastMode > Mode)
+			if (output == lastOutput && lastMode > Mode)
 			{
 				throw new InvalidCamFileException("OVERLAY LAYER statements must appear in RenderMode order");
 			}
 
+			lastOutput = output;
 			lastMode = Mode;
 
 			output.Add(71);
