@@ -385,8 +385,9 @@ namespace NativeInterop
                     // pcodes.
                     foreach (var prefixes in post_code_prefixes_)
                     {
-                        // count is not reset between handles, so the next handle receives the
-                        // previous count, which is 0, as its capacity.
+                        // count is reset before each handle, so every handle receives the full
+                        // buffer capacity.
+                        count = (uint)postcodes.Length;
                         NativeMethods2.ReadUIntProperty(prefixes, marshalled_input, (IntPtr)pcodes, ref count);
                         if (count > 0)
                             break;
@@ -516,6 +517,8 @@ namespace NativeInterop
         /// </summary>
         private void release(bool delete_native)
         {
+            if (post_code_prefixes_ == null)
+                return;
             for (int i = 0; i < post_code_prefixes_.Length; ++i)
             {
                 NativeMethods2.CloseHandle3(post_code_prefixes_[i]);
