@@ -93,13 +93,13 @@ namespace NativeInterop
 						{
 							item
 						};
-						// existingTail is listed first, and this order is kept only when its
-						// remaining text sorts before newTail's.
+						// The two tails are kept sorted by their remaining text.
 						neighbour.children = new List<PrefixTree<T>.PrefixNode>
 						{
 							existingTail,
 							newTail
 						};
+						neighbour.children.Sort();
 						neighbour.leaves = new List<T>();
 						neighbour.prefix = shared;
 					}
