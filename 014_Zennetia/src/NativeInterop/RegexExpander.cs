@@ -92,7 +92,10 @@ namespace NativeInterop{
 					if (quantifier != null) {
 						i = quantifier.StartIndex - 1;
 					}
-					if (pattern[i] == ')') {
+					if (IsEscaped(pattern, i)) {
+						i -= 2;
+					}
+					else if (pattern[i] == ')') {
 						var groupStart = FindOpeningBracket(pattern, i) + 1;
 						var groupVariants = ExpandGroup(pattern, quantifier, groupStart, i);
 						i = groupStart - 2;
@@ -147,6 +150,7 @@ namespace NativeInterop{
 				// appears only in the trailing variants.
 				var unnamed = NamedGroupRegex.Replace(inner, match => "");
 				var unnamedVariants = ExpandAlternatives(unnamed, false);
+				grouped = head + string.Format("({0}){1}", unnamed, quantifier.ToString());
 				results.AddRange(PrependPrefix(grouped, unnamedVariants));
 				results.AddRange(PrependPrefix(head, innerVariants));
 				return results.ToArray();
