@@ -103,7 +103,7 @@ namespace NativeInterop
                             {
                                 foreach (RegionNode knownNode in locationSubsetKnownNodes)
                                 {
-                                    if (locRef.parentNode.CanMergeWith(knownNode))
+                                    if (knownNode != locRef.parentNode && locRef.parentNode.CanMergeWith(knownNode))
                                     {
                                         // The merged node stays in Children, so it is still built,
                                         // but it no longer appears in LeafNodes.
