@@ -150,8 +150,8 @@ namespace NativeInterop
         /// <summary>
         /// Depth-first walk that flattens the folder in place. Each folder reference is replaced by
         /// the referenced folder's members, so after it runs only top-level references and locals
-        /// remain. The seen set is shared across branches, so a folder reached twice by two paths,
-        /// e.g. A→B, A→C, B→D, C→D, is also rejected as recursive.
+        /// remain. The seen set holds only the folders on the current path, so a folder reached by
+        /// two paths, e.g. A→B, A→C, B→D, C→D, is accepted.
         /// </summary>
         private void CircularReferenceCheck(string folder, Dictionary<string, Set<FolderMember>> dataFolderMap, Set<string> seen)
         {
@@ -170,6 +170,7 @@ namespace NativeInterop
                 // are copied back in.
                 dataFolderMap[folder].AddRange(dataFolderMap[reference.Name]);
             }
+            seen.Remove(folder);
         }
 
         private Dictionary<string, DataSet> BuildRepositoryDataFolders(Dictionary<string, Set<FolderMember>> dataFolderMap,
