@@ -73,7 +73,7 @@ namespace NativeInterop {
                                     if (current!=null) { current.next = ffRamp; }; current = ffRamp;
                                 } else {
                                     // Here rampEvent stays null, so no turn check is made below.
-                                    UpdateDrivingEvent(ref current, rampEntry, directions);
+                                    UpdateDrivingEvent(ref current, intersection, directions);
                                 }
                                 nextHandler = new IntersectionEventBuilder2(Owner);
                             } else if (intersection.ExitStreetFreeway) {
