@@ -68,7 +68,7 @@ namespace NativeInterop
                 pointIndex = 0;
                 Advance();
             }
-            else
+            else if (lastSkipped != null)
             {
                 // At the end of the route, it lands on the last skipped intersection. Index -1
                 // lets the nested Advance step onto point 0 and add it to the meter. The method
