@@ -197,6 +197,11 @@ namespace NativeInterop
 						stopResult = result;
 					}
 				}
+
+				if (stopResult == null)
+				{
+					throw new NoOptimalSolutionException();
+				}
 			}
 			else
 			{
