@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Security.Cryptography;
 using System.IO;
+using System.Globalization;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Nii.JSON;
 using Zennetia.SyraLor.Routing;
@@ -100,10 +101,9 @@ namespace NativeInterop
             query.Append(String.Format("&ClientId={0}", clientId));
 
             for (int i = 0; i < stops.Length; i++) {
-                // Values are neither escaped nor formatted with the invariant culture, so the
-                // current culture's decimal separator ends up in the query.
-                query.Append(String.Format("&Addr{0}_Lon={1}", i, stops[i].Point.Lon.ToString()));
-                query.Append(String.Format("&Addr{0}_Lat={1}", i, stops[i].Point.Lat.ToString()));
+                // Values are not escaped; coordinates are formatted with the invariant culture.
+                query.Append(String.Format("&Addr{0}_Lon={1}", i, stops[i].Point.Lon.ToString(CultureInfo.InvariantCulture)));
+                query.Append(String.Format("&Addr{0}_Lat={1}", i, stops[i].Point.Lat.ToString(CultureInfo.InvariantCulture)));
             }
             foreach (var kvp in GetServiceParameters())
                 query.Append(String.Format("&{0}={1}", kvp.Key, kvp.Value));
