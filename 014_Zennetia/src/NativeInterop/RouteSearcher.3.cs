@@ -215,6 +215,16 @@ namespace NativeInterop
                     seeds.Enqueue(n);
                 }
             }
+
+            // If no sibling joined the group, nothing would release it later, so its nodes are
+            // queued now.
+            if (group != null && group.ActiveCount == 0)
+            {
+                foreach (var pNode in group.Nodes)
+                {
+                    seeds.Enqueue(pNode);
+                }
+            }
         }
 
         /// <summary>
