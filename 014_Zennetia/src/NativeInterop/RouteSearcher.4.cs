@@ -97,9 +97,9 @@ namespace NativeInterop {
                 if (header.SkipCost == 0 || target.IsFinal || options.TerminalNodes.Contains(target.NodeIndex3)) {
                     offset = header.DataPosition;
                     kind = EntryKind.Complete;
-                    // TryAdvanceDefault moves subject.Node in place, so later matches in this loop
-                    // see the advanced node; a failed advance adds a fixed 20 to the penalty.
-                    if (couldHaveSubtrie && !graph.TryAdvanceDefault(ref subject.Node)) {
+                    // TryAdvanceDefault moves this match's target node in place; a failed advance
+                    // adds a fixed 20 to the penalty.
+                    if (couldHaveSubtrie && !graph.TryAdvanceDefault(ref target)) {
                         penalty += 20;
                     }
                 } else {
