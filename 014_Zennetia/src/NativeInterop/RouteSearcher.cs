@@ -75,12 +75,11 @@ namespace NativeInterop
         SearchOptions options;
 
         /// <summary>
-        /// This overload seeds the search from the matcher's root only. The span argument is never
-        /// used.
+        /// This overload seeds the search from the given span only.
         /// </summary>
         public RouteSearcher(Stream stream, AddressMatcher matcher, SearchOptions searchOptions, LatLon location, 
             GeocodingCancellation.CancelToken cancelToken, AddressMatcher.SubstituteKind filter, AddressMatcher.SubstituteKind flags, List<string> names, AddressMatcher.NodeSpan span, CandidateCallback callback)
-            : this(stream, matcher, searchOptions, location, cancelToken, filter, flags, names, new List<AddressMatcher.NodeSpan>() { matcher.Root }, callback)
+            : this(stream, matcher, searchOptions, location, cancelToken, filter, flags, names, new List<AddressMatcher.NodeSpan>() { span }, callback)
         {
         }
 
