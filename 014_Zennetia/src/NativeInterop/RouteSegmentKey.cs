@@ -66,7 +66,7 @@ namespace NativeInterop {
             {
                 // The penalty is kept in units of 10 ms, so a 2.5 s constraint (2500 ms) must
                 // match a stored value of 250.
-                if (timePenalty != Convert.ToUInt32(constraint.TimePenalty.TotalMilliseconds / 10.0f)) return false;
+                if (constraint != null && timePenalty != Convert.ToUInt32(constraint.TimePenalty.TotalMilliseconds / 10.0f)) return false;
                 return base.Matches(constraint);
             }
         }

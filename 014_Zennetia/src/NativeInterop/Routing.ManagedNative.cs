@@ -171,7 +171,7 @@ namespace NativeInterop
 		/// </summary>
 		public override bool Matches(ConstraintLinks constraintLinks)
 		{
-			if (_constraintValue != constraintLinks.milesPerHour)
+			if (constraintLinks != null && _constraintValue != constraintLinks.milesPerHour)
 			{
 				return false;
 			}
