@@ -71,7 +71,7 @@ namespace NativeInterop
                         Heading = Stop.Heading,
                         TimeSincePreviousStop = Stop.TimeSincePreviousStop,
                         Speed = Stop.Speed,
-                        DirectToNext = 0,
+                        DirectToNext = Stop.DirectToNext ? 1 : 0,
                         NumCosts = 0
                     };
 
