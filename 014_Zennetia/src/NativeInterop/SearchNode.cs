@@ -324,11 +324,13 @@ namespace NativeInterop
 					}
 
 					links = GetStreetLinks(shortPoints[index].WithNoZLevel);
+					List<GeocodeResult> traced;
 					// A failed trace stops the fine-grid check for this point, but major roads
 					// still get the coarse-grid check below.
-					if (!TraceLinks(flags, flat, longPoints, shortPoints, index, second.SegmentId, links, out results))
+					if (!TraceLinks(flags, flat, longPoints, shortPoints, index, second.SegmentId, links, out traced))
 						break;
-					// A successful trace ends the whole crossing search with those results.
+					// A successful trace ends the whole crossing search, adding those results.
+					results.AddRange(traced);
 					return true;
 				}
 
