@@ -77,7 +77,7 @@ namespace NativeInterop
 				string cleanQuarter = string.Empty;
 				var QuarterDate = quarter.Split(' ')[0].Split('/');
 				cleanQuarter = QuarterDate[2]; // use the year only
-				if (int.Parse(QuarterDate[1]) <= 7)
+				if (int.Parse(QuarterDate[1]) < 4)
 					cleanQuarter += ".1";
 				else if (int.Parse(QuarterDate[1]) < 7)
 					cleanQuarter += ".2";
