@@ -90,11 +90,12 @@ namespace NativeInterop {
   public bool IsCurrentOrRecent() {
    // The key is the day or hour block, followed by the page name when one is set.
    // We consider a key to be 'current' if it is that specified by UTC now, or by UTC now minus the dump window.
-   bool a = Key.Equals(
-     BuildKey( DateTime.UtcNow, CollationLevel ) );
+   DateTime n = DateTime.UtcNow;
+   bool a = Year == n.Year && Month == n.Month && Key.Equals(
+     BuildKey( n, CollationLevel ) );
    // Also counts the block one dump window back, so a period just closed still reads as current.
-   DateTime b = DateTime.UtcNow.Subtract( Zennetia.SyraLor.GeoStream.Server.Statistics.DumpWindow );
-   bool c = Key.Equals( BuildKey( b, CollationLevel ) );
+   DateTime b = n.Subtract( Zennetia.SyraLor.GeoStream.Server.Statistics.DumpWindow );
+   bool c = Year == b.Year && Month == b.Month && Key.Equals( BuildKey( b, CollationLevel ) );
    return a || c;
   }
  }
