@@ -120,8 +120,7 @@ namespace NativeInterop {
 				int matchIndex;
 				// Regions are matched first, and only the names still unmatched are then sought in
 				// SubRegions, because remaining carries over between the two calls. An all-empty
-				// name list leaves remaining at -1, which would fail the index check in
-				// TryMatchTrailing.
+				// name list leaves remaining at -1, so TryMatchTrailing finds no match.
 				if (SuggestionBuilder.TryMatchTrailing(reverseAddress.Regions, array, ref remaining, out matchIndex)) {
 					return matchIndex;
 				}
@@ -140,7 +139,7 @@ namespace NativeInterop {
 		/// </summary>
 		private static bool TryMatchTrailing(string[] candidates, string[] names, ref int nameIndex, out int candidateIndex) {
 			candidateIndex = candidates.Length - 1;
-			while (candidateIndex >= 0) {
+			while (candidateIndex >= 0 && nameIndex >= 0) {
 				if (candidates[candidateIndex] == names[nameIndex]) {
 					nameIndex = nameIndex - 1;
 					if (nameIndex < 0) {
