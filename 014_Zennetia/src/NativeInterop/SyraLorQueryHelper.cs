@@ -112,10 +112,11 @@ namespace NativeInterop {
             SyraLorLicense.RequireDataQuery();
             PointFeature nearestFeature = null;
             // A zero preference means only distance counts, so the nearest-point query is enough.
-            // searchRadius is passed as that query's preferLargerPopulation argument.
+            // A nearest point farther away than searchRadius is not used.
             if (preferLargerPopulation == 0.0) {
-                PointFeature[] nearestFeatures = FindNearestPoints(point, "all", maximumCount, searchRadius, cancellationToken);
-                if (nearestFeatures.Length > 0) {
+                PointFeature[] nearestFeatures = FindNearestPoints(point, "all", maximumCount, preferLargerPopulation, cancellationToken);
+                if (nearestFeatures.Length > 0 &&
+                    nearestFeatures[0].DistanceTo(point, DistanceUnit.METERS) <= searchRadius) {
                     nearestFeature = nearestFeatures[0];
                 }
             } else {
