@@ -42,6 +42,9 @@ namespace NativeInterop
                 throw new ObjectDisposedException("Map");
             }
 
+            if (mapper != null)
+                ReleaseHandle(mapper, true);
+
             mapper = new NativeVectorMapperHandle(SyraLorNative.CreateVectorMapper(
                   ViewSettings.Size.Width, ViewSettings.Size.Height, x, y));
 
