@@ -195,7 +195,7 @@ namespace NativeInterop
 			// deadlocking.
 			foreach (Action exeTask in executionList)
 			{
-				exeTask.Invoke();
+				exeTask?.Invoke();
 			}
 		}
 
