@@ -106,7 +106,8 @@ namespace NativeInterop
                 // location.
                 reader.Skip();
             }
-            else
+            // An empty element has no end tag, so the reader is left on it.
+            else if (!reader.IsEmptyElement)
                 while (!(reader.NodeType == XmlNodeType.EndElement && reader.Name == endLocationElement))
                 {
                     if (reader.Name == "EBU_COUNTRY_CODE")
