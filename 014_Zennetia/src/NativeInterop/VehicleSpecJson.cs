@@ -81,8 +81,8 @@ namespace NativeInterop
                     }
                 }
             }
-            // The loads are nested under LoadInfo here, while FromJson looks for load types among
-            // the top-level keys.
+            // The loads are nested under LoadInfo here; FromJson reads them from there as well as
+            // from the top-level keys.
             obj2.put(LoadInfoKey, LoadInfoToJson(spec));
             return obj2;
         }
@@ -136,6 +136,25 @@ namespace NativeInterop
                     // load type.
                     uint amount = uint.Parse(json.opt<string>(str2, "0"));
                     spec.SetLoadInfo(num, type, amount);
+                    num++;
+                }
+            }
+            JSONObject loadNode = json.opt<JSONObject>(LoadInfoKey, null);
+            if (loadNode != null)
+            {
+                foreach (string loadName in loadNode.Keys)
+                {
+                    LoadType type;
+                    try
+                    {
+                        type = (LoadType)Enum.Parse(typeof(LoadType), loadName, true);
+                    }
+                    catch
+                    {
+                        Log.Info(string.Format("Failed to parse attribute {0} while reading JSON VehicleSpec", loadName), new object[0]);
+                        continue;
+                    }
+                    spec.SetLoadInfo(num, type, uint.Parse(loadNode.opt<string>(loadName, "0")));
                     num++;
                 }
             }
