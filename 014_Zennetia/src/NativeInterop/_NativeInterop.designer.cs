@@ -297,7 +297,8 @@ namespace NativeInterop {
             {
                 return null;
             }
-            System.Resources.ResourceSet resourceSet = (System.Resources.ResourceSet)(_resourceSets[assembly.FullName]);
+            string cacheKey = (assembly.FullName + ("." + culture.Name));
+            System.Resources.ResourceSet resourceSet = (System.Resources.ResourceSet)(_resourceSets[cacheKey]);
             if ((resourceSet == null))
             {
                 ResourceLocationAttribute location = (System.Attribute.GetCustomAttribute(assembly, typeof(ResourceLocationAttribute), true) as ResourceLocationAttribute);
@@ -321,7 +322,25 @@ namespace NativeInterop {
                         resourceName = (location.BaseResourceName + ("." + ResourceAssembly.GetName().Name));
                     }
                 }
-                System.IO.Stream stream = assembly.GetManifestResourceStream((resourceName + ".resources"));
+                System.IO.Stream stream = null;
+                for (System.Globalization.CultureInfo specific = culture; ((stream == null) && (specific.Name.Length != 0)); specific = specific.Parent)
+                {
+                    try
+                    {
+                        stream = assembly.GetSatelliteAssembly(specific).GetManifestResourceStream((resourceName + ("." + (specific.Name + ".resources"))));
+                    }
+                    catch (System.IO.IOException)
+                    {
+                    }
+                }
+                if ((stream == null))
+                {
+                    stream = assembly.GetManifestResourceStream((resourceName + ".resources"));
+                }
+                if ((stream == null))
+                {
+                    return null;
+                }
                 try
                 {
                     resourceSet = new System.Resources.ResourceSet(stream);
@@ -333,7 +352,7 @@ namespace NativeInterop {
                         ((System.IDisposable)(stream)).Dispose();
                     }
                 }
-                _resourceSets[assembly.FullName] = resourceSet;
+                _resourceSets[cacheKey] = resourceSet;
             }
             try
             {
