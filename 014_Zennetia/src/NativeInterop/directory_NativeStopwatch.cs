@@ -28,6 +28,8 @@ namespace NativeInterop
         }
         public void Stop()
         {
+            if (startTicks == 0)
+                return;
             long stopTicks;
             QueryPerformanceCounter(out stopTicks);
             // Time accumulates across Start/Stop pairs until Reset. A negative tick difference is
