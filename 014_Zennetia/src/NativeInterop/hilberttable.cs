@@ -20,10 +20,11 @@ namespace NativeInterop
             {
                 // A quad at level L covers 4^L keys starting at Key. For example, at level 2 the
                 // End is Key + 15.
-                var v = Key + ((1ul << (Level * 2)) - 1);
-                // A sum of zero can only come from wrapping past the top, so it becomes
+                var span = Level * 2 >= 64 ? ulong.MaxValue : (1ul << (Level * 2)) - 1;
+                var v = Key + span;
+                // A sum below Key can only come from wrapping past the top, so it becomes
                 // ulong.MaxValue.
-                return v == 0 ? ~v : v;
+                return v < Key ? ulong.MaxValue : v;
             }
         }
         /// <summary>
