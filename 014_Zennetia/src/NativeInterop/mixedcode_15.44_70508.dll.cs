@@ -22,8 +22,8 @@ internal partial class AddressMatcher
 			}
 			// A reused group passes its terminal and compound flags on, so the new link never
 			// drops flags the existing branch already has.
-			isTerminal = isTerminal || group.IsTerminal;
-			isCompound = isCompound || group.IsCompound;
+			isTerminal = isTerminal || (group != null && group.IsTerminal);
+			isCompound = isCompound || (group != null && group.IsCompound);
 		}
 		if (reset) {
 			isTerminal = false;
