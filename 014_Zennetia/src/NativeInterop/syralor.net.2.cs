@@ -490,7 +490,7 @@ namespace NativeInterop {
 				if (!markLastEntry) {
 					writer.Write(uint.MaxValue);
 				}
-				if (writeFullTree) {
+				if (writeFullTree && node.Children != null) {
 					if (node.Children.Count > 0x04) {
 						Zennetia.SyraLor.Geocoding.LocationTrieWriting.LocationTrie.Abort(string.Format("FATAL ERROR: LocationTreeNode has too many children. {0} children found, but should have no more than 4.", node.Children.Count));
 					}
@@ -509,7 +509,7 @@ namespace NativeInterop {
 				// entries are marked. For example, 3 offsets and 2 children with ranges and no
 				// marking take 12+16+8+4 = 40 bytes.
 				uint end = offset + (uint)(offsets.Count * 4);
-				if (writeFullTree) {
+				if (writeFullTree && node.Children != null) {
 					end += (uint)(node.Children.Count * 8);
 					if (includeNumberRange) {
 						end += (uint)(node.Children.Count * 2 * 2);
@@ -518,7 +518,7 @@ namespace NativeInterop {
 				if (!markLastEntry) {
 					end += 4u;
 				}
-				if (writeFullTree) {
+				if (writeFullTree && node.Children != null) {
 					foreach (LocationTreeNode child in node.Children) {
 						end = CalculateLocationTreeNodeSize(end, child, writeFullTree, includeNumberRange, markLastEntry, maxDepth);
 					}
