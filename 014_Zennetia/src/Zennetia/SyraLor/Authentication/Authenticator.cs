@@ -40,7 +40,7 @@ namespace Zennetia.SyraLor.Authentication {
             query.Append("&mask=");
             query.Append(mask.ToString());
             query.Append("&expires=");
-            query.Append(expiry.TotalSeconds.ToString());
+            query.Append(expiry.TotalSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
             query.Append("&expiry=");
             System.DateTime expiresAt = System.DateTime.UtcNow;
             expiresAt = expiresAt.Add(expiry);
