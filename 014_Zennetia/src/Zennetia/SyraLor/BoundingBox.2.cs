@@ -688,7 +688,7 @@ namespace Zennetia.SyraLor
 					intersection.P1.Lat = y1;
 					intersection.P2.Lat = y2;
 					intersection.P1.Lon = other.P1.Lon;
-					intersection.P2.Lon = P2.Lon;
+					intersection.P2.Lon = Math.Min(P2.Lon, other.P2.Lon);
 					list.Add(intersection);
 				}
 
@@ -697,7 +697,7 @@ namespace Zennetia.SyraLor
 					BoundingBox intersection = new BoundingBox();
 					intersection.P1.Lat = y1;
 					intersection.P2.Lat = y2;
-					intersection.P1.Lon = P1.Lon;
+					intersection.P1.Lon = Math.Max(P1.Lon, other.P1.Lon);
 					intersection.P2.Lon = other.P2.Lon;
 					list.Add(intersection);
 				}
@@ -835,12 +835,12 @@ namespace Zennetia.SyraLor
 			}
 			else
 			{
-				if (BottomLeftX > box.BottomLeftX)
+				if (BottomLeftX < box.BottomLeftX)
 				{
 					BottomLeftX = box.BottomLeftX;
 					result |= NativeInterop.ReportOptions.Option4;
 				}
-				if (TopRightX < box.TopRightX)
+				if (TopRightX > box.TopRightX)
 				{
 					TopRightX = box.TopRightX;
 					result |= NativeInterop.ReportOptions.Option2;
