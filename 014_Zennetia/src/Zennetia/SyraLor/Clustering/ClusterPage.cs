@@ -139,7 +139,7 @@ namespace Zennetia.SyraLor.Clustering {
               using (var texter = new System.IO.StreamReader(responseStream)) { responseString = texter.ReadToEnd(); }
             }
 
-            response.Write(string.Format("('{0}')", responseString.Replace("'", "\\u0027")));
+            response.Write(string.Format("('{0}')", responseString.Replace("\\", "\\\\").Replace("'", "\\u0027")));
           }
         });
       }, null);
@@ -151,11 +151,18 @@ namespace Zennetia.SyraLor.Clustering {
     ) {
       var imageId = Get("imageid", request);
       layer.BeginGetImage(imageId, ar => {
-        var img = layer.EndGetImage(ar);
-        asyncResult.SetResult(() => {
-          response.StatusCode = 200;
-          ASPGraphicsUtils.RespondWithImage(request, response, img);
-        });
+        System.Action respond;
+        try {
+          var img = layer.EndGetImage(ar);
+          respond = () => {
+            response.StatusCode = 200;
+            ASPGraphicsUtils.RespondWithImage(request, response, img);
+          };
+        } catch (System.Exception error) {
+          Zennetia.SyraLor.Diagnostics.Log.LogException(error, "Exception thrown when trying to get image: ");
+          respond = () => { response.StatusCode = 500; };
+        }
+        asyncResult.SetResult(respond);
       }, null);
     }
 
