@@ -189,13 +189,16 @@ namespace Zennetia.SyraLor.Clustering
 			return AsyncResult<object>.Begin (callback, state, delegate(AsyncResult<object> ar) {
 
 				using (new ReaderLockScope (readerWriterLock)) {
-					readerWriterLock.AcquireWriterLock (-1);
-					
-					// A zero due time makes the timer fire at once and restarts the regular
-					// interval from now.
-					RefreshTimer.Change (TimeSpan.Zero, datasource.RefreshRate);
-					
-					fetchCompletedDeferred.DeferAlways (ar.SetException, () => ar.SetResult (null));
+					LockCookie cookie = readerWriterLock.UpgradeToWriterLock (-1);
+					try {
+						// A zero due time makes the timer fire at once and restarts the regular
+						// interval from now.
+						RefreshTimer.Change (TimeSpan.Zero, datasource.RefreshRate);
+						
+						fetchCompletedDeferred.DeferAlways (ar.SetException, () => ar.SetResult (null));
+					} finally {
+						readerWriterLock.DowngradeFromWriterLock (ref cookie);
+					}
 				}
 			});
 		}
@@ -235,7 +238,19 @@ namespace Zennetia.SyraLor.Clustering
 
 		private void ContinuationClusterResultsUpdate (IAsyncResult queryResult)
 		{
-			IEnumerable<IPointFeature> features = datasource.EndQuery (queryResult);
+			IEnumerable<IPointFeature> features;
+			try {
+				features = datasource.EndQuery (queryResult);
+			} catch (Exception) {
+				// The current features are kept, and the next timer tick can query again.
+				using (new ReaderLockScope (readerWriterLock)) {
+					LockCookie cookie = readerWriterLock.UpgradeToWriterLock (-1);
+					refreshing = false;
+					readerWriterLock.DowngradeFromWriterLock (ref cookie);
+				}
+				fetchCompletedDeferred.Set ();
+				return;
+			}
 			// A null result from the data source counts as no features, and the copy is made
 			// before the lock is taken.
 			IPointFeature[] featurecache = features == null ? new IPointFeature[0] : new List<IPointFeature> (features).ToArray ();
