@@ -25,7 +25,9 @@ namespace NativeInterop
         internal override void RequestReturn()
         {
             lock (SyncRoot) {
-                WriteReturnFlag();
+                if (!disposed) {
+                    WriteReturnFlag();
+                }
                 returnRequested = true;
                 // The handler runs while SyncRoot is held. A handler that waits on another thread
                 // that needs SyncRoot would deadlock.

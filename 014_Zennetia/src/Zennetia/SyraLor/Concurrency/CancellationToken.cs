@@ -36,7 +36,9 @@ namespace Zennetia.SyraLor.Concurrency
             lock (SyncRoot) {
                 // The native flag is set first, so native work can stop even before managed
                 // readers observe CancelRequested.
-                CancelNative();
+                if (!disposed) {
+                    CancelNative();
+                }
                 CancelRequested = true;
                 if (CancelledHandler != null) {
                     CancelledHandler(null, null);
