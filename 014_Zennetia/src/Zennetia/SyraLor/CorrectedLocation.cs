@@ -191,7 +191,7 @@ namespace Zennetia.SyraLor
             }
 
             // Strip street number from the address.
-            string address2 = address.Replace(streetNumber, string.Empty).Trim();
+            string address2 = address.Remove(streetNumberMatch.Groups["streetNumber"].Index, streetNumber.Length).Trim();
             if (address2 == string.Empty)
             {
                 failureReason = NoValidStreetNameInAddress;
@@ -541,7 +541,7 @@ namespace Zennetia.SyraLor
         private ConfidenceLevel GetConfidenceLevel(LatLon tentativeLocation, int streetNumber, string streetName, StreetMatch matchingCandidate)
         {
             long dist; ulong linkId;
-            NativeMethods2.GetAddressRange(matchingCandidate.Street.FeatureInfo, Intersection, (uint)streetNumber, out dist, out linkId);
+            NativeMethods2.GetAddressRange(matchingCandidate.Street.FeatureInfo, tentativeLocation, (uint)streetNumber, out dist, out linkId);
 
             bool exactMatch = matchingCandidate.EditDistance == ExactNameMatch;
             // Near match means at most 3 edits and at most 20% of the parsed name length. For a 10
