@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Zennetia.SyraLor;
 using Zennetia.SyraLor.Serialization;
 
@@ -69,13 +70,13 @@ namespace Zennetia.SyraLor.DataSources
         }
 		/// <summary>
 		/// Counts features per Type under "tally", e.g. two "cafe" and one "bank" give {cafe:2,
-		/// bank:1}.
+		/// bank:1}. Other IPointFeatures have no Type and are skipped.
 		/// </summary>
 		public static JSONObject Summarize(IList<IPointFeature> features)
 		{
 			var tally = new JSONObject();
 			var output = new JSONObject();
-		    foreach (SimpleFeature s in features)
+		    foreach (SimpleFeature s in features.OfType<SimpleFeature>())
 		    {
 		        int cur = 0;
 		        object count;
@@ -94,7 +95,7 @@ namespace Zennetia.SyraLor.DataSources
             if (features.Count < 50)
 		    {
 		        JSONArray features2 = new JSONArray();
-                foreach (SimpleFeature s in features)
+                foreach (SimpleFeature s in features.OfType<SimpleFeature>())
                 {
                     features2.Add(s.ToJSON());
 
