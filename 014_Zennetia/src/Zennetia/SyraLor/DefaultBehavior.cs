@@ -47,8 +47,11 @@ namespace Zennetia.SyraLor {
                 if (fineZoom)
                     factor = 1.1;
                 // Integer division counts whole notches. Zoom 100 with Delta -120 gives 210; with
-                // Delta 240 it gives 100 / 4.2 = about 23.8.
-                if (e.Delta < 0)
+                // Delta 240 it gives 100 / 4.2 = about 23.8. A delta below one notch scales by the
+                // matching fractional power of the factor.
+                if (e.Delta / 120 == 0)
+                    newZoom = owner.map.Zoom / System.Math.Pow(factor, e.Delta / 120.0);
+                else if (e.Delta < 0)
                     newZoom = owner.map.Zoom * factor * (e.Delta / -120);
                 else 
                     newZoom = owner.map.Zoom / (factor * (e.Delta / 120));
