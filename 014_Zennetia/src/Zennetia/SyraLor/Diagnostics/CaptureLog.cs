@@ -12,6 +12,7 @@ namespace Zennetia.SyraLor.Diagnostics
     {
         private LogEventHandler handler;
         private List<LogEntry> entries;
+        private EventLogger logger;
         public CaptureLog()
         {
             this.entries = new List<LogEntry>();
@@ -25,6 +26,7 @@ namespace Zennetia.SyraLor.Diagnostics
         {
             this.entries = new List<LogEntry>();
             this.handler = new LogEventHandler(this.OnLoggerEvent);
+            this.logger = logger;
             logger.LogEvent += this.handler;
         }
 
@@ -37,6 +39,10 @@ namespace Zennetia.SyraLor.Diagnostics
         public void Dispose()
         {
             Log.LogEvent -= this.handler;
+            if (this.logger != null)
+            {
+                this.logger.LogEvent -= this.handler;
+            }
         }
 
         private void OnLogEvent(LogEntry entry)
