@@ -150,6 +150,23 @@ namespace awm.Tests
             Assert.Single(new OSMParser().Parse(document).Ways);
         }
 
+        /// <summary>The shortest path of a network is searched again after one of its arcs is disabled.</summary>
+        [Fact]
+        public void A_disabled_arc_is_no_longer_routed_over()
+        {
+            var a = new Intersection { Latitude = 48.0, Longitude = 16.0 };
+            var b = new Intersection { Latitude = 48.001, Longitude = 16.0 };
+            var arc = new Arc { Begin = a, End = b };
+            var network = new RoadNetwork { Name = "rn" };
+            network.Add(arc);
+            var routing = zalnetec.awm.Algorithms.Routing.Asterisk.Instance(network);
+            Assert.Equal(new[] { arc }, routing.Get(a, b));
+
+            arc.IsDisabled = true;
+
+            Assert.Throws<zalnetec.awm.Algorithms.Routing.PathNotFoundException>(() => routing.Get(a, b));
+        }
+
         /// <summary>The arc tool's delete (RoadNetwork.Remove) of a turning loop that connects to itself.</summary>
         [Fact]
         public void A_loop_arc_connected_to_itself_can_be_removed()

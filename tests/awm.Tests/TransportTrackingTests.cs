@@ -227,6 +227,20 @@ namespace awm.Tests
             Assert.Equal(Enumerable.Range(3, 9), Enumerable.Range(0, tracking.Count).Where(i => tracking[i].BlockType == TrackingBlockType.Dump));
         }
 
+        /// <summary>The potential analysis names the stop whose approach and departure are both long (111 m each here).</summary>
+        [Fact]
+        public void An_inefficient_collection_is_reported_at_its_own_stop()
+        {
+            var tracking = Line(0, 10, 20, 21);
+            tracking[1].Type = PointBaseType.RECHTSSEITIG;
+            tracking[2].Type = PointBaseType.RECHTSSEITIG;
+            var potentials = new TrackingPotentials(tracking) { InefficientCollectionDistance = 100 };
+
+            potentials.Execute();
+
+            Assert.Same(tracking[1], Assert.Single(potentials.InefficientCollections).Waypoint);
+        }
+
         /// <summary>A copied tracking (as the collection point equipment and the split make) owns its waypoints' values.</summary>
         [Fact]
         public void A_copied_tracking_keeps_the_loaded_weight_and_its_own_collection_events()
