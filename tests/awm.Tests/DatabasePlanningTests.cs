@@ -1,10 +1,12 @@
 using System.Linq;
+using MySql.Data.MySqlClient;
 using Xunit;
 using zalnetec.awm;
 using zalnetec.awm.Database;
 using zalnetec.awm.Planning.Clustering;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.RuleEngine.Models;
+using zalnetec.awm.Transport.ArcRoutes;
 using zalnetec.awm.Transport.Intersections;
 using Zennetia.SyraLor;
 
@@ -68,6 +70,27 @@ namespace awm.Tests
             new ResourceManager(db.Facade).Save(scenario);
 
             Assert.Equal("26;52", new ResourceManager(new PrisatraDatabaseFacade(db.Access)).Get<Scenario>(scenario.Id).CreationParameters.CollectionsPerYear);
+        }
+
+        /// <summary>
+        /// A route linked to a cluster (ClusterBroker saves the cluster's route with its id) is read back with that
+        /// cluster, so saving the route again keeps the link.
+        /// </summary>
+        [Fact]
+        public void A_routes_cluster_is_read_back()
+        {
+            int cluster;
+            using (var connection = new MySqlConnection(db.Access.ToMySqlConnectionString()))
+            {
+                connection.Open();
+                var insert = new MySqlCommand("INSERT INTO cluster () VALUES ()", connection);
+                insert.ExecuteNonQuery();
+                cluster = (int)insert.LastInsertedId;
+            }
+            var route = new ArcRoute { Name = "Clusterroute", IdCluster = cluster };
+            db.Facade.Save(route);
+
+            Assert.Equal(cluster, new PrisatraDatabaseFacade(db.Access).Get<ArcRoute>(route.Id).IdCluster);
         }
 
         /// <summary>
