@@ -23,9 +23,10 @@ namespace Zalnetec.Library.Tests
 
             Assert.Same(a, cache.Get(1));
             Assert.Null(cache.Get(3));
-            cache.Remove(new List<int> { 1, 3 });
+            cache.Remove(new List<int> { 1, 3, LayerObject.NoId });
             Assert.Equal(new[] { a }, removed);
             Assert.False(cache.IsCached(1));
+            Assert.True(cache.IsCached(LayerObject.NoId));
             cache.Clear();
             Assert.Equal(1, cache.Count);
         }
