@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Net;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -63,6 +64,16 @@ namespace Zennetia.SyraLor.Tests
             {
                 Thread.CurrentThread.CurrentCulture = culture;
             }
+        }
+
+        [Fact]
+        public void IPv4RangeHoldsItsMappedAddressesOnly()
+        {
+            var range = NativeInterop.IPRange.Parse("10.0.0.0/8");
+
+            Assert.True(range.Contains(IPAddress.Parse("::ffff:10.1.2.3")));
+            Assert.False(range.Contains(IPAddress.Parse("::1")));
+            Assert.True(NativeInterop.IPRange.Parse("::ffff:10.0.0.0/104").Contains(IPAddress.Parse("10.1.2.3")));
         }
     }
 }

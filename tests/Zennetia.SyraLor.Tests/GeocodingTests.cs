@@ -88,5 +88,14 @@ namespace Zennetia.SyraLor.Tests
             Assert.Equal("12", number.StreetNumber.StreetNumber);
             Assert.Equal(14, number.Start);
         }
+
+        [Fact]
+        public void FullyMatchedNameLeavesNoPartialWord()
+        {
+            // AddressMatcher reads LastSpaceIndex when a street name matched to its end.
+            var state = EditDistance2.ComputeIncremental("stephansplatz", "stephansplatz", MathUtil.EditDistanceOptions.AllowTranspositions, 1);
+
+            Assert.Equal(-1, state.LastSpaceIndex);
+        }
     }
 }
