@@ -75,5 +75,20 @@ namespace Zennetia.SyraLor.Tests
             Assert.False(range.Contains(IPAddress.Parse("::1")));
             Assert.True(NativeInterop.IPRange.Parse("::ffff:10.0.0.0/104").Contains(IPAddress.Parse("10.1.2.3")));
         }
+
+        [Fact]
+        public void RepositoryWithAFolderReachedByTwoPathsLoads()
+        {
+            var xml = new System.Xml.XmlDocument();
+            xml.LoadXml("<Repository>" +
+                "<DataFolder Name='a'><DataSetReference Name='b'/><DataSetReference Name='c'/></DataFolder>" +
+                "<DataFolder Name='b'><DataSetReference Name='d'/></DataFolder>" +
+                "<DataFolder Name='c'><DataSetReference Name='d'/></DataFolder>" +
+                "<DataFolder Name='d'/></Repository>");
+
+            var read = new NativeInterop.RepositoryReader().Read(xml.DocumentElement, Path.GetTempPath());
+
+            Assert.Equal(4, read.Count);
+        }
     }
 }

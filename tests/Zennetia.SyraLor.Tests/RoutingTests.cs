@@ -82,5 +82,18 @@ namespace Zennetia.SyraLor.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        [Fact]
+        public void LoadsOfAVehicleSpecAreReadBackFromItsJson()
+        {
+            var spec = new VehicleSpec(VehicleType.Truck);
+            spec.SetLoadInfo(0, LoadType.Hazardous, 1200);
+
+            var json = new Zennetia.SyraLor.Nii.JSON.JSONObject(NativeInterop.VehicleSpecJson.ToJson(spec).ToString());
+            NativeInterop.VehicleSpecJson.FromJson(json).GetLoadInfo(0, out LoadType type, out uint amount);
+
+            Assert.Equal(LoadType.Hazardous, type);
+            Assert.Equal(1200u, amount);
+        }
     }
 }
