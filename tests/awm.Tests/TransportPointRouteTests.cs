@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Xunit;
 using zalnetec.awm.Analysis.Statistics;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.PointRoutes;
+using zalnetec.awm.Transport.PointRoutes.Serialization;
 using Zennetia.SyraLor;
 
 namespace awm.Tests
@@ -70,6 +73,28 @@ namespace awm.Tests
             var histogram = new CollectionPointDistanceStatistics().Calculate(route, new List<Tuple<double, double>> { Tuple.Create(0.0, double.MaxValue) });
 
             Assert.Equal(new[] { 100.0, 100, 50 }, histogram.ClassValues.Single().Values.Select(v => Math.Round(v)));
+        }
+
+        /// <summary>
+        /// PointRouteManagerXUI's KML export of a route whose name holds a "&amp;" and that drives on after its last
+        /// collection end: the stretch after it is a no-collection line, like the one before the first start.
+        /// </summary>
+        [Fact]
+        public void The_kml_export_writes_the_stretch_after_the_last_collection_as_a_no_collection_line()
+        {
+            var route = new PointRoute { Name = "Tour 3 & 4" };
+            var types = new[] { PointBaseType.WEGPUNKT, PointBaseType.RECHTSSEITIG_BEGINN, PointBaseType.RECHTSSEITIG, PointBaseType.SAMMLUNG_ENDE, PointBaseType.WEGPUNKT, PointBaseType.WEGPUNKT };
+            for (int i = 0; i < types.Length; i++) route.Add(new PointRoutePoint { Type = types[i], Position = new LatLon(48 + i * 0.001, 16) });
+            var file = Path.GetTempFileName();
+
+            new KmlPointRouteSerializer().Write(file, route);
+
+            var kml = XDocument.Load(file);
+            File.Delete(file);
+            XNamespace ns = "http://www.opengis.net/kml/2.2";
+            var noCollection = kml.Descendants(ns + "Placemark").Where(p => (string)p.Element(ns + "styleUrl") == "#nocollectionLine").Select(p => p.Descendants(ns + "coordinates").Single().Value.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Length);
+            Assert.Equal("Tour 3 & 4", (string)kml.Root.Element(ns + "Document").Element(ns + "name"));
+            Assert.Equal(new[] { 2, 2 }, noCollection);
         }
     }
 }

@@ -65,6 +65,14 @@ namespace awm.Tests
         }
 
         [Fact]
+        public void Southern_and_western_positions_are_negative()
+        {
+            var point = NmeaSerializer.ReadGprmc("$GPRMC,120020,A,3330.000,S,07130.000,W,0.0,0.0,130324,,,A*00", true);
+
+            Assert.Equal((-33.5, -71.5), (Math.Round(point.Position.Lat, 6), Math.Round(point.Position.Lon, 6)));
+        }
+
+        [Fact]
         public void A_sentence_without_a_valid_date_takes_todays_date()
         {
             var point = NmeaSerializer.ReadGprmc("$GPRMC,120020,A,4800.120,N,01630.000,E,0.0,0.0,,,,A*00", true);
