@@ -122,21 +122,7 @@ namespace NativeInterop
                 // and names that fail to parse are logged and skipped.
                 if ((((!str2.Equals(TypeKey) && !str2.Equals(HeightKey)) && (!str2.Equals(WidthKey) && !str2.Equals(LengthKey))) && !str2.Equals(GrossWeightKey)))
                 {
-                    LoadType type;
-                    try
-                    {
-                        type = (LoadType)Enum.Parse(typeof(LoadType), str2, true);
-                    }
-                    catch
-                    {
-                        Log.Info(string.Format("Failed to parse attribute {0} while reading JSON VehicleSpec", str2), new object[0]);
-                        continue;
-                    }
-                    // Load slots are filled from 0 in the order the keys are enumerated, not by
-                    // load type.
-                    uint amount = uint.Parse(json.opt<string>(str2, "0"));
-                    spec.SetLoadInfo(num, type, amount);
-                    num++;
+                    ReadLoad(ref spec, json, str2, ref num);
                 }
             }
             JSONObject loadNode = json.opt<JSONObject>(LoadInfoKey, null);
@@ -144,21 +130,33 @@ namespace NativeInterop
             {
                 foreach (string loadName in loadNode.Keys)
                 {
-                    LoadType type;
-                    try
-                    {
-                        type = (LoadType)Enum.Parse(typeof(LoadType), loadName, true);
-                    }
-                    catch
-                    {
-                        Log.Info(string.Format("Failed to parse attribute {0} while reading JSON VehicleSpec", loadName), new object[0]);
-                        continue;
-                    }
-                    spec.SetLoadInfo(num, type, uint.Parse(loadNode.opt<string>(loadName, "0")));
-                    num++;
+                    ReadLoad(ref spec, loadNode, loadName, ref num);
                 }
             }
             return spec;
+        }
+
+        /// <summary>
+        /// Reads the load under the given key into the next load slot, or logs and skips a key
+        /// that names no load type.
+        /// </summary>
+        private static void ReadLoad(ref VehicleSpec spec, JSONObject node, string key, ref int num)
+        {
+            LoadType type;
+            try
+            {
+                type = (LoadType)Enum.Parse(typeof(LoadType), key, true);
+            }
+            catch
+            {
+                Log.Info(string.Format("Failed to parse attribute {0} while reading JSON VehicleSpec", key), new object[0]);
+                return;
+            }
+            // Load slots are filled from 0 in the order the keys are enumerated, not by
+            // load type.
+            uint amount = uint.Parse(node.opt<string>(key, "0"));
+            spec.SetLoadInfo(num, type, amount);
+            num++;
         }
     }
 }
