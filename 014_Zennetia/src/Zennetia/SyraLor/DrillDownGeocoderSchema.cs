@@ -291,7 +291,7 @@ namespace Zennetia.SyraLor
         /// segment, so the SQL stays valid whether or not the middle segment is switched on.
         /// </summary>
         internal static readonly string SelectSubregionsAtLevel =
-" SELECT ri.id, ri.regiontype, ri.displayname FROM regionlevelinfo rli INNER JOIN regioninfo ri ON ri.id = rli.|$subregion#| WHERE ri.name >= @rname AND ri.name < @rname2|$ AND rli.region# = @region#| |$ AND rli.subregion# = @subregion#|ORDER BY ri.name";
+" SELECT ri.id, ri.regiontype, ri.displayname FROM regionlevelinfo rli INNER JOIN regioninfo ri ON ri.id = rli.|$subregion#| WHERE ri.name >= @rname AND ri.name < @rname2|$ AND rli.region# = @region#| |$ AND rli.subregion# = @subregion#| ORDER BY ri.name";
         /// <summary>
         /// "1=1" gives the optional segments something to follow, so each segment can begin with
         /// AND whether it is switched on or not. With every segment off, this lists all regions
@@ -304,7 +304,7 @@ namespace Zennetia.SyraLor
         /// matching hierarchy row, because there is no DISTINCT.
         /// </summary>
         internal static readonly string SelectSubregionsAtLevelStringless =
-" SELECT ri.id, ri.regiontype, ri.displayname FROM regioninfo ri INNER JOIN regionlevelinfo rli ON ri.id = rli.|$subregion#| WHERE 1=1 |$ AND rli.region# = @region#| |$ AND rli.subregion# = @subregion#|ORDER BY ri.name";
+" SELECT ri.id, ri.regiontype, ri.displayname FROM regioninfo ri INNER JOIN regionlevelinfo rli ON ri.id = rli.|$subregion#| WHERE 1=1 |$ AND rli.region# = @region#| |$ AND rli.subregion# = @subregion#| ORDER BY ri.name";
         /// <summary>
         /// This matches the name exactly, using the stored name and not the displayname. Because
         /// the match is on name while displayname is returned, different regions with the same name
@@ -317,7 +317,7 @@ namespace Zennetia.SyraLor
         /// the same way as in the prefix search.
         /// </summary>
         internal static readonly string SelectExactSubregionsAtLevel =
-" SELECT ri.id, ri.regiontype, ri.displayname FROM regioninfo ri INNER JOIN regionlevelinfo rli ON ri.id = rli.|$subregion#| WHERE ri.name = @rname |$ AND rli.region# = @region#| |$ AND rli.subregion# = @subregion#|ORDER BY ri.name";
+" SELECT ri.id, ri.regiontype, ri.displayname FROM regioninfo ri INNER JOIN regionlevelinfo rli ON ri.id = rli.|$subregion#| WHERE ri.name = @rname |$ AND rli.region# = @region#| |$ AND rli.subregion# = @subregion#| ORDER BY ri.name";
         /// <summary>
         /// The segment in the SELECT list and the one in the WHERE clause must expand to the same
         /// level. DISTINCT folds the many hierarchy rows that share a region into a single result.
