@@ -284,8 +284,11 @@ namespace Zennetia.SyraLor {
 
 		public object this[string column] {
 			get {
-				// Lookups lowercase the key, but the setter stores the key as given, so a value
-				// set under a mixed-case name cannot be read back.
+				// Lookups use the key as given, matching how the setter and loader store it, then
+				// the lowercased key, as transactional tables store their column names lowercased.
+				if (m_values.ContainsKey(column)) {
+					return m_values[column];
+				}
 				if (m_values.ContainsKey(column.ToLower())) {
 					return m_values[column.ToLower()];
 				}
