@@ -170,6 +170,7 @@ namespace Zennetia.SyraLor.GeoFence
             set
             {
                 m_points = new List<LatLon>(value);
+                RecalculateBoundingBox();
             }
         }
 
@@ -213,7 +214,7 @@ namespace Zennetia.SyraLor.GeoFence
         public void Clear()
         {
             m_points.Clear();
-            boundingBox = null;
+            boundingBox = new BoundingBox();
         }
 
         ArrayList all_links = new ArrayList();
