@@ -90,9 +90,8 @@ namespace Zennetia.SyraLor.GeoFence
 		
 		private Pen CreatePenAdjustedToZoomLevel(double zoom) {
 			Pen _pen = null;
-			// RenderPen's getter never returns null, so in practice the clone branch is the one
-			// taken.
-			if(RenderPen == null) {
+			// A pen set through RenderPen is cloned; otherwise a pen is made from RenderColor.
+			if(this._pen == null) {
 				_pen = new Pen(RenderColor);
 				_pen.StartCap = _pen.EndCap = LineCap.Round;
 				_pen.LineJoin = LineJoin.Round;
