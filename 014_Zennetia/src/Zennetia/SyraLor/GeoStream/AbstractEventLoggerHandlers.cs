@@ -54,8 +54,8 @@ namespace Zennetia.SyraLor.GeoStream
             {
                 HookUpLiveStatsLogHandler(GeoStreamSettings.LiveStatsLogger);
 
-                // This thread never ends and is not a background thread, so it keeps the process
-                // alive. It writes one live-stats entry every 5 seconds.
+                // This thread never ends but is a background thread, so it does not keep the
+                // process alive. It writes one live-stats entry every 5 seconds.
                 new Thread(() =>
                 {
                     while (true)
@@ -63,7 +63,7 @@ namespace Zennetia.SyraLor.GeoStream
                         Thread.Sleep(TimeSpan.FromMilliseconds(5000));
                         GeoStreamSettings.LiveStatsLogger.WriteEntry(new LiveStatsLogEntry());
                     }
-                }).Start();                
+                }) { IsBackground = true }.Start();                
             }
         }
 
