@@ -400,6 +400,7 @@ namespace Zennetia.SyraLor.GeoStream.Authentication
 				{
 					try
 					{
+						users.Clear(); uids.Clear(); frs.Clear();
 						bool hasAuthFile = authFile != null && File.Exists(authFile);
 						if (hasAuthFile)
 						{
