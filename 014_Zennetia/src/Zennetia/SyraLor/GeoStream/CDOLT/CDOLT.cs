@@ -119,6 +119,7 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
                 }
 
                 DateTime now = System.DateTime.Now;
+                GetCustomDataPath(string.Format("{0}_{1}.config", l.Config.Owner, newLayerName));
                 l.Rename(newLayerName);
 
                 foreach (ulong userid in l.Config.Users)
@@ -352,6 +353,7 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
                         Log.Error("Delete layer: FAILED because userID {0} does not have permission to modify layer {1}.", UserID, layername);
                         throw new PermissionException(string.Format("delete layer {0}", layername));
                     }
+                    InternalRemoveFromStackTileMap(username + layername, null, null, null);
                     result = DeleteLayerForAllUsers(l.Config.Users, l.Config.Owner, layername);
                 }
             }
@@ -847,6 +849,7 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
             string GBFSUploadFileNameExistingFullPath = GetCustomDataPath(GBFSUploadFileNameExisting);
             string GBFSFilePath = GetCustomDataPath(string.Format("{0}_{1}", this.user.UserID, GBFSUploadFileNameExisting));
             string layerConfigFile = string.Format("{0}_{1}.config", this.user.UserID, newLayer.Name);
+            GetCustomDataPath(layerConfigFile);
             string userConfigFile = Path.Combine(CustomDataFolder, string.Format("{0}.config", this.user.UserID));                        
 
             CDOLTLayer layerToWrite;
