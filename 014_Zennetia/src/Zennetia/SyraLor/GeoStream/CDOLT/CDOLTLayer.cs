@@ -108,6 +108,11 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
                 return;
             }
             LayerConfig oldConfig = Config;
+            if (oldConfig == null)
+            {
+                LayerName = newName;
+                return;
+            }
             string configFileName = string.Format("{0}_{1}.config", oldConfig.Owner, newName);
             oldConfig.Rename(configFileName);
             LayerConfigName = configFileName;
@@ -148,6 +153,7 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
             layer.Indices = Indexes.ToArray();
             layer.LastUpdate = this.LastUpdate.ToString();
             layer.Name = this.LayerName;
+            layer.DisplayName = this.DisplayName;
             layer.FormatString = this.FormatString;
             layer.ReverseGeocodeTableName = this.ReverseGeocodeTableName;
             layer.Tables = this.Tables;
