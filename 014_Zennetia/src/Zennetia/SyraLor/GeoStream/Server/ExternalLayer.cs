@@ -1005,7 +1005,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                m_SuccessCount++;
             }
 
-            while (m_History.Count > sampleSize)
+            while (m_History.Count > Math.Max(sampleSize, 0))
             {
                RemoveOldest();
             }
