@@ -164,6 +164,7 @@ namespace Zennetia.SyraLor.GeoStream.Server.ExternalMapFetchers
                     requestInfo.ImageExpiry = response.ImageExpiry;
                     requestInfo.EffectiveCacheStartTime = response.EffectiveCacheStartTime;
                     requestInfo.IsFallbackImage = response.IsFallbackImage;
+                    usesFallbackImage = usesFallbackImage || response.IsFallbackImage;
                     hasFailure = false;
                 }
                 catch (Exception ex)
