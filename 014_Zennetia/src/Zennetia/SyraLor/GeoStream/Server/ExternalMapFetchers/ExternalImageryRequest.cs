@@ -115,11 +115,13 @@ namespace Zennetia.SyraLor.GeoStream.Server.ExternalMapFetchers
                 // A cache error header marks a failure reported by an imagery cache rather than
                 // the provider itself.
                 var imageryCacheError = errorResponse?.Headers["X-ImageryCacheError"];
+                var reAuthenticateHeader = errorResponse?.Headers["ReAuthenticate"];
+                exception?.Response?.Close();
 
                 if (imageryCacheError != null)
                 {
                     _logger.Error($"ImageryCache Error {imageryCacheError}");
-                    bool shouldReAuthenicate = errorResponse?.Headers["ReAuthenticate"] != null;
+                    bool shouldReAuthenicate = reAuthenticateHeader != null;
 
                     if (shouldReAuthenicate)
                     {
@@ -137,7 +139,7 @@ namespace Zennetia.SyraLor.GeoStream.Server.ExternalMapFetchers
                     // was authentication or a cache error.
                     throw shouldReAuthenicate ?
                         new ImageryCacheAuthenticationException("Image Cache authentication failed.") :
-                        new ExternalImageryImageryCacheFetchException(errorResponse.Headers["X-ImageryCacheError"]);
+                        new ExternalImageryImageryCacheFetchException(imageryCacheError);
                 }
 
                 ExternalImageryResponse externalImageryDataUnavailableFallback;
@@ -166,7 +168,10 @@ namespace Zennetia.SyraLor.GeoStream.Server.ExternalMapFetchers
                 {
                     // The image is decoded inside the using block; callers own and must dispose
                     // the returned image.
-                    image = Image.FromStream(streamResponse);
+                    var imageStream = new MemoryStream();
+                    streamResponse.CopyTo(imageStream);
+                    imageStream.Position = 0;
+                    image = Image.FromStream(imageStream);
                 }
 
                 string tileFetchedCachedHeader = response.Headers["TileFetched"];
