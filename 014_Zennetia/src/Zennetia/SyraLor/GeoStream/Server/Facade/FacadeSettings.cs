@@ -163,7 +163,17 @@ namespace Zennetia.SyraLor.GeoStream.Server.Facade
           // The issuer URL is joined with a slash, so an issuer configured with a trailing slash
           // produces a double slash.
           string discoveryUri = String.Format("{0}/{1}", issuer, WellKnownOpenIdConfigurationEndpointSuffix);
-          var discoveryRequest = WebRequest.Create(discoveryUri);
+          WebRequest discoveryRequest;
+          try
+          {
+            discoveryRequest = WebRequest.Create(discoveryUri);
+          }
+          catch (Exception exception)
+          {
+            GeoStreamSettings.GeoStreamLog.LogException(exception, "Failed to create a request for {0}.", discoveryUri);
+            DecrementPendingRequests();
+            continue;
+          }
           var state = new RequestState
           {
             Request = discoveryRequest,
