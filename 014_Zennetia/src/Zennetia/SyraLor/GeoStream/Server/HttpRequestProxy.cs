@@ -33,6 +33,10 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         /// <summary>Logger to log any serious warnings to</summary>
         private ILogger logger;
+
+        /// <summary>Failure of the proxied request, rethrown by EndRedirect</summary>
+        private WebException failure;
+
         /// <summary>
         /// One buffer per proxy is shared by request and response copying, so an instance handles
         /// one redirect at a time.
@@ -47,6 +51,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             , ILogger logger, AsyncCallback callback)
         {
             deferred = new Deferred();
+            failure = null;
             this.response = response;
             this.logger = logger;
             proxiedRequest = CreateProxiedRequest(url, requestStream, request);
@@ -60,19 +65,23 @@ namespace Zennetia.SyraLor.GeoStream.Server
         public void EndRedirect(IAsyncResult result)
         {
             deferred.EndWait(result);
+            if (failure != null)
+                throw failure;
         }
 
         private void OnResponseReceived(System.IAsyncResult result)
         {
             try
             {
-                var webResponse =
-                    (HttpWebResponse)proxiedRequest.EndGetResponse(result);
-                CopyResponseHeaders(response, webResponse);
-                CopyResponseBody(webResponse, response.OutputStream);
-                // Status is set after headers and body have been copied, as the last step before
-                // signalling completion.
-                response.StatusCode = (int)webResponse.StatusCode;
+                using (var webResponse =
+                    (HttpWebResponse)proxiedRequest.EndGetResponse(result))
+                {
+                    CopyResponseHeaders(response, webResponse);
+                    CopyResponseBody(webResponse, response.OutputStream);
+                    // Status is set after headers and body have been copied, as the last step before
+                    // signalling completion.
+                    response.StatusCode = (int)webResponse.StatusCode;
+                }
                 deferred.Set();
             }
             catch (WebException ex)
@@ -101,10 +110,12 @@ namespace Zennetia.SyraLor.GeoStream.Server
                                , remoteServerHost);
                             break;
                     }
+                    response.Close();
                 }
-                // Rethrown on the response callback thread, so the deferred is never set on this
-                // path.
-                throw ex;
+                // The deferred is set on this path as well, so the caller does not wait on it
+                // forever; EndRedirect rethrows the failure.
+                failure = ex;
+                deferred.Set();
             }
         }
 
@@ -143,6 +154,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         private void CopyRequestBody(System.Net.HttpWebRequest webRequest, System.IO.Stream requestStream)
         {
+            if (webRequest.Method == "GET" || webRequest.Method == "HEAD")
+                return;
             var stream = webRequest.GetRequestStream();
             // Rewinds the stream in case it was read before, so the whole body is sent from the
             // start.
@@ -157,9 +170,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
         private void CopyResponseHeaders(System.Web.HttpResponse target, System.Net.HttpWebResponse webResponse)
         {
             target.ContentType = webResponse.ContentType;
-            // ContentLength is -1 when the remote gives none; its string form is never null, so
-            // the header is always added.
-            AddHeaderIfPresent(target, "Content-Length", webResponse.ContentLength.ToString());
+            // ContentLength is -1 when the remote gives none; the header is then not added.
+            AddHeaderIfPresent(target, "Content-Length",
+                webResponse.ContentLength >= 0 ? webResponse.ContentLength.ToString() : null);
             AddHeaderIfPresent(target, "Content-Encoding", webResponse.Headers["Content-Encoding"]);
             AddHeaderIfPresent(target, "Vary", webResponse.Headers["Vary"]);
         }
@@ -174,11 +187,10 @@ namespace Zennetia.SyraLor.GeoStream.Server
         {
             var stream = webResponse.GetResponseStream();
             var totalRead = 0;
-            // Stops after ContentLength bytes; with a length of -1 the loop does not run and
-            // nothing is copied.
-            while (totalRead < webResponse.ContentLength)
+            // Copies until the remote stream reports its end.
+            int bytesRead;
+            while ((bytesRead = stream.Read(buffer, 0, buffer.Length)) > 0)
             {
-                var bytesRead = stream.Read(buffer, 0, buffer.Length);
                 totalRead += bytesRead;
                 output.Write(buffer, 0, bytesRead);
             }
