@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Runtime.Remoting.Messaging;
 using System.Web;
 using System.Web.UI;
 using Zennetia.SyraLor.Diagnostics;
@@ -90,6 +91,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 		private void EndAsynchronousOperation(IAsyncResult result)
 		{
+			var caller = (RenderLegendDelegate)((AsyncResult)result).AsyncDelegate;
+			caller.EndInvoke(result);
 		}
 	}
 }
