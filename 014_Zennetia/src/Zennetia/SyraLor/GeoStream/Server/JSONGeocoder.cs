@@ -234,8 +234,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		{
 			var enum2 = (DistanceUnit)Enum.Parse(typeof(DistanceUnit), units, true);
 			GeoCodeFull result = GeoCoder.ReverseGeoCodeFull(location);
-			// Uses result before the null check below, so the check does not guard this line.
-			double distance = result.Intersection.DistanceTo(location, enum2);
+			// The distance is left null when no result was found.
+			object distance = result != null ? (object)result.Intersection.DistanceTo(location, enum2) : null;
 			
 #pragma warning disable 618
 			if (user != null && result != null)
@@ -245,7 +245,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 			GeoStreamStatistics.SuperTileDecoded();
 			return new object[]
 			       	{
-			       		result.Address,
+			       		result != null ? result.Address : null,
 			       		distance
 			       	};
 		}
@@ -269,7 +269,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				user.ReverseGeoCodeDone(address.Address.Country);
 			
 			GeoStreamStatistics.SuperTileDecoded();
-			return address.Address;
+			return address != null ? address.Address : null;
 		}
 		
 		/// <summary>
