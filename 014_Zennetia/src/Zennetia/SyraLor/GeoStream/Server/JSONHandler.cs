@@ -85,28 +85,22 @@ namespace Zennetia.SyraLor.GeoStream.Server
         private static object[] GetCachedCustomAttributes(MethodInfo method, Type attributeType, bool inherit)
         {
             Dictionary<Type, object[]> attributesByType;
-            if (!s_attributeCache.TryGetValue(method, out attributesByType))
+            lock (s_attributeCache)
             {
-                lock (s_attributeCache)
+                if (!s_attributeCache.TryGetValue(method, out attributesByType))
                 {
-                    if (!s_attributeCache.TryGetValue(method, out attributesByType))
-                    {
-                        attributesByType = new Dictionary<Type, object[]>();
-                        s_attributeCache.Add(method, attributesByType);
-                    }
+                    attributesByType = new Dictionary<Type, object[]>();
+                    s_attributeCache.Add(method, attributesByType);
                 }
             }
 
             object[] attributes;
-            if (!attributesByType.TryGetValue(attributeType, out attributes))
+            lock (attributesByType)
             {
-                lock (attributesByType)
+                if (!attributesByType.TryGetValue(attributeType, out attributes))
                 {
-                    if (!attributesByType.TryGetValue(attributeType, out attributes))
-                    {
-                        attributes = method.GetCustomAttributes(attributeType, inherit);
-                        attributesByType.Add(attributeType, attributes);
-                    }
+                    attributes = method.GetCustomAttributes(attributeType, inherit);
+                    attributesByType.Add(attributeType, attributes);
                 }
             }
             return attributes;
@@ -593,7 +587,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         public IServerLayer[] GetServerLayers()
         {
             IServerLayer[] serverLayers = Tile.ServerLayers.ToArray();
-            if (ClientVersion < new Version(4, 43))
+            if (ClientVersion == null || ClientVersion < new Version(4, 43))
             {
                 serverLayers = ArrayUtils.FindAll(serverLayers, l => !(l is XyzLayer));
             }
@@ -648,13 +642,13 @@ namespace Zennetia.SyraLor.GeoStream.Server
                         Match m = RegexJsonRequestClass.Match(s);
                         if (m.Success)
                         {
-                            return new MemoryStream(Encoding.ASCII.GetBytes(s));
+                            return new MemoryStream(Encoding.UTF8.GetBytes(s));
                         }
                     }
 
                     string JSON = Request.Form.Count == 1 ? Request.Form[0] : Request.Form["JSON-RPC"];
 
-                    return new MemoryStream(Encoding.ASCII.GetBytes(JSON));
+                    return new MemoryStream(Encoding.UTF8.GetBytes(JSON));
                 }
                 return Request.InputStream;
             }
