@@ -37,6 +37,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 {
                     // The arguments are set on the caller-supplied search object before running
                     // it, so any custom settings it carries are combined with these arguments.
+                    if (search == null)
+                        search = new LocationSearch();
                     search.Args = args;
                     result = search.Search();
                 },
