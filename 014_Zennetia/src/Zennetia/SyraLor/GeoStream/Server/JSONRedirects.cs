@@ -147,9 +147,19 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 server.OnRequestSent();
                 proxy.BeginRedirect(redirectUrl, requestStream, request, response, logger, delegate(IAsyncResult ar)
                 {
-                    proxy.EndRedirect(ar);
-                    server.OnSuccessfulResponse();
-                    result.Done();
+                    try
+                    {
+                        proxy.EndRedirect(ar);
+                        server.OnSuccessfulResponse();
+                    }
+                    catch (Exception callbackEx)
+                    {
+                        logger.LogException(callbackEx);
+                    }
+                    finally
+                    {
+                        result.Done();
+                    }
                 });
             }
             catch (Exception ex)
