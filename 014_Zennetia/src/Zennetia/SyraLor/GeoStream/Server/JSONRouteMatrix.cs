@@ -43,7 +43,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             ContractionHierarchyConfig.ApplyServerSettings( rm );
 
             // give the user an hour, then the cached object expires
-            Context.Cache.Add( g.ToString(), rm, null, System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromHours( 1 ), System.Web.Caching.CacheItemPriority.NotRemovable, null );
+            Context.Cache.Insert( g.ToString(), rm, null, System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromHours( 1 ), System.Web.Caching.CacheItemPriority.NotRemovable, null );
 
             return g.ToString();
         }
