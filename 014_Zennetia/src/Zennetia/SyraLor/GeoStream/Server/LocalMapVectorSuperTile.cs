@@ -88,7 +88,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
 					if (disposing)
 					{
 						// The tile shares this one image, so it is disposed exactly once, here.
-						Image.Dispose();
+						if (Image != null)
+							Image.Dispose();
 						isDisposed = true;
 					}
 				}
