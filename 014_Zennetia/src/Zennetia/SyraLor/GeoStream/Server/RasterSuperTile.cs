@@ -138,7 +138,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
 										}
 										// Quantising runs outside both locks but is still included
 										// in the measured compose time.
-										image = ImageCompressor.QuantizeTo8bpp(tile);
+										using (tile)
+											image = ImageCompressor.QuantizeTo8bpp(tile);
 									}, ts =>
 									{
 										StatsRecorder.RecordTileCompose(ts);
