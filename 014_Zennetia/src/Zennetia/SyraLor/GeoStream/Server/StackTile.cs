@@ -50,6 +50,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				throw new AuthenticationRequiredException();
 			}
 			Logger.Trace("Started Serving StackTile Request");
+			Bitmap stackTile = null;
 			try
 			{
 				#region Arrange..
@@ -74,7 +75,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 
 				//Getting the base map
-				var stackTile = GetBaseMap(tileParams, userConfig, out ErrorMessage);
+				stackTile = GetBaseMap(tileParams, userConfig, out ErrorMessage);
 
 				if (!String.IsNullOrEmpty(ErrorMessage))
 				{
@@ -132,6 +133,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				}
 			} finally
 			{
+				if (stackTile != null)
+					stackTile.Dispose();
 				Logger.Trace("Finished Serving StackTile Request");
 			}
 		}
@@ -276,10 +279,11 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				//reading the response stream into an image
 				using (var stream = response.GetResponseStream())
 				{
-					var m_Image = Image.FromStream(stream);
-
-					var bitmap = new Bitmap(m_Image);
-					return bitmap;
+					using (var m_Image = Image.FromStream(stream))
+					{
+						var bitmap = new Bitmap(m_Image);
+						return bitmap;
+					}
 				}
 			}
 		}
