@@ -211,6 +211,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         /// <param name="sources">The sources to read from and write to</param>
         internal Statistics(List<StatsActions> sources)
         {
+            this.logger = GeoStreamSettings.GeoStreamLog;
             this.sources = sources;
             Init();
         }
