@@ -479,7 +479,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 			AppendPreset(body, "Past 7 days", today.AddDays(-7), today, m_defaultInterval * 2);
 			AppendPreset(body, "Past 14 days", today.AddDays(-14), today, m_defaultInterval * 2);
 			AppendPreset(body, "This month", today.AddDays(-today.Day + 1), today, m_defaultInterval * 24);
-			AppendPreset(body, "Last month", today.AddDays(-today.Day).AddMonths(-1), today.AddDays(-today.Day - 1), m_defaultInterval * 24);
+			AppendPreset(body, "Last month", today.AddDays(-today.Day + 1).AddMonths(-1), today.AddDays(-today.Day), m_defaultInterval * 24);
 			AppendPreset(body, "This year", today.AddDays(-today.DayOfYear + 1), today, m_defaultInterval * 24);
 			body.Append("<br /><br />");
 		}
