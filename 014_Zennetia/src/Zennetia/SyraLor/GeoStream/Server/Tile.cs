@@ -310,7 +310,10 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 var layersConfig = LayersConfig.Load(configPath);
                 // On success externalLayers and customRenderers are replaced with the new
                 // dictionaries; on an exception from Load they keep their old values.
-                return TryInitLayers(layersConfig, out externalLayers, out customRenderers);
+                var layersLoaded = TryInitLayers(layersConfig, out var loadedExternalLayers, out var loadedRenderers);
+                externalLayers = loadedExternalLayers;
+                customRenderers = loadedRenderers;
+                return layersLoaded;
             }
             catch (Exception ex)
             {
@@ -329,7 +332,11 @@ namespace Zennetia.SyraLor.GeoStream.Server
             object[] parameters = {GeoStreamSettings.GeoStreamLog, storageKey, CacheReadErrorDelegate};
             // The plugin constructor is given the log, the optional storage key (null when not
             // configured) and the read-error delegate, in that order.
-            GeoStreamSettings.LoadPlugin<ITileCache<ITileImage>>(tileCachePluginPath, c => TileCache = c, parameters);
+            GeoStreamSettings.LoadPlugin<ITileCache<ITileImage>>(tileCachePluginPath, c =>
+            {
+                c.StreamingParameters = new Dictionary<string, object> {["ImageFormatter"] = new PngImageFormatter()};
+                TileCache = c;
+            }, parameters);
         }
 
         private static void LoadTileRequestProviderPlugin(string tileRequestProviderPath, string requestGeneratorEndpoint)
@@ -514,6 +521,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         {
             externalLayers = new Dictionary<string, ExternalLayer>();
             renderers = new Dictionary<string, GeoStreamRenderer>();
+            var loadedRendererLayers = new List<RendererLayer>();
             if (layersConfig == null) return false;
             var success = true;
             // A renderer that fails to load is logged and skipped while the rest still load; the
@@ -550,9 +558,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
                     // The expiry is capped at int.MaxValue minutes so that a very long or infinite
                     // TimeSpan does not overflow the cast.
                     rendererLayer.ExpiryMinutes = (int) Math.Min(int.MaxValue, renderer.ExpiresAfter.TotalMinutes);
-                    // Renderer layers are added to the shared static list, not to the out
-                    // dictionaries, so a reload appends to what is already there.
-                    rendererLayers.Add(rendererLayer);
+                    // Renderer layers are collected in a new list that replaces the shared
+                    // static list once loading ends, so a reload does not keep old entries.
+                    loadedRendererLayers.Add(rendererLayer);
                 }
                 catch (Exception ex)
                 {
@@ -596,6 +604,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                     }
                 }
 
+            rendererLayers = loadedRendererLayers;
             return success;
         }
 
