@@ -18,8 +18,8 @@ namespace NativeInterop
     {
       StringBuilder url = new StringBuilder();
       // OriginalString keeps the template placeholders as written, so the replacements below can
-      // find them.
-      url.Append(isRetinaTile ? xyzLayer.RetinaUrl.OriginalString : xyzLayer.Url.OriginalString);
+      // find them. A layer without a retina address serves its normal tiles, which are rescaled.
+      url.Append(isRetinaTile && xyzLayer.RetinaUrl != null ? xyzLayer.RetinaUrl.OriginalString : xyzLayer.Url.OriginalString);
 
       // Substitutes tile coordinates, e.g. zoom 3, x 5, y 2 turns ".../{z}/{x}/{y}.png" into
       // ".../3/5/2.png".

@@ -101,9 +101,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 		protected override void InitializeExtended()
 		{
-			// Throws if RetinaUrl was not configured or is not a valid absolute URI, since the Uri
-			// constructor rejects null and relative strings.
-			RetinaUrl = new Uri(_retinaUrlString);
+			// RetinaUrl is optional; when configured, throws if it is not a valid absolute URI, since
+			// the Uri constructor rejects relative strings.
+			RetinaUrl = _retinaUrlString != null ? new Uri(_retinaUrlString) : null;
 		}
 
 		/// <summary>
