@@ -77,9 +77,10 @@ namespace Zennetia.SyraLor.GeoStream.Server
             }
             catch (Exception ex)
             {
-                // Any unexpected failure is reported as 500 with the exception text in the Error
-                // header.
-                RespondError(context.Response, System.Net.HttpStatusCode.InternalServerError, ex.ToString());
+                // Any unexpected failure is reported as 500 with a generic message in the Error
+                // header; the details are logged on the server.
+                GeoStreamSettings.GeoStreamLog.LogException(ex, "Error serving vector style request");
+                RespondError(context.Response, System.Net.HttpStatusCode.InternalServerError, "Internal server error");
             }
         }
 
