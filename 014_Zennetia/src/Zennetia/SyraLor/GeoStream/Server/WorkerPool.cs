@@ -1130,7 +1130,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             bool result;
             lock (SeedingLock)
             {
-                result = GetAvailableSeedingSlots() > 0;
+                result = MaxSeedingQueueSize == 0 || GetAvailableSeedingSlots() > 0;
                 SeedPermission = result;
             }
             return result;
