@@ -326,10 +326,9 @@ namespace Zennetia.SyraLor.Geocoding
 
         public override int GetHashCode()
         {
-            // The hash adds the formatted long-line text to the location and box hashes. The
-            // location hash is part of it even when Equals skips the location comparison.
+            // The hash adds the formatted long-line text to the box hash. The location is left
+            // out because Equals may skip the location comparison.
             return ToString().GetHashCode()
-                + Location.GetHashCode()
                 + (BoundingBox == null ? 0 : BoundingBox.GetHashCode());
         }
 
@@ -373,7 +372,7 @@ namespace Zennetia.SyraLor.Geocoding
                     StreetNames = streetNames,
                     Subregions = subregions,
                     Regions = regions,
-                    City = RegionLevel <= 0 && regions.Length > 0 && ResultType != AutocompleteGeocoder.ResultType.MileMarker ? regions[0] : string.Empty,
+                    City = RegionLevel <= 0 && regions != null && regions.Length > 0 && ResultType != AutocompleteGeocoder.ResultType.MileMarker ? regions[0] : string.Empty,
                     PostCode = PostCode,
                     IsPostCodeOnly = ResultType == AutocompleteGeocoder.ResultType.PostCode,
                     Country = Country,
