@@ -539,6 +539,7 @@ namespace Zennetia.SyraLor.Geocoding
 
             // Every context left unsearched still gets its OnSearched call, so street characters
             // are consumed consistently.
+            bool contextsLeft = contextQueue.Count > 0;
             while (contextQueue.Count > 0)
             {
                 var context = contextQueue.Dequeue();
@@ -557,7 +558,7 @@ namespace Zennetia.SyraLor.Geocoding
 
             // Leftover contexts or an overflow both mean more matches exist. The list is cut to
             // ResultsLimit and the status is raised to at least TooManyResults.
-            if (contextQueue.Count > 0 || results.Count > localArgs.ResultsLimit)
+            if (contextsLeft || results.Count > localArgs.ResultsLimit)
             {
                 if (results.Count > localArgs.ResultsLimit)
                 {
