@@ -52,10 +52,11 @@ namespace Zennetia.SyraLor.Geocoding
         }
         /// <summary>
         /// Copies arrays and the CustomArgs dictionary by reference, so the copy shares them with
-        /// the other instance. QueryForm is not copied and keeps its default value.
+        /// the other instance.
         /// </summary>
         public LocationSearchBaseArgs(LocationSearchBaseArgs other)
         {
+            QueryForm = other.QueryForm;
             SearchDepth = other.SearchDepth;
             ResultTypes = other.ResultTypes;
             PoiTypes = other.PoiTypes;
@@ -88,12 +89,12 @@ namespace Zennetia.SyraLor.Geocoding
             {
                 var prefix = source.GroupOrName;
                 // Only keys prefixed with the source's GroupOrName are copied, with the prefix
-                // stripped, so "ACGCfoo" reaches the "ACGC" source as "foo". This reads this
-                // instance's CustomArgs, which may differ from the parent's.
-                foreach (var key in CustomArgs.Keys)
+                // stripped, so "ACGCfoo" reaches the "ACGC" source as "foo". This reads the
+                // top-level args' CustomArgs.
+                foreach (var key in args.CustomArgs.Keys)
                 {
                     if (key.StartsWith(prefix, StringComparison.Ordinal))
-                        clone.CustomArgs[key.Substring(prefix.Length)] = CustomArgs[key];
+                        clone.CustomArgs[key.Substring(prefix.Length)] = args.CustomArgs[key];
                 }
             }
             return clone;
