@@ -522,7 +522,8 @@ namespace Zennetia.SyraLor.ImageUtils
 			g.Transform = oldTransform;
 
 			IconEntry ice = fetchIcon(number);
-
+			lock (ice)
+			{
 			if (angle == 0)
 			{
 				setupBalloonAnchors(ice, ice.Picture, new Size(0,0));
@@ -548,6 +549,7 @@ namespace Zennetia.SyraLor.ImageUtils
 			
 					setupBalloonAnchors(ice, rotated, new Size(ice.HotspotX - pts[0].X, ice.HotspotY - pts[0].Y));
 				}
+			}
 			}
 		} 
 
@@ -639,7 +641,10 @@ namespace Zennetia.SyraLor.ImageUtils
 		public static void ResetBalloonAnchors(int number)
 		{
 			IconEntry ice = fetchIcon(number);
-			setupBalloonAnchors(ice, ice.Picture, new Size(0,0));
+			lock (ice)
+			{
+				setupBalloonAnchors(ice, ice.Picture, new Size(0,0));
+			}
 		}
 		/// <summary>
 		/// Sets an anchor directly, in bitmap pixels. It is overwritten by the next rotated
