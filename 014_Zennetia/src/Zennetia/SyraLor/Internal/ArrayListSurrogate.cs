@@ -824,7 +824,7 @@ namespace Zennetia.SyraLor.Internal
                     {
                         try
                         {
-                            route.ContractionHierarchiesTimeout = TimeSpan.FromMilliseconds((int)serializationEntry.Value);
+                            route.ContractionHierarchiesTimeout = TimeSpan.FromMilliseconds(Convert.ToDouble(serializationEntry.Value));
                         }
                         catch
                         {
