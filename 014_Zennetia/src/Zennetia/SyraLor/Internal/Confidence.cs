@@ -12,6 +12,7 @@ namespace Zennetia.SyraLor.Internal
     {
         private ConfidenceDetails confidence;
         private IConfidenceProfile profile;
+        private IConfidenceProfile baseProfile;
         private Country country;
 
         /// <summary>
@@ -25,6 +26,7 @@ namespace Zennetia.SyraLor.Internal
             confidence
                 = confidenceParts;
 
+            baseProfile = scores;
             profile
                 = new RecordingConfidenceProfile(scores, this.confidence);
 
@@ -39,6 +41,7 @@ namespace Zennetia.SyraLor.Internal
             // The details object is created first because the recording wrapper on the next line
             // has to hold the same instance it writes into.
             confidence = new ConfidenceDetails();
+            baseProfile = confidenceProfile;
             profile = new RecordingConfidenceProfile(confidenceProfile, confidence);
             this.country = country;
         }
@@ -55,7 +58,7 @@ namespace Zennetia.SyraLor.Internal
                 // therefore replaced with the profile's perfect details, after the wrapper was
                 // already built around the fresh, empty details.
                 return new Confidence(
-                    profile,
+                    baseProfile,
                     country)
                 {
                     confidence =
@@ -69,10 +72,10 @@ namespace Zennetia.SyraLor.Internal
         {
             get
             {
-                // The copy starts with new, empty details but keeps this object's profile and
-                // country.
+                // The copy starts with new, empty details but keeps the profile this object wraps
+                // and its country.
                 return new Confidence(
-                    profile,
+                    baseProfile,
                     country,
                     new ConfidenceDetails());
             }
@@ -87,7 +90,7 @@ namespace Zennetia.SyraLor.Internal
             Confidence b)
         {
             var result = new Confidence(
-                a.profile,
+                a.baseProfile,
                 a.country);
 
             IEnumerable<ConfidencePart> enumValues = NativeInterop.EnumParser<Enum>.GetValues<ConfidencePart>();
