@@ -222,7 +222,7 @@ namespace Zennetia.SyraLor.Internal
         private static void ExportToRaw(string fileName, ICollection<Street> streets)
         {
             string rawFileName = string.Format("{0}.raw", fileName);
-            using (FileStream fs = File.OpenWrite(rawFileName))
+            using (FileStream fs = File.Create(rawFileName))
             using (BinaryWriter bWriter = new BinaryWriter(fs))
             {
                 foreach (var link in streets.SelectMany(link => link.Links))
