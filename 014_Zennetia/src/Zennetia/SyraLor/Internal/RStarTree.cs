@@ -269,6 +269,7 @@ namespace Zennetia.SyraLor.Internal
             File.Copy(_RSTreeName + ".dirpd", name + ".dirpd", true);
 
             RStarTreeInterop.OpenRStarTree(ref _RSTree, name, 0);
+            _RSTreeName = name;
         }
 
         /// <summary>
@@ -372,6 +373,8 @@ namespace Zennetia.SyraLor.Internal
             {
                 RStarTreeInterop.CloseRStarTree(ref _RSTree);
                 RStarTreeInterop.RemoveRStarTree(_RSTreeName);
+                _RSTree = IntPtr.Zero;
+                _disposed = true;
             }
         }
 
