@@ -313,9 +313,10 @@ namespace Zennetia.SyraLor.Internal.Routing.ContractionHierarchy
 				foreach (ConstraintLinks constraint in directions.Violations)
 				{
 					// A violation is acceptable only if its speed is non-zero and its
-					// TotalMilliseconds is no more than that penalty. With 5000, a penalty of 4000
-					// passes and 6000 fails, and one failure rejects the detour.
-					if (constraint.milesPerHour == 0 || constraint.TimePenalty.TotalMilliseconds > turnPenalty)
+					// TotalMilliseconds is no more than that penalty, turned from centiseconds into
+					// milliseconds. With 5000, a penalty of 40000 ms passes and 60000 ms fails, and
+					// one failure rejects the detour.
+					if (constraint.milesPerHour == 0 || constraint.TimePenalty.TotalMilliseconds > turnPenalty * 10d)
 					{
 						allViolationsAcceptable = false;
 						break;
@@ -436,8 +437,8 @@ namespace Zennetia.SyraLor.Internal.Routing.ContractionHierarchy
 				{
 					outLinkIds = IntPtr.Zero;
 				}
-				// With no link ids this yields -1, the same value the failure path reports.
-				linkLength = linkIds.Length - 1;
+				// With no link ids this reports -1, the same value the failure path reports.
+				linkLength = linkIds.Length > 0 ? linkIds.Length : -1;
 				return chIntPtr;
 			}
 			catch (Exception e)
@@ -637,7 +638,7 @@ namespace Zennetia.SyraLor.Internal.Routing.ContractionHierarchy
 							// The factor is floored at 1 so penalties only ever lengthen a leg.
 							// For example, a 600 s leg with factor 1.5 becomes 900 s, while factor
 							// 0.8 leaves it at 600 s.
-							var factor = Math.Max(1, (double)penaltyTranscoder.GetPenaltyFactor(CurrentTime, costs[i].Penalty));
+							var factor = Math.Max(1, (double)penaltyTranscoder.GetPenaltyFactor(convertedTime, costs[i].Penalty));
 
 							totalTime += TimeSpan.FromMilliseconds(costs[i].Time.TotalMilliseconds * factor);
 						}
