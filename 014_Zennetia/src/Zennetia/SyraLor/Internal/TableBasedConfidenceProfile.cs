@@ -312,7 +312,7 @@ namespace Zennetia.SyraLor.Internal
 
         public Pair<ConfidencePart, int>[] TypeBefAndAftAreSwapped()
         {
-            return profiles["TypBefAbsenceImplies"];
+            return profiles["TypeBefAndAftAreSwapped"];
         }
 
         /// <summary>
