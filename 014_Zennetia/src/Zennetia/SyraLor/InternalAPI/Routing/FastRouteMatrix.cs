@@ -1872,7 +1872,17 @@ namespace Zennetia.SyraLor.InternalAPI.Routing
                 // Penalty codes can only be turned into factors through a transcoder, which is
                 // requested from the routing server before any rows exist. This happens outside
                 // the fallback loop, so a failure here is not caught by it.
-                GetPenaltyTranscoder();
+                try
+                {
+                    GetPenaltyTranscoder();
+                }
+                catch (Exception)
+                {
+                    _type = RouteMatrixType.NoMatrix;
+                    _state = RouteMatrixState.Ready;
+                    OnMatrixCalculated();
+                    throw;
+                }
             }
 
             // This exception collects one message per failed matrix type, keyed by the type name,
