@@ -221,7 +221,7 @@ namespace Zennetia.SyraLor.InternalAPI.Routing
             // Dont give the poor docs a headache.
             if (doc.DocumentElement == null)
                 doc.AppendChild(directionsNode);
-            else
+            else if (doc.DocumentElement != directionsNode)
                 doc.DocumentElement.AppendChild(directionsNode);
 
             return directionsNode;
@@ -251,7 +251,7 @@ namespace Zennetia.SyraLor.InternalAPI.Routing
             // Dont give the poor docs a headache.
             if (doc.DocumentElement == null)
                 doc.AppendChild(directionsNode);
-            else
+            else if (doc.DocumentElement != directionsNode)
                 doc.DocumentElement.AppendChild(directionsNode);
         }
 
