@@ -1018,7 +1018,7 @@ namespace Zennetia.SyraLor.Internationalization
 
             if (bestMatchElement == null)
             {
-                return LazyString.Empty;
+                return null;
             }
             // The match is handed down so that nested Match nodes can pull named capture groups
             // from it.
