@@ -56,7 +56,7 @@ namespace Zennetia.SyraLor {
 		[Obsolete ("Use Geometries")]
 		public LineString Geometry {
 			get {
-				return Geometries != null ? Geometries[0] : null;
+				return Geometries != null && Geometries.Length > 0 ? Geometries[0] : null;
 			}
 			set {
 				Geometries = new LineString[] { value };

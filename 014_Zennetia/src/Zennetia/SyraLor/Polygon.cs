@@ -102,7 +102,7 @@ namespace Zennetia.SyraLor {
 		[Obsolete ("Use Geometries")]
 		public Zennetia.SyraLor.Geometry.Polygon Geometry {
 			get {
-				return Geometries != null ? Geometries[0] : null;
+				return Geometries != null && Geometries.Length > 0 ? Geometries[0] : null;
 			}
 			set {
 				Geometries = new Zennetia.SyraLor.Geometry.Polygon[] { value };
