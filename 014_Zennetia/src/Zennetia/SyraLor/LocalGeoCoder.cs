@@ -351,13 +351,8 @@ namespace Zennetia.SyraLor
             outbestdist = 0;
             intersection = LatLon.Empty;
 
-            // With no match, the gathered alternative links are cleared. GetCrossStreet then has
-            // nothing further to iterate.
-            if (alsoalinks != null)
-            {
-                alsoalinks.Clear();
-            }
-
+            // With no match, the gathered alternative links are kept. GetCrossStreet then tries
+            // each of them.
             return null;
         }
 
@@ -538,6 +533,7 @@ namespace Zennetia.SyraLor
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
 
@@ -940,6 +936,7 @@ namespace Zennetia.SyraLor
                 {
                     // For datasets without full state names, the native state is set to the short
                     // form, or to the original text if shortening did not apply.
+                    NativeMemory.Free(geocodeAddrs[i].state);
                     geocodeAddrs[i].state = NativeMemory.AllocString(region);
                     addressMatches[i].region = region;
                 }
