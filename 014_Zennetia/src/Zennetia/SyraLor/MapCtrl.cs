@@ -923,7 +923,7 @@ namespace Zennetia.SyraLor {
                         forceRedraw = false;
                     // These modes paint straight onto the screen because OnPaintMap would not show
                     // them until the next paint.
-                    if (doubleBuffering || diagnosticMode || ActiveRepository is Zennetia.SyraLor.Repositories.GeoStreamRepository) {
+                    if (image != null && (doubleBuffering || diagnosticMode || ActiveRepository is Zennetia.SyraLor.Repositories.GeoStreamRepository)) {
                         using (System.Drawing.Graphics screen = this.CreateGraphics()) {
                             screen.DrawImage(image, 0, 0);
                         }
