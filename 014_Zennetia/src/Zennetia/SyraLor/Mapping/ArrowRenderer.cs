@@ -113,7 +113,7 @@ namespace Zennetia.SyraLor.Mapping
                 Point[] pointArray = points.ToArray();
 
                 // A width of zero or less skips the line but still allows arrows.
-                if (lineWidth > 0)
+                if (lineWidth > 0 && pointArray.Length > 1)
                 {
                     graphics.DrawLines(pen, pointArray);
                 }
