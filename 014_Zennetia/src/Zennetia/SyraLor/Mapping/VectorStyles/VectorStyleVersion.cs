@@ -166,7 +166,7 @@ namespace Zennetia.SyraLor.Mapping.VectorStyles
         }
 
         public VectorStyleVersion Clone() {
-            return new VectorStyleVersion(Spec, Feature, Revision);
+            return new VectorStyleVersion { _version = _version };
         }
 
         /// <summary>
