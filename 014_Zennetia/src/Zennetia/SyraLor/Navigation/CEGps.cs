@@ -248,7 +248,7 @@ namespace Zennetia.SyraLor.Navigation
 						// A new fix counts only when this state value rises above the last one
 						// seen, so polls that return the same data raise no Update event and leave
 						// updateCount unchanged.
-						if (hd.systemPowerState > lastStatus.systemPowerState)
+						if (hd != null && (lastStatus == null || hd.systemPowerState > lastStatus.systemPowerState))
 						{
 							lastFixTickCount = System.Environment.TickCount;
 							positionUpdated = true;
