@@ -631,7 +631,7 @@ namespace Zennetia.SyraLor.Navigation
 
 		string GpsInfo()
 		{
-			Position pos = m_navigator.Gps.Position;
+			Position pos = m_navigator.Gps != null ? m_navigator.Gps.Position : m_navigator.Position;
 			if (pos.quality.Mode == GpsFixType.FixNone)
 				return string.Format("{0} {1} {0}",
 					"-".PadLeft(pos.PositionNumber % 3 + 1, '-'),
@@ -979,7 +979,7 @@ namespace Zennetia.SyraLor.Navigation
 							if (!haveShownStatus)
 								statusInfo.SetStatusMessage(lang.GetString("Strings", "gb_calculating_route"), "");
 						}
-						else if (m_navigator.Gps.Position.time - enteredNavigationMode < TimeSpan.FromSeconds(15))
+						else if (m_navigator.Gps != null && m_navigator.Gps.Position.time - enteredNavigationMode < TimeSpan.FromSeconds(15))
 						{
 							if (!haveShownStatus)
 								statusInfo.SetStatusMessage("", cachedPhrase);
