@@ -110,7 +110,7 @@ namespace Zennetia.SyraLor.Navigation
 			: this( gps, (MessagesBundle) null )
 		{
 			SyraLorLicense.RequireNavigation();
-			m_messagesBundle = new DirectoryMessagesBundle( langPath, "lang.xml", culture, debugMode );
+			MessagesBundle = new DirectoryMessagesBundle( langPath, "lang.xml", culture, debugMode );
 		}
 
 		/// <summary>
