@@ -219,6 +219,7 @@ namespace Zennetia.SyraLor.Navigation
 			lock (this)
 			{
                 this.path = new List<LatLon>(path);
+				furthestT = 0;
 				if (this.path.Count > 0)
 				{
                     location = this.path[0];
