@@ -446,8 +446,10 @@ namespace Zennetia.SyraLor.Navigation
 			}
 			
 			LatLon first;
-			// lorStart is still -1 when loraxial is empty, so this index throws on a roundabout
-			// with no exits found.
+			// lorStart is still -1 when loraxial is empty, so a roundabout with no exits found
+			// draws only the ring.
+			if (loraxial.Count == 0)
+				return loraxial;
 			first = (LatLon)loraxial[lorStart];
 			double heading2 = (MathUtil.GetHeading(bounds.Center, first));
 			// Adding 180 turns the heading from the centre to the entry into the heading the
