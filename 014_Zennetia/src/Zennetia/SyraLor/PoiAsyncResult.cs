@@ -272,6 +272,7 @@ namespace Zennetia.SyraLor
 			// Only stops new enqueues and queries; a query already in flight still runs to the
 			// end.
 			this.continueTicking = false;
+			waitHandle.Set();
 
 			if (blocking)
 				queryThread.Join();
