@@ -294,7 +294,8 @@ namespace Zennetia.SyraLor.Repositories
             // Another thread may have queried the same location meanwhile; the assignment simply
             // overwrites its entry with an equal result.
             lock (m_streetLinkCacheLocker)
-                m_streetLinkCache[location] = links;
+                if (m_streetLinkCache != null)
+                    m_streetLinkCache[location] = links;
 
             return links;
         }
@@ -317,7 +318,8 @@ namespace Zennetia.SyraLor.Repositories
 
             // Concurrent misses for one location each query, and the last one to store wins.
             lock (m_streetCacheLocker)
-                m_streetCache[location] = streets;
+                if (m_streetCache != null)
+                    m_streetCache[location] = streets;
 
             return streets;
         }
