@@ -167,9 +167,11 @@ namespace Zennetia.SyraLor.Repositories
         private static JSONObject GetResponseJSONObject(string uri)
         {
             var request = WebRequest.Create(uri);
-            var response = request.GetResponse();
-
-            return (JSONObject) global::Zennetia.SyraLor.Internal.InternalJSONFormatter.JSONTokenizer.Tokenize(response.GetResponseStream());
+            using (var response = request.GetResponse())
+            using (var stream = response.GetResponseStream())
+            {
+                return (JSONObject) global::Zennetia.SyraLor.Internal.InternalJSONFormatter.JSONTokenizer.Tokenize(stream);
+            }
         }
 
         public void DiscoverServer()
