@@ -42,9 +42,9 @@ namespace Zennetia.SyraLor.Repositories
 		private const string NetworkBuildersFileName = "networkbuilders.xml";
 
 		/// <summary>
-		/// Cached countryprofile.
+		/// Cached country profiles, by country.
 		/// </summary>
-		private NormalizationProfile normalizationProfile;
+		private Dictionary<Country, NormalizationProfile> normalizationProfiles = new Dictionary<Country, NormalizationProfile>();
 
 		/// <summary>
 		/// The kind of data in this repository.
@@ -1844,12 +1844,16 @@ namespace Zennetia.SyraLor.Repositories
 			{
 				throw new DataProblemException("The repository does not have data for " + country.ToString());
 			}
-			if (normalizationProfile != null)
+			lock (normalizationProfiles)
 			{
-				return normalizationProfile;
+				NormalizationProfile profile;
+				if (!normalizationProfiles.TryGetValue(country, out profile))
+				{
+					profile = new NormalizationProfile(country, this);
+					normalizationProfiles[country] = profile;
+				}
+				return profile;
 			}
-			normalizationProfile = new NormalizationProfile(country, this);
-			return normalizationProfile;
 		}
 
 		internal Dictionary<string, string> GetStateMap(Country country)
