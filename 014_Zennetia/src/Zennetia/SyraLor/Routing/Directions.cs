@@ -621,6 +621,10 @@ namespace Zennetia.SyraLor.Routing
             //array size needs to be cached for speed
             int length = pointsArray.Length;
             reductionMarkers = new int[length];
+            if (length == 0)
+            {
+                return;
+            }
 
             // the ends are required
             reductionMarkers[0] = levelDist.Length - 1;
@@ -1385,11 +1389,11 @@ namespace Zennetia.SyraLor.Routing
             {
 
                 int interval = wp_count / 10;
-                // The progress interval divides by wp_count. If there are no waypoints, this
-                // throws. For example, 25 waypoints give progress every 2 steps, and 4 waypoints
+                // The progress interval divides by wp_count. If there are no waypoints, one is
+                // assumed. For example, 25 waypoints give progress every 2 steps, and 4 waypoints
                 // give progress every 2 steps (10 / 4).
                 if (wp_count < 10)
-                    interval = 10 / wp_count;
+                    interval = 10 / Math.Max(wp_count, 1);
                 int i = 0;
 
                 Generator.MustSucceed = bMustSucceed;
