@@ -699,6 +699,7 @@ namespace Zennetia.SyraLor.Routing
 			mLastInter = iDesc;
 			mInter = iDesc1;
 			mLastME = depEv;
+			mLastIndex = newIndex;
 			mInfo = movewment;
 			mMoveType = movementType;
 			mNoteType = null;
