@@ -140,7 +140,7 @@ namespace Zennetia.SyraLor.Routing
                         // ("I-5","Main St") gives "I-5 / Main St".
                         Func<string, string, string> formatStreetShieldName = (n, s) => string.Equals(n, s, StringComparison.OrdinalIgnoreCase) ? n : n + " / " + s;
 
-                        if (string.Equals(FirstLink.Name, LastLink.Name, StringComparison.OrdinalIgnoreCase) || string.IsNullOrEmpty(FirstLink.Name))
+                        if (FirstLink == null || string.Equals(FirstLink.Name, LastLink.Name, StringComparison.OrdinalIgnoreCase) || string.IsNullOrEmpty(FirstLink.Name))
                             res = formatStreetShieldName(shield, name);
                         else if (string.Equals(LastLink.Prev.Name, "ramp", StringComparison.OrdinalIgnoreCase))
                             res = LastLink.Prev.Name + " to " + formatStreetShieldName(shield, name);
@@ -183,7 +183,7 @@ namespace Zennetia.SyraLor.Routing
                     }
                     // Reversing puts the collected links in driving order, earliest first.
                     resLinks.Reverse();  // last link goes first...
-                    tmp = tmp != null ? tmp.Next : null;
+                    tmp = this.FirstLink != this.LastLink ? this.FirstLink.Next : null;
                     // Adds the links in between, stopping before LastLink, which the next loop
                     // adds.
                     while (tmp != null && tmp != this.LastLink)
