@@ -617,13 +617,13 @@ namespace Zennetia.SyraLor.Routing
 				{
 					// This is the mirror of GetEntryHeading. Here only other links that cannot be
 					// traversed from this junction are considered, and the name test and heading
-					// difference are still taken against the inbound link.
+					// difference are taken against the outbound link.
 					if (streetLink.Flags.MULTIDIGIT && !LinkCanBeTraversedFromHere(streetLink))
 					{
 						bool isTheSameStreetName = false;
 						foreach (var alias in streetLink.Names)
 						{
-							if (inbound.Name.IndexOf(alias) != -1)
+							if (outbound.Name.IndexOf(alias) != -1)
 							{
 								isTheSameStreetName = true;
 								break;
@@ -637,7 +637,7 @@ namespace Zennetia.SyraLor.Routing
                                 if (streetLinkPoints[0] != loc) streetLinkPoints.Reverse();
 								// With index 0 at the junction, this heading points away from it
 								// along the other link.
-								double headingDiff = MathUtil.HeadingDiff(inbound.EndHeading, MathUtil.GetHeading(streetLinkPoints[0], streetLinkPoints[1])) * side;
+								double headingDiff = MathUtil.HeadingDiff(outbound.StartHeading, MathUtil.GetHeading(streetLinkPoints[0], streetLinkPoints[1])) * side;
 								if (headingDiff < 120)
 								{
 									if (foundSwitchable)
