@@ -313,7 +313,7 @@ namespace Zennetia.SyraLor.Routing
             set{
                 // The penalty is added only while the cost is below the threshold, so repeated
                 // sets add it once. For example, 250 becomes 10,000,250.
-                if(Cost < UndesirableLinkPenalty){
+                if(value && Cost < UndesirableLinkPenalty){
                     _Cost = _Cost + UndesirableLinkPenalty;
                 }
             }
