@@ -233,19 +233,23 @@ namespace Zennetia.SyraLor.Routing
 		internal void CalculateMatrixRowAtTime(out double[] costMatrixRow, out double[] timeMatrixRow, DateTime time, int rowIndex)
 		{
 			// CurrentTime is changed only for this row, and the old value is put back afterwards.
-			// If CalculateMatrix throws, the old value is not put back.
+			// If CalculateMatrix throws, the old value is still put back.
 			DateTime oldTime = CurrentTime;
 			CurrentTime = time;
+			try
+			{
+				double[][] costMatrix;
+				double[][] timeMatrix;
 
-			double[][] costMatrix;
-			double[][] timeMatrix;
-
-			CalculateMatrix(out costMatrix, out timeMatrix, MatrixMode.Row, rowIndex);
-			// In Row mode CalculateMatrix returns one-row arrays, so index 0 is the requested row.
-			costMatrixRow = costMatrix[0];
-			timeMatrixRow = timeMatrix[0];
-
-			CurrentTime = oldTime;
+				CalculateMatrix(out costMatrix, out timeMatrix, MatrixMode.Row, rowIndex);
+				// In Row mode CalculateMatrix returns one-row arrays, so index 0 is the requested row.
+				costMatrixRow = costMatrix[0];
+				timeMatrixRow = timeMatrix[0];
+			}
+			finally
+			{
+				CurrentTime = oldTime;
+			}
 		}
 
 		delegate void CalculationAction();
@@ -942,7 +946,7 @@ namespace Zennetia.SyraLor.Routing
 					// minutes.
 					if (currentLeg < superLegs.Count - 1)
 					{
-						int allStopIdx = superLegs[currentLeg].Value + 1;
+						int allStopIdx = superLegs[currentLeg].Value + superLegs[currentLeg].Generation;
 						totaltime += FullStops[allStopIdx].Stop.AverageTime;
 					}
 
