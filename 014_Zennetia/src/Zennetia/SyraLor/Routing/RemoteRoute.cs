@@ -345,8 +345,8 @@ namespace Zennetia.SyraLor.Routing
 			using (_queryLock.Lock())
 			using (_cancellationLock.Lock())
 			{
-				// Cached directions are returned whichever method produced them, so quick
-				// directions may satisfy a later full request.
+				// Cached directions are returned whichever method produced them; quick
+				// directions themselves are not cached.
 				if (bCalculated && directions != null)
 					return directions;
 
@@ -355,12 +355,11 @@ namespace Zennetia.SyraLor.Routing
 					"GetQuickDirectionsStateless",
 					cancelToken,
 					new object[] {this});
-				directions = (Directions) obj;
+				var quick = (Directions) obj;
 				// Marks the result as computed on the server.
-				directions.Remote = true;
-				bCalculated = true;
+				quick.Remote = true;
 
-				return directions;
+				return quick;
 			}
 		}
 
@@ -462,10 +461,17 @@ namespace Zennetia.SyraLor.Routing
 		[NotNull]
 		public override Directions GetRouteHighlight(string dataUrl, CancellationToken cancelToken)
 		{
-			// Built from a data URL rather than this route's stops, yet the result still replaces
-			// the cached directions.
+			// Built from a data URL rather than this route's stops, so the result leaves
+			// the cached directions alone.
 			var data = new RouteHighlightData(dataUrl, Strategy, CustomRoutingAccessKeys);
-			return GetRouteHighlight(data, cancelToken);
+			cancelToken = cancelToken ?? new CancellationToken();
+			using (_queryLock.Lock())
+			using (_cancellationLock.Lock())
+			{
+				var highlight = (Directions) QueryHelper("Route.ashx", "GetRouteHighlightStateless", cancelToken, new object[] {data});
+				highlight.Remote = true;
+				return highlight;
+			}
 		}
 
 		[NotNull]
