@@ -826,6 +826,7 @@ namespace Zennetia.SyraLor.Routing
         /// <summary> Clear all the Stops </summary>
         public virtual void ClearStops()
         {
+            bCalculated = false;
             NetworkValid = false;
             m_Stops.Clear();
             NumberStops();
