@@ -193,8 +193,14 @@ namespace Zennetia.SyraLor.Routing
                     throw new RouteBusyException();
                 busy = true;
             }
-            backend.RecalculateFull();
-            busy = false;
+            try
+            {
+                backend.RecalculateFull();
+            }
+            finally
+            {
+                busy = false;
+            }
         }
 
         /// <summary>Returns an array of the stops on the route.</summary>
