@@ -32,10 +32,10 @@ namespace Zennetia.SyraLor.Routing
 
 		public override Note CreateNote()
 		{
-			// The result of this call is discarded, so the note receives the state as stored; a
+			// The note receives the lengthened state name; a
 			// null state throws here.
-			GeoCoderInt.LengthenState(state.ToLower(), country);
-			m_Direction = new StateChangesNote(this, state, country);
+			var longState = GeoCoderInt.LengthenState(state.ToLower(), country);
+			m_Direction = new StateChangesNote(this, longState, country);
 			return (Note)m_Direction;
 		}
 	}
