@@ -391,18 +391,22 @@ namespace Zennetia.SyraLor.Routing
             if (other == null)
                 return false;
 
+            Address.NameInfo[] infos = _underlyingNameInfos ?? new Address.NameInfo[0];
+            Address.NameInfo[] otherInfos = other._underlyingNameInfos ?? new Address.NameInfo[0];
+
             if ((_location != other._location) ||
                 (this.StreetNumberFull != other.StreetNumberFull) ||
-                (_underlyingNameInfos.Length != other._underlyingNameInfos.Length))
+                (infos.Length != otherInfos.Length))
                 return false;
 
-            for (int i = 0; i < _underlyingNameInfos.Length; i++)
+            for (int i = 0; i < infos.Length; i++)
             {
-                if (!_underlyingNameInfos[i].Equals(other._underlyingNameInfos[i]))
+                if (!infos[i].Equals(otherInfos[i]))
                     return false;
             }
 
-            return true;
+            // A single-name instance keeps its name outside the name infos.
+            return this.PrimaryName == other.PrimaryName;
         }
 
         public override int GetHashCode()
@@ -414,7 +418,7 @@ namespace Zennetia.SyraLor.Routing
             if (_location != LatLon.Empty)
                 ret = ret * 7 + this._location.GetHashCode();
 
-            foreach (Address.NameInfo info in this._underlyingNameInfos)
+            foreach (Address.NameInfo info in this._underlyingNameInfos ?? new Address.NameInfo[0])
                 ret = ret * 7 + info.GetHashCode();
 
             return ret;
