@@ -357,6 +357,14 @@ namespace Zennetia.SyraLor.Serialization
             return MakeSmartObject(circularReferenceCheck, jsonObject);
         }
 
+        private static JSONObject ToTaggedJSON(IJSONSerializable serializableValue)
+        {
+            JSONObject subJSONObject = serializableValue.ToJSON();
+            MakeSureKeysAreValidForSerialization(subJSONObject);
+            subJSONObject[_typeName] = serializableValue.JSONName; // Set type namespace information on object
+            return subJSONObject;
+        }
+
         private static Zennetia.SyraLor.Nii.JSON.JSONObject MakeSmartObject(Set<object> circularReferenceCheck, JSONObject jsonObject)
         {
             var smartObject = new Zennetia.SyraLor.Nii.JSON.JSONObject();
@@ -375,17 +383,13 @@ namespace Zennetia.SyraLor.Serialization
                 
                 if (value is IJSONSerializable)
                 {
-                    var serializableValue = value as IJSONSerializable;
-                    JSONObject subJSONObject = serializableValue.ToJSON();
-                    MakeSureKeysAreValidForSerialization(subJSONObject);
-                    subJSONObject[_typeName] = serializableValue.JSONName; // Set type namespace information on object
-                    value = MakeSmartObject (newSuperSet, subJSONObject);
+                    value = MakeSmartObject (newSuperSet, ToTaggedJSON(value as IJSONSerializable));
                 }
                 else if (value is JSONObject)
                 {
-                    // Nested JSONObjects and arrays recurse with the parent set, so only
-                    // IJSONSerializable values are added to the path.
-                    value = MakeSmartObject(circularReferenceCheck, value as JSONObject);
+                    // Nested JSONObjects recurse with the extended set; arrays recurse with the
+                    // parent set.
+                    value = MakeSmartObject(newSuperSet, value as JSONObject);
                 }
                 else if (value is JSONArray)
                 {
@@ -398,8 +402,8 @@ namespace Zennetia.SyraLor.Serialization
         }
 
         /// <summary>
-        /// Array items that are IJSONSerializable are added unchanged, and nothing here checks
-        /// arrays for cycles.
+        /// Array items that are IJSONSerializable are converted and tagged with their JSONName,
+        /// and nothing here checks arrays for cycles.
         /// </summary>
         private static JsonArray SmartifyArray(Set<object> circularReferenceCheck, JSONArray jsonArray)
         {
@@ -407,7 +411,9 @@ namespace Zennetia.SyraLor.Serialization
             foreach (var item in jsonArray)
             {
                 object value = item;
-                if (value is JSONObject)
+                if (value is IJSONSerializable)
+                    value = MakeSmartObject (circularReferenceCheck, ToTaggedJSON(value as IJSONSerializable));
+                else if (value is JSONObject)
                     value = MakeSmartObject (circularReferenceCheck, value as JSONObject);
                 else if (value is JSONArray)
                     value = SmartifyArray (circularReferenceCheck, value as JSONArray);
