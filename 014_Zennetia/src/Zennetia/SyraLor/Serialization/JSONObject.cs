@@ -162,9 +162,9 @@ namespace Zennetia.SyraLor.Serialization
             object value;
             if (TryGetValue(key, out value))
             {
-                // IJSONSerializable targets are rebuilt from the stored object through its "__n"
-                // tag; a value that is not a JSONObject throws InvalidCastException.
-                if (typeof(IJSONSerializable).IsAssignableFrom(typeof(T)))
+                // IJSONSerializable targets not already stored as T are rebuilt from the stored object
+                // through its "__n" tag; a value that is not a JSONObject throws InvalidCastException.
+                if (typeof(IJSONSerializable).IsAssignableFrom(typeof(T)) && !(value is T))
                 {
                     return JSONFormatter.DeserializeObject<T>((JSONObject)value);
                 }
