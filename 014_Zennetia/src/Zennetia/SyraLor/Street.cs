@@ -508,7 +508,7 @@ namespace Zennetia.SyraLor
             foreach (Street possibleCross in streetsAtCrossRoads)
             {
                 // Streets flagged INTERINTER are handled by GetCrossViaIntersection instead.
-                if (possibleCross.Links[0].Flags.INTERINTER || possibleCross == this)
+                if ((possibleCross.Links.Length > 0 && possibleCross.Links[0].Flags.INTERINTER) || possibleCross == this)
                     continue;
                 string allNames = GetAllNames(possibleCross);
                 LatLon crossPoint;
@@ -686,7 +686,7 @@ namespace Zennetia.SyraLor
                     continue;
 
                 string s_name = GetAllNames(cross);
-                if (cross.Links[0].Flags.ROUNDABOUT)
+                if (cross.Links.Length > 0 && cross.Links[0].Flags.ROUNDABOUT)
                 {
                     // Check if intersection is a Roundabout
                     bool atEnd = false;
