@@ -629,10 +629,9 @@ namespace Zennetia.SyraLor
             this.linkno = info.GetUInt32("linkno");
             // LinkId is optional for older senders and stays 0 when missing.
             Zennetia.SyraLor.Internal.SurrogateHelper.TryGetOptionalValue<ulong>(info, "LinkId", ref this._linkId);
-            // ExtraData and Vendor are read as required, but GetObjectData leaves them out for
-            // older peers, so deserializing their data throws.
-            this._extraData = (LinkExtraData)info.GetValue("ExtraData", typeof(LinkExtraData));
-            this._vendor = info.GetString("Vendor");
+            // ExtraData and Vendor are optional for older peers and keep their defaults when missing.
+            Zennetia.SyraLor.Internal.SurrogateHelper.TryGetOptionalValue<LinkExtraData>(info, "ExtraData", ref this._extraData);
+            Zennetia.SyraLor.Internal.SurrogateHelper.TryGetOptionalValue<string>(info, "Vendor", ref this._vendor);
             Zennetia.SyraLor.Internal.SurrogateHelper.TryGetOptionalValue<string>(info, "LPostcode", ref this._lzip);
             Zennetia.SyraLor.Internal.SurrogateHelper.TryGetOptionalValue<string>(info, "RPostcode", ref this._rzip);
         }
