@@ -41,7 +41,8 @@ namespace Zennetia.SyraLor
             StringBuilder sb = new StringBuilder();
 
             // The loop stops once j reaches the input length, so j counts kept base characters
-            // against the original string; combining marks do not advance it.
+            // against the original string; combining marks do not advance it, and a Korean syllable
+            // advances it once, at its last jamo.
             for (int i = 0; i < stFormD.Length && j < stIn.Length; i++) {
                 System.Globalization.UnicodeCategory uc = System.Globalization.CharUnicodeInfo.GetUnicodeCategory(
                                                                 stFormD[i]);
@@ -62,7 +63,10 @@ namespace Zennetia.SyraLor
                     continue; // don't copy the character
                 default:
                     sb.Append(stFormD[i]);
-                    j++;
+                    // A vowel or final jamo next comes from the same original syllable as this one.
+                    if (i + 1 == stFormD.Length || stFormD[i + 1] < 0x1161 || stFormD[i + 1] > 0x11C2) {
+                        j++;
+                    }
                     break;
                 }
             }
