@@ -49,9 +49,11 @@ namespace Zennetia.SyraLor.Traffic
             UInt64 stationRefTime = m_header.Timestamp;
             TmcLocation[] tmcLocatons = null;
             bool readingTravelTime = false;
+            bool skipRead = false;
 
-            while (reader.Read())
+            while (skipRead || reader.Read())
             {
+                skipRead = false;
                 // Current-format documents are handed node by node to the shared block parser; the
                 // element switch below only handles the legacy layout.
                 if (m_header.Version >= TrafficMlParser.CurrentVersion)
@@ -70,12 +72,16 @@ namespace Zennetia.SyraLor.Traffic
                     case "ID":
                         {
                             id = reader.ReadElementContentAsString();
+                            skipRead = true;
                         } break;
 
                     case "LOCATION":
                         {
                             // Yields both directions for the location, or an empty array when no
                             // location id is present, in which case later speeds add nothing.
+                            // A location given as attributes is skipped whole, which leaves the
+                            // reader on the next node.
+                            skipRead = reader.GetAttribute("EBU_COUNTRY_CODE") != null;
                             tmcLocatons = TrafficMlParser.ReadLocation(id, reader);
                         } break;
 
@@ -99,6 +105,7 @@ namespace Zennetia.SyraLor.Traffic
                                 // machine locale; the cast then truncates, so 57.9 is stored as
                                 // 57.
                                 double speedKmh = double.Parse(reader.ReadElementContentAsString(), NumberFormatInfo.InvariantInfo);
+                                skipRead = true;
                                 foreach (TmcLocation tmc in tmcLocatons)
                                     NativeTrafficMethods.AddRealTimeEntry(native, stationRefTime - Valid_Until_Duration, stationRefTime + Valid_Until_Duration, LinkIdToTMC.PackTMC(tmc.ToString()), (int)speedKmh);
 

@@ -30,9 +30,12 @@ namespace Zennetia.SyraLor.Traffic
             ulong startTime = 0, endTime = 0;
             bool closure = false;
             var itemLocations = new List<TmcLocation>();
+            // Set when a case has already moved the reader onto the next node.
+            bool skipRead = false;
 
-            while (reader.Read())
+            while (skipRead || reader.Read())
             {
+                skipRead = false;
                 if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "TRAFFIC_ITEM")
                 {
                     if (closure && endTime > startTime)
@@ -62,19 +65,26 @@ namespace Zennetia.SyraLor.Traffic
                         break;
                     case "START_TIME":
                         startTime = ReadTime(reader);
+                        skipRead = true;
                         break;
                     case "END_TIME":
                         endTime = ReadTime(reader);
+                        skipRead = true;
                         break;
                     case "TRAFFIC_ITEM_TYPE_DESC":
                         closure |= reader.ReadElementContentAsString().IndexOf("CLOSURE", StringComparison.OrdinalIgnoreCase) >= 0;
+                        skipRead = true;
                         break;
                     case "ROAD_CLOSED":
                         closure |= reader.ReadElementContentAsString().Trim().Equals("true", StringComparison.OrdinalIgnoreCase);
+                        skipRead = true;
                         break;
                     case "TMC":
                     case "LOCATION":
-                        if (reader.GetAttribute("EBU_COUNTRY_CODE") != null || reader.Name == "TMC")
+                        // A location given as attributes is skipped whole, which leaves the reader on
+                        // the next node.
+                        skipRead = reader.GetAttribute("EBU_COUNTRY_CODE") != null;
+                        if (skipRead || reader.Name == "TMC")
                             itemLocations.AddRange(TrafficMlParser.ReadLocation(reader));
                         break;
                 }
