@@ -74,7 +74,8 @@ namespace Zennetia.SyraLor.Traffic
 
 		private string[] GetFileNames(string filePath)
 		{
-			DirectoryInfo directory = new DirectoryInfo(Path.GetDirectoryName(filePath));
+			string directoryName = Path.GetDirectoryName(filePath);
+			DirectoryInfo directory = new DirectoryInfo(directoryName == string.Empty ? "." : directoryName);
 			return
 				 ArrayUtils.ConvertAll(
 				 directory.GetFiles(Path.GetFileName(filePath)),
