@@ -230,7 +230,7 @@ namespace Zennetia.SyraLor.Traffic
 			linkInfo.direction = directionType;
 			linkInfo.originalHereTrafficDirection = directionType;
 			NativeTrafficMethods.FillTrafficLinkSpeeds(nativeTrafficSource, &linkInfo, 1);
-			if (linkInfo.trafficSpeedMph < 0)
+			if (linkInfo.trafficSpeedMph >= 0)
 				return new TrafficInfo(linkInfo.trafficSpeedMph);
 			return null;
 		}
@@ -252,7 +252,7 @@ namespace Zennetia.SyraLor.Traffic
 			linkInfo.routeFlagsPtr = IntPtr.Zero;
 			linkInfo.trafficSpeedMph = -1;
 			NativeTrafficMethods.FillSourceLinkSpeeds(nativeTrafficSource, &linkInfo, 1);
-			if (linkInfo.trafficSpeedMph < 0)
+			if (linkInfo.trafficSpeedMph >= 0)
 				return new TrafficInfo(linkInfo.trafficSpeedMph);
 			return null;
 		}
