@@ -225,8 +225,11 @@ namespace Zennetia.SyraLor.Traffic
                         }
                         catch (Exception e)
                         {
-                            exceptions.Add(e);
-                            updatedSources.Add(trafficSource);
+                            lock (exceptions)
+                            {
+                                exceptions.Add(e);
+                                updatedSources.Add(trafficSource);
+                            }
                             this.sources[_i].Logger.LogException(e, "Exception fetching traffic");
                         }
                     });
