@@ -764,6 +764,10 @@ namespace Zennetia.SyraLor.Transactional
                 if (record[kvp.Key] == null)
                 {
                     preparedStat.BindNull(kvp.Key);
+                    foreach(string extra in ExtraColumns(kvp.Key, kvp.Value))
+                    {
+                        preparedStat.BindNull(extra);
+                    }
                     continue;
                 }
 
