@@ -209,6 +209,8 @@ namespace Zennetia.UI
                         throw new GBXMLException("Expected a Container class - got {0}", current.GetType().ToString());
                     container.ReadChildren(xreader, inst, info);
                 }
+                else
+                    xreader.Read();
             return (Control)current;
         }
 
@@ -406,7 +408,7 @@ namespace Zennetia.UI
         /// <summary>
         /// Margins shrink the slot first; with x=0, w=100 and left/right margins of 5 the slot is
         /// X=5, W=90. Center with info.Width=40 then gives W=40 and X=(100-40)/2=30, computed from
-        /// w alone.
+        /// x and w.
         /// </summary>
         internal static void ArrangeChild(Control c, ControlInfo info, int x, int y, int w, int h)
         {
@@ -418,30 +420,30 @@ namespace Zennetia.UI
             {
                 case VerticalAlignment.Center:
                     bounds.Height = Math.Min(bounds.Height, info.Height);
-                    bounds.Y = (h - bounds.Height) / 2;
+                    bounds.Y = y + (h - bounds.Height) / 2;
                     break;
                 case VerticalAlignment.Bottom:
                     bounds.Height = Math.Min(bounds.Height, info.Height);
-                    bounds.Y = h - bounds.Height;
+                    bounds.Y = y + h - bounds.Height;
                     break;
                 case VerticalAlignment.Top:
                     bounds.Height = Math.Min(bounds.Height, info.Height);
-                    bounds.Y = info.TopMargin;
+                    bounds.Y = y + info.TopMargin;
                     break;
             }
             switch( info.HorizontalAlignment)
             {
                 case HorizontalAlignment.Center:
                     bounds.Width = Math.Min(bounds.Width, info.Width);
-                    bounds.X = (w - bounds.Width) / 2;
+                    bounds.X = x + (w - bounds.Width) / 2;
                     break;
                 case HorizontalAlignment.Left:
                     bounds.Width = Math.Min(bounds.Width, info.Width);
-                    bounds.X = info.LeftMargin;
+                    bounds.X = x + info.LeftMargin;
                     break;
                 case HorizontalAlignment.Right:
                     bounds.Width = Math.Min(bounds.Width, info.Width);
-                    bounds.X = w - bounds.Width;
+                    bounds.X = x + w - bounds.Width;
                     break;
             }
 
@@ -474,6 +476,7 @@ namespace Zennetia.UI
                     controlMap.Clear();
                 }
                 disposed = true;
+                base.Dispose(disposing);
             }
         }
 
@@ -591,6 +594,7 @@ namespace Zennetia.UI
             get { return (int[])margins.Clone(); }
             set { if (value.Length != 4)
                         throw new GBXMLException ("Margins[] must contain four integers: (top,left,bottom,right");
+                  margins = (int[])value.Clone();
             }
         }
 
