@@ -373,8 +373,9 @@ namespace Zennetia.UI
 
                     text += " ";
                     break;
-                // A blank slot (' ') reaches here and appends a space unless EnabledKeys excludes
-                // it.
+                // A blank slot (' ') is drawn empty and is not a key, so it is ignored.
+                case ' ':
+                    return;
                 default:
                     if(!string.IsNullOrEmpty(enabledKeys) &&
                         enabledKeys.IndexOf(c) == -1)
