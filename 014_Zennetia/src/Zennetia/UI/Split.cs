@@ -271,6 +271,8 @@ namespace Zennetia.UI
 		/// </summary>
 		protected override void OnVisibleChanged(EventArgs e)
 		{
+			base.OnVisibleChanged(e);
+
 			if (Parent == null)
 				return;
 
