@@ -178,8 +178,8 @@ namespace Zennetia.UI
 						// split wants.
 						int pixels = horizontal ? split.ColumnPixels : split.RowPixels;
 						// A nonzero pixel size wins over a percent. Margins are added on top, so
-						// with 100 pixels and a left margin of 5 in columns the size is 110,
-						// because the left margin is added twice.
+						// with 100 pixels and left and right margins of 5 in columns the size
+						// is 110.
 						if (pixels != 0)
 						{
 							// Then these size come from the user specifying pixels directly
@@ -187,7 +187,7 @@ namespace Zennetia.UI
 
 							// if there are margins, include them
 							if (horizontal)
-								sizes[i] += info.LeftMargin + info.LeftMargin;
+								sizes[i] += info.LeftMargin + info.RightMargin;
 							else
 								sizes[i] += info.TopMargin + info.BottomMargin;
 						}
