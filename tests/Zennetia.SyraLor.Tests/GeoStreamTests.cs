@@ -9,7 +9,9 @@ using System.Web;
 using NativeInterop;
 using Xunit;
 using Zennetia.SyraLor.GeoStream;
+using Zennetia.SyraLor.GeoStream.CDOLT;
 using Zennetia.SyraLor.GeoStream.Server;
+using Zennetia.SyraLor.GeoStream.Server.Facade;
 using Zennetia.SyraLor.Internal;
 
 namespace Zennetia.SyraLor.Tests
@@ -89,6 +91,47 @@ namespace Zennetia.SyraLor.Tests
             var read = new NativeInterop.RepositoryReader().Read(xml.DocumentElement, Path.GetTempPath());
 
             Assert.Equal(4, read.Count);
+        }
+
+        [Fact]
+        public void LayerWithTheProportionCheckSwitchedOffStillCountsFailures()
+        {
+            // A negative sample size switches the proportion check off; the consecutive-failure
+            // check still reduces the timeout after three failed fetches.
+            var layer = new WmsLayer { UnresponsiveErrorSampleSize = -1 };
+
+            for (int i = 0; i < 3; i++)
+                layer.RecordFetchOutcome(false);
+
+            Assert.Equal(TimeSpan.FromSeconds(10), layer.EffectiveRequestTimeout);
+        }
+
+        [Fact]
+        public void UploadedLayerKeepsItsDisplayName()
+        {
+            var uploaded = new CustomLayer { Name = "bins_2024", DisplayName = "Bins 2024" };
+
+            var listed = new CDOLTLayer(uploaded, "7_bins.gbfs", "7_bins.cam").ToCustomLayer();
+
+            Assert.Equal("bins_2024", listed.Name);
+            Assert.Equal("Bins 2024", listed.DisplayName);
+        }
+
+        [Fact]
+        public void FacadeSettingsWithAMalformedIssuerLoad()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".config");
+            File.WriteAllText(path, "<Facade><Service Name='awm'/><NamedLinkDistanceThreshold Value='25'/>" +
+                "<Issuers><Issuer Url='not a url'/></Issuers></Facade>");
+            try
+            {
+                Assert.True(FacadeSettings.TryLoadSettings(path));
+                Assert.False(FacadeSettings.RequestsPending());
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }
