@@ -8,6 +8,7 @@ using System.Threading;
 using System.Web;
 using NativeInterop;
 using Xunit;
+using Zennetia.SyraLor.Diagnostics;
 using Zennetia.SyraLor.GeoStream;
 using Zennetia.SyraLor.GeoStream.CDOLT;
 using Zennetia.SyraLor.GeoStream.Server;
@@ -132,6 +133,131 @@ namespace Zennetia.SyraLor.Tests
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void ProxyRelaysAChunkedAnswerToAGetRequest()
+        {
+            var port = FreePort();
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            try
+            {
+                string method = null;
+                listener.BeginGetContext(ar =>
+                {
+                    var remote = listener.EndGetContext(ar);
+                    method = remote.Request.HttpMethod;
+                    remote.Response.SendChunked = true;
+                    var answer = Encoding.UTF8.GetBytes("{\"result\":7}");
+                    remote.Response.OutputStream.Write(answer, 0, answer.Length);
+                    remote.Response.Close();
+                }, null);
+                var body = new StringWriter();
+                var context = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", Path.GetTempPath(), "json", "", body));
+                var done = new ManualResetEvent(false);
+
+                new HttpRequestProxy().BeginRedirect("http://127.0.0.1:" + port + "/json", new MemoryStream(), context.Request, context.Response, new NullLogger(), ar => done.Set());
+
+                Assert.True(done.WaitOne(10000));
+                Assert.Equal("GET", method);
+                context.Response.Flush();
+                Assert.Equal("{\"result\":7}", body.ToString());
+            }
+            finally
+            {
+                listener.Close();
+            }
+        }
+
+        [Fact]
+        public void ProxyToAWorkerThatRefusesCompletesAndEndRedirectThrows()
+        {
+            var context = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", Path.GetTempPath(), "json", "", new StringWriter()));
+            var proxy = new HttpRequestProxy();
+            var done = new ManualResetEvent(false);
+
+            var started = proxy.BeginRedirect("http://127.0.0.1:" + FreePort() + "/json", new MemoryStream(), context.Request, context.Response, new NullLogger(), ar => done.Set());
+
+            Assert.True(done.WaitOne(10000));
+            Assert.Throws<WebException>(() => proxy.EndRedirect(started));
+        }
+
+        [Fact]
+        public void FormPostedJsonKeepsItsAccentedLetters()
+        {
+            var json = "{\"method\":\"GeoCode\",\"params\":[\"Mariahilfer Straße 1, 1060 Wien\",\"Austria\"],\"id\":1}";
+            var handler = new RequestReadingHandler(new HttpContext(new FormPost("JSON-RPC=" + HttpUtility.UrlEncode(json, Encoding.UTF8))));
+
+            Assert.Equal(json, new StreamReader(handler.ReadRequest(), Encoding.UTF8).ReadToEnd());
+        }
+
+        private class FormPost : System.Web.Hosting.SimpleWorkerRequest
+        {
+            private readonly byte[] body;
+
+            public FormPost(string form) : base("/", Path.GetTempPath(), "json", "", new StringWriter())
+            {
+                body = Encoding.UTF8.GetBytes(form);
+            }
+
+            public override string GetHttpVerbName()
+            {
+                return "POST";
+            }
+
+            public override string GetKnownRequestHeader(int index)
+            {
+                if (index == HeaderContentType)
+                    return "application/x-www-form-urlencoded";
+                if (index == HeaderContentLength)
+                    return body.Length.ToString(CultureInfo.InvariantCulture);
+                return base.GetKnownRequestHeader(index);
+            }
+
+            public override byte[] GetPreloadedEntityBody()
+            {
+                return body;
+            }
+
+            public override bool IsEntireEntityBodyIsPreloaded()
+            {
+                return true;
+            }
+        }
+
+        private class RequestReadingHandler : JSONHandler
+        {
+            public RequestReadingHandler(HttpContext context)
+            {
+                method = context.Request.HttpMethod;
+                Request = context.Request;
+            }
+
+            public Stream ReadRequest()
+            {
+                return GetRequestStream();
+            }
+        }
+
+        [Fact]
+        public void VectorSuperTileThatWasNeverRenderedDisposes()
+        {
+            new UnrenderedVectorSuperTile().Dispose();
+        }
+
+        private class UnrenderedVectorSuperTile : LocalMapVectorSuperTile
+        {
+        }
+
+        static int FreePort()
+        {
+            var socket = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            socket.Start();
+            var port = ((IPEndPoint)socket.LocalEndpoint).Port;
+            socket.Stop();
+            return port;
         }
     }
 }
