@@ -52,6 +52,19 @@ namespace Zennetia.SyraLor.Tests
         }
 
         [Fact]
+        public void TiledLayerWithoutARetinaAddressInitialisesAndServesRetinaTiles()
+        {
+            // A layers.config entry that gives no RetinaUrl.
+            var layer = new XyzLayer { Name = "Basemap", UrlString = "https://tiles.example/{z}/{x}/{y}.png" };
+
+            layer.Initialize();
+
+            Assert.Null(layer.RetinaUrl);
+            // A display-scale-2 tile of that layer falls back to its normal address.
+            Assert.Null(Record.Exception(() => new ExternalImageryFetcher2(layer, 5, 2, 3, true, GeoStreamSettings.GeoStreamLog)));
+        }
+
+        [Fact]
         public void CsvStatisticsKeepTheDecimalPointUnderAnAustrianCulture()
         {
             var culture = Thread.CurrentThread.CurrentCulture;

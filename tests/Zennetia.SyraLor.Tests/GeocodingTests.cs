@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
 using NativeInterop;
 using Xunit;
 using Zennetia.SyraLor;
@@ -87,6 +89,56 @@ namespace Zennetia.SyraLor.Tests
             var number = Assert.Single(query.PossibleStreetNumbers);
             Assert.Equal("12", number.StreetNumber.StreetNumber);
             Assert.Equal(14, number.Start);
+        }
+
+        [Fact]
+        public void SuggestionsOfOneStreetAtOtherPointsHashAlikeAndAStreetWithoutRegionsFormats()
+        {
+            // Equals skips the location unless both have a cross street, so the hash must too.
+            var a = new AutocompleteGeocoderSuggestion { ResultType = AutocompleteGeocoder.ResultType.Street, Name = "Kärntner Straße", Regions = new[] { "Wien" }, Country = Country.Austria, Location = new LatLon(48.2046, 16.3708) };
+            var b = new AutocompleteGeocoderSuggestion { ResultType = AutocompleteGeocoder.ResultType.Street, Name = "Kärntner Straße", Regions = new[] { "Wien" }, Country = Country.Austria, Location = new LatLon(48.2030, 16.3702) };
+            Assert.Equal(a, b);
+            Assert.Single(new HashSet<AutocompleteGeocoderSuggestion> { a, b });
+
+            // A street result whose optional Regions is not set.
+            var street = new AutocompleteGeocoderSuggestion { ResultType = AutocompleteGeocoder.ResultType.Street, Name = "Kärntner Straße", Country = Country.Austria };
+            Assert.Contains("Kärntner Straße", street.ToString());
+        }
+
+        [Fact]
+        public void ArgsForASourceKeepTheQueryFormAndTheSourcesCustomArgs()
+        {
+            var args = new LocationSearchArgs { Query = "48.2085, 16.3731", QueryForm = LocationSearch.QueryForm.Full };
+            args.CustomArgs["ReverseGeocodeRadius"] = 50;
+            var source = new CoordinatesSearchSource();
+
+            LocationSearchArgs forSource = args.CloneForSource(source);
+            Assert.Equal(LocationSearch.QueryForm.Full, forSource.QueryForm);
+            Assert.Equal(50, forSource.CustomArgs["Radius"]);
+
+            // Cloning a per-source clone starts again from the top-level args.
+            Assert.Equal(50, forSource.CloneForSource(source).CustomArgs["Radius"]);
+        }
+
+        [Fact]
+        public void ScoresGivenThroughACopysProfileLeaveTheOriginalAlone()
+        {
+            // Rule lines as the profile table holds them: name, then one value per part (num,
+            // TypeBefore, pref, name, suff, TypeAfter, city).
+            var table = "NameMatch,-1,-1,-1,20\nCityMatch,-1,-1,-1,-1,-1,-1,15\n";
+            var profile = new TableBasedConfidenceProfile(new MemoryStream(Encoding.ASCII.GetBytes(table)));
+            var original = new Confidence(profile, Country.Austria);
+            original.Profile.NameMatch();
+
+            var copies = new[] { original.WithEmptyDetails, original.WithPerfectDetails, Confidence.Average(original, original) };
+            foreach (var copy in copies)
+            {
+                copy.Profile.CityMatch();
+            }
+
+            Assert.Equal(20, original[ConfidencePart.name]);
+            Assert.Equal(0, original[ConfidencePart.city]);
+            Assert.Equal(15, copies[0][ConfidencePart.city]);
         }
 
         [Fact]
