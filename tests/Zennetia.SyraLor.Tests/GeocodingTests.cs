@@ -57,6 +57,17 @@ namespace Zennetia.SyraLor.Tests
             }
         }
 
+        [Fact]
+        public void SwappedTypesAreScoredByTheirOwnRule()
+        {
+            var table = "TypBefAbsenceImplies,-1,5\nTypeBefAndAftAreSwapped,-1,-1,7\n";
+            var profile = new TableBasedConfidenceProfile(new MemoryStream(Encoding.ASCII.GetBytes(table)));
+
+            var rule = Assert.Single(profile.TypeBefAndAftAreSwapped());
+            Assert.Equal(ConfidencePart.pref, rule.first);
+            Assert.Equal(7, rule.second);
+        }
+
         [Theory]
         [InlineData("California", Country.USA, "CA")]
         [InlineData("ca", Country.USA, "CA")]

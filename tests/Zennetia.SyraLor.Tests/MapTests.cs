@@ -46,6 +46,27 @@ namespace Zennetia.SyraLor.Tests
         }
 
         [Fact]
+        public void MapImageIsDrawnForARouteOfOneCoordinate()
+        {
+            using (var map = new Map(new LatLon(48.2044, 16.3715), 256, 256, 1))
+            {
+                map.Renderer = new ArrowRenderer(Color.Red, 5, new ArrowProperties { Color = Color.Red, Length = 0 }) { LatLons = new[] { Stephansplatz } };
+                using (Image drawn = map.GetMap())
+                    Assert.Equal(256, drawn.Width);
+            }
+        }
+
+        [Fact]
+        public void StyleVersionOfTwoPartsIsCloned()
+        {
+            var version = new Mapping.VectorStyles.VectorStyleVersion("2.1");
+            var copy = version.Clone();
+
+            Assert.Equal(version, copy);
+            Assert.NotSame(version, copy);
+        }
+
+        [Fact]
         public void ClusteringIsRefusedByTheLicenceAfterItsArgumentsAreChecked()
         {
             using (var map = new Map(Stephansplatz, 256, 256, 1))

@@ -40,5 +40,13 @@ namespace Zennetia.SyraLor.Tests
             Assert.Equal("bell.wav", set.GetPrefixText().ToString());
             Assert.Throws<TextDirectionsNotSupportedException>(() => bundle.GetString("Directions", "gb_turn_instruction"));
         }
+
+        [Fact]
+        public void FirstMatchingNameOfAListIsAnnounced()
+        {
+            var bundle = new DirectoryMessagesBundle(LangsPath, "lang.xml", "de-AT", false);
+
+            Assert.Equal("Abbiegen in die Kärntner Straße", bundle.GetString("Strings", "gb_first_street", new[] { "B1", "Kärntner Straße", "Ring" }));
+        }
     }
 }

@@ -84,6 +84,33 @@ namespace Zennetia.SyraLor.Tests
         }
 
         [Fact]
+        public void MatrixIsBuiltAgainAfterItsPenaltyTranscoderFailed()
+        {
+            // The transcoder needs the first stop; with none its request fails before any row.
+            var matrix = new FastRouteMatrix(new RouteStop[0], CostType.Penalty) { Strategy = new RoutingStrategyShortest(), ChServer = "localhost", ChServerPort = 8080 };
+            Exception first = Record.Exception(() => matrix.Create());
+            Exception again = Record.Exception(() => matrix.Create());
+
+            Assert.NotNull(first);
+            Assert.IsType(first.GetType(), again);
+            Assert.Equal(RouteMatrixType.NoMatrix, matrix.MatrixType);
+        }
+
+        [Fact]
+        public void FailureMessagesOfDirectionsAreWrittenIntoADocumentWithoutRoot()
+        {
+            var doc = new System.Xml.XmlDocument();
+            System.Xml.XmlElement directions = doc.CreateElement("Directions");
+
+            XMLRouteWriter.AddFailureXML(directions, XMLRouteFlags.DirectionsFailureMessage, "No route found");
+            XMLRouteWriter.AddFailureXML(directions, XMLRouteFlags.PointsFailureMessage, "No points");
+
+            Assert.Same(directions, doc.DocumentElement);
+            Assert.Equal("No route found", directions["DirectionsFailureReason"].InnerText);
+            Assert.Equal("No points", directions["PointsFailueReason"].InnerText);
+        }
+
+        [Fact]
         public void LoadsOfAVehicleSpecAreReadBackFromItsJson()
         {
             var spec = new VehicleSpec(VehicleType.Truck);
