@@ -48,5 +48,22 @@ namespace Zennetia.SyraLor.Tests
 
             Assert.Equal("Abbiegen in die Kärntner Straße", bundle.GetString("Strings", "gb_first_street", new[] { "B1", "Kärntner Straße", "Ring" }));
         }
+
+        [Fact]
+        public void SimulatedGpsStartsANewPathAtItsFirstPoint()
+        {
+            LatLon stephansplatz = new LatLon(48.2085, 16.3731), karlsplatz = new LatLon(48.2003, 16.3699), schwedenplatz = new LatLon(48.2117, 16.3779);
+            // 10 m/s everywhere, so no road speed is looked up; stepped by hand, following navigation.
+            using (var gps = new SimulatedGps(stephansplatz, (location, heading) => 10))
+            {
+                gps.Mode = SimulationMode.FollowNavigation;
+                gps.BeginNavigation(new[] { stephansplatz, karlsplatz });
+                gps.Step(TimeSpan.FromSeconds(30));
+                gps.EndNavigation();
+
+                gps.BeginNavigation(new[] { schwedenplatz, karlsplatz });
+                Assert.True(gps.Position.location.DistanceTo(schwedenplatz, DistanceUnit.METERS) < 1);
+            }
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using Xunit;
 using Zennetia.SyraLor;
@@ -28,6 +29,17 @@ namespace Zennetia.SyraLor.Tests
                 r.GetDirections();
             });
             Assert.IsType<DllNotFoundException>(LicenceTests.Innermost(e));
+        }
+
+        [Fact]
+        public void DirectionsWithoutLinksRenderOnTheMap()
+        {
+            using (var map = new Map(Stephansplatz, 256, 256, 1))
+            {
+                map.Renderer = new Directions();
+                using (Image drawn = map.GetMap())
+                    Assert.Equal(256, drawn.Width);
+            }
         }
 
         [Theory]
