@@ -8,12 +8,14 @@ using System.Threading;
 using System.Web;
 using NativeInterop;
 using Xunit;
+using Zennetia.SyraLor.Addresses;
 using Zennetia.SyraLor.Diagnostics;
 using Zennetia.SyraLor.GeoStream;
 using Zennetia.SyraLor.GeoStream.CDOLT;
 using Zennetia.SyraLor.GeoStream.Server;
 using Zennetia.SyraLor.GeoStream.Server.Facade;
 using Zennetia.SyraLor.Internal;
+using Zennetia.SyraLor.Serialization;
 
 namespace Zennetia.SyraLor.Tests
 {
@@ -80,6 +82,26 @@ namespace Zennetia.SyraLor.Tests
             {
                 Thread.CurrentThread.CurrentCulture = culture;
             }
+        }
+
+        [Fact]
+        public void JsonObjectThatHoldsItselfIsRefused()
+        {
+            var tour = new JSONObject();
+            tour["next"] = tour;
+            Assert.Throws<Exceptions.CircularReferenceException>(() => JSONFormatter.Serialize(tour));
+        }
+
+        [Fact]
+        public void AddressesHeldByAJsonObjectReadBackAsAddresses()
+        {
+            var stop = new OneLineAddressData("Stephansplatz 1, 1010 Wien", Country.Austria);
+            var tour = new JSONObject { { "start", stop }, { "stops", new JSONArray { stop } } };
+            Assert.Same(stop, tour.Get<OneLineAddressData>("start", null));
+
+            var back = new JSONObject(new Nii.JSON.JSONObject(JSONFormatter.Serialize(tour)));
+            var read = JSONFormatter.DeserializeObject<OneLineAddressData>((JSONObject)((JSONArray)back["stops"])[0]);
+            Assert.Equal("Stephansplatz 1, 1010 Wien", read.FullAddress);
         }
 
         [Fact]

@@ -123,6 +123,57 @@ namespace Zennetia.SyraLor.Tests
         }
 
         [Fact]
+        public void DrivingEventNamesItsHighwayAndListsEveryLinkItCovers()
+        {
+            // Five links one after another; the event turns from the second onto the fourth.
+            var links = new DirectionLink[5];
+            for (int i = 0; i < links.Length; i++)
+            {
+                links[i] = new DirectionLink { m_From = new IntersectionAppearance { LocationIndex = i } };
+                if (i > 0)
+                {
+                    links[i].Prev = links[i - 1];
+                    links[i - 1].Next = links[i];
+                }
+            }
+            var onto = new Address { ExtendedNameInfo = new[] { new Address.NameInfo("A1") { IsHighwayName = true }, new Address.NameInfo("Westautobahn") { IsPrimaryName = true } } };
+            links[3].DetailedStreetName = new StreetNameDetails(onto);
+
+            var turn = new StateChangesNoteEvent(Stephansplatz, "wien", new IntersectionDescription { inbound = links[1], outbound = links[3] }, Country.Austria, null);
+            Assert.Equal(new[] { 0, 1, 2, 3, 4 }, Array.ConvertAll(turn.DrivingEventRouteSectionLinks, l => l.PointIndex));
+
+            // The start of a route has no inbound link.
+            var start = new StateChangesNoteEvent(Stephansplatz, "wien", new IntersectionDescription { outbound = links[3] }, Country.Austria, null);
+            Assert.Equal("A1 / Westautobahn", start.NavMovementStreetName);
+            GC.KeepAlive(links);
+        }
+
+        [Fact]
+        public void StateChangeNoteNamesTheStateInFull()
+        {
+            var ev = new StateChangesNoteEvent(Stephansplatz, "TX", new IntersectionDescription(), Country.USA, null);
+            Assert.Equal("Texas", ((StateChangesNote)ev.CreateNote()).NextState);
+        }
+
+        [Fact]
+        public void LinkLeftDesirableKeepsItsCost()
+        {
+            var cost = new LinkCost(250, 100, 10);
+            cost.UndesirableLink = false;
+            Assert.False(cost.UndesirableLink);
+            Assert.Equal(250u, cost.Cost);
+        }
+
+        [Fact]
+        public void StreetNamesWithoutNameInfosCompareByTheirName()
+        {
+            var empty = StreetNameDetails.EmptyNameDetails;
+            Assert.True(empty.Equals(new StreetNameDetails.SingleStreetNameDetails(string.Empty)));
+            Assert.False(empty.Equals(new StreetNameDetails.SingleStreetNameDetails("Ramp")));
+            Assert.Equal(empty.GetHashCode(), new StreetNameDetails.SingleStreetNameDetails(string.Empty).GetHashCode());
+        }
+
+        [Fact]
         public void LoadsOfAVehicleSpecAreReadBackFromItsJson()
         {
             var spec = new VehicleSpec(VehicleType.Truck);
