@@ -82,6 +82,7 @@ namespace Zennetia.SyraLor.Tests
         [InlineData("Łódź, Piotrkowska 'Ulica'", (int)AutocompleteGeocoder.NormalizationLevel.ACGCLocationTrie, "lodz,piotrkowska ulica")]
         [InlineData("Straße 1 , , 1010 Wien", (int)AutocompleteGeocoder.NormalizationLevel.ACGCLocationTrieWithQueryTreeSafeIndexing, "strasse 1, 1010 wien")]
         [InlineData(" Straße 1 ", (int)AutocompleteGeocoder.NormalizationLevel.Trim, "Straße 1")]
+        [InlineData("서울 종로구", (int)AutocompleteGeocoder.NormalizationLevel.ACGCLocationTrie, "서울 종로구")]
         public void AddressQueriesAreNormalisedByLevel(string query, int level, string expected)
         {
             Assert.Equal(expected, AutocompleteGeocoder.NormalizeQueryString(query, (AutocompleteGeocoder.NormalizationLevel)level));

@@ -9,6 +9,7 @@ using Zennetia.SyraLor.DataSources;
 using Zennetia.SyraLor.Exceptions;
 using Zennetia.SyraLor.GeoFence;
 using Zennetia.SyraLor.Mapping;
+using Zennetia.UI;
 
 namespace Zennetia.SyraLor.Tests
 {
@@ -101,6 +102,56 @@ namespace Zennetia.SyraLor.Tests
                 var refused = Assert.Throws<InvalidLicenseException>(() => form.Controls.Add(new MapCtrl()));
                 Assert.Equal("Failed to validate license", refused.Message);
                 Assert.Empty(form.Controls);
+            }
+        }
+
+        [Fact]
+        public void LayoutXmlKeepsTheSiblingsOfAnElementWithAnEndTag()
+        {
+            var root = (ControlBase)XmlLoader.CreateLayout("<ControlBase xmlns='Zennetia.UI'>" +
+                "<Button xmlns='System.Windows.Forms' Name='ok'></Button><Button xmlns='System.Windows.Forms' Name='cancel'/>" +
+                "</ControlBase>", null);
+
+            Assert.Equal(2, root.Controls.Count);
+            Assert.NotNull(root.FindChild("cancel"));
+        }
+
+        [Fact]
+        public void SplitsAreArrangedWithTheirMarginsInTheirOwnSlots()
+        {
+            var panel = (Zennetia.UI.Panel)XmlLoader.CreateLayout("<Panel xmlns='Zennetia.UI' Format='Columns'><Splits>" +
+                "<Split ColumnPixels='100'/><Split ControlInfo.HorizontalAlignment='Right' ControlInfo.Width='50'/>" +
+                "</Splits></Panel>", null);
+            Split first = panel.GetSplit(0), second = panel.GetSplit(1);
+            // top, left, bottom, right
+            panel.SplitRoot.GetInfo(first).Margins = new[] { 0, 5, 0, 10 };
+
+            panel.Bounds = new System.Drawing.Rectangle(0, 0, 300, 100);
+            panel.ReLayout();
+            panel.SplitRoot.ReLayout();
+
+            // 100 pixels plus both margins take 115; the expander gets the remaining 185.
+            Assert.Equal(new System.Drawing.Rectangle(5, 0, 100, 100), first.Bounds);
+            Assert.Equal(new System.Drawing.Rectangle(250, 0, 50, 100), second.Bounds);
+        }
+
+        class TappedKeyboard : Keyboard
+        {
+            internal void Tap(int x, int y)
+            {
+                OnMouseDown(new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, x, y, 0));
+            }
+        }
+
+        [Fact]
+        public void PinPadTypesItsKeysButNotItsBlankSlot()
+        {
+            using (var pinPad = new TappedKeyboard { Type = KeyboardType.Numeric, Size = new Size(300, 400) })
+            {
+                pinPad.Tap(50, 50);
+                pinPad.Tap(150, 350);
+
+                Assert.Equal("1", pinPad.Text);
             }
         }
 
