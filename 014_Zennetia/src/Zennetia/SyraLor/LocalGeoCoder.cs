@@ -512,29 +512,22 @@ namespace Zennetia.SyraLor
 
             if (!options.IsCancelled)
             {
-                try
-                {
-                    AddressSearchCallback request = null;
+                AddressSearchCallback request = null;
 
-                    if (geocoder == null)
-                    {
-                        request = CreateDatabaseRequest(address, geocoderIndexes, country);
-                    }
-                    else
-                    {
-                        // A trailing ", <country name>" is removed before parsing, along with the
-                        // spaces around it, so the parser does not read the country as a city or
-                        // region.
-                        address = StripCountrySuffix(address, country);
-                        request = CreateParserRequest(address, geocoder, geocoderIndexes, country);
-                    }
-
-                    addresses = GeoCodeFromDatabase(address, maxResults, request, searchDelegate, options);
-                }
-                catch (Exception)
+                if (geocoder == null)
                 {
-                    throw;
+                    request = CreateDatabaseRequest(address, geocoderIndexes, country);
                 }
+                else
+                {
+                    // A trailing ", <country name>" is removed before parsing, along with the
+                    // spaces around it, so the parser does not read the country as a city or
+                    // region.
+                    address = StripCountrySuffix(address, country);
+                    request = CreateParserRequest(address, geocoder, geocoderIndexes, country);
+                }
+
+                addresses = GeoCodeFromDatabase(address, maxResults, request, searchDelegate, options);
             }
 
             return addresses;
