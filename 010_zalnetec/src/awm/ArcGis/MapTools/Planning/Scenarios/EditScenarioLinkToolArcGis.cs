@@ -92,12 +92,22 @@ namespace zalnetec.awm.ArcGis.MapTools.Planning.Scenarios
         }
         #endregion
 
+        /// <summary>
+        /// Reports an error when the cluster set has no scenario, which Create, Move and Delete need.
+        /// </summary>
+        private bool ScenarioMissing()
+        {
+            if (clusterSet.Scenario != null)
+                return false;
+            OnError("Es ist kein Szenario ausgewählt!");
+            return true;
+        }
+
         #region Create
         protected override void CreateImplementation(MapPoint p)
         {
-            if (clusterSet.Scenario == null)
+            if (ScenarioMissing())
             {
-                OnError("Es ist kein Szenario ausgewählt!");
                 return;
             }
             if (!SelectedObjects.Any())
@@ -132,9 +142,8 @@ namespace zalnetec.awm.ArcGis.MapTools.Planning.Scenarios
 
         protected override void MoveImplementation(MapPoint p)
         {
-            if (clusterSet.Scenario == null)
+            if (ScenarioMissing())
             {
-                OnError("Es ist kein Szenario ausgewählt!");
                 return;
             }
             if (!SelectedObjects.Any())
@@ -159,9 +168,8 @@ namespace zalnetec.awm.ArcGis.MapTools.Planning.Scenarios
         #region Delete
         protected override void DeleteImplementation(MapPoint p, IList<CollectionPoint> candidates)
         {
-            if (clusterSet.Scenario == null)
+            if (ScenarioMissing())
             {
-                OnError("Es ist kein Szenario ausgewählt!");
                 return;
             }
             var candidatePointsWithDistance = p.GetNeighbourhoodPoints(candidates, ClickRadius);
