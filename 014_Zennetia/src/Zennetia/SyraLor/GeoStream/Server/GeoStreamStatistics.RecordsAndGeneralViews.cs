@@ -7,7 +7,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         /// counters. Each count has a matching TimeMs record, so a mean can be formed from the
         /// pair. Records must exist before any view that reads them is registered.
         /// </summary>
-        private static void RegisterTileStatistics2(TileType tileType)
+        private static void RegisterTileRecords(TileType tileType)
         {
             Collector.RegisterStatisticRecord(BuildKey(DataServed, tileType));
             Collector.RegisterStatisticRecord(BuildKey(TilesServed, tileType));
@@ -34,7 +34,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         /// retrieved out of a rendered or pre-rendered super tile. Each count again has a TimeMs
         /// partner.
         /// </summary>
-        private static void RegisterSuperTileStatistics(TileType tileType)
+        private static void RegisterSuperTileRecords(TileType tileType)
         {
             Collector.RegisterStatisticRecord(BuildKey(TilesRetrievedSuperTileRendered, tileType));
             Collector.RegisterStatisticRecord(BuildKey(TilesRetrievedSuperTileRenderedTimeMs, tileType));
@@ -135,9 +135,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
         /// </summary>
         private static void RegisterViews()
         {
-            RegisterTileStatistics2(TileType.Raster);
+            RegisterTileRecords(TileType.Raster);
             RegisterTileServeStatistics(TileType.Raster, RasterStatisticDefinitions);
-            RegisterSuperTileStatistics(TileType.Raster);
+            RegisterSuperTileRecords(TileType.Raster);
             RegisterExternalImageryStatistics(TileType.Raster);
 
             // string.Format with no arguments returns the text as is. A literal brace added to any

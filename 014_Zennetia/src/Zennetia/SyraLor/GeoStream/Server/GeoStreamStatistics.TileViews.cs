@@ -102,7 +102,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         /// and failures. Each mean view reuses the counter key of the count view registered just
         /// before it.
         /// </summary>
-        static void RegisterTileStatistics(TileType tileType)
+        static void RegisterTileViews(TileType tileType)
         {
             string tileTypeLower = tileType.ToString().ToLowerInvariant();
 
@@ -199,7 +199,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         /// Registers the views for tiles served from in-memory SuperTiles and for SuperTile
         /// rendering, for one tile type.
         /// </summary>
-        static void RegisterSuperTileStatistics2(TileType tileType)
+        static void RegisterSuperTileViews(TileType tileType)
         {
             string tileTypeLower = tileType.ToString().ToLowerInvariant();
 

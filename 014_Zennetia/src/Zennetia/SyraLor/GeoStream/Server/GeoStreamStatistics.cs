@@ -254,8 +254,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
         {
             // Vector tiles get both tile registrations plus the worker pool and serve views below.
             // Speed limits and vector traffic are tagged as supplements.
-            RegisterTileStatistics2(TileType.Vector);
-            RegisterTileStatistics(TileType.Vector);
+            RegisterTileRecords(TileType.Vector);
+            RegisterTileViews(TileType.Vector);
 
             var vectorTileRequests = new List<RequestDescriptor>
             {
@@ -449,8 +449,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
         #region StatCollection Setup
         private static void RegisterRasterStatistics()
         {
-            RegisterTileStatistics2(TileType.Raster);
-            RegisterSuperTileStatistics(TileType.Raster);
+            RegisterTileRecords(TileType.Raster);
+            RegisterSuperTileRecords(TileType.Raster);
             RegisterSatelliteStatistics(TileType.Raster);
 
             // Raster worker pool records cover the external and traffic request types defined in
