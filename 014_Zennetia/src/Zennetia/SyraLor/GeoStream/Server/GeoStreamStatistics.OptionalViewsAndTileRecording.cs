@@ -377,7 +377,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 			Collector.RegisterStatisticView("Facade Authentication Failures", (
 				"The number of authentication failures for the GeoStream Facade"),
-				FacadeAuthenticationFailed2,
+				FacadeAuthenticationFailures,
 				PrimaryTag.Geocoding,
 				new List<SecondaryTag>
 				{
@@ -387,7 +387,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 			Collector.RegisterStatisticView("Facade Request Validation Failures", (
 				"The number of facade requests that failed due to invalid parameter values"),
-				FacadeRequestValidationFailed2,
+				FacadeRequestValidationFailures,
 				PrimaryTag.Geocoding,
 				new List<SecondaryTag>
 				{

@@ -357,7 +357,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             Collector.RegisterStatisticView(
                 string.Format("Data Queries"),
                 string.Format("The total number of data query operations, such as 'QueryPoints' or 'QueryLinks', served to clients."),
-                DataQueryPerformed2,
+                DataQueriesPerformed,
                 PrimaryTag.Geocoding,
                 new System.Collections.Generic.List<SecondaryTag>
                 {

@@ -267,7 +267,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
             internal void IncrementMetric13(StatBlock statBlock)
             {
-                statBlock.Increment(DataQueryPerformed2);
+                statBlock.Increment(DataQueriesPerformed);
             }
 
             internal void IncrementMetric14(StatBlock statBlock)
@@ -332,12 +332,12 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
             internal void IncrementMetric26(StatBlock statBlock)
             {
-                statBlock.Increment(FacadeAuthenticationFailed2);
+                statBlock.Increment(FacadeAuthenticationFailures);
             }
 
             internal void IncrementMetric27(StatBlock statBlock)
             {
-                statBlock.Increment(FacadeRequestValidationFailed2);
+                statBlock.Increment(FacadeRequestValidationFailures);
             }
         }
 

@@ -106,7 +106,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         private const string OptimizesPerformed = "OptimizesPerformed";
         private const string RouteHighlightsPerformed = "RouteHighlightsPerformed";
 
-        private const string DataQueryPerformed2 = "DataQueryPerformed";
+        private const string DataQueriesPerformed = "DataQueryPerformed";
 
         private const string StatisticsPlugins = "StatisticsPlugins";
         private const string JsonRequestsServed = "JsonRequestsServed";
@@ -197,8 +197,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
         #region Facade
         private const string FacadeReverseGeoCodeRequestsPerformed = "FacadeReverseGeoCodeRequestsPerformed";
         private const string FacadeReverseGeoCodeRequestsPerformedTimeMs = "FacadeReverseGeoCodeRequestsPerformedTimeMs";
-        private const string FacadeAuthenticationFailed2 = "FacadeAuthenticationFailed";
-        private const string FacadeRequestValidationFailed2 = "FacadeRequestValidationFailed";
+        private const string FacadeAuthenticationFailures = "FacadeAuthenticationFailed";
+        private const string FacadeRequestValidationFailures = "FacadeRequestValidationFailed";
         #endregion
         #endregion
 
@@ -485,7 +485,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             Collector.RegisterStatisticRecord(OptimizesPerformed);
             Collector.RegisterStatisticRecord(RouteHighlightsPerformed);
 
-            Collector.RegisterStatisticRecord(DataQueryPerformed2);
+            Collector.RegisterStatisticRecord(DataQueriesPerformed);
 
             Collector.RegisterStatisticRecord(JsonRequestsRejected);
             Collector.RegisterStatisticRecord(JsonRequestsServed);
@@ -505,8 +505,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
         {
             Collector.RegisterStatisticRecord(FacadeReverseGeoCodeRequestsPerformed);
             Collector.RegisterStatisticRecord(FacadeReverseGeoCodeRequestsPerformedTimeMs);
-            Collector.RegisterStatisticRecord(FacadeAuthenticationFailed2);
-            Collector.RegisterStatisticRecord(FacadeRequestValidationFailed2);
+            Collector.RegisterStatisticRecord(FacadeAuthenticationFailures);
+            Collector.RegisterStatisticRecord(FacadeRequestValidationFailures);
         }
 
         /// <summary>
