@@ -467,10 +467,11 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 		internal static void RecordAuthenticationFailure()
 		{
-			// The delegate is created on first use and kept in DelegateCache.StatAction1. Later
-			// calls reuse it instead of allocating a new delegate on each failure.
-			Collector.UpdateCurrentStatBlock(DelegateCache.StatAction1 ??
-				(DelegateCache.StatAction1 = DelegateCache.Instance.IncrementMetric1));
+			// The delegate is created on first use and kept in
+			// DelegateCache.IncrementTilesRejectedAction. Later calls reuse it instead of
+			// allocating a new delegate on each failure.
+			Collector.UpdateCurrentStatBlock(DelegateCache.IncrementTilesRejectedAction ??
+				(DelegateCache.IncrementTilesRejectedAction = DelegateCache.Instance.IncrementTilesRejected));
 		}
 
 		internal static void RecordTileFailure(TileType tileType)
@@ -481,18 +482,19 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 		internal static void RecordRequestValidationFailure()
 		{
-			// Same lazy delegate caching as for authentication failures, using StatAction2.
-			Collector.UpdateCurrentStatBlock(DelegateCache.StatAction2 ??
-				(DelegateCache.StatAction2 = DelegateCache.Instance.IncrementMetric2));
+			// Same lazy delegate caching as for authentication failures, using
+			// IncrementTilesCancelledAction.
+			Collector.UpdateCurrentStatBlock(DelegateCache.IncrementTilesCancelledAction ??
+				(DelegateCache.IncrementTilesCancelledAction = DelegateCache.Instance.IncrementTilesCancelled));
 		}
 
 		internal static void RecordFacadeReverseGeocode()
 		{
-			// Same lazy delegate caching, using StatAction3. The reverse geocode counter is only
-			// bumped by this call, so it must be paired with whatever records the matching time
-			// for the mean view to be right.
-			Collector.UpdateCurrentStatBlock(DelegateCache.StatAction3 ??
-				(DelegateCache.StatAction3 = DelegateCache.Instance.IncrementMetric3));
+			// Same lazy delegate caching, using IncrementBadTileRequestsAction. The reverse geocode
+			// counter is only bumped by this call, so it must be paired with whatever records the
+			// matching time for the mean view to be right.
+			Collector.UpdateCurrentStatBlock(DelegateCache.IncrementBadTileRequestsAction ??
+				(DelegateCache.IncrementBadTileRequestsAction = DelegateCache.Instance.IncrementBadTileRequests));
 		}
 
 		internal static void RecordTileGenerationTime(TimeSpan duration, TileType tileType)

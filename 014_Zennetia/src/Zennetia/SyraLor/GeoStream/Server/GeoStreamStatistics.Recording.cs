@@ -132,22 +132,22 @@ namespace Zennetia.SyraLor.GeoStream.Server
         {
             // The shared delegate instance is handed over directly, so no new lambda is allocated
             // for each call.
-            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementMetric4);
+            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementTileCacheWriteError);
         }
 
         internal static void SuperTileCached()
         {
-            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementMetric5);
+            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementTileCacheReadError);
         }
 
         internal static void SuperTileDownloaded()
         {
-            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementMetric6);
+            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementCulledRequests);
         }
 
         internal static void SuperTileStored()
         {
-            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementMetric7);
+            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementBackgroundTasksRejected);
         }
 
         public static void TrafficSuperTileFailed()
@@ -176,22 +176,22 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         internal static void SuperTileDecoded()
         {
-            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementMetric9);
+            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementReverseGeocodesPerformed);
         }
 
         internal static void SuperTileMerged()
         {
-            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementMetric10);
+            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementDirectionsServed);
         }
 
         internal static void SuperTileExpired()
         {
-            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementMetric11);
+            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementOptimizesPerformed);
         }
 
         internal static void SuperTileEvicted()
         {
-            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementMetric12);
+            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementRouteHighlightsPerformed);
         }
 
         #endregion
@@ -255,22 +255,22 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         internal static void DataQueryFailed()
         {
-            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementMetric14);
+            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementJsonRequestsServed);
         }
 
         internal static void DataQueryCancelled()
         {
-            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementMetric15);
+            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementJsonRequestsRejected);
         }
 
         internal static void DataQueryRetried()
         {
-            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementMetric16);
+            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementJsonRequestsFailed);
         }
 
         internal static void DataQueryThrottled()
         {
-            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementMetric17);
+            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementJsonRequestsCancelled);
         }
 
         #endregion
@@ -309,17 +309,17 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         internal static void ProcessingQueued()
         {
-            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementMetric19);
+            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementPreseedingTilesFailed);
         }
 
         internal static void ProcessingCompleted()
         {
-            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementMetric20);
+            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementBadPreseedingTileRequests);
         }
 
         internal static void ProcessingCancelled()
         {
-            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementMetric21);
+            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementUpstreamSatelliteSupertilesWhilePreseeding);
         }
 
         internal static void RecordRoutingTime(TimeSpan elapsed)
@@ -336,12 +336,12 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         internal static void ReverseGeoCodeMissed()
         {
-            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementMetric22);
+            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementSatelliteTilesGeneratedWhilePreseeding);
         }
 
         internal static void ReverseGeoCodeCached()
         {
-            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementMetric23);
+            Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementExternalTilesGeneratedWhilePreseeding);
         }
 
         internal static void RecordReverseGeoCodeTime(TimeSpan elapsed)

@@ -161,38 +161,39 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         /// <summary>
         /// Holds delegates and instance methods that are reused across calls, so hot counter paths
-        /// do not allocate closures. Each IncrementMetricN method bumps exactly one fixed counter.
+        /// do not allocate closures. Each Increment method bumps exactly the one counter it is
+        /// named after.
         /// </summary>
         private sealed class DelegateCache
         {
             public static Function<MetricDatum, KeyValuePair<string, NativeInterop.RollingAverage>> MetricSelector;
-            public static Action<StatBlock> StatAction1;
-            public static Action<StatBlock> StatAction2;
-            public static Action<StatBlock> StatAction3;
-            public static Action<StatBlock> StatAction4;
-            public static Action<StatBlock> StatAction5;
-            public static Action<StatBlock> StatAction6;
-            public static Action<StatBlock> StatAction7;
-            public static Action<StatBlock> StatAction8;
-            public static Action<StatBlock> StatAction9;
-            public static Action<StatBlock> StatAction10;
-            public static Action<StatBlock> StatAction11;
-            public static Action<StatBlock> StatAction12;
-            public static Action<StatBlock> StatAction13;
-            public static Action<StatBlock> StatAction14;
-            public static Action<StatBlock> StatAction15;
-            public static Action<StatBlock> StatAction16;
-            public static Action<StatBlock> StatAction17;
-            public static Action<StatBlock> StatAction18;
-            public static Action<StatBlock> StatAction19;
-            public static Action<StatBlock> StatAction20;
-            public static Action<StatBlock> StatAction21;
-            public static Action<StatBlock> StatAction22;
-            public static Action<StatBlock> StatAction23;
-            public static Action<StatBlock> StatAction24;
-            public static Action<StatBlock> StatAction25;
-            public static Action<StatBlock> StatAction26;
-            public static Action<StatBlock> StatAction27;
+            public static Action<StatBlock> IncrementTilesRejectedAction;
+            public static Action<StatBlock> IncrementTilesCancelledAction;
+            public static Action<StatBlock> IncrementBadTileRequestsAction;
+            public static Action<StatBlock> IncrementTileCacheWriteErrorAction;
+            public static Action<StatBlock> IncrementTileCacheReadErrorAction;
+            public static Action<StatBlock> IncrementCulledRequestsAction;
+            public static Action<StatBlock> IncrementBackgroundTasksRejectedAction;
+            public static Action<StatBlock> IncrementTrafficSuperTilesFailedAction;
+            public static Action<StatBlock> IncrementReverseGeocodesPerformedAction;
+            public static Action<StatBlock> IncrementDirectionsServedAction;
+            public static Action<StatBlock> IncrementOptimizesPerformedAction;
+            public static Action<StatBlock> IncrementRouteHighlightsPerformedAction;
+            public static Action<StatBlock> IncrementDataQueriesPerformedAction;
+            public static Action<StatBlock> IncrementJsonRequestsServedAction;
+            public static Action<StatBlock> IncrementJsonRequestsRejectedAction;
+            public static Action<StatBlock> IncrementJsonRequestsFailedAction;
+            public static Action<StatBlock> IncrementJsonRequestsCancelledAction;
+            public static Action<StatBlock> IncrementJsonRequestsTimedOutAction;
+            public static Action<StatBlock> IncrementPreseedingTilesFailedAction;
+            public static Action<StatBlock> IncrementBadPreseedingTileRequestsAction;
+            public static Action<StatBlock> IncrementUpstreamSatelliteSupertilesWhilePreseedingAction;
+            public static Action<StatBlock> IncrementSatelliteTilesGeneratedWhilePreseedingAction;
+            public static Action<StatBlock> IncrementExternalTilesGeneratedWhilePreseedingAction;
+            public static Action<StatBlock> IncrementOngoingSeedingGeneratedTilesServedFromCacheAction;
+            public static Action<StatBlock> IncrementInitialSeedingGeneratedTilesServedFromCacheAction;
+            public static Action<StatBlock> IncrementFacadeAuthenticationFailuresAction;
+            public static Action<StatBlock> IncrementFacadeRequestValidationFailuresAction;
             public static readonly DelegateCache Instance = new DelegateCache();
 
             internal MetricDatum ToTimingDatum(KeyValuePair<string, NativeInterop.RollingAverage> timingStat)
@@ -205,137 +206,137 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 };
             }
 
-            internal void IncrementMetric1(StatBlock statBlock)
+            internal void IncrementTilesRejected(StatBlock statBlock)
             {
                 statBlock.Increment(TilesRejected);
             }
 
-            internal void IncrementMetric2(StatBlock statBlock)
+            internal void IncrementTilesCancelled(StatBlock statBlock)
             {
                 statBlock.Increment(TilesCancelled);
             }
 
-            internal void IncrementMetric3(StatBlock statBlock)
+            internal void IncrementBadTileRequests(StatBlock statBlock)
             {
                 statBlock.Increment(BadTileRequests);
             }
 
-            internal void IncrementMetric4(StatBlock statBlock)
+            internal void IncrementTileCacheWriteError(StatBlock statBlock)
             {
                 statBlock.Increment(TileCacheWriteError);
             }
 
-            internal void IncrementMetric5(StatBlock statBlock)
+            internal void IncrementTileCacheReadError(StatBlock statBlock)
             {
                 statBlock.Increment(TileCacheReadError);
             }
 
-            internal void IncrementMetric6(StatBlock statBlock)
+            internal void IncrementCulledRequests(StatBlock statBlock)
             {
                 statBlock.Increment(CulledRequests);
             }
 
-            internal void IncrementMetric7(StatBlock statBlock)
+            internal void IncrementBackgroundTasksRejected(StatBlock statBlock)
             {
                 statBlock.Increment(BackgroundTasksRejected);
             }
 
-            internal void IncrementMetric8(StatBlock statBlock)
+            internal void IncrementTrafficSuperTilesFailed(StatBlock statBlock)
             {
                 statBlock.Increment(TrafficSuperTilesFailed);
             }
 
-            internal void IncrementMetric9(StatBlock statBlock)
+            internal void IncrementReverseGeocodesPerformed(StatBlock statBlock)
             {
                 statBlock.Increment(ReverseGeocodesPerformed);
             }
 
-            internal void IncrementMetric10(StatBlock statBlock)
+            internal void IncrementDirectionsServed(StatBlock statBlock)
             {
                 statBlock.Increment(DirectionsServed);
             }
 
-            internal void IncrementMetric11(StatBlock statBlock)
+            internal void IncrementOptimizesPerformed(StatBlock statBlock)
             {
                 statBlock.Increment(OptimizesPerformed);
             }
 
-            internal void IncrementMetric12(StatBlock statBlock)
+            internal void IncrementRouteHighlightsPerformed(StatBlock statBlock)
             {
                 statBlock.Increment(RouteHighlightsPerformed);
             }
 
-            internal void IncrementMetric13(StatBlock statBlock)
+            internal void IncrementDataQueriesPerformed(StatBlock statBlock)
             {
                 statBlock.Increment(DataQueriesPerformed);
             }
 
-            internal void IncrementMetric14(StatBlock statBlock)
+            internal void IncrementJsonRequestsServed(StatBlock statBlock)
             {
                 statBlock.Increment(JsonRequestsServed);
             }
 
-            internal void IncrementMetric15(StatBlock statBlock)
+            internal void IncrementJsonRequestsRejected(StatBlock statBlock)
             {
                 statBlock.Increment(JsonRequestsRejected);
             }
 
-            internal void IncrementMetric16(StatBlock statBlock)
+            internal void IncrementJsonRequestsFailed(StatBlock statBlock)
             {
                 statBlock.Increment(JsonRequestsFailed);
             }
 
-            internal void IncrementMetric17(StatBlock statBlock)
+            internal void IncrementJsonRequestsCancelled(StatBlock statBlock)
             {
                 statBlock.Increment(JsonRequestsCancelled);
             }
 
-            internal void IncrementMetric18(StatBlock statBlock)
+            internal void IncrementJsonRequestsTimedOut(StatBlock statBlock)
             {
                 statBlock.Increment(JsonRequestsTimedOut);
             }
 
-            internal void IncrementMetric19(StatBlock statBlock)
+            internal void IncrementPreseedingTilesFailed(StatBlock statBlock)
             {
                 statBlock.Increment(PreseedingTilesFailed);
             }
 
-            internal void IncrementMetric20(StatBlock statBlock)
+            internal void IncrementBadPreseedingTileRequests(StatBlock statBlock)
             {
                 statBlock.Increment(BadPreseedingTileRequests);
             }
 
-            internal void IncrementMetric21(StatBlock statBlock)
+            internal void IncrementUpstreamSatelliteSupertilesWhilePreseeding(StatBlock statBlock)
             {
                 statBlock.Increment(UpstreamSatelliteSupertilesWhilePreseeding);
             }
 
-            internal void IncrementMetric22(StatBlock statBlock)
+            internal void IncrementSatelliteTilesGeneratedWhilePreseeding(StatBlock statBlock)
             {
                 statBlock.Increment(SatelliteTilesGeneratedWhilePreseeding);
             }
 
-            internal void IncrementMetric23(StatBlock statBlock)
+            internal void IncrementExternalTilesGeneratedWhilePreseeding(StatBlock statBlock)
             {
                 statBlock.Increment(ExternalTilesGeneratedWhilePreseeding);
             }
 
-            internal void IncrementMetric24(StatBlock statBlock)
+            internal void IncrementOngoingSeedingGeneratedTilesServedFromCache(StatBlock statBlock)
             {
                 statBlock.Increment(OngoingSeedingGeneratedTilesServedFromCache);
             }
 
-            internal void IncrementMetric25(StatBlock statBlock)
+            internal void IncrementInitialSeedingGeneratedTilesServedFromCache(StatBlock statBlock)
             {
                 statBlock.Increment(InitialSeedingGeneratedTilesServedFromCache);
             }
 
-            internal void IncrementMetric26(StatBlock statBlock)
+            internal void IncrementFacadeAuthenticationFailures(StatBlock statBlock)
             {
                 statBlock.Increment(FacadeAuthenticationFailures);
             }
 
-            internal void IncrementMetric27(StatBlock statBlock)
+            internal void IncrementFacadeRequestValidationFailures(StatBlock statBlock)
             {
                 statBlock.Increment(FacadeRequestValidationFailures);
             }
