@@ -59,7 +59,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             public List<SecondaryTag> SecondaryTags { get; set; } = new List<SecondaryTag>();
 
             /// <summary>
-            /// RequestName defaults to the enum text. Label stays null unless a name is supplied.
+            /// RequestName defaults to the enum text. Label stays null unless a label is supplied.
             /// </summary>
             public RequestDescriptor(TileRequestType requestType)
             {
@@ -67,20 +67,19 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 this.RequestName = requestType.ToString();
             }
 
-            public RequestDescriptor(TileRequestType requestType, string name)
+            public RequestDescriptor(TileRequestType requestType, string label)
                 : this(requestType)
             {
-                this.Label = name;
+                this.Label = label;
             }
 
             /// <summary>
-            /// Label holds name and RequestName holds caption, so the caption replaces the default
-            /// enum-text name.
+            /// The given request name replaces the default enum-text name.
             /// </summary>
-            public RequestDescriptor(TileRequestType requestType, string name, string caption)
-                : this(requestType, name)
+            public RequestDescriptor(TileRequestType requestType, string label, string requestName)
+                : this(requestType, label)
             {
-                this.RequestName = caption;
+                this.RequestName = requestName;
             }
 
             /// <summary>
