@@ -477,7 +477,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		internal static void RecordTileFailure(TileType tileType)
 		{
 			var updater = new TileFailureUpdater { Kind = tileType };
-			Collector.UpdateCurrentStatBlock(updater.RecordTileKind);
+			Collector.UpdateCurrentStatBlock(updater.CountFailure);
 		}
 
 		internal static void RecordRequestValidationFailure()
@@ -506,25 +506,25 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		internal static void RecordSynchronousServeTime(TimeSpan duration, TileType tileType)
 		{
 			var updater = new SynchronousServeTimeUpdater { Kind = tileType, Duration = duration };
-			Collector.UpdateCurrentStatBlock(updater.RecordTileLatency);
+			Collector.UpdateCurrentStatBlock(updater.RecordCachedRetrieval);
 		}
 
 		internal static void RecordCacheServeTime(TimeSpan duration, TileType tileType)
 		{
 			var updater = new CacheServeTimeUpdater { Kind = tileType, Duration = duration };
-			Collector.UpdateCurrentStatBlock(updater.RecordTileRender);
+			Collector.UpdateCurrentStatBlock(updater.RecordPreGeneratedRetrieval);
 		}
 
 		internal static void RecordSuperTileRenderTime(TimeSpan duration, TileType tileType)
 		{
 			var updater = new SuperTileRenderTimeUpdater { Kind = tileType, Duration = duration };
-			Collector.UpdateCurrentStatBlock(updater.RecordTileEncode);
+			Collector.UpdateCurrentStatBlock(updater.RecordPreRenderedRetrieval);
 		}
 
 		internal static void RecordExternalSuperTileRenderTime(TimeSpan duration, TileType tileType)
 		{
 			var updater = new ExternalSuperTileRenderTimeUpdater { Kind = tileType, Duration = duration };
-			Collector.UpdateCurrentStatBlock(updater.RecordTileSend);
+			Collector.UpdateCurrentStatBlock(updater.RecordRenderedRetrieval);
 		}
 
 		/// <summary>

@@ -419,7 +419,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         {
             public TileType Kind;
 
-            internal void RecordTileKind(StatBlock statBlock)
+            internal void CountFailure(StatBlock statBlock)
             {
                 statBlock.Increment(BuildKey(TilesFailed, Kind));
             }
@@ -446,7 +446,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             public TileType Kind;
             public TimeSpan Duration;
 
-            internal void RecordTileLatency(StatBlock statBlock)
+            internal void RecordCachedRetrieval(StatBlock statBlock)
             {
                 statBlock.Increment(BuildKey(CachedTilesRetrieved, Kind));
                 statBlock.IncrementBy(BuildKey(CachedTilesRetrievedTimeMs, Kind), Duration.TotalMilliseconds);
@@ -458,7 +458,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             public TileType Kind;
             public TimeSpan Duration;
 
-            internal void RecordTileRender(StatBlock statBlock)
+            internal void RecordPreGeneratedRetrieval(StatBlock statBlock)
             {
                 statBlock.Increment(BuildKey(PreGeneratedTilesRetrieved, Kind));
                 statBlock.IncrementBy(BuildKey(PreGeneratedTilesRetrievedTimeMs, Kind), Duration.TotalMilliseconds);
@@ -470,7 +470,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             public TileType Kind;
             public TimeSpan Duration;
 
-            internal void RecordTileEncode(StatBlock statBlock)
+            internal void RecordPreRenderedRetrieval(StatBlock statBlock)
             {
                 statBlock.Increment(BuildKey(TilesRetrievedSuperTilePreRendered, Kind));
                 statBlock.IncrementBy(BuildKey(TilesRetrievedSuperTilePreRenderedTimeMs, Kind), Duration.TotalMilliseconds);
@@ -482,7 +482,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             public TileType Kind;
             public TimeSpan Duration;
 
-            internal void RecordTileSend(StatBlock statBlock)
+            internal void RecordRenderedRetrieval(StatBlock statBlock)
             {
                 statBlock.Increment(BuildKey(TilesRetrievedSuperTileRendered, Kind));
                 statBlock.IncrementBy(BuildKey(TilesRetrievedSuperTileRenderedTimeMs, Kind), Duration.TotalMilliseconds);
