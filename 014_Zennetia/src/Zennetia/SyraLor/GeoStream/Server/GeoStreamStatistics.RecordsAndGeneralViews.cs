@@ -114,12 +114,12 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
             for (var i = 0; i < tileRequestTypes.Count; i++)
             {
-                var threadTileRequestType = tileRequestTypes[i].RequestType;
-                tileRequestTypeSet.Add(threadTileRequestType);
+                var requestType = tileRequestTypes[i].RequestType;
+                tileRequestTypeSet.Add(requestType);
                 // The request type's ToString() becomes part of the key. Renaming an enum member
                 // therefore changes the key that the recording code must build.
-                Collector.RegisterStatisticRecord(BuildKey("TilesServedFromWorkerPool", tileType, threadTileRequestType.ToString()));
-                Collector.RegisterStatisticRecord(BuildKey(TilesServedFromWorkerPoolMs, tileType, threadTileRequestType.ToString()));
+                Collector.RegisterStatisticRecord(BuildKey("TilesServedFromWorkerPool", tileType, requestType.ToString()));
+                Collector.RegisterStatisticRecord(BuildKey(TilesServedFromWorkerPoolMs, tileType, requestType.ToString()));
             }
             
             // Indexer assignment replaces any set stored earlier for this tile type rather than
