@@ -25,18 +25,18 @@ namespace Zennetia.SyraLor.GeoStream.Server
             return Basemap;
         }
 
-        private static string PrefixWithTileTypeName(string prefix, TileType tileType)
+        private static string PrefixWithTileTypeName(string name, TileType tileType)
         {
-            var tileSuffix = GetTileTypeName(tileType);
-            // Only Vector yields a name, so every other tile type keeps the prefix unchanged.
-            if (string.IsNullOrEmpty(tileSuffix))
+            var tileTypeName = GetTileTypeName(tileType);
+            // Only Vector yields a name, so every other tile type keeps the name unchanged.
+            if (string.IsNullOrEmpty(tileTypeName))
             {
-                return prefix;
+                return name;
             }
 
-            // For example, prefix "Tiles Served" with a Vector tile becomes "[Vector] Tiles
+            // For example, name "Tiles Served" with a Vector tile becomes "[Vector] Tiles
             // Served".
-            return $"[{tileSuffix}] {prefix}";
+            return $"[{tileTypeName}] {name}";
         }
 
         private static string GetTileTypeName(TileType tileType)
