@@ -23,7 +23,7 @@ namespace Zennetia.SyraLor
 	public class BoundingBox : IMapRenderer
 	{
 		/// <summary>
-		/// Largest eastward gap, in raw x units, that Add2 keeps as a plain span before it wraps
+		/// Largest eastward gap, in raw x units, that AddPoint keeps as a plain span before it wraps
 		/// the box across the antimeridian instead.
 		/// </summary>
 		const uint MAX_ANTIMERIDIAN_WIDTH	= 2147483520u;
@@ -179,7 +179,7 @@ namespace Zennetia.SyraLor
 		/// <param name="other">The bounding box to initialize the instance with.</param>
 		public BoundingBox(BoundingBox other)
 		{
-			// Set before Add so that the copy applies this box's antimeridian rule; Add3 then
+			// Set before Add so that the copy applies this box's antimeridian rule; AddBox then
 			// takes the corners unchanged because P1 is still invalid.
 			AllowCrossAntimeridian = other.AllowCrossAntimeridian;
 			Add(other);
@@ -199,7 +199,7 @@ namespace Zennetia.SyraLor
 		/// </remarks>
 		public BoundingBox(params LatLon[] points)
 		{
-			// Each point goes through Add, so an invalid point throws; the wrap rule in Add2
+			// Each point goes through Add, so an invalid point throws; the wrap rule in AddPoint
 			// follows AllowCrossAntimeridian, which this constructor leaves at its field default.
 			foreach (LatLon latLon in points)
 				Add(latLon);
@@ -250,7 +250,7 @@ namespace Zennetia.SyraLor
 		{
 			BoundingBox ret = new BoundingBox();
 			foreach (LatLon p in list)
-				ret.Add2(p, false);
+				ret.AddPoint(p, false);
 			return ret;
 		}
 		#endregion
@@ -264,7 +264,7 @@ namespace Zennetia.SyraLor
 		{
 			if (P1.IsValid && P2.IsValid)
 			{
-				// P2 becomes P1 and the old P2 is added back, so Add2 rebuilds the bounds from a
+				// P2 becomes P1 and the old P2 is added back, so AddPoint rebuilds the bounds from a
 				// single point and the two corners come out ordered.
 				LatLon copy = P2;
 				P2 = P1;
@@ -392,10 +392,10 @@ namespace Zennetia.SyraLor
 		/// <param name="point">The point to include within the <c>BoundingBox</c></param>
 		public void Add(LatLon point)
 		{
-			Add2(point, true);
+			AddPoint(point, true);
 		}
 
-		internal void Add2(LatLon point, bool verify)
+		internal void AddPoint(LatLon point, bool verify)
 		{
 			if (verify && !point.IsValid)
 				throw new Zennetia.SyraLor.Exceptions.InvalidLatLonException("Cannot add invalid point " + point + " to BoundingBox");
@@ -476,7 +476,7 @@ namespace Zennetia.SyraLor
 		/// <param name="box">The box to combine with this instance</param>
 		public virtual void Add(BoundingBox box)
 		{
-			Add3(box, true);
+			AddBox(box, true);
 		}
 
 		private double NormLonWidth(double a, double b)
@@ -485,7 +485,7 @@ namespace Zennetia.SyraLor
 			return d < 0 ? d + 360 : d;
 		}
 
-		internal virtual void Add3(BoundingBox box, bool verify)
+		internal virtual void AddBox(BoundingBox box, bool verify)
 		{
 			// An empty box takes the other box's corners; with wrapping off, a wrapped source box
 			// becomes the full longitude range.
