@@ -22,7 +22,8 @@ namespace Zennetia.SyraLor
     {
 
         /// <summary>
-        /// 255 means no time zone; the TimeZone property then falls back to GMT.
+        /// TimeZone.MaxTimeZoneNum (255) means no time zone; the TimeZone property then falls back
+        /// to GMT.
         /// </summary>
         public int TimeZoneNum;         //!< Optional time zone id for this link
         public int StartZ, EndZ;        //!< Address range for link
@@ -385,11 +386,12 @@ namespace Zennetia.SyraLor
         {
             get
             {
-                // Cached after the first read; a link in the 255 state gets GMT and no lookup.
+                // Cached after the first read; a link with no zone (MaxTimeZoneNum) gets GMT and no
+                // lookup.
                 if (!tz.HasValue)
                 {
                     tz = TimeZone.GMT;
-                    if (TimeZoneNum != 255)
+                    if (TimeZoneNum != TimeZone.MaxTimeZoneNum)
                     {
                         // The zone table is looked up per data file, using linkid.file.
                         tz = TimeZone.GetTimeZone((int)linkid.file, TimeZoneNum).Value;
@@ -638,8 +640,8 @@ namespace Zennetia.SyraLor
 
         internal override int TimeZoneNum
         {
-            // Remote links carry no zone, so they report 255 and GMT.
-            get { return 255; }
+            // Remote links carry no zone, so they report MaxTimeZoneNum and GMT.
+            get { return TimeZone.MaxTimeZoneNum; }
         }
         public override TimeZone TimeZone
         {
