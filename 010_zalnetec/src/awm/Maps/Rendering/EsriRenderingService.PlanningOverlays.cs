@@ -528,18 +528,18 @@ namespace zalnetec.awm.Maps.Rendering
                         throw new ArgumentOutOfRangeException();
                 }
 
-                var (arcGeometry, tmp) = GetGraphic(graphics, index++);
+                var (arcGraphic, arcGraphicAdded) = GetGraphic(graphics, index++);
 
-                if (tmp)
+                if (arcGraphicAdded)
                 {
-                    graphicsToAdd.Add(arcGeometry);
+                    graphicsToAdd.Add(arcGraphic);
                 }
 
-                arcGeometry.Geometry = new Polyline(points);
-                arcGeometry.Symbol = lineFill;
-                arcGeometry.ZIndex = 0;
+                arcGraphic.Geometry = new Polyline(points);
+                arcGraphic.Symbol = lineFill;
+                arcGraphic.ZIndex = 0;
                 // Street name for the label definition above; a null address gives no name.
-                arcGeometry.Attributes["Name"] = sec.Arc.Address?.Street;
+                arcGraphic.Attributes["Name"] = sec.Arc.Address?.Street;
 
                 foreach (var node in sec.Arc.GetAllNodes(true))
                 {
@@ -547,16 +547,16 @@ namespace zalnetec.awm.Maps.Rendering
 
                     if (nodeRenderConfiguration != null)
                     {
-                        var (nodeGeometry, tmp_) = GetGraphic(graphics, index++);
+                        var (nodeGraphic, nodeGraphicAdded) = GetGraphic(graphics, index++);
 
-                        if (tmp_)
+                        if (nodeGraphicAdded)
                         {
-                            graphicsToAdd.Add(nodeGeometry);
+                            graphicsToAdd.Add(nodeGraphic);
                         }
 
-                        nodeGeometry.Geometry = new MapPoint(node.Location);
-                        nodeGeometry.Symbol = new SimpleMarkerSymbol(SimpleMarkerSymbolStyle.Circle, nodeRenderConfiguration.Color, nodeRenderConfiguration.Size);
-                        nodeGeometry.ZIndex = 1;
+                        nodeGraphic.Geometry = new MapPoint(node.Location);
+                        nodeGraphic.Symbol = new SimpleMarkerSymbol(SimpleMarkerSymbolStyle.Circle, nodeRenderConfiguration.Color, nodeRenderConfiguration.Size);
+                        nodeGraphic.ZIndex = 1;
                     }
 
                     //Render comments
@@ -565,21 +565,21 @@ namespace zalnetec.awm.Maps.Rendering
                         // A comment graphic is taken for every node while comments are on, even an
                         // empty comment, so indices stay aligned between passes; empty text gets a
                         // transparent background.
-                        var (node_, tmp__) = GetGraphic(graphics, index++);
+                        var (commentGraphic, commentGraphicAdded) = GetGraphic(graphics, index++);
 
-                        if (tmp__)
+                        if (commentGraphicAdded)
                         {
-                            graphicsToAdd.Add(node_);
+                            graphicsToAdd.Add(commentGraphic);
                         }
 
-                        node_.Geometry = node.Location;
-                        node_.Symbol = new TextSymbol(node.Comment, Color.Black, 12, HorizontalAlignment.Center, VerticalAlignment.Middle)
+                        commentGraphic.Geometry = node.Location;
+                        commentGraphic.Symbol = new TextSymbol(node.Comment, Color.Black, 12, HorizontalAlignment.Center, VerticalAlignment.Middle)
                         {
                             OffsetX = 10,
                             BackgroundColor = string.IsNullOrEmpty(node.Comment) ? Color.Transparent : Color.White
                         };
 
-                        node_.ZIndex = 101;
+                        commentGraphic.ZIndex = 101;
                     }
                 }
 
@@ -592,9 +592,9 @@ namespace zalnetec.awm.Maps.Rendering
                     // drawn as a red X where the first arc ends.
                     if (attribute != null && attribute.Costs == Int32.MaxValue)
                     {
-                        var (transitionIndicatorGraphic, transitionTmp) = GetGraphic(graphics, index++);
+                        var (transitionIndicatorGraphic, transitionIndicatorAdded) = GetGraphic(graphics, index++);
 
-                        if (transitionTmp)
+                        if (transitionIndicatorAdded)
                         {
                             graphicsToAdd.Add(transitionIndicatorGraphic);
                         }
