@@ -341,11 +341,11 @@ namespace zalnetec.awm.Maps.Rendering
 
             // With forceUpdate every intersection is processed; otherwise only those in view,
             // using the true flag of IsInView.
-            var discardedIntersections = intersectionContainer.Intersections.Where(i => forceUpdate || ArcGisHelper.IsInView(visibleArea, i.Location.Extent, true)).ToList();
+            var intersectionsToRender = intersectionContainer.Intersections.Where(i => forceUpdate || ArcGisHelper.IsInView(visibleArea, i.Location.Extent, true)).ToList();
 
             var intersectionSymbol = new SimpleMarkerSymbol(SimpleMarkerSymbolStyle.Circle, PrisatraLibraryConfiguration.Instance.Intersections.IntersectionPointColor, PrisatraLibraryConfiguration.Instance.Intersections.IntersectionPointSize);
 
-            Parallel.ForEach(discardedIntersections, intersection =>
+            Parallel.ForEach(intersectionsToRender, intersection =>
             {
                 bool added = false;
 
