@@ -398,8 +398,8 @@ namespace zalnetec.awm.Maps.Rendering
 
                         if (!string.IsNullOrEmpty(arrowOrientation))
                         {
-                            var (arrowPointGraphic, apointIsNew) = GetGraphic(graphicsInOverlay, graphicsCount++, true);
-                            if (apointIsNew) graphics.Add(arrowPointGraphic);
+                            var (arrowPointGraphic, arrowPointIsNew) = GetGraphic(graphicsInOverlay, graphicsCount++, true);
+                            if (arrowPointIsNew) graphics.Add(arrowPointGraphic);
 
                             // The turn symbol is rotated to the direction of arrival from the
                             // previous route point; the first point of the route has none and
@@ -423,8 +423,8 @@ namespace zalnetec.awm.Maps.Rendering
                     var hasComment = !string.IsNullOrEmpty(pointsWithSymbol[i].Comment) || pointsWithSymbol[i].Type == PointBaseType.KOMMENTAR;
                     if (RenderPointRouteConfiguration.RenderDriverNotifications && hasComment)
                     {
-                        var (commentGraphic, clientDataIsNew) = GetGraphic(graphicsInOverlay, graphicsCount++, true);
-                        if (clientDataIsNew) graphics.Add(commentGraphic);
+                        var (commentGraphic, commentIsNew) = GetGraphic(graphicsInOverlay, graphicsCount++, true);
+                        if (commentIsNew) graphics.Add(commentGraphic);
 
                         commentGraphic.Geometry = pointsWithSymbol[i].Location;
                         commentGraphic.Symbol = new TextSymbol(pointsWithSymbol[i].Comment, Color.Black, 12, Esri.ArcGISRuntime.Symbology.HorizontalAlignment.Center, Esri.ArcGISRuntime.Symbology.VerticalAlignment.Middle)
