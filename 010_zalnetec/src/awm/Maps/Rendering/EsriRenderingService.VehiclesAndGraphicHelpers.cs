@@ -209,7 +209,7 @@ namespace zalnetec.awm.Maps.Rendering
             // configured threshold.
             var renderDetailed = invertedZoomLevel <= PrisatraLibraryConfiguration.Instance.VehicleFleet.DetailedRenderingZoomLevelThreshold;
             var renderArrows = PrisatraLibraryConfiguration.Instance.VehicleFleet.RenderArrows;
-            var thickness = (float)PrisatraLibraryConfiguration.Instance.VehicleFleet.LineThickness;
+            var thickness = PrisatraLibraryConfiguration.Instance.VehicleFleet.LineThickness;
 
             #region Aktuelle Position
 
