@@ -309,8 +309,8 @@ namespace zalnetec.awm.Maps.Rendering
 
                     var historyRenderConfiguration = Configuration.PrisatraLibraryConfiguration.Instance.VehicleFleet[history[i].Type];
                     // A record gets a point marker only if its type has a configuration with a
-                    // positive size. Line 279 relies on this when it reads cfg without a null
-                    // check.
+                    // positive size. The history point loop below relies on this when it reads
+                    // cfg without a null check.
                     if (historyRenderConfiguration != null && historyRenderConfiguration.Size > 0)
                         representativeHistoryRecords.Add(history[i]);
                 }
