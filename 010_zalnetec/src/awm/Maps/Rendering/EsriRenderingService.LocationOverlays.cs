@@ -76,9 +76,8 @@ namespace zalnetec.awm.Maps.Rendering
                         // Alpha 30 of 255 keeps the radius fill mostly transparent, so the map
                         // beneath stays readable.
                         Color radiusFillColor = Color.FromArgb(30, radiusColor);
-                        var geo = collectionPoint.Location;
                         // The circle is created with twice the stored radius.
-                        var radiusGeo = geo.CreateCircle(2 * collectionPoint.Radius);
+                        var radiusGeo = collectionPoint.Location.CreateCircle(2 * collectionPoint.Radius);
                         var radiusOutline = new SimpleLineSymbol(SimpleLineSymbolStyle.Solid, radiusColor, 2);
                         var radiusFill = new SimpleFillSymbol(SimpleFillSymbolStyle.Solid, radiusFillColor, radiusOutline);
                         (Graphic radiusGraphic, bool radiusCreated) = GetGraphic(graphics, graphicsIndex++, true);
@@ -157,8 +156,7 @@ namespace zalnetec.awm.Maps.Rendering
                 {
                     foreach (var point in dumpLocation.Region.GetCoordinates())
                     {
-                        Graphic marker = new Graphic();
-                        graphics.Add(marker);
+                        graphics.Add(new Graphic());
                     }
                 }
                 lock (lockObject)
@@ -264,8 +262,7 @@ namespace zalnetec.awm.Maps.Rendering
             {
                 foreach (var point in tourLocation.Region.GetCoordinates())
                 {
-                    Graphic marker = new Graphic();
-                    graphics.Add(marker);
+                    graphics.Add(new Graphic());
                 }
                 lock (lockObject)
                 {
