@@ -203,8 +203,7 @@ namespace zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation
                 }
                 else
                 {
-                    var loadedWeight = GetLoadedWeight();
-                    Recorder.Add(node, section.Arc, loadedWeight);
+                    Recorder.Add(node, section.Arc, GetLoadedWeight());
                 }
             }
 
