@@ -72,18 +72,18 @@ namespace zalnetec.awm.Planning.Clustering
                                 // Any vat in group "Saisoner" marks the point as seasonal; such
                                 // points are never exported, whatever their calendar or roll
                                 // count.
-                                var isAktiv = cp.Vats.Any(v => v.Group == "Saisoner");
+                                var isSeasonal = cp.Vats.Any(v => v.Group == "Saisoner");
 
                                 // Calendar rule: residual waste every 26 collections a year, or
                                 // packaging at 13 a year with no residual vat at all, and in
                                 // either case no paper vat at 52 a year.
-                                var b1 =    (cp.Vats.Any(v => v.Fraction == restabfall && v.CollectionsPerYear == 26) ||   //Restabfall
+                                var meetsCalendarRule =    (cp.Vats.Any(v => v.Fraction == restabfall && v.CollectionsPerYear == 26) ||   //Restabfall
                                             (cp.Vats.Any(v => v.Fraction == verpackungen && v.CollectionsPerYear == 13) && cp.Vats.Count(v => v.Fraction == restabfall) == 0))  //no Restabfall
                                             && !cp.Vats.Any(v => v.Fraction == altpapier && v.CollectionsPerYear == 52);
 
-                                var kalender = (b1) && !isAktiv;
+                                var kalender = (meetsCalendarRule) && !isSeasonal;
 
-                                if (!isAktiv)
+                                if (!isSeasonal)
                                 {
 
 
