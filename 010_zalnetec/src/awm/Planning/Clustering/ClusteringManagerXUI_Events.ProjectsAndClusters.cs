@@ -247,15 +247,15 @@ namespace zalnetec.awm.Planning.Clustering
             try
             {
                 SimpleTextInputXUI stixui;
-                bool? b;
+                bool? nameDialogResult;
                 SelectRoadNetworkXUI roadNetworkUi;
                 do
                 {
                     stixui = new SimpleTextInputXUI("Name des neuen Projektes");
-                    b = stixui.ShowDialog();
+                    nameDialogResult = stixui.ShowDialog();
                     // ShowDialog on a WPF window returns true or false once the window closes, so
                     // Value is used as is.
-                    if (!b.Value) return;
+                    if (!nameDialogResult.Value) return;
                     if (Impl.Instance.Resources.ExistsAnywhere<Scenario>(stixui.Value))
                     {
                         MessageBox.Show("Ein Projekt mit diesem Namen existiert bereits!\r\nBitte geben Sie einen anderen Namen ein.", "Name bereits vergeben", MessageBoxButton.OK, MessageBoxImage.Error);
