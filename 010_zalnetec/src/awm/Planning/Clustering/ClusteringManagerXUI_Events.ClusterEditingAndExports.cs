@@ -793,9 +793,7 @@ namespace zalnetec.awm.Planning.Clustering
                 Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
                 dlg.Title = "Statistik-Austria-Straßenliste";
                 dlg.Filter = "CSV-Datei|*.csv";
-                bool br = dlg.ShowDialog().GetValueOrDefault();
-
-                if (br)
+                if (dlg.ShowDialog().GetValueOrDefault())
                 {
                     //Einlesen der Statistik Austria Straßenliste
                     var sd = new Export.ClusterSprengelBravetixExporter(dlg.FileName);
