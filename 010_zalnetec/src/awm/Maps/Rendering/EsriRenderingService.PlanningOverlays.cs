@@ -132,7 +132,7 @@ namespace zalnetec.awm.Maps.Rendering
 
                 // The marker is shifted by the configured distance at bearing 270, so every detail
                 // symbol of the point is placed at the same shifted spot.
-                MapPoint sizeMarker = collectionPoint.Location.MoveGeodetic(PrisatraLibraryConfiguration.Instance.CollectionPoints.CoordinateRenderShift, 90 * 3);
+                MapPoint shiftedLocation = collectionPoint.Location.MoveGeodetic(PrisatraLibraryConfiguration.Instance.CollectionPoints.CoordinateRenderShift, 90 * 3);
                 List<Cluster> clusters = clusteringController.GetAssignedClusters(collectionPoint, false);
 
                 bool isAddable = false;
@@ -148,24 +148,24 @@ namespace zalnetec.awm.Maps.Rendering
                     {
                         if (RenderClusterSetConfiguration.RenderCollectionPoints)
                         {
-                            index = RenderCollectionPoint(collectionPoint, sizeMarker, null, null, graphicsToAdd, graphicList, index);
+                            index = RenderCollectionPoint(collectionPoint, shiftedLocation, null, null, graphicsToAdd, graphicList, index);
                         }
 
                         if (renderWithAllDetails)
                         {
                             if (RenderClusterSetConfiguration.RenderScenarioLinks)
                             {
-                                index = RenderLinkNode(collectionPoint, sizeMarker, clusterSet.Scenario, graphicsToAdd, graphicList, index);
+                                index = RenderLinkNode(collectionPoint, shiftedLocation, clusterSet.Scenario, graphicsToAdd, graphicList, index);
                             }
 
                             if (RenderClusterSetConfiguration.RenderCollectionsPerYear)
                             {
-                                index = RenderCollectionsPerYear(collectionPoint, sizeMarker, graphicsToAdd, graphicList, index);
+                                index = RenderCollectionsPerYear(collectionPoint, shiftedLocation, graphicsToAdd, graphicList, index);
                             }
 
                             if (RenderClusterSetConfiguration.RenderBins)
                             {
-                                index = RenderBins(collectionPoint, sizeMarker, graphicsToAdd, graphicList, index);
+                                index = RenderBins(collectionPoint, shiftedLocation, graphicsToAdd, graphicList, index);
                             }
                         }
                     }
@@ -190,12 +190,12 @@ namespace zalnetec.awm.Maps.Rendering
                     {
                         if (RenderClusterSetConfiguration.RenderCollectionPoints)
                         {
-                            index = RenderCollectionPoint(collectionPoint, sizeMarker, target, clusters, graphicsToAdd, graphicList, index);
+                            index = RenderCollectionPoint(collectionPoint, shiftedLocation, target, clusters, graphicsToAdd, graphicList, index);
                         }
 
                         if (renderWithAllDetails && RenderClusterSetConfiguration.RenderScenarioLinks)
                         {
-                            index = RenderLinkNode(collectionPoint, sizeMarker, clusterSet.Scenario, graphicsToAdd, graphicList, index);
+                            index = RenderLinkNode(collectionPoint, shiftedLocation, clusterSet.Scenario, graphicsToAdd, graphicList, index);
                         }
                     }
                 }
@@ -205,24 +205,24 @@ namespace zalnetec.awm.Maps.Rendering
                 {
                     if (RenderClusterSetConfiguration.RenderCollectionPoints)
                     {
-                        index = RenderCollectionPoint(collectionPoint, sizeMarker, null, null, graphicsToAdd, graphicList, index);
+                        index = RenderCollectionPoint(collectionPoint, shiftedLocation, null, null, graphicsToAdd, graphicList, index);
                     }
 
                     if (renderWithAllDetails)
                     {
                         if (RenderClusterSetConfiguration.RenderScenarioLinks)
                         {
-                            index = RenderLinkNode(collectionPoint, sizeMarker, clusterSet.Scenario, graphicsToAdd, graphicList, index);
+                            index = RenderLinkNode(collectionPoint, shiftedLocation, clusterSet.Scenario, graphicsToAdd, graphicList, index);
                         }
 
                         if (RenderClusterSetConfiguration.RenderCollectionsPerYear)
                         {
-                            index = RenderCollectionsPerYear(collectionPoint, sizeMarker, graphicsToAdd, graphicList, index);
+                            index = RenderCollectionsPerYear(collectionPoint, shiftedLocation, graphicsToAdd, graphicList, index);
                         }
 
                         if (RenderClusterSetConfiguration.RenderBins)
                         {
-                            index = RenderBins(collectionPoint, sizeMarker, graphicsToAdd, graphicList, index);
+                            index = RenderBins(collectionPoint, shiftedLocation, graphicsToAdd, graphicList, index);
                         }
                     }
                 }
