@@ -699,8 +699,8 @@ namespace zalnetec.awm.Planning.Clustering
                     if (saveResult.GetValueOrDefault())
                     {
                         //Exportieren
-                        zalnetec.awm.Planning.Clustering.Export.ClusterAddressListExporter clusterStreetListExporter = new Export.ClusterAddressListExporter();
-                        clusterStreetListExporter.WriteStreetAndHousenumbers(saveDlg.FileName, cc);
+                        zalnetec.awm.Planning.Clustering.Export.ClusterAddressListExporter clusterAddressListExporter = new Export.ClusterAddressListExporter();
+                        clusterAddressListExporter.WriteStreetAndHousenumbers(saveDlg.FileName, cc);
                     }
                 }
             }
