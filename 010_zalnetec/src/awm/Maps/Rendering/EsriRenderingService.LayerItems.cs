@@ -99,9 +99,9 @@ namespace zalnetec.awm.Maps.Rendering
             }
 
             // re-add text graphics
-            foreach (var cp in textGraphics)
+            foreach (var textGraphic in textGraphics)
             {
-                this.AddTextInformation(cp.Item1, cp.Item2);
+                this.AddTextInformation(textGraphic.Item1, textGraphic.Item2);
             }
         }
 
