@@ -194,7 +194,7 @@ namespace NativeInterop
                     foreach (XmlNode trafficNode in xml.DocumentElement.SelectNodes("Traffic"))
                     {
                         var fetcher = new TrafficFetcher();
-                        string id = cd76b834c450046f81c02de9290f6d3ce.c7ac32ecf715d9065eb7af36dcd65f388(trafficNode.Attributes["ID"]);
+                        string id = TrafficConfigAttribute.ValueOrNull(trafficNode.Attributes["ID"]);
                         if (string.IsNullOrEmpty(id))
                         {
                             Log.Error("A Traffic element in {0} does not contain an ID attribute. Skipping.", configPath);
@@ -202,7 +202,7 @@ namespace NativeInterop
                         else
                         {
                             // Load Style
-                            string styleFilename = cd76b834c450046f81c02de9290f6d3ce.c7ac32ecf715d9065eb7af36dcd65f388(trafficNode.Attributes["style"]);
+                            string styleFilename = TrafficConfigAttribute.ValueOrNull(trafficNode.Attributes["style"]);
                             // Style paths are resolved against the web root, not the bin
                             // directory.
                             if (!string.IsNullOrEmpty(styleFilename))
@@ -214,7 +214,7 @@ namespace NativeInterop
                             }
 
                             // Load Preprocess Style
-                            string preStyleName = cd76b834c450046f81c02de9290f6d3ce.c7ac32ecf715d9065eb7af36dcd65f388(trafficNode.Attributes["prestyle"]);
+                            string preStyleName = TrafficConfigAttribute.ValueOrNull(trafficNode.Attributes["prestyle"]);
                             if (!string.IsNullOrEmpty(preStyleName))
                             {
                                 string prestylePath = Path.Combine(webRootDirectory, preStyleName);
@@ -268,7 +268,7 @@ namespace NativeInterop
                             }
 
                             // Default
-                            string defaultFor = cd76b834c450046f81c02de9290f6d3ce.c7ac32ecf715d9065eb7af36dcd65f388(trafficNode.Attributes["DefaultFor"]);
+                            string defaultFor = TrafficConfigAttribute.ValueOrNull(trafficNode.Attributes["DefaultFor"]);
                             if (!string.IsNullOrEmpty(defaultFor))
                             {
                                 RegisterDefault(NormalizeDefaultFor(defaultFor), id);
@@ -279,7 +279,7 @@ namespace NativeInterop
                             // A missing or unparsable FetchProactively value leaves
                             // preemptiveFetch false.
                             bool.TryParse(
-                                cd76b834c450046f81c02de9290f6d3ce.c7ac32ecf715d9065eb7af36dcd65f388(trafficNode.Attributes["FetchProactively"]), out preemptiveFetch);
+                                TrafficConfigAttribute.ValueOrNull(trafficNode.Attributes["FetchProactively"]), out preemptiveFetch);
                             foreach (XmlNode childNode in trafficNode.ChildNodes)
                             {
                                 if (childNode is XmlElement)

@@ -39,10 +39,10 @@ namespace NativeInterop
     }
 
     /// <summary>Reads optional attributes of the traffic configuration.</summary>
-    internal static class cd76b834c450046f81c02de9290f6d3ce
+    internal static class TrafficConfigAttribute
     {
         /// <summary>The value of an attribute; null when the attribute is missing.</summary>
-        internal static string c7ac32ecf715d9065eb7af36dcd65f388(XmlAttribute attribute)
+        internal static string ValueOrNull(XmlAttribute attribute)
         {
             return attribute == null ? null : attribute.Value;
         }
