@@ -79,27 +79,6 @@ namespace Zennetia.SyraLor
             heap.Clear();
         }
 
-        // The members below are the same operations under the names some callers use.
-        public int ccdc6546aafd8ba3d79ab226ed0c54231
-        {
-            get { return Count; }
-        }
-
-        public void ceef8083cf17498406587daaa2db5b262(T item)
-        {
-            Enqueue(item);
-        }
-
-        public T c5ae12913d482663891d6741bfcdfbb4f()
-        {
-            return Dequeue();
-        }
-
-        public int ca37ad577645616a66b149752a5fa4925(Predicate<T> match)
-        {
-            return RemoveAll(match);
-        }
-
         private void RemoveAt(int index)
         {
             int last = heap.Count - 1;
