@@ -51,7 +51,7 @@ namespace NativeInterop
 			this.geocoder = geocoder;
 			
 			// The thread is only created here. It runs once Start is called.
-			searchThread = GBThread.CreateThread(RunSearchLoop, Repository.c05593effaf761bcf7d0681e841a9f95d, "Drilldown Geocoder " + typeof(Result).Name + " Search Thread", ThreadPriority.Normal);
+			searchThread = GBThread.CreateThread(RunSearchLoop, Repository.CurrentThreadRepository, "Drilldown Geocoder " + typeof(Result).Name + " Search Thread", ThreadPriority.Normal);
 		}
 
 		public void Start()

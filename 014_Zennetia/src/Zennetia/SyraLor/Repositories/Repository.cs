@@ -63,7 +63,6 @@ namespace Zennetia.SyraLor.Repositories
         internal static Repository ThreadOwner { get { return CurrentThreadRepository; } }
         internal static Repository UseQueue { get { return CurrentThreadRepository; } }
         internal static Repository OnDemandRepository { get { return CurrentThreadRepository; } }
-        internal static Repository c05593effaf761bcf7d0681e841a9f95d { get { return CurrentThreadRepository; } }
 
         /// <summary>
         /// True when this thread's repository is a GeoStream server.
