@@ -11,7 +11,7 @@ namespace NativeInterop
         internal static List<T> ToTypedList<T>(JsonArray array)
         {
             var result = new List<T>();
-            for (int i = 0; i < array.c3a42bd357c508889f0c627e5b9621f51(); i++)
+            for (int i = 0; i < array.Count; i++)
                 result.Add((T)Convert.ChangeType(array[i], typeof(T)));
             return result;
         }
@@ -80,13 +80,13 @@ namespace NativeInterop
                 functionalClasses = json.get<JsonArray>("LinkFunctionalClasses");
 
             var result = new List<RoutePath>();
-            for (int pathIndex = 0; pathIndex < paths.c3a42bd357c508889f0c627e5b9621f51(); pathIndex++) {
+            for (int pathIndex = 0; pathIndex < paths.Count; pathIndex++) {
                 var pathPoints = (JsonArray)paths[pathIndex];
                 Double distance = Convert.ToDouble(distances[pathIndex]);
                 Double time = Convert.ToDouble(times[pathIndex]);
 
                 List<Zennetia.SyraLor.LatLon> points = new List<Zennetia.SyraLor.LatLon>();
-                for (int pointIndex = 0; pointIndex < pathPoints.c3a42bd357c508889f0c627e5b9621f51(); pointIndex++) {
+                for (int pointIndex = 0; pointIndex < pathPoints.Count; pointIndex++) {
                     var point = (JSONObject)pathPoints[pointIndex];
                     var location = RouteStopJson.LatLonFromJson(point);
                     points.Add(location);
@@ -96,14 +96,14 @@ namespace NativeInterop
                 if (linkIds != null) {
                     // When present, these arrays must have an entry per path.
                     var linkIdArray = (JsonArray)linkIds[pathIndex];
-                    for (int linkIdIndex = 0; linkIdIndex < linkIdArray.c3a42bd357c508889f0c627e5b9621f51(); linkIdIndex++)
+                    for (int linkIdIndex = 0; linkIdIndex < linkIdArray.Count; linkIdIndex++)
                         pathLinkIds.Add(Convert.ToUInt64(linkIdArray[linkIdIndex]));
                 }
 
                 List<String> pathFunctionalClasses = new List<String>();
                 if (functionalClasses != null) {
                     var functionalClassArray = (JsonArray)functionalClasses[pathIndex];
-                    for (int linkIdIndex = 0; linkIdIndex < functionalClassArray.c3a42bd357c508889f0c627e5b9621f51(); linkIdIndex++)
+                    for (int linkIdIndex = 0; linkIdIndex < functionalClassArray.Count; linkIdIndex++)
                         pathFunctionalClasses.Add(Convert.ToString(functionalClassArray[linkIdIndex]));
                 }
 

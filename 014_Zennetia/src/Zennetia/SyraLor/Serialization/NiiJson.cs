@@ -241,14 +241,6 @@ namespace Zennetia.SyraLor.Nii.JSON
             get { return myArrayList.Count; }
         }
 
-        /// <summary>
-        /// The number of values in the array.
-        /// </summary>
-        public int c3a42bd357c508889f0c627e5b9621f51()
-        {
-            return myArrayList.Count;
-        }
-
         public JsonArray put(object value)
         {
             myArrayList.Add(value);
