@@ -306,7 +306,7 @@ namespace NativeInterop
 			// larger. Units are whatever the distance function returns.
 			var maxDistance = sameNameAndPhone ? 9000000 : 1000000;
 
-			return nameMatches && MathUtil.cc09bbbe9e929078b1a09c87dd1c44e9e(first.Location, second.Location) < maxDistance;
+			return nameMatches && MathUtil.DistanceSquared(first.Location, second.Location) < maxDistance;
 		}
 
 		// Normalizes for Poi search, including "&"

@@ -344,15 +344,6 @@ namespace Zennetia.SyraLor
         }
 
         /// <summary>
-        /// Generated name of <see cref="DistanceSquared"/> (square metres), as called by PoiLookup
-        /// when it compares the separation of two points of interest with 1 km² / 9 km².
-        /// </summary>
-        internal static double cc09bbbe9e929078b1a09c87dd1c44e9e(LatLon a, LatLon b)
-        {
-            return DistanceSquared(a, b);
-        }
-
-        /// <summary>
         /// The squared distance in square metres from <paramref name="p"/> to segment a→b.
         /// </summary>
         public static double DistToLineSqr(LatLon p, LatLon a, LatLon b)
