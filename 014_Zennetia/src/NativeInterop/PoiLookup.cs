@@ -206,7 +206,7 @@ namespace NativeInterop
 
 			var pois = new List<Poi>();
 
-			DataQuery.c26632a75d622284504113b909bdecd41(
+			DataQuery.QueryPoiInSteps(
 				queryBox,
 				poiTypes,
 				searchText,
@@ -222,12 +222,12 @@ namespace NativeInterop
 						{
 							if (pois.Count >= limit + overflowCount)
 							{
-								return DataQuery.c6072dc3d89a649ffe4265e30b0249189.cc6e79c336b24c841aab6f86d2738410f;
+								return DataQueryContinue.Stop;
 							}
-							return DataQuery.c6072dc3d89a649ffe4265e30b0249189.ce26c1aae16512e7aa133737d3251e867;
+							return DataQueryContinue.FinishStep;
 						}
 
-						return DataQuery.c6072dc3d89a649ffe4265e30b0249189.cd3f96de7eda9d410c274acb0c5007b94;
+						return DataQueryContinue.KeepGoing;
 					},
 				GetCandidateCount(depth, searchText));
 

@@ -106,22 +106,6 @@ namespace Zennetia.SyraLor
             return found.ToArray();
         }
 
-        /// <summary>Generated name of <see cref="QueryPoiInSteps"/>, as called by PoiLookup.</summary>
-        internal static Poi[] c26632a75d622284504113b909bdecd41(BoundingBox bounds, PoiType[] types, string name, Country[] countries, Func<Poi, DataQueryContinue> filter, int boxGrowCount)
-        {
-            return QueryPoiInSteps(bounds, types, name, countries, filter, boxGrowCount);
-        }
-
-        /// <summary>
-        /// Generated names of the <see cref="DataQueryContinue"/> answers, as used by PoiLookup.
-        /// </summary>
-        internal static class c6072dc3d89a649ffe4265e30b0249189
-        {
-            public const DataQueryContinue cd3f96de7eda9d410c274acb0c5007b94 = DataQueryContinue.KeepGoing;
-            public const DataQueryContinue ce26c1aae16512e7aa133737d3251e867 = DataQueryContinue.FinishStep;
-            public const DataQueryContinue cc6e79c336b24c841aab6f86d2738410f = DataQueryContinue.Stop;
-        }
-
         public static Polygon[] QueryPolygons(BoundingBox bounds, string table)
         {
             return QueryPolygons(bounds, table, 0, new CancellationToken());
