@@ -233,7 +233,7 @@ namespace NativeInterop
 
 			var suggestions = ToSuggestions(pois, searchText, scoreBox, resultKind);
 
-			Array.Sort(suggestions, new Comparison<LocationSearchSuggestion>(LocationSearch.c69157bd70e10d4350ad87ad1eea08f24));
+			Array.Sort(suggestions, new Comparison<LocationSearchSuggestion>(LocationSearch.CompareByConfidence));
 
 			var top = ArrayUtils.SubArray(suggestions, 0, new[] { suggestions.Length, limit }.Min());
 			return top;

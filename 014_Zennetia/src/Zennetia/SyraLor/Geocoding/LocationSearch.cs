@@ -101,7 +101,7 @@ namespace Zennetia.SyraLor.Geocoding
         /// <summary>
         /// Orders suggestions by confidence, highest first.
         /// </summary>
-        internal static int c69157bd70e10d4350ad87ad1eea08f24(LocationSearchSuggestion first, LocationSearchSuggestion second)
+        internal static int CompareByConfidence(LocationSearchSuggestion first, LocationSearchSuggestion second)
         {
             return second.Confidence.CompareTo(first.Confidence);
         }
@@ -282,7 +282,7 @@ namespace Zennetia.SyraLor.Geocoding
                 order[i] = i;
             Array.Sort(order, (a, b) =>
             {
-                int c = c69157bd70e10d4350ad87ad1eea08f24(all[a], all[b]);
+                int c = CompareByConfidence(all[a], all[b]);
                 return c != 0 ? c : a.CompareTo(b);
             });
 

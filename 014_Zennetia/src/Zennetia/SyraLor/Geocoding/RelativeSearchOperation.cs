@@ -115,7 +115,7 @@ namespace Zennetia.SyraLor.Geocoding
                     existingSuggestion => existingSuggestion.Location == suggestion.Location));
 
             LocationSearchSuggestion[] all = existing.Concat(uniqueAdditions);
-            Array.Sort(all, LocationSearch.c69157bd70e10d4350ad87ad1eea08f24);
+            Array.Sort(all, LocationSearch.CompareByConfidence);
 
             all = all.SubArray(0, MathUtil.Min(all.Length, limit));
 
