@@ -233,10 +233,9 @@ namespace NativeInterop
 
 			var suggestions = ToSuggestions(pois, searchText, scoreBox, resultKind);
 
-			Array.Sort(suggestions, new Comparison<LocationSearchSuggestion>(LocationSearch.CompareByConfidence));
+			Array.Sort(suggestions, LocationSearch.CompareByConfidence);
 
-			var top = ArrayUtils.SubArray(suggestions, 0, new[] { suggestions.Length, limit }.Min());
-			return top;
+			return ArrayUtils.SubArray(suggestions, 0, new[] { suggestions.Length, limit }.Min());
 		}
 
 		static int GetSearchLimit(LocationSearch.SearchDepth depth)
