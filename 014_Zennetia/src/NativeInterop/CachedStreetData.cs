@@ -744,9 +744,9 @@ namespace NativeInterop
 				if (zip > 0 && (zip == street.LeftZip || zip == street.RightZip))
 				{
 					var czip = GBMarshalHelper.ReadFakeZipCached(c32a8e119c1cd4abb240ee0b1dfc23077, (int)zip);
-					ce9cf238f3edc65453f7e9bb11614ea5b = czip.c671096ed647bcd93474063373d2ac609;
-					c07df863dfda29793223c311ef2fc75b3 = czip.c5792e9102fecc7652acd062b55f3f642;
-					primaryPostcode = czip.c57dc9824003ad5af456954c516cc31ef;
+					ce9cf238f3edc65453f7e9bb11614ea5b = czip.SecondaryTokens;
+					c07df863dfda29793223c311ef2fc75b3 = czip.PrimaryTokens;
+					primaryPostcode = czip.PostalCode;
 				}
 			}
 
@@ -836,16 +836,16 @@ namespace NativeInterop
 
 		internal override bool SupportsCrossStreets { get { return true; } }
 
-		private void AddZipNames(GBMarshalHelper.c8ff0f666b0dcd9287e0f654cd2486d15 zip)
+		private void AddZipNames(GBMarshalHelper.FakeZipInfo zip)
 		{
-			for (int i = 0; i < zip.c671096ed647bcd93474063373d2ac609.Length; i++)
-				c7ac97fb8d2d840854ceb616cf6143adc[i].Add(zip.c671096ed647bcd93474063373d2ac609[i]);
+			for (int i = 0; i < zip.SecondaryTokens.Length; i++)
+				c7ac97fb8d2d840854ceb616cf6143adc[i].Add(zip.SecondaryTokens[i]);
 
-			for (int j = 0; j < zip.c5792e9102fecc7652acd062b55f3f642.Length; j++)
-				c224e1ff7e6e2ef749ebe2377cfb4a75a[j].Add(zip.c5792e9102fecc7652acd062b55f3f642[j]);
+			for (int j = 0; j < zip.PrimaryTokens.Length; j++)
+				c224e1ff7e6e2ef749ebe2377cfb4a75a[j].Add(zip.PrimaryTokens[j]);
 
-			if (!string.IsNullOrEmpty(zip.c57dc9824003ad5af456954c516cc31ef))
-				cd6b3496e41cee763d37edb7d8ae308bf.Add(zip.c57dc9824003ad5af456954c516cc31ef);
+			if (!string.IsNullOrEmpty(zip.PostalCode))
+				cd6b3496e41cee763d37edb7d8ae308bf.Add(zip.PostalCode);
 		}
 
 		internal bool LoadZipData(Func<NameTrieBuilder, AutocompleteCore.MatchResult> matcher)
@@ -892,24 +892,24 @@ namespace NativeInterop
 
 			if (first)
 			{
-				c7ac97fb8d2d840854ceb616cf6143adc = new Set<string>[czip.c671096ed647bcd93474063373d2ac609.Length];
-				c224e1ff7e6e2ef749ebe2377cfb4a75a = new Set<string>[czip.c5792e9102fecc7652acd062b55f3f642.Length];
+				c7ac97fb8d2d840854ceb616cf6143adc = new Set<string>[czip.SecondaryTokens.Length];
+				c224e1ff7e6e2ef749ebe2377cfb4a75a = new Set<string>[czip.PrimaryTokens.Length];
 
-				for (int i = 0; i < czip.c671096ed647bcd93474063373d2ac609.Length; i++)
+				for (int i = 0; i < czip.SecondaryTokens.Length; i++)
 					c7ac97fb8d2d840854ceb616cf6143adc[i] = new Set<string>();
 
-				for (int j = 0; j < czip.c5792e9102fecc7652acd062b55f3f642.Length; j++)
+				for (int j = 0; j < czip.PrimaryTokens.Length; j++)
 					c224e1ff7e6e2ef749ebe2377cfb4a75a[j] = new Set<string>();
 			}
 
 			if (buildModel)
 			{
 				if (first)
-					model = new NameTrieBuilder(czip.c5792e9102fecc7652acd062b55f3f642.Length,
-						czip.c671096ed647bcd93474063373d2ac609.Length, Country, 0);
+					model = new NameTrieBuilder(czip.PrimaryTokens.Length,
+						czip.SecondaryTokens.Length, Country, 0);
 
-				model.AddNames(czip.c5792e9102fecc7652acd062b55f3f642,
-					czip.c671096ed647bcd93474063373d2ac609, zip);
+				model.AddNames(czip.PrimaryTokens,
+					czip.SecondaryTokens, zip);
 			}
 
 			AddZipNames(czip);
@@ -917,11 +917,11 @@ namespace NativeInterop
 			// A named zip always supplies the names; without a model, the first zip loaded does.
 			if (namedZips.Contains(zip) || (!buildModel && ce9cf238f3edc65453f7e9bb11614ea5b == null))
 			{
-				ce9cf238f3edc65453f7e9bb11614ea5b = czip.c671096ed647bcd93474063373d2ac609;
-				c07df863dfda29793223c311ef2fc75b3 = czip.c5792e9102fecc7652acd062b55f3f642;
+				ce9cf238f3edc65453f7e9bb11614ea5b = czip.SecondaryTokens;
+				c07df863dfda29793223c311ef2fc75b3 = czip.PrimaryTokens;
 
 				if (namedZips.Contains(zip))
-					primaryPostcode = czip.c57dc9824003ad5af456954c516cc31ef;
+					primaryPostcode = czip.PostalCode;
 			}
 		}
 
@@ -987,8 +987,8 @@ namespace NativeInterop
 				var mainZip = GetMainZip();
 				var zip = GBMarshalHelper.ReadFakeZipCached(c32a8e119c1cd4abb240ee0b1dfc23077, (int)mainZip);
 
-				ce9cf238f3edc65453f7e9bb11614ea5b = zip.c671096ed647bcd93474063373d2ac609;
-				c07df863dfda29793223c311ef2fc75b3 = zip.c5792e9102fecc7652acd062b55f3f642;
+				ce9cf238f3edc65453f7e9bb11614ea5b = zip.SecondaryTokens;
+				c07df863dfda29793223c311ef2fc75b3 = zip.PrimaryTokens;
 			}
 		}
 
@@ -1350,7 +1350,7 @@ namespace NativeInterop
 
 		private string GetPostcodeName(uint zip)
 		{
-			return GBMarshalHelper.ReadFakeZipCached(c32a8e119c1cd4abb240ee0b1dfc23077, (int)zip).c57dc9824003ad5af456954c516cc31ef;
+			return GBMarshalHelper.ReadFakeZipCached(c32a8e119c1cd4abb240ee0b1dfc23077, (int)zip).PostalCode;
 		}
 
 		private CachedStreetData ToChild(StreetData part)

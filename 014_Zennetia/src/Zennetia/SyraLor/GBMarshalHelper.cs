@@ -302,25 +302,6 @@ namespace Zennetia.SyraLor
             {
                 get { return StateProvinceNames; }
             }
-
-            public string[] c5792e9102fecc7652acd062b55f3f642
-            {
-                get { return PrimaryTokens; }
-            }
-
-            public string[] c671096ed647bcd93474063373d2ac609
-            {
-                get { return SecondaryTokens; }
-            }
-
-            public string c57dc9824003ad5af456954c516cc31ef
-            {
-                get { return PostalCode; }
-            }
-        }
-
-        internal sealed class c8ff0f666b0dcd9287e0f654cd2486d15 : FakeZipInfo
-        {
         }
 
         #endregion
@@ -340,7 +321,7 @@ namespace Zennetia.SyraLor
 
         #endregion
 
-        private static readonly Dictionary<long, c8ff0f666b0dcd9287e0f654cd2486d15> fakeZipCache = new Dictionary<long, c8ff0f666b0dcd9287e0f654cd2486d15>();
+        private static readonly Dictionary<long, FakeZipInfo> fakeZipCache = new Dictionary<long, FakeZipInfo>();
 
         /// <summary>
         /// Raised by the queries that only the native engine serves and whose marshalling of the
@@ -542,12 +523,12 @@ namespace Zennetia.SyraLor
         /// The names of postcode <paramref name="zip"/> of data file <paramref name="file"/>, read
         /// once and then kept.
         /// </summary>
-        internal static c8ff0f666b0dcd9287e0f654cd2486d15 ReadFakeZipCached(uint file, int zip)
+        internal static FakeZipInfo ReadFakeZipCached(uint file, int zip)
         {
             var key = ((long)file << 32) | (uint)zip;
             lock (fakeZipCache)
             {
-                c8ff0f666b0dcd9287e0f654cd2486d15 info;
+                FakeZipInfo info;
                 if (fakeZipCache.TryGetValue(key, out info))
                     return info;
             }
@@ -559,12 +540,12 @@ namespace Zennetia.SyraLor
             return read;
         }
 
-        internal static c8ff0f666b0dcd9287e0f654cd2486d15 ReadFakeZipCached(int file, int zip)
+        internal static FakeZipInfo ReadFakeZipCached(int file, int zip)
         {
             return ReadFakeZipCached((uint)file, zip);
         }
 
-        private static c8ff0f666b0dcd9287e0f654cd2486d15 ReadFakeZip(uint file, int zip)
+        private static FakeZipInfo ReadFakeZip(uint file, int zip)
         {
             throw EngineNotLoaded("Reading postcode names");
         }
