@@ -166,7 +166,7 @@ namespace NativeInterop
 		{
 			postcode = primaryPostcode;
 			if (postcode != null)
-				return PostcodeLookup.GetPostcodeValue(c32a8e119c1cd4abb240ee0b1dfc23077, Country, postcode, HouseNumber, Names);
+				return PostcodeLookup.GetPostcodeValue(file, Country, postcode, HouseNumber, Names);
 			return postcode;
 		}
 
@@ -180,9 +180,9 @@ namespace NativeInterop
 					Set<uint> zips = GetZipsForSearch();
 					// Narrows the postcodes only when the search zips are a strict subset of all
 					// zips; otherwise all postcodes are used.
-					if (zips.Count > 0 && zips.Count != c292c9013493e15f93c2c5ad1c9317254.Count)
+					if (zips.Count > 0 && zips.Count != this.zips.Count)
 					{
-						uint[] sharedZips = Group.AllowedIds.IntersectionWith(c292c9013493e15f93c2c5ad1c9317254).ToArray();
+						uint[] sharedZips = Group.AllowedIds.IntersectionWith(this.zips).ToArray();
 						var names = new Set<string>(ArrayUtils.ConvertAll<uint, string>(sharedZips, new Function<string, uint>(GetPostcodeName)));
 						sortedPostcodes = names.ToArray();
 					}
@@ -235,7 +235,7 @@ namespace NativeInterop
 				if (!skipLocationCheck)
 				{
 					if (!((CachedStreetData)part).GetLocation(HouseNumber, Suffix).IsValid)
-						return part.c292c9013493e15f93c2c5ad1c9317254.Intersects(sharedZips);
+						return part.zips.Intersects(sharedZips);
 				}
 				return true;
 			};
@@ -311,10 +311,10 @@ namespace NativeInterop
 
 		private bool TryMergeWithExisting(CachedStreetData street, CacheRecord record)
 		{
-			if (street.c8ae804891e973931f215904369c90641 == null)
+			if (street.existingMatch == null)
 				return false;
 
-			CachedStreetData existing = street.c8ae804891e973931f215904369c90641 as CachedStreetData;
+			CachedStreetData existing = street.existingMatch as CachedStreetData;
 			bool crossStreetDiffers = false;
 
 			if (record.Owner != null)
@@ -335,7 +335,7 @@ namespace NativeInterop
 				return true;
 			}
 
-			street.c8ae804891e973931f215904369c90641 = null;
+			street.existingMatch = null;
 			return false;
 		}
 
@@ -421,7 +421,7 @@ namespace NativeInterop
 		private bool ValidateMatch(CachedStreetData street, CacheRecord record, string primaryQuery, bool requireLocation, MatchValidator validator, ValidatedCallback callback)
 		{
 			bool wasRegionError = false;
-			var keys = new Set<ulong>(ArrayUtils.ConvertAll<uint, ulong>(street.c292c9013493e15f93c2c5ad1c9317254,
+			var keys = new Set<ulong>(ArrayUtils.ConvertAll<uint, ulong>(street.zips,
 				zip => MakeCacheKey(record.Length, zip, record.IsEnabled)));
 
 			// If every key for this street's zips already failed region validation, it is rejected
@@ -469,7 +469,7 @@ namespace NativeInterop
 					failedKeys.AddRange(keys);
 
 					if (cacheAllNodes)
-						failedKeys.AddRange(ArrayUtils.ConvertAll<uint, ulong>(street.c292c9013493e15f93c2c5ad1c9317254,
+						failedKeys.AddRange(ArrayUtils.ConvertAll<uint, ulong>(street.zips,
 							zip => MakeCacheKey(record.Length, zip, true)));
 					else if (skippedLazyNodes)
 						skippedNodeKeys.AddRange(keys);
@@ -485,7 +485,7 @@ namespace NativeInterop
 				matchInfoCache[keys.Any()] = info;
 
 				if (cacheAllNodes)
-					matchInfoCache[MakeCacheKey(record.Length, street.c292c9013493e15f93c2c5ad1c9317254.Any(), true)] = info;
+					matchInfoCache[MakeCacheKey(record.Length, street.zips.Any(), true)] = info;
 			}
 
 			return true;
@@ -530,9 +530,9 @@ namespace NativeInterop
 		/// </summary>
 		private bool UpdateExistingCrossStreet(string key, uint offset, double cost)
 		{
-			if (cab39fd0885f8b4c74f1074ffd2366153.ContainsKey(key))
+			if (streetData.ContainsKey(key))
 			{
-				CachedStreetData existing = (CachedStreetData)cab39fd0885f8b4c74f1074ffd2366153[key];
+				CachedStreetData existing = (CachedStreetData)streetData[key];
 
 				if (existing.HouseNumber >= 0)
 				{
@@ -549,7 +549,7 @@ namespace NativeInterop
 						existing.cachedLocation = span.Start;
 						existing.cachedEntrance = span.End;
 						existing.cachedNumberText = numberText;
-						existing.cachedFeature = new FeatureInfo { file = c32a8e119c1cd4abb240ee0b1dfc23077, offset = offset };
+						existing.cachedFeature = new FeatureInfo { file = this.file, offset = offset };
 					}
 
 					// Raising the component count keeps the cache in step with the component set
@@ -563,7 +563,7 @@ namespace NativeInterop
 		internal override StreetData CreateCrossStreetCopy(StreetData source, string key)
 		{
 			CachedStreetData copy = base.CreateCrossStreetCopy(source, key) as CachedStreetData;
-			copy.RegisterGroup(source.cfec9f79f53f20f58b45a43be9434e3a6.Any(), copy.Group, true);
+			copy.RegisterGroup(source.offsets.Any(), copy.Group, true);
 
 			if (copy.CrossStreet != null)
 				crossStreetCount++;
@@ -574,9 +574,9 @@ namespace NativeInterop
 		internal override void MergeStreet(StreetData other, uint offset, string key)
 		{
 			CachedStreetData source = other as CachedStreetData;
-			CachedStreetData target = (CachedStreetData)cab39fd0885f8b4c74f1074ffd2366153[key];
+			CachedStreetData target = (CachedStreetData)streetData[key];
 
-			foreach (Street street in source.cfc7c1bce42828f9989623bab07d4b30a)
+			foreach (Street street in source.streets)
 				target.AddStreetInternal(street);
 
 			target.Suggestion = null;
@@ -667,14 +667,14 @@ namespace NativeInterop
 			Region = other.Region;
 			// Copies the zip set and counts so later changes on either object don't touch the
 			// other.
-			c292c9013493e15f93c2c5ad1c9317254 = new Set<uint>(other.c292c9013493e15f93c2c5ad1c9317254);
+			zips = new Set<uint>(other.zips);
 			zipCounts = new Dictionary<uint, int>(other.zipCounts);
-			ce9cf238f3edc65453f7e9bb11614ea5b = null;
+			secondaryNames = null;
 			// The field is cleared before this call and restored afterwards, so the call runs with
 			// it null.
 			cda4f564947c343505d7957ca91c2fa2f();
-			ce9cf238f3edc65453f7e9bb11614ea5b = other.ce9cf238f3edc65453f7e9bb11614ea5b;
-			c07df863dfda29793223c311ef2fc75b3 = other.c07df863dfda29793223c311ef2fc75b3;
+			secondaryNames = other.secondaryNames;
+			primaryNames = other.primaryNames;
 			sortedPostcodes = null;
 			primaryPostcode = other.primaryPostcode;
 		}
@@ -727,7 +727,7 @@ namespace NativeInterop
 		private void AddStreetInternal(Street street)
 		{
 			uint offset = street.FeatureInfo.offset;
-			cfec9f79f53f20f58b45a43be9434e3a6.Add(offset);
+			offsets.Add(offset);
 			HasChanges = true;
 
 			uint zip = 0;
@@ -739,13 +739,13 @@ namespace NativeInterop
 			// either side; once a named zip is known, later streets leave them alone.
 			if (namedZips.Count == 0)
 			{
-				cfcb9c613e8bab4e86be0f0610b27b7c3 = LatLon.Empty;
+				crossPoint = LatLon.Empty;
 
 				if (zip > 0 && (zip == street.LeftZip || zip == street.RightZip))
 				{
-					var czip = GBMarshalHelper.ReadFakeZipCached(c32a8e119c1cd4abb240ee0b1dfc23077, (int)zip);
-					ce9cf238f3edc65453f7e9bb11614ea5b = czip.SecondaryTokens;
-					c07df863dfda29793223c311ef2fc75b3 = czip.PrimaryTokens;
+					var czip = GBMarshalHelper.ReadFakeZipCached(file, (int)zip);
+					secondaryNames = czip.SecondaryTokens;
+					primaryNames = czip.PrimaryTokens;
 					primaryPostcode = czip.PostalCode;
 				}
 			}
@@ -754,10 +754,10 @@ namespace NativeInterop
 				namedZips.Add(zip);
 
 			// A street whose two sides have the same zip adds it only once.
-			bool leftZipIsNew = !c292c9013493e15f93c2c5ad1c9317254.Contains(street.LeftZip);
+			bool leftZipIsNew = !zips.Contains(street.LeftZip);
 
 			bool rightZipIsNew = street.RightZip != street.LeftZip
-				&& !c292c9013493e15f93c2c5ad1c9317254.Contains(street.RightZip);
+				&& !zips.Contains(street.RightZip);
 
 			if (!leftZipIsNew && !rightZipIsNew)
 				return;
@@ -772,17 +772,17 @@ namespace NativeInterop
 		private void AddZip(uint value)
 		{
 			c2f4da0aaf64a5fdb58d96d756de18f93();
-			c292c9013493e15f93c2c5ad1c9317254.Add(value);
+			zips.Add(value);
 			// Postcodes are sorted again on the next read.
 			sortedPostcodes = null; // Force postcodes array to be recaclulated next read
 
-			var czip = GBMarshalHelper.ReadFakeZipCached(c32a8e119c1cd4abb240ee0b1dfc23077, (int)value);
+			var czip = GBMarshalHelper.ReadFakeZipCached(file, (int)value);
 			AddZipNames(czip);
 		}
 
 		internal override void MarkExactMatch(string name, bool exact)
 		{
-			if (name == c4f63ad1e654e4378ba34f77d2e7a11a5)
+			if (name == PrimaryName)
 				IsPrimaryMatch = true;
 		}
 
@@ -792,14 +792,14 @@ namespace NativeInterop
 
 			if (NormalizedSearchNames != null && (AllowedMatchTypes & AutocompleteGeocoder.AllowedMatches.NamedStreets) > 0)
 			{
-				var namedIntersections = new Set<string>(caa82dd6dee0068a53ffb1d791df54f0b.Keys);
+				var namedIntersections = new Set<string>(this.namedIntersections.Keys);
 				int bestNamedIntersectionIndex = -1;
 				string setQueryStringFromSetNamed = null;
 				foreach (string query in this.NormalizedSearchNames)
 				{
 					foreach (string namedIntersectionName in namedIntersections)
 					{
-						string setSearchString = c72a9314ee9f66b781a26fbda8290a586[namedIntersectionName];
+						string setSearchString = this.namedIntersections[namedIntersectionName];
 						int index = EditDistance2.WordEditDistance(query, setSearchString, 1, SkipNameMatch);
 
 						if (index >= 0)
@@ -839,18 +839,18 @@ namespace NativeInterop
 		private void AddZipNames(GBMarshalHelper.FakeZipInfo zip)
 		{
 			for (int i = 0; i < zip.SecondaryTokens.Length; i++)
-				c7ac97fb8d2d840854ceb616cf6143adc[i].Add(zip.SecondaryTokens[i]);
+				namesOnNegativeSides[i].Add(zip.SecondaryTokens[i]);
 
 			for (int j = 0; j < zip.PrimaryTokens.Length; j++)
-				c224e1ff7e6e2ef749ebe2377cfb4a75a[j].Add(zip.PrimaryTokens[j]);
+				namesOnPositiveSides[j].Add(zip.PrimaryTokens[j]);
 
 			if (!string.IsNullOrEmpty(zip.PostalCode))
-				cd6b3496e41cee763d37edb7d8ae308bf.Add(zip.PostalCode);
+				postcodeNames.Add(zip.PostalCode);
 		}
 
 		internal bool LoadZipData(Func<NameTrieBuilder, AutocompleteCore.MatchResult> matcher)
 		{
-			cd6b3496e41cee763d37edb7d8ae308bf = new Set<string>();
+			postcodeNames = new Set<string>();
 			NameTrieBuilder model = null;
 
 			bool first = true;
@@ -859,7 +859,7 @@ namespace NativeInterop
 
 			bool needsGeocodingModel = matcher != null;
 
-			foreach (uint zip in c292c9013493e15f93c2c5ad1c9317254)
+			foreach (uint zip in zips)
 			{
 				LoadZip(zip, first, ref model, needsGeocodingModel);
 				first = false;
@@ -876,10 +876,10 @@ namespace NativeInterop
 				var result = matcher(model);
 
 				// Names from the matcher are used only when no zip has set them already.
-				if (result != null && ce9cf238f3edc65453f7e9bb11614ea5b == null)
+				if (result != null && secondaryNames == null)
 				{
-					c07df863dfda29793223c311ef2fc75b3 = result.PrimaryTokens;
-					ce9cf238f3edc65453f7e9bb11614ea5b = result.SecondaryTokens;
+					primaryNames = result.PrimaryTokens;
+					secondaryNames = result.SecondaryTokens;
 				}
 
 				return result != null;
@@ -888,18 +888,18 @@ namespace NativeInterop
 
 		private void LoadZip(uint zip, bool first, ref NameTrieBuilder model, bool buildModel)
 		{
-			var czip = GBMarshalHelper.ReadFakeZipCached(c32a8e119c1cd4abb240ee0b1dfc23077, (int)zip);
+			var czip = GBMarshalHelper.ReadFakeZipCached(file, (int)zip);
 
 			if (first)
 			{
-				c7ac97fb8d2d840854ceb616cf6143adc = new Set<string>[czip.SecondaryTokens.Length];
-				c224e1ff7e6e2ef749ebe2377cfb4a75a = new Set<string>[czip.PrimaryTokens.Length];
+				namesOnNegativeSides = new Set<string>[czip.SecondaryTokens.Length];
+				namesOnPositiveSides = new Set<string>[czip.PrimaryTokens.Length];
 
 				for (int i = 0; i < czip.SecondaryTokens.Length; i++)
-					c7ac97fb8d2d840854ceb616cf6143adc[i] = new Set<string>();
+					namesOnNegativeSides[i] = new Set<string>();
 
 				for (int j = 0; j < czip.PrimaryTokens.Length; j++)
-					c224e1ff7e6e2ef749ebe2377cfb4a75a[j] = new Set<string>();
+					namesOnPositiveSides[j] = new Set<string>();
 			}
 
 			if (buildModel)
@@ -915,10 +915,10 @@ namespace NativeInterop
 			AddZipNames(czip);
 
 			// A named zip always supplies the names; without a model, the first zip loaded does.
-			if (namedZips.Contains(zip) || (!buildModel && ce9cf238f3edc65453f7e9bb11614ea5b == null))
+			if (namedZips.Contains(zip) || (!buildModel && secondaryNames == null))
 			{
-				ce9cf238f3edc65453f7e9bb11614ea5b = czip.SecondaryTokens;
-				c07df863dfda29793223c311ef2fc75b3 = czip.PrimaryTokens;
+				secondaryNames = czip.SecondaryTokens;
+				primaryNames = czip.PrimaryTokens;
 
 				if (namedZips.Contains(zip))
 					primaryPostcode = czip.PostalCode;
@@ -943,7 +943,7 @@ namespace NativeInterop
 		internal override Set<uint> GetZipsForSearch()
 		{
 			if (modelPartIsUndefinedOrContainsOneModel())
-				return c292c9013493e15f93c2c5ad1c9317254;
+				return zips;
 			else if (groups.Count == 1)
 				return group.AllowedIds;
 			else
@@ -985,10 +985,10 @@ namespace NativeInterop
 			if (namedZips.Count == 0)
 			{
 				var mainZip = GetMainZip();
-				var zip = GBMarshalHelper.ReadFakeZipCached(c32a8e119c1cd4abb240ee0b1dfc23077, (int)mainZip);
+				var zip = GBMarshalHelper.ReadFakeZipCached(file, (int)mainZip);
 
-				ce9cf238f3edc65453f7e9bb11614ea5b = zip.SecondaryTokens;
-				c07df863dfda29793223c311ef2fc75b3 = zip.PrimaryTokens;
+				secondaryNames = zip.SecondaryTokens;
+				primaryNames = zip.PrimaryTokens;
 			}
 		}
 
@@ -1014,7 +1014,7 @@ namespace NativeInterop
 			if (mainZip != 0)
 				return mainZip;
 
-			if (cfc7c1bce42828f9989623bab07d4b30a != null && cfc7c1bce42828f9989623bab07d4b30a.Count > 0)
+			if (streets != null && streets.Count > 0)
 			{
 				if (group != null && group.AllowedIds != null && group.AllowedIds.Count > 0)
 				{
@@ -1026,10 +1026,10 @@ namespace NativeInterop
 							return mainZip;
 					}
 
-					if (!group.AllowedIds.Contains(cfc7c1bce42828f9989623bab07d4b30a[0].LeftZip))
-						return cfc7c1bce42828f9989623bab07d4b30a[0].RightZip;
+					if (!group.AllowedIds.Contains(streets[0].LeftZip))
+						return streets[0].RightZip;
 					else
-						return cfc7c1bce42828f9989623bab07d4b30a[0].LeftZip;
+						return streets[0].LeftZip;
 				}
 				else if (crossStreet != null && zipCounts.Count > 0)
 				{
@@ -1037,7 +1037,7 @@ namespace NativeInterop
 				}
 				else
 				{
-					return cfc7c1bce42828f9989623bab07d4b30a[0].LeftZip;
+					return streets[0].LeftZip;
 				}
 			}
 			else
@@ -1102,8 +1102,8 @@ namespace NativeInterop
 			// A change in the most-seen zip clears the chosen names so they get chosen again.
 			if (originalBestZip != newBestZip)
 			{
-				ce9cf238f3edc65453f7e9bb11614ea5b = null;
-				c07df863dfda29793223c311ef2fc75b3 = null;
+				secondaryNames = null;
+				primaryNames = null;
 			}
 		}
 
@@ -1120,7 +1120,7 @@ namespace NativeInterop
 			// one found is returned, but all of them are recorded.
 			if (HouseNumber > 0)
 			{
-				foreach (uint v in cfec9f79f53f20f58b45a43be9434e3a6)
+				foreach (uint v in offsets)
 				{
 					uint zip = GetNamedZipForOffset(v);
 					if (zip != 0)
@@ -1138,7 +1138,7 @@ namespace NativeInterop
 		{
 			var fileInfo = new FeatureInfo
 				{
-					file = c32a8e119c1cd4abb240ee0b1dfc23077,
+					file = this.file,
 					offset = offset
 				};
 
@@ -1190,7 +1190,7 @@ namespace NativeInterop
 		{
 			// Cache hit only when both the number and the component count match; adding a
 			// component changes the count and forces a fresh lookup even for the same number.
-			if (streetNumberInt == cachedStreetNumber && cfec9f79f53f20f58b45a43be9434e3a6.Count == cachedComponentCount)
+			if (streetNumberInt == cachedStreetNumber && offsets.Count == cachedComponentCount)
 			{
 				normalizedEntrance = cachedEntrance;
 				streetNumberText = cachedNumberText;
@@ -1209,9 +1209,9 @@ namespace NativeInterop
 				cachedStreetNumber = streetNumberInt;
 				string text = null;
 
-				var feature = new FeatureInfo { file = c32a8e119c1cd4abb240ee0b1dfc23077 };
+				var feature = new FeatureInfo { file = this.file };
 
-				foreach (uint component in cfec9f79f53f20f58b45a43be9434e3a6)
+				foreach (uint component in offsets)
 				{
 					feature.offset = component;
 
@@ -1232,7 +1232,7 @@ namespace NativeInterop
 				cachedLocation = result;
 				cachedEntrance = normalizedEntrance;
 				cachedNumberText = text;
-				cachedComponentCount = cfec9f79f53f20f58b45a43be9434e3a6.Count;
+				cachedComponentCount = offsets.Count;
 				cachedFeature = feature;
 			}
 
@@ -1241,7 +1241,7 @@ namespace NativeInterop
 
 		private LatLonSpan GetPointAlongStreet(int streetNumberInt, string streetNumberText, uint offset, out string normalizedStreetNumber)
 		{
-			FeatureInfo featureInfo = new FeatureInfo() { file = c32a8e119c1cd4abb240ee0b1dfc23077, offset = offset };
+			FeatureInfo featureInfo = new FeatureInfo() { file = this.file, offset = offset };
 			return c49340f6a921209463b9203f4cdb1bbc5(featureInfo, streetNumberInt, streetNumberText, out normalizedStreetNumber);
 		}
 
@@ -1251,7 +1251,7 @@ namespace NativeInterop
 			{
 				// Refreshes the cache first so cachedPointIndex and cachedFeature belong to this
 				// number before they are used.
-				if (streetNumberInt != cachedStreetNumber || cfec9f79f53f20f58b45a43be9434e3a6.Count != cachedComponentCount)
+				if (streetNumberInt != cachedStreetNumber || offsets.Count != cachedComponentCount)
 				{
 					GetLocation(streetNumberInt, streetNumberText);
 				}
@@ -1290,7 +1290,7 @@ namespace NativeInterop
 
 		public override string ToString()
 		{
-			if (ce9cf238f3edc65453f7e9bb11614ea5b == null)
+			if (secondaryNames == null)
 				return string.Empty;
 
 			return base.ToString();
@@ -1316,7 +1316,7 @@ namespace NativeInterop
 			{
 				var comparableItem = match as CrossStreetIndexItem;
 				var key = GetCrossStreetKey(comparableItem.Id);
-				var bestMatch = (cab39fd0885f8b4c74f1074ffd2366153.ContainsKey(key) ? cab39fd0885f8b4c74f1074ffd2366153[key] as CachedStreetData : null);
+				var bestMatch = (streetData.ContainsKey(key) ? streetData[key] as CachedStreetData : null);
 				StreetSet.Street2 existingCrossStreet = null;
 
 				if (bestMatch != null)
@@ -1350,7 +1350,7 @@ namespace NativeInterop
 
 		private string GetPostcodeName(uint zip)
 		{
-			return GBMarshalHelper.ReadFakeZipCached(c32a8e119c1cd4abb240ee0b1dfc23077, (int)zip).PostalCode;
+			return GBMarshalHelper.ReadFakeZipCached(file, (int)zip).PostalCode;
 		}
 
 		private CachedStreetData ToChild(StreetData part)
@@ -1359,7 +1359,7 @@ namespace NativeInterop
 
 			if (groupsByOffset != null)
 			{
-				uint offset = child.cfc7c1bce42828f9989623bab07d4b30a[0].FeatureInfo.offset;
+				uint offset = child.streets[0].FeatureInfo.offset;
 				if (groupsByOffset.ContainsKey(offset))
 					child.Group = groupsByOffset[offset];
 			}

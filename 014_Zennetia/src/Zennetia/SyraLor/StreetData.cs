@@ -932,22 +932,6 @@ namespace Zennetia.SyraLor
 
         #region the same members under their generated names
 
-        internal uint c32a8e119c1cd4abb240ee0b1dfc23077 { get { return file; } set { file = value; } }
-        internal Set<uint> c292c9013493e15f93c2c5ad1c9317254 { get { return zips; } set { zips = value; } }
-        internal Set<uint> cfec9f79f53f20f58b45a43be9434e3a6 { get { return offsets; } set { offsets = value; } }
-        internal List<Street> cfc7c1bce42828f9989623bab07d4b30a { get { return streets; } set { streets = value; } }
-        internal Dictionary<string, StreetData> cab39fd0885f8b4c74f1074ffd2366153 { get { return streetData; } set { streetData = value; } }
-        internal Set<string>[] c7ac97fb8d2d840854ceb616cf6143adc { get { return namesOnNegativeSides; } set { namesOnNegativeSides = value; } }
-        internal Set<string>[] c224e1ff7e6e2ef749ebe2377cfb4a75a { get { return namesOnPositiveSides; } set { namesOnPositiveSides = value; } }
-        internal string[] ce9cf238f3edc65453f7e9bb11614ea5b { get { return secondaryNames; } set { secondaryNames = value; } }
-        internal string[] c07df863dfda29793223c311ef2fc75b3 { get { return primaryNames; } set { primaryNames = value; } }
-        internal Set<string> cd6b3496e41cee763d37edb7d8ae308bf { get { return postcodeNames; } set { postcodeNames = value; } }
-        internal LatLon cfcb9c613e8bab4e86be0f0610b27b7c3 { get { return crossPoint; } set { crossPoint = value; } }
-        internal string c4f63ad1e654e4378ba34f77d2e7a11a5 { get { return PrimaryName; } }
-        internal StreetData c8ae804891e973931f215904369c90641 { get { return existingMatch; } set { existingMatch = value; } }
-        internal Dictionary<string, string> caa82dd6dee0068a53ffb1d791df54f0b { get { return namedIntersections; } }
-        internal Dictionary<string, string> c72a9314ee9f66b781a26fbda8290a586 { get { return namedIntersections; } }
-
         internal IEnumerable<List<uint>> c961a6ab557388d9a7113741d4ecc30c9() { return GetZipGroups(); }
         internal StreetData[] cab6181d652c74d8fb44a455c8b3ce69c(IEnumerable<List<uint>> groups, Func<StreetData, bool> filter) { return SplitGroups(groups, filter); }
         internal StreetData c9a64e1323b19a33bf39b3ecb5bc013ab(uint offset, SearchOptions filter) { return ApplyOptions(offset, filter); }
