@@ -213,7 +213,7 @@ namespace NativeInterop
 			if (crossStreet != null)
 				return new CachedStreetData[] { this };
 
-			IEnumerable<List<uint>> offsetGroups = c961a6ab557388d9a7113741d4ecc30c9();
+			IEnumerable<List<uint>> offsetGroups = GetZipGroups();
 			if (offsetGroups == null)
 				return new CachedStreetData[] { this };
 
@@ -231,7 +231,7 @@ namespace NativeInterop
 
 			Func<StreetData, bool> filter = delegate(StreetData part)
 			{
-				part.c01aabe46248146e1cbb7ea132b2c68d5();
+				part.SetNames();
 				if (!skipLocationCheck)
 				{
 					if (!((CachedStreetData)part).GetLocation(HouseNumber, Suffix).IsValid)
@@ -240,7 +240,7 @@ namespace NativeInterop
 				return true;
 			};
 
-			return cab6181d652c74d8fb44a455c8b3ce69c(offsetGroups, filter);
+			return SplitGroups(offsetGroups, filter);
 		}
 
 		private Set<uint> GetSharedGroupZips()
@@ -259,7 +259,7 @@ namespace NativeInterop
 				skippedNodeKeys = new Set<ulong>();
 			}
 
-			return (CachedStreetData)c9a64e1323b19a33bf39b3ecb5bc013ab(record.Revision, new StreetData.SearchOptions(delegate(StreetData candidate)
+			return (CachedStreetData)ApplyOptions(record.Revision, new StreetData.SearchOptions(delegate(StreetData candidate)
 			{
 				CachedStreetData street = candidate as CachedStreetData;
 				street.searchKey = record.Metadata ?? new StreetAddress2();
@@ -344,7 +344,7 @@ namespace NativeInterop
 			if (record.Revision == record.Owner.Id)
 				return new StreetSet.Street2 { StartId = record.Revision, IsClosed = true };
 
-			CachedStreetData crossData = (CachedStreetData)cf12400816f46849e2bc7951a435e279a(new uint[] { record.Owner.Id }, x => true);
+			CachedStreetData crossData = (CachedStreetData)FromOffsets(new uint[] { record.Owner.Id }, x => true);
 			crossData.UsesCrossStreet = true;
 			crossData.Tags = record.Owner.Markers;
 			crossData.searchKey = new StreetAddress2();
@@ -352,7 +352,7 @@ namespace NativeInterop
 			if (!ValidateMatch(crossData, record, record.Owner.Name, requireLocation, validator, callback))
 				return null;
 
-			crossData.ccaec6ff803ca57bbc2f48866b09e8d35();
+			crossData.ResolveNames();
 			record.Owner.Name = crossData.CollatedName;
 			record.Owner.Markers = crossData.Tags;
 			record.Owner.Route = crossData;
@@ -721,7 +721,7 @@ namespace NativeInterop
 		internal void AddStreet(Street street)
 		{
 			AddStreetInternal(street);
-			c4a6dd8da2bdf107b66c49faaa19014b4();
+			SetNames();
 		}
 
 		private void AddStreetInternal(Street street)
@@ -1264,7 +1264,7 @@ namespace NativeInterop
 				}
 			}
 
-			return c6c7a901ebb34481ac0aeba2c6c889971();
+			return FirstLink();
 		}
 
 		internal override LatLonSpan c49340f6a921209463b9203f4cdb1bbc5(FeatureInfo feature, int streetNumberInt, string streetNumberText, out string normalizedStreetNumber)

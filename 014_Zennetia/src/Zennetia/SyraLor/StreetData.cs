@@ -932,18 +932,10 @@ namespace Zennetia.SyraLor
 
         #region the same members under their generated names
 
-        internal IEnumerable<List<uint>> c961a6ab557388d9a7113741d4ecc30c9() { return GetZipGroups(); }
-        internal StreetData[] cab6181d652c74d8fb44a455c8b3ce69c(IEnumerable<List<uint>> groups, Func<StreetData, bool> filter) { return SplitGroups(groups, filter); }
-        internal StreetData c9a64e1323b19a33bf39b3ecb5bc013ab(uint offset, SearchOptions filter) { return ApplyOptions(offset, filter); }
-        internal StreetData cf12400816f46849e2bc7951a435e279a(uint[] segmentOffsets, Func<StreetData, bool> filter) { return FromOffsets(segmentOffsets, filter); }
         internal void c2f4da0aaf64a5fdb58d96d756de18f93() { ResetSides(); }
         internal void cda4f564947c343505d7957ca91c2fa2f() { ResetSides(); LoadSides(); }
-        internal void c01aabe46248146e1cbb7ea132b2c68d5() { SetNames(); }
-        internal void c4a6dd8da2bdf107b66c49faaa19014b4() { SetNames(); }
-        internal void ccaec6ff803ca57bbc2f48866b09e8d35() { ResolveNames(); }
         internal void cfcf76f36df61ce4bb0f45a5ae81fdcef(string[] newNames, bool primary) { AddNamesCore(newNames, primary); }
         internal void cedaebbf51e989cda48a15ef0dbfd2bb1() { UpdateCollatedName(); }
-        internal StreetLink c6c7a901ebb34481ac0aeba2c6c889971() { return FirstLink(); }
 
         #endregion
     }
