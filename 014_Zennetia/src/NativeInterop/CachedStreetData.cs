@@ -304,7 +304,7 @@ namespace NativeInterop
 				// Returns false when the crossing was already indexed, so the duplicate is not
 				// added again.
 				bool alreadyIndexed = UpdateExistingCrossStreet(street.LookupKey, record.Revision, street.Group.TotalCost);
-				street.c2f4da0aaf64a5fdb58d96d756de18f93();
+				street.ResetSides();
 				return !alreadyIndexed;
 			}));
 		}
@@ -771,7 +771,7 @@ namespace NativeInterop
 
 		private void AddZip(uint value)
 		{
-			c2f4da0aaf64a5fdb58d96d756de18f93();
+			ResetSides();
 			zips.Add(value);
 			// Postcodes are sorted again on the next read.
 			sortedPostcodes = null; // Force postcodes array to be recaclulated next read
@@ -1283,9 +1283,9 @@ namespace NativeInterop
 
 		internal void AddNames(string[] names, bool primary)
 		{
-			cfcf76f36df61ce4bb0f45a5ae81fdcef(names, primary);
+			AddNamesCore(names, primary);
 
-			cedaebbf51e989cda48a15ef0dbfd2bb1();
+			UpdateCollatedName();
 		}
 
 		public override string ToString()

@@ -300,7 +300,7 @@ namespace Zennetia.SyraLor
             return StringUtil.Normalize(name);
         }
 
-        private void AddNamesCore(string[] newNames, bool primary)
+        internal void AddNamesCore(string[] newNames, bool primary)
         {
             foreach (var name in newNames)
             {
@@ -319,7 +319,7 @@ namespace Zennetia.SyraLor
             UpdateCollatedName();
         }
 
-        private void UpdateCollatedName()
+        internal void UpdateCollatedName()
         {
             CollatedName = PrimaryName ?? CollatedName;
         }
@@ -550,7 +550,7 @@ namespace Zennetia.SyraLor
         /// <summary>
         /// Forgets the names read for the postcodes, so they are read again.
         /// </summary>
-        private void ResetSides()
+        internal void ResetSides()
         {
             sidesLoaded = false;
             namesOnNegativeSides = null;
@@ -932,10 +932,7 @@ namespace Zennetia.SyraLor
 
         #region the same members under their generated names
 
-        internal void c2f4da0aaf64a5fdb58d96d756de18f93() { ResetSides(); }
         internal void cda4f564947c343505d7957ca91c2fa2f() { ResetSides(); LoadSides(); }
-        internal void cfcf76f36df61ce4bb0f45a5ae81fdcef(string[] newNames, bool primary) { AddNamesCore(newNames, primary); }
-        internal void cedaebbf51e989cda48a15ef0dbfd2bb1() { UpdateCollatedName(); }
 
         #endregion
     }
