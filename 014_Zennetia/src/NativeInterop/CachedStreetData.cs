@@ -672,7 +672,7 @@ namespace NativeInterop
 			secondaryNames = null;
 			// The field is cleared before this call and restored afterwards, so the call runs with
 			// it null.
-			cda4f564947c343505d7957ca91c2fa2f();
+			ReloadSides();
 			secondaryNames = other.secondaryNames;
 			primaryNames = other.primaryNames;
 			sortedPostcodes = null;
@@ -1218,7 +1218,7 @@ namespace NativeInterop
 					// Components are tried in set order and the first one giving a valid start
 					// wins; if none does, an empty location is cached so the miss is not retried
 					// for the same number and count.
-					var r = c49340f6a921209463b9203f4cdb1bbc5(feature, streetNumberInt, streetNumberText, out text);
+					var r = GetPointAlongLink(feature, streetNumberInt, streetNumberText, out text);
 
 					if (r.Start.IsValid)
 					{
@@ -1242,7 +1242,7 @@ namespace NativeInterop
 		private LatLonSpan GetPointAlongStreet(int streetNumberInt, string streetNumberText, uint offset, out string normalizedStreetNumber)
 		{
 			FeatureInfo featureInfo = new FeatureInfo() { file = this.file, offset = offset };
-			return c49340f6a921209463b9203f4cdb1bbc5(featureInfo, streetNumberInt, streetNumberText, out normalizedStreetNumber);
+			return GetPointAlongLink(featureInfo, streetNumberInt, streetNumberText, out normalizedStreetNumber);
 		}
 
 		internal StreetLink GetStreetLink(int streetNumberInt, string streetNumberText)
@@ -1267,7 +1267,7 @@ namespace NativeInterop
 			return FirstLink();
 		}
 
-		internal override LatLonSpan c49340f6a921209463b9203f4cdb1bbc5(FeatureInfo feature, int streetNumberInt, string streetNumberText, out string normalizedStreetNumber)
+		internal override LatLonSpan GetPointAlongLink(FeatureInfo feature, int streetNumberInt, string streetNumberText, out string normalizedStreetNumber)
 		{
 			int pointIndex;
 

@@ -10,10 +10,6 @@ namespace Zennetia.SyraLor
     /// of, the postcodes ("fake zips") along it and the place names of those postcodes, and the
     /// separate matches (by name) collected while a search walks the data.
     /// </summary>
-    /// <remarks>
-    /// Several subclasses read members of this class under a second, generated name (the
-    /// c… members below); each is the same member as the named one it forwards to.
-    /// </remarks>
     public class StreetData : ISearchResult, IComparable
     {
         #region nested types
@@ -905,7 +901,7 @@ namespace Zennetia.SyraLor
         /// The point for a house number on the segment <paramref name="feature"/>, with the
         /// number as the data writes it.
         /// </summary>
-        internal virtual LatLonSpan c49340f6a921209463b9203f4cdb1bbc5(FeatureInfo feature, int streetNumberInt, string streetNumberText, out string normalizedStreetNumber)
+        internal virtual LatLonSpan GetPointAlongLink(FeatureInfo feature, int streetNumberInt, string streetNumberText, out string normalizedStreetNumber)
         {
             int pointIndex;
             return GBMarshalHelper.GetPointAlongLinkFromNumber(feature, streetNumberInt, streetNumberText, out normalizedStreetNumber, out pointIndex);
@@ -930,10 +926,9 @@ namespace Zennetia.SyraLor
 
         #endregion
 
-        #region the same members under their generated names
-
-        internal void cda4f564947c343505d7957ca91c2fa2f() { ResetSides(); LoadSides(); }
-
-        #endregion
+        /// <summary>
+        /// Forgets the names read for the postcodes and reads them again.
+        /// </summary>
+        internal void ReloadSides() { ResetSides(); LoadSides(); }
     }
 }
