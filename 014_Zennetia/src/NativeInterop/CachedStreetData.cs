@@ -183,7 +183,7 @@ namespace NativeInterop
 					if (zips.Count > 0 && zips.Count != this.zips.Count)
 					{
 						uint[] sharedZips = Group.AllowedIds.IntersectionWith(this.zips).ToArray();
-						var names = new Set<string>(ArrayUtils.ConvertAll<uint, string>(sharedZips, new Function<string, uint>(GetPostcodeName)));
+						var names = new Set<string>(ArrayUtils.ConvertAll<uint, string>(sharedZips, GetPostcodeName));
 						sortedPostcodes = names.ToArray();
 					}
 					else
