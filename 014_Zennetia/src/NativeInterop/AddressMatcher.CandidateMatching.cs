@@ -9,7 +9,7 @@ namespace NativeInterop
             if (trackChain)
             {
                 // The chain starts at the root node so that deeper matches can record their path.
-                chain = new ChainLink(span.NodeIndex3, null);
+                chain = new ChainLink(span.NodeIndex, null);
             }
 
             return FindCandidates(query, state, span, substituteKind, allowedKinds, options, bindOptions, chain, out partialMatch, out filtered, address, group);
@@ -46,7 +46,7 @@ namespace NativeInterop
             System.Collections.Generic.List<Zennetia.SyraLor.Pair<AutocompleteQuery.PostcodeQuery, NodeSpan>> pairs = new System.Collections.Generic.List<Zennetia.SyraLor.Pair<AutocompleteQuery.PostcodeQuery, NodeSpan>>();
             if (span.HasNode)
             {
-                NodeGroup nodeGroup = Nodes[span.NodeIndex3].Group;
+                NodeGroup nodeGroup = Nodes[span.NodeIndex].Group;
                 if (nodeGroup != null)
                 {
                     foreach (QueryNode child in nodeGroup.Children)
@@ -61,7 +61,7 @@ namespace NativeInterop
                                 // A substituted postcode child starts after the group's width and
                                 // its own query text.
                                 childSpan.Offset += nodeGroup.Width + child.Query.Length;
-                                childSpan.NodeIndex3 = child.NodeIndex;
+                                childSpan.NodeIndex = child.NodeIndex;
                                 childSpan.Length = child.Query.Length;
                                 UpdateSearchFlags(ref childSpan);
                                 pairs.Add(new Zennetia.SyraLor.Pair<AutocompleteQuery.PostcodeQuery, NodeSpan>(postcode, childSpan));
@@ -99,7 +99,7 @@ namespace NativeInterop
             bool allowEntry = options.RequireStreetType;
             filtered = false;
 
-            QueryNode node = Nodes[span.NodeIndex3];
+            QueryNode node = Nodes[span.NodeIndex];
             // Substitute type bits 8 or 16 turn on IgnoreCase, and that in turn lets partial
             // matching apply below.
             options.IgnoreCase |= ((int)node.SubstituteType & 24) > 0;

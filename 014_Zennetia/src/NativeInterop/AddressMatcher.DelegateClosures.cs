@@ -147,9 +147,9 @@ namespace NativeInterop
 			internal bool IsValidNode(ref AddressMatcher.NodeSpan span)
 			{
 				// A span is kept only when complete. Outside the start position, and when the
-				// route has region queries, the node at NodeIndex3 must have no group or a marked
+				// route has region queries, the node at NodeIndex must have no group or a marked
 				// group. Nodes must hold an entry at that index.
-				return span.IsComplete && (this.IsStart || !this.Route.HasRegionQueries || (this.Route.Nodes[span.NodeIndex3].Group == null || this.Route.Nodes[span.NodeIndex3].Group.IsMarked));
+				return span.IsComplete && (this.IsStart || !this.Route.HasRegionQueries || (this.Route.Nodes[span.NodeIndex].Group == null || this.Route.Nodes[span.NodeIndex].Group.IsMarked));
 			}
 		}
 		private sealed class MatchEntry
@@ -313,7 +313,7 @@ namespace NativeInterop
 				AddressMatcher.NodeIndexMatcher matcher = new AddressMatcher.NodeIndexMatcher();
 				matcher.Index = index;
 				// Requires ParentNodeInfo to be set. It checks whether any sibling, including the
-				// node itself, has the span's NodeIndex3.
+				// node itself, has the span's NodeIndex.
 				return this.Node.ParentNodeInfo.Children.Exists(new System.Predicate<AddressMatcher.QueryNode>(matcher.MatchesIndex));
 			}
 		}
@@ -325,7 +325,7 @@ namespace NativeInterop
 			}
 			internal bool MatchesIndex(AddressMatcher.QueryNode node)
 			{
-				return node.NodeIndex == this.Index.NodeIndex3;
+				return node.NodeIndex == this.Index.NodeIndex;
 			}
 		}
 		private sealed class NodeFactory

@@ -274,7 +274,7 @@ namespace NativeInterop
                                                                     });
             var fromSpan = new NodeSpan()
                 {
-                    NodeIndex3 = origin.NodeIndex, Length = origin.Query.Length
+                    NodeIndex = origin.NodeIndex, Length = origin.Query.Length
                 };
             // Descends through non-terminal groups so the edge ends on the node where the matched
             // text is complete.
@@ -287,7 +287,7 @@ namespace NativeInterop
             }
             var toSpan = new NodeSpan()
                 {
-                    NodeIndex3 = target.NodeIndex,
+                    NodeIndex = target.NodeIndex,
                     Length = target.Query.Length
                 };
             // Both spans are adjusted before the edge is inserted between them.
@@ -371,7 +371,7 @@ namespace NativeInterop
         }
         private void ExpandSpan(ref NodeSpan span, QueryNode node, ref bool isTerminal, ref bool isCompound)
         {
-            var current = Nodes[span.NodeIndex3];
+            var current = Nodes[span.NodeIndex];
             var group = current.ParentNodeInfo;
             // A zero length means the span sits on a node boundary, so the node can be attached
             // without splitting.

@@ -11,7 +11,7 @@ namespace NativeInterop
 	{
 		internal struct NodeSpan
 		{
-			public int NodeIndex3;
+			public int NodeIndex;
 			public int Offset; // Index into original query
 			public int Length; // number of characters in initial node, introduced due to ",", " " seperators
 			public bool HasNode;
@@ -26,16 +26,16 @@ namespace NativeInterop
 			{
 				var current = this;
 
-				if (current.NodeIndex3 == other.NodeIndex3)
+				if (current.NodeIndex == other.NodeIndex)
 				{
 					// At the same node, the span with more leading characters counts as ahead.
 					return Length > other.Length; // If we're at the same index node, then compare based on leading characters
 				}
 
-				var index = current.NodeIndex3;
+				var index = current.NodeIndex;
 				// Follows FirstChild links from this node; reaching a node with no children before
 				// meeting other means this span is ahead.
-				while (index != other.NodeIndex3)
+				while (index != other.NodeIndex)
 				{
 					var group = matcher.Nodes[index].Group;
 					if (group == null || group.FirstChild == null)
@@ -73,16 +73,16 @@ namespace NativeInterop
 			var spans = new[] {context.Target};
 
 			if ((Nodes[context
-					    .Target.NodeIndex3].SubstituteType &
+					    .Target.NodeIndex].SubstituteType &
 			     SubstituteKind.Chained) > 0)
 			{
 				if (Nodes[context
-						.Target.NodeIndex3]
+						.Target.NodeIndex]
 					.Group != null)
 				{
 					spans = Nodes[
 									context.Target
-											.NodeIndex3].Group
+											.NodeIndex].Group
 							.Children
 							.ConvertAll(context.CreateNode)
 							.ToArray();
@@ -123,7 +123,7 @@ namespace NativeInterop
 					var extraData = (span.Length == 0)
 							                                ? Nodes[
 									                                span
-											                                .NodeIndex3]
+											                                .NodeIndex]
 							                                .ExtraData
 							                                : null;
 
@@ -137,7 +137,7 @@ namespace NativeInterop
 					{
 						if (IsCompatibleKind(context.Options.Profile,
 								Nodes[
-										span.NodeIndex3].Profile))    // Make sure NodeType of branch is compatible
+										span.NodeIndex].Profile))    // Make sure NodeType of branch is compatible
 						{
 							// Once matching is past the first character, spans whose node carries
 							// ExtraData never take further characters.
@@ -147,14 +147,14 @@ namespace NativeInterop
 								// On the first character a span is also dropped when it has no
 								// candidate scores or its SubstituteType shares no bit with
 								// allowedKinds.
-								if (i == 0 && (!TryGetCandidates(Nodes[span.NodeIndex3], 
+								if (i == 0 && (!TryGetCandidates(Nodes[span.NodeIndex], 
 																															new MatchOptions { AllowMissingNumber = false }, initialScores, out candidateScores) 
-               || (Nodes[span.NodeIndex3].SubstituteType & allowedKinds) == 0))
+               || (Nodes[span.NodeIndex].SubstituteType & allowedKinds) == 0))
 								{
 									continue;
 								}
 
-								var link = path ?? new ChainLink(span.NodeIndex3, null);
+								var link = path ?? new ChainLink(span.NodeIndex, null);
 								var matches = MatchCharacter(query[i], span,
 								                                                              link, candidateScores, allowedKinds);
 
@@ -211,7 +211,7 @@ namespace NativeInterop
 				// is reached that lies ahead of end.
 				if (!found || (Nodes[
 					                                           current
-					                                           .NodeIndex3].IsOriginalPath &&
+					                                           .NodeIndex].IsOriginalPath &&
 				                                     current
 					                                     .PrecedesIn(end, this)))
 				{
@@ -261,7 +261,7 @@ namespace NativeInterop
 
 			// We need to unpick a chained node - or, find out where to split the query
 
-			var node = Nodes[span.NodeIndex3];
+			var node = Nodes[span.NodeIndex];
 			int consumed = 0, leading = span.Length;
 			QueryNode[] candidates = new QueryNode[0];
 
@@ -319,7 +319,7 @@ namespace NativeInterop
 
 			context.template =
 					new NodeSpan {
-							NodeIndex3 = node.NodeIndex,
+							NodeIndex = node.NodeIndex,
 							Length = leading,
 							Offset = span.Offset + count
 					};
@@ -489,14 +489,14 @@ namespace NativeInterop
 
 		private bool IsLeafSpan(NodeSpan span)
 		{
-			return Nodes[span.NodeIndex3].IsMarked;
+			return Nodes[span.NodeIndex].IsMarked;
 		}
 
 		private bool IsPreferredMatch(SearchResult2 result)
 		{
-			return (Nodes[result.Target.NodeIndex3].SubstituteType &
+			return (Nodes[result.Target.NodeIndex].SubstituteType &
 			        SubstituteKind.PreFlag) > 0 && (Nodes[
-							                           result.Target.NodeIndex3].SubstituteType &
+							                           result.Target.NodeIndex].SubstituteType &
 			                                       SubstituteKind.Flag7)
 			                                      == 0;
 		}

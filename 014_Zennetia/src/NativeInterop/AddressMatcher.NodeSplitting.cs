@@ -38,7 +38,7 @@ namespace NativeInterop {
                 group = this.SplitNode(state.Node, span);
                 AddressMatcher.NodeSpan[] spansToAttach = childSpans;
                 foreach (AddressMatcher.NodeSpan childSpan in spansToAttach) {
-                    group.AddChild(this.Nodes[childSpan.NodeIndex3]);
+                    group.AddChild(this.Nodes[childSpan.NodeIndex]);
                 }
             }
             isTerminal = ((group != null) 

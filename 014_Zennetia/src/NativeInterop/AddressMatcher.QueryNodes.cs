@@ -323,7 +323,7 @@ namespace NativeInterop
                     state = state.Parent;
 
                     recent = node.Query + recent;
-                    empty = state == null || (state.Level == lastState.NodeIndex3 && lastState.HasNode);
+                    empty = state == null || (state.Level == lastState.NodeIndex && lastState.HasNode);
                     if (recent.Length < recentLength && !empty)
                         recent = node.ParentNodeInfo.ToString() + recent;
 

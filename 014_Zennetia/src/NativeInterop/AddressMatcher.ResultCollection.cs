@@ -12,7 +12,7 @@ namespace NativeInterop
                                      bool canEvaluate, ref bool needsEvaluation, out bool isRejected)
         {
             isRejected = false;
-            var node = Nodes[span.NodeIndex3];
+            var node = Nodes[span.NodeIndex];
             var wordSets = node.ExtraData as NodeFilter;
             if (wordSets == null)
             {
@@ -98,7 +98,7 @@ namespace NativeInterop
 
             if (!span.IsFinal)
             {
-                var node = Nodes[span.NodeIndex3];
+                var node = Nodes[span.NodeIndex];
                 var children = node.Group; // Spelling index which matched UnEscapedQuery.
                 foreach (var childNode in children.Children)
                 {
@@ -122,7 +122,7 @@ namespace NativeInterop
                             // span is a value copy, so moving it to the child changes only this
                             // call's view and later loop passes. Each later child starts from the
                             // span already moved.
-                            span.NodeIndex3 = childNode.NodeIndex;
+                            span.NodeIndex = childNode.NodeIndex;
                             span.Length = 0;
                             var tail = budget.Plus(childNode);
                             UpdateSearchFlags(ref span);
@@ -174,7 +174,7 @@ namespace NativeInterop
 
         internal NodeSpan MoveToNode(NodeSpan span, int namei, bool exact)
         {
-            span.NodeIndex3 = namei;
+            span.NodeIndex = namei;
             // With exact set, the length is the node's full query, so the span sits at the end of
             // the node. Otherwise it sits at the start, length 0.
             span.Length = exact ? Nodes[namei].Query.Length : 0;
@@ -188,7 +188,7 @@ namespace NativeInterop
         // but would only match "firsty str", not "firsty street"
         private void UpdateSearchFlags(ref NodeSpan span)
         {
-            var node = Nodes[span.NodeIndex3];
+            var node = Nodes[span.NodeIndex];
             // HasNode is true only when the whole query of the node has been consumed. IsFinal
             // also needs no child group, and in that case Group is never dereferenced.
             span.HasNode = node.Query.Length == span.Length;

@@ -118,7 +118,7 @@ namespace NativeInterop
                                 candidateGroup = candidate.ExtraData as AddressGroup;
                             }
 
-                            span.NodeIndex3 = candidate.NodeIndex;
+                            span.NodeIndex = candidate.NodeIndex;
                             UpdateSearchFlags(ref span);
 
                             // A terminal group with a complete span is extended only by mid-word
@@ -148,7 +148,7 @@ namespace NativeInterop
                                     }
                                 }
 
-                                ChainLink link = ChainLink.Extend(span.NodeIndex3, chain);
+                                ChainLink link = ChainLink.Extend(span.NodeIndex, chain);
 
                                 BindOptions candidateBind =
                                     bindOptions;
@@ -410,7 +410,7 @@ namespace NativeInterop
             // Only the child on the original path is filtered. When there is none, the result is
             // false.
             QueryNode original =
-                Nodes[span.NodeIndex3].Group.Children.Find((candidate) => candidate.IsOriginalPath);
+                Nodes[span.NodeIndex].Group.Children.Find((candidate) => candidate.IsOriginalPath);
             if (original != null)
             {
                 NodeSpan target = MoveToNode(span,

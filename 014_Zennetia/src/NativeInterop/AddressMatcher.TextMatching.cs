@@ -6,7 +6,7 @@ namespace NativeInterop {
             if (!span.HasNode) {
                 return results;
             }
-            QueryNode node = this.Nodes[span.NodeIndex3];
+            QueryNode node = this.Nodes[span.NodeIndex];
             NodeGroup group = node.Group;
             if (group != null) {
                 System.Collections.Generic.List<QueryNode> targets = selectTargets(group);
@@ -16,7 +16,7 @@ namespace NativeInterop {
                     // recursing.
                     if (target.IsPureSubstitution && target.Edits.Count == 0) {
                         NodeSpan branch = span;
-                        branch.NodeIndex3 = target.NodeIndex;
+                        branch.NodeIndex = target.NodeIndex;
                         branch.Offset += node.Group.Width;
                         branch.Length = 0;
                         this.UpdateSearchFlags(ref branch);
@@ -33,7 +33,7 @@ namespace NativeInterop {
             return results;
         }
         public bool HasOutgoingEdge(NodeSpan span) {
-            QueryNode node = this.Nodes[span.NodeIndex3];
+            QueryNode node = this.Nodes[span.NodeIndex];
             if (node.Group != null) {
                 return node.Group.Children.Exists(DelegateCache.IsDuplicate ?? (DelegateCache.IsDuplicate = new System.Predicate<QueryNode>(DelegateCache.Instance.HasExtraData)));
             }
@@ -71,7 +71,7 @@ namespace NativeInterop {
         internal bool TryFindBestLeg(ref NodeSpan span, out int cost, out System.Collections.Generic.List<MatchScore> edits, bool excludeSecond = false) {
             cost = 0;
             edits = new System.Collections.Generic.List<MatchScore>();
-            QueryNode node = this.Nodes[span.NodeIndex3];
+            QueryNode node = this.Nodes[span.NodeIndex];
             if (span.IsFinal) {
                 return true;
             }
@@ -87,7 +87,7 @@ namespace NativeInterop {
                         int childCost;
                         System.Collections.Generic.List<MatchScore> childEdits;
                         NodeSpan next = new NodeSpan {
-                            NodeIndex3 = child.NodeIndex,
+                            NodeIndex = child.NodeIndex,
                             Offset = span.Offset + node.Group.Width,
                             Length = 0
                         };
@@ -127,7 +127,7 @@ namespace NativeInterop {
             bool complete;
             // Matches a single character with every substitute kind allowed, adding the current
             // node onto the given chain.
-            return this.MatchCandidates(character.ToString(), (EditDistance2.IncrementalState)null, span, SubstituteKind.AllBits, kind, ChainLink.Extend(span.NodeIndex3, chain), options, BindOptions.None, ref found, out complete, (StreetAddress2)null, (AddressGroup)null, edits);
+            return this.MatchCandidates(character.ToString(), (EditDistance2.IncrementalState)null, span, SubstituteKind.AllBits, kind, ChainLink.Extend(span.NodeIndex, chain), options, BindOptions.None, ref found, out complete, (StreetAddress2)null, (AddressGroup)null, edits);
         }
         public System.Collections.Generic.List<SearchResult2> MatchAddress(NodeSpan span, SubstituteKind allowedKinds, SubstituteKind kind, Zennetia.SyraLor.Normalization.AddressFormatFlags formatFlags, StreetAddress2 address, AddressGroup group) {
             bool found = false;

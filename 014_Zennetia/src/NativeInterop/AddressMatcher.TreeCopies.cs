@@ -119,16 +119,16 @@ namespace NativeInterop
 				// When the end span sits on a node, move the end to the first node after that
 				// node's separator with zero length. The separator's width is added to the offset,
 				// so a trailing separator is kept up to the next word.
-				NodeGroup next = Nodes[endSpan.NodeIndex3].Group;
+				NodeGroup next = Nodes[endSpan.NodeIndex].Group;
 				if (next != null)
 				{
-					endSpan = new NodeSpan(){NodeIndex3 = next.Children[0].NodeIndex, Offset = endSpan.Offset + next.Width, Length = 0};
+					endSpan = new NodeSpan(){NodeIndex = next.Children[0].NodeIndex, Offset = endSpan.Offset + next.Width, Length = 0};
 					UpdateSearchFlags(ref endSpan);
 				}
 			}
 			
 			nodesToKeep = FindReachable(ref startSpan, ref endSpan, out endNode);
-			nodes = CollectPathNodes(nodesToKeep, endNode, endSpan.Length, startSpan.NodeIndex3);
+			nodes = CollectPathNodes(nodesToKeep, endNode, endSpan.Length, startSpan.NodeIndex);
 			g = new AddressMatcher(){Nodes = nodes};
 			g.IndexNodes();
 			return g;
@@ -173,7 +173,7 @@ namespace NativeInterop
 		
 		private Set<int> FindReachable(ref NodeSpan startSpan, ref NodeSpan endSpan, out QueryNode endNode)
 		{
-			endNode = Nodes[endSpan.NodeIndex3];
+			endNode = Nodes[endSpan.NodeIndex];
 			NodeGroup group;
 			bool includeEnd = false;
 
@@ -197,7 +197,7 @@ namespace NativeInterop
 					{
 						Set<int> single = new Set<int>();
 						single.Add(endNode.NodeIndex);
-						return CollectDescendants(new QueryNode[]{Nodes[startSpan.NodeIndex3]}, single);
+						return CollectDescendants(new QueryNode[]{Nodes[startSpan.NodeIndex]}, single);
 					}
 				}
 			}
@@ -206,7 +206,7 @@ namespace NativeInterop
 			if (includeEnd)
 				ancestors.Add(endNode.NodeIndex);
 
-			Set<int> reachable = CollectDescendants(new QueryNode[]{Nodes[startSpan.NodeIndex3]}, ancestors);
+			Set<int> reachable = CollectDescendants(new QueryNode[]{Nodes[startSpan.NodeIndex]}, ancestors);
 			// The first pending node may lie on a path the start cannot reach, so fall back to any
 			// pending node that is reachable. Return null if none is.
 			if (endSpan.Length == 0 && !reachable.Contains(endNode.NodeIndex))
@@ -298,7 +298,7 @@ namespace NativeInterop
 			
 			// get next query info node
 			NodeGroup oldNode = null;
-			oldNode = similarInstance.Nodes[resultInstance.NodeIndex3].Group;
+			oldNode = similarInstance.Nodes[resultInstance.NodeIndex].Group;
 			
 			newToOldNodeIndexes = new Dictionary<int, int>();
 			

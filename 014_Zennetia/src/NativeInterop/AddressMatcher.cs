@@ -118,7 +118,7 @@ namespace NativeInterop
             get
             {
                 // The root span starts at node 0 with nothing consumed and a zero offset.
-                var  span  = new NodeSpan{NodeIndex3=0,Length=0,Offset=0};
+                var  span  = new NodeSpan{NodeIndex=0,Length=0,Offset=0};
                 UpdateSearchFlags(ref span);
                 return span;
             }
@@ -130,7 +130,7 @@ namespace NativeInterop
 
         public AddressMatcher.NodeSpan ResolveCursor(AddressMatcher.NodeSpan span)
         {
-            var node = this.Nodes[span.NodeIndex3];
+            var node = this.Nodes[span.NodeIndex];
             var group = node.Group;
             if(group != null)
             {
@@ -176,7 +176,7 @@ namespace NativeInterop
 
         internal AddressMatcher.NodeSpan ConsumeNode(AddressMatcher.NodeSpan span)
         {
-            var node = this.Nodes[span.NodeIndex3];
+            var node = this.Nodes[span.NodeIndex];
             // Consuming a node marks its full query as matched but leaves the offset unchanged.
             span.Length = node.Query.Length;
             UpdateSearchFlags(ref span);
@@ -187,7 +187,7 @@ namespace NativeInterop
                                                 ErrorBudget budget,
                                                 Func<NodeGroup, List<QueryNode>> selector)
         {
-            var node = this.Nodes[span.NodeIndex3];
+            var node = this.Nodes[span.NodeIndex];
             // Moves the offset past whatever part of this node's query the span had not yet
             // consumed, so the offset counts characters already matched before descending.
             span.Offset += node.Query.Length - span.Length;
@@ -212,7 +212,7 @@ namespace NativeInterop
                         // child.
                         if(group.HasOriginalChild || TryAdvanceDefault(ref span) || ReachesFinalNode(child, selector))
                         {
-                            span.NodeIndex3 = child.NodeIndex;
+                            span.NodeIndex = child.NodeIndex;
                             UpdateSearchFlags(ref span);
                             matches.Add(new QueryMatch(ref span, budget.Plus(child)));
                         }
@@ -221,7 +221,7 @@ namespace NativeInterop
                 }
                 foreach(var child in children)
                 {
-                    span.NodeIndex3 = child.NodeIndex;
+                    span.NodeIndex = child.NodeIndex;
                     // Every child gets its own recursive walk with the budget raised by that
                     // child, so each match carries the error accumulated along its own path.
                     matches.AddRange(CollectMatches(span, budget.Plus(child), selector));
@@ -273,7 +273,7 @@ namespace NativeInterop
                                                           AddressGroup cost,
                                                           bool originalOnly)
         {
-            var node = this.Nodes[span.NodeIndex3];
+            var node = this.Nodes[span.NodeIndex];
             // Only the part of the node's query past the span's length is still unmatched; it is
             // empty once the node is fully consumed.
             string remaining = node.Query.Substring(span.Length);
@@ -311,7 +311,7 @@ namespace NativeInterop
                     if((child.IsOriginalPath || !originalOnly) && (child.SubstituteType & kinds) != 0)
                     {
                         var next = span;
-                        next.NodeIndex3 = child.NodeIndex;
+                        next.NodeIndex = child.NodeIndex;
                         next.Length = 0;
                         UpdateSearchFlags(ref next);
                         var nextBudget = budget.Plus(child);

@@ -466,7 +466,7 @@ namespace NativeInterop
 							substituteKind |= AddressMatcher.SubstituteKind.Flag10;
 						// The Flag7 substitution is allowed only while the node is still at the
 						// start token's node and the raw text looks address-like.
-						if (current.Token.NodeIndex3 == start.NodeIndex3 && RouteSearcher.IsAddressLike(text))
+						if (current.Token.NodeIndex == start.NodeIndex && RouteSearcher.IsAddressLike(text))
 							substituteKind |= AddressMatcher.SubstituteKind.Flag7;
 
 						var options = new AddressMatcher.MatchOptions() { Limit = limit, AllowPartialMatch = true, KeepPunctuation = keepPunctuation };

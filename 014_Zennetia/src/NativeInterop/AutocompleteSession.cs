@@ -724,7 +724,7 @@ namespace NativeInterop
                     uint nodeKey = RouteSearcher.PackSegmentRef(ref node);
                     if (!exploredNodes.Contains(nodeKey))
                     {
-                        AddressMatcher.NodeGroup parentNode = graph.Nodes[node.NodeIndex3].ParentNodeInfo;
+                        AddressMatcher.NodeGroup parentNode = graph.Nodes[node.NodeIndex].ParentNodeInfo;
                         // An empty span stands for every sibling under the parent, so all of them
                         // are marked as explored and none is visited again.
                         if (node.Length == 0 && parentNode != null)
@@ -732,7 +732,7 @@ namespace NativeInterop
                             foreach (AddressMatcher.QueryNode child in parentNode.Children)
                             {
                                 AddressMatcher.NodeSpan convertedNode = node;
-                                convertedNode.NodeIndex3 = child.NodeIndex;
+                                convertedNode.NodeIndex = child.NodeIndex;
                                 exploredNodes.Add(RouteSearcher.PackSegmentRef(ref convertedNode));
                             }
                         }

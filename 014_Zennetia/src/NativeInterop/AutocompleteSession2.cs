@@ -122,8 +122,8 @@ namespace NativeInterop
                 foreach (var graft in query.QueryGraph.Grafts) {
                     if (ReferenceEquals(graft.Matcher, matcher)) {
                         foreach (var key in graft.Substitutions.Keys) {
-                            if ((graft.Substitutions[key] == target.NodeIndex3)) {
-                                target.NodeIndex3 = key;
+                            if ((graft.Substitutions[key] == target.NodeIndex)) {
+                                target.NodeIndex = key;
                                 mapped = true;
                                 break;
                             }
@@ -157,16 +157,16 @@ namespace NativeInterop
                     System.Func<int, int> mapIndex) {
             // A negative mapped index means this matcher has no counterpart for the target, so
             // nothing below it is grafted.
-            target.NodeIndex3 = mapIndex.Invoke(target.NodeIndex3);
-            if ((target.NodeIndex3 < 0)) {
+            target.NodeIndex = mapIndex.Invoke(target.NodeIndex);
+            if ((target.NodeIndex < 0)) {
                 return;
             }
             foreach (var candidate in candidates) {
                 var node = candidate.Node;
                 // Candidates whose node has no counterpart in this matcher are skipped one by one.
                 // The rest are still inserted.
-                node.NodeIndex3 = mapIndex.Invoke(candidate.Node.NodeIndex3);
-                if ((node.NodeIndex3 >= 0)) {
+                node.NodeIndex = mapIndex.Invoke(candidate.Node.NodeIndex);
+                if ((node.NodeIndex >= 0)) {
                     matcher.Insert(target, node, candidate.Label, candidate.Segments, candidate.Words);
                 }
             }
@@ -176,7 +176,7 @@ namespace NativeInterop
             // With no candidates, the target's substitute type is cleared in this matcher and,
             // through recursion, in every graft that maps it.
             if ((candidates.Count == 0)) {
-                matcher.Nodes[target.NodeIndex3].SubstituteType = AddressMatcher.SubstituteKind.None;
+                matcher.Nodes[target.NodeIndex].SubstituteType = AddressMatcher.SubstituteKind.None;
             }
             using (var grafts = matcher.Grafts.GetEnumerator()) {
                 while (grafts.MoveNext()) {
@@ -214,10 +214,10 @@ namespace NativeInterop
             // A zero-length origin also starts the search from its siblings that pass
             // IsEligibleNeighbor.
             if ((collector.Origin.Length == 0)) {
-                var neighbors = collector.network.QueryGraph.Nodes[collector.Origin.NodeIndex3].ParentNodeInfo.Children.FindAll(new System.Predicate<AddressMatcher.QueryNode>(collector.IsEligibleNeighbor));
+                var neighbors = collector.network.QueryGraph.Nodes[collector.Origin.NodeIndex].ParentNodeInfo.Children.FindAll(new System.Predicate<AddressMatcher.QueryNode>(collector.IsEligibleNeighbor));
                 foreach (var neighbor in neighbors) {
                     var span = collector.Origin;
-                    span.NodeIndex3 = neighbor.NodeIndex;
+                    span.NodeIndex = neighbor.NodeIndex;
                     origins.Add(span);
                 }
             }
@@ -546,7 +546,7 @@ namespace NativeInterop
             }
 
             internal bool IsEligibleNeighbor(AddressMatcher.QueryNode node) {
-                return ((node.NodeIndex != Origin.NodeIndex3) 
+                return ((node.NodeIndex != Origin.NodeIndex) 
                             && ((node.IsExtended == false) 
                             && ((node.SubstituteType & AddressMatcher.SubstituteKind.MaskLow) == 0)));
             }

@@ -78,7 +78,7 @@ namespace NativeInterop
             // example, kind 3 gives 3 * 1024 | 512 = 3584.
             substitute = (AddressMatcher.SubstituteKind)
                 (((int)substituteKind) * 1024 | 512);
-            bool noSubstitute = (graph.Nodes[span.NodeIndex3]
+            bool noSubstitute = (graph.Nodes[span.NodeIndex]
                 .SubstituteType & substitute) == 0;
             // A candidate exists if the span can advance or still has an outgoing edge; the
             // short-circuit skips the edge check once the advance succeeds.
@@ -103,7 +103,7 @@ namespace NativeInterop
                     // this step, and only applies forward on an original-path node with no
                     // substitute, so short fragments do not produce weak matches.
                     if (!found && noSubstitute && !reverse
-                        && this.graph.Nodes[span.NodeIndex3].IsOriginalPath
+                        && this.graph.Nodes[span.NodeIndex].IsOriginalPath
                         && source.MatchedText.Length + matchedText.Length >= 4)
                     {
                         isFallback = true;

@@ -161,14 +161,14 @@ namespace NativeInterop
             loader.Subject = match;
 
             // Nodes in the exclusion set are never restricted, whatever their group holds.
-            if (options.ExcludedNodes.Contains(loader.Subject.Origin.NodeIndex3))
+            if (options.ExcludedNodes.Contains(loader.Subject.Origin.NodeIndex))
             {
                 return false;
             }
 
             loader.IsLoaded = false;
 
-            AddressMatcher.QueryNode node = graph.Nodes[loader.Subject.Segment.NodeIndex3];
+            AddressMatcher.QueryNode node = graph.Nodes[loader.Subject.Segment.NodeIndex];
             if (node.Group != null)
             {
                 // The restriction load runs only when no child of the group is substitutable, and
@@ -184,7 +184,7 @@ namespace NativeInterop
 
         private bool RegisterVisitedSegments(RouteSearcher.AddressMatch match)
         {
-            AddressMatcher.QueryNode node = graph.Nodes[match.Segment.NodeIndex3];
+            AddressMatcher.QueryNode node = graph.Nodes[match.Segment.NodeIndex];
             if (node.Group != null)
             {
                 // A group with any substitutable-only child marks no segments and reports false.
@@ -295,15 +295,15 @@ namespace NativeInterop
                 return new[] {PackSegmentRef(ref span)};
             }
 
-            filter.TargetIndex = span.NodeIndex3;
+            filter.TargetIndex = span.NodeIndex;
             List<AddressMatcher.QueryNode> list;
-            if (graph.Nodes[span.NodeIndex3].Group == null)
+            if (graph.Nodes[span.NodeIndex].Group == null)
             {
                 list = graph.TerminalNodes.FindAll(filter.IsCandidateAllowed);
             }
             else
             {
-                AddressMatcher.NodeGroup group = graph.Nodes[span.NodeIndex3].Group;
+                AddressMatcher.NodeGroup group = graph.Nodes[span.NodeIndex].Group;
                 list = group.Pending.FindAll(filter.IsNodeAllowed);
             }
 
@@ -314,7 +314,7 @@ namespace NativeInterop
         {
             // Both values are truncated to 16 bits, so a node index or length above 65535 wraps
             // and can collide with another span.
-            return PackUInt16Pair((ushort) span.NodeIndex3, (ushort) span.Length);
+            return PackUInt16Pair((ushort) span.NodeIndex, (ushort) span.Length);
         }
 
         private static uint PackUInt16Pair(ushort high, ushort low)

@@ -15,7 +15,7 @@ namespace NativeInterop {
             // set, so a substitution in the middle of a name prevents an exact match.
             var atFinalNode = subject.Node.IsFinal &&
                     (graph.Nodes[
-                        subject.Node.NodeIndex3].
+                        subject.Node.NodeIndex].
                         SubstituteType & AddressMatcher.SubstituteKind.MaskMid) ==
                     0;
             var exact = atFinalNode && !subject.Substituted;
@@ -94,7 +94,7 @@ namespace NativeInterop {
                 // A leaf finishes the walk when it has no skip cost, when the query node is final,
                 // or when the node is listed as terminal; otherwise the state jumps by the skip
                 // cost and stays open.
-                if (header.SkipCost == 0 || target.IsFinal || options.TerminalNodes.Contains(target.NodeIndex3)) {
+                if (header.SkipCost == 0 || target.IsFinal || options.TerminalNodes.Contains(target.NodeIndex)) {
                     offset = header.DataPosition;
                     kind = EntryKind.Complete;
                     // TryAdvanceDefault moves this match's target node in place; a failed advance
@@ -107,7 +107,7 @@ namespace NativeInterop {
                     kind = EntryKind.Skip2;
                     if ((nodeFlags & AddressMatcher.SubstituteKind.ParentSubstitute) > 0) {
                         var filter = new ExclusionFilter();
-                        filter.Origin = graph.Nodes[target.NodeIndex3];
+                        filter.Origin = graph.Nodes[target.NodeIndex];
                         if (filter.Origin.ParentNodeInfo != null && target.Length == 0) {
                             link = filter.Origin.ParentNodeInfo.Children.Find(filter.IsOtherLinkFlagged);
                         }

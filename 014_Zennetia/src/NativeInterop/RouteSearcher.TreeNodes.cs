@@ -54,7 +54,7 @@ namespace NativeInterop
                 Window = window,
                 IsCompleteWord = search.IsCompleteWord,
                 IsReversed = search.IsReversed,
-                RegionMask = (ushort)(parent.RegionMask & graph.Nodes[span.NodeIndex3].RegionMask),
+                RegionMask = (ushort)(parent.RegionMask & graph.Nodes[span.NodeIndex].RegionMask),
                 Rules = search.Rules,
                 Text = parentDescription,
                 EdgeScore = edgeScore,
@@ -235,7 +235,7 @@ namespace NativeInterop
         private bool EliminateChild(AddressMatch candidate, List<AddressMatch> siblings)
         {
             var filter = new EdgeFilter();
-            AddressMatcher.NodeGroup nodeGroup = Network.Nodes[candidate.Span.NodeIndex3].Group;
+            AddressMatcher.NodeGroup nodeGroup = Network.Nodes[candidate.Span.NodeIndex].Group;
 
             if (nodeGroup == null)
             {

@@ -191,7 +191,7 @@ GeocodingCancellation.CancelToken cancelToken, AddressMatcher.SubstituteKind fil
             uint rootOffset = trieReader.RootNodeOffset;
             foreach (AddressMatcher.NodeSpan span in roots)
             {
-                AddressMatcher.QueryNode node = graph.Nodes[span.NodeIndex3];
+                AddressMatcher.QueryNode node = graph.Nodes[span.NodeIndex];
                 AddressMatcher.SubstituteKind mask = GetSubstituteMask(nameFilter);
                 // A root is queued if its node accepts every substitute kind, or if its kind
                 // shares a bit with the mask built from the name filter.

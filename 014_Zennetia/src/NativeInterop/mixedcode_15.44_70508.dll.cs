@@ -10,7 +10,7 @@ internal partial class AddressMatcher
 {
 	private void LinkNode(ref AddressMatcher.NodeSpan span, AddressMatcher.QueryNode node, bool isTerminal, bool isCompound, bool reset)
 	{
-		AddressMatcher.QueryNode current = Nodes[span.NodeIndex3];
+		AddressMatcher.QueryNode current = Nodes[span.NodeIndex];
 		AddressMatcher.NodeGroup group = null;
 		if (!span.IsOptional && span.Length > 0) {
 			group = this.SplitNode(current, span);
@@ -64,7 +64,7 @@ internal partial class AddressMatcher
 		var filter = new AddressMatcher.NodeFilter(); filter.Condition = condition;
 		// The empty text and an end span index of -1 mean no end node, so only the filter drives
 		// this insert.
-		this.Insert(start, new AddressMatcher.NodeSpan() { NodeIndex3 = -1 }, string.Empty, new AddressMatcher.NodeSpan[0], new AddressMatcher.NodeSpan[0], AddressMatcher.SubstituteKind.Flag7, filter);
+		this.Insert(start, new AddressMatcher.NodeSpan() { NodeIndex = -1 }, string.Empty, new AddressMatcher.NodeSpan[0], new AddressMatcher.NodeSpan[0], AddressMatcher.SubstituteKind.Flag7, filter);
 	}
 	public void Insert(AddressMatcher.NodeSpan start, AddressMatcher.NodeSpan end, string text, List<MatchScore> segments, string[] words)
 	{
@@ -142,7 +142,7 @@ internal partial class AddressMatcher
 		if (found) {
 			return;
 		}
-		AddressMatcher.QueryNode node = Nodes[matchEnd.NodeIndex3];
+		AddressMatcher.QueryNode node = Nodes[matchEnd.NodeIndex];
 		AddressMatcher.SubstituteKind kind = ResolveMatchOptions(info, ref start, ref end);
 		// A zero kind means the nodes on the path cleared every option, so the candidate is
 		// dropped.
@@ -161,7 +161,7 @@ internal partial class AddressMatcher
 			// The new branch joins the existing sibling group only when the match covers the
 			// node's whole query, the group is not terminal, the span is not empty, and it is not
 			// the target group; otherwise the node is split at the match point.
-			if (existing != null && matchEnd.Length == node.Query.Length && !existing.IsTerminal && start.NodeIndex3 != end.NodeIndex3 && !object.ReferenceEquals(existing, group)) {
+			if (existing != null && matchEnd.Length == node.Query.Length && !existing.IsTerminal && start.NodeIndex != end.NodeIndex && !object.ReferenceEquals(existing, group)) {
 				existing.AddChild(first);
 				first.ParentNodeInfo = existing;
 			} else {
@@ -176,12 +176,12 @@ internal partial class AddressMatcher
 	private AddressMatcher.SubstituteKind ResolveMatchOptions(AddressMatcher.MatchInfo options, ref AddressMatcher.NodeSpan start, ref AddressMatcher.NodeSpan end)
 	{
 		AddressMatcher.SubstituteKind kind = options.Mode;
-		AddressMatcher.QueryNode node = this.Nodes[start.NodeIndex3];
+		AddressMatcher.QueryNode node = this.Nodes[start.NodeIndex];
 		while (true) {
 			kind = this.MergeOptions(kind, node.SubstituteType);
 			// The walk follows first children from the start node and stops at the end node or at
 			// a node without a group.
-			if (node.NodeIndex == end.NodeIndex3 || node.Group == null) {
+			if (node.NodeIndex == end.NodeIndex || node.Group == null) {
 				break;
 			}
 			node = node.Group.FirstChild;
@@ -217,7 +217,7 @@ internal partial class AddressMatcher
 	{
 		// A negative end index means no end node, so no group is resolved and a null group is
 		// returned.
-		AddressMatcher.QueryNode node = end.NodeIndex3 >= 0 ? Nodes[end.NodeIndex3] : null;
+		AddressMatcher.QueryNode node = end.NodeIndex >= 0 ? Nodes[end.NodeIndex] : null;
 		AddressMatcher.NodeGroup group = null;
 		found = false;
 		if (node != null) {
@@ -232,7 +232,7 @@ internal partial class AddressMatcher
 				} else if (end.Length == 0) {
 					index = node.NodeIndex;
 				}
-				if (index != int.MinValue && this.GetNodeIndices(Nodes[matchEnd.NodeIndex3]).Contains(index)) {
+				if (index != int.MinValue && this.GetNodeIndices(Nodes[matchEnd.NodeIndex]).Contains(index)) {
 					this.MergeSubstitution(link, candidate.Options);
 					found = true;
 					return group;

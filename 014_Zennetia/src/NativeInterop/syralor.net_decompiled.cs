@@ -9,7 +9,7 @@ namespace NativeInterop
 			internal NodeSpan CreateNode(QueryNode node)
 			{
 				NodeSpan span = this.Target;
-				span.NodeIndex3 = node.NodeIndex;
+				span.NodeIndex = node.NodeIndex;
 				span.Length = 0;
 				this.Route.UpdateSearchFlags(ref span);
 				return span;
@@ -18,8 +18,8 @@ namespace NativeInterop
 			internal bool HasSameValue(SearchResult2 result)
 			{
 				AddressMatcher matcher = this.Route;
-				// NodeIndex3 must be a valid index into Nodes.
-				return matcher.IsCompatibleKind(this.Options.Profile, matcher.Nodes[result.Target.NodeIndex3].Profile);
+				// NodeIndex must be a valid index into Nodes.
+				return matcher.IsCompatibleKind(this.Options.Profile, matcher.Nodes[result.Target.NodeIndex].Profile);
 			}
 		}
 
@@ -46,7 +46,7 @@ namespace NativeInterop
 			internal NodeSpan CloneWithIndex(QueryNode node)
 			{
 				NodeSpan span = this.template;
-				span.NodeIndex3 = node.NodeIndex;
+				span.NodeIndex = node.NodeIndex;
 				return span;
 			}
 		}
