@@ -52,7 +52,7 @@ namespace NativeInterop
         AddressMatcher graph;
 
         OriginPoint origin;
-        GeocodingCancellation.CancelToken options2;
+        GeocodingCancellation.CancelToken cancellation;
         AddressMatcher.SubstituteKind nameFilter, nodeFlags;
         SearchNode fallbackSource;
         CandidateCallback candidateFunc;
@@ -93,7 +93,7 @@ GeocodingCancellation.CancelToken cancelToken, AddressMatcher.SubstituteKind fil
             // A location equal to LatLon.Empty means the origin is unknown, not a real point.
             origin = location == Zennetia.SyraLor.LatLon.Empty ? OriginPoint.Unknown : new OriginPoint(location);
 
-            options2 = cancelToken;
+            cancellation = cancelToken;
             nameFilter = filter;
             nodeFlags = flags;
             CandidateFunc = callback;
@@ -118,7 +118,7 @@ GeocodingCancellation.CancelToken cancelToken, AddressMatcher.SubstituteKind fil
             graph = matcher;
 
             origin = source.origin;
-            options2 = source.options2;
+            cancellation = source.cancellation;
             nameFilter = source.nameFilter;
             nodeFlags = source.nodeFlags;
             CandidateFunc = source.CandidateFunc;
@@ -222,7 +222,7 @@ GeocodingCancellation.CancelToken cancelToken, AddressMatcher.SubstituteKind fil
             // The loop checks the budget before each dequeue, so one candidate can push TotalCost
             // past maxCost; the next pass then stops. Both the caller's maxCost and
             // options.MaxCost bound it, and cancellation or stopped ends it between candidates.
-            while (Candidates.Count > 0 && !stopped && !options2.IsCancelled && options.TotalCost <= maxCost && options.TotalCost <= options.MaxCost)
+            while (Candidates.Count > 0 && !stopped && !cancellation.IsCancelled && options.TotalCost <= maxCost && options.TotalCost <= options.MaxCost)
             {
                 // The queue is read into a local before the dequeue, and that same queue object is
                 // passed to ExpandCandidate.
@@ -233,7 +233,7 @@ GeocodingCancellation.CancelToken cancelToken, AddressMatcher.SubstituteKind fil
             }
 
             var expanded = false;
-            if (!options2.IsCancelled && !stopped)
+            if (!cancellation.IsCancelled && !stopped)
             {
                 // Every edge group is offered the tighter of the two cost limits. The OR keeps
                 // expanded true once any group accepts, and Accept is still called on every group.
@@ -244,7 +244,7 @@ GeocodingCancellation.CancelToken cancelToken, AddressMatcher.SubstituteKind fil
             // True means more work remains: candidates are still queued under the overall cost
             // limit, or an edge group accepted something. A cancelled search always reports false,
             // even with candidates pending.
-            return ((Candidates.Count > 0 && options.TotalCost < options.MaxCost) || expanded) && !options2.IsCancelled;
+            return ((Candidates.Count > 0 && options.TotalCost < options.MaxCost) || expanded) && !cancellation.IsCancelled;
         }
 
         void ExpandCandidate(PriorityQueue<AddressMatch> queue, AddressMatch match)
