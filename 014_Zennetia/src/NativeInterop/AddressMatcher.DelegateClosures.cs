@@ -219,7 +219,7 @@ namespace NativeInterop
 			public NodeIndexSetFilter()
 			{
 			}
-			internal bool Contains2(AddressMatcher.QueryNode node)
+			internal bool Contains(AddressMatcher.QueryNode node)
 			{
 				return this.Indices.Contains(node.NodeIndex);
 			}
