@@ -2,7 +2,7 @@ namespace NativeInterop
 {
     internal partial class AddressMatcher
     {
-        public System.Collections.Generic.List<SearchResult2> FindCandidates(string query, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, MatchOptions options, BindOptions bindOptions, bool trackChain, out bool partialMatch, out bool filtered, StreetAddress2 address, AddressGroup group)
+        public System.Collections.Generic.List<TextMatch> FindCandidates(string query, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, MatchOptions options, BindOptions bindOptions, bool trackChain, out bool partialMatch, out bool filtered, StreetAddress2 address, AddressGroup group)
         {
             partialMatch = false;
             ChainLink chain = null;
@@ -15,7 +15,7 @@ namespace NativeInterop
             return FindCandidates(query, state, span, substituteKind, allowedKinds, options, bindOptions, chain, out partialMatch, out filtered, address, group);
         }
 
-        private System.Collections.Generic.List<SearchResult2> FindCandidates(string query, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, MatchOptions options, BindOptions bindOptions, ChainLink chain, out bool partialMatch, out bool filtered, StreetAddress2 address, AddressGroup group)
+        private System.Collections.Generic.List<TextMatch> FindCandidates(string query, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, MatchOptions options, BindOptions bindOptions, ChainLink chain, out bool partialMatch, out bool filtered, StreetAddress2 address, AddressGroup group)
         {
             partialMatch = false;
 
@@ -23,16 +23,16 @@ namespace NativeInterop
             // filtered reporting why.
             if (!ApplyNodeFilter(ref span, options.KeepPunctuation && ((int)allowedKinds & 64) > 0, ref partialMatch, out filtered))
             {
-                return new System.Collections.Generic.List<SearchResult2>();
+                return new System.Collections.Generic.List<TextMatch>();
             }
 
             // These are forced on for every top-level search, whatever the caller passed in.
             options.AllowAbbreviations = true;
             options.AllowMissingNumber = true;
 
-            System.Collections.Generic.List<SearchResult2> results = MatchCandidates(query, state, span, substituteKind, allowedKinds, chain, options, bindOptions, ref partialMatch, out filtered, address, group, null);
+            System.Collections.Generic.List<TextMatch> results = MatchCandidates(query, state, span, substituteKind, allowedKinds, chain, options, bindOptions, ref partialMatch, out filtered, address, group, null);
 
-            foreach (SearchResult2 result in results)
+            foreach (TextMatch result in results)
             {
                 // A match can never count more characters than the query has.
                 result.MatchCount = System.Math.Min(result.MatchCount, query.Length);
@@ -74,7 +74,7 @@ namespace NativeInterop
             return pairs;
         }
 
-        private System.Collections.Generic.List<SearchResult2> MatchCandidates(string query, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, ChainLink chain, MatchOptions options, BindOptions bindOptions, ref bool partialMatch, out bool filtered, StreetAddress2 address = null, AddressGroup group = null, System.Collections.Generic.List<MatchScore> scores = null)
+        private System.Collections.Generic.List<TextMatch> MatchCandidates(string query, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, ChainLink chain, MatchOptions options, BindOptions bindOptions, ref bool partialMatch, out bool filtered, StreetAddress2 address = null, AddressGroup group = null, System.Collections.Generic.List<MatchScore> scores = null)
         {
             // An existing state is extended with an empty pattern only while it is valid. An
             // invalid state is passed through unchanged.
@@ -94,7 +94,7 @@ namespace NativeInterop
             return MatchCandidates(state, span, ErrorBudget.Empty, substituteKind, allowedKinds, chain, options, bindOptions, false, ref partialMatch, out filtered, address, group, scores);
         }
 
-        private System.Collections.Generic.List<SearchResult2> MatchCandidates(EditDistance2.IncrementalState state, NodeSpan span, ErrorBudget budget, SubstituteKind substituteKind, SubstituteKind allowedKinds, ChainLink chain, MatchOptions options, BindOptions bindOptions, bool advanced, ref bool partialMatch, out bool filtered, StreetAddress2 address, AddressGroup group, System.Collections.Generic.List<MatchScore> scores = null)
+        private System.Collections.Generic.List<TextMatch> MatchCandidates(EditDistance2.IncrementalState state, NodeSpan span, ErrorBudget budget, SubstituteKind substituteKind, SubstituteKind allowedKinds, ChainLink chain, MatchOptions options, BindOptions bindOptions, bool advanced, ref bool partialMatch, out bool filtered, StreetAddress2 address, AddressGroup group, System.Collections.Generic.List<MatchScore> scores = null)
         {
             bool allowEntry = options.RequireStreetType;
             filtered = false;
@@ -113,7 +113,7 @@ namespace NativeInterop
             // distance limit. Such a node is dropped unless a postcode half was matched exactly.
             if (state.CursorCost < 0 && !allowEntry)
             {
-                return new System.Collections.Generic.List<SearchResult2>();
+                return new System.Collections.Generic.List<TextMatch>();
             }
 
             bool hasOriginalChild = node.Group != null && node.Group.HasOriginalChild;
@@ -153,10 +153,10 @@ namespace NativeInterop
             // A missing number is also tolerated when PrefixLength2 is positive.
             if ((options.AllowMissingNumber && state.PrefixLength2 > 0) || tailLength == 0)
             {
-                return new System.Collections.Generic.List<SearchResult2>(CollectMatches(span, budget, state, chain, substituteKind, allowedKinds, options, bindOptions, tailLength, false, allowEntry, address, group, scores));
+                return new System.Collections.Generic.List<TextMatch>(CollectMatches(span, budget, state, chain, substituteKind, allowedKinds, options, bindOptions, tailLength, false, allowEntry, address, group, scores));
             }
 
-            return new System.Collections.Generic.List<SearchResult2>();
+            return new System.Collections.Generic.List<TextMatch>();
         }
 
 

@@ -13,7 +13,7 @@ namespace NativeInterop
 			internal static System.Predicate<AddressMatcher.QueryNode> IsSingleToken;
 			internal static System.Predicate<AddressMatcher.QueryNode> IsDuplicate;
 			internal static ObjectFilter<AddressMatcher.NodeSpan> Recognizer;
-			internal static System.Predicate<AddressMatcher.SearchResult2> IsSkippable;
+			internal static System.Predicate<AddressMatcher.TextMatch> IsSkippable;
 			internal static System.Action<AddressMatcher.QueryNode> Mark;
 			internal static System.Converter<AddressMatcher.QueryNode, string> ToText;
 			internal static System.Converter<MatchScore, string> ToLabel;
@@ -53,7 +53,7 @@ namespace NativeInterop
 			{
 				return span.IsFinal;
 			}
-			internal bool IsUnrestricted(AddressMatcher.SearchResult2 result)
+			internal bool IsUnrestricted(AddressMatcher.TextMatch result)
 			{
 				return !result.HasMatches || result.Target.IsFinal;
 			}
@@ -154,11 +154,11 @@ namespace NativeInterop
 		}
 		private sealed class MatchEntry
 		{
-			public AddressMatcher.SearchResult2 Reference;
+			public AddressMatcher.TextMatch Reference;
 			public MatchEntry()
 			{
 			}
-			internal bool MatchesReference(AddressMatcher.SearchResult2 result)
+			internal bool MatchesReference(AddressMatcher.TextMatch result)
 			{
 				// Matches are equivalent when count, match presence and skip errors are equal. The
 				// cost only has to be no greater than the reference, so cheaper results also
@@ -180,9 +180,9 @@ namespace NativeInterop
 			public PathNodeFactory()
 			{
 			}
-			internal AddressMatcher.SearchResult2 Create(AddressMatcher.MatchEntry2 entry)
+			internal AddressMatcher.TextMatch Create(AddressMatcher.MatchEntry2 entry)
 			{
-				return new AddressMatcher.SearchResult2(entry.Token, entry.Errors, this.Navigation, this.Mode, this.Limit, this.IsReversed, this.AllowEntry, entry.Context, this.Cost, this.CostModel.UseLocalityHints, entry.IsComplete, this.Restriction, entry.IsExact, this.Segments);
+				return new AddressMatcher.TextMatch(entry.Token, entry.Errors, this.Navigation, this.Mode, this.Limit, this.IsReversed, this.AllowEntry, entry.Context, this.Cost, this.CostModel.UseLocalityHints, entry.IsComplete, this.Restriction, entry.IsExact, this.Segments);
 			}
 		}
 		private sealed class LookupClosure
@@ -352,7 +352,7 @@ namespace NativeInterop
 			public AddressMatcher.NodeSpan Target;
 			public AddressMatcher.MatchInfo Options;
 			public AddressMatcher Route;
-			public System.Predicate<AddressMatcher.SearchResult2> Predicate;
+			public System.Predicate<AddressMatcher.TextMatch> Predicate;
 			public FilterContext()
 			{
 			}

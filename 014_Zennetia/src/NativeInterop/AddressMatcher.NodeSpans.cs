@@ -173,7 +173,7 @@ namespace NativeInterop
 									if (query[i] == ' ' && i < query.Length - 1)
 									{
 										// Huh - this could result in an explosion of options...
-										var expanded = new List<SearchResult2>();
+										var expanded = new List<TextMatch>();
 
 										foreach (var match in matches)
 										{
@@ -492,7 +492,7 @@ namespace NativeInterop
 			return Nodes[span.NodeIndex].IsMarked;
 		}
 
-		private bool IsPreferredMatch(SearchResult2 result)
+		private bool IsPreferredMatch(TextMatch result)
 		{
 			return (Nodes[result.Target.NodeIndex].SubstituteType &
 			        SubstituteKind.PreFlag) > 0 && (Nodes[

@@ -241,8 +241,8 @@ namespace NativeInterop
         }
         #endregion
 
-        #region SearchResult2
-        internal class SearchResult2
+        #region TextMatch
+        internal class TextMatch
         {
             public NodeSpan Target;
             public ErrorBudget Budget;
@@ -263,14 +263,14 @@ namespace NativeInterop
             /// Shallow copy. The Edits list and Path chain are shared with the source, so changing
             /// one list changes the other.
             /// </summary>
-            public SearchResult2(SearchResult2 other)
+            public TextMatch(TextMatch other)
                 : this(other.Target, other.Budget, other.Window, other.Path, other.MatchCount,
                 other.IsExact, other.IsBounded, other.Charset, other.Mode, other.IsCompleteWord,
                 other.IsOptional, other.Rules, other.IsReversed, other.Edits)
             {
             }
 
-            public SearchResult2(NodeSpan target, ErrorBudget budget, EditDistance2.IncrementalState window,
+            public TextMatch(NodeSpan target, ErrorBudget budget, EditDistance2.IncrementalState window,
                 ChainLink path, int matchCount, bool isExact, bool isBounded, StreetAddress2 charset,
                 AddressGroup mode, bool isCompleteWord, bool isOptional, BindOptions rules,
                 bool isReversed, List<MatchScore> edits)

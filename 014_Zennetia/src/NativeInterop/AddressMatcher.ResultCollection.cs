@@ -42,7 +42,7 @@ namespace NativeInterop
             return node.Group != null; // if there is children in spelling index then check is hit
         }
 
-        private IEnumerable<SearchResult2> CollectMatches(NodeSpan span,
+        private IEnumerable<TextMatch> CollectMatches(NodeSpan span,
                                                           ErrorBudget budget,
                                                           EditDistance2.IncrementalState navigation, ChainLink mode,
                                                           SubstituteKind requiredKind, SubstituteKind acceptedKind,
@@ -63,7 +63,7 @@ namespace NativeInterop
                                                                          options, address, budget),
                                                                      delegate (MatchEntry2 pseudoHit)
                                                                          {
-                                                                             return new SearchResult2(pseudoHit.Token,
+                                                                             return new TextMatch(pseudoHit.Token,
                                                                                                       pseudoHit.Errors,
                                                                                                       navigation, mode, limit,
                                                                                                       isReversed, allowEntry, pseudoHit.Context, group,
@@ -75,7 +75,7 @@ namespace NativeInterop
                 }
             }
 
-            return new List<SearchResult2>() {new SearchResult2(span, budget,
+            return new List<TextMatch>() {new TextMatch(span, budget,
                                                                 navigation, mode, limit,
                                                                 isReversed, allowEntry, address, group,
                                                                 options.UseLocalityHints, options.StrictOrder,

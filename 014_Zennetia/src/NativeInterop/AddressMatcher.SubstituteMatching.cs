@@ -18,7 +18,7 @@ namespace NativeInterop
                    && !(node.ExtraData as AutocompleteQuery.PostcodeQuery).HasLeadingZero;
         }
 
-        private List<SearchResult2> FindMatches(NodeSpan span,
+        private List<TextMatch> FindMatches(NodeSpan span,
                                                 QueryNode node,
                                                 EditDistance2.IncrementalState state,
                                                 ErrorBudget budget,
@@ -36,7 +36,7 @@ namespace NativeInterop
                                                 List<MatchScore> scores)
         {
             filtered = false;
-            var results = new List<SearchResult2>();
+            var results = new List<TextMatch>();
             bool useLocality = options.UseLocalityHints;
 
             if (!AppendSubstitutes(ref span, node, results,
@@ -268,7 +268,7 @@ namespace NativeInterop
         }
 
         private bool AppendSubstitutes(ref NodeSpan span,
-                                       QueryNode node, List<SearchResult2> results,
+                                       QueryNode node, List<TextMatch> results,
                                        ref EditDistance2.IncrementalState state,
                                        ref ErrorBudget budget, SubstituteKind requiredKinds,
                                        SubstituteKind allowedKinds,

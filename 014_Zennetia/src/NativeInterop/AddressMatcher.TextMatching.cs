@@ -121,7 +121,7 @@ namespace NativeInterop {
             }
             return false;
         }
-        private System.Collections.Generic.List<SearchResult2> MatchCharacter(char character, NodeSpan span, ChainLink chain, System.Collections.Generic.List<MatchScore> edits, SubstituteKind kind) {
+        private System.Collections.Generic.List<TextMatch> MatchCharacter(char character, NodeSpan span, ChainLink chain, System.Collections.Generic.List<MatchScore> edits, SubstituteKind kind) {
             bool found = false;
             MatchOptions options = new MatchOptions();
             bool complete;
@@ -129,7 +129,7 @@ namespace NativeInterop {
             // node onto the given chain.
             return this.MatchCandidates(character.ToString(), (EditDistance2.IncrementalState)null, span, SubstituteKind.AllBits, kind, ChainLink.Extend(span.NodeIndex, chain), options, BindOptions.None, ref found, out complete, (StreetAddress2)null, (AddressGroup)null, edits);
         }
-        public System.Collections.Generic.List<SearchResult2> MatchAddress(NodeSpan span, SubstituteKind allowedKinds, SubstituteKind kind, Zennetia.SyraLor.Normalization.AddressFormatFlags formatFlags, StreetAddress2 address, AddressGroup group) {
+        public System.Collections.Generic.List<TextMatch> MatchAddress(NodeSpan span, SubstituteKind allowedKinds, SubstituteKind kind, Zennetia.SyraLor.Normalization.AddressFormatFlags formatFlags, StreetAddress2 address, AddressGroup group) {
             bool found = false;
             MatchOptions options = new MatchOptions {
                 AllowPartialMatch = true,
@@ -143,17 +143,17 @@ namespace NativeInterop {
             // enabled, and noise skipping turned off.
             return this.MatchCandidates(string.Empty, (EditDistance2.IncrementalState)null, span, allowedKinds, kind, (ChainLink)null, options, BindOptions.None, ref found, out complete, address, group, (System.Collections.Generic.List<MatchScore>)null);
         }
-        public System.Collections.Generic.List<SearchResult2> MatchText(string text, EditDistance2.IncrementalState state, NodeSpan span, int offset, SubstituteKind allowedKinds, SubstituteKind kind, MatchOptions options, BindOptions bindOptions, bool continueChain, bool requireComplete, out bool anyPartial, out bool anyTruncated, StreetAddress2 address = null, AddressGroup group = null) {
+        public System.Collections.Generic.List<TextMatch> MatchText(string text, EditDistance2.IncrementalState state, NodeSpan span, int offset, SubstituteKind allowedKinds, SubstituteKind kind, MatchOptions options, BindOptions bindOptions, bool continueChain, bool requireComplete, out bool anyPartial, out bool anyTruncated, StreetAddress2 address = null, AddressGroup group = null) {
             anyTruncated = false;
             string matchedText = string.Empty;
             anyPartial = false;
-            System.Collections.Generic.List<SearchResult2> current = new System.Collections.Generic.List<SearchResult2> { new SearchResult2(span, ErrorBudget.Empty, state, (ChainLink)null, 0, false, options.RequireStreetType, address, group, options.UseLocalityHints, options.StrictOrder, bindOptions, false, (System.Collections.Generic.List<MatchScore>)null)};
-            System.Collections.Generic.List<SearchResult2> fallback = new System.Collections.Generic.List<SearchResult2>();
+            System.Collections.Generic.List<TextMatch> current = new System.Collections.Generic.List<TextMatch> { new TextMatch(span, ErrorBudget.Empty, state, (ChainLink)null, 0, false, options.RequireStreetType, address, group, options.UseLocalityHints, options.StrictOrder, bindOptions, false, (System.Collections.Generic.List<MatchScore>)null)};
+            System.Collections.Generic.List<TextMatch> fallback = new System.Collections.Generic.List<TextMatch>();
             bool partial, truncated;
             string[] words = AddressMatcher.SplitWords(text);
             for (int index = 0; index < words.Length; index++) {
                 string word = words[index];
-                System.Collections.Generic.List<SearchResult2> next = new System.Collections.Generic.List<SearchResult2>();
+                System.Collections.Generic.List<TextMatch> next = new System.Collections.Generic.List<TextMatch>();
                 // Every word after the first, and the first word too when the text starts at a
                 // nonzero offset, is matched with Flag13 added to the kind.
                 SubstituteKind wordKind = ((index > 0) || (offset > 0)) ? (kind | SubstituteKind.Flag13) : kind;
@@ -162,7 +162,7 @@ namespace NativeInterop {
                     // first word.
                     wordKind &= ((SubstituteKind)(-65));
                 }
-                foreach (SearchResult2 result in current) {
+                foreach (TextMatch result in current) {
                     MatchEntry entry = new MatchEntry();
                     entry.Reference = result;
                     if (!entry.Reference.HasMatches) {
@@ -171,7 +171,7 @@ namespace NativeInterop {
                         if (index != 0) {
                             options.IgnoreCase = false;
                         }
-                        System.Collections.Generic.List<SearchResult2> found;
+                        System.Collections.Generic.List<TextMatch> found;
                         // The first word, or any call that does not continue a chain, starts a
                         // fresh chain. Later words pass the chain path built so far.
                         if ((index == 0) || (!continueChain)) {
@@ -184,7 +184,7 @@ namespace NativeInterop {
                         // Errors spent on earlier words are added to every result found for this
                         // word, so each budget covers the whole path so far.
                         if (!entry.Reference.Budget.HasNoErrors) {
-                            foreach (SearchResult2 item in found) {
+                            foreach (TextMatch item in found) {
                                 item.Budget = item.Budget.Plus(entry.Reference.Budget);
                             }
                         }
@@ -196,7 +196,7 @@ namespace NativeInterop {
                     // still unmatched.
                     if ((matchedText.Length > 0) && (!requireComplete)) {
                         entry.Reference.MatchCount += text.Length - matchedText.Length;
-                        if (!Zennetia.SyraLor.ArrayUtils.Exists(next, new System.Predicate<SearchResult2>(entry.MatchesReference))) {
+                        if (!Zennetia.SyraLor.ArrayUtils.Exists(next, new System.Predicate<TextMatch>(entry.MatchesReference))) {
                             fallback.Add(entry.Reference);
                         }
                     }
@@ -209,12 +209,12 @@ namespace NativeInterop {
                     // Otherwise nothing remains, and under requireComplete the caller sees an
                     // empty list.
                     if ((matchedText.Length > 0) && (fallback.Count == 0)) {
-                        foreach (SearchResult2 remaining in current) {
+                        foreach (TextMatch remaining in current) {
                             remaining.MatchCount = text.Length - matchedText.Length;
                         }
                         break;
                     }
-                    current = new System.Collections.Generic.List<SearchResult2>();
+                    current = new System.Collections.Generic.List<TextMatch>();
                     break;
                 }
                 // The space prefix on each word from SplitWords is appended too, so
@@ -222,7 +222,7 @@ namespace NativeInterop {
                 matchedText += word;
             }
             if (requireComplete) {
-                current = current.FindAll(DelegateCache.IsSkippable ?? (DelegateCache.IsSkippable = new System.Predicate<SearchResult2>(DelegateCache.Instance.IsUnrestricted)));
+                current = current.FindAll(DelegateCache.IsSkippable ?? (DelegateCache.IsSkippable = new System.Predicate<TextMatch>(DelegateCache.Instance.IsUnrestricted)));
             } else {
                 current.AddRange(fallback);
             }
@@ -243,7 +243,7 @@ namespace NativeInterop {
             words.Add(text.Substring(start));
             return words.ToArray();
         }
-        public System.Collections.Generic.List<SearchResult2> MatchWords(string word, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind allowedKinds, SubstituteKind kind, MatchOptions options, BindOptions bindOptions, bool continueChain, StreetAddress2 address = null, AddressGroup group = null) {
+        public System.Collections.Generic.List<TextMatch> MatchWords(string word, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind allowedKinds, SubstituteKind kind, MatchOptions options, BindOptions bindOptions, bool continueChain, StreetAddress2 address = null, AddressGroup group = null) {
             // KeepPunctuation is set on the caller's options object, so the change stays visible
             // to the caller after return.
             options.KeepPunctuation = true;

@@ -265,7 +265,7 @@ namespace NativeInterop
             return found;
         }
 
-        public List<SearchResult2> FindSubstitutedMatches(AddressMatcher.NodeSpan span,
+        public List<TextMatch> FindSubstitutedMatches(AddressMatcher.NodeSpan span,
                                                           EditDistance2.IncrementalState state,
                                                           ErrorBudget budget,
                                                           SubstituteKind kinds,
@@ -293,13 +293,13 @@ namespace NativeInterop
                 // the group.
                 if(span.IsOptional)
                 {
-                    return new List<SearchResult2>
+                    return new List<TextMatch>
                     {
-                        new SearchResult2(span, budget, state, null, 0, false, false, address, cost, originalOnly, false, BindOptions.None, false, null)
+                        new TextMatch(span, budget, state, null, 0, false, false, address, cost, originalOnly, false, BindOptions.None, false, null)
                     };
                 }
                 var group = node.Group;
-                var results = new List<SearchResult2>();
+                var results = new List<TextMatch>();
                 if(group == null)
                 {
                     return results;
@@ -322,7 +322,7 @@ namespace NativeInterop
                 }
                 return results;
             }
-            return new List<SearchResult2>();
+            return new List<TextMatch>();
         }
 
         public void SeekExact(ref AddressMatcher.NodeSpan span)

@@ -479,7 +479,7 @@ namespace NativeInterop
 						if (query.Strategy == RouteSearcher.FlagSet.Ferry)
 							ArrayUtils.Remove(spans, span => !span.IsComplete);
 
-						var results = new List<AddressMatcher.SearchResult2>();
+						var results = new List<AddressMatcher.TextMatch>();
 						foreach (AddressMatcher.NodeSpan span in spans)
 						{
 							if (!span.IsFinal)
@@ -493,7 +493,7 @@ namespace NativeInterop
 							}
 						}
 
-						foreach (AddressMatcher.SearchResult2 result in results)
+						foreach (AddressMatcher.TextMatch result in results)
 						{
 							// A result with no matches on a required token is replaced by
 							// substitute matches. Fuzzy errors are cleared from the carried budget
@@ -503,8 +503,8 @@ namespace NativeInterop
 							{
 								AddressMatcher.ErrorBudget budget = result.Budget.Plus(current.Errors);
 								budget = budget.AddFuzzy(-budget.FuzzyErrors);
-								List<AddressMatcher.SearchResult2> substituted = query.QueryGraph.FindSubstitutedMatches(result.Target, result.Window, budget, substituteKind, result.Charset, result.Mode, result.IsCompleteWord);
-								foreach (AddressMatcher.SearchResult2 substitute in substituted)
+								List<AddressMatcher.TextMatch> substituted = query.QueryGraph.FindSubstitutedMatches(result.Target, result.Window, budget, substituteKind, result.Charset, result.Mode, result.IsCompleteWord);
+								foreach (AddressMatcher.TextMatch substitute in substituted)
 								{
 									substitute.Budget = substitute.Budget.Plus(result.Budget);
 									substitute.Path = result.Path;
@@ -526,7 +526,7 @@ namespace NativeInterop
 			return null;
 		}
 
-		private void EnqueueMatch(PriorityQueue<SearchNode> frontier, AddressMatcher.SearchResult2 match, AutocompleteQuery query, SearchNode parent, NameTrieBuilder.NameTrieNode child, PostcodeLookup postcodeLookup, FrontierExpander expander)
+		private void EnqueueMatch(PriorityQueue<SearchNode> frontier, AddressMatcher.TextMatch match, AutocompleteQuery query, SearchNode parent, NameTrieBuilder.NameTrieNode child, PostcodeLookup postcodeLookup, FrontierExpander expander)
 		{
 			// Matches that still owe errors are dropped until the window has gone at least 3 deep,
 			// so very short fragments cannot carry fuzzy errors.
@@ -571,7 +571,7 @@ namespace NativeInterop
 			}
 		}
 
-		private static bool MatchesPreferredWords(AddressMatcher.PreferredMatchMarker marker, NameTrieBuilder.NameTrieNode child, AddressMatcher.SearchResult2 match)
+		private static bool MatchesPreferredWords(AddressMatcher.PreferredMatchMarker marker, NameTrieBuilder.NameTrieNode child, AddressMatcher.TextMatch match)
 		{
 			// A preferred-word marker needs an exact match with no fuzzy errors. Its words must
 			// also appear in order as a chain of descendants below the child. Without a marker,
@@ -592,7 +592,7 @@ namespace NativeInterop
 			return true;
 		}
 
-		private static AddressMatcher.PreferredMatchMarker FindPreferredMarker(AddressMatcher.SearchResult2 match, AddressMatcher queryGraph, bool skipRoot)
+		private static AddressMatcher.PreferredMatchMarker FindPreferredMarker(AddressMatcher.TextMatch match, AddressMatcher queryGraph, bool skipRoot)
 		{
 			// The path is walked toward the root and the nearest marker wins. When skipRoot is
 			// set, the link with no parent is not examined.
@@ -611,7 +611,7 @@ namespace NativeInterop
 		/// errors are counted with the fuzzy errors. Match count and prefix errors share Rank1. Any
 		/// marker segments are appended last.
 		/// </summary>
-		private static IEnumerable<MatchScore> BuildScores(int level, AddressMatcher.SearchResult2 match, AddressMatcher.PreferredMatchMarker marker)
+		private static IEnumerable<MatchScore> BuildScores(int level, AddressMatcher.TextMatch match, AddressMatcher.PreferredMatchMarker marker)
 		{
 			var scores = new List<MatchScore>();
 			int fuzzyErrors = match.Budget.FuzzyErrors + match.Window.PendingErrors;

@@ -460,11 +460,11 @@ namespace NativeInterop
             AddressMatcher.MatchOptions matchOptions = new AddressMatcher.MatchOptions() { AllowPartialMatch = true };
             foreach (string postcode in candidateStreet.SortedPostcodes)
             {
-                List<AddressMatcher.SearchResult2> matches = query.QueryGraph.MatchWords(postcode, (EditDistance2.IncrementalState)null, node.Token,
+                List<AddressMatcher.TextMatch> matches = query.QueryGraph.MatchWords(postcode, (EditDistance2.IncrementalState)null, node.Token,
                     AddressMatcher.SubstituteKind.Flag2, AddressMatcher.SubstituteKind.Flag2, matchOptions,
                     AddressMatcher.BindOptions.None, true, (StreetAddress2)null, (AddressMatcher.AddressGroup)null);
 
-                foreach (AddressMatcher.SearchResult2 match in matches)
+                foreach (AddressMatcher.TextMatch match in matches)
                 {
                     string queryText = match.BuildQueryText(query.QueryGraph, node.Token);
                     // Matches that produce no query text are skipped, because no postcode query

@@ -11,7 +11,7 @@ namespace NativeInterop
         CollectCandidates(
             ref AddressMatcher.NodeSpan span,
             RouteSearcher.AddressMatch source,
-            AddressMatcher.SearchResult2 result,
+            AddressMatcher.TextMatch result,
             uint segmentId,
             bool reverse,
             int offset,
@@ -176,7 +176,7 @@ namespace NativeInterop
                        !char.IsDigit(text[0]));
         }
 
-        private List<AddressMatcher.SearchResult2> QueryCandidates(AddressMatch source,
+        private List<AddressMatcher.TextMatch> QueryCandidates(AddressMatch source,
             string text,
             AddressMatcher.SubstituteKind substituteKind,
             AddressMatcher.SubstituteKind secondaryKind)
@@ -194,7 +194,7 @@ namespace NativeInterop
             };
             bool reachedEnd;
             bool hasPartial;
-            List<AddressMatcher.SearchResult2> list =
+            List<AddressMatcher.TextMatch> list =
                 this.graph.MatchText(text,
                     source.Window, source.StartSpan,
                     source.WordIndex, substituteKind, secondaryKind, options,
@@ -213,7 +213,7 @@ namespace NativeInterop
             source,
             bool reverse,
             string matchedText,
-            AddressMatcher.SearchResult2 result,
+            AddressMatcher.TextMatch result,
             int offset,
             uint segmentId,
             int score,
@@ -256,7 +256,7 @@ namespace NativeInterop
             BuildMatches(RouteSearcher.AddressMatch source,
             bool reverse,
             string matchedText,
-            AddressMatcher.SearchResult2 result,
+            AddressMatcher.TextMatch result,
             int offset,
             uint segmentId,
             int score,
@@ -306,7 +306,7 @@ namespace NativeInterop
             // Only strict forward searches expand the target into address entries; otherwise the
             // single result is copied into a one-item list.
             bool useAddressMatch = !reverse && this.IsStrict;
-            List<AddressMatcher.SearchResult2> list;
+            List<AddressMatcher.TextMatch> list;
             if (useAddressMatch)
             {
                 list = graph.MatchAddress(
@@ -320,14 +320,14 @@ namespace NativeInterop
             else
             {
                 list =
-                        new List<AddressMatcher.SearchResult2>
+                        new List<AddressMatcher.TextMatch>
                         {
-                            new AddressMatcher.SearchResult2(result)
+                            new AddressMatcher.TextMatch(result)
                         };
             }
             List<RouteSearcher.AddressMatch> matches =
                 new List<RouteSearcher.AddressMatch>();
-            foreach (AddressMatcher.SearchResult2 candidate in list)
+            foreach (AddressMatcher.TextMatch candidate in list)
             {
                 // Every candidate takes the adjusted match count and the reversal flag of the
                 // originating result.

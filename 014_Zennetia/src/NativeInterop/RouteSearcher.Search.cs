@@ -66,7 +66,7 @@ namespace NativeInterop
                 if ((reference.NameComponent & match.ComponentMask) == 0 && reference.NameComponent != LocationTrieReader.NameComponentKind.None)
                     continue;
                 string label = reference.Label ?? string.Empty;
-                foreach (AddressMatcher.SearchResult2 result in QueryCandidates(match, label, nameFilter, nodeFlags))
+                foreach (AddressMatcher.TextMatch result in QueryCandidates(match, label, nameFilter, nodeFlags))
                 {
                     // MatchCount is the part of the label the query did not cover.
                     int matchedLength = Math.Max(0, Math.Min(label.Length, label.Length - result.MatchCount));

@@ -342,7 +342,7 @@ namespace NativeInterop
             return result;
         }
 
-        private static int GetMatchCost(AddressMatcher.SearchResult2 searchResult)
+        private static int GetMatchCost(AddressMatcher.TextMatch searchResult)
         {
             if (!searchResult.IsWindowExceeded)
             {

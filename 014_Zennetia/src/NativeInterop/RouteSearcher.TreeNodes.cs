@@ -7,7 +7,7 @@ namespace NativeInterop
     internal partial class RouteSearcher
     {
         private AddressMatch SeedTreeNode(AddressMatch parent, EntryKind kind, uint offset, int matchStringLength,
-            bool isLeft, AddressMatcher.SearchResult2 search,
+            bool isLeft, AddressMatcher.TextMatch search,
             ref AddressMatcher.NodeSpan span,
             ref AddressMatcher.NodeSpan innerSpan,
             int keyPosition, int groupKey, int edgeScore, AddressMatcher.ErrorBudget budget,

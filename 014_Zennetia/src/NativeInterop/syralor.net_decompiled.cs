@@ -15,7 +15,7 @@ namespace NativeInterop
 				return span;
 			}
 
-			internal bool HasSameValue(SearchResult2 result)
+			internal bool HasSameValue(TextMatch result)
 			{
 				AddressMatcher matcher = this.Route;
 				// NodeIndex must be a valid index into Nodes.
