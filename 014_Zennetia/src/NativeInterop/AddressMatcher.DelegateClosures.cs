@@ -180,7 +180,7 @@ namespace NativeInterop
 			public PathNodeFactory()
 			{
 			}
-			internal AddressMatcher.TextMatch Create(AddressMatcher.MatchEntry2 entry)
+			internal AddressMatcher.TextMatch Create(AddressMatcher.SubstitutionEntry entry)
 			{
 				return new AddressMatcher.TextMatch(entry.Token, entry.Errors, this.Navigation, this.Mode, this.Limit, this.IsReversed, this.AllowEntry, entry.Context, this.Cost, this.CostModel.UseLocalityHints, entry.IsComplete, this.Restriction, entry.IsExact, this.Segments);
 			}

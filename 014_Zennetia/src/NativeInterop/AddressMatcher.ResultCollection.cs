@@ -61,7 +61,7 @@ namespace NativeInterop
                     var hits = Zennetia.SyraLor.ArrayUtils.ConvertAll(CollectSubstitutions
                                                                          (span, requiredKind, acceptedKind,
                                                                          options, address, budget),
-                                                                     delegate (MatchEntry2 pseudoHit)
+                                                                     delegate (SubstitutionEntry pseudoHit)
                                                                          {
                                                                              return new TextMatch(pseudoHit.Token,
                                                                                                       pseudoHit.Errors,
@@ -82,12 +82,12 @@ namespace NativeInterop
                                                                 bindOptions, options.Verbose, scores)};
         }
 
-        private IEnumerable<MatchEntry2> CollectSubstitutions(NodeSpan span, SubstituteKind requiredKind, SubstituteKind acceptedKind,
+        private IEnumerable<SubstitutionEntry> CollectSubstitutions(NodeSpan span, SubstituteKind requiredKind, SubstituteKind acceptedKind,
                                                               MatchOptions options, StreetAddress2 address, ErrorBudget budget)
         {
             // The span as it stands is always the first entry, so the output is never empty, even
             // when no child is a substitution.
-            var output = new List<MatchEntry2>() {new MatchEntry2()
+            var output = new List<SubstitutionEntry>() {new SubstitutionEntry()
                                                       {
                                                           Token = span,
                                                           Context = address,
@@ -157,7 +157,7 @@ namespace NativeInterop
                             }
                             else
                             {
-                                output.Add(new MatchEntry2() { Token = span,
+                                output.Add(new SubstitutionEntry() { Token = span,
                                                                Context = address,
                                                                Errors = tail,
                                                                IsExact = hasPostfix,
