@@ -248,8 +248,8 @@ namespace NativeInterop
             public ErrorBudget Budget;
             public ChainLink Path;
             public int MatchCount;
-            public StreetAddress2 Charset;
-            public AddressGroup Mode;
+            public StreetAddress2 Address;
+            public AddressGroup Group;
             public bool IsExact;
             public bool IsBounded;
             public bool IsCompleteWord;
@@ -265,14 +265,14 @@ namespace NativeInterop
             /// </summary>
             public TextMatch(TextMatch other)
                 : this(other.Target, other.Budget, other.Window, other.Path, other.MatchCount,
-                other.IsExact, other.IsBounded, other.Charset, other.Mode, other.IsCompleteWord,
+                other.IsExact, other.IsBounded, other.Address, other.Group, other.IsCompleteWord,
                 other.IsOptional, other.Rules, other.IsReversed, other.Edits)
             {
             }
 
             public TextMatch(NodeSpan target, ErrorBudget budget, EditDistance2.IncrementalState window,
-                ChainLink path, int matchCount, bool isExact, bool isBounded, StreetAddress2 charset,
-                AddressGroup mode, bool isCompleteWord, bool isOptional, BindOptions rules,
+                ChainLink path, int matchCount, bool isExact, bool isBounded, StreetAddress2 address,
+                AddressGroup group, bool isCompleteWord, bool isOptional, BindOptions rules,
                 bool isReversed, List<MatchScore> edits)
             {
                 Target = target;
@@ -282,8 +282,8 @@ namespace NativeInterop
                 MatchCount = matchCount;
                 IsExact = isExact;
                 IsBounded = isBounded;
-                Charset = charset;
-                Mode = mode;
+                Address = address;
+                Group = group;
                 IsCompleteWord = isCompleteWord;
                 IsOptional = isOptional;
                 Rules = rules;

@@ -175,9 +175,9 @@ namespace NativeInterop {
                         // The first word, or any call that does not continue a chain, starts a
                         // fresh chain. Later words pass the chain path built so far.
                         if ((index == 0) || (!continueChain)) {
-                            found = this.FindCandidates(word, entry.Reference.Window, entry.Reference.Target, allowedKinds, wordKind, options, entry.Reference.Rules, continueChain, out partial, out truncated, entry.Reference.Charset, entry.Reference.Mode);
+                            found = this.FindCandidates(word, entry.Reference.Window, entry.Reference.Target, allowedKinds, wordKind, options, entry.Reference.Rules, continueChain, out partial, out truncated, entry.Reference.Address, entry.Reference.Group);
                         } else {
-                            found = this.FindCandidates(word, entry.Reference.Window, entry.Reference.Target, allowedKinds, wordKind, options, entry.Reference.Rules, entry.Reference.Path, out partial, out truncated, entry.Reference.Charset, entry.Reference.Mode);
+                            found = this.FindCandidates(word, entry.Reference.Window, entry.Reference.Target, allowedKinds, wordKind, options, entry.Reference.Rules, entry.Reference.Path, out partial, out truncated, entry.Reference.Address, entry.Reference.Group);
                         }
                         anyTruncated = anyTruncated | truncated;
                         anyPartial = anyPartial | partial;

@@ -503,7 +503,7 @@ namespace NativeInterop
 							{
 								AddressMatcher.ErrorBudget budget = result.Budget.Plus(current.Errors);
 								budget = budget.AddFuzzy(-budget.FuzzyErrors);
-								List<AddressMatcher.TextMatch> substituted = query.QueryGraph.FindSubstitutedMatches(result.Target, result.Window, budget, substituteKind, result.Charset, result.Mode, result.IsCompleteWord);
+								List<AddressMatcher.TextMatch> substituted = query.QueryGraph.FindSubstitutedMatches(result.Target, result.Window, budget, substituteKind, result.Address, result.Group, result.IsCompleteWord);
 								foreach (AddressMatcher.TextMatch substitute in substituted)
 								{
 									substitute.Budget = substitute.Budget.Plus(result.Budget);

@@ -313,8 +313,8 @@ namespace NativeInterop
                     (result.Target),
                         this.nameFilter,
                         AddressMatcher.SubstituteKind.MaskLow,
-                            this.FormatFlags, result.Charset,
-                    result.Mode)
+                            this.FormatFlags, result.Address,
+                    result.Group)
                     ;
             }
             else
@@ -354,10 +354,10 @@ namespace NativeInterop
                 }
                 int wordIndex = source.WordIndex + offset;
                 // A match is weak when it sits at word 0 on an incomplete target, or when it has a
-                // mode and lies within the first three words.
+                // group and lies within the first three words.
                 bool isWeak = (wordIndex < 1 && !target
                                                                   .IsComplete) ||
-                                                         (candidate.Mode !=
+                                                         (candidate.Group !=
                                                           null && wordIndex < 3);
                 AddressMatch match = this.SeedTreeNode(
                     source,

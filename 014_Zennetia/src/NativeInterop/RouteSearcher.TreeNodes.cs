@@ -59,8 +59,8 @@ namespace NativeInterop
                 Text = parentDescription,
                 EdgeScore = edgeScore,
                 Scores = scores,
-                Charset = search.Charset,
-                Mode = search.Mode,
+                Charset = search.Address,
+                Mode = search.Group,
                 Optional = search.IsOptional,
                 ComponentMask = components,
                 SecondaryComponents = secondaryComponents
