@@ -44,10 +44,10 @@ namespace NativeInterop
 
         private IEnumerable<TextMatch> CollectMatches(NodeSpan span,
                                                           ErrorBudget budget,
-                                                          EditDistance2.IncrementalState navigation, ChainLink mode,
+                                                          EditDistance2.IncrementalState state, ChainLink chain,
                                                           SubstituteKind requiredKind, SubstituteKind acceptedKind,
                                                           MatchOptions options, BindOptions bindOptions,
-                                                          int limit, bool isReversed, bool allowEntry, StreetAddress2 address, AddressGroup group,
+                                                          int matchCount, bool isReversed, bool allowEntry, StreetAddress2 address, AddressGroup group,
                                                           List<MatchScore> scores)
         {
             // Spelling index matches. We are done. Create intermediate result set for this.
@@ -65,7 +65,7 @@ namespace NativeInterop
                                                                          {
                                                                              return new TextMatch(pseudoHit.Token,
                                                                                                       pseudoHit.Errors,
-                                                                                                      navigation, mode, limit,
+                                                                                                      state, chain, matchCount,
                                                                                                       isReversed, allowEntry, pseudoHit.Context, group,
                                                                                                       options.UseLocalityHints, pseudoHit.IsComplete,
                                                                                                       bindOptions, pseudoHit.IsExact, scores);
@@ -76,7 +76,7 @@ namespace NativeInterop
             }
 
             return new List<TextMatch>() {new TextMatch(span, budget,
-                                                                navigation, mode, limit,
+                                                                state, chain, matchCount,
                                                                 isReversed, allowEntry, address, group,
                                                                 options.UseLocalityHints, options.StrictOrder,
                                                                 bindOptions, options.Verbose, scores)};
