@@ -99,23 +99,23 @@ namespace NativeInterop
             if (!span.IsFinal)
             {
                 var node = Nodes[span.NodeIndex];
-                var children = node.Group; // Spelling index which matched UnEscapedQuery.
-                foreach (var childNode in children.Children)
+                var group = node.Group; // Spelling index which matched UnEscapedQuery.
+                foreach (var childNode in group.Children)
                 {
-                    var subSubType = childNode.SubstituteType;
+                    var childType = childNode.SubstituteType;
                     // With IgnoreCase, a plain child (no mid bits, no Flag10, no extra data) is
                     // treated as MaskLow, so it can pass the acceptedKind test below.
                     if (options.IgnoreCase
-                        && (subSubType & SubstituteKind.MaskMid) == 0
+                        && (childType & SubstituteKind.MaskMid) == 0
                         && childNode.ExtraData == null
-                        && (subSubType & SubstituteKind.Flag10) == 0)
+                        && (childType & SubstituteKind.Flag10) == 0)
                     {
-                        subSubType = SubstituteKind.MaskLow;
+                        childType = SubstituteKind.MaskLow;
                     }
                     // Only children with no query text of their own are substitutions that consume
                     // no input. The rest need more characters and are skipped here.
                     if (childNode.Query.Length == 0 /*Exhausted*/
-                        && (subSubType & acceptedKind) > 0)
+                        && (childType & acceptedKind) > 0)
                     {
                         if (!options.UseLocalityHints || childNode.IsOriginalPath)
                         {
@@ -143,16 +143,16 @@ namespace NativeInterop
                                 }
                                 // The options are cloned so the flags set for this branch do not
                                 // leak back to sibling children.
-                                var state = options.Clone();
-                                state.Verbose = hasPostfix;
-                                state.IgnoreCase |= ((int)childNode.SubstituteType & 24) > 0 && !span.IsOptional;
-                                state.StrictOrder |= childNode.CanSubstitute(requiredKind);
+                                var childOptions = options.Clone();
+                                childOptions.Verbose = hasPostfix;
+                                childOptions.IgnoreCase |= ((int)childNode.SubstituteType & 24) > 0 && !span.IsOptional;
+                                childOptions.StrictOrder |= childNode.CanSubstitute(requiredKind);
                                 // This recurses into the child's substitutions and keeps the moved
                                 // span and the added error budget.
                                 output.AddRange(CollectSubstitutions(span,
                                                                      requiredKind,
                                                                      acceptedKind,
-                                                                     state,
+                                                                     childOptions,
                                                                      childAddress, tail));
                             }
                             else
