@@ -172,12 +172,12 @@ namespace NativeInterop
             return output;
         }
 
-        internal NodeSpan MoveToNode(NodeSpan span, int namei, bool exact)
+        internal NodeSpan MoveToNode(NodeSpan span, int nodeIndex, bool exact)
         {
-            span.NodeIndex = namei;
+            span.NodeIndex = nodeIndex;
             // With exact set, the length is the node's full query, so the span sits at the end of
             // the node. Otherwise it sits at the start, length 0.
-            span.Length = exact ? Nodes[namei].Query.Length : 0;
+            span.Length = exact ? Nodes[nodeIndex].Query.Length : 0;
             // Work out conditions for matching
             UpdateSearchFlags(ref span);
             return span;
@@ -317,29 +317,29 @@ namespace NativeInterop
             }
         }
 
-        private QueryNode AddNode(string queryItem, AddressComponent specialSubstitution, bool last, bool hasFixes, ref NodeGroup validBranches)
+        private QueryNode AddNode(string word, AddressComponent component, bool isLastComponent, bool isLastWord, ref NodeGroup previousGroup)
         {
-            // The last fragment that has fixes gets no group, so it becomes a leaf. Every other
-            // node gets a terminal group that is marked compound when fixes exist.
-            var wordMatch = !(last && hasFixes)
+            // The last word of the last component gets no group, so it becomes a leaf. Every other
+            // node gets a terminal group that is marked compound when the word ends its component.
+            var group = !(isLastComponent && isLastWord)
                                 ? new NodeGroup()
                                 {
                                     IsTerminal = true,
-                                    IsCompound = hasFixes
+                                    IsCompound = isLastWord
                                 }
                                 : null;
-            var b = new QueryNode(queryItem, wordMatch, validBranches, specialSubstitution.SubstituteType);
-            b.ExtraData = specialSubstitution.ExtraData;
-            b.IsOriginalPath = true;
-            if (validBranches != null)
+            var node = new QueryNode(word, group, previousGroup, component.SubstituteType);
+            node.ExtraData = component.ExtraData;
+            node.IsOriginalPath = true;
+            if (previousGroup != null)
             {
-                validBranches.AddChild(b);
+                previousGroup.AddChild(node);
             }
-            Nodes.Add(b);
+            Nodes.Add(node);
             // The ref parameter moves to the new node's group, so the next AddNode chains under
             // this one. It becomes null after a leaf.
-            validBranches = b.Group;
-            return b;
+            previousGroup = node.Group;
+            return node;
         }
 
         private Func<QueryNode, QueryNode> CreateMapper(List<QueryNode> originalNodes, Dictionary<int, QueryNode> lookup)
