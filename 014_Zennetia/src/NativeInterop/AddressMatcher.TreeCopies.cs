@@ -52,11 +52,11 @@ namespace NativeInterop
 				while(nodeInfo != null)
 				{
 					sb.Append(nodeInfo.Query);
-					NodeGroup sn = nodeInfo.Group;
-					if(sn != null)
+					NodeGroup group = nodeInfo.Group;
+					if(group != null)
 					{
-						sb.Append(sn.ToString());
-						nodeInfo = sn.FirstChild;
+						sb.Append(group.ToString());
+						nodeInfo = group.FirstChild;
 					}
 					else
 						nodeInfo = null;
@@ -112,7 +112,7 @@ namespace NativeInterop
 			QueryNode endNode;
 			Set<int> nodesToKeep;
 			List<QueryNode> nodes;
-			AddressMatcher g;
+			AddressMatcher extracted;
 
 			if (endSpan.HasNode)
 			{
@@ -129,9 +129,9 @@ namespace NativeInterop
 			
 			nodesToKeep = FindReachable(ref startSpan, ref endSpan, out endNode);
 			nodes = CollectPathNodes(nodesToKeep, endNode, endSpan.Length, startSpan.NodeIndex);
-			g = new AddressMatcher(){Nodes = nodes};
-			g.IndexNodes();
-			return g;
+			extracted = new AddressMatcher(){Nodes = nodes};
+			extracted.IndexNodes();
+			return extracted;
 		}
 		
 		private List<QueryNode> CollectPathNodes(Set<int> nodeIndexes, QueryNode endNode, int endLength, int startIndex)
@@ -283,12 +283,12 @@ namespace NativeInterop
 		/// <summary>
 		/// Copies this instance and grafts on the part of another instance that follows the given node
 		/// </summary>
-		/// <param name="similarInstance">The instance whose continuation is grafted on</param>
-		/// <param name="resultInstance">The span whose node's continuation is copied</param>
+		/// <param name="source">The instance whose continuation is grafted on</param>
+		/// <param name="span">The span whose node's continuation is copied</param>
 		/// <param name="includeNewExtraStarts">Whether the grafted edge and the copy are marked</param>
-		/// <param name="newToOldNodeIndexes">Maps the indexes of the copied nodes in similarInstance to their indexes in the copy</param>
+		/// <param name="sourceToCopyIndexes">Maps the indexes of the copied nodes in source to their indexes in the copy</param>
 		/// <returns>The copy</returns>
-		public AddressMatcher CopyWithMapping(AddressMatcher similarInstance, ref NodeSpan resultInstance, bool includeNewExtraStarts, out Dictionary<int, int> newToOldNodeIndexes)
+		public AddressMatcher CopyWithMapping(AddressMatcher source, ref NodeSpan span, bool includeNewExtraStarts, out Dictionary<int, int> sourceToCopyIndexes)
 		{
 			AddressMatcher ret = new AddressMatcher(this);
 			
@@ -297,43 +297,43 @@ namespace NativeInterop
 			List<QueryNode> queryInfoNodes = ret.Nodes.FindAll(delegate(QueryNode qi) { return qi.IsOriginalPath; });
 			
 			// get next query info node
-			NodeGroup oldNode = null;
-			oldNode = similarInstance.Nodes[resultInstance.NodeIndex].Group;
+			NodeGroup edge = null;
+			edge = source.Nodes[span.NodeIndex].Group;
 			
-			newToOldNodeIndexes = new Dictionary<int, int>();
+			sourceToCopyIndexes = new Dictionary<int, int>();
 			
-			Dictionary<int, QueryNode> newFarEndNodeIndexes = null;
+			Dictionary<int, QueryNode> clones = null;
 			
-			if(oldNode != null)
+			if(edge != null)
 			{
-				List<QueryNode> keepNodes;
-				ret.MergeSubtree(similarInstance, oldNode, out keepNodes, out newFarEndNodeIndexes);
+				List<QueryNode> originals;
+				ret.MergeSubtree(source, edge, out originals, out clones);
 				
-				Func<QueryNode, QueryNode> mapper = CreateMapper(keepNodes, newFarEndNodeIndexes);
+				Func<QueryNode, QueryNode> mapper = CreateMapper(originals, clones);
 				// The cloned edge is forced to be compound and terminal so the grafted
 				// continuation counts as a separate joined part.
-				oldNode = CloneEdge(oldNode, false, true, mapper);
+				edge = CloneEdge(edge, false, true, mapper);
 				
 				foreach (QueryNode qi in queryInfoNodes)
-					qi.Group = oldNode;
+					qi.Group = edge;
 			}
 			
 			if(includeNewExtraStarts)
 			{
-				if (oldNode != null)
-					oldNode.IsMarked = true;
+				if (edge != null)
+					edge.IsMarked = true;
 				ret.HasRegionQueries = true;
 			}
 			
 			ret.IndexNodes();
 			
-			if (newFarEndNodeIndexes != null)
+			if (clones != null)
 			{
-                // Keys are node indexes in similarInstance. Values are the clones' indexes, which
+                // Keys are node indexes in source. Values are the clones' indexes, which
                 // are only valid once IndexNodes has run.
-                foreach (int i in newFarEndNodeIndexes.Keys)
+                foreach (int i in clones.Keys)
                 {
-                    newToOldNodeIndexes[i] = newFarEndNodeIndexes[i].NodeIndex;
+                    sourceToCopyIndexes[i] = clones[i].NodeIndex;
                 }
 			}
 			return ret;
@@ -352,24 +352,24 @@ namespace NativeInterop
 			Nodes.AddRange(copies);
 		}
 		
-		private List<QueryNode> SortedNodes(Set<int> nodeIndexes, out List<QueryNode> keepNodes, out Dictionary<int, QueryNode> nodeIndexesToKeep)
+		private List<QueryNode> SortedNodes(Set<int> nodeIndexes, out List<QueryNode> originals, out Dictionary<int, QueryNode> clones)
 		{
-			List<int> nodeIndexesToKeepList = new List<int>(nodeIndexes);
+			List<int> sortedIndexes = new List<int>(nodeIndexes);
 			// Sorting keeps the clones in the same relative order as the source nodes.
-			nodeIndexesToKeepList.Sort();
+			sortedIndexes.Sort();
 			
-			keepNodes = new List<QueryNode>();
-			nodeIndexesToKeep = new Dictionary<int, QueryNode>();
+			originals = new List<QueryNode>();
+			clones = new Dictionary<int, QueryNode>();
 			List<QueryNode> ret = new List<QueryNode>();
 
-			foreach (int nodeIndex in nodeIndexesToKeepList)
+			foreach (int nodeIndex in sortedIndexes)
 			{
 				QueryNode qi = Nodes[nodeIndex];
-				keepNodes.Add(qi);
+				originals.Add(qi);
 				QueryNode qiClone = new QueryNode(qi);
 				
 				ret.Add(qiClone);
-				nodeIndexesToKeep[nodeIndex] = qiClone;
+				clones[nodeIndex] = qiClone;
 			}
 			return ret;
 		}
