@@ -35,7 +35,7 @@ namespace NativeInterop
                 int fuzzyErrors = budget.FuzzyErrors;
                 budget = AddressMatcher.ErrorBudget.Empty.AddFuzzy(fuzzyErrors);
             }
-            var c = new AddressMatch
+            var child = new AddressMatch
             {
                 Offset = offset,
                 Span = span,
@@ -68,18 +68,18 @@ namespace NativeInterop
 
             // Children over the base cost limit are dropped and null is returned; callers must
             // handle null.
-            if (c.TotalCost <= options.BaseMaxOperationCost)
+            if (child.TotalCost <= options.BaseMaxOperationCost)
             {
                 // A mode is recorded once, and only when it differs from the parent's, so the edge
                 // set holds no duplicates.
-                if (c.Mode != null && !ReferenceEquals(c.Mode, parent.Mode) && !options.Edges.Contains(c.Mode))
+                if (child.Mode != null && !ReferenceEquals(child.Mode, parent.Mode) && !options.Edges.Contains(child.Mode))
                 {
-                    options.Edges.Add(c.Mode);
+                    options.Edges.Add(child.Mode);
                 }
 
-                c.IsBounded = search.IsBounded;
+                child.IsBounded = search.IsBounded;
 
-                return c;
+                return child;
             }
 
             return null;
@@ -271,20 +271,20 @@ namespace NativeInterop
             }
         }
 
-        private void CheckTreeNodeForMatches(PriorityQueue<AddressMatch> seeds, AddressMatch chld, bool isLeft)
+        private void CheckTreeNodeForMatches(PriorityQueue<AddressMatch> seeds, AddressMatch child, bool isLeft)
         {
-            bool outward = !chld.IsDuplicate;
-            bool transition = !chld.SkipSide && IncludeSide;
+            bool outward = !child.IsDuplicate;
+            bool transition = !child.SkipSide && IncludeSide;
 
-            LocationTrieReader.TrieNode trieNode = trieReader.ReadTrieNode(chld.Offset, outward, true, transition);
+            LocationTrieReader.TrieNode trieNode = trieReader.ReadTrieNode(child.Offset, outward, true, transition);
 
             foreach (LocationTrieReader.TrieReference reference in trieNode.References)
             {
                 // Only references whose name component overlaps the child's component mask are
                 // expanded.
-                if ((reference.NameComponent & chld.ComponentMask) > 0)
+                if ((reference.NameComponent & child.ComponentMask) > 0)
                 {
-                    ExpandState(reference, seeds, chld, isLeft);
+                    ExpandState(reference, seeds, child, isLeft);
                 }
             }
 
@@ -297,7 +297,7 @@ namespace NativeInterop
                 // Flag10 substitutions are searched only on the right side.
                 if (!isLeft) kinds |= AddressMatcher.SubstituteKind.Flag10;
 
-                List<AddressMatcher.QueryMatch> matches = graph.FindMatches(chld.Span, kinds);
+                List<AddressMatcher.QueryMatch> matches = graph.FindMatches(child.Span, kinds);
 
                 if (matches.Count > 0)
                 {
@@ -309,14 +309,14 @@ namespace NativeInterop
                         {
                             // The OR keeps covered true once any leaf seeds, while still letting
                             // every leaf be tried.
-                            covered = AddLeafStates(seeds, chld, matches, leaf, isLeft, 0) | covered;
+                            covered = AddLeafStates(seeds, child, matches, leaf, isLeft, 0) | covered;
                         }
                     }
 
                     if (covered && fallbackSource != null &&
-                        chld.Kind == EntryKind.NoLeftTurn)
+                        child.Kind == EntryKind.NoLeftTurn)
                     {
-                        fallbackSource.AddSegment(chld);
+                        fallbackSource.AddSegment(child);
                     }
                 }
             }
