@@ -10,18 +10,18 @@ namespace NativeInterop
 			// One shared instance and the delegates made from its methods, each created on first
 			// use.
 			internal static readonly DelegateCache Instance = new DelegateCache();
-			internal static System.Predicate<AddressMatcher.QueryNode> IsSingleToken;
-			internal static System.Predicate<AddressMatcher.QueryNode> IsDuplicate;
-			internal static ObjectFilter<AddressMatcher.NodeSpan> Recognizer;
-			internal static System.Predicate<AddressMatcher.TextMatch> IsSkippable;
-			internal static System.Action<AddressMatcher.QueryNode> Mark;
+			internal static System.Predicate<AddressMatcher.QueryNode> IsPassablePredicate;
+			internal static System.Predicate<AddressMatcher.QueryNode> HasStreetAddressPredicate;
+			internal static ObjectFilter<AddressMatcher.NodeSpan> IsFinalFilter;
+			internal static System.Predicate<AddressMatcher.TextMatch> IsUnrestrictedPredicate;
+			internal static System.Action<AddressMatcher.QueryNode> NoOpAction;
 			internal static System.Converter<AddressMatcher.QueryNode, string> ToText;
 			internal static System.Converter<MatchScore, string> ToLabel;
 			internal System.Collections.Generic.List<AddressMatcher.QueryNode> FindAllNodes(AddressMatcher.NodeGroup group)
 			{
 				// Keeps the children for which IsPassable holds, and the predicate is created once
 				// and cached in the static field. The result is never more than one node.
-				AddressMatcher.QueryNode[] array = Zennetia.SyraLor.ArrayUtils.FindAll<AddressMatcher.QueryNode>(group.Children, AddressMatcher.DelegateCache.IsSingleToken ?? (AddressMatcher.DelegateCache.IsSingleToken = new System.Predicate<AddressMatcher.QueryNode>(AddressMatcher.DelegateCache.Instance.IsPassable)));
+				AddressMatcher.QueryNode[] array = Zennetia.SyraLor.ArrayUtils.FindAll<AddressMatcher.QueryNode>(group.Children, AddressMatcher.DelegateCache.IsPassablePredicate ?? (AddressMatcher.DelegateCache.IsPassablePredicate = new System.Predicate<AddressMatcher.QueryNode>(AddressMatcher.DelegateCache.Instance.IsPassable)));
 				// A single passable child is returned on its own. Zero passable children, or two
 				// or more, both give an empty list, so a group with several substitutions yields
 				// nothing.
@@ -45,11 +45,11 @@ namespace NativeInterop
 			{
 				return group.Children;
 			}
-			internal bool HasExtraData(AddressMatcher.QueryNode node)
+			internal bool HasStreetAddress(AddressMatcher.QueryNode node)
 			{
 				return node.ExtraData is StreetAddress2;
 			}
-			internal bool IsEnabled(ref AddressMatcher.NodeSpan span)
+			internal bool IsFinal(ref AddressMatcher.NodeSpan span)
 			{
 				return span.IsFinal;
 			}

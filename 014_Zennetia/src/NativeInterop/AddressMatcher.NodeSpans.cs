@@ -249,7 +249,7 @@ namespace NativeInterop
 		private NodeSpan AdvanceSpan(NodeSpan span, int count,
 																					out NodeSpan[] next)
 		{
-			return AdvanceSpan(span, count, out next, DelegateCache.Mark ?? (DelegateCache.Mark = DelegateCache.Instance.NoOp));
+			return AdvanceSpan(span, count, out next, DelegateCache.NoOpAction ?? (DelegateCache.NoOpAction = DelegateCache.Instance.NoOp));
 		}
 
 		private NodeSpan AdvanceSpan(NodeSpan span, int count,

@@ -35,7 +35,7 @@ namespace NativeInterop {
         public bool HasOutgoingEdge(NodeSpan span) {
             QueryNode node = this.Nodes[span.NodeIndex];
             if (node.Group != null) {
-                return node.Group.Children.Exists(DelegateCache.IsDuplicate ?? (DelegateCache.IsDuplicate = new System.Predicate<QueryNode>(DelegateCache.Instance.HasExtraData)));
+                return node.Group.Children.Exists(DelegateCache.HasStreetAddressPredicate ?? (DelegateCache.HasStreetAddressPredicate = new System.Predicate<QueryNode>(DelegateCache.Instance.HasStreetAddress)));
             }
             return false;
         }
@@ -46,7 +46,7 @@ namespace NativeInterop {
             return this.TryWalk(ref span, new ObjectFilter<NodeSpan>(closure.IsValidNode));
         }
         public bool TryAdvanceDefault(ref NodeSpan span) {
-            return this.TryWalk(ref span, DelegateCache.Recognizer ?? (DelegateCache.Recognizer = new ObjectFilter<NodeSpan>(DelegateCache.Instance.IsEnabled)));
+            return this.TryWalk(ref span, DelegateCache.IsFinalFilter ?? (DelegateCache.IsFinalFilter = new ObjectFilter<NodeSpan>(DelegateCache.Instance.IsFinal)));
         }
         /// <summary>
         /// The span is tried as given first. Only if it fails, and it has a node, is a copy moved
@@ -222,7 +222,7 @@ namespace NativeInterop {
                 matchedText += word;
             }
             if (requireComplete) {
-                current = current.FindAll(DelegateCache.IsSkippable ?? (DelegateCache.IsSkippable = new System.Predicate<TextMatch>(DelegateCache.Instance.IsUnrestricted)));
+                current = current.FindAll(DelegateCache.IsUnrestrictedPredicate ?? (DelegateCache.IsUnrestrictedPredicate = new System.Predicate<TextMatch>(DelegateCache.Instance.IsUnrestricted)));
             } else {
                 current.AddRange(fallback);
             }
