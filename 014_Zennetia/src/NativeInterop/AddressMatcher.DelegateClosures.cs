@@ -168,21 +168,21 @@ namespace NativeInterop
 		}
 		private sealed class PathNodeFactory
 		{
-			public EditDistance2.IncrementalState Navigation;
-			public AddressMatcher.ChainLink Mode;
-			public int Limit;
+			public EditDistance2.IncrementalState State;
+			public AddressMatcher.ChainLink Chain;
+			public int MatchCount;
 			public bool IsReversed;
 			public bool AllowEntry;
-			public AddressMatcher.AddressGroup Cost;
-			public AddressMatcher.MatchOptions CostModel;
-			public AddressMatcher.BindOptions Restriction;
-			public System.Collections.Generic.List<MatchScore> Segments;
+			public AddressMatcher.AddressGroup Group;
+			public AddressMatcher.MatchOptions Options;
+			public AddressMatcher.BindOptions Rules;
+			public System.Collections.Generic.List<MatchScore> Scores;
 			public PathNodeFactory()
 			{
 			}
 			internal AddressMatcher.TextMatch Create(AddressMatcher.SubstitutionEntry entry)
 			{
-				return new AddressMatcher.TextMatch(entry.Token, entry.Errors, this.Navigation, this.Mode, this.Limit, this.IsReversed, this.AllowEntry, entry.Context, this.Cost, this.CostModel.UseLocalityHints, entry.IsComplete, this.Restriction, entry.IsExact, this.Segments);
+				return new AddressMatcher.TextMatch(entry.Token, entry.Errors, this.State, this.Chain, this.MatchCount, this.IsReversed, this.AllowEntry, entry.Context, this.Group, this.Options.UseLocalityHints, entry.IsComplete, this.Rules, entry.IsExact, this.Scores);
 			}
 		}
 		private sealed class LookupClosure
