@@ -21,7 +21,7 @@ namespace NativeInterop
 
             // The filter may narrow the span or reject it. Rejection yields an empty list, with
             // filtered reporting why.
-            if (!ApplyNodeFilter(ref span, options.KeepPunctuation && ((int)allowedKinds & 64) > 0, ref partialMatch, out filtered))
+            if (!ApplyNodeFilter(ref span, options.KeepPunctuation && (allowedKinds & SubstituteKind.Flag7) > 0, ref partialMatch, out filtered))
             {
                 return new System.Collections.Generic.List<TextMatch>();
             }
@@ -52,7 +52,7 @@ namespace NativeInterop
                     foreach (QueryNode child in nodeGroup.Children)
                     {
                         // Only children with substitute type bit 4 are postcode substitutes.
-                        if (((int)child.SubstituteType & 4) > 0)
+                        if ((child.SubstituteType & SubstituteKind.Flag3) > 0)
                         {
                             AutocompleteQuery.PostcodeQuery postcode = child.ExtraData as AutocompleteQuery.PostcodeQuery;
                             if (postcode != null)
@@ -102,7 +102,7 @@ namespace NativeInterop
             QueryNode node = Nodes[span.NodeIndex];
             // Substitute type bits 8 or 16 turn on IgnoreCase, and that in turn lets partial
             // matching apply below.
-            options.IgnoreCase |= ((int)node.SubstituteType & 24) > 0;
+            options.IgnoreCase |= (node.SubstituteType & SubstituteKind.MaskLow) > 0;
 
             bool partial = options.AllowPartialMatch && span.IsOptional || options.IgnoreCase;
             int startOffset = span.Offset;

@@ -60,7 +60,7 @@ namespace NativeInterop
 			internal bool HasSubstituteFlag(AddressMatcher.QueryNode node)
 			{
 				// Tests the bit with value 64 of SubstituteType.
-				return ((int)node.SubstituteType & 64) > 0;
+				return (node.SubstituteType & AddressMatcher.SubstituteKind.Flag7) > 0;
 			}
 			internal bool HasNoParent(AddressMatcher.QueryNode node)
 			{

@@ -156,7 +156,7 @@ namespace NativeInterop {
             // substitution is remapped. With a span node that half is the tail. With an empty span
             // the head becomes empty, so the head is remapped and the extra data moves to the
             // tail.
-            if (((((int)(node.SubstituteType) & 220) 
+            if ((((node.SubstituteType & AddressMatcher.SubstituteKind.MaskMid) 
                         > 0) 
                         && ((span.HasNode 
                         || (0 == span.Length))))) {
@@ -233,7 +233,7 @@ namespace NativeInterop {
         /// a sibling in target's parent group.
         /// </summary>
         private void AppendChild(AddressMatcher.QueryNode target, AddressMatcher.QueryNode child) {
-            if ((((int)(target.SubstituteType) & 64) 
+            if (((target.SubstituteType & AddressMatcher.SubstituteKind.Flag7) 
                         > 0)) {
                 if ((target.Group 
                             == null)) {
@@ -269,7 +269,7 @@ namespace NativeInterop {
             leadingSpace = false;
             string[] parts;
             // With the listed substitution bits set, the text stays whole and is never split.
-            if ((((int)(factory.Flags) & 17372) 
+            if (((factory.Flags & AddressMatcher.SubstituteKind.MaskWide) 
                         > 0)) {
                 parts = new string[] {
                         text};

@@ -138,7 +138,7 @@ namespace NativeInterop
             /// <summary>
             /// Bit 64 of SubstituteType marks an extended substitution.
             /// </summary>
-            public bool IsExtended { get { return ((int)SubstituteType & 64) > 0; } }
+            public bool IsExtended { get { return (SubstituteType & SubstituteKind.Flag7) > 0; } }
             public bool HasMarkerData
             {
                 get

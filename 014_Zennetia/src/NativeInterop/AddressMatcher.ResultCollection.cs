@@ -133,7 +133,7 @@ namespace NativeInterop
 
                                 // Bits 8 and 16 of the type mark an intersection substitution. It
                                 // needs its own address clone, and a null clone drops this child.
-                                if (((int)childNode.SubstituteType & 24) > 0) // Intersection type substitution
+                                if ((childNode.SubstituteType & SubstituteKind.MaskLow) > 0) // Intersection type substitution
                                 {
                                     childAddress = CloneResult(childAddress, childNode, options);
                                     if (childAddress == null)
@@ -145,7 +145,7 @@ namespace NativeInterop
                                 // leak back to sibling children.
                                 var childOptions = options.Clone();
                                 childOptions.Verbose = hasPostfix;
-                                childOptions.IgnoreCase |= ((int)childNode.SubstituteType & 24) > 0 && !span.IsOptional;
+                                childOptions.IgnoreCase |= (childNode.SubstituteType & SubstituteKind.MaskLow) > 0 && !span.IsOptional;
                                 childOptions.StrictOrder |= childNode.CanSubstitute(requiredKind);
                                 // This recurses into the child's substitutions and keeps the moved
                                 // span and the added error budget.

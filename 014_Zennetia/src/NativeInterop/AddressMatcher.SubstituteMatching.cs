@@ -14,7 +14,7 @@ namespace NativeInterop
             // Bit 4 marks a postcode substitution, and such a node is skipped unless the postcode
             // has a leading zero. ExtraData must then hold a PostcodeQuery, or the cast yields
             // null and the property access throws.
-            return (((int) node.SubstituteType) & 4) > 0
+            return (node.SubstituteType & SubstituteKind.Flag3) > 0
                    && !(node.ExtraData as AutocompleteQuery.PostcodeQuery).HasLeadingZero;
         }
 
@@ -82,14 +82,14 @@ namespace NativeInterop
 
                         if (!skipAbbreviation &&
                             (candidate.SubstituteType & allowedKinds) != 0 &&
-                            (((int) candidate.SubstituteType) & 16384) <= (((int) allowedKinds) & 16384))
+                            (candidate.SubstituteType & SubstituteKind.Flag13) <= (allowedKinds & SubstituteKind.Flag13))
                         {
-                            bool missingNumber = ((int) candidate.SubstituteType & 64) > 0 && options.AllowMissingNumber;
+                            bool missingNumber = (candidate.SubstituteType & SubstituteKind.Flag7) > 0 && options.AllowMissingNumber;
                             // Bit values 8 and 16 of SubstituteType (mask 24) select a street or
                             // unit substitution that CloneResult copies into a new address, so the
                             // caller's address is never modified.
-                            bool needsAddress = ((int) candidate.SubstituteType & 24) > 0 && options.AllowMissingNumber;
-                            bool hasGroup = ((int) candidate.SubstituteType & 128) > 0 && options.AllowMissingNumber;
+                            bool needsAddress = (candidate.SubstituteType & SubstituteKind.MaskLow) > 0 && options.AllowMissingNumber;
+                            bool hasGroup = (candidate.SubstituteType & SubstituteKind.Flag8) > 0 && options.AllowMissingNumber;
                             bool addressReplaced = false;
 
                             StreetAddress2 candidateAddress = address;
@@ -178,7 +178,7 @@ namespace NativeInterop
                                 {
                                     candidateOptions.AllowAbbreviations = false;
                                     candidateOptions.AllowPartialMatch = node.HasMarkerData && !nameMatched;
-                                    candidateOptions.IgnoreCase = (((int)node.SubstituteType & 24) > 0) || ((options.IgnoreCase) && (candidate.Query.Length == 0) && !node.Group.IsTerminal);
+                                    candidateOptions.IgnoreCase = ((node.SubstituteType & SubstituteKind.MaskLow) > 0) || ((options.IgnoreCase) && (candidate.Query.Length == 0) && !node.Group.IsTerminal);
                                     candidateOptions.RequireStreetType = false;
                                     candidateOptions.UseLocalityHints = useLocality;
                                     results.AddRange(MatchCandidates(state, span,
@@ -371,7 +371,7 @@ namespace NativeInterop
             // A street substitution replaces the whole address but keeps the units already
             // collected. It fails when a street number is already present or when the format flags
             // conflict with the noise setting.
-            if ((((int)node.SubstituteType) & 8)> 0)
+            if ((node.SubstituteType & SubstituteKind.Flag4) > 0)
             {
                 if (result.StreetNumber != null)
                 {
@@ -390,7 +390,7 @@ namespace NativeInterop
                 result.Units = new List<AddressUnit>(units);
             }
 
-            else if ((((int) node.SubstituteType) & 16) > 0)
+            else if ((node.SubstituteType & SubstituteKind.Flag5) > 0)
             {
                 var unit = node.ExtraData as AddressUnit;
                 // AddUnit returning false rejects the candidate, for example a unit that cannot be

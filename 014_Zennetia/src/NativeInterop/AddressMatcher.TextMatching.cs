@@ -158,9 +158,9 @@ namespace NativeInterop {
                 // nonzero offset, is matched with Flag13 added to the kind.
                 SubstituteKind wordKind = ((index > 0) || (offset > 0)) ? (kind | SubstituteKind.Flag13) : kind;
                 if (index > 0) {
-                    // The mask -65 clears bit 6 (value 64), so that kind bit applies only to the
-                    // first word.
-                    wordKind &= ((SubstituteKind)(-65));
+                    // Clearing Flag7 (bit 6, value 64) makes that kind bit apply only to the first
+                    // word.
+                    wordKind &= ~SubstituteKind.Flag7;
                 }
                 foreach (TextMatch result in current) {
                     MatchEntry entry = new MatchEntry();

@@ -149,13 +149,13 @@ namespace NativeInterop {
             internal bool IsSubstitutable(AddressMatcher.QueryNode node) {
                 // Tests bit value 4 of the substitute type; any other bits set alongside it do not
                 // matter.
-                return ((int)node.SubstituteType & 4) > 0;
+                return (node.SubstituteType & AddressMatcher.SubstituteKind.Flag3) > 0;
             }
             /// internal bool IsSubstitutableOnly(AddressMatcher.QueryNode node)
             internal bool IsSubstitutableOnly(AddressMatcher.QueryNode node) {
                 // Same bit test as IsSubstitutable, so the two currently return the same result
                 // for every node.
-                return ((int)node.SubstituteType & 4) > 0;
+                return (node.SubstituteType & AddressMatcher.SubstituteKind.Flag3) > 0;
             }
         }
 
@@ -167,7 +167,7 @@ namespace NativeInterop {
             internal bool IsOtherLinkFlagged(AddressMatcher.QueryNode node) {
                 // Reference comparison, so only the exact Origin instance is excluded; bit value
                 // 64 marks the node as flagged.
-                return node != Origin && ((int)node.SubstituteType & 64) > 0;
+                return node != Origin && (node.SubstituteType & AddressMatcher.SubstituteKind.Flag7) > 0;
             }
         }
 
