@@ -117,7 +117,7 @@ namespace NativeInterop
             }
 
             bool hasOriginalChild = node.Group != null && node.Group.HasOriginalChild;
-            if (span.IsOptional && hasOriginalChild && ((int)bindOptions & 4) > 0)
+            if (span.IsOptional && hasOriginalChild && (bindOptions & BindOptions.Third) > 0)
             {
                 bindOptions |= BindOptions.Fourth;
             }
@@ -129,8 +129,8 @@ namespace NativeInterop
 
             // Descends into child nodes only while query text remains and this node is either
             // incomplete or allows a partial, non-final match. An optional node with an original
-            // child is not descended under bind option bit 1.
-            bool matchRest = state.TailLength1 > 0 && (partial && !span.IsFinal || !span.IsComplete) && !(((int)bindOptions & 1) > 0 && span.IsOptional && hasOriginalChild);
+            // child is not descended under BindOptions.First.
+            bool matchRest = state.TailLength1 > 0 && (partial && !span.IsFinal || !span.IsComplete) && !((bindOptions & BindOptions.First) > 0 && span.IsOptional && hasOriginalChild);
             if (matchRest)
             {
                 MatchOptions childOptions = options.Clone();

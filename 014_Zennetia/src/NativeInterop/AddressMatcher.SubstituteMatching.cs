@@ -238,9 +238,9 @@ namespace NativeInterop
         private bool PassesProfileFilter(BindOptions bindOptions, int? maxResults,
                                          QueryNode node)
         {
-            // Bit 8 rejects First2 components, and it rejects Third components unless Second is
-            // already bound.
-            if (((int) bindOptions & 8) > 0
+            // BindOptions.Fourth rejects First2 components, and it rejects Third components unless
+            // Second is already bound.
+            if ((bindOptions & BindOptions.Fourth) > 0
                 && (node.Profile == NormalizationProfile.ComponentPosition.First2
                     || (node.Profile == NormalizationProfile.ComponentPosition.Third
                         && ((bindOptions & BindOptions.Second) == 0))
@@ -249,8 +249,8 @@ namespace NativeInterop
                 return false;
             }
 
-            // Bit 2 admits only unmarked third-position components.
-            if (((int) bindOptions & 2) > 0)
+            // BindOptions.Second admits only unmarked third-position components.
+            if ((bindOptions & BindOptions.Second) > 0)
             {
                 if (node.Profile != NormalizationProfile.ComponentPosition.Third
                     || node.IsMarked)
