@@ -378,8 +378,8 @@ namespace NativeInterop
                     return null;
                 }
 
-                if ((((int) options.FormatFlags & 1) > 0 && !options.SkipNoise)
-                    || (((int) options.FormatFlags & 2) > 0 && options.SkipNoise))
+                if (((options.FormatFlags & AddressFormatFlags.StreetNumFirst) > 0 && !options.SkipNoise)
+                    || ((options.FormatFlags & AddressFormatFlags.StreetNumLast) > 0 && options.SkipNoise))
                 {
                     return null;
                 }
