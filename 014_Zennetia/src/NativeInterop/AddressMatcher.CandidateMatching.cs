@@ -176,9 +176,9 @@ namespace NativeInterop
                     }
 
                     bool skip = ShouldSkipNode(node);
-                    // Postcode-like nodes skip one option bit (6 rather than 14), so their
-                    // comparison is looser than for ordinary nodes.
-                    Zennetia.SyraLor.MathUtil.EditDistanceOptions distanceOptions = (Zennetia.SyraLor.MathUtil.EditDistanceOptions)(skip ? 6 : 14);
+                    // Postcode-like nodes use PrefixEditOptions, without RequireDigitMatches, so their
+                    // comparison is looser than the StrictEditOptions of ordinary nodes.
+                    Zennetia.SyraLor.MathUtil.EditDistanceOptions distanceOptions = skip ? PrefixEditOptions : StrictEditOptions;
                     int half = 0;
                     int splitAt = 0;
 
