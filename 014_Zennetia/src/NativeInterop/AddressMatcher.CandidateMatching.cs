@@ -82,13 +82,13 @@ namespace NativeInterop
             {
                 if (state.IsValid)
                 {
-                    state = EditDistance2.ComputeIncremental(query, string.Empty, Zennetia.SyraLor.MathUtil.EditDistanceOptions.AllowTranspositions | Zennetia.SyraLor.MathUtil.EditDistanceOptions.RequireFirstCharacterMatch | Zennetia.SyraLor.MathUtil.EditDistanceOptions.RequireDigitMatches, Zennetia.SyraLor.MathUtil.EditDistanceFlags.None, state);
+                    state = EditDistance2.ComputeIncremental(query, string.Empty, StrictEditOptions, Zennetia.SyraLor.MathUtil.EditDistanceFlags.None, state);
                 }
             }
             else
             {
                 // With no state yet, a fresh one is built from the query using the option limit.
-                state = EditDistance2.ComputeIncremental(query, string.Empty, Zennetia.SyraLor.MathUtil.EditDistanceOptions.AllowTranspositions | Zennetia.SyraLor.MathUtil.EditDistanceOptions.RequireFirstCharacterMatch | Zennetia.SyraLor.MathUtil.EditDistanceOptions.RequireDigitMatches, options.Limit);
+                state = EditDistance2.ComputeIncremental(query, string.Empty, StrictEditOptions, options.Limit);
             }
 
             return MatchCandidates(state, span, ErrorBudget.Empty, substituteKind, allowedKinds, chain, options, bindOptions, false, ref partialMatch, out filtered, address, group, scores);
