@@ -61,7 +61,7 @@ internal class MatchOptions{public int Limit;public bool AllowAbbreviations;publ
 /// <summary>
 /// BestScore starts at the largest ushort value, so any real score compares as better.
 /// </summary>
-internal class MatchInfo{public Zennetia.SyraLor.Normalization.NormalizationProfile.ComponentPosition Profile;public object Source;public ushort BestScore=(65535);public System.Collections.Generic.List<MatchScore> Results=new System.Collections.Generic.List<MatchScore>();public AddressMatcher.SubstituteKind Mode=AddressMatcher.SubstituteKind.AllBits;}
+internal class MatchInfo{public Zennetia.SyraLor.Normalization.NormalizationProfile.ComponentPosition Profile;public object Source;public ushort BestScore=ushort.MaxValue;public System.Collections.Generic.List<MatchScore> Results=new System.Collections.Generic.List<MatchScore>();public AddressMatcher.SubstituteKind Mode=AddressMatcher.SubstituteKind.AllBits;}
 /// <summary>
 /// Equality looks only at Words and ignores Segments, so two markers with the same words but
 /// different segments are equal.

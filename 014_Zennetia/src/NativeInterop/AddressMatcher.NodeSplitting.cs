@@ -304,7 +304,7 @@ namespace NativeInterop {
             // score into every node on the chain.
             if (((info.Mode 
                         == AddressMatcher.SubstituteKind.AllBits) 
-                        && (info.BestScore == 65535))) {
+                        && (info.BestScore == ushort.MaxValue))) {
                 return;
             }
             for (AddressMatcher.ChainLink link = chain; (link != null); link = link.Parent) {
