@@ -9,7 +9,7 @@ public int ApproximateSubstituteErrors{get{return approximateSubstituteErrorCoun
 /// Fuzzy errors are weighted apart from the rest, and prefix errors carry no weight in either sum,
 /// so a budget with only prefix errors costs zero yet is not HasNoErrors.
 /// </summary>
-public static AddressMatcher.ErrorBudget Empty{get{return empty;}}public int TotalCost{get{return FuzzyErrors*ScoreTierThree+WeightedNonFuzzyCost;}}public int WeightedNonFuzzyCost{get{return NeighbourErrors*ScoreTierOne+OptionalTokenErrors*ScoreTierTwo+ApproximateSubstituteErrors*ScoreTierFour+DuplicateErrors*ScoreTierFive+SkipErrors*ScoreTierSix;}}
+public static AddressMatcher.ErrorBudget Empty{get{return empty;}}public int TotalCost{get{return FuzzyErrors*FuzzyErrorCost+WeightedNonFuzzyCost;}}public int WeightedNonFuzzyCost{get{return NeighbourErrors*NeighbourErrorCost+OptionalTokenErrors*OptionalTokenErrorCost+ApproximateSubstituteErrors*ApproximateSubstituteErrorCost+DuplicateErrors*DuplicateErrorCost+SkipErrors*SkipErrorCost;}}
 /// <summary>
 /// Adding a budget with no errors returns this same instance rather than a copy; ErrorBudget has
 /// private setters, so sharing the instance is only visible through reference equality.

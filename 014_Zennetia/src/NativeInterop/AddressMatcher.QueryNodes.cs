@@ -87,10 +87,10 @@ namespace NativeInterop
             /// <summary>
             /// Weighted error sum used for ranking. Extended substitution and marker data are
             /// charged once and exclusively. Rank6, Rank7, Rank8 and Rank2 edits are scaled by
-            /// their tier weight, and Rank1 counts its bare distance. Any other rank, Rank3 and
+            /// their error cost, and Rank1 counts its bare distance. Any other rank, Rank3 and
             /// Rank5 among them, adds nothing here, so an edit of those kinds in Edits is ignored.
             /// For example, two Rank1 edits of distance 1 plus one Rank7 edit of distance 2 cost 2
-            /// + 2 * ScoreTierFive.
+            /// + 2 * DuplicateErrorCost.
             /// </summary>
             public int TotalCost
             {
@@ -98,19 +98,19 @@ namespace NativeInterop
                 {
                     int errors = 0;
                     if (IsExtended)
-                        errors += ScoreTierOne;
+                        errors += NeighbourErrorCost;
                     else if (HasMarkerData)
-                        errors += ScoreTierTwo;
+                        errors += OptionalTokenErrorCost;
                     foreach (MatchScore addition in editList)
                     {
                         if (addition.Method == Rank.Rank6)
-                            errors += ScoreTierFour * addition.Distance;
+                            errors += ApproximateSubstituteErrorCost * addition.Distance;
                         else if (addition.Method == Rank.Rank7)
-                            errors += ScoreTierFive * addition.Distance;
+                            errors += DuplicateErrorCost * addition.Distance;
                         else if (addition.Method == Rank.Rank8)
-                            errors += ScoreTierSix * addition.Distance;
+                            errors += SkipErrorCost * addition.Distance;
                         else if (addition.Method == Rank.Rank2)
-                            errors += ScoreTierThree * addition.Distance;
+                            errors += FuzzyErrorCost * addition.Distance;
                         else if (addition.Method == Rank.Rank1)
                             errors += addition.Distance;
                     }

@@ -17,12 +17,12 @@ namespace NativeInterop
             EditDistanceOptions.AllowTranspositions | 
             EditDistanceOptions.RequireFirstCharacterMatch;
         internal const int MinimumTokenLength                                = 3;
-        internal const int ScoreTierOne                                      = 200;
-        internal const int ScoreTierTwo                                      = 150;
-        internal const int ScoreTierThree                                    = 250;
-        internal const int ScoreTierFour                                     = 180;
-        internal const int ScoreTierFive                                     = 300;
-        internal const int ScoreTierSix                                      = 340;
+        internal const int NeighbourErrorCost                                = 200;
+        internal const int OptionalTokenErrorCost                            = 150;
+        internal const int FuzzyErrorCost                                    = 250;
+        internal const int ApproximateSubstituteErrorCost                    = 180;
+        internal const int DuplicateErrorCost                                = 300;
+        internal const int SkipErrorCost                                     = 340;
         internal const int ExactMatchWeight                                  = 2;
         internal const int PartialMatchWeight                                = 3;
         internal const int MinimumResultCount                                = 1;
