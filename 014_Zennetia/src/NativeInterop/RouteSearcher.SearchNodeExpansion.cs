@@ -357,7 +357,7 @@ namespace NativeInterop
         private static int ScaleCost(int fuzzyErrors)
         {
             // Each fuzzy error costs 250; for example, 2 errors cost 500.
-            return 250*fuzzyErrors;
+            return AddressMatcher.FuzzyErrorCost*fuzzyErrors;
         }
 
         public static int GetRoadClassCost(Step step)
