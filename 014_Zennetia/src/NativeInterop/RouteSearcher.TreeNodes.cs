@@ -324,7 +324,7 @@ namespace NativeInterop
 
         private bool IsPhantomDuplicate(LocationTrieReader.TrieLeaf leaf, LocationTrieReader.TrieNode trieNode)
         {
-            return AllowPartial && leaf.HasSkipCost && trieNode.Leaves.Count > HalfMileRadius;
+            return AllowPartial && leaf.HasSkipCost && trieNode.Leaves.Count > PhantomLeafCountLimit;
         }
     }
 }

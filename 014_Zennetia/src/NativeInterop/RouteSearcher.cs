@@ -46,7 +46,7 @@ namespace NativeInterop
         const int MinCostHandicap = 50;
         const int SmallCandidateLimit = 20;
         const int TinyCandidateLimit = 25;
-        const int HalfMileRadius = 125;
+        const int PhantomLeafCountLimit = 125;
 
         Zennetia.SyraLor.Geocoding.LocationTrieReader trieReader;
         AddressMatcher graph;
