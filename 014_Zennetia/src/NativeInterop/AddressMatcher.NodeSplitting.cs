@@ -250,7 +250,7 @@ namespace NativeInterop {
                 group.HasOriginalChild = true;
                 group.AddChild(target);
                 target.ParentNodeInfo = group;
-                AddressMatcher.QueryNode root = new AddressMatcher.QueryNode(string.Empty, group, ((AddressMatcher.NodeGroup)(null)), AddressMatcher.SubstituteKind.AllBits);
+                AddressMatcher.QueryNode root = new AddressMatcher.QueryNode(string.Empty, group, null, AddressMatcher.SubstituteKind.AllBits);
                 root.IsOriginalPath = true;
                 this.Nodes.Insert(0, root);
             }

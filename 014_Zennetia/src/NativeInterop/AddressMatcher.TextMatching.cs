@@ -127,7 +127,7 @@ namespace NativeInterop {
             bool complete;
             // Matches a single character with every substitute kind allowed, adding the current
             // node onto the given chain.
-            return this.MatchCandidates(character.ToString(), (EditDistance2.IncrementalState)null, span, SubstituteKind.AllBits, kind, ChainLink.Extend(span.NodeIndex, chain), options, BindOptions.None, ref found, out complete, (StreetAddress2)null, (AddressGroup)null, edits);
+            return this.MatchCandidates(character.ToString(), null, span, SubstituteKind.AllBits, kind, ChainLink.Extend(span.NodeIndex, chain), options, BindOptions.None, ref found, out complete, null, null, edits);
         }
         public System.Collections.Generic.List<TextMatch> MatchAddress(NodeSpan span, SubstituteKind allowedKinds, SubstituteKind kind, Zennetia.SyraLor.Normalization.AddressFormatFlags formatFlags, StreetAddress2 address, AddressGroup group) {
             bool found = false;
@@ -141,13 +141,13 @@ namespace NativeInterop {
             bool complete;
             // Matches with empty text, partial matches, missing numbers and prefix treatment
             // enabled, and noise skipping turned off.
-            return this.MatchCandidates(string.Empty, (EditDistance2.IncrementalState)null, span, allowedKinds, kind, (ChainLink)null, options, BindOptions.None, ref found, out complete, address, group, (System.Collections.Generic.List<MatchScore>)null);
+            return this.MatchCandidates(string.Empty, null, span, allowedKinds, kind, null, options, BindOptions.None, ref found, out complete, address, group, null);
         }
         public System.Collections.Generic.List<TextMatch> MatchText(string text, EditDistance2.IncrementalState state, NodeSpan span, int offset, SubstituteKind allowedKinds, SubstituteKind kind, MatchOptions options, BindOptions bindOptions, bool continueChain, bool requireComplete, out bool anyPartial, out bool anyTruncated, StreetAddress2 address = null, AddressGroup group = null) {
             anyTruncated = false;
             string matchedText = string.Empty;
             anyPartial = false;
-            System.Collections.Generic.List<TextMatch> current = new System.Collections.Generic.List<TextMatch> { new TextMatch(span, ErrorBudget.Empty, state, (ChainLink)null, 0, false, options.RequireStreetType, address, group, options.UseLocalityHints, options.StrictOrder, bindOptions, false, (System.Collections.Generic.List<MatchScore>)null)};
+            System.Collections.Generic.List<TextMatch> current = new System.Collections.Generic.List<TextMatch> { new TextMatch(span, ErrorBudget.Empty, state, null, 0, false, options.RequireStreetType, address, group, options.UseLocalityHints, options.StrictOrder, bindOptions, false, null)};
             System.Collections.Generic.List<TextMatch> fallback = new System.Collections.Generic.List<TextMatch>();
             bool partial, truncated;
             string[] words = AddressMatcher.SplitWords(text);
