@@ -36,8 +36,7 @@ namespace NativeInterop {
                         || (!span.HasNode 
                         || (0 != childSpans.Length)))) {
                 group = this.SplitNode(state.Node, span);
-                AddressMatcher.NodeSpan[] spansToAttach = childSpans;
-                foreach (AddressMatcher.NodeSpan childSpan in spansToAttach) {
+                foreach (AddressMatcher.NodeSpan childSpan in childSpans) {
                     group.AddChild(this.Nodes[childSpan.NodeIndex]);
                 }
             }
@@ -72,8 +71,7 @@ namespace NativeInterop {
                 result.Add(AddressMatcher.MaxIndex);
                 return;
             }
-            System.Collections.Generic.List<AddressMatcher.QueryNode> children = node.Group.Children;
-            foreach (AddressMatcher.QueryNode child in children) {
+            foreach (AddressMatcher.QueryNode child in node.Group.Children) {
                 // An empty node with no edits and no mid-substitution bits is only a connector, so
                 // the walk goes through it instead of recording it.
                 if ((((child.Query.Length == 0) 
