@@ -236,7 +236,7 @@ namespace NativeInterop
             {
                 kind = EntryKind.NoUTurn;
             }
-            AddressMatch match = this.SeedTreeNode(
+            return this.SeedTreeNode(
                                             source, kind,
                                             segmentId,
                                             offset, reverse, result,
@@ -249,7 +249,6 @@ namespace NativeInterop
                                             matchedText,
                                             source.ComponentKind,
                                             componentKind);
-            return match;
         }
 
         private List<RouteSearcher.AddressMatch>
@@ -344,8 +343,7 @@ namespace NativeInterop
                     // used as the span.
                     if (!span.IsOptional)
                     {
-                        bool targetOptional = target.IsOptional;
-                        if (!targetOptional)
+                        if (!target.IsOptional)
                         {
                             continue;
                         }

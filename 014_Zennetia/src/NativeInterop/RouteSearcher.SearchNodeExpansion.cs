@@ -134,7 +134,6 @@ namespace NativeInterop
             {
                 // A parent ref with no entry yet starts at zero passages.
                 uint count =
-                    (uint)
                         (options.PassageCounts.ContainsKey(parentRef)
                             ? options.PassageCounts[parentRef]
                             : 0);

@@ -32,8 +32,7 @@ namespace NativeInterop
             {
                 scores = scores == null ? new List<MatchScore>() : new List<MatchScore>(scores);
                 scores.AddRange(search.Budget.BuildCandidates(8));
-                int fuzzyErrors = budget.FuzzyErrors;
-                budget = AddressMatcher.ErrorBudget.Empty.AddFuzzy(fuzzyErrors);
+                budget = AddressMatcher.ErrorBudget.Empty.AddFuzzy(budget.FuzzyErrors);
             }
             var child = new AddressMatch
             {

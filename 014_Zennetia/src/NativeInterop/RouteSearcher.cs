@@ -224,11 +224,8 @@ GeocodingCancellation.CancelToken cancelToken, AddressMatcher.SubstituteKind fil
             // options.MaxCost bound it, and cancellation or stopped ends it between candidates.
             while (Candidates.Count > 0 && !stopped && !cancellation.IsCancelled && options.TotalCost <= maxCost && options.TotalCost <= options.MaxCost)
             {
-                // The queue is read into a local before the dequeue, and that same queue object is
-                // passed to ExpandCandidate.
-                var currentCandidates = Candidates;
                 AddressMatch best = Candidates.Dequeue();
-                ExpandCandidate(currentCandidates, best);
+                ExpandCandidate(Candidates, best);
                 
             }
 
