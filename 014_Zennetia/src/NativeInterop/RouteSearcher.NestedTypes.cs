@@ -221,12 +221,12 @@ namespace NativeInterop {
             /// <summary>
             /// The names the search steps use for the kinds: a label walk (Expand, ExpandSide in a
             /// subtrie), a leaf's location tree (Complete), a skip that goes on matching roads
-            /// (Skip2) and a reversed transfer (Transfer).
+            /// (Skip) and a reversed transfer (Transfer).
             /// </summary>
             Expand = NoLeftTurn,
             ExpandSide = NoStraight,
             Complete = Toll,
-            Skip2 = NoRightTurn,
+            Skip = NoRightTurn,
             Transfer = NoUTurn,
         }
         /// private sealed class CandidateEvaluator

@@ -104,7 +104,7 @@ namespace NativeInterop {
                     }
                 } else {
                     offset = header.SkipCost;
-                    kind = EntryKind.Skip2;
+                    kind = EntryKind.Skip;
                     if ((nodeFlags & AddressMatcher.SubstituteKind.ParentSubstitute) > 0) {
                         var filter = new ExclusionFilter();
                         filter.Origin = graph.Nodes[target.NodeIndex];
@@ -237,7 +237,7 @@ namespace NativeInterop {
 
         private bool MarkVisited(AddressMatch subject, Set<ulong> visited) {
             // Only states that have consumed nothing or that sit inside a label walk are
-            // deduplicated; Complete and Skip2 states with consumed text always pass through, so
+            // deduplicated; Complete and Skip states with consumed text always pass through, so
             // the same trie position can be queued more than once by those kinds.
             if (subject.ConsumedLength == 0 || subject.Kind == EntryKind.Expand || subject.Kind == EntryKind.ExpandSide) {
                 var keys = ToSearchKeys(ref subject.Node, subject.Offset, subject.IsSubtrie);
