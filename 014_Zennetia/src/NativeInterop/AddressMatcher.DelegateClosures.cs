@@ -17,7 +17,7 @@ namespace NativeInterop
 			internal static System.Action<AddressMatcher.QueryNode> NoOpAction;
 			internal static System.Converter<AddressMatcher.QueryNode, string> ToText;
 			internal static System.Converter<MatchScore, string> ToLabel;
-			internal System.Collections.Generic.List<AddressMatcher.QueryNode> FindAllNodes(AddressMatcher.NodeGroup group)
+			internal System.Collections.Generic.List<AddressMatcher.QueryNode> FindSoleSubstitution(AddressMatcher.NodeGroup group)
 			{
 				// Keeps the children for which IsPassable holds, and the predicate is created once
 				// and cached in the static field. The result is never more than one node.

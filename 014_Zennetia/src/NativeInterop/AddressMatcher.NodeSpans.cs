@@ -471,9 +471,9 @@ namespace NativeInterop
 				get { return FirstChild != null ? new List<QueryNode> { FirstChild } : new List<QueryNode>(); }
 			}
 
-			public List<QueryNode> SecondNodes
+			public List<QueryNode> SoleSubstitutionNodes
 			{
-				get { return DelegateCache.Instance.FindAllNodes(this); }
+				get { return DelegateCache.Instance.FindSoleSubstitution(this); }
 			}
 
 			public List<QueryNode> AllNodes

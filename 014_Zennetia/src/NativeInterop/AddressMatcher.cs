@@ -329,7 +329,7 @@ namespace NativeInterop
         {
             // When there are no expanded cursors the span is left unchanged; otherwise the first
             // one replaces it.
-            var spans = ExpandCursors(span, _ => _.SecondNodes);
+            var spans = ExpandCursors(span, _ => _.SoleSubstitutionNodes);
             if(spans.Count > 0)
             {
                 span =   spans[0];
