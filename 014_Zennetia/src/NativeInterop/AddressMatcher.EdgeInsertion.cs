@@ -351,22 +351,20 @@ namespace NativeInterop
         }
         public void AddBranch(int start, int length, bool isTerminal, bool isCompound, object extraData)
         {
-            var terminal = isTerminal;
-            var compound = isCompound;
             NodeSpan[] startPath;
             var startSpan = AdvanceSpan(Root, start, out startPath);
 
             var node = new QueryNode(string.Empty);
             node.ExtraData = extraData;
-            ExpandSpan(ref startSpan, node, ref terminal,
-                                      ref compound);
+            ExpandSpan(ref startSpan, node, ref isTerminal,
+                                      ref isCompound);
 
             NodeSpan[] endPath;
             // The end is measured from the start span, so length is counted from start.
             var endSpan = AdvanceSpan(startSpan, length, out endPath);
             // The last argument tells LinkNode whether the branch began exactly on a node
             // boundary.
-            LinkNode(ref endSpan, node, terminal, compound,
+            LinkNode(ref endSpan, node, isTerminal, isCompound,
                             startSpan.Offset == 0);
         }
         private void ExpandSpan(ref NodeSpan span, QueryNode node, ref bool isTerminal, ref bool isCompound)
