@@ -68,9 +68,8 @@ namespace NativeInterop
             var checker = new OverlapChecker();
             checker.Text = text;
             checker.Matches = matches;
-            var filtered = checker.Matches.FindAll(
+            return checker.Matches.FindAll(
                 new Predicate<AddressCandidate>(checker.IsOverlapping));
-            return filtered;
         }
         public List<AddressCandidate> QueryMatches(string text, int offset, List<AddressCandidate> matches, NameLookup lookup, bool partial, int errorLimit)
         {

@@ -297,8 +297,7 @@ namespace NativeInterop
 			List<QueryNode> queryInfoNodes = ret.Nodes.FindAll(delegate(QueryNode qi) { return qi.IsOriginalPath; });
 			
 			// get next query info node
-			NodeGroup edge = null;
-			edge = source.Nodes[span.NodeIndex].Group;
+			NodeGroup edge = source.Nodes[span.NodeIndex].Group;
 			
 			sourceToCopyIndexes = new Dictionary<int, int>();
 			
