@@ -13,8 +13,8 @@ namespace Zalnetec.Overpass
         public static Dictionary<ulong, OverpassApiQueryResult.ElementCoordinates> FindIntersections(List<OverpassApiQueryResult.Element> elements)
         {
             // Pairs each node id with its coordinates by index; Zip stops at the shorter list.
-            // Despite the name, this keeps nodes seen more than once, in one way or across ways.
-            var firstAndLastNodeCoordinates = from element in elements
+            // This keeps nodes seen more than once, in one way or across ways.
+            var repeatedNodeCoordinates = from element in elements
                                                    from node in element.NodeIds.Zip(element.NodeCoordinates, (nodeId, nodeCoordinates) => (nodeId, nodeCoordinates))
                                                    group node by node.nodeId into nodeGroup
                                                    where nodeGroup.Count() > 1
@@ -28,7 +28,7 @@ namespace Zalnetec.Overpass
 
             // Regrouping by id drops duplicates between both sets; the first coordinates seen for
             // an id win.
-            return firstAndLastNodeCoordinates
+            return repeatedNodeCoordinates
                 .Concat(firstAndLastNodeWithCoordinates)
                 .GroupBy(node => node.Item1)
                 .ToDictionary(nodeGroup => nodeGroup.Key, nodeGroup => nodeGroup.First().Item2);
