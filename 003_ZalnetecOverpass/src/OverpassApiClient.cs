@@ -37,8 +37,7 @@ namespace Zalnetec.Overpass
                     throw new OverpassApiClientException(responseContent);
                 }
 
-                var queryResult = JsonConvert.DeserializeObject<T>(responseContent);
-                return queryResult;
+                return JsonConvert.DeserializeObject<T>(responseContent);
             }
             catch (Exception exception)
             {
