@@ -29,10 +29,10 @@ namespace Zalnetec.Gip
 			// expects.
 			GipDataSetValidator.ValidateDataSetDirectoryStructure(gipDataSetPath);
 			_gipDataSetPath = gipDataSetPath;
-			_linkToWayNamesFilePath = Path.Combine(gipDataSetPath, "idf_LINK_2_WAY_NAMES.txt");
-			_wayNamesFilePath = Path.Combine(gipDataSetPath, "idf_WAY_NAMES.txt");
+			_linkToWayNamesFilePath = Path.Combine(gipDataSetPath, GipDataSetConstants.LinkToWayNamesFileName);
+			_wayNamesFilePath = Path.Combine(gipDataSetPath, GipDataSetConstants.WayNamesFileName);
 			// A null limit falls back to 250000 segments per query.
-			_maxAllowedLinkCount = maxAllowedLinkCount ?? 250000;
+			_maxAllowedLinkCount = maxAllowedLinkCount ?? GipDataSetConstants.DefaultMaxAllowedLinkCount;
 		}
 
 		public GipDataSetVersion GetDataSetVersion()
@@ -64,7 +64,7 @@ namespace Zalnetec.Gip
 			EnsureDataSourceIsInitialized();
 
 			var dataSetLinks = new List<GipDataSetLink>();
-			var linkLayer = _dataSource.GetLayerByName("LINK");
+			var linkLayer = _dataSource.GetLayerByName(GipDataSetConstants.LayerNameLink);
 			var query = GetGipFilterQuery(filter);
 
 			linkLayer.SetAttributeFilter(query);
@@ -120,7 +120,7 @@ namespace Zalnetec.Gip
 			EnsureDataSourceIsInitialized();
 
 			var dataSetNodes = new List<GipDataSetNode>();
-			var nodeLayer = _dataSource.GetLayerByName("NODE");
+			var nodeLayer = _dataSource.GetLayerByName(GipDataSetConstants.LayerNameNode);
 
 			// Quotes are doubled so that each id stays a single string literal. An empty
 			// collection produces "IN ()", which the driver may reject.
@@ -304,7 +304,7 @@ namespace Zalnetec.Gip
 			// GDAL drivers must be registered before Ogr.Open can recognize the file.
 			GdalBase.ConfigureAll();
 			
-			_dataSource = Ogr.Open(Path.Combine(_gipDataSetPath, "gip_network_behoerde.gpkg"), 0);
+			_dataSource = Ogr.Open(Path.Combine(_gipDataSetPath, GipDataSetConstants.GipNetworkRepository), 0);
 
 			GipDataSetValidator.ValidateLayers(GetLayerNames());
 		}
