@@ -96,17 +96,17 @@ public sealed class GipService
             // The indexer throws KeyNotFoundException if a link's regional code is missing from
             // the lookup table.
             link.City = regionalCodeLookupTable[link.RegionalCode];
-            linkToWayNames.TryGetValue(link.ObjectId, out var wayObjectIds2);
+            linkToWayNames.TryGetValue(link.ObjectId, out var linkWayObjectIds);
             // Links without any way-name mapping keep StreetNames as null rather than an empty
             // set.
-            if (wayObjectIds2 is not null)
+            if (linkWayObjectIds is not null)
             {
                 link.StreetNames = new HashSet<string>();
-                foreach (var wayObjectId2 in wayObjectIds2)
+                foreach (var linkWayObjectId in linkWayObjectIds)
                 {
                     // Way ids with no entry in the way-name file are skipped, so StreetNames can
                     // end up empty.
-                    if (wayNames.TryGetValue(wayObjectId2, out var wayName))
+                    if (wayNames.TryGetValue(linkWayObjectId, out var wayName))
                     {
                         link.StreetNames.Add(wayName);
                     }
