@@ -57,48 +57,48 @@ namespace Zalnetec.Utils.Extensions
             int length1 = string1.Length;
             int length2 = string2.Length;
 
-            // d[i, j] holds the distance between the first i characters of string1 and the first j
-            // of string2; this uses O(n·m) memory.
-            var d = new int[length1 + 1, length2 + 1];
+            // matrix[i, j] holds the distance between the first i characters of string1 and the
+            // first j of string2; this uses O(n·m) memory.
+            var matrix = new int[length1 + 1, length2 + 1];
 
             int cost;
 
-            for (int i = 0; i <= d.GetUpperBound(0); i += 1)
+            for (int i = 0; i <= matrix.GetUpperBound(0); i += 1)
             {
-                d[i, 0] = i;
+                matrix[i, 0] = i;
             }
 
-            for (int i = 0; i <= d.GetUpperBound(1); i += 1)
+            for (int i = 0; i <= matrix.GetUpperBound(1); i += 1)
             {
-                d[0, i] = i;
+                matrix[0, i] = i;
             }
 
-            for (int i = 1; i <= d.GetUpperBound(0); i += 1)
+            for (int i = 1; i <= matrix.GetUpperBound(0); i += 1)
             {
-                for (int j = 1; j <= d.GetUpperBound(1); j += 1)
+                for (int j = 1; j <= matrix.GetUpperBound(1); j += 1)
                 {
                     if (string1[i - 1] == string2[j - 1])
                         cost = 0;
                     else
                         cost = 1;
 
-                    int del = d[i - 1, j] + 1;
-                    int ins = d[i, j - 1] + 1;
-                    int sub = d[i - 1, j - 1] + cost;
+                    int del = matrix[i - 1, j] + 1;
+                    int ins = matrix[i, j - 1] + 1;
+                    int sub = matrix[i - 1, j - 1] + cost;
 
-                    d[i, j] = Math.Min(del, Math.Min(ins, sub));
+                    matrix[i, j] = Math.Min(del, Math.Min(ins, sub));
 
                     // Adjacent transposition, which counts as one edit, so "ab" to "ba" is 1; this
                     // is the restricted variant, so no substring is edited twice.
                     if (i > 1 && j > 1 && string1[i - 1] == string2[j - 2] && string1[i - 2] == string2[j - 1])
                     {
-                        d[i, j] = Math.Min(d[i, j], d[i - 2, j - 2] + cost);
+                        matrix[i, j] = Math.Min(matrix[i, j], matrix[i - 2, j - 2] + cost);
                     }
 
                 }
             }
 
-            return d[d.GetUpperBound(0), d.GetUpperBound(1)];
+            return matrix[matrix.GetUpperBound(0), matrix.GetUpperBound(1)];
         }
 
         /// <summary>
