@@ -365,8 +365,7 @@ namespace Zalnetec.Utils.Extensions
 
         public static string ToInvariantString(this double value, int decimals)
         {
-            double value2 = Math.Round(value, decimals);
-            return value2.ToInvariantString();
+            return Math.Round(value, decimals).ToInvariantString();
         }
 
         public static bool IsEmail(this string email)
