@@ -39,9 +39,9 @@ namespace Zalnetec.Utils.Extensions
         public static void RemoveRange<T>(this IList<T> list, IReadOnlyCollection<T> range)
             where T : class
         {
-            foreach (T index in range)
+            foreach (T item in range)
             {
-                list.Remove(index);
+                list.Remove(item);
             }
         }
 
