@@ -19,8 +19,8 @@ namespace Zalnetec.Utils.Extensions
 
             if (resultStringBuilder.Length > 0)
             {
-                // Calls the IList RemoveLast, which a StringBuilder does not implement; this
-                // relies on an extension defined elsewhere to drop the trailing separator.
+                // Drops the trailing separator through the StringBuilder RemoveLast of
+                // SystemTextExtensions, not the IList one below.
                 resultStringBuilder.RemoveLast();
             }
 
