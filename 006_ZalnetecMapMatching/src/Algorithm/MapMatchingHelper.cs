@@ -203,7 +203,7 @@ namespace Zalnetec.MapMatching.Algorithm
         {
             // The box spans halfParallelWidth ahead and behind the junction along the bearing and
             // halfOrthogonalWidth to each side.
-            LatLon backwards, parallelMin, parallelPlus, orthogonalMin, orthogonalPlus, backwardsOrthogonalPlus;
+            LatLon backwards, forwardsOrthogonalMin, backwardsOrthogonalMin, forwards, forwardsOrthogonalPlus, backwardsOrthogonalPlus;
             double backbearing = bearing;
             double orthoPlusBearing = 0;
             double orthoMinBearing = 0;
@@ -224,15 +224,15 @@ namespace Zalnetec.MapMatching.Algorithm
             if (orthoMinBearing < 0)
                 orthoMinBearing += 360;
 
-            orthogonalMin = MathUtil.MoveAhead(junctionPoint, bearing, halfParallelWidth, DistanceUnit.METERS);
+            forwards = MathUtil.MoveAhead(junctionPoint, bearing, halfParallelWidth, DistanceUnit.METERS);
             backwards = MathUtil.MoveAhead(junctionPoint, backbearing, halfParallelWidth, DistanceUnit.METERS);
 
-            parallelMin = MathUtil.MoveAhead(orthogonalMin, orthoMinBearing, halfOrthogonalWidth, DistanceUnit.METERS);
-            parallelPlus = MathUtil.MoveAhead(backwards, orthoMinBearing, halfOrthogonalWidth, DistanceUnit.METERS);
+            forwardsOrthogonalMin = MathUtil.MoveAhead(forwards, orthoMinBearing, halfOrthogonalWidth, DistanceUnit.METERS);
+            backwardsOrthogonalMin = MathUtil.MoveAhead(backwards, orthoMinBearing, halfOrthogonalWidth, DistanceUnit.METERS);
 
-            orthogonalPlus = MathUtil.MoveAhead(orthogonalMin, orthoPlusBearing, halfOrthogonalWidth, DistanceUnit.METERS);
+            forwardsOrthogonalPlus = MathUtil.MoveAhead(forwards, orthoPlusBearing, halfOrthogonalWidth, DistanceUnit.METERS);
             backwardsOrthogonalPlus = MathUtil.MoveAhead(backwards, orthoPlusBearing, halfOrthogonalWidth, DistanceUnit.METERS);
-            return new BoundingBox(new LatLon[] { parallelMin, parallelPlus, backwardsOrthogonalPlus, orthogonalPlus });
+            return new BoundingBox(new LatLon[] { forwardsOrthogonalMin, backwardsOrthogonalMin, backwardsOrthogonalPlus, forwardsOrthogonalPlus });
 
         }
 
