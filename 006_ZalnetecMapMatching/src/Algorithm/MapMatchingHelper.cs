@@ -99,9 +99,9 @@ namespace Zalnetec.MapMatching.Algorithm
         /// </summary>
         public static double CalculateQuddusScore(IMapMatchingPoint wp, LatLon streetSegmentStart, LatLon streetSegmentEnd)
         {
-            double w = 10;
-            double weight1 = w * 5;
-            double weight2 = w * 2;
+            double baseWeight = 10;
+            double headingWeight = baseWeight * 5;
+            double positionWeight = baseWeight * 2;
 
             double orthogonalScore = 0;
             double parallelScore = 0;
@@ -116,7 +116,7 @@ namespace Zalnetec.MapMatching.Algorithm
                 );
 
 
-            double parallelAngleScore = weight1 * Math.Cos(MathUtil.ToRadians(headingDifference));
+            double parallelAngleScore = headingWeight * Math.Cos(MathUtil.ToRadians(headingDifference));
 
             double absolutDistance = MathUtil.DistanceFromPointToLine(wp.Position, streetSegmentStart, streetSegmentEnd, DistanceUnit.METERS);
             double orthogonalDistanceFactor = 1.0;
@@ -128,11 +128,11 @@ namespace Zalnetec.MapMatching.Algorithm
             else if (absolutDistance > 100)
                 orthogonalDistanceFactor = -1;
 
-            orthogonalScore = w * orthogonalDistanceFactor;
+            orthogonalScore = baseWeight * orthogonalDistanceFactor;
 
 
             double secondHeadingDifference = MathUtil.HeadingDiff(streetSegmentHeading, MathUtil.GetHeading(streetSegmentStart, wp.Position));
-            parallelScore = weight2 * Math.Cos(MathUtil.ToRadians(secondHeadingDifference));
+            parallelScore = positionWeight * Math.Cos(MathUtil.ToRadians(secondHeadingDifference));
 
 
             return parallelAngleScore + orthogonalScore + parallelScore;
