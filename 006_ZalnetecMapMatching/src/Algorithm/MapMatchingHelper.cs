@@ -14,9 +14,9 @@ namespace Zalnetec.MapMatching.Algorithm
 
         
 
-        public MapMatchingHelper(StreetQueryHelper sqh)
+        public MapMatchingHelper(StreetQueryHelper streetQueryHelper)
         {
-            this.streetQueryHelper = sqh;
+            this.streetQueryHelper = streetQueryHelper;
         }
 
 
