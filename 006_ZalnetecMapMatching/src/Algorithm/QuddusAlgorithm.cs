@@ -53,11 +53,11 @@ namespace Zalnetec.MapMatching.Algorithm
             {
                 // The first point is projected onto the best link near the nearest junction within
                 // MAX_DISTANCE_TO_NEAREST_JUNCTION.
-                var streetLinks1 = StreetQueryHelper.GetLinksWithNearestJunction(SourceTracking[0].Position, MAX_DISTANCE_TO_NEAREST_JUNCTION, RoadNetwork, out lastJunctionPoint);
-                state.CurrentStreetLink = MapMatchingHelper.GetBestStreetLink(streetLinks1, SourceTracking[0], out pointIndex);
-                var sourcePoint = SourceTracking[0].CreateCopy();
-                sourcePoint.Position = MathUtil.ClosestPoint(SourceTracking[0].Position, state.CurrentStreetLink.Points[pointIndex], state.CurrentStreetLink.Points[pointIndex + 1]);
-                state.TemporaryMapMatchingResult.AddPointPair(SourceTracking[0], sourcePoint, state.CurrentStreetLink);
+                var startStreetLinks = StreetQueryHelper.GetLinksWithNearestJunction(SourceTracking[0].Position, MAX_DISTANCE_TO_NEAREST_JUNCTION, RoadNetwork, out lastJunctionPoint);
+                state.CurrentStreetLink = MapMatchingHelper.GetBestStreetLink(startStreetLinks, SourceTracking[0], out pointIndex);
+                var projectedStartPoint = SourceTracking[0].CreateCopy();
+                projectedStartPoint.Position = MathUtil.ClosestPoint(SourceTracking[0].Position, state.CurrentStreetLink.Points[pointIndex], state.CurrentStreetLink.Points[pointIndex + 1]);
+                state.TemporaryMapMatchingResult.AddPointPair(SourceTracking[0], projectedStartPoint, state.CurrentStreetLink);
                 state.NextWaypoint = 1;
             }
 
