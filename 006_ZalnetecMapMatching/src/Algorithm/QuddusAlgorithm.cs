@@ -75,7 +75,7 @@ namespace Zalnetec.MapMatching.Algorithm
                 var trackingPointBefore = SourceTracking[i - 1];
                 var nextTrackingPoint = SourceTracking[i + 1];
 
-                double angelOfLink = MathUtil.GetHeading(state.CurrentStreetLink.FirstPoint, state.CurrentStreetLink.LastPoint);
+                double angleOfLink = MathUtil.GetHeading(state.CurrentStreetLink.FirstPoint, state.CurrentStreetLink.LastPoint);
 
                 // A new link is searched when the track turns more than 45°, the heading changes
                 // more than 45°, or the point lies outside the angular span of the current link's
@@ -83,8 +83,8 @@ namespace Zalnetec.MapMatching.Algorithm
                 if (Math.Abs(MathUtil.HeadingDiff(MathUtil.GetHeading(trackingPointBefore.Position, currentTrackingPoint.Position),
                     MathUtil.GetHeading(currentTrackingPoint.Position, nextTrackingPoint.Position))) > MAX_CHANGE_FOR_ANGLE ||
                     Math.Abs(MathUtil.HeadingDiff(trackingPointBefore.Heading, currentTrackingPoint.Heading)) > MAX_CHANGE_FOR_ANGLE ||
-                    Math.Abs(MathUtil.HeadingDiff(angelOfLink, MathUtil.GetHeading(state.CurrentStreetLink.FirstPoint, currentTrackingPoint.Position))) > MAX_ANGLE_BETWEEN_WP_AND_SL ||
-                    Math.Abs(MathUtil.HeadingDiff(MathHelper.RevertAngle(angelOfLink), MathUtil.GetHeading(state.CurrentStreetLink.LastPoint, currentTrackingPoint.Position))) > MAX_ANGLE_BETWEEN_WP_AND_SL)
+                    Math.Abs(MathUtil.HeadingDiff(angleOfLink, MathUtil.GetHeading(state.CurrentStreetLink.FirstPoint, currentTrackingPoint.Position))) > MAX_ANGLE_BETWEEN_WP_AND_SL ||
+                    Math.Abs(MathUtil.HeadingDiff(MathHelper.RevertAngle(angleOfLink), MathUtil.GetHeading(state.CurrentStreetLink.LastPoint, currentTrackingPoint.Position))) > MAX_ANGLE_BETWEEN_WP_AND_SL)
                 {
                     var streetLinks = StreetQueryHelper.GetLinksWithNearestJunction(currentTrackingPoint.Position, MAX_DISTANCE_TO_NEAREST_JUNCTION, RoadNetwork, out lastJunctionPoint);
 
