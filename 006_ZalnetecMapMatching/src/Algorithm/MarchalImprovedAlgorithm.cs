@@ -121,7 +121,7 @@ namespace Zalnetec.MapMatching.Algorithm
 
             // DateTime ticks are 100 ns, so 10,000,000 ticks make one second; with 20 seconds the
             // split threshold is 200,000,000 ticks.
-            long maxTimePointDifference = 10000000L * SECONDS_BETWEEN_POINTS_TO_SPLIT;
+            long maxTimePointDifference = TimeSpan.TicksPerSecond * SECONDS_BETWEEN_POINTS_TO_SPLIT;
 
             List<Zalnetec.MapMatching.Domain.Path> extendedPathList = new List<Zalnetec.MapMatching.Domain.Path>();
             // When resuming, lastPoint is the waypoint just before the one to be processed, so the
@@ -442,7 +442,7 @@ namespace Zalnetec.MapMatching.Algorithm
                     bestPathScore = state.CurrentPaths[0].PathScore;
                 }
             }
-            long maxTimePointDifference = 10000000L * SECONDS_BETWEEN_POINTS_TO_SPLIT;
+            long maxTimePointDifference = TimeSpan.TicksPerSecond * SECONDS_BETWEEN_POINTS_TO_SPLIT;
 
             List<Zalnetec.MapMatching.Domain.Path> extendedPathList = new List<Zalnetec.MapMatching.Domain.Path>();
             IMapMatchingTimePoint lastPoint = (IMapMatchingTimePoint)(state.NextWaypoint > 0 ? SourceTracking[state.NextWaypoint - 1] : SourceTracking[0]);
