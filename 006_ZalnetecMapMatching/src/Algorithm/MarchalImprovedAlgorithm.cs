@@ -713,17 +713,17 @@ namespace Zalnetec.MapMatching.Algorithm
                     throw new Exception("[BridgeTooShortLinks]: The Last StreetLink isn't connected to the last junction point!");
                 }
 
-                List<IMapMatchingLink> reachesAttJunction = null;
+                List<IMapMatchingLink> linksAtNextJunction = null;
                 if (MatchToRoadNetwork)
                 {
-                    reachesAttJunction = streetQueryHelper.GetStreetGroupsForJunction(nextJunctionPoint, RoadNetwork);
+                    linksAtNextJunction = streetQueryHelper.GetStreetGroupsForJunction(nextJunctionPoint, RoadNetwork);
                 }
                 else
                 {
-                    reachesAttJunction = streetQueryHelper.GetStreetGroupsForJunction(nextJunctionPoint);
+                    linksAtNextJunction = streetQueryHelper.GetStreetGroupsForJunction(nextJunctionPoint);
                 }
 
-                foreach (IMapMatchingLink twinSlg in reachesAttJunction)
+                foreach (IMapMatchingLink twinSlg in linksAtNextJunction)
                 {
                     if (!extendedSlg.Equals(twinSlg))
                     {
