@@ -132,8 +132,7 @@ namespace Zalnetec.MapMatching.Algorithm
 
                 if (!isFirstPoint)
                 {
-                    LatLon previousCoordinate = currentTrackingPoint.Position;
-                    currentContinuousDistanceMatched = previousCoordinate.QuickDistanceTo(trackingPointBefore.Position, DistanceUnit.Meter);
+                    currentContinuousDistanceMatched = currentTrackingPoint.Position.QuickDistanceTo(trackingPointBefore.Position, DistanceUnit.Meter);
                     currentDistanceMatched = currentDistanceMatched + currentContinuousDistanceMatched;
                 }
 
