@@ -26,12 +26,12 @@ namespace Zalnetec.MapMatching.GIS
             // Corners are built from the north and south points, offset by maxDistance east and
             // west. This gives a square of side twice maxDistance around the point.
             LatLon pN = MathUtil.MoveAhead(point, 0, maxDistance, DistanceUnit.Feet);
-            LatLon pW = MathUtil.MoveAhead(pN, 270, maxDistance, DistanceUnit.Feet);
-            LatLon pE = MathUtil.MoveAhead(pN, 90, maxDistance, DistanceUnit.Feet);
+            LatLon pNW = MathUtil.MoveAhead(pN, 270, maxDistance, DistanceUnit.Feet);
+            LatLon pNE = MathUtil.MoveAhead(pN, 90, maxDistance, DistanceUnit.Feet);
             LatLon pS = MathUtil.MoveAhead(point, 180, maxDistance, DistanceUnit.Feet);
             LatLon pSW = MathUtil.MoveAhead(pS, 270, maxDistance, DistanceUnit.Feet);
 
-            BoundingBox boundingBox = new BoundingBox(new LatLon[4] { pW, pE, pSW, pW });
+            BoundingBox boundingBox = new BoundingBox(new LatLon[4] { pNW, pNE, pSW, pNW });
             List<IMapMatchingLink> links = new List<IMapMatchingLink>();
             // A link is kept as soon as any one of its vertices lies inside the box. Segments that
             // cross the box with no vertex inside are not found.
