@@ -661,20 +661,20 @@ namespace Esri.ArcGISRuntime.UI.Controls
                 ApplyPendingResize();
 
             renderBegin = renderEnd = -1;
-            var a = Stopwatch.GetTimestamp();
+            var frameBegin = Stopwatch.GetTimestamp();
 
             CoreGeoView.Pulse();
 
             // Log all metrics to ETW (exposes to Performance Monitor/PerfView)
             if (RenderingMetrics.Log.IsEnabled())
             {
-                var b = Stopwatch.GetTimestamp();
+                var frameEnd = Stopwatch.GetTimestamp();
 
                 // normalize to milliseconds
                 var freq = 1000.0 / Stopwatch.Frequency;
 
-                RenderingMetrics.Log.FrameMetrics(a * freq, // FrameBegin
-                    b * freq, // FrameEnd
+                RenderingMetrics.Log.FrameMetrics(frameBegin * freq, // FrameBegin
+                    frameEnd * freq, // FrameEnd
                     renderBegin > 0 ? renderBegin * freq : -1, // RenderBegin
                     renderEnd > 0 ? renderEnd * freq : -1,     // RenderEnd
                     (long)CoreGeoView.Handle);
