@@ -2529,11 +2529,11 @@ namespace Esri.ArcGISRuntime.UI.Controls
             var internalWidth = (int)(width * scale);
             var internalHeight = (int)(height * scale);
 
-            var s = GetCoreViewSize();
+            var coreViewSize = GetCoreViewSize();
 
             // Queues a resize only when the pixel size actually differs, or when the core has no
             // size yet.
-            if (s == Size.Empty || internalWidth != s.Width || internalHeight != s.Height)
+            if (coreViewSize == Size.Empty || internalWidth != coreViewSize.Width || internalHeight != coreViewSize.Height)
                 SetPendingResize(internalWidth, internalHeight, GetScaleFactor());
         }
 
