@@ -1807,10 +1807,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
         /// </summary>
         private UserInteractionHandler CreateInteractionHandler()
         {
-            UserInteractionHandler result = null;
-            
-            result = new DesktopDeviceInteractionHandler(this);
-            return result;
+            return new DesktopDeviceInteractionHandler(this);
         }
 
         /// <summary>
