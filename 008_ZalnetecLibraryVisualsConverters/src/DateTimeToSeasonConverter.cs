@@ -57,12 +57,12 @@ namespace Zalnetec.Library.Visuals.Converters
             if (dateTokenized == null || String.IsNullOrEmpty(dateTokenized.ElementAt(1)))
                 throw new FormatException("Der eingegeben Wert ist nicht gültig. Geben Sie ein Datum mit dem Format 'dd.MM.', 'dd,MM,' oder 'dd-MM' ein.");
 
-            DateTime value2;
+            DateTime seasonDate;
             try
             {
                 // The year is fixed at 1000 so only day and month carry meaning; 1000 is not a
                 // leap year, so 29 February throws ArgumentOutOfRangeException.
-                value2 = new DateTime(1000, Int32.Parse(dateTokenized[1]), Int32.Parse(dateTokenized[0]));
+                seasonDate = new DateTime(1000, Int32.Parse(dateTokenized[1]), Int32.Parse(dateTokenized[0]));
             }
             catch (Exception ex)
             {
@@ -70,7 +70,7 @@ namespace Zalnetec.Library.Visuals.Converters
                 throw ex;
             }
 
-            return value2;
+            return seasonDate;
         }
     }
 }
