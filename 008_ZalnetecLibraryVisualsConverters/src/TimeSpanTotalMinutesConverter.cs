@@ -51,8 +51,7 @@ namespace Zalnetec.Library.Visuals.Converters
                 if (Nullable.GetUnderlyingType(targetType) != null && String.IsNullOrWhiteSpace(value as String))
                     return TimeSpan.Zero;
 
-                var outputValue = TimeSpan.FromMinutes(value.ToString().ToDouble());
-                return outputValue;
+                return TimeSpan.FromMinutes(value.ToString().ToDouble());
             }
             catch (Exception)
             {
