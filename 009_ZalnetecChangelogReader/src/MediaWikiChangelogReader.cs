@@ -34,7 +34,7 @@ namespace Zalnetec.Changelog.Reader
             doc.Load(stream, Encoding.UTF8);
 
             //create dictionary that holds sections of changelog page
-            Dictionary<string,List<string>>  changeList = (doc.DocumentNode.SelectNodes("//section[h2]") ?? Enumerable.Empty<HtmlNode>())
+            return (doc.DocumentNode.SelectNodes("//section[h2]") ?? Enumerable.Empty<HtmlNode>())
                 .ToDictionary(sectionNode => 
                     sectionNode.SelectSingleNode("./h2").InnerText
                         .Split(' ').First()
@@ -42,7 +42,6 @@ namespace Zalnetec.Changelog.Reader
                         (sectionNode.SelectNodes("./ul/li") ?? Enumerable.Empty<HtmlNode>())
                             .Select(listItemNode 
                                 => listItemNode.InnerText).ToList());
-            return changeList;
         }
     }
 }
