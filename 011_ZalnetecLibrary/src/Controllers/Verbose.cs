@@ -129,7 +129,7 @@ namespace Zalnetec.Library.Controllers
         {
             // Truncates toward zero. total must be above zero, and current above total gives more
             // than 100.
-            return (int)((double)current / (double)total * (double)100);
+            return (int)((double)current / total * 100);
         }
 
         /// <summary>
