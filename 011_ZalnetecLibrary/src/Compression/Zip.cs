@@ -97,7 +97,7 @@ namespace Zalnetec.Library.Compression
             using (ZipFile zip = new ZipFile(zipFilename))
             {
                 zip.ExtractProgress += (sender, e) =>
-                    OnProgressChanged((int)((double)e.BytesTransferred / (double)e.TotalBytesToTransfer * 100));
+                    OnProgressChanged((int)((double)e.BytesTransferred / e.TotalBytesToTransfer * 100));
 
                 // Wird ein Passwort verlangt?
                 if (!string.IsNullOrEmpty(password))
@@ -130,7 +130,7 @@ namespace Zalnetec.Library.Compression
                 zip.Write(array, 0, array.Length);
 
             }
-            ms.Position = 0; ;
+            ms.Position = 0;
             buffer = new byte[ms.Length];
             ms.Read(buffer, 0, buffer.Length);
             var result = new byte[buffer.Length + 4];
