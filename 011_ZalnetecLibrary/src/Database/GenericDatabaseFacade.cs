@@ -269,11 +269,11 @@ namespace Zalnetec.Library.Database
             cmd.Parameters.Add(paramName);
 
             object id = cmd.ExecuteScalar();
-            // No row and a NULL id both give -1, which Get treats as not found because it returns
-            // default for ids of zero or less.
+            // No row and a NULL id both give NoId (-1), which Get treats as not found because it
+            // returns default for ids of zero or less.
             if (id == null || id == DBNull.Value)
             {
-                return -1;
+                return IdObject.NoId;
             }
             return Convert.ToInt32(id);
         }
@@ -454,7 +454,7 @@ namespace Zalnetec.Library.Database
                             removeObjectsFromCache.Add(type, new List<LayerObject>());
                         }
                         removeObjectsFromCache[type].Add(pair.Key);
-                        pair.Key.Id = -1;
+                        pair.Key.Id = IdObject.NoId;
                         pair.Key.LastChange = new DateTime();
                     }
                 }

@@ -1,3 +1,4 @@
+using Zalnetec.Library.Data;
 using Zalnetec.Library.Database;
 using System;
 using System.Collections.Generic;
@@ -155,7 +156,7 @@ namespace Zalnetec.Library.Database.MySql
                 }
                 else
                 {
-                    return -1;
+                    return IdObject.NoId;
                 }
             }
             finally
