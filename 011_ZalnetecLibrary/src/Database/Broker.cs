@@ -265,8 +265,8 @@ namespace Zalnetec.Library.Database
 
         protected virtual bool Exists(IDbConnection connection, T item)
         {
-            List<T> diffItems;
-            List<T> existingItems = this.GetExistingItems(connection, new List<T>() { item }, out diffItems);
+            List<T> newItems;
+            List<T> existingItems = this.GetExistingItems(connection, new List<T>() { item }, out newItems);
             return existingItems.Count > 0;
         }
 
@@ -281,13 +281,13 @@ namespace Zalnetec.Library.Database
         /// </summary>
         public virtual void Save(IDbConnection connection, IReadOnlyCollection<T> items)
         {
-            List<T> diffItems;
-            List<T> existingItems = this.GetExistingItems(connection, items, out diffItems);
+            List<T> newItems;
+            List<T> existingItems = this.GetExistingItems(connection, items, out newItems);
 
             //neu (noch nicht in db)
-            if (diffItems.Count > 0)
+            if (newItems.Count > 0)
             {
-                this.Insert(connection, diffItems);
+                this.Insert(connection, newItems);
             }
             //Update
             if (existingItems.Count > 0)
