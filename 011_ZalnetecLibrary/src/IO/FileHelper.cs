@@ -12,7 +12,7 @@ public class FileHelper
 	/// </summary>
 	public static string FindFile(string filename, DirectoryInfo directory, bool recursive)
 	{
-		string fundDirectory = null;
+		string foundFile = null;
 
 		// Aktuelles Verzeichnis prüfen
 		foreach (var file in directory.GetFiles())
@@ -28,16 +28,16 @@ public class FileHelper
 		{
 			foreach (var subDirectory in directory.GetDirectories())
 			{
-				fundDirectory = FindFile(filename, subDirectory, recursive);
+				foundFile = FindFile(filename, subDirectory, recursive);
 
-				if (!String.IsNullOrEmpty(fundDirectory))
+				if (!String.IsNullOrEmpty(foundFile))
 				{
-					return fundDirectory;
+					return foundFile;
 				}
 			}
 		}
 
-		return fundDirectory;
+		return foundFile;
 	}
 
 	/// <summary>
