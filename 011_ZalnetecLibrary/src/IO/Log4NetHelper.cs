@@ -12,11 +12,11 @@ public class Log4NetHelper
 	/// </summary>
 	public void FlushBuffers()
 	{
-		var appends = log4net.LogManager.GetRepository().GetAppenders();
+		var appenders = log4net.LogManager.GetRepository().GetAppenders();
 
-		foreach (var append in appends)
+		foreach (var appender in appenders)
 		{
-			var bufferingAppenderSkeleton = append as BufferingAppenderSkeleton;
+			var bufferingAppenderSkeleton = appender as BufferingAppenderSkeleton;
 			if (bufferingAppenderSkeleton != null)
 			{
 				bufferingAppenderSkeleton.Flush();
