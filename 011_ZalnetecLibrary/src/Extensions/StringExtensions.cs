@@ -521,24 +521,24 @@ namespace Zalnetec.Library.Extensions
         /// <returns>true, wenn es sich um einen double handelt, ansonsten false</returns>
         public static bool IsDouble(this string text)
         {
-            double a = 0;
+            double value = 0;
             // Invariant culture with NumberStyles.Any treats ',' as a group separator, so "700,25"
             // returns true.
-            return double.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out a);
+            return double.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out value);
         }
 
         public static string ToFullHourString(this TimeSpan ts, bool includeSeconds = false)
         {
             // Hours come from the truncated TotalHours, so they go past 24: 1 day 2 h 5 min gives
             // "26:05".
-            string s = string.Format("{0}:{1}", ((int)ts.TotalHours).ToString("D2"), ts.Minutes.ToString("D2"));
+            string time = string.Format("{0}:{1}", ((int)ts.TotalHours).ToString("D2"), ts.Minutes.ToString("D2"));
 
             if (includeSeconds)
             {
-                s += string.Format(":{0}", ts.Seconds.ToString("D2"));
+                time += string.Format(":{0}", ts.Seconds.ToString("D2"));
             }
 
-            return s;
+            return time;
         }
 
         /// <summary>
