@@ -104,8 +104,7 @@ public static class XmlService
             stream.Seek( 0, SeekOrigin.Begin );
 
 			XmlSerializer serializer = new XmlSerializer(type);
-			object obj = serializer.Deserialize(stream);
-			return obj;
+			return serializer.Deserialize(stream);
 		}
 	}
 
