@@ -77,7 +77,7 @@ namespace Zalnetec.Library.Serialization
                 // maps to "Z" and not to "A" followed by a carry.
                 int modulo = (dividend - 1) % 26;
                 columnName = Convert.ToChar(65 + modulo).ToString() + columnName;
-                dividend = (int)((dividend - modulo) / 26);
+                dividend = (dividend - modulo) / 26;
             }
             return columnName;
         }

@@ -36,7 +36,7 @@ namespace Zalnetec.Library.Serialization.ValueConverters
 		}
 		public override object DefaultValue
 		{
-			get { return (bool)false; }
+			get { return false; }
 		}
 
 		/// <summary>
