@@ -25,46 +25,38 @@ namespace OpenStreetMaps.Services
 
         private static Node MaterializeNode(XmlNode x)
         {
-            var node = new Node
+            return new Node
             {
                 Ref = x.GetLong("ref"),
                 Id = x.GetLong("id"),
                 Lat = x.GetDouble("lat"),
                 Lon = x.GetDouble("lon")
             };
-
-            return node;
         }
 
         private static Way MaterializeWay(XmlNode x)
         {
-            var way = new Way
+            return new Way
             {
                 Id = x.GetLong("id")
             };
-
-            return way;
         }
 
         private static Relation MaterializeRelation(XmlNode x)
         {
-            var relation = new Relation
+            return new Relation
             {
                 Id = x.GetLong("id")
             };
-
-            return relation;
         }
 
         private static Tag MaterializeTag(XmlNode x)
         {
-            var tag = new Tag
+            return new Tag
             {
                 Key = x.GetString("k"),
                 Value = x.GetString("v")
             };
-
-            return tag;
         }
 
         /// <summary>
