@@ -23,39 +23,39 @@ namespace OpenStreetMaps.Services
             return root;
         }
 
-        private static Node MaterializeNode(XmlNode x)
+        private static Node MaterializeNode(XmlNode xmlNode)
         {
             return new Node
             {
-                Ref = x.GetLong("ref"),
-                Id = x.GetLong("id"),
-                Lat = x.GetDouble("lat"),
-                Lon = x.GetDouble("lon")
+                Ref = xmlNode.GetLong("ref"),
+                Id = xmlNode.GetLong("id"),
+                Lat = xmlNode.GetDouble("lat"),
+                Lon = xmlNode.GetDouble("lon")
             };
         }
 
-        private static Way MaterializeWay(XmlNode x)
+        private static Way MaterializeWay(XmlNode xmlNode)
         {
             return new Way
             {
-                Id = x.GetLong("id")
+                Id = xmlNode.GetLong("id")
             };
         }
 
-        private static Relation MaterializeRelation(XmlNode x)
+        private static Relation MaterializeRelation(XmlNode xmlNode)
         {
             return new Relation
             {
-                Id = x.GetLong("id")
+                Id = xmlNode.GetLong("id")
             };
         }
 
-        private static Tag MaterializeTag(XmlNode x)
+        private static Tag MaterializeTag(XmlNode xmlNode)
         {
             return new Tag
             {
-                Key = x.GetString("k"),
-                Value = x.GetString("v")
+                Key = xmlNode.GetString("k"),
+                Value = xmlNode.GetString("v")
             };
         }
 
@@ -64,23 +64,23 @@ namespace OpenStreetMaps.Services
         /// already parsed, so nodes must come before the ways that use them. Any miss costs one
         /// extra download through the request.
         /// </summary>
-        private static void Process(XmlNode x, OsmRoot root, OsmRequest request)
+        private static void Process(XmlNode xmlNode, OsmRoot root, OsmRequest request)
         {
-            switch (x.Name)
+            switch (xmlNode.Name)
             {
                 case "node":
                 {
-                    var node = MaterializeNode(x);
+                    var node = MaterializeNode(xmlNode);
                     root.Nodes.Add(node);
                     
                     break;
                 }
                 case "way":
                 {
-                    var way = MaterializeWay(x);
+                    var way = MaterializeWay(xmlNode);
                     root.Ways.Add(way);
 
-                    foreach (XmlNode child in x.ChildNodes)
+                    foreach (XmlNode child in xmlNode.ChildNodes)
                     {
                         if (child.Name == "nd")
                         {
@@ -97,10 +97,10 @@ namespace OpenStreetMaps.Services
                 }
                 case "relation":
                 {
-                    var relation = MaterializeRelation(x);
+                    var relation = MaterializeRelation(xmlNode);
                     root.Relations.Add(relation);
 
-                    foreach (XmlNode child in x.ChildNodes)
+                    foreach (XmlNode child in xmlNode.ChildNodes)
                     {
                         if (child.Name == "tag")
                         {
@@ -135,7 +135,7 @@ namespace OpenStreetMaps.Services
             }
 
             // Also descends into nd, tag and member children. They match no case and add nothing.
-            foreach (XmlNode child in x.ChildNodes)
+            foreach (XmlNode child in xmlNode.ChildNodes)
             {
                 Process(child, root, request);
             }
