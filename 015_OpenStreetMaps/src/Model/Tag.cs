@@ -24,8 +24,8 @@ namespace OpenStreetMaps.Model
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
-            if (reader["k"] != null) Key = reader["k"].ToString();
-            if (reader["v"] != null) Value = reader["v"].ToString();
+            if (reader["k"] != null) Key = reader["k"];
+            if (reader["v"] != null) Value = reader["v"];
         }
 
         /// <summary>
