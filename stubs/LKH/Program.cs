@@ -76,19 +76,19 @@ namespace LKH
             return matrix;
         }
 
-        private static int[] Solve(long[,] m, int runs)
+        private static int[] Solve(long[,] matrix, int runs)
         {
-            var n = m.GetLength(0);
+            var n = matrix.GetLength(0);
             int[] best = null;
             var starts = Math.Max(1, Math.Min(runs, n));
             for (var run = 0; run < starts; run++)
             {
-                var tour = NearestNeighbour(m, run * n / starts);
-                while (Reverse(m, tour) | Move(m, tour))
+                var tour = NearestNeighbour(matrix, run * n / starts);
+                while (Reverse(matrix, tour) | Move(matrix, tour))
                 {
                 }
 
-                if (best == null || Cost(m, tour) < Cost(m, best))
+                if (best == null || Cost(matrix, tour) < Cost(matrix, best))
                 {
                     best = tour;
                 }
@@ -97,14 +97,14 @@ namespace LKH
             return best;
         }
 
-        private static int[] NearestNeighbour(long[,] m, int start)
+        private static int[] NearestNeighbour(long[,] matrix, int start)
         {
-            var n = m.GetLength(0);
+            var n = matrix.GetLength(0);
             var tour = new List<int> { start };
             var open = Enumerable.Range(0, n).Where(node => node != start).ToList();
             while (open.Count > 0)
             {
-                var next = open.OrderBy(node => m[tour[tour.Count - 1], node]).First();
+                var next = open.OrderBy(node => matrix[tour[tour.Count - 1], node]).First();
                 tour.Add(next);
                 open.Remove(next);
             }
@@ -112,29 +112,29 @@ namespace LKH
             return tour.ToArray();
         }
 
-        private static long Cost(long[,] m, int[] t)
+        private static long Cost(long[,] matrix, int[] tour)
         {
-            return Enumerable.Range(0, t.Length).Sum(i => m[t[i], t[(i + 1) % t.Length]]);
+            return Enumerable.Range(0, tour.Length).Sum(i => matrix[tour[i], tour[(i + 1) % tour.Length]]);
         }
 
         /// <summary>
-        /// Applies the first reversal of a segment t[i..j] that shortens the tour. The segment's own arcs change
+        /// Applies the first reversal of a segment tour[i..j] that shortens the tour. The segment's own arcs change
         /// direction, so their costs are summed both ways.
         /// </summary>
-        private static bool Reverse(long[,] m, int[] t)
+        private static bool Reverse(long[,] matrix, int[] tour)
         {
-            var n = t.Length;
+            var n = tour.Length;
             for (var i = 1; i < n - 1; i++)
             {
                 long forward = 0, backward = 0;
                 for (var j = i + 1; j < n; j++)
                 {
-                    forward += m[t[j - 1], t[j]];
-                    backward += m[t[j], t[j - 1]];
-                    int a = t[i - 1], b = t[(j + 1) % n];
-                    if (m[a, t[j]] + m[t[i], b] + backward < m[a, t[i]] + m[t[j], b] + forward)
+                    forward += matrix[tour[j - 1], tour[j]];
+                    backward += matrix[tour[j], tour[j - 1]];
+                    int a = tour[i - 1], b = tour[(j + 1) % n];
+                    if (matrix[a, tour[j]] + matrix[tour[i], b] + backward < matrix[a, tour[i]] + matrix[tour[j], b] + forward)
                     {
-                        Array.Reverse(t, i, j - i + 1);
+                        Array.Reverse(tour, i, j - i + 1);
                         return true;
                     }
                 }
@@ -147,29 +147,29 @@ namespace LKH
         /// Applies the first move of a segment of any length, in its direction, between two other
         /// neighbours that shortens the tour.
         /// </summary>
-        private static bool Move(long[,] m, int[] t)
+        private static bool Move(long[,] matrix, int[] tour)
         {
-            var n = t.Length;
+            var n = tour.Length;
             for (var length = 1; length < n - 1; length++)
             {
                 for (var s = 0; s + length <= n; s++)
                 {
-                    int first = t[s], last = t[s + length - 1], p = t[(s - 1 + n) % n], q = t[(s + length) % n];
+                    int first = tour[s], last = tour[s + length - 1], p = tour[(s - 1 + n) % n], q = tour[(s + length) % n];
                     for (var k = 0; k < n; k++)
                     {
-                        int x = t[k], y = t[(k + 1) % n];
+                        int x = tour[k], y = tour[(k + 1) % n];
                         if (k >= s - 1 && k < s + length || s == 0 && k == n - 1)
                         {
                             continue;
                         }
 
-                        if (m[p, q] + m[x, first] + m[last, y] < m[p, first] + m[last, q] + m[x, y])
+                        if (matrix[p, q] + matrix[x, first] + matrix[last, y] < matrix[p, first] + matrix[last, q] + matrix[x, y])
                         {
-                            var list = t.ToList();
+                            var list = tour.ToList();
                             var segment = list.GetRange(s, length);
                             list.RemoveRange(s, length);
                             list.InsertRange(list.IndexOf(x) + 1, segment);
-                            list.CopyTo(t);
+                            list.CopyTo(tour);
                             return true;
                         }
                     }
