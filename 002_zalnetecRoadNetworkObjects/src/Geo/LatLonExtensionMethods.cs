@@ -71,9 +71,9 @@ namespace zalnetec.Road_Network.Objects.Geo
 
             // Uses the latitude farther from the equator, giving the smaller east-west scale.
             var MaxLat = (Math.Abs(other.Latitude) > Math.Abs(current.Latitude)) ? other.Latitude : current.Latitude;
-            var yater = dlon * Math.Cos(MaxLat * Math.PI / 180);//adjusted EW for latitude
+            var adjustedDlon = dlon * Math.Cos(MaxLat * Math.PI / 180);//adjusted EW for latitude
 
-            return MathUtil.ConvertUnits(Math.Sqrt((yater * yater) + (dlat * dlat)), DistanceUnit.DEGREES, units);
+            return MathUtil.ConvertUnits(Math.Sqrt((adjustedDlon * adjustedDlon) + (dlat * dlat)), DistanceUnit.DEGREES, units);
         }
     }
 }
