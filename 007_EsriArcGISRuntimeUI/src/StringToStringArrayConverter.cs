@@ -107,7 +107,7 @@ namespace Esri.ArcGISRuntime.UI
       if (collection != null && destinationType == typeof(string))
       {
         var stringBuilder = new StringBuilder();
-        foreach (string number in collection)
+        foreach (string item in collection)
         {
           if (stringBuilder.Length > 0)
           {
@@ -116,7 +116,7 @@ namespace Esri.ArcGISRuntime.UI
 
           // Items are joined as they are, without escaping commas back to &#44;. An item that
           // contains a comma therefore splits into separate items when the text is read back.
-          stringBuilder.Append(number);
+          stringBuilder.Append(item);
         }
 
         return stringBuilder.ToString();
