@@ -102,7 +102,7 @@ namespace Esri.ArcGISRuntime.UI
 
                     // Each later delta is weighted by its index over its time gap, so recent and
                     // closely spaced moves count more.
-                    factor = ((double)count) / (double)thisTimestampDelta; // i / dt, basically we want to see if more mouse moves happened
+                    factor = ((double)count) / thisTimestampDelta; // i / dt, basically we want to see if more mouse moves happened
                                                                            // between two time points to be more "confident" of the speed of
                                                                            // the entire manipulation
                                                                            //
