@@ -146,7 +146,7 @@ namespace Zalnetec.Library.Extensions
                 return 1.0;
             }
             int dist = DamerauLevenshteinDistance(string1, string2);
-            return 1.0 - ((double)dist / (double)max);
+            return 1.0 - ((double)dist / max);
         }
     }
 }
