@@ -18,7 +18,7 @@ namespace Zalnetec.Library.Serialization.ValueConverters
 
 		public override object DefaultValue
 		{
-			get { return (double)0; }
+			get { return 0d; }
 		}
 
 		protected override string ToStringImplementation(object obj)
