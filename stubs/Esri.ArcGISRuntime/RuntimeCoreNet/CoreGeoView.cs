@@ -267,26 +267,26 @@ namespace RuntimeCoreNet.GeneratedWrappers
         {
             if (_center == null)
                 return null;
-            var u = UnitsPerDIP;
-            var dx = (screenPoint.X - WidthDip / 2) * u;
-            var dy = (HeightDip / 2 - screenPoint.Y) * u;
-            var r = _rotation * Math.PI / 180;
-            return new CorePoint(_center.X + dx * Math.Cos(r) - dy * Math.Sin(r), _center.Y + dx * Math.Sin(r) + dy * Math.Cos(r), double.NaN) { SpatialReference = _spatialReference };
+            var unitsPerDip = UnitsPerDIP;
+            var dx = (screenPoint.X - WidthDip / 2) * unitsPerDip;
+            var dy = (HeightDip / 2 - screenPoint.Y) * unitsPerDip;
+            var rotationRadians = _rotation * Math.PI / 180;
+            return new CorePoint(_center.X + dx * Math.Cos(rotationRadians) - dy * Math.Sin(rotationRadians), _center.Y + dx * Math.Sin(rotationRadians) + dy * Math.Cos(rotationRadians), double.NaN) { SpatialReference = _spatialReference };
         }
 
         public CoreCoordinate2D LocationToScreen(CorePoint location)
         {
             if (_center == null)
                 return new CoreCoordinate2D { X = double.NaN, Y = double.NaN };
-            var p = ToViewSpatialReference(MapPoint.CreateFromCore(location));
-            var u = UnitsPerDIP;
-            var r = -_rotation * Math.PI / 180;
-            var dx = p.X - _center.X;
-            var dy = p.Y - _center.Y;
+            var point = ToViewSpatialReference(MapPoint.CreateFromCore(location));
+            var unitsPerDip = UnitsPerDIP;
+            var rotationRadians = -_rotation * Math.PI / 180;
+            var dx = point.X - _center.X;
+            var dy = point.Y - _center.Y;
             return new CoreCoordinate2D
             {
-                X = WidthDip / 2 + (dx * Math.Cos(r) - dy * Math.Sin(r)) / u,
-                Y = HeightDip / 2 - (dx * Math.Sin(r) + dy * Math.Cos(r)) / u,
+                X = WidthDip / 2 + (dx * Math.Cos(rotationRadians) - dy * Math.Sin(rotationRadians)) / unitsPerDip,
+                Y = HeightDip / 2 - (dx * Math.Sin(rotationRadians) + dy * Math.Cos(rotationRadians)) / unitsPerDip,
             };
         }
 

@@ -284,10 +284,10 @@ namespace RuntimeCoreNet.GeneratedWrappers
         /// <summary>Moves along the look direction; the location is taken as planar meters-like units.</summary>
         public CoreCamera MoveForward(double distance)
         {
-            var h = Heading * Math.PI / 180;
-            var p = Pitch * Math.PI / 180;
-            var horizontal = distance * Math.Sin(p);
-            return new CoreCamera(new CorePoint(Location.X + horizontal * Math.Sin(h), Location.Y + horizontal * Math.Cos(h), Location.Z - distance * Math.Cos(p)) { SpatialReference = Location.SpatialReference }, Heading, Pitch, Roll);
+            var headingRadians = Heading * Math.PI / 180;
+            var pitchRadians = Pitch * Math.PI / 180;
+            var horizontal = distance * Math.Sin(pitchRadians);
+            return new CoreCamera(new CorePoint(Location.X + horizontal * Math.Sin(headingRadians), Location.Y + horizontal * Math.Cos(headingRadians), Location.Z - distance * Math.Cos(pitchRadians)) { SpatialReference = Location.SpatialReference }, Heading, Pitch, Roll);
         }
     }
 }
