@@ -28,9 +28,9 @@ namespace Esri.ArcGISRuntime.Geometry
                 var points = Vertices().ToList();
                 if (points.Count == 0)
                     return new Envelope(double.NaN, double.NaN, double.NaN, double.NaN, SpatialReference);
-                var z = points.Where(p => !double.IsNaN(p.Z)).Select(p => p.Z).ToList();
+                var zValues = points.Where(p => !double.IsNaN(p.Z)).Select(p => p.Z).ToList();
                 return new Envelope(points.Min(p => p.X), points.Min(p => p.Y), points.Max(p => p.X), points.Max(p => p.Y),
-                    z.Count == 0 ? double.NaN : z.Min(), z.Count == 0 ? double.NaN : z.Max(), SpatialReference);
+                    zValues.Count == 0 ? double.NaN : zValues.Min(), zValues.Count == 0 ? double.NaN : zValues.Max(), SpatialReference);
             }
         }
 
@@ -153,8 +153,8 @@ namespace Esri.ArcGISRuntime.Geometry
             if (IsEmpty)
                 return new Envelope(XMin, YMin, XMax, YMax, spatialReference);
             var outline = new Polygon(Corners(), SpatialReference).MapVertices(map, spatialReference);
-            var e = outline.Extent;
-            return new Envelope(e.XMin, e.YMin, e.XMax, e.YMax, ZMin, ZMax, spatialReference);
+            var extent = outline.Extent;
+            return new Envelope(extent.XMin, extent.YMin, extent.XMax, extent.YMax, ZMin, ZMax, spatialReference);
         }
     }
 
