@@ -23,8 +23,8 @@ namespace zalnetec.awm.Maps
             /// </summary>
             public static double CalculateElevation(double latitude, double longitude)
             {
-                var azimuths = CalculateElevations(new List<(double latitude, double longitude)>() {(latitude, longitude)}).Result;
-                return azimuths?.FirstOrDefault() ?? 0;
+                var elevations = CalculateElevations(new List<(double latitude, double longitude)>() {(latitude, longitude)}).Result;
+                return elevations?.FirstOrDefault() ?? 0;
             }
 
             /// <summary>
@@ -33,19 +33,19 @@ namespace zalnetec.awm.Maps
             /// </summary>
             public static async Task<IReadOnlyCollection<double>> CalculateElevations(IReadOnlyCollection<(double latitude, double longitude)> coordinates)
             {
-                var azimuths = new List<double>();
+                var elevations = new List<double>();
                 if (coordinates == null)
                 {
-                    return azimuths;
+                    return elevations;
                 }
 
                 const int apiAllowedLocationsCount = 300;
-                for (var connectionIndex = 0; connectionIndex < coordinates.Count; connectionIndex += apiAllowedLocationsCount)
+                for (var batchStart = 0; batchStart < coordinates.Count; batchStart += apiAllowedLocationsCount)
                 {
                     var requestContent = new StringBuilder((System.Configuration.ConfigurationManager.AppSettings["ElevationApiUrl"] ?? ELEVATION_API_URL) + "?locations=");
 
                     //fill req with locations
-                    foreach (var coord in coordinates.Skip(connectionIndex).Take(apiAllowedLocationsCount))
+                    foreach (var coord in coordinates.Skip(batchStart).Take(apiAllowedLocationsCount))
                     {
                         // Each point is written as "lat,lng|", and the trailing separator is
                         // removed after the loop.
@@ -70,13 +70,13 @@ namespace zalnetec.awm.Maps
                             // shorter than the input and no longer line up with it.
                             if (results.Results != null && results.Results.Any())
                             {
-                                azimuths.AddRange(results.Results.Select(x => x.Elevation));
+                                elevations.AddRange(results.Results.Select(x => x.Elevation));
                             }
                         }
                     }
                 }
 
-                return azimuths;
+                return elevations;
             }
 
             /// <summary>
