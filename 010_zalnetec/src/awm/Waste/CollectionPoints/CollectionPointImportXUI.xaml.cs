@@ -348,9 +348,9 @@ namespace zalnetec.awm.Waste.CollectionPoints
                     Direction = zalnetec.awm.Gis.Geocoding.GeoCodingDirection.Adressberechnung,
                     UpdateName = updateName
                 };
-                foreach (CollectionPoint sweepArea in listCollectionPoints.SelectedItems)
+                foreach (CollectionPoint collectionPoint in listCollectionPoints.SelectedItems)
                 {
-                    implementation.Items.Add(sweepArea);
+                    implementation.Items.Add(collectionPoint);
                 }
                 // Detaches the geocoder from the status bar when it finishes so later messages
                 // come from the serializer again. This handler never restores the serializer
@@ -381,9 +381,9 @@ namespace zalnetec.awm.Waste.CollectionPoints
                     Direction = zalnetec.awm.Gis.Geocoding.GeoCodingDirection.Positionsberechnung,
                     OnlyProcessEmptyItems = false
                 };
-                foreach (CollectionPoint sweepArea in listCollectionPoints.SelectedItems)
+                foreach (CollectionPoint collectionPoint in listCollectionPoints.SelectedItems)
                 {
-                    implementation.Items.Add(sweepArea);
+                    implementation.Items.Add(collectionPoint);
                 }
                 implementation.Finished += (s, mess) => { statusbar.VerboseImplementation = null; };
                 statusbar.VerboseImplementation = implementation;

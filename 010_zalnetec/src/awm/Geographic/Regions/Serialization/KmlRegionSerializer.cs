@@ -76,9 +76,9 @@ namespace zalnetec.awm.Geographic.Regions.Serialization
                     // the same name.
                     region.Name = DateTime.Now.Ticks.ToString();
                 }
-                var onboardCoords = GetCoordinatesFromString(coord.InnerText);
+                var positions = GetCoordinatesFromString(coord.InnerText);
 
-                region.AddRange(onboardCoords);
+                region.AddRange(positions);
                 regions.Add(region);
             }
 
@@ -87,7 +87,7 @@ namespace zalnetec.awm.Geographic.Regions.Serialization
 
         private List<LatLon> GetCoordinatesFromString(String coordinates)
         {
-            var onboards = new List<LatLon>();
+            var positions = new List<LatLon>();
 
             // KML tuples are separated by spaces and written as "lon,lat[,alt]". Any altitude is
             // ignored. Tuples may also be separated by tabs or line breaks.
@@ -106,10 +106,10 @@ namespace zalnetec.awm.Geographic.Regions.Serialization
                 var lon = double.Parse(coord[0].Trim(), CultureInfo.InvariantCulture);
                 var lat = double.Parse(coord[1].Trim(), CultureInfo.InvariantCulture);
 
-                onboards.Add(new LatLon(lat, lon));
+                positions.Add(new LatLon(lat, lon));
             }
 
-            return onboards;
+            return positions;
 
         }
 

@@ -64,11 +64,11 @@ namespace zalnetec.awm.Planning.Clustering.Coverage
             List<CollectionPoint> all = new();
             foreach (var clusterSet in this.clusterings)
             {
-                foreach (var waybill in clusterSet.Scenario.CollectionPoints)
+                foreach (var collectionPoint in clusterSet.Scenario.CollectionPoints)
                 {
-                    if (!all.Contains(waybill))
+                    if (!all.Contains(collectionPoint))
                     {
-                        all.Add(waybill);
+                        all.Add(collectionPoint);
                     }
                 }
             }

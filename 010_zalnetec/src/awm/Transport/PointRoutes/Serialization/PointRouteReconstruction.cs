@@ -40,9 +40,9 @@ namespace zalnetec.awm.Transport.PointRoutes.Serialization
 
                     foreach (var direction in route.GetDirections().Points)
                     {
-                        var populationPoint = new PointRoutePoint();
-                        populationPoint.Position = direction;
-                        toReturn.Add(populationPoint);
+                        var pathPoint = new PointRoutePoint();
+                        pathPoint.Position = direction;
+                        toReturn.Add(pathPoint);
                     }
                 }
 
