@@ -546,12 +546,12 @@ namespace zalnetec.awm.Geographic
                         SimpleTextInputXUI nameUi = new SimpleTextInputXUI("Name der Region");
                         if (nameUi.ShowDialog().GetValueOrDefault())
                         {
-                            IReadOnlyCollection<GeographicRegion> roadMaps = new OSMRequester().GetRegionFromRelation(relationId, nameUi.Value);
+                            IReadOnlyCollection<GeographicRegion> regions = new OSMRequester().GetRegionFromRelation(relationId, nameUi.Value);
                             
-                            if (roadMaps.Count > 0)
+                            if (regions.Count > 0)
                             {
-                                Impl.Instance.Resources.AddMany(roadMaps);
-                                MessageBox.Show(string.Format("Es wurden {0} Regionen erstellt!", roadMaps.Count));
+                                Impl.Instance.Resources.AddMany(regions);
+                                MessageBox.Show(string.Format("Es wurden {0} Regionen erstellt!", regions.Count));
                             }
                         }
                     }

@@ -77,46 +77,46 @@ namespace zalnetec.awm.Database.Brokers
         /// <returns>filled VehicleLocation</returns>
         protected override VehicleLocation FillObject(DataRow row, IDbConnection connection)
         {
-            VehicleLocation mute = new VehicleLocation();
+            VehicleLocation location = new VehicleLocation();
             // This is a direct unboxing cast, so the id column must arrive as Int32.
-            mute.Id = (int)row["id"];
-            mute.Name = row.GetString("name");
-            mute.Position = new LatLon(row.GetDouble("latitude"), row.GetDouble("longitude"));
+            location.Id = (int)row["id"];
+            location.Name = row.GetString("name");
+            location.Position = new LatLon(row.GetDouble("latitude"), row.GetDouble("longitude"));
             // Any stored value other than 1, including 0 and 2, reads as not released.
-            mute.IsReleased = row.GetInt("released") == 1;
-            mute.ExternalId = row.GetString("external_id");
+            location.IsReleased = row.GetInt("released") == 1;
+            location.ExternalId = row.GetString("external_id");
             // NULL address columns are skipped, which leaves whatever the new VehicleLocation's
             // Address already holds.
             if (!row["street"].Equals(System.DBNull.Value))
             {
-                mute.Address.Street = (string)row["street"];
+                location.Address.Street = (string)row["street"];
             }
             if (!row["housenumber"].Equals(System.DBNull.Value))
             {
-                mute.Address.Housenumber = (string)row["housenumber"];
+                location.Address.Housenumber = (string)row["housenumber"];
             }
             if (!row["zipcode"].Equals(System.DBNull.Value))
             {
-                mute.Address.Zipcode = (string)row["zipcode"];
+                location.Address.Zipcode = (string)row["zipcode"];
             }
             if (!row["city"].Equals(System.DBNull.Value))
             {
-                mute.Address.City = (string)row["city"];
+                location.Address.City = (string)row["city"];
             }
-            mute.Address.Country = (Country)row.GetInt("country");
+            location.Address.Country = (Country)row.GetInt("country");
             if (!row["region"].Equals(System.DBNull.Value))
             {
                 GeographicRegion region = new GeographicRegion();
                 // The rebuilt region takes the location's name, so Name must be set before this
                 // point.
-                region.Name = mute.Name;
+                region.Name = location.Name;
                 // The blob is UTF-8 XML of a List<LatLon>, the counterpart of XmlService.Write in
                 // GetParameters.
                 region.Add((List<LatLon>)XmlService.Read(typeof(List<LatLon>), Encoding.UTF8.GetString((byte[])row["region"])));
-                mute.Region = region;
+                location.Region = region;
             }
 
-            return mute;
+            return location;
         }
 
         #endregion

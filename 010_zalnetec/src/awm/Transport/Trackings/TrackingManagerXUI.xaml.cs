@@ -589,8 +589,8 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
         {
             if (list.SelectedItem != null)
             {
-                var tracker = new TrackingCompressionXUI(new List<Tracking>(1) { (list.SelectedItem as Tracking)! }, MapHost);
-                tracker.Show();
+                var compressionDialog = new TrackingCompressionXUI(new List<Tracking>(1) { (list.SelectedItem as Tracking)! }, MapHost);
+                compressionDialog.Show();
             }
         }
         catch (Exception exc)
@@ -614,8 +614,8 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
 
             if (activeTrackings.Any())
             {
-                var tracker = new TrackingCompressionXUI(activeTrackings, MapHost);
-                tracker.Show();
+                var compressionDialog = new TrackingCompressionXUI(activeTrackings, MapHost);
+                compressionDialog.Show();
             }
         }
         catch (Exception exc)

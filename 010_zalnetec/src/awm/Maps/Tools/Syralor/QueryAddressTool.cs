@@ -39,19 +39,19 @@ namespace zalnetec.awm.Maps.Tools.Syralor
         private void ResovleAddress(LatLon c)
         {
             // A null result means no address was found near the click.
-            GeoCodeFull evidence = GeoCoder.ReverseGeoCodeFull(c);
-            if (evidence != null)
+            GeoCodeFull foundAddress = GeoCoder.ReverseGeoCodeFull(c);
+            if (foundAddress != null)
             {
                 // Forward-geocoding the found address places the marker on the address position
                 // rather than the clicked spot.
-                GeocodeAddress[] result = GeoCoder.GeoCode(string.Format("{0} {1}", evidence.Address.PrimaryName, evidence.Address.Number), evidence.Address.City, evidence.Address.Region, evidence.Address.PostalCode, evidence.Address.Country);
+                GeocodeAddress[] result = GeoCoder.GeoCode(string.Format("{0} {1}", foundAddress.Address.PrimaryName, foundAddress.Address.Number), foundAddress.Address.City, foundAddress.Address.Region, foundAddress.Address.PostalCode, foundAddress.Address.Country);
 
                 // When forward geocoding finds nothing, the previous marker stays and no longer
                 // matches the text.
                 if (result.Length > 0)
                     resolvedAddress = result.First().Location;
 
-                OnMessage( "{0} {1}, {2} {3}, {4}", evidence.Address.PrimaryName, evidence.Address.Number, evidence.Address.PostalCode, evidence.Address.City, CountryNames.ToString(evidence.Address.Country));
+                OnMessage( "{0} {1}, {2} {3}, {4}", foundAddress.Address.PrimaryName, foundAddress.Address.Number, foundAddress.Address.PostalCode, foundAddress.Address.City, CountryNames.ToString(foundAddress.Address.Country));
                 
 
             }
