@@ -69,7 +69,7 @@ namespace zalnetec.awm.Vehicles
                 this.Dispatcher.Invoke(() =>
                 {
                     //Aktuelles Fahrzeug merken
-                    var packagingAreaBefore = listVehicles.SelectedItem;
+                    var selectedVehicleBefore = listVehicles.SelectedItem;
                     //Liste neu erstellen
                     listVehicles.SelectionChanged -= listVehicles_SelectionChanged;
 
@@ -105,7 +105,7 @@ namespace zalnetec.awm.Vehicles
                     listVehicles.SelectionChanged += listVehicles_SelectionChanged;
 
                     //Bei vorhandenem Eintrag die Auswahl wieder herstellen
-                    listVehicles.SelectedItem = packagingAreaBefore;
+                    listVehicles.SelectedItem = selectedVehicleBefore;
                 });
             }
             catch (Exception ex)

@@ -264,11 +264,11 @@ namespace zalnetec.awm.Vehicles
                 }
                 else
                 {
-                    foreach (Vehicle vhr in Impl.Instance.Resources.GetAll<Vehicle>())
+                    foreach (Vehicle vehicle in Impl.Instance.Resources.GetAll<Vehicle>())
                     {
                         // Assigning every vehicle, whether true or false, makes group membership
                         // the only thing deciding activity.
-                        vhr.IsActive = vhr.Group.Equals(cmbGroupName.SelectedItem.ToStringIfNotNull());
+                        vehicle.IsActive = vehicle.Group.Equals(cmbGroupName.SelectedItem.ToStringIfNotNull());
                     }
                 }
 

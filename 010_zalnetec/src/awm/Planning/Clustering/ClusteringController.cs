@@ -220,7 +220,7 @@ namespace zalnetec.awm.Planning.Clustering
             {
                 var clusterHash = new Dictionary<string, int>();
                 int maxCount = 0;
-                List<CollectionPointType>? keepArray = null;
+                List<CollectionPointType>? mostLikelyTypes = null;
                 foreach (var cluster in this.Clustering.Clusters)
                 {
                     string hash = string.Join(",", cluster.CollectionPointTypes.Select(t => t.Id));
@@ -230,11 +230,11 @@ namespace zalnetec.awm.Planning.Clustering
                     if (clusterHash[hash] >= maxCount)
                     {
                         maxCount = clusterHash[hash];
-                        keepArray = cluster.CollectionPointTypes;
+                        mostLikelyTypes = cluster.CollectionPointTypes;
                     }
                 }
 
-                return keepArray;
+                return mostLikelyTypes;
             }
         }
 
@@ -253,7 +253,7 @@ namespace zalnetec.awm.Planning.Clustering
             {
                 var vehicles = new Dictionary<Vehicle, int>();
                 int maxCount = 0;
-                Vehicle? keepArray = null;
+                Vehicle? mostLikelyVehicle = null;
                 foreach (var cluster in this.Clustering.Clusters)
                 {
                     if (cluster.Vehicle != null)
@@ -264,12 +264,12 @@ namespace zalnetec.awm.Planning.Clustering
                         if (vehicles[cluster.Vehicle] >= maxCount)
                         {
                             maxCount = vehicles[cluster.Vehicle];
-                            keepArray = cluster.Vehicle;
+                            mostLikelyVehicle = cluster.Vehicle;
                         }
                     }
                 }
 
-                return keepArray;
+                return mostLikelyVehicle;
             }
         }
 
