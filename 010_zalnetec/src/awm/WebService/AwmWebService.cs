@@ -172,9 +172,9 @@ namespace zalnetec.awm.WebService
             if (restResponse.Data?.Items != null)
             {
                 weighings = new List<WeighingEvent>(restResponse.Data.Items);
-                foreach (var collectionEvent in weighings)
+                foreach (var weighingEvent in weighings)
                 {
-                    collectionEvent.Time = collectionEvent.Time.ToLocalTime();
+                    weighingEvent.Time = weighingEvent.Time.ToLocalTime();
                 }
                 // The tour filters results only here, after download. The server query is not
                 // restricted by tour id.

@@ -178,14 +178,14 @@ namespace zalnetec.awm.Transport.RoadNetworks
                     }
 
                     double searchRadius;
-                    var button = new SimpleTextInputXUI("Suchradius für unverbundene Streckenabschnitte", false)
+                    var radiusDialog = new SimpleTextInputXUI("Suchradius für unverbundene Streckenabschnitte", false)
                     {
                         Value = PrisatraLibraryConfiguration.Instance.RoadNetworks.UnlinkedArcsSearchRadius.ToString(System.Globalization.CultureInfo.InvariantCulture),
                     };
 
-                    if (button.ShowDialog() == true)
+                    if (radiusDialog.ShowDialog() == true)
                     {
-                        searchRadius = button.Value.ToDouble();
+                        searchRadius = radiusDialog.Value.ToDouble();
                     }
                     else
                     {

@@ -1929,7 +1929,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
             try
             {
                 Dictionary<string, int> amountPerService = new Dictionary<string, int>();
-                double summitter = 0;
+                double totalWeeklyVolume = 0;
                 foreach (var collectionPoint in listCollectionPoints.SelectedItems.Cast<CollectionPoint>())
                 {
                     var service = collectionPoint.Service?.Name;
@@ -1949,7 +1949,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
                         // 240 * 26 / 52 = 120 per week, and 120 L collected 13 times gives 30.
                         var tempVol = (int)(vat.Volume * vat.CollectionsPerYear / 52.0);
                         amountPerService[service] += tempVol;
-                        summitter += tempVol;
+                        totalWeeklyVolume += tempVol;
                     }
                 }
 
@@ -1959,7 +1959,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
                     // Each service's share of the summed weekly volume, in percent with one
                     // decimal. With 120 for one service and 30 for another, the total is 150, so
                     // the shares are 80.0% and 20.0%.
-                    sb.AppendFormat("{0}: {1}%\r\n", key, (amountPerService[key] / summitter * 100d).ToInvariantString(1));
+                    sb.AppendFormat("{0}: {1}%\r\n", key, (amountPerService[key] / totalWeeklyVolume * 100d).ToInvariantString(1));
                 }
 
                 MessageBox.Show(sb.ToString());

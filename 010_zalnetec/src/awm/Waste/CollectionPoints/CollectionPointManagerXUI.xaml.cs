@@ -306,7 +306,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
         {
             this.Dispatcher.Invoke(() =>
              {
-                 var clear = new CollectionPointFilterController();
+                 var filterController = new CollectionPointFilterController();
                  var filters = new List<CollectionPointFilter>();
 
                  if (!String.IsNullOrEmpty(txtFilter.Text))
@@ -433,7 +433,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
                  // ordering, so "2" sorts before "10" and "10a".
                  if (filters.Count > 0)
                  {
-                     filtered = clear.GetFilteredCollectionpoints(filtered, filters).ToList();
+                     filtered = filterController.GetFilteredCollectionpoints(filtered, filters).ToList();
 
                      filtered = filtered.OrderBy(i => i.Address.City).ThenBy(p => p.Address.Street).ThenBy(p => p.Address.Housenumber, new zalnetec.awm.Data.NaturalSortComparer<string>()).ToList();
                  }

@@ -364,7 +364,7 @@ namespace zalnetec.awm.Waste.CollectionVatDepots
 
         string searchTerm = this.searchBox.Text;
         // With no search term, the grid shows a copy of all the depot's vats.
-        IEnumerable<CollectionVat> tempCells = SelectedItem.Vats;
+        IEnumerable<CollectionVat> vats = SelectedItem.Vats;
 
         if (!string.IsNullOrEmpty(searchTerm))
         {
@@ -374,17 +374,17 @@ namespace zalnetec.awm.Waste.CollectionVatDepots
           if (searchTerm.StartsWith("#"))
           {
             searchTerm = searchTerm.Substring(1).ToLower();
-            tempCells = tempCells.Where(v => v.Id.ToString().ToLower().Contains(searchTerm)
+            vats = vats.Where(v => v.Id.ToString().ToLower().Contains(searchTerm)
             || v.Name.ToStringIfNotNull().ToLower().Replace("ß", "ss").Contains(searchTerm.ToLower().Replace("ß", "ss")));
           }
           else
           {
-            tempCells = tempCells.Where(v => v.Contains(searchTerm));
+            vats = vats.Where(v => v.Contains(searchTerm));
           }
         }
         // ToList takes a snapshot, so later changes to Vats appear only through the ListChanged
         // handler or another UpdateList call.
-        this.listCollectionVats.ItemsSource = tempCells.ToList();
+        this.listCollectionVats.ItemsSource = vats.ToList();
       }
       catch (Exception ex)
       {
