@@ -357,7 +357,7 @@ namespace zalnetec.awm.Planning.Tours
             }
         }
 
-        private void Bug6716DirtyHack()
+        private void CloseOpenRowContextMenus()
         {
             // Closes any row context menu still open after a mouse-up on the grid.
             foreach (SetterBase setter in listTours.RowStyle.Setters)
@@ -428,7 +428,7 @@ namespace zalnetec.awm.Planning.Tours
 
         private void listTours_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            Bug6716DirtyHack();
+            CloseOpenRowContextMenus();
         }
 
         private void menuItemSetArchived_Click(object sender, RoutedEventArgs e)
