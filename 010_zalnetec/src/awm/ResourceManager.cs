@@ -202,7 +202,7 @@ namespace zalnetec.awm
         /// <returns>Der konkrete Validator</returns>
         public Zalnetec.Library.Data.IValidator<T> GetValidator<T>() where T : Zalnetec.Library.Data.Layers.LayerObject
         {
-            // A type without a registered validator gives null; Validate and SaveMany_ then skip
+            // A type without a registered validator gives null; Validate and ValidateAndSaveMany then skip
             // validation for it.
             if (validators.ContainsKey(typeof(T)))
             {
@@ -782,7 +782,7 @@ namespace zalnetec.awm
         /// </summary>
         /// <typeparam name="T">Der Typ des zu speichernden Objektes.</typeparam>
         /// <param name="items">Die zu speichernden Objekte.</param>
-        private IReadOnlyCollection<T> SaveMany_<T>(IReadOnlyCollection<T> items) where T : Zalnetec.Library.Data.Layers.LayerObject
+        private IReadOnlyCollection<T> ValidateAndSaveMany<T>(IReadOnlyCollection<T> items) where T : Zalnetec.Library.Data.Layers.LayerObject
         {
             var validator = GetValidator<T>();
             List<T> unsavedItems = new List<T>();
@@ -808,7 +808,7 @@ namespace zalnetec.awm
 
         public void SaveMany<T>(IReadOnlyCollection<T> items) where T : Zalnetec.Library.Data.Layers.LayerObject
         {
-            IReadOnlyCollection<T> unsavedItems = SaveMany_(items);
+            IReadOnlyCollection<T> unsavedItems = ValidateAndSaveMany(items);
             AddMany(unsavedItems);
         }
 
