@@ -1356,7 +1356,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
             }
         }
 
-        private void buttonHack2_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void buttonMergeDuplicates_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             try
             {
