@@ -75,9 +75,9 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Heuristics
                     ClusterOptimizationNode otherNode = vertexList[j];
 
                     //Versucht im Graphen die entsprechende Arc zu finden. Hierfür muss zumindest eine Kante von einem zum anderen Knoten existieren
-                    double edgeWeight = 1000000000;
+                    double edgeWeight = ClusterOptimizationConstants.PositiveInfinity;
 
-                    // Pairs with no direct arc keep the weight 1000000000, so the solver avoids
+                    // Pairs with no direct arc keep the weight PositiveInfinity, so the solver avoids
                     // them where it can.
                     if (arcWeights.ContainsKey(currentNode) && arcWeights[currentNode].ContainsKey(otherNode))
                     {
