@@ -4,6 +4,7 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Windows;
 using Zennetia.SyraLor;
+using Zalnetec.Library;
 using Zalnetec.Library.Logging;
 using Vector = System.Windows.Vector;
 
@@ -127,23 +128,23 @@ namespace zalnetec.awm.Gis
         /// </summary>
         public static void Straighten<T>(IList<T> points) where T : PointObject
         {
-            Vector origin = new Vector(points[0].Position.Lon * 0.0174532925 * 6378137, points[0].Position.Lat * 0.0174532925 * 6378137);
+            Vector origin = new Vector(points[0].Position.Lon * Constants.PI_180 * Constants.EARTH_RADIUS, points[0].Position.Lat * Constants.PI_180 * Constants.EARTH_RADIUS);
             // Offsets are measured from the first point, so startOffset is always zero and so is
             // normalOffset.
             Vector startOffset = Vector.Subtract(origin, origin);
-            Vector endOffset = Vector.Subtract(new Vector(points.Last().Position.Lon * 0.0174532925 * 6378137, points.Last().Position.Lat * 0.0174532925 * 6378137), origin);
+            Vector endOffset = Vector.Subtract(new Vector(points.Last().Position.Lon * Constants.PI_180 * Constants.EARTH_RADIUS, points.Last().Position.Lat * Constants.PI_180 * Constants.EARTH_RADIUS), origin);
             Vector direction = new Vector(endOffset.X - startOffset.X, endOffset.Y - startOffset.Y);
             Vector normal = new Vector(endOffset.Y - startOffset.Y, startOffset.X - endOffset.X);
             double normalOffset = Vector.Multiply(startOffset, normal);
             foreach (T point in points)
             {
-                Vector pointOffset = Vector.Subtract(new Vector(point.Position.Lon * 0.0174532925 * 6378137, point.Position.Lat * 0.0174532925 * 6378137), origin);
+                Vector pointOffset = Vector.Subtract(new Vector(point.Position.Lon * Constants.PI_180 * Constants.EARTH_RADIUS, point.Position.Lat * Constants.PI_180 * Constants.EARTH_RADIUS), origin);
                 double projection = Vector.Multiply(pointOffset, direction);
                 double x = ((normalOffset * direction.Y) + (projection * direction.X)) / direction.LengthSquared;
                 // Both coordinates are divided by direction.LengthSquared, so a line of constant
                 // latitude is handled as well.
                 double y = ((projection * direction.Y) - (normalOffset * direction.X)) / direction.LengthSquared;
-                point.Position = new LatLon(((y + origin.Y) / 6378137) * 180 / 3.141592653589793, ((x + origin.X) / 6378137) * 180 / 3.141592653589793);
+                point.Position = new LatLon(((y + origin.Y) / Constants.EARTH_RADIUS) * 180 / Math.PI, ((x + origin.X) / Constants.EARTH_RADIUS) * 180 / Math.PI);
                 point.SetDirty();
             }
         }
