@@ -32,7 +32,7 @@ namespace zalnetec.awm.ArcGis
             // Worked example: 1000 m gives 1000 * 180 / (6378137 * π) ≈ 0.008983°, and times 0.75
             // gives ≈ 0.006737°. The result is in degrees of latitude and ignores how longitude
             // shrinks with latitude.
-            return meters * 180.0 / (6378137.0 * Math.PI) * 0.75; // Wichtig: 0.75 ist ein geometrischer Umrechnungsfaktor (Annahme), da das Diameter überschätzt wird
+            return meters * 180.0 / (Zalnetec.Library.Constants.EARTH_RADIUS * Math.PI) * 0.75; // Wichtig: 0.75 ist ein geometrischer Umrechnungsfaktor (Annahme), da das Diameter überschätzt wird
         }
 
         /// <summary>

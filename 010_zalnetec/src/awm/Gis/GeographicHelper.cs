@@ -66,8 +66,8 @@ namespace zalnetec.awm.Gis
                 LatLon current = new LatLon(points[index].Position);
                 // Degree differences are turned into metres on a sphere of radius 6378137, with no
                 // cosine correction for latitude.
-                vect.X = (current.Lon - previousPoint.Lon) * 6378137 / 180 * Math.PI;
-                vect.Y = (current.Lat - previousPoint.Lat) * 6378137 / 180 * Math.PI;
+                vect.X = (current.Lon - previousPoint.Lon) * Constants.EARTH_RADIUS / 180 * Math.PI;
+                vect.Y = (current.Lat - previousPoint.Lat) * Constants.EARTH_RADIUS / 180 * Math.PI;
                 // A zero-length or NaN segment has no direction, so the point falls back to the
                 // last direction that worked.
                 bool shifted = false;
@@ -80,8 +80,8 @@ namespace zalnetec.awm.Gis
                         // shift moves the point to one side of travel, a negative shift to the
                         // other.
                         points[index].Position = new LatLon(
-                            points[index].Position.Lat + -vect.X * shift / 6378137 / Math.PI * 180,
-                            points[index].Position.Lon + vect.Y * shift / 6378137 / Math.PI * 180);
+                            points[index].Position.Lat + -vect.X * shift / Constants.EARTH_RADIUS / Math.PI * 180,
+                            points[index].Position.Lon + vect.Y * shift / Constants.EARTH_RADIUS / Math.PI * 180);
                         oldVector = new Vector(vect.X, vect.Y);
                         shifted = true;
                     }
@@ -91,8 +91,8 @@ namespace zalnetec.awm.Gis
                     if (oldVector.X != 0 || oldVector.Y != 0)
                     {
                         points[index].Position = new LatLon(
-                            points[index].Position.Lat + -oldVector.X * shift / 6378137 / Math.PI * 180,
-                            points[index].Position.Lon + oldVector.Y * shift / 6378137 / Math.PI * 180);
+                            points[index].Position.Lat + -oldVector.X * shift / Constants.EARTH_RADIUS / Math.PI * 180,
+                            points[index].Position.Lon + oldVector.Y * shift / Constants.EARTH_RADIUS / Math.PI * 180);
                     }
                     else
                     {

@@ -65,7 +65,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation
         public double EarthRadius
         {
             // Equatorial radius in metres as used by WGS84.
-            get { return 6378137.0; }
+            get { return Zalnetec.Library.Constants.EARTH_RADIUS; }
         }
     }
 }
