@@ -34,7 +34,7 @@ namespace zalnetec.awm.Optimus.Model
         internal static double ConvertToReal(UInt32 x)
         {
             // The low four bits are cleared before converting, matching the encoding.
-            return (double)((x & ~15) / (double)11930464L - 180);
+            return (x & ~15) / (double)11930464L - 180;
         }
 
         /// <summary>
@@ -64,9 +64,7 @@ namespace zalnetec.awm.Optimus.Model
             }
 
             //Set the longitude (may round UP to 180, so now we have a range - 179.99999999999998:180)
-            UInt32 converted = (((uint)((x + 180) * 11930464.0 + 0.5)) + 8) & ~15u;
-
-            return converted;
+            return (((uint)((x + 180) * 11930464.0 + 0.5)) + 8) & ~15u;
         }
 
         /// <summary>
