@@ -44,10 +44,10 @@ namespace zalnetec.awm.ArcGis.MapTools.General
             {
                 // The address is geocoded forward again. A pin is placed only when that gives a
                 // valid position, while the message is shown either way.
-                var test = new ZalnetecGeoCodingService(100d).GeoCode(address);
-                if (test.IsValid)
+                var addressPosition = new ZalnetecGeoCodingService(100d).GeoCode(address);
+                if (addressPosition.IsValid)
                 {
-                    RenderingService.AddPinInformation(new PointObject(test).Location, address.ToString());
+                    RenderingService.AddPinInformation(new PointObject(addressPosition).Location, address.ToString());
                 }
                 // The message shows the corrected writing style, but the pin label above used the
                 // address before correction.
