@@ -103,9 +103,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Heuristics
             LatLon startPosition = positions[start.ReferencedNode.NodeID];
             LatLon endPosition = positions[end.ReferencedNode.NodeID];
 
-            double distance = startPosition.QuickDistanceTo(endPosition, (DistanceUnit)8);
-
-            return distance;
+            return startPosition.QuickDistanceTo(endPosition, DistanceUnit.METERS);
         }
 
 
