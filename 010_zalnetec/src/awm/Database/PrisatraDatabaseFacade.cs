@@ -197,8 +197,7 @@ namespace zalnetec.awm.Database
                 // tour, and that route is then loaded through Get.
                 var idPointRoute = broker.GetIdOfReleasedPointRouteForTour(connection, idTour, isReleased);
 
-                var pointRoute = this.Get<PointRoute>(idPointRoute);
-                return pointRoute;
+                return this.Get<PointRoute>(idPointRoute);
             }
         }
 

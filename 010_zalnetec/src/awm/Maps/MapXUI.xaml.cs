@@ -816,8 +816,7 @@ namespace zalnetec.awm.Maps
       var mapPoint = new PointObject(position).Location;
       var screenPoint = MapView.LocationToScreen(mapPoint);
       // Screen coordinates are truncated toward zero, not rounded.
-      var point = new System.Drawing.Point((int)screenPoint.X, (int)screenPoint.Y);
-      return point;
+      return new System.Drawing.Point((int)screenPoint.X, (int)screenPoint.Y);
     }
 
     private void buttonMeasureDistanceTool_MouseDown(object sender, MouseButtonEventArgs e) {

@@ -31,8 +31,7 @@ namespace zalnetec.awm.Syralor
             {
                 r.AddStop(new RouteStop(coordinate));
             }
-            Directions dir = r.GetDirections();
-            return dir;
+            return r.GetDirections();
         }
 
         /// <summary>

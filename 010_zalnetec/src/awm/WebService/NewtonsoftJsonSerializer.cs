@@ -55,8 +55,7 @@ namespace zalnetec.awm.WebService
 
                     _serializer.Serialize(jsonTextWriter, obj);
 
-                    var result = stringWriter.ToString();
-                    return result;
+                    return stringWriter.ToString();
                 }
             }
         }

@@ -25,9 +25,7 @@ namespace zalnetec.awm.Database.Brokers
         /// </summary>
         public static ConditionValue FillConditionValue(DataRow row, IDbConnection connection, IFacade facade)
         {
-            ConditionValue conditionValue = new ConditionValue() { Id = row.GetInt("id"), Name = row.GetString("name"), Value = row.GetString("value") };
-
-            return conditionValue;
+            return new ConditionValue() { Id = row.GetInt("id"), Name = row.GetString("name"), Value = row.GetString("value") };
         }
 
         protected override List<IDbDataParameter> GetParameters(ConditionValue item)

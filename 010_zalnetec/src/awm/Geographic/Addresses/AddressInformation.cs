@@ -509,8 +509,7 @@ namespace zalnetec.awm.Geographic.Addresses
         private static string ExtractHouseNumber(string text)
         {
             string[] splits = text.Split(' ');
-            string housenumber = splits[splits.Length - 1];
-            return housenumber;
+            return splits[splits.Length - 1];
         }
 
         /// <summary>
