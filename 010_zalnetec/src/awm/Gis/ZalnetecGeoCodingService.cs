@@ -109,7 +109,7 @@ namespace zalnetec.awm.Gis
 
                 httpWebRequest.Method = "GET";
                 httpWebRequest.UserAgent = _userAgent;
-                HttpWebResponse httpWebResponse = (HttpWebResponse)((WebRequest)httpWebRequest).GetResponse();
+                HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
 
                 string json = string.Empty;
 
@@ -175,7 +175,7 @@ namespace zalnetec.awm.Gis
 
                 httpWebRequest.Method = "GET";
                 httpWebRequest.UserAgent = _userAgent;
-                HttpWebResponse httpWebResponse = (HttpWebResponse)((WebRequest)httpWebRequest).GetResponse();
+                HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
 
                 string json = string.Empty;
 
@@ -217,7 +217,7 @@ namespace zalnetec.awm.Gis
 
                 httpWebRequest.Method = "GET";
                 httpWebRequest.UserAgent = _userAgent;
-                HttpWebResponse httpWebResponse = (HttpWebResponse)((WebRequest)httpWebRequest).GetResponse();
+                HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
 
                 string json = string.Empty;
 
