@@ -1,4 +1,4 @@
-// The bindings of the NativeRouting2 wrappers in NativeRouting2.4.cs: one delegate field per
+// The bindings of the NativeRouting2 wrappers in NativeRouting2.RoutesAndVehicles.cs: one delegate field per
 // native export, bound by NativeLibraryAttribute like the fields of NativeRouting2.cs. Each
 // delegate takes the wrapper's arguments followed by the error outputs.
 namespace NativeInterop
