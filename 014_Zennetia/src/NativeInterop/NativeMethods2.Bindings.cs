@@ -14,7 +14,7 @@ namespace NativeInterop
         /// it is filled at runtime, and invoking it before then throws NullReferenceException.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_FreeErrorMessage", CallingConvention = CallingConvention.Cdecl)]
-        static FreeErrorMessageDelegate FreeErrorMessage;
+        static FreeErrorMessageDelegate freeErrorMessage;
 
         /// <summary>
         /// Cdecl means the caller cleans the stack. If the delegate type is declared with a
@@ -22,440 +22,435 @@ namespace NativeInterop
         /// corrupted on return rather than an error being raised at the call.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_RethrowStartupError", CallingConvention = CallingConvention.Cdecl)]
-        static NativeVoidAction RethrowStartupError;
+        static NativeVoidAction rethrowStartupError;
         /// <summary>
         /// The native library is named "syralor" on every entry. Changing it on one entry alone
         /// would make that one field resolve against a different module from the rest.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_Allocator_Alloc", CallingConvention = CallingConvention.Cdecl)]
-        static AllocateArray AllocatorAlloc;
+        static AllocateArray allocatorAlloc;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorGetCityState", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorGetCityStateDelegate SyraLorGetCityState;
+        static SyraLorGetCityStateDelegate syraLorGetCityState;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorGetFullPostcode", CallingConvention = CallingConvention.Cdecl)]
-        static FormatStreetDelegate SyraLorGetFullPostcode;
+        static FormatStreetDelegate syraLorGetFullPostcode;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorGetSuffixFromPartialSuffix", CallingConvention = CallingConvention.Cdecl)]
-        static CompleteStreetSuffix SyraLorGetSuffixFromPartialSuffix;
-        /// <summary>
-        /// The field name SearchStreets2 differs from its export "_interop_searchStreets". Code
-        /// searching for the managed name will not find the native symbol, and the reverse is also
-        /// true.
-        /// </summary>
+        static CompleteStreetSuffix syraLorGetSuffixFromPartialSuffix;
         [NativeLibrary("syralor", EntryPoint = "_interop_searchStreets", CallingConvention = CallingConvention.Cdecl)]
-        static SearchStreetByParams SearchStreets2;
+        static SearchStreetByParams searchStreets;
         /// <summary>
-        /// This entry is declared as the partner of SearchStreets2. When a signature changes on one
+        /// This entry is declared as the partner of searchStreets. When a signature changes on one
         /// side, check the other so the two stay in step.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_searchStreetsCleanup", CallingConvention = CallingConvention.Cdecl)]
-        static SearchStreetWithParams SearchStreetsCleanup;
+        static SearchStreetWithParams searchStreetsCleanup;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorGetFullPostcodesOnStreet", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorGetFullPostcodesOnStreetDelegate SyraLorGetFullPostcodesOnStreet;
+        static SyraLorGetFullPostcodesOnStreetDelegate syraLorGetFullPostcodesOnStreet;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorSetDrivingSide", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorSetDrivingSideDelegate SyraLorSetDrivingSide;
+        static SyraLorSetDrivingSideDelegate syraLorSetDrivingSide;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_CreatePostcodeReader", CallingConvention = CallingConvention.Cdecl)]
-        static CreatePostcodeReaderDelegate CreatePostcodeReader;
+        static CreatePostcodeReaderDelegate createPostcodeReader;
         /// <summary>
-        /// This entry is paired with CreatePostcodeReader. Its signature should be changed together
+        /// This entry is paired with createPostcodeReader. Its signature should be changed together
         /// with the create call it partners.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_DisposePostcodeReader", CallingConvention = CallingConvention.Cdecl)]
-        static DestroyReaderDelegate DisposePostcodeReader;
+        static DestroyReaderDelegate disposePostcodeReader;
         [NativeLibrary("syralor", EntryPoint = "_interop_PostcodeReaderGetFakezipsFromPrefix", CallingConvention = CallingConvention.Cdecl)]
-        static PostcodeLookupDelegate PostcodeReaderGetFakezipsFromPrefix;
+        static PostcodeLookupDelegate postcodeReaderGetFakezipsFromPrefix;
         [NativeLibrary("syralor", EntryPoint = "_interop_PostcodeReaderGetCentroidOfPostcode", CallingConvention = CallingConvention.Cdecl)]
-        static LookupPostcodeLocation PostcodeReaderGetCentroidOfPostcode;
+        static LookupPostcodeLocation postcodeReaderGetCentroidOfPostcode;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SetSyraLorNetPath", CallingConvention = CallingConvention.Cdecl)]
-        static OpenPathDelegate SetSyraLorNetPath;
+        static OpenPathDelegate setSyraLorNetPath;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorFileContains", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorFileContainsDelegate SyraLorFileContains;
+        static SyraLorFileContainsDelegate syraLorFileContains;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorCleanUp", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorCleanUpDelegate SyraLorCleanUp;
+        static SyraLorCleanUpDelegate syraLorCleanUp;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorFailHandler", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorFailHandlerDelegate SyraLorFailHandler;
+        static SyraLorFailHandlerDelegate syraLorFailHandler;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorGetCrossStreet", CallingConvention = CallingConvention.Cdecl)]
-        static CrossStreetDelegate SyraLorGetCrossStreet;
+        static CrossStreetDelegate syraLorGetCrossStreet;
         [NativeLibrary("syralor", EntryPoint = "_interop_GetPointAddressListInterop", CallingConvention = CallingConvention.Cdecl)]
-        static AllocateCountryLink GetPointAddressListInterop;
+        static AllocateCountryLink getPointAddressListInterop;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLor_ReverseGeoCoder_Rgc", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorReverseGeoCoderRgcDelegate SyraLorReverseGeoCoderRgc;
+        static SyraLorReverseGeoCoderRgcDelegate syraLorReverseGeoCoderRgc;
         /// <summary>
-        /// The Rgc and RgcFull entries both have SyraLorReverseGeoCoderCleanup declared beside
+        /// The Rgc and RgcFull entries both have syraLorReverseGeoCoderCleanup declared beside
         /// them. Keep their signatures consistent when either changes.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLor_ReverseGeoCoder_RgcFull", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorReverseGeoCoderRgcFullDelegate SyraLorReverseGeoCoderRgcFull;
+        static SyraLorReverseGeoCoderRgcFullDelegate syraLorReverseGeoCoderRgcFull;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLor_ReverseGeoCoder_Cleanup", CallingConvention = CallingConvention.Cdecl)]
-        static AddressAction SyraLorReverseGeoCoderCleanup;
+        static AddressAction syraLorReverseGeoCoderCleanup;
         [NativeLibrary("syralor", EntryPoint = "_interop_GetSpeedLimitFromLink", CallingConvention = CallingConvention.Cdecl)]
-        static GetLinkSpeedLimit GetSpeedLimitFromLink;
+        static GetLinkSpeedLimit getSpeedLimitFromLink;
         [NativeLibrary("syralor", EntryPoint = "_interop_GetSpeedLimit", CallingConvention = CallingConvention.Cdecl)]
-        static GetHeadingSpeedLimit GetSpeedLimit;
+        static GetHeadingSpeedLimit getSpeedLimit;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorBuildLink", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorBuildLinkDelegate SyraLorBuildLink;
+        static SyraLorBuildLinkDelegate syraLorBuildLink;
         /// <summary>
-        /// This entry is the partner of SyraLorBuildLink. Any change to one should be checked
+        /// This entry is the partner of syraLorBuildLink. Any change to one should be checked
         /// against the other.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorUnrefLink", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorUnrefLinkDelegate SyraLorUnrefLink;
+        static SyraLorUnrefLinkDelegate syraLorUnrefLink;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorGetCountryForFakeZip", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorGetCountryForFakeZipDelegate SyraLorGetCountryForFakeZip;
+        static SyraLorGetCountryForFakeZipDelegate syraLorGetCountryForFakeZip;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorLookupString", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorLookupStringDelegate SyraLorLookupString;
+        static SyraLorLookupStringDelegate syraLorLookupString;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorLookupStreet", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorLookupStreetDelegate SyraLorLookupStreet;
+        static SyraLorLookupStreetDelegate syraLorLookupStreet;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryStreets", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorQueryStreetsDelegate SyraLorQueryStreets;
+        static SyraLorQueryStreetsDelegate syraLorQueryStreets;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryStreetsAtPoints", CallingConvention = CallingConvention.Cdecl)]
-        static CreateRoadFromPoints SyraLorQueryStreetsAtPoints;
+        static CreateRoadFromPoints syraLorQueryStreetsAtPoints;
         /// <summary>
-        /// SyraLorQueryStreets and SyraLorQueryStreetsAtPoints both have this cleanup entry
+        /// syraLorQueryStreets and syraLorQueryStreetsAtPoints both have this cleanup entry
         /// declared after them. Its delegate type must keep accepting what they hand back.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorCleanupQueryStreets", CallingConvention = CallingConvention.Cdecl)]
-        static FreeRoadDelegate SyraLorCleanupQueryStreets;
+        static FreeRoadDelegate syraLorCleanupQueryStreets;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorNextStreet", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorNextStreetDelegate SyraLorNextStreet;
+        static SyraLorNextStreetDelegate syraLorNextStreet;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorFreeStreetResult", CallingConvention = CallingConvention.Cdecl)]
-        static FreeNativeMemory SyraLorFreeStreetResult;
+        static FreeNativeMemory syraLorFreeStreetResult;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryLinks", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorQueryLinksDelegate SyraLorQueryLinks;
+        static SyraLorQueryLinksDelegate syraLorQueryLinks;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorLookupStreetPoints", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorLookupStreetPointsDelegate SyraLorLookupStreetPoints;
+        static SyraLorLookupStreetPointsDelegate syraLorLookupStreetPoints;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorFreeStreetPointsResult", CallingConvention = CallingConvention.Cdecl)]
-        static FreeNativeBlock SyraLorFreeStreetPointsResult;
+        static FreeNativeBlock syraLorFreeStreetPointsResult;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorLookupLinkEnds", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorLookupLinkEndsDelegate SyraLorLookupLinkEnds;
+        static SyraLorLookupLinkEndsDelegate syraLorLookupLinkEnds;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorFreeLinkEndsResult", CallingConvention = CallingConvention.Cdecl)]
-        static FreeNativeHandle SyraLorFreeLinkEndsResult;
+        static FreeNativeHandle syraLorFreeLinkEndsResult;
         /// <summary>
-        /// SyraLorEndQuery is declared among the query entries that follow. Keep its delegate type
+        /// syraLorEndQuery is declared among the query entries that follow. Keep its delegate type
         /// in line with whatever those queries hand back.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorEndQuery", CallingConvention = CallingConvention.Cdecl)]
-        static CloseQueryDelegate SyraLorEndQuery;
+        static CloseQueryDelegate syraLorEndQuery;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryPolygons", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorQueryPolygonsDelegate SyraLorQueryPolygons;
+        static SyraLorQueryPolygonsDelegate syraLorQueryPolygons;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryLines", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorQueryLinesDelegate SyraLorQueryLines;
+        static SyraLorQueryLinesDelegate syraLorQueryLines;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryPoints", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorQueryPointsDelegate SyraLorQueryPoints;
+        static SyraLorQueryPointsDelegate syraLorQueryPoints;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryPointAddresses", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorQueryPointAddressesDelegate SyraLorQueryPointAddresses;
+        static SyraLorQueryPointAddressesDelegate syraLorQueryPointAddresses;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryPointAddressesDisplay", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorQueryPointAddressesDisplayDelegate SyraLorQueryPointAddressesDisplay;
+        static SyraLorQueryPointAddressesDisplayDelegate syraLorQueryPointAddressesDisplay;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryPolygonsNearest", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorQueryPolygonsNearestDelegate SyraLorQueryPolygonsNearest;
+        static SyraLorQueryPolygonsNearestDelegate syraLorQueryPolygonsNearest;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryLinesNearest", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorQueryLinesNearestDelegate SyraLorQueryLinesNearest;
+        static SyraLorQueryLinesNearestDelegate syraLorQueryLinesNearest;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryPointsNearest", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorQueryPointsNearestDelegate SyraLorQueryPointsNearest;
+        static SyraLorQueryPointsNearestDelegate syraLorQueryPointsNearest;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryCustomPolygonsOffsets", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorQueryCustomPolygonsOffsetsDelegate SyraLorQueryCustomPolygonsOffsets;
+        static SyraLorQueryCustomPolygonsOffsetsDelegate syraLorQueryCustomPolygonsOffsets;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryCustomLinesOffsets", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorQueryCustomLinesOffsetsDelegate SyraLorQueryCustomLinesOffsets;
+        static SyraLorQueryCustomLinesOffsetsDelegate syraLorQueryCustomLinesOffsets;
         /// <summary>
         /// This field's delegate type name does not follow the pattern of its neighbouring Offsets
         /// entries. What gets bound is decided by the type's signature, not by its name.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryCustomPointsOffsets", CallingConvention = CallingConvention.Cdecl)]
-        static CompressTableDelegate SyraLorQueryCustomPointsOffsets;
+        static CompressTableDelegate syraLorQueryCustomPointsOffsets;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryRampEnds", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorQueryRampEndsDelegate SyraLorQueryRampEnds;
+        static SyraLorQueryRampEndsDelegate syraLorQueryRampEnds;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryConstraintsAtPoint", CallingConvention = CallingConvention.Cdecl)]
-        static BeginConstraintQuery SyraLorQueryConstraintsAtPoint;
+        static BeginConstraintQuery syraLorQueryConstraintsAtPoint;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryLabels", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorQueryLabelsDelegate SyraLorQueryLabels;
+        static SyraLorQueryLabelsDelegate syraLorQueryLabels;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorParseRegionalSpeedProfile", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorParseRegionalSpeedProfileDelegate SyraLorParseRegionalSpeedProfile;
+        static SyraLorParseRegionalSpeedProfileDelegate syraLorParseRegionalSpeedProfile;
         /// <summary>
-        /// This entry is the partner of SyraLorParseRegionalSpeedProfile. Change the two signatures
+        /// This entry is the partner of syraLorParseRegionalSpeedProfile. Change the two signatures
         /// together.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorFreeRegionalSpeedProfile", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorFreeRegionalSpeedProfileDelegate SyraLorFreeRegionalSpeedProfile;
+        static SyraLorFreeRegionalSpeedProfileDelegate syraLorFreeRegionalSpeedProfile;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorSoundEx", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorSoundExDelegate SyraLorSoundEx;
+        static SyraLorSoundExDelegate syraLorSoundEx;
         [NativeLibrary("syralor", EntryPoint = "_interop_SixBitEncode", CallingConvention = CallingConvention.Cdecl)]
-        static ParseHexInput SixBitEncode;
+        static ParseHexInput sixBitEncode;
         [NativeLibrary("syralor", EntryPoint = "_interop_SixBitDecode", CallingConvention = CallingConvention.Cdecl)]
-        static FormatUlongToString SixBitDecode;
+        static FormatUlongToString sixBitDecode;
         [NativeLibrary("syralor", EntryPoint = "_interop_NormalizedStrcmp", CallingConvention = CallingConvention.Cdecl)]
-        static CompareUtf8Strings NormalizedStrcmp;
+        static CompareUtf8Strings normalizedStrcmp;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorHashString", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorHashStringDelegate SyraLorHashString;
+        static SyraLorHashStringDelegate syraLorHashString;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorRegexMatch", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorRegexMatchDelegate SyraLorRegexMatch;
+        static SyraLorRegexMatchDelegate syraLorRegexMatch;
         [NativeLibrary("syralor", EntryPoint = "_interop_GBToStringPointer", CallingConvention = CallingConvention.Cdecl)]
-        static GBToStringPointerDelegate GBToStringPointer;
+        static GBToStringPointerDelegate gbToStringPointer;
 
         /// <summary>
         /// There are two clip entry points, one with a _thread suffix, bound to different delegate
         /// types. Keep each field on its own export so the two are not swapped.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_gpc_polygon_clip_thread", CallingConvention = CallingConvention.Cdecl)]
-        static ExecutePolygonClip GpcPolygonClipThread;
+        static ExecutePolygonClip gpcPolygonClipThread;
         [NativeLibrary("syralor", EntryPoint = "_interop_gpc_polygon_clip", CallingConvention = CallingConvention.Cdecl)]
-        static GpcPolygonClipDelegate GpcPolygonClip;
+        static GpcPolygonClipDelegate gpcPolygonClip;
         /// <summary>
         /// This entry is declared with the two clip entries above it. Its delegate type must stay
         /// compatible with what they produce.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_gpc_free_polygon", CallingConvention = CallingConvention.Cdecl)]
-        static GpcFreePolygonDelegate GpcFreePolygon;
+        static GpcFreePolygonDelegate gpcFreePolygon;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_GBTo8Bpp", CallingConvention = CallingConvention.Cdecl)]
-        static CompressImageBits GBTo8Bpp;
+        static CompressImageBits gbTo8Bpp;
         /// <summary>
-        /// This entry is the partner of GBTo8Bpp. Change the two signatures together.
+        /// This entry is the partner of gbTo8Bpp. Change the two signatures together.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_GBDeleteBitmap8Bpp", CallingConvention = CallingConvention.Cdecl)]
-        static GBDeleteBitmap8BppDelegate GBDeleteBitmap8Bpp;
+        static GBDeleteBitmap8BppDelegate gbDeleteBitmap8Bpp;
         [NativeLibrary("syralor", EntryPoint = "_interop_LatLontoXY", CallingConvention = CallingConvention.Cdecl)]
-        static LatLontoXYDelegate LatLontoXY;
+        static LatLontoXYDelegate latLontoXY;
         [NativeLibrary("syralor", EntryPoint = "_interop_LatLonDegreesToXY", CallingConvention = CallingConvention.Cdecl)]
-        static LatLonDegreesToXYDelegate LatLonDegreesToXY;
+        static LatLonDegreesToXYDelegate latLonDegreesToXY;
         [NativeLibrary("syralor", EntryPoint = "_interop_GBMaskTry", CallingConvention = CallingConvention.Cdecl)]
-        static ApplyMaskRotation GBMaskTry;
+        static ApplyMaskRotation gbMaskTry;
         [NativeLibrary("syralor", EntryPoint = "_interop_GBMaskPlace", CallingConvention = CallingConvention.Cdecl)]
-        static ApplyMaskFill GBMaskPlace;
+        static ApplyMaskFill gbMaskPlace;
         [NativeLibrary("syralor", EntryPoint = "_interop_GBCreateMask", CallingConvention = CallingConvention.Cdecl)]
-        static CreateTileAtPoint GBCreateMask;
+        static CreateTileAtPoint gbCreateMask;
         /// <summary>
-        /// GBCreateMask, GBDestroyMask and GBResetMask form one group. Reset and destroy are
+        /// gbCreateMask, gbDestroyMask and gbResetMask form one group. Reset and destroy are
         /// separate entries, so they should not be treated as interchangeable.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_GBDestroyMask", CallingConvention = CallingConvention.Cdecl)]
-        static GBDestroyMaskDelegate GBDestroyMask;
+        static GBDestroyMaskDelegate gbDestroyMask;
         [NativeLibrary("syralor", EntryPoint = "_interop_GBResetMask", CallingConvention = CallingConvention.Cdecl)]
-        static GBResetMaskDelegate GBResetMask;
+        static GBResetMaskDelegate gbResetMask;
         [NativeLibrary("syralor", EntryPoint = "_interop_GBCreateAuxiliaryMapper", CallingConvention = CallingConvention.Cdecl)]
-        static CreateMapperData GBCreateAuxiliaryMapper;
+        static CreateMapperData gbCreateAuxiliaryMapper;
         [NativeLibrary("syralor", EntryPoint = "_interop_GBGetAuxStreetLayer", CallingConvention = CallingConvention.Cdecl)]
-        static GBGetAuxStreetLayerDelegate GBGetAuxStreetLayer;
+        static GBGetAuxStreetLayerDelegate gbGetAuxStreetLayer;
         /// <summary>
         /// The auxiliary mapper and the vector mapper each have both a Free entry and a FreeUp
         /// entry. Keep every field bound to its own export.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_GBFreeMapper", CallingConvention = CallingConvention.Cdecl)]
-        static DisposeMapper GBFreeMapper;
+        static DisposeMapper gbFreeMapper;
         [NativeLibrary("syralor", EntryPoint = "_interop_GBFreeUp", CallingConvention = CallingConvention.Cdecl)]
-        static GBFreeUpDelegate GBFreeUp;
+        static GBFreeUpDelegate gbFreeUp;
         [NativeLibrary("syralor", EntryPoint = "_interop_GBFreeVectorMapper", CallingConvention = CallingConvention.Cdecl)]
-        static DisposeMapDelegate GBFreeVectorMapper;
+        static DisposeMapDelegate gbFreeVectorMapper;
         [NativeLibrary("syralor", EntryPoint = "_interop_GBFreeUpVectorMapper", CallingConvention = CallingConvention.Cdecl)]
-        static FreeMapUpDelegate GBFreeUpVectorMapper;
+        static FreeMapUpDelegate gbFreeUpVectorMapper;
         [NativeLibrary("syralor", EntryPoint = "_interop_GBDoBlt", CallingConvention = CallingConvention.Cdecl)]
-        static GBDoBltDelegate GBDoBlt;
+        static GBDoBltDelegate gbDoBlt;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorVMCreate", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorVMCreateDelegate SyraLorVMCreate;
+        static SyraLorVMCreateDelegate syraLorVMCreate;
         /// <summary>
-        /// This entry is the partner of SyraLorVMCreate. SyraLorVMInit is declared further down
+        /// This entry is the partner of syraLorVMCreate. syraLorVMInit is declared further down
         /// under a delegate type with an unrelated name.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorVMDestroy", CallingConvention = CallingConvention.Cdecl)]
-        static DestroyVmDelegate SyraLorVMDestroy;
+        static DestroyVmDelegate syraLorVMDestroy;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorVMGetTimeMeasurements", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorVMGetTimeMeasurementsDelegate SyraLorVMGetTimeMeasurements;
+        static SyraLorVMGetTimeMeasurementsDelegate syraLorVMGetTimeMeasurements;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorWarningCount", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorWarningCountDelegate SyraLorWarningCount;
+        static SyraLorWarningCountDelegate syraLorWarningCount;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorGetWarnings", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorGetWarningsDelegate SyraLorGetWarnings;
+        static SyraLorGetWarningsDelegate syraLorGetWarnings;
         [NativeLibrary("syralor", EntryPoint = "_interop_SetGetPostcodeSplitterFunction", CallingConvention = CallingConvention.Cdecl)]
-        static ForEachFeatureDelegate SetGetPostcodeSplitterFunction;
+        static ForEachFeatureDelegate setGetPostcodeSplitterFunction;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_GBFS_Open", CallingConvention = CallingConvention.Cdecl)]
-        static GBFSOpenDelegate GBFSOpen;
+        static GBFSOpenDelegate gbfsOpen;
         /// <summary>
-        /// GBFSOpen, Close, Read, Seek and Tell are separate exports bound to separate delegate
+        /// gbfsOpen, Close, Read, Seek and Tell are separate exports bound to separate delegate
         /// types. Keep the handle parameter type consistent across all five.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_GBFS_Close", CallingConvention = CallingConvention.Cdecl)]
-        static CloseFileHandle GBFSClose;
+        static CloseFileHandle gbfsClose;
         [NativeLibrary("syralor", EntryPoint = "_interop_GBFS_Read", CallingConvention = CallingConvention.Cdecl)]
-        static GBFSReadDelegate GBFSRead;
+        static GBFSReadDelegate gbfsRead;
         [NativeLibrary("syralor", EntryPoint = "_interop_GBFS_Seek", CallingConvention = CallingConvention.Cdecl)]
-        static GBFSSeekDelegate GBFSSeek;
+        static GBFSSeekDelegate gbfsSeek;
         [NativeLibrary("syralor", EntryPoint = "_interop_GBFS_Tell", CallingConvention = CallingConvention.Cdecl)]
-        static GBFSTellDelegate GBFSTell;
+        static GBFSTellDelegate gbfsTell;
         [NativeLibrary("syralor", EntryPoint = "_interop_GBFS_FileExists", CallingConvention = CallingConvention.Cdecl)]
-        static GBFSFileExistsDelegate GBFSFileExists;
+        static GBFSFileExistsDelegate gbfsFileExists;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_PointAddressBinary_GetHeader", CallingConvention = CallingConvention.Cdecl)]
-        static AllocateFromAllocator PointAddressBinaryGetHeader;
+        static AllocateFromAllocator pointAddressBinaryGetHeader;
         [NativeLibrary("syralor", EntryPoint = "_interop_PointAddressBinary_GetLinkRecord", CallingConvention = CallingConvention.Cdecl)]
-        static AllocateLinkBuffer PointAddressBinaryGetLinkRecord;
+        static AllocateLinkBuffer pointAddressBinaryGetLinkRecord;
         [NativeLibrary("syralor", EntryPoint = "_interop_PointAddressBinary_GetLinkIds", CallingConvention = CallingConvention.Cdecl)]
-        static PointAddressBinaryGetLinkIdsDelegate PointAddressBinaryGetLinkIds;
+        static PointAddressBinaryGetLinkIdsDelegate pointAddressBinaryGetLinkIds;
         [NativeLibrary("syralor", EntryPoint = "_interop_PointAddressBinary_GetAddressTrieLevel", CallingConvention = CallingConvention.Cdecl)]
-        static PointAddressBinaryGetAddressTrieLevelDelegate PointAddressBinaryGetAddressTrieLevel;
+        static PointAddressBinaryGetAddressTrieLevelDelegate pointAddressBinaryGetAddressTrieLevel;
         [NativeLibrary("syralor", EntryPoint = "_interop_PointAddressBinary_IsPossibleStreetNumber", CallingConvention = CallingConvention.Cdecl)]
-        static FindStreetNumberDelegate PointAddressBinaryIsPossibleStreetNumber;
+        static FindStreetNumberDelegate pointAddressBinaryIsPossibleStreetNumber;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorGetVersion", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorGetVersionDelegate SyraLorGetVersion;
+        static SyraLorGetVersionDelegate syraLorGetVersion;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_InitLogFunction", CallingConvention = CallingConvention.Cdecl)]
-        static InitLogFunctionDelegate InitLogFunction;
+        static InitLogFunctionDelegate initLogFunction;
         [NativeLibrary("syralor", EntryPoint = "_interop_RegisterStackExtractor", CallingConvention = CallingConvention.Cdecl)]
-        static RegisterStackExtractor2 RegisterStackExtractor;
+        static RegisterStackExtractor2 registerStackExtractor;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryAddressRanges", CallingConvention = CallingConvention.Cdecl)]
-        static CreateStreetHandle SyraLorQueryAddressRanges;
+        static CreateStreetHandle syraLorQueryAddressRanges;
         /// <summary>
-        /// This entry is the partner of SyraLorQueryAddressRanges. Change the two signatures
+        /// This entry is the partner of syraLorQueryAddressRanges. Change the two signatures
         /// together.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryAddressRangesCleanup", CallingConvention = CallingConvention.Cdecl)]
-        static AddressRangeDelegate SyraLorQueryAddressRangesCleanup;
+        static AddressRangeDelegate syraLorQueryAddressRangesCleanup;
         [NativeLibrary("syralor", EntryPoint = "_interop_GetOffsetSeconds", CallingConvention = CallingConvention.Cdecl)]
-        static ConvertTimeZoneTime GetOffsetSeconds;
+        static ConvertTimeZoneTime getOffsetSeconds;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorTimeZoneGetTimeZoneDetails", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorTimeZoneGetTimeZoneDetailsDelegate SyraLorTimeZoneGetTimeZoneDetails;
+        static SyraLorTimeZoneGetTimeZoneDetailsDelegate syraLorTimeZoneGetTimeZoneDetails;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_MakeNativeLineRenderer", CallingConvention = CallingConvention.Cdecl)]
-        static DrawArrowDelegate MakeNativeLineRenderer;
+        static DrawArrowDelegate makeNativeLineRenderer;
         /// <summary>
-        /// This entry is the partner of MakeNativeLineRenderer. Change the two signatures together.
+        /// This entry is the partner of makeNativeLineRenderer. Change the two signatures together.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_DeleteNativeLineRenderer", CallingConvention = CallingConvention.Cdecl)]
-        static DeleteNativeLineRendererDelegate DeleteNativeLineRenderer;
+        static DeleteNativeLineRendererDelegate deleteNativeLineRenderer;
         [NativeLibrary("syralor", EntryPoint = "_interop_GetStreetBasenames", CallingConvention = CallingConvention.Cdecl)]
-        static FeatureNamesDelegate GetStreetBasenames;
+        static FeatureNamesDelegate getStreetBasenames;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_EnableFilePageCache", CallingConvention = CallingConvention.Cdecl)]
-        static EnableFilePageCacheDelegate EnableFilePageCache;
+        static EnableFilePageCacheDelegate enableFilePageCache;
         [NativeLibrary("syralor", EntryPoint = "_interop_PageCache_RecreateStaticStreetPageCache", CallingConvention = CallingConvention.Cdecl)]
-        static ErrorOnlyDelegate PageCacheRecreateStaticStreetPageCache;
+        static ErrorOnlyDelegate pageCacheRecreateStaticStreetPageCache;
         [NativeLibrary("syralor", EntryPoint = "_interop_GbPager_DestroyPagerCache", CallingConvention = CallingConvention.Cdecl)]
-        static GbPagerDestroyPagerCacheDelegate GbPagerDestroyPagerCache;
+        static GbPagerDestroyPagerCacheDelegate gbPagerDestroyPagerCache;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_OpenBKTree", CallingConvention = CallingConvention.Cdecl)]
-        static OpenBKTreeDelegate OpenBKTree;
+        static OpenBKTreeDelegate openBKTree;
         [NativeLibrary("syralor", EntryPoint = "_interop_QueryBKTree", CallingConvention = CallingConvention.Cdecl)]
-        static BKTreeInsertDelegate QueryBKTree;
+        static BKTreeInsertDelegate queryBKTree;
         /// <summary>
-        /// The BK-tree group has its own open, query, iterate and free entries, with CloseBKTree
-        /// and FreeBKResultIterator as separate exports. Both must stay bound to their own symbols.
+        /// The BK-tree group has its own open, query, iterate and free entries, with closeBKTree
+        /// and freeBKResultIterator as separate exports. Both must stay bound to their own symbols.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_CloseBKTree", CallingConvention = CallingConvention.Cdecl)]
-        static CloseBKTreeDelegate CloseBKTree;
+        static CloseBKTreeDelegate closeBKTree;
         [NativeLibrary("syralor", EntryPoint = "_interop_GetBKResultIterator", CallingConvention = CallingConvention.Cdecl)]
-        static BKTreeDelegate GetBKResultIterator;
+        static BKTreeDelegate getBKResultIterator;
         [NativeLibrary("syralor", EntryPoint = "_interop_BKResultIteratorMoveNext", CallingConvention = CallingConvention.Cdecl)]
-        static BKResultIteratorMoveNextDelegate BKResultIteratorMoveNext;
+        static BKResultIteratorMoveNextDelegate bkResultIteratorMoveNext;
         [NativeLibrary("syralor", EntryPoint = "_interop_BKResultGetResult", CallingConvention = CallingConvention.Cdecl)]
-        static BKResultGetResultDelegate BKResultGetResult;
+        static BKResultGetResultDelegate bkResultGetResult;
         [NativeLibrary("syralor", EntryPoint = "_interop_BKResultGetResultItems", CallingConvention = CallingConvention.Cdecl)]
-        static BKResultGetResultItemsDelegate BKResultGetResultItems;
+        static BKResultGetResultItemsDelegate bkResultGetResultItems;
         /// <summary>
-        /// This entry is the partner of GetBKResultIterator. Change the two signatures together.
+        /// This entry is the partner of getBKResultIterator. Change the two signatures together.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_FreeBKResultIterator", CallingConvention = CallingConvention.Cdecl)]
-        static DisposeBkTreeIterator FreeBKResultIterator;
+        static DisposeBkTreeIterator freeBKResultIterator;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_DdgcSplitChars", CallingConvention = CallingConvention.Cdecl)]
-        static DdgcSplitCharsDelegate DdgcSplitChars;
+        static DdgcSplitCharsDelegate ddgcSplitChars;
         [NativeLibrary("syralor", EntryPoint = "_interop_stripAccentsUtf32", CallingConvention = CallingConvention.Cdecl)]
-        static ConvertUtf32Delegate StripAccentsUtf32;
+        static ConvertUtf32Delegate stripAccentsUtf32;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_GetGlobalWaitingThreadsCount", CallingConvention = CallingConvention.Cdecl)]
-        static GetGlobalWaitingThreadsCountDelegate GetGlobalWaitingThreadsCount;
+        static GetGlobalWaitingThreadsCountDelegate getGlobalWaitingThreadsCount;
         [NativeLibrary("syralor", EntryPoint = "_interop_SetLoggingFolder", CallingConvention = CallingConvention.Cdecl)]
-        static OpenDataFolder SetLoggingFolder;
+        static OpenDataFolder setLoggingFolder;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_DeleteHBITMAP", CallingConvention = CallingConvention.Cdecl)]
-        static BitmapHandleDelegate DeleteHBITMAP;
+        static BitmapHandleDelegate deleteHBITMAP;
         [NativeLibrary("syralor", EntryPoint = "_interop_Blit", CallingConvention = CallingConvention.Cdecl)]
-        static BlitDelegate Blit;
+        static BlitDelegate blit;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorCreateIndexDirect", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorCreateIndexDirectDelegate SyraLorCreateIndexDirect;
+        static SyraLorCreateIndexDirectDelegate syraLorCreateIndexDirect;
         [NativeLibrary("syralor", EntryPoint = "_interop_BuildStreetsIndex", CallingConvention = CallingConvention.Cdecl)]
-        static BuildStreetsIndexDelegate BuildStreetsIndex;
+        static BuildStreetsIndexDelegate buildStreetsIndex;
         [NativeLibrary("syralor", EntryPoint = "_interop_GetAllocatorInformation", CallingConvention = CallingConvention.Cdecl)]
-        static GetAllocatorInformationDelegate GetAllocatorInformation;
+        static GetAllocatorInformationDelegate getAllocatorInformation;
         [NativeLibrary("syralor", EntryPoint = "_interop_GetTrackedAllocs", CallingConvention = CallingConvention.Cdecl)]
-        static GetTrackedAllocsDelegate GetTrackedAllocs;
+        static GetTrackedAllocsDelegate getTrackedAllocs;
         [NativeLibrary("syralor", EntryPoint = "_interop_GetLinkExtraData", CallingConvention = CallingConvention.Cdecl)]
-        static GetLinkExtraData3 GetLinkExtraData;
+        static GetLinkExtraData3 getLinkExtraData;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_LoadPng", CallingConvention = CallingConvention.Cdecl)]
-        static GetBitmapDimensions LoadPng;
+        static GetBitmapDimensions loadPng;
         [NativeLibrary("syralor", EntryPoint = "_interop_InflatePngGdi", CallingConvention = CallingConvention.Cdecl)]
-        static InflatePngGdiDelegate InflatePngGdi;
+        static InflatePngGdiDelegate inflatePngGdi;
         [NativeLibrary("syralor", EntryPoint = "_interop_InflatePngRaw", CallingConvention = CallingConvention.Cdecl)]
-        static InflatePngRawDelegate InflatePngRaw;
+        static InflatePngRawDelegate inflatePngRaw;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLor_Util_SanityCheckStructUnpacking", CallingConvention = CallingConvention.Cdecl)]
-        static CreateNativeContext SyraLorUtilSanityCheckStructUnpacking;
+        static CreateNativeContext syraLorUtilSanityCheckStructUnpacking;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_CreateNameInformation", CallingConvention = CallingConvention.Cdecl)]
-        static CreateNameInformationDelegate CreateNameInformation;
+        static CreateNameInformationDelegate createNameInformation;
         /// <summary>
-        /// CreateNameInformation, DeleteNameInformation and GetMoreNameInformation form one group.
+        /// createNameInformation, deleteNameInformation and getMoreNameInformation form one group.
         /// Keep their handle types consistent.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_DeleteNameInformation", CallingConvention = CallingConvention.Cdecl)]
-        static DeleteNameInformationDelegate DeleteNameInformation;
+        static DeleteNameInformationDelegate deleteNameInformation;
         [NativeLibrary("syralor", EntryPoint = "_interop_GetMoreNameInformation", CallingConvention = CallingConvention.Cdecl)]
-        static GetMoreNameInformationDelegate GetMoreNameInformation;
+        static GetMoreNameInformationDelegate getMoreNameInformation;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_GetNormalizedString", CallingConvention = CallingConvention.Cdecl)]
-        static GetNormalizedStringDelegate GetNormalizedString;
+        static GetNormalizedStringDelegate getNormalizedString;
         [NativeLibrary("syralor", EntryPoint = "_interop_GetNormalizedStringSet", CallingConvention = CallingConvention.Cdecl)]
-        static ConvertFileString GetNormalizedStringSet;
+        static ConvertFileString getNormalizedStringSet;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_CreateWordLevenshtein", CallingConvention = CallingConvention.Cdecl)]
-        static CreateWordLevenshteinDelegate CreateWordLevenshtein;
+        static CreateWordLevenshteinDelegate createWordLevenshtein;
         [NativeLibrary("syralor", EntryPoint = "_interop_WordLevenshteinGetDistance", CallingConvention = CallingConvention.Cdecl)]
-        static MatchWordDistance WordLevenshteinGetDistance;
+        static MatchWordDistance wordLevenshteinGetDistance;
         /// <summary>
-        /// This entry is the partner of CreateWordLevenshtein. Change the two signatures together.
+        /// This entry is the partner of createWordLevenshtein. Change the two signatures together.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_FreeWordLevenshtein", CallingConvention = CallingConvention.Cdecl)]
-        static DisposeWordLevenshtein FreeWordLevenshtein;
+        static DisposeWordLevenshtein freeWordLevenshtein;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorVMInit", CallingConvention = CallingConvention.Cdecl)]
-        static ApplyLayerOverlay SyraLorVMInit;
+        static ApplyLayerOverlay syraLorVMInit;
         [NativeLibrary("syralor", EntryPoint = "_interop_SetBufferedReadsDisabled", CallingConvention = CallingConvention.Cdecl)]
-        static SetBufferedReadsDisabledDelegate SetBufferedReadsDisabled;
+        static SetBufferedReadsDisabledDelegate setBufferedReadsDisabled;
         /// <summary>
         /// The GBFS settings entries use longer export names, prefixed
         /// "_interop_SyraLor_Filesystem_", unlike the GBFS_ entries above. Copy the exact string
         /// when adding a neighbour.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLor_Filesystem_GBFS_SetDecompressionCacheSize", CallingConvention = CallingConvention.Cdecl)]
-        static AllocateDelegate GBFSSetDecompressionCacheSize;
+        static AllocateDelegate gbfsSetDecompressionCacheSize;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLor_Filesystem_GBFS_EnableProfiling", CallingConvention = CallingConvention.Cdecl)]
-        static GBFSEnableProfilingDelegate GBFSEnableProfiling;
+        static GBFSEnableProfilingDelegate gbfsEnableProfiling;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLor_Filesystem_GBFS_Decompress", CallingConvention = CallingConvention.Cdecl)]
-        static CopyStringDelegate GBFSDecompress;
+        static CopyStringDelegate gbfsDecompress;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorGetCorrectedLocationPoints", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorGetCorrectedLocationPointsDelegate SyraLorGetCorrectedLocationPoints;
+        static SyraLorGetCorrectedLocationPointsDelegate syraLorGetCorrectedLocationPoints;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLor_ReverseGeoCoder_Utils_GetDistanceToStreet", CallingConvention = CallingConvention.Cdecl)]
-        static FindClosestLink ReverseGeoCoderUtilsGetDistanceToStreet;
+        static FindClosestLink reverseGeoCoderUtilsGetDistanceToStreet;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorGetDistanceToLinkWithNumber", CallingConvention = CallingConvention.Cdecl)]
-        static FindLinkWithStreetNumberInvoker SyraLorGetDistanceToLinkWithNumber;
+        static FindLinkWithStreetNumberInvoker syraLorGetDistanceToLinkWithNumber;
 
         /// <summary>
         /// This is the last binding in the table. A new entry needs the same library name and
         /// calling convention as the others, unless the native export differs.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLor_Util_GetXXHash64Value", CallingConvention = CallingConvention.Cdecl)]
-        static SyraLorUtilGetXXHash64ValueDelegate SyraLorUtilGetXXHash64Value;
+        static SyraLorUtilGetXXHash64ValueDelegate syraLorUtilGetXXHash64Value;
     }
 }

@@ -10,6 +10,6 @@ namespace NativeInterop
         private delegate int HandleStatusDelegate([TypeName("gbmap_t*")] IntPtr mapper, out GBError delegateError, out IntPtr delegateErrorMessage);
 
         [NativeLibrary("syralor", EntryPoint = "_interop_GBGetMapperStatus", CallingConvention = CallingConvention.Cdecl)]
-        static HandleStatusDelegate HandleStatusNative;
+        static HandleStatusDelegate gbGetMapperStatus;
     }
 }

@@ -23,7 +23,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				GetStreetBasenames.Invoke(feature, ref names, out error, out data);
+				getStreetBasenames.Invoke(feature, ref names, out error, out data);
 				// The error code and its data pointer are always handed back together, and
 				// ThrowForError is the only place that turns a native failure into an exception; a
 				// call that skipped it would ignore native errors silently.
@@ -44,7 +44,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				EnableFilePageCache.Invoke(out error, out data);
+				enableFilePageCache.Invoke(out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -59,7 +59,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				PageCacheRecreateStaticStreetPageCache.Invoke(out error, out data);
+				pageCacheRecreateStaticStreetPageCache.Invoke(out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -74,7 +74,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				GbPagerDestroyPagerCache.Invoke(out error, out data);
+				gbPagerDestroyPagerCache.Invoke(out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -89,7 +89,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				IntPtr result = OpenBKTree.Invoke(handle, index, out error, out data);
+				IntPtr result = openBKTree.Invoke(handle, index, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 				return result;
 			}
@@ -105,7 +105,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				QueryBKTree.Invoke(handle, item, out error, out data);
+				queryBKTree.Invoke(handle, item, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -120,7 +120,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				CloseBKTree.Invoke(handle, out error, out data);
+				closeBKTree.Invoke(handle, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -135,7 +135,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				IntPtr result = GetBKResultIterator.Invoke(handle, out error, out data);
+				IntPtr result = getBKResultIterator.Invoke(handle, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 				return result;
 			}
@@ -151,7 +151,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				int result = BKResultIteratorMoveNext.Invoke(iterator, out error, out data);
+				int result = bkResultIteratorMoveNext.Invoke(iterator, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 				return result;
 			}
@@ -167,7 +167,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				BKResultGetResult.Invoke(iterator, out item, out count, out error, out data);
+				bkResultGetResult.Invoke(iterator, out item, out count, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -183,7 +183,7 @@ namespace NativeInterop
 				void* items = buffer;
 				GBError error;
 				IntPtr data;
-				BKResultGetResultItems.Invoke(iterator, items, out error, out data);
+				bkResultGetResultItems.Invoke(iterator, items, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -198,7 +198,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				FreeBKResultIterator.Invoke(iterator, out error, out data);
+				freeBKResultIterator.Invoke(iterator, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -213,7 +213,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				IntPtr result = DdgcSplitChars.Invoke(out error, out data);
+				IntPtr result = ddgcSplitChars.Invoke(out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 				return result;
 			}
@@ -229,7 +229,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				StripAccentsUtf32.Invoke(source, destination, out error, out data);
+				stripAccentsUtf32.Invoke(source, destination, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -244,7 +244,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				int result = GetGlobalWaitingThreadsCount.Invoke(out error, out data);
+				int result = getGlobalWaitingThreadsCount.Invoke(out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 				return result;
 			}
@@ -264,7 +264,7 @@ namespace NativeInterop
 				fixed (byte* bytes = Encoding.UTF8.GetBytes(path + "\0")) {
 					GBError error;
 					IntPtr data;
-					SetLoggingFolder.Invoke(bytes, out error, out data);
+					setLoggingFolder.Invoke(bytes, out error, out data);
 					ErrorHandler.ThrowForError(error, data);
 				}
 			}
@@ -280,7 +280,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				int result = DeleteHBITMAP.Invoke(bitmap, out error, out data);
+				int result = deleteHBITMAP.Invoke(bitmap, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 				return result;
 			}
@@ -296,7 +296,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				Blit.Invoke(source, destination, width, height, out error, out data);
+				blit.Invoke(source, destination, width, height, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -314,7 +314,7 @@ namespace NativeInterop
 				fixed (byte* bytes = Encoding.UTF8.GetBytes(text + "\0")) {
 					GBError error;
 					IntPtr data;
-					SyraLorCreateIndexDirect.Invoke(ref index, bytes, out error, out data);
+					syraLorCreateIndexDirect.Invoke(ref index, bytes, out error, out data);
 					ErrorHandler.ThrowForError(error, data);
 				}
 			}
@@ -330,7 +330,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				int result = BuildStreetsIndex.Invoke(out error, out data);
+				int result = buildStreetsIndex.Invoke(out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 				return result;
 			}
@@ -346,7 +346,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				GetAllocatorInformation.Invoke(callback, out error, out data);
+				getAllocatorInformation.Invoke(callback, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -361,7 +361,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				GetTrackedAllocs.Invoke(callback, out error, out data);
+				getTrackedAllocs.Invoke(callback, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -376,7 +376,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				GetLinkExtraData.Invoke(features, index, out extraInfo, out error, out data);
+				getLinkExtraData.Invoke(features, index, out extraInfo, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -391,7 +391,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				LoadPng.Invoke(image, out width, out height, out error, out data);
+				loadPng.Invoke(image, out width, out height, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -406,7 +406,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				InflatePngGdi.Invoke(image, out width, out height, out bitmap, out error, out data);
+				inflatePngGdi.Invoke(image, out width, out height, out bitmap, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -421,7 +421,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				InflatePngRaw.Invoke(image, out width, out height, out bitmap, out error, out data);
+				inflatePngRaw.Invoke(image, out width, out height, out bitmap, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -436,7 +436,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				IntPtr result = SyraLorUtilSanityCheckStructUnpacking.Invoke(out error, out data);
+				IntPtr result = syraLorUtilSanityCheckStructUnpacking.Invoke(out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 				return result;
 			}
@@ -452,7 +452,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				IntPtr result = CreateNameInformation.Invoke(count, flags, out error, out data);
+				IntPtr result = createNameInformation.Invoke(count, flags, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 				return result;
 			}
@@ -468,7 +468,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				DeleteNameInformation.Invoke(context, out error, out data);
+				deleteNameInformation.Invoke(context, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -483,7 +483,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				GetMoreNameInformation.Invoke(context, out info, out error, out data);
+				getMoreNameInformation.Invoke(context, out info, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -498,7 +498,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				GetNormalizedString.Invoke(count, source, destination, flags, out error, out data);
+				getNormalizedString.Invoke(count, source, destination, flags, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -513,7 +513,7 @@ namespace NativeInterop
 			try {
 				GBError error;
 				IntPtr data;
-				GetNormalizedStringSet.Invoke(count, source, destination, flags, out error, out data);
+				getNormalizedStringSet.Invoke(count, source, destination, flags, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {

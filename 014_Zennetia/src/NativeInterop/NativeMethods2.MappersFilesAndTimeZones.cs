@@ -26,7 +26,7 @@ namespace NativeInterop
 			{
 				GBError error;
 				IntPtr additionalData;
-				GBFreeUp(
+				gbFreeUp(
 					mapper, mode,
 					out error, out additionalData
 				);
@@ -55,7 +55,7 @@ namespace NativeInterop
 			{
 				GBError error;
 				IntPtr additionalData;
-				GBFreeVectorMapper(
+				gbFreeVectorMapper(
 					mapper, flag,
 					out error, out additionalData
 				);
@@ -77,7 +77,7 @@ namespace NativeInterop
 			{
 				GBError error;
 				IntPtr additionalData;
-				GBFreeUpVectorMapper(
+				gbFreeUpVectorMapper(
 					mapper, mode,
 					out error, out additionalData
 				);
@@ -98,7 +98,7 @@ namespace NativeInterop
 			{
 				GBError error;
 				IntPtr additionalData;
-				GBDoBlt(
+				gbDoBlt(
 					target, mapper,
 					out error, out additionalData
 				);
@@ -122,7 +122,7 @@ namespace NativeInterop
 				IntPtr additionalData;
 				// The length is passed separately from the array, so it must not exceed
 				// data.Length. Native code cannot see the managed array bounds.
-				result = SyraLorVMCreate(
+				result = syraLorVMCreate(
 					data, length,
 					out error, out additionalData
 				);
@@ -148,7 +148,7 @@ namespace NativeInterop
 				GBError error;
 				IntPtr additionalData;
 				// After this call the handle must not be passed to any other wrapper.
-				SyraLorVMDestroy(
+				syraLorVMDestroy(
 					handle,
 					out error, out additionalData
 				);
@@ -170,7 +170,7 @@ namespace NativeInterop
 				IntPtr result = default(IntPtr);
 				GBError error;
 				IntPtr additionalData;
-				result = SyraLorVMGetTimeMeasurements(
+				result = syraLorVMGetTimeMeasurements(
 					handle,
 					out error, out additionalData
 				);
@@ -194,7 +194,7 @@ namespace NativeInterop
 				int count = 0;
 				GBError error;
 				IntPtr additionalData;
-				count = SyraLorWarningCount(
+				count = syraLorWarningCount(
 					handle,
 					out error, out additionalData
 				);
@@ -220,7 +220,7 @@ namespace NativeInterop
 				char** result = default(char**);
 				GBError error;
 				IntPtr additionalData;
-				result = SyraLorGetWarnings(
+				result = syraLorGetWarnings(
 					handle,
 					out error, out additionalData
 				);
@@ -246,7 +246,7 @@ namespace NativeInterop
 				// The delegate is handed to native code, which may invoke it after this call
 				// returns. A managed reference to the delegate has to outlive that use, or the
 				// collector may reclaim it.
-				SetGetPostcodeSplitterFunction(
+				setGetPostcodeSplitterFunction(
 					callback,
 					out error, out additionalData
 				);
@@ -275,7 +275,7 @@ namespace NativeInterop
 					GBError error;
 					IntPtr additionalData;
 					// The returned file handle is meant to be closed with CloseHandle.
-					file = GBFSOpen(
+					file = gbfsOpen(
 						pathBytes,
 						out error, out additionalData
 					);
@@ -298,7 +298,7 @@ namespace NativeInterop
 			{
 				GBError error;
 				IntPtr additionalData;
-				GBFSClose(
+				gbfsClose(
 					file,
 					out error, out additionalData
 				);
@@ -323,7 +323,7 @@ namespace NativeInterop
 				// The buffer is a raw pointer, so it must hold at least count bytes. The returned
 				// value comes from the native read, and the caller uses it rather than assuming
 				// count.
-				value = GBFSRead(
+				value = gbfsRead(
 					file, buffer, count,
 					out error, out additionalData
 				);
@@ -348,7 +348,7 @@ namespace NativeInterop
 				IntPtr additionalData;
 				// The offset is unsigned, so this wrapper cannot express a negative offset. The
 				// meaning of origin is defined by the native routine.
-				GBFSSeek(
+				gbfsSeek(
 					file, offset, origin,
 					out error, out additionalData
 				);
@@ -370,7 +370,7 @@ namespace NativeInterop
 				uint value = 0;
 				GBError error;
 				IntPtr additionalData;
-				value = GBFSTell(
+				value = gbfsTell(
 					file,
 					out error, out additionalData
 				);
@@ -399,7 +399,7 @@ namespace NativeInterop
 				{
 					GBError error;
 					IntPtr additionalData;
-					code = GBFSFileExists(
+					code = gbfsFileExists(
 						pathBytes,
 						out error, out additionalData
 					);
@@ -423,7 +423,7 @@ namespace NativeInterop
 				IntPtr result = default(IntPtr);
 				GBError error;
 				IntPtr additionalData;
-				result = PointAddressBinaryGetHeader(
+				result = pointAddressBinaryGetHeader(
 					binary,
 					out error, out additionalData
 				);
@@ -447,7 +447,7 @@ namespace NativeInterop
 				IntPtr result = default(IntPtr);
 				GBError error;
 				IntPtr additionalData;
-				result = PointAddressBinaryGetLinkRecord(
+				result = pointAddressBinaryGetLinkRecord(
 					binary, index,
 					out error, out additionalData
 				);
@@ -474,7 +474,7 @@ namespace NativeInterop
 				IntPtr additionalData;
 				// The count and next values are written by native code. They are only meaningful
 				// when ThrowForError does not throw.
-				result = PointAddressBinaryGetLinkIds(
+				result = pointAddressBinaryGetLinkIds(
 					binary, key, level,
 					out count, out next,
 					out error, out additionalData
@@ -501,7 +501,7 @@ namespace NativeInterop
 				IntPtr additionalData;
 				// Both item pointers point into native memory, and the two counts give their
 				// lengths. None of the four values is meaningful once an exception is thrown.
-				PointAddressBinaryGetAddressTrieLevel(
+				pointAddressBinaryGetAddressTrieLevel(
 					binary, key,
 					out firstCount, out secondCount, out firstItems, out secondItems,
 					out error, out additionalData
@@ -526,7 +526,7 @@ namespace NativeInterop
 				IntPtr additionalData;
 				// The byte array is marshalled for the duration of this call only. Native code
 				// must not keep a pointer to it afterwards.
-				count = PointAddressBinaryIsPossibleStreetNumber(
+				count = pointAddressBinaryIsPossibleStreetNumber(
 					binary, record, streetNumber,
 					out error, out additionalData
 				);
@@ -550,7 +550,7 @@ namespace NativeInterop
 				uint value = 0;
 				GBError error;
 				IntPtr additionalData;
-				value = SyraLorGetVersion(
+				value = syraLorGetVersion(
 					out error, out additionalData
 				);
 				ErrorHandler.ThrowForError(error, additionalData);
@@ -574,7 +574,7 @@ namespace NativeInterop
 				IntPtr additionalData;
 				// The delegate passed to native code here must stay referenced on the managed side
 				// for as long as native code may call it.
-				InitLogFunction(
+				initLogFunction(
 					callback,
 					out error, out additionalData
 				);
@@ -597,7 +597,7 @@ namespace NativeInterop
 				IntPtr additionalData;
 				// The extractor delegate is passed to native code in the same way, so it needs a
 				// live managed reference while native code can still invoke it.
-				RegisterStackExtractor(
+				registerStackExtractor(
 					extractor,
 					out error, out additionalData
 				);
@@ -620,7 +620,7 @@ namespace NativeInterop
 				GBError error;
 				IntPtr additionalData;
 				// The returned ranges pointer is meant to be released with ReleaseFeature.
-				ranges = SyraLorQueryAddressRanges(
+				ranges = syraLorQueryAddressRanges(
 					featureInfo,
 					out error, out additionalData
 				);
@@ -643,7 +643,7 @@ namespace NativeInterop
 			{
 				GBError error;
 				IntPtr additionalData;
-				SyraLorQueryAddressRangesCleanup(
+				syraLorQueryAddressRangesCleanup(
 					ranges,
 					out error, out additionalData
 				);
@@ -666,7 +666,7 @@ namespace NativeInterop
 				IntPtr additionalData;
 				// The time zone is passed by reference, so native code may read it and also update
 				// it. offsetSeconds is only valid when no exception is thrown.
-				GetOffsetSeconds(
+				getOffsetSeconds(
 					ref timeZone, time, out offsetSeconds,
 					out error, out additionalData
 				);
@@ -689,7 +689,7 @@ namespace NativeInterop
 				IntPtr additionalData;
 				// The time zone out value is filled by native code for the given zone and year. It
 				// is only meaningful if the error check passes.
-				SyraLorTimeZoneGetTimeZoneDetails(
+				syraLorTimeZoneGetTimeZoneDetails(
 					zoneId, year, out timeZone,
 					out error, out additionalData
 				);
@@ -715,7 +715,7 @@ namespace NativeInterop
 				// Start and count select a slice of points. Start plus count must stay within
 				// points.Length, because native code reads the array directly. The returned
 				// renderer is meant to be released with ReleaseBuffer.
-				result = MakeNativeLineRenderer(
+				result = makeNativeLineRenderer(
 					points, start, count,
 					width, ref properties,
 					out error, out additionalData
@@ -739,7 +739,7 @@ namespace NativeInterop
 			{
 				GBError error;
 				IntPtr additionalData;
-				DeleteNativeLineRenderer(
+				deleteNativeLineRenderer(
 					renderer,
 					out error, out additionalData
 				);

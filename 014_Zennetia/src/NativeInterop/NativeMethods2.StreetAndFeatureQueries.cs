@@ -24,7 +24,7 @@ internal partial class NativeMethods2
         {
             GBError error;
             IntPtr message;
-            SyraLorUnrefLink.Invoke(ref link, out error, out message);
+            syraLorUnrefLink.Invoke(ref link, out error, out message);
             // This runs only after the native call returns, and turns the error code and message
             // pointer into an exception. No wrapper inspects its out or return values itself.
             ErrorHandler.ThrowForError(error, message);
@@ -48,7 +48,7 @@ internal partial class NativeMethods2
             IntPtr message;
             // The result is returned only when ThrowForError does not throw. On an engine error
             // the value the engine produced is discarded.
-            int result = SyraLorGetCountryForFakeZip.Invoke(firstValue, secondValue, out error, out message);
+            int result = syraLorGetCountryForFakeZip.Invoke(firstValue, secondValue, out error, out message);
             ErrorHandler.ThrowForError(error, message);
             return result;
         }
@@ -69,7 +69,7 @@ internal partial class NativeMethods2
             IntPtr message;
             // The result is written by the native call before the error check, so it is assigned
             // even when an exception follows.
-            SyraLorLookupString.Invoke(tableId, stringId, out result, out error, out message);
+            syraLorLookupString.Invoke(tableId, stringId, out result, out error, out message);
             ErrorHandler.ThrowForError(error, message);
         }
         catch (AccessViolationException ex)
@@ -89,7 +89,7 @@ internal partial class NativeMethods2
             IntPtr message;
             // The returned pointer is handed to the caller unchanged, and the caller owns whatever
             // release it needs.
-            GBMarshalHelper.gb_street* street = SyraLorLookupStreet.Invoke(feature, out error, out message);
+            GBMarshalHelper.gb_street* street = syraLorLookupStreet.Invoke(feature, out error, out message);
             ErrorHandler.ThrowForError(error, message);
             return street;
         }
@@ -111,7 +111,7 @@ internal partial class NativeMethods2
             void* streetPointer = (void*)street;
             GBError error;
             IntPtr message;
-            SyraLorCleanupQueryStreets.Invoke(streetPointer, out error, out message);
+            syraLorCleanupQueryStreets.Invoke(streetPointer, out error, out message);
             ErrorHandler.ThrowForError(error, message);
         }
         catch (AccessViolationException ex)
@@ -132,7 +132,7 @@ internal partial class NativeMethods2
             IntPtr message;
             // The pointer is returned exactly as the engine gave it, after the error check has
             // passed.
-            GBMarshalHelper.gb_street* copy = SyraLorNextStreet.Invoke(streetPointer, out error, out message);
+            GBMarshalHelper.gb_street* copy = syraLorNextStreet.Invoke(streetPointer, out error, out message);
             ErrorHandler.ThrowForError(error, message);
             return copy;
         }
@@ -153,7 +153,7 @@ internal partial class NativeMethods2
             IntPtr message;
             // The handle is passed straight through. This wrapper neither clears nor tracks it, so
             // the caller must not release it twice.
-            SyraLorFreeStreetResult.Invoke(handle, out error, out message);
+            syraLorFreeStreetResult.Invoke(handle, out error, out message);
             ErrorHandler.ThrowForError(error, message);
         }
         catch (AccessViolationException ex)
@@ -175,7 +175,7 @@ internal partial class NativeMethods2
             // Count is passed by reference, so the engine can both read it and write it back. The
             // features buffer must stay valid for the whole call because only a raw pointer is
             // passed.
-            SyraLorQueryLinks.Invoke(ref bounds, featuresPointer, ref count, context, out error, out message);
+            syraLorQueryLinks.Invoke(ref bounds, featuresPointer, ref count, context, out error, out message);
             ErrorHandler.ThrowForError(error, message);
         }
         catch (AccessViolationException ex)
@@ -193,7 +193,7 @@ internal partial class NativeMethods2
         {
             GBError error;
             IntPtr message;
-            GBMarshalHelper.gb_streetpoints* points = SyraLorLookupStreetPoints.Invoke(feature, out error, out message);
+            GBMarshalHelper.gb_streetpoints* points = syraLorLookupStreetPoints.Invoke(feature, out error, out message);
             ErrorHandler.ThrowForError(error, message);
             return points;
         }
@@ -212,7 +212,7 @@ internal partial class NativeMethods2
         {
             GBError error;
             IntPtr message;
-            SyraLorFreeStreetPointsResult.Invoke(handle, out error, out message);
+            syraLorFreeStreetPointsResult.Invoke(handle, out error, out message);
             ErrorHandler.ThrowForError(error, message);
         }
         catch (AccessViolationException ex)
@@ -230,7 +230,7 @@ internal partial class NativeMethods2
         {
             GBError error;
             IntPtr message;
-            GBMarshalHelper.NativeLineString* lineString = SyraLorLookupLinkEnds.Invoke(feature, out error, out message);
+            GBMarshalHelper.NativeLineString* lineString = syraLorLookupLinkEnds.Invoke(feature, out error, out message);
             ErrorHandler.ThrowForError(error, message);
             return lineString;
         }
@@ -249,7 +249,7 @@ internal partial class NativeMethods2
         {
             GBError error;
             IntPtr message;
-            SyraLorFreeLinkEndsResult.Invoke(handle, out error, out message);
+            syraLorFreeLinkEndsResult.Invoke(handle, out error, out message);
             ErrorHandler.ThrowForError(error, message);
         }
         catch (AccessViolationException ex)
@@ -269,7 +269,7 @@ internal partial class NativeMethods2
             IntPtr message;
             // This is the call that ends a query opened by one of the Open or Begin wrappers,
             // using the query handle those wrappers return.
-            SyraLorEndQuery.Invoke(query, out error, out message);
+            syraLorEndQuery.Invoke(query, out error, out message);
             ErrorHandler.ThrowForError(error, message);
         }
         catch (AccessViolationException ex)
@@ -295,7 +295,7 @@ internal partial class NativeMethods2
                 IntPtr message;
                 // Query and cursor come back through out parameters. They are meaningful only if
                 // ThrowForError does not throw afterwards.
-                SyraLorQueryPolygons.Invoke(out query, out cursor, name, tolerance, ref bounds, context, out error, out message);
+                syraLorQueryPolygons.Invoke(out query, out cursor, name, tolerance, ref bounds, context, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }
@@ -318,7 +318,7 @@ internal partial class NativeMethods2
             {
                 GBError error;
                 IntPtr message;
-                SyraLorQueryLines.Invoke(out query, out cursor, name, tolerance, ref bounds, context, out error, out message);
+                syraLorQueryLines.Invoke(out query, out cursor, name, tolerance, ref bounds, context, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }
@@ -341,7 +341,7 @@ internal partial class NativeMethods2
             {
                 GBError error;
                 IntPtr message;
-                SyraLorQueryPoints.Invoke(out query, out cursor, name, filter, ref bounds, context, out error, out message);
+                syraLorQueryPoints.Invoke(out query, out cursor, name, filter, ref bounds, context, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }
@@ -362,7 +362,7 @@ internal partial class NativeMethods2
             IntPtr message;
             // This query takes only the bounds, with no layer name or context, so no string
             // pinning is needed.
-            SyraLorQueryPointAddresses.Invoke(out query, out cursor, ref bounds, out error, out message);
+            syraLorQueryPointAddresses.Invoke(out query, out cursor, ref bounds, out error, out message);
             ErrorHandler.ThrowForError(error, message);
         }
         catch (AccessViolationException ex)
@@ -382,7 +382,7 @@ internal partial class NativeMethods2
             IntPtr message;
             // This has the same shape as the rect search, but calls the display variant of the
             // point-address query.
-            SyraLorQueryPointAddressesDisplay.Invoke(out query, out cursor, ref bounds, out error, out message);
+            syraLorQueryPointAddressesDisplay.Invoke(out query, out cursor, ref bounds, out error, out message);
             ErrorHandler.ThrowForError(error, message);
         }
         catch (AccessViolationException ex)
@@ -404,7 +404,7 @@ internal partial class NativeMethods2
             {
                 GBError error;
                 IntPtr message;
-                SyraLorQueryPolygonsNearest.Invoke(out query, out cursor, name, tolerance, location, context, out error, out message);
+                syraLorQueryPolygonsNearest.Invoke(out query, out cursor, name, tolerance, location, context, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }
@@ -425,7 +425,7 @@ internal partial class NativeMethods2
             {
                 GBError error;
                 IntPtr message;
-                SyraLorQueryLinesNearest.Invoke(out query, out cursor, name, tolerance, location, context, out error, out message);
+                syraLorQueryLinesNearest.Invoke(out query, out cursor, name, tolerance, location, context, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }
@@ -448,7 +448,7 @@ internal partial class NativeMethods2
             {
                 GBError error;
                 IntPtr message;
-                SyraLorQueryPointsNearest.Invoke(out query, out cursor, name, filter, radius, location, context, out error, out message);
+                syraLorQueryPointsNearest.Invoke(out query, out cursor, name, filter, radius, location, context, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }
@@ -471,7 +471,7 @@ internal partial class NativeMethods2
             {
                 GBError error;
                 IntPtr message;
-                SyraLorQueryCustomPolygonsOffsets.Invoke(out query, out cursor, name, tolerance, filter, ids, idCount, context, out error, out message);
+                syraLorQueryCustomPolygonsOffsets.Invoke(out query, out cursor, name, tolerance, filter, ids, idCount, context, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }
@@ -494,7 +494,7 @@ internal partial class NativeMethods2
             {
                 GBError error;
                 IntPtr message;
-                SyraLorQueryCustomLinesOffsets.Invoke(out query, out cursor, name, tolerance, filter, ids, idCount, context, out error, out message);
+                syraLorQueryCustomLinesOffsets.Invoke(out query, out cursor, name, tolerance, filter, ids, idCount, context, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }
@@ -516,7 +516,7 @@ internal partial class NativeMethods2
             {
                 GBError error;
                 IntPtr message;
-                SyraLorQueryCustomPointsOffsets.Invoke(out query, out cursor, name, filter, ids, idCount, context, out error, out message);
+                syraLorQueryCustomPointsOffsets.Invoke(out query, out cursor, name, filter, ids, idCount, context, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }

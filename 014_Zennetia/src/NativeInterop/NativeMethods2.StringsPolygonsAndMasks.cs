@@ -30,7 +30,7 @@ namespace NativeInterop
 				// Every native call reports failure through the error code and errorText out
 				// parameters instead of throwing. ThrowForError must run right after the call,
 				// before any result is used.
-				SyraLorQueryRampEnds(out results, out context, ref bounds, out error, out errorText);
+				syraLorQueryRampEnds(out results, out context, ref bounds, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			} catch (System.AccessViolationException ex) {
 				// A new exception is thrown rather than "throw;", so the corrupted-state exception
@@ -50,7 +50,7 @@ namespace NativeInterop
 			try {
 				Zennetia.SyraLor.Internal.GBError error;
 				IntPtr errorText;
-				SyraLorQueryConstraintsAtPoint(out results, out context, location, out error, out errorText);
+				syraLorQueryConstraintsAtPoint(out results, out context, location, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
@@ -75,7 +75,7 @@ namespace NativeInterop
 					IntPtr errorText;
 					// The filter pointer is handed through as is, and this method never inspects
 					// or owns it.
-					SyraLorQueryLabels(out results, out context, nameBytes, range, ref bounds, filter, out error, out errorText);
+					syraLorQueryLabels(out results, out context, nameBytes, range, ref bounds, filter, out error, out errorText);
 					ErrorHandler.ThrowForError(error, errorText);
 				}
 			}
@@ -101,7 +101,7 @@ namespace NativeInterop
 					IntPtr errorText;
 					// The returned profile handle belongs to the caller and is released with
 					// CloseHandle2.
-					result = SyraLorParseRegionalSpeedProfile(pathBytes, out error, out errorText);
+					result = syraLorParseRegionalSpeedProfile(pathBytes, out error, out errorText);
 					ErrorHandler.ThrowForError(error, errorText);
 				}
 			}
@@ -123,7 +123,7 @@ namespace NativeInterop
 			try {
 				Zennetia.SyraLor.Internal.GBError error;
 				IntPtr errorText;
-				SyraLorFreeRegionalSpeedProfile(handle, out error, out errorText);
+				syraLorFreeRegionalSpeedProfile(handle, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
@@ -145,7 +145,7 @@ namespace NativeInterop
 				fixed (byte* textBytes = Encoding.UTF8.GetBytes(text + "\0")) {
 					Zennetia.SyraLor.Internal.GBError error;
 					IntPtr errorText;
-					result = SyraLorSoundEx(textBytes, out error, out errorText);
+					result = syraLorSoundEx(textBytes, out error, out errorText);
 					ErrorHandler.ThrowForError(error, errorText);
 				}
 			}
@@ -169,7 +169,7 @@ namespace NativeInterop
 						IntPtr errorText;
 						// The value out parameter is written by the native call inside the pinned
 						// block. If ThrowForError throws, the caller never receives it.
-						SixBitEncode(textBytes, out value, out error, out errorText);
+						sixBitEncode(textBytes, out value, out error, out errorText);
 						ErrorHandler.ThrowForError(error, errorText);
 					}
 				}
@@ -191,7 +191,7 @@ namespace NativeInterop
 				IntPtr errorText;
 				// The output buffer is owned by the caller, and this wrapper does not check its
 				// size.
-				SixBitDecode(value, output, out error, out errorText);
+				sixBitDecode(value, output, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
@@ -211,7 +211,7 @@ namespace NativeInterop
 			IntPtr errorText;
 			// The two string pointers are passed straight to native code and must stay valid for
 			// the whole call.
-			result = NormalizedStrcmp(first, second, out error, out errorText);
+			result = normalizedStrcmp(first, second, out error, out errorText);
 			ErrorHandler.ThrowForError(error, errorText);
 			return result;
 			}catch (System.AccessViolationException ex){
@@ -232,7 +232,7 @@ namespace NativeInterop
 				fixed (byte* textBytes = Encoding.UTF8.GetBytes(text + "\0")) {
 					Zennetia.SyraLor.Internal.GBError error;
 					IntPtr errorText;
-					result = SyraLorHashString(textBytes, out error, out errorText);
+					result = syraLorHashString(textBytes, out error, out errorText);
 					ErrorHandler.ThrowForError(error, errorText);
 				}
 			}
@@ -258,7 +258,7 @@ namespace NativeInterop
 					fixed (byte* secondBytes = Encoding.UTF8.GetBytes(second + "\0")) {
 						Zennetia.SyraLor.Internal.GBError error;
 						IntPtr errorText;
-						result = SyraLorRegexMatch(firstBytes, secondBytes, out error, out errorText);
+						result = syraLorRegexMatch(firstBytes, secondBytes, out error, out errorText);
 						ErrorHandler.ThrowForError(error, errorText);
 					}
 				}
@@ -281,7 +281,7 @@ namespace NativeInterop
 			Zennetia.SyraLor.Internal.GBError error;
 			IntPtr errorText;
 			// The value struct is passed by value, so native changes to it are not seen here.
-			result = GBToStringPointer(value, out error, out errorText);
+			result = gbToStringPointer(value, out error, out errorText);
 			ErrorHandler.ThrowForError(error, errorText);
 			return result;
 			}catch (System.AccessViolationException ex){
@@ -301,7 +301,7 @@ namespace NativeInterop
 				IntPtr errorText;
 				// This is the same operation as ClipPolygons but with a thread count. The result
 				// is written into the caller's polygon, which is later released with FreePolygon.
-				GpcPolygonClipThread(threadCount, operation, ref subject, ref clip, ref result, out error, out errorText);
+				gpcPolygonClipThread(threadCount, operation, ref subject, ref clip, ref result, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
@@ -318,7 +318,7 @@ namespace NativeInterop
 			try {
 				Zennetia.SyraLor.Internal.GBError error;
 				IntPtr errorText;
-				GpcPolygonClip(operation, ref subject, ref clip, ref result, out error, out errorText);
+				gpcPolygonClip(operation, ref subject, ref clip, ref result, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
@@ -337,7 +337,7 @@ namespace NativeInterop
 				IntPtr errorText;
 				// The polygon is passed by ref so native code can update the caller's copy when it
 				// frees the storage.
-				GpcFreePolygon(ref polygon, out error, out errorText);
+				gpcFreePolygon(ref polygon, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
@@ -356,7 +356,7 @@ namespace NativeInterop
 				IntPtr errorText;
 				// The compressor is passed by ref because native code fills it in. It is released
 				// with ReleaseCompressor.
-				GBTo8Bpp(width, height, bits, palette, bitCount, ref compressor, out error, out errorText);
+				gbTo8Bpp(width, height, bits, palette, bitCount, ref compressor, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
@@ -375,7 +375,7 @@ namespace NativeInterop
 				IntPtr errorText;
 				// The compressor struct is passed by value here, so any change the native side
 				// makes to it is not seen by the caller.
-				GBDeleteBitmap8Bpp(compressor, out error, out errorText);
+				gbDeleteBitmap8Bpp(compressor, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
@@ -393,7 +393,7 @@ namespace NativeInterop
 				Zennetia.SyraLor.Internal.GBError error;
 				IntPtr errorText;
 				// The point is only meaningful when ThrowForError does not throw.
-				LatLontoXY(out point, x, y, clip, ref query, out error, out errorText);
+				latLontoXY(out point, x, y, clip, ref query, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
@@ -412,7 +412,7 @@ namespace NativeInterop
 				IntPtr errorText;
 				// The coordinates are doubles here, whereas QueryMapTiles takes uint values. Both
 				// write through the same query by ref.
-				LatLonDegreesToXY(out point, x, y, clip, ref query, out error, out errorText);
+				latLonDegreesToXY(out point, x, y, clip, ref query, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
@@ -432,7 +432,7 @@ namespace NativeInterop
 			IntPtr errorText;
 			// The mask, width and height passed here must match the ones given to CreateHandle.
 			// The integer result comes straight from native code.
-			result = GBMaskTry(mask, width, height, x, y, angle, scale, out error, out errorText);
+			result = gbMaskTry(mask, width, height, x, y, angle, scale, out error, out errorText);
 			ErrorHandler.ThrowForError(error, errorText);
 			return result;
 			}catch (System.AccessViolationException ex){
@@ -452,7 +452,7 @@ namespace NativeInterop
 				IntPtr errorText;
 				// Unlike ComputeTravelCost, this call discards any native result and only reports
 				// errors.
-				GBMaskPlace(mask, width, height, x, y, angle, scale, out error, out errorText);
+				gbMaskPlace(mask, width, height, x, y, angle, scale, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
@@ -471,7 +471,7 @@ namespace NativeInterop
 			Zennetia.SyraLor.Internal.GBError error;
 			IntPtr errorText;
 			// The mask handle returned here is released with DisposeHandle3.
-			result = GBCreateMask(width, height, out error, out errorText);
+			result = gbCreateMask(width, height, out error, out errorText);
 			ErrorHandler.ThrowForError(error, errorText);
 			return result;
 			}catch (System.AccessViolationException ex){
@@ -489,7 +489,7 @@ namespace NativeInterop
 			try {
 				Zennetia.SyraLor.Internal.GBError error;
 				IntPtr errorText;
-				GBDestroyMask(mask, out error, out errorText);
+				gbDestroyMask(mask, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
@@ -506,9 +506,9 @@ namespace NativeInterop
 			try {
 				Zennetia.SyraLor.Internal.GBError error;
 				IntPtr errorText;
-				// Despite the method name, this calls GBResetMask, so the mask handle is not freed
+				// Despite the method name, this calls gbResetMask, so the mask handle is not freed
 				// here.
-				GBResetMask(mask, out error, out errorText);
+				gbResetMask(mask, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
@@ -528,7 +528,7 @@ namespace NativeInterop
 			IntPtr errorText;
 			// The returned handle is a new native object built from source. The caller owns it
 			// separately.
-			result = GBCreateAuxiliaryMapper(source, out error, out errorText);
+			result = gbCreateAuxiliaryMapper(source, out error, out errorText);
 			ErrorHandler.ThrowForError(error, errorText);
 			return result;
 			}catch (System.AccessViolationException ex){
@@ -547,7 +547,7 @@ namespace NativeInterop
 			var result = 0;
 			Zennetia.SyraLor.Internal.GBError error;
 			IntPtr errorText;
-			result = HandleStatusNative(source, out error, out errorText);
+			result = gbGetMapperStatus(source, out error, out errorText);
 			ErrorHandler.ThrowForError(error, errorText);
 			return result;
 			}catch (System.AccessViolationException ex){
@@ -565,8 +565,8 @@ namespace NativeInterop
 			try {
 				Zennetia.SyraLor.Internal.GBError error;
 				IntPtr errorText;
-				// The bool is passed straight to GBFreeMapper as its second argument.
-				GBFreeMapper(mapper, enabled, out error, out errorText);
+				// The bool is passed straight to gbFreeMapper as its second argument.
+				gbFreeMapper(mapper, enabled, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);

@@ -94,7 +94,7 @@ namespace NativeInterop
                     // own. The caller must release it exactly once through ReleaseHandle2. The
                     // query pointer is only borrowed for the call, so the caller keeps the memory
                     // behind it alive and unchanged until the call returns.
-                    result = CreateWordLevenshtein(query, maxEditDistance, missingWordCost, extraWordCost, out error, out errorMessage);
+                    result = createWordLevenshtein(query, maxEditDistance, missingWordCost, extraWordCost, out error, out errorMessage);
                     // The error check runs after the native call has already produced its result.
                     // If an error is raised, the caller never receives any handle the native side
                     // may have created.
@@ -131,7 +131,7 @@ namespace NativeInterop
                     IntPtr errorMessage;
                     // Both pointers are only borrowed. The levenshtein value must be a live handle
                     // from GetPointerResult that has not yet been passed to ReleaseHandle2.
-                    result = WordLevenshteinGetDistance(levenshtein, text, out error, out errorMessage);
+                    result = wordLevenshteinGetDistance(levenshtein, text, out error, out errorMessage);
                     ErrorHandler.ThrowForError(error, errorMessage);
                     return result;
                 }
@@ -160,7 +160,7 @@ namespace NativeInterop
                     IntPtr errorMessage;
                     // After this call succeeds, the handle must not be used again or freed a
                     // second time. Nothing here clears the caller's copy of the pointer.
-                    FreeWordLevenshtein(levenshtein, out error, out errorMessage);
+                    freeWordLevenshtein(levenshtein, out error, out errorMessage);
                     ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
@@ -191,7 +191,7 @@ namespace NativeInterop
                     // the call. If the native side keeps the callback for later, the caller must
                     // hold a reference to the delegate so the garbage collector does not reclaim
                     // it.
-                    SyraLorVMInit(handle, values, callback, factor, out error, out errorMessage);
+                    syraLorVMInit(handle, values, callback, factor, out error, out errorMessage);
                     ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
@@ -220,7 +220,7 @@ namespace NativeInterop
                     IntPtr errorMessage;
                     // This sets a process-wide switch in the native engine. It is not scoped to
                     // any single map or query.
-                    SetBufferedReadsDisabled(isDisabled, out error, out errorMessage);
+                    setBufferedReadsDisabled(isDisabled, out error, out errorMessage);
                     ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
@@ -249,7 +249,7 @@ namespace NativeInterop
                     IntPtr errorMessage;
                     // The size is handed to the native decompression cache unchanged. No range
                     // check happens on this side.
-                    GBFSSetDecompressionCacheSize(size, out error, out errorMessage);
+                    gbfsSetDecompressionCacheSize(size, out error, out errorMessage);
                     ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
@@ -278,7 +278,7 @@ namespace NativeInterop
                     IntPtr errorMessage;
                     // This wrapper takes no arguments. It only turns on profiling inside the
                     // native file system, and the engine must already be loaded for it to run.
-                    GBFSEnableProfiling(out error, out errorMessage);
+                    gbfsEnableProfiling(out error, out errorMessage);
                     ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
@@ -309,7 +309,7 @@ namespace NativeInterop
                     // so the managed side does not tell the native code how large either array is.
                     // The destination must already be sized for the decompressed output before
                     // this call.
-                    GBFSDecompress(source, destination, out error, out errorMessage);
+                    gbfsDecompress(source, destination, out error, out errorMessage);
                     ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
@@ -341,7 +341,7 @@ namespace NativeInterop
                     // ThrowForError throws, the caller gets no values, because out arguments are
                     // never delivered on an exception. The integer result is returned exactly as
                     // the native code produced it.
-                    result = SyraLorGetCorrectedLocationPoints(featureInfo, tentativeLocation, streetNumber, out location, out intersection, out error, out errorMessage);
+                    result = syraLorGetCorrectedLocationPoints(featureInfo, tentativeLocation, streetNumber, out location, out intersection, out error, out errorMessage);
                     ErrorHandler.ThrowForError(error, errorMessage);
                     return result;
                 }
@@ -371,7 +371,7 @@ namespace NativeInterop
                     // This measures the distance from the location to the street feature. The
                     // native side fills the distance and link data as raw values, with no
                     // conversion here.
-                    ReverseGeoCoderUtilsGetDistanceToStreet(featureInfo, location, out distance, out linkData, out error, out errorMessage);
+                    reverseGeoCoderUtilsGetDistanceToStreet(featureInfo, location, out distance, out linkData, out error, out errorMessage);
                     ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
@@ -401,7 +401,7 @@ namespace NativeInterop
                     // This works like GetLinkRange, except that the number also takes part in the
                     // native lookup. The two outputs have the same shape, so callers can treat the
                     // results of both wrappers in the same way.
-                    SyraLorGetDistanceToLinkWithNumber(featureInfo, location, number, out distance, out linkData, out error, out errorMessage);
+                    syraLorGetDistanceToLinkWithNumber(featureInfo, location, number, out distance, out linkData, out error, out errorMessage);
                     ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
@@ -433,7 +433,7 @@ namespace NativeInterop
                     // any managed buffer. For xxHash64, identical bytes hashed with the same seed
                     // always give the same value. A different seed gives a different hash, so any
                     // stored hashes must be compared only with hashes made using the same seed.
-                    SyraLorUtilGetXXHash64Value(data, size, seed, out hashValue, out error, out errorMessage);
+                    syraLorUtilGetXXHash64Value(data, size, seed, out hashValue, out error, out errorMessage);
                     ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }

@@ -33,7 +33,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    FreeErrorMessage(handle);
+                    freeErrorMessage(handle);
                 }
                 finally
                 {
@@ -62,7 +62,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // Every native call reports failure through an error code and a description
                     // pointer, not through its return value.
-                    RethrowStartupError(out _error, out _errorDesc);
+                    rethrowStartupError(out _error, out _errorDesc);
                     // This must run right after the native call and before any result is used or
                     // returned. A nonzero error becomes a managed exception, so callers never
                     // receive a value from a failed call.
@@ -97,7 +97,7 @@ namespace NativeInterop
                     IntPtr _value = IntPtr.Zero;
                     GBError _error;
                     IntPtr _errorDesc;
-                    _value = AllocatorAlloc(regionManager, admin_level, out _error, out _errorDesc);
+                    _value = allocatorAlloc(regionManager, admin_level, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                     return _value;
                 }
@@ -127,7 +127,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // handle and address are passed by reference, so the native side may write
                     // back into both. The caller's copies hold the engine's values after the call.
-                    _value = SyraLorGetCityState(admin_level, country, ref handle, iso_code, ref address, out _error, out _errorDesc);
+                    _value = syraLorGetCityState(admin_level, country, ref handle, iso_code, ref address, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                     return _value;
                 }
@@ -156,7 +156,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // gbDataManagerCount is passed beside the array, so it should match
                     // gbDataManagers.Length. The native side reads that many entries.
-                    SyraLorGetFullPostcode(gbRouteTableCache, gbRouteTableCacheCount, gbDataManagers, gbDataManagerCount, routeFlags, vehicle_type, jNavigationContext, ignore_access_restricitons, out _error, out _errorDesc);
+                    syraLorGetFullPostcode(gbRouteTableCache, gbRouteTableCacheCount, gbDataManagers, gbDataManagerCount, routeFlags, vehicle_type, jNavigationContext, ignore_access_restricitons, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -184,7 +184,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // keepWaiting and currentRouteOffset are in/out. The engine reads them on
                     // entry and may update them, so callers should read them again after the call.
-                    SyraLorGetSuffixFromPartialSuffix(cache, secondaryCache, gbDataManagers, gbDataManagerCount, routeFlags, vehicle_type, jNavigationContext, ignore_access_restricitons, ref keepWaiting, ref currentRouteOffset, out _error, out _errorDesc);
+                    syraLorGetSuffixFromPartialSuffix(cache, secondaryCache, gbDataManagers, gbDataManagerCount, routeFlags, vehicle_type, jNavigationContext, ignore_access_restricitons, ref keepWaiting, ref currentRouteOffset, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -213,7 +213,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // searchParams is passed by reference and keeps state filled in by the engine.
                     // Pass the same struct to CloseStreetSearch afterwards.
-                    _value = SearchStreets2(ref searchParams, out _error, out _errorDesc);
+                    _value = searchStreets(ref searchParams, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                     return _value;
                 }
@@ -242,7 +242,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // This takes the same searchParams that SearchStreets filled in, so the engine
                     // can release what it set up for that search.
-                    SearchStreetsCleanup(ref searchParams, out _error, out _errorDesc);
+                    searchStreetsCleanup(ref searchParams, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -272,7 +272,7 @@ namespace NativeInterop
                     // that pointer beyond this call, the caller must hold a reference to the
                     // delegate. Otherwise the garbage collector may reclaim it while native code
                     // still calls it.
-                    SyraLorGetFullPostcodesOnStreet(gbDataManager, jNavigationContext, flags, vehicle_type, callback, out _error, out _errorDesc);
+                    syraLorGetFullPostcodesOnStreet(gbDataManager, jNavigationContext, flags, vehicle_type, callback, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -300,7 +300,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // Country and DrivingSide are enums passed by value, so the native side gets
                     // their underlying integer values.
-                    SyraLorSetDrivingSide(country, driverSide, out _error, out _errorDesc);
+                    syraLorSetDrivingSide(country, driverSide, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -329,7 +329,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // Returns a native reader handle. Pass it to CloseHandle3 when finished so the
                     // engine can dispose of the reader.
-                    _value = CreatePostcodeReader(vehicle_type, country, out _error, out _errorDesc);
+                    _value = createPostcodeReader(vehicle_type, country, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                     return _value;
                 }
@@ -358,7 +358,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // After this call, the handle must not be passed to ReadUIntProperty or
                     // GetCoordinate again.
-                    DisposePostcodeReader(handle, out _error, out _errorDesc);
+                    disposePostcodeReader(handle, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -386,7 +386,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // value is passed by reference. The engine may write its result into it, so
                     // the caller's variable can change even when no exception is thrown.
-                    PostcodeReaderGetFakezipsFromPrefix(reader, gbDataManager, key, ref value, out _error, out _errorDesc);
+                    postcodeReaderGetFakezipsFromPrefix(reader, gbDataManager, key, ref value, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -414,7 +414,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // location is filled in by the engine. The caller's LatLon is written through
                     // the reference.
-                    PostcodeReaderGetCentroidOfPostcode(reader, postcode, ref location, out _error, out _errorDesc);
+                    postcodeReaderGetCentroidOfPostcode(reader, postcode, ref location, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -447,7 +447,7 @@ namespace NativeInterop
                     {
                         GBError _error;
                         IntPtr _errorDesc;
-                        SetSyraLorNetPath(pathBytes, out _error, out _errorDesc);
+                        setSyraLorNetPath(pathBytes, out _error, out _errorDesc);
                         // The error check stays inside the fixed block. That way the pinned buffer
                         // cannot move while the engine could still be reading it.
                         ErrorHandler.ThrowForError(_error, _errorDesc);
@@ -480,7 +480,7 @@ namespace NativeInterop
                     {
                         GBError _error;
                         IntPtr _errorDesc;
-                        _value = SyraLorFileContains(pathBytes, out _error, out _errorDesc);
+                        _value = syraLorFileContains(pathBytes, out _error, out _errorDesc);
                         ErrorHandler.ThrowForError(_error, _errorDesc);
                     }
                     // The integer comes straight from the engine and is returned as is, with no
@@ -512,7 +512,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // Failures here surface as exceptions like any other call. Callers that shut
                     // down during teardown may want to catch them.
-                    SyraLorCleanUp(out _error, out _errorDesc);
+                    syraLorCleanUp(out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -541,7 +541,7 @@ namespace NativeInterop
                     // Like SetCallback, this passes a delegate as a native function pointer. The
                     // caller must keep failDelegate referenced for as long as the engine may call
                     // it.
-                    SyraLorFailHandler(failDelegate, out _error, out _errorDesc);
+                    syraLorFailHandler(failDelegate, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -570,7 +570,7 @@ namespace NativeInterop
                     // feature and target are passed in by value. Results come back only through
                     // projectedFeature and projectedTarget, bounded by maxDist and extraDist as
                     // the engine defines them.
-                    SyraLorGetCrossStreet(feature, target, ref projectedFeature, maxDist, extraDist, ref projectedTarget, out _error, out _errorDesc);
+                    syraLorGetCrossStreet(feature, target, ref projectedFeature, maxDist, extraDist, ref projectedTarget, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -598,7 +598,7 @@ namespace NativeInterop
                     GBError _error;
                     IntPtr _errorDesc;
                     // keyOffset is a 64-bit offset passed unchanged to the engine.
-                    _value = GetPointAddressListInterop(pDataManager, keyOffset, admin_level, out _error, out _errorDesc);
+                    _value = getPointAddressListInterop(pDataManager, keyOffset, admin_level, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                     return _value;
                 }
@@ -628,7 +628,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // The engine fills gpsPosition by reference. The integer result is returned
                     // only when no error was reported.
-                    _value = SyraLorReverseGeoCoderRgc(ref gpsPosition, findLocation, out _error, out _errorDesc);
+                    _value = syraLorReverseGeoCoderRgc(ref gpsPosition, findLocation, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                     return _value;
                 }
@@ -658,7 +658,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // All three structs are passed by reference. The engine may read and write
                     // each one, so args is input as well as output.
-                    _value = SyraLorReverseGeoCoderRgcFull(ref gpsPosition, ref mapPosition, ref args, out _error, out _errorDesc);
+                    _value = syraLorReverseGeoCoderRgcFull(ref gpsPosition, ref mapPosition, ref args, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                     return _value;
                 }
@@ -688,7 +688,7 @@ namespace NativeInterop
                     // This takes the gb_address by reference and may change or release what the
                     // engine stored in it. Callers should not rely on the struct's contents
                     // afterwards.
-                    SyraLorReverseGeoCoderCleanup(ref address, out _error, out _errorDesc);
+                    syraLorReverseGeoCoderCleanup(ref address, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -716,7 +716,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // The three out values are assigned only if the native call returns normally.
                     // If an exception is thrown, the caller's variables must not be read.
-                    GetSpeedLimitFromLink(item, linkIndex, direction, vehicle, countryOptions, iso_code, out speedLimit, out speedLimitUnit, out speedLimitSource, out _error, out _errorDesc);
+                    getSpeedLimitFromLink(item, linkIndex, direction, vehicle, countryOptions, iso_code, out speedLimit, out speedLimitUnit, out speedLimitSource, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -744,7 +744,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // This follows the same rule as GetSpeedLimit2: the out values are meaningful
                     // only when no exception was thrown.
-                    GetSpeedLimit(location, maxDist, vehicle, countryOptions, iso_code, out speedLimit, out speedLimitUnit, out speedLimitSource, out _error, out _errorDesc);
+                    getSpeedLimit(location, maxDist, vehicle, countryOptions, iso_code, out speedLimit, out speedLimitUnit, out speedLimitSource, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -772,7 +772,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // streetLink is filled in by the engine through the reference, for the link at
                     // linkIndex within featureInfo.
-                    SyraLorBuildLink(featureInfo, linkIndex, ref streetLink, out _error, out _errorDesc);
+                    syraLorBuildLink(featureInfo, linkIndex, ref streetLink, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
