@@ -15,7 +15,7 @@ namespace NativeInterop
 			
 			if ( errorCode != Zennetia.SyraLor.Internal.GBError.OutOfMemory )
 			{
-				NativeMethods2.ReleaseHandle4 ( context );
+				NativeMethods2.FreeErrorMessage ( context );
 			}
 			
 			switch ( errorCode )

@@ -25,7 +25,7 @@ namespace NativeInterop
         {
         }
 
-        internal static void ReleaseHandle4(IntPtr handle)
+        internal static void FreeErrorMessage(IntPtr handle)
         {
             // Every wrapper checks LoadError first. If the engine failed to load, the stored
             // exception is rethrown and no native entry point is touched.
@@ -52,7 +52,7 @@ namespace NativeInterop
         /// exception. Managed catch blocks skip it unless the method carries this attribute.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
-        internal static void InitializeEngine()
+        internal static void RethrowStartupError()
         {
             if (Settings.LoadError == null)
             {
@@ -86,7 +86,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static IntPtr OpenHandle(IntPtr regionManager, int admin_level)
+        internal static IntPtr AllocatorAlloc(IntPtr regionManager, int admin_level)
         {
             if (Settings.LoadError == null)
             {
@@ -116,7 +116,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static IntPtr GeocodeAddress(int admin_level, int country, ref IntPtr handle, byte[] iso_code, ref GBMarshalHelper.gb_address address)
+        internal static IntPtr SyraLorGetCityState(int admin_level, int country, ref IntPtr handle, byte[] iso_code, ref GBMarshalHelper.gb_address address)
         {
             if (Settings.LoadError == null)
             {
@@ -146,7 +146,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void QueryFeatures(IntPtr gbRouteTableCache, int gbRouteTableCacheCount, IntPtr[] gbDataManagers, int gbDataManagerCount, uint routeFlags, int vehicle_type, IntPtr jNavigationContext, uint ignore_access_restricitons)
+        internal static void SyraLorGetFullPostcode(IntPtr gbRouteTableCache, int gbRouteTableCacheCount, IntPtr[] gbDataManagers, int gbDataManagerCount, uint routeFlags, int vehicle_type, IntPtr jNavigationContext, uint ignore_access_restricitons)
         {
             if (Settings.LoadError == null)
             {
@@ -174,7 +174,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void QueryFeaturesWithFlags(IntPtr cache, IntPtr secondaryCache, IntPtr[] gbDataManagers, int gbDataManagerCount, uint routeFlags, int vehicle_type, IntPtr jNavigationContext, uint ignore_access_restricitons, ref bool keepWaiting, ref int currentRouteOffset)
+        internal static void SyraLorGetSuffixFromPartialSuffix(IntPtr cache, IntPtr secondaryCache, IntPtr[] gbDataManagers, int gbDataManagerCount, uint routeFlags, int vehicle_type, IntPtr jNavigationContext, uint ignore_access_restricitons, ref bool keepWaiting, ref int currentRouteOffset)
         {
             if (Settings.LoadError == null)
             {
@@ -260,7 +260,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void SetCallback(IntPtr gbDataManager, IntPtr jNavigationContext, int flags, int vehicle_type, GBMarshalHelper.SendBackPostCodeDelegate callback)
+        internal static void SyraLorGetFullPostcodesOnStreet(IntPtr gbDataManager, IntPtr jNavigationContext, int flags, int vehicle_type, GBMarshalHelper.SendBackPostCodeDelegate callback)
         {
             if (Settings.LoadError == null)
             {
@@ -318,7 +318,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static IntPtr GetRegionHandle(int vehicle_type, int country)
+        internal static IntPtr CreatePostcodeReader(int vehicle_type, int country)
         {
             if (Settings.LoadError == null)
             {
@@ -327,8 +327,8 @@ namespace NativeInterop
                     IntPtr _value = IntPtr.Zero;
                     GBError _error;
                     IntPtr _errorDesc;
-                    // Returns a native reader handle. Pass it to CloseHandle3 when finished so the
-                    // engine can dispose of the reader.
+                    // Returns a native reader handle. Pass it to DisposePostcodeReader when finished so
+                    // the engine can dispose of the reader.
                     _value = createPostcodeReader(vehicle_type, country, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                     return _value;
@@ -348,7 +348,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void CloseHandle3(IntPtr handle)
+        internal static void DisposePostcodeReader(IntPtr handle)
         {
             if (Settings.LoadError == null)
             {
@@ -356,8 +356,8 @@ namespace NativeInterop
                 {
                     GBError _error;
                     IntPtr _errorDesc;
-                    // After this call, the handle must not be passed to ReadUIntProperty or
-                    // GetCoordinate again.
+                    // After this call, the handle must not be passed to
+                    // PostcodeReaderGetFakezipsFromPrefix or PostcodeReaderGetCentroidOfPostcode again.
                     disposePostcodeReader(handle, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
@@ -376,7 +376,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void ReadUIntProperty(IntPtr reader, IntPtr gbDataManager, IntPtr key, ref uint value)
+        internal static void PostcodeReaderGetFakezipsFromPrefix(IntPtr reader, IntPtr gbDataManager, IntPtr key, ref uint value)
         {
             if (Settings.LoadError == null)
             {
@@ -404,7 +404,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void GetCoordinate(IntPtr reader, IntPtr postcode, ref LatLon location)
+        internal static void PostcodeReaderGetCentroidOfPostcode(IntPtr reader, IntPtr postcode, ref LatLon location)
         {
             if (Settings.LoadError == null)
             {
@@ -468,7 +468,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static unsafe int OpenDatabase(string path)
+        internal static unsafe int SyraLorFileContains(string path)
         {
             if (Settings.LoadError == null)
             {
@@ -538,9 +538,9 @@ namespace NativeInterop
                 {
                     GBError _error;
                     IntPtr _errorDesc;
-                    // Like SetCallback, this passes a delegate as a native function pointer. The
-                    // caller must keep failDelegate referenced for as long as the engine may call
-                    // it.
+                    // Like SyraLorGetFullPostcodesOnStreet, this passes a delegate as a native function
+                    // pointer. The caller must keep failDelegate referenced for as long as the engine
+                    // may call it.
                     syraLorFailHandler(failDelegate, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
@@ -559,7 +559,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void SnapToFeature(FeatureInfo feature, LatLon target, ref FeatureInfo projectedFeature, double maxDist, double extraDist, ref LatLon projectedTarget)
+        internal static void SyraLorGetCrossStreet(FeatureInfo feature, LatLon target, ref FeatureInfo projectedFeature, double maxDist, double extraDist, ref LatLon projectedTarget)
         {
             if (Settings.LoadError == null)
             {
@@ -588,7 +588,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static IntPtr GetFeatureHandle(IntPtr pDataManager, ulong keyOffset, int admin_level)
+        internal static IntPtr GetPointAddressListInterop(IntPtr pDataManager, ulong keyOffset, int admin_level)
         {
             if (Settings.LoadError == null)
             {
@@ -617,7 +617,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static int MatchAddress(ref GBMarshalHelper.gb_address gpsPosition, LatLon findLocation)
+        internal static int SyraLorReverseGeoCoderRgc(ref GBMarshalHelper.gb_address gpsPosition, LatLon findLocation)
         {
             if (Settings.LoadError == null)
             {
@@ -677,7 +677,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void ValidateAddress(ref GBMarshalHelper.gb_address address)
+        internal static void SyraLorReverseGeoCoderCleanup(ref GBMarshalHelper.gb_address address)
         {
             if (Settings.LoadError == null)
             {
@@ -706,7 +706,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void GetSpeedLimit2(FeatureInfo item, uint linkIndex, int direction, Zennetia.SyraLor.Routing.VehicleSpec vehicle, IntPtr countryOptions, long iso_code, out double speedLimit, out SpeedUnit speedLimitUnit, out Zennetia.SyraLor.Routing.SpeedLimitSource speedLimitSource)
+        internal static void GetSpeedLimitFromLink(FeatureInfo item, uint linkIndex, int direction, Zennetia.SyraLor.Routing.VehicleSpec vehicle, IntPtr countryOptions, long iso_code, out double speedLimit, out SpeedUnit speedLimitUnit, out Zennetia.SyraLor.Routing.SpeedLimitSource speedLimitSource)
         {
             if (Settings.LoadError == null)
             {
@@ -734,7 +734,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void GetSpeedLimitAtPoint(LatLon location, double maxDist, Zennetia.SyraLor.Routing.VehicleSpec vehicle, IntPtr countryOptions, long iso_code, out double speedLimit, out SpeedUnit speedLimitUnit, out Zennetia.SyraLor.Routing.SpeedLimitSource speedLimitSource)
+        internal static void GetSpeedLimit(LatLon location, double maxDist, Zennetia.SyraLor.Routing.VehicleSpec vehicle, IntPtr countryOptions, long iso_code, out double speedLimit, out SpeedUnit speedLimitUnit, out Zennetia.SyraLor.Routing.SpeedLimitSource speedLimitSource)
         {
             if (Settings.LoadError == null)
             {
@@ -742,8 +742,8 @@ namespace NativeInterop
                 {
                     GBError _error;
                     IntPtr _errorDesc;
-                    // This follows the same rule as GetSpeedLimit2: the out values are meaningful
-                    // only when no exception was thrown.
+                    // This follows the same rule as GetSpeedLimitFromLink: the out values are
+                    // meaningful only when no exception was thrown.
                     getSpeedLimit(location, maxDist, vehicle, countryOptions, iso_code, out speedLimit, out speedLimitUnit, out speedLimitSource, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }

@@ -176,7 +176,7 @@ namespace NativeInterop
             // stop at the first handle that gives a result, so earlier files take priority.
             post_code_prefixes_ = new IntPtr[file_nos.Length];
             for (int i = 0; i < file_nos.Length; ++i)
-                post_code_prefixes_[i] = NativeMethods2.GetRegionHandle(file_nos[i], (int)country);
+                post_code_prefixes_[i] = NativeMethods2.CreatePostcodeReader(file_nos[i], (int)country);
             // The normalization profile comes only from the first file. Every file is assumed to
             // share the same postcode regexes for the country.
             SimpleRepository r = SimpleRepository.GetById(unchecked((uint)file_nos[0]));
@@ -388,7 +388,7 @@ namespace NativeInterop
                         // count is reset before each handle, so every handle receives the full
                         // buffer capacity.
                         count = (uint)postcodes.Length;
-                        NativeMethods2.ReadUIntProperty(prefixes, marshalled_input, (IntPtr)pcodes, ref count);
+                        NativeMethods2.PostcodeReaderGetFakezipsFromPrefix(prefixes, marshalled_input, (IntPtr)pcodes, ref count);
                         if (count > 0)
                             break;
                     }
@@ -421,7 +421,7 @@ namespace NativeInterop
                     byte[] buffer = new byte[8];
                     fixed (byte* pbuffer = &buffer[0])
                     {
-                        NativeMethods2.QueryFeaturesWithFlags(input, marshalled_separator, strings, strings.Length, file_no, (int)country, (IntPtr)pbuffer, 8u, ref was_found, ref code);
+                        NativeMethods2.SyraLorGetSuffixFromPartialSuffix(input, marshalled_separator, strings, strings.Length, file_no, (int)country, (IntPtr)pbuffer, 8u, ref was_found, ref code);
                     }
                     return buffer[0] != 0 ? System.Text.Encoding.ASCII.GetString(buffer, 0, buffer.Length).TrimEnd('\0') : string.Empty;
                 }
@@ -450,7 +450,7 @@ namespace NativeInterop
                 byte[] buffer = new byte[8];
                 fixed (byte* pbuffer = &buffer[0])
                 {
-                    NativeMethods2.QueryFeatures(input, field_index, strings, strings.Length, file_no, (int)country, (IntPtr)pbuffer, 8u);
+                    NativeMethods2.SyraLorGetFullPostcode(input, field_index, strings, strings.Length, file_no, (int)country, (IntPtr)pbuffer, 8u);
                 }
                 if (buffer[0] == 0)
                     return string.Empty;
@@ -499,7 +499,7 @@ namespace NativeInterop
                 {
                     // ret is passed by reference and keeps its value between handles. The first
                     // handle that changes it from LatLon.Empty wins.
-                    NativeMethods2.GetCoordinate(prefixes, marshalled_input, ref ret);
+                    NativeMethods2.PostcodeReaderGetCentroidOfPostcode(prefixes, marshalled_input, ref ret);
                     if (ret != LatLon.Empty)
                         break;
                 }
@@ -521,7 +521,7 @@ namespace NativeInterop
                 return;
             for (int i = 0; i < post_code_prefixes_.Length; ++i)
             {
-                NativeMethods2.CloseHandle3(post_code_prefixes_[i]);
+                NativeMethods2.DisposePostcodeReader(post_code_prefixes_[i]);
                 post_code_prefixes_[i] = IntPtr.Zero;
             }
         }

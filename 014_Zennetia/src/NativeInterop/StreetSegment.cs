@@ -244,7 +244,7 @@ namespace NativeInterop
                                 // Any exception thrown inside the callback is stored and rethrown
                                 // only after SetCallback has returned, so it is raised on the
                                 // managed side rather than through the native call.
-                                NativeMethods2.SetCallback(suffixPtr, namePtr, (int) file, (int) Country,
+                                NativeMethods2.SyraLorGetFullPostcodesOnStreet(suffixPtr, namePtr, (int) file, (int) Country,
                                                            new GBMarshalHelper.SendBackPostCodeDelegate(
                                                                delegate(int itemCount, int itemNum,
                                                                         IntPtr streetNamePtr,

@@ -473,7 +473,7 @@ namespace Zennetia.SyraLor
         internal static Address ReverseGeocode(LatLon location)
         {
             var address = default(gb_address);
-            if (NativeMethods2.MatchAddress(ref address, location) == 0)
+            if (NativeMethods2.SyraLorReverseGeoCoderRgc(ref address, location) == 0)
                 return null;
             return gb_addressToAddress(address);
         }

@@ -38,7 +38,7 @@ namespace Zennetia.SyraLor
 
 			try
 			{
-				NativeMethods2.InitializeEngine();
+				NativeMethods2.RethrowStartupError();
 			}
 			catch (Exception ex)
 			{

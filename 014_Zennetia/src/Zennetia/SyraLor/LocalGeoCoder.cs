@@ -161,7 +161,7 @@ namespace Zennetia.SyraLor
                     }
 
                     FeatureInfo info = FeatureInfo.Unknown;
-                    NativeMethods2.SnapToFeature(origStreetLink.linkid, intersection, ref info,
+                    NativeMethods2.SyraLorGetCrossStreet(origStreetLink.linkid, intersection, ref info,
                         maxDist, heading, ref crossLocation);
 
                     // A file or offset left at uint.MaxValue by the snap counts as no feature
