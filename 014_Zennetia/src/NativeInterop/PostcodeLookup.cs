@@ -513,7 +513,7 @@ namespace NativeInterop
 
         /// <summary>
         /// Each handle is zeroed after it is closed, so a repeated release passes IntPtr.Zero to
-        /// CloseHandle3 instead of a stale handle. delete_native is not used here.
+        /// DisposePostcodeReader instead of a stale handle. delete_native is not used here.
         /// </summary>
         private void release(bool delete_native)
         {

@@ -242,8 +242,8 @@ namespace NativeInterop
                             {
                                 Exception exception = null;
                                 // Any exception thrown inside the callback is stored and rethrown
-                                // only after SetCallback has returned, so it is raised on the
-                                // managed side rather than through the native call.
+                                // only after SyraLorGetFullPostcodesOnStreet has returned, so it is
+                                // raised on the managed side rather than through the native call.
                                 NativeMethods2.SyraLorGetFullPostcodesOnStreet(suffixPtr, namePtr, (int) file, (int) Country,
                                                            new GBMarshalHelper.SendBackPostCodeDelegate(
                                                                delegate(int itemCount, int itemNum,
