@@ -25,7 +25,7 @@ namespace NativeInterop
         {
         }
 
-        internal static void FreeErrorMessage(IntPtr handle)
+        internal static void FreeErrorMessage(IntPtr errorMessagePointer)
         {
             // Every wrapper checks LoadError first. If the engine failed to load, the stored
             // exception is rethrown and no native entry point is touched.
@@ -33,7 +33,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    freeErrorMessage(handle);
+                    freeErrorMessage(errorMessagePointer);
                 }
                 finally
                 {
@@ -86,7 +86,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static IntPtr AllocatorAlloc(IntPtr regionManager, int admin_level)
+        internal static IntPtr AllocatorAlloc(IntPtr allocator, int count)
         {
             if (Settings.LoadError == null)
             {
@@ -97,7 +97,7 @@ namespace NativeInterop
                     IntPtr _value = IntPtr.Zero;
                     GBError _error;
                     IntPtr _errorDesc;
-                    _value = allocatorAlloc(regionManager, admin_level, out _error, out _errorDesc);
+                    _value = allocatorAlloc(allocator, count, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                     return _value;
                 }
@@ -116,7 +116,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static IntPtr SyraLorGetCityState(int admin_level, int country, ref IntPtr handle, byte[] iso_code, ref GBMarshalHelper.gb_address address)
+        internal static IntPtr SyraLorGetCityState(int fileNo, int fakezip, ref IntPtr cityName, byte[] state, ref GBMarshalHelper.gb_address address)
         {
             if (Settings.LoadError == null)
             {
@@ -125,9 +125,9 @@ namespace NativeInterop
                     IntPtr _value = IntPtr.Zero;
                     GBError _error;
                     IntPtr _errorDesc;
-                    // handle and address are passed by reference, so the native side may write
+                    // cityName and address are passed by reference, so the native side may write
                     // back into both. The caller's copies hold the engine's values after the call.
-                    _value = syraLorGetCityState(admin_level, country, ref handle, iso_code, ref address, out _error, out _errorDesc);
+                    _value = syraLorGetCityState(fileNo, fakezip, ref cityName, state, ref address, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                     return _value;
                 }
@@ -146,7 +146,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void SyraLorGetFullPostcode(IntPtr gbRouteTableCache, int gbRouteTableCacheCount, IntPtr[] gbDataManagers, int gbDataManagerCount, uint routeFlags, int vehicle_type, IntPtr jNavigationContext, uint ignore_access_restricitons)
+        internal static void SyraLorGetFullPostcode(IntPtr prefix, int number, IntPtr[] street, int numNames, uint fileNo, int country, IntPtr suffixBuffer, uint suffixBufferSize)
         {
             if (Settings.LoadError == null)
             {
@@ -154,9 +154,9 @@ namespace NativeInterop
                 {
                     GBError _error;
                     IntPtr _errorDesc;
-                    // gbDataManagerCount is passed beside the array, so it should match
-                    // gbDataManagers.Length. The native side reads that many entries.
-                    syraLorGetFullPostcode(gbRouteTableCache, gbRouteTableCacheCount, gbDataManagers, gbDataManagerCount, routeFlags, vehicle_type, jNavigationContext, ignore_access_restricitons, out _error, out _errorDesc);
+                    // numNames is passed beside the street array, so it should match street.Length.
+                    // The native side reads that many entries.
+                    syraLorGetFullPostcode(prefix, number, street, numNames, fileNo, country, suffixBuffer, suffixBufferSize, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -174,7 +174,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void SyraLorGetSuffixFromPartialSuffix(IntPtr cache, IntPtr secondaryCache, IntPtr[] gbDataManagers, int gbDataManagerCount, uint routeFlags, int vehicle_type, IntPtr jNavigationContext, uint ignore_access_restricitons, ref bool keepWaiting, ref int currentRouteOffset)
+        internal static void SyraLorGetSuffixFromPartialSuffix(IntPtr prefix, IntPtr partialSuffix, IntPtr[] street, int numNames, uint fileNo, int country, IntPtr suffixBuffer, uint suffixBufferSize, ref bool isUniqueMatch, ref int matchedNumber)
         {
             if (Settings.LoadError == null)
             {
@@ -182,9 +182,9 @@ namespace NativeInterop
                 {
                     GBError _error;
                     IntPtr _errorDesc;
-                    // keepWaiting and currentRouteOffset are in/out. The engine reads them on
+                    // isUniqueMatch and matchedNumber are in/out. The engine reads them on
                     // entry and may update them, so callers should read them again after the call.
-                    syraLorGetSuffixFromPartialSuffix(cache, secondaryCache, gbDataManagers, gbDataManagerCount, routeFlags, vehicle_type, jNavigationContext, ignore_access_restricitons, ref keepWaiting, ref currentRouteOffset, out _error, out _errorDesc);
+                    syraLorGetSuffixFromPartialSuffix(prefix, partialSuffix, street, numNames, fileNo, country, suffixBuffer, suffixBufferSize, ref isUniqueMatch, ref matchedNumber, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -260,7 +260,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void SyraLorGetFullPostcodesOnStreet(IntPtr gbDataManager, IntPtr jNavigationContext, int flags, int vehicle_type, GBMarshalHelper.SendBackPostCodeDelegate callback)
+        internal static void SyraLorGetFullPostcodesOnStreet(IntPtr prefix, IntPtr street, int fileNo, int country, GBMarshalHelper.SendBackPostCodeDelegate sendBackPostCode)
         {
             if (Settings.LoadError == null)
             {
@@ -272,7 +272,7 @@ namespace NativeInterop
                     // that pointer beyond this call, the caller must hold a reference to the
                     // delegate. Otherwise the garbage collector may reclaim it while native code
                     // still calls it.
-                    syraLorGetFullPostcodesOnStreet(gbDataManager, jNavigationContext, flags, vehicle_type, callback, out _error, out _errorDesc);
+                    syraLorGetFullPostcodesOnStreet(prefix, street, fileNo, country, sendBackPostCode, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -318,7 +318,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static IntPtr CreatePostcodeReader(int vehicle_type, int country)
+        internal static IntPtr CreatePostcodeReader(int fileNo, int country)
         {
             if (Settings.LoadError == null)
             {
@@ -329,7 +329,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // Returns a native reader handle. Pass it to DisposePostcodeReader when finished so
                     // the engine can dispose of the reader.
-                    _value = createPostcodeReader(vehicle_type, country, out _error, out _errorDesc);
+                    _value = createPostcodeReader(fileNo, country, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                     return _value;
                 }
@@ -376,7 +376,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void PostcodeReaderGetFakezipsFromPrefix(IntPtr reader, IntPtr gbDataManager, IntPtr key, ref uint value)
+        internal static void PostcodeReaderGetFakezipsFromPrefix(IntPtr reader, IntPtr prefix, IntPtr fakezipArray, ref uint fakezipArraySize)
         {
             if (Settings.LoadError == null)
             {
@@ -384,9 +384,9 @@ namespace NativeInterop
                 {
                     GBError _error;
                     IntPtr _errorDesc;
-                    // value is passed by reference. The engine may write its result into it, so
-                    // the caller's variable can change even when no exception is thrown.
-                    postcodeReaderGetFakezipsFromPrefix(reader, gbDataManager, key, ref value, out _error, out _errorDesc);
+                    // fakezipArraySize is passed by reference. The engine may write its result into it,
+                    // so the caller's variable can change even when no exception is thrown.
+                    postcodeReaderGetFakezipsFromPrefix(reader, prefix, fakezipArray, ref fakezipArraySize, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -559,7 +559,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void SyraLorGetCrossStreet(FeatureInfo feature, LatLon target, ref FeatureInfo projectedFeature, double maxDist, double extraDist, ref LatLon projectedTarget)
+        internal static void SyraLorGetCrossStreet(FeatureInfo street, LatLon intersection, ref FeatureInfo crossStreet, double maxDist, double heading, ref LatLon crossStreetIntersection)
         {
             if (Settings.LoadError == null)
             {
@@ -567,10 +567,10 @@ namespace NativeInterop
                 {
                     GBError _error;
                     IntPtr _errorDesc;
-                    // feature and target are passed in by value. Results come back only through
-                    // projectedFeature and projectedTarget, bounded by maxDist and extraDist as
-                    // the engine defines them.
-                    syraLorGetCrossStreet(feature, target, ref projectedFeature, maxDist, extraDist, ref projectedTarget, out _error, out _errorDesc);
+                    // street and intersection are passed in by value. Results come back only through
+                    // crossStreet and crossStreetIntersection; maxDist and heading are used as the
+                    // engine defines them.
+                    syraLorGetCrossStreet(street, intersection, ref crossStreet, maxDist, heading, ref crossStreetIntersection, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -588,7 +588,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static IntPtr GetPointAddressListInterop(IntPtr pDataManager, ulong keyOffset, int admin_level)
+        internal static IntPtr GetPointAddressListInterop(IntPtr allocator, ulong linkId, int country)
         {
             if (Settings.LoadError == null)
             {
@@ -597,8 +597,8 @@ namespace NativeInterop
                     IntPtr _value = IntPtr.Zero;
                     GBError _error;
                     IntPtr _errorDesc;
-                    // keyOffset is a 64-bit offset passed unchanged to the engine.
-                    _value = getPointAddressListInterop(pDataManager, keyOffset, admin_level, out _error, out _errorDesc);
+                    // linkId is a 64-bit link id passed unchanged to the engine.
+                    _value = getPointAddressListInterop(allocator, linkId, country, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                     return _value;
                 }
@@ -617,7 +617,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static int SyraLorReverseGeoCoderRgc(ref GBMarshalHelper.gb_address gpsPosition, LatLon findLocation)
+        internal static int SyraLorReverseGeoCoderRgc(ref GBMarshalHelper.gb_address result, LatLon location)
         {
             if (Settings.LoadError == null)
             {
@@ -626,9 +626,9 @@ namespace NativeInterop
                     int _value = 0;
                     GBError _error;
                     IntPtr _errorDesc;
-                    // The engine fills gpsPosition by reference. The integer result is returned
+                    // The engine fills result by reference. The integer it returns is passed on
                     // only when no error was reported.
-                    _value = syraLorReverseGeoCoderRgc(ref gpsPosition, findLocation, out _error, out _errorDesc);
+                    _value = syraLorReverseGeoCoderRgc(ref result, location, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                     return _value;
                 }
@@ -647,7 +647,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static int ReverseGeocode(ref GBMarshalHelper.gb_address gpsPosition, ref GBMarshalHelper.ExtendedAddressInfo mapPosition, ref GBMarshalHelper.ReverseGeocodeInteropArgs args)
+        internal static int ReverseGeocode(ref GBMarshalHelper.gb_address result, ref GBMarshalHelper.ExtendedAddressInfo extra, ref GBMarshalHelper.ReverseGeocodeInteropArgs args)
         {
             if (Settings.LoadError == null)
             {
@@ -658,7 +658,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // All three structs are passed by reference. The engine may read and write
                     // each one, so args is input as well as output.
-                    _value = syraLorReverseGeoCoderRgcFull(ref gpsPosition, ref mapPosition, ref args, out _error, out _errorDesc);
+                    _value = syraLorReverseGeoCoderRgcFull(ref result, ref extra, ref args, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                     return _value;
                 }
@@ -706,7 +706,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void GetSpeedLimitFromLink(FeatureInfo item, uint linkIndex, int direction, Zennetia.SyraLor.Routing.VehicleSpec vehicle, IntPtr countryOptions, long iso_code, out double speedLimit, out SpeedUnit speedLimitUnit, out Zennetia.SyraLor.Routing.SpeedLimitSource speedLimitSource)
+        internal static void GetSpeedLimitFromLink(FeatureInfo street, uint linkIndex, int direction, Zennetia.SyraLor.Routing.VehicleSpec vehicle, IntPtr regionalSpeedLimits, long time, out double speedLimit, out SpeedUnit speedLimitUnit, out Zennetia.SyraLor.Routing.SpeedLimitSource speedLimitSource)
         {
             if (Settings.LoadError == null)
             {
@@ -716,7 +716,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // The three out values are assigned only if the native call returns normally.
                     // If an exception is thrown, the caller's variables must not be read.
-                    getSpeedLimitFromLink(item, linkIndex, direction, vehicle, countryOptions, iso_code, out speedLimit, out speedLimitUnit, out speedLimitSource, out _error, out _errorDesc);
+                    getSpeedLimitFromLink(street, linkIndex, direction, vehicle, regionalSpeedLimits, time, out speedLimit, out speedLimitUnit, out speedLimitSource, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
@@ -734,7 +734,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void GetSpeedLimit(LatLon location, double maxDist, Zennetia.SyraLor.Routing.VehicleSpec vehicle, IntPtr countryOptions, long iso_code, out double speedLimit, out SpeedUnit speedLimitUnit, out Zennetia.SyraLor.Routing.SpeedLimitSource speedLimitSource)
+        internal static void GetSpeedLimit(LatLon location, double heading, Zennetia.SyraLor.Routing.VehicleSpec vehicle, IntPtr regionalSpeedLimits, long time, out double speedLimit, out SpeedUnit speedLimitUnit, out Zennetia.SyraLor.Routing.SpeedLimitSource speedLimitSource)
         {
             if (Settings.LoadError == null)
             {
@@ -744,7 +744,7 @@ namespace NativeInterop
                     IntPtr _errorDesc;
                     // This follows the same rule as GetSpeedLimitFromLink: the out values are
                     // meaningful only when no exception was thrown.
-                    getSpeedLimit(location, maxDist, vehicle, countryOptions, iso_code, out speedLimit, out speedLimitUnit, out speedLimitSource, out _error, out _errorDesc);
+                    getSpeedLimit(location, heading, vehicle, regionalSpeedLimits, time, out speedLimit, out speedLimitUnit, out speedLimitSource, out _error, out _errorDesc);
                     ErrorHandler.ThrowForError(_error, _errorDesc);
                 }
                 catch (AccessViolationException ex)
