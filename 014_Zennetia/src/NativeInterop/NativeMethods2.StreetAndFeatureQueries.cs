@@ -38,7 +38,7 @@ internal partial class NativeMethods2
     }
 
     [HandleProcessCorruptedStateExceptions]
-    internal static int QueryPairInt(uint firstValue, uint secondValue)
+    internal static int SyraLorGetCountryForFakeZip(uint fileNo, uint fakeZip)
     {
         if (Settings.LoadError != null)
             throw Settings.LoadError;
@@ -48,7 +48,7 @@ internal partial class NativeMethods2
             IntPtr message;
             // The result is returned only when ThrowForError does not throw. On an engine error
             // the value the engine produced is discarded.
-            int result = syraLorGetCountryForFakeZip.Invoke(firstValue, secondValue, out error, out message);
+            int result = syraLorGetCountryForFakeZip.Invoke(fileNo, fakeZip, out error, out message);
             ErrorHandler.ThrowForError(error, message);
             return result;
         }
@@ -121,7 +121,7 @@ internal partial class NativeMethods2
     }
 
     [HandleProcessCorruptedStateExceptions]
-    internal static unsafe GBMarshalHelper.gb_street* CopyStreet(GBMarshalHelper.gb_street* street)
+    internal static unsafe GBMarshalHelper.gb_street* SyraLorNextStreet(GBMarshalHelper.gb_street* street)
     {
         if (Settings.LoadError != null)
             throw Settings.LoadError;
@@ -143,7 +143,7 @@ internal partial class NativeMethods2
     }
 
     [HandleProcessCorruptedStateExceptions]
-    internal static void DisposeHandle(IntPtr handle)
+    internal static void SyraLorFreeStreetResult(IntPtr handle)
     {
         if (Settings.LoadError != null)
             throw Settings.LoadError;
@@ -163,7 +163,7 @@ internal partial class NativeMethods2
     }
 
     [HandleProcessCorruptedStateExceptions]
-    internal static unsafe void QueryFeaturesInRect(ref Rectangle bounds, FeatureInfo* features, ref int count, IntPtr context)
+    internal static unsafe void QueryFeaturesInRect(ref Rectangle bounds, FeatureInfo* features, ref int count, IntPtr cancelHandle)
     {
         if (Settings.LoadError != null)
             throw Settings.LoadError;
@@ -175,7 +175,7 @@ internal partial class NativeMethods2
             // Count is passed by reference, so the engine can both read it and write it back. The
             // features buffer must stay valid for the whole call because only a raw pointer is
             // passed.
-            syraLorQueryLinks.Invoke(ref bounds, featuresPointer, ref count, context, out error, out message);
+            syraLorQueryLinks.Invoke(ref bounds, featuresPointer, ref count, cancelHandle, out error, out message);
             ErrorHandler.ThrowForError(error, message);
         }
         catch (AccessViolationException ex)
@@ -259,7 +259,7 @@ internal partial class NativeMethods2
     }
 
     [HandleProcessCorruptedStateExceptions]
-    internal static void ReleaseFeatureHandle(IntPtr query)
+    internal static void SyraLorEndQuery(IntPtr query)
     {
         if (Settings.LoadError != null)
             throw Settings.LoadError;
@@ -267,7 +267,7 @@ internal partial class NativeMethods2
         {
             GBError error;
             IntPtr message;
-            // This is the call that ends a query opened by one of the Open or Begin wrappers,
+            // This is the call that ends a query opened by one of the SyraLorQuery wrappers,
             // using the query handle those wrappers return.
             syraLorEndQuery.Invoke(query, out error, out message);
             ErrorHandler.ThrowForError(error, message);
@@ -279,7 +279,7 @@ internal partial class NativeMethods2
     }
 
     [HandleProcessCorruptedStateExceptions]
-    internal static unsafe void OpenQuery(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, ref Rectangle bounds, IntPtr context)
+    internal static unsafe void SyraLorQueryPolygons(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, ref Rectangle bounds, IntPtr cancelHandle)
     {
         if (Settings.LoadError != null)
             throw Settings.LoadError;
@@ -295,7 +295,7 @@ internal partial class NativeMethods2
                 IntPtr message;
                 // Query and cursor come back through out parameters. They are meaningful only if
                 // ThrowForError does not throw afterwards.
-                syraLorQueryPolygons.Invoke(out query, out cursor, name, tolerance, ref bounds, context, out error, out message);
+                syraLorQueryPolygons.Invoke(out query, out cursor, name, tolerance, ref bounds, cancelHandle, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }
@@ -306,7 +306,7 @@ internal partial class NativeMethods2
     }
 
     [HandleProcessCorruptedStateExceptions]
-    internal static unsafe void OpenNamedQuery(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, ref Rectangle bounds, IntPtr context)
+    internal static unsafe void SyraLorQueryLines(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, ref Rectangle bounds, IntPtr cancelHandle)
     {
         if (Settings.LoadError != null)
             throw Settings.LoadError;
@@ -318,7 +318,7 @@ internal partial class NativeMethods2
             {
                 GBError error;
                 IntPtr message;
-                syraLorQueryLines.Invoke(out query, out cursor, name, tolerance, ref bounds, context, out error, out message);
+                syraLorQueryLines.Invoke(out query, out cursor, name, tolerance, ref bounds, cancelHandle, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }
@@ -329,7 +329,7 @@ internal partial class NativeMethods2
     }
 
     [HandleProcessCorruptedStateExceptions]
-    internal static unsafe void OpenIndexedQuery(out IntPtr query, out IntPtr cursor, string layerName, uint filter, ref Rectangle bounds, IntPtr context)
+    internal static unsafe void SyraLorQueryPoints(out IntPtr query, out IntPtr cursor, string layerName, uint filter, ref Rectangle bounds, IntPtr cancelHandle)
     {
         if (Settings.LoadError != null)
             throw Settings.LoadError;
@@ -341,7 +341,7 @@ internal partial class NativeMethods2
             {
                 GBError error;
                 IntPtr message;
-                syraLorQueryPoints.Invoke(out query, out cursor, name, filter, ref bounds, context, out error, out message);
+                syraLorQueryPoints.Invoke(out query, out cursor, name, filter, ref bounds, cancelHandle, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }
@@ -352,7 +352,7 @@ internal partial class NativeMethods2
     }
 
     [HandleProcessCorruptedStateExceptions]
-    internal static void BeginRectSearch(out IntPtr query, out IntPtr cursor, ref Rectangle bounds)
+    internal static void SyraLorQueryPointAddresses(out IntPtr query, out IntPtr cursor, ref Rectangle bounds)
     {
         if (Settings.LoadError != null)
             throw Settings.LoadError;
@@ -360,7 +360,7 @@ internal partial class NativeMethods2
         {
             GBError error;
             IntPtr message;
-            // This query takes only the bounds, with no layer name or context, so no string
+            // This query takes only the bounds, with no layer name or cancel handle, so no string
             // pinning is needed.
             syraLorQueryPointAddresses.Invoke(out query, out cursor, ref bounds, out error, out message);
             ErrorHandler.ThrowForError(error, message);
@@ -372,7 +372,7 @@ internal partial class NativeMethods2
     }
 
     [HandleProcessCorruptedStateExceptions]
-    internal static void BeginRectIteration(out IntPtr query, out IntPtr cursor, ref Rectangle bounds)
+    internal static void SyraLorQueryPointAddressesDisplay(out IntPtr query, out IntPtr cursor, ref Rectangle bounds)
     {
         if (Settings.LoadError != null)
             throw Settings.LoadError;
@@ -380,8 +380,8 @@ internal partial class NativeMethods2
         {
             GBError error;
             IntPtr message;
-            // This has the same shape as the rect search, but calls the display variant of the
-            // point-address query.
+            // This has the same shape as SyraLorQueryPointAddresses, but calls the display variant
+            // of the point-address query.
             syraLorQueryPointAddressesDisplay.Invoke(out query, out cursor, ref bounds, out error, out message);
             ErrorHandler.ThrowForError(error, message);
         }
@@ -392,7 +392,7 @@ internal partial class NativeMethods2
     }
 
     [HandleProcessCorruptedStateExceptions]
-    internal static unsafe void OpenPointQuery(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, LatLon location, IntPtr context)
+    internal static unsafe void SyraLorQueryPolygonsNearest(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, LatLon location, IntPtr cancelHandle)
     {
         if (Settings.LoadError != null)
             throw Settings.LoadError;
@@ -404,7 +404,7 @@ internal partial class NativeMethods2
             {
                 GBError error;
                 IntPtr message;
-                syraLorQueryPolygonsNearest.Invoke(out query, out cursor, name, tolerance, location, context, out error, out message);
+                syraLorQueryPolygonsNearest.Invoke(out query, out cursor, name, tolerance, location, cancelHandle, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }
@@ -415,7 +415,7 @@ internal partial class NativeMethods2
     }
 
     [HandleProcessCorruptedStateExceptions]
-    internal static unsafe void OpenNearestQuery(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, LatLon location, IntPtr context)
+    internal static unsafe void SyraLorQueryLinesNearest(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, LatLon location, IntPtr cancelHandle)
     {
         if (Settings.LoadError != null)
             throw Settings.LoadError;
@@ -425,7 +425,7 @@ internal partial class NativeMethods2
             {
                 GBError error;
                 IntPtr message;
-                syraLorQueryLinesNearest.Invoke(out query, out cursor, name, tolerance, location, context, out error, out message);
+                syraLorQueryLinesNearest.Invoke(out query, out cursor, name, tolerance, location, cancelHandle, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }
@@ -436,7 +436,7 @@ internal partial class NativeMethods2
     }
 
     [HandleProcessCorruptedStateExceptions]
-    internal static unsafe void OpenRadiusQuery(out IntPtr query, out IntPtr cursor, string layerName, uint filter, double radius, LatLon location, IntPtr context)
+    internal static unsafe void SyraLorQueryPointsNearest(out IntPtr query, out IntPtr cursor, string layerName, uint filter, double radius, LatLon location, IntPtr cancelHandle)
     {
         if (Settings.LoadError != null)
             throw Settings.LoadError;
@@ -448,7 +448,7 @@ internal partial class NativeMethods2
             {
                 GBError error;
                 IntPtr message;
-                syraLorQueryPointsNearest.Invoke(out query, out cursor, name, filter, radius, location, context, out error, out message);
+                syraLorQueryPointsNearest.Invoke(out query, out cursor, name, filter, radius, location, cancelHandle, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }
@@ -459,19 +459,19 @@ internal partial class NativeMethods2
     }
 
     [HandleProcessCorruptedStateExceptions]
-    internal static unsafe void OpenMultiQuery(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, uint filter, uint[] ids, int idCount, IntPtr context)
+    internal static unsafe void SyraLorQueryCustomPolygonsOffsets(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, uint fileNum, uint[] offsets, int offsetCount, IntPtr cancelHandle)
     {
         if (Settings.LoadError != null)
             throw Settings.LoadError;
         try
         {
-            // The ids array and idCount are passed separately. The count is not checked against
-            // ids.Length here, so the caller must keep the two consistent.
+            // The offsets array and offsetCount are passed separately. The count is not checked
+            // against offsets.Length here, so the caller must keep the two consistent.
             fixed (byte* name = Encoding.UTF8.GetBytes(layerName + "\0"))
             {
                 GBError error;
                 IntPtr message;
-                syraLorQueryCustomPolygonsOffsets.Invoke(out query, out cursor, name, tolerance, filter, ids, idCount, context, out error, out message);
+                syraLorQueryCustomPolygonsOffsets.Invoke(out query, out cursor, name, tolerance, fileNum, offsets, offsetCount, cancelHandle, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }
@@ -482,19 +482,19 @@ internal partial class NativeMethods2
     }
 
     [HandleProcessCorruptedStateExceptions]
-    internal static unsafe void OpenListQuery(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, uint filter, uint[] ids, int idCount, IntPtr context)
+    internal static unsafe void SyraLorQueryCustomLinesOffsets(out IntPtr query, out IntPtr cursor, string layerName, double tolerance, uint fileNum, uint[] offsets, int offsetCount, IntPtr cancelHandle)
     {
         if (Settings.LoadError != null)
             throw Settings.LoadError;
         try
         {
-            // This has the same id-list contract as the polygon variant: the ids array plus an
-            // explicit count, with the count not compared to the array length.
+            // This has the same offset-list contract as the polygon variant: the offsets array plus
+            // an explicit count, with the count not compared to the array length.
             fixed (byte* name = Encoding.UTF8.GetBytes(layerName + "\0"))
             {
                 GBError error;
                 IntPtr message;
-                syraLorQueryCustomLinesOffsets.Invoke(out query, out cursor, name, tolerance, filter, ids, idCount, context, out error, out message);
+                syraLorQueryCustomLinesOffsets.Invoke(out query, out cursor, name, tolerance, fileNum, offsets, offsetCount, cancelHandle, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }
@@ -505,18 +505,18 @@ internal partial class NativeMethods2
     }
 
     [HandleProcessCorruptedStateExceptions]
-    internal static unsafe void OpenIdListQuery(out IntPtr query, out IntPtr cursor, string layerName, uint filter, uint[] ids, int idCount, IntPtr context)
+    internal static unsafe void SyraLorQueryCustomPointsOffsets(out IntPtr query, out IntPtr cursor, string layerName, uint fileNum, uint[] offsets, int offsetCount, IntPtr cancelHandle)
     {
         if (Settings.LoadError != null)
             throw Settings.LoadError;
         try
         {
-            // The point variant takes no tolerance, only the filter and the id list.
+            // The point variant takes no tolerance, only the file number and the offset list.
             fixed (byte* name = Encoding.UTF8.GetBytes(layerName + "\0"))
             {
                 GBError error;
                 IntPtr message;
-                syraLorQueryCustomPointsOffsets.Invoke(out query, out cursor, name, filter, ids, idCount, context, out error, out message);
+                syraLorQueryCustomPointsOffsets.Invoke(out query, out cursor, name, fileNum, offsets, offsetCount, cancelHandle, out error, out message);
                 ErrorHandler.ThrowForError(error, message);
             }
         }
