@@ -180,10 +180,9 @@ namespace NativeInterop
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
-				void* items = buffer;
 				GBError error;
 				IntPtr data;
-				bkResultGetResultItems.Invoke(iterator, items, out error, out data);
+				bkResultGetResultItems.Invoke(iterator, buffer, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {

@@ -106,12 +106,11 @@ internal partial class NativeMethods2
             throw Settings.LoadError;
         try
         {
-            // The typed pointer is cast to void* because the native entry point takes an untyped
-            // pointer. The cast does not copy or convert the data.
-            void* streetPointer = (void*)street;
+            // The native entry point takes an untyped void*. The typed pointer converts to it
+            // implicitly, without copying the data.
             GBError error;
             IntPtr message;
-            syraLorCleanupQueryStreets.Invoke(streetPointer, out error, out message);
+            syraLorCleanupQueryStreets.Invoke(street, out error, out message);
             ErrorHandler.ThrowForError(error, message);
         }
         catch (AccessViolationException ex)
@@ -127,14 +126,13 @@ internal partial class NativeMethods2
             throw Settings.LoadError;
         try
         {
-            void* streetPointer = (void*)street;
             GBError error;
             IntPtr message;
             // The pointer is returned exactly as the engine gave it, after the error check has
             // passed.
-            GBMarshalHelper.gb_street* copy = syraLorNextStreet.Invoke(streetPointer, out error, out message);
+            GBMarshalHelper.gb_street* next = syraLorNextStreet.Invoke(street, out error, out message);
             ErrorHandler.ThrowForError(error, message);
-            return copy;
+            return next;
         }
         catch (AccessViolationException ex)
         {
@@ -169,13 +167,12 @@ internal partial class NativeMethods2
             throw Settings.LoadError;
         try
         {
-            void* featuresPointer = (void*)features;
             GBError error;
             IntPtr message;
             // Count is passed by reference, so the engine can both read it and write it back. The
             // features buffer must stay valid for the whole call because only a raw pointer is
             // passed.
-            syraLorQueryLinks.Invoke(ref bounds, featuresPointer, ref count, cancelHandle, out error, out message);
+            syraLorQueryLinks.Invoke(ref bounds, features, ref count, cancelHandle, out error, out message);
             ErrorHandler.ThrowForError(error, message);
         }
         catch (AccessViolationException ex)
