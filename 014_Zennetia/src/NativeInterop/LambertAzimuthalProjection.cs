@@ -241,7 +241,7 @@ namespace NativeInterop
             NativePoint point;
             // The packed _y and _x go to the native side as they are, with latitude first, so the
             // low Z and overlay bits are included.
-            NativeMethods2.QueryMapTiles(out point,
+            NativeMethods2.LatLontoXY(out point,
                                                                                   location._y,
                                                                                   location._x, clip,
                                                                                   ref query);
@@ -253,7 +253,7 @@ namespace NativeInterop
                                                               bool clip, double lat, double lon)
         {
             NativePoint point;
-            NativeMethods2.QueryMapByCoordinates(out point,
+            NativeMethods2.LatLonDegreesToXY(out point,
                                                                                   lat,
                                                                                   lon, clip,
                                                                                   ref query);

@@ -270,7 +270,7 @@ namespace NativeInterop
 			// so it never stays on between calls.
 			this.query.retryNegatives = (this.initialized ? 1 : 0);
 			NativePoint point;
-			NativeMethods2.QueryMapTiles(out point, location._y, location._x, clamp, ref this.query);
+			NativeMethods2.LatLontoXY(out point, location._y, location._x, clamp, ref this.query);
 			this.query.retryNegatives = 0;
 			x = point.X;
 			y = point.Y;
@@ -279,7 +279,7 @@ namespace NativeInterop
 		{
 			this.query.retryNegatives = (this.initialized ? 1 : 0);
 			NativePoint point;
-			NativeMethods2.QueryMapByCoordinates(out point, lat, lon, clamp, ref this.query);
+			NativeMethods2.LatLonDegreesToXY(out point, lat, lon, clamp, ref this.query);
 			this.query.retryNegatives = 0;
 			x = point.X;
 			y = point.Y;

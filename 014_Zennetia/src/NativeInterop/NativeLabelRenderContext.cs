@@ -41,8 +41,8 @@ namespace NativeInterop {
         /// </summary>
         internal NativeLabelRenderContext(IMap map) {
             this.map = map;
-            this.labelGraphics = NativeMethods2.CreateHandle(map.Size.Width, map.Size.Height);
-            this.overlayLabelGraphics = NativeMethods2.CreateHandle(map.Size.Width, map.Size.Height);
+            this.labelGraphics = NativeMethods2.GBCreateMask(map.Size.Width, map.Size.Height);
+            this.overlayLabelGraphics = NativeMethods2.GBCreateMask(map.Size.Width, map.Size.Height);
             disposeGraphics = true;
             mode = RenderMode.PreLabelling;
             size = map.Size;
@@ -76,9 +76,9 @@ namespace NativeInterop {
             // Only labelGraphics is checked, so overlayLabelGraphics is assumed to be valid
             // whenever labelGraphics is.
             if (labelGraphics != IntPtr.Zero && disposeGraphics) {
-                NativeMethods2.DisposeHandle3(labelGraphics);
+                NativeMethods2.GBDestroyMask(labelGraphics);
                 labelGraphics = IntPtr.Zero;
-                NativeMethods2.DisposeHandle3(overlayLabelGraphics);
+                NativeMethods2.GBDestroyMask(overlayLabelGraphics);
                 overlayLabelGraphics = IntPtr.Zero;
             }
         }
@@ -103,8 +103,8 @@ namespace NativeInterop {
             // Releases the contents of both handles without freeing them, so this context can take
             // a new map of the same size.
             if (labelGraphics != IntPtr.Zero) {
-                NativeMethods2.ReleaseHandle(labelGraphics);
-                NativeMethods2.ReleaseHandle(overlayLabelGraphics);
+                NativeMethods2.GBResetMask(labelGraphics);
+                NativeMethods2.GBResetMask(overlayLabelGraphics);
             }
         }
 
@@ -127,10 +127,10 @@ namespace NativeInterop {
             }
             bool labelFits = false;
             if ((which & RenderMask.Primary) != 0) {
-                labelFits |= NativeMethods2.ComputeTravelCost(labelGraphics, x, y, width, height, buffer, angle) != 0;
+                labelFits |= NativeMethods2.GBMaskTry(labelGraphics, x, y, width, height, buffer, angle) != 0;
             }
             if ((which & RenderMask.Overlay) != 0) {
-                labelFits |= NativeMethods2.ComputeTravelCost(overlayLabelGraphics, x, y, width, height, buffer, angle) != 0;
+                labelFits |= NativeMethods2.GBMaskTry(overlayLabelGraphics, x, y, width, height, buffer, angle) != 0;
             }
             return labelFits;
         }
@@ -156,11 +156,11 @@ namespace NativeInterop {
                 throw new MapLabelException("Cannot place labels after labelling");
             }
             if ((which & RenderMask.Primary) != 0) {
-                NativeMethods2.ApplyRouteAdjustment(labelGraphics, x, y, width, height, buffer, angle);
+                NativeMethods2.GBMaskPlace(labelGraphics, x, y, width, height, buffer, angle);
             }
 
             if ((which & RenderMask.Overlay) != 0) {
-                NativeMethods2.ApplyRouteAdjustment(overlayLabelGraphics, x, y, width, height, buffer, angle);
+                NativeMethods2.GBMaskPlace(overlayLabelGraphics, x, y, width, height, buffer, angle);
             }
         }
 

@@ -37,7 +37,7 @@ namespace NativeInterop
         {
             if (!this.IsActive)
             {
-                NativeMethods2.SetHandleFlag((IntPtr) this.mapperPointer, flag);
+                NativeMethods2.GBFreeMapper((IntPtr) this.mapperPointer, flag);
                 this.mapperPointer = (NativeMapper*) IntPtr.Zero;
             }
         }
@@ -131,7 +131,7 @@ namespace NativeInterop
         {
             get
             {
-                return NativeMethods2.GetHandleStatus((IntPtr) this.mapperPointer);
+                return NativeMethods2.GBGetMapperStatus((IntPtr) this.mapperPointer);
             }
         }
     }

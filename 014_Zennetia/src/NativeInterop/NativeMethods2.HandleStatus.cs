@@ -4,7 +4,7 @@ using Zennetia.SyraLor.Internal;
 
 namespace NativeInterop
 {
-    // The engine entry that GetHandleStatus wraps: the status of a mapper (NativeMapperHandle).
+    // The engine entry that GBGetMapperStatus wraps: the status of a mapper (NativeMapperHandle).
     internal partial class NativeMethods2
     {
         private delegate int HandleStatusDelegate([TypeName("gbmap_t*")] IntPtr mapper, out GBError delegateError, out IntPtr delegateErrorMessage);

@@ -14,7 +14,7 @@ namespace NativeInterop
 		/// carrying only the original message, not the original stack trace.
 		/// </summary>
 		[HandleProcessCorruptedStateExceptions]
-		internal static void GetExtent(out IntPtr results, out IntPtr context, ref Zennetia.SyraLor.Rectangle bounds)
+		internal static void SyraLorQueryRampEnds(out IntPtr handle, out IntPtr results, ref Zennetia.SyraLor.Rectangle bounds)
 		{
 			// A stored load failure is rethrown before any native entry point is touched, so every
 			// wrapper fails the same way when the native library never loaded. This is the same
@@ -30,7 +30,7 @@ namespace NativeInterop
 				// Every native call reports failure through the error code and errorText out
 				// parameters instead of throwing. ThrowForError must run right after the call,
 				// before any result is used.
-				syraLorQueryRampEnds(out results, out context, ref bounds, out error, out errorText);
+				syraLorQueryRampEnds(out handle, out results, ref bounds, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			} catch (System.AccessViolationException ex) {
 				// A new exception is thrown rather than "throw;", so the corrupted-state exception
@@ -41,7 +41,7 @@ namespace NativeInterop
 			}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void GetExtentFromLatLon(out IntPtr results, out IntPtr context, Zennetia.SyraLor.LatLon location)
+		internal static void SyraLorQueryConstraintsAtPoint(out IntPtr handle, out IntPtr results, Zennetia.SyraLor.LatLon location)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null) {
 				throw Zennetia.SyraLor.Settings.LoadError;
@@ -50,14 +50,14 @@ namespace NativeInterop
 			try {
 				Zennetia.SyraLor.Internal.GBError error;
 				IntPtr errorText;
-				syraLorQueryConstraintsAtPoint(out results, out context, location, out error, out errorText);
+				syraLorQueryConstraintsAtPoint(out handle, out results, location, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
 			}finally{}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void FindWithinRange(out IntPtr results, out IntPtr context, string name, double range, ref Zennetia.SyraLor.Rectangle bounds, IntPtr filter)
+		internal static void SyraLorQueryLabels(out IntPtr handle, out IntPtr results, string name, double tolerance, ref Zennetia.SyraLor.Rectangle bounds, IntPtr cancelHandle)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -73,9 +73,9 @@ namespace NativeInterop
 				fixed (byte* nameBytes = Encoding.UTF8.GetBytes(name + "\0")) {
 					Zennetia.SyraLor.Internal.GBError error;
 					IntPtr errorText;
-					// The filter pointer is handed through as is, and this method never inspects
-					// or owns it.
-					syraLorQueryLabels(out results, out context, nameBytes, range, ref bounds, filter, out error, out errorText);
+					// The cancel handle is handed through as is, and this method never inspects or
+					// owns it.
+					syraLorQueryLabels(out handle, out results, nameBytes, tolerance, ref bounds, cancelHandle, out error, out errorText);
 					ErrorHandler.ThrowForError(error, errorText);
 				}
 			}
@@ -84,7 +84,7 @@ namespace NativeInterop
 			}finally{}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static IntPtr OpenHandle(string path)
+		internal static IntPtr SyraLorParseRegionalSpeedProfile(string jsonProfile)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -94,14 +94,14 @@ namespace NativeInterop
 			try {
 			var result = default(IntPtr);
 			unsafe {
-				// The path is passed as pinned NUL-terminated UTF-8 so non-ASCII file names
-				// survive the call.
-				fixed (byte* pathBytes = Encoding.UTF8.GetBytes(path + "\0")) {
+				// The JSON profile is passed as pinned NUL-terminated UTF-8 so non-ASCII text
+				// survives the call.
+				fixed (byte* jsonProfileBytes = Encoding.UTF8.GetBytes(jsonProfile + "\0")) {
 					Zennetia.SyraLor.Internal.GBError error;
 					IntPtr errorText;
 					// The returned profile handle belongs to the caller and is released with
-					// CloseHandle2.
-					result = syraLorParseRegionalSpeedProfile(pathBytes, out error, out errorText);
+					// SyraLorFreeRegionalSpeedProfile.
+					result = syraLorParseRegionalSpeedProfile(jsonProfileBytes, out error, out errorText);
 					ErrorHandler.ThrowForError(error, errorText);
 				}
 			}
@@ -113,7 +113,7 @@ namespace NativeInterop
 			}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void CloseHandle2(IntPtr handle)
+		internal static void SyraLorFreeRegionalSpeedProfile(IntPtr handle)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -130,7 +130,7 @@ namespace NativeInterop
 			}finally{}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static ushort ReadUInt16Value(string text)
+		internal static ushort SyraLorSoundEx(string text)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -155,7 +155,7 @@ namespace NativeInterop
 			}finally{}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void ReadUInt64Value(string text, out ulong value)
+		internal static void SixBitEncode(string text, out ulong value)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -179,7 +179,7 @@ namespace NativeInterop
 			}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void WriteUInt64Value(ulong value, IntPtr output)
+		internal static void SixBitDecode(ulong value, IntPtr output)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -198,7 +198,7 @@ namespace NativeInterop
 			}finally{}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static int CompareHandles(IntPtr first, IntPtr second)
+		internal static int NormalizedStrcmp(IntPtr first, IntPtr second)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -219,7 +219,7 @@ namespace NativeInterop
 			}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static uint ReadUInt32Value(string text)
+		internal static uint SyraLorHashString(string text)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -242,7 +242,7 @@ namespace NativeInterop
 			}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static int CompareStrings(string first, string second)
+		internal static int SyraLorRegexMatch(string pattern, string text)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -254,11 +254,11 @@ namespace NativeInterop
 			unsafe {
 				// Both strings are pinned at once by nested fixed blocks, because the native call
 				// reads them together. Each is encoded and NUL-terminated on its own.
-				fixed (byte* firstBytes = Encoding.UTF8.GetBytes(first + "\0")) {
-					fixed (byte* secondBytes = Encoding.UTF8.GetBytes(second + "\0")) {
+				fixed (byte* patternBytes = Encoding.UTF8.GetBytes(pattern + "\0")) {
+					fixed (byte* textBytes = Encoding.UTF8.GetBytes(text + "\0")) {
 						Zennetia.SyraLor.Internal.GBError error;
 						IntPtr errorText;
-						result = syraLorRegexMatch(firstBytes, secondBytes, out error, out errorText);
+						result = syraLorRegexMatch(patternBytes, textBytes, out error, out errorText);
 						ErrorHandler.ThrowForError(error, errorText);
 					}
 				}
@@ -382,7 +382,7 @@ namespace NativeInterop
 			}finally{}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void QueryMapTiles(out NativePoint point, uint x, uint y, bool clip, ref Zennetia.SyraLor.MapQuery query)
+		internal static void LatLontoXY(out NativePoint point, uint lat, uint lon, bool clip, ref Zennetia.SyraLor.MapQuery query)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -393,14 +393,14 @@ namespace NativeInterop
 				Zennetia.SyraLor.Internal.GBError error;
 				IntPtr errorText;
 				// The point is only meaningful when ThrowForError does not throw.
-				latLontoXY(out point, x, y, clip, ref query, out error, out errorText);
+				latLontoXY(out point, lat, lon, clip, ref query, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
 			}finally{}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void QueryMapByCoordinates(out NativePoint point, double x, double y, bool clip, ref Zennetia.SyraLor.MapQuery query)
+		internal static void LatLonDegreesToXY(out NativePoint point, double lat, double lon, bool clip, ref Zennetia.SyraLor.MapQuery query)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -410,16 +410,16 @@ namespace NativeInterop
 			try {
 				Zennetia.SyraLor.Internal.GBError error;
 				IntPtr errorText;
-				// The coordinates are doubles here, whereas QueryMapTiles takes uint values. Both
+				// The coordinates are doubles here, whereas LatLontoXY takes uint values. Both
 				// write through the same query by ref.
-				latLonDegreesToXY(out point, x, y, clip, ref query, out error, out errorText);
+				latLonDegreesToXY(out point, lat, lon, clip, ref query, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
 			}finally{}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static int ComputeTravelCost(IntPtr mask, int width, int height, int x, int y, int angle, double scale)
+		internal static int GBMaskTry(IntPtr mask, int x, int y, int width, int height, int buffer, double angle)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -430,9 +430,8 @@ namespace NativeInterop
 			var result = 0;
 			Zennetia.SyraLor.Internal.GBError error;
 			IntPtr errorText;
-			// The mask, width and height passed here must match the ones given to CreateHandle.
 			// The integer result comes straight from native code.
-			result = gbMaskTry(mask, width, height, x, y, angle, scale, out error, out errorText);
+			result = gbMaskTry(mask, x, y, width, height, buffer, angle, out error, out errorText);
 			ErrorHandler.ThrowForError(error, errorText);
 			return result;
 			}catch (System.AccessViolationException ex){
@@ -440,7 +439,7 @@ namespace NativeInterop
 			}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void ApplyRouteAdjustment(IntPtr mask, int width, int height, int x, int y, int angle, double scale)
+		internal static void GBMaskPlace(IntPtr mask, int x, int y, int width, int height, int buffer, double angle)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -450,16 +449,16 @@ namespace NativeInterop
 			try {
 				Zennetia.SyraLor.Internal.GBError error;
 				IntPtr errorText;
-				// Unlike ComputeTravelCost, this call discards any native result and only reports
+				// Unlike GBMaskTry, this call discards any native result and only reports
 				// errors.
-				gbMaskPlace(mask, width, height, x, y, angle, scale, out error, out errorText);
+				gbMaskPlace(mask, x, y, width, height, buffer, angle, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
 			}finally{}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static IntPtr CreateHandle(int width, int height)
+		internal static IntPtr GBCreateMask(int width, int height)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -470,7 +469,7 @@ namespace NativeInterop
 			var result = default(IntPtr);
 			Zennetia.SyraLor.Internal.GBError error;
 			IntPtr errorText;
-			// The mask handle returned here is released with DisposeHandle3.
+			// The mask handle returned here is released with GBDestroyMask.
 			result = gbCreateMask(width, height, out error, out errorText);
 			ErrorHandler.ThrowForError(error, errorText);
 			return result;
@@ -479,7 +478,7 @@ namespace NativeInterop
 			}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void DisposeHandle3(IntPtr mask)
+		internal static void GBDestroyMask(IntPtr mask)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -496,7 +495,7 @@ namespace NativeInterop
 			}finally{}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void ReleaseHandle(IntPtr mask)
+		internal static void GBResetMask(IntPtr mask)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -506,8 +505,8 @@ namespace NativeInterop
 			try {
 				Zennetia.SyraLor.Internal.GBError error;
 				IntPtr errorText;
-				// Despite the method name, this calls gbResetMask, so the mask handle is not freed
-				// here.
+				// This only resets the mask. The mask handle is not freed here; GBDestroyMask does
+				// that.
 				gbResetMask(mask, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
@@ -515,7 +514,7 @@ namespace NativeInterop
 			}finally{}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static IntPtr DuplicateHandle(IntPtr source)
+		internal static IntPtr GBCreateAuxiliaryMapper(IntPtr mapper)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -526,9 +525,9 @@ namespace NativeInterop
 			var result = default(IntPtr);
 			Zennetia.SyraLor.Internal.GBError error;
 			IntPtr errorText;
-			// The returned handle is a new native object built from source. The caller owns it
-			// separately.
-			result = gbCreateAuxiliaryMapper(source, out error, out errorText);
+			// The returned handle is a new auxiliary mapper built from mapper. The caller owns
+			// it separately.
+			result = gbCreateAuxiliaryMapper(mapper, out error, out errorText);
 			ErrorHandler.ThrowForError(error, errorText);
 			return result;
 			}catch (System.AccessViolationException ex){
@@ -536,7 +535,7 @@ namespace NativeInterop
 			}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static int GetHandleStatus(IntPtr source)
+		internal static int GBGetMapperStatus(IntPtr mapper)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -547,7 +546,7 @@ namespace NativeInterop
 			var result = 0;
 			Zennetia.SyraLor.Internal.GBError error;
 			IntPtr errorText;
-			result = gbGetMapperStatus(source, out error, out errorText);
+			result = gbGetMapperStatus(mapper, out error, out errorText);
 			ErrorHandler.ThrowForError(error, errorText);
 			return result;
 			}catch (System.AccessViolationException ex){
@@ -555,7 +554,7 @@ namespace NativeInterop
 			}
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void SetHandleFlag(IntPtr mapper, bool enabled)
+		internal static void GBFreeMapper(IntPtr mapper, bool disposing)
 		{
 			if (Zennetia.SyraLor.Settings.LoadError != null)
 			{
@@ -566,7 +565,7 @@ namespace NativeInterop
 				Zennetia.SyraLor.Internal.GBError error;
 				IntPtr errorText;
 				// The bool is passed straight to gbFreeMapper as its second argument.
-				gbFreeMapper(mapper, enabled, out error, out errorText);
+				gbFreeMapper(mapper, disposing, out error, out errorText);
 				ErrorHandler.ThrowForError(error, errorText);
 			}catch (System.AccessViolationException ex){
 				throw new System.AccessViolationException(ex.Message);
