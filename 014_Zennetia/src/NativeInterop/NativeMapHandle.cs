@@ -31,7 +31,7 @@ namespace NativeInterop
 		internal NativeMapHandle(MapStyle style)
 		{
 			this.mapStyle = style;
-			this.nativeHandle = NativeMethods2.CreateFromBytes(this.mapStyle.CompiledBytes, this.mapStyle.CompiledBytes.Length);
+			this.nativeHandle = NativeMethods2.SyraLorVMCreate(this.mapStyle.CompiledBytes, this.mapStyle.CompiledBytes.Length);
 		}
 
 		/// <summary>
@@ -50,7 +50,7 @@ namespace NativeInterop
 		/// </summary>
 		internal static TimeStatistics ReadTimeStatistics(System.IntPtr handle)
 		{
-			IntPtr next = NativeMethods2.GetHandleSubobject(handle);
+			IntPtr next = NativeMethods2.SyraLorVMGetTimeMeasurements(handle);
 			var blocks = new List<NativeBlockTimeMeasurement>();
 
 			while (next != IntPtr.Zero)
@@ -68,7 +68,7 @@ namespace NativeInterop
 		}
 		internal TimeStatistics GetTimeStatistics()
 		{
-			IntPtr next = NativeMethods2.GetHandleSubobject(nativeHandle);
+			IntPtr next = NativeMethods2.SyraLorVMGetTimeMeasurements(nativeHandle);
 			var blocks = new List<NativeBlockTimeMeasurement>();
 
 			while (next != IntPtr.Zero)
@@ -140,7 +140,7 @@ namespace NativeInterop
 			// run.
 			if (!this.disposed)
 			{
-				NativeMethods2.DisposeHandle2(this.nativeHandle);
+				NativeMethods2.SyraLorVMDestroy(this.nativeHandle);
 			}
 
 			this.disposed = true;

@@ -47,7 +47,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void SetMapperFlag(IntPtr mapper, bool flag)
+		internal static void GBFreeVectorMapper(IntPtr mapper, bool disposing)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -56,7 +56,7 @@ namespace NativeInterop
 				GBError error;
 				IntPtr additionalData;
 				gbFreeVectorMapper(
-					mapper, flag,
+					mapper, disposing,
 					out error, out additionalData
 				);
 				ErrorHandler.ThrowForError(error, additionalData);
@@ -69,7 +69,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void ReleaseMapperCache(IntPtr mapper, MapperFreeUpMode mode)
+		internal static void GBFreeUpVectorMapper(IntPtr mapper, MapperFreeUpMode mode)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -90,7 +90,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void AttachHandle(IntPtr target, IntPtr mapper)
+		internal static void GBDoBlt(IntPtr hwnd, IntPtr mapper)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -99,7 +99,7 @@ namespace NativeInterop
 				GBError error;
 				IntPtr additionalData;
 				gbDoBlt(
-					target, mapper,
+					hwnd, mapper,
 					out error, out additionalData
 				);
 				ErrorHandler.ThrowForError(error, additionalData);
@@ -111,7 +111,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static IntPtr CreateFromBytes(byte[] data, int length)
+		internal static IntPtr SyraLorVMCreate(byte[] data, int length)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -139,7 +139,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void DisposeHandle2(IntPtr handle)
+		internal static void SyraLorVMDestroy(IntPtr handle)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -161,7 +161,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static IntPtr GetHandleSubobject(IntPtr handle)
+		internal static IntPtr SyraLorVMGetTimeMeasurements(IntPtr handle)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -185,7 +185,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static int GetHandleCount2(IntPtr handle)
+		internal static int SyraLorWarningCount(IntPtr handle)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -209,7 +209,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static unsafe char** GetNameList(IntPtr handle)
+		internal static unsafe char** SyraLorGetWarnings(IntPtr handle)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -235,7 +235,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void ProcessCallback(PostcodeLookup.NativeLookupCallback callback)
+		internal static void SetGetPostcodeSplitterFunction(PostcodeLookup.NativeLookupCallback callback)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -259,7 +259,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static unsafe IntPtr CreateFromString(string path)
+		internal static unsafe IntPtr GBFSOpen(string path)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -274,7 +274,7 @@ namespace NativeInterop
 				{
 					GBError error;
 					IntPtr additionalData;
-					// The returned file handle is meant to be closed with CloseHandle.
+					// The returned file handle is meant to be closed with GBFSClose.
 					file = gbfsOpen(
 						pathBytes,
 						out error, out additionalData
@@ -290,7 +290,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void CloseHandle(IntPtr file)
+		internal static void GBFSClose(IntPtr file)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -311,7 +311,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static uint GetUnsignedValue(IntPtr file, IntPtr buffer, uint count)
+		internal static uint GBFSRead(IntPtr file, IntPtr buffer, uint count)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -338,7 +338,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void SetUnsignedAndInt(IntPtr file, uint offset, int origin)
+		internal static void GBFSSeek(IntPtr file, uint offset, int origin)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -361,7 +361,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static uint GetUnsignedCount(IntPtr file)
+		internal static uint GBFSTell(IntPtr file)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -385,14 +385,14 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static unsafe uint ComputeStringCode(string path)
+		internal static unsafe uint GBFSFileExists(string path)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try
 			{
 				uint code = default(uint);
-				// The path is encoded and pinned the same way as in CreateFromString. The native
+				// The path is encoded and pinned the same way as in GBFSOpen. The native
 				// call must run while the array is pinned, and a null path becomes the one-byte
 				// string "\0".
 				fixed (byte* pathBytes = System.Text.Encoding.UTF8.GetBytes(path + "\x0"))
@@ -414,7 +414,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static IntPtr GetFirstChild(IntPtr binary)
+		internal static IntPtr PointAddressBinaryGetHeader(IntPtr binary)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -438,7 +438,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static IntPtr GetItemByIndex(IntPtr binary, UInt64 index)
+		internal static IntPtr PointAddressBinaryGetLinkRecord(IntPtr binary, UInt64 linkId)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -448,7 +448,7 @@ namespace NativeInterop
 				GBError error;
 				IntPtr additionalData;
 				result = pointAddressBinaryGetLinkRecord(
-					binary, index,
+					binary, linkId,
 					out error, out additionalData
 				);
 				ErrorHandler.ThrowForError(error, additionalData);
@@ -462,8 +462,8 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static IntPtr QueryWithOutputs(IntPtr binary, uint key, int level,
-			out int count, out uint next)
+		internal static IntPtr PointAddressBinaryGetLinkIds(IntPtr binary, uint startOffset, int pageSize,
+			out int count, out uint nextPageOffset)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -472,11 +472,11 @@ namespace NativeInterop
 				IntPtr result = default(IntPtr);
 				GBError error;
 				IntPtr additionalData;
-				// The count and next values are written by native code. They are only meaningful
-				// when ThrowForError does not throw.
+				// The count and nextPageOffset values are written by native code. They are only
+				// meaningful when ThrowForError does not throw.
 				result = pointAddressBinaryGetLinkIds(
-					binary, key, level,
-					out count, out next,
+					binary, startOffset, pageSize,
+					out count, out nextPageOffset,
 					out error, out additionalData
 				);
 				ErrorHandler.ThrowForError(error, additionalData);
@@ -490,8 +490,8 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void QueryPairOutputs(IntPtr binary, uint key,
-			out int firstCount, out int secondCount, out IntPtr firstItems, out IntPtr secondItems)
+		internal static void PointAddressBinaryGetAddressTrieLevel(IntPtr binary, uint startOffset,
+			out int valueCount, out int childCount, out IntPtr values, out IntPtr children)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -502,8 +502,8 @@ namespace NativeInterop
 				// Both item pointers point into native memory, and the two counts give their
 				// lengths. None of the four values is meaningful once an exception is thrown.
 				pointAddressBinaryGetAddressTrieLevel(
-					binary, key,
-					out firstCount, out secondCount, out firstItems, out secondItems,
+					binary, startOffset,
+					out valueCount, out childCount, out values, out children,
 					out error, out additionalData
 				);
 				ErrorHandler.ThrowForError(error, additionalData);
@@ -515,7 +515,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static int UpdateFromBytes(IntPtr binary, IntPtr record, byte[] streetNumber)
+		internal static int PointAddressBinaryIsPossibleStreetNumber(IntPtr binary, IntPtr repository, byte[] streetNumber)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -527,7 +527,7 @@ namespace NativeInterop
 				// The byte array is marshalled for the duration of this call only. Native code
 				// must not keep a pointer to it afterwards.
 				count = pointAddressBinaryIsPossibleStreetNumber(
-					binary, record, streetNumber,
+					binary, repository, streetNumber,
 					out error, out additionalData
 				);
 				ErrorHandler.ThrowForError(error, additionalData);
@@ -610,7 +610,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static IntPtr CreateFeature(FeatureInfo featureInfo)
+		internal static IntPtr SyraLorQueryAddressRanges(FeatureInfo featureInfo)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -619,7 +619,8 @@ namespace NativeInterop
 				IntPtr ranges = default(IntPtr);
 				GBError error;
 				IntPtr additionalData;
-				// The returned ranges pointer is meant to be released with ReleaseFeature.
+				// The returned ranges pointer is meant to be released with
+				// SyraLorQueryAddressRangesCleanup.
 				ranges = syraLorQueryAddressRanges(
 					featureInfo,
 					out error, out additionalData
@@ -635,7 +636,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void ReleaseFeature(IntPtr ranges)
+		internal static void SyraLorQueryAddressRangesCleanup(IntPtr ranges)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -656,7 +657,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void ConvertTimeToZone(ref Zennetia.SyraLor.TimeZone timeZone, long time, out long offsetSeconds)
+		internal static void GetOffsetSeconds(ref Zennetia.SyraLor.TimeZone timeZone, long time, out long offsetSeconds)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -679,7 +680,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void GetTimeZoneByOffset(int zoneId, int year, out Zennetia.SyraLor.TimeZone timeZone)
+		internal static void SyraLorTimeZoneGetTimeZoneDetails(int fileNo, int timeZoneNumber, out Zennetia.SyraLor.TimeZone timeZone)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
@@ -687,10 +688,10 @@ namespace NativeInterop
 			{
 				GBError error;
 				IntPtr additionalData;
-				// The time zone out value is filled by native code for the given zone and year. It
-				// is only meaningful if the error check passes.
+				// The time zone out value is filled by native code for the given file and time zone
+				// number. It is only meaningful if the error check passes.
 				syraLorTimeZoneGetTimeZoneDetails(
-					zoneId, year, out timeZone,
+					fileNo, timeZoneNumber, out timeZone,
 					out error, out additionalData
 				);
 				ErrorHandler.ThrowForError(error, additionalData);
@@ -702,7 +703,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static IntPtr CreateArrow(LatLon[] points, int start, int count,
+		internal static IntPtr MakeNativeLineRenderer(LatLon[] points, int length, int argb,
 			float width, ref NativeArrowProperties properties)
 		{
 			if (Settings.LoadError != null)
@@ -712,11 +713,11 @@ namespace NativeInterop
 				IntPtr result = default(IntPtr);
 				GBError error;
 				IntPtr additionalData;
-				// Start and count select a slice of points. Start plus count must stay within
-				// points.Length, because native code reads the array directly. The returned
-				// renderer is meant to be released with ReleaseBuffer.
+				// length is the number of points read and must stay within points.Length, because
+				// native code reads the array directly. argb is the line colour. The returned
+				// renderer is meant to be released with DeleteNativeLineRenderer.
 				result = makeNativeLineRenderer(
-					points, start, count,
+					points, length, argb,
 					width, ref properties,
 					out error, out additionalData
 				);
@@ -731,7 +732,7 @@ namespace NativeInterop
 			finally { }
 		}
 		[HandleProcessCorruptedStateExceptions]
-		internal static void ReleaseBuffer(IntPtr renderer)
+		internal static void DeleteNativeLineRenderer(IntPtr renderer)
 		{
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;

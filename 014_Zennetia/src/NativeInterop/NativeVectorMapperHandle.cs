@@ -37,7 +37,7 @@ namespace NativeInterop
         {
             if (!this.IsActive)
             {
-                NativeMethods2.SetMapperFlag((IntPtr) this.vectorMapperPointer, flag);
+                NativeMethods2.GBFreeVectorMapper((IntPtr) this.vectorMapperPointer, flag);
                 this.vectorMapperPointer = (NativeVectorMapper*) IntPtr.Zero;
             }
         }

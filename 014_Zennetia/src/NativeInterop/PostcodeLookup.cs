@@ -29,7 +29,7 @@ namespace NativeInterop
             // still call it; a delegate passed only as an argument could be collected after the
             // call returns.
             _get_normalization_prefixes = new NativeLookupCallback(get_normalization_prefixes_as_pointer);
-            NativeMethods2.ProcessCallback(_get_normalization_prefixes);
+            NativeMethods2.SetGetPostcodeSplitterFunction(_get_normalization_prefixes);
         }
 
         internal delegate int NativeLookupCallback(int file_no, int country, IntPtr postcode, IntPtr prefix, IntPtr suffix, int buffsize);

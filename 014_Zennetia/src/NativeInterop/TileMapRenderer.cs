@@ -156,7 +156,7 @@ namespace NativeInterop
                 if (!mapper.IsActive)
                 {
                     //Mapper can truly dispose.
-                    NativeMethods2.ReleaseMapperCache(mapper.Handle, MapperFreeUpMode.DontCleanUpVM);
+                    NativeMethods2.GBFreeUpVectorMapper(mapper.Handle, MapperFreeUpMode.DontCleanUpVM);
                     ReleaseHandle(mapper, true);
                 }
 

@@ -39,7 +39,7 @@ namespace Zennetia.SyraLor
 			if (tznum < MaxTimeZoneNum)
 			{
 				TimeZone z = new TimeZone();
-				NativeInterop.NativeMethods2.GetTimeZoneByOffset(file, tznum, out z);
+				NativeInterop.NativeMethods2.SyraLorTimeZoneGetTimeZoneDetails(file, tznum, out z);
 				return z;
 			}
 
@@ -65,7 +65,7 @@ namespace Zennetia.SyraLor
 
 			long LocalOffsetFromUTC;
 			//Now use the UTC time to find the local time.
-			NativeInterop.NativeMethods2.ConvertTimeToZone(ref this, UTCSeconds, out LocalOffsetFromUTC);
+			NativeInterop.NativeMethods2.GetOffsetSeconds(ref this, UTCSeconds, out LocalOffsetFromUTC);
 			//Turn the difference into a time span, apply to our UTC time to turn the program's time into local time.
 			DateTime newTime = unixTime.AddSeconds(LocalOffsetFromUTC);
 

@@ -559,7 +559,7 @@ namespace Zennetia.SyraLor {
             // window. On Mono the last rendered image is drawn instead.
             if (ActiveRepository is Zennetia.SyraLor.Repositories.LocalRepository && map.LocalMap.NativeHandle != System.IntPtr.Zero && !DoubleBuffering) {
                 if (!NativeInterop.PlatformInfo.IsMono)
-                    NativeInterop.NativeMethods2.AttachHandle(this.Handle, map.LocalMap.NativeHandle);
+                    NativeInterop.NativeMethods2.GBDoBlt(this.Handle, map.LocalMap.NativeHandle);
                 else if (map.LocalMap.RenderedImage != null) {
                     using (System.Drawing.Graphics graphics = this.CreateGraphics()) {
                         graphics.DrawImage(map.LocalMap.RenderedImage, new System.Drawing.PointF(0, 0));

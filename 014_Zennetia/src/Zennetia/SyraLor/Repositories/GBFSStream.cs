@@ -35,7 +35,7 @@ namespace Zennetia.SyraLor
         {
             name = container + "!" + fileName;
             scratch = new byte[Math.Max(1, bufferSize)];
-            file = NativeMethods2.CreateFromString(name);
+            file = NativeMethods2.GBFSOpen(name);
             if (file == IntPtr.Zero)
                 throw new FileNotFoundException("File not found in the repository: " + name, fileName);
         }
@@ -49,16 +49,16 @@ namespace Zennetia.SyraLor
             get
             {
                 var position = Position;
-                NativeMethods2.SetUnsignedAndInt(file, 0, (int)SeekOrigin.End);
-                var length = NativeMethods2.GetUnsignedCount(file);
-                NativeMethods2.SetUnsignedAndInt(file, (uint)position, (int)SeekOrigin.Begin);
+                NativeMethods2.GBFSSeek(file, 0, (int)SeekOrigin.End);
+                var length = NativeMethods2.GBFSTell(file);
+                NativeMethods2.GBFSSeek(file, (uint)position, (int)SeekOrigin.Begin);
                 return length;
             }
         }
 
         public override long Position
         {
-            get { return NativeMethods2.GetUnsignedCount(file); }
+            get { return NativeMethods2.GBFSTell(file); }
             set { Seek(value, SeekOrigin.Begin); }
         }
 
@@ -69,7 +69,7 @@ namespace Zennetia.SyraLor
             var handle = GCHandle.Alloc(scratch, GCHandleType.Pinned);
             try
             {
-                var read = (int)NativeMethods2.GetUnsignedValue(file, handle.AddrOfPinnedObject(), (uint)count);
+                var read = (int)NativeMethods2.GBFSRead(file, handle.AddrOfPinnedObject(), (uint)count);
                 Array.Copy(scratch, 0, buffer, offset, read);
                 return read;
             }
@@ -91,7 +91,7 @@ namespace Zennetia.SyraLor
                 offset += Length;
                 origin = SeekOrigin.Begin;
             }
-            NativeMethods2.SetUnsignedAndInt(file, (uint)offset, (int)origin);
+            NativeMethods2.GBFSSeek(file, (uint)offset, (int)origin);
             return Position;
         }
 
@@ -118,7 +118,7 @@ namespace Zennetia.SyraLor
         {
             if (file != IntPtr.Zero)
             {
-                NativeMethods2.CloseHandle(file);
+                NativeMethods2.GBFSClose(file);
                 file = IntPtr.Zero;
             }
             base.Dispose(disposing);

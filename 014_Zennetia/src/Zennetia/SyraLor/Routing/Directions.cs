@@ -247,7 +247,7 @@ namespace Zennetia.SyraLor.Routing
                         }
                         // The native buffer is released right after use. If RenderPolyline throws,
                         // the release is skipped.
-                        IntPtr polyline = NativeMethods2.CreateArrow(pointsArray, pointsArray.Length, RenderPen.Color.ToArgb(), penWidth, ref _arrowProperties);
+                        IntPtr polyline = NativeMethods2.MakeNativeLineRenderer(pointsArray, pointsArray.Length, RenderPen.Color.ToArgb(), penWidth, ref _arrowProperties);
                         LabelPlacementIndex dp = rc.GetLocalMap();
                         if (dp != null)
                         {
@@ -255,7 +255,7 @@ namespace Zennetia.SyraLor.Routing
                         }
                         // This runs even when there is no local map, because the buffer was
                         // allocated whatever the result.
-                        NativeMethods2.ReleaseBuffer(polyline);
+                        NativeMethods2.DeleteNativeLineRenderer(polyline);
                     }
 
                     if (Selected != null)
