@@ -19,7 +19,7 @@ namespace NativeInterop
         /// </summary>
         public GeoStreamLogHandlers()
         {
-            NativeMethods2.SetFilePath(GeoStreamSettings.LogsDirectory);
+            NativeMethods2.SetLoggingFolder(GeoStreamSettings.LogsDirectory);
         }
 
 

@@ -38,7 +38,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void Initialize2() {
+		internal static void EnableFilePageCache() {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
@@ -53,7 +53,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void Shutdown2() {
+		internal static void PageCacheRecreateStaticStreetPageCache() {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
@@ -68,7 +68,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void ResetState() {
+		internal static void GbPagerDestroyPagerCache() {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
@@ -83,13 +83,13 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static IntPtr GetHandleByIndex(IntPtr handle, int index) {
+		internal static IntPtr OpenBKTree(IntPtr fileName, int fileNo) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
 				GBError error;
 				IntPtr data;
-				IntPtr result = openBKTree.Invoke(handle, index, out error, out data);
+				IntPtr result = openBKTree.Invoke(fileName, fileNo, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 				return result;
 			}
@@ -99,13 +99,13 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void SetHandlePair(IntPtr handle, IntPtr item) {
+		internal static void QueryBKTree(IntPtr bkTree, IntPtr text) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
 				GBError error;
 				IntPtr data;
-				queryBKTree.Invoke(handle, item, out error, out data);
+				queryBKTree.Invoke(bkTree, text, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -114,7 +114,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void ReleaseHandle3(IntPtr handle) {
+		internal static void CloseBKTree(IntPtr handle) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
@@ -129,7 +129,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static IntPtr GetHandleOwner(IntPtr handle) {
+		internal static IntPtr GetBKResultIterator(IntPtr handle) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
@@ -145,7 +145,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static int GetHandleCount(IntPtr iterator) {
+		internal static int BKResultIteratorMoveNext(IntPtr iterator) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
@@ -161,13 +161,13 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void QueryHandleBuffer(IntPtr iterator, out IntPtr item, out uint count) {
+		internal static void BKResultGetResult(IntPtr iterator, out IntPtr text, out uint itemCount) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
 				GBError error;
 				IntPtr data;
-				bkResultGetResult.Invoke(iterator, out item, out count, out error, out data);
+				bkResultGetResult.Invoke(iterator, out text, out itemCount, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -176,7 +176,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static unsafe void SetHandleBuffer(IntPtr iterator, uint* buffer) {
+		internal static unsafe void BKResultGetResultItems(IntPtr iterator, uint* buffer) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
@@ -191,7 +191,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void CloseHandle4(IntPtr iterator) {
+		internal static void FreeBKResultIterator(IntPtr iterator) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
@@ -206,7 +206,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static IntPtr CreateDefaultHandle() {
+		internal static IntPtr DdgcSplitChars() {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
@@ -222,7 +222,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void LinkHandles(IntPtr source, IntPtr destination) {
+		internal static void StripAccentsUtf32(IntPtr source, IntPtr destination) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
@@ -237,7 +237,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static int GetStatusCode() {
+		internal static int GetGlobalWaitingThreadsCount() {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
@@ -253,7 +253,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static unsafe void SetFilePath(string path) {
+		internal static unsafe void SetLoggingFolder(string path) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
@@ -273,7 +273,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static int GetRecordCount(IntPtr bitmap) {
+		internal static int DeleteHBITMAP(IntPtr bitmap) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
@@ -289,7 +289,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void SetRange(IntPtr source, IntPtr destination, int width, int height) {
+		internal static void Blit(IntPtr source, IntPtr destination, int width, int height) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
@@ -304,7 +304,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static unsafe void SetNameString(ref IntPtr index, string text) {
+		internal static unsafe void SyraLorCreateIndexDirect(ref IntPtr index, string text) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
@@ -323,7 +323,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static int GetLastCount() {
+		internal static int BuildStreetsIndex() {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
@@ -369,13 +369,13 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void GetLinkExtraData2(FeatureInfo features, uint index, out LinkExtraData extraInfo) {
+		internal static void GetLinkExtraData(FeatureInfo street, uint linkNo, out LinkExtraData extraInfo) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
 				GBError error;
 				IntPtr data;
-				getLinkExtraData.Invoke(features, index, out extraInfo, out error, out data);
+				getLinkExtraData.Invoke(street, linkNo, out extraInfo, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -384,13 +384,13 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void GetSizeInfo(IntPtr image, out int width, out int height) {
+		internal static void LoadPng(IntPtr fileName, out int width, out int height) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
 				GBError error;
 				IntPtr data;
-				loadPng.Invoke(image, out width, out height, out error, out data);
+				loadPng.Invoke(fileName, out width, out height, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -399,13 +399,13 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void GetExtendedInfo(IntPtr image, out int width, out int height, out IntPtr bitmap) {
+		internal static void InflatePngGdi(IntPtr fileName, out int width, out int height, out IntPtr bitmap) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
 				GBError error;
 				IntPtr data;
-				inflatePngGdi.Invoke(image, out width, out height, out bitmap, out error, out data);
+				inflatePngGdi.Invoke(fileName, out width, out height, out bitmap, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -414,13 +414,13 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void GetTrackedInfo(IntPtr image, out int width, out int height, out IntPtr bitmap) {
+		internal static void InflatePngRaw(IntPtr fileName, out int width, out int height, out IntPtr bitmap) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
 				GBError error;
 				IntPtr data;
-				inflatePngRaw.Invoke(image, out width, out height, out bitmap, out error, out data);
+				inflatePngRaw.Invoke(fileName, out width, out height, out bitmap, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -429,7 +429,7 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static IntPtr CreateDefaultContext() {
+		internal static IntPtr SyraLorUtilSanityCheckStructUnpacking() {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
@@ -445,13 +445,13 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static IntPtr GetContextByIndex(int count, uint flags) {
+		internal static IntPtr CreateNameInformation(int fileNo, uint rawOffset) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
 				GBError error;
 				IntPtr data;
-				IntPtr result = createNameInformation.Invoke(count, flags, out error, out data);
+				IntPtr result = createNameInformation.Invoke(fileNo, rawOffset, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 				return result;
 			}
@@ -461,13 +461,13 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void FreeContext(IntPtr context) {
+		internal static void DeleteNameInformation(IntPtr nameInformation) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
 				GBError error;
 				IntPtr data;
-				deleteNameInformation.Invoke(context, out error, out data);
+				deleteNameInformation.Invoke(nameInformation, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -476,13 +476,13 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void GetNameInfo(IntPtr context, out GBMarshalHelper.gb_name_info info) {
+		internal static void GetNameInfo(IntPtr nameInformation, out GBMarshalHelper.gb_name_info info) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
 				GBError error;
 				IntPtr data;
-				getMoreNameInformation.Invoke(context, out info, out error, out data);
+				getMoreNameInformation.Invoke(nameInformation, out info, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -491,13 +491,13 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void ApplyOffset(int count, IntPtr source, IntPtr destination, uint flags) {
+		internal static void GetNormalizedString(int fileNo, IntPtr input, IntPtr output, uint outputLength) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
 				GBError error;
 				IntPtr data;
-				getNormalizedString.Invoke(count, source, destination, flags, out error, out data);
+				getNormalizedString.Invoke(fileNo, input, output, outputLength, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {
@@ -506,13 +506,13 @@ namespace NativeInterop
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		internal static void ApplyRelativeOffset(int count, IntPtr source, IntPtr destination, uint flags) {
+		internal static void GetNormalizedStringSet(int fileNo, IntPtr input, IntPtr output, uint outputLength) {
 			if (Settings.LoadError != null)
 				throw Settings.LoadError;
 			try {
 				GBError error;
 				IntPtr data;
-				getNormalizedStringSet.Invoke(count, source, destination, flags, out error, out data);
+				getNormalizedStringSet.Invoke(fileNo, input, output, outputLength, out error, out data);
 				ErrorHandler.ThrowForError(error, data);
 			}
 			catch (AccessViolationException ex) {

@@ -103,7 +103,7 @@ namespace Zennetia.SyraLor
                 // The native string is read on first use and cached for every instance.
                 if (splitChars == null)
                 {
-                    IntPtr handle = NativeMethods2.CreateDefaultHandle();
+                    IntPtr handle = NativeMethods2.DdgcSplitChars();
                     string chars = NativeMemory.ReadString(handle);
                     splitChars = chars.ToCharArray();
                 }

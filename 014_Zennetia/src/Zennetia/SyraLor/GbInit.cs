@@ -160,13 +160,13 @@ namespace Zennetia.SyraLor
 		/// </summary>
 		unsafe static void CheckStructUnpacking()
 		{
-			var pentry = (StructLayoutProbeA*)(void*)NativeMethods2.CreateDefaultContext();
+			var pentry = (StructLayoutProbeA*)(void*)NativeMethods2.SyraLorUtilSanityCheckStructUnpacking();
 			
 			if (pentry->Marker == 75025 && pentry->inner.Value1 == 121393)
 			{
 			}
 
-			var tv = (StructLayoutProbeB*)(void*)NativeMethods2.CreateDefaultContext();
+			var tv = (StructLayoutProbeB*)(void*)NativeMethods2.SyraLorUtilSanityCheckStructUnpacking();
 			// The native context must start with these three known values in order; any other
 			// reading means field layout differs across the interop boundary.
 			if (tv->Marker != 75025 || tv->inner.Value1 != 121393 || tv->inner.Value2 != 196418)

@@ -92,7 +92,7 @@ namespace Zennetia.SyraLor
 		{
 			get
 			{
-				return NativeMethods2.GetStatusCode();
+				return NativeMethods2.GetGlobalWaitingThreadsCount();
 			}
 		}
 

@@ -50,7 +50,7 @@ namespace NativeInterop
 			IntPtr pPath = NativeStrings.GetPointerFromString(a_path);
 			try
 			{
-                c_msb_index = NativeMethods2.GetHandleByIndex(pPath, a_repositoryId);
+                c_msb_index = NativeMethods2.OpenBKTree(pPath, a_repositoryId);
 			}
 			finally
 			{
@@ -66,29 +66,29 @@ namespace NativeInterop
             {
                 // The key is set on the handle before the owner query runs. The key's native
                 // string is freed straight after, so the native side must not keep it.
-                NativeMethods2.SetHandlePair(c_msb_index, geomIndex);
+                NativeMethods2.QueryBKTree(c_msb_index, geomIndex);
             }
             finally
             {
                 NativeStrings.freeStringPointer(geomIndex);
             }
 
-            IntPtr queryResults = NativeMethods2.GetHandleOwner(c_msb_index);
+            IntPtr queryResults = NativeMethods2.GetBKResultIterator(c_msb_index);
             try
             {
                 // The native result set is drained one entry at a time. If a name appears again,
                 // its earlier entry is overwritten, not appended to.
-                while (NativeMethods2.GetHandleCount(queryResults) != 0)
+                while (NativeMethods2.BKResultIteratorMoveNext(queryResults) != 0)
                 {
                     IntPtr idxPtr;
                     uint count;
-                    NativeMethods2.QueryHandleBuffer(queryResults, out idxPtr, out count);
+                    NativeMethods2.BKResultGetResult(queryResults, out idxPtr, out count);
                     var buffer = new uint[count];
                     // Taking &buffer[0] throws when count is 0, so an empty native entry makes the
                     // read fail.
                     fixed (uint* a_buffer = &buffer[0])
                     {
-                        NativeMethods2.SetHandleBuffer(queryResults, a_buffer);
+                        NativeMethods2.BKResultGetResultItems(queryResults, a_buffer);
                     }
                     results[NativeStrings.GetStringFromPointer(idxPtr)] = new List<uint>(buffer);
                 }
@@ -96,7 +96,7 @@ namespace NativeInterop
             finally
             {
                 // The native result set is closed even if reading the entries throws.
-                NativeMethods2.CloseHandle4(queryResults);
+                NativeMethods2.FreeBKResultIterator(queryResults);
             }
             return results;
         }
@@ -124,7 +124,7 @@ namespace NativeInterop
 
 			// The native index is released on both the Dispose and finalizer paths. Dispose does
 			// not suppress finalization, but m_disposed stops a second release.
-			NativeMethods2.ReleaseHandle3(c_msb_index);
+			NativeMethods2.CloseBKTree(c_msb_index);
 
 			m_disposed = true;
 		}

@@ -27,9 +27,9 @@ namespace Zennetia.SyraLor.Internal
             fullNameString = namestr;
 
             // The context is needed only to read the name info and is freed right after.
-            var tptr = NativeMethods2.GetContextByIndex(nameNo, textPos);
+            var tptr = NativeMethods2.CreateNameInformation(nameNo, textPos);
             NativeMethods2.GetNameInfo(tptr, out nameInfo);
-            NativeMethods2.FreeContext(tptr);
+            NativeMethods2.DeleteNameInformation(tptr);
 
             componentPositions = new Dictionary<NameComponent,int>
             {
@@ -195,7 +195,7 @@ namespace Zennetia.SyraLor.Internal
             try
             {
 
-                NativeMethods2.ApplyOffset(fileNo, source, dest, MaxPrefixSize);
+                NativeMethods2.GetNormalizedString(fileNo, source, dest, MaxPrefixSize);
 
                 return StringUtil.FromNativeUtf8(dest);
             }

@@ -152,7 +152,7 @@ namespace Zennetia.SyraLor.Routing
 				{
 					LinkExtraData tmp;
 					// Native lookup by feature and street id, made once per instance.
-					NativeMethods2.GetLinkExtraData2(_feature, _strId, out tmp);
+					NativeMethods2.GetLinkExtraData(_feature, _strId, out tmp);
 					_extraData = tmp;
 				}
 				return _extraData.Value;
