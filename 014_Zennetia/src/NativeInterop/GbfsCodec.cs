@@ -18,7 +18,7 @@ namespace NativeInterop
         internal static void GbfsDecompress(byte[] source, byte[] dest)
         {
             // Passes both buffers unchanged; nothing is returned, so any output goes into dest.
-            NativeMethods2.LoadData(source, dest);
+            NativeMethods2.GBFSDecompress(source, dest);
         }
 
         #endregion

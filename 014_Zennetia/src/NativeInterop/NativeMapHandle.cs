@@ -127,7 +127,7 @@ namespace NativeInterop
 			// 8 or less never overwrites the fixed slots.
 			Array.Copy(this.mapStyle.ParameterValues, offset, hashParams, offset, this.mapStyle.ParameterValues.Length - offset);
 
-			NativeMethods2.SetPolylineStyle(this.nativeHandle, hashParams, blendCallback, blendFactor);
+			NativeMethods2.SyraLorVMInit(this.nativeHandle, hashParams, blendCallback, blendFactor);
 		}
 
 		/// <summary>

@@ -77,7 +77,7 @@ namespace NativeInterop
         /// attribute. Every wrapper below uses the same attribute and catch pattern.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
-        internal static IntPtr GetPointerResult(IntPtr query, int maxEditDistance, int missingWordCost, int extraWordCost)
+        internal static IntPtr CreateWordLevenshtein(IntPtr query, int maxEditDistance, int missingWordCost, int extraWordCost)
         {
             // When the native engine failed to load, the stored load exception is rethrown
             // instead. This gives callers the same failure each time rather than a new interop
@@ -91,8 +91,8 @@ namespace NativeInterop
                     GBError error;
                     IntPtr errorMessage;
                     // The returned pointer is a native matcher handle that this wrapper does not
-                    // own. The caller must release it exactly once through ReleaseHandle2. The
-                    // query pointer is only borrowed for the call, so the caller keeps the memory
+                    // own. The caller must release it exactly once through FreeWordLevenshtein.
+                    // The query pointer is only borrowed for the call, so the caller keeps the memory
                     // behind it alive and unchanged until the call returns.
                     result = createWordLevenshtein(query, maxEditDistance, missingWordCost, extraWordCost, out error, out errorMessage);
                     // The error check runs after the native call has already produced its result.
@@ -120,7 +120,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static int GetIntResult(IntPtr levenshtein, IntPtr text)
+        internal static int WordLevenshteinGetDistance(IntPtr levenshtein, IntPtr text)
         {
             if (Settings.LoadError == null)
             {
@@ -130,7 +130,7 @@ namespace NativeInterop
                     GBError error;
                     IntPtr errorMessage;
                     // Both pointers are only borrowed. The levenshtein value must be a live handle
-                    // from GetPointerResult that has not yet been passed to ReleaseHandle2.
+                    // from CreateWordLevenshtein that has not yet been passed to FreeWordLevenshtein.
                     result = wordLevenshteinGetDistance(levenshtein, text, out error, out errorMessage);
                     ErrorHandler.ThrowForError(error, errorMessage);
                     return result;
@@ -150,7 +150,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void ReleaseHandle2(IntPtr levenshtein)
+        internal static void FreeWordLevenshtein(IntPtr levenshtein)
         {
             if (Settings.LoadError == null)
             {
@@ -179,7 +179,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void SetPolylineStyle(IntPtr handle, int[] values, PixelBlendCallback callback, float factor)
+        internal static void SyraLorVMInit(IntPtr handle, int[] values, PixelBlendCallback callback, float displayScale)
         {
             if (Settings.LoadError == null)
             {
@@ -191,7 +191,7 @@ namespace NativeInterop
                     // the call. If the native side keeps the callback for later, the caller must
                     // hold a reference to the delegate so the garbage collector does not reclaim
                     // it.
-                    syraLorVMInit(handle, values, callback, factor, out error, out errorMessage);
+                    syraLorVMInit(handle, values, callback, displayScale, out error, out errorMessage);
                     ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
@@ -210,7 +210,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void SetFlag(bool isDisabled)
+        internal static void SetBufferedReadsDisabled(bool isDisabled)
         {
             if (Settings.LoadError == null)
             {
@@ -239,7 +239,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void SetUintOption(uint size)
+        internal static void GBFSSetDecompressionCacheSize(uint size)
         {
             if (Settings.LoadError == null)
             {
@@ -268,7 +268,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void Initialize()
+        internal static void GBFSEnableProfiling()
         {
             if (Settings.LoadError == null)
             {
@@ -297,7 +297,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void LoadData(byte[] source, byte[] destination)
+        internal static void GBFSDecompress(byte[] source, byte[] destination)
         {
             if (Settings.LoadError == null)
             {
@@ -328,7 +328,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static int FindCrossStreetLocation(FeatureInfo featureInfo, LatLon tentativeLocation, int streetNumber, out LatLon location, out LatLon intersection)
+        internal static int SyraLorGetCorrectedLocationPoints(FeatureInfo featureInfo, LatLon tentativeLocation, int streetNumber, out LatLon location, out LatLon intersection)
         {
             if (Settings.LoadError == null)
             {
@@ -360,7 +360,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void GetLinkRange(FeatureInfo featureInfo, LatLon location, out long distance, out ulong linkData)
+        internal static void ReverseGeoCoderUtilsGetDistanceToStreet(FeatureInfo featureInfo, LatLon location, out long distance, out ulong closestLinkId)
         {
             if (Settings.LoadError == null)
             {
@@ -371,7 +371,7 @@ namespace NativeInterop
                     // This measures the distance from the location to the street feature. The
                     // native side fills the distance and link data as raw values, with no
                     // conversion here.
-                    reverseGeoCoderUtilsGetDistanceToStreet(featureInfo, location, out distance, out linkData, out error, out errorMessage);
+                    reverseGeoCoderUtilsGetDistanceToStreet(featureInfo, location, out distance, out closestLinkId, out error, out errorMessage);
                     ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
@@ -390,7 +390,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void GetAddressRange(FeatureInfo featureInfo, LatLon location, uint number, out long distance, out ulong linkData)
+        internal static void SyraLorGetDistanceToLinkWithNumber(FeatureInfo featureInfo, LatLon location, uint streetNumber, out long distance, out ulong linkIdWithStreetNumber)
         {
             if (Settings.LoadError == null)
             {
@@ -398,10 +398,10 @@ namespace NativeInterop
                 {
                     GBError error;
                     IntPtr errorMessage;
-                    // This works like GetLinkRange, except that the number also takes part in the
-                    // native lookup. The two outputs have the same shape, so callers can treat the
-                    // results of both wrappers in the same way.
-                    syraLorGetDistanceToLinkWithNumber(featureInfo, location, number, out distance, out linkData, out error, out errorMessage);
+                    // This works like ReverseGeoCoderUtilsGetDistanceToStreet, except that the street
+                    // number also takes part in the native lookup. The two outputs have the same shape,
+                    // so callers can treat the results of both wrappers in the same way.
+                    syraLorGetDistanceToLinkWithNumber(featureInfo, location, streetNumber, out distance, out linkIdWithStreetNumber, out error, out errorMessage);
                     ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }

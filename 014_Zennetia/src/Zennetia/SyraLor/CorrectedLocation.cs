@@ -394,7 +394,7 @@ namespace Zennetia.SyraLor
                         // The closest link id from this call is stored with the match and later
                         // compared against the link id found for the street number, which drives
                         // the High and Medium confidence levels.
-                        NativeMethods2.GetLinkRange(candidate.FeatureInfo, tentativeLocation, out distanceToCandidate, out closestLinkId);
+                        NativeMethods2.ReverseGeoCoderUtilsGetDistanceToStreet(candidate.FeatureInfo, tentativeLocation, out distanceToCandidate, out closestLinkId);
 
                         // A lower edit distance always wins, and only an equal distance is settled
                         // by how near the street lies to the tentative location. The comparison is
@@ -541,7 +541,7 @@ namespace Zennetia.SyraLor
         private ConfidenceLevel GetConfidenceLevel(LatLon tentativeLocation, int streetNumber, string streetName, StreetMatch matchingCandidate)
         {
             long dist; ulong linkId;
-            NativeMethods2.GetAddressRange(matchingCandidate.Street.FeatureInfo, tentativeLocation, (uint)streetNumber, out dist, out linkId);
+            NativeMethods2.SyraLorGetDistanceToLinkWithNumber(matchingCandidate.Street.FeatureInfo, tentativeLocation, (uint)streetNumber, out dist, out linkId);
 
             bool exactMatch = matchingCandidate.EditDistance == ExactNameMatch;
             // Near match means at most 3 edits and at most 20% of the parsed name length. For a 10
@@ -581,7 +581,7 @@ namespace Zennetia.SyraLor
             intersection = LatLon.Empty;
             failureReason = null;
 
-            int ret = NativeMethods2.FindCrossStreetLocation(featureInfo, tentativeLocation, streetNumberInt, out location, out intersection);
+            int ret = NativeMethods2.SyraLorGetCorrectedLocationPoints(featureInfo, tentativeLocation, streetNumberInt, out location, out intersection);
             if (ret != 0)
             {
                 failureReason = SideOfStreetDataUnavailable;

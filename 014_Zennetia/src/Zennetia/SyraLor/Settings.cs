@@ -334,7 +334,7 @@ namespace Zennetia.SyraLor
 			{
 				// The native flag is set before the managed value, so if the native call throws
 				// the property keeps its old value.
-				NativeMethods2.SetFlag(value);
+				NativeMethods2.SetBufferedReadsDisabled(value);
 				buffReadsDisabled = value;
 			}
 		}
@@ -378,7 +378,7 @@ namespace Zennetia.SyraLor
 		[Unobfuscated]
 		public static void SetDecompressionCacheSize(uint size)
 		{
-			NativeMethods2.SetUintOption(size);
+			NativeMethods2.GBFSSetDecompressionCacheSize(size);
 		}
 
 		/// <summary>
@@ -387,7 +387,7 @@ namespace Zennetia.SyraLor
 		[Unobfuscated]
 		internal static void EnableGbfsProfiling()
 		{
-			NativeMethods2.Initialize();
+			NativeMethods2.GBFSEnableProfiling();
 		}
 	}
 }

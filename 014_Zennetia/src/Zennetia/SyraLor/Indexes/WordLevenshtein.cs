@@ -37,7 +37,7 @@ namespace Zennetia.SyraLor.Indexes
             try
             {
                 raw_query = NativeMemory.AllocString(query);
-                c_automaton = NativeMethods2.GetPointerResult(raw_query, maxEditDistance,
+                c_automaton = NativeMethods2.CreateWordLevenshtein(raw_query, maxEditDistance,
                                                                                                 missingWordCost,
                                                                                                 extraWordCost);
             }
@@ -61,7 +61,7 @@ namespace Zennetia.SyraLor.Indexes
                 raw_test = NativeMemory.AllocString(test);
                 // After Dispose, c_automaton is IntPtr.Zero and is passed to the native call as it
                 // stands.
-                return NativeMethods2.GetIntResult(c_automaton, raw_test);
+                return NativeMethods2.WordLevenshteinGetDistance(c_automaton, raw_test);
             }
             finally
             {
@@ -88,7 +88,7 @@ namespace Zennetia.SyraLor.Indexes
         {
             if (c_automaton != IntPtr.Zero)
             {
-                NativeMethods2.ReleaseHandle2(c_automaton);
+                NativeMethods2.FreeWordLevenshtein(c_automaton);
                 c_automaton = IntPtr.Zero;
             }
         }
