@@ -304,7 +304,7 @@ namespace NativeInterop
         [NativeLibrary("syralor", EntryPoint = "_interop_InitLogFunction", CallingConvention = CallingConvention.Cdecl)]
         static InitLogFunctionDelegate initLogFunction;
         [NativeLibrary("syralor", EntryPoint = "_interop_RegisterStackExtractor", CallingConvention = CallingConvention.Cdecl)]
-        static RegisterStackExtractor2 registerStackExtractor;
+        static RegisterStackExtractorDelegate registerStackExtractor;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryAddressRanges", CallingConvention = CallingConvention.Cdecl)]
         static CreateStreetHandle syraLorQueryAddressRanges;
@@ -384,7 +384,7 @@ namespace NativeInterop
         [NativeLibrary("syralor", EntryPoint = "_interop_GetTrackedAllocs", CallingConvention = CallingConvention.Cdecl)]
         static GetTrackedAllocsDelegate getTrackedAllocs;
         [NativeLibrary("syralor", EntryPoint = "_interop_GetLinkExtraData", CallingConvention = CallingConvention.Cdecl)]
-        static GetLinkExtraData3 getLinkExtraData;
+        static GetLinkExtraDataDelegate getLinkExtraData;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_LoadPng", CallingConvention = CallingConvention.Cdecl)]
         static GetBitmapDimensions loadPng;

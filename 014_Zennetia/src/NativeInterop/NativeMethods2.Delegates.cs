@@ -163,7 +163,7 @@ namespace NativeInterop
 
         private delegate void GBFreeUpDelegate([TypeName("gbmap_t*")] IntPtr mapper, Zennetia.SyraLor.Internal.MapperFreeUpMode freeUpMode, out Zennetia.SyraLor.Internal.GBError delegateError, out IntPtr delegateErrorMessage);
 
-        private delegate void GetLinkExtraData3(Zennetia.SyraLor.FeatureInfo streetOffset, uint linkNo, out Zennetia.SyraLor.LinkExtraData extraData, out Zennetia.SyraLor.Internal.GBError delegateError, out IntPtr delegateErrorMessage);
+        private delegate void GetLinkExtraDataDelegate(Zennetia.SyraLor.FeatureInfo streetOffset, uint linkNo, out Zennetia.SyraLor.LinkExtraData extraData, out Zennetia.SyraLor.Internal.GBError delegateError, out IntPtr delegateErrorMessage);
 
         /// <summary>
         /// No length is passed with the output pointer, so the caller has to provide a buffer large
@@ -180,7 +180,7 @@ namespace NativeInterop
         /// delegate instance reachable for as long as native code may call it; once the garbage
         /// collector reclaims it, the pointer left on the native side is invalid.
         /// </summary>
-        private delegate void RegisterStackExtractor2([MarshalSpec(UnmanagedType.FunctionPtr)] Zennetia.SyraLor.GBMarshalHelper.ExtractStackDelegate f, out Zennetia.SyraLor.Internal.GBError delegateError, out IntPtr delegateErrorMessage);
+        private delegate void RegisterStackExtractorDelegate([MarshalSpec(UnmanagedType.FunctionPtr)] Zennetia.SyraLor.GBMarshalHelper.ExtractStackDelegate f, out Zennetia.SyraLor.Internal.GBError delegateError, out IntPtr delegateErrorMessage);
 
         /// <summary>
         /// This returns a raw pointer into native memory, and it is meaningful only while the road
