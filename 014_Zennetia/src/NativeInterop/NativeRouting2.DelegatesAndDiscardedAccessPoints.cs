@@ -29,7 +29,7 @@ namespace NativeInterop {
         
         private delegate double GetSpeedFactor([TypeName("RoutingStrategy*")] System.IntPtr strat, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
         
-        private delegate void GetNetworkLoadingParams2([TypeName("RoutingStrategy*")] System.IntPtr strat, out Zennetia.SyraLor.Routing.NetworkLoadingParamsData networkLoadingParams, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
+        private delegate void RoutingStrategyGetNetworkLoadingParametersCallback([TypeName("RoutingStrategy*")] System.IntPtr strat, out Zennetia.SyraLor.Routing.NetworkLoadingParamsData networkLoadingParams, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
         
         private delegate void RoutingStrategySetProfileWithVehicleSpecCallback([TypeName("RoutingStrategy*")] System.IntPtr strat, Zennetia.SyraLor.Country country, [TypeName("RoutingProfile*")] System.IntPtr profile, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
         
@@ -47,7 +47,7 @@ namespace NativeInterop {
         /// </summary>
         private delegate void CopyEntryMessage([TypeName("SyraLor::Routing::Router*")] System.IntPtr routing, int entryIdx, [TypeName("char*")] System.IntPtr managedMessage, int maxSize, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
         
-        private delegate void GetUTurnCostModel2([TypeName("RoutingStrategy*")] System.IntPtr strat, [TypeName("CostModelDataUTurn")] out Zennetia.SyraLor.Routing.CostModelDataUTurn costModelDataUTurn, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
+        private delegate void RoutingStrategyGetCostModelDataUTurnCallback([TypeName("RoutingStrategy*")] System.IntPtr strat, [TypeName("CostModelDataUTurn")] out Zennetia.SyraLor.Routing.CostModelDataUTurn costModelDataUTurn, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
         
         private delegate void RoutingStrategySetLazyNetworkLoadingParametersCallback([TypeName("RoutingStrategy*")] System.IntPtr strat, [TypeName("LazyNetworkLoadingParamsDataGen")] Zennetia.SyraLor.Routing.LazyNetworkLoadingParamsData lazyNetworkLoadingParams, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
         
@@ -81,7 +81,7 @@ namespace NativeInterop {
         
         private delegate System.IntPtr CreateRouteFromLocation([TypeName("SyraLor::Routing::Router*")] System.IntPtr routing, Zennetia.SyraLor.LatLon loc, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
         
-        private delegate System.IntPtr CreateDefault2(out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
+        private delegate System.IntPtr LinkEditCreateCallback(out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
         
         private delegate int GetIntersectionCount([TypeName("Intersection*")] System.IntPtr intersection, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
         
@@ -103,7 +103,7 @@ namespace NativeInterop {
         
         private delegate void GetProfileSpeed([TypeName("RoutingProfile*")] System.IntPtr profile, uint speedCat, uint funcClass, out double speedKmh, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
         
-        private delegate void GetGeneralCostModel2([TypeName("RoutingStrategy*")] System.IntPtr strat, [TypeName("CostModelDataGeneral")] out Zennetia.SyraLor.Routing.CostModelDataGeneral costModelDataGeneral, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
+        private delegate void RoutingStrategyGetCostModelDataGeneralCallback([TypeName("RoutingStrategy*")] System.IntPtr strat, [TypeName("CostModelDataGeneral")] out Zennetia.SyraLor.Routing.CostModelDataGeneral costModelDataGeneral, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
         
         private delegate void RoutingUnmanagedProfileSetVehicleSpecCallback([TypeName("RoutingProfile*")] System.IntPtr profile, Zennetia.SyraLor.Routing.VehicleSpec vehicleSpec, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
         
@@ -162,7 +162,7 @@ namespace NativeInterop {
         /// </summary>
         private delegate void RoutingGetConstraintsCallback([TypeName("SyraLor::Routing::Router*")] System.IntPtr routing, Zennetia.SyraLor.LatLon startLoc, [TypeName("LinkConstraintData**")] ref System.IntPtr constraints, uint times, ref Zennetia.SyraLor.TimeZone tz, bool wantValidConstraints, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
         
-        private delegate System.IntPtr CreateHandle3(out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
+        private delegate System.IntPtr CreateRoutingCallback(out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
 
         private delegate System.IntPtr CreateRouteHandleAt([TypeName("SyraLor::Routing::Router*")] System.IntPtr routing, Zennetia.SyraLor.LatLon loc, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
 

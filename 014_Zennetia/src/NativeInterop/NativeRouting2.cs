@@ -73,13 +73,13 @@ namespace NativeInterop {
     private static RoutingStrategySetCostModelDataStreetLinksCallback routingStrategySetCostModelDataStreetLinks;
 
     [NativeLibrary("syralor", EntryPoint = "_interop_RoutingStrategyGetCostModelDataGeneral", CallingConvention = CallingConvention.Cdecl)]
-    private static GetGeneralCostModel2 routingStrategyGetCostModelDataGeneral;
+    private static RoutingStrategyGetCostModelDataGeneralCallback routingStrategyGetCostModelDataGeneral;
 
     [NativeLibrary("syralor", EntryPoint = "_interop_RoutingStrategySetCostModelDataGeneral", CallingConvention = CallingConvention.Cdecl)]
     private static RoutingStrategySetCostModelDataGeneralCallback routingStrategySetCostModelDataGeneral;
 
     [NativeLibrary("syralor", EntryPoint = "_interop_RoutingStrategyGetCostModelDataUTurn", CallingConvention = CallingConvention.Cdecl)]
-    private static GetUTurnCostModel2 routingStrategyGetCostModelDataUTurn;
+    private static RoutingStrategyGetCostModelDataUTurnCallback routingStrategyGetCostModelDataUTurn;
 
     [NativeLibrary("syralor", EntryPoint = "_interop_RoutingStrategySetCostModelDataUTurn", CallingConvention = CallingConvention.Cdecl)]
     private static RoutingStrategySetCostModelDataUTurnCallback routingStrategySetCostModelDataUTurn;
@@ -132,7 +132,7 @@ namespace NativeInterop {
     /// Setting one group does not go through the other group's entry points.
     /// </summary>
     [NativeLibrary("syralor", EntryPoint = "_interop_RoutingStrategyGetNetworkLoadingParameters", CallingConvention = CallingConvention.Cdecl)]
-    private static GetNetworkLoadingParams2 routingStrategyGetNetworkLoadingParameters;
+    private static RoutingStrategyGetNetworkLoadingParametersCallback routingStrategyGetNetworkLoadingParameters;
 
     [NativeLibrary("syralor", EntryPoint = "_interop_RoutingStrategySetNetworkLoadingParameters", CallingConvention = CallingConvention.Cdecl)]
     private static RoutingStrategySetNetworkLoadingParametersCallback routingStrategySetNetworkLoadingParameters;
@@ -221,7 +221,7 @@ namespace NativeInterop {
     /// that.
     /// </summary>
     [NativeLibrary("syralor", EntryPoint = "_interop_CreateRouting", CallingConvention = CallingConvention.Cdecl)]
-    private static CreateHandle3 createRouting;
+    private static CreateRoutingCallback createRouting;
 
     [NativeLibrary("syralor", EntryPoint = "_interop_DeleteRouting", CallingConvention = CallingConvention.Cdecl)]
     private static DeleteRoutingCallback deleteRouting;
@@ -386,7 +386,7 @@ namespace NativeInterop {
     /// up.
     /// </summary>
     [NativeLibrary("syralor", EntryPoint = "_interop_LinkEditCreate", CallingConvention = CallingConvention.Cdecl)]
-    private static CreateDefault2 linkEditCreate;
+    private static LinkEditCreateCallback linkEditCreate;
 
     [NativeLibrary("syralor", EntryPoint = "_interop_LinkEditBuild", CallingConvention = CallingConvention.Cdecl)]
     private static CompileLinkEdits linkEditBuild;
