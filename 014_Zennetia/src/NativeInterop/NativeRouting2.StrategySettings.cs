@@ -15,7 +15,7 @@ namespace NativeInterop
         /// catch block. The same pattern repeats on every wrapper below.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static int GetStreetCount(IntPtr handle)
+        internal static int RoutingGetNumVirtuals(IntPtr handle)
         {
             // Settings.LoadError holds the failure from loading the native library. When it is
             // set, no native delegate is called and that stored exception is thrown instead (see
@@ -52,11 +52,11 @@ namespace NativeInterop
             throw Settings.LoadError;
         }
         /// <summary>
-        /// Forwards index and value to the native routingGetVirtual call. Value is passed by
-        /// reference, so the native side may read it, replace it, or both.
+        /// Forwards index and intersection to the native routingGetVirtual call. The intersection is
+        /// passed by reference, so the native side may read it, replace it, or both.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static void SetStreetOption(IntPtr handle, int index, ref IntPtr value)
+        internal static void RoutingGetVirtual(IntPtr handle, int index, ref IntPtr intersection)
         {
             if (Settings.LoadError == null)
             {
@@ -64,7 +64,7 @@ namespace NativeInterop
                 {
                     GBError err;
                     IntPtr msgPtr;
-                    routingGetVirtual.Invoke(handle, index, ref value, out err, out msgPtr);
+                    routingGetVirtual.Invoke(handle, index, ref intersection, out err, out msgPtr);
                     ErrorHandler.ThrowForError(err, msgPtr);
                     return;
                 }
@@ -79,12 +79,11 @@ namespace NativeInterop
             throw Settings.LoadError;
         }
         /// <summary>
-        /// Fills all ref arguments from the native linkGetUniDetails call for one link. Name comes
-        /// back as a native pointer with nameLength beside it. Turning it into a managed string is
-        /// left to the caller.
+        /// Fills all ref arguments from the native linkGetUniDetails call for one link. The flags
+        /// come back as a native pointer; reading them is left to the caller.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static void ReadFeature(IntPtr handle, IntPtr link, ref uint featureId, ref ulong flags, ref IntPtr name, ref ushort nameLength, ref FeatureInfo info, ref IntPtr start, ref IntPtr end, ref uint count)
+        internal static void LinkGetUniDetails(IntPtr handle, IntPtr link, ref uint distance, ref ulong linkId, ref IntPtr flags, ref ushort linkNo, ref FeatureInfo street, ref IntPtr other, ref IntPtr prev, ref uint isMask)
         {
             if (Settings.LoadError == null)
             {
@@ -92,7 +91,7 @@ namespace NativeInterop
                 {
                     GBError err;
                     IntPtr msgPtr;
-                    linkGetUniDetails.Invoke(handle, link, ref featureId, ref flags, ref name, ref nameLength, ref info, ref start, ref end, ref count, out err, out msgPtr);
+                    linkGetUniDetails.Invoke(handle, link, ref distance, ref linkId, ref flags, ref linkNo, ref street, ref other, ref prev, ref isMask, out err, out msgPtr);
                     // The ref arguments may already have been partly written when this throws.
                     // Callers should not use them after an exception.
                     ErrorHandler.ThrowForError(err, msgPtr);
@@ -109,11 +108,11 @@ namespace NativeInterop
             throw Settings.LoadError;
         }
         /// <summary>
-        /// Length is filled by the native routingGetCurrentTime call. As an out parameter it is
+        /// currentTime is filled by the native routingGetCurrentTime call. As an out parameter it is
         /// always assigned before ThrowForError runs.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static void GetLength(IntPtr handle, out double length)
+        internal static void RoutingGetCurrentTime(IntPtr handle, out double currentTime)
         {
             if (Settings.LoadError == null)
             {
@@ -121,7 +120,7 @@ namespace NativeInterop
                 {
                     GBError err;
                     IntPtr msgPtr;
-                    routingGetCurrentTime.Invoke(handle, out length, out err, out msgPtr);
+                    routingGetCurrentTime.Invoke(handle, out currentTime, out err, out msgPtr);
                     ErrorHandler.ThrowForError(err, msgPtr);
                     return;
                 }
@@ -136,11 +135,11 @@ namespace NativeInterop
             throw Settings.LoadError;
         }
         /// <summary>
-        /// Passes tolerance straight to the native routingSetCurrentTime call. No range check is
+        /// Passes seconds straight to the native routingSetCurrentTime call. No range check is
         /// made here, so the native side decides which values are accepted.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static void SetTolerance(IntPtr handle, double tolerance)
+        internal static void RoutingSetCurrentTime(IntPtr handle, double seconds)
         {
             if (Settings.LoadError == null)
             {
@@ -148,7 +147,7 @@ namespace NativeInterop
                 {
                     GBError err;
                     IntPtr msgPtr;
-                    routingSetCurrentTime.Invoke(handle, tolerance, out err, out msgPtr);
+                    routingSetCurrentTime.Invoke(handle, seconds, out err, out msgPtr);
                     ErrorHandler.ThrowForError(err, msgPtr);
                     return;
                 }
@@ -166,7 +165,7 @@ namespace NativeInterop
         /// Forwards value to the native routingSetKeepout call on the given strategy handle.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static void SetRoutingStrategy(IntPtr strategy, RoutingStrategy.RouteKeepOutFunc value)
+        internal static void RoutingSetKeepout(IntPtr strategy, RoutingStrategy.RouteKeepOutFunc value)
         {
             if (Settings.LoadError == null)
             {
@@ -193,7 +192,7 @@ namespace NativeInterop
         /// string.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static unsafe void LoadDataFile(IntPtr handle, string path, bool flag)
+        internal static unsafe void RoutingDumpNetwork(IntPtr handle, string path, bool routed)
         {
             if (Settings.LoadError == null)
             {
@@ -207,7 +206,7 @@ namespace NativeInterop
                     {
                         GBError err;
                         IntPtr msgPtr;
-                        routingDumpNetwork.Invoke(handle, bytes, flag, out err, out msgPtr);
+                        routingDumpNetwork.Invoke(handle, bytes, routed, out err, out msgPtr);
                         // This is checked inside the fixed block, while the message pointer and
                         // buffer are still valid for the error handler.
                         ErrorHandler.ThrowForError(err, msgPtr);
@@ -225,11 +224,11 @@ namespace NativeInterop
             throw Settings.LoadError;
         }
         /// <summary>
-        /// Returns the int result of the native linkIsSuper call. Start and end are passed by
+        /// Returns the int result of the native linkIsSuper call. other and prev are passed by
         /// reference and may be updated by it.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static int CountRoutes(IntPtr link, ref IntPtr start, ref IntPtr end)
+        internal static int LinkIsSuper(IntPtr link, ref IntPtr other, ref IntPtr prev)
         {
             if (Settings.LoadError == null)
             {
@@ -238,7 +237,7 @@ namespace NativeInterop
                     int val = 0;
                     GBError err;
                     IntPtr msgPtr;
-                    val = linkIsSuper.Invoke(link, ref start, ref end, out err, out msgPtr);
+                    val = linkIsSuper.Invoke(link, ref other, ref prev, out err, out msgPtr);
                     ErrorHandler.ThrowForError(err, msgPtr);
                     return val;
                 }
@@ -256,7 +255,7 @@ namespace NativeInterop
         /// Forwards country and profile to the native routingStrategySetProfile call.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static void SetCountryBoundary(IntPtr strategy, Country country, IntPtr profile)
+        internal static void RoutingStrategySetProfile(IntPtr strategy, Country country, IntPtr profile)
         {
             if (Settings.LoadError == null)
             {
@@ -283,7 +282,7 @@ namespace NativeInterop
         /// instead.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static void ClearCountryBoundary(IntPtr strategy, Country country, IntPtr profile)
+        internal static void RoutingStrategySetProfileWithVehicleSpec(IntPtr strategy, Country country, IntPtr profile)
         {
             if (Settings.LoadError == null)
             {
@@ -306,11 +305,11 @@ namespace NativeInterop
             throw Settings.LoadError;
         }
         /// <summary>
-        /// Sets one value on the profile through the native routingProfileSetSpeed call. First and
-        /// second are passed through unchecked as uint keys.
+        /// Sets one speed on the profile through the native routingProfileSetSpeed call. The speed
+        /// category and functional class are passed through unchecked as uint keys.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static void SetLocation(IntPtr profile, uint first, uint second, double value)
+        internal static void RoutingProfileSetSpeed(IntPtr profile, uint speedCategory, uint functionalClass, double speed)
         {
             if (Settings.LoadError == null)
             {
@@ -318,7 +317,7 @@ namespace NativeInterop
                 {
                     GBError err;
                     IntPtr msgPtr;
-                    routingProfileSetSpeed.Invoke(profile, first, second, value, out err, out msgPtr);
+                    routingProfileSetSpeed.Invoke(profile, speedCategory, functionalClass, speed, out err, out msgPtr);
                     ErrorHandler.ThrowForError(err, msgPtr);
                     return;
                 }
@@ -333,11 +332,11 @@ namespace NativeInterop
             throw Settings.LoadError;
         }
         /// <summary>
-        /// Reads back through the native routingProfileGetSpeedKmh call, using the same
-        /// first/second pair that the setter takes.
+        /// Reads back through the native routingProfileGetSpeedKmh call, using the same speed
+        /// category and functional class pair that the setter takes.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static void GetElevation(IntPtr profile, uint first, uint second, out double value)
+        internal static void RoutingProfileGetSpeedKmh(IntPtr profile, uint speedCategory, uint functionalClass, out double speedKmh)
         {
             if (Settings.LoadError == null)
             {
@@ -345,7 +344,7 @@ namespace NativeInterop
                 {
                     GBError err;
                     IntPtr msgPtr;
-                    routingProfileGetSpeedKmh.Invoke(profile, first, second, out value, out err, out msgPtr);
+                    routingProfileGetSpeedKmh.Invoke(profile, speedCategory, functionalClass, out speedKmh, out err, out msgPtr);
                     ErrorHandler.ThrowForError(err, msgPtr);
                     return;
                 }
@@ -517,7 +516,7 @@ namespace NativeInterop
         /// Forwards value to the native routingStrategyAllowUTurns call.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static void SetUseTurnRestrictions(IntPtr strategy, bool value)
+        internal static void RoutingStrategyAllowUTurns(IntPtr strategy, bool value)
         {
             if (Settings.LoadError == null)
             {
@@ -568,10 +567,10 @@ namespace NativeInterop
         }
         /// <summary>
         /// Value goes to the native routingStrategySetRoutePeripheralNonpenalizedRadiusKm call.
-        /// GetSpeedLimit reads the same setting back.
+        /// RoutingStrategyGetRoutePeripheralNonpenalizedRadiusKm reads the same setting back.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static void SetTimeTolerance(IntPtr strategy, double value)
+        internal static void RoutingStrategySetRoutePeripheralNonpenalizedRadiusKm(IntPtr strategy, double value)
         {
             if (Settings.LoadError == null)
             {
@@ -594,11 +593,11 @@ namespace NativeInterop
             throw Settings.LoadError;
         }
         /// <summary>
-        /// Returns the value stored by SetTimeTolerance, via
+        /// Returns the value stored by RoutingStrategySetRoutePeripheralNonpenalizedRadiusKm, via
         /// routingStrategyGetRoutePeripheralNonpenalizedRadiusKm.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static double GetSpeedLimit(IntPtr strategy)
+        internal static double RoutingStrategyGetRoutePeripheralNonpenalizedRadiusKm(IntPtr strategy)
         {
             if (Settings.LoadError == null)
             {
@@ -623,10 +622,10 @@ namespace NativeInterop
         }
         /// <summary>
         /// Writes the native A* speed setting, in metres per second as the native call's name says.
-        /// GetMaxSpeed reads it back.
+        /// RoutingStrategyGetAstarSpeedMetersPerSecond reads it back.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static void SetSpeedLimit(IntPtr strategy, double value)
+        internal static void RoutingStrategySetAstarSpeedMetersPerSecond(IntPtr strategy, double value)
         {
             if (Settings.LoadError == null)
             {
@@ -649,10 +648,10 @@ namespace NativeInterop
             throw Settings.LoadError;
         }
         /// <summary>
-        /// Returns the value stored by SetSpeedLimit.
+        /// Returns the value stored by RoutingStrategySetAstarSpeedMetersPerSecond.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static double GetMaxSpeed(IntPtr strategy)
+        internal static double RoutingStrategyGetAstarSpeedMetersPerSecond(IntPtr strategy)
         {
             if (Settings.LoadError == null)
             {
@@ -676,10 +675,11 @@ namespace NativeInterop
             throw Settings.LoadError;
         }
         /// <summary>
-        /// Toggles the native routingStrategySetEnableHeuristic flag. GetAvoidTolls reads it back.
+        /// Toggles the native routingStrategySetEnableHeuristic flag. RoutingStrategyGetEnableHeuristic
+        /// reads it back.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static void SetAvoidTolls(IntPtr strategy, bool value)
+        internal static void RoutingStrategySetEnableHeuristic(IntPtr strategy, bool value)
         {
             if (Settings.LoadError == null)
             {
@@ -702,7 +702,7 @@ namespace NativeInterop
             throw Settings.LoadError;
         }
         [HandleProcessCorruptedStateExceptions()]
-        internal static void GetAvoidTolls(IntPtr strategy, out bool value)
+        internal static void RoutingStrategyGetEnableHeuristic(IntPtr strategy, out bool value)
         {
             if (Settings.LoadError == null)
             {
@@ -725,10 +725,11 @@ namespace NativeInterop
             throw Settings.LoadError;
         }
         /// <summary>
-        /// Reads the native AlwaysExpandSuperLinks flag. SetAllowHighways writes the same flag.
+        /// Reads the native AlwaysExpandSuperLinks flag. RoutingStrategySetAlwaysExpandSuperLinks writes
+        /// the same flag.
         /// </summary>
         [HandleProcessCorruptedStateExceptions()]
-        internal static void GetAllowHighways(IntPtr strategy, out bool value)
+        internal static void RoutingStrategyGetAlwaysExpandSuperLinks(IntPtr strategy, out bool value)
         {
             if (Settings.LoadError == null)
             {
@@ -751,7 +752,7 @@ namespace NativeInterop
             throw Settings.LoadError;
         }
         [HandleProcessCorruptedStateExceptions()]
-        internal static void SetAllowHighways(IntPtr strategy, bool value)
+        internal static void RoutingStrategySetAlwaysExpandSuperLinks(IntPtr strategy, bool value)
         {
             if (Settings.LoadError == null)
             {

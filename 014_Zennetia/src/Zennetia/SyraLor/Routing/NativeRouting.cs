@@ -213,7 +213,7 @@ namespace Zennetia.SyraLor.Routing
             set
             {
                 currentTime = value;
-                NativeRouting2.SetTolerance(RoutingPtr, ConvertRoutingTime(value));
+                NativeRouting2.RoutingSetCurrentTime(RoutingPtr, ConvertRoutingTime(value));
             }
         }
 
@@ -368,7 +368,7 @@ namespace Zennetia.SyraLor.Routing
 
         public void DumpNetwork(string p, bool p_2)
         {
-            NativeRouting2.LoadDataFile(RoutingPtr, p, p_2);
+            NativeRouting2.RoutingDumpNetwork(RoutingPtr, p, p_2);
         }
 
         #endregion

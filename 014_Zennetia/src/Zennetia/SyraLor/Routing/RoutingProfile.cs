@@ -115,7 +115,7 @@ namespace Zennetia.SyraLor.Routing
             RoutingStrategy.CheckSpeedCategory(speedCat);
             speed = MathUtil.ConvertUnits(speed, units, SpeedUnit.MilesPerHour);
             m_mph[GetIndex(speedCat, funcClass)] = speed;
-            NativeInterop.NativeRouting2.SetLocation(UnmanagedProfile, (uint)speedCat, (uint)funcClass, speed);
+            NativeInterop.NativeRouting2.RoutingProfileSetSpeed(UnmanagedProfile, (uint)speedCat, (uint)funcClass, speed);
         }
 
         /// <summary>

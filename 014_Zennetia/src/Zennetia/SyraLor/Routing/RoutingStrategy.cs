@@ -181,12 +181,12 @@ namespace Zennetia.SyraLor.Routing
         {
             get
             {
-                return NativeRouting2.GetSpeedLimit(UnmanagedStrategy);
+                return NativeRouting2.RoutingStrategyGetRoutePeripheralNonpenalizedRadiusKm(UnmanagedStrategy);
             }
 
             set
             {
-                NativeRouting2.SetTimeTolerance(UnmanagedStrategy, value);
+                NativeRouting2.RoutingStrategySetRoutePeripheralNonpenalizedRadiusKm(UnmanagedStrategy, value);
             }
         }
 
@@ -339,7 +339,7 @@ namespace Zennetia.SyraLor.Routing
                     
                 // The delegate is held in a field so the GC keeps it while native holds the
                 // pointer. A null fence registers a null delegate.
-                NativeRouting2.SetRoutingStrategy(UnmanagedStrategy, m_keepOutDelegate);
+                NativeRouting2.RoutingSetKeepout(UnmanagedStrategy, m_keepOutDelegate);
             }
         }
 
@@ -447,7 +447,7 @@ namespace Zennetia.SyraLor.Routing
             {
                 m_defaultProfile = value;
                 // Country.Unknown is the native slot for the default profile.
-                NativeRouting2.SetCountryBoundary(UnmanagedStrategy, Country.Unknown, value.UnmanagedProfile);
+                NativeRouting2.RoutingStrategySetProfile(UnmanagedStrategy, Country.Unknown, value.UnmanagedProfile);
             }
 
             get
@@ -458,7 +458,7 @@ namespace Zennetia.SyraLor.Routing
 
         public void RegisterProfile(RoutingProfile profile, Country country, VehicleSpec vehicleSpec) 
         {
-            NativeRouting2.ClearCountryBoundary(UnmanagedStrategy, country, profile.UnmanagedProfile);
+            NativeRouting2.RoutingStrategySetProfileWithVehicleSpec(UnmanagedStrategy, country, profile.UnmanagedProfile);
         }
 
         [Obsolete("Use DefaultProfile")]
@@ -482,7 +482,7 @@ namespace Zennetia.SyraLor.Routing
             if(!_profiles.TryGetValue(country, out p) || p != profile)
             {
                 _profiles[country] = profile;
-                NativeRouting2.SetCountryBoundary(UnmanagedStrategy, country, profile.UnmanagedProfile);
+                NativeRouting2.RoutingStrategySetProfile(UnmanagedStrategy, country, profile.UnmanagedProfile);
             }
         }
 
@@ -521,7 +521,7 @@ namespace Zennetia.SyraLor.Routing
             set
             {
                 m_allowUTurns = value;
-                NativeRouting2.SetUseTurnRestrictions(UnmanagedStrategy, m_allowUTurns);
+                NativeRouting2.RoutingStrategyAllowUTurns(UnmanagedStrategy, m_allowUTurns);
             }
         }
 
@@ -594,13 +594,13 @@ namespace Zennetia.SyraLor.Routing
         {
             get
             { 
-                NativeRouting2.GetAllowHighways(UnmanagedStrategy, out m_alwaysExpandSuperLinks);
+                NativeRouting2.RoutingStrategyGetAlwaysExpandSuperLinks(UnmanagedStrategy, out m_alwaysExpandSuperLinks);
                 return m_alwaysExpandSuperLinks;
             }
             set
             { 
                 m_alwaysExpandSuperLinks = value;
-                NativeRouting2.SetAllowHighways(UnmanagedStrategy, m_alwaysExpandSuperLinks);
+                NativeRouting2.RoutingStrategySetAlwaysExpandSuperLinks(UnmanagedStrategy, m_alwaysExpandSuperLinks);
             }
         }
 
@@ -626,13 +626,13 @@ namespace Zennetia.SyraLor.Routing
        {
             get
             {
-                m_AstarSpeedMetresPerSecond = NativeRouting2.GetMaxSpeed(UnmanagedStrategy);
+                m_AstarSpeedMetresPerSecond = NativeRouting2.RoutingStrategyGetAstarSpeedMetersPerSecond(UnmanagedStrategy);
                 return m_AstarSpeedMetresPerSecond;
             }
             set
             {
                 m_AstarSpeedMetresPerSecond = value;
-                NativeRouting2.SetSpeedLimit(UnmanagedStrategy, m_AstarSpeedMetresPerSecond);
+                NativeRouting2.RoutingStrategySetAstarSpeedMetersPerSecond(UnmanagedStrategy, m_AstarSpeedMetresPerSecond);
             }
         }
 
@@ -641,13 +641,13 @@ namespace Zennetia.SyraLor.Routing
         {
             get
             {
-                NativeRouting2.GetAvoidTolls(UnmanagedStrategy, out enableHeuristic);
+                NativeRouting2.RoutingStrategyGetEnableHeuristic(UnmanagedStrategy, out enableHeuristic);
                 return enableHeuristic;
             }
             set
             {
                 enableHeuristic = value;
-                NativeRouting2.SetAvoidTolls(UnmanagedStrategy, enableHeuristic);
+                NativeRouting2.RoutingStrategySetEnableHeuristic(UnmanagedStrategy, enableHeuristic);
             }
         }
 
