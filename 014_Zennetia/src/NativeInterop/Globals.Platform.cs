@@ -29,7 +29,7 @@ namespace NativeInterop
         {
             if(_handle != System.IntPtr.Zero)
             {
-                NativeRouting2.ReleaseHandle(_handle);
+                NativeRouting2.RoutingClearNetwork(_handle);
                 _handle = System.IntPtr.Zero;
             }
             // Finalization is suppressed on every release path, including a call from the

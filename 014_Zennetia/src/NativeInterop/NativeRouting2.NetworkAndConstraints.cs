@@ -17,7 +17,7 @@ namespace NativeInterop
         /// entry, turn its error output into an exception, and rethrow access violations.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
-        internal static void LoadNetwork(IntPtr handle, NetworkLoadingParamsData parameters)
+        internal static void RoutingStrategySetNetworkLoadingParameters(IntPtr handle, NetworkLoadingParamsData parameters)
         {
             // A non-null Settings.LoadError means the native engine failed to load, so no native
             // entry is called. The stored exception is thrown at the end of the method instead.
@@ -52,7 +52,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void CreateLazyNetwork(IntPtr handle, out LazyNetworkLoadingParamsData parameters)
+        internal static void RoutingStrategyGetLazyNetworkLoadingParameters(IntPtr handle, out LazyNetworkLoadingParamsData parameters)
         {
             if (Settings.LoadError == null)
             {
@@ -79,7 +79,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void LoadLazyNetwork(IntPtr handle, LazyNetworkLoadingParamsData parameters)
+        internal static void RoutingStrategySetLazyNetworkLoadingParameters(IntPtr handle, LazyNetworkLoadingParamsData parameters)
         {
             if (Settings.LoadError == null)
             {
@@ -87,8 +87,9 @@ namespace NativeInterop
                 {
                     GBError _ZennetiaSyraLorInternalGBError;
                     IntPtr _SystemIntPtr;
-                    // The caller builds these parameters, often from a prior CreateLazyNetwork
-                    // result. They go to the native side by value.
+                    // The caller builds these parameters, often from a prior
+                    // RoutingStrategyGetLazyNetworkLoadingParameters result. They go to the native side
+                    // by value.
                     routingStrategySetLazyNetworkLoadingParameters.Invoke(handle, parameters, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
                     ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
                     return;
@@ -105,7 +106,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void SetNetworkFlag(IntPtr handle, bool enabled)
+        internal static void RoutingStrategyEnableConstraints(IntPtr handle, bool enabled)
         {
             if (Settings.LoadError == null)
             {
@@ -113,7 +114,7 @@ namespace NativeInterop
                 {
                     GBError _ZennetiaSyraLorInternalGBError;
                     IntPtr _SystemIntPtr;
-                    // This calls the constraint-enable entry, whatever the wrapper's name says.
+                    // This calls the constraint-enable entry.
                     routingStrategyEnableConstraints.Invoke(handle, enabled, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
                     ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
                     return;
@@ -130,7 +131,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void SetRouteFlag(IntPtr handle, bool enabled)
+        internal static void RoutingStrategyObeyPreferredConstraints(IntPtr handle, bool enabled)
         {
             if (Settings.LoadError == null)
             {
@@ -156,7 +157,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void SetTrafficFlag(IntPtr handle, bool enabled)
+        internal static void RoutingStrategyIgnoreDrivingDirection(IntPtr handle, bool enabled)
         {
             if (Settings.LoadError == null)
             {
@@ -182,7 +183,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void SetCacheSize(IntPtr handle, uint value)
+        internal static void RoutingStrategySetUTurnPenalty(IntPtr handle, uint value)
         {
             if (Settings.LoadError == null)
             {
@@ -208,7 +209,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static UIntPtr GetHandleCount(IntPtr handle)
+        internal static UIntPtr RoutingGetTotalMemoryUsage(IntPtr handle)
         {
             if (Settings.LoadError == null)
             {
@@ -237,7 +238,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void ConvertToLocalTime(IntPtr handle, LatLon location, ref IntPtr buffer, uint count, ref Zennetia.SyraLor.TimeZone timeZone, bool flag)
+        internal static void RoutingGetConstraints(IntPtr handle, LatLon startLocation, ref IntPtr constraints, uint times, ref Zennetia.SyraLor.TimeZone timeZone, bool wantValidConstraints)
         {
             if (Settings.LoadError == null)
             {
@@ -245,9 +246,9 @@ namespace NativeInterop
                 {
                     GBError _ZennetiaSyraLorInternalGBError;
                     IntPtr _SystemIntPtr;
-                    // The buffer and timeZone are passed by ref, so the native side may replace
-                    // both. The count is taken to describe how many entries the buffer holds.
-                    routingGetConstraints.Invoke(handle, location, ref buffer, count, ref timeZone, flag, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
+                    // constraints and timeZone are passed by ref, so the native side may replace both.
+                    // times is passed through unchanged.
+                    routingGetConstraints.Invoke(handle, startLocation, ref constraints, times, ref timeZone, wantValidConstraints, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
                     ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
                     return;
                 }
@@ -263,7 +264,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void BindHandle(IntPtr handle, IntPtr other)
+        internal static void RoutingFreeConstraints(IntPtr handle, IntPtr entries)
         {
             if (Settings.LoadError == null)
             {
@@ -271,9 +272,10 @@ namespace NativeInterop
                 {
                     GBError _ZennetiaSyraLorInternalGBError;
                     IntPtr _SystemIntPtr;
-                    // This calls the free-constraints entry with other. After a successful call,
-                    // other should be treated as released by the native side and not passed again.
-                    routingFreeConstraints.Invoke(handle, other, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
+                    // This calls the free-constraints entry with entries. After a successful call,
+                    // entries should be treated as released by the native side and not passed
+                    // again.
+                    routingFreeConstraints.Invoke(handle, entries, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
                     ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
                     return;
                 }
@@ -315,7 +317,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void SetIntOption(IntPtr handle, int value)
+        internal static void RoutingStrategySetTollRoads(IntPtr handle, int value)
         {
             if (Settings.LoadError == null)
             {
@@ -341,7 +343,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void CreateVehicleSpec(IntPtr handle, out VehicleSpec vehicleSpec)
+        internal static void RoutingGetVehicleSpec(IntPtr handle, out VehicleSpec vehicleSpec)
         {
             if (Settings.LoadError == null)
             {
@@ -393,20 +395,20 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static unsafe void SetRawBuffer(IntPtr handle, ulong* values, int count)
+        internal static unsafe void RoutingSetBondedLinks(IntPtr handle, ulong* links, int linkCount)
         {
             if (Settings.LoadError == null)
             {
                 try
                 {
                     // The pointer is handed over as it is, with no copy. The caller must keep the
-                    // ulong data pinned and at least count elements long for the whole call. The
-                    // count is the number of elements, not bytes; for example, 3 links means 24
+                    // ulong data pinned and at least linkCount elements long for the whole call.
+                    // linkCount is the number of elements, not bytes; for example, 3 links means 24
                     // bytes.
-                    void* _SystemVoidPtr = (void*)values;
+                    void* _SystemVoidPtr = (void*)links;
                     GBError _ZennetiaSyraLorInternalGBError;
                     IntPtr _SystemIntPtr;
-                    routingSetBondedLinks.Invoke(handle, _SystemVoidPtr, count, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
+                    routingSetBondedLinks.Invoke(handle, _SystemVoidPtr, linkCount, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
                     ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
                     return;
                 }
@@ -422,7 +424,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void ComputeRouteWithWaypoints(IntPtr handle, ulong linkId, ulong[] linkIds, int linkCount, LatLon location, LatLon from, LatLon to, uint amount)
+        internal static void RoutingCreateConstraintWithSpeedLimit(IntPtr handle, ulong fromLink, ulong[] linkIds, int linkCount, LatLon startLocation, LatLon firstIntersectionLocation, LatLon endLocation, uint speedMph)
         {
             if (Settings.LoadError == null)
             {
@@ -432,7 +434,7 @@ namespace NativeInterop
                     IntPtr _SystemIntPtr;
                     // This calls the speed-limit constraint entry. The linkCount is passed
                     // separately and should not exceed linkIds.Length.
-                    routingCreateConstraintWithSpeedLimit.Invoke(handle, linkId, linkIds, linkCount, location, from, to, amount, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
+                    routingCreateConstraintWithSpeedLimit.Invoke(handle, fromLink, linkIds, linkCount, startLocation, firstIntersectionLocation, endLocation, speedMph, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
                     ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
                     return;
                 }
@@ -448,7 +450,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void ComputeRouteWithWaypointsSecondary(IntPtr handle, ulong linkId, ulong[] linkIds, int linkCount, LatLon location, LatLon from, LatLon to, uint amount)
+        internal static void RoutingCreateConstraintWithTimePenalty(IntPtr handle, ulong fromLink, ulong[] linkIds, int linkCount, LatLon startLocation, LatLon firstIntersectionLocation, LatLon endLocation, uint penaltyCentiseconds)
         {
             if (Settings.LoadError == null)
             {
@@ -456,9 +458,9 @@ namespace NativeInterop
                 {
                     GBError _ZennetiaSyraLorInternalGBError;
                     IntPtr _SystemIntPtr;
-                    // This differs from ComputeRouteWithWaypoints only in the native entry it
-                    // calls, which is the time-penalty constraint.
-                    routingCreateConstraintWithTimePenalty.Invoke(handle, linkId, linkIds, linkCount, location, from, to, amount, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
+                    // This differs from RoutingCreateConstraintWithSpeedLimit only in the native entry
+                    // it calls, which is the time-penalty constraint.
+                    routingCreateConstraintWithTimePenalty.Invoke(handle, fromLink, linkIds, linkCount, startLocation, firstIntersectionLocation, endLocation, penaltyCentiseconds, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
                     ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
                     return;
                 }
@@ -474,7 +476,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void SetMaxResults(IntPtr handle, int value)
+        internal static void RoutingStrategyForbidRoadCrossing(IntPtr handle, int value)
         {
             if (Settings.LoadError == null)
             {
@@ -482,8 +484,7 @@ namespace NativeInterop
                 {
                     GBError _ZennetiaSyraLorInternalGBError;
                     IntPtr _SystemIntPtr;
-                    // This calls the forbid-road-crossing entry with value, whatever the wrapper's
-                    // name says.
+                    // This calls the forbid-road-crossing entry with value.
                     routingStrategyForbidRoadCrossing.Invoke(handle, value, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
                     ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
                     return;
@@ -500,7 +501,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void SetOptimizeFlag(IntPtr handle, bool enabled)
+        internal static void RoutingStrategySetUseFerries(IntPtr handle, bool enabled)
         {
             if (Settings.LoadError == null)
             {
@@ -525,7 +526,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void ResetRoute(IntPtr handle, RouteResetType resetType)
+        internal static void RoutingResetNetwork(IntPtr handle, RouteResetType resetType)
         {
             if (Settings.LoadError == null)
             {
@@ -550,7 +551,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void GetNearestEdge(IntPtr handle, ref IntPtr first, ref IntPtr second, IntPtr context)
+        internal static void RoutingCullRoute(IntPtr handle, ref IntPtr startAppearance, ref IntPtr finalAppearance, IntPtr cancelHandle)
         {
             if (Settings.LoadError == null)
             {
@@ -558,10 +559,10 @@ namespace NativeInterop
                 {
                     GBError _ZennetiaSyraLorInternalGBError;
                     IntPtr _SystemIntPtr;
-                    // This calls the cull-route entry. The first and second pointers may be
-                    // replaced by the native side, so the caller must use the values that come
-                    // back.
-                    routingCullRoute.Invoke(handle, ref first, ref second, context, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
+                    // This calls the cull-route entry. The startAppearance and finalAppearance
+                    // pointers may be replaced by the native side, so the caller must use the values
+                    // that come back.
+                    routingCullRoute.Invoke(handle, ref startAppearance, ref finalAppearance, cancelHandle, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
                     ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
                     return;
                 }
@@ -577,7 +578,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static int GetFeatureAddresses(FeatureInfo feature, uint index, ref Zennetia.SyraLor.GBMarshalHelper.gb_address address, uint[] ids, ref int count, uint maxCount)
+        internal static int SyraLorQueryLinkInfo(FeatureInfo street, uint linkNo, ref Zennetia.SyraLor.GBMarshalHelper.gb_address result, uint[] points, ref int pointCount, uint maxPoints)
         {
             if (Settings.LoadError == null)
             {
@@ -587,10 +588,10 @@ namespace NativeInterop
                     _SystemInt32 = 0;
                     GBError _ZennetiaSyraLorInternalGBError;
                     IntPtr _SystemIntPtr;
-                    // The count is passed by ref: the native side may update it as entries are
-                    // written into ids, and maxCount bounds it. The ids array should hold at least
-                    // maxCount entries.
-                    _SystemInt32 = syraLorQueryLinkInfo.Invoke(feature, index, ref address, ids, ref count, maxCount, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
+                    // pointCount is passed by ref: the native side may update it as entries are
+                    // written into points, and maxPoints bounds it. The points array should hold at
+                    // least maxPoints entries.
+                    _SystemInt32 = syraLorQueryLinkInfo.Invoke(street, linkNo, ref result, points, ref pointCount, maxPoints, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
                     ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
                     return _SystemInt32;
                 }
@@ -606,7 +607,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static int QueryRectangle(ref Rectangle rectangle, RouteLinkResultCallback callback, IntPtr context)
+        internal static int InflatingBoxesQueryStreetLinksWithinRectangle(ref Rectangle rectangle, RouteLinkResultCallback callback, IntPtr context)
         {
             if (Settings.LoadError == null)
             {
@@ -635,7 +636,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static int ClassifyRectangle(ulong linkId, Rectangle rectangle, out NewClassificationData data)
+        internal static int NewLinkClassificationQueryStreetLinkRouteClass(ulong linkId, Rectangle rectangle, out NewClassificationData data)
         {
             if (Settings.LoadError == null)
             {
@@ -662,7 +663,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static IntPtr CreateHandle2()
+        internal static IntPtr CreateRouting()
         {
             if (Settings.LoadError == null)
             {
@@ -673,7 +674,7 @@ namespace NativeInterop
                     GBError _ZennetiaSyraLorInternalGBError;
                     IntPtr _SystemIntPtr2;
                     // The new native routing handle belongs to the caller, who must release it
-                    // with DisposeHandle. The second output is the error message pointer, kept
+                    // with DeleteRouting. The second output is the error message pointer, kept
                     // apart from the returned handle.
                     _SystemIntPtr = createRouting.Invoke(out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr2);
                     ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr2);
@@ -691,7 +692,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void DisposeHandle(IntPtr handle)
+        internal static void DeleteRouting(IntPtr handle)
         {
             if (Settings.LoadError == null)
             {
@@ -700,7 +701,7 @@ namespace NativeInterop
                     GBError _ZennetiaSyraLorInternalGBError;
                     IntPtr _SystemIntPtr;
                     // This deletes the native routing object. The handle must not be used again
-                    // after this call, even by ReleaseHandle.
+                    // after this call, even by RoutingClearNetwork.
                     deleteRouting.Invoke(handle, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
                     ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
                     return;
@@ -717,7 +718,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void ReleaseHandle(IntPtr handle)
+        internal static void RoutingClearNetwork(IntPtr handle)
         {
             if (Settings.LoadError == null)
             {
@@ -726,7 +727,7 @@ namespace NativeInterop
                     GBError _ZennetiaSyraLorInternalGBError;
                     IntPtr _SystemIntPtr;
                     // This clears the loaded network but leaves the handle itself alive, unlike
-                    // DisposeHandle.
+                    // DeleteRouting.
                     routingClearNetwork.Invoke(handle, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
                     ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
                     return;
@@ -743,7 +744,7 @@ namespace NativeInterop
         }
 
         [HandleProcessCorruptedStateExceptions]
-        internal static void SetRouteOptions(IntPtr handle, Route.RouteCallback callback)
+        internal static void RoutingSetOnLinkDone(IntPtr handle, Route.RouteCallback callback)
         {
             if (Settings.LoadError == null)
             {

@@ -32,7 +32,7 @@ namespace NativeInterop {
             /// Passes the stored penalty through unchanged, so it must already be in the same units
             /// Matches compares against.
             /// </summary>
-            internal override void ApplyNativeHandle(System.IntPtr handle) { NativeRouting2.ComputeRouteWithWaypointsSecondary(handle, FirstLinkId, _linkIds.ToArray(), _linkIds.Count, StartLocation, FirstInterLocation, EndLocation, timePenalty); }
+            internal override void ApplyNativeHandle(System.IntPtr handle) { NativeRouting2.RoutingCreateConstraintWithTimePenalty(handle, FirstLinkId, _linkIds.ToArray(), _linkIds.Count, StartLocation, FirstInterLocation, EndLocation, timePenalty); }
 
             internal static RouteSegmentKey CreateBetween(DirectionLink fromLink, DirectionLink toLink, uint penalty)
             {

@@ -181,7 +181,7 @@ namespace NativeInterop
 		{
 			// The native call takes the link array and its count separately, so the array is built
 			// from the same list whose Count is passed.
-			NativeRouting2.ComputeRouteWithWaypoints(handle, FirstLinkId, _linkIds.ToArray(), _linkIds.Count, StartLocation, FirstInterLocation, EndLocation, _constraintValue);
+			NativeRouting2.RoutingCreateConstraintWithSpeedLimit(handle, FirstLinkId, _linkIds.ToArray(), _linkIds.Count, StartLocation, FirstInterLocation, EndLocation, _constraintValue);
 		}
 		internal static RouteKey FromDirectionLinks(DirectionLink fromLink, DirectionLink toLink, uint constraintValue)
 		{

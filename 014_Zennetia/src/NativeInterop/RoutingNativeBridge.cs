@@ -94,7 +94,7 @@ namespace NativeInterop
 
         internal static bool TryRoute(FeatureInfo poi, uint flags, ref GBMarshalHelper.gb_address address, uint[] accessKeys, ref int distanceMetres, uint directionIndicator)
         {
-            return NativeRouting2.GetFeatureAddresses(poi, flags, ref address, accessKeys, ref distanceMetres, directionIndicator) != 0;
+            return NativeRouting2.SyraLorQueryLinkInfo(poi, flags, ref address, accessKeys, ref distanceMetres, directionIndicator) != 0;
         }
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace NativeInterop
 
         internal static int CountFeaturesInRectangle(Rectangle extents, RouteLinkResultCallback callback)
         {
-            int retval = NativeRouting2.QueryRectangle(ref extents, callback, IntPtr.Zero);
+            int retval = NativeRouting2.InflatingBoxesQueryStreetLinksWithinRectangle(ref extents, callback, IntPtr.Zero);
             return retval;
         }
         #endregion

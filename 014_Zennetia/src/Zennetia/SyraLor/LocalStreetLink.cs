@@ -538,7 +538,7 @@ namespace Zennetia.SyraLor
             NewClassificationData data = new NewClassificationData();
             BoundingBox box = new BoundingBox(this.Rectangle);
             // Zero from the native classifier means no classification, and null is returned.
-            if (NativeRouting2.ClassifyRectangle(LinkId, box.Rectangle, out data) != 0)
+            if (NativeRouting2.NewLinkClassificationQueryStreetLinkRouteClass(LinkId, box.Rectangle, out data) != 0)
             {
                 return data;
             }

@@ -128,7 +128,7 @@ namespace Zennetia.SyraLor.Routing
         public List<ConstraintLinks> GetConstraints(LatLon latLon, uint p, TimeZone tz, bool validOnly)
         {
             IntPtr buffer = IntPtr.Zero;
-            NativeRouting2.ConvertToLocalTime(RoutingPtr, latLon, ref buffer, p, ref tz, validOnly);
+            NativeRouting2.RoutingGetConstraints(RoutingPtr, latLon, ref buffer, p, ref tz, validOnly);
             try
             {
                 return MarshalConstraints(buffer);
@@ -136,7 +136,7 @@ namespace Zennetia.SyraLor.Routing
             finally
             {
                 if (buffer != IntPtr.Zero)
-                    NativeRouting2.BindHandle(RoutingPtr, buffer);
+                    NativeRouting2.RoutingFreeConstraints(RoutingPtr, buffer);
             }
         }
 
@@ -156,7 +156,7 @@ namespace Zennetia.SyraLor.Routing
             {
                 if (routingPtr == IntPtr.Zero && !disposed)
                 {
-                    routingPtr = NativeRouting2.CreateHandle2();
+                    routingPtr = NativeRouting2.CreateRouting();
                     NativeRouting2.RoutingSetRouteProgress(routingPtr, progressCallback);
                 }
                 return routingPtr;
@@ -238,13 +238,13 @@ namespace Zennetia.SyraLor.Routing
 
         public void ClearNetwork()
         {
-            NativeRouting2.ReleaseHandle(RoutingPtr);
+            NativeRouting2.RoutingClearNetwork(RoutingPtr);
             ClearManagedNetwork();
         }
 
         public void ClearNativeNetwork()
         {
-            NativeRouting2.ReleaseHandle(RoutingPtr);
+            NativeRouting2.RoutingClearNetwork(RoutingPtr);
             RoutingNetwork.MarkInvalidPtrs();
         }
 
@@ -260,7 +260,7 @@ namespace Zennetia.SyraLor.Routing
 
         public void ResetNetwork(RouteResetType routeResetType)
         {
-            NativeRouting2.ResetRoute(RoutingPtr, routeResetType);
+            NativeRouting2.RoutingResetNetwork(RoutingPtr, routeResetType);
             ClearManagedNetwork();
         }
 
@@ -321,7 +321,7 @@ namespace Zennetia.SyraLor.Routing
         {
             IntPtr first = startIntersectionAppearance == null ? IntPtr.Zero : startIntersectionAppearance.Ptr;
             IntPtr second = finalIntersectionAppearance == null ? IntPtr.Zero : finalIntersectionAppearance.Ptr;
-            NativeRouting2.GetNearestEdge(RoutingPtr, ref first, ref second, CancelHandle(cancelled));
+            NativeRouting2.RoutingCullRoute(RoutingPtr, ref first, ref second, CancelHandle(cancelled));
             BeenCulled = true;
         }
 
@@ -329,7 +329,7 @@ namespace Zennetia.SyraLor.Routing
         {
             if (routingPtr == IntPtr.Zero)
                 return 0;
-            return (ulong)NativeRouting2.GetHandleCount(routingPtr);
+            return (ulong)NativeRouting2.RoutingGetTotalMemoryUsage(routingPtr);
         }
 
         public RouteCalcInfo GetCalcInfo()
@@ -577,7 +577,7 @@ namespace Zennetia.SyraLor.Routing
                 return;
             disposed = true;
             if (routingPtr != IntPtr.Zero && Settings.LoadError == null)
-                NativeRouting2.DisposeHandle(routingPtr);
+                NativeRouting2.DeleteRouting(routingPtr);
             routingPtr = IntPtr.Zero;
         }
     }

@@ -69,7 +69,7 @@ namespace Zennetia.SyraLor.Routing
             set 
             { 
                 _NetworkLoadingParams = value; 
-                NativeRouting2.LoadNetwork(UnmanagedStrategy, _NetworkLoadingParams); 
+                NativeRouting2.RoutingStrategySetNetworkLoadingParameters(UnmanagedStrategy, _NetworkLoadingParams); 
             }
         }
 
@@ -77,14 +77,15 @@ namespace Zennetia.SyraLor.Routing
         {
             get 
             {   
-                // Each read calls CreateLazyNetwork, so this getter has a native side effect.
-                NativeRouting2.CreateLazyNetwork(UnmanagedStrategy, out _LazyNetworkLoadingParams);
+                // Each read fetches the parameters from the native strategy through
+                // RoutingStrategyGetLazyNetworkLoadingParameters.
+                NativeRouting2.RoutingStrategyGetLazyNetworkLoadingParameters(UnmanagedStrategy, out _LazyNetworkLoadingParams);
                 return _LazyNetworkLoadingParams;
             }
             set 
             { 
                 _LazyNetworkLoadingParams = value; 
-                NativeRouting2.LoadLazyNetwork(UnmanagedStrategy, _LazyNetworkLoadingParams);
+                NativeRouting2.RoutingStrategySetLazyNetworkLoadingParameters(UnmanagedStrategy, _LazyNetworkLoadingParams);
             }
         }
 
@@ -564,7 +565,7 @@ namespace Zennetia.SyraLor.Routing
             {
                 m_ignoreConstraints = value;
                 // Native receives the inverse of IgnoreConstraints.
-                NativeRouting2.SetNetworkFlag(UnmanagedStrategy, !m_ignoreConstraints);
+                NativeRouting2.RoutingStrategyEnableConstraints(UnmanagedStrategy, !m_ignoreConstraints);
             }
         }
 
@@ -574,7 +575,7 @@ namespace Zennetia.SyraLor.Routing
             set
             {
                 m_obeyPreferredConstraints = value;
-                NativeRouting2.SetRouteFlag(UnmanagedStrategy, m_obeyPreferredConstraints);
+                NativeRouting2.RoutingStrategyObeyPreferredConstraints(UnmanagedStrategy, m_obeyPreferredConstraints);
             }
         }
 
@@ -585,7 +586,7 @@ namespace Zennetia.SyraLor.Routing
             set
             {
                 m_ignoreDrivingDirection = value;
-                NativeRouting2.SetTrafficFlag(UnmanagedStrategy, m_ignoreDrivingDirection);
+                NativeRouting2.RoutingStrategyIgnoreDrivingDirection(UnmanagedStrategy, m_ignoreDrivingDirection);
             }
         }
 
@@ -657,7 +658,7 @@ namespace Zennetia.SyraLor.Routing
             set
             {
                 m_roadCrossingBehavior = value;
-                NativeRouting2.SetMaxResults(UnmanagedStrategy, (int)m_roadCrossingBehavior);
+                NativeRouting2.RoutingStrategyForbidRoadCrossing(UnmanagedStrategy, (int)m_roadCrossingBehavior);
             }
         }
 
@@ -667,7 +668,7 @@ namespace Zennetia.SyraLor.Routing
             set 
             {
                 _useFerries = value;
-                NativeRouting2.SetOptimizeFlag(UnmanagedStrategy, _useFerries);
+                NativeRouting2.RoutingStrategySetUseFerries(UnmanagedStrategy, _useFerries);
             }
         }
 
@@ -678,7 +679,7 @@ namespace Zennetia.SyraLor.Routing
             {
                 m_useTollRoads = value;
                 // The bool is sent to native as 1 or 0.
-                NativeRouting2.SetIntOption(UnmanagedStrategy, m_useTollRoads ? 1 : 0); 
+                NativeRouting2.RoutingStrategySetTollRoads(UnmanagedStrategy, m_useTollRoads ? 1 : 0); 
             }
         }
         private bool m_useTollRoads = true;

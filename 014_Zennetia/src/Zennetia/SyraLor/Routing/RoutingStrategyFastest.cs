@@ -66,7 +66,7 @@ namespace Zennetia.SyraLor.Routing
         {
             // Passes the penalty times 100, so 80 seconds becomes 8000. It uses the property
             // rather than the field so that the handle exists first.
-            NativeRouting2.SetCacheSize(UnmanagedStrategy, _uTurnPenaltySeconds * 100);
+            NativeRouting2.RoutingStrategySetUTurnPenalty(UnmanagedStrategy, _uTurnPenaltySeconds * 100);
         }
 
         #endregion
