@@ -176,14 +176,14 @@ namespace NativeInterop {
         /// without it.
         /// </summary>
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions()]
-        internal static void CallFlagged(System.IntPtr jarg1, bool jarg2, bool jarg3) {
+        internal static void BehaviorSetProperties(System.IntPtr behavior, bool allowsFallback, bool allowsDetour) {
             // A non-null LoadError means the native engine failed to load, so no native call is
             // attempted and the load failure is thrown to the caller instead.
             if ((Zennetia.SyraLor.Settings.LoadError == null)) {
                 try {
                     Zennetia.SyraLor.Internal.GBError delegateError;
                     System.IntPtr delegateErrorMessage;
-                    behaviorSetProperties.Invoke(jarg1, jarg2, jarg3, out delegateError, out delegateErrorMessage);
+                    behaviorSetProperties.Invoke(behavior, allowsFallback, allowsDetour, out delegateError, out delegateErrorMessage);
                     // This has to run straight after the native call, while the returned error
                     // code and message pointer still describe that call.
                     ErrorHandler.ThrowForError(delegateError, delegateErrorMessage);
@@ -199,15 +199,15 @@ namespace NativeInterop {
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static unsafe void CallWithAccessKeys(System.IntPtr jarg1, RoutingNativeBridge.CustomRoutingAccessKeyList* jarg2) {
+        internal static unsafe void RoutingSetCustomRoutingAccessKeys(System.IntPtr routing, RoutingNativeBridge.CustomRoutingAccessKeyList* customRoutingAccessKeys) {
             if ((Zennetia.SyraLor.Settings.LoadError == null)) {
                 try {
                     // The typed pointer is widened to void* to match the native signature; the
                     // data is not copied.
-                    var customRoutingAccessKeyListPtr = (void*)jarg2;
+                    var customRoutingAccessKeyListPtr = (void*)customRoutingAccessKeys;
                     Zennetia.SyraLor.Internal.GBError delegateError;
                     System.IntPtr delegateErrorMessage;
-                    routingSetCustomRoutingAccessKeys.Invoke(jarg1, customRoutingAccessKeyListPtr, out delegateError, out delegateErrorMessage);
+                    routingSetCustomRoutingAccessKeys.Invoke(routing, customRoutingAccessKeyListPtr, out delegateError, out delegateErrorMessage);
                     ErrorHandler.ThrowForError(delegateError, delegateErrorMessage);
                 } catch (System.AccessViolationException ave) {
                     throw new System.AccessViolationException(ave.Message);
@@ -218,12 +218,12 @@ namespace NativeInterop {
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static void GetFlag(System.IntPtr jarg1, out bool jarg2) {
+        internal static void RoutingStrategyGetDiscardBadAPs(System.IntPtr strategy, out bool discardBadAPs) {
             if ((Zennetia.SyraLor.Settings.LoadError == null)) {
                 try {
                     Zennetia.SyraLor.Internal.GBError delegateError;
                     System.IntPtr delegateErrorMessage;
-                    routingStrategyGetDiscardBadAPs.Invoke(jarg1, out jarg2, out delegateError, out delegateErrorMessage);
+                    routingStrategyGetDiscardBadAPs.Invoke(strategy, out discardBadAPs, out delegateError, out delegateErrorMessage);
                     ErrorHandler.ThrowForError(delegateError, delegateErrorMessage);
                 } catch (System.AccessViolationException ave) {
                     throw new System.AccessViolationException(ave.Message);
@@ -234,12 +234,12 @@ namespace NativeInterop {
         }
         
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions()]
-        internal static void SetFlag(System.IntPtr jarg1, bool jarg2) {
+        internal static void RoutingStrategySetDiscardBadAPs(System.IntPtr strategy, bool discardBadAPs) {
             if ((Zennetia.SyraLor.Settings.LoadError == null)) {
                 try {
                     Zennetia.SyraLor.Internal.GBError delegateError;
                     System.IntPtr delegateErrorMessage;
-                    routingStrategySetDiscardBadAPs.Invoke(jarg1, jarg2, out delegateError, out delegateErrorMessage);
+                    routingStrategySetDiscardBadAPs.Invoke(strategy, discardBadAPs, out delegateError, out delegateErrorMessage);
                     ErrorHandler.ThrowForError(delegateError, delegateErrorMessage);
                 } catch (System.AccessViolationException ave) {
                     throw new System.AccessViolationException(ave.Message);
@@ -250,7 +250,7 @@ namespace NativeInterop {
         }
         
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions()]
-        internal static System.IntPtr GetHandleByIndex(System.IntPtr jarg1, int jarg2) {
+        internal static System.IntPtr RoutingGetDiscardedAPsPtr(System.IntPtr routing, int entryIndex) {
             // This default value is never handed back: every path either returns the native result
             // or throws.
             var returnValue = default(System.IntPtr);
@@ -259,7 +259,7 @@ namespace NativeInterop {
                 try {
                     Zennetia.SyraLor.Internal.GBError delegateError;
                     System.IntPtr delegateErrorMessage;
-                    returnValue = routingGetDiscardedAPsPtr.Invoke(jarg1, jarg2, out delegateError, out delegateErrorMessage);
+                    returnValue = routingGetDiscardedAPsPtr.Invoke(routing, entryIndex, out delegateError, out delegateErrorMessage);
                     ErrorHandler.ThrowForError(delegateError, delegateErrorMessage);
                     return returnValue;
                 } catch (System.AccessViolationException ave) {
@@ -271,12 +271,12 @@ namespace NativeInterop {
         }
         
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions()]
-        internal static void ApplyHandleRange(System.IntPtr jarg1, int jarg2, System.IntPtr jarg3, int jarg4) {
+        internal static void RoutingGetDiscardedAPMessage(System.IntPtr routing, int entryIndex, System.IntPtr message, int maxSize) {
             if ((Zennetia.SyraLor.Settings.LoadError == null)) {
                 try {
                     Zennetia.SyraLor.Internal.GBError delegateError;
                     System.IntPtr delegateErrorMessage;
-                    routingGetDiscardedAPMessage.Invoke(jarg1, jarg2, jarg3, jarg4, out delegateError, out delegateErrorMessage);
+                    routingGetDiscardedAPMessage.Invoke(routing, entryIndex, message, maxSize, out delegateError, out delegateErrorMessage);
                     ErrorHandler.ThrowForError(delegateError, delegateErrorMessage);
                 } catch (System.AccessViolationException ave) {
                     throw new System.AccessViolationException(ave.Message);
@@ -287,7 +287,7 @@ namespace NativeInterop {
         }
         
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions()]
-        internal static System.UIntPtr GetCount2(System.IntPtr jarg1) {
+        internal static System.UIntPtr RoutingGetNumberOfDiscardedAPEntries(System.IntPtr routing) {
             var returnValue = default(System.UIntPtr);
             
             if ((Zennetia.SyraLor.Settings.LoadError == null)) {
@@ -296,7 +296,7 @@ namespace NativeInterop {
                     System.IntPtr delegateErrorMessage;
                     // UIntPtr is pointer-sized, so the count's width depends on whether the
                     // process is 32- or 64-bit; check its range before narrowing it to int.
-                    returnValue = routingGetNumberOfDiscardedAPEntries.Invoke(jarg1, out delegateError, out delegateErrorMessage);
+                    returnValue = routingGetNumberOfDiscardedAPEntries.Invoke(routing, out delegateError, out delegateErrorMessage);
                     ErrorHandler.ThrowForError(delegateError, delegateErrorMessage);
                     return returnValue;
                 } catch (System.AccessViolationException ave) {

@@ -58,7 +58,7 @@ namespace NativeInterop
             CustomRoutingAccessKeyList cs_keys = default(CustomRoutingAccessKeyList);
             IntPtr ptr = PinKeyList(keys, ref cs_keys);
             try {
-                NativeRouting2.CallWithAccessKeys(handle, &cs_keys);
+                NativeRouting2.RoutingSetCustomRoutingAccessKeys(handle, &cs_keys);
             } finally {
                 if (ptr != IntPtr.Zero) NativeMemory.FreeHGlobal(ptr);
             }

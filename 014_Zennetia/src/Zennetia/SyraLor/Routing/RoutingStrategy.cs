@@ -611,13 +611,13 @@ namespace Zennetia.SyraLor.Routing
         {
             get
             {
-                NativeRouting2.GetFlag(UnmanagedStrategy, out _discardBadAPs);
+                NativeRouting2.RoutingStrategyGetDiscardBadAPs(UnmanagedStrategy, out _discardBadAPs);
                 return _discardBadAPs;
             }
             set
             {
                 _discardBadAPs = value;
-                NativeRouting2.SetFlag(UnmanagedStrategy, _discardBadAPs);
+                NativeRouting2.RoutingStrategySetDiscardBadAPs(UnmanagedStrategy, _discardBadAPs);
             }
         }
 

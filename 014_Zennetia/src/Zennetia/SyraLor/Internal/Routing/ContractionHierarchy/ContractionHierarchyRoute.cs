@@ -153,7 +153,7 @@ namespace Zennetia.SyraLor.Internal.Routing.ContractionHierarchy
 		private void UpdateDetourAndFallback()
 		{
 			// Pass the flags directly to the behavior, bypassing the SetBehavior function.
-			NativeRouting2.CallFlagged(
+			NativeRouting2.BehaviorSetProperties(
 				behavior.Handle,
 				_contractionHierarchyAllowFallback,
 				_contractionHierarchyAllowDetour
