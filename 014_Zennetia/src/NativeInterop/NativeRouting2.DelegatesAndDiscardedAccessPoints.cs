@@ -202,12 +202,11 @@ namespace NativeInterop {
         internal static unsafe void RoutingSetCustomRoutingAccessKeys(System.IntPtr routing, RoutingNativeBridge.CustomRoutingAccessKeyList* customRoutingAccessKeys) {
             if ((Zennetia.SyraLor.Settings.LoadError == null)) {
                 try {
-                    // The typed pointer is widened to void* to match the native signature; the
+                    // The typed pointer converts implicitly to the void* of the native signature; the
                     // data is not copied.
-                    var customRoutingAccessKeyListPtr = (void*)customRoutingAccessKeys;
                     Zennetia.SyraLor.Internal.GBError delegateError;
                     System.IntPtr delegateErrorMessage;
-                    routingSetCustomRoutingAccessKeys.Invoke(routing, customRoutingAccessKeyListPtr, out delegateError, out delegateErrorMessage);
+                    routingSetCustomRoutingAccessKeys.Invoke(routing, customRoutingAccessKeys, out delegateError, out delegateErrorMessage);
                     ErrorHandler.ThrowForError(delegateError, delegateErrorMessage);
                 } catch (System.AccessViolationException ave) {
                     throw new System.AccessViolationException(ave.Message);
