@@ -25,15 +25,15 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // The native call reports failure only through the error code and the message
                     // pointer, never by throwing. They must be passed to ThrowForError before
                     // anything returns.
-                    routingStrategySetNetworkLoadingParameters.Invoke(handle, parameters, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
+                    routingStrategySetNetworkLoadingParameters.Invoke(handle, parameters, out error, out errorMessage);
                     // This must run right after the native call. If it is skipped, a failed load
                     // returns as if it succeeded.
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -58,13 +58,13 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // The out parameter is filled by the native side. If ThrowForError throws, the
                     // caller gets no usable value, because the exception ends the call before it
                     // returns.
-                    routingStrategyGetLazyNetworkLoadingParameters.Invoke(handle, out parameters, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingStrategyGetLazyNetworkLoadingParameters.Invoke(handle, out parameters, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -85,13 +85,13 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // The caller builds these parameters, often from a prior
                     // RoutingStrategyGetLazyNetworkLoadingParameters result. They go to the native side
                     // by value.
-                    routingStrategySetLazyNetworkLoadingParameters.Invoke(handle, parameters, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingStrategySetLazyNetworkLoadingParameters.Invoke(handle, parameters, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -112,11 +112,11 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // This calls the constraint-enable entry.
-                    routingStrategyEnableConstraints.Invoke(handle, enabled, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingStrategyEnableConstraints.Invoke(handle, enabled, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -137,12 +137,12 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // This calls the preferred-constraints entry; enabled is passed through
                     // unchanged.
-                    routingStrategyObeyPreferredConstraints.Invoke(handle, enabled, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingStrategyObeyPreferredConstraints.Invoke(handle, enabled, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -163,12 +163,12 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // This calls the ignore-driving-direction entry, so true means the driving
                     // direction is ignored.
-                    routingStrategyIgnoreDrivingDirection.Invoke(handle, enabled, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingStrategyIgnoreDrivingDirection.Invoke(handle, enabled, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -189,12 +189,12 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // The value goes to the U-turn penalty entry. It is unsigned, so negative
                     // penalties cannot be expressed.
-                    routingStrategySetUTurnPenalty.Invoke(handle, value, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingStrategySetUTurnPenalty.Invoke(handle, value, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -215,16 +215,16 @@ namespace NativeInterop
             {
                 try
                 {
-                    UIntPtr _SystemUIntPtr;
-                    _SystemUIntPtr = default(UIntPtr);
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    UIntPtr returnValue;
+                    returnValue = default(UIntPtr);
+                    GBError error;
+                    IntPtr errorMessage;
                     // The result is the native total memory usage, kept as UIntPtr so its width
                     // follows the process bitness. It is read before the error check, but it is
                     // returned only when no error was reported.
-                    _SystemUIntPtr = routingGetTotalMemoryUsage.Invoke(handle, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
-                    return _SystemUIntPtr;
+                    returnValue = routingGetTotalMemoryUsage.Invoke(handle, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
+                    return returnValue;
                 }
                 catch (AccessViolationException e)
                 {
@@ -244,12 +244,12 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // constraints and timeZone are passed by ref, so the native side may replace both.
                     // times is passed through unchanged.
-                    routingGetConstraints.Invoke(handle, startLocation, ref constraints, times, ref timeZone, wantValidConstraints, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingGetConstraints.Invoke(handle, startLocation, ref constraints, times, ref timeZone, wantValidConstraints, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -270,13 +270,13 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // This calls the free-constraints entry with entries. After a successful call,
                     // entries should be treated as released by the native side and not passed
                     // again.
-                    routingFreeConstraints.Invoke(handle, entries, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingFreeConstraints.Invoke(handle, entries, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -297,12 +297,12 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // The appearance struct is filled in place, so the caller must pass an
                     // initialised variable.
-                    routingGetIntersectionAppearance.Invoke(handle, intersection, ref appearance, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingGetIntersectionAppearance.Invoke(handle, intersection, ref appearance, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -323,12 +323,12 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // The toll-road setting is passed as an int, so its meaning is defined by the
                     // native side.
-                    routingStrategySetTollRoads.Invoke(handle, value, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingStrategySetTollRoads.Invoke(handle, value, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -349,12 +349,12 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // The vehicle spec is read out of the engine. Pair it with ApplyVehicleSpec to
                     // change a setting and write it back.
-                    routingGetVehicleSpec.Invoke(handle, out vehicleSpec, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingGetVehicleSpec.Invoke(handle, out vehicleSpec, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -375,12 +375,12 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // The spec goes by value. Changes the caller makes afterwards have no effect
                     // until this is called again.
-                    routingSetVehicleSpec.Invoke(handle, vehicleSpec, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingSetVehicleSpec.Invoke(handle, vehicleSpec, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -406,10 +406,10 @@ namespace NativeInterop
                     // linkCount is the number of elements, not bytes; for example, 3 links means 24
                     // bytes.
                     void* _SystemVoidPtr = (void*)links;
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
-                    routingSetBondedLinks.Invoke(handle, _SystemVoidPtr, linkCount, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    GBError error;
+                    IntPtr errorMessage;
+                    routingSetBondedLinks.Invoke(handle, _SystemVoidPtr, linkCount, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -430,12 +430,12 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // This calls the speed-limit constraint entry. The linkCount is passed
                     // separately and should not exceed linkIds.Length.
-                    routingCreateConstraintWithSpeedLimit.Invoke(handle, fromLink, linkIds, linkCount, startLocation, firstIntersectionLocation, endLocation, speedMph, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingCreateConstraintWithSpeedLimit.Invoke(handle, fromLink, linkIds, linkCount, startLocation, firstIntersectionLocation, endLocation, speedMph, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -456,12 +456,12 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // This differs from RoutingCreateConstraintWithSpeedLimit only in the native entry
                     // it calls, which is the time-penalty constraint.
-                    routingCreateConstraintWithTimePenalty.Invoke(handle, fromLink, linkIds, linkCount, startLocation, firstIntersectionLocation, endLocation, penaltyCentiseconds, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingCreateConstraintWithTimePenalty.Invoke(handle, fromLink, linkIds, linkCount, startLocation, firstIntersectionLocation, endLocation, penaltyCentiseconds, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -482,11 +482,11 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // This calls the forbid-road-crossing entry with value.
-                    routingStrategyForbidRoadCrossing.Invoke(handle, value, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingStrategyForbidRoadCrossing.Invoke(handle, value, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -507,11 +507,11 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // This calls the use-ferries entry, so enabled turns ferry use on or off.
-                    routingStrategySetUseFerries.Invoke(handle, enabled, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingStrategySetUseFerries.Invoke(handle, enabled, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -532,11 +532,11 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // The resetType chooses what the native network reset clears.
-                    routingResetNetwork.Invoke(handle, resetType, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingResetNetwork.Invoke(handle, resetType, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -557,13 +557,13 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // This calls the cull-route entry. The startAppearance and finalAppearance
                     // pointers may be replaced by the native side, so the caller must use the values
                     // that come back.
-                    routingCullRoute.Invoke(handle, ref startAppearance, ref finalAppearance, cancelHandle, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingCullRoute.Invoke(handle, ref startAppearance, ref finalAppearance, cancelHandle, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -584,16 +584,16 @@ namespace NativeInterop
             {
                 try
                 {
-                    int _SystemInt32;
-                    _SystemInt32 = 0;
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    int returnValue;
+                    returnValue = 0;
+                    GBError error;
+                    IntPtr errorMessage;
                     // pointCount is passed by ref: the native side may update it as entries are
                     // written into points, and maxPoints bounds it. The points array should hold at
                     // least maxPoints entries.
-                    _SystemInt32 = syraLorQueryLinkInfo.Invoke(street, linkNo, ref result, points, ref pointCount, maxPoints, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
-                    return _SystemInt32;
+                    returnValue = syraLorQueryLinkInfo.Invoke(street, linkNo, ref result, points, ref pointCount, maxPoints, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
+                    return returnValue;
                 }
                 catch (AccessViolationException e)
                 {
@@ -613,16 +613,16 @@ namespace NativeInterop
             {
                 try
                 {
-                    int _SystemInt32;
-                    _SystemInt32 = 0;
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    int returnValue;
+                    returnValue = 0;
+                    GBError error;
+                    IntPtr errorMessage;
                     // The callback may be invoked during this call with context passed back
                     // unchanged. The return value comes from the native query and is returned only
                     // when no error was reported.
-                    _SystemInt32 = inflatingBoxesQueryStreetLinksWithinRectangle.Invoke(ref rectangle, callback, context, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
-                    return _SystemInt32;
+                    returnValue = inflatingBoxesQueryStreetLinksWithinRectangle.Invoke(ref rectangle, callback, context, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
+                    return returnValue;
                 }
                 catch (AccessViolationException e)
                 {
@@ -642,14 +642,14 @@ namespace NativeInterop
             {
                 try
                 {
-                    int _SystemInt32;
-                    _SystemInt32 = 0;
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    int returnValue;
+                    returnValue = 0;
+                    GBError error;
+                    IntPtr errorMessage;
                     // The data output is valid only when the call returns normally.
-                    _SystemInt32 = newLinkClassificationQueryStreetLinkRouteClass.Invoke(linkId, rectangle, out data, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
-                    return _SystemInt32;
+                    returnValue = newLinkClassificationQueryStreetLinkRouteClass.Invoke(linkId, rectangle, out data, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
+                    return returnValue;
                 }
                 catch (AccessViolationException e)
                 {
@@ -669,16 +669,16 @@ namespace NativeInterop
             {
                 try
                 {
-                    IntPtr _SystemIntPtr;
-                    _SystemIntPtr = default(IntPtr);
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr2;
+                    IntPtr returnValue;
+                    returnValue = default(IntPtr);
+                    GBError error;
+                    IntPtr errorMessage;
                     // The new native routing handle belongs to the caller, who must release it
                     // with DeleteRouting. The second output is the error message pointer, kept
                     // apart from the returned handle.
-                    _SystemIntPtr = createRouting.Invoke(out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr2);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr2);
-                    return _SystemIntPtr;
+                    returnValue = createRouting.Invoke(out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
+                    return returnValue;
                 }
                 catch (AccessViolationException e)
                 {
@@ -698,12 +698,12 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // This deletes the native routing object. The handle must not be used again
                     // after this call, even by RoutingClearNetwork.
-                    deleteRouting.Invoke(handle, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    deleteRouting.Invoke(handle, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -724,12 +724,12 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // This clears the loaded network but leaves the handle itself alive, unlike
                     // DeleteRouting.
-                    routingClearNetwork.Invoke(handle, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingClearNetwork.Invoke(handle, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
@@ -750,14 +750,14 @@ namespace NativeInterop
             {
                 try
                 {
-                    GBError _ZennetiaSyraLorInternalGBError;
-                    IntPtr _SystemIntPtr;
+                    GBError error;
+                    IntPtr errorMessage;
                     // If the native side stores this callback for later link-done notifications,
                     // the caller must keep the delegate reachable until it is replaced or the
                     // handle is deleted. Otherwise it could be collected while native code still
                     // holds it.
-                    routingSetOnLinkDone.Invoke(handle, callback, out _ZennetiaSyraLorInternalGBError, out _SystemIntPtr);
-                    ErrorHandler.ThrowForError(_ZennetiaSyraLorInternalGBError, _SystemIntPtr);
+                    routingSetOnLinkDone.Invoke(handle, callback, out error, out errorMessage);
+                    ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
                 catch (AccessViolationException e)
