@@ -405,10 +405,9 @@ namespace NativeInterop
                     // ulong data pinned and at least linkCount elements long for the whole call.
                     // linkCount is the number of elements, not bytes; for example, 3 links means 24
                     // bytes.
-                    void* _SystemVoidPtr = (void*)links;
                     GBError error;
                     IntPtr errorMessage;
-                    routingSetBondedLinks.Invoke(handle, _SystemVoidPtr, linkCount, out error, out errorMessage);
+                    routingSetBondedLinks.Invoke(handle, links, linkCount, out error, out errorMessage);
                     ErrorHandler.ThrowForError(error, errorMessage);
                     return;
                 }
