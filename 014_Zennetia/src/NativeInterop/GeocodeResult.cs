@@ -112,28 +112,28 @@ internal class MatchScore
 			default:
 				return 0.0;
 			case Rank.Rank2:
-				return (double)this.Distance * UnitWeight;
+				return this.Distance * UnitWeight;
 			case Rank.Rank1:
 			{
 				// Each unit up to 8 costs 0.05, and units past 8 add less than one more 0.05 in
 				// total. Distance 8 gives 0.40, distance 10 gives 0.40 + (1 - 1/2) * 0.05 = 0.425.
-				double num = (double)System.Math.Min(MaxComparedChars, this.Distance) * FuzzyWeight;
+				double num = System.Math.Min(MaxComparedChars, this.Distance) * FuzzyWeight;
 				if (this.Distance > MaxComparedChars)
 				{
-					num += (1.0 - 1.0 / (double)(this.Distance - MaxComparedChars)) * FuzzyWeight;
+					num += (1.0 - 1.0 / (this.Distance - MaxComparedChars)) * FuzzyWeight;
 				}
 				return num;
 			}
 			case Rank.Rank3:
-				return (double)this.Distance * PartialWeight;
+				return this.Distance * PartialWeight;
 			case Rank.Rank4:
-				return (double)this.Distance * DoubleWeight;
+				return this.Distance * DoubleWeight;
 			case Rank.Rank6:
-				return (double)this.Distance * AbbreviationWeight;
+				return this.Distance * AbbreviationWeight;
 			case Rank.Rank7:
-				return (double)this.Distance * SynonymWeight;
+				return this.Distance * SynonymWeight;
 			case Rank.Rank8:
-				return (double)this.Distance * TransposeWeight;
+				return this.Distance * TransposeWeight;
 			}
 		}
 	}
