@@ -52,8 +52,8 @@ namespace NativeInterop {
 		}
 
 		private void WriteHeader(System.IO.BinaryWriter writer, Zennetia.SyraLor.Geocoding.LocationTrieWriting.LocationTrie trie) {
-			writer.Write((byte)0x00);
-			writer.Write((byte)0x01);
+			writer.Write(HeaderMarker);
+			writer.Write(FormatVersion);
 			// NodesOffset is the absolute start of the node section: string table length plus the
 			// 8-byte header.
 			writer.Write(NodesOffset);
@@ -79,7 +79,7 @@ namespace NativeInterop {
 
 		private uint NodesOffset {
 			get {
-				return (uint)(stringTable.Length + 0x08);
+				return (uint)stringTable.Length + HeaderSize;
 			}
 		}
 
@@ -129,7 +129,7 @@ namespace NativeInterop {
 						// right after the 8-byte header: marker byte, version byte, the 4-byte
 						// NodesOffset and 2-byte flags. Because of that, a shared name never gets
 						// offset 0, and NameCount 0 is free to mean "inline label".
-						edge.NameCount = (uint)buffer.Position + 0x08u;
+						edge.NameCount = (uint)buffer.Position + HeaderSize;
 						offsets[edge.name] = edge.NameCount;
 						buffer.Write(bytes, 0, bytes.Length);
 					}
@@ -147,7 +147,7 @@ namespace NativeInterop {
 			byte[] data = buffer.GetBuffer();
 			long index = IndexOf(data, (int)buffer.Length, bytes);
 			if (index >= 0L) {
-				offset = (uint)index + 0x08u;
+				offset = (uint)index + HeaderSize;
 				return true;
 			}
 			return false;
@@ -243,7 +243,7 @@ namespace NativeInterop {
 				// stream position differs, so this sizing must follow the exact write order:
 				// header, edges, terminals, then child nodes depth-first.
 				branch.Revision = offset;
-				uint end = offset + 0x02u;
+				uint end = offset + ChildCountSize;
 				foreach (StreetNameNode edge in branch.Edges) {
 					end = LocationTrieFileWriter.EdgeWriter.CalculateEdgeSize(end, edge);
 				}
