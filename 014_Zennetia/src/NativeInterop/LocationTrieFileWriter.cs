@@ -452,7 +452,7 @@ namespace NativeInterop {
 				}
 				// Nodes deeper than maxDepth are written flat, with all descendant offsets
 				// collected into one list and no child entries.
-				writeFullTree = (writeFullTree && !((long)node.Hash.Depth > (long)maxDepth));
+				writeFullTree = (writeFullTree && !(node.Hash.Depth > maxDepth));
 				System.Collections.Generic.List<uint> offsets = writeFullTree ? node.Offsets : CollectOffsets(node);
 				bool hasChildren = writeFullTree && node.Children != null && node.Children.Count > 0;
 				for (int i = 0; i < offsets.Count; i++) {
@@ -502,7 +502,7 @@ namespace NativeInterop {
 
 			public static uint CalculateLocationTreeNodeSize(uint offset, LocationTreeNode node, bool writeFullTree, bool includeNumberRange, bool markLastEntry, int maxDepth) {
 				node.Revision = offset;
-				writeFullTree = (writeFullTree && !((long)node.Hash.Depth > (long)maxDepth));
+				writeFullTree = (writeFullTree && !(node.Hash.Depth > maxDepth));
 				System.Collections.Generic.List<uint> offsets = writeFullTree ? node.Offsets : CollectOffsets(node);
 				// Size is 4 bytes per offset, 8 bytes per child (hash and offset), 4 more bytes
 				// per child when a number range is included, and a 4-byte terminator unless
