@@ -430,7 +430,7 @@ namespace NativeInterop {
 				return end;
 			}
 
-			public static bool IsBelowFullTreeThreshold(int offsetCount, Zennetia.SyraLor.Geocoding.LocationTrieWriting.LocationTrie trie) {
+			public static bool ReachesFullTreeThreshold(int offsetCount, Zennetia.SyraLor.Geocoding.LocationTrieWriting.LocationTrie trie) {
 				// A negative threshold disables the full-tree rule.
 				return trie.FullLocationTreeOffsetCountThreshold >= 0 && offsetCount >= trie.FullLocationTreeOffsetCountThreshold;
 			}

@@ -82,7 +82,7 @@ namespace Zennetia.SyraLor.Geocoding.LocationTrieWriting
         /// </summary>
         public bool ShouldWriteFullLocationTree(int offsetCount)
         {
-            return LocationTrieFileWriter.LeafWriter.IsBelowFullTreeThreshold(offsetCount, this);
+            return LocationTrieFileWriter.LeafWriter.ReachesFullTreeThreshold(offsetCount, this);
         }
 
         /// <summary>
