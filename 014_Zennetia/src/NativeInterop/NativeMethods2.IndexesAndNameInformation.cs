@@ -22,12 +22,12 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				getStreetBasenames.Invoke(feature, ref names, out error, out data);
-				// The error code and its data pointer are always handed back together, and
+				IntPtr errorMessage;
+				getStreetBasenames.Invoke(feature, ref names, out error, out errorMessage);
+				// The error code and its message pointer are always handed back together, and
 				// ThrowForError is the only place that turns a native failure into an exception; a
 				// call that skipped it would ignore native errors silently.
-				ErrorHandler.ThrowForError(error, data);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				// A fresh AccessViolationException is thrown instead of a bare rethrow so callers
@@ -43,9 +43,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				enableFilePageCache.Invoke(out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				enableFilePageCache.Invoke(out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -58,9 +58,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				pageCacheRecreateStaticStreetPageCache.Invoke(out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				pageCacheRecreateStaticStreetPageCache.Invoke(out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -73,9 +73,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				gbPagerDestroyPagerCache.Invoke(out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				gbPagerDestroyPagerCache.Invoke(out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -88,9 +88,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				IntPtr result = openBKTree.Invoke(fileName, fileNo, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				IntPtr result = openBKTree.Invoke(fileName, fileNo, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 				return result;
 			}
 			catch (AccessViolationException ex) {
@@ -104,9 +104,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				queryBKTree.Invoke(bkTree, text, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				queryBKTree.Invoke(bkTree, text, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -119,9 +119,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				closeBKTree.Invoke(handle, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				closeBKTree.Invoke(handle, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -134,9 +134,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				IntPtr result = getBKResultIterator.Invoke(handle, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				IntPtr result = getBKResultIterator.Invoke(handle, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 				return result;
 			}
 			catch (AccessViolationException ex) {
@@ -150,9 +150,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				int result = bkResultIteratorMoveNext.Invoke(iterator, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				int result = bkResultIteratorMoveNext.Invoke(iterator, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 				return result;
 			}
 			catch (AccessViolationException ex) {
@@ -166,9 +166,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				bkResultGetResult.Invoke(iterator, out text, out itemCount, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				bkResultGetResult.Invoke(iterator, out text, out itemCount, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -181,9 +181,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				bkResultGetResultItems.Invoke(iterator, buffer, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				bkResultGetResultItems.Invoke(iterator, buffer, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -196,9 +196,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				freeBKResultIterator.Invoke(iterator, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				freeBKResultIterator.Invoke(iterator, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -211,9 +211,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				IntPtr result = ddgcSplitChars.Invoke(out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				IntPtr result = ddgcSplitChars.Invoke(out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 				return result;
 			}
 			catch (AccessViolationException ex) {
@@ -227,9 +227,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				stripAccentsUtf32.Invoke(source, destination, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				stripAccentsUtf32.Invoke(source, destination, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -242,9 +242,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				int result = getGlobalWaitingThreadsCount.Invoke(out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				int result = getGlobalWaitingThreadsCount.Invoke(out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 				return result;
 			}
 			catch (AccessViolationException ex) {
@@ -262,9 +262,9 @@ namespace NativeInterop
 				// fixed block, so the native call must not keep the pointer after it returns.
 				fixed (byte* bytes = Encoding.UTF8.GetBytes(path + "\0")) {
 					GBError error;
-					IntPtr data;
-					setLoggingFolder.Invoke(bytes, out error, out data);
-					ErrorHandler.ThrowForError(error, data);
+					IntPtr errorMessage;
+					setLoggingFolder.Invoke(bytes, out error, out errorMessage);
+					ErrorHandler.ThrowForError(error, errorMessage);
 				}
 			}
 			catch (AccessViolationException ex) {
@@ -278,9 +278,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				int result = deleteHBITMAP.Invoke(bitmap, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				int result = deleteHBITMAP.Invoke(bitmap, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 				return result;
 			}
 			catch (AccessViolationException ex) {
@@ -294,9 +294,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				blit.Invoke(source, destination, width, height, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				blit.Invoke(source, destination, width, height, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -312,9 +312,9 @@ namespace NativeInterop
 				// passed by reference because the native call may replace the handle.
 				fixed (byte* bytes = Encoding.UTF8.GetBytes(text + "\0")) {
 					GBError error;
-					IntPtr data;
-					syraLorCreateIndexDirect.Invoke(ref index, bytes, out error, out data);
-					ErrorHandler.ThrowForError(error, data);
+					IntPtr errorMessage;
+					syraLorCreateIndexDirect.Invoke(ref index, bytes, out error, out errorMessage);
+					ErrorHandler.ThrowForError(error, errorMessage);
 				}
 			}
 			catch (AccessViolationException ex) {
@@ -328,9 +328,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				int result = buildStreetsIndex.Invoke(out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				int result = buildStreetsIndex.Invoke(out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 				return result;
 			}
 			catch (AccessViolationException ex) {
@@ -344,9 +344,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				getAllocatorInformation.Invoke(callback, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				getAllocatorInformation.Invoke(callback, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -359,9 +359,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				getTrackedAllocs.Invoke(callback, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				getTrackedAllocs.Invoke(callback, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -374,9 +374,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				getLinkExtraData.Invoke(street, linkNo, out extraInfo, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				getLinkExtraData.Invoke(street, linkNo, out extraInfo, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -389,9 +389,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				loadPng.Invoke(fileName, out width, out height, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				loadPng.Invoke(fileName, out width, out height, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -404,9 +404,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				inflatePngGdi.Invoke(fileName, out width, out height, out bitmap, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				inflatePngGdi.Invoke(fileName, out width, out height, out bitmap, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -419,9 +419,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				inflatePngRaw.Invoke(fileName, out width, out height, out bitmap, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				inflatePngRaw.Invoke(fileName, out width, out height, out bitmap, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -434,9 +434,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				IntPtr result = syraLorUtilSanityCheckStructUnpacking.Invoke(out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				IntPtr result = syraLorUtilSanityCheckStructUnpacking.Invoke(out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 				return result;
 			}
 			catch (AccessViolationException ex) {
@@ -450,9 +450,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				IntPtr result = createNameInformation.Invoke(fileNo, rawOffset, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				IntPtr result = createNameInformation.Invoke(fileNo, rawOffset, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 				return result;
 			}
 			catch (AccessViolationException ex) {
@@ -466,9 +466,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				deleteNameInformation.Invoke(nameInformation, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				deleteNameInformation.Invoke(nameInformation, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -481,9 +481,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				getMoreNameInformation.Invoke(nameInformation, out info, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				getMoreNameInformation.Invoke(nameInformation, out info, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -496,9 +496,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				getNormalizedString.Invoke(fileNo, input, output, outputLength, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				getNormalizedString.Invoke(fileNo, input, output, outputLength, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);
@@ -511,9 +511,9 @@ namespace NativeInterop
 				throw Settings.LoadError;
 			try {
 				GBError error;
-				IntPtr data;
-				getNormalizedStringSet.Invoke(fileNo, input, output, outputLength, out error, out data);
-				ErrorHandler.ThrowForError(error, data);
+				IntPtr errorMessage;
+				getNormalizedStringSet.Invoke(fileNo, input, output, outputLength, out error, out errorMessage);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ex) {
 				throw new AccessViolationException(ex.Message);

@@ -25,15 +25,15 @@ namespace NativeInterop
 			try
 			{
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				gbFreeUp(
 					mapper, mode,
-					out error, out additionalData
+					out error, out errorMessage
 				);
 				// The native routine reports failure through the out parameters rather than by
 				// throwing. The error code and its additional data are turned into a managed
 				// exception here. If nothing throws, the call is treated as successful.
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ave)
 			{
@@ -54,12 +54,12 @@ namespace NativeInterop
 			try
 			{
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				gbFreeVectorMapper(
 					mapper, disposing,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ave)
 			{
@@ -76,12 +76,12 @@ namespace NativeInterop
 			try
 			{
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				gbFreeUpVectorMapper(
 					mapper, mode,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ave)
 			{
@@ -97,12 +97,12 @@ namespace NativeInterop
 			try
 			{
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				gbDoBlt(
 					hwnd, mapper,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ave)
 			{
@@ -119,16 +119,16 @@ namespace NativeInterop
 			{
 				IntPtr result = default(IntPtr);
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				// The length is passed separately from the array, so it must not exceed
 				// data.Length. Native code cannot see the managed array bounds.
 				result = syraLorVMCreate(
 					data, length,
-					out error, out additionalData
+					out error, out errorMessage
 				);
 				// The handle is returned only after the error check passes. On failure the
 				// exception propagates and the caller never receives a handle.
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 
 				return result;
 			}
@@ -146,13 +146,13 @@ namespace NativeInterop
 			try
 			{
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				// After this call the handle must not be passed to any other wrapper.
 				syraLorVMDestroy(
 					handle,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ave)
 			{
@@ -169,12 +169,12 @@ namespace NativeInterop
 			{
 				IntPtr result = default(IntPtr);
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				result = syraLorVMGetTimeMeasurements(
 					handle,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 
 				return result;
 			}
@@ -193,12 +193,12 @@ namespace NativeInterop
 			{
 				int count = 0;
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				count = syraLorWarningCount(
 					handle,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 
 				return count;
 			}
@@ -219,12 +219,12 @@ namespace NativeInterop
 				// by native code, not by this wrapper.
 				char** result = default(char**);
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				result = syraLorGetWarnings(
 					handle,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 
 				return result;
 			}
@@ -242,15 +242,15 @@ namespace NativeInterop
 			try
 			{
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				// The delegate is handed to native code, which may invoke it after this call
 				// returns. A managed reference to the delegate has to outlive that use, or the
 				// collector may reclaim it.
 				setGetPostcodeSplitterFunction(
 					callback,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ave)
 			{
@@ -273,13 +273,13 @@ namespace NativeInterop
 				fixed (byte* pathBytes = System.Text.Encoding.UTF8.GetBytes(path + "\x0"))
 				{
 					GBError error;
-					IntPtr additionalData;
+					IntPtr errorMessage;
 					// The returned file handle is meant to be closed with GBFSClose.
 					file = gbfsOpen(
 						pathBytes,
-						out error, out additionalData
+						out error, out errorMessage
 					);
-					ErrorHandler.ThrowForError(error, additionalData);
+					ErrorHandler.ThrowForError(error, errorMessage);
 				}
 				return file;
 			}
@@ -297,12 +297,12 @@ namespace NativeInterop
 			try
 			{
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				gbfsClose(
 					file,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ave)
 			{
@@ -319,15 +319,15 @@ namespace NativeInterop
 			{
 				uint value = 0;
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				// The buffer is a raw pointer, so it must hold at least count bytes. The returned
 				// value comes from the native read, and the caller uses it rather than assuming
 				// count.
 				value = gbfsRead(
 					file, buffer, count,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 
 				return value;
 			}
@@ -345,14 +345,14 @@ namespace NativeInterop
 			try
 			{
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				// The offset is unsigned, so this wrapper cannot express a negative offset. The
 				// meaning of origin is defined by the native routine.
 				gbfsSeek(
 					file, offset, origin,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ave)
 			{
@@ -369,12 +369,12 @@ namespace NativeInterop
 			{
 				uint value = 0;
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				value = gbfsTell(
 					file,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 
 				return value;
 			}
@@ -398,12 +398,12 @@ namespace NativeInterop
 				fixed (byte* pathBytes = System.Text.Encoding.UTF8.GetBytes(path + "\x0"))
 				{
 					GBError error;
-					IntPtr additionalData;
+					IntPtr errorMessage;
 					code = gbfsFileExists(
 						pathBytes,
-						out error, out additionalData
+						out error, out errorMessage
 					);
-					ErrorHandler.ThrowForError(error, additionalData);
+					ErrorHandler.ThrowForError(error, errorMessage);
 				}
 				return code;
 			}
@@ -422,12 +422,12 @@ namespace NativeInterop
 			{
 				IntPtr result = default(IntPtr);
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				result = pointAddressBinaryGetHeader(
 					binary,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 
 				return result;
 			}
@@ -446,12 +446,12 @@ namespace NativeInterop
 			{
 				IntPtr result = default(IntPtr);
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				result = pointAddressBinaryGetLinkRecord(
 					binary, linkId,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 
 				return result;
 			}
@@ -471,15 +471,15 @@ namespace NativeInterop
 			{
 				IntPtr result = default(IntPtr);
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				// The count and nextPageOffset values are written by native code. They are only
 				// meaningful when ThrowForError does not throw.
 				result = pointAddressBinaryGetLinkIds(
 					binary, startOffset, pageSize,
 					out count, out nextPageOffset,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 
 				return result;
 			}
@@ -498,15 +498,15 @@ namespace NativeInterop
 			try
 			{
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				// Both item pointers point into native memory, and the two counts give their
 				// lengths. None of the four values is meaningful once an exception is thrown.
 				pointAddressBinaryGetAddressTrieLevel(
 					binary, startOffset,
 					out valueCount, out childCount, out values, out children,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ave)
 			{
@@ -523,14 +523,14 @@ namespace NativeInterop
 			{
 				int count = 0;
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				// The byte array is marshalled for the duration of this call only. Native code
 				// must not keep a pointer to it afterwards.
 				count = pointAddressBinaryIsPossibleStreetNumber(
 					binary, repository, streetNumber,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 
 				return count;
 			}
@@ -549,11 +549,11 @@ namespace NativeInterop
 			{
 				uint value = 0;
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				value = syraLorGetVersion(
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 
 				return value;
 			}
@@ -571,14 +571,14 @@ namespace NativeInterop
 			try
 			{
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				// The delegate passed to native code here must stay referenced on the managed side
 				// for as long as native code may call it.
 				initLogFunction(
 					callback,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ave)
 			{
@@ -594,14 +594,14 @@ namespace NativeInterop
 			try
 			{
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				// The extractor delegate is passed to native code in the same way, so it needs a
 				// live managed reference while native code can still invoke it.
 				registerStackExtractor(
 					extractor,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ave)
 			{
@@ -618,14 +618,14 @@ namespace NativeInterop
 			{
 				IntPtr ranges = default(IntPtr);
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				// The returned ranges pointer is meant to be released with
 				// SyraLorQueryAddressRangesCleanup.
 				ranges = syraLorQueryAddressRanges(
 					featureInfo,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 
 				return ranges;
 			}
@@ -643,12 +643,12 @@ namespace NativeInterop
 			try
 			{
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				syraLorQueryAddressRangesCleanup(
 					ranges,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ave)
 			{
@@ -664,14 +664,14 @@ namespace NativeInterop
 			try
 			{
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				// The time zone is passed by reference, so native code may read it and also update
 				// it. offsetSeconds is only valid when no exception is thrown.
 				getOffsetSeconds(
 					ref timeZone, time, out offsetSeconds,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ave)
 			{
@@ -687,14 +687,14 @@ namespace NativeInterop
 			try
 			{
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				// The time zone out value is filled by native code for the given file and time zone
 				// number. It is only meaningful if the error check passes.
 				syraLorTimeZoneGetTimeZoneDetails(
 					fileNo, timeZoneNumber, out timeZone,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ave)
 			{
@@ -712,16 +712,16 @@ namespace NativeInterop
 			{
 				IntPtr result = default(IntPtr);
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				// length is the number of points read and must stay within points.Length, because
 				// native code reads the array directly. argb is the line colour. The returned
 				// renderer is meant to be released with DeleteNativeLineRenderer.
 				result = makeNativeLineRenderer(
 					points, length, argb,
 					width, ref properties,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 
 				return result;
 			}
@@ -739,12 +739,12 @@ namespace NativeInterop
 			try
 			{
 				GBError error;
-				IntPtr additionalData;
+				IntPtr errorMessage;
 				deleteNativeLineRenderer(
 					renderer,
-					out error, out additionalData
+					out error, out errorMessage
 				);
-				ErrorHandler.ThrowForError(error, additionalData);
+				ErrorHandler.ThrowForError(error, errorMessage);
 			}
 			catch (AccessViolationException ave)
 			{
