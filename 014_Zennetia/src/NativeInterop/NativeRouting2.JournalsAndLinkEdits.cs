@@ -127,7 +127,7 @@ namespace NativeInterop
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static void RoutingReplayJournal(System.IntPtr routingHandle, System.IntPtr strategy, out int count, System.IntPtr result)
+        internal static void RoutingReplayJournal(System.IntPtr routingHandle, System.IntPtr strategy, out int stopCount, System.IntPtr cancelHandle)
         {
             if (Zennetia.SyraLor.Settings.LoadError == null)
             {
@@ -135,11 +135,10 @@ namespace NativeInterop
                 {
                     Zennetia.SyraLor.Internal.GBError error;
                     System.IntPtr errorInfo;
-                    // count is an out parameter, and the native call is what assigns it. This
-                    // satisfies definite assignment, so the wrapper itself never writes it. The
-                    // result pointer is passed through unchanged; the caller owns the memory it
-                    // points to.
-                    routingReplayJournal(routingHandle, strategy, out count, result, out error, out errorInfo);
+                    // stopCount is an out parameter, and the native call is what assigns it. This
+                    // satisfies definite assignment, so the wrapper itself never writes it. The cancel
+                    // handle is passed through unchanged; the caller owns the memory it points to.
+                    routingReplayJournal(routingHandle, strategy, out stopCount, cancelHandle, out error, out errorInfo);
                     ErrorHandler.ThrowForError(error, errorInfo);
                 }
                 catch (System.AccessViolationException ex)
@@ -211,7 +210,7 @@ namespace NativeInterop
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static void RoutingEndJournal(System.IntPtr routingHandle, System.IntPtr journal, int count)
+        internal static void RoutingEndJournal(System.IntPtr routingHandle, System.IntPtr fullStops, int stopCount)
         {
             if (Zennetia.SyraLor.Settings.LoadError == null)
             {
@@ -219,9 +218,9 @@ namespace NativeInterop
                 {
                     Zennetia.SyraLor.Internal.GBError error;
                     System.IntPtr errorInfo;
-                    // journal and count are passed together. count should describe the memory
-                    // behind journal.
-                    routingEndJournal(routingHandle, journal, count, out error, out errorInfo);
+                    // fullStops and stopCount are passed together. stopCount should describe the
+                    // memory behind fullStops.
+                    routingEndJournal(routingHandle, fullStops, stopCount, out error, out errorInfo);
                     ErrorHandler.ThrowForError(error, errorInfo);
                 }
                 catch (System.AccessViolationException ex)
@@ -556,7 +555,7 @@ namespace NativeInterop
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static void LinkClassifierClassify(Zennetia.SyraLor.Internal.LinkClassifierParams parameters, int count, uint[] classes)
+        internal static void LinkClassifierClassify(Zennetia.SyraLor.Internal.LinkClassifierParams parameters, int radiusCount, uint[] radii)
         {
             if (Zennetia.SyraLor.Settings.LoadError == null)
             {
@@ -564,9 +563,9 @@ namespace NativeInterop
                 {
                     Zennetia.SyraLor.Internal.GBError error;
                     System.IntPtr errorInfo;
-                    // count is passed separately from the array. Keep it no larger than
-                    // classes.Length, because the native side cannot see the managed length.
-                    linkClassifierClassify(parameters, count, classes, out error, out errorInfo);
+                    // radiusCount is passed separately from the array. Keep it no larger than
+                    // radii.Length, because the native side cannot see the managed length.
+                    linkClassifierClassify(parameters, radiusCount, radii, out error, out errorInfo);
                     ErrorHandler.ThrowForError(error, errorInfo);
                 }
                 catch (System.AccessViolationException ex)
@@ -668,7 +667,7 @@ namespace NativeInterop
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static void UtilsRTreeIdxToWKT(string fileName, uint index)
+        internal static void UtilsRTreeIdxToWKT(string fileName, uint repositoryId)
         {
             if (Zennetia.SyraLor.Settings.LoadError == null)
             {
@@ -681,7 +680,7 @@ namespace NativeInterop
                     {
                         Zennetia.SyraLor.Internal.GBError error;
                         System.IntPtr errorInfo;
-                        utilsRTreeIdxToWKT(fileNameBytes, index, out error, out errorInfo);
+                        utilsRTreeIdxToWKT(fileNameBytes, repositoryId, out error, out errorInfo);
                         ErrorHandler.ThrowForError(error, errorInfo);
                     }
                 }
@@ -700,7 +699,7 @@ namespace NativeInterop
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static void SetAllowedVehicleTypes(System.IntPtr strategy, uint index, Zennetia.SyraLor.Routing.VehicleType vehicleType)
+        internal static void SetAllowedVehicleTypes(System.IntPtr strategy, uint functionalClass, Zennetia.SyraLor.Routing.VehicleType vehicleType)
         {
             if (Zennetia.SyraLor.Settings.LoadError == null)
             {
@@ -708,9 +707,9 @@ namespace NativeInterop
                 {
                     Zennetia.SyraLor.Internal.GBError error;
                     System.IntPtr errorInfo;
-                    // index is passed through unchecked. Any range rule for it is enforced only by
-                    // the native side, and its error is reported through ThrowForError.
-                    routingStrategySetAllowedVehicleTypes(strategy, index, vehicleType, out error, out errorInfo);
+                    // functionalClass is passed through unchecked. Any range rule for it is enforced
+                    // only by the native side, and its error is reported through ThrowForError.
+                    routingStrategySetAllowedVehicleTypes(strategy, functionalClass, vehicleType, out error, out errorInfo);
                     ErrorHandler.ThrowForError(error, errorInfo);
                 }
                 catch (System.AccessViolationException ex)
@@ -728,7 +727,7 @@ namespace NativeInterop
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static void GetAllowedVehicleTypes(System.IntPtr strategy, uint index, out Zennetia.SyraLor.Routing.VehicleType vehicleType)
+        internal static void GetAllowedVehicleTypes(System.IntPtr strategy, uint functionalClass, out Zennetia.SyraLor.Routing.VehicleType vehicleType)
         {
             if (Zennetia.SyraLor.Settings.LoadError == null)
             {
@@ -738,7 +737,7 @@ namespace NativeInterop
                     System.IntPtr errorInfo;
                     // vehicleType is assigned by the native call even when an error code follows.
                     // If ThrowForError throws, the caller sees only the exception.
-                    routingStrategyGetAllowedVehicleTypes(strategy, index, out vehicleType, out error, out errorInfo);
+                    routingStrategyGetAllowedVehicleTypes(strategy, functionalClass, out vehicleType, out error, out errorInfo);
                     ErrorHandler.ThrowForError(error, errorInfo);
                 }
                 catch (System.AccessViolationException ex)
