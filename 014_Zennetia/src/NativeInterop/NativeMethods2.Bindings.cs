@@ -157,12 +157,8 @@ namespace NativeInterop
         static SyraLorQueryCustomPolygonsOffsetsDelegate syraLorQueryCustomPolygonsOffsets;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryCustomLinesOffsets", CallingConvention = CallingConvention.Cdecl)]
         static SyraLorQueryCustomLinesOffsetsDelegate syraLorQueryCustomLinesOffsets;
-        /// <summary>
-        /// This field's delegate type name does not follow the pattern of its neighbouring Offsets
-        /// entries. What gets bound is decided by the type's signature, not by its name.
-        /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryCustomPointsOffsets", CallingConvention = CallingConvention.Cdecl)]
-        static CompressTableDelegate syraLorQueryCustomPointsOffsets;
+        static SyraLorQueryCustomPointsOffsetsDelegate syraLorQueryCustomPointsOffsets;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryRampEnds", CallingConvention = CallingConvention.Cdecl)]
         static SyraLorQueryRampEndsDelegate syraLorQueryRampEnds;
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorQueryConstraintsAtPoint", CallingConvention = CallingConvention.Cdecl)]
@@ -256,8 +252,7 @@ namespace NativeInterop
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorVMCreate", CallingConvention = CallingConvention.Cdecl)]
         static SyraLorVMCreateDelegate syraLorVMCreate;
         /// <summary>
-        /// This entry is the partner of syraLorVMCreate. syraLorVMInit is declared further down
-        /// under a delegate type with an unrelated name.
+        /// This entry is the partner of syraLorVMCreate. syraLorVMInit is declared further down.
         /// </summary>
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorVMDestroy", CallingConvention = CallingConvention.Cdecl)]
         static DestroyVmDelegate syraLorVMDestroy;
@@ -423,7 +418,7 @@ namespace NativeInterop
         static DisposeWordLevenshtein freeWordLevenshtein;
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SyraLorVMInit", CallingConvention = CallingConvention.Cdecl)]
-        static ApplyLayerOverlay syraLorVMInit;
+        static SyraLorVMInitDelegate syraLorVMInit;
         [NativeLibrary("syralor", EntryPoint = "_interop_SetBufferedReadsDisabled", CallingConvention = CallingConvention.Cdecl)]
         static SetBufferedReadsDisabledDelegate setBufferedReadsDisabled;
         /// <summary>

@@ -57,7 +57,7 @@ namespace NativeInterop
         /// until native code can no longer invoke it. The int array is marshaled by the runtime for
         /// the duration of the call only.
         /// </summary>
-        private delegate void ApplyLayerOverlay([TypeName("MdlVm*")] IntPtr hVM, int[] values, [MarshalSpec(UnmanagedType.FunctionPtr)] PixelBlendCallback layerOverlayDel, float displayScale, out Zennetia.SyraLor.Internal.GBError delegateError, out IntPtr delegateErrorMessage);
+        private delegate void SyraLorVMInitDelegate([TypeName("MdlVm*")] IntPtr hVM, int[] values, [MarshalSpec(UnmanagedType.FunctionPtr)] PixelBlendCallback layerOverlayDel, float displayScale, out Zennetia.SyraLor.Internal.GBError delegateError, out IntPtr delegateErrorMessage);
 
         private delegate void GetLinkSpeedLimit(Zennetia.SyraLor.FeatureInfo streetOffset, uint linkno, int forwards, Zennetia.SyraLor.Routing.VehicleSpec spec, [TypeName("SyraLor::SpeedLimits::RegionalSpeedLimits*")] IntPtr regionalSpeedLimits, [TypeName("OS_TIME_T")] long time, out double speed, out Zennetia.SyraLor.SpeedUnit units, out Zennetia.SyraLor.Routing.SpeedLimitSource source, out Zennetia.SyraLor.Internal.GBError delegateError, out IntPtr delegateErrorMessage);
 

@@ -60,7 +60,7 @@ namespace NativeInterop
         private delegate int FindStreetNumberDelegate([TypeName("Allocator*")] IntPtr alloc, [TypeName("IRepository*")] IntPtr repos, [TypeName("utf8char*")] byte[] streetNumber, out GBError delegateError, out IntPtr delegateErrorMessage);
         private delegate void GbPagerDestroyPagerCacheDelegate(out GBError delegateError, out IntPtr delegateErrorMessage);
         private delegate void ForEachFeatureDelegate(PostcodeLookup.NativeLookupCallback func, out GBError delegateError, out IntPtr delegateErrorMessage);
-        private unsafe delegate void CompressTableDelegate([TypeName("QueryHandle*")] out IntPtr handle, [TypeName("LinkedList<NativeFeature*>*")] out IntPtr results, byte* _table, uint fileNum, uint[] offsets, int count, [TypeName("const int *")] IntPtr cancelHandle, out GBError delegateError, out IntPtr delegateErrorMessage);
+        private unsafe delegate void SyraLorQueryCustomPointsOffsetsDelegate([TypeName("QueryHandle*")] out IntPtr handle, [TypeName("LinkedList<NativeFeature*>*")] out IntPtr results, byte* _table, uint fileNum, uint[] offsets, int count, [TypeName("const int *")] IntPtr cancelHandle, out GBError delegateError, out IntPtr delegateErrorMessage);
         private delegate void DisposeMapDelegate([TypeName("gbvectormap_t*")] IntPtr map, bool disposing, out GBError delegateError, out IntPtr delegateErrorMessage);
         private delegate void FreeMapUpDelegate([TypeName("gbvectormap_t*")] IntPtr mapper, MapperFreeUpMode freeUpMode, out GBError delegateError, out IntPtr delegateErrorMessage);
         private delegate void GBFSSeekDelegate([TypeName("GBFSFileHandle*")] IntPtr file, uint amount, int from, out GBError delegateError, out IntPtr delegateErrorMessage);
