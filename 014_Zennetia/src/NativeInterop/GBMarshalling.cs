@@ -7,6 +7,9 @@ namespace NativeInterop
 {
 	#region Native Label Helpers
 
+	/// <summary>
+	/// Paired getters and setters for both pixel points and geographic locations, plus a name.
+	/// </summary>
 	interface IRouteDataSource
 	{
 		string GetName();
