@@ -1,4 +1,0 @@
-using Zennetia.SyraLor.Internal;
-namespace Zennetia.SyraLor.GeoFence
-{
-}
