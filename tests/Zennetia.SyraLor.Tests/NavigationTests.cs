@@ -30,7 +30,7 @@ namespace Zennetia.SyraLor.Tests
             var bundle = new DirectoryMessagesBundle(LangsPath, "lang.xml", "de-AT", false);
             var set = new BundleAnnouncementSet { Messages = bundle };
             Instruction turn = set.CreateInstruction();
-            turn.type = RoadClassKind.Class7;
+            turn.type = InstructionKind.Turn;
             turn.units = UnitSystem.Metric;
 
             turn.dist = 200;

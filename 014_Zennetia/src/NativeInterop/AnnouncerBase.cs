@@ -50,7 +50,7 @@ namespace NativeInterop
 			if (announceDistance)
 			{
 				distance = new int?((int)navigationEvent.GetDistance(Zennetia.SyraLor.DistanceUnit.METERS));
-				// Beyond the threshold, the instruction announces the event as upcoming (Class2)
+				// Beyond the threshold, the instruction announces the event as upcoming (Continue)
 				// and, for destinations or events whose distance is spoken, nothing more.
 				beyondThreshold = (distance.GetValueOrDefault() > upcomingThreshold && distance != null);
 			}
@@ -58,18 +58,18 @@ namespace NativeInterop
 			{
 				if (beyondThreshold)
 				{
-					instruction.type = RoadClassKind.Class2;
+					instruction.type = InstructionKind.Continue;
 				}
 				else if (navigationEvent.TurnDirection != default(TurnDirection))
 				{
-					instruction.type = RoadClassKind.Class6;
+					instruction.type = InstructionKind.DestinationSide;
 				}
 				else
 				{
-					instruction.type = RoadClassKind.Class5;
+					instruction.type = InstructionKind.Destination;
 				}
 				// The destination distance is attached only above 100 m, even when the upcoming
-				// class was chosen.
+				// kind was chosen.
 				if (distance != null && distance.GetValueOrDefault() > 100 && distance != null)
 				{
 					instruction.dist = distance;
@@ -82,20 +82,20 @@ namespace NativeInterop
 				// distance; distance stays null here when announceDistance is false.
 				if (navigationEvent.GetDistance(Zennetia.SyraLor.DistanceUnit.METERS) > 30.0)
 				{
-					instruction.type = navigationEvent.Dir.JustOffStreetAP ? RoadClassKind.Class8 : RoadClassKind.Class7;
+					instruction.type = navigationEvent.Dir.JustOffStreetAP ? InstructionKind.TurnAP : InstructionKind.Turn;
 					instruction.dist = distance;
 					return instruction;
 				}
-				RoadClassKind type;
+				InstructionKind type;
 				// Close departures use the route stop description when one exists, otherwise a
-				// generic departure class.
+				// generic departure kind.
 				if (AnnouncerBase.HasDepartureDescription(navigationEvent))
 				{
-					type = navigationEvent.Dir.JustOffStreetAP ? RoadClassKind.Class4 : RoadClassKind.Class3;
+					type = navigationEvent.Dir.JustOffStreetAP ? InstructionKind.DepartDescriptionAP : InstructionKind.DepartDescription;
 				}
 				else
 				{
-					type = RoadClassKind.Class10;
+					type = InstructionKind.Depart;
 				}
 				instruction.type = type;
 				return instruction;
@@ -113,7 +113,7 @@ namespace NativeInterop
 					distanceSet = true;
 					if (beyondThreshold)
 					{
-						instruction.type = RoadClassKind.Class2;
+						instruction.type = InstructionKind.Continue;
 						return instruction;
 					}
 				}
@@ -137,25 +137,25 @@ namespace NativeInterop
 			case DirectionType.Turn:
 			case DirectionType.Bear:
 			case DirectionType.Sharp:
-				instruction.type = navigationEvent.Dir.JustOffStreetAP ? RoadClassKind.Class8 : RoadClassKind.Class7;
+				instruction.type = navigationEvent.Dir.JustOffStreetAP ? InstructionKind.TurnAP : InstructionKind.Turn;
 				break;
 			case DirectionType.GetInLane:
-				instruction.type = RoadClassKind.Class9;
+				instruction.type = InstructionKind.Lane;
 				break;
 			case DirectionType.RbExit:
 				// A null distance counts as far away, so the roundabout uses its far form unless
 				// the distance is known and at most 100 m.
 				if (distance == null || distance.GetValueOrDefault() > 100)
 				{
-					instruction.type = RoadClassKind.Class11;
+					instruction.type = InstructionKind.Roundabout;
 				}
 				else
 				{
-					instruction.type = RoadClassKind.Class12;
+					instruction.type = InstructionKind.RoundaboutExit;
 				}
 				break;
 			case DirectionType.FwEnter:
-				instruction.type = RoadClassKind.Class14;
+				instruction.type = InstructionKind.FreewayEnter;
 				break;
 			case DirectionType.FwExit:
 			{
@@ -163,11 +163,11 @@ namespace NativeInterop
 				string exitLetter;
 				if (AnnouncerBase.TryParseExitNumber(navigationEvent, out exitNumber, out exitLetter))
 				{
-					instruction.type = RoadClassKind.Class13;
+					instruction.type = InstructionKind.ExitNumber;
 				}
 				else
 				{
-					instruction.type = RoadClassKind.Class15;
+					instruction.type = InstructionKind.FreewayExit;
 				}
 				break;
 			}
@@ -177,21 +177,21 @@ namespace NativeInterop
 				string exitLetter;
 				if (AnnouncerBase.TryParseExitNumber(navigationEvent, out exitNumber, out exitLetter))
 				{
-					instruction.type = RoadClassKind.Class13;
+					instruction.type = InstructionKind.ExitNumber;
 				}
 				else
 				{
-					instruction.type = RoadClassKind.Class16;
+					instruction.type = InstructionKind.FreewayChange;
 				}
 				break;
 			}
 			case DirectionType.UTurn:
-				instruction.type = RoadClassKind.Class17;
+				instruction.type = InstructionKind.UTurn;
 				break;
 			}
 			// Direction types not handled above leave the default type, and then no instruction is
 			// returned.
-			if (instruction.type != default(RoadClassKind))
+			if (instruction.type != default(InstructionKind))
 			{
 				return instruction;
 			}

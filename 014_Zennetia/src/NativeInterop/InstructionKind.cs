@@ -1,29 +1,29 @@
 namespace NativeInterop
 {
     /// <summary>
-    /// Unknown is 0 for unset values; named classes run from 1 to 19 and their numbers are what
+    /// Unknown is 0 for unset values; named kinds run from 1 to 19 and their numbers are what
     /// gets exchanged.
     /// </summary>
-    internal enum RoadClassKind
+    internal enum InstructionKind
     {
         Unknown = 0,
         Class1 = 1,
-        Class2 = 2,
-        Class3 = 3,
-        Class4 = 4,
-        Class5 = 5,
-        Class6 = 6,
-        Class7 = 7,
-        Class8 = 8,
-        Class9 = 9,
-        Class10 = 10,
-        Class11 = 11,
-        Class12 = 12,
-        Class13 = 13,
-        Class14 = 14,
-        Class15 = 15,
-        Class16 = 16,
-        Class17 = 17,
+        Continue = 2,
+        DepartDescription = 3,
+        DepartDescriptionAP = 4,
+        Destination = 5,
+        DestinationSide = 6,
+        Turn = 7,
+        TurnAP = 8,
+        Lane = 9,
+        Depart = 10,
+        Roundabout = 11,
+        RoundaboutExit = 12,
+        ExitNumber = 13,
+        FreewayEnter = 14,
+        FreewayExit = 15,
+        FreewayChange = 16,
+        UTurn = 17,
         Class18 = 18,
         Class19 = 19,
     }

@@ -16,7 +16,7 @@ namespace Zennetia.SyraLor.Navigation.Announcements
         /// <summary>Units the distance is told in.</summary>
         internal UnitSystem units;
         /// <summary>Kind of the instruction; decides its phrase.</summary>
-        internal RoadClassKind type;
+        internal InstructionKind type;
         /// <summary>Distance to the movement in metres; null when it is not told.</summary>
         internal int? dist;
         /// <summary>Extra hint (end of street, traffic lights); null for none.</summary>
@@ -78,26 +78,26 @@ namespace Zennetia.SyraLor.Navigation.Announcements
         }
 
         /// <summary>The phrase id of an instruction kind.</summary>
-        internal static string GetPhrase(RoadClassKind kind)
+        internal static string GetPhrase(InstructionKind kind)
         {
             switch (kind)
             {
-                case RoadClassKind.Class2: return "gb_continue_instruction";
-                case RoadClassKind.Class3: return "gb_depart_description_instruction";
-                case RoadClassKind.Class4: return "gb_depart_description_AP_instruction";
-                case RoadClassKind.Class5: return "gb_destination_instruction";
-                case RoadClassKind.Class6: return "gb_destination_side_instruction";
-                case RoadClassKind.Class7: return "gb_turn_instruction";
-                case RoadClassKind.Class8: return "gb_turn_AP_instruction";
-                case RoadClassKind.Class9: return "gb_lane_instruction";
-                case RoadClassKind.Class10: return "gb_depart_instruction";
-                case RoadClassKind.Class11: return "gb_roundabout_instruction";
-                case RoadClassKind.Class12: return "gb_roundabout_exit_instruction";
-                case RoadClassKind.Class13: return "gb_exit_number_instruction";
-                case RoadClassKind.Class14: return "gb_freeway_enter_instruction";
-                case RoadClassKind.Class15: return "gb_freeway_exit_instruction";
-                case RoadClassKind.Class16: return "gb_freeway_change_instruction";
-                case RoadClassKind.Class17: return "gb_u_turn_instruction";
+                case InstructionKind.Continue: return "gb_continue_instruction";
+                case InstructionKind.DepartDescription: return "gb_depart_description_instruction";
+                case InstructionKind.DepartDescriptionAP: return "gb_depart_description_AP_instruction";
+                case InstructionKind.Destination: return "gb_destination_instruction";
+                case InstructionKind.DestinationSide: return "gb_destination_side_instruction";
+                case InstructionKind.Turn: return "gb_turn_instruction";
+                case InstructionKind.TurnAP: return "gb_turn_AP_instruction";
+                case InstructionKind.Lane: return "gb_lane_instruction";
+                case InstructionKind.Depart: return "gb_depart_instruction";
+                case InstructionKind.Roundabout: return "gb_roundabout_instruction";
+                case InstructionKind.RoundaboutExit: return "gb_roundabout_exit_instruction";
+                case InstructionKind.ExitNumber: return "gb_exit_number_instruction";
+                case InstructionKind.FreewayEnter: return "gb_freeway_enter_instruction";
+                case InstructionKind.FreewayExit: return "gb_freeway_exit_instruction";
+                case InstructionKind.FreewayChange: return "gb_freeway_change_instruction";
+                case InstructionKind.UTurn: return "gb_u_turn_instruction";
                 default: return "gb_instruction";
             }
         }

@@ -49,11 +49,11 @@ namespace Zennetia.SyraLor.Navigation.Announcements
                 {
                     switch (type)
                     {
-                        // For these road classes the distance is not spoken, and the instruction
+                        // For these kinds the distance is not spoken, and the instruction
                         // falls through to the qualifier checks.
-                        case RoadClassKind.Class2:
-                        case RoadClassKind.Class5:
-                        case RoadClassKind.Class6:
+                        case InstructionKind.Continue:
+                        case InstructionKind.Destination:
+                        case InstructionKind.DestinationSide:
                             break;
                         default:
                             {
