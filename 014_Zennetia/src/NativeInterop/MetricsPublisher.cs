@@ -21,25 +21,25 @@ namespace NativeInterop
         internal static void RegisterIncrement(MetricRegistry.BucketAction handler)
         {
             if (EngineLoaded)
-                NativeMethods3.RegisterCounterIncrementCallback(handler);
+                NativeMetricsCallbacks.RegisterCounterIncrementCallback(handler);
         }
 
         internal static void RegisterDecrement(MetricRegistry.BucketAction handler)
         {
             if (EngineLoaded)
-                NativeMethods3.RegisterCounterDecrementCallback(handler);
+                NativeMetricsCallbacks.RegisterCounterDecrementCallback(handler);
         }
 
         internal static void RegisterGauge(MetricRegistry.RecordHandler handler)
         {
             if (EngineLoaded)
-                NativeMethods3.RegisterGaugeCallback(handler);
+                NativeMetricsCallbacks.RegisterGaugeCallback(handler);
         }
 
         internal static void RegisterTimer(MetricRegistry.RecordHandler handler)
         {
             if (EngineLoaded)
-                NativeMethods3.RegisterTimerCallback(handler);
+                NativeMetricsCallbacks.RegisterTimerCallback(handler);
         }
     }
 }

@@ -6,7 +6,7 @@ namespace NativeInterop
     /// Callback plumbing
     /// </summary>
     [ReviewMarker]
-    internal class NativeMethods3
+    internal class NativeMetricsCallbacks
     {
         /// <summary>
         /// Registers the callback invoked when an interop counter is incremented
@@ -36,12 +36,12 @@ namespace NativeInterop
         /// The static constructor runs before any static member here is first used, so
         /// NativeMethods2.EnsureLoaded is always called before a callback can be registered.
         /// </summary>
-        static NativeMethods3()
+        static NativeMetricsCallbacks()
         {
             NativeMethods2.EnsureLoaded();
         }
 
-        public NativeMethods3()
+        public NativeMetricsCallbacks()
         {
         }
 
