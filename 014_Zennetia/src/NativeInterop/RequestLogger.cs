@@ -6,14 +6,14 @@ namespace NativeInterop
 	/// Implementation of ILogger which annotates each 
 	/// entry with a request id and request string
 	/// </summary>
-	internal class RequestLogger2 : AbstractLogger
+	internal class RequestLogger : AbstractLogger
 	{
 		private ILogger _parent;
 		private string _requestId;
 		private string _requestString;
-		private Direction2 _state;
+		private RequestLoggerState _state;
 
-		internal RequestLogger2(string requestId, RequestStringDelegate req, Direction2 initialState, ILogger parent)
+		internal RequestLogger(string requestId, RequestStringDelegate req, RequestLoggerState initialState, ILogger parent)
 		{
 			_parent = parent;
 			_requestId = requestId;
@@ -30,11 +30,11 @@ namespace NativeInterop
 		{
 			// In Backward state entries are held back until the first entry with an Error bit, and
 			// from then on everything passes.
-			if (_state == Direction2.Backward && (entry.LogType & LogType.Error) != 0)
-				_state = Direction2.Forward;
+			if (_state == RequestLoggerState.Backward && (entry.LogType & LogType.Error) != 0)
+				_state = RequestLoggerState.Forward;
 
 			// Only existing ids and strings are kept, so the innermost request logger wins.
-			if (_state == default(Direction2))
+			if (_state == default(RequestLoggerState))
 			{
 				if (entry.RequestId == null)
 					entry.RequestId = this._requestId;

@@ -3,7 +3,7 @@ namespace NativeInterop
     /// <summary>
     /// Forward is 0 and is therefore the default.
     /// </summary>
-    internal enum Direction2
+    internal enum RequestLoggerState
     {
         
         Forward = 0,

@@ -35,7 +35,7 @@ namespace Zennetia.SyraLor.Diagnostics
 		public virtual ILogger WithRequest(string requestId, RequestStringDelegate req)
 		{
 			// Starting in Forward means every entry is passed on, not only entries after an error.
-			return new RequestLogger2(requestId, req, Direction2.Forward, this);
+			return new RequestLogger(requestId, req, RequestLoggerState.Forward, this);
 		}
 
 		/// <summary>
