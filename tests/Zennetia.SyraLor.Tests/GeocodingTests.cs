@@ -92,7 +92,7 @@ namespace Zennetia.SyraLor.Tests
         public void AddressIsParsedIntoStreetNumberStreetAndRegions()
         {
             // The query parts the location trie search starts from (Austrian order: number last).
-            var query = new AutocompleteQuery2("Stephansplatz 12, 1010 Wien", AutocompleteGeocoder.ExcludedResults.None, AddressFormatFlags.StreetNumLast);
+            var query = new FreeTextAddressQuery("Stephansplatz 12, 1010 Wien", AutocompleteGeocoder.ExcludedResults.None, AddressFormatFlags.StreetNumLast);
 
             Assert.Equal("stephansplatz 12", query.PrimaryQuery.Value);
             var region = Assert.Single(query.RegionQueries);

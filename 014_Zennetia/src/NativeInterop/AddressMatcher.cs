@@ -35,7 +35,7 @@ namespace NativeInterop
         internal readonly List<GraftRecord>                        Grafts               = new List<GraftRecord>();
 
         #region Constructors
-        public AddressMatcher(  AutocompleteQuery2        query                           )
+        public AddressMatcher(  FreeTextAddressQuery        query                           )
         {
             List<string> queries = new List<string>();
             queries.Add(query.PrimaryQuery.Value);

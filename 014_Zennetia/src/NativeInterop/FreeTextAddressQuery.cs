@@ -9,9 +9,9 @@ using System.Text.RegularExpressions;
 
 namespace NativeInterop
 {
-    internal class AutocompleteQuery2 : AutocompleteQuery
+    internal class FreeTextAddressQuery : AutocompleteQuery
     {
-        private string lowerCaseQueryString;
+        private string originalQueryString;
         private string primaryQueryOriginal;
         private string queryRegions;
         private AutocompleteQuery.QueryCandidate primaryQuery;
@@ -20,12 +20,12 @@ namespace NativeInterop
         private static readonly Regex lastRegionRegex = new Regex(@",\s*(?<lastRegion>\S[^,]*)$", RegexOptions.Compiled);
         private static readonly Regex queryStringTrimmer = new Regex(@"^(?<querystart>[^,]*?)(?<regions>,.*)?$", RegexOptions.Compiled);
 
-        public AutocompleteQuery2(string queryString, AutocompleteGeocoder.ExcludedResults excludeResultTypes)
+        public FreeTextAddressQuery(string queryString, AutocompleteGeocoder.ExcludedResults excludeResultTypes)
         {
             ExcludedResultSet = excludeResultTypes;
             // Only leading spaces and commas are stripped here, and case is left as typed. This
-            // runs before the mile marker is extracted, so the marker text stays in QueryText2.
-            lowerCaseQueryString = queryString.TrimStart(new char[] { ' ', ',' });
+            // runs before the mile marker is extracted, so the marker text stays in OriginalQueryText.
+            originalQueryString = queryString.TrimStart(new char[] { ' ', ',' });
             // ExtractMileMarker may set SearchRadius through the ref parameter, and queryString
             // then holds the text it returns.
             queryString = MileMarkerLookup.ExtractMileMarker(queryString, ref SearchRadius);
@@ -38,7 +38,7 @@ namespace NativeInterop
             }
         }
 
-        internal AutocompleteQuery2(string queryString, AutocompleteGeocoder.ExcludedResults excludeResultTypes, AddressFormatFlags flags)
+        internal FreeTextAddressQuery(string queryString, AutocompleteGeocoder.ExcludedResults excludeResultTypes, AddressFormatFlags flags)
             : this(queryString, excludeResultTypes)
         {
             // Flags must be set before SetupQueryParts. It reads PrimaryQuery, which throws while
@@ -49,12 +49,12 @@ namespace NativeInterop
             SetupQueryParts(NormalizationProfile.GetDefaultNormalizationProfile());
         }
 
-        public AutocompleteQuery2(AutocompleteQuery2 copySource)
+        public FreeTextAddressQuery(FreeTextAddressQuery copySource)
             : base(copySource)
         {
             // Field values are copied one by one, so references held in these fields are shared
             // with copySource.
-            lowerCaseQueryString = copySource.lowerCaseQueryString;
+            originalQueryString = copySource.originalQueryString;
             primaryQueryOriginal = copySource.primaryQueryOriginal;
             queryRegions = copySource.queryRegions;
             primaryQuery = copySource.primaryQuery;
@@ -66,13 +66,13 @@ namespace NativeInterop
         /// </summary>
         public override AutocompleteQuery Duplicate()
         {
-            return new AutocompleteQuery2(this);
+            return new FreeTextAddressQuery(this);
         }
 
         // Reconstitute the query string as entered by the user
         public override string ToString()
         {
-            return QueryText2;
+            return OriginalQueryText;
         }
 
         /// <summary>
@@ -120,9 +120,9 @@ namespace NativeInterop
         /// <summary>
         /// The original unnormalized query string supplied by the user prior to normalization.
         /// </summary>
-        public string QueryText2
+        public string OriginalQueryText
         {
-            get { return lowerCaseQueryString; }
+            get { return originalQueryString; }
         }
 
         /// <summary>
@@ -180,14 +180,14 @@ namespace NativeInterop
         {
             get
             {
-                return GetLastRegion(QueryText2);
+                return GetLastRegion(OriginalQueryText);
             }
         }
 
         public override int Priority
         {
             // Longer typed text gives a higher priority. Surrounding spaces do not count.
-            get { return QueryText2.Trim().Length; }
+            get { return OriginalQueryText.Trim().Length; }
         }
 
         #endregion
@@ -199,7 +199,7 @@ namespace NativeInterop
         void SetupQueryParts(NormalizationProfile normalizationProfile)
         {
             AddressUnitDetector unitDetector = normalizationProfile.AddressUnitDetector;
-            string normalizedQuery = AutocompleteGeocoder.NormalizeQueryString(QueryText2, AutocompleteGeocoder.NormalizationLevel.ACGCLocationTrieWithQueryTreeSafeIndexing);
+            string normalizedQuery = AutocompleteGeocoder.NormalizeQueryString(OriginalQueryText, AutocompleteGeocoder.NormalizationLevel.ACGCLocationTrieWithQueryTreeSafeIndexing);
 
             // Everything after the first comma is assumed to be a region.
             RegionQueries = NormalizeAndTrim(normalizedQuery, AutocompleteGeocoder.NormalizationLevel.Trim);

@@ -16,7 +16,7 @@ namespace NativeInterop
 			if(args is AutocompleteGeocoderArgs)
 			{
 				AutocompleteGeocoderArgs args1 = args as AutocompleteGeocoderArgs;
-				return new AutocompleteQuery2(args1.Query, args1.ExcludedResultTypes);
+				return new FreeTextAddressQuery(args1.Query, args1.ExcludedResultTypes);
 			}
 			else if (args is StructuredAutocompleteGeocoderArgs)
 			{
