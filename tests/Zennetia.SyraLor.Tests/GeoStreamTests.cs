@@ -63,7 +63,7 @@ namespace Zennetia.SyraLor.Tests
 
             Assert.Null(layer.RetinaUrl);
             // A display-scale-2 tile of that layer falls back to its normal address.
-            Assert.Null(Record.Exception(() => new ExternalImageryFetcher2(layer, 5, 2, 3, true, GeoStreamSettings.GeoStreamLog)));
+            Assert.Null(Record.Exception(() => new XyzTileFetcher(layer, 5, 2, 3, true, GeoStreamSettings.GeoStreamLog)));
         }
 
         [Fact]

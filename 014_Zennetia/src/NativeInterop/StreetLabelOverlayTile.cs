@@ -18,7 +18,7 @@ namespace NativeInterop
     private const string XyzUnderlayFolderName = "XyzUnderlay";
     private readonly TileParams _tileParams;
     private readonly XyzLayer _xyzLayer;
-    private readonly ExternalImageryFetcher2 _imageryFetcher;
+    private readonly XyzTileFetcher _imageryFetcher;
     private readonly StreetLabelOverlayRequest _streetLabelRequest;
     private readonly string _baseFolder;
     private static readonly TimeSpan StreetLabelTimeout = TimeSpan.FromMinutes(1);
@@ -38,7 +38,7 @@ namespace NativeInterop
                                 xyzLayer.Name);
 
       _imageryFetcher =
-        new ExternalImageryFetcher2(xyzLayer, parameters.X, parameters.Y,
+        new XyzTileFetcher(xyzLayer, parameters.X, parameters.Y,
                                     parameters.Zoom, parameters.DisplayScale == 2,
                                     logger);
 

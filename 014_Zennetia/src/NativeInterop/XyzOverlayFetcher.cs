@@ -14,7 +14,7 @@ namespace NativeInterop
     {
         private readonly TileParams tileParams;
         private readonly XyzLayer layer;
-        private readonly ExternalImageryFetcher2 fetcher;
+        private readonly XyzTileFetcher fetcher;
 
 		private const string FolderName = "XyzOverlay";
 		private readonly string baseFolder = "XyzOverlay";
@@ -27,7 +27,7 @@ namespace NativeInterop
 		    _basePath = string.Format("{0}/{1}", (object) FolderPrefix, (object) layer.Name);
 		    // A display scale of 2 is passed on as a flag, so any other scale counts as the normal
 		    // one.
-		    this.fetcher = new ExternalImageryFetcher2(layer, tileParams.X, tileParams.Y, tileParams.Zoom, tileParams.DisplayScale == 2, logger);
+		    this.fetcher = new XyzTileFetcher(layer, tileParams.X, tileParams.Y, tileParams.Zoom, tileParams.DisplayScale == 2, logger);
 		}
 
 		protected override string BaseFolder

@@ -10,11 +10,11 @@ namespace NativeInterop
   /// <summary>
   /// Fetches one XYZ imagery tile from a layer's URL template.
   /// </summary>
-  internal class ExternalImageryFetcher2
+  internal class XyzTileFetcher
   {
     private readonly ExternalImageryRequest _request;
 
-    public ExternalImageryFetcher2(XyzLayer xyzLayer, int x, int y, int zoom, bool isRetinaTile, ILogger logger)
+    public XyzTileFetcher(XyzLayer xyzLayer, int x, int y, int zoom, bool isRetinaTile, ILogger logger)
     {
       StringBuilder url = new StringBuilder();
       // OriginalString keeps the template placeholders as written, so the replacements below can
