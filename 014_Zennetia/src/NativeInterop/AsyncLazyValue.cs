@@ -9,14 +9,14 @@ namespace NativeInterop
     /// Computes the value at most once. Callers that arrive while it is being computed wait on
     /// ready until Set.
     /// </summary>
-    internal class LazyValue2<TValue>
+    internal class AsyncLazyValue<TValue>
     {
         private bool hasValue;
         private TValue value;
         private Function<TValue> valueFactory;
         private Deferred ready;
         private Exception error;
-        internal LazyValue2(Function<TValue> factory)
+        internal AsyncLazyValue(Function<TValue> factory)
         {
             valueFactory = factory;
             ready = new Deferred();

@@ -10,7 +10,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         public BasemapLayer BasemapLayer;
         public bool HasPersistentCacheEntry;
 
-        private readonly LazyValue2<ITileImage> image;
+        private readonly AsyncLazyValue<ITileImage> image;
         private bool hasImage;
 
         public SubTile(int x, int y, BasemapLayer basemapLayer, GetTileImageDelegate del)
@@ -20,7 +20,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             BasemapLayer = basemapLayer;
             // The lambda reads the public fields when first called, so changes to X, Y or
             // BasemapLayer before the first Image access change what is rendered.
-            image = new LazyValue2<ITileImage>(() => del(X, Y, BasemapLayer));
+            image = new AsyncLazyValue<ITileImage>(() => del(X, Y, BasemapLayer));
         }
 
         public ITileImage Image
