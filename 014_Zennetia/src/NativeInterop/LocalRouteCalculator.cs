@@ -12,12 +12,12 @@ using Zennetia.SyraLor.Exceptions;
 namespace NativeInterop
 {
     /// <summary>
-    /// Runs LocalRouteCalculator2 on a background thread. All state here is guarded by lock(this).
+    /// Runs SynchronousLocalRouteCalculator on a background thread. All state here is guarded by lock(this).
     /// The worker takes the same lock, so a caller must never hold it while joining the worker.
     /// </summary>
     class LocalRouteCalculator: ILazyRouteCalculator, IRouteCalculator, IDisposable, IAsyncRouteCalculator, IStamped
     {
-        LocalRouteCalculator2 backingRouteCalculator;
+        SynchronousLocalRouteCalculator backingRouteCalculator;
         /// <summary>
         /// Starts signalled so Dispose does not block when no calculation has ever run. It is reset
         /// when a worker is started and set again when the worker ends.
@@ -34,7 +34,7 @@ namespace NativeInterop
         public LocalRouteCalculator(LocalRepository localRepo, MessagesBundle bundle)
         {
             localRepository = localRepo;
-            backingRouteCalculator = new LocalRouteCalculator2(localRepo, bundle);
+            backingRouteCalculator = new SynchronousLocalRouteCalculator(localRepo, bundle);
         }
 
         public Directions Directions

@@ -16,7 +16,7 @@ namespace NativeInterop
     /// through DescribeNext. The legality result of the last route decides how the next
     /// RecalculateRoute prepares the network.
     /// </summary>
-    class LocalRouteCalculator2 : ILazyRouteCalculator, IRouteCalculator, IDisposable, IStamped
+    class SynchronousLocalRouteCalculator : ILazyRouteCalculator, IRouteCalculator, IDisposable, IStamped
     {
         private static readonly ILogger log = Log.WithCategory("nav");
 
@@ -31,7 +31,7 @@ namespace NativeInterop
         private readonly LocalRepository localRepository;
         private bool disposed;
 
-        public LocalRouteCalculator2(LocalRepository localRepository)
+        public SynchronousLocalRouteCalculator(LocalRepository localRepository)
             : this(localRepository, null)
         {
         }
@@ -40,7 +40,7 @@ namespace NativeInterop
 
         DateTime dateTime = DateTime.MinValue;
 
-        public LocalRouteCalculator2(LocalRepository localRepository, MessagesBundle bundle)
+        public SynchronousLocalRouteCalculator(LocalRepository localRepository, MessagesBundle bundle)
         {
             this.messagesBundle = bundle;
             localRoute = new LocalRoute();
@@ -243,7 +243,7 @@ namespace NativeInterop
             calcState = null;
         }
 
-        ~LocalRouteCalculator2()
+        ~SynchronousLocalRouteCalculator()
         {
             ReleaseResources(false);
         }
