@@ -49,7 +49,7 @@ namespace NativeInterop
 	/// <summary>
 	/// The query values the vector map engine starts from.
 	/// </summary>
-	internal static class MapQueryFactory2
+	internal static class MapQueryDefaults
 	{
 		/// <summary>
 		/// The detail level drawn when nothing asks for more or less.

@@ -61,7 +61,7 @@ namespace NativeInterop
 
                 renderContext.SetRenderParameters(MapScale, z, ViewSettings.MapQuality, Center,
                                                                     true,
-                                                                    MapQueryFactory2.Default, callback,
+                                                                    MapQueryDefaults.Default, callback,
                                                                     ViewSettings.DisplayScale);
 
                 return ExtractImage(mapper, pngGetter);
@@ -74,7 +74,7 @@ namespace NativeInterop
 
         VectorImage ExtractImage(NativeVectorMapperHandle bitmap, Func<NativeVectorMapperHandle, MapQuery, int> pngGetter)
         {
-            MapQuery idMapper = MapQueryFactory2.Create();
+            MapQuery idMapper = MapQueryDefaults.Create();
             Int32 byteCount = pngGetter(bitmap, idMapper);
             Byte[] buffer = new Byte[byteCount];
             SyraLorNative.ExtractVectorImage(bitmap.Handle, buffer);
