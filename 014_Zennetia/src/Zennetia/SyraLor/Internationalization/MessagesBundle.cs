@@ -159,7 +159,7 @@ namespace Zennetia.SyraLor.Internationalization
         private LazyString ProcessDefinition(Dictionary<string, MessageGroup> usableGroups, MessageGroup definition,
                                              XmlNode element, object value, Match regexpMatch)
         {
-            var context = new RenderContext2();
+            var context = new DefinitionContext();
             context.Owner  = this;
             context.Groups = usableGroups;
             context.Value  = value;
@@ -1256,7 +1256,7 @@ namespace Zennetia.SyraLor.Internationalization
             public Dictionary<string, MessageGroup> Groups = new Dictionary<string, MessageGroup>();
         }
 
-        private sealed class RenderContext2
+        private sealed class DefinitionContext
         {
             public Dictionary<string, MessageGroup> Groups;
             public object Value;
@@ -1271,7 +1271,7 @@ namespace Zennetia.SyraLor.Internationalization
             public string Prefix;
             public string Suffix;
             public bool AddSpace;
-            public RenderContext2 Context;
+            public DefinitionContext Context;
 
             internal string GetPhraseText()
             {
