@@ -595,13 +595,13 @@ namespace NativeInterop
 	}
 	
 	
-	class RenderOptions2		// Compiler state for drawmode
+	class StrokeOptions		// Compiler state for drawmode
 	{		
 		public readonly int Width;
 		public readonly int Height, Opacity;
 		public readonly RenderMode Mode;
 		
-		public RenderOptions2(int width, int height, int opacity, RenderMode mode)
+		public StrokeOptions(int width, int height, int opacity, RenderMode mode)
 		{
 			Width = width;
 			Height = height;

@@ -69,7 +69,7 @@ namespace NativeInterop
         public Hashtable nameIndexes = new Hashtable();
         public StringTableWriter stringWriter = new StringTableWriter();
         public SymbolTable styleTable = new SymbolTable(1);
-        internal List<RenderOptions2> strokes = new List<RenderOptions2>();
+        internal List<StrokeOptions> strokes = new List<StrokeOptions>();
         private Hashtable variableTypes = new Hashtable();
         private ArrayList lineNumberInstructions = new ArrayList();
 
@@ -179,7 +179,7 @@ namespace NativeInterop
         protected void AddStroke(int first, int second, float width, RenderMode mode)
         {
             // The width is truncated toward zero, so 2.9 becomes 2.
-            this.strokes.Add(new RenderOptions2(first, second, (int) width, mode));
+            this.strokes.Add(new StrokeOptions(first, second, (int) width, mode));
         }
 
         protected void AddInstruction(StyleInstruction instruction)
