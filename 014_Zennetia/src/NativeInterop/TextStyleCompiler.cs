@@ -14,7 +14,7 @@ namespace NativeInterop
 	/// numbers are kept in the code.
 	/// "LINE n" lines, written by the template engine, give the source line of what follows.
 	/// </summary>
-	internal class StyleCompiler2 : StyleCompiler
+	internal class TextStyleCompiler : StyleCompiler
 	{
 		public readonly Scanner tokenizer;
 		public readonly Errors errors = new Errors();
@@ -23,7 +23,7 @@ namespace NativeInterop
 		public readonly Hashtable properties = new Hashtable();
 		int parameterCount;
 
-		public StyleCompiler2(Scanner scanner)
+		public TextStyleCompiler(Scanner scanner)
 		{
 			tokenizer = scanner;
 		}

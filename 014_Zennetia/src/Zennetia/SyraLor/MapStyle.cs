@@ -62,7 +62,7 @@ namespace Zennetia.SyraLor
         /// </summary>
         internal Hashtable Properties;
 
-        internal NativeInterop.StyleCompiler2 Compiler;
+        internal NativeInterop.TextStyleCompiler Compiler;
 
         internal Dictionary<string, object> TemplateVariables;
 
@@ -120,7 +120,7 @@ namespace Zennetia.SyraLor
         /// <param name="compiler">The compiler that compiled the style</param>
         /// <param name="rawCode">The compiled code</param>
         /// <param name="usedRTL">The flag returned when decrypting the source</param>
-        internal MapStyle(byte[] rawXml, bool decrypted, NativeInterop.StyleCompiler2 compiler, byte[] rawCode, bool usedRTL)
+        internal MapStyle(byte[] rawXml, bool decrypted, NativeInterop.TextStyleCompiler compiler, byte[] rawCode, bool usedRTL)
             : this(rawCode, compiler.symbols, compiler.paramNames, compiler.properties)
         {
             this.IsEncrypted = decrypted;
@@ -996,7 +996,7 @@ namespace Zennetia.SyraLor
 
             MemoryStream emitter = new MemoryStream(Encoding.UTF8.GetBytes(styleText));
             Scanner s = new Scanner(emitter);
-            NativeInterop.StyleCompiler2 compiler = new NativeInterop.StyleCompiler2(s);
+            NativeInterop.TextStyleCompiler compiler = new NativeInterop.TextStyleCompiler(s);
             // DEBUG is always forced on here, whatever DebugInfo the caller passed.
             compiler.DEBUG = true;
             compiler.compile();
