@@ -8,7 +8,7 @@ using Zennetia.SyraLor.Internal;
 namespace NativeInterop
 {
     [ReviewMarker]
-    internal class SyraLorNative2
+    internal class TransactionalRepositoryNative
     {
         [NativeLibrary("syralor", EntryPoint = "_interop_GBTxOpenOrCreate", CallingConvention = CallingConvention.Cdecl)]
         private static OpenOrCreateDelegate _interop_GBTxOpenOrCreate;
@@ -25,7 +25,7 @@ namespace NativeInterop
         [NativeLibrary("syralor", EntryPoint = "_interop_TransactionalRepository_SetNearestQuery", CallingConvention = CallingConvention.Cdecl)]
         private static SetNearestQueryDelegate _interop_TransactionalRepository_SetNearestQuery;
 
-        static SyraLorNative2()
+        static TransactionalRepositoryNative()
         {
             // Loading the native library in the static constructor guarantees the entry-point
             // fields are bound before any wrapper method runs.

@@ -54,7 +54,7 @@ namespace Zennetia.SyraLor.Transactional
 
             FileName = path;
 
-            connection = new DBConnection(SyraLorNative2.GetDbHandle(Native));
+            connection = new DBConnection(TransactionalRepositoryNative.GetDbHandle(Native));
 
             // User tables are recognised by the gbtx_ prefix that CreateTable adds.
             using (PreparedStatement command = connection.Prepare("SELECT name,sql FROM sqlite_master WHERE type = 'table' AND name GLOB 'gbtx_*'"))
@@ -84,10 +84,10 @@ namespace Zennetia.SyraLor.Transactional
             // The delegates are stored in fields so the garbage collector does not collect them
             // while native code still holds the callbacks.
             tableMatch = TableMatchFuncTable;
-            SyraLorNative2.SetRectangleQuery(Native, tableMatch);
+            TransactionalRepositoryNative.SetRectangleQuery(Native, tableMatch);
 
             queryTable = QueryTableRadialDistance;
-            SyraLorNative2.SetNearestQuery(Native, queryTable);
+            TransactionalRepositoryNative.SetNearestQuery(Native, queryTable);
         }
 
         internal static Regex NameValidator = new Regex(@"^[a-z0-9_]+$", RegexOptions.Compiled);
@@ -110,9 +110,9 @@ namespace Zennetia.SyraLor.Transactional
             switch (fileAccess)
             {
                 case FileAccess.Read:
-                    return SyraLorNative2.OpenReadOnly(path);
+                    return TransactionalRepositoryNative.OpenReadOnly(path);
                 case FileAccess.ReadWrite:
-                    return SyraLorNative2.OpenOrCreate(path);
+                    return TransactionalRepositoryNative.OpenOrCreate(path);
                 default:
                     throw new UnexpectedArgumentException("Cannot open TransactionalRepository in write-only mode");
             }
