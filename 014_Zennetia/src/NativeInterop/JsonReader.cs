@@ -26,7 +26,7 @@ namespace NativeInterop
         
         public CharSource Source;
         
-        private Token3 token;
+        private Token token;
         
         private int ch;
         
@@ -47,9 +47,9 @@ namespace NativeInterop
         /// </summary>
         private static readonly System.Collections.Generic.Dictionary<int, int> start;
         
-        private Token3 tokens;
+        private Token tokens;
         
-        private Token3 peekToken;
+        private Token peekToken;
         
         private int tokenLength;
         
@@ -144,7 +144,7 @@ namespace NativeInterop
             }
             // The list starts with an empty sentinel token; peekToken and tokens both point at it
             // until a token is read.
-            peekToken = (tokens = new Token3());
+            peekToken = (tokens = new Token());
         }
         
         private void NextCh()
@@ -264,7 +264,7 @@ namespace NativeInterop
             return false;
         }
         
-        private Token3 Scan()
+        private Token Scan()
         {
             // Spaces, tabs and carriage returns are skipped. Line feeds are not skipped, so they
             // reach the state machine as ordinary characters.
@@ -281,7 +281,7 @@ namespace NativeInterop
             }
             int recKind = 12;
             int recEnd = pos;
-            token = new Token3();
+            token = new Token();
             token.Position = pos;
             token.Column = col;
             token.Line = line;
@@ -624,7 +624,7 @@ namespace NativeInterop
             }
         }
         
-        public Token3 NextToken()
+        public Token NextToken()
         {
             if ((this.tokens.Next == null))
             {
@@ -638,7 +638,7 @@ namespace NativeInterop
         /// Kinds above 12 are skipped when peeking. Repeated calls walk further ahead until
         /// ResetPeek moves the cursor back.
         /// </summary>
-        public Token3 ReadAheadToken()
+        public Token ReadAheadToken()
         {
             do
             {

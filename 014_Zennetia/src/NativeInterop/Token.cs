@@ -2,7 +2,7 @@ namespace NativeInterop {
 //-----------------------------------------------------------------------------------
 // Token
 //-----------------------------------------------------------------------------------
-class Token3 {
+class Token {
 	public int Kind;    // token kind
 	public int Position;     // token position in the source text
 	public int Length;  // token length
@@ -12,6 +12,6 @@ class Token3 {
 	/// <summary>
 	/// Next lets the scanner chain tokens; the parser here only reads them one at a time.
 	/// </summary>
-	public Token3 Next;  // Tokens are kept in linked list
+	public Token Next;  // Tokens are kept in linked list
 }
 }

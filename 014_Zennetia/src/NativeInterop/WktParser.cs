@@ -19,8 +19,8 @@ using Polygon = Zennetia.SyraLor.Geometry.Polygon;
 	
 	public JsonReader Lexer;
 	public ErrorReporter Errors;
-	public Token3 PreviousToken; // last recognized token
-	public Token3 CurrentToken; // lookahead token
+	public Token PreviousToken; // last recognized token
+	public Token CurrentToken; // lookahead token
 	int errDist = minErrDist;
 	
 		public List<Object> WktObjects = new List<Object>(); 	
@@ -290,7 +290,7 @@ using Polygon = Zennetia.SyraLor.Geometry.Polygon;
 	public void Parse() {
 		// A blank token sits in PreviousToken after the first Get, so error positions before any
 		// real token use its default line and column.
-		CurrentToken = new Token3();
+		CurrentToken = new Token();
 		CurrentToken.Text = "";		
 		Get();
 		Wkt();
