@@ -68,14 +68,14 @@ namespace NativeInterop
         Maximum = 255,
     }
 
-    internal enum Mode2
+    internal enum RepositoryDataKind
     {
         Mode0 = 0,
         Mode1 = 1,
-        Mode22 = 2,
-        Mode3 = 3,
-        Mode4 = 4,
-        Mode5 = 5,
+        Truck = 2,
+        RoadEdits = 3,
+        TimeZones = 4,
+        PointAddresses = 5,
         Mode6 = 6,
     }
 

@@ -182,9 +182,9 @@ namespace Zennetia.SyraLor.Repositories
             }
         }
 
-        internal virtual Mode2 DataKind
+        internal virtual RepositoryDataKind DataKind
         {
-            get { return default(Mode2); }
+            get { return default(RepositoryDataKind); }
         }
 
         /// <summary>

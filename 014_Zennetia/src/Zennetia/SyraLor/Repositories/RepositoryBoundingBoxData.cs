@@ -26,6 +26,6 @@ namespace Zennetia.SyraLor.Repositories
         /// <summary>
         /// RepositoryType is internal and carries no Serialize attribute, unlike the fields above.
         /// </summary>
-        internal Mode2 RepositoryType { get; set; }
+        internal RepositoryDataKind RepositoryType { get; set; }
     }
 }

@@ -49,7 +49,7 @@ namespace Zennetia.SyraLor.Repositories
 		/// <summary>
 		/// The kind of data in this repository.
 		/// </summary>
-		private NativeInterop.Mode2 dataKind;
+		private NativeInterop.RepositoryDataKind dataKind;
 
 		/// <summary>
 		/// Local reference to the source file path.
@@ -344,7 +344,7 @@ namespace Zennetia.SyraLor.Repositories
 			get { return boundingBoxes.ToArray(); }
 		}
 
-		internal override NativeInterop.Mode2 DataKind
+		internal override NativeInterop.RepositoryDataKind DataKind
 		{
 			get { return dataKind; }
 		}
@@ -549,32 +549,32 @@ namespace Zennetia.SyraLor.Repositories
 			postProcessingInfo = string.Join("|", processNames.ToArray());
 		}
 
-		private NativeInterop.Mode2 GetDataKind(string datasetName)
+		private NativeInterop.RepositoryDataKind GetDataKind(string datasetName)
 		{
-			NativeInterop.Mode2 kind;
+			NativeInterop.RepositoryDataKind kind;
 			if (datasetName.ToLowerInvariant().Contains("truck"))
 			{
-				kind = NativeInterop.Mode2.Mode22;
+				kind = NativeInterop.RepositoryDataKind.Truck;
 			}
 			else if (datasetName.Equals("RoadEdits", StringComparison.InvariantCultureIgnoreCase))
 			{
-				kind = NativeInterop.Mode2.Mode3;
+				kind = NativeInterop.RepositoryDataKind.RoadEdits;
 			}
 			else if (datasetName.Equals("World Time Zones", StringComparison.InvariantCultureIgnoreCase))
 			{
-				kind = NativeInterop.Mode2.Mode4;
+				kind = NativeInterop.RepositoryDataKind.TimeZones;
 			}
 			else if (datasetName.EndsWith("PointAddresses", StringComparison.InvariantCultureIgnoreCase))
 			{
-				kind = NativeInterop.Mode2.Mode5;
+				kind = NativeInterop.RepositoryDataKind.PointAddresses;
 			}
 			else if (datasetName.Equals("Global Data", StringComparison.InvariantCultureIgnoreCase))
 			{
-				kind = NativeInterop.Mode2.Mode0;
+				kind = NativeInterop.RepositoryDataKind.Mode0;
 			}
 			else
 			{
-				kind = NativeInterop.Mode2.Mode1;
+				kind = NativeInterop.RepositoryDataKind.Mode1;
 			}
 			return kind;
 		}
