@@ -12,11 +12,11 @@ namespace NativeInterop
     internal class CachedDataObject : RouteMatrix, IContractionHierarchySettings
     {
         /// <summary>
-        /// Always uses Default scope with no journal, cancel token or journal file. This passes the
+        /// Always uses the Default journal mode with no journal, cancel token or journal file. This passes the
         /// GeoStream constructor checks and gives the local backend a fresh token.
         /// </summary>
         internal CachedDataObject(RouteStop[] initialStops, RoutingStrategy strategy, string[] scripts)
-            : base(initialStops, strategy, SearchScope2.Default, string.Empty, null, scripts)
+            : base(initialStops, strategy, JournalMode.Default, string.Empty, null, scripts)
         {
         }
 

@@ -1,15 +1,15 @@
 namespace NativeInterop
 {
     /// <summary>
-    /// Default is 0, so it applies when no scope is set.
+    /// Default is 0, so it applies when no mode is set: no journal is read or written.
     /// </summary>
-    internal enum SearchScope2
+    internal enum JournalMode
     {
         
         Default = 0,
         
-        Local = 1,
+        Replay = 1,
         
-        Remote = 2,
+        Record = 2,
     }
 }

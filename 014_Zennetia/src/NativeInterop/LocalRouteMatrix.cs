@@ -15,8 +15,8 @@ namespace NativeInterop
     /// A route matrix calculated on this machine's road data with a local route over all the
     /// stops: the network around the stops is loaded once, and each requested row is calculated
     /// from it (distances in metres, times in seconds). Adding stops reloads the network.
-    /// With <see cref="SearchScope2.Remote"/> the calculation is recorded in the journal file;
-    /// with <see cref="SearchScope2.Local"/> the stops and network are replayed from it.
+    /// With <see cref="JournalMode.Record"/> the calculation is recorded in the journal file;
+    /// with <see cref="JournalMode.Replay"/> the stops and network are replayed from it.
     /// </summary>
     internal class LocalRouteMatrix : IRouteMatrixBackend
     {
@@ -27,7 +27,7 @@ namespace NativeInterop
         private bool obeyConstraints;
         private LatLon[] locationsToCalculate;
 
-        public LocalRouteMatrix(RouteStop[] initialStops, RoutingStrategy strategy, SearchScope2 routePrecision,
+        public LocalRouteMatrix(RouteStop[] initialStops, RoutingStrategy strategy, JournalMode journalMode,
                                 string journalFile, CancellationToken cancelToken, string[] scripts)
         {
             this.cancelToken = cancelToken ?? new CancellationToken();
@@ -40,7 +40,7 @@ namespace NativeInterop
             if (!string.IsNullOrEmpty(journalFile))
             {
                 route.JournalFile = journalFile;
-                if (routePrecision == SearchScope2.Local)
+                if (journalMode == JournalMode.Replay)
                 {
                     route.LoadJournal(this.cancelToken);
                     stops.Clear();
@@ -48,7 +48,7 @@ namespace NativeInterop
                         stops.Add(stop.Stop);
                     networkLoaded = true;
                 }
-                else if (routePrecision == SearchScope2.Remote)
+                else if (journalMode == JournalMode.Record)
                 {
                     route.RecordJournal = true;
                 }

@@ -28,7 +28,7 @@ namespace Zennetia.SyraLor.Routing
         /// <param name="InitialStops">A route on which to build the matrix.</param>
         /// <param name="Strategy">The routing strategy to be used for distance calculations</param>
         public RouteMatrix(RouteStop[] InitialStops, RoutingStrategy Strategy)
-            : this(InitialStops, Strategy, NativeInterop.SearchScope2.Default, "", null, null) { }
+            : this(InitialStops, Strategy, NativeInterop.JournalMode.Default, "", null, null) { }
 
         /// <summary>
         /// Constructs a route matrix from a set of initial stops.
@@ -37,7 +37,7 @@ namespace Zennetia.SyraLor.Routing
         /// <param name="Strategy">The routing strategy to be used for distance calculations</param>
         /// <param name="journalFile">Path of the journal to be used</param>
         public RouteMatrix(RouteStop[] InitialStops, RoutingStrategy Strategy, string journalFile)
-            : this(InitialStops, Strategy, NativeInterop.SearchScope2.Remote, journalFile, null, null) { }
+            : this(InitialStops, Strategy, NativeInterop.JournalMode.Record, journalFile, null, null) { }
 
         /// <summary>
         /// Constructs a route matrix from a journal.
@@ -45,7 +45,7 @@ namespace Zennetia.SyraLor.Routing
         /// <param name="Strategy">The routing strategy to be used for distance calculations</param>
         /// <param name="journalFile">Path of the journal to be used</param>
         public RouteMatrix(RoutingStrategy Strategy, string journalFile)
-            : this(null, Strategy, NativeInterop.SearchScope2.Local, journalFile, null, null) { }
+            : this(null, Strategy, NativeInterop.JournalMode.Replay, journalFile, null, null) { }
         
         /// <summary>
         /// Constructs a route matrix from a set of initial stops.
@@ -53,7 +53,7 @@ namespace Zennetia.SyraLor.Routing
         /// <param name="InitialStops">A route on which to build the matrix.</param>
         /// <param name="Strategy">The routing strategy to be used for distance calculations</param>
         public RouteMatrix(RouteStop[] InitialStops, RoutingStrategy Strategy, CancellationToken cancelToken)
-            : this(InitialStops, Strategy, NativeInterop.SearchScope2.Default, "", cancelToken, null) { }
+            : this(InitialStops, Strategy, NativeInterop.JournalMode.Default, "", cancelToken, null) { }
 
         /// <summary>
         /// Constructs a route matrix from a set of initial stops.
@@ -62,7 +62,7 @@ namespace Zennetia.SyraLor.Routing
         /// <param name="Strategy">The routing strategy to be used for distance calculations</param>
         /// <param name="journalFile">Path of the journal to be used</param>
         public RouteMatrix(RouteStop[] InitialStops, RoutingStrategy Strategy, string journalFile, CancellationToken cancelToken)
-            : this(InitialStops, Strategy, NativeInterop.SearchScope2.Remote, journalFile, cancelToken, null) { }
+            : this(InitialStops, Strategy, NativeInterop.JournalMode.Record, journalFile, cancelToken, null) { }
 
         /// <summary>
         /// Constructs a route matrix from a journal.
@@ -70,13 +70,13 @@ namespace Zennetia.SyraLor.Routing
         /// <param name="Strategy">The routing strategy to be used for distance calculations</param>
         /// <param name="journalFile">Path of the journal to be used</param>
         public RouteMatrix(RoutingStrategy Strategy, string journalFile, CancellationToken cancelToken)
-            : this(null, Strategy, NativeInterop.SearchScope2.Local, journalFile, cancelToken, null) { }
+            : this(null, Strategy, NativeInterop.JournalMode.Replay, journalFile, cancelToken, null) { }
 
         /// <summary>
-        /// The public constructors choose the scope: stops only gives Default with no journal,
-        /// stops plus a journal gives Remote, and a journal only gives Local with null stops.
+        /// The public constructors choose the journal mode: stops only gives Default with no journal,
+        /// stops plus a journal gives Record, and a journal only gives Replay with null stops.
         /// </summary>
-        internal RouteMatrix(RouteStop[] initialStops, RoutingStrategy strategy, NativeInterop.SearchScope2 routePrecision, string journalFile, CancellationToken cancelToken, string[] scripts)
+        internal RouteMatrix(RouteStop[] initialStops, RoutingStrategy strategy, NativeInterop.JournalMode journalMode, string journalFile, CancellationToken cancelToken, string[] scripts)
         {
             // Checked before any backend is created.
             Internal.SyraLorLicense.RequireRouteMatrices();
@@ -85,7 +85,7 @@ namespace Zennetia.SyraLor.Routing
             {
                 // Only Default is accepted over GeoStream, so every journal constructor fails
                 // here.
-                if (routePrecision != NativeInterop.SearchScope2.Default)
+                if (journalMode != NativeInterop.JournalMode.Default)
                     throw new NotSupportedException("Journalling is only supported for local Route Matrices");
 
                 // Any token is rejected here, even one that is never cancelled.
@@ -101,7 +101,7 @@ namespace Zennetia.SyraLor.Routing
             {
                 cancelToken = cancelToken ?? new CancellationToken(); // Always create a cancel token if none exists so we can cancel any RouteMatrix if we need to
 
-                backend = new NativeInterop.LocalRouteMatrix(initialStops, strategy, routePrecision, journalFile, cancelToken, scripts ?? new string[0]);
+                backend = new NativeInterop.LocalRouteMatrix(initialStops, strategy, journalMode, journalFile, cancelToken, scripts ?? new string[0]);
             }
         }
 
