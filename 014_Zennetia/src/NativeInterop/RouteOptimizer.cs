@@ -94,7 +94,7 @@ namespace NativeInterop
 			Tour initial,
 			int currentIndex,
 			int endCount,
-			SearchResult2 best)
+			PermutationSearchResult best)
 		{
 			// If we are at the end we start costing.
 			if (currentIndex + endCount >= initial.order.Length)
@@ -224,7 +224,7 @@ namespace NativeInterop
 			bool hasEnd,
 			ref double exportBestCost)
 		{
-			SearchResult2 bestResult = new SearchResult2();
+			PermutationSearchResult bestResult = new PermutationSearchResult();
 			bestResult.bestOrder = new int[StopCount];
 
 			int startIndex = hasStart ? 1 : 0;
@@ -1195,7 +1195,7 @@ namespace NativeInterop
 		/// <summary>
 		/// Best order found while going through every combination.
 		/// </summary>
-		internal class SearchResult2
+		internal class PermutationSearchResult
 		{
 			internal int[] bestOrder;
 
