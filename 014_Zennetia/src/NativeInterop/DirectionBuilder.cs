@@ -1275,7 +1275,7 @@ namespace NativeInterop
             int distinctNames = 1;
             int pointCount = 0;
 
-            inStreet.MinTurn = (float)0;
+            inStreet.MinTurn = 0;
             inStreet.HasOtherSameName = false;
             inStreet.EndOfStreet = false;
             inStreet.MultiDigitToSingleDigitStreetLink = false;
@@ -1516,7 +1516,7 @@ namespace NativeInterop
                             // MinTurn keeps the signed angle of the straightest side link; zero
                             // means nothing has been recorded yet, so an exact zero difference can
                             // be overwritten later.
-                            if (Math.Abs(difference) < Math.Abs(inStreet.MinTurn) || inStreet.MinTurn == (float)0)
+                            if (Math.Abs(difference) < Math.Abs(inStreet.MinTurn) || inStreet.MinTurn == 0)
                             {
                                 inStreet.MinTurn = (float)difference;
                             }

@@ -143,7 +143,7 @@ namespace Zennetia.SyraLor.Routing
 
 			//Draw the arrow at the end
 
-			double arrowAngle = ((double)30 * 2 * System.Math.PI) / 360;
+			double arrowAngle = (30 * 2 * System.Math.PI) / 360;
 
 			//get the second last point
 			int x1, y1;

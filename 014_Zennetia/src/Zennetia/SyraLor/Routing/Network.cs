@@ -165,7 +165,7 @@ namespace Zennetia.SyraLor.Routing
         private Intersection BuildInter(LatLon location, IntPtr nativePtr)
         {
             IntersectionUnmanaged iu = default(IntersectionUnmanaged);
-            iu.isRealIntersection = (byte)1;
+            iu.isRealIntersection = 1;
             iu.location = location;
             iu.type = IntersectionClass.Intersection;
 
