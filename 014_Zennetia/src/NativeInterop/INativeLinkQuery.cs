@@ -17,9 +17,9 @@ namespace NativeInterop
         LatLon LocateNearest(int x, int y);
         void LocateNearest(int x, int y, out double latitude, out double longitude);
         Size MapSize { get; }
-        double MinLatitude { get; }
+        double ScaleFactor { get; }
         MapQuery CreateMapQuery();
-        double MinLongitude { get; }
-        double MaxLongitude { get; }
+        double MetersPerPixel { get; }
+        double StepMeters { get; }
     }
 }

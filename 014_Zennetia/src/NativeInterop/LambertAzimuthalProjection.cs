@@ -105,17 +105,17 @@ namespace NativeInterop
         }
 
         /// <summary>
-        /// This returns the metres per pixel worked out in the constructor, not a longitude.
+        /// The metres per pixel worked out in the constructor.
         /// </summary>
-        public override double MinLongitude
+        public override double MetersPerPixel
         {
             get { return metersPerPixel; }
         }
 
         /// <summary>
-        /// This returns the step in metres worked out in the constructor, not a longitude.
+        /// The step in metres worked out in the constructor.
         /// </summary>
-        public override double MaxLongitude
+        public override double StepMeters
         {
             get { return stepMeters; }
         }

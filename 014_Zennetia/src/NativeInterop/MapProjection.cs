@@ -165,9 +165,9 @@ namespace NativeInterop
 		}
 		
 		/// <summary>
-		/// Despite the name, this returns meters per pixel.
+		/// The meters per pixel.
 		/// </summary>
-		public override double MinLongitude
+		public override double MetersPerPixel
 		{
 			get
 			{
@@ -176,9 +176,9 @@ namespace NativeInterop
 		}
 		
 		/// <summary>
-		/// Despite the name, this returns the step in meters.
+		/// The step in meters.
 		/// </summary>
-		public override double MaxLongitude
+		public override double StepMeters
 		{
 			get
 			{

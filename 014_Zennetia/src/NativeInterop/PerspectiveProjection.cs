@@ -37,8 +37,8 @@ namespace NativeInterop
         /// <returns>The new MapQuery.</returns>
         public abstract MapQuery CreateMapQuery();
 
-        public abstract double MinLongitude { get; }
-        public abstract double MaxLongitude { get; }
+        public abstract double MetersPerPixel { get; }
+        public abstract double StepMeters { get; }
 
         #endregion
 
@@ -107,9 +107,9 @@ namespace NativeInterop
         #region Properties
 
         /// <summary>
-        /// Returns scaleFactor despite the property name.
+        /// Returns scaleFactor.
         /// </summary>
-        public double MinLatitude
+        public double ScaleFactor
         {
             get { return scaleFactor; }
         }
