@@ -6,7 +6,7 @@ namespace NativeInterop
     /// <summary>
     /// Converts between map pixel coordinates and latitude/longitude and exposes the map's extent.
     /// </summary>
-    internal interface INativeLinkQuery
+    internal interface IMapProjection
     {
         /// <summary>
         /// The exact flag chooses between the two conversions; the overload without it leaves that

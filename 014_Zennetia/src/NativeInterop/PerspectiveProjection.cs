@@ -7,7 +7,7 @@ namespace NativeInterop
     /// <summary>
     /// Provides scale and perspective calculations for a map view.
     /// </summary>
-    internal abstract class PerspectiveProjection : INativeLinkQuery
+    internal abstract class PerspectiveProjection : IMapProjection
     {
         protected MapQuery query;
         protected Size viewSize;
