@@ -14,10 +14,10 @@ namespace NativeInterop
 	internal class NodeCursor
 	{
 		/// <summary>
-		/// Cached segment returned by PreviousSegment, despite its name; null with the flag set
+		/// Cached segment returned by PreviousSegment; null with the flag set
 		/// means there is no earlier point.
 		/// </summary>
-		CursorSegment NextAhead;
+		CursorSegment CachedPreviousSegment;
 
 		public MovementNode Node;
 		public int OutboundIndex;
@@ -26,7 +26,7 @@ namespace NativeInterop
 		/// Cached segment returned by NextSegment; null with the flag set means the route ends
 		/// here.
 		/// </summary>
-		CursorSegment PrevAhead;
+		CursorSegment CachedNextSegment;
 		
 		public NodeCursor(MovementNode node, int index)
 		{
@@ -55,7 +55,7 @@ namespace NativeInterop
 			{
 				// Computed once; the flag, not a null check, marks the cache, because null is a
 				// valid answer.
-				if (!NextAheadCalculated)
+				if (!PreviousSegmentCalculated)
 				{
 					NodeCursor next = null;
 					
@@ -92,18 +92,18 @@ namespace NativeInterop
 						// Linking the new cursor back to this one keeps both directions consistent
 						// and stops the walk from rebuilding cursors.
 						next.NextSegment =
-							NextAhead =
+							CachedPreviousSegment =
 							new CursorSegment(next, this);
 					}
-					NextAheadCalculated = true;
+					PreviousSegmentCalculated = true;
 				}
 				
-				return NextAhead;
+				return CachedPreviousSegment;
 			}
 			set
 			{
-				NextAhead = value;
-				NextAheadCalculated = true;
+				CachedPreviousSegment = value;
+				PreviousSegmentCalculated = true;
 			}
 		}
 		
@@ -111,7 +111,7 @@ namespace NativeInterop
 		{
 			get
 			{
-				if (!PrevAheadCalculated)
+				if (!NextSegmentCalculated)
 				{
 					NodeCursor prev = null;
 					
@@ -140,22 +140,22 @@ namespace NativeInterop
 					{
 						// Back-link so that walking back from the new cursor returns to this same
 						// object.
-						prev.PreviousSegment = PrevAhead = new CursorSegment(this, prev);
+						prev.PreviousSegment = CachedNextSegment = new CursorSegment(this, prev);
 					}
 					
-					PrevAheadCalculated = true;
+					NextSegmentCalculated = true;
 				}
 				
-				return PrevAhead;
+				return CachedNextSegment;
 			}
 			set
 			{
-				PrevAhead = value;
-				PrevAheadCalculated = true;
+				CachedNextSegment = value;
+				NextSegmentCalculated = true;
 			}
 		}		
 
-		bool NextAheadCalculated, PrevAheadCalculated;
+		bool PreviousSegmentCalculated, NextSegmentCalculated;
 	}
 	
 	internal class CursorSegment
