@@ -340,12 +340,12 @@ namespace Zennetia.SyraLor.Geocoding
         {
             List<TrieLeaf> leaves = new List<TrieLeaf>();
 
-            // Despite its name, this is a continuation flag: a leaf whose high bit is clear is
+            // A continuation flag: a leaf whose high bit is clear is
             // still added, and then the list ends. A zero word ends the list without adding a
             // leaf.
-            bool isLastLeaf = true;
+            bool moreLeavesFollow = true;
 
-            while (isLastLeaf)
+            while (moreLeavesFollow)
             {
                 uint offsetAndFlag = ReadUInt();
 
@@ -358,7 +358,7 @@ namespace Zennetia.SyraLor.Geocoding
                     offsetAndFlag = offsetAndFlag ^ 0x80000000;
                 }
 
-                isLastLeaf = hasSkipCost;
+                moreLeavesFollow = hasSkipCost;
                 // The node-wide flag marks a leaf as having a skip cost, but it does not extend
                 // the list; only the per-leaf bit does that.
                 hasSkipCost = hasSkipCost || allLeavesHaveSkipCost;
