@@ -76,15 +76,15 @@ namespace Zennetia.SyraLor.Internal
                     }
                     else if (IsSuffixComponent(comp))
                     {
-                        // Despite its name, this helper searches backward, to the nearest earlier
+                        // Searches backward, to the nearest earlier
                         // component with a non-zero length.
-                        var nextNonSeperatorComponent = GetNextNonZeroComponent(comp);
+                        var previousNonSeparatorComponent = GetPrevious(comp);
                         var lenTo = componentPositions[comp] + componentLengths[comp];
                         // A suffix-side component starts right after that earlier component ends,
                         // so separators before it are included; e.g. earlier component at 2 with
                         // length 5 and this one ending at 10 gives start 7, length 3.
-                        var startPostion = componentPositions[nextNonSeperatorComponent] +
-                            componentLengths[nextNonSeperatorComponent];
+                        var startPostion = componentPositions[previousNonSeparatorComponent] +
+                            componentLengths[previousNonSeparatorComponent];
 
                         NameComponents[comp] = GetSubstring(startPostion, lenTo - startPostion);
                     }
@@ -122,7 +122,7 @@ namespace Zennetia.SyraLor.Internal
             return GetNextComponent(c, true);
         }
 
-        NameComponent GetNextNonZeroComponent(NameComponent c)
+        NameComponent GetPrevious(NameComponent c)
         {
             return GetNextComponent(c, false);
         }
