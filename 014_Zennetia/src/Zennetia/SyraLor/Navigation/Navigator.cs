@@ -747,13 +747,13 @@ namespace Zennetia.SyraLor.Navigation
 			args.CrossStreetDist = 0;
 			args.UseRoadWidth = true;
 			args.Global = false;
-			double mps = MathUtil.ConvertUnits( speed, speedUnit, SpeedUnit.MilesPerHour );
-			// Despite the name, mps holds miles per hour. Heading and speed are only given to the
+			double mph = MathUtil.ConvertUnits( speed, speedUnit, SpeedUnit.MilesPerHour );
+			// Heading and speed are only given to the
 			// geocoder above 5 mph.
-			if( mps > 5 )
+			if( mph > 5 )
 			{
 				args.Heading = heading;
-				args.Speed = mps;
+				args.Speed = mph;
 			}
 
 			GeoCodeFull geocode = GeoCoder.ReverseGeoCodeFull( args );
