@@ -236,12 +236,11 @@ namespace Zennetia.SyraLor.Normalization
             var numberOfSubstituteSets = ReadUShort();
             for (var setIndex = 0; setIndex < numberOfSubstituteSets; setIndex++)
             {
-                // Despite the name, this ushort holds the component mask and flag bits for the
-                // set, not a length.
-                var substituteSetsLength = ReadUShort();
+                // This ushort holds the component mask and flag bits for the set.
+                var componentMaskAndFlags = ReadUShort();
                 NormalizationProfile.SubstituteTypes substituteTypes;
                 bool isUnidirectional;
-                ReadComponentMaskAndFlags(substituteSetsLength, out substituteTypes, out isUnidirectional);
+                ReadComponentMaskAndFlags(componentMaskAndFlags, out substituteTypes, out isUnidirectional);
 
                 var regionLevelMask = ReadRegionLevelMask((byte) _stream.ReadByte());
                 var positionByte = (byte)_stream.ReadByte();
