@@ -856,18 +856,18 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         internal void AbortQueuedTask(IWorkerPoolTask task)
         {
-            bool isNotQueuedTask;
+            bool removedFromQueue;
             var isBackgroundTask = false;
 
             lock (PoolLock)
             {
-                // isNotQueuedTask actually holds whether the task was found and removed from a
+                // removedFromQueue holds whether the task was found and removed from a
                 // queue. The task is failed even when it was in neither queue.
-                isNotQueuedTask = QueuedNormalTasks.Remove(task);
-                if (!isNotQueuedTask)
+                removedFromQueue = QueuedNormalTasks.Remove(task);
+                if (!removedFromQueue)
                 {
-                    isNotQueuedTask = QueuedBackgroundTasks.Remove(task);
-                    isBackgroundTask = isNotQueuedTask;
+                    removedFromQueue = QueuedBackgroundTasks.Remove(task);
+                    isBackgroundTask = removedFromQueue;
                 }
             }
 
