@@ -112,10 +112,10 @@ namespace Zennetia.SyraLor.GeoStream.Server
             int size = superParams.MapSize*superParams.Zoom;
 
             if (mapType == MapType.MapOverlay)
-                map = new RenderedMap(new LatLon(), size, size, 18000.0);
+                map = new RenderedMap(new LatLon(), size, size, ZoomLevel.World);
             else
             {
-                map = new Map(new LatLon(), size, size, 18000.0, superParams.IsVectorTile);
+                map = new Map(new LatLon(), size, size, ZoomLevel.World, superParams.IsVectorTile);
             }
             map.Projected = false;
             // Centres the viewport on this super tile: SuperX 2 with MapSize 1024 gives 2*1024 +
@@ -129,7 +129,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             if (superParams.Zoom == 1)
             {
                 map.Size = new Size(superParams.MapSize, superParams.MapSize);
-                map.Zoom = 18000.0;
+                map.Zoom = ZoomLevel.World;
             }
             else
             {
@@ -140,7 +140,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 // Scales Zoom by largeMapSize/MapSize so the added border keeps the same scale per
                 // pixel. For example, Zoom 4, MapSize 1024 and border 100 give 18000/4/1024*1224,
                 // about 5379.
-                map.Zoom = (18000.0/superParams.Zoom/superParams.MapSize)*largeMapSize;
+                map.Zoom = (ZoomLevel.World/superParams.Zoom/superParams.MapSize)*largeMapSize;
             }
             return map;
         }
@@ -329,7 +329,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             if (_cornerCountries != null)
                 return _cornerCountries;
             _cornerCountries = new Country[4];
-            using (var map = new Map(new LatLon(), MapSize * _zoom, MapSize * _zoom, 18000.0))
+            using (var map = new Map(new LatLon(), MapSize * _zoom, MapSize * _zoom, ZoomLevel.World))
             {
                 map.Projected = false;
                 map.Center = map.XYtoLatLon(_x * MapSize + MapSize / 2, _y * MapSize + MapSize / 2);
@@ -337,12 +337,12 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 if (_zoom == 1)
                 {
                     map.Size = new Size(MapSize, MapSize);
-                    map.Zoom = 18000.0;
+                    map.Zoom = ZoomLevel.World;
                 }
                 else
                 {
                     map.Size = new Size(largeSize, largeSize);
-                    map.Zoom = (18000.0 / _zoom / MapSize) * largeSize;
+                    map.Zoom = (ZoomLevel.World / _zoom / MapSize) * largeSize;
                 }
                 for (int x = 0; x <= 1; x++)
                 {
