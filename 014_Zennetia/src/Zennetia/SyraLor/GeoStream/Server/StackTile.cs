@@ -187,22 +187,22 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 		private BoundingBox GetTileBounds(TileParams tileParams)
 		{
-			var num3 = (tileParams.TilesPerSuperTile*tileParams.TileSize)*tileParams.Zoom;
-			var latLon = PixelToLatLon(new System.Drawing.Point(tileParams.X*tileParams.TileSize, tileParams.Y*tileParams.TileSize), num3);
-			var point2 = PixelToLatLon(new System.Drawing.Point((tileParams.X + 1)*tileParams.TileSize, (tileParams.Y + 1)*tileParams.TileSize), num3);
-			return new BoundingBox(new LatLon[] { latLon, point2 });
+			var mapSize = (tileParams.TilesPerSuperTile*tileParams.TileSize)*tileParams.Zoom;
+			var topLeft = PixelToLatLon(new System.Drawing.Point(tileParams.X*tileParams.TileSize, tileParams.Y*tileParams.TileSize), mapSize);
+			var bottomRight = PixelToLatLon(new System.Drawing.Point((tileParams.X + 1)*tileParams.TileSize, (tileParams.Y + 1)*tileParams.TileSize), mapSize);
+			return new BoundingBox(new LatLon[] { topLeft, bottomRight });
 		}
 
 		private LatLon PixelToLatLon(System.Drawing.Point pixel, int mapSize)
 		{
-			var num = ((double) mapSize/2.0) - pixel.Y;
-			var num2 = pixel.X - (((double) mapSize)/2.0);
-			var num3 = mapSize/6.2831853071795862;
-			num2 /= num3;
-			num2 = (num2*180.0)/3.1415926535897931;
-			num /= num3;
-			num = (Math.Atan((Math.Exp(num) - Math.Exp(-num))/2.0)*180.0)/3.1415926535897931;
-			return new LatLon(num, num2);
+			var lat = ((double) mapSize/2.0) - pixel.Y;
+			var lon = pixel.X - (((double) mapSize)/2.0);
+			var pixelsPerRadian = mapSize/6.2831853071795862;
+			lon /= pixelsPerRadian;
+			lon = (lon*180.0)/Math.PI;
+			lat /= pixelsPerRadian;
+			lat = (Math.Atan((Math.Exp(lat) - Math.Exp(-lat))/2.0)*180.0)/Math.PI;
+			return new LatLon(lat, lon);
 		}
 
 		private bool IsLayerVisible(CDOLTLayer layer, TileParams tileParams)
@@ -292,14 +292,14 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		internal RasterImage GetCustomTile(AuthenticatedUser user, String layerName, TileParams tileParams)
 		{
             Repository.CurrentThreadRepository = StackTile.RepositoryEntries[user.Username + layerName].Repository;
-            string num = this.GetTileCacheKey(tileParams, layerName, tileParams.X, tileParams.Y);
+            string key = this.GetTileCacheKey(tileParams, layerName, tileParams.X, tileParams.Y);
             RasterImage result;
-            bool num2 = this.TryGetCachedTile(num, out result);
-            if (!num2)
+            bool found = this.TryGetCachedTile(key, out result);
+            if (!found)
             {
                 this.RenderLayerTiles(tileParams, Path.GetFileNameWithoutExtension(StackTile.RepositoryEntries[user.Username + layerName].StylePath), layerName);
-                num2 = this.TryGetCachedTile(num, out result);
-                if (!num2)
+                found = this.TryGetCachedTile(key, out result);
+                if (!found)
                 {
                     throw new Exception(string.Format("Failed to generate custom tile ({0},{1}: {2}) for {3}"
                         , tileParams.X, tileParams.Y, tileParams.Zoom, layerName));
@@ -369,9 +369,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
 						{
 							if (img != null)
 							{
-								var num3 = this.GetTileCacheKey(tileParams, layerName, x + j, y + k);
+								var key = this.GetTileCacheKey(tileParams, layerName, x + j, y + k);
 
-								LayerTileCache.Put(num3, DateTime.MaxValue, img);
+								LayerTileCache.Put(key, DateTime.MaxValue, img);
 							}
 						}
 					}
