@@ -65,8 +65,8 @@ namespace NativeInterop
         /// </summary>
         internal static JSONObject ToJson(VehicleSpec spec)
         {
-            JSONObject obj2 = new JSONObject();
-            obj2.put(TypeKey, spec.VehicleType.ToString());
+            JSONObject json = new JSONObject();
+            json.put(TypeKey, spec.VehicleType.ToString());
             FieldInfo[] fields = typeof(VehicleSpec).GetFields();
             foreach (FieldInfo info in fields)
             {
@@ -77,14 +77,14 @@ namespace NativeInterop
                     {
                         // Strips the unit suffix so the key matches the constants above, for
                         // example Height_cm becomes "Height".
-                        obj2.put(info.Name.Replace("_cm", string.Empty).Replace("_kg", string.Empty), amount);
+                        json.put(info.Name.Replace("_cm", string.Empty).Replace("_kg", string.Empty), amount);
                     }
                 }
             }
             // The loads are nested under LoadInfo here; FromJson reads them from there as well as
             // from the top-level keys.
-            obj2.put(LoadInfoKey, LoadInfoToJson(spec));
-            return obj2;
+            json.put(LoadInfoKey, LoadInfoToJson(spec));
+            return json;
         }
         /// <summary>
         /// Throws if Type is missing or is not a VehicleType name (matched without regard to case).
@@ -115,14 +115,14 @@ namespace NativeInterop
             spec.NumberOfAxlesOnTrailers = int.Parse(json.opt<string>(NumberOfAxlesOnTrailersKey, "0"));
             spec.NumberOfWheels = int.Parse(json.opt<string>(NumberOfWheelsKey, "0"));
             spec.NumberOfTrailers = int.Parse(json.opt<string>(NumberOfTrailersKey, "0"));
-            int num = 0;
-            foreach (string str2 in json.Keys)
+            int loadSlot = 0;
+            foreach (string key in json.Keys)
             {
                 // Only these five keys are excluded. Any other key is tried as a load type name,
                 // and names that fail to parse are logged and skipped.
-                if ((((!str2.Equals(TypeKey) && !str2.Equals(HeightKey)) && (!str2.Equals(WidthKey) && !str2.Equals(LengthKey))) && !str2.Equals(GrossWeightKey)))
+                if ((((!key.Equals(TypeKey) && !key.Equals(HeightKey)) && (!key.Equals(WidthKey) && !key.Equals(LengthKey))) && !key.Equals(GrossWeightKey)))
                 {
-                    ReadLoad(ref spec, json, str2, ref num);
+                    ReadLoad(ref spec, json, key, ref loadSlot);
                 }
             }
             JSONObject loadNode = json.opt<JSONObject>(LoadInfoKey, null);
@@ -130,7 +130,7 @@ namespace NativeInterop
             {
                 foreach (string loadName in loadNode.Keys)
                 {
-                    ReadLoad(ref spec, loadNode, loadName, ref num);
+                    ReadLoad(ref spec, loadNode, loadName, ref loadSlot);
                 }
             }
             return spec;
@@ -140,7 +140,7 @@ namespace NativeInterop
         /// Reads the load under the given key into the next load slot, or logs and skips a key
         /// that names no load type.
         /// </summary>
-        private static void ReadLoad(ref VehicleSpec spec, JSONObject node, string key, ref int num)
+        private static void ReadLoad(ref VehicleSpec spec, JSONObject node, string key, ref int loadSlot)
         {
             LoadType type;
             try
@@ -155,8 +155,8 @@ namespace NativeInterop
             // Load slots are filled from 0 in the order the keys are enumerated, not by
             // load type.
             uint amount = uint.Parse(node.opt<string>(key, "0"));
-            spec.SetLoadInfo(num, type, amount);
-            num++;
+            spec.SetLoadInfo(loadSlot, type, amount);
+            loadSlot++;
         }
     }
 }

@@ -51,8 +51,8 @@ namespace NativeInterop
         {
             // Boxes the spec so FieldInfo.SetValue writes into one copy. If VehicleSpec is a
             // struct, setting values on an unboxed copy would be lost, and the line that assigns
-            // obj2 back to spec carries the changes out.
-            object obj2 = spec;
+            // boxedSpec back to spec carries the changes out.
+            object boxedSpec = spec;
             FieldInfo[] fields = typeof(VehicleSpec).GetFields();
 
             XmlNode loadInfoNode;
@@ -63,11 +63,11 @@ namespace NativeInterop
                     XmlElement elem = (XmlElement)fieldsNode.SelectSingleNode(info.Name.Replace(CentimetreSuffix, string.Empty).Replace(KilogramSuffix, string.Empty));
                     if (elem != null)
                     {
-                        info.SetValue(obj2, int.Parse(elem.InnerText));
+                        info.SetValue(boxedSpec, int.Parse(elem.InnerText));
                     }
                 }
             }
-            spec = (VehicleSpec)obj2;
+            spec = (VehicleSpec)boxedSpec;
             loadInfoNode = fieldsNode.SelectSingleNode(LoadInfoElementName);
             if (loadInfoNode != null)
             {
@@ -82,14 +82,14 @@ namespace NativeInterop
         internal static void ReadLoadInfoFromXml(ref VehicleSpec spec, XmlNode node)
         {
             XmlNodeList list = node.SelectNodes(LoadElementName);
-            int num = 0;
+            int loadSlot = 0;
             foreach (XmlNode loadNode in list)
             {
                 XmlElement element = loadNode as XmlElement;
                 LoadType type = (LoadType)Enum.Parse(typeof(LoadType), element.SelectSingleNode("@" + LoadTypeAttributeName + "|@" + LoadTypeAttributeName.ToLower()).Value, true);
                 uint amount = uint.Parse(element.SelectSingleNode("@" + AmountAttributeName + "|@" + AmountAttributeName.ToLower()).Value);
-                spec.SetLoadInfo(num, type, amount);
-                num++;
+                spec.SetLoadInfo(loadSlot, type, amount);
+                loadSlot++;
             }
         }
         internal static XmlNode LoadInfoToXml(VehicleSpec spec, XmlDocument doc)
@@ -130,11 +130,11 @@ namespace NativeInterop
             {
                 if ((info.FieldType == typeof(int)) && !info.IsLiteral)
                 {
-                    int num2 = (int)info.GetValue(spec);
-                    if (num2 > 0)
+                    int amount = (int)info.GetValue(spec);
+                    if (amount > 0)
                     {
                         XmlElement newChild = doc.CreateElement(info.Name.Replace(CentimetreSuffix, string.Empty).Replace(KilogramSuffix, string.Empty));
-                        newChild.InnerText = num2.ToString();
+                        newChild.InnerText = amount.ToString();
                         element.AppendChild(newChild);
                     }
                 }
