@@ -66,27 +66,27 @@ namespace Zennetia.SyraLor.Clustering
 				BoundingBox boundsToQuery = algorithm.GetQueryBounds(map, viewport, visualization);
                 datasource.BeginQuery(boundsToQuery, delegate(IAsyncResult ar2)
                 {
-                    var result2 = new List<IPointFeature>(datasource.EndQuery(ar2));
+                    var features = new List<IPointFeature>(datasource.EndQuery(ar2));
                     // The query box can be wider than the viewport, and the source may still
                     // return points outside it, so stray points are dropped before clustering.
-                    result2.RemoveAll(delegate(IPointFeature feat) { return !boundsToQuery.Contains(feat.Location); });
+                    features.RemoveAll(delegate(IPointFeature feat) { return !boundsToQuery.Contains(feat.Location); });
 
-                    var result3 = new List<Cluster>(algorithm.CalculateClusters(map, result2, visualization));
+                    var clusters = new List<Cluster>(algorithm.CalculateClusters(map, features, visualization));
                     // Clusters built from the wider area that don't touch the viewport are
                     // discarded.
-                    result3.RemoveAll(delegate(Cluster c) { return !c.BoundingBox.Intersects(viewport); });
+                    clusters.RemoveAll(delegate(Cluster c) { return !c.BoundingBox.Intersects(viewport); });
 
                     // Summaries are filled before image ids so GetImageId can read them; a null
                     // delegate leaves Summary unset.
                     if (summaryDel != null)
-                        foreach (var cluster in result3)
+                        foreach (var cluster in clusters)
                             cluster.Summary = summaryDel(cluster.Features);
                     
-                    foreach (var cluster in result3)
+                    foreach (var cluster in clusters)
                         cluster.ImageId = visualization.GetImageId(cluster);
 
                     // The set expires after the data source's own refresh rate.
-                    result.SetResult(new ClusterSet{Clusters = result3.ToArray(), ExpiresAfter = datasource.RefreshRate});
+                    result.SetResult(new ClusterSet{Clusters = clusters.ToArray(), ExpiresAfter = datasource.RefreshRate});
                 }, null);
             });
         }
