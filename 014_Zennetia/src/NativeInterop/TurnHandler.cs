@@ -104,16 +104,16 @@ namespace NativeInterop
 			if (!intersection.LeftOrRightStreetLinkIsSafeToCount(movementType))
 				return false;
 
-			RouteFlag flag1 = intersection.inbound.Flags;
-			RouteFlag flag2 = intersection.outbound.Flags;
+			RouteFlag inboundFlags = intersection.inbound.Flags;
+			RouteFlag outboundFlags = intersection.outbound.Flags;
 
 			// Intersection-internal or maneuver links make the turn ambiguous whatever the street
 			// layout.
-			if (flag1.INTERINTER || flag2.INTERINTER || flag1.MANEUVER || flag2.MANEUVER)
+			if (inboundFlags.INTERINTER || outboundFlags.INTERINTER || inboundFlags.MANEUVER || outboundFlags.MANEUVER)
 				return false;
 
 			//If we have 2 continuous streets and a set or right or left street links
-			if (flag1.MULTIDIGIT && flag2.MULTIDIGIT)
+			if (inboundFlags.MULTIDIGIT && outboundFlags.MULTIDIGIT)
 			{
 				List<Pair<LatLon, LatLon>> rightStreetLinks = intersection.GetLeftOrRightStreetLinks(movementType);
 
