@@ -124,25 +124,24 @@ namespace NativeInterop
         /// </summary>
         protected void ReadHexBytes(ArrayList bytes, string text)
         {
-            int num = 0;
-            int num2 = 0;
-            string str = text;
-            for (int i = 0; i < str.Length; i++)
+            int digitsRead = 0;
+            int currentByte = 0;
+            for (int i = 0; i < text.Length; i++)
             {
-                int num3 = this.HexDigitValue(str[i]);
-                if (num3 >= 0)
+                int digit = this.HexDigitValue(text[i]);
+                if (digit >= 0)
                 {
-                    num2 = num2 << 4;
-                    num2 |= num3;
-                    if (num == 1)
+                    currentByte = currentByte << 4;
+                    currentByte |= digit;
+                    if (digitsRead == 1)
                     {
-                        bytes.Add((byte) num2);
-                        num2 = 0;
-                        num = 0;
+                        bytes.Add((byte) currentByte);
+                        currentByte = 0;
+                        digitsRead = 0;
                     }
                     else
                     {
-                        num++;
+                        digitsRead++;
                     }
                 }
             }
@@ -154,8 +153,8 @@ namespace NativeInterop
         /// </summary>
         protected byte ParseHexByte(string text)
         {
-            int num = (this.HexDigitValue(text[0]) << 4) | this.HexDigitValue(text[1]);
-            return (byte) num;
+            int value = (this.HexDigitValue(text[0]) << 4) | this.HexDigitValue(text[1]);
+            return (byte) value;
         }
 
         protected void RaiseMaximum(int value)
@@ -348,18 +347,16 @@ namespace NativeInterop
             byte[] buffer6 = BitConverter.GetBytes(this.maxLineNumber);
             stream.Write(buffer6, 0, 4);
             stream.Flush();
-            long num2 = stream.Position;
+            long codeStart = stream.Position;
             for (int i = 0; i < output.Count; i++)
             {
                 if (output[i] is double)
                 {
-                    double num4 = (double) output[i];
-                    stream.Write(BitConverter.GetBytes(num4), 0, 8);
+                    stream.Write(BitConverter.GetBytes((double) output[i]), 0, 8);
                 }
                 else if (output[i] is int)
                 {
-                    int num5 = (int) output[i];
-                    stream.Write(BitConverter.GetBytes(num5), 0, 4);
+                    stream.Write(BitConverter.GetBytes((int) output[i]), 0, 4);
                 }
                 else
                 {
@@ -369,17 +366,16 @@ namespace NativeInterop
                         // whole write is aborted rather than producing a misaligned stream.
                         throw new Exception("Cam file parser broken");
                     }
-                    float num6 = (float) output[i];
-                    stream.Write(BitConverter.GetBytes(num6), 0, 4);
+                    stream.Write(BitConverter.GetBytes((float) output[i]), 0, 4);
                 }
             }
             stream.Flush();
-            long num7 = stream.Position - num2;
+            long codeLength = stream.Position - codeStart;
             stream.Seek(position, SeekOrigin.Begin);
-            // num7 is a long, but only its first four bytes are written. On a little-endian
+            // codeLength is a long, but only its first four bytes are written. On a little-endian
             // machine these are the low 32 bits, which fits the 4-byte slot as long as the code is
             // under 2 GB.
-            stream.Write(BitConverter.GetBytes(num7), 0, 4);
+            stream.Write(BitConverter.GetBytes(codeLength), 0, 4);
             // Return to the end so the string table follows the code rather than overwriting it.
             stream.Seek(0L, SeekOrigin.End);
             this.stringWriter.WriteBinary(stream);
@@ -393,8 +389,8 @@ namespace NativeInterop
         /// </summary>
         public void Assemble(ArrayList output)
         {
-            int num = 0;
-            bool flag2;
+            int offset = 0;
+            bool changed;
             this.AddInstruction(OpCodes.end, new int[0]);
             this.mainInstructions.Add(new OpInstruction(OpCodes.initDone, new int[0]));
             this.mainInstructions.AddRange(this.Instructions);
@@ -404,15 +400,15 @@ namespace NativeInterop
             // offset.
             do
             {
-                num = 0;
+                offset = 0;
                 int index = 0;
                 while (index < this.Instructions.Count)
                 {
                     StyleInstruction target = this.Instructions[index] as StyleInstruction;
                     // Offsets are counted in the same units as Size. For example, sizes 2, 4, 2
                     // give offsets 0, 2, 6.
-                    target.Offset = num;
-                    num += target.Size;
+                    target.Offset = offset;
+                    offset += target.Size;
                     index++;
                 }
                 index = 0;
@@ -421,7 +417,7 @@ namespace NativeInterop
                     StyleInstruction target2 = this.Instructions[index] as StyleInstruction;
                     if (target2 is JumpInstruction)
                     {
-                        bool flag = false;
+                        bool found = false;
                         JumpInstruction jumpInstruction = target2 as JumpInstruction;
                         // A positive RelativeCount means "the Nth label after this jump". For
                         // example, 2 skips the first following label and targets the second. Only
@@ -429,9 +425,9 @@ namespace NativeInterop
                         if (jumpInstruction.target.RelativeCount > 0f)
                         {
                             float remaining = jumpInstruction.target.RelativeCount;
-                            for (int num4 = index + 1; num4 < this.Instructions.Count; num4++)
+                            for (int k = index + 1; k < this.Instructions.Count; k++)
                             {
-                                StyleInstruction jump = this.Instructions[num4] as StyleInstruction;
+                                StyleInstruction jump = this.Instructions[k] as StyleInstruction;
                                 if (jump is LabelInstruction)
                                 {
                                     // A local copy of RelativeCount is decremented, so a later
@@ -440,7 +436,7 @@ namespace NativeInterop
                                     if (remaining == 0f)
                                     {
                                         jumpInstruction.target.Address = jump.Offset;
-                                        flag = true;
+                                        found = true;
                                         break;
                                     }
                                 }
@@ -448,18 +444,18 @@ namespace NativeInterop
                         }
                         else
                         {
-                            for (int num5 = index + 1; num5 < this.Instructions.Count; num5++)
+                            for (int k = index + 1; k < this.Instructions.Count; k++)
                             {
-                                StyleInstruction j = this.Instructions[num5] as StyleInstruction;
+                                StyleInstruction j = this.Instructions[k] as StyleInstruction;
                                 if ((j is LabelInstruction) && (jumpInstruction.target.LabelName == ((LabelInstruction) j).Name))
                                 {
                                     jumpInstruction.target.Address = j.Offset;
-                                    flag = true;
+                                    found = true;
                                     break;
                                 }
                             }
                         }
-                        if (!flag)
+                        if (!found)
                         {
                             // A missing target is reported but does not stop assembly; the jump
                             // keeps whatever Address it had.
@@ -468,16 +464,16 @@ namespace NativeInterop
                     }
                     index++;
                 }
-                flag2 = false;
+                changed = false;
                 index = 0;
                 while (index < this.Instructions.Count)
                 {
                     StyleInstruction target3 = this.Instructions[index] as StyleInstruction;
-                    flag2 |= target3.TryResolve();
+                    changed |= target3.TryResolve();
                     index++;
                 }
             }
-            while (flag2);
+            while (changed);
             // Instructions are emitted only after layout has settled, so every emitted address
             // matches the final offsets.
             InstructionChainTracker tracker = new InstructionChainTracker(output);
