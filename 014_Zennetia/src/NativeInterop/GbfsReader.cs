@@ -167,18 +167,18 @@ namespace NativeInterop
                 {
                     break;
                 }
-                int num = i + this.levelOffset;
+                int levelIndex = i + this.levelOffset;
                 // Levels below -levelOffset or at or above maxLevel have no range in the table and
                 // are skipped.
-                if (num >= 0 && i < this.maxLevel)
+                if (levelIndex >= 0 && i < this.maxLevel)
                 {
-                    uint num2 = this.levelStarts[num];
-                    uint num3 = this.levelStarts[num + 1];
-                    while (num2 < num3 && list.Count < maxResults && !cancelToken.IsCancelled)
+                    uint nodeOffset = this.levelStarts[levelIndex];
+                    uint levelEnd = this.levelStarts[levelIndex + 1];
+                    while (nodeOffset < levelEnd && list.Count < maxResults && !cancelToken.IsCancelled)
                     {
                         // Nodes of a level are stored back to back; nextOffset is where the
                         // following record begins.
-                        GbfsReader.IndexNode c = this.ReadNode(num2, true, true, out num2);
+                        GbfsReader.IndexNode c = this.ReadNode(nodeOffset, true, true, out nodeOffset);
                         if (this.MatchesName(c, name, detailLevel))
                         {
                             list.Add(c);
@@ -208,20 +208,20 @@ namespace NativeInterop
 
         public GbfsReader.IndexNode ReadNode(uint offset)
         {
-            uint num;
-            return this.ReadNode(offset, false, false, out num);
+            uint nextOffset;
+            return this.ReadNode(offset, false, false, out nextOffset);
         }
 
         public GbfsReader.IndexNode ReadNodeWithLinks(uint offset)
         {
-            uint num;
-            return this.ReadNode(offset, true, false, out num);
+            uint nextOffset;
+            return this.ReadNode(offset, true, false, out nextOffset);
         }
 
         public GbfsReader.IndexNode ReadNodeFull(uint offset)
         {
-            uint num;
-            return this.ReadNode(offset, true, true, out num);
+            uint nextOffset;
+            return this.ReadNode(offset, true, true, out nextOffset);
         }
 
         /// <summary>
@@ -309,14 +309,14 @@ namespace NativeInterop
             // stream also ends it.
             while (!done && this.stream.Position + 4L <= this.stream.Length)
             {
-                uint num = this.ReadUInt32();
-                if ((num & 3221225472u) == 2147483648u)
+                uint entry = this.ReadUInt32();
+                if ((entry & 3221225472u) == 2147483648u)
                 {
                     done = true;
                 }
                 // The top two bits are flags; the low 30 bits are the offset.
-                num &= 1073741823u;
-                list.Add(num);
+                entry &= 1073741823u;
+                list.Add(entry);
             }
             return list;
         }
