@@ -327,10 +327,10 @@ namespace NativeInterop
 				// The new maximum is kept between the current minimum and the ceiling, so it can
 				// never fall below MinZoom. The current zoom is not re-clamped when the maximum
 				// shrinks.
-				double num = Zennetia.SyraLor.MathUtil.Clamp(value, minZoom, ZoomCeiling);
-				if (maxZoom != num)
+				double clamped = Zennetia.SyraLor.MathUtil.Clamp(value, minZoom, ZoomCeiling);
+				if (maxZoom != clamped)
 				{
-					maxZoom = num;
+					maxZoom = clamped;
 					OnPropertyChanged("MaxZoom");
 				}
 			}
@@ -346,10 +346,10 @@ namespace NativeInterop
 			{
 				// Kept between the floor and the current maximum. For example, with maxZoom 100, a
 				// value of 500 is stored as 100 and a value of 0 is stored as 0.001.
-				double num = Zennetia.SyraLor.MathUtil.Clamp(value, ZoomFloor, maxZoom);
-				if (minZoom != num)
+				double clamped = Zennetia.SyraLor.MathUtil.Clamp(value, ZoomFloor, maxZoom);
+				if (minZoom != clamped)
 				{
-					minZoom = num;
+					minZoom = clamped;
 					OnPropertyChanged("MinZoom");
 				}
 			}
@@ -365,10 +365,10 @@ namespace NativeInterop
 			{
 				// The clamp bounds are the current limits; for example, with limits 1 to 50, a
 				// value of 80 is stored as 50.
-				double num = Zennetia.SyraLor.MathUtil.Clamp(value, minZoom, maxZoom);
-				if (zoom != num)
+				double clamped = Zennetia.SyraLor.MathUtil.Clamp(value, minZoom, maxZoom);
+				if (zoom != clamped)
 				{
-					zoom = num;
+					zoom = clamped;
 					OnPropertyChanged("Zoom");
 				}
 			}
@@ -497,36 +497,36 @@ namespace NativeInterop
 				return false;
 			}
 			MapViewState other = obj as MapViewState;
-			bool flag = true;
-			flag &= center.Equals(other.center);
-			flag &= heading.Equals(other.heading);
-			flag &= mapQuality.Equals(other.mapQuality);
-			flag &= maxZoom.Equals(other.maxZoom);
-			flag &= minZoom.Equals(other.minZoom);
-			flag &= perspective.Equals(other.perspective);
-			flag &= projected.Equals(other.projected);
-			flag &= renderLabels.Equals(other.renderLabels);
-			flag &= auxiliaryFlag.Equals(other.auxiliaryFlag);
-			flag &= size.Equals(other.size);
-			flag &= zoom.Equals(other.zoom);
-			flag &= isTileMapper.Equals(other.isTileMapper);
-			flag &= clipBorderPixels.Equals(other.clipBorderPixels);
-			flag &= tileSize.Equals(other.tileSize);
-			flag &= tilesPerSuperTile.Equals(other.tilesPerSuperTile);
-			flag &= Zennetia.SyraLor.ArrayUtils.AreEqual(zooms, other.zooms);
-			flag &= zoomLevel.Equals(other.zoomLevel);
+			bool equal = true;
+			equal &= center.Equals(other.center);
+			equal &= heading.Equals(other.heading);
+			equal &= mapQuality.Equals(other.mapQuality);
+			equal &= maxZoom.Equals(other.maxZoom);
+			equal &= minZoom.Equals(other.minZoom);
+			equal &= perspective.Equals(other.perspective);
+			equal &= projected.Equals(other.projected);
+			equal &= renderLabels.Equals(other.renderLabels);
+			equal &= auxiliaryFlag.Equals(other.auxiliaryFlag);
+			equal &= size.Equals(other.size);
+			equal &= zoom.Equals(other.zoom);
+			equal &= isTileMapper.Equals(other.isTileMapper);
+			equal &= clipBorderPixels.Equals(other.clipBorderPixels);
+			equal &= tileSize.Equals(other.tileSize);
+			equal &= tilesPerSuperTile.Equals(other.tilesPerSuperTile);
+			equal &= Zennetia.SyraLor.ArrayUtils.AreEqual(zooms, other.zooms);
+			equal &= zoomLevel.Equals(other.zoomLevel);
 			// Null and empty keys count as equal; two non-empty keys must match exactly.
-			flag &= (string.IsNullOrEmpty(key) == string.IsNullOrEmpty(other.key));
+			equal &= (string.IsNullOrEmpty(key) == string.IsNullOrEmpty(other.key));
 			if (!string.IsNullOrEmpty(key) && !string.IsNullOrEmpty(other.key))
 			{
-				flag &= key.Equals(other.key);
+				equal &= key.Equals(other.key);
 			}
 			// A null style compares as DefaultStyle, and styles are compared by their ContentHash
 			// rather than by reference.
-			string c = (style ?? Zennetia.SyraLor.MapStyle.DefaultStyle).ContentHash;
-			string b = (other.style ?? Zennetia.SyraLor.MapStyle.DefaultStyle).ContentHash;
-			flag &= c.Equals(b);
-			return flag;
+			string styleHash = (style ?? Zennetia.SyraLor.MapStyle.DefaultStyle).ContentHash;
+			string otherStyleHash = (other.style ?? Zennetia.SyraLor.MapStyle.DefaultStyle).ContentHash;
+			equal &= styleHash.Equals(otherStyleHash);
+			return equal;
 		}
 
 		public override int GetHashCode()
