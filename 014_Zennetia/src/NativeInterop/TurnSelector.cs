@@ -16,22 +16,22 @@ namespace NativeInterop
             NativeInterop.TurnSelector.SideFlags result = new NativeInterop.TurnSelector.SideFlags();
             result.LeftTurn = context.TurnsLeft;
             result.RightTurn = context.TurnsRight;
-            bool flag = context.IsThroughStreet;
+            bool isThroughStreet = context.IsThroughStreet;
             Zennetia.SyraLor.Routing.DirectionLink outboundLink = context.OutboundLink;
             Zennetia.SyraLor.Routing.DirectionLink inboundLink = context.InboundLink;
             Zennetia.SyraLor.Routing.IntersectionAppearance appearance = context.Appearance;
             // Overlay off-street case: exactly one of the two links is off-street, the links are
             // overlay-adjacent, and the appearance is not a real intersection.
-            bool flag2 = outboundLink.OffStreet ^ inboundLink.OffStreet && NativeInterop.ProxyIntersection.IsOverlayAdjacent(appearance, outboundLink, inboundLink) && !appearance.isRealIntersection();
+            bool overlayOffStreet = outboundLink.OffStreet ^ inboundLink.OffStreet && NativeInterop.ProxyIntersection.IsOverlayAdjacent(appearance, outboundLink, inboundLink) && !appearance.isRealIntersection();
             // A true return means the off-street rules already settled the sides. The flags in
             // result may then still hold the intersection's values.
-            if (NativeInterop.TurnSelector.HandleOffStreetTurn(context, flag2, result, context.TurnAngle))
+            if (NativeInterop.TurnSelector.HandleOffStreetTurn(context, overlayOffStreet, result, context.TurnAngle))
             {
                 return result;
             }
             // With a through link and a non-through street, the side comes only from comparing
             // headings, and the angle rules are skipped.
-            if (!flag && context.ThroughLink != null)
+            if (!isThroughStreet && context.ThroughLink != null)
             {
                 NativeInterop.TurnSelector.ChooseByThroughLink(context, result);
             }
@@ -289,29 +289,28 @@ namespace NativeInterop
 		private static bool IsSignificantTurn(TurnContext context, Zennetia.SyraLor.Navigation.TurnDirection direction)
 		{
 			bool isThroughStreet = context.IsThroughStreet;
-			double num = context.TurnAngle;
+			double turnAngle = context.TurnAngle;
 			Zennetia.SyraLor.Routing.DirectionLink inboundLink = context.InboundLink;
 			Zennetia.SyraLor.Routing.DirectionLink outboundLink = context.OutboundLink;
 			int linkCount = context.LinkCount;
 			Zennetia.SyraLor.Routing.IntersectionAppearance appearance = context.Appearance;
 			bool changesName = context.ChangesName;
 			bool hasSameNameLink = context.HasSameNameLink;
-			double num2 = context.MinTurnAngle;
+			double minTurnAngle = context.MinTurnAngle;
 			bool changeHwy = context.ChangeHwy;
 			NativeInterop.DirectionBuilder.LinkHeading throughLink = context.ThroughLink;
 			Zennetia.SyraLor.Routing.IntersectionDescription intersectionDescription = context.IntersectionDescription;
             if (direction == Zennetia.SyraLor.Navigation.TurnDirection.Left)
             {
-                num *= -1.0;
-                num2 *= -1.0;
+                turnAngle *= -1.0;
+                minTurnAngle *= -1.0;
             }
             // Only applies when the street is not a through street or there is no through link.
             // Otherwise the turn is never significant.
             if (!isThroughStreet || throughLink == null)
             {
-                // Angles of 11 degrees or less are never significant. This is the literal form of
-                // ShortTurnThreshold.
-                if (num > 11.0)
+                // Angles of 11 degrees or less are never significant.
+                if (turnAngle > ShortTurnThreshold)
                 {
 					Zennetia.SyraLor.Routing.Intersection.Link sourceLink = outboundLink.SourceLink;
                     // Excludes returning along the inbound link into an end point at a real
@@ -322,16 +321,16 @@ namespace NativeInterop
                         // inter-intersection link, when a multi-digit link is turned onto at more
                         // than 135 degrees, or when a non-through street has a same-name link or a
                         // turn sharper than 30 degrees.
-                        if (changesName || sourceLink.Flags.INTERINTER || sourceLink.Flags.RAMP || ((num > 135.0 && sourceLink.Flags.MULTIDIGIT) || (hasSameNameLink && !isThroughStreet) || ((num > 30.0) && (!isThroughStreet))))
+                        if (changesName || sourceLink.Flags.INTERINTER || sourceLink.Flags.RAMP || ((turnAngle > 135.0 && sourceLink.Flags.MULTIDIGIT) || (hasSameNameLink && !isThroughStreet) || ((turnAngle > 30.0) && (!isThroughStreet))))
                         {
                             // Because of operator precedence this groups as ((angle differs from
                             // min turn at 3 decimals, or min turn > 28) | changeHwy) && linkCount
                             // > 2. So with two or fewer links it always fails.
-                            if (((System.Math.Round(num, 3) != System.Math.Round(num2, 3)) || (num2 > 28.0)) | changeHwy && linkCount > 2)
+                            if (((System.Math.Round(turnAngle, 3) != System.Math.Round(minTurnAngle, 3)) || (minTurnAngle > 28.0)) | changeHwy && linkCount > 2)
                             {
                                 // Needs another traversable link, or a turn sharper than 30
                                 // degrees.
-                                if (((intersectionDescription.NumberOfTraversableOtherLinks() > 0) || (num > 30.0)))
+                                if (((intersectionDescription.NumberOfTraversableOtherLinks() > 0) || (turnAngle > 30.0)))
                                 {
                                     return true;
                                 }
@@ -344,14 +343,14 @@ namespace NativeInterop
 		}
 
 		/// <summary>
-		/// num4 is the maximum turn on the requested side and num5 the maximum on the opposite
-		/// side, both sign-normalised like num. For Left, num4 = -MaxLeftTurn and num5 =
-		/// -MaxRightTurn.
+		/// maxSideTurn is the maximum turn on the requested side and maxOppositeTurn the maximum on the
+		/// opposite side, both sign-normalised like turnAngle. For Left, maxSideTurn = -MaxLeftTurn and
+		/// maxOppositeTurn = -MaxRightTurn.
 		/// </summary>
 		private static void DecideTurnSide(TurnContext context, Zennetia.SyraLor.Navigation.TurnDirection direction, SideFlags sides)
 		{
 			bool isThroughStreet = context.IsThroughStreet;
-			double num = context.TurnAngle;
+			double turnAngle = context.TurnAngle;
 			NativeInterop.DirectionBuilder.LinkHeading throughLink = context.ThroughLink;
 			Zennetia.SyraLor.Routing.Intersection.Link sourceLink = context.InboundLink.SourceLink;
 			Zennetia.SyraLor.Routing.Intersection.Link sourceLink2 = context.OutboundLink.SourceLink;
@@ -359,35 +358,35 @@ namespace NativeInterop
 			bool changesName = context.ChangesName;
 			bool hasSameNameLink = context.HasSameNameLink;
 			bool changeHwy = context.ChangeHwy;
-			double num2 = context.MaxLeftTurn;
+			double maxLeftTurn = context.MaxLeftTurn;
 			bool otherSameNameExists = context.OtherSameNameExists;
 			bool multiDigitToSingleDigit = context.MultiDigitToSingleDigit;
-			double num3 = context.MaxRightTurn;
+			double maxRightTurn = context.MaxRightTurn;
 			// True only when neither link is off-street. Most positive outcomes below require it.
-			bool flag = !sourceLink2.IsOffStreet && !sourceLink.IsOffStreet;
-            double num4;
-            double num5;
+			bool bothOnStreet = !sourceLink2.IsOffStreet && !sourceLink.IsOffStreet;
+            double maxSideTurn;
+            double maxOppositeTurn;
             if (direction == Zennetia.SyraLor.Navigation.TurnDirection.Left)
             {
-                num *= -1.0;
-                num4 = -num2;
-                num5 = -num3;
+                turnAngle *= -1.0;
+                maxSideTurn = -maxLeftTurn;
+                maxOppositeTurn = -maxRightTurn;
             }
             else
             {
-                num4 = num3;
-                num5 = num2;
+                maxSideTurn = maxRightTurn;
+                maxOppositeTurn = maxLeftTurn;
             }
             // A turn of 85 degrees or more with a name change is always announced when both links
             // are on-street.
-            if ((num >= 85.0) && changesName && flag)
+            if ((turnAngle >= 85.0) && changesName && bothOnStreet)
             {
                 sides.SetSide(direction, true);
                 return;
             }
             // At four or more links, handles turns that fall more than 1 degree short of the
             // side's sharpest turn, and changes between multi-digit and other link types.
-            if ((linkCount >= 4) && ((((num4 - num) > 1.0) && flag) || ((!sourceLink.Flags.MULTIDIGIT && sourceLink2.Flags.MULTIDIGIT) || (sourceLink.Flags.MULTIDIGIT && !sourceLink2.Flags.MULTIDIGIT) || (sourceLink.Flags.MULTIDIGIT && sourceLink2.Flags.INTERINTER))))
+            if ((linkCount >= 4) && ((((maxSideTurn - turnAngle) > 1.0) && bothOnStreet) || ((!sourceLink.Flags.MULTIDIGIT && sourceLink2.Flags.MULTIDIGIT) || (sourceLink.Flags.MULTIDIGIT && !sourceLink2.Flags.MULTIDIGIT) || (sourceLink.Flags.MULTIDIGIT && sourceLink2.Flags.INTERINTER))))
             {
                 if ((otherSameNameExists || hasSameNameLink))
                 {
@@ -396,15 +395,15 @@ namespace NativeInterop
                 }
                 // Integer division before widening to double. For example, 5 links gives 180/5 =
                 // 36, and 7 links gives 25 rather than 25.71.
-                double num6 = 180 / linkCount;
+                double sectorWidth = 180 / linkCount;
                 if (multiDigitToSingleDigit)
                 {
                     // Shrinks the angle so the turn must be sharper to pass. For example, 45
                     // degrees becomes 30.
-                    num /= 1.5;
+                    turnAngle /= 1.5;
                 }
                 // If the angle is at or below the sector width, the side is left unchanged.
-                if (System.Math.Abs(num) > num6)
+                if (System.Math.Abs(turnAngle) > sectorWidth)
                 {
                     sides.SetSide(direction, true);
                 }
@@ -414,14 +413,14 @@ namespace NativeInterop
             // not a turn on this side.
             if (linkCount == 3)
             {
-                if (System.Math.Abs(num - num4) > 1.0)
+                if (System.Math.Abs(turnAngle - maxSideTurn) > 1.0)
                 {
                     sides.SetSide(direction, false);
                     return;
                 }
                 // A shallow turn under 35 degrees is cleared when the other side has a turn wider
                 // than 30 degrees and there is no same-name link.
-                if (num < 35.0 && num5 < -(double)WideTurnAngle && !hasSameNameLink)
+                if (turnAngle < 35.0 && maxOppositeTurn < -(double)WideTurnAngle && !hasSameNameLink)
                 {
                     sides.SetSide(direction, false);
                     return;
@@ -429,7 +428,7 @@ namespace NativeInterop
             }
             // Fallback: the side is set only for a non-through street, with a highway change or no
             // through link, and both links on-street.
-            sides.SetSide(direction, ((!isThroughStreet && (changeHwy || throughLink == null)) && flag));
+            sides.SetSide(direction, ((!isThroughStreet && (changeHwy || throughLink == null)) && bothOnStreet));
 		}
 
 		/// <summary>
@@ -438,11 +437,11 @@ namespace NativeInterop
 		/// </summary>
 		private static void ChooseByThroughLink(TurnContext context, SideFlags sides)
 		{
-			double num = context.TurnAngle;
+			double turnAngle = context.TurnAngle;
 			NativeInterop.DirectionBuilder.LinkHeading throughLink = context.ThroughLink;
 			Zennetia.SyraLor.Routing.DirectionLink inboundLink = context.InboundLink;
-            double num2 = Zennetia.SyraLor.MathUtil.HeadingDiff(inboundLink.EndHeading, throughLink.Heading);
-			if (num < num2)
+            double throughHeadingDiff = Zennetia.SyraLor.MathUtil.HeadingDiff(inboundLink.EndHeading, throughLink.Heading);
+			if (turnAngle < throughHeadingDiff)
 			{
 				sides.LeftTurn = true;
 				sides.RightTurn = false;
@@ -561,40 +560,40 @@ namespace NativeInterop
 		/// </summary>
 		internal static bool IsAmbiguousTurn(Zennetia.SyraLor.Routing.IntersectionDescription description, int linkCount, double turnAngle)
 		{
-			bool flag = false;
+			bool ambiguous = false;
 			Zennetia.SyraLor.Routing.Intersection.Link sourceLink = description.outbound.SourceLink;
 			Zennetia.SyraLor.Routing.Intersection.Link sourceLink2 = description.inbound.SourceLink;
-			bool flag2 = !sourceLink.IsOffStreet && !sourceLink2.IsOffStreet;
+			bool bothOnStreet = !sourceLink.IsOffStreet && !sourceLink2.IsOffStreet;
             if (NativeInterop.ProxyIntersection.IsOverlayAdjacent(description.IntersectionAppearance, description.outbound, description.inbound))
             {
 				// Overlay case: a U-turn sharper than 170 degrees on the same on-street link.
-				flag |= (sourceLink.LinkId == sourceLink2.LinkId && !sourceLink.IsOffStreet && !sourceLink2.IsOffStreet && System.Math.Abs(description.TurnAngle) > 170.0);
+				ambiguous |= (sourceLink.LinkId == sourceLink2.LinkId && !sourceLink.IsOffStreet && !sourceLink2.IsOffStreet && System.Math.Abs(description.TurnAngle) > 170.0);
 			}
 			else
 			{
 				// Otherwise matches when this description sees all links except one, as the +1
 				// implies, and both links are on-street.
-				flag |= ((description.OtherLinks.Count + 1 == linkCount) & flag2);
+				ambiguous |= ((description.OtherLinks.Count + 1 == linkCount) & bothOnStreet);
 			}
-			if ((sourceLink.Flags.MULTIDIGIT && sourceLink2.Flags.MULTIDIGIT && !description.ChangesName) & flag2)
+			if ((sourceLink.Flags.MULTIDIGIT && sourceLink2.Flags.MULTIDIGIT && !description.ChangesName) & bothOnStreet)
 			{
 				if ((linkCount == 3 && description.OtherLinks.Count == 1 && !description.OtherLinks[0].Flags.MULTIDIGIT && description.LinkCanBeTraversedFromHere(description.OtherLinks[0])))
 				{
 					// Multiplying by DrivingSide puts turns across oncoming traffic below zero.
 					// The thresholds tighten with more links: -90 at a simple three-way, -100 with
 					// another same name, and -110 for any three or more.
-					flag |= (turnAngle * (double)description.DrivingSide < -90.0);
+					ambiguous |= (turnAngle * (double)description.DrivingSide < -90.0);
 				}
 				if (linkCount > 3 && description.HasOtherSameName && !description.descrVars.Flag0)
 				{
-					flag |= (turnAngle * (double)description.DrivingSide < -100.0);
+					ambiguous |= (turnAngle * (double)description.DrivingSide < -100.0);
 				}
 				if (linkCount >= 3)
 				{
-					flag |= (turnAngle * (double)description.DrivingSide < -110.0);
+					ambiguous |= (turnAngle * (double)description.DrivingSide < -110.0);
 				}
 			}
-			return flag;
+			return ambiguous;
 		}
     }
 }
