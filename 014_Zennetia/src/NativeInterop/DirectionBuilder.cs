@@ -775,7 +775,7 @@ namespace NativeInterop
                 // type stays as set unless the classifier rejects it; an early return here also
                 // skips the U-turn checks.
                 if (linkCount == 3 && outboundInter.OtherLinks.Count == 1
-                    && (Math.Max(Math.Abs(outboundInter.MaxLeftTurnAngle), outboundInter.MaxRightTurnAngle) < 45d || outboundInter.descrVars.Flag1)
+                    && (Math.Max(Math.Abs(outboundInter.MaxLeftTurnAngle), outboundInter.MaxRightTurnAngle) < 45d || outboundInter.descrVars.HasSameNameLink)
                     && outbound.isRealIntersection()
                     && !IntersectionClassifier.Classify(outboundInter))
                 {
@@ -963,7 +963,7 @@ namespace NativeInterop
                 }
                 else if (linkCount == 4)
                 {
-                    if (outLink.Flags.DIR_TRAVEL != 'B' && inLink.Flags.DIR_TRAVEL == 'B' && outboundInter.descrVars.Flag1)
+                    if (outLink.Flags.DIR_TRAVEL != 'B' && inLink.Flags.DIR_TRAVEL == 'B' && outboundInter.descrVars.HasSameNameLink)
                     {
                         outboundInter.Type = IntersectionType.int_SkipBypass;
                     }
@@ -1071,9 +1071,9 @@ namespace NativeInterop
                     else
                     {
                         double maxTurn = Math.Max(Math.Abs(outboundInter.MaxLeftTurnAngle), outboundInter.MaxRightTurnAngle);
-                        if (outboundInter.descrVars.Flag0
+                        if (outboundInter.descrVars.NoTwoWayLinks
                             && (!outboundInter.EnterStreetFreeway || !outboundInter.ExitStreetFreeway || otherLink == null || !otherLink.Flags.RAMP)
-                            && outboundInter.descrVars.Flag2)
+                            && outboundInter.descrVars.IsHighway)
                         {
                             if (maxTurn > 135d)
                             {
@@ -1125,8 +1125,8 @@ namespace NativeInterop
                             }
                         }
                         else if ((inLink.Flags.CONTRACC && outLink.Flags.CONTRACC && otherLink != null && otherLink.Flags.CONTRACC)
-                            || (!outboundInter.descrVars.Flag4 && throughLink != null && Math.Abs(outboundInter.TurnAngle) < 25d)
-                            || (outboundInter.descrVars.Flag4 && maxTurn > 155d))
+                            || (!outboundInter.descrVars.IsThroughStreet && throughLink != null && Math.Abs(outboundInter.TurnAngle) < 25d)
+                            || (outboundInter.descrVars.IsThroughStreet && maxTurn > 155d))
                         {
                             if (maxTurn < 90d)
                             {
@@ -1491,7 +1491,7 @@ namespace NativeInterop
 
                             cardinalTakenCareOf = true;
                             // A link with no raw names, or a single blank name, clears isHighway,
-                            // so Flag2 is false for the whole intersection.
+                            // so IsHighway is false for the whole intersection.
                             if (names.RawNamesArray.Length == 0 || (names.RawNamesArray.Length == 1 && string.IsNullOrWhiteSpace(names.RawNamesArray[0])))
                             {
                                 isHighway = false;
@@ -1699,10 +1699,10 @@ namespace NativeInterop
             inStreet.descrVars.Entries = headings;
             inStreet.MaxLeftTurnAngle = maxLeftTurnAngle;
             inStreet.MaxRightTurnAngle = maxRightTurnAngle;
-            inStreet.descrVars.Flag0 = noTwoWayLinks;
-            inStreet.descrVars.Flag1 = existSameName;
-            inStreet.descrVars.Flag2 = isHighway;
-            inStreet.descrVars.Flag3 = segmentOnComp;
+            inStreet.descrVars.NoTwoWayLinks = noTwoWayLinks;
+            inStreet.descrVars.HasSameNameLink = existSameName;
+            inStreet.descrVars.IsHighway = isHighway;
+            inStreet.descrVars.SegmentOnComp = segmentOnComp;
 
             // The number of links found by the loose-link query takes priority; the counted
             // distinct names are only used when that query found nothing.

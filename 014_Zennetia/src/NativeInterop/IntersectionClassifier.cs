@@ -20,7 +20,7 @@ namespace NativeInterop
             var turnAngle = description.TurnAngle;
             var maxRightTurnAngle = description.MaxRightTurnAngle;
 
-            bool useCategoryForJunctions = description.descrVars.Flag2;
+            bool useCategoryForJunctions = description.descrVars.IsHighway;
 
             StreetLink in_1 = description.OtherLinks[0];
             bool traverseInnerRoadAtSpeed = description.LinkCanBeTraversedFromHere(in_1);
@@ -81,7 +81,7 @@ namespace NativeInterop
             var turnAngle = description.TurnAngle;
             var maxRightTurnAngle = description.MaxRightTurnAngle;
 
-            bool useCategoryForJunctions = description.descrVars.Flag2;
+            bool useCategoryForJunctions = description.descrVars.IsHighway;
             StreetLink in_1 = description.OtherLinks[0];
 
 
@@ -129,7 +129,7 @@ namespace NativeInterop
         {
             var inbound = description.inbound;
             var outbound = description.outbound;
-            var useContracc = description.descrVars.Flag3;
+            var useContracc = description.descrVars.SegmentOnComp;
 
             
             var inFlags = inbound.Flags;

@@ -14,7 +14,7 @@ namespace NativeInterop
         internal static DirectionBuilder.LinkHeading SelectCandidate(IntersectionDescription descr) {
             DirectionLink inbound = descr.inbound;
             Intersection.Link outboundLink = descr.outbound.SourceLink;
-            descr.descrVars.Flag4 = false;
+            descr.descrVars.IsThroughStreet = false;
             DirectionBuilder.LinkHeading result = null;
             // Two off street links result in us not having a direction and not
             // needing to.
@@ -28,14 +28,14 @@ namespace NativeInterop
             // If one of the links is a slip-road find it.
             result = FindMainlineContinuation(descr);
             if (result != null) {
-                descr.descrVars.Flag4 = true;
+                descr.descrVars.IsThroughStreet = true;
                 return result;
             }
             double maxAngleDiff = MeasureCandidates(descr);
             result = FindContinuation(descr, maxAngleDiff);
             // The flag is set only when the chosen continuation is the link the route actually
             // takes, so a continuation onto some other link leaves it false.
-            descr.descrVars.Flag4 = result != null && result.Link.linkid == outboundLink.Street && result.Link.linkno == outboundLink.LinkNo;
+            descr.descrVars.IsThroughStreet = result != null && result.Link.linkid == outboundLink.Street && result.Link.linkno == outboundLink.LinkNo;
             return result;
         }
         private static DirectionBuilder.LinkHeading FindContinuation(IntersectionDescription descr, double angleDiffToCheckAgainst) {

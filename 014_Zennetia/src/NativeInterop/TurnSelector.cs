@@ -98,7 +98,7 @@ namespace NativeInterop
             {
                 get
                 {
-                    return this.IntersectionDescription.descrVars.Flag4;
+                    return this.IntersectionDescription.descrVars.IsThroughStreet;
                 }
             }
 
@@ -188,7 +188,7 @@ namespace NativeInterop
             {
                 get
                 {
-                    return this.IntersectionDescription.descrVars.Flag1;
+                    return this.IntersectionDescription.descrVars.HasSameNameLink;
                 }
             }
 
@@ -584,7 +584,7 @@ namespace NativeInterop
 					// another same name, and -110 for any three or more.
 					ambiguous |= (turnAngle * (double)description.DrivingSide < -90.0);
 				}
-				if (linkCount > 3 && description.HasOtherSameName && !description.descrVars.Flag0)
+				if (linkCount > 3 && description.HasOtherSameName && !description.descrVars.NoTwoWayLinks)
 				{
 					ambiguous |= (turnAngle * (double)description.DrivingSide < -100.0);
 				}

@@ -907,73 +907,73 @@ namespace Zennetia.SyraLor.Routing
                 return (byte)(1 << (int)bit);
             }
 
-            public bool Flag0
+            public bool NoTwoWayLinks
             {
-                get { return (varFlags & GetFlagMask(VarFlagBit.Flag0)) != 0; }
+                get { return (varFlags & GetFlagMask(VarFlagBit.NoTwoWayLinks)) != 0; }
                 set
                 {
                     if (value)
-                        varFlags |= GetFlagMask(VarFlagBit.Flag0);
+                        varFlags |= GetFlagMask(VarFlagBit.NoTwoWayLinks);
                     else
-                        varFlags &= (byte)~GetFlagMask(VarFlagBit.Flag0);
+                        varFlags &= (byte)~GetFlagMask(VarFlagBit.NoTwoWayLinks);
                 }
             }
 
-            public bool Flag1
+            public bool HasSameNameLink
             {
-                get { return (varFlags & GetFlagMask(VarFlagBit.Flag1)) != 0; }
+                get { return (varFlags & GetFlagMask(VarFlagBit.HasSameNameLink)) != 0; }
                 set
                 {
                     if (value)
-                        varFlags |= GetFlagMask(VarFlagBit.Flag1);
+                        varFlags |= GetFlagMask(VarFlagBit.HasSameNameLink);
                     else
-                        varFlags &= (byte)~GetFlagMask(VarFlagBit.Flag1);
+                        varFlags &= (byte)~GetFlagMask(VarFlagBit.HasSameNameLink);
                 }
             }
 
-            public bool Flag2
+            public bool IsHighway
             {
-                get { return (varFlags & GetFlagMask(VarFlagBit.Flag2)) != 0; }
+                get { return (varFlags & GetFlagMask(VarFlagBit.IsHighway)) != 0; }
                 set
                 {
                     if (value)
-                        varFlags |= GetFlagMask(VarFlagBit.Flag2);
+                        varFlags |= GetFlagMask(VarFlagBit.IsHighway);
                     else
-                        varFlags &= (byte)~GetFlagMask(VarFlagBit.Flag2);
+                        varFlags &= (byte)~GetFlagMask(VarFlagBit.IsHighway);
                 }
             }
 
-            public bool Flag3
+            public bool SegmentOnComp
             {
-                get { return (varFlags & GetFlagMask(VarFlagBit.Flag3)) != 0; }
+                get { return (varFlags & GetFlagMask(VarFlagBit.SegmentOnComp)) != 0; }
                 set
                 {
                     if (value)
-                        varFlags |= GetFlagMask(VarFlagBit.Flag3);
+                        varFlags |= GetFlagMask(VarFlagBit.SegmentOnComp);
                     else
-                        varFlags &= (byte)~GetFlagMask(VarFlagBit.Flag3);
+                        varFlags &= (byte)~GetFlagMask(VarFlagBit.SegmentOnComp);
                 }
             }
 
-            public bool Flag4
+            public bool IsThroughStreet
             {
-                get { return (varFlags & GetFlagMask(VarFlagBit.Flag4)) != 0; }
+                get { return (varFlags & GetFlagMask(VarFlagBit.IsThroughStreet)) != 0; }
                 set
                 {
                     if (value)
-                        varFlags |= GetFlagMask(VarFlagBit.Flag4);
+                        varFlags |= GetFlagMask(VarFlagBit.IsThroughStreet);
                     else
-                        varFlags &= (byte)~GetFlagMask(VarFlagBit.Flag4);
+                        varFlags &= (byte)~GetFlagMask(VarFlagBit.IsThroughStreet);
                 }
             }
 
             private enum VarFlagBit
             {
-                Flag0,
-                Flag1,
-                Flag2,
-                Flag3,
-                Flag4
+                NoTwoWayLinks,
+                HasSameNameLink,
+                IsHighway,
+                SegmentOnComp,
+                IsThroughStreet
             }
         }
     }
