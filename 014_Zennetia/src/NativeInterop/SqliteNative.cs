@@ -84,7 +84,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     fixed (byte* fileNameArray = System.Text.Encoding.UTF8.GetBytes((fileName + '\0')))
                     {
                         global::Zennetia.SyraLor.Internal.GBError error;
@@ -114,7 +114,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     fixed (byte* sqlArray = System.Text.Encoding.UTF8.GetBytes((sql + '\0')))
                     {
                         global::Zennetia.SyraLor.Internal.GBError error;
@@ -144,7 +144,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     fixed (byte* sqlArray = System.Text.Encoding.UTF8.GetBytes((sql + '\0')))
                     {
                         global::Zennetia.SyraLor.Internal.GBError error;
@@ -174,7 +174,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     global::Zennetia.SyraLor.Internal.GBError error;
                     global::System.IntPtr errorMessage;
                     result = bindIntFunction(stmt, column, value, out error, out errorMessage);
@@ -201,7 +201,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     global::Zennetia.SyraLor.Internal.GBError error;
                     global::System.IntPtr errorMessage;
                     result = bindInt64Function(stmt, column, value, out error, out errorMessage);
@@ -228,7 +228,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     global::Zennetia.SyraLor.Internal.GBError error;
                     global::System.IntPtr errorMessage;
                     result = bindDoubleFunction(stmt, column, value, out error, out errorMessage);
@@ -255,7 +255,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     global::Zennetia.SyraLor.Internal.GBError error;
                     global::System.IntPtr errorMessage;
                     result = bindBlobFunction(stmt, column, data, length, destructor, out error, out errorMessage);
@@ -282,7 +282,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     global::Zennetia.SyraLor.Internal.GBError error;
                     global::System.IntPtr errorMessage;
                     result = bindTextFunction(stmt, column, utf8Value, length, out error, out errorMessage);
@@ -309,7 +309,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     global::Zennetia.SyraLor.Internal.GBError error;
                     global::System.IntPtr errorMessage;
                     result = bindNullFunction(stmt, column, out error, out errorMessage);
@@ -336,7 +336,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     fixed (byte* columnNameArray = System.Text.Encoding.UTF8.GetBytes((columnName + '\0')))
                     {
                         global::Zennetia.SyraLor.Internal.GBError error;
@@ -366,7 +366,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     fixed (byte* columnNameArray = System.Text.Encoding.UTF8.GetBytes((columnName + '\0')))
                     {
                         global::Zennetia.SyraLor.Internal.GBError error;
@@ -396,7 +396,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     fixed (byte* columnNameArray = System.Text.Encoding.UTF8.GetBytes((columnName + '\0')))
                     {
                         global::Zennetia.SyraLor.Internal.GBError error;
@@ -426,7 +426,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     fixed (byte* columnNameArray = System.Text.Encoding.UTF8.GetBytes((columnName + '\0')))
                     {
                         global::Zennetia.SyraLor.Internal.GBError error;
@@ -456,7 +456,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     fixed (byte* columnNameArray = System.Text.Encoding.UTF8.GetBytes((columnName + '\0')))
                     {
                         global::Zennetia.SyraLor.Internal.GBError error;
@@ -486,7 +486,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     fixed (byte* columnNameArray = System.Text.Encoding.UTF8.GetBytes((columnName + '\0')))
                     {
                         global::Zennetia.SyraLor.Internal.GBError error;
@@ -516,7 +516,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     global::Zennetia.SyraLor.Internal.GBError error;
                     global::System.IntPtr errorMessage;
                     result = stepFunction(stmt, out error, out errorMessage);
@@ -543,7 +543,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     global::Zennetia.SyraLor.Internal.GBError error;
                     global::System.IntPtr errorMessage;
                     result = resetFunction(stmt, out error, out errorMessage);
@@ -597,7 +597,7 @@ namespace NativeInterop
             {
                 try
                 {
-                    ErrorCode result = ErrorCode.Code0;
+                    ErrorCode result = ErrorCode.Ok;
                     global::Zennetia.SyraLor.Internal.GBError error;
                     global::System.IntPtr errorMessage;
                     result = finalizeFunction(stmt, out error, out errorMessage);

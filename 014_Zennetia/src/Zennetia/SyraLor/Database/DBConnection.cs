@@ -22,7 +22,7 @@ namespace Zennetia.SyraLor.Database
         {
             var code = SqliteNative.OpenDatabase(fileName, ref handle, flags, IntPtr.Zero);
             ownsHandle = true;
-            if (code != ErrorCode.Code0)
+            if (code != ErrorCode.Ok)
             {
                 var message = LastError();
                 Close();
@@ -62,7 +62,7 @@ namespace Zennetia.SyraLor.Database
         {
             IntPtr errorText = IntPtr.Zero;
             var code = SqliteNative.Execute(handle, sql, null, IntPtr.Zero, ref errorText);
-            if (code != ErrorCode.Code0)
+            if (code != ErrorCode.Ok)
             {
                 var message = errorText == IntPtr.Zero ? LastError() : StringUtil.FromNativeUtf8(errorText);
                 throw new InvalidOperationException("SQL error (" + (int)code + "): " + message + " in " + sql);
@@ -106,7 +106,7 @@ namespace Zennetia.SyraLor.Database
         {
             this.connection = connection;
             var code = SqliteNative.Prepare(connection.Handle, sql, -1, ref statement, IntPtr.Zero);
-            if (code != ErrorCode.Code0)
+            if (code != ErrorCode.Ok)
                 throw new InvalidOperationException("SQL error (" + (int)code + "): " + connection.LastError() + " in " + sql);
         }
 
@@ -116,9 +116,9 @@ namespace Zennetia.SyraLor.Database
         internal bool Read()
         {
             var code = SqliteNative.Step(statement);
-            if (code == ErrorCode.Code100)
+            if (code == ErrorCode.Row)
                 return true;
-            if (code == ErrorCode.Code101)
+            if (code == ErrorCode.Done)
             {
                 SqliteNative.Reset(statement);
                 return false;
@@ -133,7 +133,7 @@ namespace Zennetia.SyraLor.Database
         {
             var code = SqliteNative.Step(statement);
             SqliteNative.Reset(statement);
-            if (code != ErrorCode.Code101 && code != ErrorCode.Code100)
+            if (code != ErrorCode.Done && code != ErrorCode.Row)
                 throw new InvalidOperationException("SQL error (" + (int)code + "): " + connection.LastError());
         }
 
@@ -144,7 +144,7 @@ namespace Zennetia.SyraLor.Database
 
         private static void Check(ErrorCode code, string name)
         {
-            if (code != ErrorCode.Code0)
+            if (code != ErrorCode.Ok)
                 throw new ArgumentException("Could not bind parameter " + name + " (" + (int)code + ")");
         }
 
