@@ -18,7 +18,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		{
 			public TileType Tile;
 
-			public void CountHit(StatBlock stats)
+			public void CountMiss(StatBlock stats)
 			{
 				AddIfRegistered(stats, BuildKey("TilesCacheMissed", Tile), 1);
 			}
@@ -28,7 +28,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		{
 			public TileType Tile;
 
-			public void CountMiss(StatBlock stats)
+			public void CountGenerated(StatBlock stats)
 			{
 				AddIfRegistered(stats, BuildKey(TilesGenerated, Tile), 1);
 			}
@@ -38,17 +38,17 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		{
 			public TileType Tile;
 
-			public void CountSkip(StatBlock stats)
+			public void CountFailed(StatBlock stats)
 			{
 				AddIfRegistered(stats, BuildKey(TilesFailed, Tile), 1);
 			}
 		}
 
-		private sealed class TileRetryCounter
+		private sealed class TileSkippedCounter
 		{
 			public TileType Tile;
 
-			public void CountRetry(StatBlock stats)
+			public void CountSkipped(StatBlock stats)
 			{
 				AddIfRegistered(stats, BuildKey("TilesSkipped", Tile), 1);
 			}
@@ -58,27 +58,27 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		{
 			public TimeSpan Elapsed;
 
-			public void RecordRequest(StatBlock stats)
+			public void RecordQueueWait(StatBlock stats)
 			{
 				AddIfRegistered(stats, "QueueWaitTimeMs", Elapsed.TotalMilliseconds);
 			}
 		}
 
-		private sealed class ResponseTimer
+		private sealed class TileCompressTimer
 		{
 			public TimeSpan Elapsed;
 
-			public void RecordResponse(StatBlock stats)
+			public void RecordCompress(StatBlock stats)
 			{
 				AddIfRegistered(stats, "TileCompressTimeMs", Elapsed.TotalMilliseconds);
 			}
 		}
 
-		private sealed class StreamTimer
+		private sealed class TileEncodeTimer
 		{
 			public TimeSpan Elapsed;
 
-			public void RecordStream(StatBlock stats)
+			public void RecordEncode(StatBlock stats)
 			{
 				AddIfRegistered(stats, "TileEncodeTimeMs", Elapsed.TotalMilliseconds);
 			}
@@ -108,11 +108,11 @@ namespace Zennetia.SyraLor.GeoStream.Server
 			}
 		}
 
-		private sealed class SizeTimer
+		private sealed class TileStoreTimer
 		{
 			public TimeSpan Elapsed;
 
-			public void RecordSize(StatBlock stats)
+			public void RecordStore(StatBlock stats)
 			{
 				AddIfRegistered(stats, "TileStoreTimeMs", Elapsed.TotalMilliseconds);
 			}
@@ -122,7 +122,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		{
 			public TimeSpan Elapsed;
 
-			public void RecordTransfer(StatBlock stats)
+			public void RecordRouting(StatBlock stats)
 			{
 				AddIfRegistered(stats, DirectionsServed, 1);
 				AddIfRegistered(stats, "DirectionsServedTimeMs", Elapsed.TotalMilliseconds);
@@ -133,18 +133,18 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		{
 			public TimeSpan Elapsed;
 
-			public void RecordQueue(StatBlock stats)
+			public void RecordGeocode(StatBlock stats)
 			{
 				AddIfRegistered(stats, GeocodesPerformed, 1);
 				AddIfRegistered(stats, GeocodesPerformedTimeMs, Elapsed.TotalMilliseconds);
 			}
 		}
 
-		private sealed class DecodeTimer
+		private sealed class ReverseGeocodeTimer
 		{
 			public TimeSpan Elapsed;
 
-			public void RecordDecode(StatBlock stats)
+			public void RecordReverseGeocode(StatBlock stats)
 			{
 				AddIfRegistered(stats, ReverseGeocodesPerformed, 1);
 				AddIfRegistered(stats, "ReverseGeocodesPerformedTimeMs", Elapsed.TotalMilliseconds);

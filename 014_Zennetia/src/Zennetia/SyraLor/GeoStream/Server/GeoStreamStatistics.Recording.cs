@@ -103,25 +103,25 @@ namespace Zennetia.SyraLor.GeoStream.Server
             // The tile type is carried on a small counter object, and its method is handed to the
             // collector as the update callback.
             var counter = new TileCacheMissCounter { Tile = tile };
-            Collector.UpdateCurrentStatBlock(counter.CountHit);
+            Collector.UpdateCurrentStatBlock(counter.CountMiss);
         }
 
         internal static void TileGenerated(TileType tile)
         {
             var counter = new TileGeneratedCounter { Tile = tile };
-            Collector.UpdateCurrentStatBlock(counter.CountMiss);
+            Collector.UpdateCurrentStatBlock(counter.CountGenerated);
         }
 
         internal static void TileFailed(TileType tile)
         {
             var counter = new TileFailedCounter { Tile = tile };
-            Collector.UpdateCurrentStatBlock(counter.CountSkip);
+            Collector.UpdateCurrentStatBlock(counter.CountFailed);
         }
 
         internal static void TileSkipped(TileType tile)
         {
-            var counter = new TileRetryCounter { Tile = tile };
-            Collector.UpdateCurrentStatBlock(counter.CountRetry);
+            var counter = new TileSkippedCounter { Tile = tile };
+            Collector.UpdateCurrentStatBlock(counter.CountSkipped);
         }
 
         #endregion
@@ -159,19 +159,19 @@ namespace Zennetia.SyraLor.GeoStream.Server
         internal static void RecordQueueWaitTime(TimeSpan elapsed)
         {
             var timer = new QueueWaitTimer { Elapsed = elapsed };
-            Collector.UpdateCurrentStatBlock(timer.RecordRequest);
+            Collector.UpdateCurrentStatBlock(timer.RecordQueueWait);
         }
 
         internal static void RecordTileCompressTime(TimeSpan elapsed)
         {
-            var timer = new ResponseTimer { Elapsed = elapsed };
-            Collector.UpdateCurrentStatBlock(timer.RecordResponse);
+            var timer = new TileCompressTimer { Elapsed = elapsed };
+            Collector.UpdateCurrentStatBlock(timer.RecordCompress);
         }
 
         internal static void RecordTileEncodeTime(TimeSpan elapsed)
         {
-            var timer = new StreamTimer { Elapsed = elapsed };
-            Collector.UpdateCurrentStatBlock(timer.RecordStream);
+            var timer = new TileEncodeTimer { Elapsed = elapsed };
+            Collector.UpdateCurrentStatBlock(timer.RecordEncode);
         }
 
         internal static void SuperTileDecoded()
@@ -296,8 +296,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         internal static void RecordTileStoreTime(TimeSpan elapsed)
         {
-            var timer = new SizeTimer { Elapsed = elapsed };
-            Collector.UpdateCurrentStatBlock(timer.RecordSize);
+            var timer = new TileStoreTimer { Elapsed = elapsed };
+            Collector.UpdateCurrentStatBlock(timer.RecordStore);
         }
 
         public static void TileServed_FromCacheWithoutQueuingWhileSeeding(TimeSpan tileServeTime)
@@ -325,13 +325,13 @@ namespace Zennetia.SyraLor.GeoStream.Server
         internal static void RecordRoutingTime(TimeSpan elapsed)
         {
             var timer = new RoutingTimer { Elapsed = elapsed };
-            Collector.UpdateCurrentStatBlock(timer.RecordTransfer);
+            Collector.UpdateCurrentStatBlock(timer.RecordRouting);
         }
 
         internal static void RecordGeocodeTime(TimeSpan elapsed)
         {
             var timer = new GeocodeTimer { Elapsed = elapsed };
-            Collector.UpdateCurrentStatBlock(timer.RecordQueue);
+            Collector.UpdateCurrentStatBlock(timer.RecordGeocode);
         }
 
         internal static void ReverseGeoCodeMissed()
@@ -346,8 +346,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         internal static void RecordReverseGeoCodeTime(TimeSpan elapsed)
         {
-            var timer = new DecodeTimer { Elapsed = elapsed };
-            Collector.UpdateCurrentStatBlock(timer.RecordDecode);
+            var timer = new ReverseGeocodeTimer { Elapsed = elapsed };
+            Collector.UpdateCurrentStatBlock(timer.RecordReverseGeocode);
         }
 
         /// <summary>
