@@ -204,7 +204,7 @@ namespace NativeInterop
                 {
                     Step postcodeMatchHandling;
                     int num3;
-                    Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions flags3 = Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.None2;
+                    Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions flags3 = Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.None;
                     // Typo tolerance is turned on only when the current profile is Step2 or Step7.
                     if ((candidateStreet.Group.Profile == Step.Step2) || (candidateStreet.Group.Profile == Step.Step7))
                     {
@@ -301,7 +301,7 @@ namespace NativeInterop
             else
             {
                 bool hasCrossStreet = candidateStreet.UsesCrossStreet || candidateStreet.CrossStreet != null;
-                var flags4 = Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.None2;
+                var flags4 = Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.None;
                 // A cross street forces prefix and proximity matching on top of whatever the
                 // allowed matches ask for.
                 if (((allowedMatches & AutocompleteGeocoder.AllowedMatches.MustMatchSubstitutesOnly) > 0) || hasCrossStreet)
@@ -481,7 +481,7 @@ namespace NativeInterop
                         Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Prefix
                         | (match.Target.IsFinal
                             ? Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Typo
-                            : Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.None2);
+                            : Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.None);
 
                     Step step = Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.MatchName(resolveName, postcode, postcodeQuery, nameOptions, null);
                     if (step != Step.Step9)

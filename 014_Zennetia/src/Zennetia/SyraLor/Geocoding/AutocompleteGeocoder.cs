@@ -88,7 +88,7 @@ namespace Zennetia.SyraLor.Geocoding
         [Flags]
         internal enum NameMatchOptions
         {
-            None2 = 0,
+            None = 0,
             Prefix = 1 << 0,
             Typo = 1 << 1,
             Proximity = 1 << 2
