@@ -933,7 +933,7 @@ namespace Zennetia.SyraLor.Geocoding
 
             if ((normalizationLevel & NormalizationLevel.StripExtraCommas) > 0)
             {
-                returnValue = StripExtraCommas2(returnValue);
+                returnValue = StripExtraCommas(returnValue);
             }
 
             // Only one whitespace mode applies. Whitespace wins over
@@ -977,7 +977,7 @@ namespace Zennetia.SyraLor.Geocoding
         /// Removes a comma that follows an earlier comma with only whitespace between them, along
         /// with that whitespace. For example, "a, ,b" becomes "a,b".
         /// </summary>
-        internal static string StripExtraCommas2(string queryString)
+        internal static string StripExtraCommas(string queryString)
         {
             var commaStartsAt = 0;
             var lastCommaAt = -1;
