@@ -324,7 +324,7 @@ namespace NativeInterop
                             }
                             else
                             {
-                                flags4 &= (Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions)(~Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Typo);
+                                flags4 &= ~Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Typo;
                             }
                             Step
                             postcodeMatchHandling;
