@@ -61,7 +61,7 @@ namespace NativeInterop
 					// add threads
 					for (int i = 0; i < dif; i++)
 					{
-						Thread thr = GBThread.CreateThread(new ThreadStart(workerThread), Repository.UseQueue, "Async Web Fetcher Thread", ThreadPriority.BelowNormal);
+						Thread thr = GBThread.CreateThread(new ThreadStart(workerThread), Repository.CurrentThreadRepository, "Async Web Fetcher Thread", ThreadPriority.BelowNormal);
 						thr.Start();
 					}
 				}

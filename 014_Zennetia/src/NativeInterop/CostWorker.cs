@@ -20,7 +20,7 @@ namespace NativeInterop
         {
             this.matrixProvider = matrixProvider;
             EnsureThreadSafe(route, out this.route);
-            thread = GBThread.CreateThread(new ThreadStart(this.Start), Repository.ThreadOwner, "RouteCostWorker", ThreadPriority.Normal);
+            thread = GBThread.CreateThread(new ThreadStart(this.Start), Repository.CurrentThreadRepository, "RouteCostWorker", ThreadPriority.Normal);
             thread.Start();
         }
 

@@ -95,7 +95,7 @@ namespace Zennetia.SyraLor
 			this.creatingThreadRepository = Repository.CurrentThreadRepository;
 
 			queryThread = GBThread.CreateThread(new ThreadStart(QueryThread),
-				Repository.OnDemandRepository, "AsyncPoiQueryThread", ThreadPriority.BelowNormal);
+				Repository.CurrentThreadRepository, "AsyncPoiQueryThread", ThreadPriority.BelowNormal);
 			queryThread.Start();
 		}
 

@@ -164,7 +164,7 @@ namespace Zennetia.SyraLor.Navigation
 				DeviceIoControl(hDevice, ioctlPosition, almanac, (uint)almanac.Length, null, 0, ref bytes, IntPtr.Zero);
 			}
 
-			Thread thread = GBThread.CreateThread(UpdateThread, Repository.ThreadCategory, "CEGps Thread", ThreadPriority.Normal);
+			Thread thread = GBThread.CreateThread(UpdateThread, Repository.CurrentThreadRepository, "CEGps Thread", ThreadPriority.Normal);
 			// poweredUp is set before Start because the thread's loop exits at once while it is
 			// false.
 			poweredUp = true;

@@ -163,7 +163,7 @@ namespace Zennetia.SyraLor.Navigation
 			// hooked up and the pump never wakes.
 			Resume();
 
-			Thread t = GBThread.CreateThread(PumpWorkerThread, Repository.TraceLevel, "Navigator Pump Thread", ThreadPriority.Normal);
+			Thread t = GBThread.CreateThread(PumpWorkerThread, Repository.CurrentThreadRepository, "Navigator Pump Thread", ThreadPriority.Normal);
 			t.Start();
 		}
 

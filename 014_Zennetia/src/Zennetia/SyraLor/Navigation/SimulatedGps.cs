@@ -334,7 +334,7 @@ namespace Zennetia.SyraLor.Navigation
 				}
 				else if (wantTicking)
 				{
-					tickThread = GBThread.CreateThread(TickLoop, Repository.ShutDownEvent, "SimulatedGps Thread",
+					tickThread = GBThread.CreateThread(TickLoop, Repository.CurrentThreadRepository, "SimulatedGps Thread",
 													   ThreadPriority.Normal);
 					tickThread.Start();
 				}

@@ -54,16 +54,6 @@ namespace Zennetia.SyraLor.Repositories
             get { return RawCurrentThreadRepository; }
         }
 
-        // The repository a new worker thread takes over from the thread that creates it
-        // (see GBThread.CreateThread).
-        internal static Repository TraceLevel { get { return CurrentThreadRepository; } }
-        internal static Repository ShutDownEvent { get { return CurrentThreadRepository; } }
-        internal static Repository ThreadCategory { get { return CurrentThreadRepository; } }
-        internal static Repository DefaultRepository { get { return CurrentThreadRepository; } }
-        internal static Repository ThreadOwner { get { return CurrentThreadRepository; } }
-        internal static Repository UseQueue { get { return CurrentThreadRepository; } }
-        internal static Repository OnDemandRepository { get { return CurrentThreadRepository; } }
-
         /// <summary>
         /// True when this thread's repository is a GeoStream server.
         /// </summary>

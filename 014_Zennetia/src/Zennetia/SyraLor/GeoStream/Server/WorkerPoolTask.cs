@@ -70,7 +70,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             }
             QueuedTime = DateTime.UtcNow;
             // The thread is only created here. StartService starts it.
-            _runningThread = GBThread.CreateThread(RunThread, Repository.DefaultRepository, "WorkerPool Thread", ThreadPriority.Normal);
+            _runningThread = GBThread.CreateThread(RunThread, Repository.CurrentThreadRepository, "WorkerPool Thread", ThreadPriority.Normal);
         }
 
         /// <summary>
