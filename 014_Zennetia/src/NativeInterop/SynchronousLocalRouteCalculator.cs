@@ -76,7 +76,7 @@ namespace NativeInterop
                 return false;
             // Steps are generated against localRepository, so it becomes the thread's repository
             // for the step and is restored afterwards.
-            var oldRepo = Repository.ThreadRepository;
+            var oldRepo = Repository.RawCurrentThreadRepository;
             Repository.CurrentThreadRepository = localRepository;
             try
             {
@@ -142,7 +142,7 @@ namespace NativeInterop
         public bool RecalculateRoute(RouteStop start, RouteStop dest, RoutingStrategy strategy, RouteProgress routeProgress)
         {
             cancellationToken = new CancellationToken();
-            var oldRepo = Repository.ThreadRepository;
+            var oldRepo = Repository.RawCurrentThreadRepository;
             Repository.CurrentThreadRepository = localRepository;
             try
             {

@@ -49,11 +49,6 @@ namespace Zennetia.SyraLor.Repositories
             get { return threadRepository; }
         }
 
-        internal static Repository ThreadRepository
-        {
-            get { return RawCurrentThreadRepository; }
-        }
-
         /// <summary>
         /// True when this thread's repository is a GeoStream server.
         /// </summary>
