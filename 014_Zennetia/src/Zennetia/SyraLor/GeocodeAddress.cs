@@ -330,7 +330,7 @@ namespace Zennetia.SyraLor
                         // skipped.
                         if (!(offset == Zennetia.SyraLor.FeatureInfo.Unknown) && !(offset == Zennetia.SyraLor.FeatureInfo.Empty)) {
                             Zennetia.SyraLor.StreetData streetData = new Zennetia.SyraLor.StreetData(this.Country, null);
-                            streetData.m_file = offset.file;
+                            streetData.file = offset.file;
                             streetData.OverflowFix(offset.offset);
                             Zennetia.SyraLor.StreetData.AddressRange[] addressRanges = streetData.GetAddressRanges();
                             Zennetia.SyraLor.StreetData.AddressRange[] array = addressRanges;

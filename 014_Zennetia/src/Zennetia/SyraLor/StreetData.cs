@@ -220,12 +220,6 @@ namespace Zennetia.SyraLor
 
         public Country Country { get; protected set; }
 
-        internal uint m_file
-        {
-            get { return file; }
-            set { file = value; }
-        }
-
         #region names
 
         /// <summary>
