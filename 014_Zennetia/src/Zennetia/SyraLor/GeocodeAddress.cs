@@ -333,9 +333,8 @@ namespace Zennetia.SyraLor
                             streetData.file = offset.file;
                             streetData.OverflowFix(offset.offset);
                             Zennetia.SyraLor.StreetData.AddressRange[] addressRanges = streetData.GetAddressRanges();
-                            Zennetia.SyraLor.StreetData.AddressRange[] array = addressRanges;
-                            for (int i = 0; i < array.Length; i++) {
-                                Zennetia.SyraLor.StreetData.AddressRange addressRange = array[i];
+                            for (int i = 0; i < addressRanges.Length; i++) {
+                                Zennetia.SyraLor.StreetData.AddressRange addressRange = addressRanges[i];
                                 // Ranges repeated across several street segments are kept once
                                 // before merging.
                                 if (!list.Contains(addressRange)) {
