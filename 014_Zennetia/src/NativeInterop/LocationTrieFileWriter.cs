@@ -113,27 +113,27 @@ namespace NativeInterop {
 			uint offset;
 			foreach (StreetNameNode edge in branch.Edges) {
 				byte[] bytes = System.Text.Encoding.UTF8.GetBytes(edge.name);
-				// Names shorter than 2 bytes keep NameCount 0 and are written inline in the edge's
+				// Names shorter than 2 bytes keep LabelOffset 0 and are written inline in the edge's
 				// 2-byte label slot instead of in the table.
 				if (bytes.Length >= 2) {
 					// Equal names reuse the same offset. If a name is not yet in the dictionary
 					// but its bytes already appear inside earlier table bytes, that position is
 					// reused. Only unmatched names grow the table.
 					if (offsets.TryGetValue(edge.name, out offset)) {
-						edge.NameCount = offset;
+						edge.LabelOffset = offset;
 					} else if (TryFindString(buffer, bytes, out offset)) {
-						edge.NameCount = offset;
-						offsets[edge.name] = edge.NameCount;
+						edge.LabelOffset = offset;
+						offsets[edge.name] = edge.LabelOffset;
 					} else {
 						// String offsets are absolute file positions. The string table starts
 						// right after the 8-byte header: marker byte, version byte, the 4-byte
 						// NodesOffset and 2-byte flags. Because of that, a shared name never gets
-						// offset 0, and NameCount 0 is free to mean "inline label".
-						edge.NameCount = (uint)buffer.Position + HeaderSize;
-						offsets[edge.name] = edge.NameCount;
+						// offset 0, and LabelOffset 0 is free to mean "inline label".
+						edge.LabelOffset = (uint)buffer.Position + HeaderSize;
+						offsets[edge.name] = edge.LabelOffset;
 						buffer.Write(bytes, 0, bytes.Length);
 					}
-					edge.Frequency = (uint)bytes.Length;
+					edge.LabelLength = (uint)bytes.Length;
 				}
 				BuildStringTable(edge.childNode, buffer, offsets);
 			}
@@ -339,11 +339,11 @@ namespace NativeInterop {
 					}
 					return;
 				}
-				uint offset = edge.NameCount;
+				uint offset = edge.LabelOffset;
 				if (offset >= 0x01000000u) {
 					Zennetia.SyraLor.Geocoding.LocationTrieWriting.LocationTrie.Abort("FATAL ERROR: Label offset too big. Offsets must not be over 2^24. Aborting");
 				}
-				uint length = edge.Frequency;
+				uint length = edge.LabelLength;
 				if (length >= 0xFFu) {
 					Zennetia.SyraLor.Geocoding.LocationTrieWriting.LocationTrie.Abort("FATAL ERROR: Label length too big. Offsets must not be over 2^8. Aborting");
 				}
@@ -374,7 +374,7 @@ namespace NativeInterop {
 			}
 
 			public static bool HasInlineLabel(StreetNameNode edge) {
-				return edge.NameCount == 0u;
+				return edge.LabelOffset == 0u;
 			}
 
 			public static bool HasNumberRange(StreetNameNode edge) {

@@ -9,8 +9,8 @@ namespace NativeInterop {
     	public ushort MinLevel;
     	public ushort MaxLevel;
     	public Zennetia.SyraLor.Internal.StreetNameInformation.NameComponent component;
-    	public uint NameCount;
-    	public uint Frequency;
+    	public uint LabelOffset;
+    	public uint LabelLength;
     	public const uint MaxComponentCount = 255;
 
     	/// <summary>
