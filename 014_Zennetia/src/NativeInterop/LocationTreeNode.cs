@@ -34,7 +34,7 @@ namespace NativeInterop
         /// <summary>The child tiles, or null for a node that was not split.</summary>
         public List<LocationTreeNode> Children;
         /// <summary>The offset of the node in the written file.</summary>
-        public uint Revision;
+        public uint FileOffset;
         /// <summary>All locations included in the node.</summary>
         public List<LocationEntry> Locations = new List<LocationEntry>();
 

@@ -173,8 +173,8 @@ namespace NativeInterop {
 			}
 
 			public static void WriteNode(System.IO.BinaryWriter writer, TrieBranch branch, bool dataIsSmall) {
-				if (writer.BaseStream.Position != branch.Revision) {
-					Zennetia.SyraLor.Geocoding.LocationTrieWriting.LocationTrie.Abort("FATAL ERROR: Stream offset mismatch when writing LocationTrieNode. Expected " + branch.Revision + ", actual " + writer.BaseStream.Position);
+				if (writer.BaseStream.Position != branch.FileOffset) {
+					Zennetia.SyraLor.Geocoding.LocationTrieWriting.LocationTrie.Abort("FATAL ERROR: Stream offset mismatch when writing LocationTrieNode. Expected " + branch.FileOffset + ", actual " + writer.BaseStream.Position);
 				}
 				if (branch.Edges.Count > 0x3FFF) {
 					Zennetia.SyraLor.Geocoding.LocationTrieWriting.LocationTrie.Abort("FATAL ERROR: Number of children for trie node too big. Count must not be over 2^14. Aborting.");
@@ -204,7 +204,7 @@ namespace NativeInterop {
 					bool previousHadNoSkipCost = false;
 					bool hasSkipCost = false;
 					for (int i = 0; i < branch.Terminals.Count; i++) {
-						uint offset = branch.Terminals[i].first.FirstOrdinal;
+						uint offset = branch.Terminals[i].first.FileOffset;
 						hasSkipCost = branch.Terminals[i].second;
 						if ((offset & 0x80000000u) > 0u) {
 							Zennetia.SyraLor.Geocoding.LocationTrieWriting.LocationTrie.Abort("FATAL ERROR: Leaf offset too big. Offsets must not be over 2^31. Aborting.");
@@ -228,7 +228,7 @@ namespace NativeInterop {
 						}
 						bool hasBranch = !dataIsSmall || branch.Terminals[i].first.Branch != null;
 						if (branch.Terminals[i].first.IsCollecting && !hasBranch) {
-							// Bit 30 marks a collecting leaf that has no LastOrdinal word. This
+							// Bit 30 marks a collecting leaf that has no BranchOffset word. This
 							// must agree with the condition in WriteLeaf and CalculateLeafSize
 							// that decides whether that word is written.
 							offset |= 0x40000000u;
@@ -239,10 +239,10 @@ namespace NativeInterop {
 			}
 
 			public static uint CalculateNodeSize(uint offset, TrieBranch branch) {
-				// Revision records this node's absolute file offset. WriteNode aborts if the
+				// FileOffset records this node's absolute file offset. WriteNode aborts if the
 				// stream position differs, so this sizing must follow the exact write order:
 				// header, edges, terminals, then child nodes depth-first.
-				branch.Revision = offset;
+				branch.FileOffset = offset;
 				uint end = offset + ChildCountSize;
 				foreach (StreetNameNode edge in branch.Edges) {
 					end = LocationTrieFileWriter.EdgeWriter.CalculateEdgeSize(end, edge);
@@ -281,9 +281,9 @@ namespace NativeInterop {
 				ushort hashCountBits = (ushort)(edge.components.Length - 0x01 << 0x06);
 				WriteFlags(writer, hasNumberRange, hasInlineLabel, (ushort)(hasInlineLabel ? label.Length : 0), hashCountBits, edge.component);
 				WriteLabel(writer, edge, hasInlineLabel, label);
-				// The child node offset is taken from Revision, which CalculateNodeSize must
+				// The child node offset is taken from FileOffset, which CalculateNodeSize must
 				// already have assigned.
-				writer.Write(edge.childNode.Revision);
+				writer.Write(edge.childNode.FileOffset);
 				if (hasNumberRange) {
 					writer.Write(edge.MinLevel);
 					writer.Write(edge.MaxLevel);
@@ -384,15 +384,15 @@ namespace NativeInterop {
 
 		internal static class LeafWriter {
 			public static void WriteLeaf(System.IO.BinaryWriter writer, RegionNode leaf, Zennetia.SyraLor.Geocoding.LocationTrieWriting.LocationTrie trie) {
-				if (writer.BaseStream.Position != leaf.FirstOrdinal) {
-					Zennetia.SyraLor.Geocoding.LocationTrieWriting.LocationTrie.Abort("FATAL ERROR: Stream offset mismatch when writing LocationTrieLeaf. Expected " + leaf.FirstOrdinal + ", actual " + writer.BaseStream.Position);
+				if (writer.BaseStream.Position != leaf.FileOffset) {
+					Zennetia.SyraLor.Geocoding.LocationTrieWriting.LocationTrie.Abort("FATAL ERROR: Stream offset mismatch when writing LocationTrieLeaf. Expected " + leaf.FileOffset + ", actual " + writer.BaseStream.Position);
 				}
 				bool dataIsSmall = IsDataSmall(trie.DataLength);
-				// The LastOrdinal word is skipped only for a collecting leaf in small data that
+				// The BranchOffset word is skipped only for a collecting leaf in small data that
 				// has no branch.
 				if (leaf.IsCollecting) {
 					if (!dataIsSmall || leaf.Branch != null) {
-						writer.Write(leaf.LastOrdinal);
+						writer.Write(leaf.BranchOffset);
 					}
 				}
 				bool writeFullTree = trie.ShouldWriteFullLocationTree(leaf.Bounds.OffsetCount);
@@ -409,7 +409,7 @@ namespace NativeInterop {
 			}
 
 			public static uint CalculateLeafSize(uint offset, RegionNode leaf, Zennetia.SyraLor.Geocoding.LocationTrieWriting.LocationTrie trie) {
-				leaf.FirstOrdinal = offset;
+				leaf.FileOffset = offset;
 				uint end = offset;
 				bool dataIsSmall = IsDataSmall(trie.DataLength);
 				if (leaf.IsCollecting) {
@@ -419,9 +419,9 @@ namespace NativeInterop {
 				}
 				end = LocationTrieFileWriter.LocationTreeWriter.CalculateLocationTreeNodeSize(end, leaf.Bounds, trie.ShouldWriteFullLocationTree(leaf.Bounds.OffsetCount), trie.IncludeNumberRangeInLocationTreeNodes, IsUnderlyingDataSmall(trie.UnderlyingDataLength) & dataIsSmall, trie.MaxLocationTreeQuadrantDepth);
 				if (leaf.Branch != null) {
-					// LastOrdinal holds the offset of the leaf's branch node, which sits right
+					// BranchOffset holds the offset of the leaf's branch node, which sits right
 					// after its location tree.
-					leaf.LastOrdinal = end;
+					leaf.BranchOffset = end;
 					end = LocationTrieFileWriter.NodeWriter.CalculateNodeSize(end, leaf.Branch);
 					foreach (RegionNode child in leaf.LeafNodes) {
 						end = CalculateLeafSize(end, child, trie);
@@ -447,8 +447,8 @@ namespace NativeInterop {
 
 		internal static class LocationTreeWriter {
 			public static void WriteLocationTreeNode(System.IO.BinaryWriter writer, LocationTreeNode node, bool writeFullTree, bool includeNumberRange, bool markLastEntry, int maxDepth) {
-				if (writer.BaseStream.Position != node.Revision) {
-					Zennetia.SyraLor.Geocoding.LocationTrieWriting.LocationTrie.Abort("FATAL ERROR: Stream offset mismatch when writing LocationTreeNode. Expected " + node.Revision + ", actual " + writer.BaseStream.Position);
+				if (writer.BaseStream.Position != node.FileOffset) {
+					Zennetia.SyraLor.Geocoding.LocationTrieWriting.LocationTrie.Abort("FATAL ERROR: Stream offset mismatch when writing LocationTreeNode. Expected " + node.FileOffset + ", actual " + writer.BaseStream.Position);
 				}
 				// Nodes deeper than maxDepth are written flat, with all descendant offsets
 				// collected into one list and no child entries.
@@ -484,7 +484,7 @@ namespace NativeInterop {
 						}
 						// Each child entry is the hash, an optional min and max level, and the
 						// child's absolute offset, which CalculateLocationTreeNodeSize assigned.
-						writer.Write(child.Revision);
+						writer.Write(child.FileOffset);
 					}
 				}
 				if (!markLastEntry) {
@@ -501,7 +501,7 @@ namespace NativeInterop {
 			}
 
 			public static uint CalculateLocationTreeNodeSize(uint offset, LocationTreeNode node, bool writeFullTree, bool includeNumberRange, bool markLastEntry, int maxDepth) {
-				node.Revision = offset;
+				node.FileOffset = offset;
 				writeFullTree = (writeFullTree && !(node.Hash.Depth > maxDepth));
 				System.Collections.Generic.List<uint> offsets = writeFullTree ? node.Offsets : CollectOffsets(node);
 				// Size is 4 bytes per offset, 8 bytes per child (hash and offset), 4 more bytes

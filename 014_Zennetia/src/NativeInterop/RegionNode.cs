@@ -15,8 +15,8 @@ namespace NativeInterop
         public List<StreetNameRecord> Records;
         public bool IsCollecting;
         public bool ForceSplit;
-        public uint FirstOrdinal;
-        public uint LastOrdinal;
+        public uint FileOffset;
+        public uint BranchOffset;
         public List<RegionNode> LeafNodes;
         private RegionNode mergedInto;
 

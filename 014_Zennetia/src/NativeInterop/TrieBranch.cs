@@ -10,7 +10,7 @@ namespace NativeInterop
     {
         public List<StreetNameNode> Edges;
         public List<Pair<RegionNode, bool>> Terminals;
-        public uint Revision;
+        public uint FileOffset;
 
         public TrieBranch()
         {
