@@ -238,10 +238,10 @@ namespace NativeInterop
         private bool PassesProfileFilter(BindOptions bindOptions, int? maxResults,
                                          QueryNode node)
         {
-            // BindOptions.Fourth rejects First2 components, and it rejects Third components unless
+            // BindOptions.Fourth rejects First components, and it rejects Third components unless
             // Second is already bound.
             if ((bindOptions & BindOptions.Fourth) > 0
-                && (node.Profile == NormalizationProfile.ComponentPosition.First2
+                && (node.Profile == NormalizationProfile.ComponentPosition.First
                     || (node.Profile == NormalizationProfile.ComponentPosition.Third
                         && ((bindOptions & BindOptions.Second) == 0))
                     ))

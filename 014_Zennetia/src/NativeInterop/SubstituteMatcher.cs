@@ -124,8 +124,8 @@ namespace NativeInterop
             bool andCanBeReplaced,
             NormalizationProfile.SubstituteSet normalCorrection)
         {
-            // A split character in a First2 replacement is signalled by adding Flag9 to the mode.
-            var hasSplitChar = normalCorrection.ComponentPosition == NormalizationProfile.ComponentPosition.First2 && suffixTo.IndexOfAny(DrillDownGeoCoder.SplitChars) >= 0;
+            // A split character in a replacement for the First component is signalled by adding Flag9 to the mode.
+            var hasSplitChar = normalCorrection.ComponentPosition == NormalizationProfile.ComponentPosition.First && suffixTo.IndexOfAny(DrillDownGeoCoder.SplitChars) >= 0;
             var suffixRules = new List<MatchScore>();
 
             // Original replacements carry a fixed Rank6 score of 1.

@@ -63,7 +63,7 @@ namespace Zennetia.SyraLor.Normalization
         internal enum ComponentPosition
         {
             Trailing = 0,
-            First2 = 1,
+            First = 1,
             Second = 2,
             Third = 3,
         }

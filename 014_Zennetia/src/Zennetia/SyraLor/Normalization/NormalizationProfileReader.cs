@@ -373,7 +373,7 @@ namespace Zennetia.SyraLor.Normalization
                     componentPosition = NormalizationProfile.ComponentPosition.Trailing;
                     break;
                 case ComponentPositions.First:
-                    componentPosition = NormalizationProfile.ComponentPosition.First2;
+                    componentPosition = NormalizationProfile.ComponentPosition.First;
                     break;
                 case ComponentPositions.Second:
                     componentPosition = NormalizationProfile.ComponentPosition.Second;
