@@ -10,7 +10,7 @@ using Allocator = System.IntPtr;
 // ReSharper disable BuiltInTypeReferenceStyle
 namespace NativeInterop
 {
-    [ReviewMarker]
+    [BindNativeMethods]
     internal class NativeMethods
     {
         [NativeLibrary("syralor", CallingConvention = CallingConvention.Cdecl, EntryPoint = "_interop_internalManagedGetPointFromNum")]

@@ -4,7 +4,7 @@ namespace NativeInterop
 {
     using System.Runtime.InteropServices;
 
-    [ReviewMarker]
+    [BindNativeMethods]
     internal partial class NativeMethods2
     {
         /// <summary>

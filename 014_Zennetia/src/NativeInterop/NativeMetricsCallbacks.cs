@@ -5,7 +5,7 @@ namespace NativeInterop
     /// <summary>
     /// Callback plumbing
     /// </summary>
-    [ReviewMarker]
+    [BindNativeMethods]
     internal class NativeMetricsCallbacks
     {
         /// <summary>

@@ -1,5 +1,5 @@
 namespace NativeInterop {
-    [ReviewMarker]
+    [BindNativeMethods]
     internal partial class NativeRouting2 {
         /// <summary>
         /// Each native entry point reports failure through the trailing out pair: an error code

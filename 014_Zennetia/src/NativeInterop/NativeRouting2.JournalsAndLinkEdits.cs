@@ -10,7 +10,7 @@ using Zennetia.SyraLor.Internal.Routing;
 
 namespace NativeInterop
 {
-    [ReviewMarker]
+    [BindNativeMethods]
     internal unsafe partial class NativeRouting2
     {
         /// <summary>

@@ -1,7 +1,7 @@
 namespace NativeInterop {
   using System.Runtime.InteropServices;
 
-  [ReviewMarker]
+  [BindNativeMethods]
   internal partial class NativeRouting2 {
     /// <summary>
     /// Every field here is bound by its attribute's library name and EntryPoint string, so the

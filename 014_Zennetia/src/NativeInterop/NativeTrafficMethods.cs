@@ -10,7 +10,7 @@ namespace NativeInterop {
     using System.Xml.Serialization;
     
     
-    [ReviewMarker()]
+    [BindNativeMethods()]
     internal unsafe class NativeTrafficMethods {
         
         /// <summary>

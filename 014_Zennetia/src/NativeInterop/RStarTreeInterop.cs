@@ -17,7 +17,7 @@ namespace NativeInterop
     /// The native functions are bound to the delegate fields below. 
     /// It will also perform the neccessary marshalling of parameters.
     /// </remarks>
-    [ReviewMarker]
+    [BindNativeMethods]
     internal class RStarTreeInterop
     {
 

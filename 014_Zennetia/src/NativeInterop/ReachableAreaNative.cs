@@ -8,7 +8,7 @@ namespace NativeInterop
     using Zennetia.SyraLor.Routing;
     using Zennetia.SyraLor.Internal;
 
-    [ReviewMarker]
+    [BindNativeMethods]
     internal class ReachableAreaNative
     {
         private unsafe delegate void ComputeNetworkDelegate(

@@ -13,7 +13,7 @@ namespace NativeInterop
     /// the native entry point through its delegate field, and turns the native error code and
     /// message into a managed exception. Only then does it return the native result.
     /// </summary>
-    [ReviewMarker]
+    [BindNativeMethods]
     internal class RepositoryNative
     {
         #region Delegates

@@ -7,7 +7,7 @@ namespace NativeInterop
     /// when the engine starts (see GbInit).
     /// </summary>
     [AttributeUsage(AttributeTargets.Class, Inherited = true, AllowMultiple = true)]
-    internal sealed class ReviewMarkerAttribute : Attribute
+    internal sealed class BindNativeMethodsAttribute : Attribute
     {
     }
 }

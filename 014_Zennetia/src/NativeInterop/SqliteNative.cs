@@ -1,6 +1,6 @@
 namespace NativeInterop
 {
-    [ReviewMarkerAttribute]
+    [BindNativeMethodsAttribute]
     internal class SqliteNative
     {
         [NativeLibraryAttribute("syralor", EntryPoint = "_interop_gbdb_open_v2", CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl)]

@@ -10,7 +10,7 @@ using Zennetia.SyraLor.Routing;
 
 namespace NativeInterop
 {
-    [ReviewMarker]
+    [BindNativeMethods]
     internal class SyraLorNative
     {
         #region Unmanaged delegate declarations. Messy, but has to exist somewhere. Be careful of arguments, especially arrays!

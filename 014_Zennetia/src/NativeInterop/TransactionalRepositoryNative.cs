@@ -7,7 +7,7 @@ using Zennetia.SyraLor.Internal;
 
 namespace NativeInterop
 {
-    [ReviewMarker]
+    [BindNativeMethods]
     internal class TransactionalRepositoryNative
     {
         [NativeLibrary("syralor", EntryPoint = "_interop_GBTxOpenOrCreate", CallingConvention = CallingConvention.Cdecl)]

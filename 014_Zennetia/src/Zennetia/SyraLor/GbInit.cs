@@ -32,7 +32,7 @@ namespace Zennetia.SyraLor
 			// call below is made.
 			foreach (Type t in SafeGetAssemblyTypes())
 			{
-				if( t != null && t.GetCustomAttributes(typeof( ReviewMarkerAttribute), true).Length > 0)
+				if( t != null && t.GetCustomAttributes(typeof( BindNativeMethodsAttribute), true).Length > 0)
 					NativeLibraryAttribute.BindNativeMethods(t);
 			}
 
