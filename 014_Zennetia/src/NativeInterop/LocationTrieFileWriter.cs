@@ -59,20 +59,20 @@ namespace NativeInterop {
 			writer.Write(NodesOffset);
 			ushort flags = 0;
 			if (trie.IncludesRegionTries) {
-				flags |= (ushort)0x0001;
+				flags |= 0x0001;
 			}
 			if (trie.IncludeNumberRangeInLocationTreeNodes) {
-				flags |= (ushort)0x0004;
+				flags |= 0x0004;
 			}
 			// This flag tells readers whether offsets into the underlying data fit below 2^30.
 			if (LocationTrieFileWriter.LeafWriter.IsUnderlyingDataSmall(trie.UnderlyingDataLength)) {
-				flags |= (ushort)0x0008;
+				flags |= 0x0008;
 			}
 			if (!LocationTrieFileWriter.LeafWriter.IsDataSmall(trie.DataLength)) {
-				flags |= (ushort)0x0010;
+				flags |= 0x0010;
 			}
 			if (trie.HasNameComponentInformation) {
-				flags |= (ushort)0x0020;
+				flags |= 0x0020;
 			}
 			writer.Write(flags);
 		}
@@ -185,9 +185,9 @@ namespace NativeInterop {
 				ushort header = (ushort)branch.Edges.Count;
 				bool allHaveSkipCost = Zennetia.SyraLor.ArrayUtils.All(branch.Terminals, LocationTrieFileWriter.NodeWriter.SkipCostFilter.SkipCostPredicate ?? (LocationTrieFileWriter.NodeWriter.SkipCostFilter.SkipCostPredicate = LocationTrieFileWriter.NodeWriter.SkipCostFilter.Instance.HasSkipCost));
 				if (branch.Terminals.Count == 0) {
-					header |= (ushort)0x8000;
+					header |= 0x8000;
 				} else if (allHaveSkipCost) {
-					header |= (ushort)0x4000;
+					header |= 0x4000;
 				}
 				writer.Write(header);
 				foreach (StreetNameNode edge in branch.Edges) {
@@ -301,7 +301,7 @@ namespace NativeInterop {
 			private static void WriteFlags(System.IO.BinaryWriter writer, bool hasNumberRange, bool hasInlineLabel, ushort labelLength, ushort hashCountBits, Zennetia.SyraLor.Internal.StreetNameInformation.NameComponent component) {
 				ushort flags = 0;
 				if (hasNumberRange) {
-					flags |= (ushort)0x1;
+					flags |= 0x1;
 				}
 				if (hasInlineLabel) {
 					flags |= 0x2;
