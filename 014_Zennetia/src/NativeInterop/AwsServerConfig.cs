@@ -51,49 +51,49 @@ namespace NativeInterop
 				return null;
 			}
 
-			XmlNode xmlNode = documentElement.SelectSingleNode(ServerInfoNode);
+			XmlNode serverInfoElement = documentElement.SelectSingleNode(ServerInfoNode);
 
-			if (xmlNode == null)
+			if (serverInfoElement == null)
 			{
 				Log.Debug("No {0} node found in {1}", new object[] { ServerInfoNode, ConfigFileName });
 				return null;
 			}
 
-			XmlNode xmlNode2 = xmlNode.SelectSingleNode(HostNameNode);
-			XmlNode xmlNode3 = xmlNode.SelectSingleNode(UniqueIdentifierNode);
-			XmlNode xmlNode4 = xmlNode.SelectSingleNode(RegionNode);
+			XmlNode hostNameElement = serverInfoElement.SelectSingleNode(HostNameNode);
+			XmlNode uniqueIdentifierElement = serverInfoElement.SelectSingleNode(UniqueIdentifierNode);
+			XmlNode regionElement = serverInfoElement.SelectSingleNode(RegionNode);
 
 			// Region is optional: its absence is only logged and Region stays null.
-			if (xmlNode4 == null)
+			if (regionElement == null)
 			{
 				Log.Debug("Optional {0} node missing in {1} node", new object[] { RegionNode, ServerInfoNode });
 			}
 
 			// HostName and UniqueIdentifier are both required; the warning lists every missing
 			// one, e.g. "HostName, UniqueIdentifier".
-			if (xmlNode2 == null || xmlNode3 == null)
+			if (hostNameElement == null || uniqueIdentifierElement == null)
 			{
-				List<string> list = new List<string>();
+				List<string> missingNodes = new List<string>();
 
-				if (xmlNode2 == null)
+				if (hostNameElement == null)
 				{
-					list.Add(HostNameNode);
+					missingNodes.Add(HostNameNode);
 				}
 
-				if (xmlNode3 == null)
+				if (uniqueIdentifierElement == null)
 				{
-					list.Add(UniqueIdentifierNode);
+					missingNodes.Add(UniqueIdentifierNode);
 				}
 
-				Log.Warn("Failed to load {0} node information. Missing {1}", new object[] { ServerInfoNode, string.Join(", ", list.ToArray()) });
+				Log.Warn("Failed to load {0} node information. Missing {1}", new object[] { ServerInfoNode, string.Join(", ", missingNodes.ToArray()) });
 				return null;
 			}
 
-			string text = xmlNode2.InnerText;
-			string text2 = xmlNode3.InnerText;
-			string regionText = ((xmlNode4 != null) ? xmlNode4.InnerText : null);
+			string hostNameText = hostNameElement.InnerText;
+			string uniqueIdentifierText = uniqueIdentifierElement.InnerText;
+			string regionText = ((regionElement != null) ? regionElement.InnerText : null);
 
-			return new AwsServerConfig(text, text2, regionText);
+			return new AwsServerConfig(hostNameText, uniqueIdentifierText, regionText);
 		}
 
 		public string Hostname
