@@ -30,7 +30,7 @@ namespace NativeInterop
         {
             // The next cache is called outside the lock so that a slow or blocking downstream
             // cache does not hold this one's lock.
-            bool flag = false;
+            bool passToNext = false;
             Image imageCopy = null;
             lock (this.syncLock)
             {
@@ -47,8 +47,8 @@ namespace NativeInterop
                     }
                     // Depth 0 stops propagation; a positive depth counts down by one per level,
                     // and a negative depth stays unchanged.
-                    flag = (depth != 0) && (base.NextCache != null);
-                    if (flag)
+                    passToNext = (depth != 0) && (base.NextCache != null);
+                    if (passToNext)
                     {
                         // The copy is taken under the lock because eviction on another thread
                         // could dispose the stored image.
@@ -56,13 +56,13 @@ namespace NativeInterop
                     }
                 }
             }
-            if (flag)
+            if (passToNext)
             {
                 // The copy is disposed after the call, so the next cache must keep its own copy
                 // rather than this object.
-                using (Image image2 = imageCopy)
+                using (Image ownedCopy = imageCopy)
                 {
-                    base.NextCache.Add(key, image2, (depth > 0) ? (depth - 1) : depth, timeToLive);
+                    base.NextCache.Add(key, ownedCopy, (depth > 0) ? (depth - 1) : depth, timeToLive);
                 }
             }
         }
@@ -76,15 +76,15 @@ namespace NativeInterop
             }
             if (base.NextCache != null)
             {
-                Image image2 = base.NextCache.Get(key);
-                if (image2 != null)
+                Image nextImage = base.NextCache.Get(key);
+                if (nextImage != null)
                 {
                     // Two separate bitmaps are made because Add keeps the one it is given, so the
                     // caller cannot be handed the same object.
-                    Image image3 = new Bitmap(image2);
-                    this.Add(key, new Bitmap(image2));
-                    image2.Dispose();
-                    return image3;
+                    Image result = new Bitmap(nextImage);
+                    this.Add(key, new Bitmap(nextImage));
+                    nextImage.Dispose();
+                    return result;
                 }
             }
             return null;
@@ -95,12 +95,12 @@ namespace NativeInterop
             Image image = null;
             lock (this.syncLock)
             {
-                Image image2 = (Image) this.entries[key];
-                if (image2 != null)
+                Image cached = (Image) this.entries[key];
+                if (cached != null)
                 {
                     // A copy is returned so that the caller can dispose it without destroying the
                     // cached entry.
-                    image = new Bitmap(image2);
+                    image = new Bitmap(cached);
                 }
             }
             return image;
