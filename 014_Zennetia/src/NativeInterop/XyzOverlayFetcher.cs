@@ -56,30 +56,30 @@ namespace NativeInterop
 			// matches the wait-intensive pool given to the base.
 			Zennetia.SyraLor.GeoStream.Server.ExternalMapFetchers.ExternalImageryResponse externalImageryResponse = this.fetcher.EndFetch(this.fetcher.BeginFetch(System.Threading.CancellationToken.None));
 			this.Expiry = this.GetExpiry(externalImageryResponse, this.layer);
-			Image image1;
-			Image image2 = externalImageryResponse.Image;
+			Image tileImage;
+			Image fetchedImage = externalImageryResponse.Image;
 			// Only the height is compared, so the service is assumed to return square tiles.
-			if (this.tileParams.TileSize != image2.Height)
+			if (this.tileParams.TileSize != fetchedImage.Height)
 			{
 				// The response image is disposed once it has been drawn into the new bitmap. It is
 				// returned unchanged only when no rescale happens.
-				using (Image image3 = image2)
+				using (fetchedImage)
 				{
-					image1 = ImageFactory.CreateBitmap(this.tileParams.TileSize, this.tileParams.TileSize);
-					using (Graphics graphics = Graphics.FromImage(image1))
+					tileImage = ImageFactory.CreateBitmap(this.tileParams.TileSize, this.tileParams.TileSize);
+					using (Graphics graphics = Graphics.FromImage(tileImage))
 					{
-						ExternalImageryTileRequest.DrawScaled(graphics, image3, this.tileParams.TileSize);
+						ExternalImageryTileRequest.DrawScaled(graphics, fetchedImage, this.tileParams.TileSize);
 					}
 				}
 			}
 			else
 			{
-				image1 = externalImageryResponse.Image;
+				tileImage = externalImageryResponse.Image;
 			}
 			// The fallback flag is recorded after a successful fetch or rescale, so it is not
 			// updated if either one throws.
 			this.SetUpstreamStatus(externalImageryResponse.IsFallbackImage);
-			return image1;
+			return tileImage;
 		}
     }
 }
