@@ -203,22 +203,22 @@ namespace NativeInterop
                 else
                 {
                     Step postcodeMatchHandling;
-                    int num3;
-                    Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions flags3 = Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.None;
+                    int matchCost;
+                    Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions nameOptions = Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.None;
                     // Typo tolerance is turned on only when the current profile is Step2 or Step7.
                     if ((candidateStreet.Group.Profile == Step.Step2) || (candidateStreet.Group.Profile == Step.Step7))
                     {
-                        flags3 |= Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Typo;
+                        nameOptions |= Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Typo;
                     }
                     if ((allowedMatches & AutocompleteGeocoder.AllowedMatches.MustMatchSubstitutesOnly) > 0)
                     {
-                        flags3 |= Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Prefix;
+                        nameOptions |= Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Prefix;
                     }
                     if ((candidateStreet.CrossStreet != null) || candidateStreet.UsesCrossStreet)
                     {
-                        flags3 |= Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Proximity;
+                        nameOptions |= Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Proximity;
                     }
-                    AutocompleteGeocoder.TryResolveName(candidateStreet.Region, candidateStreet, flags3, query.CurrentPostcoder, out postcodeMatchHandling, out num3);
+                    AutocompleteGeocoder.TryResolveName(candidateStreet.Region, candidateStreet, nameOptions, query.CurrentPostcoder, out postcodeMatchHandling, out matchCost);
                     // A new RouteState is made rather than editing the current one, because the
                     // existing group may be shared with other data.
                     if (postcodeMatchHandling != candidateStreet.Group.Profile)
@@ -226,7 +226,7 @@ namespace NativeInterop
                         candidateStreet.Group =
                             new RouteState(candidateStreet.Group);
                         candidateStreet.Group.Profile = postcodeMatchHandling;
-                        candidateStreet.Group.CurrentIndex = num3;
+                        candidateStreet.Group.CurrentIndex = matchCost;
                     }
                 }
                 return true;
@@ -301,18 +301,18 @@ namespace NativeInterop
             else
             {
                 bool hasCrossStreet = candidateStreet.UsesCrossStreet || candidateStreet.CrossStreet != null;
-                var flags4 = Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.None;
+                var nameOptions = Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.None;
                 // A cross street forces prefix and proximity matching on top of whatever the
                 // allowed matches ask for.
                 if (((allowedMatches & AutocompleteGeocoder.AllowedMatches.MustMatchSubstitutesOnly) > 0) || hasCrossStreet)
                 {
-                    flags4 = flags4 | Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Prefix;
+                    nameOptions = nameOptions | Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Prefix;
                 }
                 if (hasCrossStreet)
                 {
-                    flags4 = flags4 | Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Proximity;
+                    nameOptions = nameOptions | Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Proximity;
                 }
-                // This lambda changes the captured flags4 on every call. The typo bit set or
+                // This lambda changes the captured nameOptions on every call. The typo bit set or
                 // cleared by one lookup stays in place for the next lookup, which sees it even
                 // before its own allowTypo is applied.
                 AutocompleteCore.PostcodeLookup postcodeLookup =
@@ -320,15 +320,15 @@ namespace NativeInterop
                         {
                             if (allowTypo)
                             {
-                                flags4 |= Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Typo;
+                                nameOptions |= Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Typo;
                             }
                             else
                             {
-                                flags4 &= ~Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Typo;
+                                nameOptions &= ~Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.NameMatchOptions.Typo;
                             }
                             Step
                             postcodeMatchHandling;
-                            Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.TryResolveName(postcodeQuery, candidateStreet, flags4, query.CurrentPostcoder, out postcodeMatchHandling, out nameCount);
+                            Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.TryResolveName(postcodeQuery, candidateStreet, nameOptions, query.CurrentPostcoder, out postcodeMatchHandling, out nameCount);
                             return postcodeMatchHandling;
                         };
 
@@ -616,11 +616,11 @@ namespace NativeInterop
         {
             int pointCount;
             bool isReversed;
-            Zennetia.SyraLor.LatLon[] candidate2 = GetCandidateGeometry(
+            Zennetia.SyraLor.LatLon[] geometry = GetCandidateGeometry(
                  revision, false, out pointCount, out isReversed);
             // For an even number of points this takes the upper middle point. For example, with 4
             // points it takes index 2.
-            return candidate2[candidate2.Length / 2];
+            return geometry[geometry.Length / 2];
         }
 
         public Zennetia.SyraLor.LatLon[] GetCandidateGeometry(uint offset, Boolean linkEndsOnly,
