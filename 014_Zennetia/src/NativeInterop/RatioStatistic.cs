@@ -19,13 +19,13 @@ namespace NativeInterop
 
 		internal override double ReadValue()
 		{
-			var num = numerator();
-			var num2 = denominator();
+			var numeratorValue = numerator();
+			var denominatorValue = denominator();
 
 			// A zero denominator yields 0 rather than infinity or NaN, e.g. 5 over 0 reads as 0.
-			if (num2 != 0.0)
+			if (denominatorValue != 0.0)
 			{
-				return num / num2;
+				return numeratorValue / denominatorValue;
 			}
 
 			return 0.0;
