@@ -54,27 +54,27 @@ namespace NativeInterop {
 
             // Others are numbered across subregions then regions, so "A, B" plus "C" gives orders
             // 5, 6 and 7.
-            var num = 0;
-            var list = new List<string>();
+            var otherIndex = 0;
+            var areaNames = new List<string>();
             if (args.Subregions != null) {
-                list.AddRange(args.Subregions);
+                areaNames.AddRange(args.Subregions);
             }
 
             if (args.Regions != null) {
-                list.AddRange(args.Regions);
+                areaNames.AddRange(args.Regions);
             }
 
-            foreach (var text in list) {
+            foreach (var areaName in areaNames) {
                 // Each entry may hold several comma-separated parts; blank parts are dropped and
                 // do not use up an order number.
-                var array = text.Split(new[] {
+                var parts = areaName.Split(new[] {
                                                  ','
                                              });
-                foreach (var text2 in array) {
-                    var text3 = text2.Trim();
-                    if (!string.IsNullOrEmpty(text3)) {
-                        components.Add(new AddressComponent(Progress.Progress4, text3, 5 + num, AddressMatcher.SubstituteKind.Flag2 | AddressMatcher.SubstituteKind.Flag12, null));
-                        num++;
+                foreach (var part in parts) {
+                    var trimmedPart = part.Trim();
+                    if (!string.IsNullOrEmpty(trimmedPart)) {
+                        components.Add(new AddressComponent(Progress.Progress4, trimmedPart, 5 + otherIndex, AddressMatcher.SubstituteKind.Flag2 | AddressMatcher.SubstituteKind.Flag12, null));
+                        otherIndex++;
                     }
                 }
             }
@@ -221,14 +221,14 @@ namespace NativeInterop {
         /// the list gives 0.
         /// </summary>
         public int GetPrecedingLength(AddressComponent component) {
-            var num = components.IndexOf(component) - 1;
-            var num2 = 0;
-            while (num >= 0) {
-                num2 += components[num].Value.Length + 2;
-                num--;
+            var index = components.IndexOf(component) - 1;
+            var precedingLength = 0;
+            while (index >= 0) {
+                precedingLength += components[index].Value.Length + 2;
+                index--;
             }
 
-            return num2;
+            return precedingLength;
         }
     }
 }
