@@ -81,11 +81,11 @@ namespace NativeInterop {
 				string[] regions = reverseAddress.Regions;
 				// A negative offset from a subregion match is clamped so the list starts at the
 				// first region. An offset of 2 over four regions keeps regions 2 and 3.
-				int num = Math.Max(regionOffset, 0);
-				if (num >= regions.Length) {
+				int startIndex = Math.Max(regionOffset, 0);
+				if (startIndex >= regions.Length) {
 					return new string[0];
 				}
-				return new List<string>(regions).GetRange(num, regions.Length - num).ToArray();
+				return new List<string>(regions).GetRange(startIndex, regions.Length - startIndex).ToArray();
 			} else {
 				return SuggestionBuilder.GetRegions(geocodeAddress);
 			}
@@ -101,14 +101,14 @@ namespace NativeInterop {
 		/// below.
 		/// </summary>
 		private static int GetRegionLevel(GeocodeAddress address, int regionOffset) {
-			int num = -999;
+			int regionLevel = -999;
 			if (SuggestionBuilder.GetResultType(address) == LocationSearch.ResultType.Region) {
-				num = regionOffset;
-				if (num == -999) {
-					num = SuggestionBuilder.GetRegionLevelFromMatchType(address);
+				regionLevel = regionOffset;
+				if (regionLevel == -999) {
+					regionLevel = SuggestionBuilder.GetRegionLevelFromMatchType(address);
 				}
 			}
-			return num;
+			return regionLevel;
 		}
 		private static int FindRegionOffset(GeocodeAddress address, Address reverseAddress) {
 			if (reverseAddress != null) {
