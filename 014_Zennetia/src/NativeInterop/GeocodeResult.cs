@@ -117,12 +117,12 @@ internal class MatchScore
 			{
 				// Each unit up to 8 costs 0.05, and units past 8 add less than one more 0.05 in
 				// total. Distance 8 gives 0.40, distance 10 gives 0.40 + (1 - 1/2) * 0.05 = 0.425.
-				double num = System.Math.Min(MaxComparedChars, this.Distance) * FuzzyWeight;
+				double weight = System.Math.Min(MaxComparedChars, this.Distance) * FuzzyWeight;
 				if (this.Distance > MaxComparedChars)
 				{
-					num += (1.0 - 1.0 / (this.Distance - MaxComparedChars)) * FuzzyWeight;
+					weight += (1.0 - 1.0 / (this.Distance - MaxComparedChars)) * FuzzyWeight;
 				}
-				return num;
+				return weight;
 			}
 			case Rank.Rank3:
 				return this.Distance * PartialWeight;
