@@ -78,19 +78,19 @@ namespace NativeInterop {
     /// </summary>
     public static double ComputeCost(List<MatchScore> segments, bool useRankCost)
     {
-      double num = 0.0;
+      double cost = 0.0;
       foreach (MatchScore current in segments)
       {
         if (useRankCost && current.Method == Rank.Rank1)
         {
-          num += 0.05;
+          cost += 0.05;
         }
         else
         {
-          num += current.Weight;
+          cost += current.Weight;
         }
       }
-      return num;
+      return cost;
     }
   }
 }
