@@ -112,19 +112,19 @@ namespace NativeInterop {
 		}
 		private static int FindRegionOffset(GeocodeAddress address, Address reverseAddress) {
 			if (reverseAddress != null) {
-				string[] array = ArrayUtils.FindAll(ArrayUtils.Concat(address.Subregions, SuggestionBuilder.GetRegions(address)), delegate (string name)
+				string[] names = ArrayUtils.FindAll(ArrayUtils.Concat(address.Subregions, SuggestionBuilder.GetRegions(address)), delegate (string name)
 				{
 					return !string.IsNullOrEmpty(name);
 				});
-				int remaining = array.Length - 1;
+				int remaining = names.Length - 1;
 				int matchIndex;
 				// Regions are matched first, and only the names still unmatched are then sought in
 				// SubRegions, because remaining carries over between the two calls. An all-empty
 				// name list leaves remaining at -1, so TryMatchTrailing finds no match.
-				if (SuggestionBuilder.TryMatchTrailing(reverseAddress.Regions, array, ref remaining, out matchIndex)) {
+				if (SuggestionBuilder.TryMatchTrailing(reverseAddress.Regions, names, ref remaining, out matchIndex)) {
 					return matchIndex;
 				}
-				if (SuggestionBuilder.TryMatchTrailing(reverseAddress.SubRegions, array, ref remaining, out matchIndex)) {
+				if (SuggestionBuilder.TryMatchTrailing(reverseAddress.SubRegions, names, ref remaining, out matchIndex)) {
 					// A subregion match gives a negative offset, so SubRegions index 1 of 3 yields
 					// -2, below all Regions.
 					return matchIndex - reverseAddress.SubRegions.Length;
