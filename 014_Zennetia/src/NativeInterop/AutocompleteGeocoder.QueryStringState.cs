@@ -463,8 +463,8 @@ namespace NativeInterop
 
 		protected List<StreetNumberCandidate> ParseStreetNumbers(string text)
 		{
-			List<StreetNumberCandidate> list = new List<StreetNumberCandidate>();
-			// A set search radius turns off street-number parsing, and an empty list is returned.
+			List<StreetNumberCandidate> candidates = new List<StreetNumberCandidate>();
+			// A set search radius turns off street-number parsing, and an empty candidates is returned.
 			if (!HasSearchRadius)
 			{
 				// Flag bit 4 allows a street number to sit next to a comma. Flag bit 1 puts the
@@ -472,40 +472,40 @@ namespace NativeInterop
 				// number.
 				bool allowsCommaSeparation = ((int)AddressFormatFlags & 4) > 0;
 				bool numberAfterStreet = ((int)AddressFormatFlags & 1) > 0;
-				foreach (TokenSpan item in SplitTokens(text))
+				foreach (TokenSpan token in SplitTokens(text))
 				{
-					if (numberAfterStreet && item.IsNumberOnly)
+					if (numberAfterStreet && token.IsNumberOnly)
 					{
 						continue;
 					}
-					if (!numberAfterStreet && item.IsLeadingOnly)
+					if (!numberAfterStreet && token.IsLeadingOnly)
 					{
 						continue;
 					}
-					if (!allowsCommaSeparation && ((numberAfterStreet && item.HasFollowingComma) || (!numberAfterStreet && item.HasPrecedingComma)))
+					if (!allowsCommaSeparation && ((numberAfterStreet && token.HasFollowingComma) || (!numberAfterStreet && token.HasPrecedingComma)))
 					{
 						continue;
 					}
 					int numberOffset;
-					string number = SplitUnitNumber(text.Substring(item.Start, item.Length), out numberOffset);
+					string number = SplitUnitNumber(text.Substring(token.Start, token.Length), out numberOffset);
 					// For a unit/number token such as "3/12", this adds both the whole token at
 					// its start and "12" at start + 2. Both readings stay candidates.
 					if (numberOffset > 0)
 					{
-						StreetNumberCandidate fullCandidate = CreateStreetNumberCandidate(text.Substring(item.Start, item.Length), item.Start);
+						StreetNumberCandidate fullCandidate = CreateStreetNumberCandidate(text.Substring(token.Start, token.Length), token.Start);
 						if (fullCandidate != null)
 						{
-							list.Add(fullCandidate);
+							candidates.Add(fullCandidate);
 						}
 					}
-					StreetNumberCandidate candidate = CreateStreetNumberCandidate(number, item.Start + numberOffset);
+					StreetNumberCandidate candidate = CreateStreetNumberCandidate(number, token.Start + numberOffset);
 					if (candidate != null)
 					{
-						list.Add(candidate);
+						candidates.Add(candidate);
 					}
 				}
 			}
-			return list;
+			return candidates;
 		}
 
 		private IEnumerable<TokenSpan> SplitTokens(string text)
@@ -574,10 +574,10 @@ namespace NativeInterop
 
 		private bool IsFollowedByComma(string text, int start, int length)
 		{
-			int num = start + length;
-			if (num < text.Length)
+			int end = start + length;
+			if (end < text.Length)
 			{
-				return text[num] == ',';
+				return text[end] == ',';
 			}
 			return false;
 		}
@@ -619,29 +619,29 @@ namespace NativeInterop
 			// the first and last parts.
 			if (token.IndexOf('-') != -1)
 			{
-				string[] array = token.Split('-');
-				string text = array[0];
-				string text2 = ArrayUtils.LastOrNull(array);
-				if (StreetAddress2.IsValidStreetNumber(text) && StreetAddress2.IsValidStreetNumber(text2))
+				string[] rangeParts = token.Split('-');
+				string rangeStart = rangeParts[0];
+				string rangeEnd = ArrayUtils.LastOrNull(rangeParts);
+				if (StreetAddress2.IsValidStreetNumber(rangeStart) && StreetAddress2.IsValidStreetNumber(rangeEnd))
 				{
 					candidate.StreetNumber = new StreetAddress2
 					{
-						StreetNumber = text.ToLower(),
+						StreetNumber = rangeStart.ToLower(),
 						DisplayStreetNumber = token.ToLower()
 					};
 				}
 			}
-			string text3 = AutocompleteGeocoder.NormalizeQueryString(token, AutocompleteGeocoder.NormalizationLevel.ACGCLocationTrieQueryTreeFinalization);
+			string normalizedToken = AutocompleteGeocoder.NormalizeQueryString(token, AutocompleteGeocoder.NormalizationLevel.ACGCLocationTrieQueryTreeFinalization);
 			// The repository check runs even after a number is accepted above. When it passes, it
 			// replaces the stored number with the normalized form and keeps the lower-cased token
 			// for display.
-			if (CurrentRepository != null && CurrentRepository.Native != IntPtr.Zero && BinaryPointAddressData.IsPossibleStreetNumber(CurrentRepository, text3))
+			if (CurrentRepository != null && CurrentRepository.Native != IntPtr.Zero && BinaryPointAddressData.IsPossibleStreetNumber(CurrentRepository, normalizedToken))
 			{
 				if (candidate.StreetNumber == null)
 				{
 					candidate.StreetNumber = new StreetAddress2();
 				}
-				candidate.StreetNumber.StreetNumber = text3;
+				candidate.StreetNumber.StreetNumber = normalizedToken;
 				candidate.StreetNumber.DisplayStreetNumber = token.ToLower();
 			}
 			// Returns null when no rule accepted the token. Callers test for null before adding.
@@ -654,7 +654,7 @@ namespace NativeInterop
 
 		internal static List<CrossStreetMatch> MatchRegexSpans(string text, Regex regex)
 		{
-			List<CrossStreetMatch> list = new List<CrossStreetMatch>();
+			List<CrossStreetMatch> spans = new List<CrossStreetMatch>();
 			MatchCollection matchCollection = regex.Matches(text);
 			while (true)
 			{
@@ -665,7 +665,7 @@ namespace NativeInterop
 					// group is empty or absent are dropped.
 					if (group.Length > 0)
 					{
-						list.Add(new CrossStreetMatch
+						spans.Add(new CrossStreetMatch
 						{
 							Start = item.Index,
 							Length = item.Length,
@@ -677,7 +677,7 @@ namespace NativeInterop
 				// Rescans only while exactly one match is found. Zero or several matches end the
 				// loop, and so does a single match whose "split" group did not take part. Each
 				// rescan adds spans from the changed text, so a span can appear more than once in
-				// the list.
+				// the spans.
 				if (matchCollection.Count != 1)
 				{
 					break;
@@ -697,7 +697,7 @@ namespace NativeInterop
 				}
 				break;
 			}
-			return list;
+			return spans;
 		}
 	}
 }
