@@ -114,16 +114,15 @@ namespace Zennetia.SyraLor
         /// </summary>
         public int GetOrdinal(string field, string lang)
         {
-            int num = 0;
+            int index = 0;
             string[] fields = this.GetFields(lang);
-            string[] array = fields;
-            foreach (string text in array)
+            foreach (string name in fields)
             {
-                if (text == field.ToLower())
+                if (name == field.ToLower())
                 {
-                    return num;
+                    return index;
                 }
-                num++;
+                index++;
             }
             return -1;
         }
@@ -244,7 +243,6 @@ namespace Zennetia.SyraLor
 
         private Zennetia.SyraLor.Addresses.StructuredAddressData GetStructuredAddress()
         {
-            Zennetia.SyraLor.Addresses.StructuredAddressData result;
             Zennetia.SyraLor.Addresses.StructuredAddressData structuredAddressData = new Zennetia.SyraLor.Addresses.StructuredAddressData();
             structuredAddressData.Building = string.Empty;
             structuredAddressData.Units = new Zennetia.SyraLor.Addresses.AddressUnit[0];
@@ -265,8 +263,7 @@ namespace Zennetia.SyraLor
             // Postcode-level matches place the point at the start of the road, which the formatter
             // is told so it can word the address accordingly.
             structuredAddressData.LocationWasProcessedToBeAtStartOfRoad = (this.MatchType == Zennetia.SyraLor.GeoCodeMatch.MATCH_FULL_POSTCODE || this.MatchType == Zennetia.SyraLor.GeoCodeMatch.MATCH_ZIP);
-            result = structuredAddressData;
-            return result;
+            return structuredAddressData;
         }
 
         [Zennetia.SyraLor.Internal.Serialize(SerializeAs = "m_confidenceScores")]
@@ -324,7 +321,7 @@ namespace Zennetia.SyraLor
         {
             get {
                 if (this._addressRanges == null && this.StreetOffsets != null && this.Number == 0) {
-                    List<Zennetia.SyraLor.StreetData.AddressRange> list = new List<Zennetia.SyraLor.StreetData.AddressRange>();
+                    List<Zennetia.SyraLor.StreetData.AddressRange> ranges = new List<Zennetia.SyraLor.StreetData.AddressRange>();
                     foreach (Zennetia.SyraLor.FeatureInfo offset in this.StreetOffsets) {
                         // Offsets marked Unknown or Empty point at no street record and are
                         // skipped.
@@ -337,17 +334,17 @@ namespace Zennetia.SyraLor
                                 Zennetia.SyraLor.StreetData.AddressRange addressRange = addressRanges[i];
                                 // Ranges repeated across several street segments are kept once
                                 // before merging.
-                                if (!list.Contains(addressRange)) {
-                                    list.Add(addressRange);
+                                if (!ranges.Contains(addressRange)) {
+                                    ranges.Add(addressRange);
                                 }
                             }
                         }
                     }
                     // Merge runs before sorting because CombineRanges rebuilds the list in merge
                     // order, not by Min.
-                    this.CombineRanges(ref list);
-                    list.Sort(CompareAddressRanges);
-                    this._addressRanges = list.ToArray();
+                    this.CombineRanges(ref ranges);
+                    ranges.Sort(CompareAddressRanges);
+                    this._addressRanges = ranges.ToArray();
                 }
                 return this._addressRanges;
             }
@@ -363,32 +360,32 @@ namespace Zennetia.SyraLor
         /// </summary>
         private void CombineRanges(ref List<Zennetia.SyraLor.StreetData.AddressRange> ranges)
         {
-            bool flag = false;
-            List<Zennetia.SyraLor.StreetData.AddressRange> list = new List<Zennetia.SyraLor.StreetData.AddressRange>();
+            bool merged = false;
+            List<Zennetia.SyraLor.StreetData.AddressRange> mergedRanges = new List<Zennetia.SyraLor.StreetData.AddressRange>();
             for (int i = 0; i < ranges.Count; i++) {
                 for (int j = i + 1; j < ranges.Count; j++) {
-                    Zennetia.SyraLor.StreetData.AddressRange addressRange = ranges[i];
-                    Zennetia.SyraLor.StreetData.AddressRange addressRange2 = ranges[j];
+                    Zennetia.SyraLor.StreetData.AddressRange range = ranges[i];
+                    Zennetia.SyraLor.StreetData.AddressRange otherRange = ranges[j];
                     // A range already consumed this pass cannot merge again, so its inner loop
                     // stops.
-                    if (addressRange.Equals(Zennetia.SyraLor.StreetData.AddressRange.Empty)) {
+                    if (range.Equals(Zennetia.SyraLor.StreetData.AddressRange.Empty)) {
                         break;
                     }
-                    if (!addressRange2.Equals(Zennetia.SyraLor.StreetData.AddressRange.Empty)) {
-                        Zennetia.SyraLor.StreetData.AddressRange item;
-                        if (this.CombineTwo(addressRange, addressRange2, out item)) {
-                            list.Add(item);
+                    if (!otherRange.Equals(Zennetia.SyraLor.StreetData.AddressRange.Empty)) {
+                        Zennetia.SyraLor.StreetData.AddressRange combined;
+                        if (this.CombineTwo(range, otherRange, out combined)) {
+                            mergedRanges.Add(combined);
                             ranges[i] = Zennetia.SyraLor.StreetData.AddressRange.Empty;
                             ranges[j] = Zennetia.SyraLor.StreetData.AddressRange.Empty;
-                            flag = true;
+                            merged = true;
                             break;
                         }
                     }
                 }
             }
-            if (flag) {
-                list.AddRange(ranges.FindAll((Zennetia.SyraLor.StreetData.AddressRange a) => !a.Equals(Zennetia.SyraLor.StreetData.AddressRange.Empty)));
-                ranges = list;
+            if (merged) {
+                mergedRanges.AddRange(ranges.FindAll((Zennetia.SyraLor.StreetData.AddressRange a) => !a.Equals(Zennetia.SyraLor.StreetData.AddressRange.Empty)));
+                ranges = mergedRanges;
                 this.CombineRanges(ref ranges);
             }
         }
@@ -422,19 +419,19 @@ namespace Zennetia.SyraLor
         /// </summary>
         internal string StreetCollationKey {
             get {
-                List<string> list = new List<string>();
-                list.AddRange(this.Subregions);
-                list.Add(this.City);
-                list.Add(this.Region);
-                List<string> list2 = new List<string>();
+                List<string> areas = new List<string>();
+                areas.AddRange(this.Subregions);
+                areas.Add(this.City);
+                areas.Add(this.Region);
+                List<string> parts = new List<string>();
                 if (this.Number > 0) {
-                    list2.Add(this.Number.ToString());
+                    parts.Add(this.Number.ToString());
                 }
-                list2.Add(this.Street);
-                list2.AddRange(StringUtil.DistinctConsecutive((IList<string>)list));
-                list2.Add(this.PostalCode);
-                list2.Add(CountryToString.ToString(this.Country));
-                return string.Join(", ", ArrayUtils.FindAll<string>(list2.ToArray(), (string s) => !string.IsNullOrEmpty(s)));
+                parts.Add(this.Street);
+                parts.AddRange(StringUtil.DistinctConsecutive(areas));
+                parts.Add(this.PostalCode);
+                parts.Add(CountryToString.ToString(this.Country));
+                return string.Join(", ", ArrayUtils.FindAll<string>(parts.ToArray(), (string s) => !string.IsNullOrEmpty(s)));
             }
         }
 
