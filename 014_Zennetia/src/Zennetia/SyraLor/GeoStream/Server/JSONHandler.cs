@@ -297,7 +297,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                     // If they are outside the scope of the job than exit.
                     if ((int)workerNumber >= numWorkers) break;
 
-                    int num;
+                    int itemIndex;
                     lock(stopSyncroot)
                     {
                         if (numFinished >= numItems)
@@ -323,10 +323,10 @@ namespace Zennetia.SyraLor.GeoStream.Server
                         }
                         
 
-                        num = numFinished;
+                        itemIndex = numFinished;
                         numFinished++;
                     }
-                    bool keepGoing = actionOnEachItem(num);
+                    bool keepGoing = actionOnEachItem(itemIndex);
                     if (!keepGoing)
                     {
                         stop = true;
