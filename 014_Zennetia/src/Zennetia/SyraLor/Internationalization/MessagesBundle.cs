@@ -779,17 +779,17 @@ namespace Zennetia.SyraLor.Internationalization
         private LazyString DoNumericRangeLookup(Dictionary<string, MessageGroup> usableGroups, MessageGroup definition,
                                                 object value)
         {
-            double num;
+            double numericValue;
 
             if (!string.IsNullOrEmpty(definition.From))
             {
                 Type   tt;
                 object ttt;
                 GetValue(value, definition.From, out tt, out ttt);
-                num = Convert.ToDouble(ttt);
+                numericValue = Convert.ToDouble(ttt);
             }
             else
-                num = Convert.ToDouble(value);
+                numericValue = Convert.ToDouble(value);
 
             XmlNode fallbackNode = null;
 
@@ -809,7 +809,7 @@ namespace Zennetia.SyraLor.Internationalization
                     fallbackNode = element;
                 else
                 {
-                    if (num >= min && num <= max)
+                    if (numericValue >= min && numericValue <= max)
                     {
                         LazyString temp = ProcessDefinition(usableGroups, definition, element, value, null);
                         if (LogMessagePaths)
