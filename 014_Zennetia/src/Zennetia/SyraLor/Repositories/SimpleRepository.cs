@@ -1221,9 +1221,9 @@ namespace Zennetia.SyraLor.Repositories
 
 		private string[] ReadExtensionSources(ArrayList extensionFiles)
 		{
-			var array = new string[extensionFiles.Count];
+			var sources = new string[extensionFiles.Count];
 			var enumerator = extensionFiles.GetEnumerator();
-			var num = 0;
+			var index = 0;
 			while (enumerator.MoveNext())
 			{
 				var extensionFile = (string)enumerator.Current;
@@ -1231,11 +1231,11 @@ namespace Zennetia.SyraLor.Repositories
 				{
 					bool encrypted;
 					var streamReader = new StreamReader(NativeInterop.MapStyleDecryptor.Decrypt(gbfsstream, out encrypted));
-					array[num] = streamReader.ReadToEnd();
-					num++;
+					sources[index] = streamReader.ReadToEnd();
+					index++;
 				}
 			}
-			return array;
+			return sources;
 		}
 
 		private void RegisterExtensionType(Type type, string repositoryFile)
