@@ -324,15 +324,15 @@ namespace Zennetia.SyraLor.Routing
                 int tx = x = rps[rps.Length - 1].X;
                 int ty = y = rps[rps.Length - 1].Y;
                 graphics.TranslateTransform(x, y);
-                int num = 2;
+                int stepsBack = 2;
                 // Steps backwards past points that project onto the end point, so the direction
                 // vector is not zero.
                 do
                 {
-                    tx = x = rps[rps.Length - num].X - rps[rps.Length - 1].X;
-                    ty = y = rps[rps.Length - num].Y - rps[rps.Length - 1].Y;
-                    num++;
-                } while (tx == 0 && ty == 0 && num <= rps.Length);
+                    tx = x = rps[rps.Length - stepsBack].X - rps[rps.Length - 1].X;
+                    ty = y = rps[rps.Length - stepsBack].Y - rps[rps.Length - 1].Y;
+                    stepsBack++;
+                } while (tx == 0 && ty == 0 && stepsBack <= rps.Length);
 
                 if (tx != 0 || ty != 0)
                 {
