@@ -1553,10 +1553,10 @@ namespace Zennetia.SyraLor.Routing
 					else
 					{
 						// Remove all the illegal stuff for this segment
-						int num = directions.directs.Count - potentialPoppedDirectionLinks;
+						int removedCount = directions.directs.Count - potentialPoppedDirectionLinks;
 						// The links added by the illegal attempt are removed and the chain is cut
 						// after the last kept link, so later links cannot reach the removed ones.
-						directions.directs.RemoveRange(potentialPoppedDirectionLinks, num);
+						directions.directs.RemoveRange(potentialPoppedDirectionLinks, removedCount);
 						directions.m_Current = selectedDl;
 
 						if (selectedDl != null && selectedDl.Next != null)
@@ -1566,7 +1566,7 @@ namespace Zennetia.SyraLor.Routing
 						}
 
 						directions.ClearPointsCache();
-						if (handler != null && num > 0) {
+						if (handler != null && removedCount > 0) {
 							// Notify that that the last few segments need to be removed.
 							handler.OnDirectionsClearUncommitted(new AsyncDirectionsEventArgs() {
 								Directions = directions, UncommittedIndex = directions.Count
