@@ -193,13 +193,13 @@ namespace Zennetia.SyraLor.Routing
         /// </summary>
         internal void NumberStops()
         {
-            int num = 1;
+            int stopNumber = 1;
             if (Start != null)
-                Start.StopNumber = num++;
+                Start.StopNumber = stopNumber++;
             for (int i = 0; i < m_Stops.Count; i++)
-                m_Stops[i].StopNumber = num++;
+                m_Stops[i].StopNumber = stopNumber++;
             if (End != null)
-                End.StopNumber = num++;
+                End.StopNumber = stopNumber++;
         }
 
         /// <summary>
