@@ -226,9 +226,9 @@ namespace Zennetia.SyraLor
             return output;
         }
 
-        public static string Substitute(string input, int num)
+        public static string Substitute(string input, int number)
         {
-            return Substitute(input, num, num, false);
+            return Substitute(input, number, number, false);
         }
 
         public static string Substitute(string input, int start, int end, bool startIsLargerThanEnd)
@@ -265,7 +265,7 @@ namespace Zennetia.SyraLor
             return output;
         }
 
-        public static string Substitute(string input, object[] array)
+        public static string Substitute(string input, object[] values)
         {
             string[] split = input.Split(("|").ToCharArray());
             string output = "";
@@ -276,7 +276,7 @@ namespace Zennetia.SyraLor
                     if (str[0] == '$') {
                         if (!finished) {
                             finished = true;
-                            foreach (object obj in array) {
+                            foreach (object obj in values) {
                                 // Null entries are skipped and produce no output.
                                 if (obj != null) {
                                     output += str.Replace("#", obj.ToString()).Replace("$", "");
