@@ -149,7 +149,7 @@ namespace NativeInterop
                                              out IntPtr delegateErrorMessage);
 
         private delegate IntPtr GetRepositoryDelegate([TypeName("IRepository*")] IntPtr repos,
-                                                      int num,
+                                                      int index,
                                                       out GBError delegateError,
                                                       out IntPtr delegateErrorMessage);
 
@@ -595,11 +595,11 @@ namespace NativeInterop
         private static GetRepositoryDelegate MReposGetRepositoryPrototype;
 
         /// <summary>
-        /// num is passed through unchecked. Range handling against GetRepositoryCount is left to
+        /// index is passed through unchecked. Range handling against GetRepositoryCount is left to
         /// the native side.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
-        internal static IntPtr GetRepository(IntPtr repos, int num)
+        internal static IntPtr GetRepository(IntPtr repos, int index)
         {
             if (Settings.LoadError != null) throw Settings.LoadError;
 
@@ -608,7 +608,7 @@ namespace NativeInterop
                 IntPtr method;
                 GBError delErr;
                 IntPtr delErrMsg;
-                method = MReposGetRepositoryPrototype(repos, num, out delErr, out delErrMsg);
+                method = MReposGetRepositoryPrototype(repos, index, out delErr, out delErrMsg);
                 ErrorHandler.ThrowForError(delErr, delErrMsg);
                 return method;
             }
