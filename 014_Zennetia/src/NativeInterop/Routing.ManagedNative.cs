@@ -83,7 +83,7 @@ namespace NativeInterop
 		private delegate void DisposeStrategyDelegate([TypeName("RoutingStrategy*")] IntPtr strategy, out GBError delegateError, out IntPtr delegateErrorMessage);
 		private delegate void RoutingStrategyAllowUTurnsAtDeadendCallback([TypeName("RoutingStrategy*")] IntPtr strat, DeadendUTurnBehavior allowUTurns, out GBError delegateError, out IntPtr delegateErrorMessage);
 		private delegate void GetVehicleTypeDelegate([TypeName("RoutingStrategy*")] IntPtr strat, uint funcClass, out VehicleType vt, out GBError delegateError, out IntPtr delegateErrorMessage);
-		private delegate void RoutingGetVirtualCallback([TypeName("SyraLor::Routing::Router*")] IntPtr routing, int num, [TypeName("Intersection*")] ref IntPtr inter, out GBError delegateError, out IntPtr delegateErrorMessage);
+		private delegate void RoutingGetVirtualCallback([TypeName("SyraLor::Routing::Router*")] IntPtr routing, int index, [TypeName("Intersection*")] ref IntPtr inter, out GBError delegateError, out IntPtr delegateErrorMessage);
 		private delegate void RoutingBuildStopNodesCallback([TypeName("SyraLor::Routing::Router*")] IntPtr routing, RouteStopFullUnmanaged[] stops, int numStops, out GBError delegateError, out IntPtr delegateErrorMessage);
 		private delegate void RoutingProfileSetSpeedCallback([TypeName("RoutingProfile*")] IntPtr profile, uint speedCat, uint funcClass, double speed, out GBError delegateError, out IntPtr delegateErrorMessage);
 		private delegate void RoutingGetFullStopsCallback([TypeName("SyraLor::Routing::Router*")] IntPtr routing, [TypeName("RouteStopFull*")] IntPtr stops, out GBError delegateError, out IntPtr delegateErrorMessage);
