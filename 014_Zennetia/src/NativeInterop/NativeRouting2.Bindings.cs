@@ -49,7 +49,7 @@ namespace NativeInterop
 
         [NativeLibrary("syralor", EntryPoint = "_interop_CreateContext", CallingConvention = CallingConvention.Cdecl)]
         private static CreateContextInvokerDelegate CreateContextInvoker;
-        private delegate System.IntPtr CreateContextInvokerDelegate(bool flag, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
+        private delegate System.IntPtr CreateContextInvokerDelegate(bool useAllSupers, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
 
         [NativeLibrary("syralor", EntryPoint = "_interop_SetVehicleSpec", CallingConvention = CallingConvention.Cdecl)]
         private static SetVehicleSpecInvokerDelegate SetVehicleSpecInvoker;
@@ -61,7 +61,7 @@ namespace NativeInterop
 
         [NativeLibrary("syralor", EntryPoint = "_interop_CreateVehicleProfile", CallingConvention = CallingConvention.Cdecl)]
         private static CreateVehicleProfileInvokerDelegate CreateVehicleProfileInvoker;
-        private delegate System.IntPtr CreateVehicleProfileInvokerDelegate(Zennetia.SyraLor.Routing.VehicleSpec spec, bool flag, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
+        private delegate System.IntPtr CreateVehicleProfileInvokerDelegate(Zennetia.SyraLor.Routing.VehicleSpec spec, bool useAllSupers, out Zennetia.SyraLor.Internal.GBError delegateError, out System.IntPtr delegateErrorMessage);
 
         [NativeLibrary("syralor", EntryPoint = "_interop_CreateVehicleRoute", CallingConvention = CallingConvention.Cdecl)]
         private static CreateVehicleRouteInvokerDelegate CreateVehicleRouteInvoker;

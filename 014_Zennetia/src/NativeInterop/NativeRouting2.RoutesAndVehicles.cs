@@ -553,7 +553,7 @@ namespace NativeInterop
         }
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static System.IntPtr CreateContext(bool flag)
+        internal static System.IntPtr CreateContext(bool useAllSupers)
         {
             if (Zennetia.SyraLor.Settings.LoadError == null)
             {
@@ -565,7 +565,7 @@ namespace NativeInterop
                     System.IntPtr errorContext;
                     // The returned context is a native resource. The caller owns it from here and
                     // must release it through the matching native release path.
-                    result = CreateContextInvoker.Invoke(flag,
+                    result = CreateContextInvoker.Invoke(useAllSupers,
                         out error, out errorContext);
                     ErrorHandler.ThrowForError(error,
                         errorContext);
@@ -647,7 +647,7 @@ namespace NativeInterop
 
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
         internal static System.IntPtr CreateVehicleProfile(Zennetia.SyraLor.Routing.VehicleSpec spec,
-            bool flag)
+            bool useAllSupers)
         {
             if (Zennetia.SyraLor.Settings.LoadError == null)
             {
@@ -660,7 +660,7 @@ namespace NativeInterop
                     // The new profile is a native allocation owned by the caller. It has to be
                     // freed with Release once it is no longer used.
                     result = CreateVehicleProfileInvoker.Invoke(spec,
-                        flag, out error, out errorContext);
+                        useAllSupers, out error, out errorContext);
                     ErrorHandler.ThrowForError(error,
                         errorContext);
                     return result;
