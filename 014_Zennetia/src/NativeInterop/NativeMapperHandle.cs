@@ -30,14 +30,14 @@ namespace NativeInterop
         }
 
         /// <summary>
-        /// Passes the flag to native code once and then clears the pointer, so later calls do
+        /// Passes disposing to native code once and then clears the pointer, so later calls do
         /// nothing.
         /// </summary>
-        public unsafe void SetActive(bool flag)
+        public unsafe void SetActive(bool disposing)
         {
             if (!this.IsActive)
             {
-                NativeMethods2.GBFreeMapper((IntPtr) this.mapperPointer, flag);
+                NativeMethods2.GBFreeMapper((IntPtr) this.mapperPointer, disposing);
                 this.mapperPointer = (NativeMapper*) IntPtr.Zero;
             }
         }

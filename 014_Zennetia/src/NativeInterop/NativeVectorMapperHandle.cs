@@ -30,14 +30,14 @@ namespace NativeInterop
         }
 
         /// <summary>
-        /// Hands the flag to native code once, then clears the pointer so repeated calls have no
+        /// Hands disposing to native code once, then clears the pointer so repeated calls have no
         /// effect.
         /// </summary>
-        public unsafe void SetActive(bool flag)
+        public unsafe void SetActive(bool disposing)
         {
             if (!this.IsActive)
             {
-                NativeMethods2.GBFreeVectorMapper((IntPtr) this.vectorMapperPointer, flag);
+                NativeMethods2.GBFreeVectorMapper((IntPtr) this.vectorMapperPointer, disposing);
                 this.vectorMapperPointer = (NativeVectorMapper*) IntPtr.Zero;
             }
         }
