@@ -220,29 +220,29 @@ namespace NativeInterop
             {
                 return true;
             }
-            string str;
+            string sourceType;
             if (source < 0)
             {
-                str = (string) this.variableTypes[source];
+                sourceType = (string) this.variableTypes[source];
             }
             else
             {
                 // InstructionBuffer is set only by ResetBuffer, so a positive source before that
                 // call has no buffer to read.
-                str = this.InstructionBuffer.GetText(source).Split(new char[] { ':' })[0];
+                sourceType = this.InstructionBuffer.GetText(source).Split(new char[] { ':' })[0];
             }
             if (this.variableTypes[variable] != null)
             {
-                string str2 = (string) this.variableTypes[variable];
-                if (str2 != str)
+                string variableType = (string) this.variableTypes[variable];
+                if (variableType != sourceType)
                 {
-                    this.ReportError("Can not set from object type '{0}' to '{1}'", new object[] { str2, str });
+                    this.ReportError("Can not set from object type '{0}' to '{1}'", new object[] { variableType, sourceType });
                     return false;
                 }
             }
             else
             {
-                this.variableTypes[variable] = str;
+                this.variableTypes[variable] = sourceType;
             }
             return true;
         }
@@ -252,10 +252,10 @@ namespace NativeInterop
         /// </summary>
         protected bool CheckVariableType(int variable, string typeName)
         {
-            string str = (string) this.variableTypes[variable];
-            if ((typeName != str) && (str != null))
+            string variableType = (string) this.variableTypes[variable];
+            if ((typeName != variableType) && (variableType != null))
             {
-                this.ReportError("Variable is a '{0}': Expected a '{1}'", new object[] { str, typeName });
+                this.ReportError("Variable is a '{0}': Expected a '{1}'", new object[] { variableType, typeName });
                 return false;
             }
             return true;
@@ -270,14 +270,13 @@ namespace NativeInterop
         {
             try
             {
-                string[] strArray = constant.Split(new char[] { ':' });
+                string[] parts = constant.Split(new char[] { ':' });
                 foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
                 {
-                    Type type = assembly.GetType(strArray[0], false, true);
+                    Type type = assembly.GetType(parts[0], false, true);
                     if (type != null)
                     {
-                        object obj2 = Enum.Parse(type, strArray[1], true);
-                        return (int) obj2;
+                        return (int) Enum.Parse(type, parts[1], true);
                     }
                 }
             }
@@ -296,14 +295,13 @@ namespace NativeInterop
         {
             try
             {
-                string[] strArray = country.Split(new char[] { ' ' });
-                string str = "";
-                foreach (string str2 in strArray)
+                string[] words = country.Split(new char[] { ' ' });
+                string name = "";
+                foreach (string word in words)
                 {
-                    str = str + str2.Trim();
+                    name = name + word.Trim();
                 }
-                object obj2 = Enum.Parse(typeof(Country), str, true);
-                return (int) obj2;
+                return (int) Enum.Parse(typeof(Country), name, true);
             }
             catch
             {
