@@ -114,8 +114,8 @@ namespace NativeInterop
         {
             // Reads the symbol table field directly. The table exists only after StringTable has
             // been accessed, so RegisterString before that has nothing to read.
-            string str = (string) this.symbolTable.Strings[index];
-            this.stringIndexes[str] = index;
+            string entry = (string) this.symbolTable.Strings[index];
+            this.stringIndexes[entry] = index;
         }
 
         /// <summary>
@@ -536,17 +536,17 @@ namespace NativeInterop
                     this.Offsets.Add(0);
                 }
                 // Each offset is emitted as four ints: op 12, offset, block id and flags.
-                int num = 4;
-                return (this.Offsets.Count * num);
+                int intsPerOffset = 4;
+                return (this.Offsets.Count * intsPerOffset);
             }
         }
 
         public override void Write(ArrayList output)
         {
-            foreach (int num in this.Offsets)
+            foreach (int offset in this.Offsets)
             {
                 output.Add(12);
-                output.Add(num);
+                output.Add(offset);
                 output.Add(this.BlockId);
                 output.Add(this.Flags);
             }
@@ -616,12 +616,12 @@ namespace NativeInterop
 
         public override string ToString()
         {
-            string str = "SHIELD:MAP:";
-            foreach (int[] numArray in this.Entries)
+            string text = "SHIELD:MAP:";
+            foreach (int[] entry in this.Entries)
             {
-                str = str + string.Format("[{0},{1},{2}]", numArray[0], numArray[1], numArray[2]);
+                text = text + string.Format("[{0},{1},{2}]", entry[0], entry[1], entry[2]);
             }
-            return str;
+            return text;
         }
 
         public override StyleInstruction ToInstruction()
