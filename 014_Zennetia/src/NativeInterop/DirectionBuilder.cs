@@ -517,11 +517,11 @@ namespace NativeInterop
         private bool ContainsSameStreetName()
         {
             bool ret = true;
-            foreach (string str1 in inbounddir.DetailedStreetName.HighwayNames)
+            foreach (string inboundName in inbounddir.DetailedStreetName.HighwayNames)
             {
-                foreach (string str2 in NextLink.DetailedStreetName.HighwayNames)
+                foreach (string nextName in NextLink.DetailedStreetName.HighwayNames)
                 {
-                    if (str1 == str2)
+                    if (inboundName == nextName)
                     {
                         ret = false;
                         break;
