@@ -66,9 +66,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		{
 			// Country names are matched ignoring case; an unknown or null name makes Enum.Parse
 			// throw before any work or usage count happens.
-			var country2 = (Country)Enum.Parse(typeof(Country), country, true);
+			var parsedCountry = (Country)Enum.Parse(typeof(Country), country, true);
 #pragma warning disable 0618
-            return ExecuteGeoCode(new OneLineGeoCodeArgs { OneLineAddress = address, Country = country2 }, context);
+            return ExecuteGeoCode(new OneLineGeoCodeArgs { OneLineAddress = address, Country = parsedCountry }, context);
 #pragma warning restore 0618
 		}
 		
@@ -76,9 +76,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		[JsonRpcMethod("GeoCode", false, AutoCancelTimeKey = "GeocodingTimeLimit", Cancellable = true)]
 		internal GeocodeAddress[] GeoCode(string address, string country, ExternalGeoCodeMode mode, GeocodingCancellation context)
 		{
-			var country2 = (Country)Enum.Parse(typeof(Country), country, true);
+			var parsedCountry = (Country)Enum.Parse(typeof(Country), country, true);
 #pragma warning disable 0618
-		    var args = new OneLineGeoCodeArgs { OneLineAddress = address, Country = country2 };
+		    var args = new OneLineGeoCodeArgs { OneLineAddress = address, Country = parsedCountry };
 			// EXTERNALONLY turns off the internal geocoder, EXTERNALFALLBACK leaves both geocoders
 			// as the args default them, and any other mode turns off the external one.
 			switch (mode)
@@ -101,10 +101,10 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		[JsonRpcMethod("GeoCodeTruncate", false, AutoCancelTimeKey = "GeocodingTimeLimit", Cancellable = true)]
 		internal GeocodeAddress[] GeoCode(string address, string country, int maxResults, GeocodingCancellation context)
 		{
-			var country2 = (Country)Enum.Parse(typeof(Country), country, true);
+			var parsedCountry = (Country)Enum.Parse(typeof(Country), country, true);
 #pragma warning disable 0618
             // The truncating one-line variant never uses the external geocoder.
-            return ExecuteGeoCode(new OneLineGeoCodeArgs { OneLineAddress = address, Country = country2, MaxResults = maxResults, UseExternalGeocoder = false }, context);
+            return ExecuteGeoCode(new OneLineGeoCodeArgs { OneLineAddress = address, Country = parsedCountry, MaxResults = maxResults, UseExternalGeocoder = false }, context);
 #pragma warning restore 0618
 		}
 	    
@@ -152,7 +152,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		[JsonRpcMethod("GeoCodeExtended", false, AutoCancelTimeKey = "GeocodingTimeLimit", Cancellable = true)]
 		internal GeocodeAddress[] GeoCode(string address, string city, string region, string postalcode, string country, GeocodingCancellation context)
 		{
-			var country2 = (Country)Enum.Parse(typeof(Country), country, true);
+			var parsedCountry = (Country)Enum.Parse(typeof(Country), country, true);
 
 #pragma warning disable 0618
 			return ExecuteGeoCode(new StructuredGeoCodeArgs
@@ -161,7 +161,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				City = city,
 				Region = region,
 				PostalCode = postalcode,
-				Country = country2,
+				Country = parsedCountry,
 			}, context);
 #pragma warning restore 0618
 		}
@@ -170,7 +170,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		[JsonRpcMethod("GeoCodeExtendedTruncate", false, AutoCancelTimeKey = "GeocodingTimeLimit", Cancellable = true)]
 		internal GeocodeAddress[] GeoCode(string address, string city, string region, string postalcode, string country, int maxResults, GeocodingCancellation context)
 		{
-			var country2 = (Country)Enum.Parse(typeof(Country), country, true);
+			var parsedCountry = (Country)Enum.Parse(typeof(Country), country, true);
 
 #pragma warning disable 0618
 			return ExecuteGeoCode(new StructuredGeoCodeArgs
@@ -179,7 +179,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				City = city,
 				Region = region,
 				PostalCode = postalcode,
-				Country = country2,
+				Country = parsedCountry,
 				MaxResults = maxResults
 			}, context);
 #pragma warning restore 0618
@@ -189,7 +189,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		[JsonRpcMethod("StructuredGeoCode", false, AutoCancelTimeKey = "GeocodingTimeLimit", Cancellable = true)]
 		internal GeocodeAddress[] StructuredGeoCode(int number, string prefix, string typeBefore, string name, string typeAfter, string suffix, string city, string region, string postalCode, string country, int maxResults, GeocodingCancellation context)
 		{
-			var country2 = (Country)Enum.Parse(typeof(Country), country, true);
+			var parsedCountry = (Country)Enum.Parse(typeof(Country), country, true);
 
 			return ExecuteGeoCode(new ExtendedStructuredGeoCodeArgs
 			{
@@ -202,7 +202,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				City = city,
 				Region = region,
 				PostalCode = postalCode,
-				Country = country2,
+				Country = parsedCountry,
 				MaxResults = maxResults
 			}, context);
 		}
