@@ -15,13 +15,13 @@ namespace NativeInterop
 			// into address components. Any other argument type is not supported.
 			if(args is AutocompleteGeocoderArgs)
 			{
-				AutocompleteGeocoderArgs args1 = args as AutocompleteGeocoderArgs;
-				return new FreeTextAddressQuery(args1.Query, args1.ExcludedResultTypes);
+				AutocompleteGeocoderArgs freeTextArgs = args as AutocompleteGeocoderArgs;
+				return new FreeTextAddressQuery(freeTextArgs.Query, freeTextArgs.ExcludedResultTypes);
 			}
 			else if (args is StructuredAutocompleteGeocoderArgs)
 			{
-				StructuredAutocompleteGeocoderArgs args1 = args as StructuredAutocompleteGeocoderArgs;
-				StructuredAddressComponents components = new StructuredAddressComponents(args1);
+				StructuredAutocompleteGeocoderArgs structuredArgs = args as StructuredAutocompleteGeocoderArgs;
+				StructuredAddressComponents components = new StructuredAddressComponents(structuredArgs);
 				return new StructuredAddressQuery(components, args.ExcludedResultTypes);
 			}
 			else
