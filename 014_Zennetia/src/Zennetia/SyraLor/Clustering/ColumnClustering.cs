@@ -43,12 +43,12 @@ namespace Zennetia.SyraLor.Clustering
 
             // Passed to the feature grid and to each cluster's dimensions as a wrap width.
             // int.MaxValue means no wrap; only at world zoom is it the map width in pixels.
-            int b = int.MaxValue;
+            int wrapWidth = int.MaxValue;
 
             if (map.Zoom == ZoomLevel.World) // joins north/south ends of world.
-                b = map.Size.Width;
+                wrapWidth = map.Size.Width;
 
-            m_board = new FeatureGrid(b, clusterSettings);
+            m_board = new FeatureGrid(wrapWidth, clusterSettings);
             m_cloudsGrid = new ClusterBuilder(m_board, GRID_SIZE_MULTIPLIER, clusterSettings);
 
             foreach (IPointFeature feature in features)
@@ -75,7 +75,7 @@ namespace Zennetia.SyraLor.Clustering
 
             foreach (ClusterCell row in m_cloudsGrid.Clusters)
             {
-                row.InitClusterDims(b);
+                row.InitClusterDims(wrapWidth);
             }
 
             List<Cluster> clusters = new List<Cluster>();
