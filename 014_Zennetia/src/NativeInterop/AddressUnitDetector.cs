@@ -589,8 +589,8 @@ namespace NativeInterop
 
 		private void CrawlUpToWhiteSpace(AddressStringIterator asi)
         {
-            bool b;
-            CrawlUpToWhiteSpace(asi, out b);
+            bool commaFound;
+            CrawlUpToWhiteSpace(asi, out commaFound);
         }
 
 		private void CrawlUpToWhiteSpace(AddressStringIterator asi, out bool commaFound)
