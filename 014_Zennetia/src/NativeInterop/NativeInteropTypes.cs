@@ -191,12 +191,12 @@ namespace NativeInterop
 
     internal enum Progress
     {
-        Progress0 = 0,
-        Progress1 = 1,
-        Progress2 = 2,
-        Progress3 = 3,
-        Progress4 = 4,
-        Progress5 = 5,
+        Unit = 0,
+        StreetNumber = 1,
+        CrossStreet = 2,
+        StreetName = 3,
+        Other = 4,
+        Postcode = 5,
     }
 
     internal delegate void RenderCallback(RenderMode mode, IntPtr data);

@@ -22,7 +22,7 @@ namespace NativeInterop {
             
             if (!string.IsNullOrEmpty(args.Units)) {
                 var unitType = new AddressUnit(UnitType.Unit, args.Units);
-                Unit = new AddressComponent(Progress.Progress0, args.Units, 0, AddressMatcher.SubstituteKind.Flag5, unitType);
+                Unit = new AddressComponent(Progress.Unit, args.Units, 0, AddressMatcher.SubstituteKind.Flag5, unitType);
                 components.Add(Unit);
             }
 
@@ -31,7 +31,7 @@ namespace NativeInterop {
                                                                                   DisplayStreetNumber = args.StreetNumber,
                                                                                   StreetNumber = args.StreetNumber
                                                                               };
-                StreetNumber = new AddressComponent(Progress.Progress1, args.StreetNumber, 1, AddressMatcher.SubstituteKind.Flag4, addressComponent2);
+                StreetNumber = new AddressComponent(Progress.StreetNumber, args.StreetNumber, 1, AddressMatcher.SubstituteKind.Flag4, addressComponent2);
                 components.Add(StreetNumber);
             }
 
@@ -39,7 +39,7 @@ namespace NativeInterop {
                 // A cross street given without a street name is moved into the street name, and
                 // args is changed to match.
                 if (!string.IsNullOrEmpty(args.StreetName)) {
-                    CrossStreet = new AddressComponent(Progress.Progress2, args.CrossStreet, 2, AddressMatcher.SubstituteKind.Flag1 | AddressMatcher.SubstituteKind.Flag11, null);
+                    CrossStreet = new AddressComponent(Progress.CrossStreet, args.CrossStreet, 2, AddressMatcher.SubstituteKind.Flag1 | AddressMatcher.SubstituteKind.Flag11, null);
                     components.Add(CrossStreet);
                 } else {
                     args.StreetName = args.CrossStreet;
@@ -48,7 +48,7 @@ namespace NativeInterop {
             }
 
             if (!string.IsNullOrEmpty(args.StreetName)) {
-                StreetName = new AddressComponent(Progress.Progress3, args.StreetName, 3, AddressMatcher.SubstituteKind.Flag1 | AddressMatcher.SubstituteKind.Flag11, null);
+                StreetName = new AddressComponent(Progress.StreetName, args.StreetName, 3, AddressMatcher.SubstituteKind.Flag1 | AddressMatcher.SubstituteKind.Flag11, null);
                 components.Add(StreetName);
             }
 
@@ -73,7 +73,7 @@ namespace NativeInterop {
                 foreach (var part in parts) {
                     var trimmedPart = part.Trim();
                     if (!string.IsNullOrEmpty(trimmedPart)) {
-                        components.Add(new AddressComponent(Progress.Progress4, trimmedPart, 5 + otherIndex, AddressMatcher.SubstituteKind.Flag2 | AddressMatcher.SubstituteKind.Flag12, null));
+                        components.Add(new AddressComponent(Progress.Other, trimmedPart, 5 + otherIndex, AddressMatcher.SubstituteKind.Flag2 | AddressMatcher.SubstituteKind.Flag12, null));
                         otherIndex++;
                     }
                 }
@@ -81,7 +81,7 @@ namespace NativeInterop {
 
             if (!string.IsNullOrEmpty(args.Postcode)) {
                 // Placed right after the others: with three others the postcode gets order 8.
-                Postcode = new AddressComponent(Progress.Progress5, args.Postcode, 5 + OtherCount, AddressMatcher.SubstituteKind.Flag3, null);
+                Postcode = new AddressComponent(Progress.Postcode, args.Postcode, 5 + OtherCount, AddressMatcher.SubstituteKind.Flag3, null);
                 components.Add(Postcode);
             }
         }
@@ -144,13 +144,13 @@ namespace NativeInterop {
 
         public AddressComponent[] OtherComponents {
             get {
-                return ArrayUtils.FindAll<AddressComponent>(components, component => component.Type == Progress.Progress4);
+                return ArrayUtils.FindAll<AddressComponent>(components, component => component.Type == Progress.Other);
             }
         }
 
         public int OtherCount {
             get {
-                return ArrayUtils.Count<AddressComponent>(components, component => component.Type == Progress.Progress4);
+                return ArrayUtils.Count<AddressComponent>(components, component => component.Type == Progress.Other);
             }
         }
 

@@ -55,7 +55,7 @@ namespace NativeInterop
 			{
 				// When several components have this type, only the last one is used. When there
 				// are none, the text is empty.
-				AddressComponent[] postcodes = ArrayUtils.FindAll(queryProperties, delegate(AddressComponent piece) { return piece.Type == Progress.Progress4; });
+				AddressComponent[] postcodes = ArrayUtils.FindAll(queryProperties, delegate(AddressComponent piece) { return piece.Type == Progress.Other; });
 				AddressComponent lastPostcode = ArrayUtils.LastOrNull(postcodes);
 				if (lastPostcode == null)
 					return string.Empty;
