@@ -122,39 +122,39 @@ namespace NativeInterop
                         // becomes its own event with zero counts, rather than one combined turn.
                         if (IsUTurnSequence(desc))
                         {
-                            for (var desc2 = StartIdesc; desc2 != desc.next; desc2 = desc2.next)
+                            for (var step = StartIdesc; step != desc.next; step = step.next)
                             {
-                                if (desc2.RealTurn)
+                                if (step.RealTurn)
                                 {
-                                    var turnEvt2 = CreateTurnEvent(desc2, directions, 0, 0, false, false, null, null, desc2);
+                                    var stepEvt = CreateTurnEvent(step, directions, 0, 0, false, false, null, null, step);
 
-                                    turnEvt2.TurnLeft = desc2.TurnLeft;
-                                    turnEvt2.TurnRight = desc2.TurnRight;
+                                    stepEvt.TurnLeft = step.TurnLeft;
+                                    stepEvt.TurnRight = step.TurnRight;
 
                                     if (evt != null)
-                                        evt.next = turnEvt2;
-                                    evt = turnEvt2;
+                                        evt.next = stepEvt;
+                                    evt = stepEvt;
                                     // A U-turn is registered when the strategy disallows it at
                                     // this point, for dead end or not, or when internal U-turns
                                     // carry a penalty. The result marks desc as illegal.
-                                    if (turnEvt2.IsUTurn && (!Owner.Strategy.AllowUTurn(turnEvt2.FirstLink.m_To.Inter.IsDeadend())
+                                    if (stepEvt.IsUTurn && (!Owner.Strategy.AllowUTurn(stepEvt.FirstLink.m_To.Inter.IsDeadend())
                                                              || Owner.Strategy.InternalUTurnPenaltyCentiseconds > 0))
                                     {
-                                        var uturnIllegal = Owner.AddUTurn(turnEvt2);
+                                        var uturnIllegal = Owner.AddUTurn(stepEvt);
                                         desc.IsIllegal |= uturnIllegal;
                                     }
 
                                     var foundIt = false;
-                                    DrivingEvent evt2;
+                                    DrivingEvent earlierEvt;
 
                                     // Walks back from the newest event while its last link ends no
-                                    // earlier than desc2's inbound link, removing the name-change
-                                    // note tied to desc2; stops at the first removal, at a null
+                                    // earlier than step's inbound link, removing the name-change
+                                    // note tied to step; stops at the first removal, at a null
                                     // event or at an event with no last link.
-                                    for (evt2 = evt; !foundIt && evt2 != null
-                                                           && evt2.LastLink != null &&
-                                                           evt2.LastLink.ExpectedEndTime >= desc2.inbound.ExpectedEndTime;
-                                         foundIt = RemoveNameChangeNote(desc2, evt2, directions), evt2 = evt2.prev)
+                                    for (earlierEvt = evt; !foundIt && earlierEvt != null
+                                                           && earlierEvt.LastLink != null &&
+                                                           earlierEvt.LastLink.ExpectedEndTime >= step.inbound.ExpectedEndTime;
+                                         foundIt = RemoveNameChangeNote(step, earlierEvt, directions), earlierEvt = earlierEvt.prev)
                                     {
 
                                     }
@@ -273,7 +273,7 @@ namespace NativeInterop
             return this;
         }
 
-        bool RemoveNameChangeNote(Zennetia.SyraLor.Routing.IntersectionDescription desc2, Zennetia.SyraLor.Routing.DrivingEvent evt, Zennetia.SyraLor.Routing.Directions dirs)
+        bool RemoveNameChangeNote(Zennetia.SyraLor.Routing.IntersectionDescription step, Zennetia.SyraLor.Routing.DrivingEvent evt, Zennetia.SyraLor.Routing.Directions dirs)
         {
             var notes = evt.GetNotes();
             var j = 0;
@@ -282,7 +282,7 @@ namespace NativeInterop
             for (j = 0; j < notes.Count; j++)
             {
                 if (notes[j] is Zennetia.SyraLor.Routing.NameChangeNoteEvent note
-                    && note.inter == desc2)
+                    && note.inter == step)
                 {
                     foundNote = true;
                     break;
@@ -331,49 +331,49 @@ namespace NativeInterop
             var second = false;
             // Stops early once both a sharp left and a sharp right are found; steps with both
             // flags set are ignored.
-            for (var d2 = StartIdesc; d2 != desc.next && !(first && second); d2 = d2.next)
+            for (var step = StartIdesc; step != desc.next && !(first && second); step = step.next)
             {
-                if (d2.TurnLeft || d2.TurnRight)
+                if (step.TurnLeft || step.TurnRight)
                 {
-                    if (!d2.TurnLeft || !d2.TurnRight)
+                    if (!step.TurnLeft || !step.TurnRight)
                     {
                         // A step counts as sharp when its signed angle passes the threshold. The
                         // threshold starts at 80, or 50 if either link is a maneuver link, and
                         // drops by 15 for each traversable opposite-side street. A step also
                         // counts when an off-street link is involved or a straighter ordinary exit
                         // existed.
-                        var turn = d2.MovementDegrees;
+                        var turn = step.MovementDegrees;
                         var threshhold = 80d;
 
                         var leftBlocked = false;
                         var foundStraighter = false;
-                        if ((d2.inbound != null && d2.inbound.Flags.MANEUVER) || (d2.outbound != null && d2.outbound.Flags.MANEUVER))
+                        if ((step.inbound != null && step.inbound.Flags.MANEUVER) || (step.outbound != null && step.outbound.Flags.MANEUVER))
                             threshhold = 50;
-                        for (var i = 0; i < d2.OtherLinks.Count; i++)
+                        for (var i = 0; i < step.OtherLinks.Count; i++)
                         {
-                            var sl = d2.OtherLinks[i];
-                            if (d2.LinkCanBeTraversedFromHere(sl))
+                            var sl = step.OtherLinks[i];
+                            if (step.LinkCanBeTraversedFromHere(sl))
                             {
-                                if (d2.TurnLeft && d2.IsRightStreet(sl, d2.OtherHeadings[i]))
+                                if (step.TurnLeft && step.IsRightStreet(sl, step.OtherHeadings[i]))
                                     threshhold -= 15;
-                                else if (d2.TurnRight && d2.IsLeftStreet(sl, d2.OtherHeadings[i]))
+                                else if (step.TurnRight && step.IsLeftStreet(sl, step.OtherHeadings[i]))
                                     threshhold -= 15;
                                 if (!sl.Flags.INTERINTER && !sl.Flags.MANEUVER &&
-                                    Math.Abs(Zennetia.SyraLor.MathUtil.HeadingDiff(d2.EntryHeading, d2.OtherHeadings[i])) < Math.Abs(turn))
+                                    Math.Abs(Zennetia.SyraLor.MathUtil.HeadingDiff(step.EntryHeading, step.OtherHeadings[i])) < Math.Abs(turn))
                                     foundStraighter = true;
                             }
                         }
 
-                        leftBlocked = (d2.inbound != null && d2.inbound.SourceLink.IsOffStreet) || (d2.outbound != null && d2.outbound.SourceLink.IsOffStreet);
+                        leftBlocked = (step.inbound != null && step.inbound.SourceLink.IsOffStreet) || (step.outbound != null && step.outbound.SourceLink.IsOffStreet);
 
                         // Left turns have negative MovementDegrees, so the sign is flipped to
                         // compare them against the same positive threshold.
-                        if (d2.TurnLeft)
+                        if (step.TurnLeft)
                             turn *= -1;
                         if (turn > threshhold || leftBlocked || foundStraighter)
                         {
-                            first |= d2.TurnLeft;
-                            second |= d2.TurnRight;
+                            first |= step.TurnLeft;
+                            second |= step.TurnRight;
                         }
                     }
 
@@ -390,9 +390,9 @@ namespace NativeInterop
             // on. Otherwise any repeated point counts, detected by the set being smaller than the
             // list.
             var endDesists = new List<LatLon>();
-            var d2 = StartIdesc;
-            for (; d2 != desc; d2 = d2.next)
-                endDesists.Add(d2.loc);
+            var step = StartIdesc;
+            for (; step != desc; step = step.next)
+                endDesists.Add(step.loc);
             endDesists.Add(desc.loc);
             var ret = false;
             //Checks the first and last elements to see if they're equal
