@@ -77,16 +77,16 @@ namespace zalnetec.awm.RuleEngine.Models
                 // Conditions and constraints both get the rule back-reference here, because
                 // AddConstraint and AddCondition only set it while a Scenario exists. Items added
                 // before the Scenario was assigned get wired up at this point.
-                foreach (RuleCondition constraint in this.RuleConditions)
+                foreach (RuleCondition condition in this.RuleConditions)
                 {
                     // Setting Rule on a condition reloads its BaseValueOptions and may replace its
                     // BaseValue, which can trigger recompilation through the property-changed
                     // handlers.
-                    constraint.Rule = this;
-                }
-                foreach (RuleCondition condition in this.RuleConstraints)
-                {
                     condition.Rule = this;
+                }
+                foreach (RuleCondition constraint in this.RuleConstraints)
+                {
+                    constraint.Rule = this;
                 }
             }
         }
