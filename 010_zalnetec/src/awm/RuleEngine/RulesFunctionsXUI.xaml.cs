@@ -29,7 +29,7 @@ namespace zalnetec.awm.RuleEngine
             typeof(RulesFunctionsXUI), 
             new PropertyMetadata(null));
 
-        public static readonly DependencyProperty ConstraintsProperty = DependencyProperty.Register(
+        public static readonly DependencyProperty ConditionsProperty = DependencyProperty.Register(
             "Conditions",
             typeof(System.Collections.ObjectModel.ObservableCollection<Condition>),
             typeof(RulesFunctionsXUI),
@@ -63,8 +63,8 @@ namespace zalnetec.awm.RuleEngine
 
         public System.Collections.ObjectModel.ObservableCollection<Condition> Conditions
         {
-            get { return (System.Collections.ObjectModel.ObservableCollection<Condition>)GetValue(ConstraintsProperty); }
-            set { SetValue(ConstraintsProperty, value); }
+            get { return (System.Collections.ObjectModel.ObservableCollection<Condition>)GetValue(ConditionsProperty); }
+            set { SetValue(ConditionsProperty, value); }
         }
 
         public System.Collections.ObjectModel.ObservableCollection<PrioritizationVariants> PrioritizationVariants
