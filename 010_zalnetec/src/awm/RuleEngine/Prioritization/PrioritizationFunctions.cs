@@ -28,9 +28,9 @@ namespace zalnetec.awm.RuleEngine.Prioritization
             return priotizedClustersFirstPrio;
         }
 
-        private static IEnumerable<Cluster> DoPrioritization(PrioritizationVariants secondPrioritization, BinCoverage binCoverageItem, IEnumerable<Cluster> clusters)
+        private static IEnumerable<Cluster> DoPrioritization(PrioritizationVariants prioritization, BinCoverage binCoverageItem, IEnumerable<Cluster> clusters)
         {
-            switch(secondPrioritization)
+            switch(prioritization)
             {
                 case PrioritizationVariants.Neighborhood:
                     return OrderClustersByNeighborhood(binCoverageItem, clusters);
