@@ -24,8 +24,7 @@ namespace zalnetec.awm.RuleEngine.Prioritization
             IEnumerable<Cluster> priotizedClusters = DoPrioritization(secondPrioritization, binCoverageItem, clusters);
             // OrderBy is a stable sort, so ordering by the second criterion first and then by the
             // first leaves clusters with equal first-criterion keys in second-criterion order.
-            IEnumerable<Cluster> priotizedClustersFirstPrio = DoPrioritization(firstPrioritization, binCoverageItem, priotizedClusters);
-            return priotizedClustersFirstPrio;
+            return DoPrioritization(firstPrioritization, binCoverageItem, priotizedClusters);
         }
 
         private static IEnumerable<Cluster> DoPrioritization(PrioritizationVariants prioritization, BinCoverage binCoverageItem, IEnumerable<Cluster> clusters)
