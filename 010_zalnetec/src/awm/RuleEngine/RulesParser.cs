@@ -64,8 +64,8 @@ namespace zalnetec.awm.RuleEngine
                     // past the end.
                     if (conditionList.Count - 1 < i) break;
                     currentCondition = conditionList[i];
-                    Expression exp2 = BuildExpression<T>(currentCondition, param);
-                    expression = Expression.AndAlso(expression, exp2);
+                    Expression nextExpression = BuildExpression<T>(currentCondition, param);
+                    expression = Expression.AndAlso(expression, nextExpression);
                 }
                 predicates.Add(expression);
             }
@@ -208,7 +208,7 @@ namespace zalnetec.awm.RuleEngine
 
         private static Expression GetMethodCallExpression<T>(IRuleImplementation<T> rule, string method, ParameterExpression param, IRuleCondition ruleCondition)
         {
-            ConstantExpression expF = Expression.Constant(rule);
+            ConstantExpression ruleExpression = Expression.Constant(rule);
             MethodInfo mi = rule.GetType().GetMethod(method);
 
             if (mi == null)
@@ -220,7 +220,7 @@ namespace zalnetec.awm.RuleEngine
             // live object each time it runs.
             ConstantExpression expCondition = Expression.Constant(ruleCondition);
 
-            return Expression.Call(expF, mi, param, expCondition);
+            return Expression.Call(ruleExpression, mi, param, expCondition);
         }
 
         private static Expression CreateExpressionFromTargetValue(IRuleCondition condition, Type propertyType)
