@@ -139,10 +139,10 @@ namespace zalnetec.awm.RuleEngine.Models
 
                 // The options are all Condition resources whose Type matches this condition's
                 // ConditionType, for example only Constraint entries for a constraint.
-                var bv = Impl.Instance.Resources
+                var conditionsOfType = Impl.Instance.Resources
                     .GetAll<Condition>()
                     .Where(c => c.Type == ConditionType);
-                BaseValueOptions = new ObservableCollection<Condition>(bv);
+                BaseValueOptions = new ObservableCollection<Condition>(conditionsOfType);
 
                 // An existing BaseValue is kept if a field of the same name is still offered. This
                 // comparison goes by FieldName, not by reference.
