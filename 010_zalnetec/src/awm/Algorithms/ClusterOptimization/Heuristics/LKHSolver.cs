@@ -208,7 +208,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Heuristics
 
             //Es könnte natürlich sein, dass der TSP-Algorithmus einen Zyklus liefert der nicht mit den Endknoten beginnt. Dieser müsste noch gefunden und rotiert werden
             Stopwatch circleTime = Stopwatch.StartNew();
-            bool result = false;
+            bool endStartPairFound = false;
             foreach (var node in nodeSequence.Where(x => x.ReferencedNode.NodeID == endNodeID))
             {
 
@@ -219,11 +219,11 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Heuristics
                     int index = nodeSequence.IndexOf(node);
                     // Rotates so the end node comes first. [a, E, S, b] with E at index 1 becomes
                     // [E, S, b, a].
-                    List<ClusterOptimizationNode> tmp = new List<ClusterOptimizationNode>(nodeSequence.GetRange(index, nodeSequence.Count - index));
-                    tmp.AddRange(nodeSequence.GetRange(0, index));
+                    List<ClusterOptimizationNode> rotatedSequence = new List<ClusterOptimizationNode>(nodeSequence.GetRange(index, nodeSequence.Count - index));
+                    rotatedSequence.AddRange(nodeSequence.GetRange(0, index));
 
-                    nodeSequence = tmp;
-                    result = true;
+                    nodeSequence = rotatedSequence;
+                    endStartPairFound = true;
                     break;
                 }
             }
@@ -233,7 +233,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Heuristics
 
             // Without an (end, start) pair the tour cannot be turned into a path from start to
             // end.
-            if (result == false)
+            if (endStartPairFound == false)
             {
                 throw new Exception("Die Lösung der Optimierung ist fehlerhaft. Das Tupel (End-Knoten, Start-Knoten) wurde nicht gefunden.");
             }
