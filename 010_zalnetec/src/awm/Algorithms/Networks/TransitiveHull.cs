@@ -68,16 +68,16 @@ namespace zalnetec.awm.Algorithms.Networks
             }
 
             // und jetzt alle besuchen...
-            int num = 1;
+            int vertexNumber = 1;
             // One search per start vertex; every other vertex of interest is then read from its
             // predecessor record.
             foreach (TVertex fromVertex in visitedVertices)
             {
-                if (num % 100 == 0 || num == 1)
+                if (vertexNumber % 100 == 0 || vertexNumber == 1)
                 {
-                    Console.WriteLine("{0} / {1}", num, visitedVertices.Count);
+                    Console.WriteLine("{0} / {1}", vertexNumber, visitedVertices.Count);
                 }
-                num++;
+                vertexNumber++;
 
                 var observer = new VertexPredecessorRecorderObserver<TVertex, TEdge>();
                 using (observer.Attach(astar))
