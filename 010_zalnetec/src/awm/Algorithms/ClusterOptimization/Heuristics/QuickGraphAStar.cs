@@ -78,17 +78,17 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Heuristics
         /// <returns></returns>
         private IList<TEdge> ReconstructPath(TVertex currentNode)
         {
-            IList<TEdge> tmp = new List<TEdge>();
+            IList<TEdge> path = new List<TEdge>();
 
             // The start node has no came_from entry, which stops the recursion. Recursion depth
             // equals the number of edges in the path.
             if (came_from.ContainsKey(currentNode))
             {
-                tmp = ReconstructPath(came_from[currentNode].Source);
-                tmp.Add(came_from[currentNode]);
+                path = ReconstructPath(came_from[currentNode].Source);
+                path.Add(came_from[currentNode]);
             }
 
-            return tmp;
+            return path;
         }
 
         /// <summary>
