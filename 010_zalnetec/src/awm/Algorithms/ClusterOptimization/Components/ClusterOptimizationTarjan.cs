@@ -135,15 +135,15 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Components
                     // on the stack forms one component.
                     if (additionalInfos[currentNode].lowLink == additionalInfos[currentNode].index)
                     {
-                        HashSet<ClusterOptimizationNode> componentStack = new HashSet<ClusterOptimizationNode>();
-                        ClusterOptimizationNode component = null;
+                        HashSet<ClusterOptimizationNode> component = new HashSet<ClusterOptimizationNode>();
+                        ClusterOptimizationNode member = null;
                         do
                         {
-                            component = visitedNodes.Pop();
-                            isOnStack[component] = false;
-                            componentStack.Add(component);
-                        } while (component != currentNode);
-                        stronglyConnectedComponents.Add(componentStack);
+                            member = visitedNodes.Pop();
+                            isOnStack[member] = false;
+                            component.Add(member);
+                        } while (member != currentNode);
+                        stronglyConnectedComponents.Add(component);
                     }
 
                     // Passing the lowLink up to the predecessor takes the place of the return step
