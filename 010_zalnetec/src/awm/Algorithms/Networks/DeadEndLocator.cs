@@ -44,34 +44,34 @@ namespace zalnetec.awm.Algorithms.Networks
                     // die Hinaus- und Rückladeknoten generell.
                     List<Arc> visited = new List<Arc>();
 
-                    Arc push = entry.Value[0];
+                    Arc arc = entry.Value[0];
                     // Only two-way tips are followed; one-way tips produce no dead end.
-                    if (push.Reverse != null)
+                    if (arc.Reverse != null)
                     {
-                        visited.Add(push);
+                        visited.Add(arc);
 
                         // und jetzt wollen wir die nächste Kante mit demselben Vorkommen im Ziel ermitteln.
                         // Es muss eins sein, das nur in eine Richtung lang geht.
-                        if (push.Reverse != null)
+                        if (arc.Reverse != null)
                         {
-                            visited.Add(push.Reverse);
+                            visited.Add(arc.Reverse);
                         }
 
                         // Every step excludes arcs already collected, so a chain stops at an
                         // intersection with more than one outgoing arc not yet collected.
-                        var list = connections[push.End].Except(visited).ToList();
+                        var list = connections[arc.End].Except(visited).ToList();
 
                         while (list.Count == 1)
                         {
-                            push = list.ElementAt(0);
-                            visited.Add(push);
+                            arc = list.ElementAt(0);
+                            visited.Add(arc);
 
-                            if (push.Reverse != null)
+                            if (arc.Reverse != null)
                             {
-                                visited.Add(push.Reverse);
+                                visited.Add(arc.Reverse);
                             }
 
-                            list = connections[push.End].Except(visited).ToList();
+                            list = connections[arc.End].Except(visited).ToList();
                         }
 
                         result.Add(visited);
@@ -161,17 +161,17 @@ namespace zalnetec.awm.Algorithms.Networks
                     // auf eine Intersection treffen, an der noch mehrere offen sind
                     while (offered.Count == 1)
                     {
-                        Arc push = offered[0];
-                        newSubTree.Add(push);
-                        visitedArcs.Add(push);
+                        Arc arc = offered[0];
+                        newSubTree.Add(arc);
+                        visitedArcs.Add(arc);
 
-                        if (push.Reverse != null)
+                        if (arc.Reverse != null)
                         {
-                            newSubTree.Add(push.Reverse);
-                            visitedArcs.Add(push.Reverse);
+                            newSubTree.Add(arc.Reverse);
+                            visitedArcs.Add(arc.Reverse);
                         }
 
-                        offered = connections[push.End];
+                        offered = connections[arc.End];
                         offered.RemoveAll(x => visitedArcs.Contains(x));
 
                         foundSubTrees = true;
