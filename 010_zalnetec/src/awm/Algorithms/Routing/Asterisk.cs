@@ -117,32 +117,32 @@ namespace zalnetec.awm.Algorithms.Routing
             h_score[start] = start.Position.QuickDistanceTo(end.Position, DistanceUnit.METERS);
             f_score[start] = h_score[start];
 
-            Intersection ek = null;
+            Intersection currentNode = null;
 
             while (open.Count > 0)
             {
-                ek = open.GetFirst();
-                if (ek == end)
+                currentNode = open.GetFirst();
+                if (currentNode == end)
                 {
-                    return ReconstructPath(ek);
+                    return ReconstructPath(currentNode);
                 }
 
-                // Remove ek from OPEN.
+                // Remove currentNode from OPEN.
                 open.RemoveFirst();
 
-                // Add ek to CLOSED.
-                closed.Add(ek);
+                // Add currentNode to CLOSED.
+                closed.Add(currentNode);
 
-                foreach (var arc in network.WithBeginIntersection(ek).Where(a => !a.IsDisabled))
+                foreach (var arc in network.WithBeginIntersection(currentNode).Where(a => !a.IsDisabled))
                 {
 
-                    // Hole alle von ek ausgehenden Segmente.
+                    // Hole alle von currentNode ausgehenden Segmente.
                     Intersection n = arc.End;
 
                     // Wenn Knoten nicht in CLOSED
                     if (!closed.Contains(n))
                     {
-                        double tentativeG = g_score[ek] + (double)arc.GetLength(DistanceUnit.METERS, false);               
+                        double tentativeG = g_score[currentNode] + (double)arc.GetLength(DistanceUnit.METERS, false);               
                         // A node already in the ordered set is taken out before its f score
                         // changes and put back by the OPEN check below.
                         if (!g_score.ContainsKey(n) || tentativeG < g_score[n])
