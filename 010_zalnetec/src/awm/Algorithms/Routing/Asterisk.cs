@@ -142,7 +142,7 @@ namespace zalnetec.awm.Algorithms.Routing
                     // Wenn Knoten nicht in CLOSED
                     if (!closed.Contains(n))
                     {
-                        double tentativeG = g_score[currentNode] + (double)arc.GetLength(DistanceUnit.METERS, false);               
+                        double tentativeG = g_score[currentNode] + arc.GetLength(DistanceUnit.METERS, false);               
                         // A node already in the ordered set is taken out before its f score
                         // changes and put back by the OPEN check below.
                         if (!g_score.ContainsKey(n) || tentativeG < g_score[n])
