@@ -168,8 +168,8 @@ namespace zalnetec.awm.Algorithms.Routing
         }
 
         /// <summary>
-        /// Classic Dijkstra. visitedNodes holds the open frontier and unvisitedNodes the settled
-        /// nodes, despite their names. A cached tree for from is returned as is, without copying.
+        /// Classic Dijkstra. openNodes holds the open frontier and settledNodes the settled
+        /// nodes. A cached tree for from is returned as is, without copying.
         /// </summary>
         private IDictionary<Intersection, Arc> BuildMinimalSpanningTree(Intersection from, Intersection destination, bool cacheTree)
         {
@@ -186,25 +186,25 @@ namespace zalnetec.awm.Algorithms.Routing
                 currentConnections = connections;
             }
 
-            HashSet<Intersection> visitedNodes = new HashSet<Intersection>();
-            HashSet<Intersection> unvisitedNodes = new HashSet<Intersection>();
+            HashSet<Intersection> openNodes = new HashSet<Intersection>();
+            HashSet<Intersection> settledNodes = new HashSet<Intersection>();
             Dictionary<Intersection, double> distances = new Dictionary<Intersection, double>();
             IDictionary<Intersection, Arc> routes = new Dictionary<Intersection, Arc>();
 
 
-            visitedNodes.Add(from);
+            openNodes.Add(from);
             distances[from] = 0;
 
-            while (visitedNodes.Count > 0)
+            while (openNodes.Count > 0)
             {
-                Intersection work = GetNearestNode(distances, visitedNodes);
+                Intersection work = GetNearestNode(distances, openNodes);
                 double distance = GetDistance(distances, work);
                 if (distance == double.PositiveInfinity)
                 {
                     break;
                 }
-                visitedNodes.Remove(work);
-                unvisitedNodes.Add(work);
+                openNodes.Remove(work);
+                settledNodes.Add(work);
 
                 // Early stop once the destination is settled; such a partial tree is never cached.
                 if (work == destination)
@@ -213,9 +213,9 @@ namespace zalnetec.awm.Algorithms.Routing
                 foreach (Arc connection in GetConnections(currentConnections, work))
                 {
                     double candidate = distance + connection.GetLength(DistanceUnit.METERS, false);
-                    if (!unvisitedNodes.Contains(connection.End) && !visitedNodes.Contains(connection.End))
+                    if (!settledNodes.Contains(connection.End) && !openNodes.Contains(connection.End))
                     {
-                        visitedNodes.Add(connection.End);
+                        openNodes.Add(connection.End);
                     }
                     // For example, if work is at 120 m and the arc is 35 m long, the end's
                     // distance drops to 155 m when it was higher, and the arc becomes its
@@ -242,10 +242,10 @@ namespace zalnetec.awm.Algorithms.Routing
                 }
             }
 
-            visitedNodes.Clear();
-            unvisitedNodes.Clear();
-            visitedNodes = null;
-            unvisitedNodes = null;
+            openNodes.Clear();
+            settledNodes.Clear();
+            openNodes = null;
+            settledNodes = null;
 
             // Returns a copy, so callers cannot alter the cached tree through it.
             return new Dictionary<Intersection, Arc>(routes);
