@@ -129,33 +129,33 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Routing
 
             while (queue.Count > 0)
             {
-                ClusterOptimizationNode network = queue.Dequeue();
+                ClusterOptimizationNode node = queue.Dequeue();
                 distance = M;
-                if (queueDistances.ContainsKey(network))
+                if (queueDistances.ContainsKey(node))
                 {
-                    distance = queueDistances[network];
+                    distance = queueDistances[node];
                 }
 
                 // Stops at the target, or when the best remaining node is still at M, meaning
                 // everything left is unreachable.
-                if (network == to || distance == M)
+                if (node == to || distance == M)
                 {
                     break;
                 }
 
                 // Dequeue has already taken the node out; removing it again would drop another node.
-                if (queue.Contains(network)) queue.Remove(network);
-                visitedNodes.Add(network);
+                if (queue.Contains(node)) queue.Remove(node);
+                visitedNodes.Add(node);
 
                 List<TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> cachedPath;
                 double cachedPathDistance;
                 // If a cached path leads on from this settled node, the known prefix and the
                 // cached suffix are joined instead of searching further. This relies on the prefix
                 // being final once the node leaves the queue.
-                if (TryGetCachedPath(network, to, out cachedPath, out cachedPathDistance))
+                if (TryGetCachedPath(node, to, out cachedPath, out cachedPathDistance))
                 {
                     distance = 0;
-                    var subPath = BuildPath(network, pathPredecessors, out distance);
+                    var subPath = BuildPath(node, pathPredecessors, out distance);
 
                     subPath.AddRange(cachedPath);
                     path = subPath;
@@ -165,30 +165,30 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Routing
                 }
 
                 IEnumerable<TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> neighbours;
-                if (this.graph.TryGetOutEdges(network, out neighbours))
+                if (this.graph.TryGetOutEdges(node, out neighbours))
                 {
                     foreach (var neighbour in neighbours)
                     {
-                        var neighbourNetwork = neighbour.Target;
+                        var neighbourNode = neighbour.Target;
                         double neighbourDistance = distance + neighbour.Tag.DeadheadingCosts;
                         double neighbourQueueDistance = M;
 
-                        if (queueDistances.ContainsKey(neighbourNetwork))
+                        if (queueDistances.ContainsKey(neighbourNode))
                         {
-                            neighbourQueueDistance = queueDistances[neighbourNetwork];
+                            neighbourQueueDistance = queueDistances[neighbourNode];
                         }
 
                         if (neighbourDistance < neighbourQueueDistance)
                         {
-                            queueDistances[neighbourNetwork] = neighbourDistance;
-                            pathPredecessors[neighbourNetwork] = network;
+                            queueDistances[neighbourNode] = neighbourDistance;
+                            pathPredecessors[neighbourNode] = node;
                             neighbourQueueDistance = neighbourDistance;
-                            if (queue.Contains(neighbourNetwork)) queue.UpdatePriority(neighbourNetwork, neighbourDistance);
+                            if (queue.Contains(neighbourNode)) queue.UpdatePriority(neighbourNode, neighbourDistance);
                         }
 
-                        if (!visitedNodes.Contains(neighbourNetwork) && !queue.Contains(neighbourNetwork))
+                        if (!visitedNodes.Contains(neighbourNode) && !queue.Contains(neighbourNode))
                         {
-                            queue.Enqueue(neighbourNetwork, neighbourQueueDistance);
+                            queue.Enqueue(neighbourNode, neighbourQueueDistance);
                         }
                     }
                 }
@@ -294,11 +294,11 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Routing
 
                 while (queue.Count > 0)
                 {
-                    ClusterOptimizationNode network = queue.Dequeue();
+                    ClusterOptimizationNode node = queue.Dequeue();
                     distance = M;
-                    if (queueDistances.ContainsKey(network))
+                    if (queueDistances.ContainsKey(node))
                     {
-                        distance = queueDistances[network];
+                        distance = queueDistances[node];
                     }
 
                     // The first node beyond the radius ends the round; nodes left in the queue
@@ -308,35 +308,35 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Routing
                         break;
                     }
 
-                    visitedNodes.Add(network);
+                    visitedNodes.Add(node);
 
                     IEnumerable<TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> neighbours;
-                    if (this.graph.TryGetOutEdges(network, out neighbours))
+                    if (this.graph.TryGetOutEdges(node, out neighbours))
                     {
                         foreach (var neighbour in neighbours)
                         {
-                            var neighbourNetwork = neighbour.Target;
+                            var neighbourNode = neighbour.Target;
                             double neighbourDistance = distance + neighbour.Tag.DeadheadingCosts;
                             double neighbourQueueDistance = M;
 
-                            if (queueDistances.ContainsKey(neighbourNetwork))
+                            if (queueDistances.ContainsKey(neighbourNode))
                             {
-                                neighbourQueueDistance = queueDistances[neighbourNetwork];
+                                neighbourQueueDistance = queueDistances[neighbourNode];
                             }
 
                             if (neighbourDistance < neighbourQueueDistance)
                             {
-                                queueDistances[neighbourNetwork] = neighbourDistance;
+                                queueDistances[neighbourNode] = neighbourDistance;
                                 neighbourQueueDistance = neighbourDistance;
                                 // The edge is recorded as the node's predecessor on every
                                 // improvement, even for nodes that later lie beyond the radius.
-                                this.computedPaths[neighbourNetwork] = neighbour;
-                                if (queue.Contains(neighbourNetwork)) queue.UpdatePriority(neighbourNetwork, neighbourDistance);
+                                this.computedPaths[neighbourNode] = neighbour;
+                                if (queue.Contains(neighbourNode)) queue.UpdatePriority(neighbourNode, neighbourDistance);
                             }
 
-                            if (!visitedNodes.Contains(neighbourNetwork) && !queue.Contains(neighbourNetwork))
+                            if (!visitedNodes.Contains(neighbourNode) && !queue.Contains(neighbourNode))
                             {
-                                queue.Enqueue(neighbourNetwork, neighbourQueueDistance);
+                                queue.Enqueue(neighbourNode, neighbourQueueDistance);
                             }
                         } // foreach
                     }
