@@ -152,7 +152,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization
 					//########################################################
 					OnProgressChanged(30);
 					OnMessageAnnounced("Bereite Graph für die Optimierung vor (1/2) (" + task.Cluster.Name + ")");
-					var atspGraph = transformerATSP.TransformToATSPGraph(instanceGraphSubGraph, out var nodeToAtspNodeMap);
+					var atspGraph = transformerATSP.TransformToATSPGraph(instanceGraphSubGraph, out var zigZagNodes);
                     // A tour with fewer than three nodes has only one possible order, so the
                     // solver is skipped and no route is added for this task.
                     if(atspGraph.VertexCount < 3)
@@ -180,17 +180,17 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization
 					switch (problem.OptimizationMethod)
 					{
                         case HeuristicClusterSolverMethod.FULL:
-                            transformerATSP.AddExternalEdges(atspGraph, distanceGraph, nodeToAtspNodeMap, resources);
+                            transformerATSP.AddExternalEdges(atspGraph, distanceGraph, zigZagNodes, resources);
                             break;
 
                         case HeuristicClusterSolverMethod.FAST:
                             depthLimitedDijkstra = new DepthLimitedDijkstra(distanceGraph, depthLimit, depthLimitDistance, epsilon);
-                            transformerATSP.AddExternalEdgesUsingStreetDistanceDirectedGraph(atspGraph, distanceGraph, nodeToAtspNodeMap, resources, depthLimitedDijkstra);
+                            transformerATSP.AddExternalEdgesUsingStreetDistanceDirectedGraph(atspGraph, distanceGraph, zigZagNodes, resources, depthLimitedDijkstra);
                             break;
 
                         case HeuristicClusterSolverMethod.FAST_NOTURNS:
 							depthLimitedDijkstra = new DepthLimitedDijkstra(instanceGraphSubGraph, depthLimit, depthLimitDistance, epsilon);
-                            transformerATSP.AddExternalEdgesUsingInstanceGraph(atspGraph, instanceGraphSubGraph, nodeToAtspNodeMap, resources, depthLimitedDijkstra);
+                            transformerATSP.AddExternalEdgesUsingInstanceGraph(atspGraph, instanceGraphSubGraph, zigZagNodes, resources, depthLimitedDijkstra);
                             break;
                     }
 
@@ -241,17 +241,17 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization
                     switch (problem.OptimizationMethod)
                     {
                         case HeuristicClusterSolverMethod.FULL:
-                            edges = transformerATSP.TransformATSPNodesInInstanceGraphEdges(solvedSolution, instanceGraphSubGraph, distanceGraph, atspGraph, nodeToAtspNodeMap);
+                            edges = transformerATSP.TransformATSPNodesInInstanceGraphEdges(solvedSolution, instanceGraphSubGraph, distanceGraph, atspGraph, zigZagNodes);
                             break;
 
                         case HeuristicClusterSolverMethod.FAST:
                             deepLimitedDijkstraForTransformation = new DepthLimitedDijkstra(distanceGraph, depthLimit, depthLimitDistance, epsilon);
-							edges = transformerATSP.TransformATSPNodesInInstanceGraphEdgesUsingStreetDistanceDirectedGraph(solvedSolution, instanceGraphSubGraph, distanceGraph, atspGraph, nodeToAtspNodeMap, deepLimitedDijkstraForTransformation);
+							edges = transformerATSP.TransformATSPNodesInInstanceGraphEdgesUsingStreetDistanceDirectedGraph(solvedSolution, instanceGraphSubGraph, distanceGraph, atspGraph, zigZagNodes, deepLimitedDijkstraForTransformation);
                             break;
 
                         case HeuristicClusterSolverMethod.FAST_NOTURNS:
 							deepLimitedDijkstraForTransformation = new DepthLimitedDijkstra(instanceGraphSubGraph, depthLimit, depthLimitDistance, epsilon);
-							edges = transformerATSP.TransformATSPNodesInInstanceGraphEdgesUsingInstanceGraph(solvedSolution, instanceGraphSubGraph, atspGraph, nodeToAtspNodeMap, deepLimitedDijkstraForTransformation);
+							edges = transformerATSP.TransformATSPNodesInInstanceGraphEdgesUsingInstanceGraph(solvedSolution, instanceGraphSubGraph, atspGraph, zigZagNodes, deepLimitedDijkstraForTransformation);
                             break;
                     }
                     
