@@ -117,8 +117,8 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization
 						// the one kept depends on sort order.
 						foreach (var component in validator.GetStronglyConnectedComponents().OrderByDescending(x => x.Count).Skip(1))
 						{
-							var pointsToRemove = subNetwork.Where(x => component.Contains(x.Begin)).ToList();
-							subNetwork.Remove(pointsToRemove);
+							var arcsToRemove = subNetwork.Where(x => component.Contains(x.Begin)).ToList();
+							subNetwork.Remove(arcsToRemove);
 						}
 
 						//test of subnetwork contains start and end point
