@@ -54,7 +54,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization
 				{
 					Console.WriteLine("************************");
 
-					Stopwatch sw1 = Stopwatch.StartNew();
+					Stopwatch taskWatch = Stopwatch.StartNew();
 
 					OnProgressChanged(0);
 					// Only clusters of zero or one entries are skipped here; small clusters that
@@ -285,8 +285,8 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization
 					OnMessageAnnounced("Optimierung abgeschlossen (" + task.Cluster.Name + ")");
                     solution.Routes.Add(route);
 
-                    sw1.Stop();
-                    Console.WriteLine(">>>> Opt took {0}ms", sw1.ElapsedMilliseconds);
+                    taskWatch.Stop();
+                    Console.WriteLine(">>>> Opt took {0}ms", taskWatch.ElapsedMilliseconds);
                 }
 				catch (Exception exc)
 				{
