@@ -221,7 +221,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization
 					// parallel or repeated runs do not overwrite each other and cleanup removes
 					// only these files.
 					Guid guid = Guid.NewGuid();
-					List<ClusterOptimizationNode> solvedSolution = new LKHSolver().Solve(atspGraph, -1, -2, workingDirectory, guid.ToString(), runs);
+					List<ClusterOptimizationNode> solvedSolution = new LKHSolver().Solve(atspGraph, ArcsToNodesTransformer.FAKE_START_NODE_ID, ArcsToNodesTransformer.FAKE_END_NODE_ID, workingDirectory, guid.ToString(), runs);
 					lkhTimer.Stop();
 					Console.WriteLine("LKH solver took {0}ms", lkhTimer.ElapsedMilliseconds);
 
