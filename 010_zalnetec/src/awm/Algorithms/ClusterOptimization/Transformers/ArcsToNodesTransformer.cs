@@ -631,10 +631,10 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Transformers
 
                 /*===== PERFORM DIJSKTRA FOR CURRENT entryNode ON street-distance-graph? =====*/
                 var timeItDijkstra = System.Diagnostics.Stopwatch.StartNew();
-                VertexPredecessorRecorderObserver<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> vis0 = new VertexPredecessorRecorderObserver<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>>();
+                VertexPredecessorRecorderObserver<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> predecessorRecorder = new VertexPredecessorRecorderObserver<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>>();
                 // Attaching the observer only while Compute runs keeps the recorded predecessors
                 // tied to this source node.
-                using (vis0.Attach(shortestPath))
+                using (predecessorRecorder.Attach(shortestPath))
                 {
                     shortestPath.Compute(fromEntryNode);
                 }
@@ -676,7 +676,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Transformers
                     IEnumerable<TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> pathFromTo;
                     // No path means the network splits the district. The user sees the positions
                     // of both intersections.
-                    if (!vis0.TryGetPath(toEntryNode, out pathFromTo))
+                    if (!predecessorRecorder.TryGetPath(toEntryNode, out pathFromTo))
                     {
                         throw new UserErrorException("Während der Optimierung konnte kein Pfad von '" + resources.Get<Intersection>(from.ReferencedNode.NodeID).Position + "' nach '" + resources.Get<Intersection>(to.ReferencedNode.NodeID).Position + "' gefunden werden");
                     }
@@ -985,14 +985,14 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Transformers
                         // with the number of external moves in the tour.
                         var shortestPath = new AStarShortestPathAlgorithm<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>>(
                             streetDistanceDirectedGraph, edge => edge.Tag.DeadheadingCosts, node => 0);
-                        VertexPredecessorRecorderObserver<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> vis0 = new VertexPredecessorRecorderObserver<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>>();
-                        using (vis0.Attach(shortestPath))
+                        VertexPredecessorRecorderObserver<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> predecessorRecorder = new VertexPredecessorRecorderObserver<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>>();
+                        using (predecessorRecorder.Attach(shortestPath))
                         {
                             shortestPath.Compute(dijkstraFromEntryVertex);
                         }
 
                         IEnumerable<TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> instancePath;
-                        vis0.TryGetPath(dijkstraToEntryVertex, out instancePath);
+                        predecessorRecorder.TryGetPath(dijkstraToEntryVertex, out instancePath);
 
                         foreach (var streetDistancePathEdge in instancePath)
                         {
