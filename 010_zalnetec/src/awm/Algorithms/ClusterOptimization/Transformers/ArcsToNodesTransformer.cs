@@ -386,10 +386,10 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Transformers
             }
 
 
-            // itPns is a working copy of the instance graph. It is completed with a reverse for
+            // completedInstanceGraph is a working copy of the instance graph. It is completed with a reverse for
             // every edge so turns can be enumerated in both directions.
-            BidirectionalGraph<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> itPns = new BidirectionalGraph<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>>();
-            itPns.AddVerticesAndEdgeRange(instanceGraph.Edges);
+            BidirectionalGraph<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> completedInstanceGraph = new BidirectionalGraph<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>>();
+            completedInstanceGraph.AddVerticesAndEdgeRange(instanceGraph.Edges);
 
             Dictionary<TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>,
                        TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> edgeToReverse
@@ -402,7 +402,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Transformers
                 if (!instanceGraph.TryGetEdge(edge.Target, edge.Source, out reverseEdge))
                 {
                     // A missing reverse is created with zero costs and no original arc. It is
-                    // added only to itPns, never to the instance graph.
+                    // added only to completedInstanceGraph, never to the instance graph.
                     reverseEdge = new TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>(
                         edge.Target,
                         edge.Source,
@@ -411,7 +411,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Transformers
                             0,
                             0));
 
-                    itPns.AddEdge(reverseEdge);
+                    completedInstanceGraph.AddEdge(reverseEdge);
                 }
                 // The mapping is kept symmetric, so edgeToReverse can be indexed with an edge or
                 // its reverse. The guards stop a pair that already exists from being added twice.
@@ -421,9 +421,9 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Transformers
 
             // For every pair of consecutive edges (edge into a vertex, outEdge leaving it), a turn
             // edge is added whose cost is the turn penalty.
-            foreach (var edge in itPns.Edges)
+            foreach (var edge in completedInstanceGraph.Edges)
             {
-                foreach (var outEdge in itPns.OutEdges(edge.Target))
+                foreach (var outEdge in completedInstanceGraph.OutEdges(edge.Target))
                 {
                     double costs = 0;
                     
