@@ -843,7 +843,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Transformers
                                       ResourceManager resources)
         {
 
-            DepthLimitedDijkstra depthLimitedDijkstra = new DepthLimitedDijkstra(instanceGraph, 50, 100, 100, 1e6);
+            DepthLimitedDijkstra depthLimitedDijkstra = new DepthLimitedDijkstra(instanceGraph, 50, 100, 100, ClusterOptimizationConstants.M);
 
 
             var ignoredNodes = new HashSet<ClusterOptimizationNode>();
@@ -1213,7 +1213,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Transformers
                                                                                        List<Tuple<ClusterOptimizationNode, ClusterOptimizationNode, ClusterOptimizationNode, ClusterOptimizationNode>> zigZagNodes)
         {
             var timeIt = System.Diagnostics.Stopwatch.StartNew();
-            DepthLimitedDijkstra depthLimitedDijkstra = new DepthLimitedDijkstra(instanceGraph, 50, 100, 100, 1e6);
+            DepthLimitedDijkstra depthLimitedDijkstra = new DepthLimitedDijkstra(instanceGraph, 50, 100, 100, ClusterOptimizationConstants.M);
             var edges = new List<TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>>();
 
             TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>[] consecutiveEdges = new TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>[3];
