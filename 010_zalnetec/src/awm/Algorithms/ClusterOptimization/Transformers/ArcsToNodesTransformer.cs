@@ -533,9 +533,7 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Transformers
             TransformToATSPGraph(BidirectionalGraph<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> instanceGraph)
         {
             List<Tuple<ClusterOptimizationNode, ClusterOptimizationNode, ClusterOptimizationNode, ClusterOptimizationNode>> zigZagNodes;
-            var atspGraph = TransformToATSPGraph(instanceGraph, out zigZagNodes);
-
-            return atspGraph;
+            return TransformToATSPGraph(instanceGraph, out zigZagNodes);
         }
         /// <summary>
         /// Builds the ATSP graph from the gadgets of the collected edges. Deadheading edges give no
