@@ -11,7 +11,7 @@ namespace zalnetec.awm.Optimizations
         private string username = "";
         private string password = "";
         private string hostname = "";
-        private int port = 9001;
+        private int port = OptimizationServerConfiguration.SERVER_PORT;
 
         #endregion
 
