@@ -63,7 +63,7 @@ namespace zalnetec.awm.Planning.Clustering
         {
             if (Scenario != null && clustering != null)
             {
-                var assignments = new Dictionary<CollectionPoint, int>();
+                var assignmentCounts = new Dictionary<CollectionPoint, int>();
                 foreach (var cp in scenario.CollectionPoints)
                 {
                     int assignmentCount = 0;
@@ -71,10 +71,10 @@ namespace zalnetec.awm.Planning.Clustering
                     {
                         if (cluster.CollectionPoints.Contains(cp)) assignmentCount++;
                     }
-                    assignments.Add(cp, assignmentCount);
+                    assignmentCounts.Add(cp, assignmentCount);
                 }
 
-                return assignments.Where(kv => kv.Value > 1).Select(kv => kv.Key).ToList();
+                return assignmentCounts.Where(kv => kv.Value > 1).Select(kv => kv.Key).ToList();
             }
             else return new List<CollectionPoint>();
         }
