@@ -208,13 +208,13 @@ namespace zalnetec.awm.Planning.Clustering
         {
             if (this.Clustering!.Clusters.Count == 0)
             {
-                var assignment = new List<CollectionPointType>();
+                var privateTypes = new List<CollectionPointType>();
 
-                assignment.AddRange(resources.GetAll<CollectionPointType>()
+                privateTypes.AddRange(resources.GetAll<CollectionPointType>()
                     .Where(t => t.Category == CollectionPointTypeCategory.Privat)
                     .ToList());
 
-                return assignment;
+                return privateTypes;
             }
             else
             {
