@@ -431,27 +431,27 @@ namespace zalnetec.awm.Planning.Clustering
 
         public ClusterSet? CreateClusterSet(string name)
         {
-            ClusterSet? newClusters = null;
+            ClusterSet? newClustering = null;
 
             if (scenario != null)
             {
-                foreach (var existingCluster in scenario.Clusterings)
+                foreach (var existingClustering in scenario.Clusterings)
                 {
                     // Names must be unique within the scenario. Equals compares them
                     // case-sensitively.
-                    if (existingCluster.Name.Equals(name)) throw new Exception("Ein Clustering mit diesem Namen existiert bereits!");
+                    if (existingClustering.Name.Equals(name)) throw new Exception("Ein Clustering mit diesem Namen existiert bereits!");
                 }
 
-                newClusters = new ClusterSet()
+                newClustering = new ClusterSet()
                 {
                     Scenario = scenario,
                     Name = name
                 };
 
-                scenario.Clusterings.Add(newClusters);
+                scenario.Clusterings.Add(newClustering);
             }
 
-            return newClusters;
+            return newClustering;
         }
 
         public IList<Cluster> GetActiveClusters()
