@@ -395,9 +395,9 @@ namespace zalnetec.awm.Planning.Clustering
                     clustering.Clusters.Add(cluster);
                 }
 
-                // -1 means no sequence number yet. The new one is the current maximum plus one;
+                // UNDEFINED_SEQUENCE_NUMBER (-1) means no sequence number yet. The new one is the current maximum plus one;
                 // for example, numbers 1, 2 and 4 give 5.
-                if (cluster.SequenceNumber == -1)
+                if (cluster.SequenceNumber == ClusterHelper.UNDEFINED_SEQUENCE_NUMBER)
                 {
                     cluster.SequenceNumber = clustering.Clusters.Max(c => c.SequenceNumber) + 1;
                 }
