@@ -393,7 +393,7 @@ namespace zalnetec.awm.Planning.Clustering
                     ((System.Windows.Controls.MenuItem)(target)).Click += new System.Windows.RoutedEventHandler(this.menuItemRenameScenario_Click);
                     break;
                 case 105:
-                    ((System.Windows.Controls.MenuItem)(target)).Click += new System.Windows.RoutedEventHandler(this.menuItemDeletePlanProj_MouseUp);
+                    ((System.Windows.Controls.MenuItem)(target)).Click += new System.Windows.RoutedEventHandler(this.menuItemDeletePlanProj_Click);
                     break;
                 case 106:
                     this.buttonSetDefaultFraction = ((System.Windows.Controls.Label)(target));
@@ -409,7 +409,7 @@ namespace zalnetec.awm.Planning.Clustering
                     ((System.Windows.Controls.MenuItem)(target)).Click += new System.Windows.RoutedEventHandler(this.menuItemRenameClustering_Click);
                     break;
                 case 109:
-                    ((System.Windows.Controls.MenuItem)(target)).Click += new System.Windows.RoutedEventHandler(this.menuItemDeletePlanVar_MouseUp);
+                    ((System.Windows.Controls.MenuItem)(target)).Click += new System.Windows.RoutedEventHandler(this.menuItemDeletePlanVar_Click);
                     break;
                 case 110:
                     ((System.Windows.Controls.MenuItem)(target)).Click += new System.Windows.RoutedEventHandler(this.menuItemMarkAsDefaultPlanVar_MouseUp);

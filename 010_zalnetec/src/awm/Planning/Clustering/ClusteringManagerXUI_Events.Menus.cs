@@ -406,7 +406,7 @@ namespace zalnetec.awm.Planning.Clustering
             }
         }
 
-        private void menuItemDeletePlanProj_MouseUp(object sender, RoutedEventArgs e)
+        private void menuItemDeletePlanProj_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -430,7 +430,7 @@ namespace zalnetec.awm.Planning.Clustering
             }
         }
 
-        private void menuItemDeletePlanVar_MouseUp(object sender, RoutedEventArgs e)
+        private void menuItemDeletePlanVar_Click(object sender, RoutedEventArgs e)
         {
             try
             {
