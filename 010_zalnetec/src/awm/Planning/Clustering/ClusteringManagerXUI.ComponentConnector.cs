@@ -161,7 +161,7 @@ namespace zalnetec.awm.Planning.Clustering
                 case 37:
                     this.buttonNew = ((System.Windows.Controls.Label)(target));
 
-                    this.buttonNew.MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.buttonNew_MouseUp);
+                    this.buttonNew.MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.buttonNew_MouseDown);
                     break;
                 case 38:
                     ((System.Windows.Controls.MenuItem)(target)).Click += new System.Windows.RoutedEventHandler(this.menuItemNewProject_Click);
@@ -175,7 +175,7 @@ namespace zalnetec.awm.Planning.Clustering
                 case 41:
                     this.buttonSave = ((System.Windows.Controls.Label)(target));
 
-                    this.buttonSave.MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.buttonSave_MouseUp);
+                    this.buttonSave.MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.buttonSave_MouseDown);
                     break;
                 case 42:
                     ((System.Windows.Controls.MenuItem)(target)).Click += new System.Windows.RoutedEventHandler(this.menuItemSaveModel_Click);
@@ -440,7 +440,7 @@ namespace zalnetec.awm.Planning.Clustering
                 case 116:
                     this.buttonRegionTool = ((System.Windows.Controls.Label)(target));
 
-                    this.buttonRegionTool.MouseUp += new System.Windows.Input.MouseButtonEventHandler(this.buttonRegionTool_MouseDown);
+                    this.buttonRegionTool.MouseUp += new System.Windows.Input.MouseButtonEventHandler(this.buttonRegionTool_MouseUp);
                     break;
                 case 117:
                     this.buttonCollectionPointActions = ((System.Windows.Controls.Label)(target));

@@ -232,7 +232,7 @@ namespace zalnetec.awm.Planning.Clustering
         }
 
         
-        private void buttonNew_MouseUp(object sender, MouseButtonEventArgs e)
+        private void buttonNew_MouseDown(object sender, MouseButtonEventArgs e)
         {
             buttonNew.ContextMenu.IsOpen = true;
         }
@@ -406,7 +406,7 @@ namespace zalnetec.awm.Planning.Clustering
             }
         }
 
-        private void buttonSave_MouseUp(object sender, MouseButtonEventArgs e)
+        private void buttonSave_MouseDown(object sender, MouseButtonEventArgs e)
         {
             try
             {
@@ -782,7 +782,7 @@ namespace zalnetec.awm.Planning.Clustering
         }
 
 
-        private void buttonRegionTool_MouseDown(object sender, MouseButtonEventArgs e)
+        private void buttonRegionTool_MouseUp(object sender, MouseButtonEventArgs e)
         {
             // Drawing a region needs a single target area. It is passed to the tool as its only
             // selected cluster.
