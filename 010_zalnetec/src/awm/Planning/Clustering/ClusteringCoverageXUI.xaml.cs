@@ -1677,7 +1677,7 @@ namespace zalnetec.awm.Planning.Clustering
             return true;
         }
 
-        private void buttonRemoveCp_MouseDown(object sender, MouseButtonEventArgs e)
+        private void buttonDeleteCp_MouseUp(object sender, MouseButtonEventArgs e)
         {
             try
             {
