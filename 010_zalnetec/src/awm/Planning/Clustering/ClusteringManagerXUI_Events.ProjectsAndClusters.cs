@@ -246,17 +246,17 @@ namespace zalnetec.awm.Planning.Clustering
         {
             try
             {
-                SimpleTextInputXUI stixui;
+                SimpleTextInputXUI nameInput;
                 bool? nameDialogResult;
                 SelectRoadNetworkXUI roadNetworkUi;
                 do
                 {
-                    stixui = new SimpleTextInputXUI("Name des neuen Projektes");
-                    nameDialogResult = stixui.ShowDialog();
+                    nameInput = new SimpleTextInputXUI("Name des neuen Projektes");
+                    nameDialogResult = nameInput.ShowDialog();
                     // ShowDialog on a WPF window returns true or false once the window closes, so
                     // Value is used as is.
                     if (!nameDialogResult.Value) return;
-                    if (Impl.Instance.Resources.ExistsAnywhere<Scenario>(stixui.Value))
+                    if (Impl.Instance.Resources.ExistsAnywhere<Scenario>(nameInput.Value))
                     {
                         MessageBox.Show("Ein Projekt mit diesem Namen existiert bereits!\r\nBitte geben Sie einen anderen Namen ein.", "Name bereits vergeben", MessageBoxButton.OK, MessageBoxImage.Error);
                         continue;
@@ -267,7 +267,7 @@ namespace zalnetec.awm.Planning.Clustering
 
                 } while (true);
                 Scenario scenario = new Scenario();
-                scenario.Name = stixui.Value;
+                scenario.Name = nameInput.Value;
                 scenario.Network = roadNetworkUi.SelectedObject;
                 Impl.Instance.Resources.Add(scenario);
                 // The combo box holds scenario names rather than Scenario objects, so the new
@@ -287,11 +287,11 @@ namespace zalnetec.awm.Planning.Clustering
             {
                 if (controller.Scenario != null)
                 {
-                    SimpleTextInputXUI stixui = new SimpleTextInputXUI("Name der Planungsvariante");
-                    if (stixui.ShowDialog().Value)
+                    SimpleTextInputXUI nameInput = new SimpleTextInputXUI("Name der Planungsvariante");
+                    if (nameInput.ShowDialog().Value)
                     {
                         ClusterSet clusterSet = new ClusterSet();
-                        clusterSet.Name = stixui.Value;
+                        clusterSet.Name = nameInput.Value;
                         clusterSet.Scenario = controller.Scenario;
                         controller.Scenario.Clusterings.Add(clusterSet);
                         // Selecting the new variant triggers cmbClusterSet_SelectionChanged, which
@@ -313,10 +313,10 @@ namespace zalnetec.awm.Planning.Clustering
                 if (controller.Scenario != null && controller.Clustering != null)
                 {
                     // show tour selection
-                    SelectTourXUI stxui = new SelectTourXUI();
-                    if (stxui.ShowDialog() == true)
+                    SelectTourXUI tourSelection = new SelectTourXUI();
+                    if (tourSelection.ShowDialog() == true)
                     {
-                        Tour tour = stxui.SelectedTour;
+                        Tour tour = tourSelection.SelectedTour;
                         if (tour != null)
                         {
                             // Every new area is tied to a tour picked by the user. If no tour is
