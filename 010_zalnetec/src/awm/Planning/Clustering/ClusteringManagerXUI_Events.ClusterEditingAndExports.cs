@@ -796,14 +796,14 @@ namespace zalnetec.awm.Planning.Clustering
                 if (dlg.ShowDialog().GetValueOrDefault())
                 {
                     //Einlesen der Statistik Austria Straßenliste
-                    var sd = new Export.ClusterSprengelBravetixExporter(dlg.FileName);
+                    var sprengelExporter = new Export.ClusterSprengelBravetixExporter(dlg.FileName);
                     //Exportieren
                     Microsoft.Win32.SaveFileDialog saveDlg = new Microsoft.Win32.SaveFileDialog();
                     saveDlg.Filter = "CSV-Datei|*.csv";
                     saveDlg.FileName = Zalnetec.Library.Extensions.FilenameExtensions.ToValidFilename(controller.Clustering.Name);
                     if (saveDlg.ShowDialog().GetValueOrDefault())
                     {
-                        sd.Write(saveDlg.FileName, listClusters.SelectedItems.Cast<Cluster>());
+                        sprengelExporter.Write(saveDlg.FileName, listClusters.SelectedItems.Cast<Cluster>());
 
                         MessageBox.Show("Sprengeldatei wurde erfolgreich exportiert!");
                     }
