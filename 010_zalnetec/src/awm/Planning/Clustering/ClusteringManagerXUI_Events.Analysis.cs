@@ -102,10 +102,10 @@ namespace zalnetec.awm.Planning.Clustering
                 }
                 clusterGroups[cluster.GroupName].Add(cluster);
             }
-            foreach (string clusterGroupId in clusterGroups.Keys)
+            foreach (string groupName in clusterGroups.Keys)
             {
                 double nextStartWeight = 0;
-                foreach (var cluster in clusterGroups[clusterGroupId])
+                foreach (var cluster in clusterGroups[groupName])
                 {
                     cluster.StartWeight = nextStartWeight;
                     ClusterRouteSimulationResult result = AnalyseWithSimulation(cluster);
