@@ -566,25 +566,25 @@ namespace zalnetec.awm.Planning.Clustering
             // The map tool selection is kept in sync with the list. When the tool already has this
             // point first, the selection is cleared instead, so re-selecting on the map does not
             // loop back.
-            if (mapHost.CurrentMapToolArcGis is EditCollectionPointToolArcGis tool1)
+            if (mapHost.CurrentMapToolArcGis is EditCollectionPointToolArcGis collectionPointTool)
             {
 
                 var selectedObjects = new LinkedList<CollectionPoint>();
-                if (cp != null && tool1.SelectedObjects.FirstOrDefault() != cp)
+                if (cp != null && collectionPointTool.SelectedObjects.FirstOrDefault() != cp)
                 {
                     selectedObjects.AddLast(cp);
                 }
-                tool1.SelectedObjects = selectedObjects;
+                collectionPointTool.SelectedObjects = selectedObjects;
             }
-            if (mapHost.CurrentMapToolArcGis is EditScenarioLinkToolArcGis tool2)
+            if (mapHost.CurrentMapToolArcGis is EditScenarioLinkToolArcGis scenarioLinkTool)
             {
 
                 var selectedObjects = new LinkedList<CollectionPoint>();
-                if (cp != null && tool2.SelectedObjects.FirstOrDefault() != cp)
+                if (cp != null && scenarioLinkTool.SelectedObjects.FirstOrDefault() != cp)
                 {
                     selectedObjects.AddLast(cp);
                 }
-                tool2.SelectedObjects = selectedObjects;
+                scenarioLinkTool.SelectedObjects = selectedObjects;
             }
         }
 
