@@ -598,9 +598,9 @@ namespace zalnetec.awm.Planning.Clustering
             // the candidate tours. These are then narrowed to tours that can take the point and
             // ordered by the scenario's two prioritizations.
             var ruleFieldNameContainers = CreateRuleFieldNameContainer(clusterSet.Clusters, selectedBinCoverageItem);
-            var rule = scenarioController.Scenario.Rules.ToList();
-            var ruleContainers = RuleEngineExecutor.Execute(ruleFieldNameContainers, rule).Select(c => c.Cluster);
-            var clusters = ruleContainers.Where(c => ClusterHelper.CanAdd(selectedBinCoverageItem.Bin.CollectionPoint, c));
+            var rules = scenarioController.Scenario.Rules.ToList();
+            var candidateClusters = RuleEngineExecutor.Execute(ruleFieldNameContainers, rules).Select(c => c.Cluster);
+            var clusters = candidateClusters.Where(c => ClusterHelper.CanAdd(selectedBinCoverageItem.Bin.CollectionPoint, c));
 
             cmbAddTour.ItemsSource = PrioritizationFunctions.OrderClusters(
                 scenarioController.Scenario.CreationParameters.FirstPrioritization, scenarioController.Scenario.CreationParameters.SecondPrioritization,
