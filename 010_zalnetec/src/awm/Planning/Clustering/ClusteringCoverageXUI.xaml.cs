@@ -1050,11 +1050,11 @@ namespace zalnetec.awm.Planning.Clustering
                 {
                     // ToInt converts the text entered in the dialog. The helper reports how many
                     // bins actually changed, which may be fewer than were selected.
-                    var cpy = wnd.Value.ToInt();
+                    var collectionsPerYear = wnd.Value.ToInt();
 
                     var changedVats = CollectionVatHelper.SetCollectionsPerYear(
                            selectedVats,
-                           cpy);
+                           collectionsPerYear);
 
                     statusbar.DisplayMessage("Es " + ((changedVats == 1) ? "wurde 1 Behälter" : $"wurden {changedVats} Behälter") +
                         " geändert.");
