@@ -862,8 +862,8 @@ namespace zalnetec.awm.Planning.Clustering
         {
             try
             {
-                var selectedAssignmentItem = listAssignments.SelectedItems.Cast<ClusterCollectionPointAssignment>().ToList();
-                if (selectedAssignmentItem.Any())
+                var selectedAssignments = listAssignments.SelectedItems.Cast<ClusterCollectionPointAssignment>().ToList();
+                if (selectedAssignments.Any())
                 {
                     // On the not-required tab, removal is limited to assignments whose tour
                     // matches the selected row's tour. Other tours holding the same point are left
@@ -873,7 +873,7 @@ namespace zalnetec.awm.Planning.Clustering
                         var tuple = listNotRequired.SelectedItem as Tuple<Cluster, CollectionPoint, string>;
                         if (tuple != null)
                         {
-                            foreach(var assignment in selectedAssignmentItem)
+                            foreach(var assignment in selectedAssignments)
                             {
                                 if(assignment.Cluster == tuple.Item1)
                                 {
@@ -890,7 +890,7 @@ namespace zalnetec.awm.Planning.Clustering
                             // The point is removed from the tour and the tour from the selected
                             // coverage. The assignments grid then shows the coverage's updated
                             // list.
-                            foreach (var assignment in selectedAssignmentItem)
+                            foreach (var assignment in selectedAssignments)
                             {
                                 assignment.Cluster.Remove(selectedCoverage.Bin.CollectionPoint);
                                 selectedCoverage.RemoveCluster(assignment.Cluster);
@@ -901,7 +901,7 @@ namespace zalnetec.awm.Planning.Clustering
                         }
                     }
 
-                    HandleSelectedCollectionPoint(selectedAssignmentItem.FirstOrDefault()?.Point);
+                    HandleSelectedCollectionPoint(selectedAssignments.FirstOrDefault()?.Point);
                 }
             }
             catch(Exception ex)
