@@ -33,12 +33,12 @@ namespace zalnetec.awm.Planning.Clustering.Coverage
             this.Result.Clear();
             foreach (var clusterSet in this.clusterings)
             {
-                int c0 = 0;
+                int clusterIndex = 0;
                 foreach (var cluster in clusterSet.Clusters)
                 {
                     this.OnMessageAnnounced("Überprüfe " + cluster.Tour.Name);
                     // The counter is per planning, so progress restarts for each cluster set.
-                    base.OnProgressChanged(c0, clusterSet.Clusters.Count, true);
+                    base.OnProgressChanged(clusterIndex, clusterSet.Clusters.Count, true);
                     foreach (var cp in cluster.CollectionPoints)
                     {
                         switch (this.comparison)
@@ -52,7 +52,7 @@ namespace zalnetec.awm.Planning.Clustering.Coverage
                                 break;
                         }
                     }
-                    c0++;
+                    clusterIndex++;
                 }
             }
             base.OnProgressChanged(100);
