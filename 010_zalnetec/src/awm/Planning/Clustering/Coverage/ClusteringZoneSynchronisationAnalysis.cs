@@ -24,17 +24,17 @@ namespace zalnetec.awm.Planning.Clustering.Coverage
             {
                 foreach (var cluster in clustering.Clusters)
                 {
-                    foreach (var blp in cluster.CollectionPoints)
+                    foreach (var collectionPoint in cluster.CollectionPoints)
                     {
                         // Points are grouped by street and house number, so different points at
                         // the same address share one row.
-                        var hashEntry = mappings.FirstOrDefault(m => m.Street == blp.Address.Street && m.Housenumber == blp.Address.Housenumber);
+                        var hashEntry = mappings.FirstOrDefault(m => m.Street == collectionPoint.Address.Street && m.Housenumber == collectionPoint.Address.Housenumber);
                         if (hashEntry == null)
                         {
                             hashEntry = new CollectionPointZoneMapping()
                             {
-                                Street = blp.Address.Street,
-                                Housenumber = blp.Address.Housenumber
+                                Street = collectionPoint.Address.Street,
+                                Housenumber = collectionPoint.Address.Housenumber
                             };
                             mappings.Add(hashEntry);
                         }
