@@ -28,19 +28,19 @@ namespace zalnetec.awm.Planning.Clustering.Coverage
                     {
                         // Points are grouped by street and house number, so different points at
                         // the same address share one row.
-                        var hashEntry = mappings.FirstOrDefault(m => m.Street == collectionPoint.Address.Street && m.Housenumber == collectionPoint.Address.Housenumber);
-                        if (hashEntry == null)
+                        var mapping = mappings.FirstOrDefault(m => m.Street == collectionPoint.Address.Street && m.Housenumber == collectionPoint.Address.Housenumber);
+                        if (mapping == null)
                         {
-                            hashEntry = new CollectionPointZoneMapping()
+                            mapping = new CollectionPointZoneMapping()
                             {
                                 Street = collectionPoint.Address.Street,
                                 Housenumber = collectionPoint.Address.Housenumber
                             };
-                            mappings.Add(hashEntry);
+                            mappings.Add(mapping);
                         }
-                        if (!hashEntry.HasFraction(cluster.Tour.FirstFraction))
+                        if (!mapping.HasFraction(cluster.Tour.FirstFraction))
                         {
-                            hashEntry.Values.Add(new FractionAndZones() { Fraction = cluster.Tour.FirstFraction });
+                            mapping.Values.Add(new FractionAndZones() { Fraction = cluster.Tour.FirstFraction });
                         }
 
                         // Every fraction seen gets a column, even if no row ends up being
@@ -51,7 +51,7 @@ namespace zalnetec.awm.Planning.Clustering.Coverage
                         // counts as agreeing in AllZonesEqual.
                         if (!string.IsNullOrEmpty(cluster.Tour.Zone))
                         {
-                            hashEntry.GetFraction(cluster.Tour.FirstFraction).Names.Add(cluster.Tour.Zone);
+                            mapping.GetFraction(cluster.Tour.FirstFraction).Names.Add(cluster.Tour.Zone);
                         }
                     }
                 }
