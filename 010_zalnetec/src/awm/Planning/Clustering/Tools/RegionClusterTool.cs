@@ -211,10 +211,10 @@ namespace zalnetec.awm.Planning.Clustering.Tools
 
                     // The second line is the total after adding: current cluster plus the preview,
                     // e.g. 40 + 5 = 45 containers.
-                    int count2 = this.cluster.FirstFractionVatCount + this.clusterCopy.FirstFractionVatCount;
-                    double weight2 = (this.cluster.FirstFractionWeight + this.clusterCopy.FirstFractionWeight) / 1000;
-                    double volume2 = (this.cluster.FirstFractionVolume + this.clusterCopy.FirstFractionVolume) / 1000;
-                    builder.AppendFormat("={0} Behälter {1} t to {2} m³\r\n", count2, weight2.ToInvariantString(2), volume2.ToInvariantString(2));
+                    int totalCount = this.cluster.FirstFractionVatCount + this.clusterCopy.FirstFractionVatCount;
+                    double totalWeight = (this.cluster.FirstFractionWeight + this.clusterCopy.FirstFractionWeight) / 1000;
+                    double totalVolume = (this.cluster.FirstFractionVolume + this.clusterCopy.FirstFractionVolume) / 1000;
+                    builder.AppendFormat("={0} Behälter {1} t to {2} m³\r\n", totalCount, totalWeight.ToInvariantString(2), totalVolume.ToInvariantString(2));
 
                     var p = rc.Map.Convert(center);
                     graphics.DrawString(builder.ToString(), this.font, System.Drawing.Brushes.Black, p.X, p.Y);
