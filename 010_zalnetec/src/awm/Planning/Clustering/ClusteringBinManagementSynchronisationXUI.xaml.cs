@@ -68,13 +68,13 @@ namespace zalnetec.awm.Planning.Clustering {
             IList<ScenarioLink> links = cluster.Set.Scenario.GetLinks(cp);
 
             BoundingBox box = new BoundingBox();
-            IEnumerable<ScenarioLink>  pointsToArtificalTour = links.Where(x => x.Node != null).ToList();
+            IEnumerable<ScenarioLink>  linksWithNode = links.Where(x => x.Node != null).ToList();
 
             // The bounding box needs at least one node, so points without a node link cannot get a
             // pickup position.
-            if (pointsToArtificalTour.Any())
+            if (linksWithNode.Any())
             {
-                foreach (Node node in pointsToArtificalTour.Select(l => l.Node))
+                foreach (Node node in linksWithNode.Select(l => l.Node))
                 {
                     box.Add(node.Position);
                 }
