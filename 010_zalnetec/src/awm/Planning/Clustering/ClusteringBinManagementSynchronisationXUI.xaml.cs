@@ -119,23 +119,23 @@ namespace zalnetec.awm.Planning.Clustering {
 
             // Joins bin info, chip numbers and descriptions with single spaces, skipping empty
             // parts. For example, "1x 120 wö" and "A1,A2" give "1x 120 wö A1,A2".
-            string bi = binInfo;
+            string combinedBinInfo = binInfo;
             if (!string.IsNullOrEmpty(binChipNumbers))
             {
-                if (bi.Length > 0)
+                if (combinedBinInfo.Length > 0)
                 {
-                    bi += " ";
+                    combinedBinInfo += " ";
                 }
-                bi += binChipNumbers;
+                combinedBinInfo += binChipNumbers;
             }
 
             if (!string.IsNullOrEmpty(binDescriptions))
             {
-                if (bi.Length > 0)
+                if (combinedBinInfo.Length > 0)
                 {
-                    bi += " ";
+                    combinedBinInfo += " ";
                 }
-                bi += binDescriptions;
+                combinedBinInfo += binDescriptions;
             }
 
             // Only an assignment that is still active counts: open-ended, or ending now or later.
@@ -164,7 +164,7 @@ namespace zalnetec.awm.Planning.Clustering {
             tourSequence.PickupPosition = position;
             tourSequence.PickupPointDescription = pickupText;
             //in der Chipnummerspalte der Tourzuordnung stehen jetzt alle chipnummern der abgeholten Tonnen.
-            tourSequence.BinInfo = bi;
+            tourSequence.BinInfo = combinedBinInfo;
             tourSequence.BinIds = binIds;
             tourSequence.ValidFrom = validFrom;
             tourSequence.ValidUntil = validUntil;
@@ -492,7 +492,7 @@ namespace zalnetec.awm.Planning.Clustering {
             StringBuilder sb = new StringBuilder();
 
             // When the option is off, the result is an empty string, which the caller relies on
-            // for bi.Length.
+            // for combinedBinInfo.Length.
             if (!copyBinInfo)
                 return sb.ToString();
 
