@@ -36,15 +36,15 @@ namespace zalnetec.awm.Planning.Clustering
 			foreach (var point in cluster.Route.GetCollectionPoints(cluster.Set.Scenario, cluster)
 				.Union(Impl.Instance.Resources.GetAll<CollectionPoint>().Where(x => x.TourList.Contains(cluster.Tour))).Distinct().ToList())
 			{
-				var tmp = new RouteTourSequenceComparison();
-				tmp.Point = point;
+				var comparison = new RouteTourSequenceComparison();
+				comparison.Point = point;
 				// The route position is 1-based. IndexOf gives -1 for a point not on the route, so
 				// such points get 0.
-				tmp.RouteIndex = cluster.Route.GetCollectionPoints(cluster.Set.Scenario, cluster).ToList().IndexOf(point) + 1;
+				comparison.RouteIndex = cluster.Route.GetCollectionPoints(cluster.Set.Scenario, cluster).ToList().IndexOf(point) + 1;
 				// This is null when the point has no sequence for this tour. The grid and the
 				// export then show an empty cell.
-				tmp.TourSequence = point.TourSequences.FirstOrDefault(x => x.Tour == cluster.Tour);
-				items.Add(tmp);
+				comparison.TourSequence = point.TourSequences.FirstOrDefault(x => x.Tour == cluster.Tour);
+				items.Add(comparison);
 			}
 			list.ItemsSource = items;
 
@@ -70,14 +70,14 @@ namespace zalnetec.awm.Planning.Clustering
 
 				foreach (RouteTourSequenceComparison item in list.ItemsSource)
 				{
-					DataRow tmp = excel.NewRow();
-					tmp[PrisatraLibraryConfiguration.Instance.Clustering.CompareTourSequenceRouteColumnNameRouteIndex] = item.RouteIndex.ToString();
-					tmp[PrisatraLibraryConfiguration.Instance.Clustering.CompareTourSequenceRouteColumnNameTourSequence] = item.TourSequence?.Sequence.ToString();
-					tmp["Straße"] = item.Point?.Address.Street;
-					tmp["Hausnummer"] = item.Point?.Address.Housenumber;
-					tmp["PLZ"] = item.Point?.Address.Zipcode;
-					tmp["Ort"] = item.Point?.Address.City;
-					excel.Rows.Add(tmp);
+					DataRow row = excel.NewRow();
+					row[PrisatraLibraryConfiguration.Instance.Clustering.CompareTourSequenceRouteColumnNameRouteIndex] = item.RouteIndex.ToString();
+					row[PrisatraLibraryConfiguration.Instance.Clustering.CompareTourSequenceRouteColumnNameTourSequence] = item.TourSequence?.Sequence.ToString();
+					row["Straße"] = item.Point?.Address.Street;
+					row["Hausnummer"] = item.Point?.Address.Housenumber;
+					row["PLZ"] = item.Point?.Address.Zipcode;
+					row["Ort"] = item.Point?.Address.City;
+					excel.Rows.Add(row);
 				}
 
 				SaveFileDialog sfd = new SaveFileDialog();
