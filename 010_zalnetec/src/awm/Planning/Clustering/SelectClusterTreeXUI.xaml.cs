@@ -166,7 +166,7 @@ namespace zalnetec.awm.Planning.Clustering {
 
         private string GetDisabledReason(Cluster candidate) {
             // An id of -1 marks an area that has not been saved yet.
-            if (candidate.Id == -1) {
+            if (candidate.Id == Zalnetec.Library.Data.IdObject.NoId) {
                 return "Dieses Abfuhrgebiet kann nicht ausgewählt werden, da es noch nicht gespeichert wurde.";
             }
             if (editingCluster == null) {
