@@ -124,9 +124,9 @@ namespace zalnetec.awm.Planning.Clustering {
                 rootNodes.Add(scenarioNode);
             }
 
-            foreach (var setNode in visibleSets) {
-                var setTreeNode = setNodes[setNode];
-                if (setNode.Scenario != null && scenarioNodes.TryGetValue(setNode.Scenario, out var scenarioNode)) {
+            foreach (var clusterSet in visibleSets) {
+                var setTreeNode = setNodes[clusterSet];
+                if (clusterSet.Scenario != null && scenarioNodes.TryGetValue(clusterSet.Scenario, out var scenarioNode)) {
                     AddChild(scenarioNode, setTreeNode);
                 } else {
                     rootNodes.Add(setTreeNode);
