@@ -209,13 +209,13 @@ namespace zalnetec.awm.Planning.Clustering {
                 return new HashSet<Cluster>(clusters);
             }
 
-            var clustersById = new HashSet<Cluster>(clusters);
+            var knownClusters = new HashSet<Cluster>(clusters);
             var visibleClusters = new HashSet<Cluster>();
             foreach (var cluster in clusters.Where(cluster => MatchesSearch(cluster, searchTerm))) {
                 // Adds the match and every ancestor that is in the list, so a hit deep in the tree
                 // stays reachable. The walk stops at the first parent not in the list or at a
                 // repeated area.
-                for (var (current, visited) = (cluster, new HashSet<Cluster>()); current != null && clustersById.Contains(current) && visited.Add(current); current = current.Parent) {
+                for (var (current, visited) = (cluster, new HashSet<Cluster>()); current != null && knownClusters.Contains(current) && visited.Add(current); current = current.Parent) {
                     visibleClusters.Add(current);
                 }
             }
