@@ -684,7 +684,7 @@ namespace zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation
 			internal const double GRAVITY = 9.81;  // in m/s²
 			internal const double ACCELERATION = 0;  // naturalAcceleration in m/s²
 			internal const double ROLLING_RESISTANCE_COEFFICIENT = 0.01;
-			internal const double ROLLING_DRAG_COEFFICIENT = 0.7;
+			internal const double AIR_DRAG_COEFFICIENT = 0.7;
 			internal const double VEHICLE_FRONT_AREA = 6.5;  // in m²
 			internal const double AIR_DENSITY = 1.2041;  // in kg/m³, at sea-level
 			internal const double DIESEL_ENGINE_EFFICIENCY_FACTOR = 0.48;
@@ -723,7 +723,7 @@ namespace zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation
 					// The load is taken at the segment's first waypoint, so a pickup counts only
 					// from the next segment on.
 					double specificForces = accelerationFactor * (this.vehicle.EmptyWeight + (double)wp1.LoadedWeight) * hypotenuse +  // climbing and rolling resistance
-						(ConsumptionConstants.AIR_DENSITY / 2) * ConsumptionConstants.ROLLING_DRAG_COEFFICIENT * ConsumptionConstants.VEHICLE_FRONT_AREA * Math.Pow(speedAvg, 2) * hypotenuse; // air drag
+						(ConsumptionConstants.AIR_DENSITY / 2) * ConsumptionConstants.AIR_DRAG_COEFFICIENT * ConsumptionConstants.VEHICLE_FRONT_AREA * Math.Pow(speedAvg, 2) * hypotenuse; // air drag
 					// Energy is force × distance divided by efficiency. For example, 1 MJ of work
 					// at 0.7 gives about 1.43 MJ. Downhill segments can lower this sum.
 					energyConsumption += specificForces / ConsumptionConstants.ELECTRIC_ENGINE_EFFICIENCY_FACTOR / 1000000; // in Megajoule
