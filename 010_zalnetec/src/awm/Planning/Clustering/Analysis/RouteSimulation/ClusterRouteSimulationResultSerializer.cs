@@ -476,26 +476,26 @@ namespace zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation
                     // Vats per hour divide by connection plus collection time only: 120 vats over
                     // 1.5 h + 2.5 h gives 30. If both durations are zero the double division gives
                     // infinity or NaN instead of throwing.
-                    var vhpv = Math.Round((double)result.Simulation.Cluster.FirstFractionVatCount / (result.Result.Durations.Connection + result.Result.Durations.Collection), 2);
-                    dr[VatsPerHourColumn] = vhpv;
+                    var vatsPerHour = Math.Round((double)result.Simulation.Cluster.FirstFractionVatCount / (result.Result.Durations.Connection + result.Result.Durations.Collection), 2);
+                    dr[VatsPerHourColumn] = vatsPerHour;
                     if (config.ExportProvisionQuota)
                     {
                         // ProvisionQuota is a percentage, so 30 vats per hour at 80 gives 24. The
                         // scaled value starts from the already rounded figure.
                         dr[ScaledVatsPerHourColumn] = 
-Math.Round(vhpv * (double)result.Simulation.Cluster.ProvisionQuota / 100, 2);
+Math.Round(vatsPerHour * (double)result.Simulation.Cluster.ProvisionQuota / 100, 2);
                     }
                 }
                 if (config.ExportNrOfCollectionEventsPerHour)
                 {
                     // Same basis as vats per hour, but counting collection events from the
                     // analysis result instead of vats of the cluster.
-                    var vpv = Math.Round((double)result.Result.NrOfCollectionEvents / (result.Result.Durations.Connection + result.Result.Durations.Collection), 2);
-                    dr[CollectionEventsPerHourColumn] = vpv;
+                    var collectionEventsPerHour = Math.Round((double)result.Result.NrOfCollectionEvents / (result.Result.Durations.Connection + result.Result.Durations.Collection), 2);
+                    dr[CollectionEventsPerHourColumn] = collectionEventsPerHour;
                     if (config.ExportProvisionQuota)
                     {
                         dr[ScaledCollectionEventsPerHourColumn] = 
-Math.Round(vpv * (double)result.Simulation.Cluster.ProvisionQuota / 100, 2);
+Math.Round(collectionEventsPerHour * (double)result.Simulation.Cluster.ProvisionQuota / 100, 2);
                     }
                 }
                 if (config.ExportStart)
