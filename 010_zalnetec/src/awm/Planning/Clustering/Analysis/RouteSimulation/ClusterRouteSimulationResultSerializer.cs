@@ -572,9 +572,9 @@ Math.Round(collectionEventsPerHour * (double)result.Simulation.Cluster.Provision
             {
                 // The yearly cost total sits in the cost column of its own row, followed by
                 // another empty row.
-                var crow = dt.NewRow();
-                crow[CostsColumn] = totalCosts;
-                dt.Rows.Add(crow);
+                var costsRow = dt.NewRow();
+                costsRow[CostsColumn] = totalCosts;
+                dt.Rows.Add(costsRow);
                 dt.Rows.Add(dt.NewRow());
             }
             // From here weights are in tonnes: 468000 kg becomes 468.
