@@ -88,7 +88,7 @@ namespace zalnetec.awm.Planning.Clustering.Coverage
         {
             var binsOfBinCoverage = binCoverage.Bin.CollectionPoint.Vats.Where(x => x.Fraction.IsEqualOrInHierarchy(binCoverage.Bin.Fraction)).ToList();
             var collectionInformation = CollectionVatHelper.GetCollectionInformationForDate(binsOfBinCoverage, binCoverage.EffectiveDate);
-            var collectionsPerYearForBinCoverage = binCoverage.CollectionInformationForEffectiveDate.Sum(x => x.collectionsPerWeek);
+            var collectionsPerYearForBinCoverage = binCoverage.CollectionInformationForEffectiveDate.Sum(x => x.collectionsPerYear);
             // A bin with no collection information for the effective date counts as 0.
             return binsOfBinCoverage.Any(bin => (collectionInformation.TryGetValue(bin, out var ll) ? (ll?.Sum(ci => ci.Item1) ?? 0) : 0) != collectionsPerYearForBinCoverage);
         }
@@ -336,9 +336,9 @@ namespace zalnetec.awm.Planning.Clustering.Coverage
                 return ClusterHelper.GetCollectionsPerYearForTariffs(cluster.CollectionTariffs, CollectionInformationForEffectiveDate);
             }
 
-            public int CollectionsPerYearForEffectiveDate => CollectionInformationForEffectiveDate.Sum(x => x.collectionsPerWeek);
+            public int CollectionsPerYearForEffectiveDate => CollectionInformationForEffectiveDate.Sum(x => x.collectionsPerYear);
 
-            public List<(int collectionsPerWeek, CollectionTariff tariff)> CollectionInformationForEffectiveDate { get; set; } = new List<(int, CollectionTariff)>();
+            public List<(int collectionsPerYear, CollectionTariff tariff)> CollectionInformationForEffectiveDate { get; set; } = new List<(int, CollectionTariff)>();
 
 
             public IEnumerable<Cluster> Clusters => clusters.Keys;
