@@ -90,7 +90,7 @@ namespace zalnetec.awm.Planning.Clustering.Coverage
             var collectionInformation = CollectionVatHelper.GetCollectionInformationForDate(binsOfBinCoverage, binCoverage.EffectiveDate);
             var collectionsPerYearForBinCoverage = binCoverage.CollectionInformationForEffectiveDate.Sum(x => x.collectionsPerYear);
             // A bin with no collection information for the effective date counts as 0.
-            return binsOfBinCoverage.Any(bin => (collectionInformation.TryGetValue(bin, out var ll) ? (ll?.Sum(ci => ci.Item1) ?? 0) : 0) != collectionsPerYearForBinCoverage);
+            return binsOfBinCoverage.Any(bin => (collectionInformation.TryGetValue(bin, out var binCollectionInformation) ? (binCollectionInformation?.Sum(ci => ci.Item1) ?? 0) : 0) != collectionsPerYearForBinCoverage);
         }
 
         public IEnumerable<BinCoverage> GetIncomplete()
