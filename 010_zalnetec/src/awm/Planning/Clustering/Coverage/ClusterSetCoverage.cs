@@ -159,7 +159,7 @@ namespace zalnetec.awm.Planning.Clustering.Coverage
             }
             OnProgressChanged(10);
             OnMessageAnnounced("Überprüfe...");
-            Stopwatch sw2 = Stopwatch.StartNew();
+            Stopwatch watch = Stopwatch.StartNew();
             int count = 0;
             // Clusters run in parallel, so all shared state here goes through concurrent
             // collections.
@@ -192,20 +192,20 @@ namespace zalnetec.awm.Planning.Clustering.Coverage
                     }
                 }
 
-                foreach (var cpwb in cpsWithoutBins)
+                foreach (var pointWithoutBins in cpsWithoutBins)
                 {
-                    var incorrectClusterAssignmentReason = GetReasonForIncorrectClusterAssignment(cluster, cpwb, region);
+                    var incorrectClusterAssignmentReason = GetReasonForIncorrectClusterAssignment(cluster, pointWithoutBins, region);
                     // An empty reason means the point was not judged wrongly assigned, so nothing
                     // is recorded.
                     if (!string.IsNullOrEmpty(incorrectClusterAssignmentReason))
                     {
-                        incorrectlyAssignedCollectionPoints.Add(new Tuple<Cluster, CollectionPoint, String>(cluster, cpwb, incorrectClusterAssignmentReason));
+                        incorrectlyAssignedCollectionPoints.Add(new Tuple<Cluster, CollectionPoint, String>(cluster, pointWithoutBins, incorrectClusterAssignmentReason));
                     }
                 }
 
                 OnProgressChanged(++count, clusterSet.Clusters.Count, true);
             });
-            sw2.Stop();
+            watch.Stop();
 
             OnProgressChanged(100);
             OnMessageAnnounced("Überprüfung abgeschlossen");
