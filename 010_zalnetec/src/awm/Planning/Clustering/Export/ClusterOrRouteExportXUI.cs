@@ -47,8 +47,8 @@ namespace zalnetec.awm.Planning.Clustering.Export
                 dlg.Filter = "XLSX-Datei|*.xlsx";
                 if (dlg.ShowDialog() == Forms.DialogResult.OK)
                 {
-                    ArcRouteClusterExcelExporter exp = new ArcRouteClusterExcelExporter();
-                    exp.Write(this.cluster, dlg.FileName, this.configuration);
+                    ArcRouteClusterExcelExporter exporter = new ArcRouteClusterExcelExporter();
+                    exporter.Write(this.cluster, dlg.FileName, this.configuration);
                 }
             }
             catch (Exception ex)
