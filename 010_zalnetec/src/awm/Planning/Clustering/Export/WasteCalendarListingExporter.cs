@@ -19,13 +19,13 @@ namespace zalnetec.awm.Planning.Clustering.Export
         /// <summary>
         /// Schreibt einen Abfuhrkalender für die angegebene Serie von Touren in Excel.
         /// </summary>
-        public void Write(string filename, IEnumerable<Cluster> cluster)
+        public void Write(string filename, IEnumerable<Cluster> clusters)
         {
             //Abfuhrtermine der Tourencluster ermitteln
             var tours = new Dictionary<CollectionPoint, List<Tour>>();
             // A point that appears in several clusters collects one tour per cluster, and the tour
             // count later decides which columns are filled.
-            foreach (var item in cluster)
+            foreach (var item in clusters)
             {
                 foreach (var cp in item.CollectionPoints)
                 {
