@@ -190,11 +190,11 @@ namespace zalnetec.awm.Planning.Clustering.Export.ClusterDetailsExport
                     // Adds one column per distinct bin volume in ascending order, skipping volumes
                     // that already have a column; this matters in one-sheet mode, where later
                     // clusters add only their new volumes.
-                    foreach (var volumeFraction in (from v in cluster.GetBins(cluster.Set.EffectiveDate).ToList().Select(v => v.Volume).Distinct() where !table.Columns.Contains(v.ToString()) select v).OrderBy(v => v))
+                    foreach (var volume in (from v in cluster.GetBins(cluster.Set.EffectiveDate).ToList().Select(v => v.Volume).Distinct() where !table.Columns.Contains(v.ToString()) select v).OrderBy(v => v))
                     {
-                        if (volumeFilter.Count == 0 || volumeFilter.Contains(volumeFraction))
+                        if (volumeFilter.Count == 0 || volumeFilter.Contains(volume))
                         {
-                            table.Columns.Add(volumeFraction.ToString());
+                            table.Columns.Add(volume.ToString());
                         }
                     }
                 }
