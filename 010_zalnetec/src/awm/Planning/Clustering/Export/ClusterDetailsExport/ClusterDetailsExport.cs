@@ -483,10 +483,10 @@ namespace zalnetec.awm.Planning.Clustering.Export.ClusterDetailsExport
             var bins = c.GetBins(c.Set.EffectiveDate).Where(x => x.CollectionPoint == cp).ToList();
             if (configuration.ExportCollectionsPerYear)
             {
-                var years = bins.Select(v => v.CollectionsPerYear).ToList();
+                var collectionsPerYear = bins.Select(v => v.CollectionsPerYear).ToList();
                 // Distinct frequencies in ascending order, joined with ';', e.g. bins at 26, 52
                 // and 26 give "26;52".
-                row[columnCollectionsPerYear] = years.Distinct().OrderBy(k => k).ToStringList(';');
+                row[columnCollectionsPerYear] = collectionsPerYear.Distinct().OrderBy(k => k).ToStringList(';');
             }
 
             // With no count or bin-group output the row always counts as filled; with
