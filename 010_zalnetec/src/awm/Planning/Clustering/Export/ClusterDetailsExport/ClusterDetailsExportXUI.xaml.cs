@@ -87,7 +87,7 @@ namespace zalnetec.awm.Planning.Clustering.Export.ClusterDetailsExport
 			{
 				// A clone is stored so later edits in this dialog do not alter the saved settings
 				// until the next save.
-				zalnetec.awm.Configuration.PrisatraLibraryConfiguration.Instance.Clustering.ClusterDetailsExportConfiguration = configurationXUI.Configuration.Clone() as ClusterDetailsExportConfiguration;
+				zalnetec.awm.Configuration.PrisatraLibraryConfiguration.Instance.Clustering.ClusterDetailsExportConfiguration = configurationXUI.Configuration.Clone();
 				zalnetec.awm.Impl.Instance.SaveRemoteSettings();
 			}
 			catch (Exception exception)
