@@ -153,8 +153,8 @@ namespace zalnetec.awm.Planning.Clustering.Export.ClusterExport
         /// </summary>
         private void SetSelected(bool selected)
         {
-            PropertyInfo[] f = this.GetType().GetProperties();
-            foreach (PropertyInfo info in f)
+            PropertyInfo[] properties = this.GetType().GetProperties();
+            foreach (PropertyInfo info in properties)
             {
                 info.SetValue(this, selected);
             }
@@ -223,8 +223,8 @@ namespace zalnetec.awm.Planning.Clustering.Export.ClusterExport
             var result = new ClusterExportConfiguration();
             // Uses typeof, not GetType. Properties added by a subclass are not copied, and the
             // copy is always of this base type.
-            PropertyInfo[] t = typeof(ClusterExportConfiguration).GetProperties();
-            foreach (PropertyInfo info in t)
+            PropertyInfo[] properties = typeof(ClusterExportConfiguration).GetProperties();
+            foreach (PropertyInfo info in properties)
             {
                 var value = info.GetValue(this, null);
                 info.SetValue(result, value, null);
