@@ -87,10 +87,10 @@ namespace zalnetec.awm.Planning.Clustering.Generation.Reconstruction
                 Intersection start = intersectionProvider.Get(cluster.Begin);               
                 Integrate(route, firstSequence.Point, start);
             }
-            foreach (var point in tourSequences)
+            foreach (var tourSequence in tourSequences)
             {
-                if ((CheckIfCollectionPointIsInCluster&&cluster.Contains(point.Point)) || !CheckIfCollectionPointIsInCluster)    //Punkt muss im Cluster liegen, falls gewünscht
-                    Integrate(route,point.Point);
+                if ((CheckIfCollectionPointIsInCluster&&cluster.Contains(tourSequence.Point)) || !CheckIfCollectionPointIsInCluster)    //Punkt muss im Cluster liegen, falls gewünscht
+                    Integrate(route,tourSequence.Point);
             }
             // The route always ends with the shortest path to the dump location.
             Intersection ende = intersectionProvider.Get(cluster.DumpLocation);
