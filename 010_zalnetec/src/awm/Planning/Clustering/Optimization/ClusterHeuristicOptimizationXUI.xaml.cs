@@ -166,10 +166,10 @@ namespace zalnetec.awm.Planning.Clustering.Optimization
                 bool overwrite = cbOverwrite.IsChecked.GetValueOrDefault();
 
                 // Tarjan preCheck
-                var tarjan = new Tarjan(optimization.Scenario.Network, false).GetStronglyConnectedComponents();
+                var components = new Tarjan(optimization.Scenario.Network, false).GetStronglyConnectedComponents();
                 // More than one strongly connected component means some intersection cannot be
                 // reached, or cannot be left. The check runs before any task status changes.
-                if (tarjan.Count > 1)
+                if (components.Count > 1)
                 {
                     throw new UserErrorException("Das für die Optimierung zu verwendende Streckennetz ist nicht vollständig verbunden.\nDas heißt, es gibt Kreuzungen die entweder nicht erreicht werden können, oder Kreuzungen von denen aus keine weitere Verbindung möglich ist.\n\nValidieren Sie das Streckennetz um solche Kreuzungen zu identifizieren.");
                 }
