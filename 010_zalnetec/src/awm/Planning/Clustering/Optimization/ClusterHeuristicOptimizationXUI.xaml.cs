@@ -270,29 +270,29 @@ namespace zalnetec.awm.Planning.Clustering.Optimization
         {
             // Validation stops at the first faulty task. Start and end intersections are set only
             // for the tasks before it and for a task that passes all checks.
-            foreach (var cluster in optimization.Tasks)
+            foreach (var task in optimization.Tasks)
             {
-                if (cluster.Cluster == null)
+                if (task.Cluster == null)
                 {
                     throw new UserErrorException("Es liegt ein Problem mit der Konfiguration der Optimierung vor: Bei einer Optimierungsaufgabe wurde kein Abfuhrgebiet festgelegt.");
                 }
-                if (cluster.Start == null || cluster.End == null)
+                if (task.Start == null || task.End == null)
                 {
-                    throw new UserErrorException(string.Format("Für das Abfuhrgebiet {0} {1} wurde kein Start bzw. Ende ausgewählt", cluster.Cluster.SequenceNumber, cluster.Cluster.Tour.ToStringIfNotNull()));
+                    throw new UserErrorException(string.Format("Für das Abfuhrgebiet {0} {1} wurde kein Start bzw. Ende ausgewählt", task.Cluster.SequenceNumber, task.Cluster.Tour.ToStringIfNotNull()));
                 }
                 // A district with zero or one street segment is rejected as too small.
-                if (cluster.Cluster.Count <= 1)
+                if (task.Cluster.Count <= 1)
                 {
-                    throw new UserErrorException(string.Format("Das Abfuhrgebiet {0} {1} ist zu klein für eine Optimierung: Es besteht aus zu wenigen Straßenabschnitten", cluster.Cluster.SequenceNumber, cluster.Cluster.Tour.ToStringIfNotNull()));
+                    throw new UserErrorException(string.Format("Das Abfuhrgebiet {0} {1} ist zu klein für eine Optimierung: Es besteht aus zu wenigen Straßenabschnitten", task.Cluster.SequenceNumber, task.Cluster.Tour.ToStringIfNotNull()));
                 }
-                if (cluster.Cluster.Vehicle == null)
+                if (task.Cluster.Vehicle == null)
                 {
-                    throw new UserErrorException(string.Format("Für das Abfuhrgebiet {0} {1} wurde kein Fahrzeug ausgewählt", cluster.Cluster.SequenceNumber, cluster.Cluster.Tour.ToStringIfNotNull()));
+                    throw new UserErrorException(string.Format("Für das Abfuhrgebiet {0} {1} wurde kein Fahrzeug ausgewählt", task.Cluster.SequenceNumber, task.Cluster.Tour.ToStringIfNotNull()));
                 }
 
                 // This is called only after the district, start, end and vehicle are known to be
                 // present, because it depends on them.
-                cluster.SetStartAndEndIntersection(optimization);
+                task.SetStartAndEndIntersection(optimization);
             }
         }
 
@@ -335,9 +335,9 @@ namespace zalnetec.awm.Planning.Clustering.Optimization
                     // The selected row's start is copied to every row, including a null start. The
                     // other two menu handlers copy the end and the region the same way.
                     var location = (list.SelectedItem as ClusterOptimizationTask).Start;
-                    foreach (ClusterOptimizationTask cluster in list.ItemsSource)
+                    foreach (ClusterOptimizationTask task in list.ItemsSource)
                     {
-                        cluster.Start = location;
+                        task.Start = location;
                     }
                     // The grid is refreshed so it redraws the cells that were just changed.
                     list.Items.Refresh();
@@ -357,9 +357,9 @@ namespace zalnetec.awm.Planning.Clustering.Optimization
                 if (list.SelectedItem != null)
                 {
                     var location = (list.SelectedItem as ClusterOptimizationTask).End;
-                    foreach (ClusterOptimizationTask cluster in list.ItemsSource)
+                    foreach (ClusterOptimizationTask task in list.ItemsSource)
                     {
-                        cluster.End = location;
+                        task.End = location;
                     }
                     list.Items.Refresh();
                 }
@@ -377,9 +377,9 @@ namespace zalnetec.awm.Planning.Clustering.Optimization
                 if (list.SelectedItem != null)
                 {
                     var region = (list.SelectedItem as ClusterOptimizationTask).NetworkRegion;
-                    foreach (ClusterOptimizationTask cluster in list.ItemsSource)
+                    foreach (ClusterOptimizationTask task in list.ItemsSource)
                     {
-                        cluster.NetworkRegion = region;
+                        task.NetworkRegion = region;
                     }
                     list.Items.Refresh();
                 }
