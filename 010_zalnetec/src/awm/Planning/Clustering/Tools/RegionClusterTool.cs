@@ -123,9 +123,9 @@ namespace zalnetec.awm.Planning.Clustering.Tools
         private void AddToCluster()
         {
             List<Waste.CollectionPoints.CollectionPoint> points = this.GetCollectionPointsInRegion();
-            // Nothing is added unless the selection passes the interval check; nr is then passed
+            // Nothing is added unless the selection passes the interval check; selectedIntervals is then passed
             // on to every add.
-            if (ClusterHelper.IsValidIntervalSelection(this.cluster, points.ToList(), out var nr))
+            if (ClusterHelper.IsValidIntervalSelection(this.cluster, points.ToList(), out var selectedIntervals))
             {
                 // Copies the set's clusters without this one, so only points held by other
                 // clusters count as conflicts.
@@ -136,12 +136,12 @@ namespace zalnetec.awm.Planning.Clustering.Tools
                 {
                     // The handler's reply gives the mode and the clusters it applies to, and
                     // FilterAndAssignPoints uses both.
-                    var mode = this.assignmentModeRequestedEventHandler.Invoke("Einige Sammelstellen sind bereits in anderen Abfuhrgebieten vorhanden", clusterPoints.Keys);
-                    ClusterHelper.FilterAndAssignPoints(mode.Item1, this.cluster, points, clusterPoints, mode.Item2.ToList(), nr);
+                    var assignmentChoice = this.assignmentModeRequestedEventHandler.Invoke("Einige Sammelstellen sind bereits in anderen Abfuhrgebieten vorhanden", clusterPoints.Keys);
+                    ClusterHelper.FilterAndAssignPoints(assignmentChoice.Item1, this.cluster, points, clusterPoints, assignmentChoice.Item2.ToList(), selectedIntervals);
                 }
                 else
                 {
-                    this.cluster.Add(points, nr);
+                    this.cluster.Add(points, selectedIntervals);
                 }
             }
         }
