@@ -128,8 +128,8 @@ namespace zalnetec.awm.Planning.Clustering.Tools
                     // outside the working selection; those conflicts decide between a plain add
                     // and the assignment dialog.
                     var pointsInClusters = ClusterHelper.GetPointsInClusters(cluster.Set.Clusters.Except(clusters).ToList(), new List<CollectionPoint> { nearest });
-                    List<int> matchingIndexes;
-                    if (ClusterHelper.IsValidIntervalSelection(cluster, new List<CollectionPoint> { nearest }, out matchingIndexes))
+                    List<int> selectedIntervals;
+                    if (ClusterHelper.IsValidIntervalSelection(cluster, new List<CollectionPoint> { nearest }, out selectedIntervals))
                     {
                         if (pointsInClusters.Count > 0)
                         {
@@ -151,11 +151,11 @@ namespace zalnetec.awm.Planning.Clustering.Tools
                             }
 
 
-                            ClusterHelper.FilterAndAssignPoints(mode, cluster, new List<CollectionPoint> { nearest }, pointsInClusters, dependentClusters, matchingIndexes);
+                            ClusterHelper.FilterAndAssignPoints(mode, cluster, new List<CollectionPoint> { nearest }, pointsInClusters, dependentClusters, selectedIntervals);
                         }
                         else
                         {
-                            cluster.Add(nearest, matchingIndexes);
+                            cluster.Add(nearest, selectedIntervals);
                         }
                     }
                 }
