@@ -94,16 +94,16 @@ namespace zalnetec.awm.Planning.Scenarios
                 var sourceLinks = source.GetLinks().ToList();
                 for (int i = 0; i < sourceLinks.Count; i++)
                 {
-                    var sl = sourceLinks[i];
+                    var sourceLink = sourceLinks[i];
 
-                    ScenarioLink l = new ScenarioLink(controller.Scenario);
-                    l.Arc = sl.Arc;
-                    l.Node = sl.Node;
+                    ScenarioLink newLink = new ScenarioLink(controller.Scenario);
+                    newLink.Arc = sourceLink.Arc;
+                    newLink.Node = sourceLink.Node;
 
                     // Source points are matched to this project's filtered points by Id, not by
                     // object identity. No match counts as not found, and several matches count as
                     // not unique. In both cases the link is dropped.
-                    var finds = filteredCollectionPoints.Where(cp => cp.Id == sl.CollectionPoint.Id).ToList();
+                    var finds = filteredCollectionPoints.Where(cp => cp.Id == sourceLink.CollectionPoint.Id).ToList();
 
                     if (finds.Count() == 0)
                     {
@@ -111,7 +111,7 @@ namespace zalnetec.awm.Planning.Scenarios
                     }
                     else if (finds.Count() == 1)
                     {
-                        l.CollectionPoint = finds.First();
+                        newLink.CollectionPoint = finds.First();
                     }
                     else
                     {
@@ -121,9 +121,9 @@ namespace zalnetec.awm.Planning.Scenarios
                     // A link is added only if it got a collection point that is not already
                     // linked. Several source links to the same point are all added, because
                     // existing is not updated inside the loop.
-                    if (l.CollectionPoint != null && !existing.Contains(l.CollectionPoint))
+                    if (newLink.CollectionPoint != null && !existing.Contains(newLink.CollectionPoint))
                     {
-                        controller.Scenario.AddLink(l);
+                        controller.Scenario.AddLink(newLink);
                     }    
                     
                     statusbar.DisplayProgress(i, sourceLinks.Count);
