@@ -462,16 +462,16 @@ namespace zalnetec.awm.Planning.Scenarios.Generation
 
                 // Create and configure the combobox
                 var binTypeList = Impl.Instance.Resources.GetAllWithEmpty<BinType>();
-                var binTypeGommboBox = new ComboBox
+                var binTypeComboBox = new ComboBox
                 {
                     ItemsSource = binTypeList,
                     IsEnabled = (bool)checkBox.IsChecked,
                 };
 
                 // Set the row and column for the combobox
-                Grid.SetRow(binTypeGommboBox, rowIndex);
-                Grid.SetColumn(binTypeGommboBox, 2);
-                binPropertiesGrid.Children.Add(binTypeGommboBox);
+                Grid.SetRow(binTypeComboBox, rowIndex);
+                Grid.SetColumn(binTypeComboBox, 2);
+                binPropertiesGrid.Children.Add(binTypeComboBox);
 
                 var collectionEventTextBox = new TextBox
                 {
@@ -513,7 +513,7 @@ namespace zalnetec.awm.Planning.Scenarios.Generation
                 {
                     MetaTagSelectionStates[metaTag] = true;
                     volumeTextBox.IsEnabled = true;
-                    binTypeGommboBox.IsEnabled = true;
+                    binTypeComboBox.IsEnabled = true;
                     collectionEventTextBox.IsEnabled = true;
                     weightTextBox.IsEnabled = true;
                     if (string.IsNullOrEmpty(weightTextBox.Text))
@@ -533,7 +533,7 @@ namespace zalnetec.awm.Planning.Scenarios.Generation
                 {
                     MetaTagSelectionStates[metaTag] = false;
                     volumeTextBox.IsEnabled = false;
-                    binTypeGommboBox.IsEnabled = false;
+                    binTypeComboBox.IsEnabled = false;
                     collectionEventTextBox.IsEnabled = false;
                     weightTextBox.IsEnabled = false;
                     refreshWeightButton.IsEnabled = false;
@@ -553,7 +553,7 @@ namespace zalnetec.awm.Planning.Scenarios.Generation
                     }
                 };
 
-                binTypeGommboBox.SelectionChanged += (_, _) => MetaTagBinTypes[metaTag] = (binTypeGommboBox.SelectedItem as BinType);
+                binTypeComboBox.SelectionChanged += (_, _) => MetaTagBinTypes[metaTag] = (binTypeComboBox.SelectedItem as BinType);
 
                 collectionEventTextBox.TextChanged += (_, _) =>
                 {
