@@ -72,12 +72,12 @@ namespace zalnetec.awm.Planning.Tours
             {
                 // The difference must be taken before the field is overwritten, otherwise a real
                 // change could never be detected.
-                var newSequenceValue = sequence != value;
+                var sequenceChanged = sequence != value;
                 SetDirty(sequence, value);
                 sequence = value;
                 // Assigning the same sequence again still marks dirty and raises PropertyChanged,
                 // but does not touch LastChange or raise SequenceChanged.
-                if (newSequenceValue)
+                if (sequenceChanged)
                 {
                     // LastChange takes the local wall-clock time of the change.
                     LastChange = DateTime.Now;
