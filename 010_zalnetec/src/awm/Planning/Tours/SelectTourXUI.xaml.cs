@@ -119,7 +119,7 @@ namespace zalnetec.awm.Planning.Tours
         /// <summary>
         /// Every text change refilters the whole tour list from the resources.
         /// </summary>
-        private void txtSearch_SearchStart(object sender, System.Windows.Controls.TextChangedEventArgs e)
+        private void txtSearch_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             UpdateList();
         }
