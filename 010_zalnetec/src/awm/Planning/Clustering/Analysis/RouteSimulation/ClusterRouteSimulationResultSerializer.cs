@@ -483,7 +483,7 @@ namespace zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation
                         // ProvisionQuota is a percentage, so 30 vats per hour at 80 gives 24. The
                         // scaled value starts from the already rounded figure.
                         dr[ScaledVatsPerHourColumn] = 
-Math.Round(vatsPerHour * (double)result.Simulation.Cluster.ProvisionQuota / 100, 2);
+Math.Round(vatsPerHour * result.Simulation.Cluster.ProvisionQuota / 100, 2);
                     }
                 }
                 if (config.ExportNrOfCollectionEventsPerHour)
@@ -495,7 +495,7 @@ Math.Round(vatsPerHour * (double)result.Simulation.Cluster.ProvisionQuota / 100,
                     if (config.ExportProvisionQuota)
                     {
                         dr[ScaledCollectionEventsPerHourColumn] = 
-Math.Round(collectionEventsPerHour * (double)result.Simulation.Cluster.ProvisionQuota / 100, 2);
+Math.Round(collectionEventsPerHour * result.Simulation.Cluster.ProvisionQuota / 100, 2);
                     }
                 }
                 if (config.ExportStart)
