@@ -27,7 +27,7 @@ namespace awm.Tests
 
         /// <summary>
         /// A saved project is read back by a new session with its clustering; given a rule in the rules window ("Regel
-        /// hinzufügen") and saved again, "delete project" (menuItemDeletePlanProj_MouseUp) removes it, rule included, and a new
+        /// hinzufügen") and saved again, "delete project" (menuItemDeletePlanProj_Click) removes it, rule included, and a new
         /// session no longer finds either. Its clustering has no cluster: saving one validates it through ClusterValidator,
         /// which needs WPF (MessageBox).
         /// </summary>
