@@ -462,8 +462,8 @@ namespace zalnetec.awm.Waste.CollectionVatDepots
           vats.Add(vat);
         }
 
-        var shapeFileExport = new CollectionVatSetPropertyXUI(vats);
-        shapeFileExport.Show();
+        var setPropertyXUI = new CollectionVatSetPropertyXUI(vats);
+        setPropertyXUI.Show();
       }
       catch (Exception ex)
       {
