@@ -73,7 +73,7 @@ namespace zalnetec.awm.Waste.CollectionVats
             try
             {
                 int countChanges = 0;
-                CollectionVatMassOperations decorator = new CollectionVatMassOperations();
+                CollectionVatMassOperations vatMassOperations = new CollectionVatMassOperations();
                 // Commits the row being edited in the weight model grid, so its last typed values
                 // reach weightModelValues before the rows are read below.
                 this.listBinWeightModel.CommitEdit(Microsoft.Windows.Controls.DataGridEditingUnit.Row, true);
@@ -81,30 +81,30 @@ namespace zalnetec.awm.Waste.CollectionVats
                 if (tabs.SelectedItem == tabProperties)
                 {
                     if (cbSetVolume.IsChecked == true)
-                        countChanges += decorator.SetProperty(collectionVats, "Volume", txtSetVolume.Text.ToInt());
+                        countChanges += vatMassOperations.SetProperty(collectionVats, "Volume", txtSetVolume.Text.ToInt());
                     if (cbSetWeight.IsChecked == true)
-                        countChanges += decorator.SetProperty(collectionVats, "Weight", txtSetWeight.Text.ToDouble());
+                        countChanges += vatMassOperations.SetProperty(collectionVats, "Weight", txtSetWeight.Text.ToDouble());
                     if (cbSetAlternativeWeight.IsChecked == true)
-                        countChanges += decorator.SetProperty(collectionVats, "AlternativeWeight", txtSetAlternativeWeight.Text.ToDouble());
+                        countChanges += vatMassOperations.SetProperty(collectionVats, "AlternativeWeight", txtSetAlternativeWeight.Text.ToDouble());
                     if (cbSetServiceTime.IsChecked == true)
-                        countChanges += decorator.SetProperty(collectionVats, "ServiceTime", txtSetServicetime.Text.ToDouble());
+                        countChanges += vatMassOperations.SetProperty(collectionVats, "ServiceTime", txtSetServicetime.Text.ToDouble());
                     if (cbSetAlternativeServiceTime.IsChecked == true)
-                        countChanges += decorator.SetProperty(collectionVats, "AlternativeServiceTime", txtSetAlternativeServicetime.Text.ToDouble());
+                        countChanges += vatMassOperations.SetProperty(collectionVats, "AlternativeServiceTime", txtSetAlternativeServicetime.Text.ToDouble());
                     if (cbSetCollectionTime.IsChecked == true)
-                        countChanges += decorator.SetProperty(collectionVats, "CollectionTime", txtSetCollectiontime.Text.ToInt());
+                        countChanges += vatMassOperations.SetProperty(collectionVats, "CollectionTime", txtSetCollectiontime.Text.ToInt());
                     
                     if (cbSetFraction.IsChecked == true)            
-                        countChanges += decorator.SetProperty(collectionVats, "Fraction", this.cmbSetFraction.SelectedItem as zalnetec.awm.Waste.Fraction);                    
+                        countChanges += vatMassOperations.SetProperty(collectionVats, "Fraction", this.cmbSetFraction.SelectedItem as zalnetec.awm.Waste.Fraction);                    
                     if (cbSetMaterial.IsChecked == true)
-                        countChanges += decorator.SetProperty(collectionVats, "Material", (BinConstructionMaterial)cmbSetMaterial.SelectedItem);                    
+                        countChanges += vatMassOperations.SetProperty(collectionVats, "Material", (BinConstructionMaterial)cmbSetMaterial.SelectedItem);                    
                     if (cbSetConstruction.IsChecked == true)
-                        countChanges += decorator.SetProperty(collectionVats, "ConstructionType", (BinConstructionType)EnumExtensions.GetEnumValueForDescription(typeof(BinConstructionType), cmbSetConstruction.SelectedItem.ToStringIfNotNull()));
+                        countChanges += vatMassOperations.SetProperty(collectionVats, "ConstructionType", (BinConstructionType)EnumExtensions.GetEnumValueForDescription(typeof(BinConstructionType), cmbSetConstruction.SelectedItem.ToStringIfNotNull()));
 
                     if (cbSetBinType.IsChecked == true)
-                        countChanges += decorator.SetProperty(collectionVats, "Type", this.cmbBinType.SelectedItem as zalnetec.awm.Waste.Management.BinType);                        
+                        countChanges += vatMassOperations.SetProperty(collectionVats, "Type", this.cmbBinType.SelectedItem as zalnetec.awm.Waste.Management.BinType);                        
 
                     if (cbSetGroup.IsChecked == true)
-                        countChanges += decorator.SetProperty(collectionVats, "Group", txtGroupname.Text);
+                        countChanges += vatMassOperations.SetProperty(collectionVats, "Group", txtGroupname.Text);
 
                    
                     CollectionTariff tariff = this.cmbTariff.SelectedItem as CollectionTariff;
@@ -136,7 +136,7 @@ namespace zalnetec.awm.Waste.CollectionVats
                     }
 
                     if (cbSetService.IsChecked == true)
-                        countChanges += decorator.SetProperty(collectionVats, "Service", this.cmbSetService.SelectedItem as CollectionService);
+                        countChanges += vatMassOperations.SetProperty(collectionVats, "Service", this.cmbSetService.SelectedItem as CollectionService);
 
                   
 
@@ -162,7 +162,7 @@ namespace zalnetec.awm.Waste.CollectionVats
                         {
                             // Counts one change per matched bin here, not the value returned by
                             // SetProperty.
-                            decorator.SetProperty(new List<CollectionVat>() { bin }, prop, beVal.Weight);
+                            vatMassOperations.SetProperty(new List<CollectionVat>() { bin }, prop, beVal.Weight);
                             countChanges++;
                         }
                     }
@@ -190,7 +190,7 @@ namespace zalnetec.awm.Waste.CollectionVats
                         // WeightPerLiter 0.05 gets 240 * 0.05 = 12.
                         foreach (var vat in vats)
                         {
-                            decorator.SetProperty(new List<CollectionVat>() { vat }, prop, vat.Volume * wm.WeightPerLiter);
+                            vatMassOperations.SetProperty(new List<CollectionVat>() { vat }, prop, vat.Volume * wm.WeightPerLiter);
                             countChanges++;
                         }
                     }
