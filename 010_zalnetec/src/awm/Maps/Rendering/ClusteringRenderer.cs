@@ -181,7 +181,7 @@ namespace zalnetec.awm.Maps.Rendering
 
         public void Render(zalnetec.awm.Planning.Clustering.ClusteringController controller, zalnetec.awm.Planning.Clustering.Cluster currentCluster, Graphics graphics, RC rc)
         {
-            Stopwatch begin = Stopwatch.StartNew();
+            Stopwatch stopwatch = Stopwatch.StartNew();
             // Detailed labels and links are drawn only below the configured zoom threshold, where
             // a smaller zoom value means closer in.
             bool detailedRendering = rc.Map.Zoom < PrisatraLibraryConfiguration.Instance.Maps.DetailedRenderingZoomLevelThreshold;
@@ -210,7 +210,7 @@ namespace zalnetec.awm.Maps.Rendering
             // Nothing is drawn without a scenario network, including routes and cluster names.
             if (RenderClustering && controller.Scenario.Network != null)
             {
-                BoundingBox bbStation = rc.Map.GetBoundingBox();
+                BoundingBox mapBounds = rc.Map.GetBoundingBox();
 
                 if (RenderRoadNetwork)
                 {
@@ -244,7 +244,7 @@ namespace zalnetec.awm.Maps.Rendering
                         bool linkPassesThroughBoundingBox = false;
                         foreach (var latLon in positions)
                         {
-                            if (bbStation.Contains(latLon))
+                            if (mapBounds.Contains(latLon))
                             {
                                 linkPassesThroughBoundingBox = true;
                                 break;
@@ -389,7 +389,7 @@ namespace zalnetec.awm.Maps.Rendering
                 #endregion
             }
             // The elapsed time is measured but not used.
-            begin.Stop();
+            stopwatch.Stop();
         }
 
         private void DoRenderCollectionsPerYear(Graphics graphics, CollectionPoint cp, Point p, zalnetec.awm.Planning.Clustering.Cluster currentCluster, int offset)
