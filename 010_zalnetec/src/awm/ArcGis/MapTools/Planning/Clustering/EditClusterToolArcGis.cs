@@ -313,10 +313,10 @@ namespace zalnetec.awm.ArcGis.MapTools.Planning.Clustering
 
 			// With Ctrl+Alt the point is searched in all clusters and removed from every cluster,
 			// not only the selected ones.
-			var clusterPlane = deleteFromAllClusters ? allClusters : SelectedClusters;
+			var searchedClusters = deleteFromAllClusters ? allClusters : SelectedClusters;
 
 			var collectionPoint = ArcGisHelper.GetNearestPoint(p,
-				clusterPlane
+				searchedClusters
 					.SelectMany(x => x.CollectionPoints)
 					.Distinct().ToList(), ClickRadius).Item1;
 
@@ -326,7 +326,7 @@ namespace zalnetec.awm.ArcGis.MapTools.Planning.Clustering
 			{
 				OnSelected(new List<CollectionPoint> { collectionPoint });
 
-				foreach (Cluster cluster in clusterPlane)
+				foreach (Cluster cluster in searchedClusters)
 				{
 					cluster.Remove(collectionPoint);
 				}
