@@ -252,16 +252,16 @@ namespace zalnetec.awm.Waste.CollectionPoints
                 if (currentTour == null)
                     throw new UserErrorException("Bitte wählen Sie eine Tour aus!");
 
-                var sei = new SelectTrackingXUI();
+                var trackingDialog = new SelectTrackingXUI();
                 // Only recordings belonging to the selected tour are offered.
-                sei.ProxyItems = Impl.Instance.Resources.GetTrackingLoadItems().Where(t => t.Tour == currentTour);
+                trackingDialog.ProxyItems = Impl.Instance.Resources.GetTrackingLoadItems().Where(t => t.Tour == currentTour);
 
-                if (sei.ShowDialog() == true)
+                if (trackingDialog.ShowDialog() == true)
                 {
                     // The radius of 100 is wider than the reconstructor's default of 25.
                     var reconstructor = new CollectionPointTourSequenceReconstructor()
                     {
-                        Tracking = sei.GetSelectedItem(),
+                        Tracking = trackingDialog.GetSelectedItem(),
                         SearchRadius = 100,
                         Tour = currentTour,
                         UpdateTourSequences = true,
