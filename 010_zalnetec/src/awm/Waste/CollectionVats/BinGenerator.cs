@@ -68,27 +68,27 @@ namespace zalnetec.awm.Waste.CollectionVats
 
             // Repeats the filtering the generation uses to count usable points. Generation applies
             // the same filters when it selects the points.
-            List<CollectionPoint> CountOfCollectionPoints = Points?.ToList() ?? new List<CollectionPoint>();
+            List<CollectionPoint> usableCollectionPoints = Points?.ToList() ?? new List<CollectionPoint>();
             if (DontGenerateOnAlreadyEquippedPoints == true)
-                CountOfCollectionPoints = CountOfCollectionPoints.Where(p => p.Vats.Any(v => v.Fraction == Fraction) == false).ToList();
+                usableCollectionPoints = usableCollectionPoints.Where(p => p.Vats.Any(v => v.Fraction == Fraction) == false).ToList();
             if(DontGenerateOnCollectionPointsWithBinGroup != null)
-                CountOfCollectionPoints = CountOfCollectionPoints.Where(x => x.Vats.Any(v => v.Group.ToStringIfNotNull().ToLower() == DontGenerateOnCollectionPointsWithBinGroup.ToLower()) == false).ToList();
+                usableCollectionPoints = usableCollectionPoints.Where(x => x.Vats.Any(v => v.Group.ToStringIfNotNull().ToLower() == DontGenerateOnCollectionPointsWithBinGroup.ToLower()) == false).ToList();
 
-            if(VatDepot == null && CountOfCollectionPoints.Count() == 0)
+            if(VatDepot == null && usableCollectionPoints.Count() == 0)
             {
                 throw new ValidationException("Nach Anwendung aller Filter steht keine Sammelstelle zur Verfügung um die Behälter zu verteilen.");
             }
             // Each remaining point gets one bin first, so Count must cover them all.
-            if(EveryCollectionPointNeedsAtLeastOneBin && Count < CountOfCollectionPoints.Count())
+            if(EveryCollectionPointNeedsAtLeastOneBin && Count < usableCollectionPoints.Count())
             {
                 throw new ValidationException("Bei der Option 'Jede Sammelstelle benötigt einen Behälter' muss die Zahl der Behälter mindestens so groß sein, wie die Zahl der durch alle Parameter gefilterten Sammelstellen!");
             }
             // With one bin per point allowed, Count may not exceed the filtered points. Both
             // variants of the equipped flag give the same check.
-            if(DontGenerateOnAlreadyEquippedPoints == true && DontGenerateOnAlreadyDistributedPoints == true && Count > CountOfCollectionPoints.Count())
+            if(DontGenerateOnAlreadyEquippedPoints == true && DontGenerateOnAlreadyDistributedPoints == true && Count > usableCollectionPoints.Count())
                 throw new ValidationException("Für die aktuelle Konfiguration stehen Ihnen nicht genügend Sammelstellen zur Verfügung um die Behälter zu verteilen.");
 
-            if(DontGenerateOnAlreadyEquippedPoints == false && DontGenerateOnAlreadyDistributedPoints == true && Count > CountOfCollectionPoints.Count())
+            if(DontGenerateOnAlreadyEquippedPoints == false && DontGenerateOnAlreadyDistributedPoints == true && Count > usableCollectionPoints.Count())
                 throw new ValidationException("Für die aktuelle Konfiguration stehen Ihnen nicht genügend Sammelstellen zur Verfügung um die Behälter zu verteilen.");
         }
 
