@@ -85,20 +85,20 @@ namespace zalnetec.awm.Database.Brokers
                 }
             }
 
-            List<int> empty = idsUsed.Except(idsFound).ToList();
-            List<Arc> output = new List<Arc>();
-            foreach (int id in empty)
+            List<int> missingIds = idsUsed.Except(idsFound).ToList();
+            List<Arc> missingArcs = new List<Arc>();
+            foreach (int id in missingIds)
             {
                 // An arc used in several sections appears once in the result, because Except
                 // already removed duplicate ids.
                 Arc arc = route.Sections.Select((ArcRouteSection rs) => rs.Arc).FirstOrDefault((Arc a) => ((IdObject)a).Id == id);
                 if (arc != null)
                 {
-                    output.Add(arc);
+                    missingArcs.Add(arc);
                 }
             }
 
-            return output;
+            return missingArcs;
         }
 
         /// <summary>
