@@ -470,14 +470,14 @@ namespace zalnetec.awm.Waste.CollectionPoints
             try
             {
                 // häufigstes Volumen der vorhandenen Behälter ermitteln
-                var largestVat = SelectedObject.Vats.GroupBy(v => v.Volume)
+                var mostCommonVolume = SelectedObject.Vats.GroupBy(v => v.Volume)
                                     .OrderByDescending(g => g.Count())
                                     .Select(g => g.Key)
                                     .FirstOrDefault();
 
 
                 var newVat = CollectionVatHelper.Create();
-                newVat.Volume = largestVat;
+                newVat.Volume = mostCommonVolume;
                 var vatUI = new CollectionVatXUI();
                 vatUI.Initialize();
                 vatUI.SelectedObject = newVat;
