@@ -110,10 +110,10 @@ namespace zalnetec.awm.ArcGis.MapTools.Transport.PointRoutes
         /// <param name="p"></param>
         protected override void CreateImplementation(MapPoint p)
         {
-            // The nearest segment is built from consecutive candidate points; arc.Item2 is its
+            // The nearest segment is built from consecutive candidate points; segment.Item2 is its
             // second end, so the new point goes between the two ends.
-            var (arc, p1) = ArcGisHelper.GetNearestSegmentFromPoints(p, Candidates, out var distance);
-            if (p1 == null || arc.Item1 == null || arc.Item2 == null)
+            var (segment, insertPoint) = ArcGisHelper.GetNearestSegmentFromPoints(p, Candidates, out var distance);
+            if (insertPoint == null || segment.Item1 == null || segment.Item2 == null)
             {
                 OnError("Es wurde kein Segment gefunden, in dem ein neuer Punkt erstellt werden kann!");
                 return;
@@ -127,14 +127,14 @@ namespace zalnetec.awm.ArcGis.MapTools.Transport.PointRoutes
                 return;
             }
 
-            var p0new = new PointRoutePoint { Position = new PointObject(p1).Position };
+            var newPoint = new PointRoutePoint { Position = new PointObject(insertPoint).Position };
 
             // Inserting at the index of the segment's second point shifts that point back by one,
             // so the new point lands between Item1 and Item2.
-            var index = Candidates.IndexOf(arc.Item2);
-            Candidates.Insert(index, p0new);
+            var index = Candidates.IndexOf(segment.Item2);
+            Candidates.Insert(index, newPoint);
 
-            OnCreated(p0new);
+            OnCreated(newPoint);
         }
 
         /// <summary>
