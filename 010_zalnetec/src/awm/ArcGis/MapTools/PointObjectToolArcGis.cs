@@ -412,12 +412,12 @@ namespace zalnetec.awm.ArcGis.MapTools
 
         protected virtual void AddImplementation(MapPoint p)
         {
-            var p1 = Activator.CreateInstance<T>();
+            var obj = Activator.CreateInstance<T>();
             // The position comes from PointObject's own MapPoint conversion, as in
             // CreateImplementation.
-            p1.Position = new PointObject(p).Position;
-            Candidates.Add(p1);
-            OnAdded(p1);
+            obj.Position = new PointObject(p).Position;
+            Candidates.Add(obj);
+            OnAdded(obj);
         }
         
         protected void OnRemoved(T item)
