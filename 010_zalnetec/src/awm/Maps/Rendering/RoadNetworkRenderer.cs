@@ -57,16 +57,16 @@ namespace zalnetec.awm.Maps.Rendering
             }
         }
 
-        Zennetia.SyraLor.RenderContext converter2;
+        Zennetia.SyraLor.RenderContext renderContext;
 
         private void ConvertCoordinate(out int x, out int y, LatLon coordinate)
         {
-            converter2.Map.LatLontoXY(out x, out y, coordinate);
+            renderContext.Map.LatLontoXY(out x, out y, coordinate);
         }
 
         private System.Drawing.Point[] ConvertCoordinates(IReadOnlyCollection<LatLon> coordinates)
         {
-            return SyralorHelper.Convert(converter2.Map, coordinates);
+            return SyralorHelper.Convert(renderContext.Map, coordinates);
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace zalnetec.awm.Maps.Rendering
             {
                 // The render context is stored because the conversion helpers read the map from
                 // this field rather than from a parameter.
-                this.converter2 = rc;
+                this.renderContext = rc;
                 Render(graph, g);
             }
 
@@ -102,7 +102,7 @@ namespace zalnetec.awm.Maps.Rendering
             // Vorhaltung der schon gezeichneten Intersections, um Untersection-Wiederholungen um ein Vielfaches zu reduzieren
             var doneIntersections = new HashSet<Intersection>();
 
-            BoundingBox boundingbox = converter2.Map.GetBoundingBox();
+            BoundingBox boundingbox = renderContext.Map.GetBoundingBox();
 
             //Nochmalige Kopie erstellt, da sonst bei oft rerendern ständig graph.Arcs beschädigt wurde.
             foreach (Arc arc in graph.ToList())
@@ -127,7 +127,7 @@ namespace zalnetec.awm.Maps.Rendering
 
                     // Zoom is halved and truncated, for example Zoom 45 gives intStep 22. That
                     // value both thins the nodes and, above 20, hides arcs shorter than 100 m.
-                    intStep = (int)(converter2.Map.Zoom / 2.0);
+                    intStep = (int)(renderContext.Map.Zoom / 2.0);
 
                     // kurze Strecken (< 100 m) werden bei hohem Zoom nicht gezeichnet.
                     if (intStep > 20)
@@ -139,7 +139,7 @@ namespace zalnetec.awm.Maps.Rendering
                     }
 
                     IList<Node> nodes2 = arc.GetAllNodes(true).FilterByDensity(intStep);
-                    Point[] points = SyralorHelper.Convert(converter2.Map, nodes2.GetCoordinates());
+                    Point[] points = SyralorHelper.Convert(renderContext.Map, nodes2.GetCoordinates());
 
                     if (points.Length > 0 &&
                         roadNetworkConfig.LineThickness > 0)
@@ -223,11 +223,11 @@ namespace zalnetec.awm.Maps.Rendering
                     // of its arcs is reached in this pass.
                     if (!doneIntersections.Contains(arc.Begin))
                     {
-                        intersectionRenderer.Render(arc.Begin, g, converter2);
+                        intersectionRenderer.Render(arc.Begin, g, renderContext);
                     }
                     if (!doneIntersections.Contains(arc.End))
                     {
-                        intersectionRenderer.Render(arc.End, g, converter2);
+                        intersectionRenderer.Render(arc.End, g, renderContext);
                     }
 
                     // Both ends are recorded after rendering, so later arcs skip them. The set is
@@ -242,7 +242,7 @@ namespace zalnetec.awm.Maps.Rendering
                         foreach (Node node in graph.GetAllNodes(true).Where(n => n.HasComment))
                         {
                             g.DrawString(node.Comment, System.Drawing.SystemFonts.DefaultFont, System.Drawing.Brushes.Black
-                                , SyralorHelper.ConvertF(converter2.Map, node.Position, PrisatraLibraryConfiguration.Instance.ArcRoutes[PointBaseType.KOMMENTAR].Size, 0));
+                                , SyralorHelper.ConvertF(renderContext.Map, node.Position, PrisatraLibraryConfiguration.Instance.ArcRoutes[PointBaseType.KOMMENTAR].Size, 0));
                         }
                     }
                 }
@@ -301,10 +301,10 @@ namespace zalnetec.awm.Maps.Rendering
                 {
                     while (latlongridtmp.Lat >= bb.BottomLeft.Lat)
                     {
-                        System.Drawing.Point pt = SyralorHelper.Convert(converter2.Map, latlongridtmp, 0, 0);
+                        System.Drawing.Point pt = SyralorHelper.Convert(renderContext.Map, latlongridtmp, 0, 0);
                         // The cell size in pixels depends on the current map zoom, so a cell
                         // always matches RasterSize metres on screen.
-                        double dbgridsizepx = SyralorHelper.ConvertToPixel(converter2.Map, graph.RasterSize, DistanceUnit.Meters);
+                        double dbgridsizepx = SyralorHelper.ConvertToPixel(renderContext.Map, graph.RasterSize, DistanceUnit.Meters);
                         g.DrawRectangle(gridPen, (float)pt.X, (float)pt.Y, (float)dbgridsizepx, (float)dbgridsizepx);
 
                         string butxt = String.Format("{0} {1}", rownum, colnum);
