@@ -138,8 +138,8 @@ namespace zalnetec.awm.Maps.Rendering
                             continue;
                     }
 
-                    IList<Node> nodes2 = arc.GetAllNodes(true).FilterByDensity(intStep);
-                    Point[] points = SyralorHelper.Convert(renderContext.Map, nodes2.GetCoordinates());
+                    IList<Node> filteredNodes = arc.GetAllNodes(true).FilterByDensity(intStep);
+                    Point[] points = SyralorHelper.Convert(renderContext.Map, filteredNodes.GetCoordinates());
 
                     if (points.Length > 0 &&
                         roadNetworkConfig.LineThickness > 0)
@@ -208,12 +208,12 @@ namespace zalnetec.awm.Maps.Rendering
 
                     // points is indexed by node position, because it was converted from the same
                     // filtered node list.
-                    for (int i = 0; i < nodes2.Count; i++)
+                    for (int i = 0; i < filteredNodes.Count; i++)
                     {
                         var point = points[i];
 
                         // A node with a comment gets the info icon instead of a waypoint dot.
-                        if (!String.IsNullOrEmpty(nodes2[i].Comment))
+                        if (!String.IsNullOrEmpty(filteredNodes[i].Comment))
                             IconRenderer.DrawInfo(point.X, point.Y, g);
                         else
                             if (waypointBrush != null) DrawPoint(point.X, point.Y, System.Drawing.Brushes.Black, size, g);
