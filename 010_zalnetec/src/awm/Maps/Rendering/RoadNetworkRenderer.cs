@@ -263,7 +263,7 @@ namespace zalnetec.awm.Maps.Rendering
                 System.Diagnostics.Stopwatch stopwatchr = System.Diagnostics.Stopwatch.StartNew();
 
                 Pen gridPen = new System.Drawing.Pen(new System.Drawing.SolidBrush(Color.FromArgb(50, Color.Black)), 2);
-                Brush gridFont = new System.Drawing.SolidBrush(Color.FromArgb(150, Color.Black));
+                Brush gridTextBrush = new System.Drawing.SolidBrush(Color.FromArgb(150, Color.Black));
                 BoundingBox bb = graph.GetBoundingBox();
                 // The raster starts at the top-left corner of the centre cell: half a cell west,
                 // then half a cell north of RasterCenter.
@@ -308,7 +308,7 @@ namespace zalnetec.awm.Maps.Rendering
                         g.DrawRectangle(gridPen, (float)pt.X, (float)pt.Y, (float)dbgridsizepx, (float)dbgridsizepx);
 
                         string butxt = String.Format("{0} {1}", rownum, colnum);
-                        g.DrawString(butxt, System.Drawing.SystemFonts.DefaultFont, gridFont, (float)(pt.X + 10), (float)(pt.Y + 10));
+                        g.DrawString(butxt, System.Drawing.SystemFonts.DefaultFont, gridTextBrush, (float)(pt.X + 10), (float)(pt.Y + 10));
                         colnum++;
                         latlongridtmp = MathUtil.MoveAhead(latlongridtmp, 180, graph.RasterSize, DistanceUnit.Meters);
                     }
