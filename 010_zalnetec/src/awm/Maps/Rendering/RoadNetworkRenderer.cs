@@ -260,7 +260,7 @@ namespace zalnetec.awm.Maps.Rendering
                 if (!graph.RasterCenter.IsReallyValid() || graph.RasterSize <= 0)
                     return;
 
-                System.Diagnostics.Stopwatch stopwatchr = System.Diagnostics.Stopwatch.StartNew();
+                System.Diagnostics.Stopwatch rasterStopwatch = System.Diagnostics.Stopwatch.StartNew();
 
                 Pen gridPen = new System.Drawing.Pen(new System.Drawing.SolidBrush(Color.FromArgb(50, Color.Black)), 2);
                 Brush gridTextBrush = new System.Drawing.SolidBrush(Color.FromArgb(150, Color.Black));
@@ -273,7 +273,7 @@ namespace zalnetec.awm.Maps.Rendering
                 latlongridtmp = MathUtil.MoveAhead(latlongridtmp, 270, graph.RasterSize / 2, DistanceUnit.Meters);
                 latlongridtmp = MathUtil.MoveAhead(latlongridtmp, 0, graph.RasterSize / 2, DistanceUnit.Meters);
 
-                int rownum = 0; int colnum = 0; int colnum2;
+                int rownum = 0; int colnum = 0; int topColnum;
                 // This steps north one cell at a time until it passes the top of the network's
                 // bounding box. Each step lowers colnum, so cells above the centre get negative
                 // numbers.
@@ -293,7 +293,7 @@ namespace zalnetec.awm.Maps.Rendering
                 // The northern latitude and starting colnum are kept so that each new column
                 // starts again from the top.
                 LatLon latlonrow = latlongridtmp;
-                colnum2 = colnum;
+                topColnum = colnum;
 
                 // Columns advance east until the right edge is passed. Within each column, cells
                 // go south until they pass the bottom edge.
@@ -307,8 +307,8 @@ namespace zalnetec.awm.Maps.Rendering
                         double dbgridsizepx = SyralorHelper.ConvertToPixel(renderContext.Map, graph.RasterSize, DistanceUnit.Meters);
                         g.DrawRectangle(gridPen, (float)pt.X, (float)pt.Y, (float)dbgridsizepx, (float)dbgridsizepx);
 
-                        string butxt = String.Format("{0} {1}", rownum, colnum);
-                        g.DrawString(butxt, System.Drawing.SystemFonts.DefaultFont, gridTextBrush, (float)(pt.X + 10), (float)(pt.Y + 10));
+                        string cellLabel = String.Format("{0} {1}", rownum, colnum);
+                        g.DrawString(cellLabel, System.Drawing.SystemFonts.DefaultFont, gridTextBrush, (float)(pt.X + 10), (float)(pt.Y + 10));
                         colnum++;
                         latlongridtmp = MathUtil.MoveAhead(latlongridtmp, 180, graph.RasterSize, DistanceUnit.Meters);
                     }
@@ -317,9 +317,9 @@ namespace zalnetec.awm.Maps.Rendering
                     latlongridtmp.Lat = latlonrow.Lat;
                     latlongridtmp = MathUtil.MoveAhead(latlongridtmp, 90, graph.RasterSize, DistanceUnit.Meters);
                     rownum++;
-                    colnum = colnum2;
+                    colnum = topColnum;
                 }
-                stopwatchr.Stop();
+                rasterStopwatch.Stop();
             }
         }
 
