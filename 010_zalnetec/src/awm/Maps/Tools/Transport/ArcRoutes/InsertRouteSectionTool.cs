@@ -61,21 +61,21 @@ namespace zalnetec.awm.Maps.Tools.Transport.ArcRoutes
                 var lines = GetLinesInRange(c, ClickRadius);
                 if (lines.Count > 0)
                 {
-                    List<Arc> lines2 = new List<Arc>();
+                    List<Arc> connectingLines = new List<Arc>();
                     foreach (var l in lines)
                     {
                         Intersection start = CurrentSection.Arc.End;
                         if (l.Begin == start)
-                            lines2.Add(l);
+                            connectingLines.Add(l);
                     }
 
                     // Among the connecting arcs already found within the click radius, this picks
                     // the closest one, with no further distance limit.
-                    Arc l3 = c.GetNearestArc(lines2, double.MaxValue);
-                    if (l3 != null)
+                    Arc nearestLine = c.GetNearestArc(connectingLines, double.MaxValue);
+                    if (nearestLine != null)
                     {
                         ArcRouteSection section = new ArcRouteSection();
-                        section.Arc = l3;
+                        section.Arc = nearestLine;
                         section.Demand = demand;
                         OnSectionCreated(section);
                         return;
