@@ -78,9 +78,9 @@ namespace zalnetec.awm.Maps.Tools.Transport
                     // A radius of 0 collects the points that lie exactly on the nearest one, for
                     // example repeated recordings at a stop. Two or more such points let the user
                     // choose, and nothing is selected.
-                    IReadOnlyCollection<T> p2 = nearest.Position.GetPointNeighbours(result, 0);
-                    if (p2.Count > 1)
-                        RaiseGotMultipleSelectCandidates(p2);
+                    IReadOnlyCollection<T> pointsAtNearest = nearest.Position.GetPointNeighbours(result, 0);
+                    if (pointsAtNearest.Count > 1)
+                        RaiseGotMultipleSelectCandidates(pointsAtNearest);
                     else
                     {
                         SelectedObject = nearest;
