@@ -67,11 +67,8 @@ namespace zalnetec.awm.Maps.Tools
 
         private string GetDistanceString()
         {
-            var l = this.begin;
-            var l1 = this.end;
-
             // Quick distance, rounded to whole meters before the unit is chosen.
-            double d = l.QuickDistanceTo(l1, DistanceUnit.Meters);
+            double d = this.begin.QuickDistanceTo(this.end, DistanceUnit.Meters);
             d = Math.Round(d, 0);
 
             // Only values above 1000 m switch to km. For example, 1234 m shows as 1.23 km with the
