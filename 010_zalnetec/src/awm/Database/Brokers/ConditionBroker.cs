@@ -37,22 +37,22 @@ namespace zalnetec.awm.Database.Brokers
             };
 
             // Load Values for Condition
-            IDbCommand commandf = connection.CreateCommand();
+            IDbCommand valuesCmd = connection.CreateCommand();
             // The id is bound as a parameter. Only the table and column names pass through
             // string.Format.
-            commandf.CommandText = string.Format("SELECT * FROM {0} WHERE {1} = @id_condition", "condition_value", "id_condition");
-            IDbDataParameter idParam = commandf.CreateParameter();
+            valuesCmd.CommandText = string.Format("SELECT * FROM {0} WHERE {1} = @id_condition", "condition_value", "id_condition");
+            IDbDataParameter idParam = valuesCmd.CreateParameter();
             idParam.ParameterName = "@id_condition";
             idParam.Value = condition.Id;
-            commandf.Parameters.Add(idParam);
+            valuesCmd.Parameters.Add(idParam);
             // The cast requires the connection to be a MySQL connection.
-            var adapterf = new MySqlDataAdapter((MySqlCommand)commandf);
-            DataSet dsf = new DataSet();
-            adapterf.Fill(dsf);
+            var valuesAdapter = new MySqlDataAdapter((MySqlCommand)valuesCmd);
+            DataSet valuesDataSet = new DataSet();
+            valuesAdapter.Fill(valuesDataSet);
 
-            foreach (DataRow row2 in dsf.Tables[0].Rows)
+            foreach (DataRow valueRow in valuesDataSet.Tables[0].Rows)
             {
-                ConditionValue conditionValue = ConditionValueBroker.FillConditionValue(row2, connection, facade);
+                ConditionValue conditionValue = ConditionValueBroker.FillConditionValue(valueRow, connection, facade);
 
                 // The back-reference is set here because FillConditionValue leaves it empty.
                 // ConditionValueBroker.GetParameters takes id_condition from it.
