@@ -238,10 +238,10 @@ namespace zalnetec.awm.Database.Brokers
                     int prpId = row.GetInt("prp_id");
                     if (prpId != lastPrpId)
                     {
-                        var pprr = prpBroker.FillPointRoutePointObject(row, connection);
-                        pprr.Id = prpId;
-                        pr.Add(pprr);
-                        prpList[pprr.Id] = pprr;
+                        var routePoint = prpBroker.FillPointRoutePointObject(row, connection);
+                        routePoint.Id = prpId;
+                        pr.Add(routePoint);
+                        prpList[routePoint.Id] = routePoint;
                     }
 
                     if (!row["cp_id"].Equals(DBNull.Value))
