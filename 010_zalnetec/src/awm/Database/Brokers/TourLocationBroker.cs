@@ -109,11 +109,11 @@ namespace zalnetec.awm.Database.Brokers
             if (!row["region"].Equals(DBNull.Value))
             {
                 // The region takes the stop's name, so Name must be set before this point.
-                var regio = new GeographicRegion();
-                regio.Name = item.Name;
-                regio.Add(
+                var region = new GeographicRegion();
+                region.Name = item.Name;
+                region.Add(
                     JsonConvert.DeserializeObject<List<LatLon>>(Encoding.UTF8.GetString((byte[]) row["region"])));
-                item.Region = regio;
+                item.Region = region;
             }
 
             return item;
