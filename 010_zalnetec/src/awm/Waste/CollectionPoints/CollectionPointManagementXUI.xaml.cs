@@ -106,8 +106,8 @@ namespace zalnetec.awm.Waste.CollectionPoints
                 CollectionPointType_ItemPropertyChanged;
             Impl.Instance.Resources.GetILayer<zalnetec.awm.Waste.Management.BinType>().ItemPropertyChanged += BinType_ItemPropertyChanged;
 
-            var tstmp1 = this.Resources[("SpecialFunctionsMenu")];
-            var tstmp2 = this.Resources[("CollectionPointImportMenu")];
+            var specialFunctionsMenu = this.Resources[("SpecialFunctionsMenu")];
+            var importMenu = this.Resources[("CollectionPointImportMenu")];
 
             UacVisualHelper.SetVisibility(buttonNew, Impl.Instance.IsUacAllowed("CollectionPoints.Create"));
             // Saving needs both the collection point right and the bins right, because a save can
