@@ -123,7 +123,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
 						// touching the region's bounding box are walked.
 						if (box.Intersects(Region.GetBoundingBox()))
 						{
-							int l = 0;
+							int processedStreets = 0;
 							foreach (Street s in streets)
 							{
 								foreach (string streetName in s.Name)
@@ -182,8 +182,8 @@ namespace zalnetec.awm.Waste.CollectionPoints
 										}
 									}
 								}
-								l++;
-								OnProgressChanged(l, streets.Length, true);
+								processedStreets++;
+								OnProgressChanged(processedStreets, streets.Length, true);
 							}
 						}
 					}

@@ -401,19 +401,19 @@ namespace zalnetec.awm.Waste.CollectionPoints
             try
             {
                 // Each selected point is sent to the server one at a time, and the call blocks the
-                // UI thread. d counts the points whose save returned false.
+                // UI thread. failedCount counts the points whose save returned false.
                 ZalnetecGeoCodingService zalnetecGeocoding = new ZalnetecGeoCodingService(100d);
-                int d = 0;
+                int failedCount = 0;
                 foreach (CollectionPoint collectionPoint in listCollectionPoints.SelectedItems)
                 {
                     if (!zalnetecGeocoding.SaveGeocodedAddress(collectionPoint.Address, collectionPoint.Position))
-                        d++;
+                        failedCount++;
                 }
 
-                // With nothing selected d stays 0 and the success message is shown anyway.
-                if (d > 0)
+                // With nothing selected failedCount stays 0 and the success message is shown anyway.
+                if (failedCount > 0)
                 {
-                    MessageBox.Show(string.Format("{0} Adressen konnten nicht aktualisiert werden. Beachten Sie, dass Adressen mit ungültigen Positionen nicht verarbeitet werden können!", d), "Probleme", MessageBoxButton.OK, MessageBoxImage.Information);
+                    MessageBox.Show(string.Format("{0} Adressen konnten nicht aktualisiert werden. Beachten Sie, dass Adressen mit ungültigen Positionen nicht verarbeitet werden können!", failedCount), "Probleme", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
                 else
                 {

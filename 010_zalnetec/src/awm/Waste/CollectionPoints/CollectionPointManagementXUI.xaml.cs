@@ -2258,7 +2258,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
                 List<CollectionPoint> newPoints = new List<CollectionPoint>();
 
                 Microsoft.Win32.OpenFileDialog ofd = new Microsoft.Win32.OpenFileDialog();
-                int c = 0;
+                int matchedCount = 0;
                 if (ofd.ShowDialog() == true)
                 {
                     var serializer = new DataTableExcelSerializer();
@@ -2289,7 +2289,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
                         }
                         else
                         {
-                            c++;
+                            matchedCount++;
                         }
 
                         // Matched and new points both get the tour named in the row.
