@@ -349,9 +349,8 @@ namespace zalnetec.awm.ArcGis
         {
             // Flat-earth approximation on the WGS84 equatorial radius, meant for small offsets. X
             // uses the new Y's cosine, so it grows without bound near ±90°.
-            int r_major = 6378137;
-            double y = location.Y + (distanceY / r_major) * 180 / Math.PI;
-            double x = location.X + (distanceX / (r_major * Math.Cos(y * Math.PI / 180))) * 180 / Math.PI;
+            double y = location.Y + (distanceY / Zalnetec.Library.Constants.EARTH_RADIUS) * 180 / Math.PI;
+            double x = location.X + (distanceX / (Zalnetec.Library.Constants.EARTH_RADIUS * Math.Cos(y * Math.PI / 180))) * 180 / Math.PI;
 
             return new MapPoint(x, y);
         }
