@@ -15,7 +15,7 @@ namespace zalnetec.awm.Configuration
             : base()
         {
             // All three entries share the same user name and port and differ only in host.
-            OptimizationServerAccess s1 = new OptimizationServerAccess()
+            OptimizationServerAccess cplexServer = new OptimizationServerAccess()
             {
                 Hostname = "cplex.example",
                 Username = "optimizer",
@@ -23,7 +23,7 @@ namespace zalnetec.awm.Configuration
                 Port=9001,
             };
 
-            OptimizationServerAccess s2 = new OptimizationServerAccess()
+            OptimizationServerAccess localhostServer = new OptimizationServerAccess()
             {
                 Hostname = "localhost",
                 Username = "optimizer",
@@ -31,7 +31,7 @@ namespace zalnetec.awm.Configuration
                 Port=9001,
             };
 
-            OptimizationServerAccess s3 = new OptimizationServerAccess()
+            OptimizationServerAccess internalServer = new OptimizationServerAccess()
             {
                 Hostname = "optimizer-intern.example",
                 Username = "optimizer",
@@ -40,10 +40,10 @@ namespace zalnetec.awm.Configuration
             };
 
             // The order of insertion sets the order the list is read in: the internal host first,
-            // then the first host, then localhost.
-            servers.Add(s3);
-            servers.Add(s1);            
-            servers.Add(s2);        
+            // then the cplex host, then localhost.
+            servers.Add(internalServer);
+            servers.Add(cplexServer);            
+            servers.Add(localhostServer);        
         }
 
 		/// <summary>
