@@ -102,12 +102,12 @@ namespace zalnetec.awm.Data.Calendar {
             // A weekInterval of zero or below never advances the date and loops forever.
             while (date <= end)
             {
-                DateTime tmp = date.Date;
+                DateTime dateToAdd = date.Date;
                 // Exceptions replace a generated date but do not move the series; the next date
                 // still follows the original schedule.
-                if (exceptions.ContainsKey(tmp))
-                    tmp = exceptions[tmp];
-                ret.Add(tmp);
+                if (exceptions.ContainsKey(dateToAdd))
+                    dateToAdd = exceptions[dateToAdd];
+                ret.Add(dateToAdd);
                 date = date.AddDays(7*weekInterval);
             }
 
