@@ -141,24 +141,24 @@ namespace zalnetec.awm.Maps.Rendering
             Pen pen = new Pen(this.GetRenderColor(point), 2f);
             // Alpha 100 of 255 is used for region fill, alpha 30 for the radius disc, so the map
             // stays visible underneath.
-            Color color2 = Color.FromArgb(100, color);
-            Color color3 = Color.FromArgb(30, color);
-            Brush brush3 = new SolidBrush(color3);
+            Color regionColor = Color.FromArgb(100, color);
+            Color radiusColor = Color.FromArgb(30, color);
+            Brush radiusBrush = new SolidBrush(radiusColor);
 
             if (this.RenderRadius && point.Radius > 0)
             {
                 // Converts the radius from meters to pixels, e.g. 50 m at 2.5 m per pixel gives a
                 // 20 pixel radius and a 40 pixel wide circle.
-                double num = point.Radius / rc.Map.PixelSizeMeters;
-                graphics.DrawEllipse(pen, (float)(x - num), (float)(y - num), (float)(num * 2.0), (float)(num * 2.0));
-                graphics.FillEllipse(brush3, (float)(x - num), (float)(y - num), (float)(num * 2.0), (float)(num * 2.0));
+                double radiusInPixels = point.Radius / rc.Map.PixelSizeMeters;
+                graphics.DrawEllipse(pen, (float)(x - radiusInPixels), (float)(y - radiusInPixels), (float)(radiusInPixels * 2.0), (float)(radiusInPixels * 2.0));
+                graphics.FillEllipse(radiusBrush, (float)(x - radiusInPixels), (float)(y - radiusInPixels), (float)(radiusInPixels * 2.0), (float)(radiusInPixels * 2.0));
             }
 
             if (this.RenderRegions && point.Region != null)
             {
                 // Overwrites the region's own color with the translucent type color each time the
                 // point is drawn.
-                point.Region.Color = color2;
+                point.Region.Color = regionColor;
                 this.regionRenderer.Render(point.Region, graphics, rc);
             }
 
@@ -166,11 +166,11 @@ namespace zalnetec.awm.Maps.Rendering
             // point to it plus a dot centered on it.
             if (this.RenderPickupPoints && point.PickupPoint.IsReallyValid())
             {
-                int x2;
-                int y2 = 0;
-                rc.Map.LatLontoXY(out x2, out y2, point.PickupPoint);
-                graphics.DrawLine(this.pickupPointLinePen, x, y, x2, y2);
-                graphics.FillEllipse(PrisatraLibraryConfiguration.Instance.CollectionPoints.PickupPointRendering.Brush, (int)(x2 - PrisatraLibraryConfiguration.Instance.CollectionPoints.PickupPointRendering.Size / 2.0), (int)(y2 - PrisatraLibraryConfiguration.Instance.CollectionPoints.PickupPointRendering.Size / 2.0), PrisatraLibraryConfiguration.Instance.CollectionPoints.PickupPointRendering.Size, PrisatraLibraryConfiguration.Instance.CollectionPoints.PickupPointRendering.Size);
+                int pickupX;
+                int pickupY = 0;
+                rc.Map.LatLontoXY(out pickupX, out pickupY, point.PickupPoint);
+                graphics.DrawLine(this.pickupPointLinePen, x, y, pickupX, pickupY);
+                graphics.FillEllipse(PrisatraLibraryConfiguration.Instance.CollectionPoints.PickupPointRendering.Brush, (int)(pickupX - PrisatraLibraryConfiguration.Instance.CollectionPoints.PickupPointRendering.Size / 2.0), (int)(pickupY - PrisatraLibraryConfiguration.Instance.CollectionPoints.PickupPointRendering.Size / 2.0), PrisatraLibraryConfiguration.Instance.CollectionPoints.PickupPointRendering.Size, PrisatraLibraryConfiguration.Instance.CollectionPoints.PickupPointRendering.Size);
             }
 
             // The symbol is drawn after radius, region and pickup line so it stays on top of them.
@@ -213,11 +213,11 @@ namespace zalnetec.awm.Maps.Rendering
                 // The arrow length is fixed at 10 pixels on screen, since the distance in meters
                 // scales with the current pixel size.
                 LatLon p = MathUtil.MoveAhead(renderPosition, point.Heading, rc.Map.PixelSizeMeters * 10.0, DistanceUnit.Meters);
-                int x3 = 0;
-                int y3 = 0;
-                rc.Map.LatLontoXY(out x3, out y3, p);
+                int headingX = 0;
+                int headingY = 0;
+                rc.Map.LatLontoXY(out headingX, out headingY, p);
                 // The arrow starts size pixels above the point so it does not cover the symbol.
-                graphics.DrawLine(headingPen, x - headingXshift, y - size, x3 - headingXshift, y3 - size);
+                graphics.DrawLine(headingPen, x - headingXshift, y - size, headingX - headingXshift, headingY - size);
             }
 
         }
@@ -364,9 +364,9 @@ namespace zalnetec.awm.Maps.Rendering
         private void DrawText(int x, int y, CollectionPoint point, string text, Graphics graphics, RenderContext rc)
         {
             int size = this.GetRenderSize(point);
-            int num = (int)(size / 2.0);
-            int num2 = (int)graphics.MeasureString(text, this.font).Width;
-            graphics.DrawString(text, this.font, Brushes.Gray, (float)(x - num2 - num), (float)(y - size));
+            int halfSize = (int)(size / 2.0);
+            int textWidth = (int)graphics.MeasureString(text, this.font).Width;
+            graphics.DrawString(text, this.font, Brushes.Gray, (float)(x - textWidth - halfSize), (float)(y - size));
         }
 
         /// <summary>
