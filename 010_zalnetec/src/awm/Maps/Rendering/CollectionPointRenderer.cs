@@ -253,37 +253,37 @@ namespace zalnetec.awm.Maps.Rendering
                     }
                 case CollectionPointTypeIcon.Triangle:
                     {
-                        Point point2 = new Point((int)(x - size / 2.0), (int)(y + size / 2.0));
-                        Point point3 = new Point((int)(x + size / 2.0), (int)(y + size / 2.0));
-                        Point point4 = new Point(x, (int)(y - size / 2.0));
+                        Point bottomLeft = new Point((int)(x - size / 2.0), (int)(y + size / 2.0));
+                        Point bottomRight = new Point((int)(x + size / 2.0), (int)(y + size / 2.0));
+                        Point top = new Point(x, (int)(y - size / 2.0));
                         GraphicsPath path = new GraphicsPath();
-                        path.AddLine(point2, point3);
-                        path.AddLine(point3, point4);
-                        path.AddLine(point2, point4);
+                        path.AddLine(bottomLeft, bottomRight);
+                        path.AddLine(bottomRight, top);
+                        path.AddLine(bottomLeft, top);
                         graphics.DrawPath(pen, path);
                         break;
                     }
                 case CollectionPointTypeIcon.TriangleFilled:
                     {
-                        Point point5 = new Point((int)(x - size / 2.0), (int)(y + size / 2.0));
-                        Point point6 = new Point((int)(x + size / 2.0), (int)(y + size / 2.0));
-                        Point point7 = new Point(x, (int)(y - size / 2.0));
-                        GraphicsPath path2 = new GraphicsPath();
-                        path2.AddLine(point5, point6);
-                        path2.AddLine(point6, point7);
-                        path2.AddLine(point5, point7);
+                        Point bottomLeft = new Point((int)(x - size / 2.0), (int)(y + size / 2.0));
+                        Point bottomRight = new Point((int)(x + size / 2.0), (int)(y + size / 2.0));
+                        Point top = new Point(x, (int)(y - size / 2.0));
+                        GraphicsPath path = new GraphicsPath();
+                        path.AddLine(bottomLeft, bottomRight);
+                        path.AddLine(bottomRight, top);
+                        path.AddLine(bottomLeft, top);
                         // Filled shapes use the pen's brush, which carries the type color.
-                        graphics.FillPath(pen.Brush, path2);
+                        graphics.FillPath(pen.Brush, path);
                         break;
                     }
                 case CollectionPointTypeIcon.Cross:
                     {
-                        Point point8 = new Point((int)(x - size / 2.0), (int)(y - size / 2.0));
-                        Point point9 = new Point((int)(x + size / 2.0), (int)(y + size / 2.0));
-                        Point point10 = new Point((int)(x - size / 2.0), (int)(y + size / 2.0));
-                        Point point11 = new Point((int)(x + size / 2.0), (int)(y - size / 2.0));
-                        graphics.DrawLine(pen, point8, point9);
-                        graphics.DrawLine(pen, point10, point11);
+                        Point topLeft = new Point((int)(x - size / 2.0), (int)(y - size / 2.0));
+                        Point bottomRight = new Point((int)(x + size / 2.0), (int)(y + size / 2.0));
+                        Point bottomLeft = new Point((int)(x - size / 2.0), (int)(y + size / 2.0));
+                        Point topRight = new Point((int)(x + size / 2.0), (int)(y - size / 2.0));
+                        graphics.DrawLine(pen, topLeft, bottomRight);
+                        graphics.DrawLine(pen, bottomLeft, topRight);
                         break;
                     }
                 case CollectionPointTypeIcon.Ring:
@@ -293,30 +293,30 @@ namespace zalnetec.awm.Maps.Rendering
                     }
                 case CollectionPointTypeIcon.Chequer:
                     {
-                        Point point12 = new Point((int)(x - size / 2.0), (y));
-                        Point point13 = new Point((int)(x + size / 2.0), y);
-                        Point point14 = new Point(x, (int)(y - size / 2.0));
-                        Point point15 = new Point(x, (int)(y + size / 2.0));
-                        GraphicsPath path3 = new GraphicsPath();
-                        path3.AddLine(point12, point14);
-                        path3.AddLine(point14, point13);
-                        path3.AddLine(point13, point15);
-                        path3.AddLine(point15, point12);
-                        graphics.DrawPath(pen, path3);
+                        Point left = new Point((int)(x - size / 2.0), (y));
+                        Point right = new Point((int)(x + size / 2.0), y);
+                        Point top = new Point(x, (int)(y - size / 2.0));
+                        Point bottom = new Point(x, (int)(y + size / 2.0));
+                        GraphicsPath path = new GraphicsPath();
+                        path.AddLine(left, top);
+                        path.AddLine(top, right);
+                        path.AddLine(right, bottom);
+                        path.AddLine(bottom, left);
+                        graphics.DrawPath(pen, path);
                         break;
                     }
                 case CollectionPointTypeIcon.ChequerFilled:
                     {
-                        Point point12 = new Point((int)(x - size / 2.0), (y));
-                        Point point13 = new Point((int)(x + size / 2.0), y);
-                        Point point14 = new Point(x, (int)(y - size / 2.0));
-                        Point point15 = new Point(x, (int)(y + size / 2.0));
-                        GraphicsPath path3 = new GraphicsPath();
-                        path3.AddLine(point12, point14);
-                        path3.AddLine(point14, point13);
-                        path3.AddLine(point13, point15);
-                        path3.AddLine(point15, point12);
-                        graphics.FillPath(pen.Brush, path3);
+                        Point left = new Point((int)(x - size / 2.0), (y));
+                        Point right = new Point((int)(x + size / 2.0), y);
+                        Point top = new Point(x, (int)(y - size / 2.0));
+                        Point bottom = new Point(x, (int)(y + size / 2.0));
+                        GraphicsPath path = new GraphicsPath();
+                        path.AddLine(left, top);
+                        path.AddLine(top, right);
+                        path.AddLine(right, bottom);
+                        path.AddLine(bottom, left);
+                        graphics.FillPath(pen.Brush, path);
                         break;
                     }
                 case CollectionPointTypeIcon.QuestionMark:
@@ -328,26 +328,26 @@ namespace zalnetec.awm.Maps.Rendering
                     }
                 case CollectionPointTypeIcon.TriangleTop:
                     {
-                        Point point8 = new Point((int)(x - size / 2.0), (int)(y - size / 2.0));
-                        Point point9 = new Point((int)(x + size / 2.0), (int)(y - size / 2.0));
-                        Point point15 = new Point(x, (int)(y + size / 2.0));
+                        Point topLeft = new Point((int)(x - size / 2.0), (int)(y - size / 2.0));
+                        Point topRight = new Point((int)(x + size / 2.0), (int)(y - size / 2.0));
+                        Point bottom = new Point(x, (int)(y + size / 2.0));
                         GraphicsPath path = new GraphicsPath();
-                        path.AddLine(point8, point9);
-                        path.AddLine(point9, point15);
-                        path.AddLine(point8, point15);
+                        path.AddLine(topLeft, topRight);
+                        path.AddLine(topRight, bottom);
+                        path.AddLine(topLeft, bottom);
                         graphics.DrawPath(pen, path);
                         break;
                     }
                 case CollectionPointTypeIcon.TriangleTopFilled:
                     {
-                        Point point8 = new Point((int)(x - size / 2.0), (int)(y - size / 2.0));
-                        Point point9 = new Point((int)(x + size / 2.0), (int)(y - size / 2.0));
-                        Point point15 = new Point(x, (int)(y + size / 2.0));
-                        GraphicsPath path3 = new GraphicsPath();
-                        path3.AddLine(point8, point9);
-                        path3.AddLine(point9, point15);
-                        path3.AddLine(point8, point15);
-                        graphics.FillPath(pen.Brush, path3);
+                        Point topLeft = new Point((int)(x - size / 2.0), (int)(y - size / 2.0));
+                        Point topRight = new Point((int)(x + size / 2.0), (int)(y - size / 2.0));
+                        Point bottom = new Point(x, (int)(y + size / 2.0));
+                        GraphicsPath path = new GraphicsPath();
+                        path.AddLine(topLeft, topRight);
+                        path.AddLine(topRight, bottom);
+                        path.AddLine(topLeft, bottom);
+                        graphics.FillPath(pen.Brush, path);
                         break;
                     }
                 // Any icon value without a case here throws, which stops the whole render of this
