@@ -166,16 +166,16 @@ namespace zalnetec.awm.ArcGis.MapTools.Transport.Trackings
             // after the start.
             if (isStartNearestPoint && distanceEnd > 0)
             {
-                double autRelDistance = distanceStart / (distanceStart + distanceEnd);
-                time = TimeSpan.FromSeconds((item.End.Time - item.Start.Time).TotalSeconds * autRelDistance);
+                double relativeDistance = distanceStart / (distanceStart + distanceEnd);
+                time = TimeSpan.FromSeconds((item.End.Time - item.Start.Time).TotalSeconds * relativeDistance);
             }
             else if (!isStartNearestPoint && distanceStart > 0)
             {
                 // 1 - dEnd/(dStart+dEnd) equals dStart/(dStart+dEnd), so both branches give the
                 // same share. The distance checks stop a division by zero when the point falls on
                 // an endpoint; the time offset then stays zero.
-                double autRelDistance = 1 - (distanceEnd / (distanceStart + distanceEnd));
-                time = TimeSpan.FromSeconds((item.End.Time - item.Start.Time).TotalSeconds * autRelDistance);
+                double relativeDistance = 1 - (distanceEnd / (distanceStart + distanceEnd));
+                time = TimeSpan.FromSeconds((item.End.Time - item.Start.Time).TotalSeconds * relativeDistance);
             }
 
             newPoint.Time = item.Start.Time + time;
