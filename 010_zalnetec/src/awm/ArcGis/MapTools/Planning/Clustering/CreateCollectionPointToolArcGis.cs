@@ -86,14 +86,14 @@ namespace zalnetec.awm.ArcGis.MapTools.Planning.Clustering
 
                 // The point is only kept when reverse geocoding returns a valid address; otherwise
                 // nothing is created and no second step follows.
-                var tempAddress = new ZalnetecGeoCodingService(100).ReverseGeoCode(collectionPoint.Position);
-                if (tempAddress.IsValid())
+                var address = new ZalnetecGeoCodingService(100).ReverseGeoCode(collectionPoint.Position);
+                if (address.IsValid())
                 {
                     var helper = new AddressHelper();
-                    helper.AutoCorrectWritingStyleForCulture(tempAddress, PrisatraLibraryConfiguration.Instance.DefaultCountryCode);
+                    helper.AutoCorrectWritingStyleForCulture(address, PrisatraLibraryConfiguration.Instance.DefaultCountryCode);
 
-                    collectionPoint.Address = tempAddress;
-                    collectionPoint.Name = tempAddress.ToString();
+                    collectionPoint.Address = address;
+                    collectionPoint.Name = address.ToString();
                     collectionPoint.IsActive = true;
 
                     OnCreated(collectionPoint);
