@@ -89,7 +89,7 @@ namespace zalnetec.awm.Maps.Tools.Transport
         private Node GetNearestPointFaster(LatLon c, IEnumerable<Node> pointsToSearch)
         {
             // The Stopwatch is stopped but its value is never read.
-            Stopwatch s = Stopwatch.StartNew();
+            Stopwatch stopwatch = Stopwatch.StartNew();
             var nodes = new List<Node>();
             var box = new BoundingBox();
             box.Add(MathUtil.MoveAhead(c, 0, ClickRadius));
@@ -101,7 +101,7 @@ namespace zalnetec.awm.Maps.Tools.Transport
                 if (box.Contains(item.Position))
                     nodes.Add(item);
             }
-            s.Stop();
+            stopwatch.Stop();
             return c.GetNearestPoint(nodes, ClickRadius);
         }
     }
