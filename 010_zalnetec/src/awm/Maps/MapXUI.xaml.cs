@@ -347,8 +347,7 @@ namespace zalnetec.awm.Maps
       // Members whose number matches an Esri BasemapStyle value become built-in Esri basemaps.
       // Every other style must fall into one of the numeric bands below, or the method throws.
       if(Enum.IsDefined(typeof(BasemapStyle), (int)style)) {
-        var arcgisBasemapFromBuiltInStyle = new Basemap((BasemapStyle)style) { Name = style.ToString() };
-        return arcgisBasemapFromBuiltInStyle;
+        return new Basemap((BasemapStyle)style) { Name = style.ToString() };
       } else {
         var layerIds = new List<string>();
 
