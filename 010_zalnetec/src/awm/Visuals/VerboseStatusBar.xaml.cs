@@ -163,7 +163,7 @@ namespace zalnetec.awm.Visuals
         {
             // Same percentage rule as DisplayMessageAndProgress. For example, 7 of 8 truncates
             // 87.5 to 87.
-            DisplayProgress((int)((double)current / (double)total * 100));
+            DisplayProgress((int)((double)current / total * 100));
         }
 
 
