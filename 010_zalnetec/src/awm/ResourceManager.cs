@@ -758,9 +758,9 @@ namespace zalnetec.awm
             {
                 Save<RuleCondition>(constraint);
             }
-            foreach (var constraint in rules.SelectMany(r => r.RuleConditions).Where(c => c.IsDirty || c.HasDirtyComponents))
+            foreach (var condition in rules.SelectMany(r => r.RuleConditions).Where(c => c.IsDirty || c.HasDirtyComponents))
             {
-                Save<RuleCondition>(constraint);
+                Save<RuleCondition>(condition);
             }
         }
 
