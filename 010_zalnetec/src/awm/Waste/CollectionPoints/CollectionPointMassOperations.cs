@@ -114,9 +114,9 @@ namespace zalnetec.awm.Waste.CollectionPoints
 						collectionPoint.AddTour(tour);
 					}
 				}
-				foreach (Tour tourname in tours)
+				foreach (Tour tour in tours)
 				{
-					collectionPoint.AddTour(tourname);
+					collectionPoint.AddTour(tour);
 				}
 			}
 
