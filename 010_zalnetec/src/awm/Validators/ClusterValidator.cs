@@ -45,9 +45,9 @@ namespace zalnetec.awm.Validators
                 msg.AppendLine("Die Route enthält Streckenabschnitte, die im Hintergrund aus dem Streckennetz von einem anderen Benutzer gelöscht wurden. Wir können die Route so nicht speichern und müssen die Abschnitte aus der Route entfernen, dadurch entstehen Lücken, die Sie erst nach einem Neustart der Software wieder reparieren können. Folgende Streckenabschnitte sind davon betroffen:");
                 // At most ten arcs are listed; with 13 missing, ten are shown and "...und 3
                 // weitere!" is added.
-                foreach (var item2 in notExistingArcs.GetRange(0, Math.Min(notExistingArcs.Count, 10)))
+                foreach (var missingArc in notExistingArcs.GetRange(0, Math.Min(notExistingArcs.Count, 10)))
                 {
-                    msg.AppendLine(string.Format("# {2} {0} in {1}", item2.Address.Street, item2.Address.City, ((Zalnetec.Library.Data.IdObject)item2).Id));
+                    msg.AppendLine(string.Format("# {2} {0} in {1}", missingArc.Address.Street, missingArc.Address.City, ((Zalnetec.Library.Data.IdObject)missingArc).Id));
                 }
                 if (anzahl > 10)
                     msg.AppendLine("...und " + (anzahl - 10).ToString() + " weitere!");
