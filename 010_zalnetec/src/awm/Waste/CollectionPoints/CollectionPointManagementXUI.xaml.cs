@@ -1502,20 +1502,20 @@ namespace zalnetec.awm.Waste.CollectionPoints
                 if (MessageBox.Show("Die Sammelstellen werden ohne weitere Überprüfung von Übereinstimmung vereint - Fortfahren?", "Fortfahren", MessageBoxButton.YesNo) == MessageBoxResult.No)
                     return;
 
-                var cip = listCollectionPoints.SelectedItems.Cast<CollectionPoint>().ToList();
-                if (cip.Count >= 2)
+                var selectedPoints = listCollectionPoints.SelectedItems.Cast<CollectionPoint>().ToList();
+                if (selectedPoints.Count >= 2)
                 {
                     var dict = new Dictionary<CollectionPoint, List<CollectionPoint>>();
                     // The first selected point is the master. All other selected points are merged
                     // into it, and at least two must be selected.
-                    dict.Add(cip.First(), cip.GetRange(1, cip.Count - 1));
+                    dict.Add(selectedPoints.First(), selectedPoints.GetRange(1, selectedPoints.Count - 1));
 
                     CollectionPointModelTransformation td = new CollectionPointModelTransformation(Impl.Instance.Resources);
                     // The merge result is deleted only when the user agrees in the next question.
-                    var h = td.Merge(dict).ToList();
+                    var pointsToDelete = td.Merge(dict).ToList();
 
                     if (MessageBox.Show("Wollen Sie die Sammelstellen die vereint wurden löschen?","Sammelstellen löschen?", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
-                        Impl.Instance.Resources.Delete(h);
+                        Impl.Instance.Resources.Delete(pointsToDelete);
                 }
             }
             catch (Exception ex)
