@@ -692,23 +692,23 @@ namespace zalnetec.awm.Waste.CollectionVats.Serialization
                 rowOffset++;
 
                 // Grand totals are written below the last block, after a blank row.
-                var _bottomAddedRow = worksheet.Row(rowOffset);
-                var _bottomRemovedRow = worksheet.Row(rowOffset + 1);
+                var bottomAddedRow = worksheet.Row(rowOffset);
+                var bottomRemovedRow = worksheet.Row(rowOffset + 1);
 
-                _bottomAddedRow.Cell(dateColumn).Value = "Summe:";
-                _bottomRemovedRow.Cell(dateColumn).Value = "Summe:";
-                _bottomAddedRow.Cell(dateColumn + 1).Value = "Ab:";
-                _bottomRemovedRow.Cell(dateColumn + 1).Value = "Zu:";
+                bottomAddedRow.Cell(dateColumn).Value = "Summe:";
+                bottomRemovedRow.Cell(dateColumn).Value = "Summe:";
+                bottomAddedRow.Cell(dateColumn + 1).Value = "Ab:";
+                bottomRemovedRow.Cell(dateColumn + 1).Value = "Zu:";
 
-                _bottomRemovedRow.Style.Font.FontSize = 10;
-                _bottomAddedRow.Style.Font.FontSize = 10;
+                bottomRemovedRow.Style.Font.FontSize = 10;
+                bottomAddedRow.Style.Font.FontSize = 10;
                 foreach (KeyValuePair<int, int> count in totalRowCountsSub)
                 {
-                    _bottomAddedRow.Cell(columnForVolume[count.Key]).Value = count.Value;
+                    bottomAddedRow.Cell(columnForVolume[count.Key]).Value = count.Value;
                 }
                 foreach (KeyValuePair<int, int> count in totalRowCountsAdd)
                 {
-                    _bottomRemovedRow.Cell(columnForVolume[count.Key]).Value = count.Value;
+                    bottomRemovedRow.Cell(columnForVolume[count.Key]).Value = count.Value;
                 }
 
                 // The width dateColumn + volume count + 1 ends at totalColumns, so the sums are
