@@ -20,7 +20,7 @@ namespace zalnetec.awm.Configuration
                 Hostname = "cplex.example",
                 Username = "optimizer",
                 Password = "<password>",
-                Port=9001,
+                Port=OptimizationServerConfiguration.SERVER_PORT,
             };
 
             OptimizationServerAccess localhostServer = new OptimizationServerAccess()
@@ -28,7 +28,7 @@ namespace zalnetec.awm.Configuration
                 Hostname = "localhost",
                 Username = "optimizer",
                 Password = "<password>",
-                Port=9001,
+                Port=OptimizationServerConfiguration.SERVER_PORT,
             };
 
             OptimizationServerAccess internalServer = new OptimizationServerAccess()
@@ -36,7 +36,7 @@ namespace zalnetec.awm.Configuration
                 Hostname = "optimizer-intern.example",
                 Username = "optimizer",
                 Password = "<password>",
-                Port=9001,
+                Port=OptimizationServerConfiguration.SERVER_PORT,
             };
 
             // The order of insertion sets the order the list is read in: the internal host first,
