@@ -818,7 +818,7 @@ namespace zalnetec.awm.Maps
       return new System.Drawing.Point((int)screenPoint.X, (int)screenPoint.Y);
     }
 
-    private void buttonMeasureDistanceTool_MouseDown(object sender, MouseButtonEventArgs e) {
+    private void buttonMeasureDistanceTool_MouseUp(object sender, MouseButtonEventArgs e) {
       var tool = new MeasureDistanceToolArcGis(Impl.Instance.RenderingService);
       ActivateMapTool(tool, this);
     }
