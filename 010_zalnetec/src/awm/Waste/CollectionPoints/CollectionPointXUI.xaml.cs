@@ -465,7 +465,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
             }
         }
 
-        private void buttonNewVat_MouseDown(object sender, MouseButtonEventArgs e)
+        private void buttonNewVat_MouseUp(object sender, MouseButtonEventArgs e)
         {
             try
             {
@@ -680,7 +680,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
             }
         }
 
-        private void buttonGenerateVats_MouseDown(object sender, MouseButtonEventArgs e)
+        private void buttonGenerateVats_MouseUp(object sender, MouseButtonEventArgs e)
         {
             try
             {
@@ -696,7 +696,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
             }
         }
 
-        private void buttonChangeVats_MouseDown(object sender, MouseButtonEventArgs e)
+        private void buttonChangeVats_MouseUp(object sender, MouseButtonEventArgs e)
         {
             try
             {
@@ -833,7 +833,7 @@ namespace zalnetec.awm.Waste.CollectionPoints
             this.tabs.SelectedItem = tabVats;
         }
 
-        private void buttonRemoveVat_MouseDown(object sender, MouseButtonEventArgs e)
+        private void buttonRemoveVat_MouseUp(object sender, MouseButtonEventArgs e)
         {
             try
             {
