@@ -522,11 +522,11 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions09x
             using (IDbCommand idCollectionPointsCmd = connection.CreateCommand())
             {
                 idCollectionPointsCmd.CommandText = "SELECT id FROM collectionpoint";
-                using (IDataReader rer = idCollectionPointsCmd.ExecuteReader())
+                using (IDataReader reader = idCollectionPointsCmd.ExecuteReader())
                 {
-                    while (rer.Read())
+                    while (reader.Read())
                     {
-                        idCollectionPoints.Add((int)rer["id"]);
+                        idCollectionPoints.Add((int)reader["id"]);
                     }
                 }
             }

@@ -92,18 +92,18 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions12x
             using (IDbCommand updateCommand = connection.CreateCommand())
             {
                 updateCommand.CommandText = "UPDATE collectionpoint SET id_tariff = ?id_tariff WHERE id = ?id";
-                var param1 = MySqlQueryHelper.CreateParam("id_tariff", MySqlDbType.Int32);
-                var param2 = MySqlQueryHelper.CreateParam("id", MySqlDbType.Int32);
-                updateCommand.Parameters.Add(param1);
-                updateCommand.Parameters.Add(param2);
+                var tariffIdParam = MySqlQueryHelper.CreateParam("id_tariff", MySqlDbType.Int32);
+                var pointIdParam = MySqlQueryHelper.CreateParam("id", MySqlDbType.Int32);
+                updateCommand.Parameters.Add(tariffIdParam);
+                updateCommand.Parameters.Add(pointIdParam);
                 foreach (var _tariff in tariffs)
                 {
-                    param1.Value = _tariff.Id;
+                    tariffIdParam.Value = _tariff.Id;
                     // Each stored tariff name is a key of the dictionary, so this lookup always
                     // finds its point list.
                     foreach (var col_point_id in collectionPointsPerTariff[_tariff.Name])
                     {
-                        param2.Value = col_point_id;
+                        pointIdParam.Value = col_point_id;
                         updateCommand.ExecuteNonQuery();
                     }
                 }

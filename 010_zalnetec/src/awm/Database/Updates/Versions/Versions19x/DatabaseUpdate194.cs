@@ -45,18 +45,18 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions19x
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "cluster_bin", "bin_id", "collectionvat", "id", "FK_cluster_bin_bin_id", ForeignKeyAction.Restrict, ForeignKeyAction.Restrict);
 
             OnMessageAnnounced("cluster_route_generator");
-            var columns2 = new System.Collections.Generic.List<ColumnSchema>();
-            columns2.Add(new ColumnSchema("id", MySqlDbType.Int32, true, true, false, null));
-            columns2.Add(new ColumnSchema("name", MySqlDbType.VarChar, true, false, false, null));
-            columns2.Add(new ColumnSchema("generator_weekday", MySqlDbType.Int32, true, false, false, null));
-            columns2.Add(new ColumnSchema("generator_start", MySqlDbType.DateTime, false, false, false, null));
-            columns2.Add(new ColumnSchema("generator_end", MySqlDbType.DateTime, false, false, false, null));
-            columns2.Add(new ColumnSchema("generator_interval", MySqlDbType.Int32, true, false, false, null));
-            columns2.Add(new ColumnSchema("cluster_id", MySqlDbType.Int32, true, false, false, null));
-            columns2.Add(new ColumnSchema("min_fill_level", MySqlDbType.Double, true, false, false, null));
+            var routeGeneratorColumns = new System.Collections.Generic.List<ColumnSchema>();
+            routeGeneratorColumns.Add(new ColumnSchema("id", MySqlDbType.Int32, true, true, false, null));
+            routeGeneratorColumns.Add(new ColumnSchema("name", MySqlDbType.VarChar, true, false, false, null));
+            routeGeneratorColumns.Add(new ColumnSchema("generator_weekday", MySqlDbType.Int32, true, false, false, null));
+            routeGeneratorColumns.Add(new ColumnSchema("generator_start", MySqlDbType.DateTime, false, false, false, null));
+            routeGeneratorColumns.Add(new ColumnSchema("generator_end", MySqlDbType.DateTime, false, false, false, null));
+            routeGeneratorColumns.Add(new ColumnSchema("generator_interval", MySqlDbType.Int32, true, false, false, null));
+            routeGeneratorColumns.Add(new ColumnSchema("cluster_id", MySqlDbType.Int32, true, false, false, null));
+            routeGeneratorColumns.Add(new ColumnSchema("min_fill_level", MySqlDbType.Double, true, false, false, null));
             // Only generator_start and generator_end are created with the flag set differently
             // from the other columns.
-            MySqlSchema.CreateTable((MySqlConnection)connection, "cluster_route_generator", columns2, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "cluster_route_generator", routeGeneratorColumns, "id", Engine.InnoDB);
             // With Restrict, a cluster with route generators cannot be removed.
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "cluster_route_generator", "cluster_id", "cluster", "id", "FK_cluster_route_generator_cluster_id", ForeignKeyAction.Restrict, ForeignKeyAction.Restrict);
 

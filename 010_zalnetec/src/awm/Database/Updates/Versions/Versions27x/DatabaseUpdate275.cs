@@ -36,12 +36,12 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions27x
             // are lost.
             this.OnMessageAnnounced("Erstelle Tabelle „cluster_bin_type“ neu mit korrekten Constraints");
             MySqlSchema.DropTable((MySqlConnection)connection, "cluster_bin_type");
-            var columns2 = new List<ColumnSchema>() {
+            var binTypeColumns = new List<ColumnSchema>() {
                         new ColumnSchema("id", MySqlDbType.Int32, true, true, null),
                         new ColumnSchema("cluster_id", MySqlDbType.Int32, true, false, null),
                         new ColumnSchema("type_id", MySqlDbType.Int32, true, false, null)
             };
-            MySqlSchema.CreateTable((MySqlConnection)connection, "cluster_bin_type", columns2, "id", Engine.InnoDB);
+            MySqlSchema.CreateTable((MySqlConnection)connection, "cluster_bin_type", binTypeColumns, "id", Engine.InnoDB);
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "cluster_bin_type", "cluster_id", "cluster", "id", "FK_cluster_bin_type_cluster", ForeignKeyAction.NoAction, ForeignKeyAction.NoAction);
             // type_id refers to bin_type; with NoAction a linked bin type cannot be deleted.
             MySqlSchema.AddForeignKey((MySqlConnection)connection, "cluster_bin_type", "type_id", "bin_type", "id", "FK_cluster_bin_type_bin_type", ForeignKeyAction.NoAction, ForeignKeyAction.NoAction);
