@@ -41,19 +41,19 @@ namespace zalnetec.awm.Waste
             }
         }
 
-        private decimal akt;
+        private decimal workloadFactor;
 
         /// <summary>
         /// Volumenabhängiger Dienstleistungsfaktor in Minuten pro m³
         /// </summary>
         public decimal WorkloadFactor
         {
-            get { return akt; }
+            get { return workloadFactor; }
             set
             {
-                // Reading WorkloadFactor here returns akt, the old value, as in the other setters.
+                // Reading WorkloadFactor here returns the old value, as in the other setters.
                 this.SetDirty(WorkloadFactor, value);
-                akt = value;
+                workloadFactor = value;
                 OnPropertyChanged("WorkloadFactor");
             }
         }

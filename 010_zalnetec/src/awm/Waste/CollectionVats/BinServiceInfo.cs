@@ -292,7 +292,7 @@ namespace zalnetec.awm.Waste.CollectionVats
 			}
 		}
 
-		private Management.CollectionTariff alk;
+		private Management.CollectionTariff tariff;
 		/// <summary>
 		/// Der dieser Serviceinfo zugrundeliegende ALK-Tarif
 		/// </summary>
@@ -300,12 +300,12 @@ namespace zalnetec.awm.Waste.CollectionVats
 		{
 			get
 			{
-				return alk;
+				return tariff;
 			}
 			set
 			{
-				SetDirty(alk, value);
-				alk = value;
+				SetDirty(tariff, value);
+				tariff = value;
 				OnPropertyChanged(nameof(Tariff));
 			}
 		}

@@ -97,11 +97,11 @@ namespace zalnetec.awm.Waste.Management
 
         public decimal? Workload
         {
-            get { return alg; }
+            get { return workload; }
             set
             {
                 this.SetDirty(Workload, value);
-                alg = value;
+                workload = value;
                 this.OnPropertyChanged(nameof(Workload));
             }
         }
@@ -111,6 +111,6 @@ namespace zalnetec.awm.Waste.Management
         private BinTypeKind kind;
         private int collectionTime;
         private BinConstructionType constructionType;
-        private decimal? alg;
+        private decimal? workload;
     }
 }
