@@ -822,11 +822,11 @@ namespace zalnetec.awm.Waste.CollectionPoints
             // The pending cell edit is committed first, so the value typed into the selected row
             // is the one copied.
             listCollectionPoints.CommitEdit();
-            var temp = (listCollectionPoints.SelectedItem as CollectionPoint);
+            var templatePoint = (listCollectionPoints.SelectedItem as CollectionPoint);
             PropertyInfo propertyInfo = typeof(CollectionPoint).GetProperty(propertyName);
-            if (temp != null && propertyInfo != null)
+            if (templatePoint != null && propertyInfo != null)
             {
-                object data = propertyInfo.GetValue(temp, null);
+                object data = propertyInfo.GetValue(templatePoint, null);
                 foreach (CollectionPoint point in listCollectionPoints.ItemsSource)
                 {
                     propertyInfo.SetValue(point, data, null);
@@ -1947,9 +1947,9 @@ namespace zalnetec.awm.Waste.CollectionPoints
                         // Weekly volume per bin: volume times collections per year divided by 52,
                         // truncated to an int. For example, 240 L collected 26 times a year gives
                         // 240 * 26 / 52 = 120 per week, and 120 L collected 13 times gives 30.
-                        var tempVol = (int)(vat.Volume * vat.CollectionsPerYear / 52.0);
-                        amountPerService[service] += tempVol;
-                        totalWeeklyVolume += tempVol;
+                        var weeklyVolume = (int)(vat.Volume * vat.CollectionsPerYear / 52.0);
+                        amountPerService[service] += weeklyVolume;
+                        totalWeeklyVolume += weeklyVolume;
                     }
                 }
 
