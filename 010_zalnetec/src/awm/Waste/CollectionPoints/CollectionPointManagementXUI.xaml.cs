@@ -1095,16 +1095,16 @@ namespace zalnetec.awm.Waste.CollectionPoints
                     // overwrites another template's coordinates.
                     allCollectionPoints = allCollectionPoints.Except(master).ToList();
 
-                    foreach (CollectionPoint temp in master)
+                    foreach (CollectionPoint templatePoint in master)
                     {
                         // A point matches when either its address or its name equals the
                         // template's, so a name match alone is enough to copy the coordinate.
-                        foreach (var slave in allCollectionPoints.Where(x => x.Address.Equals(temp.Address) || x.Name.Equals(temp.Name)))
+                        foreach (var slave in allCollectionPoints.Where(x => x.Address.Equals(templatePoint.Address) || x.Name.Equals(templatePoint.Name)))
                         {
-                            slave.Position = temp.Position;
+                            slave.Position = templatePoint.Position;
                             counter++;
                         }
-                        statusbar.DisplayProgress(master.IndexOf(temp), master.Count);
+                        statusbar.DisplayProgress(master.IndexOf(templatePoint), master.Count);
                     }
                 }
                 // The changes are only made in memory, which is why the message asks the user to
@@ -1398,13 +1398,13 @@ namespace zalnetec.awm.Waste.CollectionPoints
                         }
 
                         CollectionPoint remainingPoint = collectionPointsToMerge.FirstOrDefault();
-                        List<CollectionPoint> tmpCollectionPoints = collectionPointsBySapExternalId[sapId].ToList();
+                        List<CollectionPoint> pointsWithSameSapId = collectionPointsBySapExternalId[sapId].ToList();
                         List<CollectionPoint> cpToRemove = new List<CollectionPoint>();
                         // The surviving point is put into a list so that Except leaves it out of
                         // the points being emptied.
                         cpToRemove.Add(remainingPoint);
 
-                        foreach (CollectionPoint p in tmpCollectionPoints.Except(cpToRemove))
+                        foreach (CollectionPoint p in pointsWithSameSapId.Except(cpToRemove))
                         {
                             foreach (var vat in p.Vats.ToList())
                             {
@@ -1678,13 +1678,13 @@ namespace zalnetec.awm.Waste.CollectionPoints
                                 // 120 and 240 degrees, each by the same entered distance in
                                 // metres.
                                 double angle = 360d / collectionPointsByLatLon[keyPosition].Count;
-                                double tempAngle = 0;
+                                double currentAngle = 0;
                                 foreach (CollectionPoint cp in collectionPointsByLatLon[keyPosition])
                                 {
                                     // Even the first point moves (at angle 0), so none of the
                                     // group keeps the original coordinate.
-                                    cp.Position = MathUtil.MoveAhead(cp.Position, tempAngle, distance, DistanceUnit.Meters);
-                                    tempAngle = tempAngle + angle;
+                                    cp.Position = MathUtil.MoveAhead(cp.Position, currentAngle, distance, DistanceUnit.Meters);
+                                    currentAngle = currentAngle + angle;
                                 }
                             }
                         }
