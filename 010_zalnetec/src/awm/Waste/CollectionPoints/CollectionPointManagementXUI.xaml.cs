@@ -1883,10 +1883,10 @@ namespace zalnetec.awm.Waste.CollectionPoints
                 {
                     foreach (var cp in listCollectionPoints.SelectedItems.Cast<CollectionPoint>())
                     {
-                        var zeZiehsn = helper.GetTextSimilarities(cp.Address.Street,
+                        var similarStreets = helper.GetTextSimilarities(cp.Address.Street,
                             allstreetcitysearchentries.Where(x => x.CityName == cp.Address.City).Select(x => x.StreetName).Distinct().ToList());
-                        if (zeZiehsn.Count > 0)
-                            cp.Address.Street = zeZiehsn.First().Text;
+                        if (similarStreets.Count > 0)
+                            cp.Address.Street = similarStreets.First().Text;
                     }
                 }
 
