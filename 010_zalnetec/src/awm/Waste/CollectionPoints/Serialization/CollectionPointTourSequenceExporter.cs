@@ -125,12 +125,12 @@ namespace zalnetec.awm.Waste.CollectionPoints.Serialization
 						// is at least 1.
 						if (value > 0)
 						{
-							var h = GetCombinedServiceAndTariffName(allTariffs, allServices, to, s);
-							if (!callDataTable.Columns.Contains(h))
+							var header = GetCombinedServiceAndTariffName(allTariffs, allServices, to, s);
+							if (!callDataTable.Columns.Contains(header))
 							{
-								callDataTable.Columns.Add(h);
+								callDataTable.Columns.Add(header);
 							}
-							row[h] = value.ToString();
+							row[header] = value.ToString();
 						}
 					}
 				}
