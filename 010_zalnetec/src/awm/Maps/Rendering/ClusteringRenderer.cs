@@ -262,7 +262,7 @@ namespace zalnetec.awm.Maps.Rendering
                             if (PrisatraLibraryConfiguration.Instance.CollectionPoints.CoordinateRenderShift != 0)
                             {     
                                 // we always move to the right side of the street and display a little bit away from the exact position
-                                markerCoordinates = MathUtil.MoveAhead(markerCoordinates, 270, (double)PrisatraLibraryConfiguration.Instance.CollectionPoints.CoordinateRenderShift, DistanceUnit.Feet);
+                                markerCoordinates = MathUtil.MoveAhead(markerCoordinates, 270, PrisatraLibraryConfiguration.Instance.CollectionPoints.CoordinateRenderShift, DistanceUnit.Feet);
                             }                        
                             // Computed from the shifted marker coordinates, so labels and links
                             // start at the marker rather than at the exact position.
