@@ -33,17 +33,17 @@ namespace zalnetec.awm.Database.Brokers
         protected override List<IDbDataParameter> GetParameters(ArcRoute item)
         {
             List<IDbDataParameter> list = new List<IDbDataParameter>();
-            list.Add((IDbDataParameter)MySqlQueryHelper.CreateParam("name", MySqlDbType.VarChar, item.Name));
-            list.Add((IDbDataParameter)MySqlQueryHelper.CreateParam("groupname", MySqlDbType.VarChar, item.GroupName));
+            list.Add(MySqlQueryHelper.CreateParam("name", MySqlDbType.VarChar, item.Name));
+            list.Add(MySqlQueryHelper.CreateParam("groupname", MySqlDbType.VarChar, item.GroupName));
             // -1 means the route belongs to no cluster and is stored as NULL, not as the number
             // -1.
             if (item.IdCluster == -1)
             {
-                list.Add((IDbDataParameter)MySqlQueryHelper.CreateParam("id_cluster", MySqlDbType.Int32, DBNull.Value));
+                list.Add(MySqlQueryHelper.CreateParam("id_cluster", MySqlDbType.Int32, DBNull.Value));
             }
             else
             {
-                list.Add((IDbDataParameter)MySqlQueryHelper.CreateParam("id_cluster", MySqlDbType.Int32, item.IdCluster));
+                list.Add(MySqlQueryHelper.CreateParam("id_cluster", MySqlDbType.Int32, item.IdCluster));
             }
 
             return list;

@@ -83,43 +83,43 @@ namespace zalnetec.awm.Database.Brokers
         {
             List<IDbDataParameter> list = new List<IDbDataParameter>
             {
-                (IDbDataParameter)MySqlQueryHelper.CreateParam("created", MySqlDbType.DateTime, item.Created),
-                (IDbDataParameter)MySqlQueryHelper.CreateParam("created_by", MySqlDbType.Text, item.CreatedBy),
+                MySqlQueryHelper.CreateParam("created", MySqlDbType.DateTime, item.Created),
+                MySqlQueryHelper.CreateParam("created_by", MySqlDbType.Text, item.CreatedBy),
             };
 
             if (item.Deleted != null)
             {
-                list.Add((IDbDataParameter)MySqlQueryHelper.CreateParam("deleted", MySqlDbType.DateTime, item.Deleted));
+                list.Add(MySqlQueryHelper.CreateParam("deleted", MySqlDbType.DateTime, item.Deleted));
             }
             else
             {
-                list.Add((IDbDataParameter)MySqlQueryHelper.CreateParam("deleted", MySqlDbType.DateTime, DBNull.Value));
+                list.Add(MySqlQueryHelper.CreateParam("deleted", MySqlDbType.DateTime, DBNull.Value));
             }
 
             // An empty DeletedBy string is stored as NULL, the same as a missing one.
-            list.Add((IDbDataParameter)MySqlQueryHelper.CreateParam("deleted_by", MySqlDbType.Text, string.IsNullOrEmpty(item.DeletedBy) ? DBNull.Value : (object)item.DeletedBy));
-            list.Add((IDbDataParameter)MySqlQueryHelper.CreateParam("last_change_by", MySqlDbType.Text, item.LastChangeBy));
-            list.Add((IDbDataParameter)MySqlQueryHelper.CreateParam("bin_id", MySqlDbType.Int32, item.BinId));
+            list.Add(MySqlQueryHelper.CreateParam("deleted_by", MySqlDbType.Text, string.IsNullOrEmpty(item.DeletedBy) ? DBNull.Value : (object)item.DeletedBy));
+            list.Add(MySqlQueryHelper.CreateParam("last_change_by", MySqlDbType.Text, item.LastChangeBy));
+            list.Add(MySqlQueryHelper.CreateParam("bin_id", MySqlDbType.Int32, item.BinId));
             
             if (item.ValidFrom != null)
             {
-                list.Add((IDbDataParameter)MySqlQueryHelper.CreateParam("valid_from", MySqlDbType.DateTime, item.ValidFrom));
+                list.Add(MySqlQueryHelper.CreateParam("valid_from", MySqlDbType.DateTime, item.ValidFrom));
             }
             else
             {
-                list.Add((IDbDataParameter)MySqlQueryHelper.CreateParam("valid_from", MySqlDbType.DateTime, DBNull.Value));
+                list.Add(MySqlQueryHelper.CreateParam("valid_from", MySqlDbType.DateTime, DBNull.Value));
             }
 
             if (item.ValidUntil != null)
             {
-                list.Add((IDbDataParameter)MySqlQueryHelper.CreateParam("valid_until", MySqlDbType.DateTime, item.ValidUntil));
+                list.Add(MySqlQueryHelper.CreateParam("valid_until", MySqlDbType.DateTime, item.ValidUntil));
             }
             else
             {
-                list.Add((IDbDataParameter)MySqlQueryHelper.CreateParam("valid_until", MySqlDbType.DateTime, DBNull.Value));
+                list.Add(MySqlQueryHelper.CreateParam("valid_until", MySqlDbType.DateTime, DBNull.Value));
             }
 
-            list.Add((IDbDataParameter)MySqlQueryHelper.CreateParam("comment", MySqlDbType.Text, item.Comment));
+            list.Add(MySqlQueryHelper.CreateParam("comment", MySqlDbType.Text, item.Comment));
             return list;
         }
 
