@@ -32,7 +32,7 @@ namespace zalnetec.awm.Database.Brokers
         protected override List<IDbDataParameter> GetParameters(BinDumpLocation item)
         {
             List<IDbDataParameter> list = new List<IDbDataParameter>();
-            list.Add(MySqlQueryHelper.CreateParam("bin_id", MySqlDbType.Int32, (object)item.BinId));
+            list.Add(MySqlQueryHelper.CreateParam("bin_id", MySqlDbType.Int32, item.BinId));
             // DumpLocation must be set before saving, since its Id is read without a null check.
             list.Add(MySqlQueryHelper.CreateParam("dump_location_id", MySqlDbType.Int32, ((IdObject)item.DumpLocation).Id));
             return list;

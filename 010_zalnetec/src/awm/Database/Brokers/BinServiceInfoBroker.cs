@@ -69,26 +69,26 @@ namespace zalnetec.awm.Database.Brokers
         {
             List<IDbDataParameter> list = new List<IDbDataParameter>
             {
-                MySqlQueryHelper.CreateParam("bin_id", MySqlDbType.Int32, (object)item.BinId),
-                MySqlQueryHelper.CreateParam("collections_per_year", MySqlDbType.Int32, (object)item.CollectionsPerYear)
+                MySqlQueryHelper.CreateParam("bin_id", MySqlDbType.Int32, item.BinId),
+                MySqlQueryHelper.CreateParam("collections_per_year", MySqlDbType.Int32, item.CollectionsPerYear)
             };
             list.Add(MySqlQueryHelper.CreateParam("divergent_start", MySqlDbType.DateTime, (item.DivergentStart.HasValue ? ((object)item.DivergentStart.Value) : ((object)DBNull.Value))));
             list.Add(MySqlQueryHelper.CreateParam("weekday", MySqlDbType.Int32, (item.Weekday.HasValue ? ((object)item.Weekday.Value) : ((object)DBNull.Value))));
             // ValidFrom is written without a null check, unlike ValidUntil, so callers must set
             // it.
-            list.Add(MySqlQueryHelper.CreateParam("valid_from", MySqlDbType.DateTime, (object)item.ValidFrom));
+            list.Add(MySqlQueryHelper.CreateParam("valid_from", MySqlDbType.DateTime, item.ValidFrom));
             list.Add(MySqlQueryHelper.CreateParam("valid_until", MySqlDbType.DateTime, (item.ValidUntil.HasValue ? ((object)item.ValidUntil.Value) : ((object)DBNull.Value))));
             // Season bounds are stored as their Days count; for example a SeasonStart of 90 days
             // is stored as 90.
-            list.Add(MySqlQueryHelper.CreateParam("season_start", MySqlDbType.Int32, (object)((item.SeasonStart != null) ? ((object)item.SeasonStart.Days) : ((object)DBNull.Value))));
-            list.Add(MySqlQueryHelper.CreateParam("season_end", MySqlDbType.Int32, (object)((item.SeasonEnd != null) ? ((object)item.SeasonEnd.Days) : ((object)DBNull.Value))));
+            list.Add(MySqlQueryHelper.CreateParam("season_start", MySqlDbType.Int32, ((item.SeasonStart != null) ? ((object)item.SeasonStart.Days) : ((object)DBNull.Value))));
+            list.Add(MySqlQueryHelper.CreateParam("season_end", MySqlDbType.Int32, ((item.SeasonEnd != null) ? ((object)item.SeasonEnd.Days) : ((object)DBNull.Value))));
             list.Add(MySqlQueryHelper.CreateParam("external_id", MySqlDbType.Text, item.ExternalId ?? ((object)DBNull.Value)));
-            list.Add(MySqlQueryHelper.CreateParam("service_type", MySqlDbType.Int32, (object)item.ServiceType));
+            list.Add(MySqlQueryHelper.CreateParam("service_type", MySqlDbType.Int32, item.ServiceType));
             list.Add(MySqlQueryHelper.CreateParam("name", MySqlDbType.VarChar, item.Name ?? ((object)DBNull.Value)));
             list.Add(MySqlQueryHelper.CreateParam("description", MySqlDbType.Text, item.Description ?? ((object)DBNull.Value)));
             list.Add(MySqlQueryHelper.CreateParam("sequence", MySqlDbType.Int32, (item.Sequence.HasValue ? ((object)item.Sequence) : ((object)DBNull.Value))));
             // A missing tariff is stored as NULL; otherwise only the tariff id is stored.
-            list.Add(MySqlQueryHelper.CreateParam("tariff_id", MySqlDbType.Int32, (object)((item.Tariff != null) ? ((IdObject)item.Tariff).Id : ((object)DBNull.Value))));
+            list.Add(MySqlQueryHelper.CreateParam("tariff_id", MySqlDbType.Int32, ((item.Tariff != null) ? ((IdObject)item.Tariff).Id : ((object)DBNull.Value))));
             return list;
         }
     }

@@ -42,9 +42,9 @@ namespace zalnetec.awm.Database.Brokers
         {
             return new List<IDbDataParameter>
             {
-                MySqlQueryHelper.CreateParam("valid_from", MySqlDbType.DateTime, (object)item.ValidFrom),
-                MySqlQueryHelper.CreateParam("bin_id", MySqlDbType.Int32, (object)((IdObject)item.Bin).Id),
-                MySqlQueryHelper.CreateParam("fraction_id", MySqlDbType.Int32, (object)((item.NewFraction as IdObject)?.Id))
+                MySqlQueryHelper.CreateParam("valid_from", MySqlDbType.DateTime, item.ValidFrom),
+                MySqlQueryHelper.CreateParam("bin_id", MySqlDbType.Int32, ((IdObject)item.Bin).Id),
+                MySqlQueryHelper.CreateParam("fraction_id", MySqlDbType.Int32, (item.NewFraction as IdObject)?.Id)
             };
         }
 
