@@ -222,10 +222,10 @@ namespace zalnetec.awm.Maps.Rendering
                 }
                 else
                 {
-                    TrackingWaypoint gPos = new TrackingWaypoint();
+                    TrackingWaypoint tailEnd = new TrackingWaypoint();
                     var heading = MathUtil.GetHeading(prevPoint.Position, current.Position);
-                    gPos.Position = MathUtil.MoveAhead(prevPoint.Position, heading, config.LengthFrontTail - currentLength, DistanceUnit.Meters);
-                    waypoints.Add(gPos);
+                    tailEnd.Position = MathUtil.MoveAhead(prevPoint.Position, heading, config.LengthFrontTail - currentLength, DistanceUnit.Meters);
+                    waypoints.Add(tailEnd);
                     break;
                 }
                 prevPoint = current;
@@ -246,10 +246,10 @@ namespace zalnetec.awm.Maps.Rendering
                 }
                 else
                 {
-                    TrackingWaypoint gPos = new TrackingWaypoint();
+                    TrackingWaypoint tailEnd = new TrackingWaypoint();
                     var heading = MathUtil.GetHeading(prevPoint.Position, current.Position);
-                    gPos.Position = MathUtil.MoveAhead(prevPoint.Position, heading, config.LengthBackTail - currentLength, DistanceUnit.Meters);
-                    waypoints.Insert(0, gPos);
+                    tailEnd.Position = MathUtil.MoveAhead(prevPoint.Position, heading, config.LengthBackTail - currentLength, DistanceUnit.Meters);
+                    waypoints.Insert(0, tailEnd);
                     break;
                 }
                 prevPoint = current;
