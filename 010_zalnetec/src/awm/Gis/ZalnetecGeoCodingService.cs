@@ -385,9 +385,8 @@ namespace zalnetec.awm.Gis
         /// <returns>The converted coordinate.</returns>
         public Coordinate ConvertEPSG31256TOWGS84(Coordinate coordinate)
         {
-            List<Coordinate> list = new List<Coordinate>();
-            list.Add(coordinate);
-            List<Coordinate> coordinates = list;
+            List<Coordinate> coordinates = new List<Coordinate>();
+            coordinates.Add(coordinate);
             // First throws if the service returns an empty list, for example after a status other
             // than OK.
             return ConvertEPSG31256TOWGS84(coordinates).First();
@@ -454,9 +453,8 @@ namespace zalnetec.awm.Gis
         /// <param name="y">The y.</param>
         public Coordinate ConvertEPSG31256TOWGS84(double x, double y)
         {
-            List<Coordinate> list = new List<Coordinate>();
-            list.Add(new Coordinate(x, y, CoordinateFormat.EPSG31256));
-            List<Coordinate> coordinates = list;
+            List<Coordinate> coordinates = new List<Coordinate>();
+            coordinates.Add(new Coordinate(x, y, CoordinateFormat.EPSG31256));
             // FirstOrDefault gives null on an empty reply, unlike the Coordinate overload, which
             // throws.
             return ConvertEPSG31256TOWGS84(coordinates).FirstOrDefault();
