@@ -419,22 +419,22 @@ namespace zalnetec.awm.Gis
             }
 
             HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
-            Coordinate[] coordinate;
+            Coordinate[] convertedCoordinates;
             List<Coordinate> result;
 
             if (webResponse.StatusCode == HttpStatusCode.OK)
             {
                 using (StreamReader streamReader = new StreamReader(webResponse.GetResponseStream()))
                 {
-                    coordinate = JsonConvert.DeserializeObject<Coordinate[]>(streamReader.ReadToEnd());
-                    foreach (Coordinate coordinate1 in coordinate)
+                    convertedCoordinates = JsonConvert.DeserializeObject<Coordinate[]>(streamReader.ReadToEnd());
+                    foreach (Coordinate convertedCoordinate in convertedCoordinates)
                     {
                         // Each returned coordinate is tagged WGS84 here, whatever format it was
                         // deserialized with.
-                        coordinate1.Format = CoordinateFormat.WGS84;
+                        convertedCoordinate.Format = CoordinateFormat.WGS84;
                     }
 
-                    result = coordinate.ToList();
+                    result = convertedCoordinates.ToList();
                 }
             }
             else
