@@ -226,18 +226,18 @@ namespace zalnetec.awm.Analysis.Trackings
     /// <summary>
     /// Berechnet verschiedene Anzahlen für das Protokoll (z.B. NrOfCollectionPoints)
     /// </summary>
-    /// <param name="parameters"></param>
+    /// <param name="tracking"></param>
     /// <param name="result"></param>
-    private void CalculateCollections(Tracking parameters, TrackingAnalysisResult result)
+    private void CalculateCollections(Tracking tracking, TrackingAnalysisResult result)
     {
-      result.NrOfDumps = parameters.WithPointBaseType(PointBaseType.ENTLADESTELLE).Count;
-      result.NrOfCollectionPoints = parameters.WithPointBaseTypes(PointBaseTypes.Collection).Count;
+      result.NrOfDumps = tracking.WithPointBaseType(PointBaseType.ENTLADESTELLE).Count;
+      result.NrOfCollectionPoints = tracking.WithPointBaseTypes(PointBaseTypes.Collection).Count;
       result.NrOfBagCollections = 0;
       result.NrOf2WheelBinCollections = 0;
       result.NrOf4WheelBinCollections = 0;
       result.NrOfBigContainers = 0;
 
-      foreach (TrackingWaypoint waypoint in parameters)
+      foreach (TrackingWaypoint waypoint in tracking)
       {
         if (waypoint.MetaTag == MetaTag.BAG_COUNT ||
           waypoint.MetaTag == MetaTag.TWO_WHEEL_COUNT ||
@@ -264,27 +264,27 @@ namespace zalnetec.awm.Analysis.Trackings
     /// <summary>
     /// Berechnet die Gewichtswerte
     /// </summary>
-    /// <param name="parameters"></param>
+    /// <param name="tracking"></param>
     /// <param name="result"></param>
-    private void CalculateWeightValues(Tracking parameters, TrackingAnalysisResult result)
+    private void CalculateWeightValues(Tracking tracking, TrackingAnalysisResult result)
     {
       int firstFrationDumpCount = 0;
       int secondFrationDumpCount = 0;
 
-      foreach (WeighingEvent weight in parameters.WeighingEvents)
+      foreach (WeighingEvent weight in tracking.WeighingEvents)
       {
-        if (weight.FractionId == parameters.Tour?.FirstFraction?.Id)
+        if (weight.FractionId == tracking.Tour?.FirstFraction?.Id)
           firstFrationDumpCount++;
-        else if (weight.FractionId == parameters.Tour?.SecondFraction?.Id)
+        else if (weight.FractionId == tracking.Tour?.SecondFraction?.Id)
           secondFrationDumpCount++;
       }
 
       // The total is the sum of both fraction weights. It is taken from the tracking itself, not
       // from the weighing events counted above.
-      result.TotalWeight = parameters.FirstFractionWeight + parameters.SecondFractionWeight;
+      result.TotalWeight = tracking.FirstFractionWeight + tracking.SecondFractionWeight;
 
-      result.AvgWeightPerDumpFirstFraction = Math.Round(parameters.FirstFractionWeight / firstFrationDumpCount, 2);
-      result.AvgWeightPerDumpSecondFraction = Math.Round(parameters.SecondFractionWeight / secondFrationDumpCount, 2);
+      result.AvgWeightPerDumpFirstFraction = Math.Round(tracking.FirstFractionWeight / firstFrationDumpCount, 2);
+      result.AvgWeightPerDumpSecondFraction = Math.Round(tracking.SecondFractionWeight / secondFrationDumpCount, 2);
 
       // A fraction with no matching weighing events leads to a division by zero. An infinite or
       // NaN average is reported as 0.
@@ -294,22 +294,22 @@ namespace zalnetec.awm.Analysis.Trackings
         result.AvgWeightPerDumpSecondFraction = 0;
     }
 
-    private void CalculateAverageValues(Tracking parameters, TrackingAnalysisResult result)
+    private void CalculateAverageValues(Tracking tracking, TrackingAnalysisResult result)
     {
-      result.AvgWeightPerCollectionPoint = Math.Round((parameters.FirstFractionWeight + parameters.SecondFractionWeight) / result.NrOfCollectionPoints, 2);
+      result.AvgWeightPerCollectionPoint = Math.Round((tracking.FirstFractionWeight + tracking.SecondFractionWeight) / result.NrOfCollectionPoints, 2);
 
       double firstFractionVolume = 0;
       double secondFractionVolume = 0;
 
-      if (parameters.Tour.FirstFraction != null)
+      if (tracking.Tour.FirstFraction != null)
       {
         // Converts weight to volume through the uncompressed density. For example, a weight of
         // 2000 with a density of 500 gives 4000.
-        firstFractionVolume = parameters.FirstFractionWeight / parameters.Tour.FirstFraction.DensityUncompressed * 1000;
+        firstFractionVolume = tracking.FirstFractionWeight / tracking.Tour.FirstFraction.DensityUncompressed * 1000;
       }
-      if (parameters.Tour.SecondFraction != null)
+      if (tracking.Tour.SecondFraction != null)
       {
-        secondFractionVolume = parameters.SecondFractionWeight / parameters.Tour.SecondFraction.DensityUncompressed * 1000;
+        secondFractionVolume = tracking.SecondFractionWeight / tracking.Tour.SecondFraction.DensityUncompressed * 1000;
       }
       else
       {
@@ -323,11 +323,11 @@ namespace zalnetec.awm.Analysis.Trackings
         result.AvgVolumePerCollectionPoint = 0;
       }
 
-      result.CollectionPerformance = Math.Round((parameters.FirstFractionWeight + parameters.SecondFractionWeight) / result.Durations.Collection, 2);
-      result.TotalPerformance = Math.Round((parameters.FirstFractionWeight + parameters.SecondFractionWeight) / result.Durations.Total, 2);
+      result.CollectionPerformance = Math.Round((tracking.FirstFractionWeight + tracking.SecondFractionWeight) / result.Durations.Collection, 2);
+      result.TotalPerformance = Math.Round((tracking.FirstFractionWeight + tracking.SecondFractionWeight) / result.Durations.Total, 2);
       // Distance per thousand weight units. For example, 150 km with a weight of 10000 gives 15.
       // This value has no zero guard.
-      result.KilometersPerTon = result.Distances.Total / ((parameters.FirstFractionWeight + parameters.SecondFractionWeight) / 1000);
+      result.KilometersPerTon = result.Distances.Total / ((tracking.FirstFractionWeight + tracking.SecondFractionWeight) / 1000);
 
       // Distance is rounded to 2 decimals before the division, while the duration is used as it
       // is.
@@ -393,33 +393,33 @@ namespace zalnetec.awm.Analysis.Trackings
       result.AvgSpeedTotal = Math.Round(result.Distances.Total / result.Durations.Total, 2);
       // The hourly rate covers the vehicle, the driver and each loader. NrOfLoaders is truncated
       // to int. For example, 50 + 30 + 2 × 20 = 120 per hour, and over 8 h that is 960.
-      double vehicleCosts = parameters.Vehicle.CostsVehiclePerHour + parameters.Vehicle.CostsDriverPerHour + (parameters.Vehicle.CostsLoaderPerHour * (int)parameters.NrOfLoaders);
+      double vehicleCosts = tracking.Vehicle.CostsVehiclePerHour + tracking.Vehicle.CostsDriverPerHour + (tracking.Vehicle.CostsLoaderPerHour * (int)tracking.NrOfLoaders);
       result.TotalCosts = Math.Round(result.Durations.Total * vehicleCosts, 2);
       // MaxDrivingDuration is divided by 60 to compare it with Durations.Total in hours. For
       // example, 600 becomes 10 h.
       result.IsVehicleDrivingTimeExceeded = (result.Durations.Total > ((double)result.Tracking.Vehicle.MaxDrivingDuration / 60));
     }
 
-    private void CalculateVatLoadingTimes(Tracking parameters, TrackingAnalysisResult result)
+    private void CalculateVatLoadingTimes(Tracking tracking, TrackingAnalysisResult result)
     {
       double avgFirstFractionVatLoadingTime = 0;
       // The same out variable is reused for the second fraction. Each value is copied into the
       // result before the next call.
-      CalculateVatLoadingTimes(parameters, parameters.Tour.FirstFraction, out avgFirstFractionVatLoadingTime);
+      CalculateVatLoadingTimes(tracking, tracking.Tour.FirstFraction, out avgFirstFractionVatLoadingTime);
       result.FirstFractionAvgVatLoadingTime = avgFirstFractionVatLoadingTime;
       // Without a second fraction, SecondFractionAvgVatLoadingTime keeps the value it already had.
-      if (parameters.Tour.SecondFraction != null)
+      if (tracking.Tour.SecondFraction != null)
       {
-        CalculateVatLoadingTimes(parameters, parameters.Tour.SecondFraction, out avgFirstFractionVatLoadingTime);
+        CalculateVatLoadingTimes(tracking, tracking.Tour.SecondFraction, out avgFirstFractionVatLoadingTime);
         result.SecondFractionAvgVatLoadingTime = avgFirstFractionVatLoadingTime;
       }
     }
 
-    private void CalculateVatLoadingTimes(Tracking parameters, Fraction fraction, out double avgVatLoadingTime)
+    private void CalculateVatLoadingTimes(Tracking tracking, Fraction fraction, out double avgVatLoadingTime)
     {
       TimeSpan sumLoadingTime = new TimeSpan(0);
       int totalVatLoadingCount = 0;
-      foreach (TrackingWaypoint waypoint in parameters)
+      foreach (TrackingWaypoint waypoint in tracking)
       {
         if (PointBaseTypes.Collection.Contains(waypoint.Type))
         {
