@@ -402,16 +402,16 @@ namespace zalnetec.awm.Analysis.Trackings
 
     private void CalculateVatLoadingTimes(Tracking tracking, TrackingAnalysisResult result)
     {
-      double avgFirstFractionVatLoadingTime = 0;
+      double avgVatLoadingTime = 0;
       // The same out variable is reused for the second fraction. Each value is copied into the
       // result before the next call.
-      CalculateVatLoadingTimes(tracking, tracking.Tour.FirstFraction, out avgFirstFractionVatLoadingTime);
-      result.FirstFractionAvgVatLoadingTime = avgFirstFractionVatLoadingTime;
+      CalculateVatLoadingTimes(tracking, tracking.Tour.FirstFraction, out avgVatLoadingTime);
+      result.FirstFractionAvgVatLoadingTime = avgVatLoadingTime;
       // Without a second fraction, SecondFractionAvgVatLoadingTime keeps the value it already had.
       if (tracking.Tour.SecondFraction != null)
       {
-        CalculateVatLoadingTimes(tracking, tracking.Tour.SecondFraction, out avgFirstFractionVatLoadingTime);
-        result.SecondFractionAvgVatLoadingTime = avgFirstFractionVatLoadingTime;
+        CalculateVatLoadingTimes(tracking, tracking.Tour.SecondFraction, out avgVatLoadingTime);
+        result.SecondFractionAvgVatLoadingTime = avgVatLoadingTime;
       }
     }
 
