@@ -271,11 +271,11 @@ namespace zalnetec.awm.Analysis.Trackings
       int firstFrationDumpCount = 0;
       int secondFrationDumpCount = 0;
 
-      foreach (WeighingEvent weight in tracking.WeighingEvents)
+      foreach (WeighingEvent weighingEvent in tracking.WeighingEvents)
       {
-        if (weight.FractionId == tracking.Tour?.FirstFraction?.Id)
+        if (weighingEvent.FractionId == tracking.Tour?.FirstFraction?.Id)
           firstFrationDumpCount++;
-        else if (weight.FractionId == tracking.Tour?.SecondFraction?.Id)
+        else if (weighingEvent.FractionId == tracking.Tour?.SecondFraction?.Id)
           secondFrationDumpCount++;
       }
 
