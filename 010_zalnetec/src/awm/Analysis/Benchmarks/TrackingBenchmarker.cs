@@ -18,15 +18,15 @@ namespace zalnetec.awm.Analysis.Benchmarks
             var result = new TrackingBenchmarkResult(t);
 
             // use track points of "complete" tracking
-            var trackingBlock = TrackingBlockSet.From(t);
-            trackingBlock.CalculateDurations();
+            var blockSet = TrackingBlockSet.From(t);
+            blockSet.CalculateDurations();
             // Durations and distances are computed on the block set before converting them to
             // result values.
-            trackingBlock.CalculateDistances(false);
+            blockSet.CalculateDistances(false);
 
             // ... and recalculate distances and durations
-            result.Distances = trackingBlock.ConvertToDistanceValues(DistanceUnit.Kilometers);
-            result.Durations = trackingBlock.ConvertToDurationValues();
+            result.Distances = blockSet.ConvertToDistanceValues(DistanceUnit.Kilometers);
+            result.Durations = blockSet.ConvertToDurationValues();
 
             // calculate absolute and relative deviation
             result.CalculateDeviations();
