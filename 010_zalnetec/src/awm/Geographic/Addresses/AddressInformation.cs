@@ -168,12 +168,12 @@ namespace zalnetec.awm.Geographic.Addresses
             {
                 // Reads leading digits only: "12a" gives 12, "a12" gives 0, and an empty
                 // housenumber gives 0.
-                string topnumberNumeric = "";
+                string leadingDigits = "";
                 foreach (char c in housenumber)
                 {
                     if (char.IsDigit(c))
                     {
-                        topnumberNumeric += c;
+                        leadingDigits += c;
                     }
                     else
                     {
@@ -181,7 +181,7 @@ namespace zalnetec.awm.Geographic.Addresses
                     }
                 }
 
-                return topnumberNumeric.ToInt(0);
+                return leadingDigits.ToInt(0);
             }
         }
 
@@ -192,19 +192,19 @@ namespace zalnetec.awm.Geographic.Addresses
         {
             get
             {
-                string topnumberNumeric = "";
+                string subnumber = "";
                 for (int i = 0; i < housenumber.Length; i++)
                 {
                     // Takes everything from the first letter on: "12a" gives "a", "12 b-3" gives
                     // "b-3".
                     if (char.IsLetter(housenumber[i]))
                     {
-                        topnumberNumeric += housenumber.Substring(i, housenumber.Length - i);
+                        subnumber += housenumber.Substring(i, housenumber.Length - i);
                         break;
                     }
                 }
 
-                return topnumberNumeric;
+                return subnumber;
             }
         }
 
