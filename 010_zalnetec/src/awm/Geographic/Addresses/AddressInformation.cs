@@ -477,10 +477,10 @@ namespace zalnetec.awm.Geographic.Addresses
                 result.Zipcode = ExtractZipcode(cityPart).Trim();
 
                 // Also remove the zipcode text part from the point text part
-                int index2 = cityPart.IndexOf(result.Zipcode);
+                int zipcodeIndex = cityPart.IndexOf(result.Zipcode);
                 // City keeps what follows the zipcode: " 1010 Wien" gives zipcode "1010" and city
                 // "Wien".
-                result.City = cityPart.Remove(index2, result.Zipcode.Length).Trim();
+                result.City = cityPart.Remove(zipcodeIndex, result.Zipcode.Length).Trim();
             }
 
             return result;
