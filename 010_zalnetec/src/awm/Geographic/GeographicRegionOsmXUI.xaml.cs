@@ -232,12 +232,12 @@ namespace zalnetec.awm.Geographic
                     // Names may be separated by semicolon, comma or tab; empty pieces are dropped,
                     // but surrounding spaces are kept.
                     string[] names = ui.Value.Split(new char[]{ ';', ',', '\t'}, StringSplitOptions.RemoveEmptyEntries);
-                    var ui2 = new SimpleTextInputXUI("Wollen Sie eine Gruppe zuweisen?", false);
+                    var groupDialog = new SimpleTextInputXUI("Wollen Sie eine Gruppe zuweisen?", false);
                     string groupName="";
                     // Cancelling the group dialog leaves the group empty.
-                    if (ui2.ShowDialog() == true)
+                    if (groupDialog.ShowDialog() == true)
                     {
-                        groupName = ui2.Value;
+                        groupName = groupDialog.Value;
                     }
                     
                     // Same as in download: async lambda on a thread, so the thread is only a
@@ -246,27 +246,27 @@ namespace zalnetec.awm.Geographic
                         {
                             var found = new List<string>();
                             var notFound = new List<string>();
-                            foreach (var x in names)
+                            foreach (var name in names)
                             {
                                 var regionFound = false;
                                 try
                                 {
                                     OsmRequest osmRequest = new OsmRequest(Impl.UserAgent);
                                     // Each name costs a search request and then a download.
-                                    var relationId = osmRequest.GetRelationId(x);
+                                    var relationId = osmRequest.GetRelationId(name);
                                     if (relationId!=0)
                                     {
                                         OsmRelationToGeographicRegionConverter converter = new OsmRelationToGeographicRegionConverter();
                                         var region = await converter.Convert(relationId);
-                                        region.Name = x;
+                                        region.Name = name;
                                         region.Group = groupName;
-                                        int z = 0;
+                                        int suffix = 0;
                                         // Appends " (1)", " (2)" … until no region of that name
                                         // exists, e.g. "Ulm" becomes "Ulm (1)" if "Ulm" is taken.
                                         while (Impl.Instance.Resources.ExistsAnywhere<GeographicRegion>(region.Name))
                                         {
-                                            z++;
-                                            region.Name = x + $" ({z})";
+                                            suffix++;
+                                            region.Name = name + $" ({suffix})";
                                         }
                                         Impl.Instance.Resources.Add(region);
                                         regionFound = true;
@@ -279,11 +279,11 @@ namespace zalnetec.awm.Geographic
                                 }
                                 if (regionFound)
                                 {
-                                    found.Add(x);
+                                    found.Add(name);
                                 }
                                 else
                                 {
-                                    notFound.Add(x);
+                                    notFound.Add(name);
                                 }
 
                             }
