@@ -342,15 +342,15 @@ namespace zalnetec.awm.Geographic
             {
                 if (list.SelectedItem != null)
                 {
-                    EditRegionToolArcGis drawRegionToolArc = new EditRegionToolArcGis("Region bearbeiten", Impl.Instance.RenderingService, PrisatraLibraryConfiguration.Instance.Search.ClickRadius, list.SelectedItem as GeographicRegion)
+                    EditRegionToolArcGis editRegionTool = new EditRegionToolArcGis("Region bearbeiten", Impl.Instance.RenderingService, PrisatraLibraryConfiguration.Instance.Search.ClickRadius, list.SelectedItem as GeographicRegion)
                     {
                         IsSelectEnabled = true,
                         IsCreateEnabled = true,
                         IsMoveEnabled = true,
                         IsDeleteEnabled = true
                     };                    
-                    drawRegionToolArc.ShowHint();
-                    mapHost.ActivateMapTool(drawRegionToolArc, this);
+                    editRegionTool.ShowHint();
+                    mapHost.ActivateMapTool(editRegionTool, this);
                 }
             }
             catch (Exception ex)
