@@ -379,8 +379,8 @@ namespace zalnetec.awm.Geographic
             {
                 if (list.SelectedItem != null && MessageBox.Show("Sind Sie sicher, dass Sie die ausgewählte Region löschen möchten?", "Region löschen", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                 {
-                    GeographicRegion Region = list.SelectedItem as GeographicRegion;
-                    Impl.Instance.Resources.Delete(Region);
+                    GeographicRegion region = list.SelectedItem as GeographicRegion;
+                    Impl.Instance.Resources.Delete(region);
                 }
             }
             catch (Exception ex)

@@ -218,14 +218,14 @@ namespace zalnetec.awm.Vehicles
         {
             try
             {
-                var VehicleToDelete = listVehicles.SelectedItem as Vehicle;
-                if (VehicleToDelete != null)
+                var vehicleToDelete = listVehicles.SelectedItem as Vehicle;
+                if (vehicleToDelete != null)
                 {
-                    if (MessageBox.Show("Sind Sie sicher, dass Sie das Fahrzeug " + VehicleToDelete.Name + " löschen wollen?" + Environment.NewLine +
+                    if (MessageBox.Show("Sind Sie sicher, dass Sie das Fahrzeug " + vehicleToDelete.Name + " löschen wollen?" + Environment.NewLine +
                     "Diese Aktion kann nicht rückgängig gemacht werden.", "Fahrzeug löschen", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                     {
                         vehicleUI.SelectedObject = null;
-                        Impl.Instance.Resources.Delete(VehicleToDelete);
+                        Impl.Instance.Resources.Delete(vehicleToDelete);
                     }
                 }
             }
