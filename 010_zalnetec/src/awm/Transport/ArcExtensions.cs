@@ -97,12 +97,12 @@ namespace zalnetec.awm.Transport {
     /// Disabled arcs are excluded unless useDisabledArcs is true.
     /// </summary>
     public static IReadOnlyCollection<Intersection> GetIntersections(this IEnumerable<Arc> arcs, bool useDisabledArcs = false) {
-      var _arcs = arcs.ToList();
+      var arcList = arcs.ToList();
 
       if (!useDisabledArcs)
-        _arcs = _arcs.Where(a => !a.IsDisabled).ToList();
+        arcList = arcList.Where(a => !a.IsDisabled).ToList();
 
-      return _arcs.GetBeginIntersections().Union(_arcs.GetEndIntersections()).Distinct().ToList();
+      return arcList.GetBeginIntersections().Union(arcList.GetEndIntersections()).Distinct().ToList();
     }
 
     public static IEnumerable<Intersection> GetBeginIntersections(this IEnumerable<Arc> arcs) {
