@@ -118,14 +118,14 @@ namespace zalnetec.awm.Transport {
     /// road counts once.
     /// </summary>
     public static double GetLength(this IEnumerable<Arc> arcs, DistanceUnit unit, bool ignoreReverses = false) {
-      var reverses = new HashSet<Arc>();
+      var countedArcs = new HashSet<Arc>();
       double result = 0;
 
       foreach (var arc in arcs) {
-        if (!ignoreReverses || !reverses.Contains(arc.Reverse)) {
+        if (!ignoreReverses || !countedArcs.Contains(arc.Reverse)) {
           result += arc.GetLength(unit);
           // Only counted arcs are recorded, so a skipped reverse never blocks a later arc.
-          reverses.Add(arc);
+          countedArcs.Add(arc);
         }
       }
 
