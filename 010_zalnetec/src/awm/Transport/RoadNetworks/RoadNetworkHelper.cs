@@ -100,12 +100,12 @@ namespace zalnetec.awm.Transport.RoadNetworks
                         result.Nodes.Add( node );
                     }
 
-                    var homeIfThisWasntLastElement = result.Nodes.Last();
+                    var nodeBeforeCrossing = result.Nodes.Last();
                     var newCrossingNode = new Node( edge.End.Position, PointBaseType.WEGPUNKT );
                     result.Nodes.Add( newCrossingNode );
                     // Moves the new waypoint together with the node before it by half the
                     // configured road size.
-                    GeographicHelper.Shift( new List<Node>( new[] { homeIfThisWasntLastElement, newCrossingNode } ), PrisatraLibraryConfiguration.Instance.RoadNetworks.RoadSize / 2.0 );
+                    GeographicHelper.Shift( new List<Node>( new[] { nodeBeforeCrossing, newCrossingNode } ), PrisatraLibraryConfiguration.Instance.RoadNetworks.RoadSize / 2.0 );
                 }
 
                 // Drops the waypoint added after the last edge, because that position is the
