@@ -271,11 +271,11 @@ namespace zalnetec.awm.Transport.RoadNetworks
             if (includeReverseEdges)
             {
                 var resultingCollection = new List<Arc>( edges );
-                foreach (var otherEdges in edges)
+                foreach (var otherEdge in edges)
                 {
-                    if (otherEdges.Reverse != null)
+                    if (otherEdge.Reverse != null)
                     {
-                        resultingCollection.Add( otherEdges.Reverse );
+                        resultingCollection.Add( otherEdge.Reverse );
                     }
                 }
                 return resultingCollection.Contains( edge );
