@@ -31,34 +31,34 @@ namespace zalnetec.awm.Transport.RoadNetworks
                     // Only scenarios where both directions carry links need reassignment.
                     if (scen.IsLinked(arc) && scen.IsLinked(arc.Reverse))
                     {
-                        var afterNextCorrection = new List<Arc>();
+                        var arcsWithRemovedLinks = new List<Arc>();
                         var arcs = new List<Arc> { arc, arc.Reverse };
 
                         foreach (CollectionPoint cp in scen.GetCollectionPoints(arcs))
                         {
                             var node1 = scen.GetLinkNode(arc, cp);
                             var node2 = scen.GetLinkNode(arc.Reverse, cp);
-                            Arc preferredArc;
+                            Arc arcToUnlink;
                             // The arc whose link node lies farther from the point loses that link,
                             // so the point stays only on the closer side. On equal distance the
                             // forward arc loses it.
                             if (node1.Position.QuickDistanceTo(cp.Position, DistanceUnit.METERS) < node2.Position.QuickDistanceTo(cp.Position, DistanceUnit.METERS))
                             {
-                                preferredArc = arc.Reverse;
+                                arcToUnlink = arc.Reverse;
                             }
                             else
                             {
-                                preferredArc = arc;
+                                arcToUnlink = arc;
                             }
 
-                            scen.RemoveLinks(cp, preferredArc);
-                            afterNextCorrection.Add(preferredArc);
+                            scen.RemoveLinks(cp, arcToUnlink);
+                            arcsWithRemovedLinks.Add(arcToUnlink);
                         }
                             
                         // Arcs that have lost all their links are also taken out of every cluster.
                         // This runs after the loop so that each arc is checked once all of its
                         // links have been removed.
-                        foreach (var a in afterNextCorrection)
+                        foreach (var a in arcsWithRemovedLinks)
                         {
                             if (!scen.IsLinked(a))
                             {
