@@ -45,66 +45,66 @@ namespace zalnetec.awm.Transport.RoadNetworks
                 node = pointOnSegment;
             }
 
-            var arc01 = new Arc();
-            arc01.Begin = arc.Begin;
-            arc01.End = intersection;
+            var firstHalf = new Arc();
+            firstHalf.Begin = arc.Begin;
+            firstHalf.End = intersection;
             // The split node itself goes to neither half; nodes before it form the first arc,
             // nodes after it the second.
             for (var i = 0; i < arc.Nodes.IndexOf(node); i++)
-                arc01.Nodes.Add(arc.Nodes[i]);
+                firstHalf.Nodes.Add(arc.Nodes[i]);
             // An empty half gets anchor nodes at both ends; otherwise only at the end that touches
             // the intersection.
-            if (arc01.Nodes.Count <= 0)
-                RoadNetworkHelper.CreateAnchorNodes(arc01, PrisatraLibraryConfiguration.Instance.RoadNetworks.AnchorNodeDistance, true, true);
+            if (firstHalf.Nodes.Count <= 0)
+                RoadNetworkHelper.CreateAnchorNodes(firstHalf, PrisatraLibraryConfiguration.Instance.RoadNetworks.AnchorNodeDistance, true, true);
             else
-                RoadNetworkHelper.CreateAnchorNodes(arc01, PrisatraLibraryConfiguration.Instance.RoadNetworks.AnchorNodeDistance, false, true);
-            arc01.IdRoadNetwork = arc.IdRoadNetwork;
-            arc01.Type = arc.Type;
-            arc01.Name = arc.Name;
-            arc01.IsOneway = arc.IsOneway;
-            arc01.IsBackwardsPreferred = arc.IsBackwardsPreferred;
-            arc01.IsPreferred = arc.IsPreferred;
+                RoadNetworkHelper.CreateAnchorNodes(firstHalf, PrisatraLibraryConfiguration.Instance.RoadNetworks.AnchorNodeDistance, false, true);
+            firstHalf.IdRoadNetwork = arc.IdRoadNetwork;
+            firstHalf.Type = arc.Type;
+            firstHalf.Name = arc.Name;
+            firstHalf.IsOneway = arc.IsOneway;
+            firstHalf.IsBackwardsPreferred = arc.IsBackwardsPreferred;
+            firstHalf.IsPreferred = arc.IsPreferred;
             // Each half gets its own address copy so edits to one do not affect the other.
-            arc01.Address = new AddressInformation(arc.Address);
-            arc01.Category = arc.Category;
+            firstHalf.Address = new AddressInformation(arc.Address);
+            firstHalf.Category = arc.Category;
 
-            var arc02 = new Arc();
-            arc02.Begin = intersection;
-            arc02.End = arc.End;
+            var secondHalf = new Arc();
+            secondHalf.Begin = intersection;
+            secondHalf.End = arc.End;
             for (var i = arc.Nodes.IndexOf(node) + 1; i < arc.Nodes.Count; i++)
-                arc02.Nodes.Add(arc.Nodes[i]);
-            if (arc02.Nodes.Count <= 0)
-                RoadNetworkHelper.CreateAnchorNodes(arc02, PrisatraLibraryConfiguration.Instance.RoadNetworks.AnchorNodeDistance, true, true);
+                secondHalf.Nodes.Add(arc.Nodes[i]);
+            if (secondHalf.Nodes.Count <= 0)
+                RoadNetworkHelper.CreateAnchorNodes(secondHalf, PrisatraLibraryConfiguration.Instance.RoadNetworks.AnchorNodeDistance, true, true);
             else
-                RoadNetworkHelper.CreateAnchorNodes(arc02, PrisatraLibraryConfiguration.Instance.RoadNetworks.AnchorNodeDistance, true, false);
-            arc02.IdRoadNetwork = arc.IdRoadNetwork;
-            arc02.Type = arc.Type;
-            arc02.Name = arc.Name;
-            arc02.Category = arc.Category;
-            arc02.IsOneway = arc.IsOneway;
-            arc02.IsBackwardsPreferred = arc.IsBackwardsPreferred;
-            arc02.IsPreferred = arc.IsPreferred;
-            arc02.Address = new AddressInformation(arc.Address);
+                RoadNetworkHelper.CreateAnchorNodes(secondHalf, PrisatraLibraryConfiguration.Instance.RoadNetworks.AnchorNodeDistance, true, false);
+            secondHalf.IdRoadNetwork = arc.IdRoadNetwork;
+            secondHalf.Type = arc.Type;
+            secondHalf.Name = arc.Name;
+            secondHalf.Category = arc.Category;
+            secondHalf.IsOneway = arc.IsOneway;
+            secondHalf.IsBackwardsPreferred = arc.IsBackwardsPreferred;
+            secondHalf.IsPreferred = arc.IsPreferred;
+            secondHalf.Address = new AddressInformation(arc.Address);
 
             // Order matters: indices 0-1 are the forward halves, 2-3 their reverses, and later
             // code slices by these positions.
-            var shadowArcs = new List<Arc> { arc01, arc02 };
+            var shadowArcs = new List<Arc> { firstHalf, secondHalf };
 
             if (arc.Reverse != null)
             {
                 // Reverses are built only when the original had one, so both directions stay
                 // paired.
-                arc01.Reverse = new ArcToolHelper().CreateReverse(arc01, roadWidth);
-                arc01.Reverse.Category = arc01.Category;
-                arc01.Reverse.Reverse = arc01;
-                arc02.Reverse = new ArcToolHelper().CreateReverse(arc02, roadWidth);
-                arc02.Reverse.Category = arc02.Category;
-                arc02.Reverse.Reverse = arc02;
+                firstHalf.Reverse = new ArcToolHelper().CreateReverse(firstHalf, roadWidth);
+                firstHalf.Reverse.Category = firstHalf.Category;
+                firstHalf.Reverse.Reverse = firstHalf;
+                secondHalf.Reverse = new ArcToolHelper().CreateReverse(secondHalf, roadWidth);
+                secondHalf.Reverse.Category = secondHalf.Category;
+                secondHalf.Reverse.Reverse = secondHalf;
 
-                // Reverse of arc02 comes first because driving backwards passes the second half
+                // Reverse of secondHalf comes first because driving backwards passes the second half
                 // before the first.
-                shadowArcs.Add(arc02.Reverse);
-                shadowArcs.Add(arc01.Reverse);
+                shadowArcs.Add(secondHalf.Reverse);
+                shadowArcs.Add(firstHalf.Reverse);
             }
 
             // assure that all arcs exist as expected
