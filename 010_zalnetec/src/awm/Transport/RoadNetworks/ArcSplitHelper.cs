@@ -231,13 +231,13 @@ namespace zalnetec.awm.Transport.RoadNetworks
         {
             var list = new List<Node>(newNodes);
             var nearestPoint = damagedLink.Node.Position.GetNearestPoint(list, double.MaxValue);
-            var col = damagedLink.CollectionPoint;
+            var collectionPoint = damagedLink.CollectionPoint;
 
             // remove link
-            scenario.RemoveLinks(col, damagedLink.Arc);
+            scenario.RemoveLinks(collectionPoint, damagedLink.Arc);
 
             // add new link
-            scenario.AddLink(col, nearestPoint.Arc, nearestPoint);
+            scenario.AddLink(collectionPoint, nearestPoint.Arc, nearestPoint);
         }
     }
 }
