@@ -34,7 +34,6 @@ namespace zalnetec.awm.Transport.RoadNetworks
             Dictionary<int, Intersection> intersections = new Dictionary<int, Intersection>();
             foreach (var arc in roadNetwork)
             {
-                // BELREVIO-84
                 // Es kann nicht davon ausgegangen werden, dass die Ids der Intersections immer REAL sind, daher wird ueber Position vertauscht
                 if (!intersections.ContainsKey( arc.Begin.Id ) )
                 {
