@@ -46,8 +46,8 @@ namespace zalnetec.awm.Transport.RoadNetworks
             }
             foreach (Intersection inter in intersections.Values)
             {
-                Intersection station = GisExtensions.GetNearestPoint( inter.Position, intersectionTree.FindInRange( inter.Position, intersectionSearchRadius, true ), intersectionSearchRadius );
-                if (station == null)
+                Intersection existingIntersection = GisExtensions.GetNearestPoint( inter.Position, intersectionTree.FindInRange( inter.Position, intersectionSearchRadius, true ), intersectionSearchRadius );
+                if (existingIntersection == null)
                 {
                     // An Id of -1 marks the intersection as new and not yet saved.
                     inter.Id = -1;
