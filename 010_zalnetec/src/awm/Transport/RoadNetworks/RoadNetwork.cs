@@ -74,7 +74,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
 
                 foreach (var arc in this)
                 {
-                    if (arc.IsDirty || ((StateObject)arc).HasDirtyComponents)
+                    if (arc.IsDirty || arc.HasDirtyComponents)
                     {
                         return true;
                     }
