@@ -316,8 +316,8 @@ namespace zalnetec.awm.Transport.RoadNetworks
                 if (this.listRoadNetworks.SelectedItem is RoadNetwork)
                 {
                     RoadNetwork selected = this.listRoadNetworks.SelectedItem as RoadNetwork;
-                    var dijkTest = new AsteriskTestToolArcGis(Impl.Instance.RenderingService, PrisatraLibraryConfiguration.Instance.Search.ClickRadius, selected);
-                    MapHost.ActivateMapTool(dijkTest, this);
+                    var asteriskTest = new AsteriskTestToolArcGis(Impl.Instance.RenderingService, PrisatraLibraryConfiguration.Instance.Search.ClickRadius, selected);
+                    MapHost.ActivateMapTool(asteriskTest, this);
                 }
             }
             catch (Exception ex)
