@@ -349,11 +349,11 @@ namespace zalnetec.awm.Transport.RoadNetworks
                 this.buttonShowUnusedIntersections.IsChecked = CurrentStateOfShowUnusedIntersections;
                 ShowUnusedIntersections();
 
-                var createSyralor = new RoadNetworkEditXUI(roadNetworkToEdit, MapHost);
-                createSyralor.Show();
+                var editWindow = new RoadNetworkEditXUI(roadNetworkToEdit, MapHost);
+                editWindow.Show();
                 // The handler is attached after Show() returns. Show() does not block, so the
                 // dialog cannot close before the handler is in place.
-                createSyralor.Closed += (object o, EventArgs args) =>
+                editWindow.Closed += (object o, EventArgs args) =>
                     {
                         // On close the toggle is ANDed with the state saved before editing, so a
                         // view that was off before editing goes off again, and one turned off
