@@ -469,8 +469,8 @@ namespace zalnetec.awm.Transport.RoadNetworks
             try
             {
                 // With no selection rn is null and is passed on unchanged to BestViewForBounds.
-                Zennetia.SyraLor.BoundingBox rn = (listRoadNetworks.SelectedItem as RoadNetwork)?.GetBoundingBox();
-                MapHost.BestViewForBounds(rn);
+                Zennetia.SyraLor.BoundingBox bounds = (listRoadNetworks.SelectedItem as RoadNetwork)?.GetBoundingBox();
+                MapHost.BestViewForBounds(bounds);
             }
             catch (Exception ex)
             {
