@@ -158,8 +158,8 @@ namespace zalnetec.awm.Transport.RoadNetworks
         {
             // Passing null starts the dialog in create mode. The update handlers pass the selected
             // network instead.
-            CreateRoadNetworkOsmXUI selection = new CreateRoadNetworkOsmXUI(null);
-            selection.Show();
+            CreateRoadNetworkOsmXUI creation = new CreateRoadNetworkOsmXUI(null);
+            creation.Show();
         }
 
         private void menuItemRoadNetworkCreationGip_MouseDown(object sender, RoutedEventArgs e)
@@ -181,8 +181,8 @@ namespace zalnetec.awm.Transport.RoadNetworks
         {
             if (this.listRoadNetworks.SelectedItem != null)
             {
-                CreateRoadNetworkOsmXUI selection = new CreateRoadNetworkOsmXUI(this.listRoadNetworks.SelectedItem as RoadNetwork);
-                selection.Show();
+                CreateRoadNetworkOsmXUI creation = new CreateRoadNetworkOsmXUI(this.listRoadNetworks.SelectedItem as RoadNetwork);
+                creation.Show();
             }
         }
 
