@@ -277,8 +277,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
         {
             try
             {
-                var roadnetwork = this.listRoadNetworks.SelectedItem;
-                RoadNetwork roadnetworkToSave = roadnetwork as RoadNetwork;
+                RoadNetwork roadnetworkToSave = this.listRoadNetworks.SelectedItem as RoadNetwork;
                 if (roadnetworkToSave != null)
                 {
                     // Save runs inside DoWait with the wait text shown. Errors that reach this
