@@ -462,7 +462,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
                 // Collects, for each scenario that uses this network, the scenario links on the
                 // arcs that are about to be deleted, so the confirmation can show how many pickup
                 // points each project would lose.
-                var count = new Dictionary<Scenario, List<ScenarioLink>>();
+                var linksByScenario = new Dictionary<Scenario, List<ScenarioLink>>();
 
                 var scenarioNames = resources.GetScenarioNamesForRoadNetwork(roadNetwork);
                 var scenarios = new List<Scenario>();
@@ -472,26 +472,26 @@ namespace zalnetec.awm.Transport.RoadNetworks
                 {
                     foreach (var scenario in scenarios)
                     {
-                        if (!count.ContainsKey(scenario))
+                        if (!linksByScenario.ContainsKey(scenario))
                         {
-                            count.Add(scenario, new List<ScenarioLink>());
+                            linksByScenario.Add(scenario, new List<ScenarioLink>());
                         }
                         var links = scenario.GetLinks(arc);
-                        count[scenario].AddRange(links);
+                        linksByScenario[scenario].AddRange(links);
                     }
                 }
 
-                foreach (var key in count.Keys)
+                foreach (var key in linksByScenario.Keys)
                 {
-                    if (count[key].Count > 0)
+                    if (linksByScenario[key].Count > 0)
                     {
-                        message.AppendLine($"Im Projekt {key.Name} sind {count[key].Count} Abholpunkte in diesen Komponenten enthalten.");
+                        message.AppendLine($"Im Projekt {key.Name} sind {linksByScenario[key].Count} Abholpunkte in diesen Komponenten enthalten.");
                     }
                 }
 
                 // With no affected links the components are deleted without asking; otherwise only
                 // after the user confirms.
-                if (count.Values.Sum(x => x.Count) == 0 || MessageBox.Show(message.ToString(), "Komponenten löschen", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                if (linksByScenario.Values.Sum(x => x.Count) == 0 || MessageBox.Show(message.ToString(), "Komponenten löschen", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     // Removing the arcs raises ArcListChanged, which triggers the debounced
                     // component revalidation that refreshes the list.
