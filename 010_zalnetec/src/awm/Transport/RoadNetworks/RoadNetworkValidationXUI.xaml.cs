@@ -561,7 +561,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
             {
                 foreach (var item in listProblems.Items)
                 {
-                    var problem = (item as AbstractRoadNetworkValidationProblem) as ReverseProblem;
+                    var problem = item as ReverseProblem;
                     if (problem != null)
                     {
                         Arc arcWithNoReverse = problem.Arc;
