@@ -171,19 +171,19 @@ namespace zalnetec.awm.Transport.RoadNetworks
                     this.backwardsPreferredArcs = new List<Arc>();
                     var streetCount = 0;
                     var streetLengthBackwardsPreferred = 0.0;
-                    var arcs2 = new HashSet<Arc>();
+                    var countedArcs = new HashSet<Arc>();
                     // A street is an arc together with its reverse, so a two-way pair counts once.
                     // Example: A→B, its reverse B→A and a one-way C→D give 2 streets from 3 arcs.
                     foreach (var arc in arcs)
                     {
-                        if (!arcs2.Contains(arc))
+                        if (!countedArcs.Contains(arc))
                         {
                             streetCount++;
 
-                            arcs2.Add(arc);
+                            countedArcs.Add(arc);
                             if (arc.Reverse != null)
                             {
-                                arcs2.Add(arc.Reverse);
+                                countedArcs.Add(arc.Reverse);
                             }
                         }
                         // Unlike the street count, backwards-preferred arcs are counted per arc,
@@ -201,19 +201,19 @@ namespace zalnetec.awm.Transport.RoadNetworks
                     var deadEndMileage = 0.0;
                     // A fresh set, so a street's two directions add to the dead-end length only
                     // once, even when they lie in different subtrees.
-                    arcs2 = new HashSet<Arc>();
+                    countedArcs = new HashSet<Arc>();
                     foreach (var subTree in this.deadEndSubTrees)
                     {
                         foreach (var arc in subTree)
                         {
-                            if (!arcs2.Contains(arc))
+                            if (!countedArcs.Contains(arc))
                             {
                                 deadEndMileage += arc.GetLength(DistanceUnit.KILOMETERS);
 
-                                arcs2.Add(arc);
+                                countedArcs.Add(arc);
                                 if (arc.Reverse != null)
                                 {
-                                    arcs2.Add(arc.Reverse);
+                                    countedArcs.Add(arc.Reverse);
                                 }
                             }
                         }
@@ -252,30 +252,30 @@ namespace zalnetec.awm.Transport.RoadNetworks
                     {
                         // Collection points go into a set because one point can belong to several
                         // arcs, such as both directions of a street.
-                        var collectionPoints = new HashSet<CollectionPoint>();
+                        var deadEndCollectionPoints = new HashSet<CollectionPoint>();
                         foreach (var subTree in this.deadEndSubTrees)
                         {
                             foreach (var arc in subTree)
                             {
-                                var collectionPoints2 = scenario.GetCollectionPoints(arc);
-                                foreach (var collectionPoint in collectionPoints2)
+                                var arcCollectionPoints = scenario.GetCollectionPoints(arc);
+                                foreach (var collectionPoint in arcCollectionPoints)
                                 {
-                                    collectionPoints.Add(collectionPoint);
+                                    deadEndCollectionPoints.Add(collectionPoint);
                                 }
                             }
                         }
-                        this.txtDeadEndCollectionPoints.Text = collectionPoints.Count.ToString();
+                        this.txtDeadEndCollectionPoints.Text = deadEndCollectionPoints.Count.ToString();
 
-                        var collectionPoints3 = new HashSet<CollectionPoint>();
+                        var backwardsPreferredCollectionPoints = new HashSet<CollectionPoint>();
                         foreach (var arc in this.backwardsPreferredArcs)
                         {
-                            var collectionPoints2 = scenario.GetCollectionPoints(arc);
-                            foreach (var collectionPoint in collectionPoints2)
+                            var arcCollectionPoints = scenario.GetCollectionPoints(arc);
+                            foreach (var collectionPoint in arcCollectionPoints)
                             {
-                                collectionPoints3.Add(collectionPoint);
+                                backwardsPreferredCollectionPoints.Add(collectionPoint);
                             }
                         }
-                        this.txtBackwardsPreferredCollectionPoints.Text = collectionPoints3.Count.ToString();
+                        this.txtBackwardsPreferredCollectionPoints.Text = backwardsPreferredCollectionPoints.Count.ToString();
                     }
 
                     // Runs last because the highlight reads the subtrees and arc lists that were
