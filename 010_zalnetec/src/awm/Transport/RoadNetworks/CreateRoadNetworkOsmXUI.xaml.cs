@@ -211,14 +211,14 @@ namespace zalnetec.awm.Transport.RoadNetworks
 			_renderingService.RemoveLayerItems(_renderedRegions);
 			_renderedRegions = new List<GeographicRegion>();
 
-			var regions = textRegionIds.Text.Split(';');
+			var relationIds = textRegionIds.Text.Split(';');
 			textRegionIds.Text = "";
 
-			foreach (var regionStr in regions)
+			foreach (var relationIdText in relationIds)
 			{
-				if (long.TryParse(regionStr, out var region))
+				if (long.TryParse(relationIdText, out var relationId))
 				{
-					RenderRegion(region);
+					RenderRegion(relationId);
 				}
 			}
 		}
