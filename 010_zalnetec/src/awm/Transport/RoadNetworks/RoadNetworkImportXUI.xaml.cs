@@ -37,7 +37,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
                 return;
             }
             // Fixed value passed to the importer on every import.
-            double percent_distribution = 0.5;
+            double intersectionSearchRadius = 0.5;
             try
             {
                 // Stops further clicks on this window while the import runs.
@@ -48,7 +48,7 @@ namespace zalnetec.awm.Transport.RoadNetworks
                 import.MessageAnnounced += importer_MessageAnnounced;
                 // The name entered here becomes the name of the new network. Only the successful
                 // result is added to the resources.
-                network = import.Import(txtFile.Text, txtName.Text, Impl.Instance.Resources, percent_distribution);
+                network = import.Import(txtFile.Text, txtName.Text, Impl.Instance.Resources, intersectionSearchRadius);
                 Impl.Instance.Resources.Add(network);
             }
             catch (Exception ex)
