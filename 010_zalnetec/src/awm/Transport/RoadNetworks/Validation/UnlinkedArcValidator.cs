@@ -59,7 +59,6 @@ namespace zalnetec.awm.Transport.RoadNetworks.Validation
 
         private bool IsPartOf(Intersection i, Node n1, Node n2)
         {
-            bool ret = false;
             // When a segment endpoint is an intersection, the segment counts as not attached.
             if (n1 is Intersection)
             {
@@ -69,8 +68,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Validation
             {
                 return false;
             }
-            ret = IsPartOf(i, n1.Arc);
-            return ret;
+            return IsPartOf(i, n1.Arc);
         }
         private bool IsPartOf(Intersection i, Arc a)
         {
