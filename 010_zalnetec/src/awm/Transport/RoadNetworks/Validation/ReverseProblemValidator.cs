@@ -24,24 +24,24 @@ namespace zalnetec.awm.Transport.RoadNetworks.Validation
         {
             var sw = Stopwatch.StartNew();
             List<ReverseProblem> problems = new List<ReverseProblem>();
-            Dictionary<Intersection, List<Arc>> intersections = new Dictionary<Intersection, List<Arc>>();
+            Dictionary<Intersection, List<Arc>> outgoingArcsByIntersection = new Dictionary<Intersection, List<Arc>>();
             // Groups the arcs by begin intersection, so a reverse can be looked up among the
             // outgoing arcs of arc.End without a full scan.
             foreach (var arc in Network)
             {
-                if (!intersections.ContainsKey(arc.Begin))
+                if (!outgoingArcsByIntersection.ContainsKey(arc.Begin))
                 {
-                    intersections.Add(arc.Begin, new List<Arc>());
+                    outgoingArcsByIntersection.Add(arc.Begin, new List<Arc>());
                 }
 
-                intersections[arc.Begin].Add(arc);
+                outgoingArcsByIntersection[arc.Begin].Add(arc);
             }
 
             foreach (var arc in Network)
             {
                 // Takes the first arc from End back to Begin, if one exists. For a loop this can
                 // be the arc itself.
-                var reverse = intersections.TryGetValue(arc.End, out var outgoing) ? outgoing.Where(x => x.End == arc.Begin).FirstOrDefault() : null;
+                var reverse = outgoingArcsByIntersection.TryGetValue(arc.End, out var outgoing) ? outgoing.Where(x => x.End == arc.Begin).FirstOrDefault() : null;
                 if (arc.IsOneway && arc.Reverse == null && reverse != null)
                 {
 
