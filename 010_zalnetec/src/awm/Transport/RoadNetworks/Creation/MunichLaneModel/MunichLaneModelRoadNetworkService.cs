@@ -106,7 +106,7 @@ public class MunichLaneModelRoadNetworkService : Verbose
         OnMessageAnnounced(existingRoadNetwork is not null ? "Abgleich mit bestehendem Streckennetz starten..." : "Import von Lane-Model-Streckennetz starten...");
 
         var existingArcs = new Dictionary<string, Arc>();
-        var intersectionsById = new HashSet<Transport.Intersections.Intersection>();
+        var existingIntersections = new HashSet<Transport.Intersections.Intersection>();
         if (existingRoadNetwork is not null)
         {
             // Warning: Trigger scenario loading, otherwise the methods below return wrong scenarios (lazy binding!)
@@ -133,7 +133,7 @@ public class MunichLaneModelRoadNetworkService : Verbose
                         this.importService.ExternalIdPostfix));
 
             // Used below to find the instance the network already holds for each arc endpoint.
-            intersectionsById = existingRoadNetwork.GetIntersections().ToHashSet();
+            existingIntersections = existingRoadNetwork.GetIntersections().ToHashSet();
         }
 
         // Warning: The arcs and intersections have to be updated before they are added to the database
@@ -143,13 +143,13 @@ public class MunichLaneModelRoadNetworkService : Verbose
             // HashSet.TryGetValue returns the stored element that is equal to arc.Begin.
             // Reassigning only when it is a different object makes the arc point to the network's
             // own instance.
-            if (intersectionsById.TryGetValue(arc.Begin, out var existingIntersection)
+            if (existingIntersections.TryGetValue(arc.Begin, out var existingIntersection)
                 && !ReferenceEquals(arc.Begin, existingIntersection))
             {
                 arc.Begin = existingIntersection;
             }
 
-            if (intersectionsById.TryGetValue(arc.End, out existingIntersection)
+            if (existingIntersections.TryGetValue(arc.End, out existingIntersection)
                 && !ReferenceEquals(arc.End, existingIntersection))
             {
                 arc.End = existingIntersection;
