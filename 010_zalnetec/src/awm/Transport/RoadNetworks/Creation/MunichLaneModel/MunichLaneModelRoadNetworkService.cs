@@ -177,16 +177,16 @@ public class MunichLaneModelRoadNetworkService : Verbose
         {
             // An empty change set skips all writes. A new network is then never added to the
             // resources.
-            var changedArcs = this.importService.GetChanges(importModel, importArcs, importIntersections, existingArcs);
+            var changes = this.importService.GetChanges(importModel, importArcs, importIntersections, existingArcs);
 
-            if (changedArcs.Any())
+            if (changes.Any())
             {
                 OnMessageAnnounced("Änderungen übernehmen...");
 
                 // Arcs are added before removed ones are taken out. A new network is registered
                 // only after it holds its arcs.
-                roadNetwork.Add(changedArcs.ArcsToSave);
-                roadNetwork.Remove(changedArcs.RemovedArcs);
+                roadNetwork.Add(changes.ArcsToSave);
+                roadNetwork.Remove(changes.RemovedArcs);
 
                 if (existingRoadNetwork is null)
                 {
@@ -205,7 +205,7 @@ public class MunichLaneModelRoadNetworkService : Verbose
             }
 
             // The change set is returned whether or not it is empty.
-            return changedArcs;
+            return changes;
         }
         catch (Exception ex)
         {
