@@ -91,16 +91,16 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.OSM
 
             // Begin and End are replaced by the equal instance held in the network's intersection
             // set, so arcs refer to the objects the network itself holds.
-            foreach (var importArcKeyAndValue in existingArcsByExternalId)
+            foreach (var existingArcEntry in existingArcsByExternalId)
             {
-                if (existingIntersectionSet.TryGetValue(importArcKeyAndValue.Value.Begin, out var matchingExistingIntersection) && !ReferenceEquals(importArcKeyAndValue.Value.Begin, matchingExistingIntersection))
+                if (existingIntersectionSet.TryGetValue(existingArcEntry.Value.Begin, out var matchingExistingIntersection) && !ReferenceEquals(existingArcEntry.Value.Begin, matchingExistingIntersection))
                 {
-                    importArcKeyAndValue.Value.Begin = matchingExistingIntersection;
+                    existingArcEntry.Value.Begin = matchingExistingIntersection;
                 }
 
-                if (existingIntersectionSet.TryGetValue(importArcKeyAndValue.Value.End, out var matchingExistingIntersection2) && !ReferenceEquals(importArcKeyAndValue.Value.End, matchingExistingIntersection2))
+                if (existingIntersectionSet.TryGetValue(existingArcEntry.Value.End, out var matchingExistingIntersection2) && !ReferenceEquals(existingArcEntry.Value.End, matchingExistingIntersection2))
                 {
-                    importArcKeyAndValue.Value.End = matchingExistingIntersection2;
+                    existingArcEntry.Value.End = matchingExistingIntersection2;
                 }
             }
 
