@@ -93,14 +93,14 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.OSM
             // set, so arcs refer to the objects the network itself holds.
             foreach (var existingArcEntry in existingArcsByExternalId)
             {
-                if (existingIntersectionSet.TryGetValue(existingArcEntry.Value.Begin, out var matchingExistingIntersection) && !ReferenceEquals(existingArcEntry.Value.Begin, matchingExistingIntersection))
+                if (existingIntersectionSet.TryGetValue(existingArcEntry.Value.Begin, out var matchingExistingBeginIntersection) && !ReferenceEquals(existingArcEntry.Value.Begin, matchingExistingBeginIntersection))
                 {
-                    existingArcEntry.Value.Begin = matchingExistingIntersection;
+                    existingArcEntry.Value.Begin = matchingExistingBeginIntersection;
                 }
 
-                if (existingIntersectionSet.TryGetValue(existingArcEntry.Value.End, out var matchingExistingIntersection2) && !ReferenceEquals(existingArcEntry.Value.End, matchingExistingIntersection2))
+                if (existingIntersectionSet.TryGetValue(existingArcEntry.Value.End, out var matchingExistingEndIntersection) && !ReferenceEquals(existingArcEntry.Value.End, matchingExistingEndIntersection))
                 {
-                    existingArcEntry.Value.End = matchingExistingIntersection2;
+                    existingArcEntry.Value.End = matchingExistingEndIntersection;
                 }
             }
 
