@@ -202,7 +202,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation
                 ++i;
 
                 var (position, altitude) = GetIntersectionPosition(importIntersectionPair.Value);
-                var intersection = intersectionController.AddIntersection(position, IntersectionDistance, false, out var isNew, false);
+                var intersection = intersectionController.AddIntersection(position, IntersectionDistance, false, out var alreadyExists, false);
 
                 // Altitude is written only when exactly one side is null, or when both are set and
                 // differ by more than NodeTolerance.
@@ -214,7 +214,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation
 
                 intersectionByImportId.Add(importIntersectionPair.Key, intersection);
 
-                if (!isNew)
+                if (!alreadyExists)
                 {
                     result.CreatedIntersections.Add(intersection);
                 }
