@@ -89,7 +89,7 @@ public class RoadNetworkImportFromMunichLaneModelService : RoadNetworkImportServ
             // close. Order is not compared, and a single unmatched node replaces all nodes.
             foreach (var existingNode in arc.Nodes)
             {
-                var existingArcNode = nodes.FirstOrDefault(
+                var matchingNode = nodes.FirstOrDefault(
                     node =>
                         Math.Abs(node.Latitude - existingNode.Latitude) < NodeTolerance
                         && Math.Abs(node.Longitude - existingNode.Longitude) < NodeTolerance
@@ -98,7 +98,7 @@ public class RoadNetworkImportFromMunichLaneModelService : RoadNetworkImportServ
                                                        && Math.Abs(node.Altitude.Value - existingNode.Altitude.Value) < NodeTolerance))
                         && ReferenceEquals(node.Arc, existingNode.Arc));
 
-                if (existingArcNode is null)
+                if (matchingNode is null)
                 {
                     arc.Nodes = nodes;
 
