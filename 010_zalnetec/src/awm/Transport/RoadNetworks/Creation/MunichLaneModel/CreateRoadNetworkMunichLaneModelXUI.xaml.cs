@@ -160,8 +160,8 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.MunichLaneModel
 
                 // A name taken by an existing network is rejected only when creating; in update
                 // mode the name is the network's own.
-                var checkRoadNetwork = Impl.Instance.Resources.GetRoadNetwork(roadNetworkName, true);
-                if (_roadNetwork == null && checkRoadNetwork != null)
+                var existingRoadNetwork = Impl.Instance.Resources.GetRoadNetwork(roadNetworkName, true);
+                if (_roadNetwork == null && existingRoadNetwork != null)
                 {
                     MessageBox.Show("Der eingegebene Name ist bereits in Verwendung. Bitte geben Sie einen anderen Namen ein!", "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
@@ -188,7 +188,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.MunichLaneModel
                 }
                 
                 // Download lane model road network
-                var getMunichLaneModelRoadNetworkModel = new GenerateRoadNetworkViaMunichLaneModel
+                var generationModel = new GenerateRoadNetworkViaMunichLaneModel
                 {
                     FilterCategories = filterCategories,
                     FilterPolygon = filterRegion?.ToWktPolygon(),
@@ -208,7 +208,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.MunichLaneModel
                 // The status bar is tied to the service so its progress messages appear during
                 // download.
                 statusBar.VerboseImplementation = _munichLaneModelRoadNetworkService;
-                var laneModelRoadNetwork = await _munichLaneModelRoadNetworkService.GetMunichLaneModelRoadNetwork(getMunichLaneModelRoadNetworkModel);
+                var laneModelRoadNetwork = await _munichLaneModelRoadNetworkService.GetMunichLaneModelRoadNetwork(generationModel);
 
                 // Update or create road network
                 var importModel = new ImportFromMunichLaneModelModel
