@@ -160,7 +160,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.GIP2
                 // Subnet and region lists may be empty when nothing is checked. Construction
                 // state, users and classes are converted to int keys. Region keys are kept as
                 // strings.
-                var filterStuff = new Road_Network.Objects.Gip.GipFilter
+                var gipFilter = new Road_Network.Objects.Gip.GipFilter
                 {
                     ConstructionStatusAllowList = CmbConstructionState.GetCheckedItems<LookupTableEntryWithCustomToString>().Select(entry => entry.Key.ToInt()).ToList(),
                     FunctionalRoadClassAllowList = arcTypeMappings.Where(mapping => mapping.Selected).Select(mapping => mapping.FunctionalClass.Key.ToInt()).ToList(),
@@ -170,7 +170,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.GIP2
                 };
 
                 // These post-processing settings are fixed and cannot be edited in this dialog.
-                var postProcessingStuff = new Road_Network.Objects.PostProcessingSettings
+                var postProcessingSettings = new Road_Network.Objects.PostProcessingSettings
                 {
                     RoadSize = 3.0,
                     AnchorNodeDistance = 5.0,
@@ -185,8 +185,8 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.GIP2
                 var model = new Road_Network.Objects.Gip.GenerateRoadNetworkViaGipModel
                 {
 
-                    Filter = filterStuff,
-                    Settings = postProcessingStuff
+                    Filter = gipFilter,
+                    Settings = postProcessingSettings
                 };
 
 
