@@ -146,14 +146,14 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.RoadNetworkingMicroservic
                 }
 
                 // Both orders are looked up, so A→B and B→A land in the same bucket.
-                var multihash = new Tuple<object, object>(myArc.Begin, myArc.End);
+                var forwardKey = new Tuple<object, object>(myArc.Begin, myArc.End);
                 var reverseKey = new Tuple<object, object>(myArc.End, myArc.Begin);
-                if (arcsByIntersections.ContainsKey(multihash))
-                    arcsByIntersections[multihash].Add(myArc);
+                if (arcsByIntersections.ContainsKey(forwardKey))
+                    arcsByIntersections[forwardKey].Add(myArc);
                 else if (arcsByIntersections.ContainsKey(reverseKey))
                     arcsByIntersections[reverseKey].Add(myArc);
                 else
-                    arcsByIntersections.Add(multihash, new List<Transport.RoadNetworks.Arc>{myArc});
+                    arcsByIntersections.Add(forwardKey, new List<Transport.RoadNetworks.Arc>{myArc});
             }
 
             // With SplitMulticonnections only the first arc of each bucket is added, which also
