@@ -76,9 +76,9 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps
                 {
                     Way newWay = new Way();
                     newWay.ID = Convert.ToInt64(node.Attributes["id"].Value);
-                    // Inverted flag: true means "skip this way". A way is kept only after a
-                    // highway tag sets it to false and no later tag sets it back.
-                    bool wayIsValid = true;
+                    // A way is kept only after a highway tag sets skipWay to false and no later
+                    // tag sets it back.
+                    bool skipWay = true;
                     foreach (XmlNode subNode in node.ChildNodes)
                     {
                         if (subNode.Name.Equals("nd"))
@@ -101,7 +101,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps
                             // highway tag was seen earlier.
                             if (IsIgnoredWayTag(subNode.Attributes["k"].Value))
                             {
-                                wayIsValid = true;
+                                skipWay = true;
                                 break;
                             }
                             if (subNode.Attributes["k"].Value.Equals("name"))
@@ -118,7 +118,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps
                             }
                             if (subNode.Attributes["k"].Value.Equals("building"))
                             {
-                                wayIsValid = true;
+                                skipWay = true;
                                 break;
                             }
 
@@ -126,17 +126,17 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps
                             // matters because a later building or area tag still drops it.
                             if (subNode.Attributes["k"].Value.Equals("highway"))
                             {
-                                wayIsValid = false;
+                                skipWay = false;
                                 string highwayTagValue = subNode.Attributes["v"].Value;
                                 if (IsIgnoredHighwayTagValue(highwayTagValue))
                                 {
-                                    wayIsValid = true;
+                                    skipWay = true;
                                     break;
                                 }
                             }
                         }
                     }
-                    if (!wayIsValid)
+                    if (!skipWay)
                     {
                         dataSet.Ways.Add(newWay);
                         foreach (INode currentNode in newWay.Nodes)
