@@ -358,7 +358,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps
         /// </summary>
         private List<IIntersection> AssignExistingIntersections(double intersectionDistance, IReadOnlyCollection<IIntersection> existingIntersections, DataSet osmDataSet)
         {
-            List<IIntersection> renamed = new List<IIntersection>();
+            List<IIntersection> assignedIntersections = new List<IIntersection>();
 
             foreach (IIntersection intersection in existingIntersections)
             {
@@ -390,7 +390,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps
                             firstFound = false;
                             minDistance = double.MaxValue;
 
-                            renamed.Add(intersection);
+                            assignedIntersections.Add(intersection);
                         }
                     }
 
@@ -402,12 +402,12 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps
                         firstFound = false;
                         minDistance = double.MaxValue;
 
-                        renamed.Add(intersection);
+                        assignedIntersections.Add(intersection);
                     }
                 }
             }
 
-            return renamed;
+            return assignedIntersections;
         }
 
         /// <summary>
@@ -431,12 +431,12 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps
             Console.WriteLine("creating artificial nodes took: " + si.ElapsedMilliseconds);
             si = new System.Diagnostics.Stopwatch();
             si.Start();
-            var renamed = AssignExistingIntersections(intersectionDistance, existingIntersections, osmDataSet);
+            var assignedIntersections = AssignExistingIntersections(intersectionDistance, existingIntersections, osmDataSet);
             si.Stop();
             Console.WriteLine("applying existing intersections (" + existingIntersections.Count + " took: " + si.ElapsedMilliseconds);
             si = new System.Diagnostics.Stopwatch();
             si.Start();
-            CreateIntersections(intersectionDistance, osmDataSet, renamed);
+            CreateIntersections(intersectionDistance, osmDataSet, assignedIntersections);
             si.Stop();
             Console.WriteLine("creating intersections took: " + si.ElapsedMilliseconds);
             si = new System.Diagnostics.Stopwatch();
