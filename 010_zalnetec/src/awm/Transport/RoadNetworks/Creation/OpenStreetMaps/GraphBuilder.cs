@@ -206,9 +206,9 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps
 
                                     if (!SameEdge(edge, known))
                                     {
-                                        IEdge[] sp = SplitEdge(edge);
-                                        createdEdges.Add(sp[0]);
-                                        createdEdges.Add(sp[1]);
+                                        IEdge[] halves = SplitEdge(edge);
+                                        createdEdges.Add(halves[0]);
+                                        createdEdges.Add(halves[1]);
                                         Console.WriteLine("splitted duplicate");
                                     }
                                 }
@@ -424,26 +424,26 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.OpenStreetMaps
             Console.WriteLine("parsing took: " + stopWatch.ElapsedMilliseconds);
             stopWatch = new System.Diagnostics.Stopwatch();
             stopWatch.Start();
-            System.Diagnostics.Stopwatch si = new System.Diagnostics.Stopwatch();
-            si.Start();
+            System.Diagnostics.Stopwatch stepWatch = new System.Diagnostics.Stopwatch();
+            stepWatch.Start();
             CreateArtificialNodes(maxNodeDistance, osmDataSet);
-            si.Stop();
-            Console.WriteLine("creating artificial nodes took: " + si.ElapsedMilliseconds);
-            si = new System.Diagnostics.Stopwatch();
-            si.Start();
+            stepWatch.Stop();
+            Console.WriteLine("creating artificial nodes took: " + stepWatch.ElapsedMilliseconds);
+            stepWatch = new System.Diagnostics.Stopwatch();
+            stepWatch.Start();
             var assignedIntersections = AssignExistingIntersections(intersectionDistance, existingIntersections, osmDataSet);
-            si.Stop();
-            Console.WriteLine("applying existing intersections (" + existingIntersections.Count + " took: " + si.ElapsedMilliseconds);
-            si = new System.Diagnostics.Stopwatch();
-            si.Start();
+            stepWatch.Stop();
+            Console.WriteLine("applying existing intersections (" + existingIntersections.Count + " took: " + stepWatch.ElapsedMilliseconds);
+            stepWatch = new System.Diagnostics.Stopwatch();
+            stepWatch.Start();
             CreateIntersections(intersectionDistance, osmDataSet, assignedIntersections);
-            si.Stop();
-            Console.WriteLine("creating intersections took: " + si.ElapsedMilliseconds);
-            si = new System.Diagnostics.Stopwatch();
-            si.Start();
+            stepWatch.Stop();
+            Console.WriteLine("creating intersections took: " + stepWatch.ElapsedMilliseconds);
+            stepWatch = new System.Diagnostics.Stopwatch();
+            stepWatch.Start();
             List<IEdge> edges = CreateEdges(osmDataSet);
-            si.Stop();
-            Console.WriteLine("creating edges took: " + si.ElapsedMilliseconds);
+            stepWatch.Stop();
+            Console.WriteLine("creating edges took: " + stepWatch.ElapsedMilliseconds);
             stopWatch.Stop();
             Console.WriteLine("building graph took: " + stopWatch.ElapsedMilliseconds);
 
