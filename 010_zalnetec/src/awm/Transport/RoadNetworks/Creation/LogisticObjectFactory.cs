@@ -54,11 +54,11 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation
 
             if (reverseArc != null)
             {
-                var beginNode = new List<Node>(arc.Nodes);
+                var nodesToMove = new List<Node>(arc.Nodes);
                 // Node is copied so the begin point can lead the list without changing the arc's
                 // own begin node.
-                beginNode.Insert(0, new Node((Node)arc.Begin));
-                GeographicHelper.Shift(beginNode, this.ArtificialReverseEdgeShift / 2.0);
+                nodesToMove.Insert(0, new Node((Node)arc.Begin));
+                GeographicHelper.Shift(nodesToMove, this.ArtificialReverseEdgeShift / 2.0);
             }
 
             return reverseArc != null ? new EdgeProxy(reverseArc) : null;
