@@ -57,7 +57,7 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation
                 var nodesToMove = new List<Node>(arc.Nodes);
                 // Node is copied so the begin point can lead the list without changing the arc's
                 // own begin node.
-                nodesToMove.Insert(0, new Node((Node)arc.Begin));
+                nodesToMove.Insert(0, new Node(arc.Begin));
                 GeographicHelper.Shift(nodesToMove, this.ArtificialReverseEdgeShift / 2.0);
             }
 
