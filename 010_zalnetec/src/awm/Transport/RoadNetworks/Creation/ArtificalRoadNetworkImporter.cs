@@ -90,12 +90,12 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation
             // One factory serves as node, edge and intersection factory so that all created
             // objects share the same resources and settings.
             LogisticObjectFactory factory = new LogisticObjectFactory(this.resources, intersectionDistance, artificialReverseEdgeShift);
-            IPositionalRequestHandler rh = new PositionalRequestHandler();
-            GraphBuilder gb = new GraphBuilder(factory, factory, factory, rh);
+            IPositionalRequestHandler requestHandler = new PositionalRequestHandler();
+            GraphBuilder graphBuilder = new GraphBuilder(factory, factory, factory, requestHandler);
             OnMessageAnnounced("Erstelle Streckenabschnitte");
             OnProgressChanged(40);
             // Create graph
-            IList<IEdge> edges = gb.CreateGraph(osmData, intersectionDistance, minimumNodeDistance, existingIntersections);
+            IList<IEdge> edges = graphBuilder.CreateGraph(osmData, intersectionDistance, minimumNodeDistance, existingIntersections);
             RoadNetwork graph = new RoadNetwork();
             graph.Name = name;
             OnMessageAnnounced("Erstelle Graph");
