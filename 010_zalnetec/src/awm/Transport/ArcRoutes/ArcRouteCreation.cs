@@ -124,7 +124,7 @@ namespace zalnetec.awm.Transport.ArcRoutes
         protected override void Implementation()
         {
             this.route = new ArcRoute();
-            ((IdNameObject)this.route).Name = this.Name;
+            this.route.Name = this.Name;
             this.current = null;
             // Items must hold at least one element, and a leading ArcRoute must have at least one
             // section. Otherwise indexing throws before any route is built.
