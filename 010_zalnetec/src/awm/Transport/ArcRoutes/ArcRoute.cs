@@ -156,18 +156,18 @@ namespace zalnetec.awm.Transport.ArcRoutes
         {
             get
             {
-                IList<Node> summationCollecitonPointSet = new List<Node>();
+                IList<Node> collectionPointNodes = new List<Node>();
 
                 IEnumerable<ArcRouteSection> routeSections = GetRouteSectionsWithDemand(true);
                 
                 foreach (ArcRouteSection routeSection in routeSections)
                 {
                     // nur DISTINCT
-                    summationCollecitonPointSet.AddRange(routeSection.Arc.Nodes.WithPointBaseTypes(PointBaseTypes.Collection).ToList());
+                    collectionPointNodes.AddRange(routeSection.Arc.Nodes.WithPointBaseTypes(PointBaseTypes.Collection).ToList());
                 }
 
                 // A collection point that lies on several demand sections is counted once.
-                return summationCollecitonPointSet.Distinct().Count();
+                return collectionPointNodes.Distinct().Count();
             }
         }
 
@@ -485,8 +485,8 @@ namespace zalnetec.awm.Transport.ArcRoutes
             {
                 foreach (Node node in section.Arc.GetAllNodes(true))
                 {
-                    IEnumerable<ScenarioLink> nodeLinkedCollectionPoints = scenario.GetLinks(node);
-                    foreach (ScenarioLink link in nodeLinkedCollectionPoints)
+                    IEnumerable<ScenarioLink> nodeLinks = scenario.GetLinks(node);
+                    foreach (ScenarioLink link in nodeLinks)
                     {
                         if (!cps.Contains(link.CollectionPoint) && cluster.Contains(link.CollectionPoint))
                             cps.Add(link.CollectionPoint);
