@@ -127,19 +127,19 @@ namespace zalnetec.awm.Transport.ArcRoutes
         public override string ToString()
         {
             // Requires Arc to be set. Example: arc 12, type BothSides, with demand gives "12
-            // BothSides Sammlung", with a double space from the leading blank in direction.
-            string direction = " " + Arc.Type.ToString();
+            // BothSides Sammlung", with a double space from the leading blank in arcType.
+            string arcType = " " + Arc.Type.ToString();
             string backwards = "";
-            string demnd = "";
+            string demandText = "";
             string isOneway = "";
 
             if (this.Demand)
-                demnd = " Sammlung";
+                demandText = " Sammlung";
             if (this.IsBackwards)
                 backwards = " Rückwärts";
             if(this.Arc.IsOneway)
                 isOneway = " Einbahn";
-            return $"{Arc.Id} {direction}{isOneway}{backwards}{demnd}";
+            return $"{Arc.Id} {arcType}{isOneway}{backwards}{demandText}";
         }
 
         /// <summary>
