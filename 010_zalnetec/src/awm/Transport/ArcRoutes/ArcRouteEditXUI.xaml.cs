@@ -2106,9 +2106,9 @@ namespace zalnetec.awm.Transport.ArcRoutes
         // row's old index.
         cluster.Route.Sections.RemoveRange(selectedSections);
 
-        foreach (var newArc in newSections)
+        foreach (var newSection in newSections)
         {
-          cluster.Route.Sections.Insert(insertPosition++, newArc);
+          cluster.Route.Sections.Insert(insertPosition++, newSection);
         }
       }
       catch (Exception ex)
