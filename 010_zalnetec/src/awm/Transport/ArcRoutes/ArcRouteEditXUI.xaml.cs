@@ -1646,10 +1646,10 @@ namespace zalnetec.awm.Transport.ArcRoutes
       }
       else if (tabs.SelectedItem.Equals(tabCollectionSectionsWithNoCollectionPoints))
       {
-        var sectionsSelected = listCollectionSectionsWithNoCollectionPoints.SelectedItem as ArcRouteSection;
-        if (sectionsSelected != null)
+        var selectedSection = listCollectionSectionsWithNoCollectionPoints.SelectedItem as ArcRouteSection;
+        if (selectedSection != null)
         {
-          Impl.Instance.RenderingService.AddOrUpdateHighlightedLines(this, new List<LineObject>() { sectionsSelected },
+          Impl.Instance.RenderingService.AddOrUpdateHighlightedLines(this, new List<LineObject>() { selectedSection },
             PrisatraLibraryConfiguration.Instance.ArcRoutes.LineColorCurrentSection,
             PrisatraLibraryConfiguration.Instance.ArcRoutes.LineThicknessCurrentSection);
         }
