@@ -395,13 +395,13 @@ namespace zalnetec.awm.Transport.ArcRoutes
     /// </summary>
     private void HandleFoundMultipleSections(object sender, IEnumerable<ArcRouteSection> foundSections)
     {
-      var candidates = new SelectArcRouteSectionXUI(foundSections, cluster.Route, true);
-      candidates.SelectedSectionChanged += (a, b) =>
+      var selectionWindow = new SelectArcRouteSectionXUI(foundSections, cluster.Route, true);
+      selectionWindow.SelectedSectionChanged += (a, b) =>
       {
-        listSections.SelectedItem = candidates.SelectedSection;
-        listSections.ScrollIntoView(candidates.SelectedSection);
+        listSections.SelectedItem = selectionWindow.SelectedSection;
+        listSections.ScrollIntoView(selectionWindow.SelectedSection);
       };
-      candidates.Show();
+      selectionWindow.Show();
     }
 
     /// <summary>
