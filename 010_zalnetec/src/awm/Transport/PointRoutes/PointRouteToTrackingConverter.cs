@@ -25,15 +25,13 @@ namespace zalnetec.awm.Transport.PointRoutes
 
         private TrackingWaypoint Convert(PointRoutePoint prp)
         {
-            TrackingWaypoint tw = new TrackingWaypoint()
+            return new TrackingWaypoint()
             {
                 Name = prp.Name,
                 Position = prp.Position,
                 Type = prp.Type,
                 Comment = prp.Comment
             };
-
-            return tw;
         }
     }
 }
