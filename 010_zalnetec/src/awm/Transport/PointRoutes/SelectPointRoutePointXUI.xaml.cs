@@ -40,12 +40,12 @@ namespace zalnetec.awm.Transport.PointRoutes
         {
             InitializeComponent();
 
-            List<IndexedPointRoutePoint> iprps = new List<IndexedPointRoutePoint>();
+            List<IndexedPointRoutePoint> indexedPoints = new List<IndexedPointRoutePoint>();
             PointRoutePoint prp;
             for (int i = 0; i < points.Count(); i++)
             {
                 prp = points.ElementAt(i);
-                iprps.Add(new IndexedPointRoutePoint()
+                indexedPoints.Add(new IndexedPointRoutePoint()
                 {
                     Index = route.IndexOf(prp) + 1,
                     Point = prp,
@@ -54,7 +54,7 @@ namespace zalnetec.awm.Transport.PointRoutes
                 });
             }
 
-            list.ItemsSource = iprps;
+            list.ItemsSource = indexedPoints;
         }
 
         /// <summary>
