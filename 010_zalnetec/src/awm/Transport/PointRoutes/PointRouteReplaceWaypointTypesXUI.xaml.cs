@@ -11,10 +11,10 @@ namespace zalnetec.awm.Transport.PointRoutes
 	{
 		private PointRoute route;
 
-		public PointRouteReplaceWaypointTypesXUI(PointRoute sequence)
+		public PointRouteReplaceWaypointTypesXUI(PointRoute route)
 		{
 			InitializeComponent();
-			this.route = sequence;
+			this.route = route;
 			this.cmbReplace.ItemsSource = Enum.GetValues(typeof(PointBaseType));
 			this.cmbReplace.SelectedItem = PointBaseType.UNBEKANNT;			
 			this.cmbWith.ItemsSource = Enum.GetValues(typeof(PointBaseType));
