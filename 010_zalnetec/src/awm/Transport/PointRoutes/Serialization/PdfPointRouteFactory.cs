@@ -153,11 +153,11 @@ namespace zalnetec.awm.Transport.PointRoutes.Serialization
 
             // The table always opens a new portrait section, so a landscape map page does not
             // carry over to it.
-            var section1 = doc.AddSection();
-            section1.PageSetup.Orientation = Orientation.Portrait;
+            var infoSection = doc.AddSection();
+            infoSection.PageSetup.Orientation = Orientation.Portrait;
 
-            var par1 = doc.LastSection.AddParagraph();
-            par1.AddFormattedText("Abholinformationen", "Heading1");
+            var infoParagraph = doc.LastSection.AddParagraph();
+            infoParagraph.AddFormattedText("Abholinformationen", "Heading1");
 
             var table = doc.LastSection.AddTable();
             table.Style = "Table";
