@@ -207,18 +207,18 @@ namespace zalnetec.awm.Transport.PointRoutes.Serialization
                 // Without the preference, each of those rows repeats the point comment.
                 if (point.CollectionPoints != null && point.CollectionPoints.Count > 0)
                 {
-                    foreach (var col in point.CollectionPoints)
+                    foreach (var collectionPoint in point.CollectionPoints)
                     {
-                        street = col.Address.Street;
-                        street_nb = col.Address.Housenumber;
-                        city = col.Address.City;
+                        street = collectionPoint.Address.Street;
+                        street_nb = collectionPoint.Address.Housenumber;
+                        city = collectionPoint.Address.City;
 
                         // Once a pickup description replaces the comment, it stays in effect for
                         // later collection points of the same point that have no description of
                         // their own.
-                        if (preferCollectionPointPickupPointDescription && !string.IsNullOrEmpty(col.PickupPointDescription))
+                        if (preferCollectionPointPickupPointDescription && !string.IsNullOrEmpty(collectionPoint.PickupPointDescription))
                         {
-                            comment = col.PickupPointDescription;
+                            comment = collectionPoint.PickupPointDescription;
                         }
 
                         // Rows without any comment are left out entirely, even when an address is
