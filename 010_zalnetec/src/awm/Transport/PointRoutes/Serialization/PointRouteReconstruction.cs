@@ -38,10 +38,10 @@ namespace zalnetec.awm.Transport.PointRoutes.Serialization
                     var route = new Route(new RouteStop(lastPosition), new RouteStop(point.Position));
                     route.Calculate();
 
-                    foreach (var direction in route.GetDirections().Points)
+                    foreach (var pathPosition in route.GetDirections().Points)
                     {
                         var pathPoint = new PointRoutePoint();
-                        pathPoint.Position = direction;
+                        pathPoint.Position = pathPosition;
                         toReturn.Add(pathPoint);
                     }
                 }
