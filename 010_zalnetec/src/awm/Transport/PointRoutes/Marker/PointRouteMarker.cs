@@ -72,9 +72,9 @@ namespace zalnetec.awm.Transport.PointRoutes.Marker
                         // minimumConnectionLength metres, or when the side type switches between
                         // one-sided and both-sided.
                         var distanceTooBig = sequence.GetRange(lastBegin, i).ToList().Distance(DistanceUnit.METERS, false) >= minimumConnectionLength;
-                        var tooManyCollectionPoints = !HaveSameSideType(sequence[lastBegin], sequence[i]);
+                        var sideTypeChanged = !HaveSameSideType(sequence[lastBegin], sequence[i]);
 
-                        if (distanceTooBig || tooManyCollectionPoints)
+                        if (distanceTooBig || sideTypeChanged)
                         {
                             insertEnd = true;
                             insertStartStop = true;
