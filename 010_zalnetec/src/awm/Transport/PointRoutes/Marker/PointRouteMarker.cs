@@ -55,7 +55,7 @@ namespace zalnetec.awm.Transport.PointRoutes.Marker
             var lastBegin = -1;
 
             var i = 0;
-            bool pauseWasActive = false;
+            bool areaIsOpen = false;
             for (; i < sequence.Count; i++)
             {
                 bool insertEnd = false;
@@ -100,7 +100,7 @@ namespace zalnetec.awm.Transport.PointRoutes.Marker
 
                         i++;
 
-                        pauseWasActive = false;
+                        areaIsOpen = false;
                     }
 
                     // The begin marker is inserted before i, at 80 % of the way from the previous
@@ -118,14 +118,14 @@ namespace zalnetec.awm.Transport.PointRoutes.Marker
                         i++;
 
                         lastBegin = i;
-                        pauseWasActive = true;
+                        areaIsOpen = true;
                     }
                 }
 
             }
 
             // An area still open after the loop is closed after its last collection point.
-            if (pauseWasActive)
+            if (areaIsOpen)
             {
                 var pIII = Clone(sequence[lastBegin]);
                 pIII = Interpolate(sequence, lastBegin, 1, 0.2, pIII);
