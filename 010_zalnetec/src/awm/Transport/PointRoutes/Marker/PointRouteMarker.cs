@@ -92,11 +92,11 @@ namespace zalnetec.awm.Transport.PointRoutes.Marker
                     if (insertEnd)
                     {
                         // insert end marker
-                        var pI = Clone(sequence[lastBegin]);
-                        pI = Interpolate(sequence, lastBegin, 1, 0.2, pI);
-                        pI.CollectionPoints.Clear();
-                        pI.Type = PointBaseType.SAMMLUNG_ENDE;
-                        sequence.Insert(lastBegin + 1, pI);
+                        var endMarker = Clone(sequence[lastBegin]);
+                        endMarker = Interpolate(sequence, lastBegin, 1, 0.2, endMarker);
+                        endMarker.CollectionPoints.Clear();
+                        endMarker.Type = PointBaseType.SAMMLUNG_ENDE;
+                        sequence.Insert(lastBegin + 1, endMarker);
 
                         i++;
 
@@ -109,11 +109,11 @@ namespace zalnetec.awm.Transport.PointRoutes.Marker
                     if (insertStartStop)
                     {
                         //insert Start marker
-                        var pII = Clone(sequence[i]);
-                        pII = Interpolate(sequence, i, -1, 0.8, pII);
-                        pII.CollectionPoints.Clear();
-                        pII.Type = this.GetBeginType(sequence[i].Type);
-                        sequence.Insert(i, pII);
+                        var beginMarker = Clone(sequence[i]);
+                        beginMarker = Interpolate(sequence, i, -1, 0.8, beginMarker);
+                        beginMarker.CollectionPoints.Clear();
+                        beginMarker.Type = this.GetBeginType(sequence[i].Type);
+                        sequence.Insert(i, beginMarker);
 
                         i++;
 
@@ -127,11 +127,11 @@ namespace zalnetec.awm.Transport.PointRoutes.Marker
             // An area still open after the loop is closed after its last collection point.
             if (areaIsOpen)
             {
-                var pIII = Clone(sequence[lastBegin]);
-                pIII = Interpolate(sequence, lastBegin, 1, 0.2, pIII);
-                pIII.CollectionPoints.Clear();
-                pIII.Type = PointBaseType.SAMMLUNG_ENDE;
-                sequence.Insert(lastBegin + 1, pIII);
+                var finalEndMarker = Clone(sequence[lastBegin]);
+                finalEndMarker = Interpolate(sequence, lastBegin, 1, 0.2, finalEndMarker);
+                finalEndMarker.CollectionPoints.Clear();
+                finalEndMarker.Type = PointBaseType.SAMMLUNG_ENDE;
+                sequence.Insert(lastBegin + 1, finalEndMarker);
             }
         }
 
