@@ -75,31 +75,31 @@ namespace zalnetec.awm.Transport.Markers
                         {
                             markerIndex = i;
 
-                            var pI = Clone(sequence[markerIndex]);
-                            pI.Type = PointBaseType.BEIDSEITIG_BEGINN;
+                            var beginMarker = Clone(sequence[markerIndex]);
+                            beginMarker.Type = PointBaseType.BEIDSEITIG_BEGINN;
                             // Inserting at markerIndex shifts the collection point to i + 1. The
                             // loop's next step then lands on it again, but markerIndex != -1 sends
                             // it to the distance or else branch.
-                            sequence.Insert(markerIndex, pI);
+                            sequence.Insert(markerIndex, beginMarker);
                         }
                         // Marker vorhanden aber Strecke zu lang
                         else if (markerIndex > -1 && sequence.GetRange(markerIndex, i).ToList().Distance(DistanceUnit.METERS, false) > minimumConnectionLength)
                         {
                             // Close last Collection with End-CollectionMarker
-                            var pI = Clone(sequence[markerIndex]);
-                            pI.Type = PointBaseType.SAMMLUNG_ENDE;
+                            var endMarker = Clone(sequence[markerIndex]);
+                            endMarker.Type = PointBaseType.SAMMLUNG_ENDE;
                             // Inserting the end marker before i shifts the current point by one,
                             // which the following i++ compensates.
-                            sequence.Insert(markerIndex + 1, pI);
+                            sequence.Insert(markerIndex + 1, endMarker);
 
                             i++;
 
                             // New Area-Begin
                             markerIndex = i;
 
-                            var pII = Clone(sequence[markerIndex]);
-                            pII.Type = PointBaseType.BEIDSEITIG_BEGINN;
-                            sequence.Insert(markerIndex, pII);
+                            var beginMarker = Clone(sequence[markerIndex]);
+                            beginMarker.Type = PointBaseType.BEIDSEITIG_BEGINN;
+                            sequence.Insert(markerIndex, beginMarker);
                         }
                         else
                         {
@@ -110,17 +110,17 @@ namespace zalnetec.awm.Transport.Markers
                     {
                         // An unloading stop closes the current collection area after its last
                         // collection point.
-                        var pI = Clone(sequence[markerIndex]);
-                        pI.Type = PointBaseType.SAMMLUNG_ENDE;
-                        sequence.Insert(markerIndex + 1, pI);
+                        var endMarker = Clone(sequence[markerIndex]);
+                        endMarker.Type = PointBaseType.SAMMLUNG_ENDE;
+                        sequence.Insert(markerIndex + 1, endMarker);
 
                         markerIndex = -1;
                     }
                     else if (sequence[i].Type == PointBaseType.PAUSE_BEGINN && markerIndex > -1)
                     {
-                        var pI = Clone(sequence[markerIndex]);
-                        pI.Type = PointBaseType.SAMMLUNG_ENDE;
-                        sequence.Insert(markerIndex + 1, pI);
+                        var endMarker = Clone(sequence[markerIndex]);
+                        endMarker.Type = PointBaseType.SAMMLUNG_ENDE;
+                        sequence.Insert(markerIndex + 1, endMarker);
 
                         markerIndex = -1;
                         pauseWasActive = true;
@@ -132,9 +132,9 @@ namespace zalnetec.awm.Transport.Markers
             // Marker nicht mehr gesetzt werden. Aus diesem Grund wird er hier berücksichtigt.
             if (markerIndex != -1)
             {
-                var pI = Clone(sequence[markerIndex]);
-                pI.Type = PointBaseType.SAMMLUNG_ENDE;
-                sequence.Insert(markerIndex + 1, pI);
+                var endMarker = Clone(sequence[markerIndex]);
+                endMarker.Type = PointBaseType.SAMMLUNG_ENDE;
+                sequence.Insert(markerIndex + 1, endMarker);
             }
         }
 
