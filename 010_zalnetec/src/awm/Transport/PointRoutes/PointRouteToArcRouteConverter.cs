@@ -26,14 +26,14 @@ namespace zalnetec.awm.Transport.PointRoutes
             System.Collections.Generic.HashSet<Transport.RoadNetworks.Arc> foundArcs = new System.Collections.Generic.HashSet<Transport.RoadNetworks.Arc>();
             System.Collections.Generic.List<Transport.RoadNetworks.Arc> possibleArcs = new System.Collections.Generic.List<Transport.RoadNetworks.Arc>();
             int foundIndex = 0;
-            bool hasAnythingChanged = false;
+            bool hasCollectionPoints = false;
             // foundIndex follows the loop position so neighbouring points can be indexed around
             // the current one.
             foreach (PointRoutePoint prp in pointRoute)
             {
                 if (prp.CollectionPoints.Count > 0)
                 {
-                    hasAnythingChanged = true;
+                    hasCollectionPoints = true;
                     PointRoutePoint front = null;
                     PointRoutePoint back = null;
 
@@ -154,7 +154,7 @@ namespace zalnetec.awm.Transport.PointRoutes
 
             // Checked first, so a route without any collection points reports that rather than
             // missing road links.
-            if (!hasAnythingChanged)
+            if (!hasCollectionPoints)
                 throw new Exception("Der Route zum Nachfahren sind keine Sammelstellen zugeordnet");
 
             if (possibleArcs.Count <= 0)
