@@ -72,21 +72,21 @@ namespace zalnetec.awm.Transport.PointRoutes
 
                     // Only the first collection point at this route point decides which road link
                     // is taken.
-                    var cps = scenario.GetLinks(prp.CollectionPoints[0]);
+                    var links = scenario.GetLinks(prp.CollectionPoints[0]);
 
                     Transport.RoadNetworks.Arc firstArc = null;
                     Transport.RoadNetworks.Arc secondArc = null;
 
                     // With one linked arc it is taken directly; with more, only the first two are
                     // compared by heading.
-                    if (cps.Count == 1)
+                    if (links.Count == 1)
                     {
-                        firstArc = cps[0].Arc;
+                        firstArc = links[0].Arc;
                     }
-                    else if (cps.Count >= 2)
+                    else if (links.Count >= 2)
                     {
-                        firstArc = cps[0].Arc;
-                        secondArc = cps[1].Arc;
+                        firstArc = links[0].Arc;
+                        secondArc = links[1].Arc;
                     }
 
                     if (firstArc != null && secondArc == null)
@@ -96,7 +96,7 @@ namespace zalnetec.awm.Transport.PointRoutes
                     }
                     else if (firstArc != null && secondArc != null)
                     {
-                        var firstNode = cps[0].Node;
+                        var firstNode = links[0].Node;
                         Node firstNodeFront = null;
                         Node firstNodeBack = null;
 
@@ -113,7 +113,7 @@ namespace zalnetec.awm.Transport.PointRoutes
                             firstNodeBack = firstNode;
                         }
 
-                        var secondNode = cps[1].Node;
+                        var secondNode = links[1].Node;
                         Node secondNodeFront = null;
                         Node secondNodeBack = null;
                         if (secondNode.Sequence + 1 < secondArc.Nodes.Count)
