@@ -99,12 +99,12 @@ namespace zalnetec.awm.Transport.PointRoutes
                 Tracking trackingToExecute = new Tracking(tracking);
                 trackingToExecute.Name = txtPointRouteName.Text;
 
-                TrackingCompressionXUI win = new TrackingCompressionXUI(new List<Tracking>() {
+                TrackingCompressionXUI compressionDialog = new TrackingCompressionXUI(new List<Tracking>() {
                     trackingToExecute },
                     null);
 
                 // Compression runs modally and must end before the converter reads the copy.
-                win.ShowDialog();
+                compressionDialog.ShowDialog();
 
                 converter = new TrackingToPointRouteConverter();
                 this.statusbar.VerboseImplementation = converter;
