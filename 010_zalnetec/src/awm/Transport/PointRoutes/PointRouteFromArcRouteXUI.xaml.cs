@@ -191,11 +191,11 @@ namespace zalnetec.awm.Transport.PointRoutes
 					var marker = new Marker.PointRouteMarker();
 					// The distance is parsed as a double and truncated, so 12.9 becomes 12.
 					marker.CalculateMarkers(pr, (int)this.txtMinimumConnectionDistance.Text.ToDouble());
-					var pbc = new PointBaseCompression();
+					var compression = new PointBaseCompression();
 					// Only WEGPUNKT points are candidates for removal by heading difference; other
 					// point types stay.
 					if (this.cbDeletePathPoints.IsChecked.GetValueOrDefault())
-						pbc.DeleteByHeadingDifference(pr, new List<PointBaseType> { PointBaseType.WEGPUNKT }, this.txtPathDeviationForCompression.Text.ToDouble(), this.txtMinDistanceForCompression.Text.ToDouble(), this.txtMaxDistanceForCompression.Text.ToDouble());
+						compression.DeleteByHeadingDifference(pr, new List<PointBaseType> { PointBaseType.WEGPUNKT }, this.txtPathDeviationForCompression.Text.ToDouble(), this.txtMinDistanceForCompression.Text.ToDouble(), this.txtMaxDistanceForCompression.Text.ToDouble());
 					if(this.cbInterpolateWaypoints.IsChecked.GetValueOrDefault())
 					{
 						var helper = new PointRouteHelper();
