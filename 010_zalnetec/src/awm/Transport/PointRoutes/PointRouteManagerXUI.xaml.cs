@@ -317,8 +317,8 @@ namespace zalnetec.awm.Transport.PointRoutes
 		{
 			try
 			{
-				Window modal = new PointRouteLoadXUI(Impl.Instance.Resources);
-				modal.Show();
+				Window loadWindow = new PointRouteLoadXUI(Impl.Instance.Resources);
+				loadWindow.Show();
 			}
 			catch (Exception ex)
 			{
