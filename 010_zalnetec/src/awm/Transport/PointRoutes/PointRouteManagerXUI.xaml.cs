@@ -363,8 +363,8 @@ namespace zalnetec.awm.Transport.PointRoutes
 			// user then cancels the overwrite.
 			if (route.HasDirtyRoutePoints || !route.HasMarkers)
 			{
-				PointRouteMarkersXUI prmxui = new PointRouteMarkersXUI(route);
-				prmxui.ShowDialog();
+				PointRouteMarkersXUI markersDialog = new PointRouteMarkersXUI(route);
+				markersDialog.ShowDialog();
 			}
 
 			// -1 means no stored route has this name.
@@ -473,8 +473,8 @@ namespace zalnetec.awm.Transport.PointRoutes
 			{
 				if (listRoutes.SelectedItem != null)
 				{
-					PointRouteMarkersXUI prmxui = new PointRouteMarkersXUI(listRoutes.SelectedItem as PointRoute);
-					prmxui.ShowDialog();
+					PointRouteMarkersXUI markersDialog = new PointRouteMarkersXUI(listRoutes.SelectedItem as PointRoute);
+					markersDialog.ShowDialog();
 				}
 			}
 			catch (Exception ex)
@@ -526,8 +526,8 @@ namespace zalnetec.awm.Transport.PointRoutes
 			{
 				if (SelectedRoute != null)
 				{
-					PointRouteReplaceWaypointTypesXUI prrwxui = new PointRouteReplaceWaypointTypesXUI(SelectedRoute);
-					prrwxui.ShowDialog();
+					PointRouteReplaceWaypointTypesXUI replaceTypesDialog = new PointRouteReplaceWaypointTypesXUI(SelectedRoute);
+					replaceTypesDialog.ShowDialog();
 				}
 			}
 			catch (Exception ex)
@@ -589,15 +589,15 @@ namespace zalnetec.awm.Transport.PointRoutes
 			{
 				if (pointRoutes.Count > 0)
 				{
-					SimpleTextInputXUI tiXui = new SimpleTextInputXUI("Maximaler Abstand von Wegpunkten (m)", false);
-					if (tiXui.ShowDialog() == true)
+					SimpleTextInputXUI distanceDialog = new SimpleTextInputXUI("Maximaler Abstand von Wegpunkten (m)", false);
+					if (distanceDialog.ShowDialog() == true)
 					{
-						PointRouteHelper prHelper = new PointRouteHelper();
+						PointRouteHelper helper = new PointRouteHelper();
 						foreach (PointRoute pr in pointRoutes)
 						{
 							// The entered text is the maximum spacing in metres and is applied to
 							// every given route.
-							prHelper.Interpolate(pr, tiXui.Value.ToDouble());
+							helper.Interpolate(pr, distanceDialog.Value.ToDouble());
 						}
 					}
 				}
@@ -614,8 +614,8 @@ namespace zalnetec.awm.Transport.PointRoutes
 			{
 				if (SelectedRoute != null)
 				{
-					PointRouteCompressionXUI prcxui = new PointRouteCompressionXUI(SelectedRoute, mapHost);
-					prcxui.Show();
+					PointRouteCompressionXUI compressionDialog = new PointRouteCompressionXUI(SelectedRoute, mapHost);
+					compressionDialog.Show();
 				}
 			}
 			catch (Exception ex)
