@@ -1192,7 +1192,7 @@ namespace zalnetec.awm.Transport.PointRoutes
 				PointRoute selectedRoute = listRoutes.SelectedItem as PointRoute;
 				if (selectedRoute != null)
 				{
-					EditPointRoutePointsArcGisTool toolMoveCust = new EditPointRoutePointsArcGisTool("Wegpunkte bearbeiten",
+					EditPointRoutePointsArcGisTool editTool = new EditPointRoutePointsArcGisTool("Wegpunkte bearbeiten",
 												 Impl.Instance.RenderingService, PrisatraLibraryConfiguration.Instance.Search.ClickRadius)
 					{
 						IsSelectEnabled = true,
@@ -1202,7 +1202,7 @@ namespace zalnetec.awm.Transport.PointRoutes
 						Candidates = selectedRoute,
 						Owner = this
 					};
-					toolMoveCust.Selected += delegate(object toolSender, ICollection<PointRoutePoint> points)
+					editTool.Selected += delegate(object toolSender, ICollection<PointRoutePoint> points)
 					{
 						try
 						{
@@ -1217,7 +1217,7 @@ namespace zalnetec.awm.Transport.PointRoutes
 						}
 					};
 
-					toolMoveCust.Moved += delegate(object toolSender, ICollection<PointRoutePoint> data)
+					editTool.Moved += delegate(object toolSender, ICollection<PointRoutePoint> data)
 					{
 						Impl.Instance.RenderingService.AddOrUpdateHighlightedPoints<PointRoutePoint>(this, data, System.Drawing.Color.Black, null, null);
 					};
@@ -1315,7 +1315,7 @@ namespace zalnetec.awm.Transport.PointRoutes
 						}
 					};
 
-					mapHost.ActivateMapTool(toolMoveCust, this);
+					mapHost.ActivateMapTool(editTool, this);
 				}
 			}
 			catch (Exception ex)
