@@ -1499,16 +1499,16 @@ namespace zalnetec.awm.Transport.PointRoutes
 					this.listPoints.CommitEdit();
 					if (listPoints.SelectedItem != null)
 					{
-						int i1 = selectedRoute.IndexOf(listPoints.SelectedItem as PointRoutePoint);
-						int i2 = i1;
-						if (i1 < selectedRoute.Count - 1)
-							i2++;
-						var point = PointObjectHelper.Interpolate(selectedRoute[i1], selectedRoute[i2], 0.5, new PointRoutePoint());
-						// On the last point, i2 equals i1, so the new point takes the last point's
-						// position and is appended at the end.
-						if (i2 == selectedRoute.Count - 1)
-							i2++;
-						selectedRoute.Insert(i2, point);
+						int selectedIndex = selectedRoute.IndexOf(listPoints.SelectedItem as PointRoutePoint);
+						int neighbourIndex = selectedIndex;
+						if (selectedIndex < selectedRoute.Count - 1)
+							neighbourIndex++;
+						var point = PointObjectHelper.Interpolate(selectedRoute[selectedIndex], selectedRoute[neighbourIndex], 0.5, new PointRoutePoint());
+						// On the last point, neighbourIndex equals selectedIndex, so the new point takes the
+						// last point's position and is appended at the end.
+						if (neighbourIndex == selectedRoute.Count - 1)
+							neighbourIndex++;
+						selectedRoute.Insert(neighbourIndex, point);
 
 						Impl.Instance.RenderingService.UpdateLayerItem<PointRoute>(selectedRoute, true);
 					}
@@ -1530,15 +1530,15 @@ namespace zalnetec.awm.Transport.PointRoutes
 					this.listPoints.CommitEdit();
 					if (listPoints.SelectedItem != null)
 					{
-						int i1 = selectedRoute.IndexOf(listPoints.SelectedItem as PointRoutePoint);
-						int i2 = i1;
+						int selectedIndex = selectedRoute.IndexOf(listPoints.SelectedItem as PointRoutePoint);
+						int neighbourIndex = selectedIndex;
 						// The new point is the midpoint between the previous point and the
 						// selected one, inserted in front of the selected point. At the first
 						// point both ends coincide, so the new point duplicates its position.
-						if (i1 > 0)
-							i2--;
-						var point = PointObjectHelper.Interpolate(selectedRoute[i2], selectedRoute[i1], 0.5, new PointRoutePoint());
-						selectedRoute.Insert(i1, point);
+						if (selectedIndex > 0)
+							neighbourIndex--;
+						var point = PointObjectHelper.Interpolate(selectedRoute[neighbourIndex], selectedRoute[selectedIndex], 0.5, new PointRoutePoint());
+						selectedRoute.Insert(selectedIndex, point);
 
 						Impl.Instance.RenderingService.UpdateLayerItem<PointRoute>(selectedRoute, true);
 					}
