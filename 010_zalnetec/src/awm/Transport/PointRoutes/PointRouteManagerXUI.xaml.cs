@@ -2375,8 +2375,7 @@ namespace zalnetec.awm.Transport.PointRoutes
 		{
 			try
 			{
-				var ip = listRoutes.SelectedItem;
-				PointRoute route = ip as PointRoute;
+				PointRoute route = listRoutes.SelectedItem as PointRoute;
 				if (route != null)
 				{
 					var xui = new PointRouteCollectionPointEquipmentXUI(route);
