@@ -2571,8 +2571,8 @@ namespace zalnetec.awm.Transport.PointRoutes
 		{
 			try
 			{
-				PointRouteMergeXUI w = new PointRouteMergeXUI(Impl.Instance.Resources);
-				w.Show();
+				PointRouteMergeXUI mergeWindow = new PointRouteMergeXUI(Impl.Instance.Resources);
+				mergeWindow.Show();
 			}
 			catch (Exception ex)
 			{
