@@ -16,11 +16,11 @@ namespace zalnetec.awm.Transport.Trackings
 	{
 		private Tracking tracking;
 
-		public TrackingReplaceWaypointTypesXUI(Tracking sequence)
+		public TrackingReplaceWaypointTypesXUI(Tracking tracking)
 		{
 			InitializeComponent();
 
-			this.tracking = sequence;
+			this.tracking = tracking;
 			this.cmbReplace.ItemsSource = typeof(PointBaseType).GetDescriptions();
 			this.cmbReplace.SelectedItem = PointBaseType.UNBEKANNT;
 
