@@ -30,11 +30,11 @@ namespace zalnetec.awm.Transport.Trackings
         /// </summary>
         public Tracking GetSelectedItem()
         {
-            TrackingLoadItem tli = listTrackings.GetCheckedItems<TrackingLoadItem>().FirstOrDefault();
+            TrackingLoadItem checkedItem = listTrackings.GetCheckedItems<TrackingLoadItem>().FirstOrDefault();
 
-            if (tli != null)
+            if (checkedItem != null)
             {
-                return Impl.Instance.Resources.Get<Tracking>(tli.Name);
+                return Impl.Instance.Resources.Get<Tracking>(checkedItem.Name);
             }
             else
             {

@@ -14,16 +14,16 @@ namespace zalnetec.awm.Transport.Trackings
         public SelectWaypointXUI(Tracking tracking, IEnumerable<TrackingWaypoint> points)
         {
             InitializeComponent();
-            List<IndexedWaypoint> wps = new List<IndexedWaypoint>();
+            List<IndexedWaypoint> indexedWaypoints = new List<IndexedWaypoint>();
             foreach (TrackingWaypoint tp in points)
             {
                 // Shows 1-based positions within the whole tracking, not within points. A point
                 // not in the tracking shows 0, because IndexOf returns -1.
-                wps.Add(new IndexedWaypoint() { Index = tracking.IndexOf(tp) + 1,
+                indexedWaypoints.Add(new IndexedWaypoint() { Index = tracking.IndexOf(tp) + 1,
                                                 Point = tp,
                                                 Type = tp.Type.GetDescription() });
             }
-            list.ItemsSource = wps;
+            list.ItemsSource = indexedWaypoints;
         }
         
         public TrackingWaypoint SelectedPoint

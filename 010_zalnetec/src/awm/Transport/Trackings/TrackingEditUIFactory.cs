@@ -23,14 +23,14 @@ namespace zalnetec.awm.Transport.Trackings
         {
             // Reuses an open window for the same Id, even if map differs from the one it was
             // created with.
-            TrackingEditXUI teu = trackingEditUIs.FirstOrDefault(u => u.Tracking.Id == t.Id);
-            if (teu == null)
+            TrackingEditXUI editUI = trackingEditUIs.FirstOrDefault(u => u.Tracking.Id == t.Id);
+            if (editUI == null)
             {
-                teu = new TrackingEditXUI(t, Impl.Instance.Resources, map);
-                trackingEditUIs.Add(teu);
+                editUI = new TrackingEditXUI(t, Impl.Instance.Resources, map);
+                trackingEditUIs.Add(editUI);
                 // Closing removes every cached window with this Id, so the next call builds a new
                 // one; iterating a copy allows removal during the loop.
-                teu.Closed += (sender, e) =>
+                editUI.Closed += (sender, e) =>
                 {
                     foreach (TrackingEditXUI trackEditUI in trackingEditUIs.ToList())
                     {
@@ -41,7 +41,7 @@ namespace zalnetec.awm.Transport.Trackings
                     }
                 };
             }
-            return teu;
+            return editUI;
         }
 
         #endregion
