@@ -104,7 +104,7 @@ namespace zalnetec.awm.Transport.Trackings
 
             // Unparsable input falls back to int.MaxValue for the time jump, which makes a break
             // practically impossible to detect.
-            var time = this.txtMinTimeLeap.Text.ToInt(int.MaxValue);
+            var minTimeLeap = this.txtMinTimeLeap.Text.ToInt(int.MaxValue);
             // Unparsable input for the two radii falls back to 0 instead of asking the user.
             var maxBreakRange = this.txtMaxBreakRadius.Text.ToInt(0);
             var searchRadius = this.txtSearchRadiusBreakLocations.Text.ToInt(0);
@@ -113,7 +113,7 @@ namespace zalnetec.awm.Transport.Trackings
 
             // One marker instance with all tour locations loaded once is reused for every
             // recording.
-            var breakBerechnung = new TrackingMarker()
+            var marker = new TrackingMarker()
             {
                 TourLocations = Impl.Instance.Resources.GetAll<Geographic.Locations.TourLocation>()
             };
@@ -122,7 +122,7 @@ namespace zalnetec.awm.Transport.Trackings
             // a lazy source costs quadratic work.
             for (var i = 0; i < this.trackings.Count(); i++)
             {
-                breaks.AddRange(breakBerechnung.CalculateMarkers(this.trackings.ElementAt(i), minimumConnectionLength, dumpArea, time, maxBreakRange, searchRadius));
+                breaks.AddRange(marker.CalculateMarkers(this.trackings.ElementAt(i), minimumConnectionLength, dumpArea, minTimeLeap, maxBreakRange, searchRadius));
             }
 
             this.statusbar.DisplayProgress(100);
