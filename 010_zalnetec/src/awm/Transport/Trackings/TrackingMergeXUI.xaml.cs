@@ -38,7 +38,7 @@ namespace zalnetec.awm.Transport.Trackings
 					throw new UserErrorException("Sie müssen mindestens zwei Aufzeichnungen in die Zusammenstellung übernehmen!");
 				}
 
-				bool erstelle = false;
+				bool hasDifferentTrackings = false;
 				// Compares neighbours until the first differing pair. Only the entries up to that
 				// pair are checked for having no waypoints.
 				for (int i = 1; i < listMerged.Items.Count; i++)
@@ -50,12 +50,12 @@ namespace zalnetec.awm.Transport.Trackings
 					}
 					if (!listMerged.Items[i - 1].Equals(listMerged.Items[i]))
 					{
-						erstelle = true;
+						hasDifferentTrackings = true;
 						break;
 					}
 				}
 
-				if (!erstelle)
+				if (!hasDifferentTrackings)
 				{
 					throw new UserErrorException("Sie müssen mindestens zwei unterschiedliche Aufzeichnungen in die Zusammenstellung übernehmen!");
 				}
