@@ -121,7 +121,7 @@ namespace zalnetec.awm.Transport.Trackings
 
                 // Holds only collection-type points. It is filled here and not read again inside
                 // this method.
-                Dictionary<TrackingWaypoint, PointRoutePoint> points = new Dictionary<TrackingWaypoint, PointRoutePoint>();
+                Dictionary<TrackingWaypoint, PointRoutePoint> collectionWaypoints = new Dictionary<TrackingWaypoint, PointRoutePoint>();
                 OnMessageAnnounced("Erstelle Wegpunkte");
                 OnProgressChanged(30);
                 foreach (TrackingWaypoint waypoint in Tracking)
@@ -138,7 +138,7 @@ namespace zalnetec.awm.Transport.Trackings
                     }
                     if (PointBaseTypes.Collection.Contains(point.Type))
                     {
-                        points.Add(waypoint, point);
+                        collectionWaypoints.Add(waypoint, point);
                     }
 
                     // The first selected row whose TrackingComment equals this waypoint's comment
