@@ -225,11 +225,11 @@ namespace zalnetec.awm.Transport.Trackings
         {
             try
             {
-                ColorChooser ca = new ColorChooser();
-                ca.Color = LineColor;
-                if (WinFormsDialogHelper.ShowDialog(ca, this) == System.Windows.Forms.DialogResult.OK)
+                ColorChooser colorChooser = new ColorChooser();
+                colorChooser.Color = LineColor;
+                if (WinFormsDialogHelper.ShowDialog(colorChooser, this) == System.Windows.Forms.DialogResult.OK)
                 {
-                    LineColor = ca.Color;
+                    LineColor = colorChooser.Color;
                 }
             }
             catch (Exception ex)

@@ -87,29 +87,29 @@ namespace zalnetec.awm.Transport.Trackings
                     // re-enabled by both the Aborted and Finished handlers, so each end of the run
                     // must raise one of them.
                     SetEnabled(false);
-                    var u = new TrackingSetDumps();
-                    u.SearchRadius = txtMaxDistanceDumpToTracking.Text.ToInt();
-                    u.MinDurationBetweenDumps = txtMinDurationBetweenDumps.Text.ToInt();
-                    u.DeleteExistingDumps = cbDeleteExistingDumps.IsChecked.GetValueOrDefault();
-                    u.StartDuration = txtStartDuration.Text.ToInt();
-                    u.AutoCalculateMarkers = cbCalculateMarkers.IsChecked.GetValueOrDefault();
-                    u.MinConnectionLength = txtMinConnectionLength.Text.ToDouble();
-                    u.DumpZone = txtDumpZone.Text.ToDouble();
+                    var setDumps = new TrackingSetDumps();
+                    setDumps.SearchRadius = txtMaxDistanceDumpToTracking.Text.ToInt();
+                    setDumps.MinDurationBetweenDumps = txtMinDurationBetweenDumps.Text.ToInt();
+                    setDumps.DeleteExistingDumps = cbDeleteExistingDumps.IsChecked.GetValueOrDefault();
+                    setDumps.StartDuration = txtStartDuration.Text.ToInt();
+                    setDumps.AutoCalculateMarkers = cbCalculateMarkers.IsChecked.GetValueOrDefault();
+                    setDumps.MinConnectionLength = txtMinConnectionLength.Text.ToDouble();
+                    setDumps.DumpZone = txtDumpZone.Text.ToDouble();
                     
                     foreach (DumpRegion dr in listDumps.Items)
                     {
                         if (dr.IsSelected)
-                            u.DumpRegions.Add(dr);
+                            setDumps.DumpRegions.Add(dr);
                     }
                     foreach (var tracking in listTrackings.GetCheckedItems<Tracking>())
                     {
-                        u.Trackings.Add(tracking);
+                        setDumps.Trackings.Add(tracking);
                     }
                     // Handlers are attached before ExecuteAsThread so that an early finish or
                     // abort cannot be missed.
-                    u.Aborted += new DataEventHandler<Exception>(usecase_Aborted);
-                    u.Finished += new DataEventHandler<string>(usecase_Finished);
-                    u.ExecuteAsThread();
+                    setDumps.Aborted += new DataEventHandler<Exception>(usecase_Aborted);
+                    setDumps.Finished += new DataEventHandler<string>(usecase_Finished);
+                    setDumps.ExecuteAsThread();
                 }
             }
             catch (Exception ex)
