@@ -32,7 +32,7 @@ namespace zalnetec.awm.Transport.Trackings
 		private PositionMergeStrategy<CollectionPoint> positionMerge;
 		private bool deleteExistingCollectionPoints;
 		private bool ignoreCollectionPointsOutOfRange;
-		private int maxDistanceOfCollectionPoints;
+		private int minDistanceOfCollectionPoints;
 		private int maxDistanceToTracking;
 		private IList<string> files = new List<string>();
 		private TrackingCollectionPointEquipmentResult result;
@@ -101,8 +101,8 @@ namespace zalnetec.awm.Transport.Trackings
 
 		public int MinDistanceOfCollectionPoints
 		{
-			get { return maxDistanceOfCollectionPoints; }
-			set { maxDistanceOfCollectionPoints = value; }
+			get { return minDistanceOfCollectionPoints; }
+			set { minDistanceOfCollectionPoints = value; }
 		}
 
 		public int MaxDistanceToTracking
