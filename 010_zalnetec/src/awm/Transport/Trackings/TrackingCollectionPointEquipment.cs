@@ -324,21 +324,21 @@ namespace zalnetec.awm.Transport.Trackings
 
 			// The tree is built once before this loop, so waypoints inserted below are not found
 			// as nearest neighbours for later points.
-			foreach (CollectionPoint sammelstelle in collectionPoints)
+			foreach (CollectionPoint collectionPoint in collectionPoints)
 			{
 				// Nächsten Punkt finden
-				TrackingWaypoint nearestPoint = KDTreeController.Instance.GetNearestNeighbour(sammelstelle.Position, MaxDistanceToTracking, tree);
+				TrackingWaypoint nearestPoint = KDTreeController.Instance.GetNearestNeighbour(collectionPoint.Position, MaxDistanceToTracking, tree);
 				if (nearestPoint == null && AllowGenerateNewWaypoints)
 				{
 					// Wenn kein Punkt in der Nähe gefunden, Segment in der Nähe finden
 					double distance = 0;
 					// The segment search runs over the whole tracking, not only the slow
 					// waypoints, so a new point can land between fast waypoints.
-					Zalnetec.Library.Data.Collections.ValuePair<TrackingWaypoint, TrackingWaypoint> nearestSegment = SyralorHelper.GetNearestSegment(sammelstelle.Position, t, out distance);
+					Zalnetec.Library.Data.Collections.ValuePair<TrackingWaypoint, TrackingWaypoint> nearestSegment = SyralorHelper.GetNearestSegment(collectionPoint.Position, t, out distance);
 					if (distance <= MaxDistanceToTracking)
 					{
 						//Neuen Punkt in diesem Segment hinzufügen
-						LatLon nearestPointOnSegment = MathUtil.ClosestPoint(sammelstelle.Position, nearestSegment.First.Position, nearestSegment.Second.Position);
+						LatLon nearestPointOnSegment = MathUtil.ClosestPoint(collectionPoint.Position, nearestSegment.First.Position, nearestSegment.Second.Position);
 						// The interpolated waypoint takes its other values from the segment ends,
 						// and only its position is moved onto the segment.
 						nearestPoint = TrackingHelper.Interpolate(nearestSegment.First, nearestSegment.Second);
@@ -352,8 +352,8 @@ namespace zalnetec.awm.Transport.Trackings
 				{
 					// Sammelstelle konnte keinem Punkt zugeordnet werden -> Hinweis erstellen
 					Note error = new Note();
-					error.Position = new LatLon(sammelstelle.Position);
-					error.Description = String.Format("Die Sammelstelle '{0}' konnte nicht zugeordnet werden", sammelstelle.ToString());
+					error.Position = new LatLon(collectionPoint.Position);
+					error.Description = String.Format("Die Sammelstelle '{0}' konnte nicht zugeordnet werden", collectionPoint.ToString());
 					errors.Add(error);
 				}
 				else
