@@ -129,22 +129,22 @@ namespace zalnetec.awm.Transport.Trackings
 
                 // Negative values pass this check even though the message asks for a positive
                 // value.
-                if (string.IsNullOrEmpty(this.txtMinDistanceToCollectionPoint.Text) || !int.TryParse(this.txtMinDistanceToCollectionPoint.Text, out int i1))
+                if (string.IsNullOrEmpty(this.txtMinDistanceToCollectionPoint.Text) || !int.TryParse(this.txtMinDistanceToCollectionPoint.Text, out int distance))
                 {
                     ErrorService.Add(this, this.txtMinDistanceToCollectionPoint, "Sie müssen einen ganzzahligen positiven Wert eingeben");
                 }
                 else
                 {
-                    this.controller.MinDistanceOfCollectionPoints = i1;
+                    this.controller.MinDistanceOfCollectionPoints = distance;
                 }
 
-                if (string.IsNullOrEmpty(this.txtMaxDistanceToWaypoints.Text) || !int.TryParse(this.txtMaxDistanceToWaypoints.Text, out i1))
+                if (string.IsNullOrEmpty(this.txtMaxDistanceToWaypoints.Text) || !int.TryParse(this.txtMaxDistanceToWaypoints.Text, out distance))
                 {
                     ErrorService.Add(this, this.txtMaxDistanceToWaypoints, "Sie müssen einen ganzzahliten positiven Wert eingeben");
                 }
                 else
                 {
-                    this.controller.MaxDistanceToTracking = i1;
+                    this.controller.MaxDistanceToTracking = distance;
                 }
 
                 // The list is handed over by reference; choosing new files later changes the same
