@@ -293,8 +293,8 @@ namespace zalnetec.awm.Transport.Trackings
         /// </summary>
         public static LatLon CalcCenter<T>(IList<T> points, int start, int end) where T : PointBase
         {
-            double minlat = points.ElementAt(start).Position.Lat;
-            double minlon = points.ElementAt(start).Position.Lon;
+            double centerLat = points.ElementAt(start).Position.Lat;
+            double centerLon = points.ElementAt(start).Position.Lon;
 
             // Stops at the list end but still divides by end - start + 1, so a short list pulls
             // the centre towards zero.
@@ -302,14 +302,14 @@ namespace zalnetec.awm.Transport.Trackings
             {
                 var point = points.ElementAt(i).Position;
 
-                minlat = minlat + point.Lat;
-                minlon = minlon + point.Lon;
+                centerLat = centerLat + point.Lat;
+                centerLon = centerLon + point.Lon;
             }
 
-            minlat = minlat / (end - start + 1);
-            minlon = minlon / (end - start + 1);
+            centerLat = centerLat / (end - start + 1);
+            centerLon = centerLon / (end - start + 1);
 
-            return new LatLon(minlat, minlon);
+            return new LatLon(centerLat, centerLon);
         }
 
         /// <summary>
@@ -317,13 +317,13 @@ namespace zalnetec.awm.Transport.Trackings
         /// </summary>
         public static LatLon CalcCenter(LatLon wp1, LatLon wp2)
         {
-            double minlat = wp1.Lat + wp2.Lat;
-            double minlon = wp1.Lon + wp2.Lon;
+            double centerLat = wp1.Lat + wp2.Lat;
+            double centerLon = wp1.Lon + wp2.Lon;
 
-            minlat = minlat / 2;
-            minlon = minlon / 2;
+            centerLat = centerLat / 2;
+            centerLon = centerLon / 2;
 
-            return new LatLon(minlat, minlon);
+            return new LatLon(centerLat, centerLon);
         }
 
         /// <summary>
