@@ -110,22 +110,22 @@ namespace zalnetec.awm.Transport.Trackings.Markers
         /// </summary>
         private static void FindAndMarkTourInterruptions(Tracking tracking)
         {
-            var BblockTourInterruption = false;
+            var inTourInterruption = false;
             for (var i = 0; i < tracking.Count - 1; i++)
             {
                 if (tracking[i].MetaTag == MetaTag.TOUR_INTERRUPTION && tracking[i].MetaValue == "1")
                 {
                     tracking[i].BlockType = TrackingBlockType.TourInterruption;
-                    BblockTourInterruption = true;
+                    inTourInterruption = true;
                 }
 
                 if (tracking[i].MetaTag == MetaTag.TOUR_INTERRUPTION && tracking[i].MetaValue == "0")
                 {
                     tracking[i].BlockType = TrackingBlockType.TourInterruption;
-                    BblockTourInterruption = false;
+                    inTourInterruption = false;
                 }
 
-                if (BblockTourInterruption)
+                if (inTourInterruption)
                 {
                     tracking[i].BlockType = TrackingBlockType.TourInterruption;
                 }
