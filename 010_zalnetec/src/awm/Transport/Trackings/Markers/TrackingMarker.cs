@@ -306,18 +306,18 @@ namespace zalnetec.awm.Transport.Trackings.Markers
         /// </summary>
         private void SetMarkers(Tracking t, int minimumConnectionLength, Dictionary<int, int> dumpZones)
         {
-            List<TrackingWaypoint> lastwp = new List<TrackingWaypoint>();
+            List<TrackingWaypoint> pendingWaypoints = new List<TrackingWaypoint>();
             TrackingBlockType currentBlockType = TrackingBlockType.Approach;
             for (int i = 0; i < t.Count; i++)
             {
                 if (dumpZones.ContainsKey(i))
                 {
-                    lastwp.ForEach(w => w.BlockType = TrackingBlockType.DumpDriving);
+                    pendingWaypoints.ForEach(w => w.BlockType = TrackingBlockType.DumpDriving);
                     // The collection point that started the pending run stays Collection; the rest
                     // of the run becomes DumpDriving.
-                    if (lastwp.Any() && PointBaseTypes.Collection.Contains(lastwp.First().Type))
+                    if (pendingWaypoints.Any() && PointBaseTypes.Collection.Contains(pendingWaypoints.First().Type))
                     {
-                        lastwp.First().BlockType = TrackingBlockType.Collection;
+                        pendingWaypoints.First().BlockType = TrackingBlockType.Collection;
                     }
 
                     for (int j = i; j <= dumpZones[i]; j++)
@@ -325,7 +325,7 @@ namespace zalnetec.awm.Transport.Trackings.Markers
                         t[j].BlockType = TrackingBlockType.Dump;
                     }
 
-                    lastwp = new List<TrackingWaypoint>();
+                    pendingWaypoints = new List<TrackingWaypoint>();
                     currentBlockType = TrackingBlockType.DumpDriving;
 
                     // The loop jumps to the end of the group; the i++ then continues after it.
@@ -335,32 +335,32 @@ namespace zalnetec.awm.Transport.Trackings.Markers
                 {
                     if (currentBlockType == TrackingBlockType.Approach)
                     {
-                        lastwp.ForEach(w => w.BlockType = TrackingBlockType.Approach);
-                        lastwp = new List<TrackingWaypoint>();
+                        pendingWaypoints.ForEach(w => w.BlockType = TrackingBlockType.Approach);
+                        pendingWaypoints = new List<TrackingWaypoint>();
                         currentBlockType = TrackingBlockType.Collection;
-                        lastwp.Add(t[i]);
+                        pendingWaypoints.Add(t[i]);
                     }
                     else if (currentBlockType == TrackingBlockType.Collection)
                     {
                         // Measures the pending run from the previous collection point; this point
                         // is appended, so it is part of the run that ends here.
-                        if (lastwp.Distance(DistanceUnit.METERS) <= minimumConnectionLength)
+                        if (pendingWaypoints.Distance(DistanceUnit.METERS) <= minimumConnectionLength)
                         {
-                            lastwp.Add(t[i]);
-                            lastwp.ForEach(w => w.BlockType = TrackingBlockType.Collection);
-                            lastwp = new List<TrackingWaypoint>();
+                            pendingWaypoints.Add(t[i]);
+                            pendingWaypoints.ForEach(w => w.BlockType = TrackingBlockType.Collection);
+                            pendingWaypoints = new List<TrackingWaypoint>();
                             currentBlockType = TrackingBlockType.Collection;
                         }
                         else
                             {
-                            lastwp.ForEach(w => w.BlockType = TrackingBlockType.Connection);
-                            if (PointBaseTypes.Collection.Contains(lastwp.First().Type))
+                            pendingWaypoints.ForEach(w => w.BlockType = TrackingBlockType.Connection);
+                            if (PointBaseTypes.Collection.Contains(pendingWaypoints.First().Type))
                             {
-                                lastwp.First().BlockType = TrackingBlockType.Collection;
+                                pendingWaypoints.First().BlockType = TrackingBlockType.Collection;
                             }
 
-                            lastwp = new List<TrackingWaypoint>();
-                            lastwp.Add(t[i]);
+                            pendingWaypoints = new List<TrackingWaypoint>();
+                            pendingWaypoints.Add(t[i]);
                             currentBlockType = TrackingBlockType.Collection;
                         }
                     }
@@ -368,20 +368,20 @@ namespace zalnetec.awm.Transport.Trackings.Markers
                     {
                         // After an unloading group the points up to the next collection point are
                         // set with DumpDriving as the current block type.
-                        lastwp.ForEach(w => w.BlockType = currentBlockType);
-                        lastwp = new List<TrackingWaypoint>();
-                        lastwp.Add(t[i]);
+                        pendingWaypoints.ForEach(w => w.BlockType = currentBlockType);
+                        pendingWaypoints = new List<TrackingWaypoint>();
+                        pendingWaypoints.Add(t[i]);
                         currentBlockType = TrackingBlockType.Collection;
                     }
                 }
                 else
                 {
-                    lastwp.Add(t[i]);
+                    pendingWaypoints.Add(t[i]);
                 }
             }
-            if (lastwp.Count > 0)
+            if (pendingWaypoints.Count > 0)
             {
-                lastwp.ForEach(w => w.BlockType = TrackingBlockType.Return);
+                pendingWaypoints.ForEach(w => w.BlockType = TrackingBlockType.Return);
             }
         }
 
