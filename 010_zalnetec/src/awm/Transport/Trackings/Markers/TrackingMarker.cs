@@ -398,11 +398,11 @@ namespace zalnetec.awm.Transport.Trackings.Markers
             int lastWpIndex = -1;
             foreach (TrackingWaypoint wp in tracking.WithPointBaseType(PointBaseType.ENTLADESTELLE))
             {
-                var nwps = wp.GetNeighboursInRangeInLine(tracking, dumpZone, true, true);
-                if (nwps.Count>0)
+                var neighbours = wp.GetNeighboursInRangeInLine(tracking, dumpZone, true, true);
+                if (neighbours.Count>0)
                 {
-                    int lowerWpIndex = tracking.IndexOf(nwps.First());
-                    int upperWpIndex = tracking.IndexOf(nwps.Last());
+                    int lowerWpIndex = tracking.IndexOf(neighbours.First());
+                    int upperWpIndex = tracking.IndexOf(neighbours.Last());
                     // If this range starts inside the previous one, it takes the previous start so
                     // both end up in one entry.
                     if (firstWpIndex < lowerWpIndex && lastWpIndex >= lowerWpIndex)
