@@ -266,16 +266,16 @@ namespace zalnetec.awm.Transport.Trackings.Markers
                 }
             }
 
-            foreach (var nw in breaks)
+            foreach (var trackingBreak in breaks)
             {
-                nw.Tracking = t;
+                trackingBreak.Tracking = t;
                 foreach (TourLocation tl in breakLocations)
                 {
                     // A break takes the first pause location it hits by region or by distance; the
                     // order of breakLocations decides ties.
-                    if (this.IsBreakLocation(nw, tl, searchRadiusBreakLocations))
+                    if (this.IsBreakLocation(trackingBreak, tl, searchRadiusBreakLocations))
                     {
-                        nw.Location = tl;
+                        trackingBreak.Location = tl;
                         break;
                     }
                 }
