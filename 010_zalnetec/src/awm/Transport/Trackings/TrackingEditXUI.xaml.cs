@@ -335,7 +335,7 @@ namespace zalnetec.awm.Transport.Trackings {
             }
         }
 
-        void buttonSave_MouseUp(object sender, MouseButtonEventArgs e) {
+        void buttonSave_MouseDown(object sender, MouseButtonEventArgs e) {
             try {
                 // Commits a cell edit that is still open, so the saved tracking includes it.
                 listWaypoints.CommitEdit();
