@@ -499,7 +499,7 @@ namespace zalnetec.awm.Transport.Trackings {
             }  
         }
 
-        void buttonJumpToNextCollectionPoint_MouseDown(object sender, MouseButtonEventArgs e) {
+        void buttonJumpToNextCollectionPoint_MouseUp(object sender, MouseButtonEventArgs e) {
             try {
                 listWaypoints.CommitEdit();
                 var currentWaypointIndex = this.listWaypoints.SelectedIndex;
