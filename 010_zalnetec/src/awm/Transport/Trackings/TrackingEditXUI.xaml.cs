@@ -78,7 +78,7 @@ namespace zalnetec.awm.Transport.Trackings {
 
             // These lists are rebuilt from the layers when those change; archived tours stay
             // excluded.
-            resources.GetILayer<Planning.Tours.Tour>().ItemsChanged += TrackingLayer_ItemsChanged;
+            resources.GetILayer<Planning.Tours.Tour>().ItemsChanged += TourLayer_ItemsChanged;
             resources.GetILayer<Vehicles.Vehicle>().ItemsChanged += VehicleLayer_ItemsChanged;
 
             this.txtLength.Text = tracking.GetLength().ToInvariantString(2);
@@ -121,7 +121,7 @@ namespace zalnetec.awm.Transport.Trackings {
             this.Dispatcher.Invoke(new Action(() => this.cmbVehicle.ItemsSource = this.resources.GetAllWithEmpty<Vehicles.Vehicle>()));
         }
 
-        void TrackingLayer_ItemsChanged(Zalnetec.Library.Data.Layers.ILayer sender) {
+        void TourLayer_ItemsChanged(Zalnetec.Library.Data.Layers.ILayer sender) {
             this.Dispatcher.Invoke(new Action(() => cmbTour.ItemsSource = this.resources.GetAllWithEmpty<Planning.Tours.Tour>(t => !t.IsArchived)));
         }
 
