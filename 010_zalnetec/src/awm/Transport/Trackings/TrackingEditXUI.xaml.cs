@@ -440,13 +440,13 @@ namespace zalnetec.awm.Transport.Trackings {
             try {
                 listWaypoints.CommitEdit();
                 if (listWaypoints.SelectedItems.Count > 0) {
-                    List<TrackingWaypoint> allTrackingWaypoints = new List<TrackingWaypoint>();
+                    List<TrackingWaypoint> plainTrackingWaypoints = new List<TrackingWaypoint>();
                     List<TrackingWaypoint> commentedTrackingWaypoints = new List<TrackingWaypoint>();
                     foreach (var waypoint in this.listWaypoints.SelectedItems.Cast<TrackingWaypoint>()) {
                         // Only plain waypoints without a comment are removed silently. Points with
                         // a type or a comment are removed only after the user confirms.
                         if (waypoint.Type == PointBaseType.WEGPUNKT && string.IsNullOrEmpty(waypoint.Comment)) {
-                            allTrackingWaypoints.Add(waypoint);
+                            plainTrackingWaypoints.Add(waypoint);
                         }
                         else {
                             commentedTrackingWaypoints.Add(waypoint);
@@ -455,7 +455,7 @@ namespace zalnetec.awm.Transport.Trackings {
                     // Blocks rebuilding the list while the two-step removal runs; one refresh is
                     // done at the end instead.
                     this.ignoreWaypointsChanged = true; //prevent handling of event waypoints changed
-                    this.tracking.Remove(allTrackingWaypoints);
+                    this.tracking.Remove(plainTrackingWaypoints);
 
                     if (commentedTrackingWaypoints.Count > 0) {
                         if (MessageBox.Show("Die Punkte die Sie löschen möchten enthalten auch " + commentedTrackingWaypoints.Count.ToString() + " Punkte die nicht als Wegpunkte markiert sind oder ein Kommentar enthalten! Möchten Sie diese Punkte ebenfalls löschen?",
