@@ -632,13 +632,13 @@ namespace zalnetec.awm.Transport.Trackings {
                 var clickPosition = e.GetPosition(this.trackBlockUI);
                 // The full length is scaled by the click's share of the control height. Example: a
                 // 20 long tracking clicked at 25 % of the height gives a target distance of 5.
-                var lengthKmPerRenderedHeight = this.tracking.GetLength(Zennetia.SyraLor.DistanceUnit.MILES) * (clickPosition.Y / this.trackBlockUI.ActualHeight);//HACK: Miles as kilometers!
+                var targetDistance = this.tracking.GetLength(Zennetia.SyraLor.DistanceUnit.MILES) * (clickPosition.Y / this.trackBlockUI.ActualHeight);//HACK: Miles as kilometers!
                 double currentWaypointDistance = 0;
                 int nextTrackingWaypointIndex;
                 // Sums the leg lengths until the target distance is reached; the index then points
                 // one past the leg that crossed it. The loop stops at Count - 1 so the last leg
                 // reads index Count - 1 at most.
-                for (nextTrackingWaypointIndex = 0; currentWaypointDistance < lengthKmPerRenderedHeight && nextTrackingWaypointIndex < this.tracking.Count - 1; nextTrackingWaypointIndex++) {
+                for (nextTrackingWaypointIndex = 0; currentWaypointDistance < targetDistance && nextTrackingWaypointIndex < this.tracking.Count - 1; nextTrackingWaypointIndex++) {
                     currentWaypointDistance += this.tracking[nextTrackingWaypointIndex].Position.QuickDistanceTo(
                         this.tracking[nextTrackingWaypointIndex + 1].Position, Zennetia.SyraLor.DistanceUnit.MILES);//HACK: Miles as kilometers!
                 }
