@@ -414,8 +414,8 @@ namespace zalnetec.awm.Transport.Trackings {
             try {
                 listWaypoints.CommitEdit();
                 if (this.listWaypoints.SelectedItem != null) {
-                    var newTrackingWaypoint = this.listWaypoints.SelectedItem as TrackingWaypoint;
-                    int selectedIndex = tracking.IndexOf(newTrackingWaypoint);
+                    var selectedWaypoint = this.listWaypoints.SelectedItem as TrackingWaypoint;
+                    int selectedIndex = tracking.IndexOf(selectedWaypoint);
                     int followingIndex = selectedIndex;
                     if (selectedIndex < tracking.Count - 1) {
                         followingIndex++;
@@ -423,7 +423,7 @@ namespace zalnetec.awm.Transport.Trackings {
                     // Midpoint of the selected and the following point. At the last point both
                     // indices are equal, so the new point duplicates the last one and is inserted
                     // before it.
-                    newTrackingWaypoint = PointObjectHelper.Interpolate<TrackingWaypoint, TrackingWaypoint>(this.tracking[selectedIndex], this.tracking[followingIndex], 0.5, new TrackingWaypoint());
+                    var newTrackingWaypoint = PointObjectHelper.Interpolate<TrackingWaypoint, TrackingWaypoint>(this.tracking[selectedIndex], this.tracking[followingIndex], 0.5, new TrackingWaypoint());
                     newTrackingWaypoint.Time = DateTimeExtensions.Interpolate(this.tracking[selectedIndex].Time, this.tracking[followingIndex].Time, 0.5);
                     tracking.Insert(followingIndex, newTrackingWaypoint);
                     this.listWaypoints.Items.Refresh();
