@@ -215,8 +215,8 @@ namespace zalnetec.awm.Transport.Trackings {
                         this.txtSpeed.Text = currentTrackingWaypoint.Speed.ToInvariantString(2);
 
                         this.listCollectionEvents.Items.Clear();
-                        foreach (CollectionEvent cs in currentTrackingWaypoint.CollectionEvents) {
-                            this.listCollectionEvents.Items.Add(cs);
+                        foreach (CollectionEvent collectionEvent in currentTrackingWaypoint.CollectionEvents) {
+                            this.listCollectionEvents.Items.Add(collectionEvent);
                         }
                         // The map only moves when the point falls outside the configured threshold
                         // of the current view, so small steps do not move the map.
