@@ -336,7 +336,7 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
         }
     }
 
-    private void buttonSearch_MouseDown(object sender, MouseButtonEventArgs e)
+    private void buttonSearch_MouseUp(object sender, MouseButtonEventArgs e)
     {
         try
         {
