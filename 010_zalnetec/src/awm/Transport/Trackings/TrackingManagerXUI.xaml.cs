@@ -1181,7 +1181,7 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
         }
     }
 
-    private void menuItemEditStateProcessed_Click(object sender, RoutedEventArgs e)
+    private void menuItemEditStateAccepted_Click(object sender, RoutedEventArgs e)
     {
         try
         {
