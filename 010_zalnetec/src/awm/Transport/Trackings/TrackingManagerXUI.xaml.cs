@@ -1196,7 +1196,7 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
         }
     }
 
-    private void menuItemEditStatePending_Click(object sender, RoutedEventArgs e)
+    private void menuItemEditStateUncertain_Click(object sender, RoutedEventArgs e)
     {
         try
         {
