@@ -946,12 +946,12 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
     {
         try
         {
-            var oFD = new OpenFileDialog { Filter = "Excel-Datei|*.xlsx" };
+            var openFileDialog = new OpenFileDialog { Filter = "Excel-Datei|*.xlsx" };
 
-            if (oFD.ShowDialog() == true)
+            if (openFileDialog.ShowDialog() == true)
             {
                 var serializer = new CWareSerializer(Impl.Instance.Resources);
-                var trackings = serializer.Read(oFD.FileName);
+                var trackings = serializer.Read(openFileDialog.FileName);
                 foreach (var tracking in trackings)
                 {
                     Impl.Instance.Resources.Add(tracking);
@@ -1490,10 +1490,10 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
     {
         try
         {
-            var oFD = new OpenFileDialog { Multiselect = true, Filter = "GPX-Datei|*.gpx" };
-            if (oFD.ShowDialog() == true)
+            var openFileDialog = new OpenFileDialog { Multiselect = true, Filter = "GPX-Datei|*.gpx" };
+            if (openFileDialog.ShowDialog() == true)
             {
-                var d = oFD.FileNames;
+                var d = openFileDialog.FileNames;
                 foreach (var f in d)
                 {
                     TrackingGpxSerializer de = new TrackingGpxSerializer();
@@ -1613,10 +1613,10 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
     {
         try
         {
-            var oFD = new OpenFileDialog();
-            if (oFD.ShowDialog() == true)
+            var openFileDialog = new OpenFileDialog();
+            if (openFileDialog.ShowDialog() == true)
             {
-                using (StreamReader reader = new StreamReader(oFD.FileName))
+                using (StreamReader reader = new StreamReader(openFileDialog.FileName))
                 {
                     // The tracking is added to the resources before the file is parsed, and it is
                     // then filled point by point.
@@ -1661,13 +1661,13 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
     {
         try
         {
-            var oFS = new SaveFileDialog { Filter = "Excel-Datei|*.xlsx", FileName = "Tortatix Auswertung.xlsx" };
+            var saveFileDialog = new SaveFileDialog { Filter = "Excel-Datei|*.xlsx", FileName = "Tortatix Auswertung.xlsx" };
 
-            if (oFS.ShowDialog() == true)
+            if (saveFileDialog.ShowDialog() == true)
             {
                 var tortatixAnalysis = new TortaTixAnalysisExport();
                 // Exports the active trackings in the order of the grid's current view.
-                tortatixAnalysis.Write(oFS.FileName, list.Items.Cast<Tracking>().Where(x => x.IsActive == true));
+                tortatixAnalysis.Write(saveFileDialog.FileName, list.Items.Cast<Tracking>().Where(x => x.IsActive == true));
             }
         }
         catch (Exception exc)
