@@ -1493,11 +1493,10 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
             var openFileDialog = new OpenFileDialog { Multiselect = true, Filter = "GPX-Datei|*.gpx" };
             if (openFileDialog.ShowDialog() == true)
             {
-                var d = openFileDialog.FileNames;
-                foreach (var f in d)
+                foreach (var fileName in openFileDialog.FileNames)
                 {
-                    TrackingGpxSerializer de = new TrackingGpxSerializer();
-                    var tracking = de.Read(f);
+                    TrackingGpxSerializer serializer = new TrackingGpxSerializer();
+                    var tracking = serializer.Read(fileName);
                     Impl.Instance.Resources.Add(tracking);
                 }
             }
