@@ -1546,14 +1546,14 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
                     // tracking being edited.
                     list.SelectedItem = target;
                     var dlg = new Zalnetec.Library.Visuals.ColorChooser.ColorChooser();
-                    Color curCol = target.Color;
+                    Color currentColor = target.Color;
                     // Transparent marks a tracking without its own color. The dialog then starts
                     // from the configured default line color.
-                    if (curCol == Color.Transparent)
+                    if (currentColor == Color.Transparent)
                     {
-                        curCol = PrisatraLibraryConfiguration.Instance.Trackings.LineColor;
+                        currentColor = PrisatraLibraryConfiguration.Instance.Trackings.LineColor;
                     }
-                    dlg.Color = curCol;
+                    dlg.Color = currentColor;
 
                     if (WinFormsDialogHelper.ShowDialog(dlg, this) == System.Windows.Forms.DialogResult.OK)
                     {
