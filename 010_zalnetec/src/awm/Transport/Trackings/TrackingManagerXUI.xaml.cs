@@ -1682,20 +1682,20 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
             // As the message states, LatestAnalysis is only present after an analysis in this
             // session. Trackings without one are skipped and counted as not taken over.
             MessageBox.Show("SOLL-Werte werden nur übernommen, wenn zuvor während dieser Sitzung eine Auswertung erstellt wurde.");
-            int n = 0;
-            int ok = 0;
+            int activeCount = 0;
+            int takenOverCount = 0;
             foreach (var tracking in list.Items.Cast<Tracking>().Where(x => x.IsActive))
             {
-                ++n;
+                ++activeCount;
                 if (tracking.LatestAnalysis != null)
                 {
                     TrackingHelper.CopyAnalysisResultsIntoTourData(tracking, tracking.LatestAnalysis);
-                    ++ok;
+                    ++takenOverCount;
                 }
             }
             // Example: with 5 active trackings of which 3 have an analysis, this shows "3 von 5
             // SOLL-Werte wurden übernommen."
-            MessageBox.Show($"{ok} von {n} SOLL-Werte wurden übernommen.");
+            MessageBox.Show($"{takenOverCount} von {activeCount} SOLL-Werte wurden übernommen.");
         }
         catch (Exception exc)
         {
