@@ -714,8 +714,8 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
         {
             if (list.SelectedItem != null)
             {
-                TrackingStopDurationsXUI calculation = new TrackingStopDurationsXUI(list.SelectedItem as Tracking);
-                calculation.ShowDialog();
+                TrackingStopDurationsXUI stopDurationsDialog = new TrackingStopDurationsXUI(list.SelectedItem as Tracking);
+                stopDurationsDialog.ShowDialog();
             }
         }
         catch (Exception exc)
@@ -749,8 +749,8 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
         {
             if (list.SelectedItem != null)
             {
-                var calculation = new TrackingCalculateMarkersXUI(new List<Tracking>() { list.SelectedItem as Tracking }!, MapHost);
-                calculation.Show();
+                var markersDialog = new TrackingCalculateMarkersXUI(new List<Tracking>() { list.SelectedItem as Tracking }!, MapHost);
+                markersDialog.Show();
             }
         }
         catch (Exception exc)
