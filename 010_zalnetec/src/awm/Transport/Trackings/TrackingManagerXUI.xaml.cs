@@ -1626,11 +1626,9 @@ public partial class TrackingManagerXUI : UserControl, IHotKeyHandler, INotifyPr
 
                     foreach (var feature in collection.Features)
                     {
-                        // Inside this loop, list is a coordinate list and shadows the grid field
-                        // of the same name.
-                        foreach (var list in feature.Geometry.Coordinates)
+                        foreach (var positions in feature.Geometry.Coordinates)
                         {
-                            foreach (var coordinates in list)
+                            foreach (var coordinates in positions)
                             {
                                 var newPoint = new TrackingWaypoint();
                                 // Index 0 is longitude and index 1 is latitude, so [8.68, 50.11]
