@@ -78,11 +78,11 @@ namespace zalnetec.awm.Transport.Trackings.Serialization
 						int degLat = int.Parse(subStrings[4]);
 						int minLat = int.Parse(subStrings[5]);
 						int secLat = int.Parse(subStrings[6]);
-						int oneSecLat = int.Parse(subStrings[7]);
+						int tenthSecLat = int.Parse(subStrings[7]);
 						// The tenths field is divided by 36000, so it counts tenths of a second.
 						// For example 48°7'2" with 3 tenths gives 48 + 7/60 + 2/3600 + 3/36000 =
 						// 48.1173.
-						double lat = degLat + (double)minLat / 60 + (double)secLat / 3600 + (double)oneSecLat / 36000;
+						double lat = degLat + (double)minLat / 60 + (double)secLat / 3600 + (double)tenthSecLat / 36000;
 
 						// A hemisphere flag of 1 means south for the latitude and, in field 8,
 						// west for the longitude.
@@ -92,8 +92,8 @@ namespace zalnetec.awm.Transport.Trackings.Serialization
 						int degLon = int.Parse(subStrings[9]);
 						int minLon = int.Parse(subStrings[10]);
 						int secLon = int.Parse(subStrings[11]);
-						int oneSecLon = int.Parse(subStrings[12]);
-						double lon = degLon + (double)minLon / 60 + (double)secLon / 3600 + (double)oneSecLon / 36000;
+						int tenthSecLon = int.Parse(subStrings[12]);
+						double lon = degLon + (double)minLon / 60 + (double)secLon / 3600 + (double)tenthSecLon / 36000;
 
 						if (int.Parse(subStrings[8]) == 1)
 							lon *= -1;
