@@ -30,14 +30,14 @@ namespace zalnetec.awm.Transport.Trackings.Serialization
                 trk.Name = Path.GetFileNameWithoutExtension(filename).ToValidFilename("");
 
 			trk.Description = doc.GetElementsByTagName("desc")[0]?.InnerText;
-			var xmlTimes = doc.GetElementsByTagName("trkpt");
+			var trackPointNodes = doc.GetElementsByTagName("trkpt");
 
-			foreach (XmlNode xmlGetPoint in xmlTimes)
+			foreach (XmlNode trackPointNode in trackPointNodes)
 			{
 				var point = new TrackingWaypoint();
-				point.Position = new LatLon(xmlGetPoint.Attributes["lat"].Value.ToDouble(), xmlGetPoint.Attributes["lon"].Value.ToDouble());
+				point.Position = new LatLon(trackPointNode.Attributes["lat"].Value.ToDouble(), trackPointNode.Attributes["lon"].Value.ToDouble());
 
-				foreach (var item in xmlGetPoint.ChildNodes)
+				foreach (var item in trackPointNode.ChildNodes)
 				{
 					if ((item as XmlNode).Name == "time")
 						point.Time = DateTime.Parse(((XmlNode)item).InnerText, CultureInfo.InvariantCulture);
