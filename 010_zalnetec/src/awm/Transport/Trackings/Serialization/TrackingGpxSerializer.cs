@@ -37,12 +37,12 @@ namespace zalnetec.awm.Transport.Trackings.Serialization
 				var point = new TrackingWaypoint();
 				point.Position = new LatLon(trackPointNode.Attributes["lat"].Value.ToDouble(), trackPointNode.Attributes["lon"].Value.ToDouble());
 
-				foreach (var item in trackPointNode.ChildNodes)
+				foreach (XmlNode item in trackPointNode.ChildNodes)
 				{
-					if ((item as XmlNode).Name == "time")
-						point.Time = DateTime.Parse(((XmlNode)item).InnerText, CultureInfo.InvariantCulture);
-                    else if((item as XmlNode).Name == "ele")
-                        point.Altitude = ((XmlNode)item).InnerText.ToDouble(0d);
+					if (item.Name == "time")
+						point.Time = DateTime.Parse(item.InnerText, CultureInfo.InvariantCulture);
+                    else if(item.Name == "ele")
+                        point.Altitude = item.InnerText.ToDouble(0d);
 				}
 
 				// A point without a time element gets the current time, so that every point has a
