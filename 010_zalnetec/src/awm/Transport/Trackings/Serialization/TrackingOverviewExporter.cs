@@ -104,18 +104,18 @@ namespace zalnetec.awm.Transport.Trackings.Serialization {
         adapter.Fill(ds);
 
         foreach (DataRow row in ds.Tables[0].Rows) {
-          TrackingExportItem cur = new TrackingExportItem();
-          cur.Date = (row["Datum"] != DBNull.Value ? Convert.ToDateTime(row["Datum"]) : DateTime.MinValue);
-          cur.Distance = (double)row["Distanz"];
+          TrackingExportItem exportItem = new TrackingExportItem();
+          exportItem.Date = (row["Datum"] != DBNull.Value ? Convert.ToDateTime(row["Datum"]) : DateTime.MinValue);
+          exportItem.Distance = (double)row["Distanz"];
           // Fahrzeit is stored in ticks, e.g. 54,000,000,000 ticks is 1.5 h.
-          cur.Duration = new TimeSpan((long)row["Fahrzeit"]).TotalHours;
-          cur.Fraction = row.GetString("Fraktion");
-          cur.Tour = row.GetString("Tour");
-          cur.Vehicle = row.GetString("Fahrzeug");
-          cur.Weight = (row["Gewicht"] != DBNull.Value ? (double)row["Gewicht"] : 0);
-          cur.Id = (int)row["trackingId"];
+          exportItem.Duration = new TimeSpan((long)row["Fahrzeit"]).TotalHours;
+          exportItem.Fraction = row.GetString("Fraktion");
+          exportItem.Tour = row.GetString("Tour");
+          exportItem.Vehicle = row.GetString("Fahrzeug");
+          exportItem.Weight = (row["Gewicht"] != DBNull.Value ? (double)row["Gewicht"] : 0);
+          exportItem.Id = (int)row["trackingId"];
 
-          tracks.Add(cur.Id, cur);
+          tracks.Add(exportItem.Id, exportItem);
         }
 
         // With no trackings, the file is never written and 0 is returned. This also avoids an
