@@ -143,8 +143,8 @@ namespace zalnetec.awm.Transport.Trackings.Serialization {
             data.Add(current);
           }
         }
-      } catch (Exception exec) {
-        throw new Exception("Fehler beim Lesen der Begleitdaten in Zeile " + line.ToString(), exec);
+      } catch (Exception ex) {
+        throw new Exception("Fehler beim Lesen der Begleitdaten in Zeile " + line.ToString(), ex);
       }
 
       return data;
