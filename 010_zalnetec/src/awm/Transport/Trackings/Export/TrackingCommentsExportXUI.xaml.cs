@@ -29,7 +29,7 @@ namespace zalnetec.awm.Transport.Trackings.Export
 	public partial class TrackingCommentsExportXUI : Window
 	{
 		private Tracking selectedTracking;
-		List<SelectableCommentGroup> comments = new List<SelectableCommentGroup>();
+		List<SelectableCommentGroup> commentGroups = new List<SelectableCommentGroup>();
 		TrackingCommentExporter exporter = new TrackingCommentExporter(Impl.Instance.Resources);
 		
 		public TrackingCommentsExportXUI(Tracking selectedTracking)
@@ -142,7 +142,7 @@ namespace zalnetec.awm.Transport.Trackings.Export
 		{
 			try
 			{
-				comments.Clear();
+				commentGroups.Clear();
 
 				// Von-Datum
 				var filterFraction = (cmbFraction.SelectedItem as Fraction);
@@ -191,7 +191,7 @@ namespace zalnetec.awm.Transport.Trackings.Export
 						// All groups start selected, so an export without changes takes every
 						// comment.
 						group.IsSelected = true;
-						comments.Add(group);
+						commentGroups.Add(group);
 					}
 
 					// Im Grid anzeigen
@@ -200,9 +200,9 @@ namespace zalnetec.awm.Transport.Trackings.Export
 						// The same list instance is reassigned, so setting null first forces the
 						// grid to rebind.
 						listComments.ItemsSource = null;
-						listComments.ItemsSource = comments;
+						listComments.ItemsSource = commentGroups;
 
-						statusbar.DisplayMessage(string.Format("{0} Wegpunkte mit Kommentar, {1} verschiedene Arten von Kommentaren", itemsFromDB.Count, comments.Count), false);
+						statusbar.DisplayMessage(string.Format("{0} Wegpunkte mit Kommentar, {1} verschiedene Arten von Kommentaren", itemsFromDB.Count, commentGroups.Count), false);
 					});
 				});
 			}
