@@ -172,10 +172,10 @@ namespace zalnetec.awm.Transport.Trackings.Export
 					{
 						// Only waypoints flagged with a comment become entries; fraction and dates
 						// are ignored here.
-						var selectedComments = selectedTracking.Where(x => x.HasComment == true);
-						foreach (var item in selectedComments)
+						var commentedWaypoints = selectedTracking.Where(x => x.HasComment == true);
+						foreach (var waypoint in commentedWaypoints)
 						{
-							itemsFromDB.Add(exporter.Generate(item));
+							itemsFromDB.Add(exporter.Generate(waypoint));
 						}						
 					}
 
