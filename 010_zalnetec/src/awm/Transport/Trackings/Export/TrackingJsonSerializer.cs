@@ -58,7 +58,7 @@ namespace zalnetec.awm.Transport.Trackings.Export
 			serialized.Id = tracking.Id;
 			serialized.Name = tracking.Name;
 			serialized.Recorded = tracking.Recorded;
-			serialized.DumpZone = (int)tracking.DumpZone;
+			serialized.DumpZone = tracking.DumpZone;
 			serialized.EditState = (int)tracking.EditState;
 			serialized.Id = tracking.Id;
 			serialized.IsExported = tracking.IsExported;
