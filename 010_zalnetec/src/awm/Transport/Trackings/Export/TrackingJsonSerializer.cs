@@ -91,21 +91,21 @@ namespace zalnetec.awm.Transport.Trackings.Export
 			serialized.Waypoints = new List<TrackingWaypointJsonObject>();
 			// Enumerating the tracking yields its waypoints in its own order; Sequence is copied
 			// so consumers can re-sort.
-			foreach (var item in tracking)
+			foreach (var waypoint in tracking)
 			{
-				TrackingWaypointJsonObject wp = new TrackingWaypointJsonObject();
-				wp.Comment = item.Comment;
+				TrackingWaypointJsonObject serializedWaypoint = new TrackingWaypointJsonObject();
+				serializedWaypoint.Comment = waypoint.Comment;
 				// A missing driver notification is written as 0, so 0 cannot be told apart from
 				// "none".
-				wp.IdDriverNotification = item.IdDriverNotification ?? 0;
-				wp.Latitude = item.Latitude;
-				wp.Longitude = item.Longitude;
-				wp.Sequence = item.Sequence;
-				wp.Time = item.Time;
-				wp.Type = (int)item.Type;
+				serializedWaypoint.IdDriverNotification = waypoint.IdDriverNotification ?? 0;
+				serializedWaypoint.Latitude = waypoint.Latitude;
+				serializedWaypoint.Longitude = waypoint.Longitude;
+				serializedWaypoint.Sequence = waypoint.Sequence;
+				serializedWaypoint.Time = waypoint.Time;
+				serializedWaypoint.Type = (int)waypoint.Type;
 				// The type is written both as a number and as its enum name.
-				wp.TypeName = item.Type.ToString();
-				serialized.Waypoints.Add(wp);
+				serializedWaypoint.TypeName = waypoint.Type.ToString();
+				serialized.Waypoints.Add(serializedWaypoint);
 			}
 			
 			string content = JsonConvert.SerializeObject(serialized, Formatting.Indented);
