@@ -43,28 +43,28 @@ namespace zalnetec.awm.Transport.Trackings.Export
 						try
 						{
 						var resources = Impl.Instance.Resources;
-						var trackings = resources.GetTrackingLoadItems()
+						var loadItems = resources.GetTrackingLoadItems()
 							.Where(x => x.RecordedDate >= from && x.RecordedDate <= until)
 							.ToList();
 
 						var usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-						for (int n = 0; n < trackings.Count; n++)
+						for (int n = 0; n < loadItems.Count; n++)
 						{
 							// Only the light load items are filtered by date; each full tracking
 							// is fetched one at a time.
-							Tracking item = resources.Get<Tracking>(trackings[n].Id);
-							statusbar.DisplayMessage(item.Name, false);
+							Tracking tracking = resources.Get<Tracking>(loadItems[n].Id);
+							statusbar.DisplayMessage(tracking.Name, false);
 
-							string baseName = item.Name.ToValidFilename("");
+							string baseName = tracking.Name.ToValidFilename("");
 							string uniqueName = baseName;
 							for (int k = 2; !usedNames.Add(uniqueName); k++)
 								uniqueName = baseName + "_" + k;
 							string filename = System.IO.Path.Combine(folder, uniqueName + ".json");
-							serializer.Write(filename, item);
+							serializer.Write(filename, tracking);
 
 							// Progress is reported before n is incremented, so the loop ends at
 							// Count-1 of Count; the final message sets 100.
-							statusbar.DisplayProgress(n, trackings.Count);
+							statusbar.DisplayProgress(n, loadItems.Count);
 						}
 						statusbar.DisplayMessageAndProgress("Export abgeschlossen", 100);
 						}
