@@ -107,7 +107,7 @@ namespace zalnetec.awm.Transport.Trackings.Import
             }
         }
 
-        private void txtTrackingFile_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void txtTrackingFilename_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             var fd = new Microsoft.Win32.OpenFileDialog();
             fd.Multiselect = false;

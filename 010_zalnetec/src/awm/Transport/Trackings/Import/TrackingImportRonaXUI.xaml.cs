@@ -71,7 +71,7 @@ namespace zalnetec.awm.Transport.Trackings.Import
             }
         }
 
-        private void txtTrackingFile_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void txtTrackingFilename_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             var fd = new Microsoft.Win32.OpenFileDialog();
             var result = fd.ShowDialog();
