@@ -109,16 +109,16 @@ namespace zalnetec.awm.Transport.Trackings.Import
 
         private void txtTrackingFilename_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var fd = new Microsoft.Win32.OpenFileDialog();
-            fd.Multiselect = false;
-            var result = fd.ShowDialog();
+            var openFileDialog = new Microsoft.Win32.OpenFileDialog();
+            openFileDialog.Multiselect = false;
+            var result = openFileDialog.ShowDialog();
             if (result == true)
             {
-                string[] array = fd.FileName.Split(new[] { '\\' });
+                string[] array = openFileDialog.FileName.Split(new[] { '\\' });
                 // The last four characters are cut off as the extension, e.g. "C:\data\tour.nmea"
                 // gives "tour."; a file name shorter than four characters throws.
                 this.txtTrackingName.Text = array[array.Length - 1].Substring(0, array[array.Length - 1].Length - 4);
-                this.txtTrackingFilename.Text = fd.FileName;
+                this.txtTrackingFilename.Text = openFileDialog.FileName;
             }
         }
 

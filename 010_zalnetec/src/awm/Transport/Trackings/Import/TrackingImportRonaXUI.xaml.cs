@@ -73,11 +73,11 @@ namespace zalnetec.awm.Transport.Trackings.Import
 
         private void txtTrackingFilename_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var fd = new Microsoft.Win32.OpenFileDialog();
-            var result = fd.ShowDialog();
+            var openFileDialog = new Microsoft.Win32.OpenFileDialog();
+            var result = openFileDialog.ShowDialog();
             if (result == true)
             {
-                this.txtTrackingFilename.Text = fd.FileName;
+                this.txtTrackingFilename.Text = openFileDialog.FileName;
             }
         }
 
