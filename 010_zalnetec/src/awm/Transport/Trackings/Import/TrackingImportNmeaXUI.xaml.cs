@@ -114,10 +114,10 @@ namespace zalnetec.awm.Transport.Trackings.Import
             var result = openFileDialog.ShowDialog();
             if (result == true)
             {
-                string[] array = openFileDialog.FileName.Split(new[] { '\\' });
+                string[] pathParts = openFileDialog.FileName.Split(new[] { '\\' });
                 // The last four characters are cut off as the extension, e.g. "C:\data\tour.nmea"
                 // gives "tour."; a file name shorter than four characters throws.
-                this.txtTrackingName.Text = array[array.Length - 1].Substring(0, array[array.Length - 1].Length - 4);
+                this.txtTrackingName.Text = pathParts[pathParts.Length - 1].Substring(0, pathParts[pathParts.Length - 1].Length - 4);
                 this.txtTrackingFilename.Text = openFileDialog.FileName;
             }
         }
