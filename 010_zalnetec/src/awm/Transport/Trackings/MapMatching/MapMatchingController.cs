@@ -19,7 +19,7 @@ namespace zalnetec.awm.Transport.Trackings.MapMatching
     /// </summary>
     public class MapMatchingController : UseCase
     {
-        private MapMatchingResult mmr;
+        private MapMatchingResult matchingResult;
 
         public MapMatchingController() : base("Aufzeichnung Map-Matchen", false)
         {
@@ -111,7 +111,7 @@ namespace zalnetec.awm.Transport.Trackings.MapMatching
                     return;
                 }
 
-                mmr = algorithm.MatchingResult;
+                matchingResult = algorithm.MatchingResult;
 
                 OnMessageAnnounced("Map-Matching Ergebnis aufbereiten");
 
@@ -124,7 +124,7 @@ namespace zalnetec.awm.Transport.Trackings.MapMatching
                 if (!MatchToSideOfStreet)
                 {
                     ZalnetecCollectionExtensions.AddRange<TrackingWaypoint>(ResultTracking,
-                        mmr.Waypoints.Values.ToList().ConvertAll(wp => (TrackingWaypoint)wp));
+                        matchingResult.Waypoints.Values.ToList().ConvertAll(wp => (TrackingWaypoint)wp));
                 }
                 else
                 {
@@ -140,11 +140,11 @@ namespace zalnetec.awm.Transport.Trackings.MapMatching
                         IMapMatchingPoint originalPoint = Tracking[i];
                         IMapMatchingPoint matchedPoint = null;
 
-                        if (mmr.Waypoints.TryGetValue(originalPoint, out matchedPoint))
+                        if (matchingResult.Waypoints.TryGetValue(originalPoint, out matchedPoint))
                         {
                             IMapMatchingLink link = null;
 
-                            if (mmr.WaypointMapping.TryGetValue(originalPoint, out link))
+                            if (matchingResult.WaypointMapping.TryGetValue(originalPoint, out link))
                             {
                                 // Headings come from the link segment nearest the matched point,
                                 // so bends in a link with several points still give the right
@@ -169,7 +169,7 @@ namespace zalnetec.awm.Transport.Trackings.MapMatching
                                 }
 
                                 // This changes the Position of the matched point object itself,
-                                // which is also the object held in mmr.Waypoints.
+                                // which is also the object held in matchingResult.Waypoints.
                                 matchedPoint.Position = MathUtil.MoveAhead(matchedPoint.Position, offsetHeading, offset, DistanceUnit.METERS);
                             }
 
