@@ -215,19 +215,19 @@ namespace zalnetec.awm.Transport.Trackings
 
                 foreach (KeyValuePair<DateTime, List<TrackingWaypoint>> day in days)
                 {
-                    Tracking incompleteTracking1 = new Tracking();
-                    incompleteTracking1.BenchmarkState = tracking.BenchmarkState;
-                    incompleteTracking1.Description = tracking.Description;
-                    incompleteTracking1.Recorded = day.Key;
-                    incompleteTracking1.Tour = tracking.Tour;
-                    incompleteTracking1.Vehicle = tracking.Vehicle;
+                    Tracking dayTracking = new Tracking();
+                    dayTracking.BenchmarkState = tracking.BenchmarkState;
+                    dayTracking.Description = tracking.Description;
+                    dayTracking.Recorded = day.Key;
+                    dayTracking.Tour = tracking.Tour;
+                    dayTracking.Vehicle = tracking.Vehicle;
                     // The grouped waypoints are added as the same objects, not as copies. The day
                     // trackings share them with the source tracking.
-                    incompleteTracking1.Add(day.Value);
+                    dayTracking.Add(day.Value);
                     // The name is built only after Recorded, Tour and Vehicle are set, because
                     // GenerateStandardTrackingName reads all three.
-                    incompleteTracking1.Name = GenerateStandardTrackingName(incompleteTracking1);
-                    retVal.Add(incompleteTracking1);
+                    dayTracking.Name = GenerateStandardTrackingName(dayTracking);
+                    retVal.Add(dayTracking);
                 }
             }
             return retVal;
