@@ -645,7 +645,7 @@ namespace zalnetec.awm.Transport.Trackings
         public static TrackingWaypoint GetNearestWaypoint(Tracking tracking, DateTime time)
         {
             long nearest = long.MaxValue;
-            TrackingWaypoint tw = null;
+            TrackingWaypoint nearestWaypoint = null;
 
             foreach (TrackingWaypoint w in tracking)
             {
@@ -654,11 +654,11 @@ namespace zalnetec.awm.Transport.Trackings
                 if (Math.Abs(time.TimeOfDay.Ticks - w.Time.TimeOfDay.Ticks) < nearest)
                 {
                     nearest = Math.Abs(w.Time.TimeOfDay.Ticks - time.TimeOfDay.Ticks);
-                    tw = w;
+                    nearestWaypoint = w;
                 }
             }
 
-            return tw;
+            return nearestWaypoint;
         }
 
         /// <summary>
