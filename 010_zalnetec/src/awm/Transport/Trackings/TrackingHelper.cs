@@ -242,36 +242,37 @@ namespace zalnetec.awm.Transport.Trackings
         {
             for (int i = 0; i < trackings.Count; i++)
             {
-                Tracking t = trackings[i];
+                Tracking tracking = trackings[i];
                 for (int j = i + 1; j < trackings.Count; j++)
                 {
                     // Umfangreiche Prüfungen, um ungewollte Merges zu verhindern
-                    Tracking t2 = trackings[j];
+                    Tracking otherTracking = trackings[j];
                     // A merge needs the same recording date and the same non-null vehicle. Tours
                     // must both be null or be equal.
-                    if (t2.Recorded.Equals(t.Recorded) && t2.Vehicle != null && t.Vehicle != null && t2.Vehicle.Equals(t.Vehicle))
+                    if (otherTracking.Recorded.Equals(tracking.Recorded) && otherTracking.Vehicle != null && tracking.Vehicle != null && otherTracking.Vehicle.Equals(tracking.Vehicle))
                     {
-                        if (t2.Tour != null && t.Tour != null)
+                        if (otherTracking.Tour != null && tracking.Tour != null)
                         {
-                            if (!t2.Tour.Equals(t.Tour))
+                            if (!otherTracking.Tour.Equals(tracking.Tour))
                                 continue;
                         }
-                        else if (t2.Tour == null && t.Tour != null)
+                        else if (otherTracking.Tour == null && tracking.Tour != null)
                             continue;
-                        else if (t.Tour == null && t2.Tour != null)
+                        else if (tracking.Tour == null && otherTracking.Tour != null)
                             continue;
 
                         // Überlappende Trackings nicht zusammenführen
-                        if (t[0].Time.CompareTo(t2.Last().Time) < 0)
-                            if (t.Last().Time.CompareTo(t2[0].Time) > 0)
+                        if (tracking[0].Time.CompareTo(otherTracking.Last().Time) < 0)
+                            if (tracking.Last().Time.CompareTo(otherTracking[0].Time) > 0)
                                 continue;
 
-                        // The points of t2 go into t, which is then compared with the later
-                        // entries again. This lets more than two day parts merge into one.
-                        MergeWaypoints(t, t2);
-                        trackings.Remove(t2);
-                        // Removing t2 shifts the following entries down, so j is stepped back to
-                        // avoid skipping one.
+                        // The points of otherTracking go into tracking, which is then compared
+                        // with the later entries again. This lets more than two day parts merge
+                        // into one.
+                        MergeWaypoints(tracking, otherTracking);
+                        trackings.Remove(otherTracking);
+                        // Removing otherTracking shifts the following entries down, so j is
+                        // stepped back to avoid skipping one.
                         j--;
                     }
                 }
