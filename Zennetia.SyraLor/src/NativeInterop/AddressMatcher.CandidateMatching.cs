@@ -2,7 +2,7 @@ namespace NativeInterop
 {
     internal partial class AddressMatcher
     {
-        public System.Collections.Generic.List<TextMatch> FindCandidates(string query, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, MatchOptions options, BindOptions bindOptions, bool trackChain, out bool partialMatch, out bool filtered, StreetAddress2 address, AddressGroup group)
+        public System.Collections.Generic.List<TextMatch> FindCandidates(string query, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, MatchOptions options, BindOptions bindOptions, bool trackChain, out bool partialMatch, out bool filtered, StreetAddress address, AddressGroup group)
         {
             partialMatch = false;
             ChainLink chain = null;
@@ -15,7 +15,7 @@ namespace NativeInterop
             return FindCandidates(query, state, span, substituteKind, allowedKinds, options, bindOptions, chain, out partialMatch, out filtered, address, group);
         }
 
-        private System.Collections.Generic.List<TextMatch> FindCandidates(string query, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, MatchOptions options, BindOptions bindOptions, ChainLink chain, out bool partialMatch, out bool filtered, StreetAddress2 address, AddressGroup group)
+        private System.Collections.Generic.List<TextMatch> FindCandidates(string query, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, MatchOptions options, BindOptions bindOptions, ChainLink chain, out bool partialMatch, out bool filtered, StreetAddress address, AddressGroup group)
         {
             partialMatch = false;
 
@@ -74,7 +74,7 @@ namespace NativeInterop
             return pairs;
         }
 
-        private System.Collections.Generic.List<TextMatch> MatchCandidates(string query, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, ChainLink chain, MatchOptions options, BindOptions bindOptions, ref bool partialMatch, out bool filtered, StreetAddress2 address = null, AddressGroup group = null, System.Collections.Generic.List<MatchScore> scores = null)
+        private System.Collections.Generic.List<TextMatch> MatchCandidates(string query, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, ChainLink chain, MatchOptions options, BindOptions bindOptions, ref bool partialMatch, out bool filtered, StreetAddress address = null, AddressGroup group = null, System.Collections.Generic.List<MatchScore> scores = null)
         {
             // An existing state is extended with an empty pattern only while it is valid. An
             // invalid state is passed through unchanged.
@@ -94,7 +94,7 @@ namespace NativeInterop
             return MatchCandidates(state, span, ErrorBudget.Empty, substituteKind, allowedKinds, chain, options, bindOptions, false, ref partialMatch, out filtered, address, group, scores);
         }
 
-        private System.Collections.Generic.List<TextMatch> MatchCandidates(EditDistance2.IncrementalState state, NodeSpan span, ErrorBudget budget, SubstituteKind substituteKind, SubstituteKind allowedKinds, ChainLink chain, MatchOptions options, BindOptions bindOptions, bool advanced, ref bool partialMatch, out bool filtered, StreetAddress2 address, AddressGroup group, System.Collections.Generic.List<MatchScore> scores = null)
+        private System.Collections.Generic.List<TextMatch> MatchCandidates(EditDistance2.IncrementalState state, NodeSpan span, ErrorBudget budget, SubstituteKind substituteKind, SubstituteKind allowedKinds, ChainLink chain, MatchOptions options, BindOptions bindOptions, bool advanced, ref bool partialMatch, out bool filtered, StreetAddress address, AddressGroup group, System.Collections.Generic.List<MatchScore> scores = null)
         {
             bool allowEntry = options.RequireStreetType;
             filtered = false;

@@ -47,7 +47,7 @@ namespace NativeInterop
 			}
 			internal bool HasStreetAddress(AddressMatcher.QueryNode node)
 			{
-				return node.ExtraData is StreetAddress2;
+				return node.ExtraData is StreetAddress;
 			}
 			internal bool IsFinal(ref AddressMatcher.NodeSpan span)
 			{

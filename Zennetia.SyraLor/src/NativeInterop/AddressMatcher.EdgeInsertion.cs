@@ -148,7 +148,7 @@ namespace NativeInterop
                 original, SubstituteKind.Flag3,
                 postcode);
         }
-        public void AddEntry(int start, int length, StreetAddress2 address)
+        public void AddEntry(int start, int length, StreetAddress address)
         {
             Insert(start, length, string.Empty,
                 SubstituteKind.Flag4, address);

@@ -44,7 +44,7 @@ if(DuplicateErrors>0){edits.Add(new MatchScore(position,Rank.Rank7,DuplicateErro
 if(SkipErrors>0){edits.Add(new MatchScore(position,Rank.Rank8,SkipErrors));}
 if(PrefixErrors>0){edits.Add(new MatchScore(position,Rank.Rank1,PrefixErrors));}
 return edits;}}
-internal class SubstitutionEntry{public AddressMatcher.NodeSpan Token;public StreetAddress2 Context;public AddressMatcher.ErrorBudget Errors;public bool IsExact;public bool IsComplete;}
+internal class SubstitutionEntry{public AddressMatcher.NodeSpan Token;public StreetAddress Context;public AddressMatcher.ErrorBudget Errors;public bool IsExact;public bool IsComplete;}
 internal class ChainLink{public AddressMatcher.ChainLink Parent;public int Level;public ChainLink(int level,AddressMatcher.ChainLink parent){Level=level;Parent=parent;}
 /// <summary>
 /// A null parent stays null, and a level equal to the parent's reuses the parent, so consecutive

@@ -248,7 +248,7 @@ namespace NativeInterop
             public ErrorBudget Budget;
             public ChainLink Path;
             public int MatchCount;
-            public StreetAddress2 Address;
+            public StreetAddress Address;
             public AddressGroup Group;
             public bool IsExact;
             public bool IsBounded;
@@ -271,7 +271,7 @@ namespace NativeInterop
             }
 
             public TextMatch(NodeSpan target, ErrorBudget budget, EditDistance2.IncrementalState window,
-                ChainLink path, int matchCount, bool isExact, bool isBounded, StreetAddress2 address,
+                ChainLink path, int matchCount, bool isExact, bool isBounded, StreetAddress address,
                 AddressGroup group, bool isCompleteWord, bool isOptional, BindOptions rules,
                 bool isReversed, List<MatchScore> edits)
             {

@@ -47,7 +47,7 @@ namespace NativeInterop
                                                           EditDistance2.IncrementalState state, ChainLink chain,
                                                           SubstituteKind requiredKind, SubstituteKind acceptedKind,
                                                           MatchOptions options, BindOptions bindOptions,
-                                                          int matchCount, bool isReversed, bool allowEntry, StreetAddress2 address, AddressGroup group,
+                                                          int matchCount, bool isReversed, bool allowEntry, StreetAddress address, AddressGroup group,
                                                           List<MatchScore> scores)
         {
             // Spelling index matches. We are done. Create intermediate result set for this.
@@ -83,7 +83,7 @@ namespace NativeInterop
         }
 
         private IEnumerable<SubstitutionEntry> CollectSubstitutions(NodeSpan span, SubstituteKind requiredKind, SubstituteKind acceptedKind,
-                                                              MatchOptions options, StreetAddress2 address, ErrorBudget budget)
+                                                              MatchOptions options, StreetAddress address, ErrorBudget budget)
         {
             // The span as it stands is always the first entry, so the output is never empty, even
             // when no child is a substitution.

@@ -30,7 +30,7 @@ namespace NativeInterop
                                                 ChainLink chain,
                                                 ref bool filterApplied,
                                                 out bool filtered,
-                                                StreetAddress2 address,
+                                                StreetAddress address,
                                                 AddressGroup group,
                                                 bool allowEntry,
                                                 List<MatchScore> scores)
@@ -92,7 +92,7 @@ namespace NativeInterop
                             bool hasGroup = (candidate.SubstituteType & SubstituteKind.Flag8) > 0 && options.AllowMissingNumber;
                             bool addressReplaced = false;
 
-                            StreetAddress2 candidateAddress = address;
+                            StreetAddress candidateAddress = address;
                             if (needsAddress)
                             {
                                 if (group != null)
@@ -273,7 +273,7 @@ namespace NativeInterop
                                        ref ErrorBudget budget, SubstituteKind requiredKinds,
                                        SubstituteKind allowedKinds,
                                        MatchOptions options, BindOptions bindOptions,
-                                       ref bool nameMatched, ChainLink chain, StreetAddress2 address,
+                                       ref bool nameMatched, ChainLink chain, StreetAddress address,
                                        AddressGroup group, bool allowEntry,
                                        List<MatchScore> scores, ref bool useLocality)
         {
@@ -362,11 +362,11 @@ namespace NativeInterop
             return true;
         }
 
-        private StreetAddress2 CloneResult(StreetAddress2 address,
+        private StreetAddress CloneResult(StreetAddress address,
                                            QueryNode node, MatchOptions
                                                options)
         {
-            StreetAddress2 result = address == null ? new StreetAddress2() : new StreetAddress2(address);
+            StreetAddress result = address == null ? new StreetAddress() : new StreetAddress(address);
 
             // A street substitution replaces the whole address but keeps the units already
             // collected. It fails when a street number is already present or when the format flags
@@ -383,10 +383,10 @@ namespace NativeInterop
                 {
                     return null;
                 }
-                StreetAddress2 source = node.ExtraData as StreetAddress2;
+                StreetAddress source = node.ExtraData as StreetAddress;
 
                 var units = result.Units;
-                result = new StreetAddress2(source);
+                result = new StreetAddress(source);
                 result.Units = new List<AddressUnit>(units);
             }
 

@@ -129,7 +129,7 @@ namespace NativeInterop {
             // node onto the given chain.
             return this.MatchCandidates(character.ToString(), null, span, SubstituteKind.AllBits, kind, ChainLink.Extend(span.NodeIndex, chain), options, BindOptions.None, ref found, out complete, null, null, edits);
         }
-        public System.Collections.Generic.List<TextMatch> MatchAddress(NodeSpan span, SubstituteKind allowedKinds, SubstituteKind kind, Zennetia.SyraLor.Normalization.AddressFormatFlags formatFlags, StreetAddress2 address, AddressGroup group) {
+        public System.Collections.Generic.List<TextMatch> MatchAddress(NodeSpan span, SubstituteKind allowedKinds, SubstituteKind kind, Zennetia.SyraLor.Normalization.AddressFormatFlags formatFlags, StreetAddress address, AddressGroup group) {
             bool found = false;
             MatchOptions options = new MatchOptions {
                 AllowPartialMatch = true,
@@ -143,7 +143,7 @@ namespace NativeInterop {
             // enabled, and noise skipping turned off.
             return this.MatchCandidates(string.Empty, null, span, allowedKinds, kind, null, options, BindOptions.None, ref found, out complete, address, group, null);
         }
-        public System.Collections.Generic.List<TextMatch> MatchText(string text, EditDistance2.IncrementalState state, NodeSpan span, int offset, SubstituteKind allowedKinds, SubstituteKind kind, MatchOptions options, BindOptions bindOptions, bool continueChain, bool requireComplete, out bool anyPartial, out bool anyTruncated, StreetAddress2 address = null, AddressGroup group = null) {
+        public System.Collections.Generic.List<TextMatch> MatchText(string text, EditDistance2.IncrementalState state, NodeSpan span, int offset, SubstituteKind allowedKinds, SubstituteKind kind, MatchOptions options, BindOptions bindOptions, bool continueChain, bool requireComplete, out bool anyPartial, out bool anyTruncated, StreetAddress address = null, AddressGroup group = null) {
             anyTruncated = false;
             string matchedText = string.Empty;
             anyPartial = false;
@@ -243,7 +243,7 @@ namespace NativeInterop {
             words.Add(text.Substring(start));
             return words.ToArray();
         }
-        public System.Collections.Generic.List<TextMatch> MatchWords(string word, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind allowedKinds, SubstituteKind kind, MatchOptions options, BindOptions bindOptions, bool continueChain, StreetAddress2 address = null, AddressGroup group = null) {
+        public System.Collections.Generic.List<TextMatch> MatchWords(string word, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind allowedKinds, SubstituteKind kind, MatchOptions options, BindOptions bindOptions, bool continueChain, StreetAddress address = null, AddressGroup group = null) {
             // KeepPunctuation is set on the caller's options object, so the change stays visible
             // to the caller after return.
             options.KeepPunctuation = true;

@@ -269,7 +269,7 @@ namespace NativeInterop
                                                           EditDistance2.IncrementalState state,
                                                           ErrorBudget budget,
                                                           SubstituteKind kinds,
-                                                          StreetAddress2 address,
+                                                          StreetAddress address,
                                                           AddressGroup cost,
                                                           bool originalOnly)
         {

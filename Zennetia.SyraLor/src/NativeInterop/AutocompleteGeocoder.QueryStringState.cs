@@ -63,7 +63,7 @@ namespace NativeInterop
 
 		internal class StreetNumberCandidate
 		{
-			public StreetAddress2 StreetNumber;
+			public StreetAddress StreetNumber;
 
 			public int Start;
 
@@ -605,9 +605,9 @@ namespace NativeInterop
 				Start = start,
 				Length = length
 			};
-			if (StreetAddress2.IsValidStreetNumber(token))
+			if (StreetAddress.IsValidStreetNumber(token))
 			{
-				candidate.StreetNumber = new StreetAddress2
+				candidate.StreetNumber = new StreetAddress
 				{
 					StreetNumber = token.ToLower(),
 					DisplayStreetNumber = token.ToLower()
@@ -622,9 +622,9 @@ namespace NativeInterop
 				string[] rangeParts = token.Split('-');
 				string rangeStart = rangeParts[0];
 				string rangeEnd = ArrayUtils.LastOrNull(rangeParts);
-				if (StreetAddress2.IsValidStreetNumber(rangeStart) && StreetAddress2.IsValidStreetNumber(rangeEnd))
+				if (StreetAddress.IsValidStreetNumber(rangeStart) && StreetAddress.IsValidStreetNumber(rangeEnd))
 				{
-					candidate.StreetNumber = new StreetAddress2
+					candidate.StreetNumber = new StreetAddress
 					{
 						StreetNumber = rangeStart.ToLower(),
 						DisplayStreetNumber = token.ToLower()
@@ -639,7 +639,7 @@ namespace NativeInterop
 			{
 				if (candidate.StreetNumber == null)
 				{
-					candidate.StreetNumber = new StreetAddress2();
+					candidate.StreetNumber = new StreetAddress();
 				}
 				candidate.StreetNumber.StreetNumber = normalizedToken;
 				candidate.StreetNumber.DisplayStreetNumber = token.ToLower();

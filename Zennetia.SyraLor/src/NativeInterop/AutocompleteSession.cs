@@ -462,7 +462,7 @@ namespace NativeInterop
             {
                 List<AddressMatcher.TextMatch> matches = query.QueryGraph.MatchWords(postcode, (EditDistance2.IncrementalState)null, node.Token,
                     AddressMatcher.SubstituteKind.Flag2, AddressMatcher.SubstituteKind.Flag2, matchOptions,
-                    AddressMatcher.BindOptions.None, true, (StreetAddress2)null, (AddressMatcher.AddressGroup)null);
+                    AddressMatcher.BindOptions.None, true, (StreetAddress)null, (AddressMatcher.AddressGroup)null);
 
                 foreach (AddressMatcher.TextMatch match in matches)
                 {

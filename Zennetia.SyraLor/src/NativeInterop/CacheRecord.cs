@@ -10,7 +10,7 @@ namespace NativeInterop {
 		public AddressMatcher.NodeSpan Source;
 		public uint Length;
 		public string Key;
-		public StreetAddress2 Metadata;
+		public StreetAddress Metadata;
 		public List<MatchScore> Items;
 		public StreetSet Owner;
 		public ushort Priority;

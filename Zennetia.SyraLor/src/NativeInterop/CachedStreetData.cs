@@ -12,7 +12,7 @@ namespace NativeInterop
 	internal sealed class CachedStreetData : StreetData
 	{
 		internal AutocompleteQuery.PostcodeQuery Region;
-		internal StreetAddress2 searchKey;
+		internal StreetAddress searchKey;
 		internal List<MatchScore> Tags;
 		internal bool HasChanges;
 		internal CachedStreetData Parent;
@@ -262,7 +262,7 @@ namespace NativeInterop
 			return (CachedStreetData)ApplyOptions(record.Revision, new StreetData.SearchOptions(delegate(StreetData candidate)
 			{
 				CachedStreetData street = candidate as CachedStreetData;
-				street.searchKey = record.Metadata ?? new StreetAddress2();
+				street.searchKey = record.Metadata ?? new StreetAddress();
 
 				if (TryMergeWithExisting(street, record))
 					return true;
@@ -347,7 +347,7 @@ namespace NativeInterop
 			CachedStreetData crossData = (CachedStreetData)FromOffsets(new uint[] { record.Owner.Id }, x => true);
 			crossData.UsesCrossStreet = true;
 			crossData.Tags = record.Owner.Markers;
-			crossData.searchKey = new StreetAddress2();
+			crossData.searchKey = new StreetAddress();
 
 			if (!ValidateMatch(crossData, record, record.Owner.Name, requireLocation, validator, callback))
 				return null;
@@ -1175,7 +1175,7 @@ namespace NativeInterop
 			return GetLocation(searchKey);
 		}
 
-		private LatLon GetLocation(StreetAddress2 address)
+		private LatLon GetLocation(StreetAddress address)
 		{
 			return GetLocation(address.EffectiveStreetNumberAsInt, address.EffectiveStreetNumber);
 		}

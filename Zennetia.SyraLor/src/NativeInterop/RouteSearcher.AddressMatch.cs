@@ -74,8 +74,8 @@ namespace NativeInterop
             public string Key;
             public string Text;
             public string MatchedText;
-            public StreetAddress2 Charset;
-            public StreetAddress2 Metadata;
+            public StreetAddress Charset;
+            public StreetAddress Metadata;
             public AddressMatcher.AddressGroup Mode;
             public AddressMatcher.AddressGroup Group;
             public NodeGroup PendingGroup;

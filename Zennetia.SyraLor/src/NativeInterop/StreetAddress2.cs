@@ -9,7 +9,7 @@ namespace NativeInterop
 	/// <summary>
 	/// Contains a street number, stripped of units for easy comparison.
 	/// </summary>
-	class StreetAddress2
+	class StreetAddress
 	{
 		string _number;
 		string _displayStreetNumber;
@@ -28,7 +28,7 @@ namespace NativeInterop
 		const int MaxStreetNumber = 9999;
 		const int MaxFloorNumber = 999;
 
-		public StreetAddress2()
+		public StreetAddress()
 		{
 			_number = null;
 			DisplayStreetNumber = null;
@@ -36,7 +36,7 @@ namespace NativeInterop
 			StreetNumberAsInt = -1;
 		}
 
-		public StreetAddress2(StreetAddress2 clone)
+		public StreetAddress(StreetAddress clone)
 		{
 			_number = clone._number;
 			DisplayStreetNumber = clone.DisplayStreetNumber;
@@ -46,7 +46,7 @@ namespace NativeInterop
 
 		public override bool Equals(object obj)
 		{
-			var asStreetAddress = obj as StreetAddress2;
+			var asStreetAddress = obj as StreetAddress;
 
 			if (asStreetAddress == null)
 			{

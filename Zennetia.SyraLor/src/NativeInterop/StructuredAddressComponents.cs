@@ -27,7 +27,7 @@ namespace NativeInterop {
             }
 
             if (!string.IsNullOrEmpty(args.StreetNumber)) {
-                var addressComponent2 = new StreetAddress2 {
+                var addressComponent2 = new StreetAddress {
                                                                                   DisplayStreetNumber = args.StreetNumber,
                                                                                   StreetNumber = args.StreetNumber
                                                                               };

@@ -437,7 +437,7 @@ namespace Zennetia.SyraLor.Routing
 
             this.DetailedStreetName.PopulateNameInfos(addressInfo);
 
-            StreetAddress2 addressNumber = new StreetAddress2() { StreetNumber = DetailedStreetName.StreetNumberFull };
+            StreetAddress addressNumber = new StreetAddress() { StreetNumber = DetailedStreetName.StreetNumberFull };
             // -1 means the street number could not be read as an integer, and it is stored as 0.
             if(addressNumber.StreetNumberAsInt != -1)
             {
