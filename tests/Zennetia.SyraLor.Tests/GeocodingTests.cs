@@ -157,7 +157,7 @@ namespace Zennetia.SyraLor.Tests
         public void FullyMatchedNameLeavesNoPartialWord()
         {
             // AddressMatcher reads LastSpaceIndex when a street name matched to its end.
-            var state = EditDistance2.ComputeIncremental("stephansplatz", "stephansplatz", MathUtil.EditDistanceOptions.AllowTranspositions, 1);
+            var state = EditDistance.ComputeIncremental("stephansplatz", "stephansplatz", MathUtil.EditDistanceOptions.AllowTranspositions, 1);
 
             Assert.Equal(-1, state.LastSpaceIndex);
         }

@@ -2,7 +2,7 @@ namespace NativeInterop
 {
     internal partial class AddressMatcher
     {
-        public System.Collections.Generic.List<TextMatch> FindCandidates(string query, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, MatchOptions options, BindOptions bindOptions, bool trackChain, out bool partialMatch, out bool filtered, StreetAddress address, AddressGroup group)
+        public System.Collections.Generic.List<TextMatch> FindCandidates(string query, EditDistance.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, MatchOptions options, BindOptions bindOptions, bool trackChain, out bool partialMatch, out bool filtered, StreetAddress address, AddressGroup group)
         {
             partialMatch = false;
             ChainLink chain = null;
@@ -15,7 +15,7 @@ namespace NativeInterop
             return FindCandidates(query, state, span, substituteKind, allowedKinds, options, bindOptions, chain, out partialMatch, out filtered, address, group);
         }
 
-        private System.Collections.Generic.List<TextMatch> FindCandidates(string query, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, MatchOptions options, BindOptions bindOptions, ChainLink chain, out bool partialMatch, out bool filtered, StreetAddress address, AddressGroup group)
+        private System.Collections.Generic.List<TextMatch> FindCandidates(string query, EditDistance.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, MatchOptions options, BindOptions bindOptions, ChainLink chain, out bool partialMatch, out bool filtered, StreetAddress address, AddressGroup group)
         {
             partialMatch = false;
 
@@ -74,7 +74,7 @@ namespace NativeInterop
             return pairs;
         }
 
-        private System.Collections.Generic.List<TextMatch> MatchCandidates(string query, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, ChainLink chain, MatchOptions options, BindOptions bindOptions, ref bool partialMatch, out bool filtered, StreetAddress address = null, AddressGroup group = null, System.Collections.Generic.List<MatchScore> scores = null)
+        private System.Collections.Generic.List<TextMatch> MatchCandidates(string query, EditDistance.IncrementalState state, NodeSpan span, SubstituteKind substituteKind, SubstituteKind allowedKinds, ChainLink chain, MatchOptions options, BindOptions bindOptions, ref bool partialMatch, out bool filtered, StreetAddress address = null, AddressGroup group = null, System.Collections.Generic.List<MatchScore> scores = null)
         {
             // An existing state is extended with an empty pattern only while it is valid. An
             // invalid state is passed through unchanged.
@@ -82,19 +82,19 @@ namespace NativeInterop
             {
                 if (state.IsValid)
                 {
-                    state = EditDistance2.ComputeIncremental(query, string.Empty, StrictEditOptions, Zennetia.SyraLor.MathUtil.EditDistanceFlags.None, state);
+                    state = EditDistance.ComputeIncremental(query, string.Empty, StrictEditOptions, Zennetia.SyraLor.MathUtil.EditDistanceFlags.None, state);
                 }
             }
             else
             {
                 // With no state yet, a fresh one is built from the query using the option limit.
-                state = EditDistance2.ComputeIncremental(query, string.Empty, StrictEditOptions, options.Limit);
+                state = EditDistance.ComputeIncremental(query, string.Empty, StrictEditOptions, options.Limit);
             }
 
             return MatchCandidates(state, span, ErrorBudget.Empty, substituteKind, allowedKinds, chain, options, bindOptions, false, ref partialMatch, out filtered, address, group, scores);
         }
 
-        private System.Collections.Generic.List<TextMatch> MatchCandidates(EditDistance2.IncrementalState state, NodeSpan span, ErrorBudget budget, SubstituteKind substituteKind, SubstituteKind allowedKinds, ChainLink chain, MatchOptions options, BindOptions bindOptions, bool advanced, ref bool partialMatch, out bool filtered, StreetAddress address, AddressGroup group, System.Collections.Generic.List<MatchScore> scores = null)
+        private System.Collections.Generic.List<TextMatch> MatchCandidates(EditDistance.IncrementalState state, NodeSpan span, ErrorBudget budget, SubstituteKind substituteKind, SubstituteKind allowedKinds, ChainLink chain, MatchOptions options, BindOptions bindOptions, bool advanced, ref bool partialMatch, out bool filtered, StreetAddress address, AddressGroup group, System.Collections.Generic.List<MatchScore> scores = null)
         {
             bool allowEntry = options.RequireStreetType;
             filtered = false;
@@ -160,7 +160,7 @@ namespace NativeInterop
         }
 
 
-        private NodeSpan AdvanceState(QueryNode node, NodeSpan span, ref EditDistance2.IncrementalState state, ref bool allowEntry)
+        private NodeSpan AdvanceState(QueryNode node, NodeSpan span, ref EditDistance.IncrementalState state, ref bool allowEntry)
         {
             if (span.Length < node.Query.Length)
             {
@@ -201,7 +201,7 @@ namespace NativeInterop
                         if (half > 0 && span.Length < splitAt && span.Length + segment.Length > splitAt)
                         {
                             int headLength = splitAt - span.Length;
-                            state = EditDistance2.ComputeIncremental(string.Empty, segment.Substring(0, headLength), distanceOptions, SelectDistanceMode(node), state);
+                            state = EditDistance.ComputeIncremental(string.Empty, segment.Substring(0, headLength), distanceOptions, SelectDistanceMode(node), state);
                             span.Offset += headLength;
                             span.Length += headLength;
                             segment = segment.Substring(headLength);
@@ -230,10 +230,10 @@ namespace NativeInterop
             return span;
         }
 
-        private EditDistance2.IncrementalState MatchPrefix(EditDistance2.IncrementalState state, ref string text, Zennetia.SyraLor.MathUtil.EditDistanceOptions distanceOptions, Zennetia.SyraLor.MathUtil.EditDistanceFlags mode, bool allowEntry)
+        private EditDistance.IncrementalState MatchPrefix(EditDistance.IncrementalState state, ref string text, Zennetia.SyraLor.MathUtil.EditDistanceOptions distanceOptions, Zennetia.SyraLor.MathUtil.EditDistanceFlags mode, bool allowEntry)
         {
-            EditDistance2.IncrementalState full = EditDistance2.ComputeIncremental(string.Empty, text, distanceOptions, mode, state);
-            EditDistance2.IncrementalState best = full;
+            EditDistance.IncrementalState full = EditDistance.ComputeIncremental(string.Empty, text, distanceOptions, mode, state);
+            EditDistance.IncrementalState best = full;
 
             // optimise so we don't try the whole thing
             int maxTrim = System.Math.Min(full.MaxDistance, text.Length - 1);
@@ -252,7 +252,7 @@ namespace NativeInterop
                 }
 
                 trimmed++;
-                best = EditDistance2.ComputeIncremental(string.Empty, text.Substring(0, text.Length - trimmed), distanceOptions, mode, state);
+                best = EditDistance.ComputeIncremental(string.Empty, text.Substring(0, text.Length - trimmed), distanceOptions, mode, state);
             }
 
             // The caller advances the span by the trimmed text's length, so the unmatched ending

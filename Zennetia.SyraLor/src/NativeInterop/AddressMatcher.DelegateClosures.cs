@@ -168,7 +168,7 @@ namespace NativeInterop
 		}
 		private sealed class PathNodeFactory
 		{
-			public EditDistance2.IncrementalState State;
+			public EditDistance.IncrementalState State;
 			public AddressMatcher.ChainLink Chain;
 			public int MatchCount;
 			public bool IsReversed;

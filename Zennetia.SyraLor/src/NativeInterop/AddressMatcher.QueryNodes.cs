@@ -257,7 +257,7 @@ namespace NativeInterop
             public bool IsReversed;
             public List<MatchScore> Edits;
             public bool IsOptional;
-            public EditDistance2.IncrementalState Window;
+            public EditDistance.IncrementalState Window;
 
             /// <summary>
             /// Shallow copy. The Edits list and Path chain are shared with the source, so changing
@@ -270,7 +270,7 @@ namespace NativeInterop
             {
             }
 
-            public TextMatch(NodeSpan target, ErrorBudget budget, EditDistance2.IncrementalState window,
+            public TextMatch(NodeSpan target, ErrorBudget budget, EditDistance.IncrementalState window,
                 ChainLink path, int matchCount, bool isExact, bool isBounded, StreetAddress address,
                 AddressGroup group, bool isCompleteWord, bool isOptional, BindOptions rules,
                 bool isReversed, List<MatchScore> edits)

@@ -44,7 +44,7 @@ namespace NativeInterop
 
         private IEnumerable<TextMatch> CollectMatches(NodeSpan span,
                                                           ErrorBudget budget,
-                                                          EditDistance2.IncrementalState state, ChainLink chain,
+                                                          EditDistance.IncrementalState state, ChainLink chain,
                                                           SubstituteKind requiredKind, SubstituteKind acceptedKind,
                                                           MatchOptions options, BindOptions bindOptions,
                                                           int matchCount, bool isReversed, bool allowEntry, StreetAddress address, AddressGroup group,

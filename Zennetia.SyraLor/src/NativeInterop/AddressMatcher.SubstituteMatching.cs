@@ -20,7 +20,7 @@ namespace NativeInterop
 
         private List<TextMatch> FindMatches(NodeSpan span,
                                                 QueryNode node,
-                                                EditDistance2.IncrementalState state,
+                                                EditDistance.IncrementalState state,
                                                 ErrorBudget budget,
                                                 SubstituteKind requiredKinds,
                                                 SubstituteKind allowedKinds,
@@ -269,7 +269,7 @@ namespace NativeInterop
 
         private bool AppendSubstitutes(ref NodeSpan span,
                                        QueryNode node, List<TextMatch> results,
-                                       ref EditDistance2.IncrementalState state,
+                                       ref EditDistance.IncrementalState state,
                                        ref ErrorBudget budget, SubstituteKind requiredKinds,
                                        SubstituteKind allowedKinds,
                                        MatchOptions options, BindOptions bindOptions,
@@ -303,7 +303,7 @@ namespace NativeInterop
                         string remainder =
                             state.Text1.Substring(
                                 state.Text1.Length - state.TailLength1);
-                        if (remainder.Length > 0 && EditDistance2.IsDigit(remainder[0]))
+                        if (remainder.Length > 0 && EditDistance.IsDigit(remainder[0]))
                         {
                             // don't substitute when the remaining query starts with a digit
                             return false;

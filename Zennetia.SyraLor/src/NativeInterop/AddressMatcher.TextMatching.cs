@@ -143,7 +143,7 @@ namespace NativeInterop {
             // enabled, and noise skipping turned off.
             return this.MatchCandidates(string.Empty, null, span, allowedKinds, kind, null, options, BindOptions.None, ref found, out complete, address, group, null);
         }
-        public System.Collections.Generic.List<TextMatch> MatchText(string text, EditDistance2.IncrementalState state, NodeSpan span, int offset, SubstituteKind allowedKinds, SubstituteKind kind, MatchOptions options, BindOptions bindOptions, bool continueChain, bool requireComplete, out bool anyPartial, out bool anyTruncated, StreetAddress address = null, AddressGroup group = null) {
+        public System.Collections.Generic.List<TextMatch> MatchText(string text, EditDistance.IncrementalState state, NodeSpan span, int offset, SubstituteKind allowedKinds, SubstituteKind kind, MatchOptions options, BindOptions bindOptions, bool continueChain, bool requireComplete, out bool anyPartial, out bool anyTruncated, StreetAddress address = null, AddressGroup group = null) {
             anyTruncated = false;
             string matchedText = string.Empty;
             anyPartial = false;
@@ -243,7 +243,7 @@ namespace NativeInterop {
             words.Add(text.Substring(start));
             return words.ToArray();
         }
-        public System.Collections.Generic.List<TextMatch> MatchWords(string word, EditDistance2.IncrementalState state, NodeSpan span, SubstituteKind allowedKinds, SubstituteKind kind, MatchOptions options, BindOptions bindOptions, bool continueChain, StreetAddress address = null, AddressGroup group = null) {
+        public System.Collections.Generic.List<TextMatch> MatchWords(string word, EditDistance.IncrementalState state, NodeSpan span, SubstituteKind allowedKinds, SubstituteKind kind, MatchOptions options, BindOptions bindOptions, bool continueChain, StreetAddress address = null, AddressGroup group = null) {
             // KeepPunctuation is set on the caller's options object, so the change stays visible
             // to the caller after return.
             options.KeepPunctuation = true;

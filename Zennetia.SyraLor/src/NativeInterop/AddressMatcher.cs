@@ -266,7 +266,7 @@ namespace NativeInterop
         }
 
         public List<TextMatch> FindSubstitutedMatches(AddressMatcher.NodeSpan span,
-                                                          EditDistance2.IncrementalState state,
+                                                          EditDistance.IncrementalState state,
                                                           ErrorBudget budget,
                                                           SubstituteKind kinds,
                                                           StreetAddress address,
@@ -281,7 +281,7 @@ namespace NativeInterop
             {
                 // The rest of the node's query is fed against an empty input, extending the
                 // incremental distance state across the unmatched text under the strict options.
-                state = EditDistance2.ComputeIncremental(string.Empty, remaining, StrictEditOptions, SelectDistanceMode(node), state);
+                state = EditDistance.ComputeIncremental(string.Empty, remaining, StrictEditOptions, SelectDistanceMode(node), state);
             }
             // A negative cursor cost rejects this path, and an empty list is returned.
             if(state.CursorCost >= 0)

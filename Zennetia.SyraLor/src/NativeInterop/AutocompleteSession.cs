@@ -460,7 +460,7 @@ namespace NativeInterop
             AddressMatcher.MatchOptions matchOptions = new AddressMatcher.MatchOptions() { AllowPartialMatch = true };
             foreach (string postcode in candidateStreet.SortedPostcodes)
             {
-                List<AddressMatcher.TextMatch> matches = query.QueryGraph.MatchWords(postcode, (EditDistance2.IncrementalState)null, node.Token,
+                List<AddressMatcher.TextMatch> matches = query.QueryGraph.MatchWords(postcode, (EditDistance.IncrementalState)null, node.Token,
                     AddressMatcher.SubstituteKind.Flag2, AddressMatcher.SubstituteKind.Flag2, matchOptions,
                     AddressMatcher.BindOptions.None, true, (StreetAddress)null, (AddressMatcher.AddressGroup)null);
 

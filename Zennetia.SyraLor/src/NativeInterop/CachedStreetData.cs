@@ -800,7 +800,7 @@ namespace NativeInterop
 					foreach (string namedIntersectionName in namedIntersections)
 					{
 						string setSearchString = this.namedIntersections[namedIntersectionName];
-						int index = EditDistance2.WordEditDistance(query, setSearchString, 1, SkipNameMatch);
+						int index = EditDistance.WordEditDistance(query, setSearchString, 1, SkipNameMatch);
 
 						if (index >= 0)
 						{

@@ -4,7 +4,7 @@ using Zennetia.SyraLor;
 
 namespace NativeInterop
 {
-	internal partial class EditDistance2
+	internal partial class EditDistance
 	{
 		/// <summary>
 		/// Sentinel cost for a cell that cannot be reached, for example a digit that would need an

@@ -141,7 +141,7 @@ namespace NativeInterop
 		{
 			public PrefixTree<T>.PrefixNode Node;
 
-			public EditDistance2.IncrementalState Match;
+			public EditDistance.IncrementalState Match;
 
 			public string Path;
 		}
@@ -242,16 +242,16 @@ namespace NativeInterop
 				}
 				foreach (PrefixTree<T>.PrefixNode child in frame.Node.children)
 				{
-					EditDistance2.IncrementalState state;
+					EditDistance.IncrementalState state;
 					if (frame.Match == null)
 					{
 						// The first level starts the edit matrix against the query, and deeper
 						// levels extend the parent's state with the child's prefix.
-						state = EditDistance2.ComputeIncremental(child.prefix, query, options, maxDistance);
+						state = EditDistance.ComputeIncremental(child.prefix, query, options, maxDistance);
 					}
 					else
 					{
-						state = EditDistance2.ComputeIncremental(child.prefix, string.Empty, options, costs, frame.Match);
+						state = EditDistance.ComputeIncremental(child.prefix, string.Empty, options, costs, frame.Match);
 					}
 					// A negative minimum cost means every path through this child is over the
 					// limit, so the subtree is pruned.

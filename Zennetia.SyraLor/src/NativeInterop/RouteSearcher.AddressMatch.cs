@@ -80,7 +80,7 @@ namespace NativeInterop
             public AddressMatcher.AddressGroup Group;
             public NodeGroup PendingGroup;
             public AddressMatcher.BindOptions Rules;
-            public EditDistance2.IncrementalState Window;
+            public EditDistance.IncrementalState Window;
             public SearchNode Observer;
 
             /// <summary>The match this one continues from.</summary>

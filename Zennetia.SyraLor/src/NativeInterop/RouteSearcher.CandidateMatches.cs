@@ -30,7 +30,7 @@ namespace NativeInterop
             bool isContinued,
             out bool found)
         {
-            EditDistance2.IncrementalState state = result.Window;
+            EditDistance.IncrementalState state = result.Window;
             int count = result.MatchCount;
             // Extending over the next word is tried only when the score is at least 1801, text
             // remains, and the edit window has matched a prefix of at least three characters.
@@ -224,7 +224,7 @@ namespace NativeInterop
             int level,
             int limit,
             bool allowUTurn,
-            EditDistance2.IncrementalState
+            EditDistance.IncrementalState
                 state,
             LocationTrieReader.NameComponentKind
                 componentKind)

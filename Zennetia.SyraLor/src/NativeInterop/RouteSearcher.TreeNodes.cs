@@ -11,7 +11,7 @@ namespace NativeInterop
             ref AddressMatcher.NodeSpan span,
             ref AddressMatcher.NodeSpan innerSpan,
             int keyPosition, int groupKey, int edgeScore, AddressMatcher.ErrorBudget budget,
-            int startIndex, int endIndex, int prefix, EditDistance2.IncrementalState window, string stringFromToken,
+            int startIndex, int endIndex, int prefix, EditDistance.IncrementalState window, string stringFromToken,
             LocationTrieReader.NameComponentKind components, LocationTrieReader.NameComponentKind secondaryComponents)
         {
             var parentDescription = isLeft ? parent.Text : parent.Text + stringFromToken;

@@ -1227,7 +1227,7 @@ namespace Zennetia.SyraLor.Geocoding
 
             // Allows an edit distance of 1, counts transpositions as one edit, and requires the
             // first character to match.
-            EditDistance2.IncrementalState state = EditDistance2.ComputeIncremental(name, query, MathUtil.EditDistanceOptions.AllowTranspositions | MathUtil.EditDistanceOptions.RequireFirstCharacterMatch, 1);
+            EditDistance.IncrementalState state = EditDistance.ComputeIncremental(name, query, MathUtil.EditDistanceOptions.AllowTranspositions | MathUtil.EditDistanceOptions.RequireFirstCharacterMatch, 1);
             if (partial && state.ResultDistance != state.CursorCost)
             {
                 // A partial match fails if the matched part covers half the name or less.

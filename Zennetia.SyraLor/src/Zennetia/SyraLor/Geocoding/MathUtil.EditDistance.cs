@@ -40,7 +40,7 @@ namespace Zennetia.SyraLor
         /// </summary>
         public static int EditDistance(string string1, string string2)
         {
-            return NativeInterop.EditDistance2.Compute(string1, string2, EditDistanceOptions.None);
+            return NativeInterop.EditDistance.Compute(string1, string2, EditDistanceOptions.None);
         }
     }
 }
