@@ -41,7 +41,7 @@ namespace NativeInterop {
                         current.next = disembark; current = disembark;
                         UpdateDrivingEvent(ref current, intersection, directions);
                         // Leaving the ferry goes back to normal intersection event building.
-                        return new IntersectionEventBuilder2(Owner);}
+                        return new DefaultTurnHandler(Owner);}
                 case IntersectionType.int_ChangeFerry:
                     {FerryMovementEvent change = new FerryMovementEvent(intersection, directions);
                         current.next = change; current = change;

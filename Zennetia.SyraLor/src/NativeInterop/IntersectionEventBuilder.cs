@@ -76,7 +76,7 @@ namespace NativeInterop
                     return this;
                 case IntersectionType.int_RampEntry:
                     {
-                        return new IntersectionEventBuilder2(Owner)
+                        return new DefaultTurnHandler(Owner)
                             .Handle(desc, ref evt, directions);
                     }
                 case (IntersectionType.TJunction):
@@ -160,7 +160,7 @@ namespace NativeInterop
                                     }
                                 }
                             }
-                            ret = new IntersectionEventBuilder2(Owner);
+                            ret = new DefaultTurnHandler(Owner);
                         }
                         else
                         {
@@ -178,7 +178,7 @@ namespace NativeInterop
                                 if (evt != null)
                                     evt.next = turnEvt;
                                 evt = turnEvt;
-                                ret = new IntersectionEventBuilder2(Owner);
+                                ret = new DefaultTurnHandler(Owner);
                                 if (turnEvt.IsUTurn && (!Owner.Strategy.AllowUTurn(turnEvt.FirstLink.m_To.Inter.IsDeadend())
                                                         || Owner.Strategy.InternalUTurnPenaltyCentiseconds > 0))
                                 {
@@ -192,7 +192,7 @@ namespace NativeInterop
                             {
                                 ConfidentLefts = ConfidentLefts && IsUnambiguousTurn(desc, MovementType.Left);
                                 ConfidentRights = ConfidentRights && IsUnambiguousTurn(desc, MovementType.Right);
-                                ret = new IntersectionEventBuilder2
+                                ret = new DefaultTurnHandler
                                     (Owner,
                                      AdjustedNumLefts + ((SawLeft && desc.SecondType != IntersectionType.int_IntersectionEntry) ? 1 : 0),
                                      AdjustedNumRights + ((SawRight && desc.SecondType != IntersectionType.int_IntersectionEntry) ? 1 : 0),

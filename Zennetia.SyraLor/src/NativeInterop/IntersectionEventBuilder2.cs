@@ -9,7 +9,7 @@ namespace NativeInterop
     /// call returns the handler for the next intersection; returning a fresh instance resets the
     /// counts, returning this keeps them.
     /// </summary>
-    internal class IntersectionEventBuilder2 : NativeInterop.TurnHandler
+    internal class DefaultTurnHandler : NativeInterop.TurnHandler
     {
         
         private int numLefts;
@@ -28,13 +28,13 @@ namespace NativeInterop
         
         private bool confidentAboutNumRights = true;
         
-        public IntersectionEventBuilder2(NativeInterop.TurnInstructionBuilder owner) : 
+        public DefaultTurnHandler(NativeInterop.TurnInstructionBuilder owner) : 
                 base(owner)
         {
             numLefts = numRights = 0;
         }
         
-        public IntersectionEventBuilder2(NativeInterop.TurnInstructionBuilder owner, int lefts, int rights, bool confidentLefts, bool confidentRights, string leftName, string rightName) : 
+        public DefaultTurnHandler(NativeInterop.TurnInstructionBuilder owner, int lefts, int rights, bool confidentLefts, bool confidentRights, string leftName, string rightName) : 
                 base(owner)
         {
             numLefts = lefts;
@@ -119,7 +119,7 @@ namespace NativeInterop
                             intersection.IsIllegal |= illegal;
                         }
                     }
-                    return new NativeInterop.IntersectionEventBuilder2(this.Owner);
+                    return new NativeInterop.DefaultTurnHandler(this.Owner);
                 }
                 if (intersection.HasLeft)
                 {
@@ -176,7 +176,7 @@ namespace NativeInterop
                     drivingEvent.next = split;
                 }
                 drivingEvent = split;
-                return new NativeInterop.IntersectionEventBuilder2(this.Owner);
+                return new NativeInterop.DefaultTurnHandler(this.Owner);
             }
             if ((intersection.Type == Zennetia.SyraLor.Routing.IntersectionType.int_SkipBypass))
             {
@@ -187,7 +187,7 @@ namespace NativeInterop
                     drivingEvent.next = bypass;
                 }
                 drivingEvent = bypass;
-                return new NativeInterop.IntersectionEventBuilder2(this.Owner);
+                return new NativeInterop.DefaultTurnHandler(this.Owner);
             }
             if ((intersection.Type == Zennetia.SyraLor.Routing.IntersectionType.int_IntersectionEntry))
             {
@@ -281,7 +281,7 @@ namespace NativeInterop
                     // A handler built with the current counts and names, so a turn emitted at the
                     // ramp still reports the side roads passed before it. Its returned handler is
                     // discarded.
-                    NativeInterop.TurnHandler rampHandler = new NativeInterop.IntersectionEventBuilder2(this.Owner, this.numLefts, this.numRights, this.confidentAboutNumLefts, this.confidentAboutNumRights, this.prevLeftName, this.prevRightName);
+                    NativeInterop.TurnHandler rampHandler = new NativeInterop.DefaultTurnHandler(this.Owner, this.numLefts, this.numRights, this.confidentAboutNumLefts, this.confidentAboutNumRights, this.prevLeftName, this.prevRightName);
                     // The type is shoved aside only while the nested handler runs and restored
                     // right after, so the intersection keeps its ramp-entry type for
                     // RoadMovementState.
@@ -343,7 +343,7 @@ namespace NativeInterop
                         intersection.IsIllegal |= turnIllegal;
                     }
                 }
-                return new NativeInterop.IntersectionEventBuilder2(this.Owner);
+                return new NativeInterop.DefaultTurnHandler(this.Owner);
             }
             // Inner and exit parts of an intersection, ramp or roundabout emit nothing and only
             // reset the counts.
@@ -352,7 +352,7 @@ namespace NativeInterop
                         || ((intersection.Type == Zennetia.SyraLor.Routing.IntersectionType.int_RampExit) 
                         || (intersection.Type == Zennetia.SyraLor.Routing.IntersectionType.int_RoundAboutExit)))))
             {
-                return new NativeInterop.IntersectionEventBuilder2(this.Owner);
+                return new NativeInterop.DefaultTurnHandler(this.Owner);
             }
             // Any other type goes to the base class default handler.
             return this.CreateDefaultHandler(intersection, this.Owner);

@@ -134,7 +134,7 @@ namespace NativeInterop
 								break;
 							}
 						}
-						driveEvents = new IntersectionEventBuilder2(Owner);
+						driveEvents = new DefaultTurnHandler(Owner);
 						break;
 					}
 					#endregion

@@ -75,7 +75,7 @@ namespace NativeInterop {
                                     // Here rampEvent stays null, so no turn check is made below.
                                     UpdateDrivingEvent(ref current, intersection, directions);
                                 }
-                                nextHandler = new IntersectionEventBuilder2(Owner);
+                                nextHandler = new DefaultTurnHandler(Owner);
                             } else if (intersection.ExitStreetFreeway) {
                                 SFRampMovementEvent sfRamp = new SFRampMovementEvent(rampEntry, directions);
                                 rampEvent = sfRamp;
@@ -85,7 +85,7 @@ namespace NativeInterop {
                                 sfRamp.heading = intersection.ExitHeading;
                                 UpdateDrivingEvent(ref current, intersection, directions);
                                 if (current!=null) { current.next = sfRamp; }; current = sfRamp;
-                                nextHandler = new IntersectionEventBuilder2(Owner);
+                                nextHandler = new DefaultTurnHandler(Owner);
                             } else {
                                 // Freeway to street, or street to street; only this kind stores
                                 // interDesc, which the turn check below needs.
@@ -105,7 +105,7 @@ namespace NativeInterop {
                                 fsRamp.heading = intersection.ExitHeading;
                                 UpdateDrivingEvent(ref current, intersection, directions);
                                 if (current!=null) { current.next = fsRamp; }; current = fsRamp;
-                                nextHandler = new IntersectionEventBuilder2(Owner); 
+                                nextHandler = new DefaultTurnHandler(Owner); 
                             }                       
                             // Splits queued while on the ramp are linked after the ramp event in
                             // the order they were found. This dereferences current, so it must be

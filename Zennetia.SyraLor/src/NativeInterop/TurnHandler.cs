@@ -83,7 +83,7 @@ namespace NativeInterop
 		/// <returns></returns>
 		protected TurnHandler CreateDefaultHandler(IntersectionDescription intersection, TurnInstructionBuilder owner)
 		{
-			return new IntersectionEventBuilder2(owner);
+			return new DefaultTurnHandler(owner);
 		}
 
 		/// <summary>
