@@ -62,9 +62,9 @@ namespace NativeInterop
 			return new AutocompleteSession(this);
 		}
 
-		public virtual AutocompleteSession2 CreateQueryContext(AutocompleteGeocoder.SearchDepth searchDepth)
+		public virtual LocationAutocompleteSession CreateQueryContext(AutocompleteGeocoder.SearchDepth searchDepth)
 		{
-			return new AutocompleteSession2(this, searchDepth);
+			return new LocationAutocompleteSession(this, searchDepth);
 		}
 
 		internal SimpleRepository Repository

@@ -82,7 +82,7 @@ namespace NativeInterop
            GeocodingCancellation.CancelToken cancel,
            Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.ExcludedResults exclusions, CachedStreetData streetData,
            int maxStreets, int maxLinks, int maxResults,
-           Func<AutocompleteSession2> sessionFactory, Func<List<CachedStreetData>, bool> shouldContinue)
+           Func<LocationAutocompleteSession> sessionFactory, Func<List<CachedStreetData>, bool> shouldContinue)
         {
             // This list will contain the results found to this point
             List<CachedStreetData> results = new List<CachedStreetData>();
@@ -650,7 +650,7 @@ namespace NativeInterop
            Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.SearchDepth depth,
             Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.AllowedMatches allowedMatches, IRetryPolicy options,
             GeocodingCancellation.CancelToken cancel, int streetLimit, int linkLimit, int resultLimit,
-           Func<AutocompleteSession2> sessionFactory, CandidateVerifier candidateVerifier)
+           Func<LocationAutocompleteSession> sessionFactory, CandidateVerifier candidateVerifier)
         {
 
             // The search continues only while both limits are still above the reported counts and
@@ -709,10 +709,10 @@ namespace NativeInterop
         /// session. The packed node keys make sure each segment is handled once.
         /// </summary>
         private void ExpandSubstitutes(AutocompleteQuery query, Zennetia.SyraLor.LatLon location, Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.AllowedMatches allowedMatches,
-            GeocodingCancellation.CancelToken cancel, Func<AutocompleteSession2> sessionFactory)
+            GeocodingCancellation.CancelToken cancel, Func<LocationAutocompleteSession> sessionFactory)
         {
             AddressMatcher graph = query.QueryGraph;
-            AutocompleteSession2 cAddressStore = sessionFactory();
+            LocationAutocompleteSession cAddressStore = sessionFactory();
             if (cAddressStore != null)
             {
                 Queue<AddressMatcher.NodeSpan> nodesToExplore = new Queue<AddressMatcher.NodeSpan>();
@@ -765,7 +765,7 @@ namespace NativeInterop
 
         private void SearchSubstituteNode(AutocompleteQuery query, AddressMatcher.NodeSpan node,
             Zennetia.SyraLor.LatLon location, Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.AllowedMatches allowedMatches,
-            GeocodingCancellation.CancelToken cancel, AutocompleteSession2 session)
+            GeocodingCancellation.CancelToken cancel, LocationAutocompleteSession session)
         {
             Func<AddressMatcher, AddressMatcher.NodeSpan, bool> filter =
                 (matcher, span) =>

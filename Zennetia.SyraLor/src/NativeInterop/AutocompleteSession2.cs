@@ -4,7 +4,7 @@ namespace NativeInterop
     using Zennetia.SyraLor;
     using Zennetia.SyraLor.Geocoding;
 
-    internal class AutocompleteSession2 : System.IDisposable
+    internal class LocationAutocompleteSession : System.IDisposable
     {
         private const int DefaultPriority = 0;
         private const double SearchWeight = 0.6;
@@ -17,7 +17,7 @@ namespace NativeInterop
         private System.IO.Stream trieRegionsStream;
         private RouteSearcher searcher;
         
-        public AutocompleteSession2(AutocompleteCore core, AutocompleteGeocoder.SearchDepth depth)
+        public LocationAutocompleteSession(AutocompleteCore core, AutocompleteGeocoder.SearchDepth depth)
         {
             this.core = core;
             // High depth gives the options a second argument of 1800. Further down, it also sets
@@ -483,7 +483,7 @@ namespace NativeInterop
             public AutocompleteQuery network;
             public AutocompleteGeocoder.AllowedMatches matches;
             public System.Func<PlaceInfo, bool> accept;
-            public AutocompleteSession2 owner;
+            public LocationAutocompleteSession owner;
             internal void ResolvePlace(CacheRecord record, out bool proceed, out bool abort, RouteSearcher.PassageCallback evaluate) {
                 abort = false;
                 var node = this.owner.reader.ReadNode(record.Revision);
@@ -513,7 +513,7 @@ namespace NativeInterop
             public AutocompleteGeocoder.AllowedMatches matches;
             public List<PendingCandidate> Candidates;
             public AddressMatcher.NodeSpan Origin;
-            public AutocompleteSession2 owner;
+            public LocationAutocompleteSession owner;
             internal void OnResolve(CacheRecord record, out bool proceed, out bool abort, RouteSearcher.PassageCallback evaluate) {
                 abort = false;
                 var node = this.owner.reader.ReadNodeWithLinks(record.Revision);
@@ -555,7 +555,7 @@ namespace NativeInterop
         private sealed class DuplicateFilter {
             public int MaxRank;
             public List<PendingCandidate> Accepted;
-            public AutocompleteSession2 owner;
+            public LocationAutocompleteSession owner;
             internal bool IsNewBestRank(PendingCandidate candidate) {
                 var matcher = new DuplicateMatcher();
                 matcher.Filter = this;
@@ -575,7 +575,7 @@ namespace NativeInterop
         
         private sealed class AddressResolver {
             public PlaceInfo Resolved;
-            public AutocompleteSession2 owner;
+            public LocationAutocompleteSession owner;
             /// <summary>
             /// The index output is always -1.
             /// </summary>
@@ -602,16 +602,16 @@ namespace NativeInterop
         private sealed class DelegateCache
         {
             public static System.Func<System.Int32, System.Int32> IdentityMap;
-            public static System.Comparison<AutocompleteSession2.PendingCandidate> CandidateComparer;
+            public static System.Comparison<LocationAutocompleteSession.PendingCandidate> CandidateComparer;
             public static AutocompleteCore.FrontierExpander AllowAllFilter;
-            public static readonly AutocompleteSession2.DelegateCache Instance = new AutocompleteSession2.DelegateCache();
+            public static readonly LocationAutocompleteSession.DelegateCache Instance = new LocationAutocompleteSession.DelegateCache();
 
             internal int Identity(int index)
             {
                 return index;
             }
 
-            internal int CompareByScore(AutocompleteSession2.PendingCandidate left, AutocompleteSession2.PendingCandidate right)
+            internal int CompareByScore(LocationAutocompleteSession.PendingCandidate left, LocationAutocompleteSession.PendingCandidate right)
             {
                 double leftCost = RouteState.ComputeCost(left.Segments, false);
                 double rightCost = RouteState.ComputeCost(right.Segments, false);

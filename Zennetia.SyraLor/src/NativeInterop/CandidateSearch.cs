@@ -27,7 +27,7 @@ namespace NativeInterop
         private readonly Set<string> foundLocations = new Set<string>();
 
         private AutocompleteSession streetSession;
-        private AutocompleteSession2 locationSession;
+        private LocationAutocompleteSession locationSession;
         private bool streetsFinished;
         private bool locationsFinished;
 
@@ -142,7 +142,7 @@ namespace NativeInterop
             return locationsFinished && status == SearchResult.TooManyResults ? SearchResult.SearchCompleted : status;
         }
 
-        private AutocompleteSession2 CreateLocationSession()
+        private LocationAutocompleteSession CreateLocationSession()
         {
             if (locationSession == null)
                 locationSession = core.CreateQueryContext(searchDepth);
