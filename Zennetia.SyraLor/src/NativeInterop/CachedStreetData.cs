@@ -271,7 +271,7 @@ namespace NativeInterop
 				street.SkipNameMatch = record.IsCacheable;
 
 				string[] crossNames = new string[0];
-				StreetSet.Street2 link = null;
+				StreetSet.CrossStreetLink link = null;
 
 				if (record.Owner != null)
 				{
@@ -339,10 +339,10 @@ namespace NativeInterop
 			return false;
 		}
 
-		private StreetSet.Street2 CreateCrossStreetLink(CachedStreetData street, CacheRecord record, bool requireLocation, MatchValidator validator, ValidatedCallback callback)
+		private StreetSet.CrossStreetLink CreateCrossStreetLink(CachedStreetData street, CacheRecord record, bool requireLocation, MatchValidator validator, ValidatedCallback callback)
 		{
 			if (record.Revision == record.Owner.Id)
-				return new StreetSet.Street2 { StartId = record.Revision, IsClosed = true };
+				return new StreetSet.CrossStreetLink { StartId = record.Revision, IsClosed = true };
 
 			CachedStreetData crossData = (CachedStreetData)FromOffsets(new uint[] { record.Owner.Id }, x => true);
 			crossData.UsesCrossStreet = true;
@@ -357,7 +357,7 @@ namespace NativeInterop
 			record.Owner.Markers = crossData.Tags;
 			record.Owner.Route = crossData;
 
-			StreetSet.Street2 link = new StreetSet.Street2
+			StreetSet.CrossStreetLink link = new StreetSet.CrossStreetLink
 			{
 				Nodes = record.Owner.Nodes,
 				StartId = record.Revision,
@@ -373,7 +373,7 @@ namespace NativeInterop
 			return link;
 		}
 
-		private bool ValidateCrossStreetNames(CachedStreetData street, CacheRecord record, StreetSet.Street2 link, string[] streetNames)
+		private bool ValidateCrossStreetNames(CachedStreetData street, CacheRecord record, StreetSet.CrossStreetLink link, string[] streetNames)
 		{
 			var crossPrimaryNames = new Set<string>(record.Owner.Route.PrimaryNames);
 			var primaryNames = new Set<string>(street.PrimaryNames);
@@ -1301,7 +1301,7 @@ namespace NativeInterop
 		/// reverse link (start and end swapped), that link is removed, removedExisting is set and 0
 		/// is returned, so the same crossing is not listed twice.
 		/// </summary>
-		private int IndexCrossStreet(StreetSet.Street2 link, Set<string> names, Set<string> searchNames, out bool removedExisting)
+		private int IndexCrossStreet(StreetSet.CrossStreetLink link, Set<string> names, Set<string> searchNames, out bool removedExisting)
 		{
 			if (crossStreetIndex == null)
 				crossStreetIndex = new RTree();
@@ -1317,7 +1317,7 @@ namespace NativeInterop
 				var comparableItem = match as CrossStreetIndexItem;
 				var key = GetCrossStreetKey(comparableItem.Id);
 				var bestMatch = (streetData.ContainsKey(key) ? streetData[key] as CachedStreetData : null);
-				StreetSet.Street2 existingCrossStreet = null;
+				StreetSet.CrossStreetLink existingCrossStreet = null;
 
 				if (bestMatch != null)
 					existingCrossStreet = bestMatch.CrossStreet.FindStreet(x => x.StartId == link.EndId &&

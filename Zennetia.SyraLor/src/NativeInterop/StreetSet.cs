@@ -6,7 +6,7 @@ namespace NativeInterop
 {
   class StreetSet
   {
-    private List<Street2> _rankedStreets;
+    private List<CrossStreetLink> _rankedStreets;
     private List<Candidate> _candidates;
     private MatchQuality _minRank;
     private Zennetia.SyraLor.BoundingBox _bounds;
@@ -49,9 +49,9 @@ namespace NativeInterop
       }
     }
 
-    private List<Street2> _streets = new List<Street2>();
+    private List<CrossStreetLink> _streets = new List<CrossStreetLink>();
 
-    public List<Street2> Streets
+    public List<CrossStreetLink> Streets
     {
       get { return _streets; }
     }
@@ -61,7 +61,7 @@ namespace NativeInterop
       get { return _streets.Count > 0; }
     }
 
-    public void AddStreet(Street2 street)
+    public void AddStreet(CrossStreetLink street)
     {
       _streets.Add(street);
       Invalidate();
@@ -73,13 +73,13 @@ namespace NativeInterop
       Invalidate();
     }
 
-    public void RemoveStreet(Street2 street)
+    public void RemoveStreet(CrossStreetLink street)
     {
       _streets.Remove(street);
       Invalidate();
     }
 
-    public Street2 FindStreet(Predicate<Street2> match)
+    public CrossStreetLink FindStreet(Predicate<CrossStreetLink> match)
     {
       return _streets.Find(match);
     }
@@ -132,7 +132,7 @@ namespace NativeInterop
       // With no streets the ranked list is empty and _minRank keeps its previous value.
       if (!HasStreets)
       {
-        _rankedStreets = new List<Street2>();
+        _rankedStreets = new List<CrossStreetLink>();
         return;
       }
 
@@ -142,7 +142,7 @@ namespace NativeInterop
       // Keeps every street whose combined end rank is within one of the best, e.g. best 8 keeps 7
       // and 8, so near-top roads still contribute nodes.
       _rankedStreets = _streets.FindAll(street => TypeRank(street.StartType) + TypeRank(street.EndType) >= maxSpan);
-      _minRank = ArrayUtils.Min<Street2, MatchQuality>(_rankedStreets, street => ArrayUtils.Min<GeocodeResult, MatchQuality>(street.Nodes, node => node.Confidence));
+      _minRank = ArrayUtils.Min<CrossStreetLink, MatchQuality>(_rankedStreets, street => ArrayUtils.Min<GeocodeResult, MatchQuality>(street.Nodes, node => node.Confidence));
       foreach (var street in _rankedStreets)
       {
         foreach (var node in street.Nodes)
@@ -190,7 +190,7 @@ namespace NativeInterop
       return 6 - level;
     }
 
-    internal class Street2
+    internal class CrossStreetLink
     {
       public List<GeocodeResult> Nodes;
       public uint StartId;
