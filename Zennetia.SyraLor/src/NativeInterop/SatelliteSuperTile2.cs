@@ -3,10 +3,10 @@ using Zennetia.SyraLor.GeoStream;
 
 namespace NativeInterop
 {
-    internal class SatelliteSuperTile2 : Zennetia.SyraLor.GeoStream.Server.RasterSuperTile
+    internal class SatelliteStyleSuperTile : Zennetia.SyraLor.GeoStream.Server.RasterSuperTile
     {
         private const string kSatParameter = "satellite";
-        public SatelliteSuperTile2(Zennetia.SyraLor.GeoStream.Server.SuperTileParams superTileParams, Zennetia.SyraLor.GeoStream.Server.TileCacheSettings tileCacheSettings) : base(superTileParams, tileCacheSettings)
+        public SatelliteStyleSuperTile(Zennetia.SyraLor.GeoStream.Server.SuperTileParams superTileParams, Zennetia.SyraLor.GeoStream.Server.TileCacheSettings tileCacheSettings) : base(superTileParams, tileCacheSettings)
         {
         }
 
