@@ -3,13 +3,13 @@ using System;
 namespace NativeInterop
 {
     /// <summary>
-    /// Exposes a native handle together with an active flag that can be toggled without releasing
-    /// the handle.
+    /// Exposes a native handle that can be released once, together with a flag telling whether it
+    /// has been released (or never held a pointer).
     /// </summary>
     internal interface INativeHandleHolder
     {
         IntPtr Handle { get; }
-        void SetActive(bool active);
-        bool IsActive { get; }
+        void Release(bool disposing);
+        bool IsReleased { get; }
     }
 }

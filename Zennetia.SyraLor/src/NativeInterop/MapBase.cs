@@ -523,7 +523,7 @@ namespace NativeInterop
 		protected void ReleaseHandle(INativeHandleHolder handle, bool dispose)
 		{
 			if (handle == null) return;
-			handle.SetActive(false);
+			handle.Release(false);
 			if (dispose) OnRelease();
 		}
 

@@ -33,20 +33,20 @@ namespace NativeInterop
         /// Passes disposing to native code once and then clears the pointer, so later calls do
         /// nothing.
         /// </summary>
-        public unsafe void SetActive(bool disposing)
+        public unsafe void Release(bool disposing)
         {
-            if (!this.IsActive)
+            if (!this.IsReleased)
             {
                 NativeMethods2.GBFreeMapper((IntPtr) this.mapperPointer, disposing);
                 this.mapperPointer = (NativeMapper*) IntPtr.Zero;
             }
         }
 
-        public unsafe bool IsActive
+        public unsafe bool IsReleased
         {
             get
             {
-                // True when the pointer is zero, i.e. after SetActive has run or for a handle
+                // True when the pointer is zero, i.e. after Release has run or for a handle
                 // built with no pointer.
                 return (((IntPtr) this.mapperPointer) == IntPtr.Zero);
             }
@@ -58,11 +58,11 @@ namespace NativeInterop
             {
                 // Reads the native field only while the pointer is set, so a cleared handle
                 // reports false.
-                return (!this.IsActive && (*this.mapperPointer).isTileMapper);
+                return (!this.IsReleased && (*this.mapperPointer).isTileMapper);
             }
             set
             {
-                if (!this.IsActive)
+                if (!this.IsReleased)
                 {
                     (*this.mapperPointer).isTileMapper = value;
                 }
@@ -76,7 +76,7 @@ namespace NativeInterop
         {
             get
             {
-                if (!this.IsActive)
+                if (!this.IsReleased)
                 {
                     return (*this.mapperPointer).clipBorderPixels;
                 }
@@ -84,7 +84,7 @@ namespace NativeInterop
             }
             set
             {
-                if (!this.IsActive)
+                if (!this.IsReleased)
                 {
                     (*this.mapperPointer).clipBorderPixels = value;
                 }

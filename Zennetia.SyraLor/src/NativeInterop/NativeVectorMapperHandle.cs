@@ -33,16 +33,16 @@ namespace NativeInterop
         /// Hands disposing to native code once, then clears the pointer so repeated calls have no
         /// effect.
         /// </summary>
-        public unsafe void SetActive(bool disposing)
+        public unsafe void Release(bool disposing)
         {
-            if (!this.IsActive)
+            if (!this.IsReleased)
             {
                 NativeMethods2.GBFreeVectorMapper((IntPtr) this.vectorMapperPointer, disposing);
                 this.vectorMapperPointer = (NativeVectorMapper*) IntPtr.Zero;
             }
         }
 
-        public unsafe bool IsActive
+        public unsafe bool IsReleased
         {
             get
             {

@@ -123,7 +123,7 @@ namespace NativeInterop
 
         protected override void FreeMemory()
         {
-            if (!mapper.IsActive)
+            if (!mapper.IsReleased)
                 NativeMethods2.FreeUpMapperMemory(mapper.Handle, MapperFreeUpMode.CleanUpVM);
 
             ReleaseResources();
@@ -153,7 +153,7 @@ namespace NativeInterop
 
                 ReleaseResources();
 
-                if (!mapper.IsActive)
+                if (!mapper.IsReleased)
                 {
                     //Mapper can truly dispose.
                     NativeMethods2.GBFreeUpVectorMapper(mapper.Handle, MapperFreeUpMode.DontCleanUpVM);
