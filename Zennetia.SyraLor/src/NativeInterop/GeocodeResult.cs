@@ -77,9 +77,9 @@ internal class MatchScore
 	internal const double DoubleWeight = 2.0;
 	internal const double FuzzyWeight = 0.05;
 	internal const double PartialWeight = 0.95;
-	internal const double AbbreviationWeight = 1.2;
-	internal const double SynonymWeight = 1.4;
-	internal const double TransposeWeight = 1.5;
+	internal const double ApproximateSubstituteWeight = 1.2;
+	internal const double DuplicateWeight = 1.4;
+	internal const double SkipWeight = 1.5;
 	/// <summary>
 	/// Weight caps the per-unit fuzzy cost at this many units; MaxPrefixChars is not read anywhere
 	/// in this class.
@@ -129,11 +129,11 @@ internal class MatchScore
 			case Rank.Rank4:
 				return this.Distance * DoubleWeight;
 			case Rank.Rank6:
-				return this.Distance * AbbreviationWeight;
+				return this.Distance * ApproximateSubstituteWeight;
 			case Rank.Rank7:
-				return this.Distance * SynonymWeight;
+				return this.Distance * DuplicateWeight;
 			case Rank.Rank8:
-				return this.Distance * TransposeWeight;
+				return this.Distance * SkipWeight;
 			}
 		}
 	}
