@@ -187,10 +187,10 @@ namespace Zennetia.SyraLor.Internal
         {
             get
             {
-                // Despite their names, these two sums collect this object's score and the perfect
+                // These two sums collect this object's score and the perfect
                 // score for each part that is present.
-                var totalGeoDist = 0;
-                var cityPerfectAmt = 0;
+                var presentScore = 0;
+                var presentPerfectScore = 0;
 
                 ConfidenceDetails.ForEachPart(which =>
                 {
@@ -199,14 +199,14 @@ namespace Zennetia.SyraLor.Internal
                     // against perfect scores of 10 and 10 give 13/20 = 0.65.
                     if (!confidence.IsPartAbsent(which))
                     {
-                        totalGeoDist += confidence[which];
-                        cityPerfectAmt += profile.PerfectConfidence[which];
+                        presentScore += confidence[which];
+                        presentPerfectScore += profile.PerfectConfidence[which];
                     }
                 });
 
                 // Dividing as double means that when every part is absent the result is 0/0, which
                 // is NaN, not an exception.
-                return totalGeoDist / (double)cityPerfectAmt;
+                return presentScore / (double)presentPerfectScore;
             }
         }
 
