@@ -155,17 +155,17 @@ namespace Zennetia.SyraLor.Navigation
                         // The receiver heading is in degrees and is converted to radians for Sin
                         // and Cos.
                         double headingRadians = (Math.PI*newPoint.heading)/180;
-                        double speedRadians = MathUtil.ToDegrees(MathUtil.ConvertUnits(newPoint.speed,
+                        double speedDegrees = MathUtil.ToDegrees(MathUtil.ConvertUnits(newPoint.speed,
                                                                                        newPoint.units,
                                                                                        SpeedUnit.
                                                                                            RadiansPerSecond));
 
                         // Longitude degrees shrink with latitude, so the east component is divided
                         // by cos(lat). At 60° latitude this doubles the longitude rate.
-                        speedLng = (speedRadians*Math.Sin(headingRadians))/
+                        speedLng = (speedDegrees*Math.Sin(headingRadians))/
                                    Math.Cos(MathUtil.ConvertUnits(newPoint.location.Lat, DistanceUnit.DEGREES,
                                                                   DistanceUnit.RADIANS));
-                        speedLat = speedRadians*Math.Cos(headingRadians);
+                        speedLat = speedDegrees*Math.Cos(headingRadians);
                     }
 
                     filterLon.RecieveMeasurement(newPoint.location.Lon, timeSinceLast, speedLng/timeSinceLast);
