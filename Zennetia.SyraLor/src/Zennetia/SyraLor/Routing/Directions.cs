@@ -319,8 +319,8 @@ namespace Zennetia.SyraLor.Routing
             double l2 = Math.Sqrt(dx2 * dx2 + dy2 * dy2);
             // The cosine comes from the normalised dot product. If either vector has zero length,
             // the result is NaN.
-            double angleradians = dotproduct / l1 / l2;
-            double angle = Math.Acos(angleradians);
+            double cosine = dotproduct / l1 / l2;
+            double angle = Math.Acos(cosine);
 
             // The angle is returned in degrees, from 0 to 180.
             return angle * 180 / Math.PI;
