@@ -251,7 +251,7 @@ namespace NativeInterop
 
 		public virtual void RecordTileComposePlus()
 		{
-			GeoStreamStatistics.SuperTileMerged();
+			GeoStreamStatistics.DirectionsRequestServed();
 		}
 
 		public virtual void RecordTileComposePlusAfter()

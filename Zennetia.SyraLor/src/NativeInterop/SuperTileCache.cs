@@ -84,9 +84,9 @@ namespace NativeInterop
                 catch (GeoStreamServerBusyException)
                 {
                     logger.Error("SuperTileCache task was rejected due to the background WorkerPool exceeding its maximum permitted queue size.");
-                    // A rejected task is still counted as stored; the tile stays in the cache
+                    // The rejection is counted; the tile stays in the cache
                     // either way.
-                    GeoStreamStatistics.SuperTileStored();
+                    GeoStreamStatistics.BackgroundTaskRejected();
                 }
             }
         }

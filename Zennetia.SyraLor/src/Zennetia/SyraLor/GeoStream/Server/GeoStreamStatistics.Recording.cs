@@ -128,24 +128,24 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         #region Super tiles
 
-        internal static void SuperTileRequested()
+        internal static void TileCacheWriteFailed()
         {
             // The shared delegate instance is handed over directly, so no new lambda is allocated
             // for each call.
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementTileCacheWriteError);
         }
 
-        internal static void SuperTileCached()
+        internal static void TileCacheReadFailed()
         {
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementTileCacheReadError);
         }
 
-        internal static void SuperTileDownloaded()
+        internal static void RequestCulled()
         {
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementCulledRequests);
         }
 
-        internal static void SuperTileStored()
+        internal static void BackgroundTaskRejected()
         {
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementBackgroundTasksRejected);
         }
@@ -174,22 +174,22 @@ namespace Zennetia.SyraLor.GeoStream.Server
             Collector.UpdateCurrentStatBlock(timer.RecordEncode);
         }
 
-        internal static void SuperTileDecoded()
+        internal static void ReverseGeocodePerformed()
         {
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementReverseGeocodesPerformed);
         }
 
-        internal static void SuperTileMerged()
+        internal static void DirectionsRequestServed()
         {
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementDirectionsServed);
         }
 
-        internal static void SuperTileExpired()
+        internal static void OptimizePerformed()
         {
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementOptimizesPerformed);
         }
 
-        internal static void SuperTileEvicted()
+        internal static void RouteHighlightPerformed()
         {
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementRouteHighlightsPerformed);
         }

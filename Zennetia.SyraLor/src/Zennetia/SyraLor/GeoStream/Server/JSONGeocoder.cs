@@ -221,7 +221,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 #pragma warning restore 618
 			
 			// Every reverse method records this statistic whether or not an address was found.
-			GeoStreamStatistics.SuperTileDecoded();
+			GeoStreamStatistics.ReverseGeocodePerformed();
 			return address;
 		}
 
@@ -242,7 +242,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				user.ReverseGeoCodeDone(result.Address.Country);
 #pragma warning restore 618
 			
-			GeoStreamStatistics.SuperTileDecoded();
+			GeoStreamStatistics.ReverseGeocodePerformed();
 			return new object[]
 			       	{
 			       		result != null ? result.Address : null,
@@ -268,7 +268,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 			if (user != null && address != null)
 				user.ReverseGeoCodeDone(address.Address.Country);
 			
-			GeoStreamStatistics.SuperTileDecoded();
+			GeoStreamStatistics.ReverseGeocodePerformed();
 			return address != null ? address.Address : null;
 		}
 		
@@ -289,7 +289,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				user.ReverseGeoCodeDone(address.Address.Country);
 #pragma warning restore 618
 
-			GeoStreamStatistics.SuperTileDecoded();
+			GeoStreamStatistics.ReverseGeocodePerformed();
 			return address;
 		}
 
@@ -306,7 +306,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				user.ReverseGeoCodeDone(address.Address.Country);
 			#pragma warning restore 0618
 			
-			GeoStreamStatistics.SuperTileDecoded();
+			GeoStreamStatistics.ReverseGeocodePerformed();
 			return address;
         }
         
@@ -320,7 +320,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             if (user != null && result != null)
                 user.ReverseGeoCodeDone(result.Country);
             
-            GeoStreamStatistics.SuperTileDecoded();
+            GeoStreamStatistics.ReverseGeocodePerformed();
             return result;
         }
 
@@ -341,7 +341,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				user.ReverseGeoCodeDone(address.Address.Country);
 			#pragma warning restore 0618
 
-			GeoStreamStatistics.SuperTileDecoded();
+			GeoStreamStatistics.ReverseGeocodePerformed();
 			return address;
 		}
 
@@ -362,7 +362,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				user.ReverseGeoCodeDone(address.Address.Country);
 			#pragma warning restore 0618
 			
-			GeoStreamStatistics.SuperTileDecoded();
+			GeoStreamStatistics.ReverseGeocodePerformed();
 			return address;
 		}
 
@@ -384,7 +384,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				user.ReverseGeoCodeDone(address.Address.Country);
 			#pragma warning restore 0618
 			
-			GeoStreamStatistics.SuperTileDecoded();
+			GeoStreamStatistics.ReverseGeocodePerformed();
 			return address;
 		}
 
@@ -407,7 +407,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				user.ReverseGeoCodeDone(address.Address.Country);
 			#pragma warning restore 0618
 
-			GeoStreamStatistics.SuperTileDecoded();
+			GeoStreamStatistics.ReverseGeocodePerformed();
 			return address;
 		}
 
@@ -431,7 +431,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				user.ReverseGeoCodeDone(address.Address.Country);
 			#pragma warning restore 0618
 
-			GeoStreamStatistics.SuperTileDecoded();
+			GeoStreamStatistics.ReverseGeocodePerformed();
 			return address;
 		}
 
@@ -459,7 +459,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				user.ReverseGeoCodeDone(address.Address.Country);
 			#pragma warning restore 0618
 			
-			GeoStreamStatistics.SuperTileDecoded();
+			GeoStreamStatistics.ReverseGeocodePerformed();
 			return address;
 		}
 	}

@@ -327,8 +327,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
             // optional persistent store for the tile cache plugin
             var storageKey = ConfigurationManager.AppSettings[TileCachePluginStorageKey];
             // The delegate passed in as the plugin's read-error callback is
-            // GeoStreamStatistics.SuperTileCached.
-            CacheReadErrorDelegate CacheReadErrorDelegate = GeoStreamStatistics.SuperTileCached;
+            // GeoStreamStatistics.TileCacheReadFailed.
+            CacheReadErrorDelegate CacheReadErrorDelegate = GeoStreamStatistics.TileCacheReadFailed;
             object[] parameters = {GeoStreamSettings.GeoStreamLog, storageKey, CacheReadErrorDelegate};
             // The plugin constructor is given the log, the optional storage key (null when not
             // configured) and the read-error delegate, in that order.
@@ -1159,7 +1159,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             }
             catch (Exception ex)
             {
-                GeoStreamStatistics.SuperTileRequested();
+                GeoStreamStatistics.TileCacheWriteFailed();
                 GeoStreamSettings.GeoStreamLog.LogException(ex, "Exception adding tile to cache");
             }
         }
@@ -1180,7 +1180,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             }
             catch (Exception ex)
             {
-                GeoStreamStatistics.SuperTileCached();
+                GeoStreamStatistics.TileCacheReadFailed();
                 GeoStreamSettings.GeoStreamLog.LogException(ex, "Exception retrieving tile at {0} from cache.", fullKey);
                 image = null;
                 return false;
@@ -1196,7 +1196,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             }
             catch (Exception ex)
             {
-                GeoStreamStatistics.SuperTileCached();
+                GeoStreamStatistics.TileCacheReadFailed();
                 GeoStreamSettings.GeoStreamLog.LogException(ex, "Exception checking cache for tile");
                 return false;
             }
