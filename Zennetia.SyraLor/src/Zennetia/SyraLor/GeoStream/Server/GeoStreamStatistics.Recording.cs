@@ -253,22 +253,22 @@ namespace Zennetia.SyraLor.GeoStream.Server
             Collector.UpdateCurrentStatBlock(stats => stats.Increment("DataQueryPerformendInCoreConnectorCount"));
         }
 
-        internal static void DataQueryFailed()
+        internal static void JsonRequestServed()
         {
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementJsonRequestsServed);
         }
 
-        internal static void DataQueryCancelled()
+        internal static void JsonRequestRejected()
         {
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementJsonRequestsRejected);
         }
 
-        internal static void DataQueryRetried()
+        internal static void JsonRequestFailed()
         {
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementJsonRequestsFailed);
         }
 
-        internal static void DataQueryThrottled()
+        internal static void JsonRequestCancelled()
         {
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementJsonRequestsCancelled);
         }

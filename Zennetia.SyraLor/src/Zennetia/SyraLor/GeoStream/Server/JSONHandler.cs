@@ -691,7 +691,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             JSONResponse response = Invoke(request, null);
             if (response.WasCancelled)
             {
-                GeoStreamStatistics.DataQueryThrottled();
+                GeoStreamStatistics.JsonRequestCancelled();
             }
             else if (response.DidTimeOut)
             {
@@ -748,7 +748,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 else
                 {
                 	result = new JSONResponse(callResult.ReturnValue, request.id);
-                    GeoStreamStatistics.DataQueryFailed();
+                    GeoStreamStatistics.JsonRequestServed();
                 }
 
                 if (callResult.ReturnedEarly)
@@ -1188,7 +1188,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                     }
                     catch (GeoStreamServerBusyException)
                     {
-                        GeoStreamStatistics.DataQueryCancelled();
+                        GeoStreamStatistics.JsonRequestRejected();
                         Response.StatusCode = 503;
                         result.Done(); 
                     }
@@ -1301,7 +1301,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             }
             if (response.errorInfo != null && !response.DidTimeOut)
             {
-                GeoStreamStatistics.DataQueryRetried();
+                GeoStreamStatistics.JsonRequestFailed();
             }
             string callbackName = Request.QueryString["c"];
             if (callbackName != null && RegexJsonpCallbackName.IsMatch(callbackName))
