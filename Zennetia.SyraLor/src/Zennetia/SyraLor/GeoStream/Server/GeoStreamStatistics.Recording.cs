@@ -307,17 +307,17 @@ namespace Zennetia.SyraLor.GeoStream.Server
             Collector.UpdateCurrentStatBlock(stats => stats.IncrementBy("TileServed_FromCacheWithoutQueuingWhileSeeding", tileServeTime.TotalMilliseconds));
         }
 
-        internal static void ProcessingQueued()
+        internal static void PreseedingTileFailed()
         {
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementPreseedingTilesFailed);
         }
 
-        internal static void ProcessingCompleted()
+        internal static void BadPreseedingTileRequest()
         {
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementBadPreseedingTileRequests);
         }
 
-        internal static void ProcessingCancelled()
+        internal static void UpstreamSatelliteSupertileRequestedWhilePreseeding()
         {
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementUpstreamSatelliteSupertilesWhilePreseeding);
         }
@@ -334,12 +334,12 @@ namespace Zennetia.SyraLor.GeoStream.Server
             Collector.UpdateCurrentStatBlock(timer.RecordGeocode);
         }
 
-        internal static void ReverseGeoCodeMissed()
+        internal static void SatelliteTileGeneratedWhilePreseeding()
         {
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementSatelliteTilesGeneratedWhilePreseeding);
         }
 
-        internal static void ReverseGeoCodeCached()
+        internal static void ExternalTileGeneratedWhilePreseeding()
         {
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementExternalTilesGeneratedWhilePreseeding);
         }

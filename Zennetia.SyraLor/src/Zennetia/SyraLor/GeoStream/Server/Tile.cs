@@ -404,16 +404,16 @@ namespace Zennetia.SyraLor.GeoStream.Server
             }
             catch (Exception)
             {
-                GeoStreamStatistics.ProcessingCompleted();
+                GeoStreamStatistics.BadPreseedingTileRequest();
                 throw;
             }
             // Only tiles of the preferred base size are seeded; other sizes are dropped without
-            // calling ProcessingCompleted.
+            // calling BadPreseedingTileRequest.
             if (tileParams.BaseTileSize != GeoStreamSettings.PreferredBaseTileSize) return;
 
             if (tileParams.AreOutOfBounds || string.IsNullOrEmpty(GetRequestKey("data")))
             {
-                GeoStreamStatistics.ProcessingCompleted();
+                GeoStreamStatistics.BadPreseedingTileRequest();
                 return;
             }
 
