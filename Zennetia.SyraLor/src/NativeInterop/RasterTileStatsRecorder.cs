@@ -34,12 +34,12 @@ namespace NativeInterop
 
 		public override void RecordRejection()
 		{
-			GeoStreamStatistics.TileRequested(TileType.Raster);
+			GeoStreamStatistics.FirstRasterPipelineTileTimedOut(TileType.Raster);
 		}
 
 		public override void RecordError()
 		{
-			GeoStreamStatistics.TileCacheHit(TileType.Raster);
+			GeoStreamStatistics.RasterPipelineTileTimedOut(TileType.Raster);
 		}
 
 		public override void RecordCancellation()

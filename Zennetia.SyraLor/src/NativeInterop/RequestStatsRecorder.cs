@@ -216,7 +216,7 @@ namespace NativeInterop
 
 		public virtual void TileCacheHit()
 		{
-			GeoStreamStatistics.TileCacheHit(TileType);
+			GeoStreamStatistics.RasterPipelineTileTimedOut(TileType);
 		}
 
 		public virtual void RecordTileFailure()

@@ -88,12 +88,12 @@ namespace Zennetia.SyraLor.GeoStream.Server
             statsBlock.IncrementBy(BuildKey(timeValue, tile), timeSpan.TotalMilliseconds);
         }
 
-        internal static void TileRequested(TileType tile)
+        internal static void FirstRasterPipelineTileTimedOut(TileType tile)
         {
             Collector.UpdateCurrentStatBlock(stats => stats.Increment(BuildKey("FirstRasterPipelineTileTimedOut", tile)));
         }
 
-        internal static void TileCacheHit(TileType tile)
+        internal static void RasterPipelineTileTimedOut(TileType tile)
         {
             Collector.UpdateCurrentStatBlock(stats => stats.Increment(BuildKey("RasterPipelineTileTimedOut", tile)));
         }
