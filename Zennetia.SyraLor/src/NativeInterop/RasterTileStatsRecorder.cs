@@ -17,19 +17,19 @@ namespace NativeInterop
 		}
 
 		/// <summary>
-		/// Dequeue time is recorded as tile processing time.
+		/// Dequeue time is recorded as the time of a failed raster pipeline tile.
 		/// </summary>
 		public override void RecordDequeue(TimeSpan duration)
 		{
-			GeoStreamStatistics.RecordTileProcessingTime(duration, TileType.Raster);
+			GeoStreamStatistics.RecordRasterPipelineTileFailedTime(duration, TileType.Raster);
 		}
 
 		/// <summary>
-		/// Completion time and success are recorded as tile cache time.
+		/// Completion time and success are recorded as the time of a succeeded raster pipeline tile.
 		/// </summary>
 		public override void RecordCompletion(TimeSpan duration, bool success)
 		{
-			GeoStreamStatistics.RecordTileCacheTime(duration, TileType.Raster, success);
+			GeoStreamStatistics.RecordRasterPipelineTileSucceededTime(duration, TileType.Raster, success);
 		}
 
 		public override void RecordRejection()
@@ -79,7 +79,7 @@ namespace NativeInterop
 
 		public override void RecordSeedingDuration(TimeSpan duration)
 		{
-			GeoStreamStatistics.RecordTileRequestTime(duration, TileType.Raster);
+			GeoStreamStatistics.RecordFirstPipelineTileServeTime(duration, TileType.Raster);
 		}
 	}
 }

@@ -206,7 +206,7 @@ namespace NativeInterop
 
 		public virtual void RecordTileCacheTime(TimeSpan elapsed, bool isSeedRequest)
 		{
-			GeoStreamStatistics.RecordTileCacheTime(elapsed, TileType, isSeedRequest);
+			GeoStreamStatistics.RecordRasterPipelineTileSucceededTime(elapsed, TileType, isSeedRequest);
 		}
 
 		public virtual void RecordTileCount(int imageSizeBytes)

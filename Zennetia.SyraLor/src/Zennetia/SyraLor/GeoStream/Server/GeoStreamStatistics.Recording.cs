@@ -26,7 +26,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         #region Raster overlays
 
-        internal static void RecordTileRequestTime(TimeSpan time, TileType tile)
+        internal static void RecordFirstPipelineTileServeTime(TimeSpan time, TileType tile)
         {
             Collector.UpdateCurrentStatBlock(stats =>
                                              {
@@ -39,7 +39,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         /// Records a tile that failed in the raster pipeline, with a count and its elapsed
         /// milliseconds under that tile type.
         /// </summary>
-        internal static void RecordTileProcessingTime(TimeSpan time, TileType tile)
+        internal static void RecordRasterPipelineTileFailedTime(TimeSpan time, TileType tile)
         {
             Collector.UpdateCurrentStatBlock(stats =>
                                              {
@@ -52,7 +52,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         /// Records a tile that succeeded in the raster pipeline. Seed requests are counted a second
         /// time under separate seed keys when XYZ stats apply.
         /// </summary>
-        internal static void RecordTileCacheTime(TimeSpan time, TileType tile, bool isSeedRequest)
+        internal static void RecordRasterPipelineTileSucceededTime(TimeSpan time, TileType tile, bool isSeedRequest)
         {
             Collector.UpdateCurrentStatBlock(stats =>
                                              {
