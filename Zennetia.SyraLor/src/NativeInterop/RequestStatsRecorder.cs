@@ -226,12 +226,12 @@ namespace NativeInterop
 
 		public virtual void RecordAuthenticationFailure()
 		{
-			GeoStreamStatistics.RecordAuthenticationFailure();
+			GeoStreamStatistics.RecordTileRejection();
 		}
 
 		public virtual void RecordFacadeReverseGeocode()
 		{
-			GeoStreamStatistics.RecordFacadeReverseGeocode();
+			GeoStreamStatistics.RecordBadTileRequest();
 		}
 
 		public virtual void RecordRenderTime(TimeSpan duration)

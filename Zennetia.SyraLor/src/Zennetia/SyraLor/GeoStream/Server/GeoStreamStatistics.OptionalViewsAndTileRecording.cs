@@ -465,11 +465,11 @@ namespace Zennetia.SyraLor.GeoStream.Server
 			Collector.UpdateCurrentStatBlock(updater.RecordWorkerPoolTiming);
 		}
 
-		internal static void RecordAuthenticationFailure()
+		internal static void RecordTileRejection()
 		{
 			// The delegate is created on first use and kept in
 			// DelegateCache.IncrementTilesRejectedAction. Later calls reuse it instead of
-			// allocating a new delegate on each failure.
+			// allocating a new delegate on each rejection.
 			Collector.UpdateCurrentStatBlock(DelegateCache.IncrementTilesRejectedAction ??
 				(DelegateCache.IncrementTilesRejectedAction = DelegateCache.Instance.IncrementTilesRejected));
 		}
@@ -480,19 +480,17 @@ namespace Zennetia.SyraLor.GeoStream.Server
 			Collector.UpdateCurrentStatBlock(updater.CountFailure);
 		}
 
-		internal static void RecordRequestValidationFailure()
+		internal static void RecordTileCancellation()
 		{
-			// Same lazy delegate caching as for authentication failures, using
+			// Same lazy delegate caching as for tile rejections, using
 			// IncrementTilesCancelledAction.
 			Collector.UpdateCurrentStatBlock(DelegateCache.IncrementTilesCancelledAction ??
 				(DelegateCache.IncrementTilesCancelledAction = DelegateCache.Instance.IncrementTilesCancelled));
 		}
 
-		internal static void RecordFacadeReverseGeocode()
+		internal static void RecordBadTileRequest()
 		{
-			// Same lazy delegate caching, using IncrementBadTileRequestsAction. The reverse geocode
-			// counter is only bumped by this call, so it must be paired with whatever records the
-			// matching time for the mean view to be right.
+			// Same lazy delegate caching, using IncrementBadTileRequestsAction.
 			Collector.UpdateCurrentStatBlock(DelegateCache.IncrementBadTileRequestsAction ??
 				(DelegateCache.IncrementBadTileRequestsAction = DelegateCache.Instance.IncrementBadTileRequests));
 		}

@@ -121,7 +121,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 			catch (ArgumentException e)
 			{
 				Logger.LogException(e);
-				GeoStreamStatistics.RecordFacadeReverseGeocode();
+				GeoStreamStatistics.RecordBadTileRequest();
 				// Bad tile parameters become a 400 so the client sees a request error rather than
 				// a server fault.
 				throw new GeoStreamException(e.Message, HttpStatusCode.BadRequest);
