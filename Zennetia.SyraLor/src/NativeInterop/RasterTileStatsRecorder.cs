@@ -69,12 +69,12 @@ namespace NativeInterop
 
 		public override void RecordDuration(TimeSpan renderTime)
 		{
-			GeoStreamStatistics.RecordSuperTileRenderTime(renderTime, TileType.Raster);
+			GeoStreamStatistics.RecordPreRenderedRetrievalTime(renderTime, TileType.Raster);
 		}
 
 		public override void RecordCacheDuration(TimeSpan renderTime)
 		{
-			GeoStreamStatistics.RecordExternalSuperTileRenderTime(renderTime, TileType.Raster);
+			GeoStreamStatistics.RecordRenderedRetrievalTime(renderTime, TileType.Raster);
 		}
 
 		public override void RecordSeedingDuration(TimeSpan duration)

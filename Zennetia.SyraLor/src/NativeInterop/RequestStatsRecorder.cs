@@ -236,7 +236,7 @@ namespace NativeInterop
 
 		public virtual void RecordRenderTime(TimeSpan duration)
 		{
-			GeoStreamStatistics.RecordSuperTileRenderTime(duration, TileType);
+			GeoStreamStatistics.RecordPreRenderedRetrievalTime(duration, TileType);
 		}
 
 		public virtual void RecordTileCompose(TimeSpan duration)
@@ -246,7 +246,7 @@ namespace NativeInterop
 
 		public virtual void RecordTileDraw(TimeSpan duration)
 		{
-			GeoStreamStatistics.RecordSuperTileRenderTime(duration, TileType);
+			GeoStreamStatistics.RecordPreRenderedRetrievalTime(duration, TileType);
 		}
 
 		public virtual void RecordTileComposePlus()
@@ -260,7 +260,7 @@ namespace NativeInterop
 
 		public virtual void RecordSatelliteGenerate(TimeSpan duration)
 		{
-			GeoStreamStatistics.RecordExternalSuperTileRenderTime(duration, TileType);
+			GeoStreamStatistics.RecordRenderedRetrievalTime(duration, TileType);
 		}
 
 		public virtual void RecordOverlayGenerate()

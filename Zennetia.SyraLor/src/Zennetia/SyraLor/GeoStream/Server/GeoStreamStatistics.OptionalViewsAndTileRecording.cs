@@ -501,27 +501,27 @@ namespace Zennetia.SyraLor.GeoStream.Server
 			Collector.UpdateCurrentStatBlock(updater.RecordTileDuration);
 		}
 
-		internal static void RecordSynchronousServeTime(TimeSpan duration, TileType tileType)
+		internal static void RecordCachedRetrievalTime(TimeSpan duration, TileType tileType)
 		{
-			var updater = new SynchronousServeTimeUpdater { Kind = tileType, Duration = duration };
+			var updater = new CachedRetrievalTimeUpdater { Kind = tileType, Duration = duration };
 			Collector.UpdateCurrentStatBlock(updater.RecordCachedRetrieval);
 		}
 
-		internal static void RecordCacheServeTime(TimeSpan duration, TileType tileType)
+		internal static void RecordPreGeneratedRetrievalTime(TimeSpan duration, TileType tileType)
 		{
-			var updater = new CacheServeTimeUpdater { Kind = tileType, Duration = duration };
+			var updater = new PreGeneratedRetrievalTimeUpdater { Kind = tileType, Duration = duration };
 			Collector.UpdateCurrentStatBlock(updater.RecordPreGeneratedRetrieval);
 		}
 
-		internal static void RecordSuperTileRenderTime(TimeSpan duration, TileType tileType)
+		internal static void RecordPreRenderedRetrievalTime(TimeSpan duration, TileType tileType)
 		{
-			var updater = new SuperTileRenderTimeUpdater { Kind = tileType, Duration = duration };
+			var updater = new PreRenderedRetrievalTimeUpdater { Kind = tileType, Duration = duration };
 			Collector.UpdateCurrentStatBlock(updater.RecordPreRenderedRetrieval);
 		}
 
-		internal static void RecordExternalSuperTileRenderTime(TimeSpan duration, TileType tileType)
+		internal static void RecordRenderedRetrievalTime(TimeSpan duration, TileType tileType)
 		{
-			var updater = new ExternalSuperTileRenderTimeUpdater { Kind = tileType, Duration = duration };
+			var updater = new RenderedRetrievalTimeUpdater { Kind = tileType, Duration = duration };
 			Collector.UpdateCurrentStatBlock(updater.RecordRenderedRetrieval);
 		}
 

@@ -441,7 +441,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             }
         }
 
-        private sealed class SynchronousServeTimeUpdater
+        private sealed class CachedRetrievalTimeUpdater
         {
             public TileType Kind;
             public TimeSpan Duration;
@@ -453,7 +453,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             }
         }
 
-        private sealed class CacheServeTimeUpdater
+        private sealed class PreGeneratedRetrievalTimeUpdater
         {
             public TileType Kind;
             public TimeSpan Duration;
@@ -465,7 +465,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             }
         }
 
-        private sealed class SuperTileRenderTimeUpdater
+        private sealed class PreRenderedRetrievalTimeUpdater
         {
             public TileType Kind;
             public TimeSpan Duration;
@@ -477,7 +477,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             }
         }
 
-        private sealed class ExternalSuperTileRenderTimeUpdater
+        private sealed class RenderedRetrievalTimeUpdater
         {
             public TileType Kind;
             public TimeSpan Duration;
