@@ -211,7 +211,7 @@ namespace NativeInterop
 
 		public virtual void RecordTileCount(int imageSizeBytes)
 		{
-			GeoStreamStatistics.RecordTileCount(imageSizeBytes, TileType);
+			GeoStreamStatistics.RecordDataServed(imageSizeBytes, TileType);
 		}
 
 		public virtual void TileCacheHit()

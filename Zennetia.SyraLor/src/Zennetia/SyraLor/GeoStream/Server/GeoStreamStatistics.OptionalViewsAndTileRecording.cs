@@ -437,9 +437,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		/// method to UpdateCurrentStatBlock. This way the block update gets the tile type and the
 		/// value without a separate overload per statistic.
 		/// </summary>
-		internal static void RecordTileCount(int amount, TileType tileType)
+		internal static void RecordDataServed(int amount, TileType tileType)
 		{
-			var updater = new TileCountBlockUpdater { Kind = tileType, Amount = amount };
+			var updater = new DataServedUpdater { Kind = tileType, Amount = amount };
 			Collector.UpdateCurrentStatBlock(updater.ApplyAmount);
 		}
 

@@ -345,7 +345,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         /// Adds Amount to the data-served counter for Kind. Amount may be any int, including zero
         /// or a negative value.
         /// </summary>
-        private sealed class TileCountBlockUpdater
+        private sealed class DataServedUpdater
         {
             public TileType Kind;
             public int Amount;
