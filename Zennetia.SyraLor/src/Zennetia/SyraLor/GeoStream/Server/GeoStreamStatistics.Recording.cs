@@ -353,7 +353,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         /// <summary>
         /// Counts a forcefully cancelled processing task by the kind of seeding that produced it.
         /// </summary>
-        internal static void RecordTileGenerationSource(TileGenerationSource source)
+        internal static void RecordForcefullyCancelledTask(TileGenerationSource source)
         {
             // Only the two seeding sources are recorded. Any other source value leaves the stats
             // untouched.
