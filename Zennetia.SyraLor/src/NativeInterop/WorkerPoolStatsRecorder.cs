@@ -14,7 +14,7 @@ namespace NativeInterop
 
 		public void TaskDequeued(string workerPoolName, TimeSpan timeSpentInQueue)
 		{
-			GeoStreamStatistics.RecordTileSourceTime(workerPoolName, timeSpentInQueue);
+			GeoStreamStatistics.RecordPrefixTime(workerPoolName, timeSpentInQueue);
 		}
 
 		public void UtilizationSampled(string workerPoolName, double utilizationPercentage)

@@ -275,7 +275,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         #endregion
 
-        internal static void RecordTileSourceTime(string prefix, TimeSpan elapsed)
+        internal static void RecordPrefixTime(string prefix, TimeSpan elapsed)
         {
             // The prefix is carried on the timer object, so the stat it writes depends on the
             // caller's string. A null or empty prefix is passed through unchanged.
