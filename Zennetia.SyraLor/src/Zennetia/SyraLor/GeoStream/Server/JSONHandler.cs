@@ -735,7 +735,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
                 if (callResult.SoftTimedOut)
                 {
-                    result = Timeout(request.id);
+                    result = CancelledResponse(request.id);
                 }
                 else if (callResult.HardTimedOut)
                 {
@@ -743,7 +743,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 }
                 else if (callResult.Exception != null)
                 {
-                    result = TimedOut(request.id, m.Name, callResult.Exception);                       
+                    result = ErrorResponse(request.id, m.Name, callResult.Exception);                       
                 }
                 else
                 {
@@ -768,7 +768,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             return result;
         }
 
-        private static JSONResponse Timeout(int requestId)
+        private static JSONResponse CancelledResponse(int requestId)
         {
             return new JSONResponse(null, requestId) { WasCancelled = true };
         }
@@ -782,7 +782,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 };
         }
 
-        private static JSONResponse TimedOut(int requestId, string methodName, Exception ex)
+        private static JSONResponse ErrorResponse(int requestId, string methodName, Exception ex)
         {
             if (!(ex is TargetInvocationException))
             {
@@ -792,7 +792,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
             if (ex.InnerException is CallCancelledException)
             {
-                return Timeout(requestId);
+                return CancelledResponse(requestId);
             }
 
             if (ex.InnerException is TimeLimitExceededException)
@@ -1124,7 +1124,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 string AuthErrorContent;
                 if (!TryGetAuthenticatedUser(method, out user, out AuthErrorContent))
                 {
-                    JSONResponse resp = TimedOut(jsonRequest, AuthErrorContent);
+                    JSONResponse resp = ErrorResponse(jsonRequest, AuthErrorContent);
                     Response.StatusCode = 401;
 
                     WriteResponse(context, formatter, jsonRequest, resp);
@@ -1201,7 +1201,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             catch (Exception exception)
             {
                 Logger.LogException(exception);
-                WriteResponse(context, formatter, jsonRequest, TimedOut(jsonRequest, exception));
+                WriteResponse(context, formatter, jsonRequest, ErrorResponse(jsonRequest, exception));
                 result.Done();
                 return result;
             }   
@@ -1286,7 +1286,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             catch (Exception e)
             {
                 Logger.LogException(e, "Raw JSON request: {0}", rawRequest);
-                response = TimedOut(jsonRequest, e);
+                response = ErrorResponse(jsonRequest, e);
             }
 
             WriteResponse(context, formatter, jsonRequest, response);
@@ -1337,12 +1337,12 @@ namespace Zennetia.SyraLor.GeoStream.Server
         #endregion
 
         #region Write responses
-        private JSONResponse TimedOut(JSONRequest request, string message)
+        private JSONResponse ErrorResponse(JSONRequest request, string message)
         {
             return new JSONResponse(new GeoStreamRPCException(message), request.id);
         }
 
-        private JSONResponse TimedOut(JSONRequest request, Exception ex)
+        private JSONResponse ErrorResponse(JSONRequest request, Exception ex)
         {
             List<string> messages = new List<string>();
             messages.Add(ex.Message);
@@ -1351,7 +1351,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 messages.Add(ex.InnerException.Message);
                 ex = ex.InnerException;
             }
-            return TimedOut(request, string.Format("An internal error occurred in GeoStream:{1}{0}", Environment.NewLine, String.Join(Environment.NewLine, messages.ToArray())));
+            return ErrorResponse(request, string.Format("An internal error occurred in GeoStream:{1}{0}", Environment.NewLine, String.Join(Environment.NewLine, messages.ToArray())));
         }
         #endregion
 
@@ -1370,7 +1370,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             catch (Exception exception)
             {
                 Logger.LogException(exception);
-                response = TimedOut(request, exception);
+                response = ErrorResponse(request, exception);
                 responseStream = new MemoryStream();
                 formatter.Serialize(responseStream, response, format);
             }
