@@ -700,7 +700,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             {
                 // On a cache hit the ThreadResult is returned without queueing any work;
                 // TryServeFromCache is only tried for requests that use the cache.
-                if (MarkedWaitingFromCache(request))
+                if (ServedFromCache(request))
                 {
                     request.StopTimer();
                     return request.responseState.Result;
@@ -718,7 +718,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             return request.responseState.Result;
         }
 
-        private static bool MarkedWaitingFromCache(TileRequest request)
+        private static bool ServedFromCache(TileRequest request)
         {
             return request.UsesCache && request.TryServeFromCache();
         }
