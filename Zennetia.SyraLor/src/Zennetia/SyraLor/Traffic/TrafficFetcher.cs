@@ -254,13 +254,13 @@ namespace Zennetia.SyraLor.Traffic
                 throw new TimeoutException(string.Format("Timed out after {0:0.00} seconds\n{1}", TrafficScheduleInterval.TotalSeconds, GetFailedTrafficSources(tasks)));
             }
             // A failed source aborts the call only if it has no data at all, or if its data is
-            // past trafficFetchFinish. Otherwise its older data is still included and the error is
+            // past expiresAt. Otherwise its older data is still included and the error is
             // only logged. The first exception recorded becomes the inner exception.
             if (exceptions.Count > 0)
             {
                 foreach (var ts in updatedSources)
                 {
-                    if (ts.trafficSource == null || DateTime.UtcNow > ts.trafficFetchFinish)
+                    if (ts.trafficSource == null || DateTime.UtcNow > ts.expiresAt)
                     {
                         throw new TrafficException(string.Format("Error fetching traffic\n{0}", GetFailedTrafficSources(tasks)), exceptions[0]);
                     }

@@ -26,7 +26,7 @@ namespace Zennetia.SyraLor.Traffic
         internal INativeTrafficSource trafficSource;
 
         /// <summary>Until when the data of the source may be used (UTC).</summary>
-        internal DateTime trafficFetchFinish = DateTime.MinValue;
+        internal DateTime expiresAt = DateTime.MinValue;
 
         /// <summary>Back-off exponent of failed prefetches.</summary>
         internal int PrefetchFailureDelayFactor;
@@ -48,7 +48,7 @@ namespace Zennetia.SyraLor.Traffic
             if (source != null)
             {
                 trafficSource = NativeTrafficSourceFactory.ToNativeSource(source);
-                trafficFetchFinish = expiry > TimeSpan.Zero ? DateTime.UtcNow + expiry : DateTime.MaxValue;
+                expiresAt = expiry > TimeSpan.Zero ? DateTime.UtcNow + expiry : DateTime.MaxValue;
             }
         }
 
@@ -61,7 +61,7 @@ namespace Zennetia.SyraLor.Traffic
         /// <summary>When the current data expires (UTC); MaxValue for a held source without expiry.</summary>
         internal DateTime GetExpiryTime()
         {
-            return trafficFetchFinish;
+            return expiresAt;
         }
 
         internal void BeginGetTraffic(EventHandler updated, bool block, TimeSpan timeout)
@@ -78,7 +78,7 @@ namespace Zennetia.SyraLor.Traffic
         {
             if (!IsFetched)
                 return;
-            if (!force && trafficSource != null && DateTime.UtcNow < trafficFetchFinish)
+            if (!force && trafficSource != null && DateTime.UtcNow < expiresAt)
                 return;
 
             lock (fetchLock)
@@ -134,7 +134,7 @@ namespace Zennetia.SyraLor.Traffic
 
                 INativeTrafficSource old = trafficSource;
                 trafficSource = fetched;
-                trafficFetchFinish = DateTime.UtcNow + expiry;
+                expiresAt = DateTime.UtcNow + expiry;
                 // the old data may still be used by a Traffic made earlier; it is left to the
                 // garbage collector rather than disposed here
                 GC.KeepAlive(old);
