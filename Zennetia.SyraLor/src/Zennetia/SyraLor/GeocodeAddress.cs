@@ -328,7 +328,7 @@ namespace Zennetia.SyraLor
                         if (!(offset == Zennetia.SyraLor.FeatureInfo.Unknown) && !(offset == Zennetia.SyraLor.FeatureInfo.Empty)) {
                             Zennetia.SyraLor.StreetData streetData = new Zennetia.SyraLor.StreetData(this.Country, null);
                             streetData.file = offset.file;
-                            streetData.OverflowFix(offset.offset);
+                            streetData.LoadSegment(offset.offset);
                             Zennetia.SyraLor.StreetData.AddressRange[] addressRanges = streetData.GetAddressRanges();
                             for (int i = 0; i < addressRanges.Length; i++) {
                                 Zennetia.SyraLor.StreetData.AddressRange addressRange = addressRanges[i];

@@ -576,7 +576,7 @@ namespace Zennetia.SyraLor
         /// Reads the segment at <paramref name="offset"/> of the street's data file into the
         /// street.
         /// </summary>
-        internal void OverflowFix(uint offset)
+        internal void LoadSegment(uint offset)
         {
             AddStreetAt(offset);
         }
