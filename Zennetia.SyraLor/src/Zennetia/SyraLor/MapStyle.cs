@@ -68,7 +68,7 @@ namespace Zennetia.SyraLor
 
         private int numParameters;
 
-        private bool usedRTL;
+        private bool isSigned;
 
         private static MapStyle defaultStyle;
 
@@ -119,8 +119,8 @@ namespace Zennetia.SyraLor
         /// <param name="decrypted">Whether the source was encrypted</param>
         /// <param name="compiler">The compiler that compiled the style</param>
         /// <param name="rawCode">The compiled code</param>
-        /// <param name="usedRTL">The flag returned when decrypting the source</param>
-        internal MapStyle(byte[] rawXml, bool decrypted, NativeInterop.TextStyleCompiler compiler, byte[] rawCode, bool usedRTL)
+        /// <param name="isSigned">Whether the decryptor found the source signed</param>
+        internal MapStyle(byte[] rawXml, bool decrypted, NativeInterop.TextStyleCompiler compiler, byte[] rawCode, bool isSigned)
             : this(rawCode, compiler.symbols, compiler.paramNames, compiler.properties)
         {
             this.IsEncrypted = decrypted;
@@ -132,7 +132,7 @@ namespace Zennetia.SyraLor
             // ParameterCount comes from the compiler and is kept apart from the symbol count;
             // SaveToBinary writes it as the count of the third section.
             this.numParameters = compiler.ParameterCount;
-            this.usedRTL = usedRTL;
+            this.isSigned = isSigned;
         }
 
 
@@ -154,11 +154,11 @@ namespace Zennetia.SyraLor
         private static object staticlock = new object();
 
         /// <summary>
-        /// Returns the flag reported when the style source was decrypted
+        /// Whether the decryptor found the style source signed
         /// </summary>
-        internal bool IsEncoded
+        internal bool IsSigned
         {
-            get { return usedRTL; }
+            get { return isSigned; }
         }
 
 
@@ -528,7 +528,7 @@ namespace Zennetia.SyraLor
         {
             // A clone recomputes the hash and gets fresh parameter values (all -1) and empty
             // template variables; it shares the compiler and the compiled bytes.
-            return new MapStyle(SourceBytes, IsEncrypted, Compiler, CompiledBytes, usedRTL);
+            return new MapStyle(SourceBytes, IsEncrypted, Compiler, CompiledBytes, isSigned);
         }
 
         /// <summary>
@@ -962,7 +962,7 @@ namespace Zennetia.SyraLor
             Errors = null;
             Warnings = null;
 
-            bool usedRTL = false;
+            bool isSigned = false;
 
             Stream text = source;
 
@@ -972,9 +972,9 @@ namespace Zennetia.SyraLor
 
             if (decode)
             {
-                // usedRTL comes from the decryptor and is stored for IsEncoded. Plain sources
+                // isSigned comes from the decryptor and is stored for IsSigned. Plain sources
                 // always leave it false.
-                text = CopyStream(NativeInterop.MapStyleDecryptor.Decrypt(source, out usedRTL));
+                text = CopyStream(NativeInterop.MapStyleDecryptor.Decrypt(source, out isSigned));
             }
 
 
@@ -1027,7 +1027,7 @@ namespace Zennetia.SyraLor
 
             // The bytes stored are those of source, the original or encrypted input, not the
             // decrypted or preprocessed text.
-            MapStyle ret = new MapStyle(source.ToArray(), decode, compiler, finalize.ToArray(), usedRTL);
+            MapStyle ret = new MapStyle(source.ToArray(), decode, compiler, finalize.ToArray(), isSigned);
             if (ret != null)
             {
                 foreach (KeyValuePair<string, object> pair in templateVariables)
