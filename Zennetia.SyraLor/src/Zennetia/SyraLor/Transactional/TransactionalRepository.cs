@@ -169,8 +169,8 @@ namespace Zennetia.SyraLor.Transactional
 
                 // The schema version is raised only when the transaction actually changed rows. It
                 // must happen before COMMIT so the bump becomes part of the same transaction.
-                var endTransact = Connection.GetTotalChanges();
-                if (changesAtBegin != endTransact)
+                var changesAtEnd = Connection.GetTotalChanges();
+                if (changesAtBegin != changesAtEnd)
                     IncrementSchemaVersion();
 
                 Connection.Execute("COMMIT");
