@@ -18,7 +18,7 @@ namespace Zennetia.SyraLor.Navigation
 
 		private const double MaxHeadingDegrees = 5d;
 		private const double MaxSpeedScale = 0.05;
-		private const double MaxAltitude = 5d;
+		private const double LocationNoiseMeters = 5d;
 		private const double MaxLocationJumpKilometres = 0.01;
 		private const double MaxLocationJumpDeadReckoning = 0.1;
 		private const double ChanceOfGoodQuality3d = 0.9;
@@ -213,9 +213,9 @@ namespace Zennetia.SyraLor.Navigation
 
 			// Add location noise.
 			double heading = rand.NextDouble() * 360 - 180;
-			// Location jitter is drawn in metres with standard deviation MaxAltitude, i.e. about 5
+			// Location jitter is drawn in metres with standard deviation LocationNoiseMeters, i.e. about 5
 			// m, in a random direction.
-			double distance = Clean(0, MaxAltitude);
+			double distance = Clean(0, LocationNoiseMeters);
 			position.location =
 				MathUtil.MoveAhead(position.location, heading, distance, DistanceUnit.METERS);
 
