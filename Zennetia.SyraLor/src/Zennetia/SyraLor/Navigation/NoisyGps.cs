@@ -20,7 +20,7 @@ namespace Zennetia.SyraLor.Navigation
 		private const double MaxSpeedScale = 0.05;
 		private const double LocationNoiseMeters = 5d;
 		private const double MaxLocationJumpKilometres = 0.01;
-		private const double MaxLocationJumpDeadReckoning = 0.1;
+		private const double ChanceOfRecoveringFix = 0.1;
 		private const double ChanceOfGoodQuality3d = 0.9;
 
 		#endregion
@@ -164,7 +164,7 @@ namespace Zennetia.SyraLor.Navigation
 				// A fix that followed a good fix stays good 99% of the time; after a lost fix the
 				// chance of recovering is only 10%.
 				if (oldPos.quality.Mode != GpsFixType.FixNone) chanceOfGood = 0.99;
-				else chanceOfGood = MaxLocationJumpDeadReckoning;
+				else chanceOfGood = ChanceOfRecoveringFix;
 
 				FixProfile noisyQuality;
 				if (rand.NextDouble() < chanceOfGood)
