@@ -203,11 +203,11 @@ namespace Zennetia.SyraLor.Navigation
 
 
 				position.quality.hdop =
-					Math.Max(0, Clean(noisyQuality.HdopNoise, noisyQuality.HdopNoise));
+					Math.Max(0, NormalRandom(noisyQuality.HdopNoise, noisyQuality.HdopNoise));
 				position.quality.pdop =
-					Math.Max(0, Clean(noisyQuality.PdopNoise, noisyQuality.PdopNoise));
+					Math.Max(0, NormalRandom(noisyQuality.PdopNoise, noisyQuality.PdopNoise));
 				position.quality.vdop =
-					Math.Max(0, Clean(noisyQuality.VdopNoise, noisyQuality.VdopNoise));
+					Math.Max(0, NormalRandom(noisyQuality.VdopNoise, noisyQuality.VdopNoise));
 			}
 
 
@@ -215,14 +215,14 @@ namespace Zennetia.SyraLor.Navigation
 			double heading = rand.NextDouble() * 360 - 180;
 			// Location jitter is drawn in metres with standard deviation LocationNoiseMeters, i.e. about 5
 			// m, in a random direction.
-			double distance = Clean(0, LocationNoiseMeters);
+			double distance = NormalRandom(0, LocationNoiseMeters);
 			position.location =
 				MathUtil.MoveAhead(position.location, heading, distance, DistanceUnit.METERS);
 
 			// Speed is scaled by a factor around 1 with 5% spread and never becomes negative.
-			position.speed *= Math.Max(0, Clean(1, MaxSpeedScale));
+			position.speed *= Math.Max(0, NormalRandom(1, MaxSpeedScale));
 			position.heading =
-				MathUtil.HeadingDiff(0, MathUtil.FixHeading(position.heading + Clean(0, MaxHeadingDegrees)));
+				MathUtil.HeadingDiff(0, MathUtil.FixHeading(position.heading + NormalRandom(0, MaxHeadingDegrees)));
 
 			if (Update != null)
 				Update(this, null);
@@ -237,7 +237,7 @@ namespace Zennetia.SyraLor.Navigation
 		/// <param name="bias">The bias.</param>
 		/// <param name="deviation">The deviation.</param>
 		/// <returns></returns>
-		private double Clean(double bias, double deviation)
+		private double NormalRandom(double bias, double deviation)
 		{
 			// NextDouble can return 0, and Log(0) is negative infinity; the clamp below keeps the
 			// result finite in that case.
