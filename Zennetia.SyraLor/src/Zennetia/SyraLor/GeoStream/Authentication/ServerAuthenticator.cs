@@ -384,7 +384,7 @@ namespace Zennetia.SyraLor.GeoStream.Authentication
 			var uids = new Dictionary<ulong, string>();
 			var frs = new List<FriendEntry>();
 
-			bool jumped = false;
+			bool reloaded = false;
 			try
 			{
 				XmlDocument userInfo = null;
@@ -471,13 +471,13 @@ namespace Zennetia.SyraLor.GeoStream.Authentication
 								}
 							}
 						}
-						jumped = hasAuthFile;
+						reloaded = hasAuthFile;
 						break;
 					}
 					catch (IOException)
 					{ Thread.Sleep(500); }
 				}
-				if (jumped)
+				if (reloaded)
 				{
 					ClearData();
 					Users = users;
@@ -490,7 +490,7 @@ namespace Zennetia.SyraLor.GeoStream.Authentication
 				Log.LogException(e);
 				return false;
 			}
-			return jumped;
+			return reloaded;
 		}
 	}
 }
