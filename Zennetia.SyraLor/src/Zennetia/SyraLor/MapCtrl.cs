@@ -697,8 +697,7 @@ namespace Zennetia.SyraLor {
             return;
         }
         System.Drawing.Image ProduceImage(ImageProducer producer) {
-            System.Drawing.Image image = producer();
-            return image;
+            return producer();
         }
         internal void ExecuteOnUiThread(System.Action action, bool runSynchronously) {
             if (this.InvokeRequired) {

@@ -317,8 +317,7 @@ namespace Zennetia.SyraLor
 			// refers to the same name in both.
 			_nameInfoArray = ArrayUtils.ForeachIndexIn(Nameids, x =>
 			{
-				var name = new NameInformation(Names[(int)x], (int)FeatureInfo.file, Nameids[(int)x]);
-				return name;
+				return new NameInformation(Names[(int)x], (int)FeatureInfo.file, Nameids[(int)x]);
 			});
 		}
 

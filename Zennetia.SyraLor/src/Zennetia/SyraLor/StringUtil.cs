@@ -304,8 +304,7 @@ namespace Zennetia.SyraLor
             inc++;
             char[] c = input.ToCharArray();
             c[input.Length - 1] = inc;
-            string result = new string(c);
-            return result;
+            return new string(c);
         }
 
         internal static void ReplaceTransliterable(ref string str, string replace)

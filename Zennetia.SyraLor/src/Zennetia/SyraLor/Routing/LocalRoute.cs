@@ -486,8 +486,7 @@ namespace Zennetia.SyraLor.Routing
 				// duplicate locations.
 				CreateFullStops(true, true);
 
-				OptimizeResult res = new OptimizeResult(result.ToArray());
-				return res;
+				return new OptimizeResult(result.ToArray());
 			}
 		}
 		#endregion

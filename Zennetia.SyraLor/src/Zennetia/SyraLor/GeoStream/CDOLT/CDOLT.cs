@@ -747,8 +747,7 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
             string uploadSessionFile = GetCustomDataPath(string.Format("{0}.UPLOAD", uploadSessionID));
             if (File.Exists(uploadSessionFile) == false)
             {
-                int[] returnValue = new List<int> { -1 }.ToArray();
-                return returnValue;
+                return new List<int> { -1 }.ToArray();
             }
 
             List<int> sections = new List<int>();

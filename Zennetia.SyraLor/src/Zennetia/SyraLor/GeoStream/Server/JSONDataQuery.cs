@@ -145,8 +145,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                         }
                         if (streetLink != null)
                         {
-                            var logicalStreetLinkArray = new global::NativeInterop.LinkExpander(streetLink, flags).Expand();
-                            return logicalStreetLinkArray;
+                            return new global::NativeInterop.LinkExpander(streetLink, flags).Expand();
                         }
                         return new LogicalStreetLink[0];
                     });
@@ -488,8 +487,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         [Unobfuscated]
         public StreetLink[] QueryLinks(BoundingBox bbox, CancellationToken token)
         {
-            StreetLink[] res = PerformDataQueryOperation(() => DataQuery.QueryLinks(bbox, token));
-            return res;
+            return PerformDataQueryOperation(() => DataQuery.QueryLinks(bbox, token));
         }
 
         /// <summary>
@@ -500,8 +498,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         [Unobfuscated]
         internal StreetLink[] QueryLinksOnPath(QueryLinksOnPathArgs args, CancellationToken token)
         {
-            StreetLink[] res = PerformDataQueryOperation(() => DataQuery.QueryLinksOnPath(args, token));
-            return res;
+            return PerformDataQueryOperation(() => DataQuery.QueryLinksOnPath(args, token));
         }
 
         [MaximumExpectedProcessingTime(MaxExpectedDataQueryTime_Index)]

@@ -281,8 +281,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				{
 					using (var m_Image = Image.FromStream(stream))
 					{
-						var bitmap = new Bitmap(m_Image);
-						return bitmap;
+						return new Bitmap(m_Image);
 					}
 				}
 			}

@@ -16,8 +16,7 @@ namespace Zennetia.SyraLor.Navigation.Announcements
 
         public override Instruction Clone()
         {
-            var inst = new TTSXmlInstruction(this);
-            return inst;
+            return new TTSXmlInstruction(this);
         }
 
         internal override string PrimaryTargetStreet

@@ -31,8 +31,7 @@ namespace Zennetia.SyraLor.Navigation.Announcements
 
         public override Instruction Clone()
         {
-            var inst = new XmlInstruction(this);
-            return inst;
+            return new XmlInstruction(this);
         }
 
         [Unobfuscated]
@@ -187,8 +186,7 @@ namespace Zennetia.SyraLor.Navigation.Announcements
 
         internal override Instruction CreateInstruction()
         {
-            var inst = new XmlInstruction(new LazyStringFactory(GetAnnouncement));
-            return inst;
+            return new XmlInstruction(new LazyStringFactory(GetAnnouncement));
         }
 
         /// <summary>
