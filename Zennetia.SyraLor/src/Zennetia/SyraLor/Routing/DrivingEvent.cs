@@ -194,7 +194,7 @@ namespace Zennetia.SyraLor.Routing
                     trailing = 0;
                     tmp = this.LastLink;
                     // Adds LastLink and up to four following links, five in all.
-                    while (tmp != null && trailing < 5)
+                    while (tmp != null && trailing < NumTrailingLinks)
                     {
                         resLinks.Add(new RouteSectionLink(tmp.LinkId, tmp.m_From.LocationIndex));
                         tmp = tmp.Next;
