@@ -271,14 +271,14 @@ namespace Zennetia.SyraLor.Clustering
 
             foreach (Direction hDir in Enum.GetValues(typeof(Direction)))
             {
-                Direction opposite1 = DirectionHelper.GetIntermidateDirection(hDir);
-                Direction opposite2 = DirectionHelper.GetOppositeDirection(hDir);
+                Direction intermediate = DirectionHelper.GetIntermidateDirection(hDir);
+                Direction opposite = DirectionHelper.GetOppositeDirection(hDir);
 
                 // The second loop pairs the cell with a single neighbour, only when it lies on
                 // that one edge and on neither the intermediate nor the opposite edge.
                 if (cell.IsOnEdge(hDir)
-                    && !cell.IsOnEdge(opposite1)
-                    && !cell.IsOnEdge(opposite2))
+                    && !cell.IsOnEdge(intermediate)
+                    && !cell.IsOnEdge(opposite))
                 {
                     CellRange testRow = CellRange.CreateTesterRow;
                     Point p1 = DirectionHelper.Plus(pt, hDir);
