@@ -10,12 +10,12 @@ namespace Zennetia.SyraLor.Indexes
     /// </summary>
     public class RTree
     {
-        internal NativeStringResolver.RTreeEngine Engine;
+        internal RTreeImplementation.RTreeEngine Engine;
         internal int Revision;
 
         public RTree()
         {
-            Engine = new NativeStringResolver.RTreeEngine(this);
+            Engine = new RTreeImplementation.RTreeEngine(this);
         }
 
         public RTree(IEnumerable<IRTreeItem> values) : this()

@@ -3,7 +3,7 @@ using System.IO;
 
 namespace Zennetia.SyraLor.Indexes
 {
-    internal static class NativeStringResolver
+    internal static class RTreeImplementation
     {
         /// <summary>
         /// The in-memory R-tree behind <see cref="RTree"/>: nodes hold up to MaxEntries children
