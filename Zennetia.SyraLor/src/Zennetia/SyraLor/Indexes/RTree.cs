@@ -69,19 +69,19 @@ namespace Zennetia.SyraLor.Indexes
         public void Query(RTreeRect rect, RTreeResult result)
         {
             // The abort flag is always set to false, so every match is delivered.
-            QueryAbortable(rect, delegate(IRTreeItem item, out bool unused)
+            QueryAbortable(rect, delegate(IRTreeItem item, out bool abort)
                 {
                     result(item);
-                    unused = false;
+                    abort = false;
                 });
         }
 
         public void Query(RTreeResult result)
         {
-            QueryAbortable(delegate(IRTreeItem item, out bool unused)
+            QueryAbortable(delegate(IRTreeItem item, out bool abort)
             {
                 result(item);
-                unused = false;
+                abort = false;
             });
         }
 
