@@ -7,7 +7,7 @@ namespace Zennetia.SyraLor
     {
         public LatLon Location;
         private double heading;
-        private double speedMiles;
+        private double speedNauticalMiles;
 
         public Vector(LatLon location)
         {
@@ -24,12 +24,12 @@ namespace Zennetia.SyraLor
         public double GetSpeed(DistanceUnit units)
         {
             // Speed is stored in nautical miles and converted on every read and write.
-            return MathUtil.ConvertUnits(speedMiles, DistanceUnit.NAUTICAL_MILES, units);
+            return MathUtil.ConvertUnits(speedNauticalMiles, DistanceUnit.NAUTICAL_MILES, units);
         }
 
         public void SetSpeed(double speed, DistanceUnit units)
         {
-            speedMiles = MathUtil.ConvertUnits(speed, units, DistanceUnit.NAUTICAL_MILES);
+            speedNauticalMiles = MathUtil.ConvertUnits(speed, units, DistanceUnit.NAUTICAL_MILES);
         }
 
         public bool HasHeading
