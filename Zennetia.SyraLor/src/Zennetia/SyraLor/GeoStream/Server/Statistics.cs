@@ -157,14 +157,14 @@ namespace Zennetia.SyraLor.GeoStream.Server
         {
             get
             {
-                const int maxConnectionStringLength = 100;
+                const int maxIdLength = 100;
                 string id = StringUtil.ToAlphanumericLower(AppDomain.CurrentDomain.BaseDirectory);
                 
                 // Keeps the tail of the path. An id longer than 100 characters becomes ".."
                 // followed by its last 98 characters, so the result is 100 characters long.
-                if (id.Length > maxConnectionStringLength)
+                if (id.Length > maxIdLength)
                 {
-                    id = ".." + id.Substring(id.Length - maxConnectionStringLength + 2);
+                    id = ".." + id.Substring(id.Length - maxIdLength + 2);
                 }
 
                 // The tag always starts with "-".
