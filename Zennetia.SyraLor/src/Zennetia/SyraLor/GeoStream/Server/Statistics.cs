@@ -726,12 +726,12 @@ namespace Zennetia.SyraLor.GeoStream.Server
             int expectedMinimumSaveCount = (int)(intervalSize / DumpInterval.TotalMinutes);
             // A block counts as complete if it saw at least 95% of the expected dumps. For 5
             // minutes that is (int)(0.95 * 10) = 9, and for 120 minutes it is 228.
-            int missingInterval = (int)(MinSuccessRateTolerance * expectedMinimumSaveCount);
+            int minimumEntryCount = (int)(MinSuccessRateTolerance * expectedMinimumSaveCount);
 
             // Go through all but the last stat, and make sure they're valid.
             for (int i = 0; i < stats.Count - 1; ++i)
             {
-                if (stats[i].EntryCount < missingInterval)
+                if (stats[i].EntryCount < minimumEntryCount)
                 {
                     if (!currentlyInvalid)
                     {
@@ -751,16 +751,16 @@ namespace Zennetia.SyraLor.GeoStream.Server
             // (9 * 2.5) / 5 = 4 entries, truncated from 4.5. A block whose start is after end gets
             // 0 minutes and so never counts as missing.
             double minutes = Math.Max(0, (end - stats[stats.Count - 1].Time).TotalMinutes);
-            int expectedLastEntries = (int)((missingInterval * minutes) / intervalSize);
-            bool isLastEntry = stats[stats.Count - 1].EntryCount < expectedLastEntries;
+            int expectedLastEntries = (int)((minimumEntryCount * minutes) / intervalSize);
+            bool lastEntryIncomplete = stats[stats.Count - 1].EntryCount < expectedLastEntries;
 
-            if (currentlyInvalid || isLastEntry)
+            if (currentlyInvalid || lastEntryIncomplete)
             {
                 // Closes any open run. The run ends at the last block if that block is short.
                 // Otherwise it ends at the block before it, because the last block was excluded
                 // from the loop above. A short last block after valid blocks becomes a run of
                 // length one.
-                missing.Add(new Pair<int, int>(currentlyInvalid ? pairStart : stats.Count - 1, isLastEntry ? stats.Count - 1 : stats.Count - 2));
+                missing.Add(new Pair<int, int>(currentlyInvalid ? pairStart : stats.Count - 1, lastEntryIncomplete ? stats.Count - 1 : stats.Count - 2));
             }
 
             return missing;
