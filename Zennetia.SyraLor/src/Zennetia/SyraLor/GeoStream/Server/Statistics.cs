@@ -893,7 +893,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             DateTime time;
             StatBlock[] snapshot;
             int current;
-            int temp;
+            int lastIndex;
 
             lock (statLock)
             {
@@ -907,19 +907,19 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 stats = new StatBlock[MinutesPerDay / IntervalSizeMinutes];
 
 
-                // Remembers the slot from the previous dump as temp. Sources write everything from
-                // temp up to current.
+                // Remembers the slot from the previous dump as lastIndex. Sources write everything from
+                // lastIndex up to current.
                 current = ToStatIndex(time);
-                temp = currentStatIndex;
+                lastIndex = currentStatIndex;
                 currentStatIndex = current;
 
             }
 
             // Raised only when the time moved into a new slot since the last dump. It passes the
             // snapshot of the block that just finished.
-            if (current != temp)
+            if (current != lastIndex)
             {
-                BlockRotated(snapshot[temp]);
+                BlockRotated(snapshot[lastIndex]);
             }
             
             // Each source is written independently. A failure is logged and does not stop the
@@ -928,7 +928,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             {
                 try
                 {
-                    source.WriteStatsAction(snapshot, current, temp, time);
+                    source.WriteStatsAction(snapshot, current, lastIndex, time);
                 }
                 catch(Exception ex)
                 {
