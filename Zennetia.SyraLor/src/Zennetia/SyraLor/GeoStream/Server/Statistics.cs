@@ -1053,11 +1053,11 @@ namespace Zennetia.SyraLor.GeoStream.Server
         {
             // The plugin, if any, is added before the file store, so it comes first in sources and
             // is read first.
-            GetStatInterface(statsType);
+            LoadStatsStorePlugin(statsType);
             AddFileStatsStore(directory, statsType);
         }
 
-        void GetStatInterface(string statsType)
+        void LoadStatsStorePlugin(string statsType)
         {
             string key = ConfigurationManager.AppSettings[statsPluginKey];
 
@@ -1084,10 +1084,10 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         void UpdateFromPlugin(IStatsStore store)
         {
-            GetStatInterface(store);
+            AddPluginStatsStore(store);
         }
 
-        void GetStatInterface(IStatsStore store)
+        void AddPluginStatsStore(IStatsStore store)
         {
             sources.Add(new StatsActions
                 {
