@@ -120,9 +120,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
             int queueTimeWorkIntensive = GetMaxQueueTime(WorkerPoolType.WorkIntensive, DefaultMaxQueueTime);
             int queueTimeWaitIntensive = GetMaxQueueTime(WorkerPoolType.WaitIntensive, DefaultMaxQueueTime);
 
-            int queueBgtimeWorkIntensive = GetMaxBackgroundQueueTimetSize(WorkerPoolType.WorkIntensive,
+            int queueBackgroundWorkIntensive = GetMaxBackgroundQueueSize(WorkerPoolType.WorkIntensive,
                                                                           DefaultMaxBackgroundQueueSize);
-            int queueBgtimeWaitIntensive = GetMaxBackgroundQueueTimetSize(WorkerPoolType.WaitIntensive,
+            int queueBackgroundWaitIntensive = GetMaxBackgroundQueueSize(WorkerPoolType.WaitIntensive,
                                                                           DefaultMaxBackgroundQueueSize);
 
             int queueSeedingWorkIntensive = GetMaxSeedingQueueSize(WorkerPoolType.WorkIntensive,
@@ -132,8 +132,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
             int maxActiveTasksToSeedWorkIntensive = GetMaxActiveTasksToSeed(WorkerPoolType.WorkIntensive, DefaultMaxActiveTasksToSeed);
             int maxActiveTasksToSeedWaitIntensive = GetMaxActiveTasksToSeed(WorkerPoolType.WaitIntensive, DefaultMaxActiveTasksToSeed);
 
-            SetupWorkerPool(WorkerPoolType.WorkIntensive, maxActiveWorkIntensive, queueWorkIntensive, queueTimeWorkIntensive, queueBgtimeWorkIntensive, queueSeedingWorkIntensive, maxActiveTasksToSeedWorkIntensive);
-            SetupWorkerPool(WorkerPoolType.WaitIntensive, maxActiveWaitIntensive, queueWaitIntensive, queueTimeWaitIntensive, queueBgtimeWaitIntensive, queueSeedingWaitIntensive, maxActiveTasksToSeedWaitIntensive);
+            SetupWorkerPool(WorkerPoolType.WorkIntensive, maxActiveWorkIntensive, queueWorkIntensive, queueTimeWorkIntensive, queueBackgroundWorkIntensive, queueSeedingWorkIntensive, maxActiveTasksToSeedWorkIntensive);
+            SetupWorkerPool(WorkerPoolType.WaitIntensive, maxActiveWaitIntensive, queueWaitIntensive, queueTimeWaitIntensive, queueBackgroundWaitIntensive, queueSeedingWaitIntensive, maxActiveTasksToSeedWaitIntensive);
         }
 
         private WorkerPool(string name, int maxActiveTasks, int maxQueueSize, int maxQueueTime,
@@ -200,7 +200,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             return GetValueOrDefault(GeoStreamSettings.WorkerPoolActiveTasksById, type, defaultValue);
         }
 
-        private static int GetMaxBackgroundQueueTimetSize(WorkerPoolType type, int defaultValue)
+        private static int GetMaxBackgroundQueueSize(WorkerPoolType type, int defaultValue)
         {
             return GetValueOrDefault(GeoStreamSettings.WorkerPoolMaxBackgroundQueueTasksById, type, defaultValue);
         }
