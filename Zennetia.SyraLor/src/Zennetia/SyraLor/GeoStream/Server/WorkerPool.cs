@@ -885,15 +885,15 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         internal TimeSpan GetNormalQueueWaitTime()
         {
-            return CalculateTotalWaitTimeForTasks(QueuedNormalTasks);
+            return CalculateLongestWaitTime(QueuedNormalTasks);
         }
 
         internal TimeSpan GetBackgroundQueueWaitTime()
         {
-            return CalculateTotalWaitTimeForTasks(QueuedBackgroundTasks);
+            return CalculateLongestWaitTime(QueuedBackgroundTasks);
         }
 
-        private TimeSpan CalculateTotalWaitTimeForTasks(TaskQueue<IWorkerPoolTask> queue)
+        private TimeSpan CalculateLongestWaitTime(TaskQueue<IWorkerPoolTask> queue)
         {
             lock (PoolLock)
             {
