@@ -794,34 +794,34 @@ namespace Zennetia.SyraLor.GeoStream.Server
         /// <summary>
         /// Determines whether the MaxActiveTasksToSeed setting and current active task count allow starting seeding request.
         /// </summary>
-        /// <param name="fleetSeedingTaskPoolCount">Fleet seeding task count.</param>
+        /// <param name="activeTaskCountInAllPools">Active task count over all pools.</param>
         /// <returns>True if we can seed, false if we shouldn't seed.</returns>
-        private bool CanProcessMore(int fleetSeedingTaskPoolCount)
+        private bool CanProcessMore(int activeTaskCountInAllPools)
         {
-            return (fleetSeedingTaskPoolCount < MaxActiveTasksToSeed) && (ActiveTasks.Count < MaxActiveTasks);
+            return (activeTaskCountInAllPools < MaxActiveTasksToSeed) && (ActiveTasks.Count < MaxActiveTasks);
         }
 
         /// <summary>
         /// Adds up the active tasks of every pool, seeding or not, so MaxActiveTasksToSeed limits
         /// seeding by total load across all pools.
         /// </summary>
-        private static int GetStillActiveSeedingTaskCount()
+        private static int GetActiveTaskCountInAllPools()
         {
-            var fleetSeedingTaskPoolCount = 0;
+            var activeTaskCountInAllPools = 0;
 
             ArrayUtils.ForEach(PoolsByType.Values,
-                workerPool => { fleetSeedingTaskPoolCount += workerPool.ActiveTaskCount; });
+                workerPool => { activeTaskCountInAllPools += workerPool.ActiveTaskCount; });
 
-            return fleetSeedingTaskPoolCount;
+            return activeTaskCountInAllPools;
         }
 
         private static void SeedQueue()
         {
-            var fleetSeedingTaskPoolCount = GetStillActiveSeedingTaskCount();
+            var activeTaskCountInAllPools = GetActiveTaskCountInAllPools();
 
             // Any stops at the first pool that starts a seeding task, so at most one seeding task
             // starts per call.
-            ArrayUtils.Any(PoolsByType.Values, workerPool => workerPool.TrySeed(fleetSeedingTaskPoolCount));
+            ArrayUtils.Any(PoolsByType.Values, workerPool => workerPool.TrySeed(activeTaskCountInAllPools));
         }
 
         /// <summary>
@@ -829,9 +829,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
         /// PoolLock only when called through HandleTaskCompletion on this same pool; TaskListLock
         /// is not held.
         /// </summary>
-        private bool TrySeed(int fleetSeedingTaskPoolCount)
+        private bool TrySeed(int activeTaskCountInAllPools)
         {
-            if (SeedingQueueTasks.Count > 0 && CanProcessMore(fleetSeedingTaskPoolCount))
+            if (SeedingQueueTasks.Count > 0 && CanProcessMore(activeTaskCountInAllPools))
             {
                 IWorkerPoolTask nextTask = SeedingQueueTasks.Dequeue();
                 QueuedSeedingTasks.Remove(nextTask.RequestKey);
@@ -1118,7 +1118,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         private bool CanStillQueueAndCanProcessMoreSeedingTasks()
         {
-            return ActiveTasks.Count < MaxActiveTasks && CanProcessMore(GetStillActiveSeedingTaskCount());
+            return ActiveTasks.Count < MaxActiveTasks && CanProcessMore(GetActiveTaskCountInAllPools());
         }
 
         /// <summary>
