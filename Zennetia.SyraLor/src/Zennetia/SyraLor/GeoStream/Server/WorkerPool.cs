@@ -163,7 +163,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             timeToStartNewTask = GetTaskBasedTimeStat(GetMaxEstimatedWaitTime);
             rejectionsPerMinute = SetupStatVariable(TakeRejectionsPerMinute);
             rejectionRate = SetupRateStatVariable(TakeRejectionCountForRate, TakeRequestCountForRate);
-            activeUtilization = SetupStatVariable(OverallTaskQueueUtilization);
+            activeUtilization = SetupStatVariable(SampleActiveUtilization);
             queueUtilization = SetupStatVariable(GetQueueUtilization);
             availableActiveSlots = GetPoolBasedTimeStat(GetAvailableActiveSlots);
             availableQueueSlots = GetPoolBasedTimeStat(GetAvailableQueueSlots);
@@ -1102,7 +1102,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             taskList.Insert(index, taskWithDuration);
         }
 
-        private double OverallTaskQueueUtilization()
+        private double SampleActiveUtilization()
         {
             var percentageTaken = GetActiveUtilization();
 
