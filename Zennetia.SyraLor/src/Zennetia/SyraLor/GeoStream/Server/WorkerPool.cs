@@ -545,12 +545,12 @@ namespace Zennetia.SyraLor.GeoStream.Server
             // Counted before the task is admitted, so refused tasks count toward the rejection
             // rate denominator. Seeding adds skip this counter.
             RequestCount++;
-            Add(task, position, queueKind, CanStillQueue);
+            Add(task, position, queueKind, CanStartTask);
         }
 
         private void AddToSeedingQueue(IWorkerPoolTask task)
         {
-            Add(task, EnqueuePosition.Append, QueueKind.Seeding, CanStillQueueAndCanProcessMoreSeedingTasks);
+            Add(task, EnqueuePosition.Append, QueueKind.Seeding, CanStartSeedingTask);
         }
 
         /// <summary>
@@ -1111,12 +1111,12 @@ namespace Zennetia.SyraLor.GeoStream.Server
             return percentageTaken;
         }
 
-        private bool CanStillQueue()
+        private bool CanStartTask()
         {
             return ActiveTasks.Count < MaxActiveTasks;
         }
 
-        private bool CanStillQueueAndCanProcessMoreSeedingTasks()
+        private bool CanStartSeedingTask()
         {
             return ActiveTasks.Count < MaxActiveTasks && CanProcessMore(GetActiveTaskCountInAllPools());
         }
