@@ -511,22 +511,22 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
         internal IWorkerPoolTask[] GetActiveTasks()
         {
-            IWorkerPoolTask[] intenseWorksQueue;
+            IWorkerPoolTask[] activeTasksArray;
             lock (PoolLock)
             {
-                intenseWorksQueue = ActiveTasks.ToArray();
+                activeTasksArray = ActiveTasks.ToArray();
             }
-            return intenseWorksQueue;
+            return activeTasksArray;
         }
 
         internal IWorkerPoolTask[] GetSeedingQueuedTasks()
         {
-            IWorkerPoolTask[] intenseWorksQueue;
+            IWorkerPoolTask[] queuedTasksArray;
             lock (PoolLock)
             {
-                intenseWorksQueue = SeedingQueueTasks.GetArrayOfValues();
+                queuedTasksArray = SeedingQueueTasks.GetArrayOfValues();
             }
-            return intenseWorksQueue;
+            return queuedTasksArray;
         }
 
         internal int ActiveTaskCount
