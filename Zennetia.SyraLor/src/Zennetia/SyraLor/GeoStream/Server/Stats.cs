@@ -292,13 +292,13 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 		private void ParseGraphToggleable()
 		{
-			m_showGraph = Request[m_graphSelector] == null ||
+			m_hideGraphList = Request[m_graphSelector] == null ||
 						  Request[m_graphSelector].ToLowerInvariant() == "hidden";
 		}
 
 		private void ParseTagToggleable()
 		{
-			m_showTag = Request[m_tagSelector] != null &&
+			m_hideTagList = Request[m_tagSelector] != null &&
 						Request[m_tagSelector].ToLowerInvariant() == "hidden";
 		}
 
@@ -500,7 +500,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 		private void AppendGraphTagLists(StringBuilder body)
 		{
-			AppendListHeader(body, "Tags", m_tagSelector, m_showTag);
+			AppendListHeader(body, "Tags", m_tagSelector, m_hideTagList);
 			AppendTagButton(body);
 			AppendTagList(body, "Primary", Statistics.AllPrimaryTags, tag => FormatPrimaryTagForFilterList(tag));
 			AppendTagList(body, "Secondary", Statistics.AllSecondaryTags, tag => FormatSecondaryTagForFilterList(tag));
@@ -510,7 +510,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 		private void AppendGraphList(StringBuilder body)
 		{
-			AppendListHeader(body, "Graphs", m_graphSelector, m_showGraph);
+			AppendListHeader(body, "Graphs", m_graphSelector, m_hideGraphList);
 			AppendGraphSelectors(body);
 			AppendFooterForList(body);
 		}
@@ -518,16 +518,16 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		private void AppendListHeader(StringBuilder body,
 			string listName,
 			string paramName,
-			bool isVisible)
+			bool isHidden)
 		{
-			body.AppendFormat(@"<input type=""hidden"" name=""{0}"" value=""{1}""/>", paramName, isVisible ? "hidden" : "visible");
+			body.AppendFormat(@"<input type=""hidden"" name=""{0}"" value=""{1}""/>", paramName, isHidden ? "hidden" : "visible");
 			body.AppendFormat($@"<div class=""sectionSelector""><span id=""show{listName}"">");
-			body.AppendFormat($@"&#{(isVisible ? m_lightBulb : m_lightBulbOff)};");
+			body.AppendFormat($@"&#{(isHidden ? m_lightBulb : m_lightBulbOff)};");
 			body.Append(@" <a href=""#"">");
-			var toggle = isVisible ? $"Show {listName} Selector" : $"Hide {listName} Selector";
+			var toggle = isHidden ? $"Show {listName} Selector" : $"Hide {listName} Selector";
 			body.AppendFormat(toggle);
 			body.AppendFormat($@"</a></span><br /><div id=""{listName}List"" ");
-			body.AppendFormat(isVisible ? @"style = ""display: none;"">" : @">");
+			body.AppendFormat(isHidden ? @"style = ""display: none;"">" : @">");
 		}
 
 		private void AppendFooterForList(StringBuilder body)
@@ -774,9 +774,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 		private bool m_isAlternativeOutput;
 
-		private Boolean m_showGraph;
+		private Boolean m_hideGraphList;
 
-		private Boolean m_showTag;
+		private Boolean m_hideTagList;
 
 		private string m_serverToLookup;
 
