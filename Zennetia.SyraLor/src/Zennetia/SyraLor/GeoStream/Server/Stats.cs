@@ -30,8 +30,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 		private const string m_errorsSectionName = "Errors";
 		private const string m_warningsSectionName = "Warnings";
-		private const string m_lightBulb = "9658";
-		private const string m_lightBulbOff = "9660";
+		private const string m_collapsedMarker = "9658";
+		private const string m_expandedMarker = "9660";
 
 		private const string m_dateFormatDisplay = "MM/DD/YYYY";
 		private const string m_dateFormatRegex = @"(0?[1-9]|1[0-2])\/(0?[1-9]|[12]\d|3[01])\/\d{4}";
@@ -522,7 +522,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		{
 			body.AppendFormat(@"<input type=""hidden"" name=""{0}"" value=""{1}""/>", paramName, isHidden ? "hidden" : "visible");
 			body.AppendFormat($@"<div class=""sectionSelector""><span id=""show{listName}"">");
-			body.AppendFormat($@"&#{(isHidden ? m_lightBulb : m_lightBulbOff)};");
+			body.AppendFormat($@"&#{(isHidden ? m_collapsedMarker : m_expandedMarker)};");
 			body.Append(@" <a href=""#"">");
 			var toggle = isHidden ? $"Show {listName} Selector" : $"Hide {listName} Selector";
 			body.AppendFormat(toggle);
