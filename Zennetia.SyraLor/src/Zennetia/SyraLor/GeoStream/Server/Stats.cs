@@ -589,20 +589,20 @@ namespace Zennetia.SyraLor.GeoStream.Server
 			body.Append("</tr></table>");
 		}
 
-		private string FormatPrimaryTagForFilterList(PrimaryTag primaryTag1)
+		private string FormatPrimaryTagForFilterList(PrimaryTag primaryTag)
 		{
-			var isTagChecked = m_filterPrimaryTags.Contains(primaryTag1);
+			var isTagChecked = m_filterPrimaryTags.Contains(primaryTag);
 			var checkPrimaryTag = isTagChecked ? " checked" : string.Empty;
 			return string.Format(
 				@"<td><label><input type=""checkbox"" name=""{0}"" id=""{2}"" class= ""primaryTag""{1}/>{0}</label></td>",
-				primaryTag1.DisplayText, checkPrimaryTag, primaryTag1.Id);
+				primaryTag.DisplayText, checkPrimaryTag, primaryTag.Id);
 		}
 
-		private string FormatSecondaryTagForFilterList(SecondaryTag secondaryTag1)
+		private string FormatSecondaryTagForFilterList(SecondaryTag secondaryTag)
 		{
-			var isTagChecked = m_filterSecondaryTags.Contains(secondaryTag1);
+			var isTagChecked = m_filterSecondaryTags.Contains(secondaryTag);
 
-			var isSecondaryInPrimaryTags = m_displayedSecondaryTags.Contains(secondaryTag1);
+			var isSecondaryInPrimaryTags = m_displayedSecondaryTags.Contains(secondaryTag);
 
 			var checkSecondaryTag = isTagChecked ? " checked" : String.Empty;
 			var colourSecondaryTag = isSecondaryInPrimaryTags
@@ -612,9 +612,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				? string.Empty
 				: @" disabled";
 			var primaryTags = String.Empty;
-			if (Statistics.SecondaryToPrimaryTags.ContainsKey(secondaryTag1))
+			if (Statistics.SecondaryToPrimaryTags.ContainsKey(secondaryTag))
 			{
-				foreach (var primaryTag in Statistics.SecondaryToPrimaryTags[secondaryTag1])
+				foreach (var primaryTag in Statistics.SecondaryToPrimaryTags[secondaryTag])
 				{
 					primaryTags += primaryTag.Id + @" ";
 				}
@@ -622,8 +622,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
 			primaryTags = primaryTags.TrimEnd(' ');
 			return string.Format(
 			   @"<td><div><input type=""checkbox"" name=""{0}"" id=""{1}"" class=""secondaryTag"" data-primaryTags=""{2}""{3}{5}/><label for=""{1}"" {4}>{0}</label></div></td>",
-			   secondaryTag1.DisplayText,
-			   secondaryTag1.Id,
+			   secondaryTag.DisplayText,
+			   secondaryTag.Id,
 			   primaryTags,
 			   checkSecondaryTag,
 			   colourSecondaryTag,
