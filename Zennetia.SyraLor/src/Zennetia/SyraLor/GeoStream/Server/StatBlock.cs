@@ -150,7 +150,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 obj.Add(current.Key, current.Value);
             }
             // Written after the stats, so a stat named "_count" would make Add throw.
-            obj.Add("_count", EntryCount);
+            obj.Add(CountKey, EntryCount);
             return new JSONObject(obj);
         }
 
@@ -160,9 +160,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
             // or overwrites a stat, and existing stats absent from the source are kept.
             foreach (string current in source.Keys)
             {
-                if (current == "_count")
+                if (current == CountKey)
                 {
-                    EntryCount = source.Get("_count", 1);
+                    EntryCount = source.Get(CountKey, 1);
                 }
                 else if (current != "__n")
                 {
