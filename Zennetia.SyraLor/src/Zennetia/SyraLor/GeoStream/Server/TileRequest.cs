@@ -25,7 +25,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         readonly int _relTileX;
         readonly int _relTileY;
         readonly BasemapLayer _layer;
-        bool _isFromDefaultRepo, _isDirty, _tileGenerationAttempted, _failed, _hadFallbacks;
+        bool _isFromMemoryCache, _isDirty, _tileGenerationAttempted, _failed, _hadFallbacks;
         protected bool _wasTileInCache;
         SuperTile _superTile;
         public bool IsFallback;
@@ -159,8 +159,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
             {
                 // A SuperTile already in memory under RequestKey is sliced directly and skips both
                 // the tile cache and generation.
-                _isFromDefaultRepo = TryGetSuperTileFromMemoryCache(out tile);
-                if (!_isFromDefaultRepo)
+                _isFromMemoryCache = TryGetSuperTileFromMemoryCache(out tile);
+                if (!_isFromMemoryCache)
                 {
                     // Traffic tiles and requests that ignore the cache always bypass the tile
                     // cache and are regenerated.
@@ -466,7 +466,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                         return;
                     }
 
-                    if (_isFromDefaultRepo)
+                    if (_isFromMemoryCache)
                     {
                         if (_isDirty)
                         {
