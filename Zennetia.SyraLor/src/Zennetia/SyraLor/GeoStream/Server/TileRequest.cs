@@ -171,7 +171,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                     }
                     else
                     {
-                        EnsureMethodSucceedsOrDiscardSuperTileOnOOME(() => GetSuperTileTilesImage(),
+                        EnsureMethodSucceedsOrDiscardSuperTileOnOOME(() => LoadSuperTile(),
                                                             "Ran out of memory while trying to generate SuperTile");
                         // When GetSuperTile returns null, a blank tile of the requested kind is
                         // served instead.
@@ -559,7 +559,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             }
         }
 
-        void GetSuperTileTilesImage()
+        void LoadSuperTile()
         {
             _superTile = GetSuperTile();
         }
