@@ -76,7 +76,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
             m_layersConfigSource.TryReload();
         }
 
-        private static readonly object TileTimerLockObject = new object();
+        private static readonly object TileCacheLock = new object();
         private static ITileCache<ITileImage> m_localTileCache;
         internal static ISuperTileCache superTileCache = new SuperTileCache();
         private static readonly ConfigFileSource m_layersConfigSource = new ConfigFileSource();
@@ -87,14 +87,14 @@ namespace Zennetia.SyraLor.GeoStream.Server
             {
                 // Get and set share one lock because the plugin retry timer can replace the cache
                 // on a timer thread while requests are reading it.
-                lock (TileTimerLockObject)
+                lock (TileCacheLock)
                 {
                     return m_localTileCache;
                 }
             }
             set
             {
-                lock (TileTimerLockObject)
+                lock (TileCacheLock)
                 {
                     m_localTileCache = value;
                 }
