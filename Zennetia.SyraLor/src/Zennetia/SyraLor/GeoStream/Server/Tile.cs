@@ -257,14 +257,14 @@ namespace Zennetia.SyraLor.GeoStream.Server
             pluginRetryTimer.Dispose();
         }
 
-        private static void TryInitializeTileCachePlugin(string tileCachePluginKey, Action LoadCachePlugin,
-            Action<Exception> IncrementAndRetryLater, Action<Exception> AbortLoadingCachePlugin)
+        private static void TryInitializeTileCachePlugin(string tileCachePluginKey, Action onLoaded,
+            Action<Exception> onRetryableError, Action<Exception> onFatalError)
         {
             try
             {
                 LoadTileCachePlugin($"{GeoStreamSettings.BinDirectory}/{tileCachePluginKey}.dll");
                 GeoStreamSettings.GeoStreamLog.Info("Tile cache plugin initialized successfully.");
-                LoadCachePlugin();
+                onLoaded();
             }
             catch (Exception ex)
             {
@@ -276,11 +276,11 @@ namespace Zennetia.SyraLor.GeoStream.Server
                     (retry ? $"Retrying." : $"A fatal error occurred. Aborting tile cache plugin load."));
                 if (retry)
                 {
-                    IncrementAndRetryLater(ex);
+                    onRetryableError(ex);
                 }
                 else
                 {
-                    AbortLoadingCachePlugin(ex);
+                    onFatalError(ex);
                 }
             }
         }
