@@ -531,9 +531,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 {
                     // Every loaded assembly is searched with a case-insensitive type lookup, and
                     // the first match wins.
-                    var types = AppDomain.CurrentDomain.GetAssemblies();
+                    var assemblies = AppDomain.CurrentDomain.GetAssemblies();
                     Type rendererType = null;
-                    foreach (var asm in types)
+                    foreach (var asm in assemblies)
                     {
                         // GetType with throwOnError false returns null instead of throwing, so a
                         // missing type falls through to the check below.
