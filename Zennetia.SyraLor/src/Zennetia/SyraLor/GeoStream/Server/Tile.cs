@@ -1013,7 +1013,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 var satelliteOverlay = CreateAerialOnlyOrfallbackName(tileParams, satelliteName, satellite);
                 externalLayerTile = true;
                 basemapOverlay = true;
-                layerName = SetLayerNameForSatDraw(layerName, satelliteOverlay);
+                layerName = AddSatelliteLayerName(layerName, satelliteOverlay);
             }
             else
             {
@@ -1079,7 +1079,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         }
 
 
-        private static string SetLayerNameForSatDraw(string layerName, string satelliteName)
+        private static string AddSatelliteLayerName(string layerName, string satelliteName)
         {
             string names;
             if (string.IsNullOrEmpty(layerName))
