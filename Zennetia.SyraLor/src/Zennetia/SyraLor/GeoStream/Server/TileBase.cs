@@ -187,11 +187,11 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 		protected TileParams GetTileParams()
 		{
-			var traceId = GetRequestKey("t");
-			if (string.IsNullOrEmpty(traceId)) {
+			var tileParamsText = GetRequestKey("t");
+			if (string.IsNullOrEmpty(tileParamsText)) {
 				throw new ArgumentException("Tile params argument, t, cannot be null or empty");
 			}
-			return new TileParams(traceId, GetRequestKey("auxlayer"), GetRequestKey("ignorecache"));
+			return new TileParams(tileParamsText, GetRequestKey("auxlayer"), GetRequestKey("ignorecache"));
 		}
 
 		private string[] ParseDatasetsStringToArray()
