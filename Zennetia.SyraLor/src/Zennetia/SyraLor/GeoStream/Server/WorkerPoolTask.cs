@@ -160,7 +160,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 WorkerPool.CurrentTask = null;
                 WorkerPool.RemoveTask(this);
                 // Failed runs also add to the per-type average, measured from the last pool entry.
-                CalculateAverageRuninterval(DateTime.UtcNow - PoolTime);
+                RecordRunDuration(DateTime.UtcNow - PoolTime);
             }
         }
 
@@ -332,7 +332,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         /// The average time after task pickup from the workerpool to the time
         /// of completion of all processing.
         /// </summary>
-        private void CalculateAverageRuninterval(TimeSpan findPeriod)
+        private void RecordRunDuration(TimeSpan runDuration)
         {
             string key = CalcKey;
             lock (_estimatedTimeSync)
@@ -343,7 +343,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                     _estimatedTimeSum[key] = TimeSpan.Zero;
                     _estimatedTimeCount[key] = 0;
                 }
-                _estimatedTimeSum[key] += findPeriod;
+                _estimatedTimeSum[key] += runDuration;
                 _estimatedTimeCount[key]++;
             }
         }
