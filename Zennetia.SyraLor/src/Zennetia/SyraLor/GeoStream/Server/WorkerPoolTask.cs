@@ -329,8 +329,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
         }
 
         /// <summary>
-        /// The average time after task pickup from the workerpool to the time
-        /// of completion of all processing.
+        /// Adds one run, from task pickup from the workerpool to the time of completion of all
+        /// processing, to the figures the average run time is taken from.
         /// </summary>
         private void RecordRunDuration(TimeSpan runDuration)
         {
