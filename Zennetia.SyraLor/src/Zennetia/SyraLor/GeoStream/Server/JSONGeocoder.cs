@@ -121,7 +121,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         /// </summary>
         private GeocodeAddress[] ExecuteGeoCode(GeoCodeArgs args, GeocodingCancellation cancellation)
         {
-            var method = new GeoCodeRequestState
+            var state = new GeoCodeRequestState
             {
                 Args = args,
             };
@@ -136,16 +136,16 @@ namespace Zennetia.SyraLor.GeoStream.Server
 			
 			// The token is taken from the per-call cancellation context so the auto-cancel time
 			// limit and client cancels reach the geocoder.
-			method.CancelState = cancellation.CreateToken();
+			state.CancelState = cancellation.CreateToken();
             
 			// Seeded so that LogCompletion and the caller see an empty array rather than null if
 			// the geocode does not assign one.
-			method.Results = new GeocodeAddress[0];
+			state.Results = new GeocodeAddress[0];
 			
             // Runs the geocode and then hands the elapsed time to LogCompletion.
-            Timing.Measure(method.RunGeoCode, method.LogCompletion);
+            Timing.Measure(state.RunGeoCode, state.LogCompletion);
             
-            return method.Results;
+            return state.Results;
         }
         
 		[MaximumExpectedProcessingTime(MaximumExpectedProcessingTimeMilliseconds)]
