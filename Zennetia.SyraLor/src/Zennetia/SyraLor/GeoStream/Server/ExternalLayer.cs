@@ -87,7 +87,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
          UnresponsiveErrorThreshold = UnresponsiveErrorThresholdDefault;
          UnresponsiveErrorProportionThreshold = 0.3;
          UnresponsiveErrorSampleSize = UnresponsiveErrorSampleSizeDefault;
-         // Setting this to 0 makes CurrentTimeoutSecs derive the reduced timeout from
+         // Setting this to 0 makes ReducedTimeoutSecs derive the reduced timeout from
          // RequestTimeoutSeconds.
          UnresponsiveRequestTimeoutSeconds = 0; // 0 signifies "default behaviour"
          TilePortionAllowedErrorStrings = string.Empty;
@@ -543,7 +543,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
          get
          {
             if (m_ReducedTimeoutForUnresponsiveness)
-               return TimeSpan.FromSeconds(CurrentTimeoutSecs);
+               return TimeSpan.FromSeconds(ReducedTimeoutSecs);
 
             return TimeSpan.FromSeconds(RequestTimeoutSeconds);
          }
@@ -555,16 +555,16 @@ namespace Zennetia.SyraLor.GeoStream.Server
       /// UnresponsiveRequestTimeoutSeconds above 0 replaces this calculation. A value of 0 means
       /// the calculation is used.
       /// </summary>
-      private int CurrentTimeoutSecs
+      private int ReducedTimeoutSecs
       {
          get
          {
             if (UnresponsiveRequestTimeoutSeconds > 0)
                return UnresponsiveRequestTimeoutSeconds;
 
-            var maxTimeout = Math.Min(UnresponsiveReqTimeoutSecsDefault, RequestTimeoutSeconds);
+            var minimumTimeout = Math.Min(UnresponsiveReqTimeoutSecsDefault, RequestTimeoutSeconds);
 
-            return Math.Max(RequestTimeoutSeconds / 3, maxTimeout);
+            return Math.Max(RequestTimeoutSeconds / 3, minimumTimeout);
          }
       }
 
