@@ -980,9 +980,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
          private void RemoveOldest()
          {
-            bool popped = m_History.Dequeue();
+            bool wasSuccess = m_History.Dequeue();
 
-            if (popped)
+            if (wasSuccess)
             {
                m_SuccessCount--;
             }
