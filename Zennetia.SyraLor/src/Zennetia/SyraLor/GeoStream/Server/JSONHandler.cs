@@ -217,10 +217,10 @@ namespace Zennetia.SyraLor.GeoStream.Server
             // Calls to synchronous methods are made one after the other.
             if (CanWarmUp(args))
             {
-                bool doNextRequest = false;
-                for (int i = 0; i < args.Length && !doNextRequest; i++)
+                bool stop = false;
+                for (int i = 0; i < args.Length && !stop; i++)
                 {
-                    doNextRequest = doRequest(i) == false;                
+                    stop = doRequest(i) == false;                
                 }                   
             }            
             else
