@@ -215,7 +215,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 });
 
             // Calls to synchronous methods are made one after the other.
-            if (CanWarmUp(args))
+            if (IsFirstCallSynchronous(args))
             {
                 bool stop = false;
                 for (int i = 0; i < args.Length && !stop; i++)
@@ -253,7 +253,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
         /// </summary>
         /// <param name="requests">The requests of the MultiCall.</param>
         /// <returns>true if the calls should be made one after the other.</returns>
-        private bool CanWarmUp(object[] requests)
+        private bool IsFirstCallSynchronous(object[] requests)
         {
             bool retVal = false;
             try
