@@ -280,7 +280,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 Math.Min(numRequests,
                     Math.Max(1, (int) Math.Ceiling((double)(threadPool.MaxActiveTasks - threadPool.ActiveTaskCount) / (double)(threadPool.MaxActiveTasks - 1) * numRequests)));
 
-            int numFinished = 0;
+            int numStarted = 0;
             object stopSyncroot = new object();
             int numWorkers = GetFactoredMaxActiveTasks();
 
@@ -300,7 +300,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                     int itemIndex;
                     lock(stopSyncroot)
                     {
-                        if (numFinished >= numItems)
+                        if (numStarted >= numItems)
                         {
                             break;
                         }
@@ -309,7 +309,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
                         // running depending on how busy a server is.
                         // Idea is that it should behave well when there are lots of users while 
                         // not destroying the UX for a single user.                        
-                        if ((numFinished % 10 == 0) && (numItems - numFinished > 8))
+                        if ((numStarted % 10 == 0) && (numItems - numStarted > 8))
                         {
                             
                             int newNumWorkers = GetFactoredMaxActiveTasks();
@@ -323,8 +323,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
                         }
                         
 
-                        itemIndex = numFinished;
-                        numFinished++;
+                        itemIndex = numStarted;
+                        numStarted++;
                     }
                     bool keepGoing = actionOnEachItem(itemIndex);
                     if (!keepGoing)
