@@ -310,15 +310,15 @@ namespace Zennetia.SyraLor.GeoStream.Server
         private bool TryGetCachedTile(string key, out RasterImage result)
         {
             result = null;
-            ITileImage ctileImage;
-            bool cacheFlag;
-            var flag = LayerTileCache.TryGet(key, (stream) => new RasterImage(stream), out ctileImage, out cacheFlag);
-            if (flag)
+            ITileImage tileImage;
+            bool valid;
+            var found = LayerTileCache.TryGet(key, (stream) => new RasterImage(stream), out tileImage, out valid);
+            if (found)
             {
-                var crasterImage = ctileImage as RasterImage;
-                if (crasterImage != null)
+                var rasterImage = tileImage as RasterImage;
+                if (rasterImage != null)
                 {
-                    result = crasterImage;
+                    result = rasterImage;
                     return true;
                 }
             }
@@ -363,8 +363,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				{
 					for (int k = 0; k < tileParams.TilesPerSuperTile; k++)
 					{
-						bool flag;
-						using (ITileImage img = superTile.GetTile(j, k, out flag))
+						bool wasTileGenerated;
+						using (ITileImage img = superTile.GetTile(j, k, out wasTileGenerated))
 						{
 							if (img != null)
 							{
