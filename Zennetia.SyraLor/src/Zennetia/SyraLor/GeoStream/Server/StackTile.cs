@@ -33,10 +33,10 @@ namespace Zennetia.SyraLor.GeoStream.Server
 		static StackTile()
 		{
 			LayerTileCache = Tile.TileCache;
-			var syraLorInstallationPath = ConfigurationManager.AppSettings["CustomDataFolder"];
+			var customDataFolderSetting = ConfigurationManager.AppSettings["CustomDataFolder"];
 
-			CustomDataFolder = !string.IsNullOrEmpty(syraLorInstallationPath)
-				? Path.Combine(HttpContext.Current.Server.MapPath(""), syraLorInstallationPath)
+			CustomDataFolder = !string.IsNullOrEmpty(customDataFolderSetting)
+				? Path.Combine(HttpContext.Current.Server.MapPath(""), customDataFolderSetting)
 				: Path.Combine(HttpContext.Current.Server.MapPath(""), "CustomData");
 		}
 
@@ -141,12 +141,12 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 		internal List<string> ResolveLayers(out List<string> runLayers, string username, UserConfig userConfig, TileParams tileParams)
 		{
-			List<string> rc = null;
+			List<string> layersToRun = null;
 
 			if (Context != null && !string.IsNullOrEmpty(Request["layers"]))
 			{
 				runLayers = new List<string>(Request["layers"].Split(','));
-				rc = new List<string>();
+				layersToRun = new List<string>();
 
 				if (userConfig == null)
 				{
@@ -160,12 +160,12 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
 						if (runLayers.Contains(layerName) && IsLayerVisible(layer, tileParams))
 						{
-							rc.Add(layerName);
+							layersToRun.Add(layerName);
 							if (!RepositoryEntries.ContainsKey(username + layerName))
 							{
-								var server = Path.Combine(Server.MapPath(""), CustomDataFolder);
-								var gbfsPath = Path.Combine(server, layer.FileName);
-								var stylePath = Path.Combine(server, layer.StyleName);
+								var customDataPath = Path.Combine(Server.MapPath(""), CustomDataFolder);
+								var gbfsPath = Path.Combine(customDataPath, layer.FileName);
+								var stylePath = Path.Combine(customDataPath, layer.StyleName);
 
 								if (!File.Exists(stylePath))
 									Log.Info("The cam file {0}, for layer {1} does not exist.", layer.StyleName, layerName);
@@ -182,7 +182,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 			{
 				runLayers = null;
 			}
-			return rc;
+			return layersToRun;
 		}
 
 		private BoundingBox GetTileBounds(TileParams tileParams)
