@@ -85,11 +85,11 @@ namespace Zennetia.SyraLor
                 {
                     // The region is a two-character ASCII code held in the low two bytes of the
                     // value, low byte first.
-                    var tempString = new byte[2];
-                    long temp = gba.region.ToInt64();
-                    tempString[0] = (byte)((temp >> 0) & 0xff);
-                    tempString[1] = (byte)((temp >> 8) & 0xff);
-                    Region = Encoding.ASCII.GetString(tempString, 0, 2);
+                    var regionBytes = new byte[2];
+                    long regionCode = gba.region.ToInt64();
+                    regionBytes[0] = (byte)((regionCode >> 0) & 0xff);
+                    regionBytes[1] = (byte)((regionCode >> 8) & 0xff);
+                    Region = Encoding.ASCII.GetString(regionBytes, 0, 2);
                 }
 
                 City = gba.City;

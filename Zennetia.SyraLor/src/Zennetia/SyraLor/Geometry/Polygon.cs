@@ -202,9 +202,9 @@ namespace Zennetia.SyraLor.Geometry{
                 return 0;
 
             var minDist = double.MaxValue;
-            int temp;
+            int segment;
             foreach (var ring in AllRings)
-                minDist = Math.Min(minDist, ring.Points.QuickDistanceTo(loc,out temp));
+                minDist = Math.Min(minDist, ring.Points.QuickDistanceTo(loc,out segment));
 
             // Ring distances are in degrees and are converted to the caller's units only here, at
             // the end.
@@ -361,8 +361,8 @@ namespace Zennetia.SyraLor.Geometry{
                 if (Contains(loc))
                     return 0;
                 
-                int temp;
-                return MathUtil.ConvertUnits(Points.DistanceTo(loc, out temp), DistanceUnit.DEGREES, units);
+                int segment;
+                return MathUtil.ConvertUnits(Points.DistanceTo(loc, out segment), DistanceUnit.DEGREES, units);
             }
         }
     }

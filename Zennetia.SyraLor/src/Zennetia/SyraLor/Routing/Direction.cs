@@ -326,18 +326,18 @@ namespace Zennetia.SyraLor.Routing
             {
                 // Normalising first keeps the sector checks correct for headings outside the usual
                 // range, such as negative values.
-                double temp = MathUtil.NormalizeHeading(Dir.heading);
+                double heading = MathUtil.NormalizeHeading(Dir.heading);
 
                 // Splits the compass into eight 45-degree sectors centred on each direction. For
                 // example, 100 degrees falls in 67.5 to 112.5 and returns EAST.
-                if (temp < 22.5) return CompassDirection.NORTH;
-                if (temp < 67.5) return CompassDirection.NORTHEAST;
-                if (temp < 112.5) return CompassDirection.EAST;
-                if (temp < 157.5) return CompassDirection.SOUTHEAST;
-                if (temp < 202.5) return CompassDirection.SOUTH;
-                if (temp < 247.5) return CompassDirection.SOUTHWEST;
-                if (temp < 292.5) return CompassDirection.WEST;
-                if (temp < 337.5) return CompassDirection.NORTHWEST;
+                if (heading < 22.5) return CompassDirection.NORTH;
+                if (heading < 67.5) return CompassDirection.NORTHEAST;
+                if (heading < 112.5) return CompassDirection.EAST;
+                if (heading < 157.5) return CompassDirection.SOUTHEAST;
+                if (heading < 202.5) return CompassDirection.SOUTH;
+                if (heading < 247.5) return CompassDirection.SOUTHWEST;
+                if (heading < 292.5) return CompassDirection.WEST;
+                if (heading < 337.5) return CompassDirection.NORTHWEST;
                 // Headings from 337.5 up to 360 wrap back to NORTH, matching the first sector
                 // below 22.5.
                 return CompassDirection.NORTH;

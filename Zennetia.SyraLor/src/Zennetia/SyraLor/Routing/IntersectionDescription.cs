@@ -861,20 +861,20 @@ namespace Zennetia.SyraLor.Routing
 		internal string GetTargetStreetName()
 		{
 			string name = null;
-			DirectionLink temp = this.outbound;
+			DirectionLink link = this.outbound;
 			// The search looks at no more than 10 outbound links. Named links that are flagged as
 			// internal to the intersection or as ramps are skipped, and if nothing qualifies the
 			// result is empty.
-			int x = 10;
-			while (name == null && temp != null && x-- > 0)
+			int linksLeft = 10;
+			while (name == null && link != null && linksLeft-- > 0)
 			{
-				if (!string.IsNullOrEmpty(temp.Name))
+				if (!string.IsNullOrEmpty(link.Name))
 				{
-					var flags = temp.Flags;
+					var flags = link.Flags;
 					if (!flags.INTERINTER && !flags.RAMP)
-						name = temp.Name;
+						name = link.Name;
 				}
-				temp = temp.Next;
+				link = link.Next;
 			}
 			return name ?? string.Empty;
 		}

@@ -255,9 +255,9 @@ namespace Zennetia.SyraLor.Routing
 				// Unknown is looked up again on every read.
 				if (m_country == Country.Unknown && file_num != -1)
 				{
-					int tmp = GetFlag(FlagCharIndex.ParityCountryPosition) >> 2;
+					int countryCode = GetFlag(FlagCharIndex.ParityCountryPosition) >> 2;
 					var repo = SimpleRepository.GetById((uint)file_num);
-					m_country = repo.GetCountryFromCode(tmp);
+					m_country = repo.GetCountryFromCode(countryCode);
 				}
 
 				return m_country;
