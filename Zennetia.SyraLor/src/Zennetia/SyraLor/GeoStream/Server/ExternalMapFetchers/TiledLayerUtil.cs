@@ -17,13 +17,13 @@ namespace Zennetia.SyraLor.GeoStream.Server.ExternalMapFetchers
 		/// </summary>
 		public static Point TiledWorldPointFromLatLon(LatLon loc, int totalWorldPixels)
 		{
-			var tileCircumference = totalWorldPixels / (Math.PI * 2);
+			var worldRadiusInPixels = totalWorldPixels / (Math.PI * 2);
 
 			var pixelX = loc.Lon / 360.0 * totalWorldPixels;
 
 			// Latitudes beyond about ±85.05° map outside 0..totalWorldPixels. At ±90 the log
 			// diverges.
-			double pixelY = tileCircumference * Math.Log(Math.Tan((Math.PI / 4) + ((loc.Lat * Math.PI) / 360.0)));
+			double pixelY = worldRadiusInPixels * Math.Log(Math.Tan((Math.PI / 4) + ((loc.Lat * Math.PI) / 360.0)));
 
 			pixelX += totalWorldPixels / 2.0;
 			pixelY = (totalWorldPixels / 2.0) - pixelY;
