@@ -147,7 +147,7 @@ namespace Zennetia.SyraLor.GeoStream.Server.ExternalMapFetchers
 
             // This stays true only while no part has succeeded. A single success clears it, even
             // if other parts failed with allowed errors.
-            var hasFailure = true;
+            var allFailed = true;
             Exception firstException = null;
             var usesFallbackImage = false;
 
@@ -165,7 +165,7 @@ namespace Zennetia.SyraLor.GeoStream.Server.ExternalMapFetchers
                     requestInfo.EffectiveCacheStartTime = response.EffectiveCacheStartTime;
                     requestInfo.IsFallbackImage = response.IsFallbackImage;
                     usesFallbackImage = usesFallbackImage || response.IsFallbackImage;
-                    hasFailure = false;
+                    allFailed = false;
                 }
                 catch (Exception ex)
                 {
@@ -190,7 +190,7 @@ namespace Zennetia.SyraLor.GeoStream.Server.ExternalMapFetchers
             });
 
             // Every part failed with an allowed error. The first such error is reported.
-            if (hasFailure)
+            if (allFailed)
             {
                 throw new ExternalImageryFetchException(firstException.Message, firstException);
             }
