@@ -155,11 +155,11 @@ namespace Zennetia.SyraLor.GeoStream.Server.ExternalMapFetchers
 
             _pendingRequests.ForEach(cri =>
             {
-                var ExternalImageryRequest = cri.Request;
+                var request = cri.Request;
                 var requestInfo = cri.RequestInfo;
                 try
                 {
-                    var response = ExternalImageryRequest.End(cri.AsyncResult);
+                    var response = request.End(cri.AsyncResult);
                     requestInfo.ResponseImage = response.Image;
                     requestInfo.ImageExpiry = response.ImageExpiry;
                     requestInfo.EffectiveCacheStartTime = response.EffectiveCacheStartTime;
