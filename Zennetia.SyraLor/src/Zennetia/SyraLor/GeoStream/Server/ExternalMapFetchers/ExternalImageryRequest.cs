@@ -225,14 +225,14 @@ namespace Zennetia.SyraLor.GeoStream.Server.ExternalMapFetchers
         {
             fallbackImagery = null;
             if (_failureHandler == null) return false;
-            DateTime expiryFromServer;
+            DateTime effectiveCacheStartTime;
             bool fallback;
-            var tileimageFromCache = _failureHandler(true, out expiryFromServer, out fallback);
+            var tileimageFromCache = _failureHandler(true, out effectiveCacheStartTime, out fallback);
             if (tileimageFromCache != null)
             {
                 fallbackImagery = new ExternalImageryResponse
                 {
-                    EffectiveCacheStartTime = expiryFromServer,
+                    EffectiveCacheStartTime = effectiveCacheStartTime,
                     Image = tileimageFromCache,
                     IsFallbackImage = fallback
                 };
