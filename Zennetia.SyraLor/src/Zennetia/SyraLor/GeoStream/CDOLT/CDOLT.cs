@@ -27,10 +27,10 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
         static CDOLT()
         {
             Log.Info("CDOLT Server started.");
-            string appKey = ConfigurationManager.AppSettings["CustomDataFolder"];
-            if (!string.IsNullOrEmpty(appKey))
+            string customDataFolderSetting = ConfigurationManager.AppSettings["CustomDataFolder"];
+            if (!string.IsNullOrEmpty(customDataFolderSetting))
             {
-                CustomDataFolder = Path.Combine(HttpRuntime.AppDomainAppPath, appKey);
+                CustomDataFolder = Path.Combine(HttpRuntime.AppDomainAppPath, customDataFolderSetting);
             }
             else
             {
@@ -83,7 +83,7 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
             return RenameLayerForUser(this.user.Username, this.user.UserID, oldLayerName, newLayerName);
         }
 
-        internal static void SetUserGeoStreamServer(ulong UserID, string GBFSServerAddress)
+        internal static void SetUserGeoStreamServer(ulong UserID, string geoStreamServerAddress)
         {
             lock (StackTile.SyncLock)
             {
@@ -92,7 +92,7 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
                 {
                     return;
                 }
-                userConfig.GeoStreamServer = GBFSServerAddress;
+                userConfig.GeoStreamServer = geoStreamServerAddress;
                 userConfig.Save();
             }
         }
@@ -127,12 +127,12 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
                     UserConfig cfg = LoadUserConfig(userid);
                     if (cfg != null)
                     {
-                        CDOLTLayer temp = cfg.GetLayer(oldLayerName);
-                        if (temp != null)
+                        CDOLTLayer userLayer = cfg.GetLayer(oldLayerName);
+                        if (userLayer != null)
                         {
-                            temp.LayerName = newLayerName;
-                            temp.LastUpdate = now.Ticks;
-                            temp.LayerConfigName = l.LayerConfigName;
+                            userLayer.LayerName = newLayerName;
+                            userLayer.LastUpdate = now.Ticks;
+                            userLayer.LayerConfigName = l.LayerConfigName;
                             cfg.Save();
                         }
                     }
@@ -154,8 +154,8 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
         {
             if (ServerAuthenticator.Users.ContainsKey(usernameToAdd) == true)
             {
-                ulong userIDToAda = ServerAuthenticator.Users[usernameToAdd].UserID;
-                return AddUserToLayerForOwner(layerName, this.user.UserID, userIDToAda);
+                ulong userIDToAdd = ServerAuthenticator.Users[usernameToAdd].UserID;
+                return AddUserToLayerForOwner(layerName, this.user.UserID, userIDToAdd);
             }
             else
             {
@@ -374,11 +374,11 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
 
             lock (StackTile.SyncLock)
             {
-                foreach (CDOLTLayer CDOLTLayer in userConfig.Layers)
+                foreach (CDOLTLayer layer in userConfig.Layers)
                 {
-                    if (CDOLTLayer.IsValid())
+                    if (layer.IsValid())
                     {
-                        layers.Add(CDOLTLayer.ToCustomLayer());
+                        layers.Add(layer.ToCustomLayer());
                     }
                     else
                     {
