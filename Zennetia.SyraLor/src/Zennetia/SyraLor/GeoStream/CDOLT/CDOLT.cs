@@ -844,7 +844,7 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
             }
 
             string camPathExisting = GetCustomDataPath(camfilename);
-            string GBFSPath = GetCustomDataPath(string.Format("{0}_{1}", this.user.UserID, camfilename));
+            string camPath = GetCustomDataPath(string.Format("{0}_{1}", this.user.UserID, camfilename));
             string GBFSUploadFileNameExistingFullPath = GetCustomDataPath(GBFSUploadFileNameExisting);
             string GBFSFilePath = GetCustomDataPath(string.Format("{0}_{1}", this.user.UserID, GBFSUploadFileNameExisting));
             string layerConfigFile = string.Format("{0}_{1}.config", this.user.UserID, newLayer.Name);
@@ -859,7 +859,7 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
                 if (File.Exists(userConfigFile) == false)
                 {
                     userConfig = UserConfig.Create(userConfigFile);
-                    layerToWrite = new CDOLTLayer(newLayer, GBFSFilePath, GBFSPath);
+                    layerToWrite = new CDOLTLayer(newLayer, GBFSFilePath, camPath);
                     userConfig.Layers.Add(layerToWrite);
                 }
                 else
@@ -874,7 +874,7 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
                     else
                     {
                         replace = false;
-                        layerToWrite = new CDOLTLayer(newLayer, GBFSFilePath, GBFSPath);
+                        layerToWrite = new CDOLTLayer(newLayer, GBFSFilePath, camPath);
                         userConfig.Layers.Add(layerToWrite);
                     }
                 }
@@ -897,7 +897,7 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
                     oldLayerName = layerToWrite.FileName;
                     oldStyleType = layerToWrite.StyleName;
                     userConfig.Layers.Remove(layerToWrite);
-                    layerToWrite = new CDOLTLayer(newLayer, GBFSFilePath, GBFSPath);
+                    layerToWrite = new CDOLTLayer(newLayer, GBFSFilePath, camPath);
                     userConfig.Layers.Add(layerToWrite);
                 }
 
@@ -915,7 +915,7 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
                     InternalRemoveFromStackTileMap(this.user.Username + newLayer.Name, oldLayerName, oldStyleType, oldLayerConfigName);
                 }
 
-                File.Move(camPathExisting, GBFSPath);
+                File.Move(camPathExisting, camPath);
                 File.Move(GBFSUploadFileNameExistingFullPath, GBFSFilePath);
                 MapStyleCache.InitializeStyles();
             }
