@@ -830,8 +830,8 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
             }
 
             string GBFSUploadFileNameExisting = ReadUploadLayerName(uploadSessionID);
-            string oldLayerName = string.Empty;
-            string oldStyleType = string.Empty;
+            string oldFileName = string.Empty;
+            string oldStyleName = string.Empty;
             string oldLayerConfigName = string.Empty;
             int UploadHashCode = InternalGetUploadHashCode(uploadSessionID);
             using (SimpleRepository repository = new SimpleRepository(GetCustomDataPath(GBFSUploadFileNameExisting)))
@@ -894,8 +894,8 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
                     {
                         oldLayerConfigName = layerToWrite.LayerConfigName;
                     }
-                    oldLayerName = layerToWrite.FileName;
-                    oldStyleType = layerToWrite.StyleName;
+                    oldFileName = layerToWrite.FileName;
+                    oldStyleName = layerToWrite.StyleName;
                     userConfig.Layers.Remove(layerToWrite);
                     layerToWrite = new CDOLTLayer(newLayer, GBFSFilePath, camPath);
                     userConfig.Layers.Add(layerToWrite);
@@ -912,7 +912,7 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
 
                 if (replace)
                 {
-                    InternalRemoveFromStackTileMap(this.user.Username + newLayer.Name, oldLayerName, oldStyleType, oldLayerConfigName);
+                    InternalRemoveFromStackTileMap(this.user.Username + newLayer.Name, oldFileName, oldStyleName, oldLayerConfigName);
                 }
 
                 File.Move(camPathExisting, camPath);
@@ -927,7 +927,7 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
             return true;
         }
 
-        private static void InternalRemoveFromStackTileMap(string UserNameLayerName, string oldLayerName, string oldStyleType, string oldLayerConfigName)
+        private static void InternalRemoveFromStackTileMap(string UserNameLayerName, string oldFileName, string oldStyleName, string oldLayerConfigName)
         {
             //lock to prevent writing while a tile request is in progress
             lock (StackTile.SyncLock)
@@ -948,14 +948,14 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
                     GC.Collect();
                     GC.WaitForPendingFinalizers();
                 }
-                if (!string.IsNullOrEmpty(oldLayerName) && File.Exists(Path.Combine(CustomDataFolder, oldLayerName)))
+                if (!string.IsNullOrEmpty(oldFileName) && File.Exists(Path.Combine(CustomDataFolder, oldFileName)))
                 {
-                    File.Delete(Path.Combine(CustomDataFolder, oldLayerName));
+                    File.Delete(Path.Combine(CustomDataFolder, oldFileName));
                 }
 
-                if (!string.IsNullOrEmpty(oldStyleType) && File.Exists(Path.Combine(CustomDataFolder, oldStyleType)))
+                if (!string.IsNullOrEmpty(oldStyleName) && File.Exists(Path.Combine(CustomDataFolder, oldStyleName)))
                 {
-                    File.Delete(Path.Combine(CustomDataFolder, oldStyleType));
+                    File.Delete(Path.Combine(CustomDataFolder, oldStyleName));
                 }
 
                 if (!string.IsNullOrEmpty(oldLayerConfigName) && File.Exists(Path.Combine(CustomDataFolder, oldLayerConfigName)))
