@@ -237,7 +237,7 @@ namespace Zennetia.SyraLor.Traffic
         /// </summary>
         private byte ConvertSpeedToCategory(double maxSpeedMph, int trafficSpeedMph)
         {
-            double ratioMph = ((double)trafficSpeedMph / maxSpeedMph);
+            double speedRatio = ((double)trafficSpeedMph / maxSpeedMph);
             List<double> ratios = new List<double>();
 
             for (int i = 0; i < limitCat.Count; i++)
@@ -263,14 +263,14 @@ namespace Zennetia.SyraLor.Traffic
             }
 
             // A negative traffic speed gets its own category 0.
-            if (ratioMph < 0)
+            if (speedRatio < 0)
             {
                 return 0;
             }
 
             for (int i = 0; i < ratios.Count; i++)
             {
-                if (ratioMph < ratios[i])
+                if (speedRatio < ratios[i])
                 {
                     return (byte)(i + 1);
                 }
@@ -295,16 +295,16 @@ namespace Zennetia.SyraLor.Traffic
             }
 
             zoomLevel = rc.Map.Zoom; 
-            var repo = rc.GetLocalMap();
-            if (repo != null)
+            var localMap = rc.GetLocalMap();
+            if (localMap != null)
             {
                 if (preTrafficMapStyle != null)
                 {
                     // The pre-traffic layer is drawn first so that the coloured traffic links are
                     // drawn on top of it.
-                    repo.DrawLinks(graphics, null, IntPtr.Zero, preTrafficMapStyle, true);
+                    localMap.DrawLinks(graphics, null, IntPtr.Zero, preTrafficMapStyle, true);
                 }
-                repo.DrawLinks(graphics, WriteLinkInfo, IntPtr.Zero, mapStyle, false);
+                localMap.DrawLinks(graphics, WriteLinkInfo, IntPtr.Zero, mapStyle, false);
             }
         }
 
