@@ -46,11 +46,11 @@ namespace Zennetia.SyraLor.Traffic
 				uint *uint_data = (uint *)(data.ToPointer());
 				while((*uint_data >> 16 & 1) == 1)
 				{
-					uint plusminus1 = (*uint_data) - 65536;
+					uint packedTmc = (*uint_data) - 65536;
 					uint_data++;
-					string rs = plusminus1.ToString();
+					string rs = packedTmc.ToString();
 					if(Formatter != null)
-						rs = (string)Formatter(plusminus1);
+						rs = (string)Formatter(packedTmc);
 					Results.Add(rs);
 				}
 				string result =  (*uint_data).ToString();
