@@ -206,7 +206,7 @@ namespace Zennetia.SyraLor.Traffic
             var remaining = sources.Count;
 
             var exceptions = new List<Exception>();
-            var updatedSources = new List<TrafficSourceEntry>();
+            var failedSources = new List<TrafficSourceEntry>();
 
             var completed = new ManualResetEvent(false);
 
@@ -228,7 +228,7 @@ namespace Zennetia.SyraLor.Traffic
                             lock (exceptions)
                             {
                                 exceptions.Add(e);
-                                updatedSources.Add(trafficSource);
+                                failedSources.Add(trafficSource);
                             }
                             this.sources[_i].Logger.LogException(e, "Exception fetching traffic");
                         }
@@ -258,7 +258,7 @@ namespace Zennetia.SyraLor.Traffic
             // only logged. The first exception recorded becomes the inner exception.
             if (exceptions.Count > 0)
             {
-                foreach (var ts in updatedSources)
+                foreach (var ts in failedSources)
                 {
                     if (ts.trafficSource == null || DateTime.UtcNow > ts.expiresAt)
                     {
