@@ -140,7 +140,7 @@ namespace Zennetia.SyraLor.Traffic
         /// <returns>Traffic</returns>
         public Traffic GetLatestTraffic(TimeSpan timeout)
         {
-            var sw = DateTime.UtcNow;
+            var started = DateTime.UtcNow;
             if (!Monitor.TryEnter(this, timeout))
             {
                 throw new TimeoutException("Timed out waiting for lock");
@@ -164,7 +164,7 @@ namespace Zennetia.SyraLor.Traffic
                 // limits are reduced, so the infinite -1 value passes through unchanged.
                 if (timeout.TotalMilliseconds > 0)
                 {
-                    var elapsed = (DateTime.UtcNow - sw);
+                    var elapsed = (DateTime.UtcNow - started);
                     timeout -= elapsed;
 
                     // The remainder is clamped to 1 ms so it never reaches zero or goes negative.
@@ -535,8 +535,8 @@ namespace Zennetia.SyraLor.Traffic
                 var expiry = trafficSource.GetExpiryTime();
                 // Delay until 30 seconds before the traffic expires, but never
                 // less than AsyncFailureDelayMin.
-                var expireAt = expiry - DateTime.UtcNow - prefetchSlack;
-                delay = expireAt > AsyncFailureDelayMin ? expireAt : AsyncFailureDelayMin;
+                var timeUntilPrefetch = expiry - DateTime.UtcNow - prefetchSlack;
+                delay = timeUntilPrefetch > AsyncFailureDelayMin ? timeUntilPrefetch : AsyncFailureDelayMin;
 
                 // Reset the prefetch failure delay factor.
                 trafficSource.PrefetchFailureDelayFactor = 0;
