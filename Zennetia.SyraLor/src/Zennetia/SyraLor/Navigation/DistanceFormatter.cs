@@ -88,14 +88,14 @@ namespace Zennetia.SyraLor.Navigation
 			return string.Format("{0:0}m", (int)(meters/10)*10);
 		}
 
-		private static string FormatImperialSmall(double radians)
+		private static string FormatImperialMiles(double radians)
 		{
 			var miles = MathUtil.ConvertUnits(radians, DistanceUnit.RADIANS, DistanceUnit.MILES);
 
 			// From 0.95 mi upward whole miles are shown, so 0.95 already prints as "1 mi".
 			if (miles >= 0.95)
 			{
-				return string.Format("{0:0} mi", ImperialSmallRoundingOff(miles));
+				return string.Format("{0:0} mi", RoundMiles(miles));
 			}
 			if (miles >= 0.7)
 			{
@@ -116,9 +116,9 @@ namespace Zennetia.SyraLor.Navigation
 
 		private static string FormatImperialFeet(double radians)
 		{
-			string smallDist =  FormatImperialSmall(radians);
-			if (smallDist != null)
-				return smallDist;
+			string milesText =  FormatImperialMiles(radians);
+			if (milesText != null)
+				return milesText;
 
 			var feet = MathUtil.ConvertUnits(radians, DistanceUnit.RADIANS, DistanceUnit.FEET);
 			return RoundedFormat(feet) + " ft";
@@ -126,9 +126,9 @@ namespace Zennetia.SyraLor.Navigation
 
 		private static string FormatImperialYards(double radians)
 		{
-			string smallDist = FormatImperialSmall(radians);
-			if (smallDist != null)
-				return smallDist;
+			string milesText = FormatImperialMiles(radians);
+			if (milesText != null)
+				return milesText;
 
 			var yards = MathUtil.ConvertUnits(radians, DistanceUnit.RADIANS, DistanceUnit.YARDS);
 			return RoundedFormat(yards) + " yd";
@@ -140,7 +140,7 @@ namespace Zennetia.SyraLor.Navigation
 		/// </summary>
 		/// <param name="distance"></param>
 		/// <returns></returns>
-		private static double ImperialSmallRoundingOff(double distance)
+		private static double RoundMiles(double distance)
 		{
 			// The thresholds are checked from largest down, so each value takes the coarsest
 			// rounding its size allows.
