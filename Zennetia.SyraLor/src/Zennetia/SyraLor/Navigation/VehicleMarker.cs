@@ -9,8 +9,8 @@ namespace Zennetia.SyraLor.Navigation
     public class VehicleMarker : IMapRenderer
     {
         private Navigator _nav;
-        LinearGradientBrush _b;
-        LinearGradientBrush _b2;
+        LinearGradientBrush _brush;
+        LinearGradientBrush _offCourseBrush;
         GraphicsPath _path;
 
         protected enum CircleMode
@@ -87,19 +87,19 @@ namespace Zennetia.SyraLor.Navigation
         /// </summary>
         private void UpdateBrushes()
         {
-            if (_b != null)
-                _b.Dispose();
-            if (_b2 != null)
-                _b2.Dispose();
+            if (_brush != null)
+                _brush.Dispose();
+            if (_offCourseBrush != null)
+                _offCourseBrush.Dispose();
             if (_path != null)
                 _path.Dispose();
-            _b = new LinearGradientBrush(
+            _brush = new LinearGradientBrush(
                         new Point(-_size / 2, 0),
                         new Point(0, 0),
             Color.FromArgb(_color.R / 2, _color.G / 2, _color.B / 2),
             _color
                     );
-            _b2 = new LinearGradientBrush(
+            _offCourseBrush = new LinearGradientBrush(
                 new Point(-_size / 2, 0),
                 new Point(0, 0),
             Color.FromArgb(_offCourseColor.R / 2, _offCourseColor.G / 2, _offCourseColor.B / 2),
@@ -217,20 +217,20 @@ namespace Zennetia.SyraLor.Navigation
 
             // Snapping uses the possibly projected location, so the snapped point and the
             // off-course test both follow the dead-reckoned position.
-            LatLon s = _nav.SnapPoint(vehicleActual);
+            LatLon snapped = _nav.SnapPoint(vehicleActual);
 
             // An invalid fix is always drawn at the unsnapped point with the off-course brush,
             // regardless of DrawOffCourseMarker.
             if (position.quality.Mode == GpsFixType.FixNone)
             {
-                DrawIcon(x, y, position.heading, _size, VehicleMarker.CircleMode.On, _b2, graphics, rc);
+                DrawIcon(x, y, position.heading, _size, VehicleMarker.CircleMode.On, _offCourseBrush, graphics, rc);
                 return;
             }
 
-            if (_nav.Directions != null && s.IsValid)
+            if (_nav.Directions != null && snapped.IsValid)
             {
                 int xs, ys;
-                rc.Map.LatLontoXY(out xs, out ys, s);
+                rc.Map.LatLontoXY(out xs, out ys, snapped);
                 int dx = x - xs;
                 int dy = y - ys;
                 // Squared pixel distances avoid a square root; with the default threshold of 35
@@ -238,18 +238,18 @@ namespace Zennetia.SyraLor.Navigation
                 // not report off course.
                 if (!_nav.IsOffCourse && (dx * dx + dy * dy) <= _offThreshold * _offThreshold)
                 {
-                    DrawIcon(xs, ys, position.heading, _size, CircleMode.On, _b, graphics, rc);
+                    DrawIcon(xs, ys, position.heading, _size, CircleMode.On, _brush, graphics, rc);
                 }
                 else
                 {
                     // Off course or too far from the route: draw at the raw position, grey only
                     // when DrawOffCourseMarker is set.
-                    DrawIcon(x, y, position.heading, _size, CircleMode.On, _drawOffCourseMarker ? _b2 : _b, graphics, rc);
+                    DrawIcon(x, y, position.heading, _size, CircleMode.On, _drawOffCourseMarker ? _offCourseBrush : _brush, graphics, rc);
                 }
             }
             else
             {
-                DrawIcon(x, y, position.heading, _size, CircleMode.On, _b, graphics, rc);
+                DrawIcon(x, y, position.heading, _size, CircleMode.On, _brush, graphics, rc);
             }
         }
 
