@@ -26,8 +26,8 @@ namespace Zennetia.SyraLor.ImageUtils
         /// GetImage overwrites this pair on each call after measuring label widths, so the reserved
         /// label width comes from the units chosen by the previous call.
         /// </summary>
-        private DistanceUnit smallerThanOneMileUnit = DistanceUnit.MILES;
-        private DistanceUnit largerThanOneMileUnit = DistanceUnit.KILOMETERS;
+        private DistanceUnit imperialUnit = DistanceUnit.MILES;
+        private DistanceUnit metricUnit = DistanceUnit.KILOMETERS;
 
         public ScaleBar(Font font)
         {
@@ -168,7 +168,7 @@ namespace Zennetia.SyraLor.ImageUtils
                 g.FillRectangle(new SolidBrush(bground), 0, 0, width, height);
 
                 int halfHeight = height / 2;
-                int maxUnitWidth = Math.Max((int)g.MeasureString(unitAbbreviations[smallerThanOneMileUnit], p_Font).Width, (int)g.MeasureString(unitAbbreviations[largerThanOneMileUnit], p_Font).Width);
+                int maxUnitWidth = Math.Max((int)g.MeasureString(unitAbbreviations[imperialUnit], p_Font).Width, (int)g.MeasureString(unitAbbreviations[metricUnit], p_Font).Width);
 
                 // Leaves 6 px between the labels and the bar plus a 3 px right margin. The base
                 // line below uses the same width.
@@ -180,22 +180,22 @@ namespace Zennetia.SyraLor.ImageUtils
                 if(barLength < 0.12)
                 {
                     // yards & meters
-                    smallerThanOneMileUnit = DistanceUnit.YARDS;
-                    largerThanOneMileUnit = DistanceUnit.METERS;
+                    imperialUnit = DistanceUnit.YARDS;
+                    metricUnit = DistanceUnit.METERS;
                 }
                 else
                 {
                     // miles & kilometers (default)
-                    smallerThanOneMileUnit = DistanceUnit.MILES;
-                    largerThanOneMileUnit = DistanceUnit.KILOMETERS;
+                    imperialUnit = DistanceUnit.MILES;
+                    metricUnit = DistanceUnit.KILOMETERS;
                 }
                 
                 // Labels
-                string label1 = unitAbbreviations[smallerThanOneMileUnit];
-                string label2 = unitAbbreviations[largerThanOneMileUnit];
+                string imperialLabel = unitAbbreviations[imperialUnit];
+                string metricLabel = unitAbbreviations[metricUnit];
 
-                g.DrawString(label1, p_Font, textBrush, 3, halfHeight - p_Font.Height);
-                g.DrawString(label2, p_Font, textBrush, 3, halfHeight);
+                g.DrawString(imperialLabel, p_Font, textBrush, 3, halfHeight - p_Font.Height);
+                g.DrawString(metricLabel, p_Font, textBrush, 3, halfHeight);
 
                 // Base line
                 g.FillRectangle(textBrush, maxUnitWidth + (6), halfHeight, width - (maxUnitWidth + 9), 1);
@@ -205,11 +205,11 @@ namespace Zennetia.SyraLor.ImageUtils
 
 
                 this.DrawBars
-                    (MathUtil.ConvertUnits(pixelsize, DistanceUnit.MILES, smallerThanOneMileUnit), 
+                    (MathUtil.ConvertUnits(pixelsize, DistanceUnit.MILES, imperialUnit), 
                     g, maxUnitWidth + (6), halfHeight, barWidth, 5, false);
                 
                 this.DrawBars
-                    (MathUtil.ConvertUnits(pixelsize, DistanceUnit.MILES, largerThanOneMileUnit), 
+                    (MathUtil.ConvertUnits(pixelsize, DistanceUnit.MILES, metricUnit), 
                     g, maxUnitWidth + (6), halfHeight, barWidth, 5, true);
             }
             return img;
