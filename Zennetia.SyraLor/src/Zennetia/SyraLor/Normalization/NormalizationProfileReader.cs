@@ -422,12 +422,12 @@ namespace Zennetia.SyraLor.Normalization
         {
             var regex = ReadNullTerminatedString();
             var info = (byte)_stream.ReadByte();
-            var shouldNormalise = ReadExclusionFlags(info);
+            var exclusionFlags = ReadExclusionFlags(info);
             // Skips a two-byte field after each exclusion pattern's info byte.
             ReadUShort();
 
             return new NormalizationProfile.ExclusionPattern(new Regex(regex,
-                RegexOptions.IgnoreCase | RegexOptions.Compiled), shouldNormalise);
+                RegexOptions.IgnoreCase | RegexOptions.Compiled), exclusionFlags);
         }
 
         /// <summary>
