@@ -103,11 +103,11 @@ namespace Zennetia.SyraLor
             : this()
         {
             int streetNumberInt = 0;   
-            string address2 = null;
+            string streetName = null;
 			string failureReason = null;
-            if (TryParseAddress(tentativeLocation, address, out streetNumberInt, out address2, out failureReason))
+            if (TryParseAddress(tentativeLocation, address, out streetNumberInt, out streetName, out failureReason))
             {
-			    SetCorrectedLocation(tentativeLocation, streetNumberInt, address2, out failureReason);
+			    SetCorrectedLocation(tentativeLocation, streetNumberInt, streetName, out failureReason);
             }
 
             // Whatever reason the last step set is kept, including one from parsing when matching
@@ -191,8 +191,8 @@ namespace Zennetia.SyraLor
             }
 
             // Strip street number from the address.
-            string address2 = address.Remove(streetNumberMatch.Groups["streetNumber"].Index, streetNumber.Length).Trim();
-            if (address2 == string.Empty)
+            string street = address.Remove(streetNumberMatch.Groups["streetNumber"].Index, streetNumber.Length).Trim();
+            if (street == string.Empty)
             {
                 failureReason = NoValidStreetNameInAddress;
                 return false;
@@ -200,7 +200,7 @@ namespace Zennetia.SyraLor
 
 			// After the number is split out, the shared check runs the same number and name
 			// validation as the separate-parts constructor.
-			return TryParseStreetAndNumber(tentativeLocation, streetNumber, address2, out streetNumberInt, out streetName, out failureReason);
+			return TryParseStreetAndNumber(tentativeLocation, streetNumber, street, out streetNumberInt, out streetName, out failureReason);
         }
 
 		private bool TryParseStreetAndNumber(LatLon tentativeLocation, string streetNumber, string street, out int streetNumberInt, out string streetName, out string failureReason)

@@ -94,13 +94,13 @@ namespace Zennetia.SyraLor.DataSources
             // the tally alone.
             if (features.Count < 50)
 		    {
-		        JSONArray features2 = new JSONArray();
+		        JSONArray featureArray = new JSONArray();
                 foreach (SimpleFeature s in features.OfType<SimpleFeature>())
                 {
-                    features2.Add(s.ToJSON());
+                    featureArray.Add(s.ToJSON());
 
                 }
-                output["features"] = features2;
+                output["features"] = featureArray;
 		    }
 		    return output;
 		}

@@ -41,14 +41,14 @@ namespace Zennetia.SyraLor.Routing
             if (!string.IsNullOrEmpty(street))
             {
                 string number = null;
-                FFRampMovement movement1 = this as FFRampMovement;
-                if (movement1 != null)
-                    number = movement1.ExitNumber;
+                FFRampMovement ffRamp = this as FFRampMovement;
+                if (ffRamp != null)
+                    number = ffRamp.ExitNumber;
                 else
                 {
-                    FSRampMovement movement2 = this as FSRampMovement;
-                    if (movement2 != null)
-                        number = movement2.ExitNumber;
+                    FSRampMovement fsRamp = this as FSRampMovement;
+                    if (fsRamp != null)
+                        number = fsRamp.ExitNumber;
                 }
 
                 if (number == null || street != "Ramp " + number)

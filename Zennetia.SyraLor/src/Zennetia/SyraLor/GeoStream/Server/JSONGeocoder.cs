@@ -232,10 +232,10 @@ namespace Zennetia.SyraLor.GeoStream.Server
 #pragma warning restore 618
 		public object[] ReverseGeoCode(LatLon location, string units)
 		{
-			var enum2 = (DistanceUnit)Enum.Parse(typeof(DistanceUnit), units, true);
+			var distanceUnit = (DistanceUnit)Enum.Parse(typeof(DistanceUnit), units, true);
 			GeoCodeFull result = GeoCoder.ReverseGeoCodeFull(location);
 			// The distance is left null when no result was found.
-			object distance = result != null ? (object)result.Intersection.DistanceTo(location, enum2) : null;
+			object distance = result != null ? (object)result.Intersection.DistanceTo(location, distanceUnit) : null;
 			
 #pragma warning disable 618
 			if (user != null && result != null)

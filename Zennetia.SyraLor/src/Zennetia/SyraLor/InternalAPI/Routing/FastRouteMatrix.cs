@@ -661,11 +661,11 @@ namespace Zennetia.SyraLor.InternalAPI.Routing
 
             var repository = Repository.CurrentThreadRepository;
 
-            var asyncOp2 = new ThreadStart(() => CreateMatrix(repository, startSlot, endSlot));
-            var tr2 = new Thread(asyncOp2) { Name = "FastRouteMatrix Factory" };
-            tr2.Start();
+            var createMatrix = new ThreadStart(() => CreateMatrix(repository, startSlot, endSlot));
+            var factoryThread = new Thread(createMatrix) { Name = "FastRouteMatrix Factory" };
+            factoryThread.Start();
 
-            return tr2;
+            return factoryThread;
         }
 
         /// <summary>Add the stops provided to a matrix asynchronously.</summary>
@@ -697,11 +697,11 @@ namespace Zennetia.SyraLor.InternalAPI.Routing
 
            var repository = Repository.CurrentThreadRepository;
 
-           var asyncOp2 = new ThreadStart(() => CreateMatrix(repository, startSlot, endSlot));
-           var tr2 = new Thread(asyncOp2) { Name = "FastRouteMatrix Factory" };
-           tr2.Start();
+           var createMatrix = new ThreadStart(() => CreateMatrix(repository, startSlot, endSlot));
+           var factoryThread = new Thread(createMatrix) { Name = "FastRouteMatrix Factory" };
+           factoryThread.Start();
 
-           return tr2;
+           return factoryThread;
         }
 
         /// <summary>Add a stop to a matrix asynchronously</summary>
