@@ -256,12 +256,12 @@ namespace NativeInterop
 			
 			// Offset is measured from the word after the opcode, i.e. relative to Offset + 1; an
 			// offset of -1 would point back at the opcode itself.
-			int offasf = (target.Address - (Offset + 1));
+			int jumpOffset = (target.Address - (Offset + 1));
 			
 			// A jump whose target is the instruction right after it is dropped: offset + 1 equal
 			// to Size means the target lies exactly at Offset + Size. Example: a plain jump at 10
 			// of size 2 targeting 12 gives offset 1, so 1 + 1 == 2 and it is removed.
-			if(offasf + 1 == Size)
+			if(jumpOffset + 1 == Size)
 			{
 				// Once removed, Size reports 0 and Write emits nothing, so addresses after this
 				// jump shrink and callers must recompute layout before resolving again.
@@ -276,10 +276,10 @@ namespace NativeInterop
 			if(isRemoved)
 				return;
 			
-			int offasf = (target.Address - (Offset + 1));
+			int jumpOffset = (target.Address - (Offset + 1));
 			
 			output.Add((int)OpCode);
-			output.Add(offasf);
+			output.Add(jumpOffset);
 			
 			if(ValueCount > 0)
 			{
