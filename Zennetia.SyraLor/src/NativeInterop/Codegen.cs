@@ -73,14 +73,14 @@ namespace NativeInterop
 		{
 			// Only the "<=<" range test takes two values, which adds a third value word to the
 			// jump.
-			int level = 1;
+			int valueCount = 1;
 			if(IsForward)
 			{
 				switch(comparison)
 				{
 					case ( "<=<" ):
 						OpCode = OpCodes.jumpb_f;
-						level = 2;
+						valueCount = 2;
 						break;
 					case ( ">" ):
 						OpCode = OpCodes.jumpg_f;
@@ -108,7 +108,7 @@ namespace NativeInterop
 				{
 					case ( "<=<" ):
 						OpCode = OpCodes.jumpnb_f;
-						level = 2;
+						valueCount = 2;
 						break;
 					case ( ">" ):
 						OpCode = OpCodes.jumple_f;
@@ -131,8 +131,8 @@ namespace NativeInterop
 				}				
 			}
 
-			// An unmatched comparison leaves OpCode as it was, and level stays 1.
-			SetTarget(OpCode, level);
+			// An unmatched comparison leaves OpCode as it was, and valueCount stays 1.
+			SetTarget(OpCode, valueCount);
 
 		}
 					
