@@ -389,17 +389,17 @@ namespace NativeInterop
             // it is a loop back only when the route leaves on a link other than the one it arrived
             // on. Otherwise any repeated point counts, detected by the set being smaller than the
             // list.
-            var endDesists = new List<LatLon>();
+            var visitedLocations = new List<LatLon>();
             var step = StartIdesc;
             for (; step != desc; step = step.next)
-                endDesists.Add(step.loc);
-            endDesists.Add(desc.loc);
+                visitedLocations.Add(step.loc);
+            visitedLocations.Add(desc.loc);
             var ret = false;
             //Checks the first and last elements to see if they're equal
-            if (endDesists.Count > 1 && endDesists[0] == endDesists[endDesists.Count - 1])
+            if (visitedLocations.Count > 1 && visitedLocations[0] == visitedLocations[visitedLocations.Count - 1])
                 ret = StartIdesc.inbound.LinkId != desc.outbound.LinkId;
             else
-                ret = endDesists.Count > new Zennetia.SyraLor.Set<LatLon>(endDesists).Count;
+                ret = visitedLocations.Count > new Zennetia.SyraLor.Set<LatLon>(visitedLocations).Count;
             return ret;
         }
 
