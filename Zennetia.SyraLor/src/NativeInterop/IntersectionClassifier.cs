@@ -138,14 +138,14 @@ namespace NativeInterop
             bool allAreContraAccess = inFlags.CONTRACC && outFlags.CONTRACC && in_1.Flags.CONTRACC;
             // Operator precedence governs this expression. `&&` binds tighter than `|`, and `|`
             // binds tighter than `||`, so any regrouping of the terms changes the result.
-            bool optionDisbled = !allAreContraAccess && inFlags.MULTIDIGIT != outFlags.MULTIDIGIT && 
+            bool notContinuing = !allAreContraAccess && inFlags.MULTIDIGIT != outFlags.MULTIDIGIT && 
                  inFlags.ROUNDABOUT == outFlags.ROUNDABOUT && inFlags.MANEUVER == outFlags.MANEUVER && 
                  inFlags.RAMP == outFlags.RAMP && inFlags.INTERINTER == outFlags.INTERINTER | 
                  useContracc && (outFlags.MULTIDIGIT && !in1DoesLookLikeATraversableRoad || 
                  !outFlags.MULTIDIGIT & in1DoesLookLikeATraversableRoad);
                         
             //Returns true when I should check the advanced direction.
-            return optionDisbled;                                                                                         
+            return notContinuing;                                                                                         
         }
         
         internal static bool CanTakeTurn(bool ignoreCategory, double maxTurnAngle, TurnDirection direction, IntersectionDescription description, bool in1DoesLookLikeATraversableRoad)
