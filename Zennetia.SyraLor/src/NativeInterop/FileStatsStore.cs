@@ -182,8 +182,8 @@ namespace NativeInterop
 
 			// A two-hour block holds 24 five-minute slots, so the last index is the first index
 			// plus 23.
-			var spansDays = 24;
-			var lastArchiveBlockIndex = archiveBlockIndex + spansDays - 1;
+			var slotsPerBlock = 24;
+			var lastArchiveBlockIndex = archiveBlockIndex + slotsPerBlock - 1;
 
 			SaveMinuteBlock(archiveBlock, statList, archiveBlockIndex, lastArchiveBlockIndex);
 			backend.CacheFromInner(_statBlock);
