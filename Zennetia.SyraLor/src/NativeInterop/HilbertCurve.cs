@@ -225,8 +225,8 @@ namespace NativeInterop
 			if (a_PCRDList.Count > 0)
 			{
 				// merge list by range first&last, storing source ranges for future reference
-				ulong lastFirst = a_PCRDList[0].Start;
-				ulong s_lastLast = a_PCRDList[0].End;
+				ulong rangeStart = a_PCRDList[0].Start;
+				ulong rangeEnd = a_PCRDList[0].End;
 				var usedItems = new List<HilbertQuad>() { a_PCRDList[0] };
 
 				foreach (var pData in a_PCRDList)
@@ -234,21 +234,21 @@ namespace NativeInterop
 					// pData.Start - 1 wraps around when Start is 0, making the test false, so a
 					// range starting at 0 always merges. The first element equals the seed, so it
 					// is skipped by the duplicate branch and not added twice.
-					if (s_lastLast < pData.Start - 1UL)
+					if (rangeEnd < pData.Start - 1UL)
 					{
-						ranges.Add(new HilbertRange(lastFirst, s_lastLast, usedItems));
-						lastFirst = pData.Start;
-						s_lastLast = pData.End;
+						ranges.Add(new HilbertRange(rangeStart, rangeEnd, usedItems));
+						rangeStart = pData.Start;
+						rangeEnd = pData.End;
 						usedItems = new List<HilbertQuad>() { pData };
 					}
-					else if (!(lastFirst == pData.Start && s_lastLast == pData.End))
+					else if (!(rangeStart == pData.Start && rangeEnd == pData.End))
 					{
-						s_lastLast = Math.Max(s_lastLast, pData.End);
+						rangeEnd = Math.Max(rangeEnd, pData.End);
 						usedItems.Add(pData);
 					}
 				}
 				// must add last one, though...
-				ranges.Add(new HilbertRange(lastFirst, s_lastLast, usedItems));
+				ranges.Add(new HilbertRange(rangeStart, rangeEnd, usedItems));
 			}
 			return ranges;
 		}
