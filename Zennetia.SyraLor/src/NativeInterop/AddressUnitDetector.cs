@@ -239,8 +239,8 @@ namespace NativeInterop
 
 						longName = unitNames[index];
 
-                        string allButLast = asi.CurrentToken.ToLower();
-                        string matchToken = allButLast.Substring(allButLast.Length - i);
+                        string currentToken = asi.CurrentToken.ToLower();
+                        string matchToken = currentToken.Substring(currentToken.Length - i);
 
 						if (longName[0] != firstChar || !longName.StartsWith(matchToken)) return false;
 					}
