@@ -111,19 +111,19 @@ namespace NativeInterop
         /// position in FormatFields unless that same field is already mapped, in which case its
         /// existing index is kept.
         /// </summary>
-        private AddressFieldMapping GetGenericAddressField(AddressField fieldType, int original)
+        private AddressFieldMapping GetGenericAddressField(AddressField fieldType, int formatIndex)
         {
             if ( ( fieldType == AddressField.State || fieldType == AddressField.Region ) )
             {
-                AddressField original_ = fieldType == AddressField.Region ? AddressField.Region : AddressField.State;
-                if (FieldFormats.ContainsKey(original_))
+                AddressField originalField = fieldType == AddressField.Region ? AddressField.Region : AddressField.State;
+                if (FieldFormats.ContainsKey(originalField))
                 {
-                    original = FieldFormats[original_].FormatIndex;
+                    formatIndex = FieldFormats[originalField].FormatIndex;
                 }
                 fieldType = AddressField.State;
             }
 
-            return new AddressFieldMapping(fieldType, fieldType.ToString(), original);
+            return new AddressFieldMapping(fieldType, fieldType.ToString(), formatIndex);
         }
 
 
