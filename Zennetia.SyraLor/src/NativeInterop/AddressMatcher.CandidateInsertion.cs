@@ -132,9 +132,9 @@ internal partial class AddressMatcher
 		AddressMatcher.MatchInfo info = candidate.Options;
 		int consumed;
 		AddressMatcher.ChainLink link;
-		bool matched;
+		bool isEmpty;
 		List<MatchScore> segments;
-		AddressMatcher.NodeSpan matchEnd = this.MatchPrefix(candidate, start, end, startPath, out consumed, out link, out matched, out segments);
+		AddressMatcher.NodeSpan matchEnd = this.MatchPrefix(candidate, start, end, startPath, out consumed, out link, out isEmpty, out segments);
 		bool found;
 		AddressMatcher.NodeGroup group = this.FindNode(matchEnd, end, endPath, consumed, candidate, link, out found);
 		// The entry already exists; its substitution options were merged there and nothing new is
@@ -153,7 +153,7 @@ internal partial class AddressMatcher
 		List<MatchScore> scores = segments ?? new List<MatchScore>();
 		// The source is attached only when no prefix was reused, so a shared prefix does not gain
 		// this entry's source.
-		AddressMatcher.QueryNode[] created = SplitSegments(candidate.Text.Substring(consumed), group, consumed > 0 ? null : info.Source, out split, matched, info, kind, scores);
+		AddressMatcher.QueryNode[] created = SplitSegments(candidate.Text.Substring(consumed), group, consumed > 0 ? null : info.Source, out split, isEmpty, info, kind, scores);
 		this.Nodes.AddRange(created);
 		AddressMatcher.QueryNode first = created[0];
 		if (matchEnd.Length > 0) {
@@ -200,18 +200,18 @@ internal partial class AddressMatcher
 		}
 		return result;
 	}
-	private AddressMatcher.NodeSpan MatchPrefix(AddressCandidate candidate, AddressMatcher.NodeSpan start, AddressMatcher.NodeSpan end, AddressMatcher.NodeSpan[] startPath, out int consumed, out AddressMatcher.ChainLink link, out bool matched, out List<MatchScore> segments)
+	private AddressMatcher.NodeSpan MatchPrefix(AddressCandidate candidate, AddressMatcher.NodeSpan start, AddressMatcher.NodeSpan end, AddressMatcher.NodeSpan[] startPath, out int consumed, out AddressMatcher.ChainLink link, out bool isEmpty, out List<MatchScore> segments)
 	{
 		// Any mode bit in this mask skips prefix matching, so the whole text is inserted at the
 		// start span and supplied results are reused.
 		if ((candidate.Options.Mode & (AddressMatcher.SubstituteKind)988) > 0) {
-			matched = true;
+			isEmpty = true;
 			consumed = 0;
 			link = null;
 			segments = candidate.Options.Results;
 			return start;
 		}
-		return this.MatchQuery(start, end, candidate.Text, startPath, candidate.Options, out consumed, out link, out matched, out segments);
+		return this.MatchQuery(start, end, candidate.Text, startPath, candidate.Options, out consumed, out link, out isEmpty, out segments);
 	}
 	private AddressMatcher.NodeGroup FindNode(AddressMatcher.NodeSpan matchEnd, AddressMatcher.NodeSpan end, AddressMatcher.NodeSpan[] endPath, int consumed, AddressCandidate candidate, AddressMatcher.ChainLink link, out bool found)
 	{
