@@ -75,7 +75,7 @@ return Zennetia.SyraLor.ArrayUtils.Equals(Words,other.Words);}
 public override int GetHashCode(){int hash=(0);foreach(string word in Words)hash=hash+( word.GetHashCode());
 return hash;}
 }
-public class NodeFilter{public System.Func<AddressMatcher,AddressMatcher.NodeSpan,bool> Condition;public bool IsInverted;public bool IsRejected;}
+public class NodeFilter{public System.Func<AddressMatcher,AddressMatcher.NodeSpan,bool> Condition;public bool IsEvaluated;public bool IsRejected;}
 internal class AddressGroup{public AddressMatcher Matcher;public bool NeedsRefinement;private int depthLimit;public System.Collections.Generic.Dictionary<uint,SearchNode> childrenByKey=new System.Collections.Generic.Dictionary<uint,SearchNode>();private System.Collections.Generic.List<SearchNode> childList=new System.Collections.Generic.List<SearchNode>();public AddressGroup(AddressMatcher matcher,int limit){Matcher=matcher;depthLimit=limit;}
 /// <summary>
 /// The first request for a group key creates one child node and registers it under the group key

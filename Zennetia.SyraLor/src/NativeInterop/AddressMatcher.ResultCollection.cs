@@ -18,7 +18,7 @@ namespace NativeInterop
             {
                 return true; // Don't need to check as no word sets to check for.
             }
-            if (wordSets.IsInverted == false)
+            if (wordSets.IsEvaluated == false)
             {
                 if (canEvaluate == false)
                 {
@@ -27,12 +27,12 @@ namespace NativeInterop
                     needsEvaluation = true;
                     return false;
                 }
-                // The result of Condition is worked out once per node. Setting IsInverted below
+                // The result of Condition is worked out once per node. Setting IsEvaluated below
                 // stops later calls from running it again, so a rejection seen here is kept
                 // and reported on later visits.
                 isRejected = !wordSets.Condition(this, span);
                 wordSets.IsRejected = isRejected;
-                wordSets.IsInverted = true; // Internally computed and stored in cache.
+                wordSets.IsEvaluated = true; // Internally computed and stored in cache.
             }
             else
             {
