@@ -171,8 +171,8 @@ namespace NativeInterop
 			// given. Both sources are read before either is checked, so a missing section and a
 			// missing appSettings key are both normal outcomes.
 			object sectionObject = ConfigurationManager.GetSection(string.IsNullOrEmpty(section) ? Assembly.GetCallingAssembly().GetName().Name : section);
-			string[] appeng = ConfigurationManager.AppSettings.GetValues(QualifySettingKey(key, section));
-			string[] secties = null;
+			string[] appSettingsValues = ConfigurationManager.AppSettings.GetValues(QualifySettingKey(key, section));
+			string[] sectionValues = null;
 
 			// A section that resolves to neither a NameValueCollection nor a Hashtable adds no
 			// values. It is not treated as an error.
@@ -181,29 +181,29 @@ namespace NativeInterop
 				// appSettings section is a NameValueCollection
 				// all others are Hashtables with a 'key'
 				if (sectionObject is NameValueCollection)
-					secties = ((NameValueCollection)sectionObject).GetValues(key);
+					sectionValues = ((NameValueCollection)sectionObject).GetValues(key);
 				else if (sectionObject is Hashtable && ((Hashtable)sectionObject)[key] != null)
-					secties = new string[] { ((Hashtable)sectionObject)[key] as string };
+					sectionValues = new string[] { ((Hashtable)sectionObject)[key] as string };
 			}
 
 			// Null is returned only when neither source has the key. A single source's array is
 			// returned as is, without copying.
-			if (appeng == null)
-				return secties;
-			if (secties == null)
-				return appeng;
+			if (appSettingsValues == null)
+				return sectionValues;
+			if (sectionValues == null)
+				return appSettingsValues;
 
 			// Section values come first and appSettings values follow. For example, 2 section
 			// values and 1 appSettings value give an array of length 3, with the appSettings value
 			// at index 2. Every single-value reader takes index 0, so the section wins when both
 			// define the key.
-			string[] r = new string[secties.Length + appeng.Length];
+			string[] r = new string[sectionValues.Length + appSettingsValues.Length];
 
 			int i = 0;
-			foreach (string s in secties)
+			foreach (string s in sectionValues)
 				r[i++] = s;
 
-			foreach (string s in appeng)
+			foreach (string s in appSettingsValues)
 				r[i++] = s;
 
 			return r;
@@ -224,35 +224,35 @@ namespace NativeInterop
 		public static int[] GetInt32Values(string key, string section)
 		{
 			object sectionObject = ConfigurationManager.GetSection(string.IsNullOrEmpty(section) ? Assembly.GetCallingAssembly().GetName().Name : section);
-			string[] appeng = ConfigurationManager.AppSettings.GetValues(QualifySettingKey(key, section));
-			string[] secties = null;
+			string[] appSettingsValues = ConfigurationManager.AppSettings.GetValues(QualifySettingKey(key, section));
+			string[] sectionValues = null;
 
 			if (sectionObject != null)
 			{
 				// appSettings section is a NameValueCollection
 				// all others are Hashtables with a 'key'
 				if (sectionObject is NameValueCollection)
-					secties = ((NameValueCollection)sectionObject).GetValues(key);
+					sectionValues = ((NameValueCollection)sectionObject).GetValues(key);
 				else if (sectionObject is Hashtable && ((Hashtable)sectionObject)[key] != null)
-					secties = new string[] { ((Hashtable)sectionObject)[key] as string };
+					sectionValues = new string[] { ((Hashtable)sectionObject)[key] as string };
 			}
 
 			// This mirrors GetStringValues but converts each string. It returns null only when
 			// both sources lack the key.
-			if (appeng == null && secties == null)
+			if (appSettingsValues == null && sectionValues == null)
 				return null;
 
 			// Each null source counts as zero length. For example, no section values and 2
 			// appSettings values give an int[2].
-			int[] r = new int[(secties == null ? 0 : secties.Length) + (appeng == null ? 0 : appeng.Length)];
+			int[] r = new int[(sectionValues == null ? 0 : sectionValues.Length) + (appSettingsValues == null ? 0 : appSettingsValues.Length)];
 
 			int i = 0;
-			if (secties != null)
-				foreach (string s in secties)
+			if (sectionValues != null)
+				foreach (string s in sectionValues)
 					r[i++] = XmlConvert.ToInt32(s);
 
-			if (appeng != null)
-				foreach (string s in appeng)
+			if (appSettingsValues != null)
+				foreach (string s in appSettingsValues)
 					r[i++] = XmlConvert.ToInt32(s);
 
 			return r;
@@ -279,31 +279,31 @@ namespace NativeInterop
 		public static bool[] GetBooleanValues(string key, string section)
 		{
 			object sectionObject = ConfigurationManager.GetSection(string.IsNullOrEmpty(section) ? Assembly.GetCallingAssembly().GetName().Name : section);
-			string[] appeng = ConfigurationManager.AppSettings.GetValues(QualifySettingKey(key, section));
-			string[] secties = null;
+			string[] appSettingsValues = ConfigurationManager.AppSettings.GetValues(QualifySettingKey(key, section));
+			string[] sectionValues = null;
 
 			if (sectionObject != null)
 			{
 				// appSettings section is a NameValueCollection
 				// all others are Hashtables with a 'key'
 				if (sectionObject is NameValueCollection)
-					secties = ((NameValueCollection)sectionObject).GetValues(key);
+					sectionValues = ((NameValueCollection)sectionObject).GetValues(key);
 				else if (sectionObject is Hashtable && ((Hashtable)sectionObject)[key] != null)
-					secties = new string[] { ((Hashtable)sectionObject)[key] as string };
+					sectionValues = new string[] { ((Hashtable)sectionObject)[key] as string };
 			}
 
-			if (appeng == null && secties == null)
+			if (appSettingsValues == null && sectionValues == null)
 				return null;
 
-			bool[] r = new bool[(secties == null ? 0 : secties.Length) + (appeng == null ? 0 : appeng.Length)];
+			bool[] r = new bool[(sectionValues == null ? 0 : sectionValues.Length) + (appSettingsValues == null ? 0 : appSettingsValues.Length)];
 
 			int i = 0;
-			if (secties != null)
-				foreach (string s in secties)
+			if (sectionValues != null)
+				foreach (string s in sectionValues)
 					r[i++] = XmlConvert.ToBoolean(s);
 
-			if (appeng != null)
-				foreach (string s in appeng)
+			if (appSettingsValues != null)
+				foreach (string s in appSettingsValues)
 					r[i++] = XmlConvert.ToBoolean(s);
 
 			return r;
@@ -330,31 +330,31 @@ namespace NativeInterop
 		public static decimal[] GetDecimalValues(string key, string section)
 		{
 			object sectionObject = ConfigurationManager.GetSection(string.IsNullOrEmpty(section) ? Assembly.GetCallingAssembly().GetName().Name : section);
-			string[] appeng = ConfigurationManager.AppSettings.GetValues(QualifySettingKey(key, section));
-			string[] secties = null;
+			string[] appSettingsValues = ConfigurationManager.AppSettings.GetValues(QualifySettingKey(key, section));
+			string[] sectionValues = null;
 
 			if (sectionObject != null)
 			{
 				// appSettings section is a NameValueCollection
 				// all others are Hashtables with a 'key'
 				if (sectionObject is NameValueCollection)
-					secties = ((NameValueCollection)sectionObject).GetValues(key);
+					sectionValues = ((NameValueCollection)sectionObject).GetValues(key);
 				else if (sectionObject is Hashtable && ((Hashtable)sectionObject)[key] != null)
-					secties = new string[] { ((Hashtable)sectionObject)[key] as string };
+					sectionValues = new string[] { ((Hashtable)sectionObject)[key] as string };
 			}
 
-			if (appeng == null && secties == null)
+			if (appSettingsValues == null && sectionValues == null)
 				return null;
 
-			decimal[] r = new decimal[(secties == null ? 0 : secties.Length) + (appeng == null ? 0 : appeng.Length)];
+			decimal[] r = new decimal[(sectionValues == null ? 0 : sectionValues.Length) + (appSettingsValues == null ? 0 : appSettingsValues.Length)];
 
 			int i = 0;
-			if (secties != null)
-				foreach (string s in secties)
+			if (sectionValues != null)
+				foreach (string s in sectionValues)
 					r[i++] = XmlConvert.ToDecimal(s);
 
-			if (appeng != null)
-				foreach (string s in appeng)
+			if (appSettingsValues != null)
+				foreach (string s in appSettingsValues)
 					r[i++] = XmlConvert.ToDecimal(s);
 
 			return r;
