@@ -8,7 +8,7 @@ namespace NativeInterop
 	/// past the cap drops the oldest entries that are at least minimumAge old. The clock is given,
 	/// so that ages can be tested.
 	/// </summary>
-	internal class ApplyCappedPredicate<TKey, TValue>
+	internal class WeightCappedCache<TKey, TValue>
 	{
 		class Entry
 		{
@@ -27,7 +27,7 @@ namespace NativeInterop
 		readonly LinkedList<Entry> byAge = new LinkedList<Entry>();
 		int totalWeight;
 
-		public ApplyCappedPredicate(TimeSpan minimumAge, TimeSpan maximumAge, int maximumWeight,
+		public WeightCappedCache(TimeSpan minimumAge, TimeSpan maximumAge, int maximumWeight,
 			BinaryOperation<int, TKey, TValue> weigh, Func<DateTime> clock)
 		{
 			this.minimumAge = minimumAge;

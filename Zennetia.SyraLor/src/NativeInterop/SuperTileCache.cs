@@ -17,7 +17,7 @@ namespace NativeInterop
     class SuperTileCache : ISuperTileCache
     {
         private readonly LimitedCache<string, SuperTile> tileLookup;
-        private readonly ApplyCappedPredicate<string, SuperTile> shortLivedTiles;
+        private readonly WeightCappedCache<string, SuperTile> shortLivedTiles;
         private readonly PriorityQueue<Pair<int, SuperTile>> longLivedTiles;
         int insertionCounter;
         readonly TimeSpan minimumAge = TimeSpan.FromSeconds(0);
@@ -38,11 +38,11 @@ namespace NativeInterop
                     new BinaryOperation<int, Pair<int, SuperTile>, Pair<int, SuperTile>>((a, b) => a.second.Expiry == b.second.Expiry ? (b.first < a.first ? 1 : 0) : (b.second.Expiry < a.second.Expiry ? 1 : 0)));
         }
 
-        private ApplyCappedPredicate<string, SuperTile> CreateShortLivedCache()
+        private WeightCappedCache<string, SuperTile> CreateShortLivedCache()
         {
             // Every entry is given the same weight of 1, so the cap of maxCacheSize counts tiles
             // rather than their size.
-            return new ApplyCappedPredicate<string, SuperTile>(minimumAge, maximumAge,
+            return new WeightCappedCache<string, SuperTile>(minimumAge, maximumAge,
                                                                maxCacheSize,
                                                                new BinaryOperation<int, string, SuperTile>(
                                                                    (a, b) => 1),
