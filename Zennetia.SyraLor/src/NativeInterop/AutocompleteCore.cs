@@ -429,13 +429,13 @@ namespace NativeInterop
 			while (frontier.Count > 0)
 			{
 				SearchNode current = frontier.Dequeue();
-				int legIndex;
+				int legCost;
 				var scores = new List<MatchScore>();
 				// A node with no trie children left is a leaf, and only leaves can finish the
 				// search.
 				if (current.Children.Count == 0)
 				{
-					if (current.IsFinished || query.QueryGraph.TryFindBestLeg(ref current.Token, out legIndex, out scores, false))
+					if (current.IsFinished || query.QueryGraph.TryFindBestLeg(ref current.Token, out legCost, out scores, false))
 					{
 						// Leg scores are charged to the node and the node is re-queued instead of
 						// returned. Its higher cost is then weighed against the rest of the
