@@ -34,8 +34,8 @@ namespace NativeInterop
 
             foreach (TextMatch result in results)
             {
-                // A match can never count more characters than the query has.
-                result.MatchCount = System.Math.Min(result.MatchCount, query.Length);
+                // The unmatched length can never be more than the query's length.
+                result.UnmatchedLength = System.Math.Min(result.UnmatchedLength, query.Length);
             }
 
             return results;

@@ -55,7 +55,7 @@ namespace NativeInterop
 			}
 			internal bool IsUnrestricted(AddressMatcher.TextMatch result)
 			{
-				return !result.HasMatches || result.Target.IsFinal;
+				return !result.HasUnmatchedText || result.Target.IsFinal;
 			}
 			internal bool HasSubstituteFlag(AddressMatcher.QueryNode node)
 			{
@@ -160,17 +160,17 @@ namespace NativeInterop
 			}
 			internal bool MatchesReference(AddressMatcher.TextMatch result)
 			{
-				// Matches are equivalent when count, match presence and skip errors are equal. The
-				// cost only has to be no greater than the reference, so cheaper results also
-				// match.
-				return result.MatchCount == this.Reference.MatchCount && result.HasMatches == this.Reference.HasMatches && result.Window.MinimumCost <= this.Reference.Window.MinimumCost && result.Budget.SkipErrors == this.Reference.Budget.SkipErrors;
+				// Matches are equivalent when unmatched length, unmatched text and skip errors are
+				// equal. The cost only has to be no greater than the reference, so cheaper results
+				// also match.
+				return result.UnmatchedLength == this.Reference.UnmatchedLength && result.HasUnmatchedText == this.Reference.HasUnmatchedText && result.Window.MinimumCost <= this.Reference.Window.MinimumCost && result.Budget.SkipErrors == this.Reference.Budget.SkipErrors;
 			}
 		}
 		private sealed class PathNodeFactory
 		{
 			public EditDistance.IncrementalState State;
 			public AddressMatcher.ChainLink Chain;
-			public int MatchCount;
+			public int UnmatchedLength;
 			public bool IsReversed;
 			public bool AllowEntry;
 			public AddressMatcher.AddressGroup Group;
@@ -182,7 +182,7 @@ namespace NativeInterop
 			}
 			internal AddressMatcher.TextMatch Create(AddressMatcher.SubstitutionEntry entry)
 			{
-				return new AddressMatcher.TextMatch(entry.Token, entry.Errors, this.State, this.Chain, this.MatchCount, this.IsReversed, this.AllowEntry, entry.Context, this.Group, this.Options.UseLocalityHints, entry.IsComplete, this.Rules, entry.IsExact, this.Scores);
+				return new AddressMatcher.TextMatch(entry.Token, entry.Errors, this.State, this.Chain, this.UnmatchedLength, this.IsReversed, this.AllowEntry, entry.Context, this.Group, this.Options.UseLocalityHints, entry.IsComplete, this.Rules, entry.IsExact, this.Scores);
 			}
 		}
 		private sealed class LookupClosure

@@ -247,7 +247,7 @@ namespace NativeInterop
             public NodeSpan Target;
             public ErrorBudget Budget;
             public ChainLink Path;
-            public int MatchCount;
+            public int UnmatchedLength;
             public StreetAddress Address;
             public AddressGroup Group;
             public bool IsExact;
@@ -264,14 +264,14 @@ namespace NativeInterop
             /// one list changes the other.
             /// </summary>
             public TextMatch(TextMatch other)
-                : this(other.Target, other.Budget, other.Window, other.Path, other.MatchCount,
+                : this(other.Target, other.Budget, other.Window, other.Path, other.UnmatchedLength,
                 other.IsExact, other.IsBounded, other.Address, other.Group, other.IsCompleteWord,
                 other.IsOptional, other.Rules, other.IsReversed, other.Edits)
             {
             }
 
             public TextMatch(NodeSpan target, ErrorBudget budget, EditDistance.IncrementalState window,
-                ChainLink path, int matchCount, bool isExact, bool isBounded, StreetAddress address,
+                ChainLink path, int unmatchedLength, bool isExact, bool isBounded, StreetAddress address,
                 AddressGroup group, bool isCompleteWord, bool isOptional, BindOptions rules,
                 bool isReversed, List<MatchScore> edits)
             {
@@ -279,7 +279,7 @@ namespace NativeInterop
                 Budget = budget;
                 Window = window;
                 Path = path;
-                MatchCount = matchCount;
+                UnmatchedLength = unmatchedLength;
                 IsExact = isExact;
                 IsBounded = isBounded;
                 Address = address;
@@ -291,9 +291,9 @@ namespace NativeInterop
                 Edits = edits;
             }
 
-            public bool HasMatches
+            public bool HasUnmatchedText
             {
-                get { return MatchCount > 0; }
+                get { return UnmatchedLength > 0; }
             }
 
             public bool IsWindowExceeded

@@ -47,7 +47,7 @@ namespace NativeInterop
                                                           EditDistance.IncrementalState state, ChainLink chain,
                                                           SubstituteKind requiredKind, SubstituteKind acceptedKind,
                                                           MatchOptions options, BindOptions bindOptions,
-                                                          int matchCount, bool isReversed, bool allowEntry, StreetAddress address, AddressGroup group,
+                                                          int unmatchedLength, bool isReversed, bool allowEntry, StreetAddress address, AddressGroup group,
                                                           List<MatchScore> scores)
         {
             // Spelling index matches. We are done. Create intermediate result set for this.
@@ -65,7 +65,7 @@ namespace NativeInterop
                                                                          {
                                                                              return new TextMatch(pseudoHit.Token,
                                                                                                       pseudoHit.Errors,
-                                                                                                      state, chain, matchCount,
+                                                                                                      state, chain, unmatchedLength,
                                                                                                       isReversed, allowEntry, pseudoHit.Context, group,
                                                                                                       options.UseLocalityHints, pseudoHit.IsComplete,
                                                                                                       bindOptions, pseudoHit.IsExact, scores);
@@ -76,7 +76,7 @@ namespace NativeInterop
             }
 
             return new List<TextMatch>() {new TextMatch(span, budget,
-                                                                state, chain, matchCount,
+                                                                state, chain, unmatchedLength,
                                                                 isReversed, allowEntry, address, group,
                                                                 options.UseLocalityHints, options.StrictOrder,
                                                                 bindOptions, options.Verbose, scores)};

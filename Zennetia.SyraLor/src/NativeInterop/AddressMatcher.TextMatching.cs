@@ -165,7 +165,7 @@ namespace NativeInterop {
                 foreach (TextMatch result in current) {
                     MatchEntry entry = new MatchEntry();
                     entry.Reference = result;
-                    if (!entry.Reference.HasMatches) {
+                    if (!entry.Reference.HasUnmatchedText) {
                         options.RequireStreetType = entry.Reference.IsBounded;
                         options.UseLocalityHints = entry.Reference.IsCompleteWord;
                         if (index != 0) {
@@ -192,10 +192,10 @@ namespace NativeInterop {
                     }
                     // matchedText holds the words already consumed, so this only runs from the
                     // second word on. A result that reached this point but was not carried into
-                    // next is kept as a fallback, with MatchCount raised by the length of text
+                    // next is kept as a fallback, with UnmatchedLength raised by the length of text
                     // still unmatched.
                     if ((matchedText.Length > 0) && (!requireComplete)) {
-                        entry.Reference.MatchCount += text.Length - matchedText.Length;
+                        entry.Reference.UnmatchedLength += text.Length - matchedText.Length;
                         if (!Zennetia.SyraLor.ArrayUtils.Exists(next, new System.Predicate<TextMatch>(entry.MatchesReference))) {
                             fallback.Add(entry.Reference);
                         }
@@ -210,7 +210,7 @@ namespace NativeInterop {
                     // empty list.
                     if ((matchedText.Length > 0) && (fallback.Count == 0)) {
                         foreach (TextMatch remaining in current) {
-                            remaining.MatchCount = text.Length - matchedText.Length;
+                            remaining.UnmatchedLength = text.Length - matchedText.Length;
                         }
                         break;
                     }

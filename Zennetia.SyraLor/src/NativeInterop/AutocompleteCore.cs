@@ -495,11 +495,11 @@ namespace NativeInterop
 
 						foreach (AddressMatcher.TextMatch result in results)
 						{
-							// A result with no matches on a required token is replaced by
+							// A result with no unmatched text on a required token is replaced by
 							// substitute matches. Fuzzy errors are cleared from the carried budget
 							// first. Each substitute then has the original result's budget and
 							// path added back before it is queued.
-							if (!result.HasMatches && !result.Target.IsOptional)
+							if (!result.HasUnmatchedText && !result.Target.IsOptional)
 							{
 								AddressMatcher.ErrorBudget budget = result.Budget.Plus(current.Errors);
 								budget = budget.AddFuzzy(-budget.FuzzyErrors);
@@ -537,27 +537,27 @@ namespace NativeInterop
 			AddressMatcher.NodeSpan span = match.Target;
 			int level = child.Level;
 			string normalizedText = child.NormalizedText;
-			int position = normalizedText.Length - match.MatchCount;
+			int position = normalizedText.Length - match.UnmatchedLength;
 			bool advanced = !match.IsReversed && query.QueryGraph.TryAdvanceDefault(ref span);
 			// A match counts as ending on a word boundary if the token advanced, or if the
 			// character at the match position in the normalised text is a space.
-			bool atWordEnd = advanced || match.HasMatches && normalizedText[position] == ' ';
+			bool atWordEnd = advanced || match.HasUnmatchedText && normalizedText[position] == ' ';
 			int nextSpace = normalizedText.IndexOf(' ', position);
-			int remaining = nextSpace < 0 ? match.MatchCount : nextSpace - position;
+			int remaining = nextSpace < 0 ? match.UnmatchedLength : nextSpace - position;
 			// A match that stops mid-word is stretched to the next space, or to the end of the
 			// text, when the extra characters still fit the error window. Those characters are
 			// charged as fuzzy errors. For example, with 2 pending errors, a maximum of 4 and 2
 			// characters left in the word, 2 fuzzy errors are added and the match becomes a word
 			// match.
-			if (match.HasMatches && !atWordEnd && match.Window.PendingErrors + remaining <= match.Window.MaxErrors)
+			if (match.HasUnmatchedText && !atWordEnd && match.Window.PendingErrors + remaining <= match.Window.MaxErrors)
 			{
 				match.Budget = match.Budget.AddFuzzy(remaining);
-				match.MatchCount -= remaining;
+				match.UnmatchedLength -= remaining;
 				atWordEnd = true;
 			}
 			// Only empty matches, or matches ending on a word boundary, are turned into search
 			// nodes, and only when the target span is optional.
-			if ((!match.HasMatches || atWordEnd) && span.IsOptional)
+			if ((!match.HasUnmatchedText || atWordEnd) && span.IsOptional)
 			{
 				AddressMatcher.PreferredMatchMarker marker = FindPreferredMarker(match, query.QueryGraph, parent.Token.IsOptional);
 				if (MatchesPreferredWords(marker, child, match))
@@ -578,7 +578,7 @@ namespace NativeInterop
 			// every match passes.
 			if (marker != null)
 			{
-				if (match.HasMatches || match.Budget.FuzzyErrors > 0)
+				if (match.HasUnmatchedText || match.Budget.FuzzyErrors > 0)
 					return false;
 				string[] words = marker.Words;
 				for (int i = 0; i < words.Length; i++)
@@ -608,7 +608,7 @@ namespace NativeInterop
 
 		/// <summary>
 		/// One score is added for each error kind present, each with its own rank. Pending window
-		/// errors are counted with the fuzzy errors. Match count and prefix errors share Rank1. Any
+		/// errors are counted with the fuzzy errors. Unmatched length and prefix errors share Rank1. Any
 		/// marker segments are appended last.
 		/// </summary>
 		private static IEnumerable<MatchScore> BuildScores(int level, AddressMatcher.TextMatch match, AddressMatcher.PreferredMatchMarker marker)
@@ -627,8 +627,8 @@ namespace NativeInterop
 				scores.Add(new MatchScore(level, Rank.Rank7, match.Budget.DuplicateErrors));
 			if (match.Budget.SkipErrors > 0)
 				scores.Add(new MatchScore(level, Rank.Rank8, match.Budget.SkipErrors));
-			if (match.HasMatches || match.Budget.PrefixErrors > 0)
-				scores.Add(new MatchScore(level, Rank.Rank1, match.MatchCount + match.Budget.PrefixErrors));
+			if (match.HasUnmatchedText || match.Budget.PrefixErrors > 0)
+				scores.Add(new MatchScore(level, Rank.Rank1, match.UnmatchedLength + match.Budget.PrefixErrors));
 			if (marker != null)
 				scores.AddRange(marker.Segments);
 			return scores;

@@ -31,7 +31,7 @@ namespace NativeInterop
             out bool found)
         {
             EditDistance.IncrementalState state = result.Window;
-            int count = result.MatchCount;
+            int count = result.UnmatchedLength;
             // Extending over the next word is tried only when the score is at least 1801, text
             // remains, and the edit window has matched a prefix of at least three characters.
             bool canExtend = (score >= 1801) && (remainingText.Length > 0) && (state.MaxPrefixLength >= 3);
@@ -69,7 +69,7 @@ namespace NativeInterop
                         matchedText += remainingText.Substring(0, wordEnd);
                         matchedLength += wordEnd;
                         // The absorbed characters now count as matched, so they leave the
-                        // outstanding match count.
+                        // outstanding unmatched count.
                         count -= wordEnd;
                     }
                 }
@@ -266,7 +266,7 @@ namespace NativeInterop
             int level,
             int limit,
             LocationTrieReader.NameComponentKind componentKind,
-            int matchCount,
+            int unmatchedLength,
             bool isContinued)
         {
             AddressMatcher.NodeSpan
@@ -328,9 +328,9 @@ namespace NativeInterop
                 new List<RouteSearcher.AddressMatch>();
             foreach (AddressMatcher.TextMatch candidate in list)
             {
-                // Every candidate takes the adjusted match count and the reversal flag of the
+                // Every candidate takes the adjusted unmatched length and the reversal flag of the
                 // originating result.
-                candidate.MatchCount = matchCount;
+                candidate.UnmatchedLength = unmatchedLength;
                 candidate.IsReversed =
                     result.IsReversed;
                 AddressMatcher.NodeSpan target = candidate.Target;

@@ -68,8 +68,8 @@ namespace NativeInterop
                 string label = reference.Label ?? string.Empty;
                 foreach (AddressMatcher.TextMatch result in QueryCandidates(match, label, nameFilter, nodeFlags))
                 {
-                    // MatchCount is the part of the label the query did not cover.
-                    int matchedLength = Math.Max(0, Math.Min(label.Length, label.Length - result.MatchCount));
+                    // UnmatchedLength is the part of the label the query did not cover.
+                    int matchedLength = Math.Max(0, Math.Min(label.Length, label.Length - result.UnmatchedLength));
                     string matchedText = label.Substring(0, matchedLength);
                     string remainingText = label.Substring(matchedLength);
                     int words = matchedText.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Length;

@@ -16,8 +16,8 @@ namespace NativeInterop
         {
             var parentDescription = isLeft ? parent.Text : parent.Text + stringFromToken;
             // Staying in the parent's kind advances the position by the matched length; a change
-            // of kind restarts from the search's match count.
-            var position = kind == parent.Kind ? parent.Position + matchStringLength : search.MatchCount;
+            // of kind restarts from the search's unmatched length.
+            var position = kind == parent.Kind ? parent.Position + matchStringLength : search.UnmatchedLength;
             List<MatchScore> scores = parent.Scores;
             if (kind == EntryKind.NoLeftTurn && edgeScore > 0)
             {
