@@ -467,11 +467,11 @@ namespace NativeInterop
 			// A set search radius turns off street-number parsing, and an empty candidates is returned.
 			if (!HasSearchRadius)
 			{
-				// Flag bit 4 allows a street number to sit next to a comma. Flag bit 1 puts the
-				// number after the street. Together they decide which token positions may hold a
-				// number.
-				bool allowsCommaSeparation = ((int)AddressFormatFlags & 4) > 0;
-				bool numberAfterStreet = ((int)AddressFormatFlags & 1) > 0;
+				// AllowStreetNumberComma allows a street number to sit next to a comma.
+				// StreetNumFirst puts the number before the street. Together they decide which token
+				// positions may hold a number.
+				bool allowsCommaSeparation = (AddressFormatFlags & AddressFormatFlags.AllowStreetNumberComma) > 0;
+				bool numberAfterStreet = (AddressFormatFlags & AddressFormatFlags.StreetNumFirst) > 0;
 				foreach (TokenSpan token in SplitTokens(text))
 				{
 					if (numberAfterStreet && token.IsNumberOnly)
