@@ -471,18 +471,18 @@ namespace NativeInterop
 				// StreetNumFirst puts the number before the street. Together they decide which token
 				// positions may hold a number.
 				bool allowsCommaSeparation = (AddressFormatFlags & AddressFormatFlags.AllowStreetNumberComma) > 0;
-				bool numberAfterStreet = (AddressFormatFlags & AddressFormatFlags.StreetNumFirst) > 0;
+				bool streetNumberFirst = (AddressFormatFlags & AddressFormatFlags.StreetNumFirst) > 0;
 				foreach (TokenSpan token in SplitTokens(text))
 				{
-					if (numberAfterStreet && token.IsNumberOnly)
+					if (streetNumberFirst && token.IsNumberOnly)
 					{
 						continue;
 					}
-					if (!numberAfterStreet && token.IsLeadingOnly)
+					if (!streetNumberFirst && token.IsLeadingOnly)
 					{
 						continue;
 					}
-					if (!allowsCommaSeparation && ((numberAfterStreet && token.HasFollowingComma) || (!numberAfterStreet && token.HasPrecedingComma)))
+					if (!allowsCommaSeparation && ((streetNumberFirst && token.HasFollowingComma) || (!streetNumberFirst && token.HasPrecedingComma)))
 					{
 						continue;
 					}
