@@ -21,9 +21,9 @@ namespace NativeInterop
 
 			public bool HasFollowingComma;
 
-			public bool IsLeadingOnly;
+			public bool IsAtStart;
 
-			public bool IsNumberOnly;
+			public bool IsAtEnd;
 		}
 
 		internal class CrossStreetMatch
@@ -474,11 +474,11 @@ namespace NativeInterop
 				bool streetNumberFirst = (AddressFormatFlags & AddressFormatFlags.StreetNumFirst) > 0;
 				foreach (TokenSpan token in SplitTokens(text))
 				{
-					if (streetNumberFirst && token.IsNumberOnly)
+					if (streetNumberFirst && token.IsAtEnd)
 					{
 						continue;
 					}
-					if (!streetNumberFirst && token.IsLeadingOnly)
+					if (!streetNumberFirst && token.IsAtStart)
 					{
 						continue;
 					}
@@ -540,8 +540,8 @@ namespace NativeInterop
 							Length = length,
 							HasPrecedingComma = IsPrecededByComma(text, start),
 							HasFollowingComma = IsFollowedByComma(text, start, length),
-							IsLeadingOnly = (index + 1 - length == 0),
-							IsNumberOnly = isLast
+							IsAtStart = (index + 1 - length == 0),
+							IsAtEnd = isLast
 						};
 					}
 					index++;
