@@ -23,10 +23,10 @@ namespace NativeInterop
         {
             var args = GetAutoCompleteArgs(_args);
             var result = AutocompleteGeocoder.GeocodeCore(args, _cancelToken);
-            var sugggestions = SuggestionConverter.ToLocationSuggestions(result.Suggestions);
+            var suggestions = SuggestionConverter.ToLocationSuggestions(result.Suggestions);
             return new LocationSearchResult
                 {
-                    Suggestions = sugggestions,
+                    Suggestions = suggestions,
                     Errors = new string[0],
                     Status = result.Status
                 };
