@@ -486,7 +486,7 @@ namespace NativeInterop
                     Step step = Zennetia.SyraLor.Geocoding.AutocompleteGeocoder.MatchName(resolveName, postcode, postcodeQuery, nameOptions, null);
                     if (step != Step.Step9)
                     {
-                        queue.Enqueue(new AutocompleteCore.SearchNode(node, match.Target, 999, (IEnumerable<MatchScore>)null, node.Children,
+                        queue.Enqueue(new AutocompleteCore.SearchNode(node, match.Target, AutocompleteCore.SearchNode.RootDepth, (IEnumerable<MatchScore>)null, node.Children,
                             (NameTrieBuilder.NameTrieNode)null, step, nameCount, Geocoder.NormalizationProfile.CountryRegionLevel)
                         {
                             SourceCandidate = postcodeQuery
