@@ -666,7 +666,7 @@ namespace NativeInterop
                     incomplete = stepResult.IsIncomplete;
                 };
 
-            RouteSearcher.SearchOptions searchOptions = (object)options as RouteSearcher.SearchOptions;
+            RouteSearcher.SearchOptions searchOptions = options as RouteSearcher.SearchOptions;
 
             // Settings are applied only when the searcher is built. Later calls replace only the
             // candidate callback, so a new depth, allowed matches or format passed later is not
