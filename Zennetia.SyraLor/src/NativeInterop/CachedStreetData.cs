@@ -793,20 +793,20 @@ namespace NativeInterop
 			if (NormalizedSearchNames != null && (AllowedMatchTypes & AutocompleteGeocoder.AllowedMatches.NamedStreets) > 0)
 			{
 				var namedIntersections = new Set<string>(this.namedIntersections.Keys);
-				int bestNamedIntersectionIndex = -1;
+				int bestDistance = -1;
 				string setQueryStringFromSetNamed = null;
 				foreach (string query in this.NormalizedSearchNames)
 				{
 					foreach (string namedIntersectionName in namedIntersections)
 					{
 						string setSearchString = this.namedIntersections[namedIntersectionName];
-						int index = EditDistance.WordEditDistance(query, setSearchString, 1, SkipNameMatch);
+						int distance = EditDistance.WordEditDistance(query, setSearchString, 1, SkipNameMatch);
 
-						if (index >= 0)
+						if (distance >= 0)
 						{
-							if (index < bestNamedIntersectionIndex || bestNamedIntersectionIndex < 0)
+							if (distance < bestDistance || bestDistance < 0)
 							{
-								bestNamedIntersectionIndex = index;
+								bestDistance = distance;
 								setNamed = namedIntersectionName;
 								setQueryStringFromSetNamed = query;
 							}
@@ -820,11 +820,11 @@ namespace NativeInterop
 					namedIntersectionTag = null;
 				}
 
-				if (bestNamedIntersectionIndex >= 0)
+				if (bestDistance >= 0)
 				{
 					SearchText = setQueryStringFromSetNamed;
 					Tags = new List<MatchScore>(Tags);
-					namedIntersectionTag = new MatchScore(Rank.Rank4, bestNamedIntersectionIndex);
+					namedIntersectionTag = new MatchScore(Rank.Rank4, bestDistance);
 					Tags.Add(namedIntersectionTag);
 				}
 			}
