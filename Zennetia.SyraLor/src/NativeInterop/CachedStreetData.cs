@@ -969,14 +969,14 @@ namespace NativeInterop
 			if (matchingModels.Length <= 1)
 				return group.AllowedIds;
 
-			var intersectedPostcodes = new Set<uint>(group.AllowedIds);
+			var combinedZips = new Set<uint>(group.AllowedIds);
 
 			foreach (var matchingModel in matchingModels)
 			{
-				intersectedPostcodes.AddRange(matchingModel.AllowedIds);
+				combinedZips.AddRange(matchingModel.AllowedIds);
 			}
 
-			return intersectedPostcodes;
+			return combinedZips;
 		}
 
 		internal override void LoadFallbackZip()
