@@ -1086,15 +1086,14 @@ namespace NativeInterop
 			if (crossStreet == null)
 				return;
 
-			var foreignDict = zipCounts;
 			uint originalBestZip = getMostPopularZip();
 
 			foreach (uint zip in otherCounts.Keys)
 			{
-				if (foreignDict.ContainsKey(zip))
-					foreignDict[zip] += otherCounts[zip];
+				if (zipCounts.ContainsKey(zip))
+					zipCounts[zip] += otherCounts[zip];
 				else
-					foreignDict[zip] = otherCounts[zip];
+					zipCounts[zip] = otherCounts[zip];
 			}
 
 			uint newBestZip = getMostPopularZip();
