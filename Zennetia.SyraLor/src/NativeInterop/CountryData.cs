@@ -13,16 +13,16 @@ namespace NativeInterop
     {
         private bool disposed;
 
-        protected CountryData(uint countryId, Country country)
+        protected CountryData(uint fileNo, Country country)
         {
-            CountryId = countryId;
+            FileNo = fileNo;
             Country = country;
         }
 
         /// <summary>
         /// The id of the data file (repository) the data comes from.
         /// </summary>
-        internal uint CountryId { get; private set; }
+        internal uint FileNo { get; private set; }
 
         internal Country Country { get; private set; }
 
@@ -137,7 +137,7 @@ namespace NativeInterop
         /// </summary>
         internal int[] GetZipOffsets(string postcode, out bool exact)
         {
-            using (var lookup = new PostcodeLookup((int)CountryId, Country))
+            using (var lookup = new PostcodeLookup((int)FileNo, Country))
             {
                 exact = lookup.IsValidPostcode(postcode);
                 return lookup.GetFileNumbers(postcode);
@@ -152,7 +152,7 @@ namespace NativeInterop
         {
             if (string.IsNullOrEmpty(postcode))
                 return false;
-            using (var lookup = new PostcodeLookup((int)CountryId, Country))
+            using (var lookup = new PostcodeLookup((int)FileNo, Country))
             {
                 return lookup.GetFileNumbers(postcode).Length > 0;
             }
@@ -160,7 +160,7 @@ namespace NativeInterop
 
         internal LatLon GetLatLonForPostcode(string postcode)
         {
-            using (var lookup = new PostcodeLookup((int)CountryId, Country))
+            using (var lookup = new PostcodeLookup((int)FileNo, Country))
             {
                 return lookup.GetLatLon(postcode);
             }

@@ -33,35 +33,35 @@ namespace  NativeInterop
         /// </summary>
         private NameIndex Substitutions
         {
-            get { return substitutions ?? (substitutions = new NameIndex(CountryId, Country)); }
+            get { return substitutions ?? (substitutions = new NameIndex(FileNo, Country)); }
         }
 
         private NameLookup MatchOptions
         {
-            get { return matchOptions ?? (matchOptions = new NameLookup(CountryId, Country)); }
+            get { return matchOptions ?? (matchOptions = new NameLookup(FileNo, Country)); }
         }
 
         private PostcodeLookup Locator
         {
-            get { return locator ?? (locator = new PostcodeLookup((int)CountryId, Country)); }
+            get { return locator ?? (locator = new PostcodeLookup((int)FileNo, Country)); }
         }
 
         #region Constructors and Destructors
 
-        public LocationTrieIndex(uint countryId, Country country)
-            : base(countryId, country)
+        public LocationTrieIndex(uint fileNo, Country country)
+            : base(fileNo, country)
         {
             // The stream must be open before the reader is built, because MaxDepth and DepthOffset
             // are read from it here.
-            indexStream = OpenIndexStream(countryId);
+            indexStream = OpenIndexStream(fileNo);
             reader = new GbfsReader(indexStream);
             MaxDepth = reader.MaxLevel;
             DepthOffset = reader.LevelOffset;
         }
 
-        protected Stream OpenIndexStream(uint countryId)
+        protected Stream OpenIndexStream(uint fileNo)
         {
-            var repository = SimpleRepository.GetById(countryId);
+            var repository = SimpleRepository.GetById(fileNo);
             return repository.OpenFileStream(AutocompleteCore.GetRegionsFileName(Country), RegionsBufferSize);
         }
 
@@ -175,7 +175,7 @@ namespace  NativeInterop
 
             string fileName = AutocompleteCore.GetTrieRegionsFileName(Country);
 
-            var repository = SimpleRepository.GetById(CountryId);
+            var repository = SimpleRepository.GetById(FileNo);
             using (Stream stream = repository.OpenFileStream(fileName, TrieBufferSize))
             {
                 RouteSearcher searcher = new RouteSearcher(
@@ -405,7 +405,7 @@ namespace  NativeInterop
                         {
                             stop = false;
 
-                            var segment = new StreetSegment(Country, new[] { record.Key, query }, region) { SourceFile = CountryId };
+                            var segment = new StreetSegment(Country, new[] { record.Key, query }, region) { SourceFile = FileNo };
                             segment.ApplyOptions(record.Revision, new StreetData.SearchOptions(data => streetFilter(data)));
 
                             // AddLocality advances count through ref. The stop test below uses
@@ -414,7 +414,7 @@ namespace  NativeInterop
 
                             if (segment.MatchedStreets.Count > 0)
                             {
-                                var streetInfo = GBMarshalHelper.QueryStreet(new FeatureInfo() { @file = CountryId, offset = record.Revision });
+                                var streetInfo = GBMarshalHelper.QueryStreet(new FeatureInfo() { @file = FileNo, offset = record.Revision });
                                 streets.Add(segment);
 
                                 bool hasMileMarker = ArrayUtils.Any<StreetData>(segment.IndividualStreets, individual => ((StreetSegment)individual).HasMileMarker);
@@ -427,7 +427,7 @@ namespace  NativeInterop
                             keepGoing = !cancellation.IsCancelled && count < 100 && count < 220;
                         });
 
-            var repository = SimpleRepository.GetById(CountryId);
+            var repository = SimpleRepository.GetById(FileNo);
             string fileName = AutocompleteCore.GetTrieFileName(Country);
             using (var stream = repository.OpenFileStream(fileName, TrieBufferSize))
             {

@@ -58,7 +58,7 @@ namespace Zennetia.SyraLor
             return enumerator.Current;
         }
 
-        internal int CountryId => (int)GetFirstRoadMapHandle().CountryId;
+        internal int CountryId => (int)GetFirstRoadMapHandle().FileNo;
         internal Country Country => GetFirstRoadMapHandle().RoadMapCountry;
 
         public int Level
