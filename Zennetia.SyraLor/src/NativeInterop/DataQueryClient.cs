@@ -21,8 +21,8 @@ namespace NativeInterop
             // The time is sent as a UTC string with invariant culture, so the wire format does not
             // depend on local zone or culture; for example 14:05:09 local at UTC+2 is sent as
             // 12:05:09Z.
-            string time_Sorted = time.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
-            return (Zennetia.SyraLor.SpeedLimit)CurrentThreadRepository.Invoke("DataQuery.ashx", "QuerySpeedLimit",point,bearing,vehicle,time_Sorted);
+            string utcTime = time.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
+            return (Zennetia.SyraLor.SpeedLimit)CurrentThreadRepository.Invoke("DataQuery.ashx", "QuerySpeedLimit",point,bearing,vehicle,utcTime);
       }
       
       public static Zennetia.SyraLor.Street[] GetStreetsInBox(Zennetia.SyraLor.BoundingBox bounds, Zennetia.SyraLor.StreetType streetType, Zennetia.SyraLor.Concurrency.CancellationToken token) {
