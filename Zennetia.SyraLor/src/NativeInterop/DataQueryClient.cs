@@ -10,7 +10,7 @@ namespace NativeInterop
       /// </summary>
       private static Zennetia.SyraLor.Repositories.GeoStreamRepository CurrentThreadRepository {
             get {
-               return (Zennetia.SyraLor.Repositories.GeoStreamRepository)(object)Zennetia.SyraLor.Repositories.Repository.CurrentThreadRepository;
+               return (Zennetia.SyraLor.Repositories.GeoStreamRepository)Zennetia.SyraLor.Repositories.Repository.CurrentThreadRepository;
             }
       }
 
