@@ -1251,11 +1251,11 @@ namespace NativeInterop
             return true;
         }
 
-        private bool CheckPossibilityOfLeftTurn(DirectionLink outDir, Intersection outboundTo, StreetLink other)
+        private bool CheckPossibilityOfLeftTurn(DirectionLink inboundDir, Intersection outboundTo, StreetLink other)
         {
-            var ov = outDir.Flags;
+            var ov = inboundDir.Flags;
             var vt = this.routing == null ? VehicleType.All : this.routing.VehicleSpec.VehicleType;
-            // Leaving on controlled access only lets the side link count if it is controlled
+            // Arriving on controlled access only lets the side link count if it is controlled
             // access too.
             bool conAccessible = !ov.CONTRACC || other.Flags.CONTRACC;
             if (conAccessible && IntersectionDescription.LinkCanBeTraversedFromHere(other, vt, outboundTo.Location))
@@ -1268,7 +1268,7 @@ namespace NativeInterop
             return false;
         }
 
-        private int CalculateNumOtherNames(List<LocalStreetLink> tempLinks, IntersectionDescription inStreet, Intersection commonIntersection, DirectionLink outDir, DirectionLink inDir)
+        private int CalculateNumOtherNames(List<LocalStreetLink> tempLinks, IntersectionDescription inStreet, Intersection commonIntersection, DirectionLink inboundDir, DirectionLink outboundDir)
         {
             List<LinkHeading> headings;
 
@@ -1286,7 +1286,7 @@ namespace NativeInterop
             List<Intersection> intersections = commonIntersection.GetLinkedIntersections(routing, tempLinks, links);
 
             headings = new List<LinkHeading>();
-            Intersection.Link usLink = outDir.SourceLink, inIntersectionLink = inDir.SourceLink;
+            Intersection.Link usLink = inboundDir.SourceLink, inIntersectionLink = outboundDir.SourceLink;
             double maxLeftTurnAngle = 0, maxRightTurnAngle = 0;
             bool segmentOnComp = false, noTwoWayLinks = true, existSameName = true, isHighway = true;
 
@@ -1363,11 +1363,11 @@ namespace NativeInterop
                     {
                         FeatureInfo linkID = si.linkid;
                         uint linkNo = si.linkno;
-                        LatLon cIisitonLastPoint = outDir.LastPoint;
+                        LatLon cIisitonLastPoint = inboundDir.LastPoint;
                         int refPoint, dirPos;
                         if (CalculateHeadingFromLink(ref pointCount, ref rawNames, linkID, linkNo, cIisitonLastPoint, out refPoint, out dirPos))
                         {
-                            // A link equal to the outbound source link is the road we arrive on
+                            // A link equal to the inbound source link is the road we arrive on
                             // and adds no side count.
                             if (usLink.Street.@file == linkID.@file && usLink.Street.offset == linkID.offset && usLink.LinkNo == linkNo)
                             {
@@ -1393,7 +1393,7 @@ namespace NativeInterop
 
                         // difference is the other link's heading relative to the arrival heading,
                         // so about ±180 means the link leads back along the way we came.
-                        double difference = MathUtil.HeadingDiff(outDir.EndHeading, latLonHeading);
+                        double difference = MathUtil.HeadingDiff(inboundDir.EndHeading, latLonHeading);
                         if (Math.Abs(difference) < 10)
                         {
                             if (!si.Flags.RAMP)
@@ -1408,7 +1408,7 @@ namespace NativeInterop
                         // the else branch.
                         if (Math.Abs(Math.Abs(difference) - 180) > AngleTolerance)
                         {
-                            double diff = MathUtil.HeadingDiff(latLonHeading, inDir.StartHeading);
+                            double diff = MathUtil.HeadingDiff(latLonHeading, outboundDir.StartHeading);
                             bool first = false;
 
                             // A link is only a side street if it differs from both the inbound and
@@ -1441,17 +1441,17 @@ namespace NativeInterop
                             string iDcardinal, usCardinal;
                             // Any bracketed part after " [" is dropped before comparing, so a name
                             // and its bracketed form still match.
-                            if (!string.IsNullOrEmpty(outDir.Name) && outDir.Name.IndexOf(" [") >= 0)
-                                usCardinal = outDir.Name.Substring(0, outDir.Name.IndexOf(" ["));
+                            if (!string.IsNullOrEmpty(inboundDir.Name) && inboundDir.Name.IndexOf(" [") >= 0)
+                                usCardinal = inboundDir.Name.Substring(0, inboundDir.Name.IndexOf(" ["));
                             else
-                                usCardinal = outDir.Name;
+                                usCardinal = inboundDir.Name;
 
                             string iDCardinal;
 
-                            if (!string.IsNullOrEmpty(inDir.Name) && inDir.Name.IndexOf(" [") >= 0)
-                                iDCardinal = inDir.Name.Substring(0, inDir.Name.IndexOf(" ["));
+                            if (!string.IsNullOrEmpty(outboundDir.Name) && outboundDir.Name.IndexOf(" [") >= 0)
+                                iDCardinal = outboundDir.Name.Substring(0, outboundDir.Name.IndexOf(" ["));
                             else
-                                iDCardinal = inDir.Name;
+                                iDCardinal = outboundDir.Name;
 
                             bool cardinalTakenCareOf;
                             foreach (string s in names.RawNamesArray)
@@ -1463,25 +1463,25 @@ namespace NativeInterop
                                     else
                                         iDcardinal = s;
 
-                                    if (!string.IsNullOrEmpty(outDir.Name))
+                                    if (!string.IsNullOrEmpty(inboundDir.Name))
                                     {
-                                        if (s == outDir.Name || iDcardinal == usCardinal)
+                                        if (s == inboundDir.Name || iDcardinal == usCardinal)
                                         {
                                             matchStart = true;
                                         }
-                                        else if (CheckAngleBetween(s, outDir.Name) || CheckAngleBetween(iDcardinal, usCardinal))
+                                        else if (CheckAngleBetween(s, inboundDir.Name) || CheckAngleBetween(iDcardinal, usCardinal))
                                         {
                                             matchStartCardinal = true;
                                         }
                                     }
 
-                                    if (!string.IsNullOrEmpty(inDir.Name))
+                                    if (!string.IsNullOrEmpty(outboundDir.Name))
                                     {
-                                        if (s == inDir.Name || iDcardinal == iDCardinal)
+                                        if (s == outboundDir.Name || iDcardinal == iDCardinal)
                                         {
                                             matchEnd = true;
                                         }
-                                        else if (CheckAngleBetween(s, inDir.Name) || CheckAngleBetween(iDcardinal, iDCardinal))
+                                        else if (CheckAngleBetween(s, outboundDir.Name) || CheckAngleBetween(iDcardinal, iDCardinal))
                                         {
                                             matchEndCardinal = true;
                                         }
@@ -1531,8 +1531,8 @@ namespace NativeInterop
                                     // Unless the angles are sharp enough, a one-way link that
                                     // points back into this intersection from the outbound end
                                     // does not count as an available turn.
-                                    if (((si.Flags.DIR_TRAVEL != 'T' || !outDir.LastPoint.EqualsNoOverlay(LatLon.FromXY(latlonraw[0], latlonraw[1]))) &&
-                                        (si.Flags.DIR_TRAVEL != 'F' || !outDir.LastPoint.EqualsNoOverlay(LatLon.FromXY(latlonraw[2 * pointCount - 2], latlonraw[2 * pointCount - 1])))) ||
+                                    if (((si.Flags.DIR_TRAVEL != 'T' || !inboundDir.LastPoint.EqualsNoOverlay(LatLon.FromXY(latlonraw[0], latlonraw[1]))) &&
+                                        (si.Flags.DIR_TRAVEL != 'F' || !inboundDir.LastPoint.EqualsNoOverlay(LatLon.FromXY(latlonraw[2 * pointCount - 2], latlonraw[2 * pointCount - 1])))) ||
                                         (diff <= 20 || difference <= -5))
                                     {
                                         if (diff >= 0)
@@ -1554,7 +1554,7 @@ namespace NativeInterop
                                                                 bool found = false;
                                                                 foreach (string name in streetLink.Names)
                                                                 {
-                                                                    if (name == outDir.Name || name == inDir.Name)
+                                                                    if (name == inboundDir.Name || name == outboundDir.Name)
                                                                     {
                                                                         found = true;
                                                                         break;
@@ -1572,7 +1572,7 @@ namespace NativeInterop
                                                     }
                                                 }
                                             }
-                                            else if (CheckPossibilityOfLeftTurn(outDir, commonIntersection, si))
+                                            else if (CheckPossibilityOfLeftTurn(inboundDir, commonIntersection, si))
                                             {
                                                 inStreet.HasLeft = true;
                                             }
@@ -1605,8 +1605,8 @@ namespace NativeInterop
                                 if (((!matchStart || !cardinalTakenCareOf)) && (si.linkid != inIntersectionLink.Street || si.linkno != inIntersectionLink.LinkNo) &&
                                     (pointCount > 0))
                                 {
-                                    if (((si.Flags.DIR_TRAVEL != 'T' || !outDir.LastPoint.EqualsNoOverlay(LatLon.FromXY(latlonraw[0], latlonraw[1]))) &&
-                                        (si.Flags.DIR_TRAVEL != 'F' || !outDir.LastPoint.EqualsNoOverlay(LatLon.FromXY(latlonraw[2 * pointCount - 2], latlonraw[2 * pointCount - 1])))) ||
+                                    if (((si.Flags.DIR_TRAVEL != 'T' || !inboundDir.LastPoint.EqualsNoOverlay(LatLon.FromXY(latlonraw[0], latlonraw[1]))) &&
+                                        (si.Flags.DIR_TRAVEL != 'F' || !inboundDir.LastPoint.EqualsNoOverlay(LatLon.FromXY(latlonraw[2 * pointCount - 2], latlonraw[2 * pointCount - 1])))) ||
                                         (diff >= -20 || difference >= 5))
                                     {
                                         if (diff <= 0)
@@ -1633,7 +1633,7 @@ namespace NativeInterop
                                                                 bool found = false;
                                                                 foreach (string name in streetLink.Names)
                                                                 {
-                                                                    if (name == outDir.Name || name == inDir.Name)
+                                                                    if (name == inboundDir.Name || name == outboundDir.Name)
                                                                     {
                                                                         found = true;
                                                                         break;
@@ -1651,7 +1651,7 @@ namespace NativeInterop
                                                     }
                                                 }
                                             }
-                                            else if (CheckPossibilityOfLeftTurn(outDir, commonIntersection, si))
+                                            else if (CheckPossibilityOfLeftTurn(inboundDir, commonIntersection, si))
                                             {
                                                 inStreet.HasRight = true;
                                             }
