@@ -1268,17 +1268,17 @@ namespace NativeInterop
             return false;
         }
 
-        private int CalculateNumOtherNames(List<LocalStreetLink> tempLinks, IntersectionDescription inStreet, Intersection commonIntersection, DirectionLink inboundDir, DirectionLink outboundDir)
+        private int CalculateNumOtherNames(List<LocalStreetLink> tempLinks, IntersectionDescription description, Intersection commonIntersection, DirectionLink inboundDir, DirectionLink outboundDir)
         {
             List<LinkHeading> headings;
 
             int distinctNames = 1;
             int pointCount = 0;
 
-            inStreet.MinTurn = 0;
-            inStreet.HasOtherSameName = false;
-            inStreet.EndOfStreet = false;
-            inStreet.MultiDigitToSingleDigitStreetLink = false;
+            description.MinTurn = 0;
+            description.HasOtherSameName = false;
+            description.EndOfStreet = false;
+            description.MultiDigitToSingleDigitStreetLink = false;
 
             GBMarshalHelper.gb_address rawNames = default(GBMarshalHelper.gb_address);
 
@@ -1422,14 +1422,14 @@ namespace NativeInterop
                             bool second = Math.Abs(diff) > AngleTolerance;
                             bool third = tempLinks.Count == 3 && tempLinks[0].Flags.RAMP && tempLinks[1].Flags.RAMP && tempLinks[2].Flags.RAMP;
                             bool third1 = (second || third);
-                            bool third2 = !inStreet.OtherLinks.Contains(si);
+                            bool third2 = !description.OtherLinks.Contains(si);
                             if (first2 && third1 && third2)
                             {
-                                inStreet.OtherLinks.Add(si);
+                                description.OtherLinks.Add(si);
                                 first = true;
                                 if (si.Flags.DIVIDER != 'N' && si.Flags.DIVIDER != 'L')
                                 {
-                                    inStreet.SideStreetDivider = true;
+                                    description.SideStreetDivider = true;
                                 }
                             }
 
@@ -1502,11 +1502,11 @@ namespace NativeInterop
                             {
                                 if ((!si.Flags.MULTIDIGIT || !usLink.Flags.MULTIDIGIT) && (!si.Flags.MULTIDIGIT || !inIntersectionLink.Flags.MULTIDIGIT || !(matchEnd || matchEndCardinal)))
                                 {
-                                    inStreet.HasOtherSameName = true;
+                                    description.HasOtherSameName = true;
                                 }
                                 else if (si.Flags.MULTIDIGIT && !inIntersectionLink.Flags.MULTIDIGIT && (matchEnd || matchEndCardinal))
                                 {
-                                    inStreet.MultiDigitToSingleDigitStreetLink = true;
+                                    description.MultiDigitToSingleDigitStreetLink = true;
                                 }
                             }
                             if (!matchStart)
@@ -1516,9 +1516,9 @@ namespace NativeInterop
                             // MinTurn keeps the signed angle of the straightest side link; zero
                             // means nothing has been recorded yet, so an exact zero difference can
                             // be overwritten later.
-                            if (Math.Abs(difference) < Math.Abs(inStreet.MinTurn) || inStreet.MinTurn == 0)
+                            if (Math.Abs(difference) < Math.Abs(description.MinTurn) || description.MinTurn == 0)
                             {
-                                inStreet.MinTurn = (float)difference;
+                                description.MinTurn = (float)difference;
                             }
 
                             // Negative difference means a link to the left; left and right are
@@ -1540,7 +1540,7 @@ namespace NativeInterop
                                             // On right-hand traffic a left side link inside an
                                             // intersection only counts if a differently named link
                                             // that can be driven the same way leaves its far end.
-                                            if (si.Flags.INTERINTER && inStreet.DrivingSide == DrivingSide.Right)
+                                            if (si.Flags.INTERINTER && description.DrivingSide == DrivingSide.Right)
                                             {
                                                 StreetLink[] streetLinks = DataQuery.QueryLinks(new BoundingBox(new LatLon[] { ii.Location, ii.Location }));
                                                 foreach (StreetLink streetLink in streetLinks)
@@ -1564,7 +1564,7 @@ namespace NativeInterop
                                                                 {
                                                                     if (streetLink.Flags.DIR_TRAVEL == 'B' || si.Flags.DIR_TRAVEL == streetLink.Flags.DIR_TRAVEL)
                                                                     {
-                                                                        inStreet.HasLeft = true;
+                                                                        description.HasLeft = true;
                                                                     }
                                                                 }
                                                             }
@@ -1574,7 +1574,7 @@ namespace NativeInterop
                                             }
                                             else if (CheckPossibilityOfLeftTurn(inboundDir, commonIntersection, si))
                                             {
-                                                inStreet.HasLeft = true;
+                                                description.HasLeft = true;
                                             }
                                         }
                                     }
@@ -1583,13 +1583,13 @@ namespace NativeInterop
                                     // street is named.
                                     if (names.RawNamesArray.Length != 0)
                                     {
-                                        if (inStreet.LeftStreetNameDetails == null)
+                                        if (description.LeftStreetNameDetails == null)
                                         {
-                                            inStreet.LeftStreetNameDetails = names;
+                                            description.LeftStreetNameDetails = names;
                                         }
                                         else
                                         {
-                                            inStreet.LeftStreetNameDetails = StreetNameDetails.EmptyNameDetails;
+                                            description.LeftStreetNameDetails = StreetNameDetails.EmptyNameDetails;
                                         }
                                     }
                                 }
@@ -1615,7 +1615,7 @@ namespace NativeInterop
                                             // that starts here and is travelled toward its start
                                             // cannot be entered; continue drops it from the right
                                             // side checks.
-                                            if (si.Flags.INTERINTER && inStreet.DrivingSide == DrivingSide.Left)
+                                            if (si.Flags.INTERINTER && description.DrivingSide == DrivingSide.Left)
                                             {
                                                 if (si.FirstPoint == commonIntersection.Location && si.Flags.DIR_TRAVEL == 'T')
                                                 {
@@ -1643,7 +1643,7 @@ namespace NativeInterop
                                                                 {
                                                                     if (streetLink.Flags.DIR_TRAVEL == 'B' || si.Flags.DIR_TRAVEL == streetLink.Flags.DIR_TRAVEL)
                                                                     {
-                                                                        inStreet.HasRight = true;
+                                                                        description.HasRight = true;
                                                                     }
                                                                 }
                                                             }
@@ -1653,19 +1653,19 @@ namespace NativeInterop
                                             }
                                             else if (CheckPossibilityOfLeftTurn(inboundDir, commonIntersection, si))
                                             {
-                                                inStreet.HasRight = true;
+                                                description.HasRight = true;
                                             }
                                         }
                                     }
                                     if (names.RawNamesArray.Length != 0)
                                     {
-                                        if (inStreet.RightStreetNameDetails == null)
+                                        if (description.RightStreetNameDetails == null)
                                         {
-                                            inStreet.RightStreetNameDetails = names;
+                                            description.RightStreetNameDetails = names;
                                         }
                                         else
                                         {
-                                            inStreet.RightStreetNameDetails = StreetNameDetails.EmptyNameDetails;
+                                            description.RightStreetNameDetails = StreetNameDetails.EmptyNameDetails;
                                         }
                                     }
                                 }
@@ -1687,22 +1687,22 @@ namespace NativeInterop
             // A plain three-way junction counts as the end of a street when its single side link
             // leads both ways past 45 degrees, can be entered, and carries a name that is neither
             // the inbound nor the outbound name.
-            if (tempLinks.Count == 3 && inStreet.OtherLinks.Count == 1 && !usLink.Flags.MANEUVER && !usLink.Flags.INTERINTER && !usLink.Flags.RAMP)
+            if (tempLinks.Count == 3 && description.OtherLinks.Count == 1 && !usLink.Flags.MANEUVER && !usLink.Flags.INTERINTER && !usLink.Flags.RAMP)
             {
-                bool XaccessOtherlink = inStreet.LinkCanBeTraversedFromHere(inStreet.OtherLinks[0]);
-                if ((maxLeftTurnAngle < -45 && maxRightTurnAngle > 45) && XaccessOtherlink && inStreet.inbound.Name != inStreet.outbound.Name && inStreet.OtherLinks[0].Names.Length != 0 && inStreet.inbound.Name != inStreet.OtherLinks[0].Names[0])
+                bool XaccessOtherlink = description.LinkCanBeTraversedFromHere(description.OtherLinks[0]);
+                if ((maxLeftTurnAngle < -45 && maxRightTurnAngle > 45) && XaccessOtherlink && description.inbound.Name != description.outbound.Name && description.OtherLinks[0].Names.Length != 0 && description.inbound.Name != description.OtherLinks[0].Names[0])
                 {
-                    inStreet.EndOfStreet = true;
+                    description.EndOfStreet = true;
                 }
             }
 
-            inStreet.descrVars.Entries = headings;
-            inStreet.MaxLeftTurnAngle = maxLeftTurnAngle;
-            inStreet.MaxRightTurnAngle = maxRightTurnAngle;
-            inStreet.descrVars.NoTwoWayLinks = noTwoWayLinks;
-            inStreet.descrVars.HasSameNameLink = existSameName;
-            inStreet.descrVars.IsHighway = isHighway;
-            inStreet.descrVars.SegmentOnComp = segmentOnComp;
+            description.descrVars.Entries = headings;
+            description.MaxLeftTurnAngle = maxLeftTurnAngle;
+            description.MaxRightTurnAngle = maxRightTurnAngle;
+            description.descrVars.NoTwoWayLinks = noTwoWayLinks;
+            description.descrVars.HasSameNameLink = existSameName;
+            description.descrVars.IsHighway = isHighway;
+            description.descrVars.SegmentOnComp = segmentOnComp;
 
             // The number of links found by the loose-link query takes priority; the counted
             // distinct names are only used when that query found nothing.
