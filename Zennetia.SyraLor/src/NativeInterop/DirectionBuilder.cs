@@ -720,7 +720,7 @@ namespace NativeInterop
                 }
                 DrivingSide drivingSide = SimpleRepository.GetById(countryLink.Street.@file).GetDrivingSide(country);
                 outboundInter.DrivingSide = drivingSide;
-                int linkCount = CalculateNumOtherNames(inboundLinks, outboundInter, outbound.Inter, inbounddir, NextLink);
+                int linkCount = CountLinks(inboundLinks, outboundInter, outbound.Inter, inbounddir, NextLink);
                 // A continue instruction at this point needs the same name, real named roads, no
                 // intersection inner links, maneuver links or roundabouts, matching ramp and route
                 // type, a divided road on one side, a function class of 3 or less, and a turn of
@@ -1268,11 +1268,11 @@ namespace NativeInterop
             return false;
         }
 
-        private int CalculateNumOtherNames(List<LocalStreetLink> tempLinks, IntersectionDescription description, Intersection commonIntersection, DirectionLink inboundDir, DirectionLink outboundDir)
+        private int CountLinks(List<LocalStreetLink> tempLinks, IntersectionDescription description, Intersection commonIntersection, DirectionLink inboundDir, DirectionLink outboundDir)
         {
             List<LinkHeading> headings;
 
-            int distinctNames = 1;
+            int linkCount = 1;
             int pointCount = 0;
 
             description.MinTurn = 0;
@@ -1296,7 +1296,7 @@ namespace NativeInterop
                 Intersection ii = intersections[i];
                 if (ii.isRealIntersection || commonIntersection.isRealIntersection == false || ii is StopIntersection)
                 {
-                    ++distinctNames;
+                    ++linkCount;
 
                     LatLon ptFrom = LatLon.FromXY(0u, 0u);
                     LatLon ptTo = LatLon.FromXY(0u, 0u);
@@ -1371,7 +1371,7 @@ namespace NativeInterop
                             // and adds no side count.
                             if (usLink.Street.@file == linkID.@file && usLink.Street.offset == linkID.offset && usLink.LinkNo == linkNo)
                             {
-                                distinctNames--;
+                                linkCount--;
                             }
                             else
                             {
@@ -1404,7 +1404,7 @@ namespace NativeInterop
                         headings.Add(new LinkHeading(si, latLonHeading));
 
                         // Links within AngleTolerance (0.6 degrees) of straight back are treated
-                        // as the inbound road itself and are taken off the distinct name count in
+                        // as the inbound road itself and are taken off the link count in
                         // the else branch.
                         if (Math.Abs(Math.Abs(difference) - 180) > AngleTolerance)
                         {
@@ -1678,7 +1678,7 @@ namespace NativeInterop
                         }
                         else
                         {
-                            distinctNames--;
+                            linkCount--;
                         }
                     }
                 }
@@ -1705,14 +1705,14 @@ namespace NativeInterop
             description.descrVars.SegmentOnComp = segmentOnComp;
 
             // The number of links found by the loose-link query takes priority; the counted
-            // distinct names are only used when that query found nothing.
+            // links are only used when that query found nothing.
             if (tempLinks.Count != 0)
             {
                 return tempLinks.Count;
             }
             else
             {
-                return distinctNames;
+                return linkCount;
             }
         }
 
