@@ -514,7 +514,7 @@ namespace NativeInterop
             return isContinuePerpTraffic;
         }
 
-        private bool ContainsSameStreetName()
+        private bool ChangesHighway()
         {
             bool ret = true;
             foreach (string inboundName in inbounddir.DetailedStreetName.HighwayNames)
@@ -781,7 +781,7 @@ namespace NativeInterop
                 {
                     return;
                 }
-                bool changeHighway = ContainsSameStreetName();
+                bool changeHighway = ChangesHighway();
                 double turnAngle = outboundInter.TurnAngle;
                 if (inLink.Flags.INTERINTER && !outLink.Flags.INTERINTER)
                 {
