@@ -399,7 +399,7 @@ namespace NativeInterop
             inbounddir = NextLink;
         }
 
-        private bool CheckForContinuePerpTraffic(FeatureInfo nameBeginFeature, ushort linkNumberBegin,
+        private bool TryReuseDescription(FeatureInfo nameBeginFeature, ushort linkNumberBegin,
                     FeatureInfo nameEndFeature, ushort linkNumberEnd)
         {
             // Reuses a description kept from an earlier pass only when it has the same streets and
@@ -487,7 +487,7 @@ namespace NativeInterop
             bool isContinuePerpTraffic = false;
             if (!outbound.IsEndPoint())
             {
-                if (CheckForContinuePerpTraffic(nameBeginFeature, linkNumberBegin, nameEndFeature, linkNumberEnd) == true)
+                if (TryReuseDescription(nameBeginFeature, linkNumberBegin, nameEndFeature, linkNumberEnd) == true)
                 {
                     isContinuePerpTraffic = true;
                     if (inboundLinks == null)
