@@ -480,7 +480,7 @@ namespace NativeInterop
             }
         }
 
-        private bool CheckForContitnuePerpTraffic(FeatureInfo nameBeginFeature, ushort linkNumberBegin,
+        private bool CheckForContinuePerpTraffic(FeatureInfo nameBeginFeature, ushort linkNumberBegin,
                 FeatureInfo nameEndFeature, ushort linkNumberEnd)
         {
 
@@ -633,7 +633,7 @@ namespace NativeInterop
                 outboundLinks = null;
                 // A reused description keeps its type and angles, so the classification below is
                 // skipped.
-                if (CheckForContitnuePerpTraffic(inStreet, inLinkNo, outStreet, outLinkNo))
+                if (CheckForContinuePerpTraffic(inStreet, inLinkNo, outStreet, outLinkNo))
                 {
                     return;
                 }
