@@ -25,7 +25,7 @@ namespace NativeInterop
         IntersectionAppearance cullTo;
         List<LocalStreetLink> inboundLinks;
         List<LocalStreetLink> outboundLinks;
-        readonly bool citFirst;
+        readonly bool createdInterDescs;
         readonly IRoutingSession routing;
         bool culled;
         TurnHandler turnHandler;
@@ -61,12 +61,12 @@ namespace NativeInterop
             inboundInter.Time = 0d;
             startDescription = outboundInter = inboundInter;
             instructions = new TurnInstructionBuilder(routing.Strategy);
-            citFirst = false;
+            createdInterDescs = false;
             if (routing.InterDescs == null)
             {
                 routing.InterDescs = new Dictionary<IntersectionAppearance, IntersectionDescription>();
                 routing.InterDescs.Add(inboundAppearance, inboundInter);
-                citFirst = true;
+                createdInterDescs = true;
             }
             turnHandler = new EntryTurnHandler(instructions);
             firstEvent = new DepartEvent(StartDescription, RouteDirections);
@@ -406,8 +406,8 @@ namespace NativeInterop
             // link numbers at a real intersection, not a waypoint; otherwise the stale entry is
             // removed so a new one is built.
             bool retval = false;
-            // When this builder created InterDescs (citFirst), no earlier entries exist to reuse.
-            if (!citFirst && !outbound.IsEndPoint())
+            // When this builder created InterDescs, no earlier entries exist to reuse.
+            if (!createdInterDescs && !outbound.IsEndPoint())
             {
                 if (routing.InterDescs.TryGetValue(outbound, out outboundInter))
                 {
