@@ -1286,7 +1286,7 @@ namespace NativeInterop
             List<Intersection> intersections = commonIntersection.GetLinkedIntersections(routing, tempLinks, links);
 
             headings = new List<LinkHeading>();
-            Intersection.Link usLink = inboundDir.SourceLink, inIntersectionLink = outboundDir.SourceLink;
+            Intersection.Link inboundSourceLink = inboundDir.SourceLink, outboundSourceLink = outboundDir.SourceLink;
             double maxLeftTurnAngle = 0, maxRightTurnAngle = 0;
             bool segmentOnComp = false, noTwoWayLinks = true, existSameName = true, isHighway = true;
 
@@ -1369,7 +1369,7 @@ namespace NativeInterop
                         {
                             // A link equal to the inbound source link is the road we arrive on
                             // and adds no side count.
-                            if (usLink.Street.@file == linkID.@file && usLink.Street.offset == linkID.offset && usLink.LinkNo == linkNo)
+                            if (inboundSourceLink.Street.@file == linkID.@file && inboundSourceLink.Street.offset == linkID.offset && inboundSourceLink.LinkNo == linkNo)
                             {
                                 linkCount--;
                             }
@@ -1413,8 +1413,8 @@ namespace NativeInterop
 
                             // A link is only a side street if it differs from both the inbound and
                             // the outbound source link, matched by id and link number.
-                            bool firstSefin = (si.LinkId != usLink.LinkId || (!(si.linkno == usLink.LinkNo)));
-                            bool first1 = (si.LinkId != inIntersectionLink.LinkId || (!(si.linkno == inIntersectionLink.LinkNo)));
+                            bool firstSefin = (si.LinkId != inboundSourceLink.LinkId || (!(si.linkno == inboundSourceLink.LinkNo)));
+                            bool first1 = (si.LinkId != outboundSourceLink.LinkId || (!(si.linkno == outboundSourceLink.LinkNo)));
                             bool first2 = firstSefin && first1;
                             // diff compares the other link with the outbound start heading, so a
                             // link lying on the outbound road is not added as a side street unless
@@ -1500,11 +1500,11 @@ namespace NativeInterop
 
                             if (first && (matchStart || matchStartCardinal))
                             {
-                                if ((!si.Flags.MULTIDIGIT || !usLink.Flags.MULTIDIGIT) && (!si.Flags.MULTIDIGIT || !inIntersectionLink.Flags.MULTIDIGIT || !(matchEnd || matchEndCardinal)))
+                                if ((!si.Flags.MULTIDIGIT || !inboundSourceLink.Flags.MULTIDIGIT) && (!si.Flags.MULTIDIGIT || !outboundSourceLink.Flags.MULTIDIGIT || !(matchEnd || matchEndCardinal)))
                                 {
                                     description.HasOtherSameName = true;
                                 }
-                                else if (si.Flags.MULTIDIGIT && !inIntersectionLink.Flags.MULTIDIGIT && (matchEnd || matchEndCardinal))
+                                else if (si.Flags.MULTIDIGIT && !outboundSourceLink.Flags.MULTIDIGIT && (matchEnd || matchEndCardinal))
                                 {
                                     description.MultiDigitToSingleDigitStreetLink = true;
                                 }
@@ -1525,7 +1525,7 @@ namespace NativeInterop
                             // handled the same way below, with the sides swapped for driving side.
                             if (difference < -AngleTolerance)
                             {
-                                if (((!matchStart || !cardinalTakenCareOf)) && (si.linkid != inIntersectionLink.Street || si.linkno != inIntersectionLink.LinkNo) &&
+                                if (((!matchStart || !cardinalTakenCareOf)) && (si.linkid != outboundSourceLink.Street || si.linkno != outboundSourceLink.LinkNo) &&
                                     (pointCount > 0))
                                 {
                                     // Unless the angles are sharp enough, a one-way link that
@@ -1602,7 +1602,7 @@ namespace NativeInterop
                             }
                             if (difference > AngleTolerance)
                             {
-                                if (((!matchStart || !cardinalTakenCareOf)) && (si.linkid != inIntersectionLink.Street || si.linkno != inIntersectionLink.LinkNo) &&
+                                if (((!matchStart || !cardinalTakenCareOf)) && (si.linkid != outboundSourceLink.Street || si.linkno != outboundSourceLink.LinkNo) &&
                                     (pointCount > 0))
                                 {
                                     if (((si.Flags.DIR_TRAVEL != 'T' || !inboundDir.LastPoint.EqualsNoOverlay(LatLon.FromXY(latlonraw[0], latlonraw[1]))) &&
@@ -1687,7 +1687,7 @@ namespace NativeInterop
             // A plain three-way junction counts as the end of a street when its single side link
             // leads both ways past 45 degrees, can be entered, and carries a name that is neither
             // the inbound nor the outbound name.
-            if (tempLinks.Count == 3 && description.OtherLinks.Count == 1 && !usLink.Flags.MANEUVER && !usLink.Flags.INTERINTER && !usLink.Flags.RAMP)
+            if (tempLinks.Count == 3 && description.OtherLinks.Count == 1 && !inboundSourceLink.Flags.MANEUVER && !inboundSourceLink.Flags.INTERINTER && !inboundSourceLink.Flags.RAMP)
             {
                 bool XaccessOtherlink = description.LinkCanBeTraversedFromHere(description.OtherLinks[0]);
                 if ((maxLeftTurnAngle < -45 && maxRightTurnAngle > 45) && XaccessOtherlink && description.inbound.Name != description.outbound.Name && description.OtherLinks[0].Names.Length != 0 && description.inbound.Name != description.OtherLinks[0].Names[0])
