@@ -1438,20 +1438,20 @@ namespace NativeInterop
                             bool matchEnd = false;
                             bool matchStartCardinal = false;
                             bool matchEndCardinal = false;
-                            string iDcardinal, usCardinal;
+                            string baseName, inboundBaseName;
                             // Any bracketed part after " [" is dropped before comparing, so a name
                             // and its bracketed form still match.
                             if (!string.IsNullOrEmpty(inboundDir.Name) && inboundDir.Name.IndexOf(" [") >= 0)
-                                usCardinal = inboundDir.Name.Substring(0, inboundDir.Name.IndexOf(" ["));
+                                inboundBaseName = inboundDir.Name.Substring(0, inboundDir.Name.IndexOf(" ["));
                             else
-                                usCardinal = inboundDir.Name;
+                                inboundBaseName = inboundDir.Name;
 
-                            string iDCardinal;
+                            string outboundBaseName;
 
                             if (!string.IsNullOrEmpty(outboundDir.Name) && outboundDir.Name.IndexOf(" [") >= 0)
-                                iDCardinal = outboundDir.Name.Substring(0, outboundDir.Name.IndexOf(" ["));
+                                outboundBaseName = outboundDir.Name.Substring(0, outboundDir.Name.IndexOf(" ["));
                             else
-                                iDCardinal = outboundDir.Name;
+                                outboundBaseName = outboundDir.Name;
 
                             bool cardinalTakenCareOf;
                             foreach (string s in names.RawNamesArray)
@@ -1459,17 +1459,17 @@ namespace NativeInterop
                                 if (s != null)
                                 {
                                     if (s.IndexOf(" [") >= 0)
-                                        iDcardinal = s.Substring(0, s.IndexOf(" ["));
+                                        baseName = s.Substring(0, s.IndexOf(" ["));
                                     else
-                                        iDcardinal = s;
+                                        baseName = s;
 
                                     if (!string.IsNullOrEmpty(inboundDir.Name))
                                     {
-                                        if (s == inboundDir.Name || iDcardinal == usCardinal)
+                                        if (s == inboundDir.Name || baseName == inboundBaseName)
                                         {
                                             matchStart = true;
                                         }
-                                        else if (CheckAngleBetween(s, inboundDir.Name) || CheckAngleBetween(iDcardinal, usCardinal))
+                                        else if (CheckAngleBetween(s, inboundDir.Name) || CheckAngleBetween(baseName, inboundBaseName))
                                         {
                                             matchStartCardinal = true;
                                         }
@@ -1477,11 +1477,11 @@ namespace NativeInterop
 
                                     if (!string.IsNullOrEmpty(outboundDir.Name))
                                     {
-                                        if (s == outboundDir.Name || iDcardinal == iDCardinal)
+                                        if (s == outboundDir.Name || baseName == outboundBaseName)
                                         {
                                             matchEnd = true;
                                         }
-                                        else if (CheckAngleBetween(s, outboundDir.Name) || CheckAngleBetween(iDcardinal, iDCardinal))
+                                        else if (CheckAngleBetween(s, outboundDir.Name) || CheckAngleBetween(baseName, outboundBaseName))
                                         {
                                             matchEndCardinal = true;
                                         }
