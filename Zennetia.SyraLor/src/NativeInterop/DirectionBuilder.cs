@@ -1409,24 +1409,24 @@ namespace NativeInterop
                         if (Math.Abs(Math.Abs(difference) - 180) > AngleTolerance)
                         {
                             double diff = MathUtil.HeadingDiff(latLonHeading, outboundDir.StartHeading);
-                            bool first = false;
+                            bool isSideLink = false;
 
                             // A link is only a side street if it differs from both the inbound and
                             // the outbound source link, matched by id and link number.
-                            bool firstSefin = (si.LinkId != inboundSourceLink.LinkId || (!(si.linkno == inboundSourceLink.LinkNo)));
-                            bool first1 = (si.LinkId != outboundSourceLink.LinkId || (!(si.linkno == outboundSourceLink.LinkNo)));
-                            bool first2 = firstSefin && first1;
+                            bool differsFromInbound = (si.LinkId != inboundSourceLink.LinkId || (!(si.linkno == inboundSourceLink.LinkNo)));
+                            bool differsFromOutbound = (si.LinkId != outboundSourceLink.LinkId || (!(si.linkno == outboundSourceLink.LinkNo)));
+                            bool isOtherLink = differsFromInbound && differsFromOutbound;
                             // diff compares the other link with the outbound start heading, so a
                             // link lying on the outbound road is not added as a side street unless
                             // all three links at the junction are ramps.
-                            bool second = Math.Abs(diff) > AngleTolerance;
-                            bool third = tempLinks.Count == 3 && tempLinks[0].Flags.RAMP && tempLinks[1].Flags.RAMP && tempLinks[2].Flags.RAMP;
-                            bool third1 = (second || third);
-                            bool third2 = !description.OtherLinks.Contains(si);
-                            if (first2 && third1 && third2)
+                            bool offOutboundRoad = Math.Abs(diff) > AngleTolerance;
+                            bool allRamps = tempLinks.Count == 3 && tempLinks[0].Flags.RAMP && tempLinks[1].Flags.RAMP && tempLinks[2].Flags.RAMP;
+                            bool mayBeSideLink = (offOutboundRoad || allRamps);
+                            bool isNotListed = !description.OtherLinks.Contains(si);
+                            if (isOtherLink && mayBeSideLink && isNotListed)
                             {
                                 description.OtherLinks.Add(si);
-                                first = true;
+                                isSideLink = true;
                                 if (si.Flags.DIVIDER != 'N' && si.Flags.DIVIDER != 'L')
                                 {
                                     description.SideStreetDivider = true;
@@ -1498,7 +1498,7 @@ namespace NativeInterop
                                 cardinalTakenCareOf = false;
                             }
 
-                            if (first && (matchStart || matchStartCardinal))
+                            if (isSideLink && (matchStart || matchStartCardinal))
                             {
                                 if ((!si.Flags.MULTIDIGIT || !inboundSourceLink.Flags.MULTIDIGIT) && (!si.Flags.MULTIDIGIT || !outboundSourceLink.Flags.MULTIDIGIT || !(matchEnd || matchEndCardinal)))
                                 {
