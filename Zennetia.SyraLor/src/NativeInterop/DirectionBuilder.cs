@@ -1324,38 +1324,38 @@ namespace NativeInterop
 
                             ptFrom = commonIntersection.Location;
 
-                            LatLon[] first;
+                            LatLon[] path;
                             if (commonIntersection is RoutedIntersection)
                             {
-                                first = app.GetPathTo((RoutedIntersection)commonIntersection);
+                                path = app.GetPathTo((RoutedIntersection)commonIntersection);
                             }
                             else
                             {
-                                first = app.GetRouteLocations(si.linkid, (ushort)si.linkno, ii, commonIntersection);
+                                path = app.GetRouteLocations(si.linkid, (ushort)si.linkno, ii, commonIntersection);
                             }
                             // The path may be stored in either direction, so the neighbour point
                             // is taken from whichever end touches this intersection.
-                            if (first[0].EqualsNoOverlay(ptFrom))
+                            if (path[0].EqualsNoOverlay(ptFrom))
                             {
-                                ptTo = first[1];
+                                ptTo = path[1];
                             }
                             else
                             {
-                                ptTo = first[first.Length - 2];
+                                ptTo = path[path.Length - 2];
                             }
                         }
                         else
                         {
                             RoutedIntersection app = (RoutedIntersection)commonIntersection;
-                            LatLon[] the = app.GetRouteLocations(si.linkid, (ushort)si.linkno, commonIntersection, ii);
+                            LatLon[] routePoints = app.GetRouteLocations(si.linkid, (ushort)si.linkno, commonIntersection, ii);
                             ptFrom = commonIntersection.Location;
-                            if (the[0].EqualsNoOverlay(ptFrom))
+                            if (routePoints[0].EqualsNoOverlay(ptFrom))
                             {
-                                ptTo = the[1];
+                                ptTo = routePoints[1];
                             }
                             else
                             {
-                                ptTo = the[the.Length - 2];
+                                ptTo = routePoints[routePoints.Length - 2];
                             }
                         }
                     }
@@ -1363,9 +1363,9 @@ namespace NativeInterop
                     {
                         FeatureInfo linkID = si.linkid;
                         uint linkNo = si.linkno;
-                        LatLon cIisitonLastPoint = inboundDir.LastPoint;
+                        LatLon arrivalPoint = inboundDir.LastPoint;
                         int refPoint, dirPos;
-                        if (CalculateHeadingFromLink(ref pointCount, ref rawNames, linkID, linkNo, cIisitonLastPoint, out refPoint, out dirPos))
+                        if (CalculateHeadingFromLink(ref pointCount, ref rawNames, linkID, linkNo, arrivalPoint, out refPoint, out dirPos))
                         {
                             // A link equal to the inbound source link is the road we arrive on
                             // and adds no side count.
@@ -1689,8 +1689,8 @@ namespace NativeInterop
             // the inbound nor the outbound name.
             if (tempLinks.Count == 3 && description.OtherLinks.Count == 1 && !inboundSourceLink.Flags.MANEUVER && !inboundSourceLink.Flags.INTERINTER && !inboundSourceLink.Flags.RAMP)
             {
-                bool XaccessOtherlink = description.LinkCanBeTraversedFromHere(description.OtherLinks[0]);
-                if ((maxLeftTurnAngle < -45 && maxRightTurnAngle > 45) && XaccessOtherlink && description.inbound.Name != description.outbound.Name && description.OtherLinks[0].Names.Length != 0 && description.inbound.Name != description.OtherLinks[0].Names[0])
+                bool canEnterOtherLink = description.LinkCanBeTraversedFromHere(description.OtherLinks[0]);
+                if ((maxLeftTurnAngle < -45 && maxRightTurnAngle > 45) && canEnterOtherLink && description.inbound.Name != description.outbound.Name && description.OtherLinks[0].Names.Length != 0 && description.inbound.Name != description.OtherLinks[0].Names[0])
                 {
                     description.EndOfStreet = true;
                 }
