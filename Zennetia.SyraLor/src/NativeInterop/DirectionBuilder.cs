@@ -1469,7 +1469,7 @@ namespace NativeInterop
                                         {
                                             matchStart = true;
                                         }
-                                        else if (CheckAngleBetween(s, inboundDir.Name) || CheckAngleBetween(baseName, inboundBaseName))
+                                        else if (IsCardinalVariant(s, inboundDir.Name) || IsCardinalVariant(baseName, inboundBaseName))
                                         {
                                             matchStartCardinal = true;
                                         }
@@ -1481,7 +1481,7 @@ namespace NativeInterop
                                         {
                                             matchEnd = true;
                                         }
-                                        else if (CheckAngleBetween(s, outboundDir.Name) || CheckAngleBetween(baseName, outboundBaseName))
+                                        else if (IsCardinalVariant(s, outboundDir.Name) || IsCardinalVariant(baseName, outboundBaseName))
                                         {
                                             matchEndCardinal = true;
                                         }
@@ -1743,7 +1743,7 @@ namespace NativeInterop
             return true;
         }
 
-        private bool CheckAngleBetween(string s, string p)
+        private bool IsCardinalVariant(string s, string p)
         {
             if (s == p)
             {
