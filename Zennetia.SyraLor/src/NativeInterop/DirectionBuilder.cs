@@ -1251,7 +1251,7 @@ namespace NativeInterop
             return true;
         }
 
-        private bool CheckPossibilityOfLeftTurn(DirectionLink inboundDir, Intersection outboundTo, StreetLink other)
+        private bool CheckPossibilityOfTurn(DirectionLink inboundDir, Intersection outboundTo, StreetLink other)
         {
             var ov = inboundDir.Flags;
             var vt = this.routing == null ? VehicleType.All : this.routing.VehicleSpec.VehicleType;
@@ -1572,7 +1572,7 @@ namespace NativeInterop
                                                     }
                                                 }
                                             }
-                                            else if (CheckPossibilityOfLeftTurn(inboundDir, commonIntersection, si))
+                                            else if (CheckPossibilityOfTurn(inboundDir, commonIntersection, si))
                                             {
                                                 description.HasLeft = true;
                                             }
@@ -1651,7 +1651,7 @@ namespace NativeInterop
                                                     }
                                                 }
                                             }
-                                            else if (CheckPossibilityOfLeftTurn(inboundDir, commonIntersection, si))
+                                            else if (CheckPossibilityOfTurn(inboundDir, commonIntersection, si))
                                             {
                                                 description.HasRight = true;
                                             }
