@@ -307,7 +307,7 @@ namespace NativeInterop
 
 			string statsHeader;
 			if (statisticsKey.IsCurrentOrRecent()) {
-				statsHeader = "Non-final " + this.CurrentTime.Ticks;
+				statsHeader = NonFinalAggregationHeader + " " + this.CurrentTime.Ticks;
 			}
 			else {
 				statsHeader = FinalAggregationHeader;
