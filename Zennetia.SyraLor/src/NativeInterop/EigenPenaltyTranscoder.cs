@@ -97,17 +97,17 @@ namespace NativeInterop
 
                 // The top bit of each field is a sign flag; the remaining bits give a magnitude
                 // scaled to the range 0 to momentScaler.
-                var a_sign = (a_temp & a_signMask);
-                a_temp = a_temp & a_max;
-                a_temp = a_temp & ~a_signMask;
+                var a_sign = (a_temp & SignMask);
+                a_temp = a_temp & MagnitudeMask;
+                a_temp = a_temp & ~SignMask;
 
-                a[i] = ((float)a_temp / a_max) * momentScaler * (a_sign != 0 ? -1 : 1);
+                a[i] = ((float)a_temp / MagnitudeMask) * momentScaler * (a_sign != 0 ? -1 : 1);
             }
 
             return a;
         }
 
-        private uint a_max
+        private uint MagnitudeMask
         {
             get
             {
@@ -120,7 +120,7 @@ namespace NativeInterop
             }
         }
 
-        private uint a_signMask
+        private uint SignMask
         {
             get
             {
