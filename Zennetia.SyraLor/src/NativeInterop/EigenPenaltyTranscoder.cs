@@ -63,12 +63,12 @@ namespace NativeInterop
             // slot.
             for (var i = 0; i < momentCount; i++)
             {
-                float p_temp = 0;
+                float sum = 0;
                 for (var k = 0; k < eigenvectorCount; k++)
                 {
-                    p_temp += (da[k] * eigenvectors[k, i]);
+                    sum += (da[k] * eigenvectors[k, i]);
                 }
-                p[i] = p_temp + center[i];
+                p[i] = sum + center[i];
             }
             return p;
         }
@@ -89,19 +89,19 @@ namespace NativeInterop
 
             for (var i = 0; i < eigenvectorCount; i++)
             {
-                var a_temp = code;
+                var field = code;
 
                 // Coefficients are packed most significant first, each momentBits wide; e.g. with
                 // 8 bits and 3 coefficients, the first is shifted right by 16.
-                a_temp = a_temp >> ((int)momentBits * (int)(eigenvectorCount - 1 - i));
+                field = field >> ((int)momentBits * (int)(eigenvectorCount - 1 - i));
 
                 // The top bit of each field is a sign flag; the remaining bits give a magnitude
                 // scaled to the range 0 to momentScaler.
-                var a_sign = (a_temp & SignMask);
-                a_temp = a_temp & MagnitudeMask;
-                a_temp = a_temp & ~SignMask;
+                var sign = (field & SignMask);
+                field = field & MagnitudeMask;
+                field = field & ~SignMask;
 
-                a[i] = ((float)a_temp / MagnitudeMask) * momentScaler * (a_sign != 0 ? -1 : 1);
+                a[i] = ((float)field / MagnitudeMask) * momentScaler * (sign != 0 ? -1 : 1);
             }
 
             return a;
