@@ -56,8 +56,8 @@ namespace NativeInterop
         {
             get
             {
-                var test = base.RequestKey;
-                return Zennetia.SyraLor.GeoStream.Server.Tile.BuildTileKey(test, _tileParams.X, _tileParams.Y);
+                var baseKey = base.RequestKey;
+                return Zennetia.SyraLor.GeoStream.Server.Tile.BuildTileKey(baseKey, _tileParams.X, _tileParams.Y);
             }
         }
 
