@@ -244,10 +244,10 @@ namespace NativeInterop
 
             var map = SuperTile.InitialiseMap(tileParams, MapType);
 
-            var e = (map.Zoom == map.MaxZoom);
+            var atMaxZoom = (map.Zoom == map.MaxZoom);
             // A 50 pixel margin, scaled by display scale, is trimmed from every edge except at
             // maximum zoom. At scale 2 that is 100 pixels per side.
-            var bleed = e ? 0 : 50 * map.DisplayScale;
+            var bleed = atMaxZoom ? 0 : 50 * map.DisplayScale;
 
             IImagePartSource requestProvider;
 
