@@ -337,12 +337,12 @@ namespace NativeInterop
 
 					if (blockLastIndex != -1)
 					{
-						var upperTo = blockLastIndex + 1;
-						var diff = upperTo < index;
+						var nextIndex = blockLastIndex + 1;
+						var hasGap = nextIndex < index;
 
 						// Gaps between consecutive indices are filled with empty spacer lines, so
 						// line positions follow their indices.
-						if (diff)
+						if (hasGap)
 						{
 							AddSpacerToFile(result, blockLastIndex + 1, index - 1, dateTime);
 						}
