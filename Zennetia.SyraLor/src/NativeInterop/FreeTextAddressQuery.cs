@@ -328,8 +328,8 @@ namespace NativeInterop
                 RegionQueries.Count == 1 && CountryToString.GetLowerCaseName(Country).StartsWith(RegionQueries[0].Value.ToLower(), StringComparison.Ordinal);
             // Regions that do not just name the country mean the primary query is not treated as a
             // postcode.
-            bool loadCountiesForRepositoryScan = RegionQueries.Count > 0 && !primaryQueryCanBeCountryPostCodeOrLocality;
-            if (!loadCountiesForRepositoryScan)
+            bool hasNonCountryRegions = RegionQueries.Count > 0 && !primaryQueryCanBeCountryPostCodeOrLocality;
+            if (!hasNonCountryRegions)
             {
                 primaryQueryPostcode = new PostcodeQuery(PrimaryQuery.Value, PrimaryQuery.Value, CurrentPostcoder, Country);
                 // The postcode reading is kept only when Remainder is non-empty. In every other
