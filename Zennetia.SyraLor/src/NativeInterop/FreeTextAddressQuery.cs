@@ -269,7 +269,7 @@ namespace NativeInterop
             return fullQuery.Substring(0, firstCommaIndex);
         }
 
-        private List<AutocompleteQuery.QueryCandidate> NormalizeAndTrim(string fullQuery, AutocompleteGeocoder.NormalizationLevel normalizeAndTrim)
+        private List<AutocompleteQuery.QueryCandidate> NormalizeAndTrim(string fullQuery, AutocompleteGeocoder.NormalizationLevel normalizationLevel)
         {
             // querystart is lazy and stops at the first comma. regions keeps that comma and
             // everything after it, or is empty when there is no comma.
@@ -288,7 +288,7 @@ namespace NativeInterop
             //search parts - 2 is the number of characters lost by splitting on ','
             for (int i = 0; i < searchQueryParts.Length; i++)
             {
-                string normalizedRegion = AutocompleteGeocoder.NormalizeQueryString(searchQueryParts[i], normalizeAndTrim);
+                string normalizedRegion = AutocompleteGeocoder.NormalizeQueryString(searchQueryParts[i], normalizationLevel);
                 if (!string.IsNullOrEmpty(normalizedRegion))
                 {
                     regions.Add(new QueryCandidate() { Value = normalizedRegion, Index = currentIndex });
