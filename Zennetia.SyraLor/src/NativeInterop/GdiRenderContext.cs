@@ -17,8 +17,8 @@ namespace NativeInterop
         private SyraLor.RenderMode _mode;
 
         private SyraLor.IMap _map;
-        private BitArray _globalMaskArray;
-        private BitArray _localMaskArray;
+        private BitArray _primaryMaskArray;
+        private BitArray _overlayMaskArray;
         private int _xArraySize;
         private Size _size;
 
@@ -29,8 +29,8 @@ namespace NativeInterop
             // pixel wide map gives 21 columns.
             _xArraySize = (int)Math.Ceiling((decimal)map.Size.Width / _divisor);
             int yArraySize = (int)Math.Ceiling((decimal)map.Size.Height / _divisor);
-            _globalMaskArray = new BitArray(_xArraySize * yArraySize);
-            _localMaskArray = new BitArray(_xArraySize * yArraySize);
+            _primaryMaskArray = new BitArray(_xArraySize * yArraySize);
+            _overlayMaskArray = new BitArray(_xArraySize * yArraySize);
             // The size is kept so CanReuse can check that a new map needs grids of the same
             // dimensions.
             _size = map.Size;
@@ -43,17 +43,17 @@ namespace NativeInterop
         private bool testBucket(int bx, int by, SyraLor.RenderMask which)
         {
             int i = by * _xArraySize + bx;
-            return (((which & SyraLor.RenderMask.Overlay) == 0 || !_localMaskArray[i])
-                && ((which & SyraLor.RenderMask.Primary) == 0 || !_globalMaskArray[i]));
+            return (((which & SyraLor.RenderMask.Overlay) == 0 || !_overlayMaskArray[i])
+                && ((which & SyraLor.RenderMask.Primary) == 0 || !_primaryMaskArray[i]));
         }
 
         private void placeBucket(int bx, int by, SyraLor.RenderMask which)
         {
             int i = by * _xArraySize + bx;
             if ((which & SyraLor.RenderMask.Overlay) != 0)
-                _localMaskArray[i] = true;
+                _overlayMaskArray[i] = true;
             if ((which & SyraLor.RenderMask.Primary) != 0)
-                _globalMaskArray[i] = true;
+                _primaryMaskArray[i] = true;
         }
 
         public override SyraLor.IMap Map { get { return _map; } }
@@ -209,8 +209,8 @@ namespace NativeInterop
         /// </summary>
         internal override void Reset()
         {
-            _globalMaskArray.SetAll(false);
-            _localMaskArray.SetAll(false);
+            _primaryMaskArray.SetAll(false);
+            _overlayMaskArray.SetAll(false);
         }
 
         public override void Dispose()
