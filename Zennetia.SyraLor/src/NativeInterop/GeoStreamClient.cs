@@ -467,7 +467,7 @@ namespace NativeInterop
                 formatter.GeoStreamMode = mode;
 
                 // Allow one retry
-                for (int attempt = 0; attempt < 2; attempt++) {
+                for (int attempt = 0; attempt < MaxAttempts; attempt++) {
                     HttpWebResponse response = null;
                     HttpWebRequest request = CreateJsonRequest(path, 
                     jsonRequest, formatter, baseUrl);
