@@ -588,8 +588,8 @@ namespace NativeInterop
             // Token and cookie are left off only for tile requests when the
             // UnauthenticatedTileRequests flag is set; all other requests carry whatever token is
             // held.
-            bool tmp = !isTileRequest || (authenticationMode & GeoStreamRepository.AuthenticationMode.UnauthenticatedTileRequests) == 0;
-            if (tmp &&
+            bool sendsToken = !isTileRequest || (authenticationMode & GeoStreamRepository.AuthenticationMode.UnauthenticatedTileRequests) == 0;
+            if (sendsToken &&
                 (((int)authenticationMode & (int)GeoStreamRepository.AuthenticationMode.Url) > 0))
             {
                 url = AppendTokenToUrl(url);
@@ -605,7 +605,7 @@ namespace NativeInterop
             request.Timeout = timeout;
             request.ReadWriteTimeout = timeout;
 
-            if (tmp && (((int)authenticationMode & (int)GeoStreamRepository.AuthenticationMode.Cookie) > 0))
+            if (sendsToken && (((int)authenticationMode & (int)GeoStreamRepository.AuthenticationMode.Cookie) > 0))
             {
                 AddTokenCookie(request);
             }
