@@ -590,7 +590,7 @@ namespace NativeInterop
             // held.
             bool sendsToken = !isTileRequest || (authenticationMode & GeoStreamRepository.AuthenticationMode.UnauthenticatedTileRequests) == 0;
             if (sendsToken &&
-                (((int)authenticationMode & (int)GeoStreamRepository.AuthenticationMode.Url) > 0))
+                ((authenticationMode & GeoStreamRepository.AuthenticationMode.Url) > 0))
             {
                 url = AppendTokenToUrl(url);
             }
@@ -605,7 +605,7 @@ namespace NativeInterop
             request.Timeout = timeout;
             request.ReadWriteTimeout = timeout;
 
-            if (sendsToken && (((int)authenticationMode & (int)GeoStreamRepository.AuthenticationMode.Cookie) > 0))
+            if (sendsToken && ((authenticationMode & GeoStreamRepository.AuthenticationMode.Cookie) > 0))
             {
                 AddTokenCookie(request);
             }
