@@ -21,7 +21,7 @@ namespace NativeInterop
         private Zennetia.SyraLor.Repositories.GeoStreamRepository repository;
         private Zennetia.SyraLor.Internationalization.MessagesBundle messagesBundle;
         private Zennetia.SyraLor.Routing.Directions directions;
-        private TileSourceOptions pathServiceConnection;
+        private PathServiceSettings pathServiceConnection;
         private CancellationToken cancellationToken = new CancellationToken();
         private object syncRoot = new object();
         private System.DateTime currentTime = System.DateTime.MinValue;
@@ -86,7 +86,7 @@ namespace NativeInterop
             }
         }
         
-        public TileSourceOptions PathServiceConnection
+        public PathServiceSettings PathServiceConnection
         {
             get
             {

@@ -5,6 +5,6 @@ namespace NativeInterop
     /// </summary>
     internal interface IPathServiceHost
     {
-        TileSourceOptions PathServiceConnection { get; set; }
+        PathServiceSettings PathServiceConnection { get; set; }
     }
 }

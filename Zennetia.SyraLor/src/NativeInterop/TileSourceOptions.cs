@@ -7,7 +7,7 @@ namespace NativeInterop
     /// <summary>
     /// Plain settings holder. IsEnabled starts false and Properties starts null.
     /// </summary>
-    class TileSourceOptions
+    class PathServiceSettings
     {
         public string Variant;
         public int Limit;
