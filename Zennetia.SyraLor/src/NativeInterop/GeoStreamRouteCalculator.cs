@@ -149,11 +149,11 @@ namespace NativeInterop
                 if (((this.PathServiceConnection != null) 
                             && this.PathServiceConnection.IsEnabled))
                 {
-                    route.ContractionHierarchyServerHostName = this.PathServiceConnection.Variant;
-                    route.ContractionHierarchyServerPort = this.PathServiceConnection.Limit;
+                    route.ContractionHierarchyServerHostName = this.PathServiceConnection.HostName;
+                    route.ContractionHierarchyServerPort = this.PathServiceConnection.Port;
                     route.ContractionHierarchiesTimeout = this.PathServiceConnection.Timeout;
-                    route.ContractionHierarchyAllowFallback = this.PathServiceConnection.IsCacheable;
-                    route.ContractionHierarchyAllowDetour = this.PathServiceConnection.IsOffline;
+                    route.ContractionHierarchyAllowFallback = this.PathServiceConnection.AllowFallback;
+                    route.ContractionHierarchyAllowDetour = this.PathServiceConnection.AllowDetour;
                     route.UseContractionHierarchies = this.PathServiceConnection.IsEnabled;
                     route.ContractionHierarchiesClientProperties = this.PathServiceConnection.Properties;
                 }

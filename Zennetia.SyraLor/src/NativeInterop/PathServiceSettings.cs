@@ -9,12 +9,12 @@ namespace NativeInterop
     /// </summary>
     class PathServiceSettings
     {
-        public string Variant;
-        public int Limit;
+        public string HostName;
+        public int Port;
         public bool IsEnabled = false;
         public TimeSpan Timeout;
-        public bool IsCacheable;
-        public bool IsOffline;
+        public bool AllowFallback;
+        public bool AllowDetour;
         public Dictionary<string, object> Properties;
     }
 }
