@@ -12,7 +12,7 @@ namespace NativeInterop
         private readonly Guid uuid;
         private object syncRoot = new object();
         private Zennetia.SyraLor.GeoStream.JSONCall geoStream;
-        private Zennetia.SyraLor.Repositories.GeoStreamRepository respository;
+        private Zennetia.SyraLor.Repositories.GeoStreamRepository repository;
         private Zennetia.SyraLor.Routing.VehicleSpec vehicleSpec;
         private string contractionHierarchyServerHostName;
         private int contractionHierarchyServerPort;
@@ -22,7 +22,7 @@ namespace NativeInterop
             // The license check runs before anything contacts the server.
             Zennetia.SyraLor.Internal.SyraLorLicense.RequireGeoStreamClient();
             uuid = Guid.NewGuid();
-            respository = repository;
+            this.repository = repository;
             // The getter returns this cached spec. It starts as Auto, the same value the setter
             // puts in place of None.
             vehicleSpec.VehicleType = Zennetia.SyraLor.Routing.VehicleType.Auto;
@@ -49,7 +49,7 @@ namespace NativeInterop
 
             try
             {
-                return geoStream.Invoke(respository, functionName, streamMode, args);
+                return geoStream.Invoke(repository, functionName, streamMode, args);
             }
             catch (Zennetia.SyraLor.GeoStream.GeoStreamRequestAbortedException)
             {
