@@ -651,7 +651,7 @@ namespace NativeInterop
             }
 
             // Try login again
-            for (int attempt = 0; attempt < 2; attempt++)
+            for (int attempt = 0; attempt < MaxAttempts; attempt++)
             {
                 HttpWebRequest request = CreateWebRequest(
                     relativeUri + path, isTileRequest);
