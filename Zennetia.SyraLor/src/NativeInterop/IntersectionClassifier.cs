@@ -22,14 +22,14 @@ namespace NativeInterop
 
             bool useCategoryForJunctions = description.descrVars.IsHighway;
 
-            StreetLink in_1 = description.OtherLinks[0];
-            bool traverseInnerRoadAtSpeed = description.LinkCanBeTraversedFromHere(in_1);
+            StreetLink otherLink = description.OtherLinks[0];
+            bool traverseInnerRoadAtSpeed = description.LinkCanBeTraversedFromHere(otherLink);
             // The first other link counts as traversable only if it can be reached from here and
             // its flags also look like a traversable road. OtherLinks must contain at least one
             // element.
-            traverseInnerRoadAtSpeed &= in_1.Flags.DoesLookLikeTraversableRoad;
+            traverseInnerRoadAtSpeed &= otherLink.Flags.DoesLookLikeTraversableRoad;
 
-            if (NotContinuingOnSameRoad(description, in_1, traverseInnerRoadAtSpeed))
+            if (NotContinuingOnSameRoad(description, otherLink, traverseInnerRoadAtSpeed))
             {
                 AdvancedDirectionCheck(description, traverseInnerRoadAtSpeed);
                 return false;
@@ -82,7 +82,7 @@ namespace NativeInterop
             var maxRightTurnAngle = description.MaxRightTurnAngle;
 
             bool useCategoryForJunctions = description.descrVars.IsHighway;
-            StreetLink in_1 = description.OtherLinks[0];
+            StreetLink otherLink = description.OtherLinks[0];
 
 
             var dir = TurnDirection.None;
@@ -125,7 +125,7 @@ namespace NativeInterop
 
         }
 
-        private static bool NotContinuingOnSameRoad(IntersectionDescription description, StreetLink in_1, bool in1DoesLookLikeATraversableRoad)
+        private static bool NotContinuingOnSameRoad(IntersectionDescription description, StreetLink otherLink, bool in1DoesLookLikeATraversableRoad)
         {
             var inbound = description.inbound;
             var outbound = description.outbound;
@@ -135,7 +135,7 @@ namespace NativeInterop
             var inFlags = inbound.Flags;
             var outFlags = outbound.Flags;
             
-            bool allAreContraAccess = inFlags.CONTRACC && outFlags.CONTRACC && in_1.Flags.CONTRACC;
+            bool allAreContraAccess = inFlags.CONTRACC && outFlags.CONTRACC && otherLink.Flags.CONTRACC;
             // Operator precedence governs this expression. `&&` binds tighter than `|`, and `|`
             // binds tighter than `||`, so any regrouping of the terms changes the result.
             bool notContinuing = !allAreContraAccess && inFlags.MULTIDIGIT != outFlags.MULTIDIGIT && 
