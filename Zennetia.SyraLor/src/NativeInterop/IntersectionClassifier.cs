@@ -20,7 +20,7 @@ namespace NativeInterop
             var turnAngle = description.TurnAngle;
             var maxRightTurnAngle = description.MaxRightTurnAngle;
 
-            bool useCategoryForJunctions = description.descrVars.IsHighway;
+            bool isHighway = description.descrVars.IsHighway;
 
             StreetLink otherLink = description.OtherLinks[0];
             bool traverseInnerRoadAtSpeed = description.LinkCanBeTraversedFromHere(otherLink);
@@ -45,7 +45,7 @@ namespace NativeInterop
             // must be more negative than the route's own turn angle.
             if (maxLeftTurnAngle < -5 && maxLeftTurnAngle < turnAngle)
             {
-                if (CanTakeTurn(useCategoryForJunctions, maxLeftTurnAngle, TurnDirection.Left, description, traverseInnerRoadAtSpeed))
+                if (CanTakeTurn(isHighway, maxLeftTurnAngle, TurnDirection.Left, description, traverseInnerRoadAtSpeed))
                 {
                     // A takeable other branch on the left sets TurnRight, meaning the route is
                     // described as bearing away from it; the same mirroring applies on the right.
@@ -60,7 +60,7 @@ namespace NativeInterop
 
             if (maxRightTurnAngle > 5 && maxRightTurnAngle > turnAngle)
             {
-                if (CanTakeTurn(useCategoryForJunctions, maxRightTurnAngle, TurnDirection.Right, description, traverseInnerRoadAtSpeed))
+                if (CanTakeTurn(isHighway, maxRightTurnAngle, TurnDirection.Right, description, traverseInnerRoadAtSpeed))
                 {
                     description.TurnLeft = true;
                 }
@@ -81,7 +81,7 @@ namespace NativeInterop
             var turnAngle = description.TurnAngle;
             var maxRightTurnAngle = description.MaxRightTurnAngle;
 
-            bool useCategoryForJunctions = description.descrVars.IsHighway;
+            bool isHighway = description.descrVars.IsHighway;
             StreetLink otherLink = description.OtherLinks[0];
 
 
@@ -101,7 +101,7 @@ namespace NativeInterop
                 angle = maxRightTurnAngle;
             }
             
-            if(CanTakeTurn(useCategoryForJunctions, angle, dir, description, traverseInnerRoadAtSpeed))
+            if(CanTakeTurn(isHighway, angle, dir, description, traverseInnerRoadAtSpeed))
             {
                 description.Type = IntersectionType.int_YSplit;
                 return;
@@ -148,7 +148,7 @@ namespace NativeInterop
             return notContinuing;                                                                                         
         }
         
-        internal static bool CanTakeTurn(bool ignoreCategory, double maxTurnAngle, TurnDirection direction, IntersectionDescription description, bool in1DoesLookLikeATraversableRoad)
+        internal static bool CanTakeTurn(bool isHighway, double maxTurnAngle, TurnDirection direction, IntersectionDescription description, bool in1DoesLookLikeATraversableRoad)
         {
             bool isOKToKeepAsContinue = description.HasOtherSameName;
 
@@ -162,12 +162,12 @@ namespace NativeInterop
 
             bool chancesAreNegViable = isOKToKeepAsContinue & sameSpeedOut;
 
-            // The turn is rejected when the other link is not traversable, when categories are
-            // ignored, when the signed angle exceeds 40 degrees, or when it exceeds 20 degrees
+            // The turn is rejected when the other link is not traversable, on a highway, when
+            // the signed angle exceeds 40 degrees, or when it exceeds 20 degrees
             // with the same inbound speed category and no name-based reason to keep it.
             // Multiplying by the direction value is meant to make a turn toward that side
             // positive.
-            if (!in1DoesLookLikeATraversableRoad | ignoreCategory ||
+            if (!in1DoesLookLikeATraversableRoad | isHighway ||
                 maxTurnAngle * (int)direction > 40d ||
                 (maxTurnAngle * (int)direction > 20d && !chancesAreNegViable && !changesName) & sameSpeedIn)
             {
