@@ -419,14 +419,14 @@ namespace NativeInterop
         }
 
         TurnMovementEvent CreateTurnEvent(
-            IntersectionDescription desc, Directions directions, int inLefts, int inRights, bool newTurnLeft, bool newTurnRight,
+            IntersectionDescription desc, Directions directions, int inLefts, int inRights, bool confidentLefts, bool confidentRights,
             string prevLeftName, string prevRightName, IntersectionDescription turnStartIDesc)
         {
             var evt = new TurnMovementEvent(desc, directions);
             evt.NumLefts = inLefts;
             evt.NumRights = inRights;
-            evt.ConfidentAboutNumLefts = newTurnLeft;
-            evt.ConfidentAboutNumRights = newTurnRight;
+            evt.ConfidentAboutNumLefts = confidentLefts;
+            evt.ConfidentAboutNumRights = confidentRights;
             evt.PrevLeft = prevLeftName;
             evt.PrevRight = prevRightName;
             evt.InterDesc = turnStartIDesc;
