@@ -183,8 +183,8 @@ namespace NativeInterop
                                                         || Owner.Strategy.InternalUTurnPenaltyCentiseconds > 0))
                                 {
 
-                                    var isUTurn = Owner.AddUTurn(turnEvt);
-                                    desc.IsIllegal |= isUTurn;
+                                    var uturnIllegal = Owner.AddUTurn(turnEvt);
+                                    desc.IsIllegal |= uturnIllegal;
                                 }
 
                             }
