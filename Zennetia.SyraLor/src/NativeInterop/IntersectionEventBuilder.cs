@@ -327,11 +327,11 @@ namespace NativeInterop
 
         Pair<bool, bool> GetSharpTurns(IntersectionDescription desc)
         {
-            var first = false;
-            var second = false;
+            var sharpLeft = false;
+            var sharpRight = false;
             // Stops early once both a sharp left and a sharp right are found; steps with both
             // flags set are ignored.
-            for (var step = StartIdesc; step != desc.next && !(first && second); step = step.next)
+            for (var step = StartIdesc; step != desc.next && !(sharpLeft && sharpRight); step = step.next)
             {
                 if (step.TurnLeft || step.TurnRight)
                 {
@@ -343,43 +343,43 @@ namespace NativeInterop
                         // counts when an off-street link is involved or a straighter ordinary exit
                         // existed.
                         var turn = step.MovementDegrees;
-                        var threshhold = 80d;
+                        var threshold = 80d;
 
-                        var leftBlocked = false;
+                        var involvesOffStreet = false;
                         var foundStraighter = false;
                         if ((step.inbound != null && step.inbound.Flags.MANEUVER) || (step.outbound != null && step.outbound.Flags.MANEUVER))
-                            threshhold = 50;
+                            threshold = 50;
                         for (var i = 0; i < step.OtherLinks.Count; i++)
                         {
                             var sl = step.OtherLinks[i];
                             if (step.LinkCanBeTraversedFromHere(sl))
                             {
                                 if (step.TurnLeft && step.IsRightStreet(sl, step.OtherHeadings[i]))
-                                    threshhold -= 15;
+                                    threshold -= 15;
                                 else if (step.TurnRight && step.IsLeftStreet(sl, step.OtherHeadings[i]))
-                                    threshhold -= 15;
+                                    threshold -= 15;
                                 if (!sl.Flags.INTERINTER && !sl.Flags.MANEUVER &&
                                     Math.Abs(Zennetia.SyraLor.MathUtil.HeadingDiff(step.EntryHeading, step.OtherHeadings[i])) < Math.Abs(turn))
                                     foundStraighter = true;
                             }
                         }
 
-                        leftBlocked = (step.inbound != null && step.inbound.SourceLink.IsOffStreet) || (step.outbound != null && step.outbound.SourceLink.IsOffStreet);
+                        involvesOffStreet = (step.inbound != null && step.inbound.SourceLink.IsOffStreet) || (step.outbound != null && step.outbound.SourceLink.IsOffStreet);
 
                         // Left turns have negative MovementDegrees, so the sign is flipped to
                         // compare them against the same positive threshold.
                         if (step.TurnLeft)
                             turn *= -1;
-                        if (turn > threshhold || leftBlocked || foundStraighter)
+                        if (turn > threshold || involvesOffStreet || foundStraighter)
                         {
-                            first |= step.TurnLeft;
-                            second |= step.TurnRight;
+                            sharpLeft |= step.TurnLeft;
+                            sharpRight |= step.TurnRight;
                         }
                     }
 
                 }
             }
-            return new Pair<bool, bool>(first, second);
+            return new Pair<bool, bool>(sharpLeft, sharpRight);
         }
 
         //determines if a U-turn was performed
