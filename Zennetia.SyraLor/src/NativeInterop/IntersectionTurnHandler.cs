@@ -86,16 +86,15 @@ namespace NativeInterop
 					case IntersectionType.int_IntersectionEntry:
 					case IntersectionType.int_IntersectionExit:
 					// All three intersection kinds are normalized to an entry, with both turn
-					// flags cleared while the builder runs, then restored; the restore assigns
-					// them crosswise, so left and right end up exchanged.
+					// flags cleared while the builder runs, then restored.
 					case IntersectionType.int_InsideIntersection:
 					{
 							// Sets type to be int_IntersectionEntry
 							intersection.Type = IntersectionType.int_IntersectionEntry;
 							
 							// Remember the current turn directions
-							bool right = intersection.TurnLeft;
-							bool left = intersection.TurnRight;
+							bool turnLeft = intersection.TurnLeft;
+							bool turnRight = intersection.TurnRight;
 							// Sets the first intersection description to be neither Right or left.
 							intersection.TurnLeft = intersection.TurnRight = false;
 
@@ -109,8 +108,8 @@ namespace NativeInterop
 							// Set two directions to be what they where before setting them
 							// to not be turn left and turn right to calculate the next event
 							// This will last be the left or right for the next event
-							intersection.TurnLeft = right;
-							intersection.TurnRight = left;
+							intersection.TurnLeft = turnLeft;
+							intersection.TurnRight = turnRight;
 
 							driveEvents = nextDriveEvent;
 						break;
