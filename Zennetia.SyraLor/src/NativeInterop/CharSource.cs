@@ -4,7 +4,7 @@ using System.IO;
 namespace NativeInterop
 {
     /// <summary>
-    /// The input of the well-known-text scanner (<see cref="JsonReader"/>): the bytes of a stream,
+    /// The input of the well-known-text scanner (<see cref="WktScanner"/>): the bytes of a stream,
     /// read one at a time, with a settable position. The end of the input reads as
     /// <see cref="EOF"/>.
     /// </summary>

@@ -11,7 +11,7 @@ namespace NativeInterop
     /// Tokenizer for well-known-text geometry. Tokens read ahead by ReadAheadToken are kept in a
     /// linked list starting at tokens, so NextToken replays them before scanning new input.
     /// </summary>
-    internal class JsonReader
+    internal class WktScanner
     {
         
         private const char Eol = '\n';
@@ -53,7 +53,7 @@ namespace NativeInterop
         
         private int tokenLength;
         
-        static JsonReader()
+        static WktScanner()
         {
             start = new System.Collections.Generic.Dictionary<int, int>(128);
             // Digits
@@ -89,7 +89,7 @@ namespace NativeInterop
         /// </summary>
         private char[] tokenText = new char[128];
         
-        public JsonReader(string fileName)
+        public WktScanner(string fileName)
         {
             // Only IOException is turned into a parse error; other failures from opening the file
             // pass through unchanged.
@@ -107,7 +107,7 @@ namespace NativeInterop
             }
         }
         
-        public JsonReader(System.IO.Stream stream)
+        public WktScanner(System.IO.Stream stream)
         {
             Source = new CharSource(stream, true);
             Init();

@@ -17,7 +17,7 @@ using Polygon = Zennetia.SyraLor.Geometry.Polygon;
 	const bool _x = false;
 	const int minErrDist = 2;
 	
-	public JsonReader Lexer;
+	public WktScanner Lexer;
 	public ErrorReporter Errors;
 	public Token PreviousToken; // last recognized token
 	public Token CurrentToken; // lookahead token
@@ -29,7 +29,7 @@ using Polygon = Zennetia.SyraLor.Geometry.Polygon;
 	//for point,linestring and polygon.
 	public  List<LatLon> Points = new List<LatLon>();
 
-	public WktParser(JsonReader lexer) {
+	public WktParser(WktScanner lexer) {
 		this.Lexer = lexer;
 		Errors = new ErrorReporter();
 	}

@@ -12,7 +12,7 @@ namespace Zennetia.SyraLor.Geometry{
         public Polygon(string wkt)
         {
             using(var wktStream = new System.IO.MemoryStream(Encoding.UTF8.GetBytes(wkt))){
-                var reader = new NativeInterop.WktParser(new NativeInterop.JsonReader(wktStream));
+                var reader = new NativeInterop.WktParser(new NativeInterop.WktScanner(wktStream));
                 reader.Parse();
                 // Takes only the first parsed object and casts it, so text that does not start
                 // with a polygon throws InvalidCastException.
