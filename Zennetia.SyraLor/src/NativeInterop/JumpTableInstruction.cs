@@ -29,7 +29,7 @@ namespace NativeInterop
 			{
 				foreach (int value in row)
 				{
-					output.Add((int)value);
+					output.Add(value);
 				}
 			}
 
