@@ -8,39 +8,39 @@ internal static class LayerKinds
     /// <summary>
     /// Holds every value Parse can return except None.
     /// </summary>
-    public static List<TurnType> All = new List<TurnType> {
-        TurnType.SlightLeft, 
-        TurnType.SlightRight, 
-        TurnType.Left, 
-        TurnType.Right, 
-        TurnType.SharpLeft, 
-        TurnType.SharpRight
+    public static List<LayerKind> All = new List<LayerKind> {
+        LayerKind.Landuse, 
+        LayerKind.Water, 
+        LayerKind.Border, 
+        LayerKind.Streets, 
+        LayerKind.Buildings, 
+        LayerKind.Labels
     };
 
     /// <summary>
     /// Only the text before the first '-' picks the value. Null, empty or a string with no '-',
-    /// such as "water" alone, gives TurnType.None.
+    /// such as "water" alone, gives LayerKind.None.
     /// </summary>
-    public static TurnType Parse(string desc) {
-        if (string.IsNullOrEmpty(desc)) return TurnType.None;
+    public static LayerKind Parse(string desc) {
+        if (string.IsNullOrEmpty(desc)) return LayerKind.None;
         string[] split = desc.Split(new[] { '-' } );
-        if (split.Length < 2  ) return TurnType.None;
+        if (split.Length < 2  ) return LayerKind.None;
 
         switch (split[0]) {
           case "landuse":
-              return TurnType.SlightLeft;
+              return LayerKind.Landuse;
           case "water":
-              return TurnType.SlightRight;
+              return LayerKind.Water;
           case "border":
-              return TurnType.Left;
+              return LayerKind.Border;
           case "streets":
-              return TurnType.Right;
+              return LayerKind.Streets;
           case "buildings":
-              return TurnType.SharpLeft;
+              return LayerKind.Buildings;
           case "labels":
-              return TurnType.SharpRight;
+              return LayerKind.Labels;
           default:
-              return TurnType.None;
+              return LayerKind.None;
         }
     }
 

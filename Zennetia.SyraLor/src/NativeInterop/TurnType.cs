@@ -1,23 +1,23 @@
 namespace NativeInterop
 {
     /// <summary>
-    /// None is 0, which means no turn.
+    /// None is 0, which means no layer.
     /// </summary>
-    internal enum TurnType
+    internal enum LayerKind
     {
         
         None = 0,
         
-        SlightLeft = 1,
+        Landuse = 1,
         
-        SlightRight = 2,
+        Water = 2,
         
-        Left = 3,
+        Border = 3,
         
-        Right = 4,
+        Streets = 4,
         
-        SharpLeft = 5,
+        Buildings = 5,
         
-        SharpRight = 6,
+        Labels = 6,
     }
 }
