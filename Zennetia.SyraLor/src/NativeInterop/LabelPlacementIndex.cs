@@ -8,16 +8,16 @@ namespace NativeInterop
 	/// The raster map: draws the view into a bitmap with System.Drawing. Labels are placed into
 	/// the view less the border widths, which a partial render leaves free at the left and bottom.
 	/// </summary>
-	internal class LabelPlacementIndex : MapBase
+	internal class RasterMap : MapBase
 	{
 		bool disposed;
 
-		internal LabelPlacementIndex(MapViewState resources)
+		internal RasterMap(MapViewState resources)
 			: base(resources)
 		{
 		}
 
-		internal LabelPlacementIndex(LatLon center, int width, int height, double zoom)
+		internal RasterMap(LatLon center, int width, int height, double zoom)
 			: base(CreateState(center, width, height, zoom))
 		{
 		}

@@ -16,7 +16,7 @@ namespace NativeInterop {
         private IntPtr labelGraphics;
         private IntPtr overlayLabelGraphics;
         private RenderMode mode;
-        internal LabelPlacementIndex labelStore;
+        internal RasterMap labelStore;
         private Size size;
         private IMap map;
         private bool disposeGraphics;

@@ -131,13 +131,13 @@ namespace Zennetia.SyraLor
 			}
 		}
 
-		internal LabelPlacementIndex LocalMap
+		internal RasterMap LocalMap
 		{
 			get
 			{
 				// Only the raster object has this type. A map built with Vector set to true always
 				// throws here.
-				LabelPlacementIndex returnValue = ((object)_local) as LabelPlacementIndex;
+				RasterMap returnValue = ((object)_local) as RasterMap;
 				if (returnValue == null)
 					throw new InvalidOperationException("LocalMap (Raster Map) not available.");
 				return returnValue;
@@ -816,7 +816,7 @@ namespace Zennetia.SyraLor
 			}
 			else
 			{
-				_local = new LabelPlacementIndex(state);
+				_local = new RasterMap(state);
 			}
 			_intl = new BasemapMap(state);
 			// Both objects are subscribed, so change events reach this facade whichever one is

@@ -20,7 +20,7 @@ namespace Zennetia.SyraLor
 
 		public void  Render(Graphics graphics, RenderContext rc) 
 		{
-			using(LabelPlacementIndex cam = new LabelPlacementIndex(rc.Map.Center, rc.Map.Size.Width, rc.Map.Size.Height, rc.Map.Zoom)) {
+			using(RasterMap cam = new RasterMap(rc.Map.Center, rc.Map.Size.Width, rc.Map.Size.Height, rc.Map.Zoom)) {
 						
 				// Set supplemental settings
 				cam.Heading = rc.Map.Heading;
@@ -30,11 +30,11 @@ namespace Zennetia.SyraLor
 				
 
 				// The partial render runs only when the context's map is itself a
-				// LabelPlacementIndex, because its border widths drive it; other contexts skip it.
-				if ((rc is NativeLabelRenderContext) && (((NativeLabelRenderContext)rc).Map is LabelPlacementIndex)){
+				// RasterMap, because its border widths drive it; other contexts skip it.
+				if ((rc is NativeLabelRenderContext) && (((NativeLabelRenderContext)rc).Map is RasterMap)){
 					NativeLabelRenderContext crc = (NativeLabelRenderContext)rc;
 					//use a partial render to create the cam
-					cam.Render(((LabelPlacementIndex)crc.Map).LeftBorderWidth, ((LabelPlacementIndex)crc.Map).BottomBorderWidth);
+					cam.Render(((RasterMap)crc.Map).LeftBorderWidth, ((RasterMap)crc.Map).BottomBorderWidth);
 				}
 
 				MapStyle mapStyle = Style;

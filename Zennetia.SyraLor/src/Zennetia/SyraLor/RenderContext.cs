@@ -133,12 +133,12 @@ namespace Zennetia.SyraLor
         /// Resolves the label placement index behind Map whether Map is the index itself, a Map, or
         /// a MapCtrl wrapping a Map; any other combination returns null.
         /// </summary>
-        internal NativeInterop.LabelPlacementIndex GetLocalMap()
+        internal NativeInterop.RasterMap GetLocalMap()
         {
-            NativeInterop.LabelPlacementIndex mctrl = null;
-            if(Map is NativeInterop.LabelPlacementIndex)
+            NativeInterop.RasterMap mctrl = null;
+            if(Map is NativeInterop.RasterMap)
             {
-                mctrl = (NativeInterop.LabelPlacementIndex)Map;
+                mctrl = (NativeInterop.RasterMap)Map;
             }
             else if (Map is Map)
             {

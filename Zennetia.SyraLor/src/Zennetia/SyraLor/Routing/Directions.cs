@@ -248,7 +248,7 @@ namespace Zennetia.SyraLor.Routing
                         // The native buffer is released right after use. If RenderPolyline throws,
                         // the release is skipped.
                         IntPtr polyline = NativeMethods2.MakeNativeLineRenderer(pointsArray, pointsArray.Length, RenderPen.Color.ToArgb(), penWidth, ref _arrowProperties);
-                        LabelPlacementIndex dp = rc.GetLocalMap();
+                        RasterMap dp = rc.GetLocalMap();
                         if (dp != null)
                         {
                             dp.RenderPolyline(graphics, null, polyline, null, false);

@@ -244,7 +244,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				else
 				{
 					tileImages =
-						ArrayUtils.ConvertAll((Map.MapObject as LabelPlacementIndex).GetIndividualMaps(),
+						ArrayUtils.ConvertAll((Map.MapObject as RasterMap).GetIndividualMaps(),
 											  delegate(ImageTile ri)
 											  {
 												  return new ImageTile(ImageFactory.CreateBitmap(ri.Image),
