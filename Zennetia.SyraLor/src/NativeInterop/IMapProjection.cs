@@ -17,7 +17,7 @@ namespace NativeInterop
         LatLon LocateNearest(int x, int y);
         void LocateNearest(int x, int y, out double latitude, out double longitude);
         Size MapSize { get; }
-        double ScaleFactor { get; }
+        double RotationAngle { get; }
         MapQuery CreateMapQuery();
         double MetersPerPixel { get; }
         double StepMeters { get; }

@@ -24,9 +24,9 @@ namespace NativeInterop
             double rotation,
             MapPerspective perspective)
         {
-            // The rotation angle is held in scaleFactor and used as radians by Cos/Sin, and
+            // The rotation angle is used as radians by Cos/Sin, and
             // LocateNearest undoes it with the negated angle.
-            scaleFactor = rotation;
+            rotationAngle = rotation;
             viewSize = size;
             // An invalid projection centre falls back to the view centre, and then recenterX/Y
             // stay zero.
@@ -53,10 +53,10 @@ namespace NativeInterop
             query.rel_proj_x = span.Lon * RelativeProjectionFactor;
             query.rel_proj_y = span.Lat * RelativeProjectionFactor;
             query.sin_phi1 = sinPhi1;
-            query.rotation = scaleFactor;
+            query.rotation = rotationAngle;
             query.projected = 1;
-            query.CosRotation = System.Math.Cos(scaleFactor);
-            query.SinRotation = System.Math.Sin(scaleFactor);
+            query.CosRotation = System.Math.Cos(rotationAngle);
+            query.SinRotation = System.Math.Sin(rotationAngle);
             // The pixel offset between the view centre and the projection centre shifts every
             // pixel back in LocateNearest. It is measured here before recenter_x/y are written
             // into the query, so this call sees them still unset.
@@ -276,8 +276,8 @@ namespace NativeInterop
             {
                 ApplyPerspective(ref dx, ref dy);
             }
-            double rotx = System.Math.Cos(-scaleFactor);
-            double roty = System.Math.Sin(-scaleFactor);
+            double rotx = System.Math.Cos(-rotationAngle);
+            double roty = System.Math.Sin(-rotationAngle);
             double trx = dx*rotx - dy*roty;
             double trz = dx*roty + dy*rotx;
             // The int cast truncates toward zero, so a pixel can be off by one from a true round

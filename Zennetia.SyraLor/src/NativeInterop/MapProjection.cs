@@ -56,7 +56,7 @@ namespace NativeInterop
 			// Offsets start at zero so the query below can place the center in unshifted pixel
 			// space before any offset applies.
 			this.easting = (this.northing = 0);
-			this.scaleFactor = rotation;
+			this.rotationAngle = rotation;
 			this.query.projected = 0;
 			this.query.mapSize._x = (uint)this.viewSize.Width;
 			this.query.mapSize._y = (uint)this.viewSize.Height;
@@ -79,9 +79,9 @@ namespace NativeInterop
 			this.query.northing = this.northing;
 			// Real rotation is set only after the center is projected, so the offset is computed
 			// unrotated.
-			this.query.rotation = this.scaleFactor;
-			this.query.CosRotation = Math.Cos(this.scaleFactor);
-			this.query.SinRotation = Math.Sin(this.scaleFactor);
+			this.query.rotation = this.rotationAngle;
+			this.query.CosRotation = Math.Cos(this.rotationAngle);
+			this.query.SinRotation = Math.Sin(this.rotationAngle);
 			this.query.perspective = perspective;
 			MapProjection.LatLonPair topLeft = this.PixelToLatLonPair(0, 0);
 			MapProjection.LatLonPair bottomRight = this.PixelToLatLonPair(this.MapSize.Width - 1, this.MapSize.Height - 1);
@@ -354,8 +354,8 @@ namespace NativeInterop
 			{
 				this.ApplyPerspective(ref dx, ref dy);
 			}
-			double cos = Math.Cos(-this.scaleFactor);
-			double sin = Math.Sin(-this.scaleFactor);
+			double cos = Math.Cos(-this.rotationAngle);
+			double sin = Math.Sin(-this.rotationAngle);
 			double rotatedX = dx * cos - dy * sin;
 			double rotatedY = dx * sin + dy * cos;
 			// Truncating to int snaps the unrotated point to whole pixels.

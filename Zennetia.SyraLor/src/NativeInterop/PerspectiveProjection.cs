@@ -15,7 +15,7 @@ namespace NativeInterop
         protected const double QuarterPi = Math.PI / 4.0;
         protected const double DefaultShift = 0.25;
         protected const int SampleSteps = 10;
-        protected double metersPerPixel, stepMeters, scaleFactor;
+        protected double metersPerPixel, stepMeters, rotationAngle;
 
         #region Abstract members
 
@@ -107,11 +107,11 @@ namespace NativeInterop
         #region Properties
 
         /// <summary>
-        /// Returns scaleFactor.
+        /// Returns rotationAngle.
         /// </summary>
-        public double ScaleFactor
+        public double RotationAngle
         {
-            get { return scaleFactor; }
+            get { return rotationAngle; }
         }
 
         #endregion
