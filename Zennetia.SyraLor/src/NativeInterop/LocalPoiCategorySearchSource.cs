@@ -13,10 +13,10 @@ namespace NativeInterop {
 
         public override bool IsApplicableToSearch(Zennetia.SyraLor.Geocoding.LocationSearchBaseArgs args) {
             LocationSearchArgs searchArgs = args as LocationSearchArgs;
-            // Accepts only LocationSearchArgs with a location hint and a query of at least three
-            // characters after trimming; "  ab " is rejected. MinimumQueryLength is not read here.
+            // Accepts only LocationSearchArgs with a location hint and a query of at least
+            // MinimumQueryLength characters after trimming; "  ab " is rejected.
             // A null Query would throw rather than return false.
-            return searchArgs != null && (args.LocationHint != LatLon.Empty && !(searchArgs.Query.Trim().Length < 3));
+            return searchArgs != null && (args.LocationHint != LatLon.Empty && !(searchArgs.Query.Trim().Length < MinimumQueryLength));
         }
 
         public override Zennetia.SyraLor.Geocoding.LocationSearch.ResultType HandledResultTypes
