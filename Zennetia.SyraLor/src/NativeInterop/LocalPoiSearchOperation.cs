@@ -25,7 +25,7 @@ namespace NativeInterop
                 LocationSearch.ResultType.IndividualLocalPointOfInterest, searchArgs.SearchDepth);
 
             // Getting fewer suggestions than ResultsLimit means the lookup ran out of matches;
-            // reaching the limit reports ResultsExhausted, so more may exist.
+            // reaching the limit reports TooManyResults, so more may exist.
             return new LocationSearchResult()
             {
                 Suggestions = suggestions,
