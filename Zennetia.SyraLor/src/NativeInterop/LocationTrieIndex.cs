@@ -23,22 +23,22 @@ namespace  NativeInterop
         private GbfsReader reader;
         #endregion
 
-        private NameIndex substitutions;
-        private NameLookup matchOptions;
+        private NameIndex typeBeforeDetector;
+        private NameLookup typeAfterDetector;
         private PostcodeLookup locator;
 
         /// <summary>
         /// The country's street type and abbreviation words, the words that may end a name, and
         /// its postcodes, each made on first use.
         /// </summary>
-        private NameIndex Substitutions
+        private NameIndex TypeBeforeDetector
         {
-            get { return substitutions ?? (substitutions = new NameIndex(FileNo, Country)); }
+            get { return typeBeforeDetector ?? (typeBeforeDetector = new NameIndex(FileNo, Country)); }
         }
 
-        private NameLookup MatchOptions
+        private NameLookup TypeAfterDetector
         {
-            get { return matchOptions ?? (matchOptions = new NameLookup(FileNo, Country)); }
+            get { return typeAfterDetector ?? (typeAfterDetector = new NameLookup(FileNo, Country)); }
         }
 
         private PostcodeLookup Locator
@@ -572,9 +572,9 @@ namespace  NativeInterop
 
             // Matches are collected and flagged before the matcher is returned, so the trie walk
             // starts from a prepared matcher.
-            matcher.CollectMatches(candidates, Substitutions, 0);
+            matcher.CollectMatches(candidates, TypeBeforeDetector, 0);
 
-            var matches = matcher.QueryMatches(query, 0, null, MatchOptions, true, 0);
+            var matches = matcher.QueryMatches(query, 0, null, TypeAfterDetector, true, 0);
 
             matcher.ApplyFlags(matches, null);
 
