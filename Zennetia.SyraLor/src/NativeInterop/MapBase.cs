@@ -153,7 +153,7 @@ namespace NativeInterop
 		/// <summary>
 		/// The number of tiles a side of a super tile.
 		/// </summary>
-		internal int ZoomLevelOffset
+		internal int TilesPerSuperTile
 		{
 			get { return viewSettings.TilesPerSuperTile; }
 			set { viewSettings.TilesPerSuperTile = value; }
@@ -162,7 +162,7 @@ namespace NativeInterop
 		/// <summary>
 		/// The tile size in pixels.
 		/// </summary>
-		internal int TileCountY
+		internal int TileSize
 		{
 			get { return viewSettings.TileSize; }
 			set { viewSettings.TileSize = value; }
@@ -171,7 +171,7 @@ namespace NativeInterop
 		/// <summary>
 		/// The index of the zoom level in ZoomLevels.
 		/// </summary>
-		internal int TileCountX
+		internal int ZoomLevel
 		{
 			get { return viewSettings.ZoomLevel; }
 			set { viewSettings.ZoomLevel = value; }
@@ -186,7 +186,7 @@ namespace NativeInterop
 		/// <summary>
 		/// The border in pixels drawn around a tile.
 		/// </summary>
-		internal int TileSize
+		internal int ClipBorderPixels
 		{
 			get { return viewSettings.ClipBorderPixels; }
 			set { viewSettings.ClipBorderPixels = value; }
@@ -201,22 +201,22 @@ namespace NativeInterop
 		/// <summary>
 		/// Whether the copyright is drawn.
 		/// </summary>
-		internal bool IsEnabled { get; set; }
+		internal bool ShouldRenderCopyright { get; set; }
 
 		/// <summary>
 		/// Whether labels stay where they were placed while the map moves.
 		/// </summary>
-		internal bool ShowCopyright { get; set; }
+		internal bool StickyLabels { get; set; }
 
 		/// <summary>
 		/// Whether the map is drawn progressively.
 		/// </summary>
-		internal bool IsRendering { get; set; }
+		internal bool Progressive { get; set; }
 
 		/// <summary>
 		/// Warnings raised by the last drawing.
 		/// </summary>
-		internal string[] LayerNames { get; private set; }
+		internal string[] Warnings { get; private set; }
 
 		public IMapRenderer Renderer
 		{

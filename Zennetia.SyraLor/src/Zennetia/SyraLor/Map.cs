@@ -179,12 +179,12 @@ namespace Zennetia.SyraLor
 		{
 			get
 			{
-				return MapObject.IsEnabled;
+				return MapObject.ShouldRenderCopyright;
 			}
 
 			set
 			{
-				MapObject.IsEnabled = value;
+				MapObject.ShouldRenderCopyright = value;
 			}
 		}
 
@@ -341,14 +341,14 @@ namespace Zennetia.SyraLor
 		{
 			get
 			{
-				return MapObject.IsRendering;
+				return MapObject.Progressive;
 			}
 
 			set
 			{
-				if (MapObject.IsRendering != value)
+				if (MapObject.Progressive != value)
 				{
-					MapObject.IsRendering = value;
+					MapObject.Progressive = value;
 				}
 			}
 		}
@@ -359,12 +359,12 @@ namespace Zennetia.SyraLor
 		{
 			get
 			{
-				return MapObject.ShowCopyright;
+				return MapObject.StickyLabels;
 			}
 
 			set
 			{
-				MapObject.ShowCopyright = value;
+				MapObject.StickyLabels = value;
 			}
 		}
 
@@ -566,7 +566,7 @@ namespace Zennetia.SyraLor
 		{
 			get
 			{
-				return MapObject.LayerNames;
+				return MapObject.Warnings;
 			}
 		}
 
@@ -664,13 +664,13 @@ namespace Zennetia.SyraLor
 		{
 			get
 			{
-				return MapObject.ZoomLevelOffset;
+				return MapObject.TilesPerSuperTile;
 			}
 			set
 			{
-				if (MapObject.ZoomLevelOffset != value)
+				if (MapObject.TilesPerSuperTile != value)
 				{
-					MapObject.ZoomLevelOffset = value;
+					MapObject.TilesPerSuperTile = value;
 				}
 			}
 		}
@@ -683,19 +683,19 @@ namespace Zennetia.SyraLor
 		{
 			get
 			{
-				return MapObject.TileCountY;
+				return MapObject.TileSize;
 			}
 			set
 			{
 				// Written to both objects so the value survives a switch of the active object. The
 				// getter reads only the active one.
-				if (_local.TileCountY != value)
+				if (_local.TileSize != value)
 				{
-					_local.TileCountY = value;
+					_local.TileSize = value;
 				}
-				if (_intl.TileCountY != value)
+				if (_intl.TileSize != value)
 				{
-					_intl.TileCountY = value;
+					_intl.TileSize = value;
 				}
 			}
 		}
@@ -740,13 +740,13 @@ namespace Zennetia.SyraLor
 		{
 			get
 			{
-				return MapObject.TileCountX;
+				return MapObject.ZoomLevel;
 			}
 			set
 			{
-				if (MapObject.TileCountX != value)
+				if (MapObject.ZoomLevel != value)
 				{
-					MapObject.TileCountX = value;
+					MapObject.ZoomLevel = value;
 				}
 			}
 		}
@@ -975,11 +975,11 @@ namespace Zennetia.SyraLor
 		{
 			get
 			{
-				return MapObject.TileSize;
+				return MapObject.ClipBorderPixels;
 			}
 			set
 			{
-				MapObject.TileSize = value;
+				MapObject.ClipBorderPixels = value;
 			}
 		}
 
