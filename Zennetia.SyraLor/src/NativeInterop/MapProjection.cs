@@ -49,7 +49,7 @@ namespace NativeInterop
 			// ToDegrees(1000 / 20) ≈ 2864.8.
 			this.radius = Zennetia.SyraLor.MathUtil.ToDegrees(this.viewSize.Width / (2d * horizontalSpan));
 			// The limit compared here is MaxRadius.
-			if (this.radius > 6.8e+08)
+			if (this.radius > MaxRadius)
 			{
 				throw new ArgumentOutOfRangeException("Cannot create map with this size and zoom. Try zooming out further or making a smaller map");
 			}
