@@ -82,8 +82,7 @@ namespace NativeInterop
 			zooms = LegacyZoomLevels;
 			tileSize = 0;
 			zoomLevel = 0;
-			// Same value as DefaultTilesPerSuperTile, written as a literal here.
-			tilesPerSuperTile = 4;
+			tilesPerSuperTile = DefaultTilesPerSuperTile;
 		}
 
 		/// <summary>
