@@ -20,11 +20,11 @@ namespace NativeInterop
 		}
 
 		/// <summary>
-		/// A negative crossFade passes unchanged to every further cache, a positive one drops by 1
+		/// A negative depth passes unchanged to every further cache, a positive one drops by 1
 		/// per level, and 0 stops forwarding. For example, 2 reaches the next cache as 1, then 0,
 		/// and forwarding stops there.
 		/// </summary>
-		public override void Add(String strURL, Image imageData, Int32 crossFade, TimeSpan tsCacheFor)
+		public override void Add(String strURL, Image imageData, Int32 depth, TimeSpan timeToLive)
 		{
 			if (!cacheImage.Contains(strURL))
 			{
@@ -32,10 +32,10 @@ namespace NativeInterop
 				// The image is stored as PNG bytes, and Get builds a new Bitmap from them on every
 				// call.
 				imageData.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-				cacheImage.AddWithExpiry(strURL, ms.GetBuffer(), tsCacheFor);
+				cacheImage.AddWithExpiry(strURL, ms.GetBuffer(), timeToLive);
 
-				if (crossFade != 0 && NextCache != null)
-					NextCache.Add(strURL, imageData, crossFade > 0 ? crossFade-1 : crossFade, tsCacheFor);
+				if (depth != 0 && NextCache != null)
+					NextCache.Add(strURL, imageData, depth > 0 ? depth-1 : depth, timeToLive);
 
 				// Evicts the oldest entries until Count is back within Capacity.
 				while (cacheImage.Count > Capacity)
