@@ -57,12 +57,12 @@ namespace NativeInterop
 				// valid answer.
 				if (!PreviousSegmentCalculated)
 				{
-					NodeCursor next = null;
+					NodeCursor previous = null;
 					
 					// See previous point in same array
 					if (OutboundIndex > 0)
 					{
-						next = new NodeCursor(Node, OutboundIndex - 1);
+						previous = new NodeCursor(Node, OutboundIndex - 1);
 					}
 					// Get previous from inbound
 					else if (Node.Prev != null)
@@ -75,7 +75,7 @@ namespace NativeInterop
 							// The last outbound point of the previous node is skipped, since it
 							// coincides with this node's start; with 5 points the cursor lands on
 							// index 3.
-							next = new NodeCursor(Node.Prev,
+							previous = new NodeCursor(Node.Prev,
 							                       Node.Prev.OutboundPoints.Length - 2);
 						}
 						else if (Node.Prev.OutboundPoints.Length == 2
@@ -83,17 +83,17 @@ namespace NativeInterop
 						        )
 						{
 							// spur check
-							next = new NodeCursor(Node.Prev, 0);
+							previous = new NodeCursor(Node.Prev, 0);
 						}
 					}
 					
-					if (next != null)
+					if (previous != null)
 					{
 						// Linking the new cursor back to this one keeps both directions consistent
 						// and stops the walk from rebuilding cursors.
-						next.NextSegment =
+						previous.NextSegment =
 							CachedPreviousSegment =
-							new CursorSegment(next, this);
+							new CursorSegment(previous, this);
 					}
 					PreviousSegmentCalculated = true;
 				}
@@ -113,14 +113,14 @@ namespace NativeInterop
 			{
 				if (!NextSegmentCalculated)
 				{
-					NodeCursor prev = null;
+					NodeCursor next = null;
 					
 					if (Node.Next != null)
 					{
 						// see next point on same node
 						if ((OutboundIndex + 2) < Node.OutboundPoints.Length)
 						{
-							prev = new NodeCursor(Node, OutboundIndex + 1);
+							next = new NodeCursor(Node, OutboundIndex + 1);
 						}
 						// only return it if its not the same location as last point of this node,
 						// ie. spur
@@ -132,15 +132,15 @@ namespace NativeInterop
 						{
 							// A two-point node whose points are equal ends the walk here, so
 							// zero-length spurs are never entered.
-							prev = new NodeCursor(Node.Next, 0);
+							next = new NodeCursor(Node.Next, 0);
 						}
 					}
 					
-					if (prev != null)
+					if (next != null)
 					{
 						// Back-link so that walking back from the new cursor returns to this same
 						// object.
-						prev.PreviousSegment = CachedNextSegment = new CursorSegment(this, prev);
+						next.PreviousSegment = CachedNextSegment = new CursorSegment(this, next);
 					}
 					
 					NextSegmentCalculated = true;
@@ -213,9 +213,9 @@ namespace NativeInterop
 			
 			// Metres per pixel, measured across the horizontal centre line; at 1000 px width
 			// spanning 2000 m this is 2 m per pixel.
-			double latLonXWidth = h.DistanceTo(w, DistanceUnit.METERS) / context.Map.Size.Width;
+			double metresPerPixel = h.DistanceTo(w, DistanceUnit.METERS) / context.Map.Size.Width;
 			
-			this.m_ArrowHeadPixelWidth = latLonXWidth * arrowWidth;
+			this.m_ArrowHeadPixelWidth = metresPerPixel * arrowWidth;
 
 			// Head geometry is fixed in multiples of the shaft width: with a width of 4 m, the
 			// back positions fall at 6 m, 20 m and 10 m.
@@ -223,8 +223,8 @@ namespace NativeInterop
 			this.m_TwoBackPixelDistance = this.m_ArrowHeadPixelWidth * 5.0;
 			this.m_OneBackPixelDistanceBigWing = this.m_ArrowHeadPixelWidth * 2.5;
 			
-			this.m_NudgeForwardDistance = latLonXWidth * nudgeForwards;
-			this.m_NudgeOutDistance = latLonXWidth * nudgeOutwards;
+			this.m_NudgeForwardDistance = metresPerPixel * nudgeForwards;
+			this.m_NudgeOutDistance = metresPerPixel * nudgeOutwards;
 			// In 2.5D the placement rectangles are lifted by the head width in pixels, which
 			// ApplyPerspective subtracts from Y.
 			this.m_Offset = context.Map.Perspective == MapPerspective.TwoPointFiveD
@@ -526,22 +526,22 @@ namespace NativeInterop
 			
 			Point exitPoint = GetPoint(exitLoc);
 			
-			double wingAngle;
-			double wingWedgeAngle;
+			double shaftRatio;
+			double wedgeRatio;
 			
 			// Finds where the outer shaft edge meets the edge from the centre line to the wide
 			// back corner, so the shaft and head polygons share that corner without a gap.
 			MathUtil.GetLineRatios(backWingLeft, refWingLeft, centeredOn, bigBackLeft,
-			                       out wingAngle, out wingWedgeAngle);
+			                       out shaftRatio, out wedgeRatio);
 
 			// big wedge
-			LatLon leftOutRight = MathUtil.Interpolate(backWingLeft, refWingLeft, wingAngle);
+			LatLon leftOutRight = MathUtil.Interpolate(backWingLeft, refWingLeft, shaftRatio);
 			Point leftOutRightPt = GetPoint(leftOutRight);
 			
 			MathUtil.GetLineRatios(backWingRight, refWingRight, centeredOn, bigBackRight,
-			                       out wingAngle, out wingWedgeAngle);
+			                       out shaftRatio, out wedgeRatio);
 
-			LatLon rightOutRight = MathUtil.Interpolate(backWingRight, refWingRight, wingAngle);
+			LatLon rightOutRight = MathUtil.Interpolate(backWingRight, refWingRight, shaftRatio);
 			Point rightOutRightPt = GetPoint(rightOutRight);
 
             AddPolygon(new Point[] { leftOutRightPt, bigBackLeftPt, pt, bigBackRightPt, rightOutRightPt });
@@ -568,8 +568,8 @@ namespace NativeInterop
         void WingForPair(LatLon stationLoc, LatLon nudgeLoc)
         {
             // Wing Left
-            int width = 5;
-            int count = width + 2;
+            int arcPointCount = 5;
+            int count = arcPointCount + 2;
             System.Drawing.Point[] pointCollection = new System.Drawing.Point[count];
 
             double stationNudgeHeading = MathUtil.ToRadians(MathUtil.GetHeading(stationLoc, nudgeLoc));
@@ -577,11 +577,11 @@ namespace NativeInterop
             pointCollection[0] = CalculateLocation(stationLoc, stationNudgeHeading, -90, m_ArrowHeadPixelWidth);
             pointCollection[pointCollection.Length - 1] = CalculateLocation(stationLoc, stationNudgeHeading, 90, m_ArrowHeadPixelWidth);
 
-            for (int i = 0; i < width; i++)
+            for (int i = 0; i < arcPointCount; i++)
             {
-                // Spreads the arc evenly from -90° to +90°: with width 5 the angles are -90, -45,
+                // Spreads the arc evenly from -90° to +90°: with 5 arc points the angles are -90, -45,
                 // 0, 45, 90.
-                double pointAngle = (180 * ((double)i / ((double)width - 1))) - 90;
+                double pointAngle = (180 * ((double)i / ((double)arcPointCount - 1))) - 90;
                 pointCollection[i + 1] = CalculateLocation(nudgeLoc, stationNudgeHeading, pointAngle, m_ArrowHeadPixelWidth);
             }
 
@@ -589,7 +589,7 @@ namespace NativeInterop
 
             double angle = MathUtil.GetLineBearing(pointCollection[0], pointCollection[1]);
             // Index (5+1)/2 = 3 is the middle arc point at 0°, the wing's tip along the heading.
-            int distance = (int)MathUtil.GetDistance(GetPoint(stationLoc), pointCollection[(width + 1) / 2]);
+            int distance = (int)MathUtil.GetDistance(GetPoint(stationLoc), pointCollection[(arcPointCount + 1) / 2]);
             int length = (int)MathUtil.GetDistance(pointCollection[0], pointCollection[pointCollection.Length - 1]);
 
 
