@@ -104,11 +104,11 @@ namespace NativeInterop
             // A plain-text body may still arrive as a quoted JSON string, so surrounding double
             // quotes are stripped before parsing. For example, "1.2" (with its quotes) becomes
             // 1.2.
-            string badVersion = versionJson.Trim(new char[] { '"' });
+            string versionText = versionJson.Trim(new char[] { '"' });
 
             try
             {
-                var parsedVer = new Version(badVersion);
+                var parsedVer = new Version(versionText);
                 if (!ProtocolSupport.VersionIsSupported(parsedVer))
                 {
                     // An unsupported but well-formed version is raised as FormatException. The
@@ -122,7 +122,7 @@ namespace NativeInterop
             }
             catch (FormatException)
             {
-                throw new ServerException("API version is not supported: " + badVersion);
+                throw new ServerException("API version is not supported: " + versionText);
             }
         }        
 
