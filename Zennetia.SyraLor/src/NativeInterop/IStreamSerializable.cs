@@ -3,12 +3,12 @@ using System.IO;
 namespace NativeInterop
 {
     /// <summary>
-    /// Version is a settable property so Load can pick the matching format before reading.
+    /// TimeoutMilliseconds is the time allowed for the answer to the serialized request.
     /// </summary>
     internal interface IStreamSerializable
     {
         void Save(Stream stream);
         void Load(Stream stream);
-        int Version { get; set; }
+        int TimeoutMilliseconds { get; set; }
     }
 }

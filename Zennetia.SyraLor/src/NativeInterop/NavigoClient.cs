@@ -6,7 +6,7 @@ namespace NativeInterop
 {
     /// <summary>
     /// Client of the route service: the request is posted to the service as a form body and the
-    /// service's answer is handed back to the request to read. The request's version is the
+    /// service's answer is handed back to the request to read. The request's TimeoutMilliseconds is the
     /// time allowed for the answer, in milliseconds.
     /// </summary>
     internal class NavigoClient
@@ -23,8 +23,8 @@ namespace NativeInterop
             var webRequest = (HttpWebRequest)WebRequest.Create(uri);
             webRequest.Method = "POST";
             webRequest.ContentType = "application/x-www-form-urlencoded";
-            webRequest.Timeout = request.Version;
-            webRequest.ReadWriteTimeout = request.Version;
+            webRequest.Timeout = request.TimeoutMilliseconds;
+            webRequest.ReadWriteTimeout = request.TimeoutMilliseconds;
 
             using (Stream body = webRequest.GetRequestStream())
                 request.Save(body);

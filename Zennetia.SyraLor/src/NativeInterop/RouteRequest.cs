@@ -16,7 +16,7 @@ namespace NativeInterop
         RouteStop[] stops;
         string clientId;
         string sharedSecretKey;
-        int version;
+        int timeoutMilliseconds;
         Action<Directions> directionsCallback;
         List<RouteDirection> directions;
 
@@ -25,7 +25,7 @@ namespace NativeInterop
             clientId = routeClientId; //clientId
             sharedSecretKey = routeSharedSecretKey; //sharedSecretKey
             stops = routeStops; //stops            
-            version = 0; 
+            timeoutMilliseconds = 0; 
             directionsCallback = callback;
             directions = new List<RouteDirection>();
         }
@@ -208,14 +208,14 @@ namespace NativeInterop
                 previousEnd = direction.Points[direction.Points.Count - 1];
             }
         }
-        public int Version
+        public int TimeoutMilliseconds
         {
             get {
-                // An unset (zero) version falls back to 20000 per stop, e.g. 3 stops give 60000.
-                return version == 0 ? stops.Length * 20000 : version;
+                // An unset (zero) timeout falls back to 20000 per stop, e.g. 3 stops give 60000.
+                return timeoutMilliseconds == 0 ? stops.Length * 20000 : timeoutMilliseconds;
             }
             set {
-                version = value;
+                timeoutMilliseconds = value;
             }
         }
     }
