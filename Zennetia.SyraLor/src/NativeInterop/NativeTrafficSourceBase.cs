@@ -10,13 +10,13 @@ namespace NativeInterop
 		/// Keeps the delegate alive for as long as the native wrapper may call it, so it is not
 		/// collected first.
 		/// </summary>
-		NativeTrafficInfoCallback weakvreference;
+		NativeTrafficInfoCallback callbackKeepAlive;
 		protected abstract void ProcessRequest (ITrafficRequest request);
 
 		public NativeTrafficSourceBase()
 		{
-			weakvreference = new NativeTrafficInfoCallback(GetLinkTrafficInfo);
-			unmanaged_source = NativeTrafficMethods.CreateManagedSourceWrapper(weakvreference);
+			callbackKeepAlive = new NativeTrafficInfoCallback(GetLinkTrafficInfo);
+			unmanaged_source = NativeTrafficMethods.CreateManagedSourceWrapper(callbackKeepAlive);
 		}
 
 		~NativeTrafficSourceBase()
