@@ -152,10 +152,10 @@ namespace NativeInterop
                     int returnVal = 0;
                     GBError error;
                     IntPtr errorMessage;
-                    fixed (byte* _city18 = Encoding.UTF8.GetBytes(_name + "\0"))
+                    fixed (byte* _name8 = Encoding.UTF8.GetBytes(_name + "\0"))
                     {
                         fixed (byte* _state8 = Encoding.UTF8.GetBytes(_state + "\0"))
-                            returnVal = interop_GetCityLocation(allocator, searchFiles, _city18, _state8,
+                            returnVal = interop_GetCityLocation(allocator, searchFiles, _name8, _state8,
                                                                 country, ref point, out error, out errorMessage);
                     }
                     // Here the error is checked after the fixed blocks close, so the strings are
@@ -185,10 +185,10 @@ namespace NativeInterop
                     int returnVal = 0;
                     GBError error;
                     IntPtr errorMessage;
-                    fixed (byte* _city18 = Encoding.UTF8.GetBytes(_name + "\0"))
+                    fixed (byte* _name8 = Encoding.UTF8.GetBytes(_name + "\0"))
                     {
                         fixed (byte* _state8 = Encoding.UTF8.GetBytes(_state + "\0"))
-                            returnVal = interop_GetCityLocationWithinBounds(allocator, searchFiles, _city18, _state8,
+                            returnVal = interop_GetCityLocationWithinBounds(allocator, searchFiles, _name8, _state8,
                                                                 country, ref point, ref bounds, out error,
                                                                 out errorMessage);
                     }
