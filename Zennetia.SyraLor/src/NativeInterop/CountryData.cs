@@ -140,7 +140,7 @@ namespace NativeInterop
             using (var lookup = new PostcodeLookup((int)FileNo, Country))
             {
                 exact = lookup.IsValidPostcode(postcode);
-                return lookup.GetFileNumbers(postcode);
+                return lookup.GetFakeZipOffsets(postcode);
             }
         }
 
@@ -154,7 +154,7 @@ namespace NativeInterop
                 return false;
             using (var lookup = new PostcodeLookup((int)FileNo, Country))
             {
-                return lookup.GetFileNumbers(postcode).Length > 0;
+                return lookup.GetFakeZipOffsets(postcode).Length > 0;
             }
         }
 

@@ -16,7 +16,7 @@ namespace NativeInterop
         Regex post_code_regexp_;
         bool has_country_with_no_postcode_information_;
         private static NativeLookupCallback _get_normalization_prefixes;
-        private IntPtr[] post_code_prefixes_;
+        private IntPtr[] post_code_readers_;
 
         internal static readonly Regex AnyPrefixRegex = new Regex(@"^(?<prefix>.+)$");
 
@@ -149,9 +149,9 @@ namespace NativeInterop
             {
                 throw new System.InvalidOperationException(c + " is not loaded!");
             }
-            int[] repository_at_file_no = simple_repository_at_file_no.ConvertAll(sr => (int)sr.Id).ToArray();
+            int[] file_nos = simple_repository_at_file_no.ConvertAll(sr => (int)sr.Id).ToArray();
 
-            initialize_fields(repository_at_file_no, c);
+            initialize_fields(file_nos, c);
         }
 
         private Regex[] prefix_regexp_ = new Regex[0];
@@ -162,21 +162,21 @@ namespace NativeInterop
         }
 
         /// <summary>
-        /// This builds a lookup with no region handles and no regexes. GetFileNumbers then returns
+        /// This builds a lookup with no region handles and no regexes. GetFakeZipOffsets then returns
         /// an empty array, and GetLatLon returns LatLon.Empty.
         /// </summary>
         internal PostcodeLookup()
         {
-            post_code_prefixes_ = new IntPtr[0];
+            post_code_readers_ = new IntPtr[0];
         }
 
         private void initialize_fields(int[] file_nos, Country country)
         {
             // There is one native handle per file number, in the same order. The lookups below
             // stop at the first handle that gives a result, so earlier files take priority.
-            post_code_prefixes_ = new IntPtr[file_nos.Length];
+            post_code_readers_ = new IntPtr[file_nos.Length];
             for (int i = 0; i < file_nos.Length; ++i)
-                post_code_prefixes_[i] = NativeMethods2.CreatePostcodeReader(file_nos[i], (int)country);
+                post_code_readers_[i] = NativeMethods2.CreatePostcodeReader(file_nos[i], (int)country);
             // The normalization profile comes only from the first file. Every file is assumed to
             // share the same postcode regexes for the country.
             SimpleRepository r = SimpleRepository.GetById(unchecked((uint)file_nos[0]));
@@ -295,7 +295,7 @@ namespace NativeInterop
         private bool is_known_postcode(string prefix)
         {
             // An empty prefix is rejected before any native call is made.
-            return !string.IsNullOrEmpty(prefix) && GetFileNumbers(prefix).Length != 0;
+            return !string.IsNullOrEmpty(prefix) && GetFakeZipOffsets(prefix).Length != 0;
         }
 
         /// <summary>
@@ -355,12 +355,12 @@ namespace NativeInterop
                 {
                     // Try again with a space before the last character
                     var postcode = prefix.Substring(0, prefix.Length - 1) + " " + prefix.Substring(prefix.Length - 1);
-                    var postcodes = GetFileNumbers(postcode);
+                    var postcodes = GetFakeZipOffsets(postcode);
                     if (postcodes.Length != 0)
                         return postcodes;
                 }
             }
-            return GetFileNumbers(prefix);
+            return GetFakeZipOffsets(prefix);
         }
 
         /// <summary>
@@ -368,7 +368,7 @@ namespace NativeInterop
         /// </summary>
         /// <param name="input">String from which to grab post code</param>
         /// <returns>integer array with up to 128 possible matching post codes</returns>
-        public virtual unsafe int[] GetFileNumbers(string input)
+        public virtual unsafe int[] GetFakeZipOffsets(string input)
         {
             // At most 128 numbers are returned. count goes in as the buffer capacity and comes
             // back as the number of entries written.
@@ -383,12 +383,12 @@ namespace NativeInterop
                 {
                     // The buffer is pinned for the whole loop, because native code writes through
                     // pcodes.
-                    foreach (var prefixes in post_code_prefixes_)
+                    foreach (var reader in post_code_readers_)
                     {
                         // count is reset before each handle, so every handle receives the full
                         // buffer capacity.
                         count = (uint)postcodes.Length;
-                        NativeMethods2.PostcodeReaderGetFakezipsFromPrefix(prefixes, marshalled_input, (IntPtr)pcodes, ref count);
+                        NativeMethods2.PostcodeReaderGetFakezipsFromPrefix(reader, marshalled_input, (IntPtr)pcodes, ref count);
                         if (count > 0)
                             break;
                     }
@@ -495,11 +495,11 @@ namespace NativeInterop
 
             try
             {
-                foreach (var prefixes in post_code_prefixes_)
+                foreach (var reader in post_code_readers_)
                 {
                     // ret is passed by reference and keeps its value between handles. The first
                     // handle that changes it from LatLon.Empty wins.
-                    NativeMethods2.PostcodeReaderGetCentroidOfPostcode(prefixes, marshalled_input, ref ret);
+                    NativeMethods2.PostcodeReaderGetCentroidOfPostcode(reader, marshalled_input, ref ret);
                     if (ret != LatLon.Empty)
                         break;
                 }
@@ -517,12 +517,12 @@ namespace NativeInterop
         /// </summary>
         private void release(bool delete_native)
         {
-            if (post_code_prefixes_ == null)
+            if (post_code_readers_ == null)
                 return;
-            for (int i = 0; i < post_code_prefixes_.Length; ++i)
+            for (int i = 0; i < post_code_readers_.Length; ++i)
             {
-                NativeMethods2.DisposePostcodeReader(post_code_prefixes_[i]);
-                post_code_prefixes_[i] = IntPtr.Zero;
+                NativeMethods2.DisposePostcodeReader(post_code_readers_[i]);
+                post_code_readers_[i] = IntPtr.Zero;
             }
         }
 
