@@ -301,11 +301,11 @@ namespace NativeInterop
 			var nameMatches = firstName.IndexOf(secondName, StringComparison.Ordinal) >= 0 && firstName.Length > secondName.Length | allowEqualLength;
 			var sameNameAndPhone = firstName.Length == secondName.Length && first.Phone == second.Phone;
 
-			// With the same name length and the same phone, the allowed separation is nine times
-			// larger. Units are whatever the distance function returns.
-			var maxDistance = sameNameAndPhone ? 9000000 : 1000000;
+			// The bounds are squared metres: with the same name length and the same phone, POIs
+			// up to 3000 m apart count as duplicates, otherwise up to 1000 m.
+			var maxDistanceSquared = sameNameAndPhone ? 9000000 : 1000000;
 
-			return nameMatches && MathUtil.DistanceSquared(first.Location, second.Location) < maxDistance;
+			return nameMatches && MathUtil.DistanceSquared(first.Location, second.Location) < maxDistanceSquared;
 		}
 
 		// Normalizes for Poi search, including "&"

@@ -126,8 +126,8 @@ namespace NativeInterop
             }
             // The reply's CostTypes is read as one flag character per type and passed to the
             // parser with the reply.
-            var funcPenaltyStr = jsonResponse.get<string>(ResponseCostTypesJsonKey);
-            var responseCostTypes = CostType.FromFlags(funcPenaltyStr.ToCharArray());
+            var costTypeFlags = jsonResponse.get<string>(ResponseCostTypesJsonKey);
+            var responseCostTypes = CostType.FromFlags(costTypeFlags.ToCharArray());
             var costs = JsonCostParser.ParseCosts(jsonResponse, responseCostTypes, penaltyTranscoder);
 
             _returnCost(costs);
