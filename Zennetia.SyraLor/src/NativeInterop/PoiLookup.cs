@@ -243,27 +243,27 @@ namespace NativeInterop
 			switch (depth)
 			{
 				case LocationSearch.SearchDepth.Low:
-					return SearchRadiusMiles;
+					return (int)SearchLimit.Small;
 				case LocationSearch.SearchDepth.High:
-					return 80;
+					return (int)SearchLimit.Large;
 				default:
-					return 40;
+					return (int)SearchLimit.Medium;
 			}
 		}
 
 		static int GetCandidateCount(LocationSearch.SearchDepth depth, string searchText)
 		{
 			if (!string.IsNullOrEmpty(searchText))
-				return 2;
+				return (int)CandidateCount.Low;
 
 			switch (depth)
 			{
 				case LocationSearch.SearchDepth.Low:
-					return 2;
+					return (int)CandidateCount.Low;
 				case LocationSearch.SearchDepth.High:
-					return 4;
+					return (int)CandidateCount.High;
 				default:
-					return 3;
+					return (int)CandidateCount.Normal;
 			}
 		}
 
