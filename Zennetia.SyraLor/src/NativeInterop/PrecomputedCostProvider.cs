@@ -17,15 +17,13 @@ namespace NativeInterop
             route.CalculateCostAndTimeMatrixWithoutTraffic(out timeMatrix, out distanceMatrix);
         }
 
-        double ITimeCostCalculator.CalculateCost(DateTime atTime, int sourceLngLat, int targetLngLat, MatchMode mode, SortOrder varyingCostFunction)
+        double ITimeCostCalculator.CalculateCost(DateTime atTime, int fromIndex, int toIndex, MatchMode mode, SortOrder varyingCostFunction)
         {
             if (mode == MatchMode.Time)
             {
-                // Both indices are row and column positions into the precomputed matrices, not
-                // coordinates.
-                return timeMatrix[sourceLngLat][targetLngLat];
+                return timeMatrix[fromIndex][toIndex];
             }
-            return distanceMatrix[sourceLngLat][targetLngLat];
+            return distanceMatrix[fromIndex][toIndex];
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace NativeInterop
             return timestamp;
         }
 
-        double ITimeCostCalculator.CalculateCost(DateTime atTime, int sourceLngLat, int targetLngLat, MatchMode mode, SortOrder varyingCostFunction)
+        double ITimeCostCalculator.CalculateCost(DateTime atTime, int fromIndex, int toIndex, MatchMode mode, SortOrder varyingCostFunction)
         {
             // Traffic-free lookups collapse to one key per row, whatever the requested time.
             if (varyingCostFunction == SortOrder.Descending)
@@ -60,7 +60,7 @@ namespace NativeInterop
             DateTime timestamp = Truncate(atTime);
 
             CacheEntry row;
-            CostCacheKey index = new CostCacheKey(sourceLngLat, timestamp);
+            CostCacheKey index = new CostCacheKey(fromIndex, timestamp);
 
             // Unlocked check first, then rechecked under the lock so that only one thread adds and
             // queues a given key.
@@ -98,9 +98,9 @@ namespace NativeInterop
             // the worker's row calculation.
             if (mode == MatchMode.Time)
             {
-                return workRow.costs[targetLngLat];
+                return workRow.costs[toIndex];
             }
-            return workRow.times[targetLngLat];
+            return workRow.times[toIndex];
         }
 
         /// <summary>
