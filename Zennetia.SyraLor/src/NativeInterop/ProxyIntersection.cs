@@ -62,19 +62,19 @@ namespace NativeInterop
         /// </summary>
         internal Zennetia.SyraLor.Routing.Intersection GetTerminalIntersection()
         {
-            Zennetia.SyraLor.Routing.Intersection innerMostReal = null, connection = null;
+            Zennetia.SyraLor.Routing.Intersection lastProxy = null, connection = null;
             int realCount = 0;
 
             foreach (Zennetia.SyraLor.Routing.Intersection.Link item in this.Links)
             {
                 connection = item.Other;
                 if (item.Other is ProxyIntersection)
-                    innerMostReal = item.Other as ProxyIntersection;
+                    lastProxy = item.Other as ProxyIntersection;
                 else
                     realCount++;
             }
-            if (innerMostReal != null)
-                connection = innerMostReal;
+            if (lastProxy != null)
+                connection = lastProxy;
             return connection;
         }
     }
