@@ -15,7 +15,7 @@ namespace NativeInterop
 			this.state = state;
 		}
 
-		internal double InspectionScale
+		internal double Psmeq
 		{
 			get
 			{

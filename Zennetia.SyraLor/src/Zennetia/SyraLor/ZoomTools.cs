@@ -21,7 +21,7 @@ namespace Zennetia.SyraLor
                                     Center = new LatLon(0, 0)
                                 };
             PsmeqCalculator zoomManager = new PsmeqCalculator(info);
-            return zoomManager.InspectionScale;
+            return zoomManager.Psmeq;
         }
 
     }
