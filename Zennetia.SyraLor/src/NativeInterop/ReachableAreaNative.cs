@@ -24,7 +24,7 @@ namespace NativeInterop
             [TypeName("SyraLor::Routing::Router*")] IntPtr routing,
             [TypeName("SyraLor::Routing::LinkCost")] LinkCost cost, 
             [MarshalSpec(UnmanagedType.FunctionPtr)] IntCallback progress,
-            [TypeName("uint_point*")] ref void* _convexHullPtr, 
+            [TypeName("uint_point*")] ref void* _concaveHullPtr, 
             out UInt32 hullSize,
             out GBError delegateError,
             out IntPtr delegateErrorMessage
@@ -127,7 +127,7 @@ namespace NativeInterop
         /// with DeletePolygon and not freed from managed code.
         /// </summary>
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        internal static unsafe void ComputeConcavePolygon(IntPtr routing, LinkCost cost, IntCallback progress, ref LatLon* _convexHullPtr, out UInt32 hullSize)
+        internal static unsafe void ComputeConcavePolygon(IntPtr routing, LinkCost cost, IntCallback progress, ref LatLon* _concaveHullPtr, out UInt32 hullSize)
         {
             if (Settings.LoadError != null)
             {
@@ -137,14 +137,14 @@ namespace NativeInterop
             {
                 // A ref to a typed pointer cannot be passed where void* is expected, so the value
                 // goes through an untyped temporary and is copied back after the call.
-                void* _convexHullPtrTmp_0 = _convexHullPtr;
+                void* _concaveHullPtrTmp_0 = _concaveHullPtr;
                 GBError gbErr;
                 IntPtr delegateErrorMessage;
-                _interop_ReachableAreaComputeConcavePolygon(routing, cost, progress, ref _convexHullPtrTmp_0, out hullSize, out gbErr, out delegateErrorMessage);
+                _interop_ReachableAreaComputeConcavePolygon(routing, cost, progress, ref _concaveHullPtrTmp_0, out hullSize, out gbErr, out delegateErrorMessage);
                 ErrorHandler.ThrowForError(gbErr, delegateErrorMessage);
                 // The pointer is copied back only when ThrowForError does not throw, so on failure
                 // the caller's pointer keeps its old value.
-                _convexHullPtr = (LatLon*)_convexHullPtrTmp_0;
+                _concaveHullPtr = (LatLon*)_concaveHullPtrTmp_0;
             }
             catch (AccessViolationException ave)
             {
