@@ -116,17 +116,17 @@ namespace NativeInterop
         /// A folder may not share a name with a top-level set. A reference is valid if it names
         /// either a top-level set or another folder.
         /// </summary>
-        internal void ValidateReferences(Dictionary<string, Set<FolderMember>> dataFolderMap, Dictionary<string, DataSet> dataFolderReferences)
+        internal void ValidateReferences(Dictionary<string, Set<FolderMember>> dataFolderMap, Dictionary<string, DataSet> topLevel)
         {
             foreach (var parentFolder in dataFolderMap.Keys)
             {
-                if (dataFolderReferences.ContainsKey(parentFolder))
+                if (topLevel.ContainsKey(parentFolder))
                     throw new RepositoryLoadException("More than one data set named " + parentFolder + " exists at the same level.");
                 foreach (var loadable in dataFolderMap[parentFolder])
                 {
-                    var isReferenceToExistingDataSet = loadable.Type == FolderMember.MemberKind.Reference && (dataFolderReferences.ContainsKey(loadable.Name) || dataFolderMap.ContainsKey(loadable.Name));
-                    var isNewReferenceInDataFolder = loadable.Type == FolderMember.MemberKind.Local;
-                    if (!isReferenceToExistingDataSet && !isNewReferenceInDataFolder)
+                    var isReferenceToExistingDataSet = loadable.Type == FolderMember.MemberKind.Reference && (topLevel.ContainsKey(loadable.Name) || dataFolderMap.ContainsKey(loadable.Name));
+                    var isLocalMember = loadable.Type == FolderMember.MemberKind.Local;
+                    if (!isReferenceToExistingDataSet && !isLocalMember)
                         throw new RepositoryLoadException("Invalid reference to data set " + loadable.Name + " in folder " + parentFolder);
                 }
             }

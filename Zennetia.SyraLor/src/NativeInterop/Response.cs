@@ -207,8 +207,8 @@ namespace Zennetia.SyraLor.Internal.Routing.ContractionHierarchy
             // up to Length()-1 with none missing.
             for(var rowIndex=0;rowIndex<matrixJson.Length();rowIndex++)
             {
-                var rowJson = matrixJson.has(rowIndex.ToString());
-                if(!rowJson)
+                var hasRow = matrixJson.has(rowIndex.ToString());
+                if(!hasRow)
                     throw new Exceptions.ServerException("CostMatrixResponse does not contain results for row: "+rowIndex);
 
                 var costs = JsonCostParser.ParseCosts(matrixJson.get<JSONObject>(rowIndex.ToString()), costTypes, penaltyTranscoder);
