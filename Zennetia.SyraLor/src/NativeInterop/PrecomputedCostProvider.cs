@@ -4,26 +4,26 @@ using Zennetia.SyraLor.Routing;
 namespace NativeInterop
 {
     /// <summary>
-    /// Serves costs from full time and distance matrices computed once, without traffic, at
+    /// Serves costs from full cost and time matrices computed once, without traffic, at
     /// construction; the departure time and cost-function arguments are ignored.
     /// </summary>
     internal class PrecomputedCostProvider : ITimeCostCalculator
     {
+        private double[][] costMatrix;
         private double[][] timeMatrix;
-        private double[][] distanceMatrix;
 
         internal PrecomputedCostProvider(LocalRoute route)
         {
-            route.CalculateCostAndTimeMatrixWithoutTraffic(out timeMatrix, out distanceMatrix);
+            route.CalculateCostAndTimeMatrixWithoutTraffic(out costMatrix, out timeMatrix);
         }
 
         double ITimeCostCalculator.CalculateCost(DateTime atTime, int fromIndex, int toIndex, MatchMode mode, SortOrder varyingCostFunction)
         {
             if (mode == MatchMode.Time)
             {
-                return timeMatrix[fromIndex][toIndex];
+                return costMatrix[fromIndex][toIndex];
             }
-            return distanceMatrix[fromIndex][toIndex];
+            return timeMatrix[fromIndex][toIndex];
         }
 
         /// <summary>
