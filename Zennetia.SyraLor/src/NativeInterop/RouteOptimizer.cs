@@ -536,7 +536,7 @@ namespace NativeInterop
 				DateTime restEndTime = departureTime;
 				DateTime unusedDeparture;
 				// Whether the last break still has to be costed.
-				bool useCurrentLeg = false;
+				bool breakCostPending = false;
 
 				// Fill in the arrival times and costs.
 				for (int i = 0; i < order.Length; i++)
@@ -593,12 +593,12 @@ namespace NativeInterop
 
 								lastRestTime = TimeSpan.Zero;
 
-								if (useCurrentLeg)
+								if (breakCostPending)
 								{
 									// A break is costed against its window only once the next stop
 									// with a location is reached and the end of the rest is known.
-									legCost += TravelToStop(restEndTime + timeToStop, order[i], out unusedDeparture);
-									useCurrentLeg = false;
+									legCost += GetWindowCost(restEndTime + timeToStop, order[i], out unusedDeparture);
+									breakCostPending = false;
 								}
 							}
 							else if (OptimizeResult.IsTimeValid(current.WindowStart)
@@ -630,8 +630,8 @@ namespace NativeInterop
 								else
 								{
 									// If it would be more ideal to delay do so.
-									double early = TravelToStop(departureTime, order[i], out unusedDeparture);
-									double late = TravelToStop(arrivalTimeNextStop, order[i], out unusedDeparture);
+									double early = GetWindowCost(departureTime, order[i], out unusedDeparture);
+									double late = GetWindowCost(arrivalTimeNextStop, order[i], out unusedDeparture);
 
 									// If arriving just before the next stop suits the break window
 									// better, the break is put off by the travel time to that
@@ -643,13 +643,13 @@ namespace NativeInterop
 									}
 								}
 
-								if (useCurrentLeg)
+								if (breakCostPending)
 								{
-									legCost += TravelToStop(restEndTime + timeToStop, order[i], out unusedDeparture);
+									legCost += GetWindowCost(restEndTime + timeToStop, order[i], out unusedDeparture);
 								}
 
 								restEndTime = departureTime + timeToStop + current.AverageTime;
-								useCurrentLeg = true;
+								breakCostPending = true;
 							}
 							else if (((Break)current).StartTimeIsFixed
 								&& !OptimizeResult.IsTimeValid(current.WindowStart))
@@ -693,7 +693,7 @@ namespace NativeInterop
 						}
 
 						// Add the window costs.
-						legCost += TravelToStop(arrivalTime, order[i], out departureTime);
+						legCost += GetWindowCost(arrivalTime, order[i], out departureTime);
 					}
 					else if (i != 0)
 					{
@@ -719,7 +719,7 @@ namespace NativeInterop
 							}
 						}
 
-						TravelToStop(arrivalTime, order[i], out departureTime);
+						GetWindowCost(arrivalTime, order[i], out departureTime);
 
 						// In this mode the leg cost is the travel from the stop just before in the
 						// order, even if that stop is a break.
@@ -763,29 +763,29 @@ namespace NativeInterop
 			/// Works out how much time must pass before the driver should go to the next stop.
 			/// </summary>
 			/// <param name="startWindow"></param>
-			/// <param name="previousStopTime"></param>
-			/// <param name="departuteFromPreviousStopTime"></param>
-			/// <param name="phoneCost"></param>
+			/// <param name="departureTime"></param>
+			/// <param name="arrivalTimeNextStop"></param>
+			/// <param name="legCost"></param>
 			/// <returns></returns>
 			private TimeSpan TimeWantedAnalyze(
 				DateTime startWindow,
-				DateTime previousStopTime,
-				DateTime departuteFromPreviousStopTime,
-				ref double phoneCost)
+				DateTime departureTime,
+				DateTime arrivalTimeNextStop,
+				ref double legCost)
 			{
 				// Both times are turned into spans measured from DateTime.MinValue, so the earlier
 				// one can be compared with the time of the last stop.
 				TimeSpan time1 = new TimeSpan(startWindow.Ticks);
-				TimeSpan time2 = new TimeSpan(departuteFromPreviousStopTime.Ticks);
+				TimeSpan time2 = new TimeSpan(arrivalTimeNextStop.Ticks);
 				if (time2 < time1)
 				{
 					time1 = time2;
 				}
 
-				return TimeWasteAnalyze(time1, new TimeSpan(previousStopTime.Ticks), ref phoneCost);
+				return TimeWasteAnalyze(time1, new TimeSpan(departureTime.Ticks), ref legCost);
 			}
 
-			private TimeSpan TimeWasteAnalyze(TimeSpan timeWanted, TimeSpan currentTime, ref double phoneCost)
+			private TimeSpan TimeWasteAnalyze(TimeSpan timeWanted, TimeSpan currentTime, ref double legCost)
 			{
 				TimeSpan restTime = TimeSpan.Zero;
 
@@ -793,7 +793,7 @@ namespace NativeInterop
 				{
 					// Asking for a time that is already past does not rest. The overshoot counts
 					// as cost instead.
-					phoneCost = phoneCost + TimeSpanToDouble(currentTime - timeWanted);
+					legCost = legCost + TimeSpanToDouble(currentTime - timeWanted);
 				}
 				else
 				{
@@ -902,7 +902,7 @@ namespace NativeInterop
 			/// if the arrival time is before it do an early wait.
 			/// If the arrival time is after then find the difference 
 			/// and multiply it by the late multiplier.
-			private double TravelToStop(DateTime arrivalTime, int stopIndex, out DateTime departureTime)
+			private double GetWindowCost(DateTime arrivalTime, int stopIndex, out DateTime departureTime)
 			{
 				RouteStop currStop = GetRouteStop(stopIndex);
 				double timeCost = 0;
