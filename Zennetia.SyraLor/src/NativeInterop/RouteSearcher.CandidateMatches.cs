@@ -12,7 +12,7 @@ namespace NativeInterop
             ref AddressMatcher.NodeSpan span,
             RouteSearcher.AddressMatch source,
             AddressMatcher.TextMatch result,
-            uint segmentId,
+            uint trieOffset,
             bool reverse,
             int offset,
             string matchedText,
@@ -141,7 +141,7 @@ namespace NativeInterop
                         source,
                         reverse, matchedText,
                         result,
-                        offset, segmentId,
+                        offset, trieOffset,
                         score,
                         totalCost,
                         totalLength,
@@ -215,7 +215,7 @@ namespace NativeInterop
             string matchedText,
             AddressMatcher.TextMatch result,
             int offset,
-            uint segmentId,
+            uint trieOffset,
             int score,
             int cost,
             int length,
@@ -238,7 +238,7 @@ namespace NativeInterop
             }
             return this.SeedTreeNode(
                                             source, kind,
-                                            segmentId,
+                                            trieOffset,
                                             offset, reverse, result,
                                             ref result.Target,
                                             ref source.CurrentSpan,
@@ -257,7 +257,7 @@ namespace NativeInterop
             string matchedText,
             AddressMatcher.TextMatch result,
             int offset,
-            uint segmentId,
+            uint trieOffset,
             int score,
             int cost,
             int length,
@@ -359,7 +359,7 @@ namespace NativeInterop
                                                           null && wordIndex < 3);
                 AddressMatch match = this.SeedTreeNode(
                     source,
-                    kind, segmentId,
+                    kind, trieOffset,
                     offset,
                     reverse, candidate, ref target, ref span,
                     score, cost,

@@ -7,14 +7,14 @@ namespace NativeInterop
     internal partial class RouteSearcher
     {
         private AddressMatch SeedTreeNode(AddressMatch parent, EntryKind kind, uint offset, int matchStringLength,
-            bool isLeft, AddressMatcher.TextMatch search,
+            bool reverse, AddressMatcher.TextMatch search,
             ref AddressMatcher.NodeSpan span,
             ref AddressMatcher.NodeSpan innerSpan,
             int keyPosition, int groupKey, int edgeScore, AddressMatcher.ErrorBudget budget,
             int startIndex, int endIndex, int prefix, EditDistance.IncrementalState window, string stringFromToken,
             LocationTrieReader.NameComponentKind components, LocationTrieReader.NameComponentKind secondaryComponents)
         {
-            var parentDescription = isLeft ? parent.Text : parent.Text + stringFromToken;
+            var parentDescription = reverse ? parent.Text : parent.Text + stringFromToken;
             // Staying in the parent's kind advances the position by the matched length; a change
             // of kind restarts from the search's unmatched length.
             var position = kind == parent.Kind ? parent.Position + matchStringLength : search.UnmatchedLength;
@@ -28,7 +28,7 @@ namespace NativeInterop
             }
             // Once the budget's errors become score entries, the budget is reset to keep only the
             // fuzzy count, so those errors are not charged twice.
-            if (!isLeft && !search.Budget.HasNoErrors)
+            if (!reverse && !search.Budget.HasNoErrors)
             {
                 scores = scores == null ? new List<MatchScore>() : new List<MatchScore>(scores);
                 scores.AddRange(search.Budget.BuildCandidates(8));
@@ -84,12 +84,12 @@ namespace NativeInterop
             return null;
         }
 
-        private void InsertInHeap(PriorityQueue<AddressMatch> seeds, AddressMatch child, bool isLeft,
+        private void InsertInHeap(PriorityQueue<AddressMatch> seeds, AddressMatch child, bool reverse,
             List<AddressMatch> pendingNodes, List<AddressMatch> treeNodes)
         {
-            // On the left side no grouping or holding back is done; everything is queued straight
+            // In a reverse search no grouping or holding back is done; everything is queued straight
             // away.
-            if (isLeft)
+            if (reverse)
             {
                 foreach (var n in pendingNodes)
                 {
@@ -113,7 +113,7 @@ namespace NativeInterop
                 foreach (var searchType in groupedChildren.Keys)
                 {
                     var searchTypePair = groupedChildren[searchType];
-                    InsertInHeap(seeds, child, isLeft, searchTypePair.first, searchTypePair.second, searchType);
+                    InsertInHeap(seeds, child, reverse, searchTypePair.first, searchTypePair.second, searchType);
                 }
 
                 // The finished child's group count is decreased only after its own children have
@@ -150,7 +150,7 @@ namespace NativeInterop
             }
         }
 
-        private void InsertInHeap(PriorityQueue<AddressMatch> seeds, AddressMatch child, bool isLeft,
+        private void InsertInHeap(PriorityQueue<AddressMatch> seeds, AddressMatch child, bool reverse,
             List<AddressMatch> pendingNodes, List<AddressMatch> treeNodes, int searchType)
         {
             // A held-back group belongs to one start key; a group from another key is ignored here
@@ -270,7 +270,7 @@ namespace NativeInterop
             }
         }
 
-        private void CheckTreeNodeForMatches(PriorityQueue<AddressMatch> seeds, AddressMatch child, bool isLeft)
+        private void CheckTreeNodeForMatches(PriorityQueue<AddressMatch> seeds, AddressMatch child, bool subtrie)
         {
             bool outward = !child.IsDuplicate;
             bool transition = !child.SkipSide && IncludeSide;
@@ -283,7 +283,7 @@ namespace NativeInterop
                 // expanded.
                 if ((reference.NameComponent & child.ComponentMask) > 0)
                 {
-                    ExpandState(reference, seeds, child, isLeft);
+                    ExpandState(reference, seeds, child, subtrie);
                 }
             }
 
@@ -293,8 +293,8 @@ namespace NativeInterop
                                                       AddressMatcher.SubstituteKind.Flag5 |
                                                       AddressMatcher.SubstituteKind.Flag7;
 
-                // Flag10 substitutions are searched only on the right side.
-                if (!isLeft) kinds |= AddressMatcher.SubstituteKind.Flag10;
+                // Flag10 substitutions are searched only outside side tries.
+                if (!subtrie) kinds |= AddressMatcher.SubstituteKind.Flag10;
 
                 List<AddressMatcher.QueryMatch> matches = graph.FindMatches(child.Span, kinds);
 
@@ -308,7 +308,7 @@ namespace NativeInterop
                         {
                             // The OR keeps covered true once any leaf seeds, while still letting
                             // every leaf be tried.
-                            covered = AddLeafStates(seeds, child, matches, leaf, isLeft, 0) | covered;
+                            covered = AddLeafStates(seeds, child, matches, leaf, subtrie, 0) | covered;
                         }
                     }
 
