@@ -28,20 +28,20 @@ namespace NativeInterop
 
         public void Dispose()
         {
-            Dispose6(true);
+            Dispose(true);
             GC.SuppressFinalize(this);
         }
 
         ~RouteStopMarshaler()
         {
-            Dispose6(false);
+            Dispose(false);
         }
 
         /// <summary>
         /// Frees every buffer collected while building the native stop; later calls do nothing
         /// because of the disposed flag.
         /// </summary>
-        protected virtual void Dispose6(bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (disposed)
                 return;
