@@ -746,7 +746,7 @@ namespace NativeInterop
                     {
                         int pointCount = 0;
                         GBMarshalHelper.gb_address address = default(GBMarshalHelper.gb_address);
-                        RoutingNativeBridge.TryRoute(outboundInter.OtherLinks[index].Street.FeatureInfo, outboundInter.OtherLinks[index].linkno, ref address, null, ref pointCount);
+                        RoutingNativeBridge.QueryLinkInfo(outboundInter.OtherLinks[index].Street.FeatureInfo, outboundInter.OtherLinks[index].linkno, ref address, null, ref pointCount);
                         otherName = new StreetNameDetails(GBMarshalHelper.gb_addressToAddress(address));
                         if (inbounddir.DetailedStreetName.NameMatches(otherName, outboundInter.OtherHeadings[index]))
                         {
@@ -1720,7 +1720,7 @@ namespace NativeInterop
         {
             // The native call fills latlonraw with interleaved x,y pairs and sets pointCount, so
             // point k sits at indices 2k and 2k+1; with 3 points the last pair is at 4 and 5.
-            RoutingNativeBridge.TryRoute(linkID, linkNo, ref rawNames, latlonraw, ref pointCount);
+            RoutingNativeBridge.QueryLinkInfo(linkID, linkNo, ref rawNames, latlonraw, ref pointCount);
             if (point.EqualsNoOverlay(LatLon.FromXY(latlonraw[0], latlonraw[1])))
             {
                 // The point matched the first vertex, so the heading runs from pair 0 towards pair

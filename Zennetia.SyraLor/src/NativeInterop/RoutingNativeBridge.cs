@@ -92,22 +92,22 @@ namespace NativeInterop
         }
 
 
-        internal static bool TryRoute(FeatureInfo poi, uint flags, ref GBMarshalHelper.gb_address address, uint[] accessKeys, ref int distanceMetres, uint directionIndicator)
+        internal static bool QueryLinkInfo(FeatureInfo street, uint linkNo, ref GBMarshalHelper.gb_address address, uint[] points, ref int pointCount, uint maxPoints)
         {
-            return NativeRouting2.SyraLorQueryLinkInfo(poi, flags, ref address, accessKeys, ref distanceMetres, directionIndicator) != 0;
+            return NativeRouting2.SyraLorQueryLinkInfo(street, linkNo, ref address, points, ref pointCount, maxPoints) != 0;
         }
 
         /// <summary>
-        /// The key array holds pairs, so the count passed is half its length; e.g. 6 entries give
+        /// The point buffer holds x,y pairs, so the point limit passed is half its length; e.g. 6 entries give
         /// 3. An odd trailing entry is not counted, and null means 0.
         /// </summary>
-        internal static bool TryRoute(FeatureInfo poi, uint flags, ref GBMarshalHelper.gb_address address, uint[] accessKeys, ref int distanceMetres)
+        internal static bool QueryLinkInfo(FeatureInfo street, uint linkNo, ref GBMarshalHelper.gb_address address, uint[] points, ref int pointCount)
         {
-            uint numberKeys = 0;
-            if (accessKeys != null)
-                numberKeys = (uint)accessKeys.Length / 2u;
+            uint maxPoints = 0;
+            if (points != null)
+                maxPoints = (uint)points.Length / 2u;
 
-            return TryRoute(poi, flags, ref address, accessKeys, ref distanceMetres, numberKeys);
+            return QueryLinkInfo(street, linkNo, ref address, points, ref pointCount, maxPoints);
         }
 
         /// <summary>
