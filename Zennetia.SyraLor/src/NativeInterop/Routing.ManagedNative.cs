@@ -116,15 +116,15 @@ namespace NativeInterop
 		private delegate void RoutingUnmanagedProfileSetSpeedsKmhCallback([TypeName("RoutingProfile*")] IntPtr profile, double[] speedsKmh, out GBError delegateError, out IntPtr delegateErrorMessage);
 	}
 	/// <summary>
-	/// A route key identifies a constraint by its locations, its ordered link list and a constraint
-	/// value, so two keys are equal only when all of these agree.
+	/// A route key identifies a constraint by its locations, its ordered link list and a
+	/// speed limit (mph), so two keys are equal only when all of these agree.
 	/// </summary>
 	internal class RouteKey : RouteSegmentBase
 	{
-		private readonly uint _constraintValue;
-		internal RouteKey(uint constraintValue)
+		private readonly uint _speedLimitMph;
+		internal RouteKey(uint speedLimitMph)
 		{
-			_constraintValue = constraintValue;
+			_speedLimitMph = speedLimitMph;
 		}
 		internal override void TraceLinks(string message, DebugLogSet logSet = DebugLogSet.RouteDetail)
 		{
@@ -145,7 +145,7 @@ namespace NativeInterop
 			RouteKey other = (RouteKey)obj;
 			// Comparing counts first lets the loop below index both lists safely; the order of
 			// link ids matters, so the same links in another order are a different key.
-			if (StartLocation != other.StartLocation || FirstInterLocation != other.FirstInterLocation || EndLocation != other.EndLocation || FirstLinkId != other.FirstLinkId || _linkIds.Count != other._linkIds.Count || _constraintValue != other._constraintValue)
+			if (StartLocation != other.StartLocation || FirstInterLocation != other.FirstInterLocation || EndLocation != other.EndLocation || FirstLinkId != other.FirstLinkId || _linkIds.Count != other._linkIds.Count || _speedLimitMph != other._speedLimitMph)
 			{
 				return false;
 			}
@@ -163,15 +163,15 @@ namespace NativeInterop
 			// Link ids are left out of the hash, so keys that differ only in their links share a
 			// bucket and Equals tells them apart. EndLocation uses GetHashCode2 where the other
 			// locations use GetHashCode.
-			return StartLocation.GetHashCode() ^ FirstInterLocation.GetHashCode() ^ EndLocation.GetHashCode2() ^ _constraintValue.GetHashCode();
+			return StartLocation.GetHashCode() ^ FirstInterLocation.GetHashCode() ^ EndLocation.GetHashCode2() ^ _speedLimitMph.GetHashCode();
 		}
 		/// <summary>
-		/// The constraint value is checked against the milesPerHour field first, so keys for
+		/// The speed limit is checked against the milesPerHour field first, so keys for
 		/// different speed values never match even over the same links.
 		/// </summary>
 		public override bool Matches(ConstraintLinks constraintLinks)
 		{
-			if (constraintLinks != null && _constraintValue != constraintLinks.milesPerHour)
+			if (constraintLinks != null && _speedLimitMph != constraintLinks.milesPerHour)
 			{
 				return false;
 			}
@@ -181,17 +181,17 @@ namespace NativeInterop
 		{
 			// The native call takes the link array and its count separately, so the array is built
 			// from the same list whose Count is passed.
-			NativeRouting2.RoutingCreateConstraintWithSpeedLimit(handle, FirstLinkId, _linkIds.ToArray(), _linkIds.Count, StartLocation, FirstInterLocation, EndLocation, _constraintValue);
+			NativeRouting2.RoutingCreateConstraintWithSpeedLimit(handle, FirstLinkId, _linkIds.ToArray(), _linkIds.Count, StartLocation, FirstInterLocation, EndLocation, _speedLimitMph);
 		}
-		internal static RouteKey FromDirectionLinks(DirectionLink fromLink, DirectionLink toLink, uint constraintValue)
+		internal static RouteKey FromDirectionLinks(DirectionLink fromLink, DirectionLink toLink, uint speedLimitMph)
 		{
-			RouteKey key = new RouteKey(constraintValue);
+			RouteKey key = new RouteKey(speedLimitMph);
 			key.SetLinksFrom(fromLink, toLink);
 			return key;
 		}
 		internal static RouteKey FromLinkPair(DirectionLink fromLink, DirectionLink toLink)
 		{
-			// A link-pair key always carries a constraint value of zero and a single link, running
+			// A link-pair key always carries a speed limit of zero and a single link, running
 			// from the start of the first link through its end to the end of the second.
 			RouteKey key = new RouteKey(0u);
 			List<ulong> linkIds = new List<ulong>();
