@@ -12,11 +12,11 @@ namespace NativeInterop
 	/// </summary>
 	internal class SatelliteSuperTile : RasterSuperTile
 	{
-        private const string RenderHybridMap = "satellite";
+        private const string SatelliteStyleParameter = "satellite";
 
 	    private readonly bool _renderHybridMap;
-	    private TimeSpan _renderDuration;
-	    private DateTime cardExpiryTime;
+	    private TimeSpan _lifetime;
+	    private DateTime expiryTime;
 
 	    internal bool HasSatelliteStyle;
 
@@ -25,8 +25,8 @@ namespace NativeInterop
 		{
 		    _renderHybridMap = renderHybridMap;
             // Starts at the base timestamp until a render sets the clamped expiry.
-            cardExpiryTime = base.Timestamp;
-		    _renderDuration = cacheSettings.Lifetime;
+            expiryTime = base.Timestamp;
+		    _lifetime = cacheSettings.Lifetime;
         }
 
 	    /// <summary>
@@ -35,7 +35,7 @@ namespace NativeInterop
 	    /// </summary>
 	    internal override DateTime Timestamp
 	    {
-	        get { return cardExpiryTime; }
+	        get { return expiryTime; }
 	    }
 
 		#region Method interceptor overrides
@@ -57,9 +57,9 @@ namespace NativeInterop
                 // types use the fetched image directly.
                 if (renderer.RendererMapType == MapType.LocalMap)
                 {
-                    if (Map.Style.HasParameter(RenderHybridMap))
+                    if (Map.Style.HasParameter(SatelliteStyleParameter))
                     {
-                        Map.Style.SetParameter(RenderHybridMap, true);
+                        Map.Style.SetParameter(SatelliteStyleParameter, true);
                         HasSatelliteStyle = true;
                     }
 
@@ -79,7 +79,7 @@ namespace NativeInterop
 
 	            // Expiry comes from the configured lifetime together with the issue time and
 	            // update interval returned by the last fetch.
-	            cardExpiryTime = ExternalTileRequest.ClampExpiry(_renderDuration, issuedTimestamp, updateInterval);
+	            expiryTime = ExternalTileRequest.ClampExpiry(_lifetime, issuedTimestamp, updateInterval);
 	        },
                 timeTaken =>
                 {
