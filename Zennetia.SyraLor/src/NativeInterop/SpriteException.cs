@@ -4,8 +4,8 @@ namespace NativeInterop
     {
         private System.Net.HttpStatusCode _statusCode;
 
-        public SpriteException(string exception, System.Net.HttpStatusCode statusCode) :
-            base(exception)
+        public SpriteException(string message, System.Net.HttpStatusCode statusCode) :
+            base(message)
         {
             StatusCode = statusCode;
         }
