@@ -28,8 +28,8 @@ namespace NativeInterop
         public static Bitmap BuildBitmap(string[] spriteResourceNames, string imageName)
         {
             SpriteSheet spriteSheet;
-            var filteredSprites = new Set<string>(spriteResourceNames).Count;
-            if (filteredSprites == 1)
+            var distinctSpriteCount = new Set<string>(spriteResourceNames).Count;
+            if (distinctSpriteCount == 1)
             {
                 var spriteFileNameBase = GetSpriteFileNameBase(spriteResourceNames[0], imageName);
                 return new Bitmap(spriteFileNameBase + PngExtension);
@@ -41,8 +41,8 @@ namespace NativeInterop
         public static JSONObject BuildJson(string[] spriteResourceNames, string imageName)
         {
             SpriteSheet spriteSheet;
-            var filteredSprites = new Set<string>(spriteResourceNames).Count;
-            if (filteredSprites == 1)
+            var distinctSpriteCount = new Set<string>(spriteResourceNames).Count;
+            if (distinctSpriteCount == 1)
             {
                 string spriteFileNameBase = GetSpriteFileNameBase(spriteResourceNames[0], imageName);
                 var result = new JSONObject(File.ReadAllText(spriteFileNameBase + JsonExtension));

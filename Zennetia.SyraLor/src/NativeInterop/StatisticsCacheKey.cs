@@ -66,37 +66,37 @@ namespace NativeInterop {
   }
   private string BuildKey( DateTime date,
     Zennetia.SyraLor.GeoStream.Server.Statistics.Collation collation ) {
-   string a = string.Empty;
+   string result = string.Empty;
    // A default date gives no time part, so the key is the page name alone, or empty when none is
    // set.
    if( date != default( DateTime ) ) {
     if( collation == Zennetia.SyraLor.GeoStream.Server.Statistics.Collation.TwoHourCollation ) {
-     int c = 2;
+     int blockHours = 2;
      // Rounds the hour down to an even block start, e.g. 15:40 gives 14, so the key reads
      // "day-14.00".
-     int d = date.Hour / c * c;
-     a = string.Format( "{0}-{1}.00", date.Day, d );
+     int blockStart = date.Hour / blockHours * blockHours;
+     result = string.Format( "{0}-{1}.00", date.Day, blockStart );
     } else {
-     a = string.Format( "{0}", date.Day );
+     result = string.Format( "{0}", date.Day );
     }
     if( pageName != null ) {
-     a += "_" + pageName;
+     result += "_" + pageName;
     }
    } else if( pageName != null ) {
-    a = pageName;
+    result = pageName;
    }
-   return a;
+   return result;
   }
   public bool IsCurrentOrRecent() {
    // The key is the day or hour block, followed by the page name when one is set.
    // We consider a key to be 'current' if it is that specified by UTC now, or by UTC now minus the dump window.
-   DateTime n = DateTime.UtcNow;
-   bool a = Year == n.Year && Month == n.Month && Key.Equals(
-     BuildKey( n, CollationLevel ) );
+   DateTime now = DateTime.UtcNow;
+   bool isCurrent = Year == now.Year && Month == now.Month && Key.Equals(
+     BuildKey( now, CollationLevel ) );
    // Also counts the block one dump window back, so a period just closed still reads as current.
-   DateTime b = n.Subtract( Zennetia.SyraLor.GeoStream.Server.Statistics.DumpWindow );
-   bool c = Year == b.Year && Month == b.Month && Key.Equals( BuildKey( b, CollationLevel ) );
-   return a || c;
+   DateTime previous = now.Subtract( Zennetia.SyraLor.GeoStream.Server.Statistics.DumpWindow );
+   bool isPrevious = Year == previous.Year && Month == previous.Month && Key.Equals( BuildKey( previous, CollationLevel ) );
+   return isCurrent || isPrevious;
   }
  }
 }

@@ -39,8 +39,8 @@ namespace NativeInterop
 
 		internal static int ToIntervalCount(int minutes)
 		{
-			var byFive = (int)MathUtil.Clamp(minutes, 5, 1440);
-			return byFive / 5;
+			var clampedMinutes = (int)MathUtil.Clamp(minutes, 5, 1440);
+			return clampedMinutes / 5;
 		}
 	}
 }

@@ -23,14 +23,14 @@ namespace NativeInterop
         {
             // Each row starts with an ISO-like "Date" key; the K specifier adds the offset or "Z"
             // depending on the DateTime kind.
-            var terminal = new Dictionary<string, object> { { "Date", block.Time.ToString("yyyy-MM-ddTHH:mm:ssK") } };
+            var row = new Dictionary<string, object> { { "Date", block.Time.ToString("yyyy-MM-ddTHH:mm:ssK") } };
             foreach (var statView in views)
             {
                 // Dictionary.Add throws if two views share a HeaderName or a view is named "Date".
-                terminal.Add(statView.HeaderName, statView.GetValue(block));
+                row.Add(statView.HeaderName, statView.GetValue(block));
             }
 
-            return new JSONObject(terminal);
+            return new JSONObject(row);
         }
     }
 }
