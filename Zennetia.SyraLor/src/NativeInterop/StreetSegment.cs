@@ -29,7 +29,7 @@ namespace NativeInterop
 
         private bool checkedMask = false;
 
-        private readonly Set<string> accessTypes = new Set<string>();
+        private readonly Set<string> synonyms = new Set<string>();
 
         internal StreetSegment(Country country, string[] names, RegionBucket parentData)
             : base(country, names)
@@ -167,15 +167,15 @@ namespace NativeInterop
             if (this.parent == null) 
                 return;
 
-            StreetData[] NBMatches = ArrayUtils.FindAll(ArrayUtils.ToArray(streetData.Values), delegate(StreetData data)
+            StreetData[] withMileMarker = ArrayUtils.FindAll(ArrayUtils.ToArray(streetData.Values), delegate(StreetData data)
                                                                                               {
                                                                                                   return
                                                                                                       ((StreetSegment)
                                                                                                        data).
                                                                                                           HasMileMarker;
                                                                                               });
-            if (NBMatches.Length > 0)
-                ReplaceStreets(NBMatches);
+            if (withMileMarker.Length > 0)
+                ReplaceStreets(withMileMarker);
             else
                 NoMatches = true;
         }
@@ -302,14 +302,14 @@ namespace NativeInterop
         }
 
         /// <summary>
-        /// SetNames runs first so that the access types are filled in before the set is handed out.
+        /// SetNames runs first so that the synonyms are filled in before the set is handed out.
         /// </summary>
         internal Set<string> Synonyms
         {
             get
             {
                 SetNames();
-                return accessTypes;
+                return synonyms;
             }
         }
 
@@ -322,7 +322,7 @@ namespace NativeInterop
                 expertColumns |= StreetData.StreetChangeFlags.AddressAccessor;
                 return;
             }
-            accessTypes.Add(typeId[name]);
+            synonyms.Add(typeId[name]);
         }
     }
 }
