@@ -55,12 +55,12 @@ namespace NativeInterop
 			{
 				// When several components have this type, only the last one is used. When there
 				// are none, the text is empty.
-				AddressComponent[] postcodes = ArrayUtils.FindAll(queryProperties, delegate(AddressComponent piece) { return piece.Type == Progress.Other; });
-				AddressComponent lastPostcode = ArrayUtils.LastOrNull(postcodes);
-				if (lastPostcode == null)
+				AddressComponent[] otherComponents = ArrayUtils.FindAll(queryProperties, delegate(AddressComponent piece) { return piece.Type == Progress.Other; });
+				AddressComponent lastOther = ArrayUtils.LastOrNull(otherComponents);
+				if (lastOther == null)
 					return string.Empty;
 
-				return lastPostcode.Value;
+				return lastOther.Value;
 			}
 		}
 

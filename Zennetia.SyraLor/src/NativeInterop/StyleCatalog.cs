@@ -156,22 +156,22 @@ namespace NativeInterop
 
         private static string GetDirectory(string key)
         {
-            var exeDirectory = ConfigurationManager.AppSettings[key];
+            var directory = ConfigurationManager.AppSettings[key];
             // An unset key yields an empty string, which the static constructor treats as "feature
             // not configured".
-            if (string.IsNullOrEmpty(exeDirectory)) return string.Empty;
+            if (string.IsNullOrEmpty(directory)) return string.Empty;
 
             // Relative paths resolve against the folder holding the configuration file, not the
             // working directory.
-            if (!Path.IsPathRooted(exeDirectory))
-                exeDirectory =
+            if (!Path.IsPathRooted(directory))
+                directory =
                     Path.Combine(
-                        Path.GetDirectoryName(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile), exeDirectory);
+                        Path.GetDirectoryName(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile), directory);
 
-            if (!Directory.Exists(exeDirectory))
-                throw new StyleLoadException(string.Format("{0} set to non-existent directory {1}", key, exeDirectory));
+            if (!Directory.Exists(directory))
+                throw new StyleLoadException(string.Format("{0} set to non-existent directory {1}", key, directory));
 
-            return exeDirectory;
+            return directory;
         }
 
         #region Slow Vectors

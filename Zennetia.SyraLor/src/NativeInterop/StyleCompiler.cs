@@ -325,25 +325,25 @@ namespace NativeInterop
         {
             ArrayList output = new ArrayList();
             this.Assemble(output);
-            byte[] buffer = BitConverter.GetBytes(this.StringTable.Count);
-            stream.Write(buffer, 0, 4);
-            byte[] buffer2 = BitConverter.GetBytes(this.styleTable.Count);
-            stream.Write(buffer2, 0, 4);
-            byte[] buffer3 = BitConverter.GetBytes(this.InstructionBuffer.Count);
-            stream.Write(buffer3, 0, 4);
+            byte[] stringCountBytes = BitConverter.GetBytes(this.StringTable.Count);
+            stream.Write(stringCountBytes, 0, 4);
+            byte[] styleCountBytes = BitConverter.GetBytes(this.styleTable.Count);
+            stream.Write(styleCountBytes, 0, 4);
+            byte[] bufferCountBytes = BitConverter.GetBytes(this.InstructionBuffer.Count);
+            stream.Write(bufferCountBytes, 0, 4);
             stream.Flush();
             // Remembered so the code-size slot can be patched once the real size is known; the
             // stream must therefore be seekable.
-            long position = stream.Position;
+            long codeSizePosition = stream.Position;
             // Placeholder written as four bytes per output item. It is overwritten below with the
             // real byte count, which differs when the output holds doubles, since those take 8
             // bytes each.
-            byte[] buffer4 = BitConverter.GetBytes((int) (output.Count * 4));
-            stream.Write(buffer4, 0, 4);
-            byte[] buffer5 = BitConverter.GetBytes(this.stringWriter.Count);
-            stream.Write(buffer5, 0, 4);
-            byte[] buffer6 = BitConverter.GetBytes(this.maxLineNumber);
-            stream.Write(buffer6, 0, 4);
+            byte[] codeSizeBytes = BitConverter.GetBytes(output.Count * 4);
+            stream.Write(codeSizeBytes, 0, 4);
+            byte[] stringWriterCountBytes = BitConverter.GetBytes(this.stringWriter.Count);
+            stream.Write(stringWriterCountBytes, 0, 4);
+            byte[] maxLineNumberBytes = BitConverter.GetBytes(this.maxLineNumber);
+            stream.Write(maxLineNumberBytes, 0, 4);
             stream.Flush();
             long codeStart = stream.Position;
             for (int i = 0; i < output.Count; i++)
@@ -369,7 +369,7 @@ namespace NativeInterop
             }
             stream.Flush();
             long codeLength = stream.Position - codeStart;
-            stream.Seek(position, SeekOrigin.Begin);
+            stream.Seek(codeSizePosition, SeekOrigin.Begin);
             // codeLength is a long, but only its first four bytes are written. On a little-endian
             // machine these are the low 32 bits, which fits the 4-byte slot as long as the code is
             // under 2 GB.
