@@ -402,21 +402,21 @@ namespace NativeInterop
                 int index = 0;
                 while (index < this.Instructions.Count)
                 {
-                    StyleInstruction target = this.Instructions[index] as StyleInstruction;
+                    StyleInstruction instruction = this.Instructions[index] as StyleInstruction;
                     // Offsets are counted in the same units as Size. For example, sizes 2, 4, 2
                     // give offsets 0, 2, 6.
-                    target.Offset = offset;
-                    offset += target.Size;
+                    instruction.Offset = offset;
+                    offset += instruction.Size;
                     index++;
                 }
                 index = 0;
                 while (index < this.Instructions.Count)
                 {
-                    StyleInstruction target2 = this.Instructions[index] as StyleInstruction;
-                    if (target2 is JumpInstruction)
+                    StyleInstruction instruction = this.Instructions[index] as StyleInstruction;
+                    if (instruction is JumpInstruction)
                     {
                         bool found = false;
-                        JumpInstruction jumpInstruction = target2 as JumpInstruction;
+                        JumpInstruction jumpInstruction = instruction as JumpInstruction;
                         // A positive RelativeCount means "the Nth label after this jump". For
                         // example, 2 skips the first following label and targets the second. Only
                         // forward targets are searched, both here and in the named case.
@@ -425,15 +425,15 @@ namespace NativeInterop
                             float remaining = jumpInstruction.target.RelativeCount;
                             for (int k = index + 1; k < this.Instructions.Count; k++)
                             {
-                                StyleInstruction jump = this.Instructions[k] as StyleInstruction;
-                                if (jump is LabelInstruction)
+                                StyleInstruction label = this.Instructions[k] as StyleInstruction;
+                                if (label is LabelInstruction)
                                 {
                                     // A local copy of RelativeCount is decremented, so a later
                                     // pass of the loop resolves the same jump again.
                                     remaining--;
                                     if (remaining == 0f)
                                     {
-                                        jumpInstruction.target.Address = jump.Offset;
+                                        jumpInstruction.target.Address = label.Offset;
                                         found = true;
                                         break;
                                     }
@@ -444,10 +444,10 @@ namespace NativeInterop
                         {
                             for (int k = index + 1; k < this.Instructions.Count; k++)
                             {
-                                StyleInstruction j = this.Instructions[k] as StyleInstruction;
-                                if ((j is LabelInstruction) && (jumpInstruction.target.LabelName == ((LabelInstruction) j).Name))
+                                StyleInstruction label = this.Instructions[k] as StyleInstruction;
+                                if ((label is LabelInstruction) && (jumpInstruction.target.LabelName == ((LabelInstruction) label).Name))
                                 {
-                                    jumpInstruction.target.Address = j.Offset;
+                                    jumpInstruction.target.Address = label.Offset;
                                     found = true;
                                     break;
                                 }
@@ -466,8 +466,8 @@ namespace NativeInterop
                 index = 0;
                 while (index < this.Instructions.Count)
                 {
-                    StyleInstruction target3 = this.Instructions[index] as StyleInstruction;
-                    changed |= target3.TryResolve();
+                    StyleInstruction instruction = this.Instructions[index] as StyleInstruction;
+                    changed |= instruction.TryResolve();
                     index++;
                 }
             }
@@ -475,9 +475,9 @@ namespace NativeInterop
             // Instructions are emitted only after layout has settled, so every emitted address
             // matches the final offsets.
             InstructionChainTracker tracker = new InstructionChainTracker(output);
-            foreach (StyleInstruction target4 in this.Instructions)
+            foreach (StyleInstruction instruction in this.Instructions)
             {
-                tracker.Track(target4);
+                tracker.Track(instruction);
             }
         }
 

@@ -49,7 +49,7 @@ namespace NativeInterop
                 Tile.PrepareForTileMapping(Tile._renderer);
                 // The converter delegate is built on first use and cached in a static field for
                 // later renders.
-                Tile.tileImages = ArrayUtils.ConvertAll<ImageTile, ImageTile>(((object)Tile.Map.MapObject as RasterMap).GetTileImages(), StyledRasterTile.TileCopier.Converter ?? (StyledRasterTile.TileCopier.Converter = new Zennetia.SyraLor.Util.Function<ImageTile, ImageTile>(StyledRasterTile.TileCopier.Instance.CopyTile)));
+                Tile.tileImages = ArrayUtils.ConvertAll<ImageTile, ImageTile>((Tile.Map.MapObject as RasterMap).GetTileImages(), StyledRasterTile.TileCopier.Converter ?? (StyledRasterTile.TileCopier.Converter = new Zennetia.SyraLor.Util.Function<ImageTile, ImageTile>(StyledRasterTile.TileCopier.Instance.CopyTile)));
             }
         }
 
