@@ -45,7 +45,7 @@ namespace NativeInterop
 
             // Only whole words or suffixes searched in the forward direction may be marked
             // complete.
-            var andCanBeReplaced = (wordPosition == NormalizationProfile.WordPosition.WholeWord || wordPosition == NormalizationProfile.WordPosition.Suffix) && direction;
+            var markComplete = (wordPosition == NormalizationProfile.WordPosition.WholeWord || wordPosition == NormalizationProfile.WordPosition.Suffix) && direction;
             
             var substituteSets = GetApplicableSubstituteSetsOrdered(
                 name,
@@ -73,7 +73,7 @@ namespace NativeInterop
                         substituteSet,
                         uniSubstituteSet.UnidirectionalSource,
                         replacement.OriginalReplacement,
-                        andCanBeReplaced,
+                        markComplete,
                         uniSubstituteSet);
 
                     // If the result is Empty, that's not going to help
@@ -93,7 +93,7 @@ namespace NativeInterop
                             substituteSet,
                             value.SuffixTo,
                             replacement.OriginalReplacement || value.OriginalReplacement,
-                            andCanBeReplaced,
+                            markComplete,
                             uniSubstituteSet);
 
                         // If the result is Empty, that's not going to help.
@@ -121,7 +121,7 @@ namespace NativeInterop
             Candidate substituteSet,
             string suffixTo,
             bool isOriginalReplacement,
-            bool andCanBeReplaced,
+            bool markComplete,
             NormalizationProfile.SubstituteSet normalCorrection)
         {
             // A split character in a replacement for the First component is signalled by adding Flag9 to the mode.
@@ -160,7 +160,7 @@ namespace NativeInterop
                             wordLength - substituteSet.Offset 
                             : substituteSet.Length,
                 Text = suffixTo,
-                IsComplete = andCanBeReplaced,
+                IsComplete = markComplete,
                 Options = new AddressMatcher.MatchInfo
                 {
                     BestScore = normalCorrection.RegionLevelMask,
@@ -276,21 +276,21 @@ namespace NativeInterop
         {
             var ret = new List<Candidate>();
             var substituteSets = normalization.GetIndexedSubstituteSetsOfTypeAndWordPosition(substituteTypes, wordPosition);
-            var fromBeginings = GetStringEndsStartingWith(name);
+            var endings = GetProperEndings(name);
 
             // The whole name is appended last, after all proper endings, and gets offset 0.
             if (majorSuffixAllowed)
-                fromBeginings.Add(name);
+                endings.Add(name);
 
-            foreach (var fromBeginning in fromBeginings)
+            foreach (var ending in endings)
             {
                 ret.AddRange(FindSubstituteSets
                 (
-                    fromBeginning,
+                    ending,
                     substituteSets,
                     allowPartialReplacement,
                     prefixAllowed,
-                    name.Length - fromBeginning.Length,
+                    name.Length - ending.Length,
                     allowUnidirectional,
                     false,
                     initialWordOffset
@@ -333,28 +333,28 @@ namespace NativeInterop
 
             foreach (var match in matches)
             {
-                var match2 = match.Item;
+                var rule = match.Item;
 
                 // In prefix mode without partial replacement, a rule matching the entire name is
                 // not a prefix and is dropped.
                 if (skipWholeMatches && match.Matched == name)
                     continue;
                 
-                var prefixMatch = true;
+                var isOriginalReplacement = true;
                 string matchSubsRule = null;
                 // Counts as unidirectional only when the matched text is the rule's source itself;
                 // matches on its values fall through to the else branch.
-                if (match2.IsUnidirectional && match2.UnidirectionalSource == match.Matched)
+                if (rule.IsUnidirectional && rule.UnidirectionalSource == match.Matched)
                 {
                     if (!allowUnidirectional)
                         continue;
                     
-                    prefixMatch = false;
-                    matchSubsRule = match2.UnidirectionalSource;
+                    isOriginalReplacement = false;
+                    matchSubsRule = rule.UnidirectionalSource;
                 }
                 else
                 {
-                    foreach (var substitute in match2.Values)
+                    foreach (var substitute in rule.Values)
                     {
                         if (!comp.Invoke(substitute.SuffixTo, match.Matched))
                             continue;
@@ -365,7 +365,7 @@ namespace NativeInterop
                             matchSubsRule = substitute.SuffixTo;
                         
                         // Stays true only if every value that matched is an original replacement.
-                        prefixMatch = substitute.OriginalReplacement && prefixMatch;
+                        isOriginalReplacement = substitute.OriginalReplacement && isOriginalReplacement;
                     }
                 }
 
@@ -382,8 +382,8 @@ namespace NativeInterop
                             Offset = nameOffset,
                             Length = actualSourceLength,
                             EndsAtWordEnd = actualSourceLength == name.Length,
-                            Substitute = match2,
-                            Substitution = new NormalizationProfile.ProfileEntry(matchSubsRule, prefixMatch),
+                            Substitute = rule,
+                            Substitution = new NormalizationProfile.ProfileEntry(matchSubsRule, isOriginalReplacement),
                             Weight = match.FuzzyDistance,
                             Penalty = match.PrefixDistance,
                         });
@@ -397,29 +397,29 @@ namespace NativeInterop
         /// <summary>
         /// Gets all proper endings of the given string.
         /// </summary>
-        private List<string> GetStringEndsStartingWith(string ending)
+        private List<string> GetProperEndings(string text)
         {
             // The memo is shared by every caller of this instance, so lookup and insert happen
             // under one lock.
             lock (EndsMemoLock)
             {
-                if (!EndsMemo.ContainsKey(ending))
+                if (!EndsMemo.ContainsKey(text))
                 {
                     // Start from 1 so that we don't get duplicate strings.
                     var endMatches = new List<string>();
                     // Only proper endings, shortest first; "abcd" gives "d", "cd", "bcd". A name
                     // of length 0 or 1 yields an empty list, and the whole name is never included
                     // here.
-                    for (int i = 1; i < ending.Length; i++)
+                    for (int i = 1; i < text.Length; i++)
                     {
-                        endMatches.Add(ending.Substring(ending.Length - i));
+                        endMatches.Add(text.Substring(text.Length - i));
                     }
-                    EndsMemo[ending] = endMatches;
+                    EndsMemo[text] = endMatches;
                 }
                 // Return a copy, because callers append to the list (the whole name is added when
                 // major suffixes are allowed); handing out the cached list would let that append
                 // leak into the memo.
-                return new List<string>(EndsMemo[ending]);
+                return new List<string>(EndsMemo[text]);
             }
             
         }
