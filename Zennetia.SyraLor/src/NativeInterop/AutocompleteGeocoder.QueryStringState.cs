@@ -154,7 +154,7 @@ namespace NativeInterop
 			}
 		}
 
-		public double SearchRadius = -1.0;
+		public double MileMarker = -1.0;
 
 		protected AutocompleteGeocoder.ExcludedResults ExcludedResultSet;
 
@@ -280,9 +280,9 @@ namespace NativeInterop
 		}
 
 		/// <summary>
-		/// -1 is the "no radius" marker, so any other value, including 0, counts as a set radius.
+		/// -1 is the "no mile marker" value, so any other value, including 0, counts as a set mile marker.
 		/// </summary>
-		public bool HasSearchRadius => SearchRadius != -1.0;
+		public bool HasMileMarker => MileMarker != -1.0;
 
 		public abstract int Priority
 		{
@@ -429,7 +429,7 @@ namespace NativeInterop
 		/// </summary>
 		public AutocompleteQuery(AutocompleteQuery other)
 		{
-			SearchRadius = other.SearchRadius;
+			MileMarker = other.MileMarker;
 			ExcludedResultSet = other.ExcludedResultSet;
 			Country = other.Country;
 			CurrentRepository = other.CurrentRepository;
@@ -464,8 +464,8 @@ namespace NativeInterop
 		protected List<StreetNumberCandidate> ParseStreetNumbers(string text)
 		{
 			List<StreetNumberCandidate> candidates = new List<StreetNumberCandidate>();
-			// A set search radius turns off street-number parsing, and an empty candidates is returned.
-			if (!HasSearchRadius)
+			// A set mile marker turns off street-number parsing, and an empty candidates is returned.
+			if (!HasMileMarker)
 			{
 				// AllowStreetNumberComma allows a street number to sit next to a comma.
 				// StreetNumFirst puts the number before the street. Together they decide which token

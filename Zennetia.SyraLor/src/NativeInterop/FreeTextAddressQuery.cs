@@ -26,12 +26,12 @@ namespace NativeInterop
             // Only leading spaces and commas are stripped here, and case is left as typed. This
             // runs before the mile marker is extracted, so the marker text stays in OriginalQueryText.
             originalQueryString = queryString.TrimStart(new char[] { ' ', ',' });
-            // ExtractMileMarker may set SearchRadius through the ref parameter, and queryString
+            // ExtractMileMarker may set MileMarker through the ref parameter, and queryString
             // then holds the text it returns.
-            queryString = MileMarkerLookup.ExtractMileMarker(queryString, ref SearchRadius);
-            if (HasSearchRadius)
+            queryString = MileMarkerLookup.ExtractMileMarker(queryString, ref MileMarker);
+            if (HasMileMarker)
             {
-                // A query with a search radius gets its primary query right away. Resolve then
+                // A query with a mile marker gets its primary query right away. Resolve then
                 // skips all part detection, and the PrimaryQuery getter no longer needs address
                 // flags.
                 PrimaryQuery = new QueryCandidate() { Value = queryString, Index = 0 };
@@ -42,7 +42,7 @@ namespace NativeInterop
             : this(queryString, excludeResultTypes)
         {
             // Flags must be set before SetupQueryParts. It reads PrimaryQuery, which throws while
-            // the flags are None and there is no search radius.
+            // the flags are None and there is no mile marker.
             AddressFormatFlags = flags;
 
             // We're going to try and find as much as possible, so use the completest possible normalization profile available.
@@ -76,7 +76,7 @@ namespace NativeInterop
         }
 
         /// <summary>
-        /// Sets the repository, and only does the rest when there is no search radius. The flags
+        /// Sets the repository, and only does the rest when there is no mile marker. The flags
         /// are assigned before SetupQueryParts because that method reads PrimaryQuery.
         /// DetectQueryComponents must run last because it uses Country, CurrentPostcoder and
         /// RegionQueries.
@@ -84,7 +84,7 @@ namespace NativeInterop
         public override void Resolve(LocalRepository repository, Country country, uint? postcoderId, NormalizationProfile normalizationProfile)
         {
             CurrentRepository = repository;
-            if (!HasSearchRadius)
+            if (!HasMileMarker)
             {
                 AddressFormatFlags = normalizationProfile.AddressFormatFlags;
                 Country = country;
@@ -103,9 +103,9 @@ namespace NativeInterop
         {
             get
             {
-                // A query with a search radius is exempt, because its primary query was set in the
+                // A query with a mile marker is exempt, because its primary query was set in the
                 // constructor.
-                if (!HasSearchRadius && AddressFormatFlags == AddressFormatFlags.Unknown)
+                if (!HasMileMarker && AddressFormatFlags == AddressFormatFlags.Unknown)
                 {
                     throw new InvalidOperationException("Cannot request PrimaryQuery before search country is set.");
                 }
@@ -132,7 +132,7 @@ namespace NativeInterop
         {
             get
             {
-                // Unlike PrimaryQuery, a search radius gives no exemption here. It stays null
+                // Unlike PrimaryQuery, a mile marker gives no exemption here. It stays null
                 // until DetectQueryComponents sets it.
                 if (AddressFormatFlags == AddressFormatFlags.Unknown)
                 {

@@ -119,9 +119,9 @@ namespace NativeInterop
 		public override void Resolve(LocalRepository currentRepository, Country country, uint? maxResults, NormalizationProfile profile)
 		{
 			CurrentRepository = currentRepository;
-			// A query that has a search radius keeps its earlier state; only the repository is
+			// A query that has a mile marker keeps its earlier state; only the repository is
 			// replaced.
-			if (HasSearchRadius)
+			if (HasMileMarker)
 				return;
 
 			AddressFormatFlags = profile.AddressFormatFlags;

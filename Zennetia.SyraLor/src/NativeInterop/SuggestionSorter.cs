@@ -33,7 +33,7 @@ namespace NativeInterop
             {
                 if (!suggestion.IsMileMarker)
                     continue;
-                double confidence = 1.0 / (1.0 + Math.Abs(suggestion.MileMarkerDistance - query.SearchRadius));
+                double confidence = 1.0 / (1.0 + Math.Abs(suggestion.MileMarkerDistance - query.MileMarker));
                 if (locationHint.IsValid && suggestion.Location.IsValid)
                 {
                     double kilometres = locationHint.DistanceTo(suggestion.Location, DistanceUnit.KILOMETERS);

@@ -751,14 +751,14 @@ namespace Zennetia.SyraLor.Geocoding
             {
                 status = SearchResult.TooGeneric;
             }
-            else if (parsedQuery.HasSearchRadius)
+            else if (parsedQuery.HasMileMarker)
             {
                 List<MileMarkerLookup.MileMarkerEntry> mileMarkers =
                     MileMarkerLookup.FindMileMarkers(repo, country,
                                                      parsedQuery.PrimaryQuery.TrimmedWholeString,
-                                                     parsedQuery.SearchRadius);
+                                                     parsedQuery.MileMarker);
 
-                var suggestions = AppendMileMarkerToSuggestions(mileMarkers, parsedQuery.SearchRadius, parsedQuery);
+                var suggestions = AppendMileMarkerToSuggestions(mileMarkers, parsedQuery.MileMarker, parsedQuery);
                 // Mile markers are cut to this country's share of the limit before filtering and
                 // de-duplication. The TooManyResults test then uses the uncut count.
                 IEnumerable<AutocompleteGeocoderSuggestion> limitedResult = ArrayUtils.Take(suggestions, resultsLimit);
@@ -829,7 +829,7 @@ namespace Zennetia.SyraLor.Geocoding
             var countrySuffix = parsedQuery.QueryText;
             // Mile-marker queries never narrow by country name. Other queries narrow only when the
             // normalized text is 2 or more characters.
-            countrySuffix = !parsedQuery.HasSearchRadius && countrySuffix != string.Empty ? StringUtil.Normalize(countrySuffix) : string.Empty;
+            countrySuffix = !parsedQuery.HasMileMarker && countrySuffix != string.Empty ? StringUtil.Normalize(countrySuffix) : string.Empty;
             if (countrySuffix.Length >= 2)
             {
                 // If the whole query text equals a country's lower-case name, only that first
