@@ -135,8 +135,8 @@ namespace NativeInterop {
 
             // Moves searchRadius metres due north, giving the radius in degrees of latitude. That
             // value is then used to grow the box by the same amount on every side.
-            LatLon pointSearchRadius = MathUtil.MoveAhead(point, 0, searchRadius, DistanceUnit.METERS);
-            double searchRadiusInDegreesLatitude = pointSearchRadius.Lat - point.Lat;
+            LatLon northPoint = MathUtil.MoveAhead(point, 0, searchRadius, DistanceUnit.METERS);
+            double searchRadiusInDegreesLatitude = northPoint.Lat - point.Lat;
             boundingBox.Inflate(searchRadiusInDegreesLatitude);
 
 
@@ -147,10 +147,10 @@ namespace NativeInterop {
             double resultRank;
 
             // Population is scored on a base-2.8 logarithmic scale between 500 and 2,000,000.
-            // logTo4 is the log value of the lower bound, and logRan is the width of the range, so
-            // the scaled result falls between 0 and 1.
-            double logTo4 = Math.Log(500, 2.8);
-            double logRan = Math.Log(2000000, 2.8) - logTo4;
+            // logMinPopulation is the log value of the lower bound, and logPopulationRange is the
+            // width of the range, so the scaled result falls between 0 and 1.
+            double logMinPopulation = Math.Log(500, 2.8);
+            double logPopulationRange = Math.Log(2000000, 2.8) - logMinPopulation;
 
             foreach (PointFeature pf in pointsInBoundingBox) {
                 if (cancellationToken.IsCancellationRequested) {
@@ -162,11 +162,11 @@ namespace NativeInterop {
                 // lie beyond the radius and get a negative score.
                 double distanceDeterminedConfidence =
                     Math.Pow((1 - pf.DistanceTo(point, DistanceUnit.METERS) / searchRadius), 3);
-                // Clamping keeps the log within [logTo4, logTo4 + logRan], so
-                // populationDeterminedConfidence stays between 0 and 1. A population of 500 or
-                // less scores 0, and one of 2,000,000 or more scores 1.
+                // Clamping keeps the log within [logMinPopulation, logMinPopulation +
+                // logPopulationRange], so populationDeterminedConfidence stays between 0 and 1. A
+                // population of 500 or less scores 0, and one of 2,000,000 or more scores 1.
                 int population = Math.Max(500, Math.Min(2000000, pf.Population));
-                double populationDeterminedConfidence = (Math.Log(population, 2.8) - logTo4) / logRan;
+                double populationDeterminedConfidence = (Math.Log(population, 2.8) - logMinPopulation) / logPopulationRange;
 
                 // preferLargerPopulation blends the two scores. At 0 only distance counts, at 1
                 // only population counts, and at 0.5 each has equal weight.
