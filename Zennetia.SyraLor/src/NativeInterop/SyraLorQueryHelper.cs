@@ -596,13 +596,13 @@ namespace NativeInterop {
                 // that can be transliterated are replaced with "?" and characters outside the 0x20
                 // to 0x7F range are removed. The other is the original name with non-printable
                 // characters removed.
-                var lower = desiredName;
-                lower = StringUtil.ToSqlLikeFilter(lower);
-                StringUtil.ReplaceTransliterable(ref lower, "?");
-                lower = Regex.Replace(lower, @"[^\u0020-\u007F]",
+                var likePattern = desiredName;
+                likePattern = StringUtil.ToSqlLikeFilter(likePattern);
+                StringUtil.ReplaceTransliterable(ref likePattern, "?");
+                likePattern = Regex.Replace(likePattern, @"[^\u0020-\u007F]",
                     String.Empty); // Remove invalid unicode chars
                 desiredName = StringUtil.RemoveNonPrintable(desiredName);
-                filters.Add(new ContainsFilter("name", desiredName, lower));
+                filters.Add(new ContainsFilter("name", desiredName, likePattern));
             }
 
             if (!ArrayUtils.IsNullOrEmpty(poiTypes)) {
