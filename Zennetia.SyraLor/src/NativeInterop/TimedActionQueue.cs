@@ -32,10 +32,10 @@ namespace NativeInterop
 			_timerRefreshPeriod = interval;
 		}
 
-		public int Enqueue(TimeSpan maxWaitTime, Func<bool> preExecute, Action taskAction, Action? taskTimeoutAction)
-			=> Enqueue(maxWaitTime, preExecute, taskAction, taskTimeoutAction, 1, () => { }); // 1 puts the threshold at the max wait time
+		public int Enqueue(TimeSpan maxWaitTime, Func<bool> preExecute, Action taskAction, Action? taskExpiredAction)
+			=> Enqueue(maxWaitTime, preExecute, taskAction, taskExpiredAction, 1, () => { }); // 1 puts the threshold at the max wait time
 
-		public int Enqueue(TimeSpan maxWaitTime, Func<bool> preExecute, Action taskAction, Action? taskTimeoutAction, double taskThresholdPercentage, Action? taskTimoutAction)
+		public int Enqueue(TimeSpan maxWaitTime, Func<bool> preExecute, Action taskAction, Action? taskExpiredAction, double taskThresholdPercentage, Action? taskThresholdAction)
 		{
 			int taskID;
 
@@ -47,7 +47,7 @@ namespace NativeInterop
 					_lastTaskID = 0;
 				}
 
-				DateTime minExecutionTime = DateTime.MaxValue;
+				DateTime expiresAt = DateTime.MaxValue;
 				DateTime taskThreshold = DateTime.MaxValue;
 
 				// A zero wait time leaves both times at DateTime.MaxValue, so the task never
@@ -55,17 +55,17 @@ namespace NativeInterop
 				if (maxWaitTime != TimeSpan.Zero)
 				{
 					DateTime timenow = DateTime.UtcNow;
-					minExecutionTime = timenow.Add(maxWaitTime);
+					expiresAt = timenow.Add(maxWaitTime);
 
 					// Example: a 10 s wait with 0.8 sets the threshold 2 s before expiry, 8 s
 					// after enqueue. Values of 1 or more clamp the threshold to expiry.
 					if (taskThresholdPercentage < 1)
 					{
-						taskThreshold = minExecutionTime - TimeSpan.FromMilliseconds((1 - taskThresholdPercentage) * maxWaitTime.TotalMilliseconds);
+						taskThreshold = expiresAt - TimeSpan.FromMilliseconds((1 - taskThresholdPercentage) * maxWaitTime.TotalMilliseconds);
 					}
 					else
 					{
-						taskThreshold = minExecutionTime;
+						taskThreshold = expiresAt;
 					}
 				}
 
@@ -73,11 +73,11 @@ namespace NativeInterop
 				{
 					IsReady = preExecute,
 					OnReady = taskAction,
-					OnExpired = taskTimeoutAction,
-					OnTimeout = taskTimoutAction,
-					ExpiresAt = minExecutionTime,
-					TimeoutAt = taskThreshold,
-					TimeoutFired = false
+					OnExpired = taskExpiredAction,
+					OnThreshold = taskThresholdAction,
+					ExpiresAt = expiresAt,
+					ThresholdAt = taskThreshold,
+					ThresholdFired = false
 				};
 
 				_taskTrackerLookUp[_lastTaskID] = tracker;
@@ -171,14 +171,14 @@ namespace NativeInterop
 							executionList.Add(tracker.OnReady);
 						}
 						//CheckTaskThreshold:
-						else if (!tracker.TimeoutFired)
+						else if (!tracker.ThresholdFired)
 						{
 							DateTime timenow = DateTime.UtcNow;
 
-							if (tracker.TimeoutAt != null && timenow > tracker.TimeoutAt)
+							if (tracker.ThresholdAt != null && timenow > tracker.ThresholdAt)
 							{
-								executionList.Add(tracker.OnTimeout);
-								tracker.TimeoutFired = true;
+								executionList.Add(tracker.OnThreshold);
+								tracker.ThresholdFired = true;
 							}
 						}
 					}
@@ -204,10 +204,10 @@ namespace NativeInterop
 			public Func<bool> IsReady;
 			public Action OnReady;
 			public Action? OnExpired;
-			public Action OnTimeout;
+			public Action OnThreshold;
 			public DateTime ExpiresAt;
-			public DateTime? TimeoutAt;
-			public bool TimeoutFired;
+			public DateTime? ThresholdAt;
+			public bool ThresholdFired;
 		}
 	}
 }
