@@ -30,7 +30,7 @@ namespace NativeInterop
         public static uint GetTickCount()
         {
             // The fallback is milliseconds from DateTime.Now, truncated to 32 bits.
-            return hasMultimediaTimer ? TimeGetTime() : (uint)(System.DateTime.Now.Ticks / 10000);
+            return hasMultimediaTimer ? TimeGetTime() : (uint)(System.DateTime.Now.Ticks / System.TimeSpan.TicksPerMillisecond);
         }
     }
 }

@@ -29,12 +29,12 @@ namespace NativeInterop
                     && (reader.Name.Equals("TRAFFICML_PREDICTIVE") ||
                         reader.Name.Equals("TRAFFICML_REALTIME")))
                 {
-                    var timestamp = reader.GetAttribute("VERSION");
+                    var versionText = reader.GetAttribute("VERSION");
                     SpeedUnit units = SpeedUnit.Unknown;
 
-                    if (timestamp != null)
+                    if (versionText != null)
                     {
-                        var version = new Version(timestamp);
+                        var version = new Version(versionText);
 
                         string createTime;
                         // Version 3 and later name the creation time CREATED_TIMESTAMP; earlier
