@@ -117,16 +117,16 @@ namespace NativeInterop
 
             lock (syncLock)
             {
-                TrafficRegistry.TrafficEntry descriptions;
+                TrafficRegistry.TrafficEntry entry;
                 if (!trafficEntries.TryGetValue(
-                    stringID, out descriptions))
+                    stringID, out entry))
                 {
                     // Unknown IDs throw rather than return null, so callers such as
                     // GetLatestTraffic never receive a missing entry.
                     throw new IndexOutOfRangeException(
                         string.Format("No such traffic source \"{0}\"", stringID));
                 }
-                return descriptions;
+                return entry;
             }
         }
 
