@@ -115,22 +115,22 @@ namespace NativeInterop
 			//If we have 2 continuous streets and a set or right or left street links
 			if (inboundFlags.MULTIDIGIT && outboundFlags.MULTIDIGIT)
 			{
-				List<Pair<LatLon, LatLon>> rightStreetLinks = intersection.GetLeftOrRightStreetLinks(movementType);
+				List<Pair<LatLon, LatLon>> crossStreetLinks = intersection.GetLeftOrRightStreetLinks(movementType);
 
 				// With two multi-digitized streets, exactly one candidate cross link is required;
 				// none or several makes the turn ambiguous.
-				if (rightStreetLinks.Count != 1)
+				if (crossStreetLinks.Count != 1)
 					return false;
 
 				// The cross link's far end is whichever endpoint is not this intersection's
 				// location.
-				LatLon otherPoint = rightStreetLinks[0].first == intersection.loc ?
-								rightStreetLinks[0].second : rightStreetLinks[0].first;
+				LatLon otherPoint = crossStreetLinks[0].first == intersection.loc ?
+								crossStreetLinks[0].second : crossStreetLinks[0].first;
 
-				Intersection.Link rightIslink = intersection.Intersection.LinkTo(otherPoint);
+				Intersection.Link crossLink = intersection.Intersection.LinkTo(otherPoint);
 
 				// The turn is ambiguous when the cross street ends at the far intersection.
-				return !IsLastLinkOfStreet(intersection, rightIslink);
+				return !IsLastLinkOfStreet(intersection, crossLink);
 			}
 			return true;
 		}

@@ -34,14 +34,14 @@ namespace NativeInterop
 				linkIds.Add(d.inbound.LinkId);
 			}
 
-			RouteSegmentBase evt = new RouteKey(0);
-			evt.Initialize(entry.outbound.LinkId,
+			RouteSegmentBase step = new RouteKey(0);
+			step.Initialize(entry.outbound.LinkId,
 				linkIds,
 				exit.loc,
 				entry.next.loc,
 				exit.loc,
 				true);
-			Steps.Add(evt);
+			Steps.Add(step);
 		}
 
 		internal bool AddUTurn(TurnMovementEvent turnEvent)
