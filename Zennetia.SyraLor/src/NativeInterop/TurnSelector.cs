@@ -321,7 +321,7 @@ namespace NativeInterop
                         // inter-intersection link, when a multi-digit link is turned onto at more
                         // than 135 degrees, or when a non-through street has a same-name link or a
                         // turn sharper than 30 degrees.
-                        if (changesName || sourceLink.Flags.INTERINTER || sourceLink.Flags.RAMP || ((turnAngle > 135.0 && sourceLink.Flags.MULTIDIGIT) || (hasSameNameLink && !isThroughStreet) || ((turnAngle > 30.0) && (!isThroughStreet))))
+                        if (changesName || sourceLink.Flags.INTERINTER || sourceLink.Flags.RAMP || ((turnAngle > 135.0 && sourceLink.Flags.MULTIDIGIT) || (hasSameNameLink && !isThroughStreet) || ((turnAngle > SharpTurnAngle) && (!isThroughStreet))))
                         {
                             // Because of operator precedence this groups as ((angle differs from
                             // min turn at 3 decimals, or min turn > 28) | changeHwy) && linkCount
@@ -330,7 +330,7 @@ namespace NativeInterop
                             {
                                 // Needs another traversable link, or a turn sharper than 30
                                 // degrees.
-                                if (((intersectionDescription.NumberOfTraversableOtherLinks() > 0) || (turnAngle > 30.0)))
+                                if (((intersectionDescription.NumberOfTraversableOtherLinks() > 0) || (turnAngle > SharpTurnAngle)))
                                 {
                                     return true;
                                 }
@@ -352,8 +352,8 @@ namespace NativeInterop
 			bool isThroughStreet = context.IsThroughStreet;
 			double turnAngle = context.TurnAngle;
 			NativeInterop.DirectionBuilder.LinkHeading throughLink = context.ThroughLink;
-			Zennetia.SyraLor.Routing.Intersection.Link sourceLink = context.InboundLink.SourceLink;
-			Zennetia.SyraLor.Routing.Intersection.Link sourceLink2 = context.OutboundLink.SourceLink;
+			Zennetia.SyraLor.Routing.Intersection.Link inboundSource = context.InboundLink.SourceLink;
+			Zennetia.SyraLor.Routing.Intersection.Link outboundSource = context.OutboundLink.SourceLink;
 			var linkCount = context.LinkCount;
 			bool changesName = context.ChangesName;
 			bool hasSameNameLink = context.HasSameNameLink;
@@ -363,7 +363,7 @@ namespace NativeInterop
 			bool multiDigitToSingleDigit = context.MultiDigitToSingleDigit;
 			double maxRightTurn = context.MaxRightTurn;
 			// True only when neither link is off-street. Most positive outcomes below require it.
-			bool bothOnStreet = !sourceLink2.IsOffStreet && !sourceLink.IsOffStreet;
+			bool bothOnStreet = !outboundSource.IsOffStreet && !inboundSource.IsOffStreet;
             double maxSideTurn;
             double maxOppositeTurn;
             if (direction == Zennetia.SyraLor.Navigation.TurnDirection.Left)
@@ -386,7 +386,7 @@ namespace NativeInterop
             }
             // At four or more links, handles turns that fall more than 1 degree short of the
             // side's sharpest turn, and changes between multi-digit and other link types.
-            if ((linkCount >= 4) && ((((maxSideTurn - turnAngle) > 1.0) && bothOnStreet) || ((!sourceLink.Flags.MULTIDIGIT && sourceLink2.Flags.MULTIDIGIT) || (sourceLink.Flags.MULTIDIGIT && !sourceLink2.Flags.MULTIDIGIT) || (sourceLink.Flags.MULTIDIGIT && sourceLink2.Flags.INTERINTER))))
+            if ((linkCount >= 4) && ((((maxSideTurn - turnAngle) > 1.0) && bothOnStreet) || ((!inboundSource.Flags.MULTIDIGIT && outboundSource.Flags.MULTIDIGIT) || (inboundSource.Flags.MULTIDIGIT && !outboundSource.Flags.MULTIDIGIT) || (inboundSource.Flags.MULTIDIGIT && outboundSource.Flags.INTERINTER))))
             {
                 if ((otherSameNameExists || hasSameNameLink))
                 {
@@ -420,7 +420,7 @@ namespace NativeInterop
                 }
                 // A shallow turn under 35 degrees is cleared when the other side has a turn wider
                 // than 30 degrees and there is no same-name link.
-                if (turnAngle < 35.0 && maxOppositeTurn < -(double)WideTurnAngle && !hasSameNameLink)
+                if (turnAngle < 35.0 && maxOppositeTurn < -WideTurnAngle && !hasSameNameLink)
                 {
                     sides.SetSide(direction, false);
                     return;
@@ -476,7 +476,7 @@ namespace NativeInterop
 			// above 30 degrees, otherwise the incoming flags stay.
 			if (context.APOffStreet)
 			{
-				if (((turnAngle > 30.0)))
+				if (((turnAngle > SharpTurnAngle)))
 				{
 					sides.SetSide(turnDirection, true);
 				}
@@ -502,15 +502,15 @@ namespace NativeInterop
         /// </summary>
         private static bool IsOffStreetTransition(Zennetia.SyraLor.Routing.DirectionLink fromLink, Zennetia.SyraLor.Routing.DirectionLink toLink)
         {
-            bool offStreet2 = fromLink.OffStreet;
-            bool offStreet3 = toLink.OffStreet;
-            if (offStreet2 ^ offStreet3)
+            bool fromOffStreet = fromLink.OffStreet;
+            bool toOffStreet = toLink.OffStreet;
+            if (fromOffStreet ^ toOffStreet)
             {
-                if (offStreet2 && !(fromLink.ToAppearance is Zennetia.SyraLor.Routing.StopIntersectionAppearance))
+                if (fromOffStreet && !(fromLink.ToAppearance is Zennetia.SyraLor.Routing.StopIntersectionAppearance))
                 {
                     return true;
                 }
-                if (offStreet3 && !(toLink.m_From is Zennetia.SyraLor.Routing.StopIntersectionAppearance))
+                if (toOffStreet && !(toLink.m_From is Zennetia.SyraLor.Routing.StopIntersectionAppearance))
                 {
                     return true;
                 }
@@ -529,26 +529,25 @@ namespace NativeInterop
             {
                 return false;
             }
-            Zennetia.SyraLor.Routing.IntersectionAppearance appearance2 = appearance;
-            Zennetia.SyraLor.Routing.IntersectionAppearance route = appearance2.Route;
-			NativeInterop.ProxyIntersection proxyIntersection = appearance2.Inter as NativeInterop.ProxyIntersection;
+            Zennetia.SyraLor.Routing.IntersectionAppearance route = appearance.Route;
+			NativeInterop.ProxyIntersection proxyIntersection = appearance.Inter as NativeInterop.ProxyIntersection;
             Zennetia.SyraLor.Routing.Intersection terminalIntersection = proxyIntersection.GetTerminalIntersection();
             if (route is Zennetia.SyraLor.Routing.StopIntersectionAppearance || terminalIntersection is Zennetia.SyraLor.Routing.StopIntersection)
             {
-                Zennetia.SyraLor.Routing.Intersection.Link link = route.UnderlyingIntersectionLinkTo(appearance2);
-                Zennetia.SyraLor.Routing.Intersection.Link link2 = proxyIntersection.LinkTo(terminalIntersection);
+                Zennetia.SyraLor.Routing.Intersection.Link routeLink = route.UnderlyingIntersectionLinkTo(appearance);
+                Zennetia.SyraLor.Routing.Intersection.Link terminalLink = proxyIntersection.LinkTo(terminalIntersection);
                 // Stop on the route side: that link must be off-street and the terminal link
                 // on-street. The reverse case is checked below.
-                if (route is Zennetia.SyraLor.Routing.StopIntersectionAppearance && link.IsOffStreet && !link2.IsOffStreet)
+                if (route is Zennetia.SyraLor.Routing.StopIntersectionAppearance && routeLink.IsOffStreet && !terminalLink.IsOffStreet)
                 {
-                    Zennetia.SyraLor.Routing.StopIntersection stopIntersection = route.Inter as Zennetia.SyraLor.Routing.StopIntersection;
+                    Zennetia.SyraLor.Routing.StopIntersection routeStop = route.Inter as Zennetia.SyraLor.Routing.StopIntersection;
                     // Counts only if the stop has a directions address or shares the primary name.
-                    return stopIntersection.DirectionsGenerationAddress != null || stopIntersection.HasSamePrimaryName(proxyIntersection);
+                    return routeStop.DirectionsGenerationAddress != null || routeStop.HasSamePrimaryName(proxyIntersection);
                 }
-                if (terminalIntersection is Zennetia.SyraLor.Routing.StopIntersection && link2.IsOffStreet && !link.IsOffStreet)
+                if (terminalIntersection is Zennetia.SyraLor.Routing.StopIntersection && terminalLink.IsOffStreet && !routeLink.IsOffStreet)
                 {
-                    Zennetia.SyraLor.Routing.StopIntersection stopIntersection2 = terminalIntersection as Zennetia.SyraLor.Routing.StopIntersection;
-                    return stopIntersection2.DirectionsGenerationAddress != null || stopIntersection2.HasSamePrimaryName(proxyIntersection);
+                    Zennetia.SyraLor.Routing.StopIntersection terminalStop = terminalIntersection as Zennetia.SyraLor.Routing.StopIntersection;
+                    return terminalStop.DirectionsGenerationAddress != null || terminalStop.HasSamePrimaryName(proxyIntersection);
                 }
             }
             return false;
@@ -561,13 +560,13 @@ namespace NativeInterop
 		internal static bool IsAmbiguousTurn(Zennetia.SyraLor.Routing.IntersectionDescription description, int linkCount, double turnAngle)
 		{
 			bool ambiguous = false;
-			Zennetia.SyraLor.Routing.Intersection.Link sourceLink = description.outbound.SourceLink;
-			Zennetia.SyraLor.Routing.Intersection.Link sourceLink2 = description.inbound.SourceLink;
-			bool bothOnStreet = !sourceLink.IsOffStreet && !sourceLink2.IsOffStreet;
+			Zennetia.SyraLor.Routing.Intersection.Link outboundSource = description.outbound.SourceLink;
+			Zennetia.SyraLor.Routing.Intersection.Link inboundSource = description.inbound.SourceLink;
+			bool bothOnStreet = !outboundSource.IsOffStreet && !inboundSource.IsOffStreet;
             if (NativeInterop.ProxyIntersection.IsOverlayAdjacent(description.IntersectionAppearance, description.outbound, description.inbound))
             {
 				// Overlay case: a U-turn sharper than 170 degrees on the same on-street link.
-				ambiguous |= (sourceLink.LinkId == sourceLink2.LinkId && !sourceLink.IsOffStreet && !sourceLink2.IsOffStreet && System.Math.Abs(description.TurnAngle) > 170.0);
+				ambiguous |= (outboundSource.LinkId == inboundSource.LinkId && !outboundSource.IsOffStreet && !inboundSource.IsOffStreet && System.Math.Abs(description.TurnAngle) > 170.0);
 			}
 			else
 			{
@@ -575,7 +574,7 @@ namespace NativeInterop
 				// implies, and both links are on-street.
 				ambiguous |= ((description.OtherLinks.Count + 1 == linkCount) & bothOnStreet);
 			}
-			if ((sourceLink.Flags.MULTIDIGIT && sourceLink2.Flags.MULTIDIGIT && !description.ChangesName) & bothOnStreet)
+			if ((outboundSource.Flags.MULTIDIGIT && inboundSource.Flags.MULTIDIGIT && !description.ChangesName) & bothOnStreet)
 			{
 				if ((linkCount == 3 && description.OtherLinks.Count == 1 && !description.OtherLinks[0].Flags.MULTIDIGIT && description.LinkCanBeTraversedFromHere(description.OtherLinks[0])))
 				{
