@@ -33,8 +33,7 @@ namespace NativeInterop
         internal const string NumberOfWheelsKey = "NumberOfWheels";
         internal const string NumberOfTrailersKey = "NumberOfTrailers";
         /// <summary>
-        /// Never referenced in this class; the readers below pass the literal "0" as their
-        /// fallback.
+        /// The value the readers below fall back to when a key is absent.
         /// </summary>
         internal const string DefaultValue = "0";
 
@@ -97,24 +96,24 @@ namespace NativeInterop
             spec = new VehicleSpec();
             string typeName = json.get<string>(TypeKey);
             spec.VehicleType = (VehicleType)Enum.Parse(typeof(VehicleType), typeName, true);
-            spec.Height_cm = int.Parse(json.opt<string>(HeightKey, "0"));
-            spec.Width_cm = int.Parse(json.opt<string>(WidthKey, "0"));
-            spec.Length_cm = int.Parse(json.opt<string>(LengthKey, "0"));
-            spec.MaxTrailerLength_cm = int.Parse(json.opt<string>(MaxTrailerLengthKey, "0"));
-            spec.TractorLength_cm = int.Parse(json.opt<string>(TractorLengthKey, "0"));
-            spec.KingpinToLastAxle_cm = int.Parse(json.opt<string>(KingpinToLastAxleKey, "0"));
-            spec.KingpinToMiddleOfLastTandem_cm = int.Parse(json.opt<string>(KingpinToMiddleOfLastTandemKey, "0"));
-            spec.KingpinToEnd_cm = int.Parse(json.opt<string>(KingpinToEndKey, "0"));
-            spec.GrossWeight_kg = int.Parse(json.opt<string>(GrossWeightKey, "0"));
-            spec.MaxAxleWeight_kg = int.Parse(json.opt<string>(MaxAxleWeightKey, "0"));
-            spec.UnladenWeight_kg = int.Parse(json.opt<string>(UnladenWeightKey, "0"));
-            spec.MaxTandemAxleWeight_kg = int.Parse(json.opt<string>(MaxTandemAxleWeightKey, "0"));
-            spec.MaxTridemAxleWeight_kg = int.Parse(json.opt<string>(MaxTridemAxleWeightKey, "0"));
-            spec.WeightPerInchWidthOfTire_kg = int.Parse(json.opt<string>(WeightPerInchWidthOfTireKey, "0"));
-            spec.NumberOfAxles = int.Parse(json.opt<string>(NumberOfAxlesKey, "0"));
-            spec.NumberOfAxlesOnTrailers = int.Parse(json.opt<string>(NumberOfAxlesOnTrailersKey, "0"));
-            spec.NumberOfWheels = int.Parse(json.opt<string>(NumberOfWheelsKey, "0"));
-            spec.NumberOfTrailers = int.Parse(json.opt<string>(NumberOfTrailersKey, "0"));
+            spec.Height_cm = int.Parse(json.opt<string>(HeightKey, DefaultValue));
+            spec.Width_cm = int.Parse(json.opt<string>(WidthKey, DefaultValue));
+            spec.Length_cm = int.Parse(json.opt<string>(LengthKey, DefaultValue));
+            spec.MaxTrailerLength_cm = int.Parse(json.opt<string>(MaxTrailerLengthKey, DefaultValue));
+            spec.TractorLength_cm = int.Parse(json.opt<string>(TractorLengthKey, DefaultValue));
+            spec.KingpinToLastAxle_cm = int.Parse(json.opt<string>(KingpinToLastAxleKey, DefaultValue));
+            spec.KingpinToMiddleOfLastTandem_cm = int.Parse(json.opt<string>(KingpinToMiddleOfLastTandemKey, DefaultValue));
+            spec.KingpinToEnd_cm = int.Parse(json.opt<string>(KingpinToEndKey, DefaultValue));
+            spec.GrossWeight_kg = int.Parse(json.opt<string>(GrossWeightKey, DefaultValue));
+            spec.MaxAxleWeight_kg = int.Parse(json.opt<string>(MaxAxleWeightKey, DefaultValue));
+            spec.UnladenWeight_kg = int.Parse(json.opt<string>(UnladenWeightKey, DefaultValue));
+            spec.MaxTandemAxleWeight_kg = int.Parse(json.opt<string>(MaxTandemAxleWeightKey, DefaultValue));
+            spec.MaxTridemAxleWeight_kg = int.Parse(json.opt<string>(MaxTridemAxleWeightKey, DefaultValue));
+            spec.WeightPerInchWidthOfTire_kg = int.Parse(json.opt<string>(WeightPerInchWidthOfTireKey, DefaultValue));
+            spec.NumberOfAxles = int.Parse(json.opt<string>(NumberOfAxlesKey, DefaultValue));
+            spec.NumberOfAxlesOnTrailers = int.Parse(json.opt<string>(NumberOfAxlesOnTrailersKey, DefaultValue));
+            spec.NumberOfWheels = int.Parse(json.opt<string>(NumberOfWheelsKey, DefaultValue));
+            spec.NumberOfTrailers = int.Parse(json.opt<string>(NumberOfTrailersKey, DefaultValue));
             int loadSlot = 0;
             foreach (string key in json.Keys)
             {
@@ -154,7 +153,7 @@ namespace NativeInterop
             }
             // Load slots are filled from 0 in the order the keys are enumerated, not by
             // load type.
-            uint amount = uint.Parse(node.opt<string>(key, "0"));
+            uint amount = uint.Parse(node.opt<string>(key, DefaultValue));
             spec.SetLoadInfo(loadSlot, type, amount);
             loadSlot++;
         }
