@@ -103,10 +103,10 @@ namespace NativeInterop
                 spec.GetLoadInfo(i, out type, out amount);
                 if (type != LoadType.None)
                 {
-                    XmlElement element2 = doc.CreateElement(LoadElementName);
-                    element2.SetAttribute(LoadTypeAttributeName, type.ToString());
-                    element2.SetAttribute(AmountAttributeName, amount.ToString());
-                    element.AppendChild(element2);
+                    XmlElement loadElement = doc.CreateElement(LoadElementName);
+                    loadElement.SetAttribute(LoadTypeAttributeName, type.ToString());
+                    loadElement.SetAttribute(AmountAttributeName, amount.ToString());
+                    element.AppendChild(loadElement);
                 }
             }
             return element;

@@ -204,27 +204,27 @@ using Polygon = Zennetia.SyraLor.Geometry.Polygon;
 		Expect(1);
 		// Coordinates come as longitude then latitude; LatLon takes them swapped, so "10 20"
 		// becomes latitude 20, longitude 10.
-		double  n1 = double.Parse(PreviousToken.Text,NumberFormatInfo.InvariantInfo); 
+		double  lon = double.Parse(PreviousToken.Text,NumberFormatInfo.InvariantInfo); 
 		Expect(1);
-		double  n2 = double.Parse(PreviousToken.Text,NumberFormatInfo.InvariantInfo); 
+		double  lat = double.Parse(PreviousToken.Text,NumberFormatInfo.InvariantInfo); 
 		Expect(1);
 		// The third value must be an unsigned integer in the current culture; "1.5" or "-3" throws
 		// FormatException or OverflowException.
-		uint n3=uint.Parse(PreviousToken.Text);
-		 Points.Add(new LatLon(n2,n1,n3));  
+		uint zLevel=uint.Parse(PreviousToken.Text);
+		 Points.Add(new LatLon(lat,lon,zLevel));  
 	}
 
 	void UIntDouble() {
 		Expect(1);
-		double  n1 = double.Parse(PreviousToken.Text,NumberFormatInfo.InvariantInfo); 
+		double  lon = double.Parse(PreviousToken.Text,NumberFormatInfo.InvariantInfo); 
 		Expect(1);
-		double  n2 = double.Parse(PreviousToken.Text,NumberFormatInfo.InvariantInfo); 
+		double  lat = double.Parse(PreviousToken.Text,NumberFormatInfo.InvariantInfo); 
 		if (CurrentToken.Kind == 1) {
 			Get();
-			uint n3=uint.Parse(PreviousToken.Text);
-			 Points.Add(new LatLon(n2,n1,n3));  
+			uint zLevel=uint.Parse(PreviousToken.Text);
+			 Points.Add(new LatLon(lat,lon,zLevel));  
 		} else if (CurrentToken.Kind == 5 || CurrentToken.Kind == 11) {
-			  Points.Add(new LatLon(n2,n1));  
+			  Points.Add(new LatLon(lat,lon));  
 		} else SynErr(14);
 	}
 
