@@ -113,7 +113,7 @@ namespace NativeInterop
 
         public string GetDescription()
         {
-            return "ENG";
+            return CultureString.DefaultCulture;
         }
 
         class ElementNames

@@ -149,7 +149,7 @@ namespace NativeInterop
             {
                 return culture.Value;
             }
-            return "ENG";
+            return CultureString.DefaultCulture;
         }
     }
 }

@@ -17,14 +17,14 @@ namespace NativeInterop
         private readonly XyzTileFetcher fetcher;
 
 		private const string FolderName = "XyzOverlay";
-		private readonly string baseFolder = "XyzOverlay";
+		private readonly string baseFolder = FolderName;
 		private readonly Zennetia.SyraLor.GeoStream.Server.MapType mapType = Zennetia.SyraLor.GeoStream.Server.MapType.MapOverlay;
 
 		public XyzOverlayFetcher(ITile tile, TileParams tileParams, XyzLayer layer, ILogger logger) : base(tile, tileParams, logger, layer, MapStyle.DefaultStyle, WorkerPoolType.WaitIntensive)
 		{
 		    this.tileParams = tileParams;
 		    this.layer = layer;
-		    _basePath = string.Format("{0}/{1}", (object) FolderPrefix, (object) layer.Name);
+		    _basePath = string.Format("{0}/{1}", FolderPrefix, layer.Name);
 		    // A display scale of 2 is passed on as a flag, so any other scale counts as the normal
 		    // one.
 		    this.fetcher = new XyzTileFetcher(layer, tileParams.X, tileParams.Y, tileParams.Zoom, tileParams.DisplayScale == 2, logger);

@@ -55,11 +55,11 @@ namespace NativeInterop
                 if (match == null)
                     match = defaultProgress;
 
-                SpeedEntry current = (object)CurrentProgress as SpeedEntry;
+                SpeedEntry current = CurrentProgress as SpeedEntry;
                 // The current level is kept while the speed stays inside its band, between
                 // threshold minus Margin and threshold, so small speed changes near a boundary do
                 // not switch levels back and forth.
-                if (current != null && (object)match != (object)current && LowerBound(current) < speed && current.Threshold > speed)
+                if (current != null && match != current && LowerBound(current) < speed && current.Threshold > speed)
                     selected = current;
                 else
                     selected = match;
