@@ -2,7 +2,9 @@ using Zalnetec.Library.Controllers;
 using zalnetec.awm.Optimizations.Messages;
 using zalnetec.awm.Optimizations.Solutions;
 using System;
+using System.Linq;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace zalnetec.awm.Optimizations
@@ -36,7 +38,7 @@ namespace zalnetec.awm.Optimizations
         {
             using (NetworkStream stream = connection.GetStream())
             {
-                BinaryFormatter serializer = new BinaryFormatter();
+                BinaryFormatter serializer = new BinaryFormatter() { Binder = new MessageBinder() };
 
                 serializer.Serialize(stream, access);
                 OptimizationServerMessage message = (OptimizationServerMessage)serializer.Deserialize(stream);
@@ -133,5 +135,41 @@ namespace zalnetec.awm.Optimizations
         }
 
         #endregion
+
+        /// <summary>
+        /// Laesst in den Antworten des Servers nur die Typen der Nachrichten zu: die des Programms und seiner
+        /// Bibliotheken, einfache Werte, Auflistungen und Ausnahmen.
+        /// </summary>
+        private sealed class MessageBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, true);
+
+                if (!IsMessageType(type))
+                {
+                    throw new SerializationException("Unerwarteter Typ in der Antwort des Optimierungsservers: " + type.FullName);
+                }
+
+                return type;
+            }
+
+            private static bool IsMessageType(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsMessageType(type.GetElementType());
+                }
+
+                string assembly = type.Assembly.GetName().Name;
+
+                return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
+                    || type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid)
+                    || typeof(Exception).IsAssignableFrom(type)
+                    || ((type.Namespace == "System.Collections" || type.Namespace == "System.Collections.Generic") && type.GetGenericArguments().All(IsMessageType))
+                    || assembly == typeof(OptimizationServerAPI).Assembly.GetName().Name
+                    || assembly.StartsWith("Zalnetec", StringComparison.OrdinalIgnoreCase);
+            }
+        }
     }
 }
