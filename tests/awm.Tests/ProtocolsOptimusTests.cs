@@ -1,10 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading.Tasks;
 using System.Xml;
 using Xunit;
 using zalnetec.awm.Geographic.Locations;
 using zalnetec.awm.Optimizations;
 using zalnetec.awm.Optimizations.Clustering;
+using zalnetec.awm.Optimizations.Messages;
+using zalnetec.awm.Optimizations.Solutions;
 using zalnetec.awm.Planning.Clustering;
 using zalnetec.awm.Planning.Tours;
 using zalnetec.awm.Protocols.Iop;
@@ -69,6 +77,53 @@ namespace awm.Tests
             Assert.Equal("3", protocol.Get(message, ZalnetecOptimusProtocolTag.Scenario));
             Assert.Null(protocol.Get(message, ZalnetecOptimusProtocolTag.Route));
             Assert.Throws<ArgumentNullException>(() => protocol.GetSolverName(protocol.Write(ZalnetecOptimusProtocolTag.Scenario, 3)));
+        }
+
+        [Serializable]
+        public class ForeignMessage : OptimizationServerMessage
+        {
+            public ForeignMessage() : base("fremd") { }
+        }
+
+        // A server on this machine takes the login, answers it, takes the optimization and sends the answer.
+        private static List<object> SendToServer(OptimizationServerMessage answer)
+        {
+            var received = new List<object>();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var server = Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var formatter = new BinaryFormatter();
+                    formatter.Deserialize(client.GetStream());
+                    formatter.Serialize(client.GetStream(), new LoginSuccessfulMessage());
+                    formatter.Deserialize(client.GetStream());
+                    formatter.Serialize(client.GetStream(), answer);
+                }
+            });
+            var api = new OptimizationServerAPI(new OptimizationServerAccess { Hostname = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port, Username = "optimizer", Password = "geheim" });
+            api.OptimizationResultReceived += solution => received.Add(solution);
+            api.MessageAnnounced += (sender, message) => received.Add(message);
+            api.Aborted += (sender, ex) => received.Add(ex);
+            api.Send(new ClusterOptimization { DatabaseAccess = Access() });
+            server.Wait();
+            listener.Stop();
+            return received;
+        }
+
+        [Fact]
+        public void SolutionOfTheOptimizationServerIsHandedOn()
+        {
+            var received = SendToServer(new ResultMessage("fertig", new ClusterOptimizationSolution { RouteIds = { 3, 4 } }));
+
+            Assert.Equal(new[] { 3, 4 }, Assert.IsType<ClusterOptimizationSolution>(Assert.Single(received)).RouteIds);
+        }
+
+        [Fact]
+        public void AnswerOfATypeOutsideTheProgramIsRefusedUnread()
+        {
+            Assert.IsType<SerializationException>(Assert.Single(SendToServer(new ForeignMessage())));
         }
     }
 }
