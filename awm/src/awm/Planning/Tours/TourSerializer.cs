@@ -30,7 +30,7 @@ namespace zalnetec.awm.Planning.Tours
         }
 
         public TourSerializer()
-            : this(null, true)
+            : this(Impl.Instance.Resources, true)
         {
         }
 
