@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
+using zalnetec.awm;
 using zalnetec.awm.Planning;
 using zalnetec.awm.Planning.Clustering;
 using zalnetec.awm.Planning.Clustering.Analysis.RouteSimulation;
@@ -114,6 +115,21 @@ namespace awm.Tests
 
             var ex = Assert.Throws<Zalnetec.Library.ValidationException>(() => new ClusterRouteSimulation(cluster) { Route = route }.Execute(null));
             Assert.Contains("Entladestelle", ex.Message);
+        }
+
+        /// <summary>TourManagementXUI's export (a TourSerializer made without arguments), read back by the same kind of serializer.</summary>
+        [Fact]
+        public void AnExportedTourListReadsBackWithItsStart()
+        {
+            PlanningResources.Get();
+            var yard = new VehicleLocation { Name = "Hof-Export", Position = new LatLon(48.0, 11.0) };
+            Impl.Instance.Resources.Add(yard);
+            var file = System.IO.Path.GetTempFileName() + ".csv";
+            new TourSerializer().Write(file, new[] { new Tour { Name = "Mo-1", Begin = yard } });
+
+            var tour = Assert.Single(new TourSerializer().Read(file));
+
+            Assert.Same(yard, tour.Begin);
         }
     }
 }
