@@ -47,7 +47,7 @@ namespace GeocodingService
             var request = context.Request;
             var path = request.Url.AbsolutePath.TrimEnd('/');
             var route = path.StartsWith(_basePath, StringComparison.OrdinalIgnoreCase) ? path.Substring(_basePath.Length) : path;
-            // The client sends the address parts unencoded: the query is read as UTF-8 (System.Web's parser
+            // The client sends the address parts URL-encoded: the query is read as UTF-8 (System.Web's parser
             // would switch Mono's configuration to the web one).
             var query = new NameValueCollection();
             foreach (var pair in request.Url.Query.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))

@@ -152,7 +152,7 @@ namespace zalnetec.awm.Gis
 
             try
             {
-                // The address parts are inserted into the query as they are, without URL encoding.
+                // The address parts are URL-encoded, so characters such as & or # stay part of their value.
                 HttpWebRequest httpWebRequest = (HttpWebRequest)HttpWebRequest.Create(string.Format(
                         "{0}" +
                         "/Geocoding/address" +
@@ -166,10 +166,10 @@ namespace zalnetec.awm.Gis
 
                         PrisatraLibraryConfiguration.Instance.Maps.GeocodingWebServiceApi.TrimEnd('/'),
                         (int)address.Country,
-                        address.Zipcode,
-                        address.City,
-                        address.Street,
-                        address.Housenumber,
+                        Uri.EscapeDataString(address.Zipcode ?? string.Empty),
+                        Uri.EscapeDataString(address.City ?? string.Empty),
+                        Uri.EscapeDataString(address.Street ?? string.Empty),
+                        Uri.EscapeDataString(address.Housenumber ?? string.Empty),
                         PrisatraLibraryConfiguration.Instance.Maps.DefaultGeocodingService,
                         PrisatraLibraryConfiguration.Instance.Maps.UseGeocodingCaching));
 
@@ -213,7 +213,7 @@ namespace zalnetec.awm.Gis
                 HttpWebRequest httpWebRequest = (HttpWebRequest)HttpWebRequest.Create(string.Format(
                         "{0}/Geocoding/search-term?searchTerm={1}",
                         PrisatraLibraryConfiguration.Instance.Maps.GeocodingWebServiceApi.TrimEnd('/'),
-                        searchTerm));
+                        Uri.EscapeDataString(searchTerm ?? string.Empty)));
 
                 httpWebRequest.Method = "GET";
                 httpWebRequest.UserAgent = _userAgent;
