@@ -69,6 +69,18 @@ namespace awm.Tests
             Assert.Equal(LatLon.Empty, geocoding.GeoCode("Stephansplatz 1, 1010 Graz"));
         }
 
+        /// <summary>A house number or search term with an ampersand reaches the service whole.</summary>
+        [Fact]
+        public void AnAmpersandInAnAddressIsSentAsPartOfIt()
+        {
+            var geocoding = new ZalnetecGeoCodingService(100);
+            var address = new AddressInformation { Country = Country.Austria, Zipcode = "1010", City = "Wien", Street = "Graben", Housenumber = "3&5" };
+            Assert.True(geocoding.SaveGeocodedAddress(address, new LatLon(48.209, 16.369)));
+
+            Assert.Equal((48.209, 16.369), Round(geocoding.GeoCode(address)));
+            Assert.Equal((48.209, 16.369), Round(geocoding.GeoCode("Graben 3&5, Wien")));
+        }
+
         /// <summary>
         /// Addresses saved one after another, as CollectionPointGeocodingXUI's feedback tab saves them, are each
         /// found by later queries (an undisposed response held one of the host's two connections a save).
