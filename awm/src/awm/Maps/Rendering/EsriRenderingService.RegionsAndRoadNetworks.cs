@@ -94,7 +94,7 @@ namespace zalnetec.awm.Maps.Rendering
             polyGraphic.Symbol = fillSymbol;
 
             text.Geometry = ArcGisHelper.GetLabelPoint(polygon);
-            text.Symbol = new TextSymbol(!region.IgnoreUserConfiguration || RenderGeographicRegionConfiguration.RenderNames ? region.Name : "", System.Drawing.Color.FromArgb(255, region.Color), 20, HorizontalAlignment.Left, VerticalAlignment.Middle)
+            text.Symbol = new TextSymbol(region.IgnoreUserConfiguration || RenderGeographicRegionConfiguration.RenderNames ? region.Name : "", System.Drawing.Color.FromArgb(255, region.Color), 20, HorizontalAlignment.Left, VerticalAlignment.Middle)
             { FontWeight = FontWeight.Normal };
 
             sw.Stop();
