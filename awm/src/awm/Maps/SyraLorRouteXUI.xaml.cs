@@ -131,13 +131,13 @@ namespace zalnetec.awm.Maps
                     route.Strategy = SyralorRouteHelper.GetStrategy((RouteCalculationTargetFunction)cmbStrategy.SelectedItem);
                 }
 
+                route.Strategy.RoadCrossingBehavior = (RoadCrossingBehavior)cmbRoadCrossingBehavior.SelectedItem;
+
                 // Calculation runs only while the route is not marked as calculated.
                 if (!route.Calculated)
                 {
                     route.Calculate(UnitSystem.Metric);
                 }
-
-                route.Strategy.RoadCrossingBehavior = (RoadCrossingBehavior)cmbRoadCrossingBehavior.SelectedItem;
 
 
                 //Update directions
