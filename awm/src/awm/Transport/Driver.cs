@@ -14,9 +14,9 @@ using Zennetia.SyraLor;
 namespace zalnetec.awm.Transport {
   public static class Driver {
         public static TimeSpan Drive(IList<PointBase> points, double averageSpeed) {
-            // Ticks are computed as km / speed * 3,600,000 * 100, i.e. hours times 360,000,000,
-            // where one real hour has 36,000,000,000 ticks.
-            return new TimeSpan((long)((points.Distance(DistanceUnit.METERS) / 1000d) / averageSpeed * 60 * 60 * 1000 * 100));
+            // Ticks are computed as km / speed (km/h) * 3,600,000 ms * 10,000 ticks per ms, i.e.
+            // hours times 36,000,000,000.
+            return new TimeSpan((long)((points.Distance(DistanceUnit.METERS) / 1000d) / averageSpeed * 60 * 60 * 1000 * 10000));
         }
 
         [Obsolete("Driver methods using FactorMaxSpeed... are outdated")]
