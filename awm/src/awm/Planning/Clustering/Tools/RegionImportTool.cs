@@ -19,8 +19,7 @@ namespace zalnetec.awm.Planning.Clustering.Tools
         }
 
         /// <summary>
-        /// For each region only the first addable point found inside it is added, because the break
-        /// ends the inner loop.
+        /// For each region every addable point found inside it is added.
         /// </summary>
         public void Execute()
         {
@@ -37,7 +36,6 @@ namespace zalnetec.awm.Planning.Clustering.Tools
                         if (region.Contains(p.Position))
                         {
                             this.cluster.Add(p, null);
-                            break;
                         }
                     }
                 }
