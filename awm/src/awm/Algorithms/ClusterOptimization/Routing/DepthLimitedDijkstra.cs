@@ -121,6 +121,9 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Routing
             HashSet<ClusterOptimizationNode> visitedNodes = new HashSet<ClusterOptimizationNode>();
             Dictionary<ClusterOptimizationNode, double> queueDistances = new Dictionary<ClusterOptimizationNode, double>();
             Dictionary<ClusterOptimizationNode, ClusterOptimizationNode> pathPredecessors = new Dictionary<ClusterOptimizationNode, ClusterOptimizationNode>();
+            // The shortest prefix-plus-cached path found so far and its distance.
+            List<TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> joinedPath = null;
+            double joinedDistance = M;
 
             // The start node is the only node with a known distance at first; any node missing
             // from queueDistances counts as M.
@@ -136,9 +139,9 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Routing
                     distance = queueDistances[node];
                 }
 
-                // Stops at the target, or when the best remaining node is still at M, meaning
-                // everything left is unreachable.
-                if (node == to || distance == M)
+                // Stops at the target, when the best remaining node is still at M, meaning
+                // everything left is unreachable, or when it is no closer than the joined path.
+                if (node == to || distance == M || distance >= joinedDistance)
                 {
                     break;
                 }
@@ -150,18 +153,23 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Routing
                 List<TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> cachedPath;
                 double cachedPathDistance;
                 // If a cached path leads on from this settled node, the known prefix and the
-                // cached suffix are joined instead of searching further. This relies on the prefix
-                // being final once the node leaves the queue.
+                // cached suffix are joined instead of searching further from this node. This
+                // relies on the prefix being final once the node leaves the queue; a path that
+                // avoids the node may still be shorter, so the joined path is only kept.
                 if (TryGetCachedPath(node, to, out cachedPath, out cachedPathDistance))
                 {
                     distance = 0;
                     var subPath = BuildPath(node, pathPredecessors, out distance);
 
                     subPath.AddRange(cachedPath);
-                    path = subPath;
 
                     distance += cachedPathDistance;
-                    return true;
+                    if (distance < joinedDistance)
+                    {
+                        joinedPath = subPath;
+                        joinedDistance = distance;
+                    }
+                    continue;
                 }
 
                 IEnumerable<TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> neighbours;
@@ -193,6 +201,14 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Routing
                     }
                 }
             } // while loop
+
+            // The joined path is taken unless the target was reached more cheaply.
+            if (joinedPath != null && (!queueDistances.ContainsKey(to) || queueDistances[to] >= joinedDistance))
+            {
+                path = joinedPath;
+                distance = joinedDistance;
+                return true;
+            }
 
             path = BuildPath(to, pathPredecessors, out distance);
 
