@@ -5,15 +5,20 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Threading;
+using QuikGraph;
 using Xunit;
 using zalnetec.awm.Algorithms.ClusterOptimization;
+using zalnetec.awm.Algorithms.ClusterOptimization.Routing;
+using zalnetec.awm.Algorithms.ClusterOptimization.Structures;
 using zalnetec.awm.Configuration;
+using zalnetec.awm.Geographic.Regions;
 using zalnetec.awm.Optimizations.Clustering;
 using zalnetec.awm.Planning;
 using zalnetec.awm.Planning.Clustering;
 using zalnetec.awm.Planning.Clustering.Assignment;
 using zalnetec.awm.Planning.Clustering.Export.ClusterDetailsExport;
 using zalnetec.awm.Planning.Clustering.Generation.Clusters;
+using zalnetec.awm.Planning.Clustering.Tools;
 using zalnetec.awm.Planning.Scenarios;
 using zalnetec.awm.Planning.Tours;
 using zalnetec.awm.Transport;
@@ -233,6 +238,40 @@ namespace awm.Tests
             var rows = new DataTableExcelSerializer().Read(file, 0, true).Rows.Cast<DataRow>().Select(row => string.Join("|", row.ItemArray)).ToList();
             File.Delete(file);
             Assert.Equal(new[] { "cp1|52", "cp2|52" }, rows);
+        }
+
+        /// <summary>Importing a region into a cluster adds every point inside it that the cluster can take.</summary>
+        [Fact]
+        public void RegionImportAddsEveryAddablePointInTheRegion()
+        {
+            var set = PlanningRouteSimulationTests.Cluster(out _).Set;
+            var cluster = new Cluster { Set = set, Tour = new Tour { Name = "Sim-2", FirstFraction = set.Scenario.CollectionPoints.First().Vats[0].Fraction }, CollectionsPerYear = "52", Vehicle = new Vehicle() };
+            var region = new GeographicRegion();
+            region.Add(new[] { new LatLon(47.9, 10.9), new LatLon(48.1, 10.9), new LatLon(48.1, 11.1), new LatLon(47.9, 11.1) });
+
+            new RegionImportTool(set.Scenario, cluster, new[] { region }).Execute();
+
+            Assert.Equal("cp1,cp2", string.Join(",", cluster.CollectionPoints.Select(point => point.Name).OrderBy(name => name)));
+        }
+
+        /// <summary>
+        /// Deadheading path S→T (cost 20) after A→B→T (50 + 50) was found and cached: the search settles A (10 from S) first,
+        /// yet the direct arc is the shortest path.
+        /// </summary>
+        [Fact]
+        public void DeadheadingPathIsTheShortestEvenWhenANodeOnTheWayHasACachedPath()
+        {
+            var graph = new BidirectionalGraph<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>>();
+            var n = Enumerable.Range(0, 4).Select(id => new ClusterOptimizationNode { NodeID = id }).ToArray();
+            foreach (var (from, to, costs) in new[] { (0, 1, 10), (1, 2, 50), (2, 3, 50), (0, 3, 20) })
+                graph.AddVerticesAndEdge(new TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>(n[from], n[to], new ClusterOptimizationArcAttributes(CollectionType.DEADHEADING, 0, costs)));
+            var dijkstra = new DepthLimitedDijkstra(graph, 50, 100, 100);
+            dijkstra.TryGetPath(n[1], n[3], out _, out _);
+
+            dijkstra.TryGetPath(n[0], n[3], out var path, out var distance);
+
+            Assert.Equal(2, distance);
+            Assert.Same(n[3], Assert.Single(path).Target);
         }
     }
 }

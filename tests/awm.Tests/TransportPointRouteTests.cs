@@ -96,5 +96,15 @@ namespace awm.Tests
             Assert.Equal("Tour 3 & 4", (string)kml.Root.Element(ns + "Document").Element(ns + "name"));
             Assert.Equal(new[] { 2, 2 }, noCollection);
         }
+
+        /// <summary>Drive time from a route's points at an average speed in km/h: 1 km at 60 km/h is a minute.</summary>
+        [Fact]
+        public void A_kilometre_at_sixty_kilometres_an_hour_takes_a_minute()
+        {
+            var points = new List<PointBase> { new PointRoutePoint { Position = new LatLon(48, 16) }, new PointRoutePoint { Position = new LatLon(48 + 1000 / 111195.0, 16) } };
+
+            Assert.Equal(60, Driver.Drive(points, 60).TotalSeconds, 0);
+            Assert.Equal(60, DrivingSimulator.Drive(points, 60).TotalSeconds, 0);
+        }
     }
 }
