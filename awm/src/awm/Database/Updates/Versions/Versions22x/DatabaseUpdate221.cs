@@ -24,8 +24,8 @@ namespace zalnetec.awm.Database.Updates.Versions.Versions22x
 
             // The index and the foreign key share one name; both are removed before
             // execution_vehicle_id is dropped, since that column still backs them.
-            MySqlSchema.DropIndex(connection, "bulky_waste_order", "FK_bulky_waste_order_vehicle_executed");
             MySqlSchema.DropForeignKey(connection, "bulky_waste_order", "FK_bulky_waste_order_vehicle_executed");
+            MySqlSchema.DropIndex(connection, "bulky_waste_order", "FK_bulky_waste_order_vehicle_executed");
 
 
             // Data in these columns is lost; nothing copies it elsewhere first.
