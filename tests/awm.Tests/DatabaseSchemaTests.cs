@@ -8,6 +8,7 @@ using zalnetec.awm;
 using zalnetec.awm.Database;
 using zalnetec.awm.Database.Updates.Versions.Versions09x;
 using DatabaseUpdate167 = zalnetec.awm.Database.Updates.Versions.Versions16x.DatabaseUpdate167;
+using DatabaseUpdate221 = zalnetec.awm.Database.Updates.Versions.Versions22x.DatabaseUpdate221;
 using zalnetec.awm.Transport;
 using zalnetec.awm.Transport.RoadNetworks;
 using zalnetec.awm.Transport.Intersections;
@@ -186,6 +187,20 @@ namespace awm.Tests
                 "SELECT street, housenumber, zipcode FROM cp_additional_address ORDER BY id");
 
             Assert.Equal(new[] { "Hauptstraße 3 1010", "Nebengasse 2 1020" }, addresses.Select(a => a[0] + " " + a[1] + " " + a[2]));
+        }
+
+        /// <summary>Update 221 drops the orders' execution vehicle, whose foreign key still stands.</summary>
+        [Fact]
+        public void Update221DropsTheExecutionVehicleWithItsForeignKey()
+        {
+            var columns = RunUpdate(new DatabaseUpdate221(),
+                "CREATE TABLE vehicle (id INT AUTO_INCREMENT PRIMARY KEY) ENGINE = InnoDB;" +
+                "CREATE TABLE bulky_waste_order (id INT AUTO_INCREMENT PRIMARY KEY, execution_date DATETIME, execution_vehicle_id INT, state INT, comment TEXT, sequence INT) ENGINE = InnoDB;" +
+                "ALTER TABLE bulky_waste_order ADD CONSTRAINT FK_bulky_waste_order_vehicle_executed FOREIGN KEY FK_bulky_waste_order_vehicle_executed (execution_vehicle_id) REFERENCES vehicle (id) ON DELETE SET NULL;" +
+                "CREATE TABLE bulky_waste_order_item (id INT AUTO_INCREMENT PRIMARY KEY) ENGINE = InnoDB;",
+                "SELECT column_name FROM information_schema.columns WHERE table_schema = DATABASE() AND table_name = 'bulky_waste_order' ORDER BY ordinal_position");
+
+            Assert.Equal(new[] { "id", "order_number", "invoice_external_id", "external_number" }, columns.Select(c => (string)c[0]));
         }
     }
 }
