@@ -14,9 +14,8 @@ using Zennetia.SyraLor;
 namespace zalnetec.awm.Transport {
   public static class Driver {
         public static TimeSpan Drive(IList<PointBase> points, double averageSpeed) {
-            // Ticks are computed as km / speed (km/h) * 3,600,000 ms * 10,000 ticks per ms, i.e.
-            // hours times 36,000,000,000.
-            return new TimeSpan((long)((points.Distance(DistanceUnit.METERS) / 1000d) / averageSpeed * 60 * 60 * 1000 * 10000));
+            // km / speed (km/h) gives hours, turned into ticks.
+            return new TimeSpan((long)((points.Distance(DistanceUnit.METERS) / 1000d) / averageSpeed * TimeSpan.TicksPerHour));
         }
 
         [Obsolete("Driver methods using FactorMaxSpeed... are outdated")]

@@ -18,8 +18,8 @@ namespace zalnetec.awm.Transport
     {
         public static TimeSpan Drive(IList<PointBase> points, double averageSpeed)
         {
-            // Same tick calculation as Driver.Drive: hours times 36,000,000,000 ticks.
-            return new TimeSpan((long)((points.Distance(DistanceUnit.METERS) / 1000d) / averageSpeed * 60 * 60 * 1000 * 10000));
+            // Same tick calculation as Driver.Drive: hours turned into ticks.
+            return new TimeSpan((long)((points.Distance(DistanceUnit.METERS) / 1000d) / averageSpeed * TimeSpan.TicksPerHour));
         }
 
         [Obsolete("Driver methods using FactorMaxSpeed... are outdated")]
