@@ -2186,11 +2186,11 @@ namespace zalnetec.awm.Transport.PointRoutes
 					++currentIterations;
 					Thread.Sleep(sleepTimeiMs);
 				}
-				while (runningRoutePlayerThread.ThreadState == ThreadState.Running && currentIterations < maxIterations);
+				while (runningRoutePlayerThread.IsAlive && currentIterations < maxIterations);
 
 				try
 				{
-					if (runningRoutePlayerThread.ThreadState == ThreadState.Running)
+					if (runningRoutePlayerThread.IsAlive)
 						runningRoutePlayerThread.Abort();
 				}
 				catch
