@@ -60,6 +60,11 @@ namespace zalnetec.awm.Transport.Trackings
             get;
             set;
         }
+        public bool DeleteExistingCollectionPoints
+        {
+            get;
+            set;
+        }
         public int MaxDistanceToTracking
         {
             get { return maxDistanceToTracking; }
@@ -142,6 +147,12 @@ namespace zalnetec.awm.Transport.Trackings
                 base.OnProgressChanged(100);
                 #endregion
 
+                // Existing stops are cleared first when asked, so the vats' stops do not pile onto them.
+                if (DeleteExistingCollectionPoints)
+                {
+                    TrackingHelper.DeleteExistingCollectionPoints(this.Tracking);
+                }
+
                 int progress = 0;
 
                 foreach (ValuePair<CollectionVat, DateTime> vat in data)
@@ -212,7 +223,6 @@ namespace zalnetec.awm.Transport.Trackings
                             Note note = new Note();
                             note.Position = new LatLon(point.Position);
                             note.Description = "Für diese Sammelstelle konnte kein Referenzpunkt im Tracking gefunden werden";
-                            // The note list is collected but not stored in Result.
                             problems.Add(note);
                         }
 
@@ -227,6 +237,7 @@ namespace zalnetec.awm.Transport.Trackings
                     }
                 }
 
+                this.Result = new TrackingCollectionPointEquipmentResult { Problems = problems };
                 base.OnFinished("Sammelstellen wurden erfolgreich zugewiesen");
             }
             catch (Exception err)
