@@ -121,6 +121,7 @@ namespace zalnetec.awm.Transport.Trackings
 
 				controller.CollectionPoints = resources.GetAll<CollectionPoint>();
 				controller.IgnoreFirstLine = cbIgnoreFirstLine.IsChecked.GetValueOrDefault();
+				controller.DeleteExistingCollectionPoints = cbDeleteExistingCollectionPoints.IsChecked.GetValueOrDefault();
 
 				// All input errors are collected first and reported together. The controller only
 				// runs when none were added.
