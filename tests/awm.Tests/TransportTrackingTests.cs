@@ -19,6 +19,8 @@ using zalnetec.awm.Transport.Trackings.Serialization;
 using zalnetec.awm.Vehicles;
 using zalnetec.awm.Waste;
 using zalnetec.awm.Waste.CollectionEvents;
+using zalnetec.awm.Waste.CollectionPoints;
+using zalnetec.awm.Waste.CollectionVats;
 using Zalnetec.Library.Database;
 using Zalnetec.Library.Serialization;
 using Zennetia.SyraLor;
@@ -293,6 +295,40 @@ namespace awm.Tests
             Assert.Null(aborted);
             Assert.Equal(PointBaseType.BEIDSEITIG, tracking[8].Type);
             Assert.Equal(PointBaseType.RECHTSSEITIG, tracking[2].Type);
+        }
+
+        /// <summary>
+        /// TrackingCollectionPointVatListXUI: a vat list with the vat of a point by waypoint 8 and a vat of no point;
+        /// the window shows the controller's Result.Problems after it finishes.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void The_vat_list_marks_the_stops_of_its_vats_and_reports_the_vats_it_cannot_place(bool deleteExisting)
+        {
+            var tracking = Line(Enumerable.Range(0, 10).ToArray());
+            tracking[2].Type = PointBaseType.RECHTSSEITIG;
+            var point = new CollectionPoint { Name = "A", Position = new LatLon(48.0008, 16), Side = CollectionSide.Beidseitig };
+            point.Vats.Add(CollectionVatHelper.Create("V1"));
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+            File.WriteAllLines(file, new[] { "V1;120;2024-03-13 12:00:08", "V9;120;2024-03-13 12:00:09" });
+            var equipment = new TrackingCollectionPointVatEquipment(PlanningResources.Get())
+            {
+                Tracking = tracking,
+                File = file,
+                CollectionPoints = new List<CollectionPoint> { point },
+                DeleteExistingCollectionPoints = deleteExisting,
+            };
+            Exception aborted = null;
+            equipment.Aborted += (_, ex) => aborted = ex;
+
+            equipment.Execute();
+            File.Delete(file);
+
+            Assert.Null(aborted);
+            Assert.Equal(PointBaseType.BEIDSEITIG, tracking[8].Type);
+            Assert.Equal(deleteExisting ? PointBaseType.WEGPUNKT : PointBaseType.RECHTSSEITIG, tracking[2].Type);
+            Assert.Equal("Für diesen Behälter konnte die zugehörige Sammelstelle nicht ermittelt werden", Assert.Single(equipment.Result.Problems).Description);
         }
 
         /// <summary>TourReportXUI: TrackingOverviewExporter on the day of a saved tracking 0.036° northwards (4.01 km).</summary>
