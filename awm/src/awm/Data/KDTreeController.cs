@@ -29,10 +29,12 @@ namespace zalnetec.awm.Data
         private Dictionary<Network, KDTree<Node>> networkTrees = new Dictionary<Network, KDTree<Node>>();
         private Dictionary<Network, KDTree<Intersection>> intersectionTrees = new Dictionary<Network, KDTree<Intersection>>();
         /// <summary>
-        /// GetTree's cache is keyed by element type only. The first cached call for a T fixes that
-        /// tree, and later cached calls get it back whatever objects they pass.
+        /// GetTree's cache holds one tree per element type, together with the objects it was built
+        /// from (treeObjects). A cached call gets it back only when it passes those same objects;
+        /// other objects replace it with a new tree.
         /// </summary>
         private Dictionary<Type, object> trees = new Dictionary<Type, object>();
+        private Dictionary<Type, object> treeObjects = new Dictionary<Type, object>();
         private static KDTreeController instance = new KDTreeController();
 
         private KDTreeController()
@@ -106,8 +108,7 @@ namespace zalnetec.awm.Data
         public T GetNearestNeighbour<T>(Zennetia.SyraLor.LatLon searchLocation, double searchRadius, IEnumerable<T> candidates)
             where T : PointObject
         {
-            // This tree is cached by type, so the candidates only take effect on the first cached
-            // call for T.
+            // This tree is cached by type and reused while the same candidates are passed.
             KDTree<T> tree = this.GetTree(candidates, true);
             return GisExtensions.GetNearestPoint(searchLocation, tree.FindInRange(searchLocation, searchRadius, true), searchRadius);
         }
@@ -147,7 +148,7 @@ namespace zalnetec.awm.Data
         /// <summary>
         /// Erstellt aus allen gegebenen Objekten einen KDTree.
         /// </summary>
-        /// <param name="cache">Wenn true wird dieser Tree gespeichert und beim nächsten Aufruf wiederverwendet.</param>
+        /// <param name="cache">Wenn true wird dieser Tree gespeichert und beim nächsten Aufruf mit denselben Objekten wiederverwendet.</param>
         public KDTree<T> GetTree<T>(IEnumerable<T> objects, bool cache = false)
             where T : PointObject
         {
@@ -155,12 +156,13 @@ namespace zalnetec.awm.Data
             if (cache)
             {
                 // Im Falle einer Cachenutzung wird ggf. ein neuer Baum erstellt und hinzugefügt
-                if (!trees.ContainsKey(typeof(T)))
+                if (!trees.ContainsKey(typeof(T)) || treeObjects[typeof(T)] != objects)
                 {
-                    // Built only on the first cached call for T. Later calls reuse it even if they
-                    // pass other objects.
+                    // Built on the first cached call for T and again whenever other objects are
+                    // passed. Calls with the same objects reuse it.
                     tree = KDTree<T>.Construct(objects);
-                    trees.Add(typeof(T), tree);
+                    trees[typeof(T)] = tree;
+                    treeObjects[typeof(T)] = objects;
                 }
                 else
                 {
