@@ -71,6 +71,7 @@ namespace zalnetec.awm.Geographic.Locations
             get { return region; }
             set
             {
+                SetDirty(region, value);
                 if (region != null)
                     region.PropertyChanged -= region_PropertyChanged;
 
@@ -79,9 +80,6 @@ namespace zalnetec.awm.Geographic.Locations
                 if (region != null)
                     region.PropertyChanged += region_PropertyChanged;
 
-                // SetDirty runs after region has already been assigned, so both arguments refer to
-                // the new value.
-                SetDirty(region, value);
                 OnPropertyChanged("Region");
             }
         }
