@@ -45,12 +45,12 @@ namespace zalnetec.awm.Waste.CollectionPoints
         /// </summary>
         private Comparison<TourSequence> comparison = (t1, t2) =>
         {
+            if (t1.Sequence == t2.Sequence)
+                return t2.LastChange.CompareTo(t1.LastChange);
             if (t1.Sequence == 0)
                 return 1;
             if (t2.Sequence == 0)
                 return -1;
-            if (t1.Sequence == t2.Sequence)
-                return t2.LastChange.CompareTo(t1.LastChange);
             return t1.Sequence.CompareTo(t2.Sequence);
         };
 
