@@ -21,7 +21,8 @@ namespace awm.Tests
 
         [Theory]
         [InlineData("vehicle"), InlineData("fraction"), InlineData("collection point type"),
-         InlineData("dump location"), InlineData("tour location"), InlineData("vehicle location"), InlineData("region"), InlineData("note")]
+         InlineData("dump location"), InlineData("tour location"), InlineData("vehicle location"), InlineData("region"), InlineData("note"),
+         InlineData("dump location region removed")]
         public void MasterDataRoundTrip(string kind)
         {
             var at = new LatLon(48.1, 11.5);
@@ -34,6 +35,7 @@ namespace awm.Tests
                 case "tour location": RoundTrip(new TourLocation { Name = "Pause", Position = at }, x => x.IsPause = true, x => x.IsPause); break;
                 case "vehicle location": RoundTrip(new VehicleLocation { Name = "Hof", Position = at }, x => x.Name = "Betriebshof", x => x.Name); break;
                 case "region": RoundTrip(Region(), x => x.Add(new LatLon(48.3, 11.4)), x => x.Count); break;
+                case "dump location region removed": RoundTrip(new DumpLocation { Name = "Deponie", Position = at, Region = Region() }, x => x.Region = null, x => x.Region == null); break;
                 case "note": RoundTrip(new Note { Description = "Tor zu", Position = at, CreationDate = new DateTime(2024, 5, 1) }, x => x.Description = "Tor offen", x => x.Description); break;
             }
         }

@@ -11,7 +11,9 @@ using zalnetec.awm.Algorithms.ClusterOptimization;
 using zalnetec.awm.Algorithms.ClusterOptimization.Routing;
 using zalnetec.awm.Algorithms.ClusterOptimization.Structures;
 using zalnetec.awm.Configuration;
+using zalnetec.awm.Data;
 using zalnetec.awm.Geographic.Regions;
+using zalnetec.awm.Gis;
 using zalnetec.awm.Optimizations.Clustering;
 using zalnetec.awm.Planning;
 using zalnetec.awm.Planning.Clustering;
@@ -272,6 +274,21 @@ namespace awm.Tests
 
             Assert.Equal(2, distance);
             Assert.Same(n[3], Assert.Single(path).Target);
+        }
+
+        /// <summary>
+        /// A nearest-point look-up searches the candidates it is given, also after a look-up among other candidates of
+        /// the same type.
+        /// </summary>
+        [Fact]
+        public void NearestNeighbourIsFoundAmongTheCandidatesGiven()
+        {
+            var click = new LatLon(48.1, 11.5);
+            var first = new List<PointObject> { new PointObject(new LatLon(48.1, 11.5)) };
+            var second = new List<PointObject> { new PointObject(new LatLon(48.1, 11.5001)) };
+            KDTreeController.Instance.GetNearestNeighbour(click, 100, first);
+
+            Assert.Same(second[0], KDTreeController.Instance.GetNearestNeighbour(click, 100, second));
         }
     }
 }
