@@ -116,13 +116,15 @@ namespace zalnetec.awm.Gis.OpenStreetMaps
                     reg.Add(start);
                     wayRegions.RemoveAt(0);
                     bool reverse = false;
+                    // first is the outline's other end, the node the first way starts at.
+                    string first = joinsStart[start];
                     // reverse records that the last appended way was walked backwards, so its
                     // logical end is the stored start node.
                     while (wayRegions.Count>0)
                     {
                         GeographicRegion cont = null;
                         string key1 = reverse ? joinsStart[start] : joinsEnd[start];
-                        string key2 = reverse ? joinsEnd[start] : joinsStart[start];
+                        string key2 = first;
                         // Only ways not yet consumed qualify; the Contains check is linear, so
                         // joining is quadratic in the number of ways.
                         cont = Joins[key1].Where<GeographicRegion>(x => wayRegions.Contains(x)).FirstOrDefault();
@@ -135,6 +137,11 @@ namespace zalnetec.awm.Gis.OpenStreetMaps
                                 // the remaining ways start a new one.
                                 break;
                             }
+                            // cont meets the outline's other end: the outline is turned round so
+                            // that end comes last and cont is judged against it.
+                            first = key1;
+                            key1 = key2;
+                            reg = new GeographicRegion() { reg.Reverse() };
                         }
                         // If the matching node is not cont's start, cont meets us at its end and
                         // must be walked backwards.
