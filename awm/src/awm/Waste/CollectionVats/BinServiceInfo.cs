@@ -366,8 +366,8 @@ namespace zalnetec.awm.Waste.CollectionVats
 				CollectionsPerYear = this.CollectionsPerYear,
 				DivergentStart = default,
 				ExternalId = null,
-				SeasonEnd = this.SeasonEnd,
-				SeasonStart = this.SeasonStart,
+				SeasonEnd = this.SeasonEnd == null ? null : new Date(this.SeasonEnd.Days),
+				SeasonStart = this.SeasonStart == null ? null : new Date(this.SeasonStart.Days),
 				Sequence = default,
 				ServiceType = this.ServiceType,
 				ValidFrom = DateTime.Today, // To be editable on copy
