@@ -271,5 +271,24 @@ namespace awm.Tests
 
             Assert.Equal(found, ArcGisHelper.GetNearestLine(click, new List<Arc> { arc }, clickRadius).Element == arc);
         }
+
+        /// <summary>
+        /// The region manager's OSM import (OSMRelationImporter.ReadArea) on a relation of the ways 1-2, 2-3 and 3-4 along
+        /// the nodes going north, listed from the middle: one outline that runs from one end to the other.
+        /// </summary>
+        [Theory]
+        [InlineData("20,10")]
+        [InlineData("20,30,10")]
+        public void A_relation_listed_from_the_middle_becomes_one_unbroken_outline(string members)
+        {
+            var file = OsmFile(@"<node id=""4"" lat=""48.003"" lon=""16.002""/>
+ <way id=""10""><nd ref=""1""/><nd ref=""2""/></way><way id=""20""><nd ref=""2""/><nd ref=""3""/></way><way id=""30""><nd ref=""3""/><nd ref=""4""/></way>
+ <relation id=""100"">" + string.Concat(members.Split(',').Select(id => @"<member type=""way"" ref=""" + id + @"""/>")) + "</relation>");
+
+            var region = Assert.Single(new zalnetec.awm.Gis.OpenStreetMaps.OSMRelationImporter().ReadArea(file));
+
+            var lats = region.GetCoordinates().Select(position => position.Lat).ToList();
+            Assert.True(lats.SequenceEqual(lats.OrderBy(lat => lat)) || lats.SequenceEqual(lats.OrderByDescending(lat => lat)), string.Join(" ", lats));
+        }
     }
 }

@@ -71,5 +71,22 @@ namespace awm.Tests
             Assert.Null(movement.NewVatDepot);
             Assert.True(bin.IsDeleted);
         }
+
+        /// <summary>
+        /// CollectionVatExchangeXUI gives the bin a new count of collections: CollectionVatHelper ends the info in force,
+        /// with a season of 01.11 - 31.03, and makes the new one with Copy (called here, as the helper's question dialog
+        /// does not load under Mono); the new info's season is then edited in place, as SeasonXUI does.
+        /// </summary>
+        [Fact]
+        public void EditingTheSeasonOfTheNewServiceInfoLeavesTheEndedOneAsItWas()
+        {
+            var ended = new BinServiceInfo { ServiceType = BinServiceType.Collection, CollectionsPerYear = 52, ValidFrom = new DateTime(2020, 1, 1), SeasonStart = new zalnetec.awm.Data.Date(306), SeasonEnd = new zalnetec.awm.Data.Date(91) };
+
+            var season = ended.Copy().SeasonEnd;
+            season.Month = 4;
+            season.Day = 30;
+
+            Assert.Equal("01.11 - 31.03", ended.SeasonText);
+        }
     }
 }
