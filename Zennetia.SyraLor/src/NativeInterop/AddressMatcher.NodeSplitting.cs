@@ -236,9 +236,9 @@ namespace NativeInterop {
                 if ((target.Group 
                             == null)) {
                     target.Group = new AddressMatcher.NodeGroup();
-                    child.ParentNodeInfo = target.Group;
                 }
                 target.Group.AddChild(child);
+                child.ParentNodeInfo = target.Group;
                 return;
             }
             // A node with no parent gets a new group and an empty root node with all bits set. The
