@@ -119,9 +119,8 @@ namespace NativeInterop
             var links = GetAccessibleLinks(street);
             IList<Zennetia.SyraLor.LatLon> nextPoints;
             var connected = GetConnectedLinks(links, origin, connectPoint, out nextPoints);
-            // Links are marked visited even when none connect, so a street rejected from one point
-            // is never tried from another.
-            MarkVisited(links, _visitedLinkIds);
+            // Links are marked visited only when some connect, so a street rejected from one point
+            // can still join when it is reached from its real end.
             if (connected.Count == 0)
             {
                 return;
