@@ -161,5 +161,25 @@ namespace Zennetia.SyraLor.Tests
 
             Assert.Equal(-1, state.LastSpaceIndex);
         }
+
+        [Fact]
+        public void SecondChildUnderAnExtendedNodeLinksBackToItsGroup()
+        {
+            // AppendChild is reached from Insert, whose candidates need the native engine, so it
+            // is called directly.
+            var matcher = new AddressMatcher(new List<string> { "stephansplatz" });
+            var target = matcher.Nodes[0];
+            target.SubstituteType = AddressMatcher.SubstituteKind.Flag7;
+            var appendChild = typeof(AddressMatcher).GetMethod("AppendChild", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            var first = new AddressMatcher.QueryNode("1");
+            var second = new AddressMatcher.QueryNode("2");
+
+            appendChild.Invoke(matcher, new object[] { target, first });
+            appendChild.Invoke(matcher, new object[] { target, second });
+
+            Assert.Equal(new[] { first, second }, target.Group.Children);
+            Assert.Same(target.Group, first.ParentNodeInfo);
+            Assert.Same(target.Group, second.ParentNodeInfo);
+        }
     }
 }
