@@ -715,9 +715,10 @@ namespace Zennetia.SyraLor
             // range throws even when no region is set.
             if (level < 0 || level > NumRegionLevels + ExtraLevels - 1) throw new InvalidLevelNumberException();
             if (globalRegion == null) return;
-            // A global region deeper than the level is left unchanged.
-            if (globalRegion.Level > level) return;
-            levelSet[level] = false;
+            // A global region above the level has nothing set there and is left unchanged.
+            if (globalRegion.Level < level) return;
+            // The level and every deeper level become unset.
+            Array.Clear(levelSet, level, levelSet.Length - level);
             // Falls back to the nearest lower level that is still set and makes its ancestor the
             // global region. If none is set, everything is reset.
             for (int i = level - 1; i >= 0; i--)
