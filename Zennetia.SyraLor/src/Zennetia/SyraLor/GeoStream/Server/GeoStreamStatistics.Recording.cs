@@ -334,6 +334,15 @@ namespace Zennetia.SyraLor.GeoStream.Server
             Collector.UpdateCurrentStatBlock(timer.RecordGeocode);
         }
 
+        internal static void RecordLocationSearchTime(TimeSpan elapsed)
+        {
+            Collector.UpdateCurrentStatBlock(stats =>
+                                             {
+                                                 AddIfRegistered(stats, LocationSearchesPerformed, 1);
+                                                 AddIfRegistered(stats, LocationSearchesPerformedTimeMs, elapsed.TotalMilliseconds);
+                                             });
+        }
+
         internal static void SatelliteTileGeneratedWhilePreseeding()
         {
             Collector.UpdateCurrentStatBlock(DelegateCache.Instance.IncrementSatelliteTilesGeneratedWhilePreseeding);
