@@ -70,8 +70,8 @@ namespace Zennetia.SyraLor.GeoStream.Server
                     GeoStreamSettings.LogGeocodingResult(searchType, ticksTaken, args.ToString(), args.LocationHint,
                         args.Countries, extraInfo);
                     // The same tick count sent to the geocoding log is also recorded as a
-                    // statistics sample.
-                    GeoStreamStatistics.RecordTileEncodeTime(ticksTaken);
+                    // location search sample.
+                    GeoStreamStatistics.RecordLocationSearchTime(ticksTaken);
                 });
             return result;
         }
