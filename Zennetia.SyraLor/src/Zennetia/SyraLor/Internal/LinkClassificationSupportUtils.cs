@@ -23,13 +23,13 @@ namespace Zennetia.SyraLor.Internal
 
         /// <summary>
         /// The input format comes from the file extension. An unknown or missing extension throws
-        /// ArgumentException.
+        /// ArgumentException. The name goes on without the extension, which the import adds again.
         /// </summary>
         [Unobfuscated]
         internal static int Convert(string inputFile, string[] inputDirs, SupportedType[] toTypes, string outputDir, Rectangle? restrictToArea)
         {            
             SupportedType type = GuessTypeByExtension(inputFile);
-            return Convert(inputFile, type, inputDirs, toTypes, outputDir, restrictToArea);
+            return Convert(Path.ChangeExtension(inputFile, null), type, inputDirs, toTypes, outputDir, restrictToArea);
         }
 
         [Unobfuscated]
@@ -113,7 +113,7 @@ namespace Zennetia.SyraLor.Internal
 
         private static void ExportToRtree(string fileName, ICollection<Street> streets)
         {
-            // ".idx" is added to the whole input name, so "roads.raw" produces "roads.raw.idx".
+            // ".idx" is added to the whole name given, so "roads" produces "roads.idx".
             string treeFileName = string.Format("{0}.idx", fileName);
             using (RStarTree tree = new RStarTree(treeFileName, RStarTree.RSTreeOpenMethod.CreateNew))
             {
