@@ -52,8 +52,9 @@ namespace Zennetia.SyraLor.Routing
 				var base_address = stopDescriptorAddress.Intersection.DirectionsGenerationAddress
 				?? GeoCoder.ReverseGeoCode(stopDescriptorAddress.loc);
 
-				Destination = base_address.Names[0];
-				Number      = base_address.StreetNumberFull;
+				// No address, or one without a street name, leaves the destination empty.
+				Destination = base_address != null && base_address.Names.Length > 0 ? base_address.Names[0] : String.Empty;
+				Number      = base_address != null ? base_address.StreetNumberFull : null;
 			}
 
 			Direction = TurnDirection.None;
