@@ -185,5 +185,46 @@ namespace Zennetia.SyraLor.Tests
             Assert.Equal(LoadType.Hazardous, type);
             Assert.Equal(1200u, amount);
         }
+
+        [Fact]
+        public void LinkFileNamedWithItsExtensionIsReadFromThatFile()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "zen-links-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                // One link record: the offset of its street and its link number.
+                File.WriteAllBytes(Path.Combine(dir, "roads.raw"), new byte[] { 16, 0, 0, 0, 1 });
+
+                // Reading the record asks the engine for its street; the engine is absent.
+                Exception e = Record.Exception(() => Zennetia.SyraLor.Internal.LinkClassificationSupportUtils.Convert("roads.raw", new[] { dir },
+                    new[] { Zennetia.SyraLor.Internal.LinkClassificationSupportUtils.SupportedType.WKT }, dir, null));
+                Assert.NotNull(e);
+                Assert.IsType<DllNotFoundException>(LicenceTests.Innermost(e));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void ArrivalAtAStopWhoseAddressHasNoStreetNameIsDescribed()
+        {
+            // The stop's address for the directions has no street name, as off a named road.
+            var stop = new RouteStop(Karlsplatz) { DirectionsGenerationAddress = new Address() };
+            var at = new IntersectionDescription(null, new IntersectionAppearance { Inter = new StopIntersection { EndPoint = stop } })
+            {
+                EnterStreetName = "Karlsplatz",
+                outbound = new DirectionLink()
+            };
+            var arrival = new ArrivalMovementEvent(at, null) { interDesc = at };
+            arrival.next = new ArriveEvent(at, null);
+
+            var movement = (ArrivalMovement)arrival.CreateMovement();
+
+            Assert.Equal(string.Empty, movement.Destination);
+            Assert.Null(movement.Number);
+        }
     }
 }
