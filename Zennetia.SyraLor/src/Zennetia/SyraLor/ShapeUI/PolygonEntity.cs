@@ -90,10 +90,9 @@ namespace Zennetia.SyraLor.ShapeUI {
         {
             if (editVertex > -1)
             {
+                // The overload moves the selection to the previous vertex; deleting vertex 0
+                // leaves -1, no selection.
                 DeleteVertex(editVertex);
-                // Moves the selection to the previous vertex; deleting vertex 0 leaves -1, no
-                // selection.
-                editVertex--;
             }
         }
 
