@@ -170,5 +170,18 @@ namespace Zennetia.SyraLor.Tests
             var box = new BoundingBox(Stephansplatz, Karlsplatz, new LatLon(48.19, 16.36));
             Assert.Equal(inside, box.Contains(new LatLon(lat, lon)));
         }
+
+        [Fact]
+        public void DeletingTheSelectedVertexTwiceDeletesItAndThenItsPredecessor()
+        {
+            LatLon[] p = { new LatLon(48.20, 16.36), new LatLon(48.20, 16.38), new LatLon(48.21, 16.39), new LatLon(48.22, 16.37), new LatLon(48.21, 16.35) };
+            var shape = new Zennetia.SyraLor.ShapeUI.PolygonEntity(null, new Zennetia.SyraLor.Geometry.Polygon(new Zennetia.SyraLor.Geometry.LineString(p[0], p[1], p[2], p[3], p[4], p[0])));
+            shape.MoveVertex(3, p[3]);
+
+            shape.DeleteVertex();
+            shape.DeleteVertex();
+
+            Assert.Equal(new[] { p[0], p[1], p[4] }, shape.GetPoints());
+        }
     }
 }
