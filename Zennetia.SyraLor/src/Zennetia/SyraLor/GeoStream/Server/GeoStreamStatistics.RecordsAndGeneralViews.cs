@@ -129,15 +129,16 @@ namespace Zennetia.SyraLor.GeoStream.Server
         }
 
         /// <summary>
-        /// Tile records are registered first, so that the keys the views below name already exist.
+        /// The tile records are registered before this, by RegisterRasterStatistics, so that the
+        /// keys the views below name already exist.
         /// Worker pool views are added last, for every pool present in WorkerPool.AllPools at the
         /// time of the call. A pool created afterwards gets no views from here.
         /// </summary>
         private static void RegisterViews()
         {
-            RegisterTileRecords(TileType.Raster);
+            RegisterTileViews(TileType.Raster);
             RegisterTileServeStatistics(TileType.Raster, RasterStatisticDefinitions);
-            RegisterSuperTileRecords(TileType.Raster);
+            RegisterSuperTileViews(TileType.Raster);
             RegisterExternalImageryStatistics(TileType.Raster);
 
             // string.Format with no arguments returns the text as is. A literal brace added to any
