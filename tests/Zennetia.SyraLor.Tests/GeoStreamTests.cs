@@ -286,6 +286,22 @@ namespace Zennetia.SyraLor.Tests
         {
         }
 
+        [Fact]
+        public void ServerStatisticsStartAndCountALocationSearchWithItsTime()
+        {
+            // The worker pools size themselves by this variable, which Windows sets.
+            if (Environment.GetEnvironmentVariable("NUMBER_OF_PROCESSORS") == null)
+                Environment.SetEnvironmentVariable("NUMBER_OF_PROCESSORS", Environment.ProcessorCount.ToString());
+            StatBlock block = GeoStreamStatistics.Collector.GetCurrentStatBlock();
+            double searches = block.GetStatValue("LocationSearchesPerformed");
+            double time = block.GetStatValue("LocationSearchesPerformedTimeMs");
+
+            GeoStreamStatistics.RecordLocationSearchTime(TimeSpan.FromMilliseconds(40));
+
+            Assert.Equal(searches + 1, block.GetStatValue("LocationSearchesPerformed"));
+            Assert.Equal(time + 40, block.GetStatValue("LocationSearchesPerformedTimeMs"));
+        }
+
         static int FreePort()
         {
             var socket = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
