@@ -88,5 +88,19 @@ namespace awm.Tests
 
             Assert.Equal("01.11 - 31.03", ended.SeasonText);
         }
+
+        [Fact]
+        public void EditingTheSeasonOfACopiedBinLeavesTheOriginalBinsAsItWas()
+        {
+            var bin = CollectionVatHelper.Create("B1");
+            var service = new BinServiceInfo { ServiceType = BinServiceType.Collection, CollectionsPerYear = 52, ValidFrom = new DateTime(2020, 1, 1), SeasonStart = new zalnetec.awm.Data.Date(306), SeasonEnd = new zalnetec.awm.Data.Date(91) };
+            bin.ServiceInfos.Add(service);
+
+            var season = Assert.Single(new CollectionVat(bin).ServiceInfos).SeasonEnd;
+            season.Month = 4;
+            season.Day = 30;
+
+            Assert.Equal("01.11 - 31.03", service.SeasonText);
+        }
     }
 }
