@@ -42,7 +42,7 @@ namespace NativeInterop
     internal class GeoCoderAdapter : IReverseGeocoder
     {
         /// <summary>
-        /// Despite the interface's reverse role, this member goes to the forward geocoding call.
+        /// Each coordinate is looked up in reverse; only addresses in the given country are kept.
         /// </summary>
         public GeocodeAddress[] GetAddresses( LatLon[] coords, Country country ) { return GeoCoder.ForwardGeoCode(coords,country); }
 

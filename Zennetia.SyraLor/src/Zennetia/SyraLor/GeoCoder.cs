@@ -81,21 +81,17 @@ namespace Zennetia.SyraLor
         }
 
         /// <summary>
-        /// The addresses at the given coordinates, one for each coordinate that has an address.
+        /// The addresses at the given coordinates, one for each coordinate whose reverse lookup
+        /// finds an address in the country.
         /// </summary>
         internal static GeocodeAddress[] ForwardGeoCode(LatLon[] coords, Country country)
         {
             List<GeocodeAddress> result = new List<GeocodeAddress>();
             foreach (LatLon coord in coords)
             {
-                OneLineGeoCodeArgs args = new OneLineGeoCodeArgs
-                {
-                    OneLineAddress = coord.Lat.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " +
-                                     coord.Lon.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                    Country = country,
-                    MaxResults = 1
-                };
-                result.AddRange(GeoCode(args));
+                Address address = ReverseGeoCode(coord);
+                if (address != null && address.Country == country)
+                    result.Add(new HMMGeocodeAddress(address.PrimaryName, address.City, address.Region, address.PostalCode, country, coord) { Number = address.Number });
             }
             return result.ToArray();
         }
