@@ -45,9 +45,9 @@ namespace Zennetia.SyraLor.GeoStream.Server
 				// Forward requests have no coordinate, so LatLon.Empty fills the location slot of
 				// the shared log call.
 				GeoStreamSettings.LogGeocodingResult(Args.GeoCoderName, processingTime, string.Join(", ", Args.ComponentsForLogging), LatLon.Empty, new[] {Args.Country}, stats);
-				// The processing time measured for this request is also recorded as the queue wait
+				// The processing time measured for this request is also recorded as its geocode
 				// time.
-				GeoStreamStatistics.RecordQueueWaitTime(processingTime);
+				GeoStreamStatistics.RecordGeocodeTime(processingTime);
 			}
 		}
 		/// <summary>
