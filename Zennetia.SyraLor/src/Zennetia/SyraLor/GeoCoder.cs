@@ -86,12 +86,17 @@ namespace Zennetia.SyraLor
         /// </summary>
         internal static GeocodeAddress[] ForwardGeoCode(LatLon[] coords, Country country)
         {
+            ReverseGeoCodeArgs[] args = new ReverseGeoCodeArgs[coords.Length];
+            for (int i = 0; i < coords.Length; i++)
+                args[i] = new ReverseGeoCodeArgs(coords[i]);
+            GeoCodeFull[] found = BulkReverseGeoCodeFull(args);
+
             List<GeocodeAddress> result = new List<GeocodeAddress>();
-            foreach (LatLon coord in coords)
+            for (int i = 0; i < coords.Length; i++)
             {
-                Address address = ReverseGeoCode(coord);
+                Address address = found[i] != null ? found[i].Address : null;
                 if (address != null && address.Country == country)
-                    result.Add(new HMMGeocodeAddress(address.PrimaryName, address.City, address.Region, address.PostalCode, country, coord) { Number = address.Number });
+                    result.Add(new HMMGeocodeAddress(address.PrimaryName, address.City, address.Region, address.PostalCode, country, coords[i]) { Number = address.Number });
             }
             return result.ToArray();
         }
