@@ -180,7 +180,19 @@ namespace Zennetia.SyraLor.Clustering
 				// not blocked on the network. The copies above are what the query uses.
 				clusterLayerLock.ReleaseLock();
 
-				ClusterSet clusterSet = DoGetClustersSync(myServiceUri, cachedArea, cachedWorldWidthPx);
+				ClusterSet clusterSet;
+				try
+				{
+					clusterSet = DoGetClustersSync(myServiceUri, cachedArea, cachedWorldWidthPx);
+				}
+				catch (Exception)
+				{
+					// A failed request keeps the last clusters; the flag is cleared so that the next
+					// tick queries again and releases the waiting callers.
+					clusterLayerLock.AcquireWriterLock(Timeout.Infinite);
+					queryInProgress = false;
+					return;
+				}
 				Dictionary<string, Image> newImages = new Dictionary<string, Image>();
 
 				if (fetchImages)
@@ -293,16 +305,23 @@ namespace Zennetia.SyraLor.Clustering
 			HttpWebRequest request = (HttpWebRequest) WebRequest.Create(serviceUri);
 			request.BeginGetResponse(ar =>
 				{
-                    using (HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(ar))
-                    {
-                        Image image = Image.FromStream(response.GetResponseStream());
-                        lock (newIcons)
-                        {
-                            newIcons[cluster.ImageId] = image;
-                        }
-                        // Signalled after the icon is stored, so the waiter sees it in newIcons.
-                        wait.Set();
-                    }
+					try
+					{
+	                    using (HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(ar))
+	                    {
+	                        Image image = Image.FromStream(response.GetResponseStream());
+	                        lock (newIcons)
+	                        {
+	                            newIcons[cluster.ImageId] = image;
+	                        }
+	                    }
+					}
+					catch (Exception)
+					{
+						// An icon that fails to download is left out; BeginGetImage answers it with an empty image.
+					}
+					// Signalled after the icon is stored, so the waiter sees it in newIcons.
+					wait.Set();
 				}, null);
 			return wait;
 		}
@@ -339,6 +358,8 @@ namespace Zennetia.SyraLor.Clustering
 					this.clusterQueryTimer.Change(TimeSpan.Zero, clusterRefreshPeriod);
 					clusterLayerLock.DowngradeFromWriterLock(ref cookie);
 				}
+				// TryUpgradeLock leaves the reader lock held either way; the query's writer waits for it.
+				clusterLayerLock.ReleaseLock();
 				waitForNextFetch.Defer(requestCompleted.SetException, () =>
 				{
 					using (new ReaderLockScope(clusterLayerLock))
