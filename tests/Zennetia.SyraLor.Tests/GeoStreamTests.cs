@@ -9,6 +9,7 @@ using System.Web;
 using NativeInterop;
 using Xunit;
 using Zennetia.SyraLor.Addresses;
+using Zennetia.SyraLor.Clustering;
 using Zennetia.SyraLor.Diagnostics;
 using Zennetia.SyraLor.GeoStream;
 using Zennetia.SyraLor.GeoStream.CDOLT;
@@ -300,6 +301,105 @@ namespace Zennetia.SyraLor.Tests
 
             Assert.Equal(searches + 1, block.GetStatValue("LocationSearchesPerformed"));
             Assert.Equal(time + 40, block.GetStatValue("LocationSearchesPerformedTimeMs"));
+        }
+
+        [Fact]
+        public void RemoteClusterLayerAnswersTheFirstRequestForClusters()
+        {
+            using (var server = new ClusterServer(request => 200))
+            {
+                var layer = new RemoteClusterLayer(server.Uri);
+                var asked = layer.BeginGetClusters(256, new BoundingBox(new LatLon(48.1, 16.3), new LatLon(48.3, 16.5)), null, null);
+
+                Assert.True(asked.AsyncWaitHandle.WaitOne(10000));
+                Assert.Empty(layer.EndGetClusters(asked).Clusters);
+                layer.Dispose();
+            }
+        }
+
+        [Fact]
+        public void RemoteClusterLayerAsksAgainAfterTheServerWasUnavailable()
+        {
+            int answered = 0;
+            using (var server = new ClusterServer(request => Interlocked.Increment(ref answered) == 1 ? 503 : 200))
+            {
+                var layer = new RemoteClusterLayer(server.Uri);
+                var asked = layer.BeginGetClusters(256, new BoundingBox(new LatLon(48.1, 16.3), new LatLon(48.3, 16.5)), null, null);
+
+                // The user refreshes the map until the server answers again.
+                for (int i = 0; i < 50 && !asked.AsyncWaitHandle.WaitOne(200); i++)
+                    layer.BeginRefresh(null, null);
+
+                Assert.True(asked.IsCompleted);
+                Assert.Empty(layer.EndGetClusters(asked).Clusters);
+                layer.Dispose();
+            }
+        }
+
+        [Fact]
+        public void RemoteClusterLayerWhoseIconIsMissingStillAnswersWithItsClusters()
+        {
+            using (var server = new ClusterServer(request => request.QueryString["r"] == "image" ? 404 : 200, "bin"))
+            {
+                var layer = new RemoteClusterLayer(server.Uri);
+                var asked = layer.BeginGetClusters(256, new BoundingBox(new LatLon(48.1, 16.3), new LatLon(48.3, 16.5)), null, null);
+
+                Assert.True(asked.AsyncWaitHandle.WaitOne(10000));
+                Assert.Equal("bin", Assert.Single(layer.EndGetClusters(asked).Clusters).ImageId);
+                layer.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Answers the clusters requests of a RemoteClusterLayer with the status that the given
+        /// function picks; a 200 carries a set with one cluster per given icon id.
+        /// </summary>
+        private class ClusterServer : IDisposable
+        {
+            private readonly HttpListener listener = new HttpListener();
+            private readonly Func<HttpListenerRequest, int> status;
+            private readonly string[] imageIds;
+
+            public ClusterServer(Func<HttpListenerRequest, int> status, params string[] imageIds)
+            {
+                this.status = status;
+                this.imageIds = imageIds;
+                Uri = new Uri("http://127.0.0.1:" + FreePort() + "/clusters/");
+                listener.Prefixes.Add(Uri.ToString());
+                listener.Start();
+                listener.BeginGetContext(Answer, null);
+            }
+
+            public Uri Uri { get; private set; }
+
+            private void Answer(IAsyncResult ar)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.EndGetContext(ar);
+                    listener.BeginGetContext(Answer, null);
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                context.Response.StatusCode = status(context.Request);
+                if (context.Response.StatusCode == 200)
+                {
+                    var clusters = new List<Cluster>();
+                    foreach (var imageId in imageIds)
+                        clusters.Add(new Cluster { ImageId = imageId, Count = 3, CenterOfGravityLatLon = new LatLon(48.2, 16.4), BoundingBox = new BoundingBox(new LatLon(48.19, 16.39), new LatLon(48.21, 16.41)) });
+                    var set = new ClusterSet { Clusters = clusters.ToArray(), ExpiresAfter = TimeSpan.FromSeconds(30) };
+                    new InternalJSONFormatter().Serialize(context.Response.OutputStream, new JSONResponse(set, 0), InternalJSONFormatter.JSONFormat.Compact);
+                }
+                context.Response.Close();
+            }
+
+            public void Dispose()
+            {
+                listener.Close();
+            }
         }
 
         static int FreePort()
