@@ -409,7 +409,10 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
                 }
                 else
                 {
-                    Repository.CurrentThreadRepository = new SimpleRepository(Path.Combine(CustomDataFolder, layer.FileName));
+                    // Kept in the tile map like the tiles' repositories, so later queries reuse it and removing the layer disposes it.
+                    RepositoryEntry entry = new RepositoryEntry(new SimpleRepository(Path.Combine(CustomDataFolder, layer.FileName)), Path.Combine(CustomDataFolder, layer.StyleName));
+                    StackTile.RepositoryEntries.Add(this.user.Username + layerName, entry);
+                    Repository.CurrentThreadRepository = entry.Repository;
                 }
             }
 
@@ -629,8 +632,10 @@ namespace Zennetia.SyraLor.GeoStream.CDOLT
                 }
                 else
                 {
-                    Repository.CurrentThreadRepository = new SimpleRepository(
-                        Path.Combine(CustomDataFolder, Layer.FileName));
+                    RepositoryEntry entry = new RepositoryEntry(new SimpleRepository(
+                        Path.Combine(CustomDataFolder, Layer.FileName)), Path.Combine(CustomDataFolder, Layer.StyleName));
+                    StackTile.RepositoryEntries.Add(this.user.Username + layerName, entry);
+                    Repository.CurrentThreadRepository = entry.Repository;
                 }
             }
 
