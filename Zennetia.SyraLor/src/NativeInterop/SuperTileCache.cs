@@ -166,6 +166,8 @@ namespace NativeInterop
                     tile = longLivedTiles.Dequeue().second;
                 else
                     tile = shortLivedTiles.RemoveOldest();
+                if (tile != null)
+                    tileLookup.Remove(tile.CacheKey);
             }
             // False only when both the queue and the short-lived cache had nothing to give up.
             return tile != null;
