@@ -183,5 +183,24 @@ namespace Zennetia.SyraLor.Tests
 
             Assert.Equal(new[] { p[0], p[1], p[4] }, shape.GetPoints());
         }
+
+        [Fact]
+        public void SuperTileDiscardedForMemoryIsNoLongerServedFromTheCache()
+        {
+            // The worker pools size themselves by this variable, which Windows sets.
+            if (Environment.GetEnvironmentVariable("NUMBER_OF_PROCESSORS") == null)
+                Environment.SetEnvironmentVariable("NUMBER_OF_PROCESSORS", Environment.ProcessorCount.ToString());
+            // A rendered map super tile with a minute to live, as TileRequest caches it.
+            var settings = new GeoStream.Server.TileCacheSettings { Key = "CountryResolver_0-0-1-256", Lifetime = TimeSpan.FromMinutes(1) };
+            var superTile = new CountryResolver(new GeoStream.Server.SuperTileParams(new GeoStream.Server.TileParams("0,0,1,256,1", null, null)), GeoStream.Server.MapType.LocalMap, null, settings);
+            superTile.StatsRecorder = RequestStatsRecorder.CreateRecorderByTileType(GeoStream.Server.TileType.Raster);
+            superTile.Render(MapStyle.TransparentStyle.Clone());
+            var cache = new SuperTileCache();
+            cache.Add(superTile);
+
+            Assert.True(cache.DiscardOneSuperTile());
+            GeoStream.Server.SuperTile found;
+            Assert.False(cache.TryGetSuperTile(settings.Key, out found));
+        }
     }
 }
