@@ -99,8 +99,7 @@ namespace Zennetia.SyraLor.GeoStream.Server
 
                     }   
                 }
-                // An empty child still adds its empty array, so reading index 0 from it in the
-                // final loop would throw.
+                // An empty child still adds its empty array; the final loop gives it blank layers.
                 layerSets.Add(layers);
                 int basemapCount = tile.GetBasemapLayerCount();
                 if (basemapCount > layerCount)
@@ -114,11 +113,11 @@ namespace Zennetia.SyraLor.GeoStream.Server
             for (int index = 0; index < layerCount; 
                 index++)
             {
-                // Every child set must hold at least layerCount entries, or set[index] throws
-                // IndexOutOfRangeException.
+                // A child with fewer layers adds a blank image of the target size for each layer
+                // it lacks.
                 tileImages[index] =
                     new ImageTile(layerSets.ConvertAll(
-                        set => set[index]).ToArray());
+                        set => index < set.Length ? set[index] : new ImageTile(ImageFactory.CreateTransparentBitmap(maxSize.Width, maxSize.Height), true)).ToArray());
             }
         }
 
