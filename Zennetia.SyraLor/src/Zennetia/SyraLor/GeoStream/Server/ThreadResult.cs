@@ -48,15 +48,15 @@ namespace Zennetia.SyraLor.GeoStream.Server
                     return;
                 }
 
-                // Signal the waiting thread.
-                m_waitHandle.Set();
-
                 // Determine if the operation is completed synchronously,
                 // and invoke the callback.
                 m_completedSynchronously = Thread.CurrentThread == m_callingThread;
-                // Set before the callback runs, so a callback that reads IsCompleted or
-                // CompletedSynchronously sees the finished state.
+                // Set before the handle is signalled and the callback runs, so a waiter or a
+                // callback that reads IsCompleted or CompletedSynchronously sees the finished state.
                 this.IsCompleted = true;
+
+                // Signal the waiting thread.
+                m_waitHandle.Set();
                 m_callback(this);
             }
         }
