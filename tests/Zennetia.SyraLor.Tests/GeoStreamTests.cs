@@ -402,6 +402,27 @@ namespace Zennetia.SyraLor.Tests
             }
         }
 
+        [Fact]
+        public void ResultIsCompletedOnceItsHandleReleasesAWaiter()
+        {
+            // A request thread waits on the handle while a worker calls Done; the gap is short, so
+            // it is tried many times.
+            for (int i = 0; i < 2000; i++)
+            {
+                var result = new ThreadResult(r => { }, null);
+                bool seen = true;
+                var waiter = new Thread(() =>
+                {
+                    while (!result.AsyncWaitHandle.WaitOne(0)) { }
+                    seen = result.IsCompleted;
+                });
+                waiter.Start();
+                result.Done();
+                waiter.Join();
+                Assert.True(seen);
+            }
+        }
+
         static int FreePort()
         {
             var socket = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
