@@ -87,11 +87,11 @@ namespace zalnetec.awm.Transport.Trackings
                         // stretch is stored without a length check.
                         if ((currentDistance + addDist >= MaxSequenceLength) || ( DetectTurns && currentList.Count > 1 && turn != TurnType.STRAIGHT_AHEAD && currentDistance >= MinSequenceLength))
                         {
-                            // The point that caused the cut is not added, and the new list stays
-                            // empty. Later points are ignored until the next reverse point.
+                            // The point that caused the cut is not added; it starts the new
+                            // stretch, which goes on from there.
                             backwardsSequences.Add(currentList);
                             TotalLength += currentList.Distance(Zennetia.SyraLor.DistanceUnit.KILOMETERS, false);
-                            currentList = new List<TrackingWaypoint>();
+                            currentList = new List<TrackingWaypoint> { waypoint };
                             currentDistance = 0;
                             lastHeading = 0;
                         }
@@ -243,7 +243,9 @@ namespace zalnetec.awm.Transport.Trackings
             try
             {
                 // Highlights are registered with this window as owner, so closing the window
-                // removes them from the map.
+                // removes them from the map. The layer handler goes first, so a later switch does
+                // not draw them again.
+                layer.ItemsIsActiveChanged -= Layer_ItemsIsActiveChanged;
                 Impl.Instance.RenderingService.ClearHighlightedLines(this);
             }
             catch (Exception ex)
