@@ -168,10 +168,12 @@ namespace zalnetec.awm.Maps
 
         /// <summary>
         /// The tool and the renderings belong to this window, so they are removed from the shared
-        /// map host when it closes.
+        /// map host when it closes, and the handler leaves the shared vehicle layer.
         /// </summary>
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            Impl.Instance.Resources.GetILayer<Vehicle>().ItemsChanged -= VehicleLayer_ItemsChanged;
+
             if(tool != null)
             {
                 mapHost.DeactivateMapTool(tool);
