@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Reflection;
 using System.Threading;
+using MySql.Data.MySqlClient;
 using Zalnetec.Library.Extensions;
 using Zalnetec.Library.Controllers;
 using Zalnetec.Library.Database;
@@ -142,8 +143,9 @@ namespace Zalnetec.Library.Database.Updates
         /// </summary>        
         public int GetInstalledDatabaseVersion(IDbConnection connection)
         {
-            // Returns 0 when the table, the row or the value is missing, or when the query fails;
-            // a database with no system table is treated as version 0 and receives every update.
+            // Returns 0 when the table, the row or the value is missing; a database with no system
+            // table is treated as version 0 and receives every update. Any other failure of the
+            // query (lost connection, lock timeout) is thrown, so no update runs on a guessed 0.
             int version = 0;
             IDbCommand command = connection.CreateCommand();
             // Reads the row whose attribute is 'version' from the system table in the connection's
@@ -158,6 +160,10 @@ namespace Zalnetec.Library.Database.Updates
                         version = reader.GetString("value").ToInt();
                     }
                 }
+            }
+            catch (MySqlException ex) when (ex.Number != (int)MySqlErrorCode.NoSuchTable)
+            {
+                throw;
             }
             catch
             {
