@@ -77,5 +77,34 @@ namespace Zalnetec.Library.Tests
                 TestDatabase.Execute(root, $"DROP DATABASE IF EXISTS {access.DatabaseName}");
             }
         }
+
+        /// <summary>
+        /// A new database without the system table is version 0; on a database that has it, a version query that fails
+        /// (here the server ends the connection) is thrown rather than read as version 0, which would run every update again.
+        /// </summary>
+        [Fact]
+        public void AFailingVersionQueryIsNotReadAsVersion0()
+        {
+            var root = TestDatabase.Access();
+            var access = TestDatabase.Access(root.DatabaseName + "_updates");
+            TestDatabase.Execute(root, $"DROP DATABASE IF EXISTS {access.DatabaseName}; CREATE DATABASE {access.DatabaseName}");
+            try
+            {
+                var updater = new TestUpdater(access);
+                using (var connection = (MySqlConnection)updater.GetConnection())
+                    Assert.Equal(0, updater.GetInstalledDatabaseVersion(connection));
+
+                TestDatabase.Execute(access, "CREATE TABLE system (attribute VARCHAR(50), value VARCHAR(50)); INSERT INTO system VALUES ('version', '2')");
+                using (var connection = (MySqlConnection)updater.GetConnection())
+                {
+                    TestDatabase.Execute(access, $"KILL {connection.ServerThread}");
+                    Assert.ThrowsAny<MySqlException>(() => updater.GetInstalledDatabaseVersion(connection));
+                }
+            }
+            finally
+            {
+                TestDatabase.Execute(root, $"DROP DATABASE IF EXISTS {access.DatabaseName}");
+            }
+        }
     }
 }
