@@ -640,6 +640,12 @@ namespace zalnetec.awm.Database.Brokers
                             c.Parent = parent;
                         }
 
+                        // Link follow-up
+                        if (followUpMapping.TryGetValue(c.Id, out int followUpId) && clusterLookup.TryGetValue(followUpId, out Cluster followUp))
+                        {
+                            c.FollowUpCluster = followUp;
+                        }
+
                         // Marking the clusters clean after linking keeps the load itself from
                         // counting as a modification.
                         c.MarkAsNotDirty();
