@@ -73,6 +73,37 @@ namespace awm.Tests
         }
 
         /// <summary>
+        /// A project's cluster with a stored follow-up cluster (which the point route from an arc route goes on to) is read
+        /// back by a new session linked to that cluster. The clusters are written as rows: saving one needs WPF (see above).
+        /// </summary>
+        [Fact]
+        public void A_clusters_follow_up_cluster_is_read_back()
+        {
+            var scenario = new Scenario { Name = "Folgegebiet", Network = PlanningScenarioTests.Street(out _) };
+            scenario.Network.Name = "Folgenetz";
+            scenario.Clusterings.Add(new ClusterSet { Name = "Variante", Scenario = scenario });
+            SaveProject(new ResourceManager(db.Facade), scenario);
+            int first, second;
+            using (var connection = new MySqlConnection(db.Access.ToMySqlConnectionString()))
+            {
+                connection.Open();
+                var insert = new MySqlCommand("INSERT INTO cluster (id_clusterset, sequence) VALUES (@set, 1)", connection);
+                insert.Parameters.AddWithValue("@set", scenario.Clusterings[0].Id);
+                insert.ExecuteNonQuery();
+                first = (int)insert.LastInsertedId;
+                insert = new MySqlCommand("INSERT INTO cluster (id_clusterset, sequence, follow_up_cluster_id) VALUES (@set, 2, @first)", connection);
+                insert.Parameters.AddWithValue("@set", scenario.Clusterings[0].Id);
+                insert.Parameters.AddWithValue("@first", first);
+                insert.ExecuteNonQuery();
+                second = (int)insert.LastInsertedId;
+            }
+
+            var clusters = Assert.Single(new ResourceManager(new PrisatraDatabaseFacade(db.Access)).Get<Scenario>(scenario.Id).Clusterings).Clusters;
+            Assert.Equal((int?)first, clusters.Single(c => c.Id == second).FollowUpCluster?.Id);
+            Assert.Null(clusters.Single(c => c.Id == first).FollowUpCluster);
+        }
+
+        /// <summary>
         /// A route linked to a cluster (ClusterBroker saves the cluster's route with its id) is read back with that
         /// cluster, so saving the route again keeps the link.
         /// </summary>
