@@ -47,8 +47,9 @@ namespace zalnetec.awm.Database.Brokers
             valuesList.Add(GetValueString(item.CollectionsPerYear));
             valuesList.Add(GetValueString(item.ValidFrom));
             valuesList.Add(GetValueString(item.ValidUntil));
-            valuesList.Add(GetValueString(item.SeasonStart));
-            valuesList.Add(GetValueString(item.SeasonEnd));
+            // Seasons are stored as their Days count, as in GetParameters.
+            valuesList.Add(GetValueString(item.SeasonStart?.Days));
+            valuesList.Add(GetValueString(item.SeasonEnd?.Days));
             valuesList.Add(GetValueString(item.DivergentStart));
             valuesList.Add(GetValueString(item.LastChange));
             valuesList.Add(GetValueString(item.ExternalId));
