@@ -52,6 +52,23 @@ namespace awm.Tests
             Assert.Equal(WeekParity.Odd, Reloaded().Get<CollectionPoint>(point.Id).WeekParity);
         }
 
+        /// <summary>
+        /// A bin's service info with a season (as SeasonXUI sets it: 01.11 - 31.03) is saved with its point, through the
+        /// bulk path of the service infos, and read back with that season by the start's loading of all bins.
+        /// </summary>
+        [Fact]
+        public void TheSeasonOfABinsServiceInfoIsSavedAndReadBack()
+        {
+            var point = new CollectionPoint { Name = "Saison" };
+            var bin = CollectionVatHelper.Create("Saisonbehälter");
+            bin.ServiceInfos.Add(new BinServiceInfo { CollectionsPerYear = 26, ValidFrom = new DateTime(2024, 1, 1), SeasonStart = new zalnetec.awm.Data.Date(306), SeasonEnd = new zalnetec.awm.Data.Date(91) });
+            point.Vats.Add(bin);
+            db.Facade.Save(point);
+
+            var read = Assert.Single(Reloaded().GetAll<CollectionVat>().Single(b => b.Id == bin.Id).ServiceInfos);
+            Assert.Equal("01.11 - 31.03", read.SeasonText);
+        }
+
         [Fact]
         public void ABinExchangedIntoTheDepotIsThereAfterReloading()
         {
