@@ -250,8 +250,9 @@ namespace zalnetec.awm.Planning.Clustering.Generation.Clusters
 
         /// <summary>
         /// Returns false once the loaded volume or weight reaches the vehicle limit for all dumps.
-        /// Otherwise it recomputes the cluster route and simulation and returns true. A cluster
-        /// with no points always may grow.
+        /// Otherwise it recomputes the cluster route and simulation and returns false once the
+        /// simulated duration reaches MaxClusterDuration (zero sets no limit). A cluster with no
+        /// points always may grow.
         /// </summary>
         private bool CanGrow(Cluster cluster)
         {
@@ -308,9 +309,9 @@ namespace zalnetec.awm.Planning.Clustering.Generation.Clusters
 
                     var routeSimulation = new ClusterRouteSimulation(cluster) { Route = cluster.Route };
                     // The simulation runs after the route is set, so it works on the newly
-                    // optimised route.
-                    routeSimulation.Execute(null);
-                    return true;
+                    // optimised route. Its total duration is in hours.
+                    var simulation = routeSimulation.Execute(null);
+                    return MaxClusterDuration <= TimeSpan.Zero || simulation.Result.Durations.Total < MaxClusterDuration.TotalHours;
                 }              
             }
             stopWatch.Stop();
