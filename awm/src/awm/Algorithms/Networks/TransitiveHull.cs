@@ -52,9 +52,8 @@ namespace zalnetec.awm.Algorithms.Networks
         {
             List<TEdge> result = new List<TEdge>();
 
-            // A zero heuristic makes A* behave like Dijkstra. The graph must be a
-            // BidirectionalGraph, otherwise the cast yields null.
-            var astar = new QuikGraph.Algorithms.ShortestPath.AStarShortestPathAlgorithm<TVertex, TEdge>(graph as QuikGraph.BidirectionalGraph<TVertex, TEdge>, Weights, v => 0);
+            // A zero heuristic makes A* behave like Dijkstra.
+            var astar = new QuikGraph.Algorithms.ShortestPath.AStarShortestPathAlgorithm<TVertex, TEdge>(graph, Weights, v => 0);
             HashSet<TVertex> visitedVertices = new HashSet<TVertex>();
             if (begin != null)
                 visitedVertices.Add(begin);
