@@ -8,6 +8,7 @@ using System.Windows.Threading;
 using QuikGraph;
 using Xunit;
 using zalnetec.awm.Algorithms.ClusterOptimization;
+using zalnetec.awm.Algorithms.Networks;
 using zalnetec.awm.Algorithms.ClusterOptimization.Routing;
 using zalnetec.awm.Algorithms.ClusterOptimization.Structures;
 using zalnetec.awm.Configuration;
@@ -274,6 +275,23 @@ namespace awm.Tests
 
             Assert.Equal(2, distance);
             Assert.Same(n[3], Assert.Single(path).Target);
+        }
+
+        /// <summary>
+        /// The transitive hull of a graph that lists only its out-edges (not a BidirectionalGraph): from the required street a→b to
+        /// the end c, the street b→c lies on the shortest paths.
+        /// </summary>
+        [Fact]
+        public void TransitiveHullOfAnOutEdgeGraphHoldsTheStreetsBetweenTheRequiredOnes()
+        {
+            var graph = new AdjacencyGraph<string, Edge<string>>();
+            var required = new Edge<string>("a", "b");
+            var between = new Edge<string>("b", "c");
+            graph.AddVerticesAndEdgeRange(new[] { required, between });
+
+            var hull = TransitiveHull.GetTransitiveHull(graph, new[] { required }, "a", "c", edge => 1);
+
+            Assert.Same(between, Assert.Single(hull));
         }
 
         /// <summary>
