@@ -317,10 +317,12 @@ namespace zalnetec.awm.Algorithms.ClusterOptimization.Routing
                         distance = queueDistances[node];
                     }
 
-                    // The first node beyond the radius ends the round; nodes left in the queue
-                    // stay there, so the next round resumes them without restarting.
+                    // The first node beyond the radius ends the round and goes back into the
+                    // queue; nodes left in the queue stay there, so the next round resumes them
+                    // without restarting.
                     if (distance == M || distance > maxDistance)
                     {
+                        if (distance != M) queue.Enqueue(node, distance);
                         break;
                     }
 
