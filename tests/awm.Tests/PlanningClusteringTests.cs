@@ -295,6 +295,25 @@ namespace awm.Tests
         }
 
         /// <summary>
+        /// Deadheading tree from S (arc costs stored as tenths), radius 3 widened by 3 until three nodes are reached: X (4 from S)
+        /// is the first node beyond the first radius, and the shortest path to Y (5) runs through it, not through W (5 + 3).
+        /// </summary>
+        [Fact]
+        public void DeadheadingTreeRunsThroughTheNodeThatEndedTheFirstRadius()
+        {
+            var graph = new BidirectionalGraph<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>>();
+            var n = Enumerable.Range(0, 4).Select(id => new ClusterOptimizationNode { NodeID = id }).ToArray();
+            foreach (var (from, to, costs) in new[] { (0, 1, 40), (0, 2, 50), (1, 3, 10), (2, 3, 30) })
+                graph.AddVerticesAndEdge(new TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>(n[from], n[to], new ClusterOptimizationArcAttributes(CollectionType.DEADHEADING, 0, costs)));
+            var dijkstra = new DepthLimitedDijkstra(graph, 3, 3, 3);
+
+            dijkstra.Compute(n[0]);
+
+            Assert.True(dijkstra.TryGetComputedPath(n[0], n[3], out var path, out var distance));
+            Assert.Equal((5.0, n[1]), (distance, path[0].Target));
+        }
+
+        /// <summary>
         /// A nearest-point look-up searches the candidates it is given, also after a look-up among other candidates of
         /// the same type.
         /// </summary>
