@@ -69,9 +69,9 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.GIP
             if (arcNodes.Count == 0)
                 return null;
 
-            // skip starts as true, so a null filterRegion makes every feature return null. An arc
-            // is kept only if at least one of its points lies in the region.
-            bool skip = true;
+            // Without a filterRegion every arc is kept. With one, an arc is kept only if at least
+            // one of its points lies in the region.
+            bool skip = filterRegion != null;
             if (filterRegion != null)
             {
                 // The cheap bounding-box test runs first, so distant arcs skip the per-point
@@ -149,8 +149,6 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.GIP
             for (int i = 0; i < model.Features.Count; i++)
             {
                 var feature = model.Features[i];
-                // Every feature is recorded, including those the filter or the region drops.
-                usedFeatures.Add(feature);
                 if (!filter.Match(feature.Properties))
                     continue;
 
@@ -158,14 +156,16 @@ namespace zalnetec.awm.Transport.RoadNetworks.Creation.GIP
                 if (arc != null)
                 {
                     // Arcs with any other TYPE_NAME still create their intersections but are never
-                    // added to the network.
+                    // added to the network. Only features whose arc is kept are recorded as used.
                     if (feature.Properties.TYPE_NAME == "Geschwindigkeitsbeschränkung")
                     {
                         list2wayForward.Add(arc);
+                        usedFeatures.Add(feature);
                     }
                     else if (feature.Properties.TYPE_NAME == "Erlaubt")
                     {
                         list2wayReverse.Add(arc);
+                        usedFeatures.Add(feature);
                     }
                 }
 
