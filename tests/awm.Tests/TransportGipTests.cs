@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
 using System.Threading.Tasks;
@@ -6,11 +7,14 @@ using Xunit;
 using Zalnetec.Gip.Models;
 using Zalnetec.Gip.Tests;
 using zalnetec.awm;
+using zalnetec.awm.Geographic.Regions;
 using zalnetec.awm.Transport.RoadNetworks;
+using zalnetec.awm.Transport.RoadNetworks.Creation.GIP;
 using zalnetec.awm.Transport.RoadNetworks.Creation.GIP2;
 using zalnetec.awm.Transport.RoadNetworks.Creation.GIP2.Models;
 using zalnetec.Road_Network.Objects;
 using zalnetec.Road_Network.Objects.Gip;
+using Zennetia.SyraLor;
 
 namespace awm.Tests
 {
@@ -93,6 +97,41 @@ namespace awm.Tests
 
             Assert.StartsWith("Fehler beim Abrufen des GIP-Streckennetz", exception.Message);
         });
+
+        /// <summary>The GIP import window: GipRoadNetworkFactory.Convert on the read file, with the chosen filter region.</summary>
+        private static RoadNetwork FromGipFile(GeographicRegion region, out List<GipFeature> usedFeatures, params GipFeature[] features)
+        {
+            PlanningResources.Get();
+            return new GipRoadNetworkFactory(Impl.Instance.Resources) { Name = "GIP-Datei " + features[0].Id }.Convert(new GipRoadNetworkModel { Features = features.ToList() }, region, out usedFeatures);
+        }
+
+        private static GipFeature Feature(string id, string defval, double lat) => new GipFeature
+        {
+            Id = id,
+            Geometry = new GipGeometry { Coordinates = new List<List<List<double>>> { new List<List<double>> { new List<double> { 14.5, lat }, new List<double> { 14.5, lat + 0.001 }, new List<double> { 14.501, lat + 0.002 } } } },
+            Properties = new GipGeometryProperties { DEFVAL_NAME = defval, TYPE_NAME = "Erlaubt", DIRECTION = 2, EDGE_NAME = "Gasse " + id }
+        };
+
+        [Fact]
+        public void Only_gip_features_that_become_arcs_are_listed_as_used()
+        {
+            var region = new GeographicRegion();
+            region.Add(new[] { new LatLon(47.49, 14.49), new LatLon(47.51, 14.49), new LatLon(47.51, 14.51), new LatLon(47.49, 14.51) });
+            var street = Feature("1", "Motorisierter Straßenverkehr", 47.5);
+
+            FromGipFile(region, out var used, street, Feature("2", "Fußgänger", 47.503), Feature("3", "Motorisierter Straßenverkehr", 47.6));
+
+            Assert.Same(street, Assert.Single(used));
+        }
+
+        [Fact]
+        public void A_gip_import_without_filter_region_keeps_every_street()
+        {
+            var network = FromGipFile(null, out _, Feature("4", "Motorisierter Straßenverkehr", 47.7));
+
+            var street = Assert.Single(network, arc => arc.ExternalId == "4");
+            Assert.Equal(new[] { street, street.Reverse }, network);
+        }
 
         private static FunctionalClassToArcTypeMapping Mapping(string functionalClass, ArcType type) =>
             new FunctionalClassToArcTypeMapping(new LookupTableEntry { Key = functionalClass, Value = "FRC " + functionalClass }) { Selected = true, Type = type };
