@@ -45,8 +45,14 @@ namespace zalnetec.awm.Maps.Tools.Syralor
         {
             if (IsKeyPressed(k, Keys.Shift))
             {
-                // Shift+click on an unstarted route sets only the end before calculating.
-                route.End = new RouteStop(c);
+                // A route needs its start from a plain click before Shift+click can end it.
+                if (route.Start == null)
+                {
+                    OnError("Sie müssen mit einem Klick zuerst die Startposition der Route wählen!");
+                    return;
+                }
+                // The click becomes the end; an end set by an earlier plain click stays as a stop.
+                route.AddStopAtEnd(new RouteStop(c));
                 route.Calculate(UnitSystem.Metric);
                 OnFinished(route);
             }
