@@ -307,20 +307,20 @@ namespace Zennetia.SyraLor.Clustering
 				{
 					try
 					{
-	                    using (HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(ar))
-	                    {
-	                        Image image = Image.FromStream(response.GetResponseStream());
-	                        lock (newIcons)
-	                        {
-	                            newIcons[cluster.ImageId] = image;
-	                        }
-	                    }
+						using (HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(ar))
+						{
+							Image image = Image.FromStream(response.GetResponseStream());
+							lock (newIcons)
+							{
+								newIcons[cluster.ImageId] = image;
+							}
+						}
 					}
 					catch (Exception)
 					{
 						// An icon that fails to download is left out; BeginGetImage answers it with an empty image.
 					}
-					// Signalled after the icon is stored, so the waiter sees it in newIcons.
+					// Signalled after the icon is stored or left out, so the waiter sees it in newIcons.
 					wait.Set();
 				}, null);
 			return wait;
