@@ -76,11 +76,11 @@ namespace Zennetia.SyraLor.GeoStream.Server
                 using (var webResponse =
                     (HttpWebResponse)proxiedRequest.EndGetResponse(result))
                 {
+                    // Status is set before headers and body are copied; once the body has been
+                    // written out and the output closed, the status can no longer be changed.
+                    response.StatusCode = (int)webResponse.StatusCode;
                     CopyResponseHeaders(response, webResponse);
                     CopyResponseBody(webResponse, response.OutputStream);
-                    // Status is set after headers and body have been copied, as the last step before
-                    // signalling completion.
-                    response.StatusCode = (int)webResponse.StatusCode;
                 }
                 deferred.Set();
             }
