@@ -240,8 +240,9 @@ namespace Zennetia.SyraLor.Clustering
 				// give an expiry 37 s from now.
 				this.currentExpiryDate = DateTime.Now + clusterSet.ExpiresAfter + requestTimespan + minCacheExpiryTime;
 				// The next query is timed by the server's expiry, and after that it repeats every
-				// 60 s.
-				this.clusterQueryTimer.Change(clusterSet.ExpiresAfter, clusterRefreshPeriod);
+				// 60 s. A view that moved to another area or zoom during the query is asked for at once.
+				bool areaChanged = this.currentCachedArea != cachedArea || this.currentServiceWorldWidth != cachedWorldWidthPx;
+				this.clusterQueryTimer.Change(areaChanged ? TimeSpan.Zero : clusterSet.ExpiresAfter, clusterRefreshPeriod);
 				this.updateSequence++;
 				this.queryInProgress = false;
 				ClustersUpdatedDelegate onClustersChanged = this.onClustersChanged;
@@ -309,7 +310,11 @@ namespace Zennetia.SyraLor.Clustering
 					{
 						using (HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(ar))
 						{
-							Image image = Image.FromStream(response.GetResponseStream());
+							// GDI+ may read the image from its stream again when it is drawn, so the icon
+							// gets a copy of the data that outlives the response.
+							MemoryStream iconData = new MemoryStream();
+							response.GetResponseStream().CopyTo(iconData);
+							Image image = Image.FromStream(iconData);
 							lock (newIcons)
 							{
 								newIcons[cluster.ImageId] = image;
