@@ -350,6 +350,37 @@ namespace Zennetia.SyraLor.Tests
             }
         }
 
+        [Fact]
+        public void RemoteClusterLayerAsksForANewAreaThatWasChosenDuringAQuery()
+        {
+            var firstQueryHeld = new ManualResetEvent(false);
+            var viewMoved = new ManualResetEvent(false);
+            var newAreaAsked = new ManualResetEvent(false);
+            using (var server = new ClusterServer(request =>
+            {
+                if (double.Parse(request.QueryString["p1"].Split(',')[0], CultureInfo.InvariantCulture) < 47.5)
+                    newAreaAsked.Set();
+                else if (!firstQueryHeld.WaitOne(0))
+                {
+                    firstQueryHeld.Set();
+                    viewMoved.WaitOne(10000);
+                }
+                return 200;
+            }))
+            {
+                var layer = new RemoteClusterLayer(server.Uri);
+                layer.BeginGetClusters(256, new BoundingBox(new LatLon(48.1, 16.3), new LatLon(48.3, 16.5)), null, null);
+                Assert.True(firstQueryHeld.WaitOne(10000));
+
+                // The user pans to Graz while the query for Vienna is still running.
+                layer.BeginGetClusters(256, new BoundingBox(new LatLon(47.0, 15.4), new LatLon(47.1, 15.5)), null, null);
+                viewMoved.Set();
+
+                Assert.True(newAreaAsked.WaitOne(5000));
+                layer.Dispose();
+            }
+        }
+
         /// <summary>
         /// Answers the clusters requests of a RemoteClusterLayer with the status that the given
         /// function picks; a 200 carries a set with one cluster per given icon id.
