@@ -1176,6 +1176,7 @@ namespace zalnetec.awm.Transport.PointRoutes
 				{
 					listPoints.CommitEdit();
 					var tool = new RemovePointBaseTypeTool<PointRoutePoint>(selected, PrisatraLibraryConfiguration.Instance.Search.ClickRadius);
+					mapHost.ActivateMapTool(tool, this);
 				}
 			}
 			catch (Exception ex)
@@ -2041,7 +2042,9 @@ namespace zalnetec.awm.Transport.PointRoutes
 		{
 			try
 			{
-				var index = listPoints.SelectedIndex;
+				// With the comment filter on, the grid shows only some of the points, so its index
+				// is not the route's.
+				var index = selectedRoute.IndexOf(listPoints.SelectedItem as PointRoutePoint);
 				var points = selectedRoute.GetRange(0, index - 1);
 				selectedRoute.RemoveRange(points);
 
@@ -2058,7 +2061,7 @@ namespace zalnetec.awm.Transport.PointRoutes
 		{
 			try
 			{
-				var index = listPoints.SelectedIndex;
+				var index = selectedRoute.IndexOf(listPoints.SelectedItem as PointRoutePoint);
 				var points = selectedRoute.GetRange(index + 1, selectedRoute.Count - 1);
 				selectedRoute.RemoveRange(points);
 
