@@ -30,7 +30,7 @@ namespace NativeInterop
         #region Thread Management
         #region Constructor
         internal DiskImageCache(long maxSize, string directory)
-            : this(maxSize, directory, GeoStreamThread)
+            : this(maxSize, directory, GeoStreamThread + "." + Hash(directory))
         {
         }
 
@@ -40,10 +40,6 @@ namespace NativeInterop
             m_directory = directory;
             Directory.CreateDirectory(m_directory);
             m_maxCacheSize = maxSize;
-            // SizeLimit and DirectoryPath are static, so every instance shares them, and a watcher
-            // built later reads whatever values were set last.
-            CacheDirectoryWatcher.DirectoryPath = m_directory;
-            CacheDirectoryWatcher.SizeLimit = maxSize;
             ThreadStart start = new ThreadStart(RunWatcher);
             m_threadQuit = new ManualResetEvent(false);
             watcherThread = GBThread.CreateThread(start, null, "GeoStream Cache Watcher Thread", ThreadPriority.Normal);
@@ -62,7 +58,8 @@ namespace NativeInterop
             try
             {
                 // The named mutex lets only one thread per name run a watcher at a time. Other
-                // threads keep polling until they get it or are stopped.
+                // threads keep polling until they get it or are stopped. The default name is
+                // taken from the directory, so caches in other directories are watched as well.
                 Mutex exclusive = new Mutex(false, m_named_mutex);
 
                 if (TryAcquireMutex(exclusive))
@@ -89,7 +86,7 @@ namespace NativeInterop
 
         protected virtual void WaitForStop()
         {
-            CacheDirectoryWatcher w = new CacheDirectoryWatcher();
+            CacheDirectoryWatcher w = new CacheDirectoryWatcher(m_directory, m_maxCacheSize);
             m_threadQuit.WaitOne();
             // This keeps the watcher and its FileSystemWatcher reachable while the thread blocks.
             // Without it they could be collected and events would stop.
@@ -281,7 +278,7 @@ namespace NativeInterop
             set
             {
                 m_maxCacheSize = value;
-                // The limit is static and read by the watcher, so changing it requires stopping
+                // The watcher reads the limit when it is built, so changing it requires stopping
                 // the watcher and starting a new one.
                 RestartThread();
             }
@@ -290,7 +287,6 @@ namespace NativeInterop
         private void RestartThread()
         {
             StopWatcherThread();
-            CacheDirectoryWatcher.SizeLimit = m_maxCacheSize;
             // The event must be reset before the new thread starts, or WaitForStop would return
             // immediately.
             m_threadQuit.Reset();
@@ -350,8 +346,8 @@ namespace NativeInterop
             private FileSystemWatcher watcher_;
             private ArrayList m_FileCreationTime_;
             private long m_DirectorySize_;
-            public static long SizeLimit;
-            public static string DirectoryPath;
+            public readonly long SizeLimit;
+            public readonly string DirectoryPath;
             /// <summary>
             /// This map also serves as the lock for all size bookkeeping, because watcher events
             /// arrive on pool threads.
@@ -360,8 +356,10 @@ namespace NativeInterop
 
 
             #region Cleanup Utility
-            public CacheDirectoryWatcher()
+            public CacheDirectoryWatcher(string directoryPath, long sizeLimit)
             {
+                DirectoryPath = directoryPath;
+                SizeLimit = sizeLimit;
                 // Create a new FileSystemWatcher and set its properties.
                 watcher_ = new FileSystemWatcher(DirectoryPath);
                 // No LastWrite filter is set. The Changed events used for accounting come from
