@@ -264,10 +264,7 @@ namespace awm.Tests
         [Fact]
         public void DeadheadingPathIsTheShortestEvenWhenANodeOnTheWayHasACachedPath()
         {
-            var graph = new BidirectionalGraph<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>>();
-            var n = Enumerable.Range(0, 4).Select(id => new ClusterOptimizationNode { NodeID = id }).ToArray();
-            foreach (var (from, to, costs) in new[] { (0, 1, 10), (1, 2, 50), (2, 3, 50), (0, 3, 20) })
-                graph.AddVerticesAndEdge(new TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>(n[from], n[to], new ClusterOptimizationArcAttributes(CollectionType.DEADHEADING, 0, costs)));
+            var graph = DeadheadingGraph(out var n, (0, 1, 10), (1, 2, 50), (2, 3, 50), (0, 3, 20));
             var dijkstra = new DepthLimitedDijkstra(graph, 50, 100, 100);
             dijkstra.TryGetPath(n[1], n[3], out _, out _);
 
@@ -275,6 +272,19 @@ namespace awm.Tests
 
             Assert.Equal(2, distance);
             Assert.Same(n[3], Assert.Single(path).Target);
+        }
+
+        /// <summary>
+        /// Four nodes with the ids 0 to 3 and the given deadheading arcs between them.
+        /// </summary>
+        private static BidirectionalGraph<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>> DeadheadingGraph(out ClusterOptimizationNode[] n, params (int from, int to, int costs)[] arcs)
+        {
+            var graph = new BidirectionalGraph<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>>();
+            var nodes = Enumerable.Range(0, 4).Select(id => new ClusterOptimizationNode { NodeID = id }).ToArray();
+            foreach (var (from, to, costs) in arcs)
+                graph.AddVerticesAndEdge(new TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>(nodes[from], nodes[to], new ClusterOptimizationArcAttributes(CollectionType.DEADHEADING, 0, costs)));
+            n = nodes;
+            return graph;
         }
 
         /// <summary>
@@ -301,10 +311,7 @@ namespace awm.Tests
         [Fact]
         public void DeadheadingTreeRunsThroughTheNodeThatEndedTheFirstRadius()
         {
-            var graph = new BidirectionalGraph<ClusterOptimizationNode, TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>>();
-            var n = Enumerable.Range(0, 4).Select(id => new ClusterOptimizationNode { NodeID = id }).ToArray();
-            foreach (var (from, to, costs) in new[] { (0, 1, 40), (0, 2, 50), (1, 3, 10), (2, 3, 30) })
-                graph.AddVerticesAndEdge(new TaggedEdge<ClusterOptimizationNode, ClusterOptimizationArcAttributes>(n[from], n[to], new ClusterOptimizationArcAttributes(CollectionType.DEADHEADING, 0, costs)));
+            var graph = DeadheadingGraph(out var n, (0, 1, 40), (0, 2, 50), (1, 3, 10), (2, 3, 30));
             var dijkstra = new DepthLimitedDijkstra(graph, 3, 3, 3);
 
             dijkstra.Compute(n[0]);
